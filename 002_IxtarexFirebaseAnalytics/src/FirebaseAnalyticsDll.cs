@@ -1,0 +1,9 @@
+namespace Ixtarex.Firebase.Analytics
+{
+	/// <summary>
+	/// An empty type with no members.
+	/// </summary>
+	class FirebaseAnalyticsDll
+	{
+	}
+}

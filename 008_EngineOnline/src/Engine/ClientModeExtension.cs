@@ -1,0 +1,17 @@
+using Ixtarex.Engine;
+
+namespace EngineOnline.Engine
+{
+    public static class ClientModeExtension
+    {
+        /// <summary>
+        /// Returns whatever the world holds as the global ClientComponent.
+        /// </summary>
+        public static ClientComponent GetClient(this World world)
+        {
+            var result = world.GetGlobalComponent<ClientComponent>();
+            return result;
+        }
+    }
+
+}

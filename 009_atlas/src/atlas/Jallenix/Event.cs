@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+
+namespace atlas.Jallenix
+{
+
+    /// <summary>
+    /// A tracking event: an integer type plus named parameters, written to JSON by hand.
+    /// </summary>
+    public class Event
+    {
+
+        private int type;
+        private Dictionary<string, EventValue> eventParams;
+
+        public Event()
+        {
+            type = 0;
+            eventParams = new Dictionary<string, EventValue>();
+
+        }
+
+        public Event(int newType)
+        {
+            type = newType;
+            eventParams = new Dictionary<string, EventValue>();
+        }
+
+        public void SetType(int newType)
+        {
+            type = newType;
+        }
+
+        public void AddParameter(string paramKey, EventValue paramValue)
+        {
+            // Dictionary.Add throws on a duplicate key, so each parameter name can be set only
+            // once per event.
+            eventParams.Add(paramKey, paramValue);
+        }
+
+        /// <summary>
+        /// Example: type 5 with one string parameter a = x gives {"type":5,"data":{"a":"x"}}. Keys
+        /// and string values are inserted without escaping, so quotes or backslashes in them break
+        /// the JSON.
+        /// </summary>
+        public string ToJsonString()
+        {
+            string json = "{\"type\":" + type.ToString() + ",";
+            json += "\"data\":{";
+
+            // Parameter order in the output follows dictionary enumeration order.
+            foreach (KeyValuePair<string, EventValue> events in eventParams)
+            {
+                json += "\"" + events.Key + "\":";
+                if (events.Value.GetValueType() == EventValue.ValueType.V_STR)
+                {
+                    json += "\"" + events.Value.toString() + "\",";
+                }
+                else
+                {
+                    json += events.Value.toString() + ",";
+                }
+
+            }
+            // Drops the trailing comma after the last parameter; with no parameters the last
+            // character is the opening brace and must stay.
+            if (eventParams.Count > 0)
+            {
+                json = json.Remove(json.Length - 1, 1);
+            }
+            json += "}}";
+            return json;
+        }
+    }
+
+}

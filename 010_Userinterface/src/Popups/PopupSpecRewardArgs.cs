@@ -1,0 +1,17 @@
+namespace UserInterface.Popups
+{
+    using Ixtarex.Aspects;
+    using Game;
+    using Game.Components.PlayerProfile;
+    using Game.UI;
+    using Game.UI.Models;
+
+    /// <summary>
+    /// Holds the player's progression for reward popups to read; the field is public and carries no
+    /// default, so it stays null until set.
+    /// </summary>
+    public class PopupSpecRewardArgs
+    {
+        public PlayerProgressionComponent   Progression;
+    }
+}

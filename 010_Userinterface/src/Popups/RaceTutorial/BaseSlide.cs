@@ -1,0 +1,56 @@
+using Ixtarex.Aspects;
+using Ixtarex.Engine.UI.Controls;
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace UserInterface.Popups.RaceTutorial
+{
+  /// <summary>
+  /// Base for tutorial slides; subclasses override Init for setup once the slide is on stage and
+  /// StartAnim/StopAnim for animation.
+  /// </summary>
+  public class BaseSlide : ContainerControl, IFastAccess
+  {
+    private static Dictionary<FastTokenKey, int> __FastAccessMap;
+
+    public BaseSlide() => this.AddedToStage += new EventHandler(this.Init);
+
+    /// <summary>
+    /// Unsubscribes itself so the setup runs only on the first time the slide is added to the
+    /// stage.
+    /// </summary>
+    protected virtual void Init(object sender, EventArgs e) => this.AddedToStage -= new EventHandler(this.Init);
+
+    public virtual void StartAnim()
+    {
+    }
+
+    public virtual void StopAnim()
+    {
+    }
+
+    void IFastAccess.SetFastValue(int token, int level, object value)
+    {
+      // This class has no fields of its own, so only requests for base levels are forwarded; level
+      // 0 is ignored.
+      if (level != 0)
+        this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+    }
+
+    object IFastAccess.GetFastValue(int token, int level) => level == 0 ? (object) null : this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    protected static int afg(FastTokenKey fastTokenKey, int level)
+    {
+      if (BaseSlide.__FastAccessMap == null)
+        BaseSlide.__FastAccessMap = new Dictionary<FastTokenKey, int>(0);
+      int num;
+      if (!BaseSlide.__FastAccessMap.TryGetValue(fastTokenKey, out num))
+        num = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      else
+        num |= level << 24;
+      return num;
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace UserInterface.Prompts
+{
+    /// <summary>
+    /// Kinds of prompt; Alert is the only one.
+    /// </summary>
+    public enum PromptType
+    {
+        Alert,
+    }
+}

@@ -1,0 +1,16 @@
+using Ixtarex.Aspects;
+using Ixtarex.Engine;
+
+namespace Game.Components.Gameplay.Buildings.Utils
+{
+#if _GAME_
+    [KeepInHeadlessMode(value:false)]
+    [Component("Buildings/Utils/", false)]
+    public class SelectionCameraAnchor : Component, IFastAccess
+    {
+        public SelectionCameraAnchor()
+        {
+        }
+    }
+#endif
+}

@@ -1,0 +1,17 @@
+using Ixtarex.Engine;
+using Ixtarex.Engine.Graphics;
+using Ixtarex.Engine.Materials;
+
+namespace Game.Components.Graphics._2D
+{ 
+    /// <summary>
+    /// Vertex with a position and one colour.
+    /// </summary>
+    public struct VertexPC
+	{
+        [VertexPosition]
+        public Vector3 Position;
+        [VertexColor(0)]
+        public Color32 Color;
+	}
+}

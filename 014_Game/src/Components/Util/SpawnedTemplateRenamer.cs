@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+
+using Ixtarex.Aspects;
+
+namespace Game.Components.Util
+{
+    [Ixtarex.Engine.ComponentAttribute("Util/")]
+    public class SpawnedTemplateRenamer : Ixtarex.Engine.GameComponent
+    {
+        public string PostFix { set; get; }
+
+        /// <summary>
+        /// A null or empty PostFix returns the name unchanged.
+        /// </summary>
+        public string GetNewName(string templateInput)
+        {
+            if (!string.IsNullOrEmpty(PostFix))
+            {
+                // Example: "crate.tx" with PostFix "_b" gives "crate_b.tx". The postfix goes
+                // before the extension.
+                var ext = Path.GetExtension(templateInput);
+                var postfixWithExt = PostFix + ext;
+                var ret = templateInput.Replace(ext, postfixWithExt);
+                return ret;
+            }
+
+            return templateInput;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Game.Data
+{
+    /// <summary>
+    /// The direction a race is run.
+    /// </summary>
+    public enum RacingDirection
+    {
+        forward,
+        backward
+    }
+}

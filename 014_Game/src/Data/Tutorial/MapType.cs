@@ -1,0 +1,15 @@
+using Game.Components.UI.Navigation;
+
+namespace Game.Data.Tutorial
+{
+    /// <summary>
+    /// Which map is being shown.
+    /// </summary>
+    public enum MapType
+    {
+        PlayerMap,
+        FriendMap,
+        AIMap,
+        PlayerRace
+    };
+}

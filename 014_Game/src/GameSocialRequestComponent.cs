@@ -1,0 +1,14 @@
+using EngineOnline.Engine;
+using Ixtarex.Engine;
+
+namespace Game
+{
+    /// <summary>
+    /// Registers the base social request component under a game-specific editor path; it adds no
+    /// behaviour.
+    /// </summary>
+    [Component("Online Platform/Social/Game Social Request", false)]
+    public class GameSocialRequestComponent : SocialRequestComponent
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Game.UI;
+
+namespace Game.Utils
+{
+/// <summary>
+/// Marker type; it adds nothing to SimpleGameError.
+/// </summary>
+public class EventNotRunningError : SimpleGameError
+{
+    public EventNotRunningError() : base()
+    {
+    }
+}
+}

@@ -1,0 +1,6 @@
+namespace Game.Utils.Extensions
+{
+    public class RemoteRequestContext
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Ixtarex.Templates;
+
+namespace Ixtarex.Engine.Graphics
+{
+    /// <summary>
+    /// Empty placeholder type.
+    /// </summary>
+    class States
+    {
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using Ixtarex.Collections;
+using Ixtarex.Engine.Collections;
+
+namespace Ixtarex.Engine
+{
+    /// <summary>
+    /// Defines different options that are available to be passed to <see cref="Mesh"/> creation.
+    /// </summary>
+    [Flags]
+    public enum MeshOptions
+    {
+        /// <summary>
+        /// Default.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Creates the mesh with <see cref="VertexBufferUsage.Dynamic"/>.
+        /// </summary>
+        DynamicVertex = 1 << 0,
+
+        /// <summary>
+        /// Creates the mesh with <see cref="IndexBufferUsage.Dynamic"/>.
+        /// </summary>
+        DynamicIndex = 1 << 1,
+
+        /// <summary>
+        /// Creates the mesh with both <see cref="VertexBufferUsage.Dynamic"/> and <see cref="IndexBufferUsage.Dynamic"/>.
+        /// </summary>
+        Dynamic = DynamicVertex | DynamicIndex
+    }
+}

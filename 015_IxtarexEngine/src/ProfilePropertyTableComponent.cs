@@ -1,0 +1,20 @@
+using Ixtarex.Logs;
+using Ixtarex.OnlinePlatform;
+using Ixtarex.OnlinePlatform.Attributes;
+using Ixtarex.OnlinePlatform.Exceptions;
+using Ixtarex.OnlinePlatform.Subsystems;
+using Ixtarex.Util;
+
+namespace Ixtarex.Engine
+{
+    public class ProfilePropertyTableComponent: PropertyTableComponent
+    {
+        /// <summary>
+        /// Exposes the protected table refresh to outside callers.
+        /// </summary>
+        public void Refresh()
+        {
+            RefreshTable();
+        }
+    }
+}

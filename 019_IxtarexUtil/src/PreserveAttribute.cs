@@ -1,0 +1,9 @@
+using System;
+
+namespace Ixtarex.Util
+{
+    /// <summary>
+    /// Preserve  class, variable, method.
+    /// </summary>
+    public sealed class PreserveAttribute : Attribute { }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+
+namespace Ixtarex.Util
+{
+    /// <summary>
+    /// List that keeps track of requesting objects until each of them has returned.
+    /// </summary>
+    public class RequesterList<T>
+    {
+        public int Count
+        {
+            get { return hashSet.Count; }
+        }
+
+        public bool IsEmpty
+        {
+            get { return hashSet.Count == 0; }
+        }
+
+        public bool HasRequesters
+        {
+            get { return hashSet.Count > 0; }
+        }
+
+        public bool Contains(T item)
+        {
+            return hashSet.Contains(item);
+        }
+
+        /// <summary>
+        /// A repeated request is stored once, so a single Return releases it.
+        /// </summary>
+        public void Request(T requester)
+        {
+            hashSet.Add(requester);
+        }
+
+        /// <summary>
+        /// Returning a requester that is not held does nothing.
+        /// </summary>
+        public void Return(T requester)
+        {
+            hashSet.Remove(requester);
+        }
+
+        /// <summary>
+        /// A SortedSet orders items with Comparer&lt;T&gt;.Default, so T needs a default ordering.
+        /// Equality here comes from that comparison, not from Equals.
+        /// </summary>
+        private SortedSet<T> hashSet = new SortedSet<T>();
+    }
+
+
+}
