@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 using System.ComponentModel;
+using System.Linq;
 
 namespace Ixtarex.Aspects
 {
@@ -153,9 +154,10 @@ namespace Ixtarex.Aspects
 
         private static System.Reflection.MethodInfo GetFastTokenMethodInternal(Type type)
         {
-            // Looks up the explicitly implemented static member by its interface-qualified name,
-            // declared directly on the type.
-            return type.GetMethod("Ixtarex.Aspects.IFastAccess.GetFastToken", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Static);
+            // Looks up the static token lookup declared directly on the type: its name varies from
+            // type to type, its form (FastTokenKey key, int level) returning int does not.
+            return type.GetMethods(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Static)
+                .FirstOrDefault(m => m.ReturnType == typeof(int) && m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(FastTokenKey), typeof(int) }));
         }
     }
 }

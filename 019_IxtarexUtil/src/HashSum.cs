@@ -136,6 +136,17 @@ namespace Ixtarex.Util
             var tmp = *(long*)&x;
             return (HashSum)((int)tmp ^ (int)(tmp >> 32));
         }
+        /// <summary>
+        /// Folds each char in like FromEnumerable, so the hash is the same in every process (unlike
+        /// string.GetHashCode). Example: "a" gives 17 * 31 + 97 = 624.
+        /// </summary>
+        public static HashSum ComputeHash(string x)
+        {
+            var result = Default;
+            foreach (var c in x)
+                result.Append((HashSum)(int)c);
+            return result;
+        }
         #endregion
 
         #region LOGGER

@@ -172,7 +172,7 @@ namespace Ixtarex.Util
             }
             catch (Exception e)
             {
-                Log.Error("Exception occured while getting value", null, null, e);
+                Log.Error("Exception occured while getting value", exception: e);
                 return Array.Empty<object>();
             }
         }

@@ -28,12 +28,8 @@ namespace Ixtarex.Util
 		}
 	}
 
-	public interface IRoutedEventNodeHandlers
+	public partial interface IRoutedEventNodeHandlers
 	{
-		IEnumerable<System.Delegate> GetHandlers(object routedEvent);
-		void AddHandler(object routedEvent, System.Delegate handler);
-		void RemoveHandler(object routedEvent, System.Delegate handler);
-
 	}
 
 	public class RoutedEventNodeHandlers: IRoutedEventNodeHandlers

@@ -142,7 +142,7 @@ namespace Ixtarex.Util
 	        }
 			catch (Exception e) when (ExceptionUtil.CanHandleException(e))
 			{
-				Log.Error("Process.Start exception for file '"+info.FileName+"'", e: e);
+				Log.Error("Process.Start exception for file '"+info.FileName+"'", exception: e);
 				return false;
 			}
 

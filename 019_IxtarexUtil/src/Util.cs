@@ -129,12 +129,12 @@ namespace Ixtarex.Util
             }
             catch (HttpRequestException e)
             {
-                Log.Error("ElasticsearchLogger: Exception occured in PostAsync", e);
+                Log.Error("ElasticsearchLogger: Exception occured in PostAsync", exception: e);
                 return false;
             }
             catch (OperationCanceledException e)
             {
-                Log.Error("ElasticsearchLogger: PostAsync was cancelled", e);
+                Log.Error("ElasticsearchLogger: PostAsync was cancelled", exception: e);
                 return false;
             }
         }
@@ -1277,10 +1277,10 @@ namespace Ixtarex.Util
         ///     The maintenance of the RoutedEventHandlers is a combination of the 
         ///     RoutedEventHandlersStore and EventRoutes.
         /// </remarks>
-        IRoutedEventNodeHandlers GetRoutedEventNodeHandlers(bool create);
+        IRoutedEventNodeHandlers GetRoutedEventNodeHandlers(bool createIfMissing);
     }
 
-    public interface IRoutedEventNodeHandlers
+    public partial interface IRoutedEventNodeHandlers
     {
         /// <summary>
         ///     Return a collection of delegates.

@@ -1,0 +1,11 @@
+namespace Ixtarex.Logs {
+    public enum LogLevel {
+        None,
+        Fatal,
+        Error,
+        Warning,
+        Info,
+        Debug,
+        Server
+    }
+}
