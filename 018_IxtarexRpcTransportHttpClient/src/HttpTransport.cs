@@ -60,14 +60,14 @@ namespace Ixtarex.Rpc.Transport.Http.Client
                         {
                             // Any non-success HTTP status becomes UNAVAILABLE, and the reply body
                             // is not read.
-                            throw new RpcException(StatusCode.UNAVAILABLE, string.Format("HttpResponse StatusCode={0}", response.StatusCode));
+                            throw new RpcException(StatusCode.Unavailable, string.Format("HttpResponse StatusCode={0}", response.StatusCode));
                         }
                     }
                     catch (HttpRequestException e)
                     {
                         // Network-level failures map to INTERNAL and keep the original exception
                         // as the cause.
-                        throw new RpcException(StatusCode.INTERNAL, e);
+                        throw new RpcException(StatusCode.Internal, e);
                     }
                 }
             }
