@@ -55,9 +55,9 @@ namespace Ixtarex.Templates
             var overrideObject = sourceInstance as ITemplatable;
             // All three override flags are false for non-templatable instances, whatever the
             // context contains.
-            bool overridesOnly = overrideObject != null && context.Get("Override", false);
-            bool overrideLayers = overrideObject != null && context.Get("OverrideLayers", false);
-            bool templateChildrenAsReferences = overrideObject != null && context.Get("NoTemplateChildren", false);
+            bool overridesOnly = overrideObject != null && context.Get<bool>("Override", false);
+            bool overrideLayers = overrideObject != null && context.Get<bool>("OverrideLayers", false);
+            bool templateChildrenAsReferences = overrideObject != null && context.Get<bool>("NoTemplateChildren", false);
 
             var templateRoot = (ITemplatable)context["TemplateRoot"];
 
@@ -364,7 +364,7 @@ namespace Ixtarex.Templates
                 var parentTemplateObject = templatableParent.Template;
 
                 // Stop processing if the objects template is marked as a loading error to avoid a cascade of non helpful errors
-                if (parentTemplateObject != null && (parentTemplateObject.GetExtendedError() != TExtendedError.None))
+                if (parentTemplateObject != null && (parentTemplateObject.GetExtendedError() != TObject.Error.None))
                 {
                     return null;
                 }

@@ -66,7 +66,8 @@ namespace Ixtarex.Templates
             else if (jsonFormat == JsonTemplateFormat.Rson)
                 this.binaryReader = new BinaryJsonReader(stream, false);
             else
-                reader = new JsonTextReader(new StreamReader(stream));
+                // Dates stay strings: ValueConverter writes them as ISO 8601 text and parses them back.
+                reader = new JsonTextReader(new StreamReader(stream)) { DateParseHandling = DateParseHandling.None };
 
             this.sourceName = sourceName;
             this.localTemplates = new List<TObject>();

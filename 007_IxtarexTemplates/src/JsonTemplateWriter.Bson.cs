@@ -12,7 +12,7 @@ namespace Ixtarex.Templates
 		/// <summary>
 		/// Uses the Newtonsoft BSON data writer in place of the text writer.
 		/// </summary>
-		protected BsonTemplateWriter (Stream stream, string targetName) : base(stream, targetName, JsonTemplateFormat.Bson)
+		public BsonTemplateWriter (Stream stream, string targetName) : base(stream, targetName, JsonTemplateFormat.Bson)
 		{
 
 		}

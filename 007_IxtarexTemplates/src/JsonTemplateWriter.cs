@@ -259,9 +259,9 @@ namespace Ixtarex.Templates
 		private JArray WriteArray(TArray ta)
 		{
 			JArray ja = new JArray ();
-			// Arrays directly under an "Events" property are framed by marker comments. The text
-			// writer consumes these markers to stop indenting inside the array.
-			bool supressIndent = ta?.Parent?.Name == TName.PropertyName("Events");
+			// In JSON text, arrays directly under an "Events" property are framed by marker comments.
+			// The text writer consumes these markers to stop indenting inside the array.
+			bool supressIndent = writer is CustomJsonTextWriter && ta?.Parent?.Name == TName.PropertyName("Events");
 			if(supressIndent)
 			{
 				ja.Add(JValue.CreateComment("@noindent=true"));

@@ -179,6 +179,23 @@ namespace Ixtarex.Templates
 			nodes.Add(newKey, node);
 		}
 
+		/// <summary>
+		/// Position, in enumeration order, of the first node that matches, or -1.
+		/// </summary>
+		public int FindIndex(Predicate<TNode> match)
+		{
+			int i = 0;
+			foreach(TNode node in this)
+			{
+				if(match(node))
+				{
+					return i;
+				}
+				i++;
+			}
+			return -1;
+		}
+
 		public Enumerator GetEnumerator()
 		{
 			if(nodes == null)

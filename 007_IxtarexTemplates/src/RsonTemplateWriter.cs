@@ -12,7 +12,7 @@ namespace Ixtarex.Templates
 		/// <summary>
 		/// Rson output goes through the binary JSON writer rather than a Newtonsoft writer.
 		/// </summary>
-		protected RsonTemplateWriter (Stream stream, string targetName) : base(stream, targetName, JsonTemplateFormat.Rson)
+		public RsonTemplateWriter (Stream stream, string targetName) : base(stream, targetName, JsonTemplateFormat.Rson)
 		{
 
 		}

@@ -442,41 +442,52 @@ namespace Ixtarex.Templates
     /// <summary>
     /// Denotes template name types.
     /// </summary>
+    [Flags]
     public enum TNameType
     {
         /// <summary>
         /// No type.
         /// </summary>
-        None,
+        None = 0,
 
         /// <summary>
         /// Child of another <see cref="TObject">TObject</see>, written as /Name.
         /// </summary>
-        Child,
+        Child = 1,
 
         /// <summary>
         /// Property of another <see cref="TObject">TObject</see>, written as .Name or Name (qualifier is optional).
         /// </summary>
-        Property,
+        Property = 2,
 
         /// <summary>
         /// An attribute of <see cref="TObject">TObject</see>, can be used when searching for and decorating nodes in XML templates, written as @Name.
         /// </summary>
-        Attribute,
+        Attribute = 4,
 
         /// <summary>
         /// Sets node's collection index if it is ITCollection. Can be written either as [index] or ['name'] or [index:'name'].
         /// </summary>
-        Index,
+        Index = 8,
 
         /// <summary>
         /// Name of the template the node came from (only in combined templates), written as $Name.
         /// </summary>
-        Template,
+        Template = 16,
 
         /// <summary>
         /// Sets node's type name, which will be written out as "type" / #type, written as :Name.
         /// </summary>
-        Type
+        Type = 32,
+
+        /// <summary>
+        /// The types of nodes that are converted into instance content: children, properties and indexes.
+        /// </summary>
+        Extended = Child | Property | Index,
+
+        /// <summary>
+        /// Every type.
+        /// </summary>
+        All = Child | Property | Attribute | Index | Template | Type
     }
 }

@@ -46,7 +46,7 @@ namespace Ixtarex.Templates
                 {
                     if (value is string)
                     {
-                        this.value = ((string)value).Intern();
+                        this.value = MoreReflection.Intern((string)value);
                     }
                     else
                     {

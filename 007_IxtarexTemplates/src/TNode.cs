@@ -787,7 +787,7 @@ namespace Ixtarex.Templates
                                                 // group. Only attributes and properties are
                                                 // reordered by name.
                                                 if (g.Key == TNameType.Child)
-                                                    return g;
+                                                    return g.AsEnumerable();
                                                 else
                                                 {
                                                     return g.OrderBy(n =>

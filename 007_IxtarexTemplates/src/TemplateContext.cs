@@ -13,7 +13,7 @@ namespace Ixtarex.Templates
 	/// </summary>
 	public class TemplateContext
 	{
-        public enum ExternalReferenceModeType { Auto, Ignore, Preserve, NotAllowed }
+        public enum ExternalReferenceModeType { Automatic, Ignore, Preserve, NotAllowed }
 
         private struct UnresolvedReference
         {
@@ -181,7 +181,7 @@ namespace Ixtarex.Templates
 
         public ExternalReferenceModeType ExternalReferenceMode
         {
-            get { return Get("ExternalReferenceMode", ExternalReferenceModeType.Auto); }
+            get { return Get("ExternalReferenceMode", ExternalReferenceModeType.Automatic); }
             set { this["ExternalReferenceMode"] = value; }
         }
 
