@@ -147,7 +147,7 @@ namespace Ixtarex.Sequences
                     // resolved one, otherwise it is only logged.
                     if (!eventInfo.GetAddMethod().IsStatic && Sender == null)
                     {
-                        Ixtarex.Logs.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"Non static event {eventName} requires a SenderInstance", "Sequence", ((Block)this, context.GetScriptOwner().GetSequence()));
+                        Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Warning, $"Non static event {eventName} requires a SenderInstance", "Sequence", ((Block)this, context.GetScriptOwner().GetSequence()));
                         return;
                     }
 
@@ -157,7 +157,7 @@ namespace Ixtarex.Sequences
                 }
                 else
                 {
-                    Ixtarex.Logs.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, "Event " + eventName + " in " + senderClassName + " does not exist");
+                    Ixtarex.Log.AddEntry(Ixtarex.Logs.LogLevel.Error, "Event " + eventName + " in " + senderClassName + " does not exist");
                 }
             }
         }

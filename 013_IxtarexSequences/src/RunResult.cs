@@ -25,13 +25,13 @@ namespace Ixtarex.Sequences
         }
         /// <summary>
         /// Parameter order differs from the constructor: flow result comes second here, before
-        /// completed and terminated.
+        /// completed and fireAndForget, which sets Terminated.
         /// </summary>
-        public void Set(Connection nextConnection, BehaviorTreeFlowResult flowResult = BehaviorTreeFlowResult.Undefined, bool completed = true, bool terminated = false)
+        public void Set(Connection nextConnection, BehaviorTreeFlowResult flowResult = BehaviorTreeFlowResult.Undefined, bool completed = true, bool fireAndForget = false)
         {
             NextConnection = nextConnection;
             Completed = completed;
-            Terminated = terminated;
+            Terminated = fireAndForget;
             FlowResult = flowResult;
         }
         /// <summary>

@@ -3,6 +3,7 @@ namespace Ixtarex.Sequences
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Ixtarex.Sequences.Blocks;
 
     /// <summary>
     /// Hosts one script: keeps a stack of sub-state-machine blocks (index 0 is the innermost),
@@ -262,7 +263,7 @@ namespace Ixtarex.Sequences
             bool stateChangingEventsOnly = true;
             // The walk goes from the root toward the innermost level; once it reaches the current
             // sequence or the innermost block, every later level has all of its events unbound.
-            foreach (SubStateMachineBlock block in this.subStateMachineBlocksStackTemp.Reverse()) //Reverse the array - start from the bottom so that we unbind the correct events (events like state changing, should be triggered before we unbind any other)
+            foreach (SubStateMachineBlock block in this.subStateMachineBlocksStackTemp.AsEnumerable().Reverse()) //Reverse the array - start from the bottom so that we unbind the correct events (events like state changing, should be triggered before we unbind any other)
             {
                 if (block.SubSequence == this.CurrentSequenceExecuted || block == this.subStateMachineBlocksStackTemp.First())
                 {
@@ -343,7 +344,7 @@ namespace Ixtarex.Sequences
             {
                 this.pendingFibers.Add(fiber);
             }
-            else if (result == FiberResult.Finished && this.fiberPool.Count < SequenceHost.maxFibersInPool)
+            else if (result == FiberResult.Completed && this.fiberPool.Count < SequenceHost.maxFibersInPool)
             {
                 this.fiberPool[this.CurrentSequenceExecuted].Push(fiber);
             }

@@ -11,7 +11,6 @@ namespace Ixtarex.Sequences
     using System.Xml.Linq;
 
     using Ixtarex.Util;
-    using Ixtarex.Engine.Math;
     using Ixtarex.Logs;
 
     using Ixtarex.Sequences.Blocks;

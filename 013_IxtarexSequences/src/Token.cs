@@ -131,6 +131,15 @@ namespace Ixtarex.Sequences
 		}
 
 		//-------------------------------
+		public static Vector3Token operator %(Vector3Token left, DecimalToken right)
+		{
+			// Each component goes through the same modulo as DecimalToken.
+			Vector3 vector = (Vector3)left.Value;
+			float divisor = (float)right.Value;
+			return new Vector3Token(new Vector3(ExpressionHelper.CustomModulo(vector.X, divisor, true), ExpressionHelper.CustomModulo(vector.Y, divisor, true), ExpressionHelper.CustomModulo(vector.Z, divisor, true)));
+		}
+
+		//-------------------------------
 		public static BoolToken operator ==(Vector3Token left, Vector3Token right)
 		{
 			// Returns a BoolToken rather than a bool. Use Equals where a plain bool is needed.
