@@ -9,13 +9,15 @@ namespace Ixtarex.Templates
 	                AttributeTargets.Struct |
 	                AttributeTargets.Enum |
 	                AttributeTargets.Property |
+	                AttributeTargets.Method |
 	                AttributeTargets.Field, Inherited = true)]
 	public class TemplateIgnoreAttribute : Attribute
 	{
 		/// <summary>
-		/// Passing false marks the member as not ignored, which can undo an inherited ignore.
+		/// Passing false marks the member as not ignored, which can undo an inherited ignore. The
+		/// clone, localOnly and useProperty flags that some members pass are not read.
 		/// </summary>
-		public TemplateIgnoreAttribute(bool ignore = true)
+		public TemplateIgnoreAttribute(bool ignore = true, bool clone = true, bool localOnly = false, bool useProperty = false)
 		{
 			Ignore = ignore;
 		}

@@ -6,6 +6,8 @@ namespace Ixtarex.Logs {
         Warning,
         Info,
         Debug,
-        Server
+        Server,
+        Trace,
+        TEST
     }
 }
