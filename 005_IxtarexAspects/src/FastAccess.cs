@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Ixtarex.Aspects
 {
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Delegate)]
     public class FastAccessAttribute : Attribute
     {
         public FastAccessAttribute()

@@ -25,7 +25,7 @@ namespace Ixtarex.Util
         /// <summary>
         /// The position of the first item equal to value, or -1.
         /// </summary>
-        public static int IndexOf<T>(IEnumerable<T> source, T value)
+        public static int IndexOf<T>(this IEnumerable<T> source, T value)
         {
             int index = 0;
             foreach (var item in source)
