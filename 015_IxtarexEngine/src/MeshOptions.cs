@@ -1,6 +1,5 @@
 using System;
 using Ixtarex.Collections;
-using Ixtarex.Engine.Collections;
 
 namespace Ixtarex.Engine
 {

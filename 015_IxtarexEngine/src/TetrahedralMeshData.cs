@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ixtarex.LogModule;
 
 namespace Ixtarex.Engine
 {

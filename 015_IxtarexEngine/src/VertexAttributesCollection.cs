@@ -34,10 +34,10 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// If __Count__ ever exceeds 32, this constant divides by zero and the build fails, because
+        /// If Count ever exceeds 32, this constant divides by zero and the build fails, because
         /// the mask has only 32 bits.
         /// </summary>
-        const uint Static_Assert_VertexAttributes_Count_Max_32 = 0 / ((int)VertexAttributes.__Count__ < 33 ? 1 : 0);
+        const uint Static_Assert_VertexAttributes_Count_Max_32 = 0 / ((int)VertexAttributes.Count < 33 ? 1 : 0);
 
         /// <summary>
         /// Collections are ordered by their raw mask value.

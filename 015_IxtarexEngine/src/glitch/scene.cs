@@ -1,7 +1,5 @@
-namespace glitch
+namespace glitch.scene
 {
-    public static class scene
-    {
         /// <summary>
         /// Stored as a byte. EAC_COUNT marks the end of the valid values and EAC_UNKNOWN is the
         /// sentinel 255.
@@ -17,5 +15,4 @@ namespace glitch
             EAC_COUNT,
             EAC_UNKNOWN = 255
         }
-    }
 }

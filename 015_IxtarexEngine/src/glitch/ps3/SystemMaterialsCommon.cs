@@ -1,6 +1,5 @@
 using System;
 using Ixtarex.Collections;
-using Ixtarex.Collections.Hashes;
 using Array = System.Array;
 using Math = System.Math;
 
