@@ -13,5 +13,13 @@ namespace Ixtarex.Util
             IEnumerable<System.Type> types;
             return assembly.TryGetTypes(out types);
         }
+
+        /// <summary>
+        /// Loads the named assembly into the domain; an assembly already loaded is returned as it is.
+        /// </summary>
+        public static Assembly AppDomainLoad(System.AppDomain domain, string name)
+        {
+            return domain.Load(name);
+        }
     }
 }
