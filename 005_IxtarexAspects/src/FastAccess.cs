@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Ixtarex.Aspects
 {
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Delegate)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Delegate | AttributeTargets.Method)]
     public class FastAccessAttribute : Attribute
     {
         public FastAccessAttribute()

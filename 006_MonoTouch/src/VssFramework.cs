@@ -629,7 +629,7 @@ public class VoxSoundSystemFramework : IDisposable, INativeReference
             if (s_currentLogLevel == Logs.LogLevel.None)
                 return;
 
-            var vsslogLevel = Logs.LogLevel.Information;
+            var vsslogLevel = Logs.LogLevel.Info;
 
             switch(errorLevel)
             {
@@ -637,13 +637,13 @@ public class VoxSoundSystemFramework : IDisposable, INativeReference
                     vsslogLevel = Logs.LogLevel.Debug;
                     break;
                 case LogLevel.Info:
-                    vsslogLevel = Logs.LogLevel.Information;
+                    vsslogLevel = Logs.LogLevel.Info;
                     break;
                 case LogLevel.Warning:
                     vsslogLevel = Logs.LogLevel.Warning;
                     break;
                 case LogLevel.Fatal:
-                    vsslogLevel = Logs.LogLevel.Critical;
+                    vsslogLevel = Logs.LogLevel.Fatal;
                     break;
                 case LogLevel.Error:
                     vsslogLevel = Logs.LogLevel.Error;
@@ -653,7 +653,7 @@ public class VoxSoundSystemFramework : IDisposable, INativeReference
             // An entry is forwarded only when the configured level compares at least as high as
             // the mapped level under the ordering of Logs.LogLevel.
             if (s_currentLogLevel >= vsslogLevel)
-             Ixtarex.Logs.Log.AddEntry(vsslogLevel, log, category);
+             Ixtarex.Log.AddEntry(vsslogLevel, log, category);
         }
     }
 

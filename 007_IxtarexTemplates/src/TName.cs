@@ -481,6 +481,20 @@ namespace Ixtarex.Templates
         Type = 32,
 
         /// <summary>
+        /// The names other callers give these types: a searched scene node or a component is a child,
+        /// a root template carries a template name, and a default name has no type of its own.
+        /// </summary>
+        Search = Child,
+        Component = Child,
+        Root = Template,
+        Default = None,
+
+        /// <summary>
+        /// A link to another object by its path; no reader produces it.
+        /// </summary>
+        Link = 64,
+
+        /// <summary>
         /// The types of nodes that are converted into instance content: children, properties and indexes.
         /// </summary>
         Extended = Child | Property | Index,

@@ -2,7 +2,7 @@ using System;
 using EngineOnline.Engine;
 using System.Threading.Tasks;
 using atlas;
-using EngineOnline.OnlinePlatform.Leaderboard;
+using static EngineOnline.OnlinePlatform.Leaderboard;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
 using System.Threading;
@@ -98,7 +98,7 @@ namespace EngineOnline
         /// </summary>
         public Gaia.Gaia_GetLeaderboardCallback LeaderboardDataCallback(CancellationToken ct, TaskCompletionSource<LeaderboardData> cs)
         {
-            if (lb_post_cs != null)
+            if (lb_data_cs != null)
             {
                 return null;
             }

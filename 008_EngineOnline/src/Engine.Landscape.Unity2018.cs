@@ -7,7 +7,6 @@ using System.Globalization;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Diagnostics;
-using Ixtarex.Engine.Math;
 using Ixtarex.Atlas;
 using EngineOnline.Engine;
 
@@ -167,7 +166,7 @@ public  class EngineOnlineDll{
         [MonoTouch.MonoPInvokeCallback(typeof(atlas.Compliancy.Compliancy_RestrictionsCallback))]
         private static void CompliancyRestrictionsCallback(atlas.Compliancy.CompliancyErrors resultCode, string restrictionsJson, string rawResponse)
         {
-            if (resultCode == atlas.Compliancy.CompliancyErrors.CompliancyErrors_Success)
+            if (resultCode == atlas.Compliancy.CompliancyErrors.OPERATION_SUCCESS)
             {
                 bool isPrivacyPolicyRequired = false;
 
@@ -298,21 +297,11 @@ public  class EngineOnlineDll{
             var PointcutTriggered = Newtonsoft.Json.Linq.JObject.Parse(jsondata);
             switch (actionType)
             {
-                case atlas.CRM.CrmActionType.CrmActionType_ShowPopup :                
+                case atlas.CRM.CrmActionType.CRM_ACTION_POPUP :                
                     // Popups receive the raw JSON string rather than the parsed object.
                     atlas.CRM.LaunchPopUp(jsondata);
                     break;
-                case atlas.CRM.CrmActionType.CrmActionType_RewardCallService :
-                    break;
-                case atlas.CRM.CrmActionType.CrmActionType_RewardCallToAction :
-                    break;
-                case atlas.CRM.CrmActionType.CrmActionType_RewardInventory :
-                    break;
-                case atlas.CRM.CrmActionType.CrmActionType_RewardInventoryAndShowPopup :
-                    break;
-                case atlas.CRM.CrmActionType.CrmActionType_RewardTwoChoices :
-                    break;
-                case atlas.CRM.CrmActionType.CrmActionType_ShowBanner :
+                case atlas.CRM.CrmActionType.CRM_ACTION_GLADS_BANNER :
                     string adsLocation2 = (string)PointcutTriggered["ads_location"];
                     if (!String.IsNullOrEmpty(adsLocation2))
                     {
@@ -320,7 +309,7 @@ public  class EngineOnlineDll{
                     }
                    
                     break;
-                case atlas.CRM.CrmActionType.CrmActionType_ShowInterstitial :
+                case atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INTERSTITIAL :
 
                     string adsLocation = (string)PointcutTriggered["ads_location"];
                     if (!String.IsNullOrEmpty(adsLocation))
@@ -328,7 +317,7 @@ public  class EngineOnlineDll{
                         return (int)atlas.AdsManager.ShowInterstitial(adsLocation);                    
                     }
                     break;
-                case atlas.CRM.CrmActionType.CrmActionType_ShowVideo:
+                case atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INCENTIVIZED_VIDEO:
 
                     string adsLocation3 = (string)PointcutTriggered["ads_location"];
                     if (!String.IsNullOrEmpty(adsLocation3))
@@ -336,15 +325,13 @@ public  class EngineOnlineDll{
                         return (int)atlas.AdsManager.ShowIncentivized(adsLocation3, true);                      
                     }
                     break;
-                case atlas.CRM.CrmActionType.CrmActionType_ShowOfferWall:
+                case atlas.CRM.CrmActionType.CRM_ACTION_OFFERWALL_AD:
                     string adsLocation4 = (string)PointcutTriggered["ads_location"];
                     
                     if (!String.IsNullOrEmpty(adsLocation4))
                     {
 
                     }
-                    break;
-                case atlas.CRM.CrmActionType.CrmActionType_RewardInventoryNotification:
                     break;
             }
 
@@ -476,13 +463,13 @@ public  class EngineOnlineDll{
             switch (gender)
             {
                 case "male":
-                    return atlas.Compliancy.GENDER.GENDER_MALE;
+                    return atlas.Compliancy.GENDER.MALE;
                 case "female":
-                    return atlas.Compliancy.GENDER.GENDER_FEMALE;
+                    return atlas.Compliancy.GENDER.FEMALE;
                 case "declined":
-                    return atlas.Compliancy.GENDER.GENDER_DECLINED_TO_SAY;
+                    return atlas.Compliancy.GENDER.DECLINED;
                 default:
-                    return atlas.Compliancy.GENDER.GENDER_UNKNOWN;
+                    return atlas.Compliancy.GENDER.UNSPECIFIED;
             }
         }
 
@@ -514,7 +501,7 @@ public  class EngineOnlineDll{
                 age = -1;
 
             atlas.Compliancy.CompliancyErrors isRestrictionsSuccessfully = atlas.Compliancy.RequestRestrictions(age, gender, country, CompliancyRestrictionsCallback);
-            if (isRestrictionsSuccessfully != atlas.Compliancy.CompliancyErrors.CompliancyErrors_Success)
+            if (isRestrictionsSuccessfully != atlas.Compliancy.CompliancyErrors.OPERATION_SUCCESS)
             {
             }
         }

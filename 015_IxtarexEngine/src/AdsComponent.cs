@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.StandardCrm;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;

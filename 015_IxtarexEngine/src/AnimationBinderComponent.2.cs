@@ -21,7 +21,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                base.SetFastValueInternal(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
                 return;
             }
 
@@ -135,7 +135,7 @@ namespace Ixtarex.Engine
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.GetFastValueInternal(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 
             switch (token)
             {
@@ -308,7 +308,7 @@ namespace Ixtarex.Engine
             // SetFastValue walks back down the levels.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
             {
-                token = BaseAnimatorComponent.GetFastToken(fastTokenKey, level + 1);
+                token = BaseAnimatorComponent.GetFastAccessToken(fastTokenKey, level + 1);
             }
             else
             {

@@ -24,7 +24,6 @@ using Ixtarex.Util;
 using Ixtarex.Templates;
 using Ixtarex.Collections;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
 using Ixtarex.Sequences;
 
 namespace Ixtarex.Engine

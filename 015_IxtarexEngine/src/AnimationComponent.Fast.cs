@@ -5,7 +5,6 @@ namespace Ixtarex.Engine
     using System.Runtime.CompilerServices;
     using Ixtarex.Templates;
     using Ixtarex.Aspects;
-    using Ixtarex.Runtime;
     using Ixtarex.Util;
     using Ixtarex.Sequences;
     
@@ -97,7 +96,7 @@ namespace Ixtarex.Engine
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out i))
             {
                 // A name this class does not know is looked up in Component one level up.
-                i = Ixtarex.Engine.Component.aci(fastTokenKey, level + 1);
+                i = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             }
             else
             {

@@ -76,7 +76,7 @@ namespace Ixtarex.Engine
             if (started)
             {
                 // if the scene is playing, use it's time, otherwise use the application time
-                if (World.PlayMode == WorldPlayMode.Play)
+                if (World.PlayMode == PlayMode.Playing)
                 {
                     // Play mode advances by world time; otherwise by application time, so
                     // animation also moves outside play.

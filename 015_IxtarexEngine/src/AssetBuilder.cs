@@ -9,7 +9,7 @@ namespace Ixtarex.Engine
     /// <summary>
     /// asset file builder custom service, inherites from Isystem.
     /// </summary>
-    [DependsOf(typeof(FileSystemManager))]
+    [DependsOn(typeof(FileSystemManager))]
     public class AssetBuilder : ISystem, IDisposable, INativeReference
     {
         /// <summary>

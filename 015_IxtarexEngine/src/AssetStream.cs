@@ -11,7 +11,7 @@ namespace Ixtarex.Engine
 		/// Windows is opened as a non-file-system location instead of an Asset location.
 		/// </summary>
 		AssetStream(string relativePath, TalrolinStream_private.OpenMode mode, bool assetBuiltWin = false) 
-			: base(relativePath, assetBuiltWin ? TalrolinStream_private.LocationType.NotFileSystem : TalrolinStream_private.LocationType.Asset, mode)
+			: base(relativePath, assetBuiltWin ? TalrolinStream_private.LocationType.AssetBuiltWin : TalrolinStream_private.LocationType.Asset, mode)
 		{
 			// Opening failure surfaces as an exception here, so callers of the factories never
 			// receive a closed AssetStream.

@@ -3,6 +3,7 @@ using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.Configuration;
 using Ixtarex.Templates;
 using Ixtarex.Util;

@@ -19,7 +19,7 @@ namespace Ixtarex.Engine
             string baseFileName = component.World.CurrentLevelPath;
             if (bakeable.UseBaseFileName)
             {
-                var rootTemplate = component.World.Root.Template;
+                Ixtarex.Templates.TNode rootTemplate = component.World.Root.Template;
                 while (rootTemplate?.Base != null)
                     rootTemplate = rootTemplate.Base;
                 if (rootTemplate?.SourceName != null) {
@@ -38,7 +38,7 @@ namespace Ixtarex.Engine
             string baseFileName = component.World.CurrentLevelPath;
             if (bakeable.UseBaseFileName)
             {
-                var rootTemplate = component.World.Root.Template;
+                Ixtarex.Templates.TNode rootTemplate = component.World.Root.Template;
                 while (rootTemplate?.Base != null)
                     rootTemplate = rootTemplate.Base;
                 if (rootTemplate?.SourceName != null) {

@@ -1,5 +1,6 @@
 using System;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Newtonsoft.Json.Linq;
 
 namespace Ixtarex.Engine

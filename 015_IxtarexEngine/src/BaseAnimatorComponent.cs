@@ -277,7 +277,29 @@ namespace Ixtarex.Engine
             this.InitSelf(BaseAnimatorComponent_Construct());
         }
 
-        void IFastAccess.SetFastValue(int token, int level, object value)
+        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+
+        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+        protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+        {
+            if (level != 0)
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            switch (token)
+            {
+                case 1: return EventHandlers;
+                case 2: return self;
+                case 3: return Disposing;
+                case 4: return autoDestroy;
+                case 5: return disposed;
+                case 6: return IsDisposed;
+                case 7: return ((INativeReference)this).Self;
+                default:
+                    throw new FastAccessException(token);
+            }
+        }
+
+        protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
         {
             // A non-zero level belongs to a base class; it is passed up with the level reduced by
             // one.
@@ -328,7 +350,7 @@ namespace Ixtarex.Engine
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out nextToken))
             {
                 // Keys not found here are passed to the base class with the level raised by one.
-                nextToken = Component.aci(fastTokenKey, level + 1);
+                nextToken = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             }
             else
                 nextToken |= (level << 24);

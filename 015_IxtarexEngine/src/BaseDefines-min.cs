@@ -90,6 +90,10 @@ namespace Ixtarex.Engine
         NoClearDepth = 8,
         NoClearStencil = 16,
         NoClear = 32,
+        /// <summary>Draws the source through the given material instead of copying it.</summary>
+        Render = 64,
+        /// <summary>Blends the drawn source over the target by alpha instead of replacing it.</summary>
+        Alpha = 128,
     }
     
     // BloomSampling.h

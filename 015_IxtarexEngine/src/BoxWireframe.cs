@@ -10,7 +10,7 @@ namespace Ixtarex.Engine
         Vector3 max;
         Color32 color;
 	Color32? overrideColor;
-        public BoxWireframe() : this(Color.Yellow)
+        public BoxWireframe() : this(Color32.Yellow)
         {
         }
         public BoxWireframe(Color32 color)

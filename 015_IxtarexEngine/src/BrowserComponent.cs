@@ -1,4 +1,5 @@
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.Federation;
 using Ixtarex.Templates;
 using Ixtarex.Util;

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.StandardCrm;
 using Ixtarex.Templates.Ads;
 

@@ -783,7 +783,7 @@ namespace Ixtarex.Engine
             // step, so level 2 reaches two classes up, and only level 0 is handled by the switch
             // below.
             if (level != 0) {
-                base.SetFastValue(token, (level - 1), value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, (level - 1), value);
                 return;
             }
 
@@ -870,7 +870,7 @@ namespace Ixtarex.Engine
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0) {
-                return base.GetFastValue(token, (level - 1));
+                return base.__n7e112281d370f3d69a0cd4d1(token, (level - 1));
             }
 
             switch (token) {
@@ -980,7 +980,7 @@ namespace Ixtarex.Engine
             // the low bits and carries the level from bit 24 upward. For example, token 3 asked
             // for at level 1 gives 0x01000003.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out var id))
-                id = SceneNodeComponent.GetFastAccessId(fastTokenKey, level + 1);
+                id = SceneNodeComponent.arj(fastTokenKey, level + 1);
             else
                 id |= (level << 24);
 

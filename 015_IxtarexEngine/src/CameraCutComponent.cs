@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Debugging;
-using Ixtarex.Engine.Helpers;
 using Ixtarex.Util;
 using System.IO;
 using Ixtarex.Templates;
 using System.ComponentModel;
 using Ixtarex.Sequences;
-using Ixtarex.Audio;
 
 namespace Ixtarex.Engine
 {

@@ -2,7 +2,10 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
+using Ixtarex.Templates;
 using Ixtarex.Util;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 
 namespace Ixtarex.Engine
 {

@@ -1,4 +1,5 @@
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using StorageApi = Ixtarex.OnlinePlatform.StorageApi;
 
 namespace Ixtarex.Engine

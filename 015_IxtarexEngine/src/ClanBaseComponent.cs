@@ -1,3 +1,4 @@
+using EngineOnline.Engine;
 namespace Ixtarex.Engine
 {
 	[Component("Online Platform/Social/Clan Base", true)]

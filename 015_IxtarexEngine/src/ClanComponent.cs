@@ -1,9 +1,9 @@
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.Sequences;
 using Ixtarex.Collections;
-using Ixtarex.Math;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
 using Ixtarex.Logs;
@@ -15,6 +15,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {
@@ -97,7 +98,7 @@ namespace Ixtarex.Engine
 		{
 			base.Init();
 			Cache = new ClanCache(World, ClanCacheExpiration);
-			SearchCache = new SearchClanCache(World, ClanCacheExpiration);
+			SearchCache = new SearchClanCache(World, SearchCacheExpiration);
 		}
 
 		protected override async Task InitAsync(CancellationToken ct)
@@ -778,7 +779,7 @@ namespace Ixtarex.Engine
 						{
 							try
 							{
-								var clan = await Session.GetService<ClanService>().GetClan(ct, clanId, true);
+								var clan = await Session.GetService<ClanService>().GetClan(ct, clanId);
 								if (clan != null)
 								{
 									await SetClanInProfile(ct, profile, clan);
@@ -891,7 +892,7 @@ namespace Ixtarex.Engine
 
 			try
 			{
-				var rec = await session.GetService<ClanService>().GetClan(ct, clanId, isCurrentClan);
+				var rec = await session.GetService<ClanService>().GetClan(ct, clanId);
 				if (rec != null)
 				{
 					bool userIsInClan = rec.IsInClan(Session.FedId);
@@ -918,7 +919,7 @@ namespace Ixtarex.Engine
 			}
 			catch (OperationCanceledException)
 			{
-				LogGeneric("GetClanServer was canceled when loading {clanId}");
+				LogGeneric($"GetClanServer was canceled when loading {clanId}");
 			}
 			catch (OnlineRequestFailedException ex)
 			{
@@ -990,7 +991,7 @@ namespace Ixtarex.Engine
 					{
 						if (string.IsNullOrEmpty(result.Requester?.FedId) == false)
 						{
-							MoreAsync.FireAndForgetTask(SendWallNotificationServer(ct, Clan, ClanNotifictionType.DeclinedMembership));
+							MoreAsync.FireAndForgetTask(SendWallNotificationServer(ct, Clan, ClanNotifictionType.DeclinedMember));
 							return new ClanRequestResult { Result = ClanOperationResult.Success, Request = result };
 						}
 					}
@@ -1013,7 +1014,7 @@ namespace Ixtarex.Engine
 				{
 					await Clan.DeleteMember(memberCredential, ct);
 					ct.ThrowIfCancellationRequested();
-					MoreAsync.FireAndForgetTask(SendWallNotificationServer(ct, Clan, ClanNotifictionType.KickedUser, kickedMember));
+					MoreAsync.FireAndForgetTask(SendWallNotificationServer(ct, Clan, ClanNotifictionType.KickedMember, kickedMember));
 					result = ClanOperationResult.Success;
 				}
 			}
@@ -1024,7 +1025,7 @@ namespace Ixtarex.Engine
 			return result;
 		}
 
-		protected virtual async Task<ClanOperationResult> UpdateMemberCustomFieldsServer(CancellationToken ct, ClanMember member, CustomProperties NewProperties, ClanNotifictionType? notification = ClanNotifictionType.UpdatedCustomField)
+		protected virtual async Task<ClanOperationResult> UpdateMemberCustomFieldsServer(CancellationToken ct, ClanMember member, CustomProperties NewProperties, ClanNotifictionType? notification = ClanNotifictionType.ClanMemberChanged)
 		{
 			if (HasClan == true)
 			{
@@ -1240,7 +1241,7 @@ namespace Ixtarex.Engine
 							case ClanNotifictionType.LeftClan:
 								clan.RemoveCachedMember(triggeredBy);
 								break;
-							case ClanNotifictionType.KickedUser:
+							case ClanNotifictionType.KickedMember:
 
 								if (receiver?.FedId == Session.FedId)
 								{
@@ -1320,7 +1321,7 @@ namespace Ixtarex.Engine
 			alerts.Targets = new List<Credential>();
 			if (Clan != null)
 			{
-				var clanCred = new Credential(CredentialType.Clan, Clan.Id);
+				var clanCred = new Credential(CredentialType.group, Clan.Id);
 				alerts.Targets.Add(clanCred);
 			}
 			else
@@ -1328,7 +1329,7 @@ namespace Ixtarex.Engine
 				var profile = await Session.GetService<StorageService>().GetProfile().GetStandardProfile(CancellationToken);
 				if (profile.PendingClan != null)
 				{
-					var clanCred = new Credential(CredentialType.Clan, profile.PendingClan.Id);
+					var clanCred = new Credential(CredentialType.group, profile.PendingClan.Id);
 					alerts.Targets.Add(clanCred);
 				}
 			}

@@ -11,7 +11,7 @@ namespace Ixtarex.Engine
 	public class GetClanResult
 	{
 		public ClanOperationResult Result { get; internal set; }
-		public OnlinePlatform.Clan Clan { get; internal set; }
+		public EngineOnline.OnlinePlatform.Clan Clan { get; internal set; }
 		/// <summary>
 		/// Shared static instance, so changes through internal setters affect every user.
 		/// </summary>
@@ -25,6 +25,6 @@ namespace Ixtarex.Engine
 	public class ClanRequestResult
 	{
 		public ClanOperationResult Result { get; internal set; }
-		public OnlinePlatform.SocialRequestObject Request { get; internal set; }
+		public EngineOnline.OnlinePlatform.SocialRequestObject Request { get; internal set; }
 	}
 }

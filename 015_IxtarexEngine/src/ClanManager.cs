@@ -1,13 +1,13 @@
+using EngineOnline.Engine;
 namespace Ixtarex.Engine
 {
 	using System;
 	using System.Threading.Tasks;
 	using Ixtarex.OnlinePlatform;
-	using Ixtarex.Platforms;
+	using EngineOnline.OnlinePlatform;
 	using Ixtarex.Util;
 	using Ixtarex.Logs;
 	using Ixtarex.Engine;
-	using src.Aspects.Generated;
 	using Ixtarex.Sequences;
 	using static ProfileComponent;
 

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.Protocol;
 using Ixtarex.Templates;
 using Ixtarex.Util;

@@ -2,6 +2,7 @@ using System.Net.Http;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 

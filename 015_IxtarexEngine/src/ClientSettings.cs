@@ -7,6 +7,7 @@ using System.Text;
 using Ixtarex.Util;
 using Ixtarex.Templates;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 
 namespace Ixtarex.Engine {
 	/// <summary>

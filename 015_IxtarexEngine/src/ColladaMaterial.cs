@@ -24,7 +24,7 @@ namespace Ixtarex.Engine
 
         // disposable implementation
         private bool disposed;
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         IntPtr INativeReference.Self
         {
             get
@@ -131,7 +131,7 @@ namespace Ixtarex.Engine
         public IntPtr Handle { get { return handle; } }
         public string SourceName { get { return sourceName; } }
 
-        [Templates.TemplateIgnore(true)] private IntPtr self = IntPtr.Zero;
+        [Ixtarex.Templates.TemplateIgnore(true)] private IntPtr self = IntPtr.Zero;
         IntPtr handle;
         string sourceName;
     }

@@ -34,7 +34,7 @@ namespace Ixtarex.Engine
                     // nodes.
                     templateObj = TObject.FromFile(rule.TemplateFileName, null) as TObject;
 
-                    List<TNode> nodesInFile = templateObj.Nodes();
+                    IEnumerable<TNode> nodesInFile = templateObj.Nodes();
                     foreach (TNode newNode in nodesInFile)
                     {
                         // Copies are added so the loaded template nodes are never shared with the

@@ -862,7 +862,7 @@ namespace Ixtarex.Engine
 					// so CreateDelegate can bind it to the instance.
 					var results = methodInfo.GetParameters().Select(p => p.ParameterType);
 					if (methodInfo.ReturnType != typeof(void))
-						funcType = Expression.GetFuncType(results.Concat(methodInfo.ReturnType.SingleItemAsEnumerable()).ToArray());
+						funcType = Expression.GetFuncType(results.Concat(methodInfo.ReturnType.Yield()).ToArray());
 					else
 						funcType = Expression.GetActionType(results.ToArray());
 					return methodInfo.CreateDelegate(funcType, instance);
@@ -1828,7 +1828,7 @@ namespace Ixtarex.Engine
 		[Browsable(false)]
 		string ITemplatable.TemplateLayer { get; set; }
 
-		private HashSet<TName> overrides;
+		private Ixtarex.Collections.HashSet<TName> overrides;
 
 		public void SetTemplateOverride(TName name, bool value)
 		{
@@ -1837,7 +1837,7 @@ namespace Ixtarex.Engine
 			if (value)
 			{
 				if (overrides == null)
-					overrides = new HashSet<TName>();
+					overrides = new Ixtarex.Collections.HashSet<TName>();
 				if (overrides.Add(name))
 					OnChanged();
 			}
@@ -1896,7 +1896,67 @@ namespace Ixtarex.Engine
 
 		#endregion
 		#region IFastAccess
-		void IFastAccess.SetFastValue(int token, int level, object value)
+		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+		protected object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		{
+		    if (level != 0)
+		        return null;
+
+		    switch (token)
+		    {
+		        case 1: return lockedChanged;
+		        case 2: return extensions;
+		        case 3: return Changed;
+		        case 4: return cachedIndex;
+		        case 5: return referenceChanged;
+		        case 6: return name;
+		        case 7: return flags;
+		        case 8: return status;
+		        case 9: return events;
+		        case 10: return PropertyChanged;
+		        case 11: return Destroying;
+		        case 12: return OnStatusChanged;
+		        case 13: return source;
+		        case 14: return handlers;
+		        case 15: return template;
+		        case 16: return overrides;
+		        case 17: return Name;
+		        case 18: return ((IGameNode)this).ParentNode;
+		        case 19: return GameObject;
+		        case 20: return Parents;
+		        case 21: return World;
+		        case 22: return Enabled;
+		        case 23: return ((ILockable)this).Locked;
+		        case 24: return VisibleInPlayMode;
+		        case 25: return VisibleInStopMode;
+		        case 26: return Path;
+		        case 27: return IsGameSpecific;
+		        case 28: return Flags;
+		        case 29: return CanSave;
+		        case 30: return UpdateOnLoad;
+		        case 31: return UpdateOnPause;
+		        case 32: return Events;
+		        case 33: return ((IRoutedEventNode)this).Parent;
+		        case 34: return CancellationToken;
+		        case 35: return GroupTable;
+		        case 36: return Log;
+		        case 37: return Active;
+		        case 38: return Created;
+		        case 39: return Started;
+		        case 40: return Destroyed;
+		        case 41: return ((ITemplatable)this).DefaultTemplate;
+		        case 42: return Template;
+		        case 43: return ((ITemplatable)this).Template;
+		        case 44: return ((ITemplatable)this).TemplateConverter;
+		        case 45: return ((ITemplatable)this).TemplateLayer;
+		        default:
+		            throw new FastAccessException(token);
+		    }
+		}
+
+		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
 		{
 		    // Only level 0 is handled here. Any other level returns without changing anything.
 		    if (level != 0)
@@ -1941,7 +2001,7 @@ namespace Ixtarex.Engine
 		        case 13: source = (CancellationTokenSource)value; return;
 		        case 14: handlers = (RoutedEventNodeHandlers)value; return;
 		        case 15: template = (TObject)value; return;
-		        case 16: overrides = (HashSet<TName>)value; return;
+		        case 16: overrides = (Ixtarex.Collections.HashSet<TName>)value; return;
 		        // From here on the values go through the property setters, so their side effects
 		        // run, such as Changed, UpdateActive and rebinding of Events.
 		        case 17: Name = (string)value; return;
@@ -1971,7 +2031,7 @@ namespace Ixtarex.Engine
 				/// threads ask for their first token together.
 				/// </summary>
 				[MethodImpl(MethodImplOptions.Synchronized)]
-				protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
+				protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
 				{
 				        if(__FastAccessMap == null)
 				        {

@@ -9,7 +9,7 @@ namespace Ixtarex.Engine
     public class KeepInHeadlessModeAttribute : Attribute
     {
         public bool Keep { get; private set; }
-        public KeepInHeadlessModeAttribute(bool keep)
+        public KeepInHeadlessModeAttribute(bool keep = true)
         {
             Keep = keep;
         }
@@ -35,12 +35,16 @@ namespace Ixtarex.Engine
         public bool Hidden { get; private set; }
         public string DefaultIcon { get; private set; }
         /// <summary>
-        /// DefaultIcon is never set here and stays null.
+        /// The editor flags some components pass after the icon (enabled, withUpdate, editformat,
+        /// filterable, availableForMobile, rootName, isAbstract) are not read at run time.
         /// </summary>
-        public ComponentAttribute(string categoryAndName, bool hidden = false)
+        public ComponentAttribute(string path = null, bool hidden = false, string defaultIcon = null, string helpUrl = null,
+            bool enabled = true, bool withUpdate = false, bool editformat = false, bool filterable = false,
+            bool availableForMobile = true, string rootName = null, bool isAbstract = false)
         {
-            CategoryAndName = categoryAndName;
+            CategoryAndName = path;
             Hidden = hidden;
+            DefaultIcon = defaultIcon;
         }
     }
 }

@@ -1,4 +1,5 @@
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 
 namespace Ixtarex.Engine
 {

@@ -3,6 +3,13 @@ using System.Linq;
 
 namespace Ixtarex.Engine
 {
+    /// <summary>
+    /// Marks the components that act as a world's systems (see ComponentSystemAttribute).
+    /// </summary>
+    public interface IComponentSystem
+    {
+    }
+
     public abstract class ComponentSystem : Component, IComponentSystem
     {
         #region ComponentGroups

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 
 namespace Ixtarex.Engine {
 

@@ -1,5 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Util;
 using System;
 using System.Threading;

@@ -245,7 +245,7 @@ namespace Ixtarex.Engine
             LoadAllCultures();
         }
 
-        private HashSet<string> NotFoundCultures = new HashSet<string>();
+        private Ixtarex.Collections.HashSet<string> NotFoundCultures = new Ixtarex.Collections.HashSet<string>();
 
         private void LoadAllCultures()
         {

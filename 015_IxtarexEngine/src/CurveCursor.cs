@@ -25,7 +25,7 @@ namespace Ixtarex.Engine
 				else
 				{
 					// The interpolation mode of the left key governs the whole segment.
-					if (key0.Interpolation == CurveInterpolation.Constant)
+					if (key0.Interpolation == CurveInterpolation.Step)
 					{
 						// A constant segment holds the left value until Factor reaches 1.
 						return Factor < 1 ? key0.Value.Y : key1.Value.Y;

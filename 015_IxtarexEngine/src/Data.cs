@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Ixtarex.Engine.Irradiance;
 using Ixtarex.Templates;
 using System.IO;
-using static Ixtarex.Engine.LightComponentTemplates;
-using static Ixtarex.Engine.ShadowComponentTemplates;
 
 namespace Ixtarex.Engine
 {
@@ -48,7 +46,7 @@ namespace Ixtarex.Engine
 
 		public IrradiancePoint GetIrradiancePoint(Vector3 position)
 		{
-			Vector4 barycentricVector;
+			Vector4 barycentricVector = default(Vector4);
 			// Returns -1 when there is no field or no cell contains the position. The position is
 			// converted to object space first because the field's cells are stored in that space.
 			int nClosestCellIdx = this.PointCloudField != null ? this.PointCloudField.SearchCell(this.WorldToObject(position), out barycentricVector) : -1;

@@ -67,7 +67,11 @@ namespace Ixtarex.Engine
         /// Level counts how many classes up the hierarchy the token belongs to; each nonzero level
         /// is passed to the base with one less, so level 0 is this class's own table.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value)
+        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+
+        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+        protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
         {
             if (level > 0)
             {
@@ -91,7 +95,7 @@ namespace Ixtarex.Engine
             }
         }
 
-        object IFastAccess.GetFastValue(int token, int level)
+        protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
         {
             if (level > 0)
             {
@@ -124,7 +128,7 @@ namespace Ixtarex.Engine
             if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
             {
                 // Names not declared here are resolved by the base class one level further up.
-                val = LightComponent.avm(fastTokenKey, level + 1);
+                val = SceneNodeComponent.arj(fastTokenKey, level + 1);
                 return val;
             }
             // The level is packed above bit 24, so local tokens must stay below 2^24; Direction at

@@ -246,7 +246,7 @@ namespace Ixtarex.Engine
             IntPtr self = ((INativeReference)this).Self;
 
             var ret = EmbeddedAnimatorComponent_GetClipName(self, idx);
-            return (string)UTF8StringMarshaler.GetInstance().MarshalNativeToManaged( ret );
+            return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged( ret );
         }
 
 
@@ -257,7 +257,7 @@ namespace Ixtarex.Engine
         {
             IntPtr self = ((INativeReference)this).Self;
 
-            IntPtr namePtr = UTF8StringMarshaler.GetInstance().MarshalManagedToNative(name);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             // The native function takes a managed string and marshals it again itself. The UTF-8
             // buffer is only read back here as ANSI, so non-ASCII names arrive as UTF-8 bytes read
             // one per character. If marshaling yields no pointer, the original name is passed
@@ -267,7 +267,7 @@ namespace Ixtarex.Engine
             int ret = EmbeddedAnimatorComponent_GetClipIndex(self, name);
 
             // The native buffer has to be freed after the call, or each lookup leaks it.
-            UTF8StringMarshaler.GetInstance().CleanUpNativeData(namePtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
 
             return ret;
         }
@@ -652,7 +652,7 @@ namespace Ixtarex.Engine
             Int32 ret;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out ret))
             {
-                ret = BaseAnimatorComponent.aju(fastTokenKey, level + 1);
+                ret = BaseAnimatorComponent.GetFastAccessToken(fastTokenKey, level + 1);
             }
             else ret |= (level << 24);
             return ret;

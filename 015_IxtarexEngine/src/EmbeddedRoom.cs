@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Templates;
 
 namespace Ixtarex.Engine {

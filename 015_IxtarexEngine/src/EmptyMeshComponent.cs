@@ -48,9 +48,9 @@ namespace Ixtarex.Engine
 				__FastAccessMap = new Dictionary<FastTokenKey, int>(0)
 				{
 				};
-			// The map is empty, so every name is resolved by MeshComponent one level up.
+			// The map is empty, so every name is resolved by SceneNodeComponent one level up.
 			if( !__FastAccessMap.TryGetValue(fastTokenKey, out ret) )
-				ret = MeshComponent.amv(fastTokenKey, level + 1);
+				ret = SceneNodeComponent.arj(fastTokenKey, level + 1);
 			else
 				ret |= (level << 24);
 			return ret;

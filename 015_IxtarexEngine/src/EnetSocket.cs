@@ -25,6 +25,7 @@ namespace Ixtarex.Engine
 		{
 			Reliable,
 			Unreliable,
+			UnreliableUnsequenced,
 		}
 
 		/// <summary>

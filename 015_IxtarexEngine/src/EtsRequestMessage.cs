@@ -6,12 +6,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Globalization;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Util;
 using System.Net.Http;
 using Ixtarex.Engine;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
+using EngineOnline.Engine;
 
 /// <summary>
 /// The Engine namespace.
@@ -61,7 +63,7 @@ namespace Ixtarex.Engine
             Token = token;
             GDID = gdid;
             Method = HttpMethod.Post;
-            Protocol = Federation.Protocol.Json;
+            Protocol = Federation.Protocol.Unspecified;
             Scopes.Clear();
             Parameters.FormatType = RequestParametersSerializationFormat.Json;
             // GGI must parse as an invariant integer, or construction throws.
@@ -95,7 +97,7 @@ namespace Ixtarex.Engine
             Token = other.Token;
             GDID = other.GDID;
             Method = HttpMethod.Post;
-            Protocol = Federation.Protocol.Json;
+            Protocol = Federation.Protocol.Unspecified;
             Scopes.Clear();
             Headers.Remove("Cache-Control");
             Headers.UserAgent.Clear();
@@ -194,9 +196,9 @@ namespace Ixtarex.Engine
         {
             Events.Enqueue(evt);
 
-            // The event is enqueued before the check, so the 100th event stays in the queue even
+            // The event is enqueued before the check, so the 101st event stays in the queue even
             // though this throws.
-            if(Events.Count >= 100) {
+            if(Events.Count > 100) {
 				throw new System.InvalidOperationException("Cannot send more than 100 events to ETSv2 in one package");
             }
         }
@@ -209,7 +211,7 @@ namespace Ixtarex.Engine
                 Events.Enqueue(item);
             }
 
-            if(Events.Count >= 100) {
+            if(Events.Count > 100) {
 				throw new System.InvalidOperationException("Cannot send more than 100 events to ETSv2 in one package");
             }
         }

@@ -1,4 +1,3 @@
-using Ixtarex.PlatformSDK;
 using System;
 using System.Linq;
 
@@ -54,7 +53,7 @@ namespace Ixtarex.Engine
             // resources.
             ReleaseResources();
             // Readback copies are only requested when the caller asked to read values back.
-            var opts = canRead ? RenderTargetOptions.CopyToMemory : RenderTargetOptions.None;
+            var opts = canRead ? RenderTargetOptions.CanRead : RenderTargetOptions.None;
 
             // Only row 0 is ever written, one texel per sample.
             sampleTarget = new RenderTarget(samplesCount, 32, PixelFormat.RGBAFloat, DepthFormat.None, opts);

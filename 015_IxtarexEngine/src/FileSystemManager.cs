@@ -146,7 +146,7 @@ namespace Ixtarex.Engine
 
         void InitializeDataPaths()
         {
-            Args args = GameApplication.Instance.Args;
+            GameApplication.Arguments args = GameApplication.Instance.Args;
             
             RootPath = FileSystemManager.FindRootPath();
 			// The text after the last slash or backslash is kept, for example
@@ -257,7 +257,7 @@ namespace Ixtarex.Engine
 
         public string GetRelativeToDataPath(string absolutePath)
         {
-			return absolutePath.GetRelative(DataPath);
+			return MorePath.GetRelative(absolutePath, DataPath);
         }
 
         public string GetAbsolutePath(string relativeToDataPath)

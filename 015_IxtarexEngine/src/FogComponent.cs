@@ -1,7 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.Engine;
-using Ixtarex.Templates.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,13 +15,13 @@ using System.Xml.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
-using Ixtarex.Math;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using MonoTouch;
 
 using ThreadPool = Ixtarex.Util.ThreadPool;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {
@@ -299,7 +299,7 @@ namespace Ixtarex.Engine
                     level = LogLevel.Error;
                     break;
                 case Logger.LogLevel.Warning:
-                    level = LogLevel.Warn;
+                    level = LogLevel.Warning;
                     break;
                 case Logger.LogLevel.Debug:
                     level = LogLevel.Debug;
@@ -530,7 +530,7 @@ namespace Ixtarex.Engine
                 success = UpdateWorldsUnhandled(frameTime, dt);
             }
             catch (Exception e)
-            when (e.CanHandleException())
+            when (ExceptionUtil.CanHandleException(e))
             {
             }
 #else
@@ -629,7 +629,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
             }
             catch (Exception ex)
-            when (ex.CanHandleException())
+            when (ExceptionUtil.CanHandleException(ex))
             {
             }
 #endif
@@ -871,7 +871,7 @@ namespace Ixtarex.Engine
 
         public int SkipRenderFrames { get; set; }
 
-        private RenderThreadMode renderThreadMode = MainLoop.IsEditor ? RenderThreadMode.None : RenderThreadMode.DoubleBuffered;
+        private RenderThreadMode renderThreadMode = MainLoop.IsEditor ? RenderThreadMode.None : RenderThreadMode.Full;
 
         public RenderThreadMode RenderThreadMode
         {
@@ -1040,7 +1040,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
             }
             catch (Exception e)
-            when (e.CanHandleException())
+            when (ExceptionUtil.CanHandleException(e))
             {
             }
 #endif
@@ -1081,7 +1081,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                         }
                         catch (Exception e)
-                        when (e.CanHandleException())
+                        when (ExceptionUtil.CanHandleException(e))
                         {
                             sortedCreateOnceTypes.Remove(systemType);
                         }
@@ -1124,7 +1124,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                         }
                         catch (Exception e)
-                        when (e.CanHandleException())
+                        when (ExceptionUtil.CanHandleException(e))
                         {
                         }
 #endif
@@ -1172,7 +1172,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                 }
                 catch (Exception e)
-                when (e.CanHandleException())
+                when (ExceptionUtil.CanHandleException(e))
                 {
                 }
 #endif
@@ -1197,7 +1197,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                 }
                 catch (Exception e)
-                when (e.CanHandleException())
+                when (ExceptionUtil.CanHandleException(e))
                 {
                 }
 #endif
@@ -1228,6 +1228,11 @@ namespace Ixtarex.Engine
             systemMap.TryGetValue(typeof(T), out ISystem result);
             return (T)result;
         }
+
+        /// <summary>
+        /// Whether the system is created or waiting to be.
+        /// </summary>
+        internal bool HasSystem(Type type) => systemMap.ContainsKey(type) || systemsToAdd.Contains(type);
 
         private void RemoveSystem<T>() where T : ISystem
         {

@@ -941,6 +941,53 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
+        /// The tasks of CreateObjectAsync: Create run as a task of the world, so that the world
+        /// tracks it and a level unload cancels it.
+        /// </summary>
+        internal static Task<GameObject> GetPooledCreateTask(World world, TObject template, string name, Vector3? position, Quaternion? rotation,
+            CreateOptions options, IProgress<float> progress, CancellationToken cancellationToken)
+        {
+            return CreateAsync(world, template, default(IntPtr), null, name, position, rotation, options, progress, cancellationToken);
+        }
+
+        /// <summary>
+        /// The synchronous CreateFromFileAsync: the template comes from the template manager's cache.
+        /// </summary>
+        public static GameObject CreateFromFile(World world, string path, GameObject parent = null, string name = null,
+            Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+        {
+            TObject obj = TemplateManager.Default.GetTemplate(path);
+
+            GameObject go = obj.ToObject<GameObject>(world.CreateTemplateContext());
+
+            if (go == null)
+            {
+                go = new GameObject(world);
+            }
+
+            InitGameObject(go, parent, name, position, rotation, options);
+
+            return go;
+        }
+
+        public static GameObject CreateFromStream(World world, Stream stream, string sourceName, GameObject parent = null, string name = null,
+            Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
+        {
+            TObject obj = TemplateManager.Default.LoadTemplate(stream, sourceName);
+
+            GameObject go = obj.ToObject<GameObject>();
+
+            if (go == null)
+            {
+                go = new GameObject(world);
+            }
+
+            InitGameObject(go, parent, name, position, rotation, options);
+
+            return go;
+        }
+
+        /// <summary>
         /// Unlike Create, this neither pools nor runs OnCreate or OnStart. Unless the options lead
         /// somewhere else, callers get an object whose lifecycle has not run.
         /// </summary>
@@ -984,6 +1031,12 @@ namespace Ixtarex.Engine
             InitGameObject(go, parent, name, position, rotation, options);
 
             return go;
+        }
+
+        public GameObject AddGameObject(TObject template = null, string name = null,
+            Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None, IProgress<float> progress = null)
+        {
+            return Create(World, template, default(IntPtr), this, name, position, rotation, options, progress);
         }
 
         public async Task<GameObject> AddGameObjectAsync(TObject template = null, string name = null,
@@ -4631,6 +4684,107 @@ namespace Ixtarex.Engine
                     break;
 
             }
+        }
+
+        object IFastAccess.GetFastValue(int token, int level)
+        {
+            if (level == 0)
+            {
+                switch (token)
+                {
+                    case 1: return self;
+                    case 2: return Disposing;
+                    case 3: return autoDestroy;
+                    case 4: return disposed;
+                    case 5: return lockedChanged;
+                    case 6: return childIndex;
+                    case 7: return world;
+                    case 8: return statusFlags;
+                    case 9: return flags;
+                    case 10: return name;
+                    case 11: return components;
+                    case 12: return children;
+                    case 13: return parent;
+                    case 14: return sceneNodeUserData;
+                    case 15: return renderLayers;
+                    case 16: return referenceChanged;
+                    case 17: return RenderLayerChanged;
+                    case 18: return Changed;
+                    case 19: return handlers;
+                    case 20: return anyChildComponentAdded;
+                    case 21: return anyChildComponentRemoved;
+                    case 22: return anyChildGameObjectAdded;
+                    case 23: return anyChildGameObjectRemoved;
+                    case 24: return ComponentAdded;
+                    case 25: return ComponentRemoved;
+                    case 26: return cachedIndex;
+                    case 27: return template;
+                    case 28: return templateLayer;
+                    case 29: return overrides;
+                    case 30: return ((INativeReference)this).Self;
+                    case 31: return SceneNodeUserData_private;
+                    case 32: return LocalPosition_private;
+                    case 33: return LocalRotation_private;
+                    case 34: return LocalScale_private;
+                    case 35: return WorldTransformMatrix_private;
+                    case 36: return WorldPosition_private;
+                    case 37: return WorldScale_private;
+                    case 38: return WorldRotation_private;
+                    case 39: return NodeNameId;
+                    case 40: return NodeId_private;
+                    case 41: return Path;
+                    case 42: return Components;
+                    case 43: return ComponentsCount;
+                    case 44: return AllComponents;
+                    case 45: return AllActiveComponents;
+                    case 46: return Children;
+                    case 47: return ChildrenCount;
+                    case 48: return AllChildren;
+                    case 49: return Name;
+                    case 50: return Nodes;
+                    case 51: return Enabled;
+                    case 52: return Untemplated;
+                    case 53: return ((IGameNode)this).ParentNode;
+                    case 54: return Locked;
+                    case 55: return ((ILockable)this).Locked;
+                    case 56: return Parent;
+                    case 57: return ChildIndex;
+                    case 58: return Parents;
+                    case 59: return ParentsAndSelf;
+                    case 60: return World;
+                    case 61: return LocalPosition;
+                    case 62: return LocalRotation;
+                    case 63: return NodeId;
+                    case 64: return LocalTransform;
+                    case 65: return WorldTransform;
+                    case 66: return LocalScale;
+                    case 67: return AppliedScale;
+                    case 68: return WorldPosition;
+                    case 69: return WorldRotation;
+                    case 70: return Front;
+                    case 71: return Up;
+                    case 72: return Right;
+                    case 73: return KeepOnLoad;
+                    case 74: return EditorOnly;
+                    case 75: return Pickable;
+                    case 76: return CanSave;
+                    case 77: return Flags;
+                    case 78: return SceneNodeUserData;
+                    case 79: return RenderLayers;
+                    case 80: return ((IRoutedEventNode)this).Parent;
+                    case 81: return Active;
+                    case 82: return Destroyed;
+                    case 83: return IsSceneRoot;
+                    case 84: return DefaultTemplate;
+                    case 85: return Template;
+                    case 86: return ((ITemplatable)this).Template;
+                    case 87: return ((ITemplatable)this).TemplateLayer;
+                    case 88: return ((ITemplatable)this).TemplateConverter;
+                    default:
+                        throw new FastAccessException(token);
+                }
+            }
+            return null;
         }
 
         /// <summary>

@@ -13,8 +13,8 @@ namespace Ixtarex.Engine {
         private GameObject parent;
         private bool active;
 
-        HashSet<UnsynchronizableComponent> unsynchronizableComponents = new HashSet<UnsynchronizableComponent>();
-        HashSet<Component> synchronizableComponents = new HashSet<Component>();
+        Ixtarex.Collections.HashSet<UnsynchronizableComponent> unsynchronizableComponents = new Ixtarex.Collections.HashSet<UnsynchronizableComponent>();
+        Ixtarex.Collections.HashSet<Component> synchronizableComponents = new Ixtarex.Collections.HashSet<Component>();
 
         internal GameObjectSyncInfo( GameObject go, int id ) {
             this.GameObject = go;

@@ -58,8 +58,31 @@ namespace Ixtarex.Engine{
             return v;
         }
 
+        /// <summary>
+        /// Reads the options file, a flat JSON object [fullpath -> value]. A missing file leaves no
+        /// options; a string option that is empty or null takes GameOptionsDefaultStringValue.
+        /// </summary>
         private void LoadGameOptions()
         {
+            options.Clear();
+            var json = FileUtils.LoadJsonFromFile(GameOptionsDefaultJson) as Newtonsoft.Json.Linq.JObject;
+            if (json == null)
+                return;
+            foreach (var option in json.Properties())
+            {
+                var value = option.Value as Newtonsoft.Json.Linq.JValue;
+                if (value == null)
+                    continue;
+                if (value.Type == Newtonsoft.Json.Linq.JTokenType.String || value.Type == Newtonsoft.Json.Linq.JTokenType.Null)
+                {
+                    string text = (string)value;
+                    options[option.Name] = string.IsNullOrEmpty(text) ? GameOptionsDefaultStringValue : text;
+                }
+                else
+                {
+                    options[option.Name] = value.Value;
+                }
+            }
         }
 	}
 }

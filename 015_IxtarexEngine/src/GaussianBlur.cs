@@ -2,6 +2,7 @@
 namespace Ixtarex.Engine
 {
     using System;
+    using Ixtarex.Aspects;
 
     [ComponentAttribute("Graphics/Post Process/Gaussian Blur", false)]
     [KeepInHeadlessModeAttribute(false)]

@@ -1,7 +1,6 @@
 namespace Ixtarex.Engine
 {
 	using glitch.video;
-	using Ixtarex.Collections;
 	using Ixtarex.Templates;
 	using Ixtarex.Logs;
 	using Ixtarex.Util;

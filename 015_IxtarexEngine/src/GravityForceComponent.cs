@@ -1,5 +1,4 @@
 using Ixtarex.Aspects;
-using Ixtarex.Templates.SceneNodes;
 using System;
 using System.Runtime.InteropServices;
 

@@ -49,7 +49,7 @@ namespace Ixtarex.Engine
         {
             if (Created)
             {
-                this.SetPropertyOverriden("SerializationData", true);
+                this.SetTemplateOverride(TName.PropertyName("SerializationData"), true);
             }
         }
 

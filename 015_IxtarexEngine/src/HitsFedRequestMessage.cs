@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 
 namespace Ixtarex.Engine
 {

@@ -22,9 +22,9 @@ namespace Ixtarex.Engine
 
 		private bool disposed = false;
 
+		[Ixtarex.Templates.TemplateIgnore(true)]
 		IntPtr INativeReference.Self
 		{
-			[Ixtarex.Templates.TemplateIgnore(true)]
 			get
 			{
 				// A zero handle means disposal already ran or InitSelf was never called; throwing

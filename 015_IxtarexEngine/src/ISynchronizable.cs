@@ -1,3 +1,4 @@
+using EngineOnline.Engine;
 namespace Ixtarex.Engine
 {
     /// <summary>

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using MonoTouch;
 using static Ixtarex.Util.JTokenExtentions;
 

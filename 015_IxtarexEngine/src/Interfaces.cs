@@ -4,13 +4,10 @@ using System;
 using System.Collections.Concurrent;
 #endif
 using System.Collections.Generic;
-using Ixtarex.LogModule;
 using Ixtarex.Templates;
-using Ixtarex.Engine.Collision;
 using Ixtarex.Engine.Graphics;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.Irradiance;
-using Ixtarex.Engine.Sorting;
 using System.Threading.Tasks;
 using System.Threading;
 using Ixtarex.Engine.Notifications;

@@ -1,5 +1,4 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Bakable;
 using Ixtarex.Engine.Irradiance;
 using Ixtarex.Logs;
 using Ixtarex.Util;
@@ -64,7 +63,7 @@ namespace Ixtarex.Engine
             }
         }
 
-        [Browsable(false), Templates.TemplateIgnore(true)]
+        [Browsable(false), Ixtarex.Templates.TemplateIgnore(true)]
         public IrradiancePoint IrradiancePoint
         {
             get;

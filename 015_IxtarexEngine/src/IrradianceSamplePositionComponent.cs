@@ -1,5 +1,4 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Bakable;
 using Ixtarex.Engine.Irradiance;
 using Ixtarex.Logs;
 using Ixtarex.Util;

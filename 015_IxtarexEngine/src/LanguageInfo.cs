@@ -1,7 +1,6 @@
 namespace Ixtarex.Engine
 {
     using Ixtarex.Engine;
-    using Ixtarex.Util.Crashes;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -18,7 +18,7 @@ namespace Ixtarex.Engine
         /// </summary>
         public string GetLevelName(int i)
         {
-            return Path.GetFileNameWithoutExtension(Levels[i]);
+            return System.IO.Path.GetFileNameWithoutExtension(Levels[i]);
         }
     }
 }

@@ -2,9 +2,6 @@ using Ixtarex.Engine.Irradiance;
 using Ixtarex.Util;
 using System;
 using System.Runtime.InteropServices;
-using static Ixtarex.Engine.LightComponentTemplates;
-using static Ixtarex.Engine.ShadowComponentTemplates;
-using T = Ixtarex.Templates.TemplateAttribute;
 using TI = Ixtarex.Templates.TemplateIgnoreAttribute;
 
 namespace Ixtarex.Engine
@@ -375,8 +372,8 @@ namespace Ixtarex.Engine
 			Target = new RenderTarget(
 				width: Resolution * Light.ShadowCascadeCount,
 				height: Resolution,
-				textures: Array.Empty<PixelFormat>(),
-				depthBuffer: System.ShadowFormat,
+				pixelFormats: Array.Empty<PixelFormat>(),
+				depthFormat: System.ShadowFormat,
 				RenderTargetOptions.DepthTexture
 				);
 			Target.DepthTexture.WrapMode = TextureWrap.Clamp;

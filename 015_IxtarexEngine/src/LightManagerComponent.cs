@@ -1,8 +1,6 @@
 using Ixtarex.Collections;
-using Ixtarex.Collections.SceneHierarchy;
 using Ixtarex.Engine.utils;
 using Ixtarex.Sequences;
-using Ixtarex.Templates.Json;
 using Ixtarex.Util;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ namespace Ixtarex.Engine {
     using System.Threading.Tasks;
     using Ixtarex.Collections;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
     using Ixtarex.Templates;
     using Ixtarex.Util;
 

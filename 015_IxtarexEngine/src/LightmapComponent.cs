@@ -96,7 +96,7 @@ namespace Ixtarex.Engine {
           // Keys this class does not declare are resolved by the base Component at one level
           // deeper.
           if (!__FastAccessMap.TryGetValue(fastTokenKey, out int token)) {
-            token = Ixtarex.Engine.Component.aci(fastTokenKey, level + 1);
+            token = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
           } else {
             // The level is packed into the bits above bit 24, with the local token in the low
             // bits. For example, token 7 at level 1 gives 7 | (1 << 24) = 16777223.

@@ -144,6 +144,46 @@ namespace Ixtarex.Engine
 		{
 			return !source.Any(predicate);
 		}
+
+		/// <summary>
+		/// Groups neighbouring equal items into (item, count) runs, in order; the counts add up to the
+		/// number of items. A null item, or one equal to the wildcard, takes the value of the run it
+		/// falls in: it joins the current run, or the next one when it comes first. Only a source made
+		/// of such items alone gives a run of its first item.
+		/// </summary>
+		public static IEnumerable<Tuple<T, int>> RunLengthEncode<T>(this IEnumerable<T> source, T wildcard = default(T))
+		{
+			var comparer = EqualityComparer<T>.Default;
+			T current = default(T);
+			bool hasValue = false;
+			int count = 0;
+			foreach (var item in source)
+			{
+				bool isWildcard = item == null || comparer.Equals(item, wildcard);
+				if (count == 0)
+				{
+					current = item;
+					hasValue = !isWildcard;
+				}
+				else if (!isWildcard)
+				{
+					if (!hasValue)
+					{
+						current = item;
+						hasValue = true;
+					}
+					else if (!comparer.Equals(item, current))
+					{
+						yield return Tuple.Create(current, count);
+						current = item;
+						count = 0;
+					}
+				}
+				count++;
+			}
+			if (count > 0)
+				yield return Tuple.Create(current, count);
+		}
 		#endregion
 
 		public static int AggregateCount<T>(this List<ArraySegment<T>> segments)

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.Federation;
 using Ixtarex.OnlinePlatform.Lobby;
 using Newtonsoft.Json.Linq;

@@ -3,10 +3,6 @@ using Newtonsoft.Json.Linq;
 
 namespace Ixtarex.Engine
 {
-	using Animation;
-	using Geometry;
-	using Math;
-	using Rendering;
 
 	/// <summary>
 	/// Key-value store held as one JSON object; it is loaded at construction and written back when
@@ -132,6 +128,14 @@ namespace Ixtarex.Engine
 		public static LocalStorageComponent GetLocalStorage(this World world)
 		{
 			return world.GetGlobalComponent<LocalStorageComponent>();
+		}
+
+		/// <summary>
+		/// The world's data provider is its local storage.
+		/// </summary>
+		public static IDataProvider GetDataProvider(this World world)
+		{
+			return world.GetLocalStorage();
 		}
 	}
 }

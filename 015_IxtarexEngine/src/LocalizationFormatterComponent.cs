@@ -1,4 +1,5 @@
 using Ixtarex.Engine.Text;
+using Ixtarex.Templates;
 using Ixtarex.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Ixtarex.Collections;
 using Ixtarex.Templates;
-using Ixtarex.Runtime;
 
 namespace Ixtarex.Engine
 {

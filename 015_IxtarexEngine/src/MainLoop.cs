@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Ixtarex.Util;
-using Ixtarex.Runtime;
 using Ixtarex.Sequences;
 
 namespace Ixtarex.Engine

@@ -804,6 +804,36 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
+        /// The vertex attributes the named technique reads. The renderer packs their names one
+        /// after another in one buffer, each NameLength bytes long.
+        /// </summary>
+        public unsafe TechniqueAttributeDescriptor GetTechniqueAttributeDescriptor(string technique) {
+            var native = GetTechniqueAttributeDescriptor_private(Handle, GetTechniqueId_private(Handle, technique));
+            int count = (int)Math.Min(native.Count, 32u);
+            var result = new TechniqueAttributeDescriptor {
+                Count = (uint)count,
+                Name = new string[count],
+                Type = new uint[count],
+                ValueType = new uint[count],
+                ArraySize = new uint[count],
+                ValueTypeSize = new uint[count],
+                Index = new uint[count]
+            };
+            int offset = 0;
+            for (int i = 0; i < count; i++) {
+                int length = (int)native.NameLength[i];
+                result.Name[i] = System.Text.Encoding.UTF8.GetString((byte*)native.Name + offset, length);
+                offset += length;
+                result.Type[i] = native.Type[i];
+                result.ValueType[i] = native.ValueType[i];
+                result.ArraySize[i] = native.ArraySize[i];
+                result.ValueTypeSize[i] = native.ValueTypeSize[i];
+                result.Index[i] = native.Index[i];
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Checks the effective technique, which may differ from the current one.
         /// </summary>
         public bool HasCurrentTechniqueShaderCompiled {

@@ -418,7 +418,7 @@ namespace Ixtarex.Engine
             {
                 // The technique name is interned so the own material and every child share one
                 // string instance.
-                var str = this.technique.Intern();
+                var str = MoreReflection.Intern(this.technique);
                 this.material.CurrentTechnique = str;
                 foreach (var child in GetChildMaterials())
                 {
@@ -449,7 +449,7 @@ namespace Ixtarex.Engine
             }
             else
             {
-                this.material = Material.CreateDiagnostic(Color32.Yellow);
+                this.material = Material.CreateDiagnostic(Color32.Yellow, false);
             }
 
             if (oldMaterial != null)
@@ -600,7 +600,7 @@ namespace Ixtarex.Engine
                             // receives its own clone so no two meshes share one material instance.
                             if (first)
                             {
-                                provider.OverrideMaterial(name, this.material);
+                                provider.OverrideMaterial(name, this.material, false);
                                 first = false;
                             }
                             else
@@ -611,7 +611,7 @@ namespace Ixtarex.Engine
                                 {
                                     if (mat != null)
                                     {
-                                        provider.OverrideMaterial(name, mat);
+                                        provider.OverrideMaterial(name, mat, false);
                                     }
                                 }
                             }
@@ -959,7 +959,7 @@ namespace Ixtarex.Engine
             {
                 // Keys not declared here are forwarded to the base Component map with level raised
                 // by one, so a token's high byte records how many class levels up its owner sits.
-                token = Component.FastAccess(fastTokenKey, level + 1);
+                token = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             }
             else
             {

@@ -59,7 +59,7 @@ namespace Ixtarex.Engine
 			// Menu timers advance only while loading, in gameplay or in step play. In every other
 			// play mode they stay frozen.
 			if (GameApplication.Instance.GetPlayMode() == PlayMode.Loading ||
-			    GameApplication.Instance.GetPlayMode() == PlayMode.Gameplay ||
+			    GameApplication.Instance.GetPlayMode() == PlayMode.Playing ||
 			    GameApplication.Instance.GetPlayMode() == PlayMode.PlayingStep
 			   )
 			{

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Ixtarex.Util;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {
@@ -81,9 +82,9 @@ namespace Ixtarex.Engine
 						{
 							if (readBuffer[0] == FormattedMessageMagicNumber)
 							{
-								if (offset == 2)
+								if (offset < 6)
 								{
-									offset += socket.Receive(readBuffer, offset, 4);
+									offset += socket.Receive(readBuffer, offset, 6 - offset);
 								}
 								if (offset >= 6)
 								{

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 

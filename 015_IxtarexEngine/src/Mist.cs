@@ -2,6 +2,7 @@
 namespace Ixtarex.Engine
 {
     using System.Collections.Generic;
+    using Ixtarex.Aspects;
     using Ixtarex.Sequences;
 
     [KeepInHeadlessModeAttribute(false)]  
@@ -102,7 +103,7 @@ namespace Ixtarex.Engine
 
         private Time GetTime()
         {
-            if (World.PlayMode == PlayMode.Live)
+            if (World.PlayMode == PlayMode.Playing)
             {
                 return World.DeltaTime;
             }

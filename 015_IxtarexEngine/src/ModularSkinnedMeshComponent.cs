@@ -244,7 +244,7 @@ namespace Ixtarex.Engine
 				}; 
 
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out classToken))
-				classToken = MeshComponent.amv(fastTokenKey, level + 1); // Not found, we need to look at the base class.
+				classToken = SceneNodeComponent.arj(fastTokenKey, level + 1); // Not found, we need to look at the base class.
 			else
 				classToken |= level << 24; // Found, we just need to compute the level.
 

@@ -160,6 +160,17 @@ namespace Ixtarex.Engine
             return result;
         }
 
+        /// <summary>
+        /// Copies the object's fields into a new unmanaged block of its marshalled size. Nothing
+        /// tracks the block: the caller frees it with Marshal.FreeHGlobal.
+        /// </summary>
+        public static IntPtr ObjToPtrUntracked(object obj)
+        {
+            IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(obj));
+            Marshal.StructureToPtr(obj, ptr, false);
+            return ptr;
+        }
+
         public static void DestroyNativeString(IntPtr nativeString)
         {
             MoreMarshal_DestroyNativeString(nativeString);

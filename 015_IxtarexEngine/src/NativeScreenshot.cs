@@ -43,7 +43,7 @@ using System.Runtime.InteropServices.ComTypes;
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern glitch.video.E_PIXEL_FORMAT NativeScreenshot_GetPixelFormat(IntPtr self);
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         IntPtr INativeReference.Self { get {
             if (self == IntPtr.Zero)
                 throw new ObjectDisposedException("Object " + GetType().Name + " is disposed.");
@@ -82,7 +82,7 @@ using System.Runtime.InteropServices.ComTypes;
             (this as IDisposable).Dispose();
         }
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         protected virtual void Dispose2(bool disposing)
         {
             if (!disposed)
@@ -103,7 +103,7 @@ using System.Runtime.InteropServices.ComTypes;
             Console.WriteLine("WARNING: Object of type NativeScreenshot was not disposed");
         }
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         protected virtual void ConstructNative(OnRenderForScreenshot renderForScreenshotCallback)
         {
             InitSelf(NativeScreenshot_Construct(renderForScreenshotCallback));

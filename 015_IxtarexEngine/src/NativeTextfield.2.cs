@@ -129,7 +129,7 @@ namespace Ixtarex.Engine
         /// Every instance method goes through this getter, so any call after Dispose throws rather
         /// than passing a null handle to native code.
         /// </summary>
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         IntPtr INativeReference.Self { get {
             if (self == IntPtr.Zero)
                 throw new ObjectDisposedException("Object " + GetType().Name + " is disposed.");
@@ -179,7 +179,7 @@ namespace Ixtarex.Engine
         /// Disposing subscribers run before the handle is closed, so they can still read self. They
         /// run only for explicit disposal, never from the finalizer.
         /// </summary>
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         protected virtual void Dispose2(bool disposing)
         {
             if (!disposed)
@@ -204,7 +204,7 @@ namespace Ixtarex.Engine
             Console.WriteLine("WARNING: Object of type NativeTextfield was not disposed");
         }
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         protected virtual void ConstructNative()
         {
             InitSelf(NativeTextfield_Construct());

@@ -5,13 +5,12 @@ using System.Drawing;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Logs;
-using Ixtarex.Math;
-using Ixtarex.Math.Geom;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Util;
 
-using Point = Ixtarex.Math.Geom.Point;
-using Rectangle = Ixtarex.Math.Geom.Rectangle;
-using Vector4 = Ixtarex.Math.Vector4;
+using Rectangle = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
+using Vector4 = Ixtarex.Engine.Vector4;
 
 using Vertex = Ixtarex.Engine.SpriteComponent.Vertex;
 
@@ -121,7 +120,7 @@ namespace Ixtarex.Engine
         {
             switch(BordersFormat)
             {
-            case SpriteBordersFormat.Pixel:
+            case SpriteBordersFormat.Pixels:
                 {
                     float width = UVScale.X * (texture?.Width ?? 0);
                     float height = UVScale.Y * (texture?.Height ?? 0);
@@ -419,13 +418,13 @@ namespace Ixtarex.Engine
 			else
 				switch (token)
 				{
-				case 1: this.scale = (global::Ixtarex.Math.Vector2)value; break;
+				case 1: this.scale = (global::Ixtarex.Engine.Vector2)value; break;
 				case 2: this.showGeometry = (Boolean)value; break;
 				case 3: this.bordersNormalizationMode = (global::Ixtarex.Engine.SpriteBordersNormalization)value; break;
 				case 4: this.bordersType = (global::Ixtarex.Engine.SpriteBordersType)value; break;
 				case 5: this.bordersFormat = (global::Ixtarex.Engine.SpriteBordersFormat)value; break;
 				case 6: this.borders = (global::Ixtarex.Engine.UI.Flash.Geom.Borders)value; break;
-				case 7: this.Scale = (global::Ixtarex.Math.Vector2)value; break;
+				case 7: this.Scale = (global::Ixtarex.Engine.Vector2)value; break;
 				case 8: this.BordersNormalizationMode = (global::Ixtarex.Engine.SpriteBordersNormalization)value; break;
 				case 9: this.BordersType = (global::Ixtarex.Engine.SpriteBordersType)value; break;
 				case 10: this.BordersFormat = (global::Ixtarex.Engine.SpriteBordersFormat)value; break;
@@ -470,7 +469,7 @@ namespace Ixtarex.Engine
             
 			Int32 token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = global::Ixtarex.Engine.SpriteComponent.arn(fastTokenKey, level + 1);
+                token = global::Ixtarex.Engine.SpriteComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			else
 				token |= (level << 24);
 			return token;

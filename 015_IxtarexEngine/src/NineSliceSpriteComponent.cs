@@ -2,7 +2,6 @@ using glitch.scene;
 using glitch.scene.matmnt;
 using Ixtarex.Aspects;
 using Ixtarex.Util;
-using Ixtarex.Util.Scripting;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -282,7 +281,7 @@ namespace Ixtarex.Engine
                 };
             int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = SpriteComponent.arn(fastTokenKey, level + 1);
+                token = SpriteComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

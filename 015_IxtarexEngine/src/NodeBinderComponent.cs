@@ -5,10 +5,6 @@ using System.ComponentModel;
 
 using Ixtarex.Aspects;
 using Ixtarex.Logs;
-using Ixtarex.Math;
-using Ixtarex.Math.Geom;
-using Ixtarex.Math.Physics;
-using Ixtarex.Math.Sequences;
 using Ixtarex.Util;
 using Ixtarex.Templates;
 

@@ -6,6 +6,7 @@ using Ixtarex.Util;
 using Ixtarex.Engine.Notifications;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using EngineOnline.Engine;
 
 #if __IOS__
 using MonoTouch;

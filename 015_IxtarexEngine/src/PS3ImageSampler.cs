@@ -1,7 +1,6 @@
 namespace Ixtarex.Engine
 {
   using System;
-  using Ixtarex.Engine.Math;
   using Ixtarex.Templates;
   using System.Runtime.InteropServices;
 

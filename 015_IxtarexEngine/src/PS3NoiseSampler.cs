@@ -3,7 +3,6 @@ using System;
 #if UNITY_5_3_OR_NEWER && NATIVE_SHARED_LIB
 using UnityEngine;
 #else
-using Ixtarex.Severity;
 using System.Runtime.InteropServices;
 #endif
 
@@ -11,7 +10,6 @@ using Ixtarex.Logs;
 using Ixtarex.Util;
 using Ixtarex.Collections;
 using Ixtarex.Templates;
-using Ixtarex.Math;
 
 
 

@@ -395,7 +395,7 @@ namespace Ixtarex.Engine
             // off and the call is handed down.
             if (level != 0)
             {
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
                 return;
             }
             // The token is switched on as uint, so a negative token falls through to the exception
@@ -478,7 +478,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
             switch ((uint)token)
             {
@@ -580,7 +580,7 @@ namespace Ixtarex.Engine
             {
                 // A key this class does not own is passed to the base class with level + 1, so a
                 // token found there carries the extra depth and is routed back down to that class.
-                return global::Ixtarex.Engine.SceneNodeComponent.GetFastAccessToken(fastTokenKey, level + 1);
+                return global::Ixtarex.Engine.SceneNodeComponent.arj(fastTokenKey, level + 1);
             }
             // The returned token packs the per-class id into the low 24 bits and the inheritance
             // depth above them. Example: "BirthRate" asked at level 2 yields 7 | (2 << 24) =

@@ -32,7 +32,7 @@ namespace Ixtarex.Engine
             }
             int i;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out i))
-                i = PostProcessComponent.aqw(fastTokenKey, level + 1);
+                i = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 i |= (level << 24);
             return i;

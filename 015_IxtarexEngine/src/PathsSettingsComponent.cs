@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
+using Ixtarex.Templates;
 
 namespace Ixtarex.Engine
 {

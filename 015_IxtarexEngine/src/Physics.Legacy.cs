@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
-using Ixtarex.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
-using Ixtarex.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Newtonsoft.Json;
@@ -134,7 +133,7 @@ namespace Ixtarex.Engine
         [Verb("Set as Empty")]
         public void Empty()
         {
-            AxisBox = Ixtarex.Math.AxisBox3.Empty;
+            AxisBox = Ixtarex.Engine.AxisBox3.Empty;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Ixtarex.Aspects;
-using Ixtarex.Math;
 
 namespace Ixtarex.Engine
 {

@@ -35,7 +35,7 @@ namespace Ixtarex.Engine
 		#endregion
 
 		#region NATIVE CONNECTION
-		[Templates.TemplateIgnore]
+		[Ixtarex.Templates.TemplateIgnore]
 		IntPtr INativeReference.Self
 		{
 			get
@@ -56,7 +56,7 @@ namespace Ixtarex.Engine
 		static extern void PositionSmootherComponent_OnPostUpdate(IntPtr self, IntPtr gameObject, float deltaTime, float constantDeltaTime, [MarshalAs(UnmanagedType.U1)]bool smoothRotation);
 
 		private bool disposed = false;
-		[Templates.TemplateIgnore]
+		[Ixtarex.Templates.TemplateIgnore]
 		private IntPtr self;
 		protected event Action Disposing;
 

@@ -286,8 +286,8 @@ namespace Ixtarex.Engine
 						targetWidth,
 						targetHeight,
 						PostProcessManager.RenderTargetPixelFormat,
-						i == 0 ? DepthFormat.Auto : DepthFormat.None,
-						HasDepthTexture && i == 0 ? RenderTargetOptions.CreateDepthTexture : RenderTargetOptions.None
+						i == 0 ? DepthFormat.Depth24Stencil8 : DepthFormat.None,
+						HasDepthTexture && i == 0 ? RenderTargetOptions.DepthTexture : RenderTargetOptions.None
 					);
 						
 					// The post process target is a second view of the same texture as its scene

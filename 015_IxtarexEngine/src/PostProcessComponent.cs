@@ -1,6 +1,7 @@
 #pragma warning disable 1591
 namespace Ixtarex.Engine
 {
+    using Ixtarex.Aspects;
     [KeepInHeadlessModeAttribute(false)]
     public class PostProcessComponent : Component, IPostProcess, System.IDisposable
     {

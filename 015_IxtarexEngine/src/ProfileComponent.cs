@@ -1,5 +1,6 @@
 using Ixtarex.Logs;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.Attributes;
 using Ixtarex.OnlinePlatform.Exceptions;
 using Ixtarex.OnlinePlatform.Subsystems;

@@ -105,7 +105,7 @@ namespace Ixtarex.Engine
 		{
 			if (warnings == null)
 			{
-				warnings = new HashSet<string>();
+				warnings = new Ixtarex.Collections.HashSet<string>();
 			}
 
 			if (!warnings.Contains(name))
@@ -114,7 +114,7 @@ namespace Ixtarex.Engine
 			}
 		}
 
-		private HashSet<string> warnings;
+		private Ixtarex.Collections.HashSet<string> warnings;
 		private ObservableList<string> queries;
 		private IEnumerable<PropertyReference> properties;
 	}

@@ -235,7 +235,7 @@ namespace Ixtarex.Engine
                     // Each bounded component is rewritten every frame. Something that stops being
                     // listed by an active VisibleSetDynamicCull keeps the last cull mode it was
                     // given.
-                    bounded.CullMode = visibility ? SceneNodeCullMode.NoCull : SceneNodeCullMode.AlwaysCull;
+                    bounded.CullMode = visibility ? SceneNodeCullMode.DynamicVisible : SceneNodeCullMode.DynamicHidden;
                 }
             }
         }

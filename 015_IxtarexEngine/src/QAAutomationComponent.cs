@@ -6,6 +6,7 @@ using System.Text;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
+using EngineOnline.Engine;
 
 
 namespace Ixtarex.Engine
@@ -77,7 +78,7 @@ namespace Ixtarex.Engine
 		private static bool RenderForScreenshotStatic(int instance)
 		{
 			GameApplication.Instance.BeginRenderFrame();
-			GameApplication.Instance.World.Render(RenderFilter.All, clear: true);
+			GameApplication.Instance.World.Render(RenderFilter.All);
 			GameApplication.Instance.SwapBuffers();
 			GameApplication.Instance.EndRenderFrame();
 			

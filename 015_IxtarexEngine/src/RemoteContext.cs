@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Util;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine {
     internal static class RemoteUtil {

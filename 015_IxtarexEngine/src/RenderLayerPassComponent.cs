@@ -1,6 +1,5 @@
 using System;
 
-using Debug = Ixtarex.Util.Debug;
 using System.IO;
 using Ixtarex.Aspects;
 

@@ -1,4 +1,3 @@
-using Debug = Ixtarex.Util.Debug;
 using System.IO;
 using Ixtarex.Aspects;
 

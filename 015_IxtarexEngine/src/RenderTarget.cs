@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
-using Ixtarex.Collections;
 using Ixtarex.Util;
 
 namespace Ixtarex.Engine
@@ -260,6 +259,47 @@ namespace Ixtarex.Engine
 		public RenderTarget(int width, int height, PixelFormat[] pixelFormats, DepthFormat depthFormat = DepthFormat.None, RenderTargetOptions options = RenderTargetOptions.None, string[] colorTextureNames = null)
 			: this(width, height, pixelFormats, null, null, depthFormat, options, colorTextureNames)
 		{
+		}
+
+		/// <summary>
+		/// One color attachment per format, each with its load and store operation (the renderer's
+		/// default where the arrays are null) and texture name. Throws GraphicsException when the
+		/// renderer cannot make the target.
+		/// </summary>
+		public RenderTarget(int width, int height, PixelFormat[] pixelFormats, RenderTargetLoadOp[] loadOps, RenderTargetStoreOp[] storeOps, DepthFormat depthFormat, RenderTargetOptions options, string[] colorTextureNames)
+		{
+			MyConstructNative();
+			var formats = pixelFormats.Select(Texture.ToGlitchFormat).ToArray();
+			var names = new IntPtr[pixelFormats.Length];
+			for (int i = 0; colorTextureNames != null && i < names.Length && i < colorTextureNames.Length; i++)
+				names[i] = colorTextureNames[i] == null ? IntPtr.Zero : Marshal.StringToCoTaskMemUTF8(colorTextureNames[i]);
+			bool depthAsTexture = (options & RenderTargetOptions.DepthTexture) != 0;
+			InitResult result;
+			unsafe
+			{
+				fixed (glitch.video.E_PIXEL_FORMAT* formatsPointer = formats)
+				fixed (RenderTargetLoadOp* loadOpsPointer = loadOps)
+				fixed (RenderTargetStoreOp* storeOpsPointer = storeOps)
+				fixed (IntPtr* namesPointer = names)
+				{
+					result = Init_private(width, height, (IntPtr)formatsPointer, (IntPtr)loadOpsPointer, (IntPtr)storeOpsPointer, formats.Length, (int)depthFormat,
+						(IntPtr)namesPointer, depthAsTexture, (options & RenderTargetOptions.Mipmaps) != 0,
+						(options & RenderTargetOptions.CanRead) != 0, (options & RenderTargetOptions.CubeMap) != 0);
+				}
+			}
+			foreach (var name in names)
+				Marshal.FreeCoTaskMem(name);
+			if (result == InitResult.Failed)
+				throw new GraphicsException("The render target " + width + "x" + height + " could not be created.");
+
+			if (depthFormat == DepthFormat.None)
+				depthType = AttachmentType.None;
+			else if (result == InitResult.SeparateDepthStencil || (depthFormat != DepthFormat.Depth24Stencil8 && depthFormat != DepthFormat.Depth32fStencil8))
+				depthType = AttachmentType.Depth;
+			else
+				depthType = AttachmentType.DepthStencil;
+			hasDepthTexture = depthAsTexture && depthFormat != DepthFormat.None;
+			resourceHandle = ResourceHandle.Create("RenderTarget");
 		}
 
 		/// <summary>
@@ -725,7 +765,7 @@ namespace Ixtarex.Engine
 		/// <summary>
 		/// Single-format shorthand for the pooled lookup.
 		/// </summary>
-		public static RenderTarget GetPooledTarget(int width, int height, PixelFormat pixelFormat, DepthFormat depthFormat = DepthFormat.None, RenderTargetOptions options = RenderTargetOptions.None)
+		public static RenderTarget GetPooledTarget(int width, int height, PixelFormat pixelFormat = PixelFormat.RGBA, DepthFormat depthFormat = DepthFormat.None, RenderTargetOptions options = RenderTargetOptions.None)
 		{
 			return GetPooledTarget(width, height, new PixelFormat[] { pixelFormat }, depthFormat, options);
 		}

@@ -772,7 +772,7 @@ namespace Ixtarex.Engine
         /// For example, if the renderer provides an offset in screen space, this Matrix should
         /// contain that transformation.
         /// </summary>
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         [Browsable(false)]
         public Matrix? TouchEventsExternalTransform { get; set; }
         #endregion
@@ -850,7 +850,7 @@ namespace Ixtarex.Engine
         private Vector3 viewOffset = new Vector3(0, 0, 0);
         #endregion
         #region Public Properties
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         public Vector3 ViewOffset { get => viewOffset; set { viewOffset = value; UpdateScale(); } }
         #endregion
         #region Public Methods
@@ -1008,7 +1008,7 @@ namespace Ixtarex.Engine
 
                     if (stage != null)
                     {
-                        DisplayParams dp = new DisplayParams(Matrix.Identity, ColorTransform.Identity, BlendMode.Normal, false, displayCallbackList, DisplayMode.Normal);
+                        DisplayParams dp = new DisplayParams(Matrix.Identity, ColorTransform.Identity, UI.Flash.Display.BlendMode.Normal, false, displayCallbackList, DisplayMode.Normal);
                         stage.Display(dp);
                     }
                     Action renderAction = () =>
@@ -1324,7 +1324,7 @@ namespace Ixtarex.Engine
             {
                 // A name not declared here is looked up one level further up with level + 1, so
                 // the depth grows by one per base class searched.
-                result = UIRootComponent.bam(fastTokenKey, level + 1);
+                result = UIRootComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             }
             else
             {

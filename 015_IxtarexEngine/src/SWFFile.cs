@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Runtime.InteropServices;
 using Ixtarex.Engine.UI.Flash;
-using Ixtarex.Engine.UI.Flash.Textures;
 namespace Ixtarex.Engine
 {
 	/// <summary>
@@ -404,7 +403,7 @@ namespace Ixtarex.Engine
 			for (int x = 0; x < characterIDs.Length; x++)
 			{
 				int charID = characterIDs[x];
-				if (defTypes[x]==PlaylistData.CharacterDefType.MOVIECLIP_DEF)
+				if (defTypes[x]==PlaylistData.CharacterDefType.MOVIE_DEF)
 				{
 					int frames = getFrameCount(charID);
 					PlaylistData[][] frameData = new PlaylistData[frames][];
@@ -530,6 +529,21 @@ namespace Ixtarex.Engine
 			// limits.
 			return a.frame - b.frame;
 		}
+		/// <summary>
+		/// Hit test of one shape at a point in its local coordinates.
+		/// </summary>
+		public unsafe bool HitTest(HitTestData data)
+		{
+			return HitTest(new IntPtr(&data));
+		}
+
+		public unsafe UI.Flash.Geom.Rectangle GetBound(int id)
+		{
+			UI.Flash.Geom.Rectangle bound = new UI.Flash.Geom.Rectangle();
+			GetBound(id, new IntPtr(&bound));
+			return bound;
+		}
+
 		public CharacterDefinition GetDefinition(int characterID)
 		{
 			CharacterDefinition def=null;

@@ -375,5 +375,21 @@ namespace Ixtarex.Engine
                 SceneNodeComponent_SetOwner_private(((INativeReference)this).Self, value);
             }
         }
+
+        /// <summary>
+        /// The native scene node, as INativeReference.Self gives it.
+        /// </summary>
+        protected internal IntPtr Self => ((INativeReference)this).Self;
+
+        #region FastAccess
+        /// <summary>
+        /// Where the scene node components look up the tokens of their base classes. This class
+        /// adds no fast access members, so its lookup is Component's, at the same level.
+        /// </summary>
+        protected static int arj(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        {
+            return __ne3d4c169e652bd281002979e(fastTokenKey, level);
+        }
+        #endregion
     }
 }

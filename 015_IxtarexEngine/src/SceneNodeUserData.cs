@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using Ixtarex.Math;
 using Debug = System.Diagnostics.Debug;
 
 namespace Ixtarex.Engine {

@@ -107,7 +107,7 @@ namespace Ixtarex.Engine
             ReloadSequenceAndParameters(replaceSequenceCache: true);
         }
 
-        public bool IsPathValid => !string.IsNullOrEmpty(SequencePath) && File.Exists(Path.GetFullPath(Path.Combine(GameApplication.Instance.DataPath, SequencePath)));
+        public bool IsPathValid => !string.IsNullOrEmpty(SequencePath) && File.Exists(System.IO.Path.GetFullPath(System.IO.Path.Combine(GameApplication.Instance.DataPath, SequencePath)));
         
         private Dictionary<string, ExposedParameter> GetOverridenParameters()
         {
@@ -140,7 +140,7 @@ namespace Ixtarex.Engine
                 var xDocument = sequenceCache.GetXml(SequencePath, replaceSequenceCache);
                 if (xDocument != null)
                 {
-                    var seqPath = Path.GetFullPath(Path.Combine(GameApplication.Instance.DataPath, SequencePath));
+                    var seqPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(GameApplication.Instance.DataPath, SequencePath));
                     this.sequence = SequenceLoader.FromXml(xDocument, null, true, false, false, true, seqPath, this);
                 }
             }
@@ -181,7 +181,7 @@ namespace Ixtarex.Engine
 
         private void LoadExposedParameters(IEnumerable<Block> blocks, Dictionary<string, ExposedParameter> overridenParameters = null)
         {
-            foreach (var block in blocks.OfType<ValueBlock>().Where(block => block.Scope == ValueBlock.ScopeEnum.Sequence))
+            foreach (var block in blocks.OfType<ValueBlock>().Where(block => block.Scope == ValueBlock.ScopeEnum.Public))
             {
                 // Unnamed blocks are skipped. An enum block is exposed only when its enum type
                 // name resolves through Type.GetType, because GetPropertyType and GetPropertyValue

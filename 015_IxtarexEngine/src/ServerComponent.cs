@@ -9,6 +9,7 @@ using System.Linq;
 using System.Diagnostics;
 using Anubis = Ixtarex.Online.Utils.Anubis;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.NetworkSynchronization;
 using Ixtarex.Util;
 using Ixtarex.Aspects;

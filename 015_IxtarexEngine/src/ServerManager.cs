@@ -9,6 +9,8 @@ using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 using System.Runtime.CompilerServices;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {

@@ -1,6 +1,7 @@
 namespace Ixtarex.Engine
 {
     using Ixtarex.OnlinePlatform;
+    using EngineOnline.OnlinePlatform;
     using Ixtarex.Util;
     using Ixtarex.Templates;
     using Newtonsoft.Json.Linq;

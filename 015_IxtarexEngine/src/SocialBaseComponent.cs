@@ -2,6 +2,7 @@ namespace Ixtarex.Engine
 {
 	using System;
 	using Ixtarex.OnlinePlatform;
+	using EngineOnline.OnlinePlatform;
 	using Ixtarex.Platforms;
 	using Ixtarex.Util;
 	using Ixtarex.Logs;

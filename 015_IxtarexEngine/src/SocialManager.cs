@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Threading;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Util;
 
 namespace Ixtarex.Engine

@@ -1,4 +1,5 @@
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Aspects;

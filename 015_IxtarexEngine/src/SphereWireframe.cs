@@ -8,7 +8,7 @@ namespace Ixtarex.Engine
     {
         Color32 color;
         private float radius = 1f;
-        public SphereWireframe() : this(Color.Yellow) { }
+        public SphereWireframe() : this(Color32.Yellow) { }
         public SphereWireframe(Color32 color)
         {
             this.Color = color;

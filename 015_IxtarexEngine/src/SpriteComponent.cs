@@ -5,7 +5,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Ixtarex.Util.Scripting;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -345,7 +344,7 @@ namespace Ixtarex.Engine
 
             try
             {
-                texture = Texture.FromFile(textureName, UseSRGB ? Texture.CreateOptions.DEFAULT : Texture.CreateOptions.FORCE_NO_SRGB);
+                texture = Texture.FromFile(textureName, UseSRGB ? Texture.CreateOptions.Default | Texture.CreateOptions.SRGB : Texture.CreateOptions.Default);
                 // Clamp keeps edge texels from bleeding in from the opposite side when UVRegion
                 // touches 0 or 1.
                 texture.WrapMode = TextureWrap.Clamp;
@@ -395,12 +394,12 @@ namespace Ixtarex.Engine
         private Vector3 originalTranslation;
         private Quaternion originalRotation;
 
-        protected struct Vertex
+        protected internal struct Vertex
         {
             [VertexPosition]
             public Vector3 Position;
 
-            [VertexTexture]
+            [VertexTexture(0)]
             public Vector2 Texture;
 
             [VertexColor]
@@ -486,7 +485,10 @@ namespace Ixtarex.Engine
         /// Token-indexed field access; a non-zero level forwards to the base class with the level
         /// reduced by one, and unknown tokens throw.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value)
+        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+        protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
         {
             if (0 != level)
                 base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
@@ -595,7 +597,7 @@ namespace Ixtarex.Engine
             }
         }
 
-        object IFastAccess.GetFastValue(int token, int level)
+        protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
         {
             if (0 != level)
                 return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
@@ -676,7 +678,7 @@ namespace Ixtarex.Engine
         [MethodImpl(MethodImplOptions.Synchronized)]
 
         #pragma warning disable // Generated code - ignoring all the warnings
-        protected static int arn(FastTokenKey fastTokenKey, int level)
+        protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
         {
             // Tokens must match the SetFastValue and GetFastValue switches; fields are 1-17 and
             // properties 18-31, so setting a field skips the dirty flagging done by its property.
@@ -719,7 +721,7 @@ namespace Ixtarex.Engine
             // Names not found here are resolved by the base class with level + 1; local hits carry
             // the level in the top byte, e.g. token 9 at level 2 becomes 0x02000009.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = MeshComponent.amv(fastTokenKey, level + 1);
+                token = MeshComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -1,4 +1,3 @@
-using Ixtarex.Engine.NativeWrapper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -725,7 +724,7 @@ namespace Ixtarex.Engine
                 {
                     // Each batch scene node has its own archive, with the node index in the
                     // extension: node 2 of "Level.StaticGeo" loads "Level.StaticGeo.Layer2".
-                    var archivePath = Path.ChangeExtension(staticGeoFilePath, string.Format("{0}.Layer{1}", Ext, renderLayerIdx));
+                    var archivePath = System.IO.Path.ChangeExtension(staticGeoFilePath, string.Format("{0}.Layer{1}", Ext, renderLayerIdx));
                     var pinnedRenderLayers = GCHandle.Alloc(batchSceneNodeInfos.RenderLayers, GCHandleType.Pinned);
                     var renderLayersPinnedPtr = pinnedRenderLayers.AddrOfPinnedObject();
                     bool isOK;
@@ -1028,7 +1027,7 @@ namespace Ixtarex.Engine
                     // The material handle and attribute map are written into these locals through
                     // their addresses; only the material is used.
                     this.World.GetStaticBatching().GetBatchMaterial(idx, i, new IntPtr(&m), new IntPtr(&attr));
-                    result.Add(Material.FromHandle(m));
+                    result.Add(Material.FromHandle(m, false));
                 }
             }
             return result;
@@ -1306,7 +1305,7 @@ namespace Ixtarex.Engine
             else
             {
                 // Any level above zero belongs to a base class, one level down per step.
-                base.FASTBASE__SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             }
         }
 
@@ -1387,7 +1386,7 @@ namespace Ixtarex.Engine
             }
             else
             {
-                result = base.FASTBASE__GetFastValue(token, level - 1);
+                result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
 
             return result;
@@ -1429,7 +1428,7 @@ namespace Ixtarex.Engine
             // Names not found here go to the base with level + 1; found tokens carry the level in
             // the top byte, so token 3 at level 1 returns 0x01000003.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
-                result = SceneNodeComponent.QueryFastTokenFromKey(fastTokenKey, level + 1);
+                result = SceneNodeComponent.arj(fastTokenKey, level + 1);
             else
                 result |= (level << 24);
 

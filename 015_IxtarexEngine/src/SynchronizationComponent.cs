@@ -15,8 +15,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Templates;
 using Ixtarex.Util;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {
@@ -300,6 +302,32 @@ namespace Ixtarex.Engine
             foreach (KeyValuePair<int, GameObjectCreationSettings> item in toRemove)
             {
                 RemoveGameObject(GetGameObjectByNetworkId(item.Key));
+            }
+        }
+
+        /// <summary>
+        /// Builds the objects the server announced, under the ids it gave them: each is created
+        /// suspended, registered, then finished, so that adding its components finds the id taken.
+        /// </summary>
+        private void AddNewObjects(IList toAdd)
+        {
+            foreach (KeyValuePair<int, GameObjectCreationSettings> item in toAdd)
+            {
+                if (byId.ContainsKey(item.Key))
+                {
+                    continue;
+                }
+
+                var settings = item.Value;
+                var template = string.IsNullOrEmpty(settings.Template) ? null : TemplateManager.Default.GetTemplate(settings.Template);
+                var parent = (settings.Parent?.Resolve() as GameObject) ?? World.Root;
+                var options = CreateOptions.SuspendCreate | (settings.Disabled ? CreateOptions.Disabled : CreateOptions.None);
+                var go = GameObject.Create(World, template, default(IntPtr), parent, settings.Name, settings.Position, settings.Rotation, options);
+
+                byGameObject[go] = item.Key;
+                byId[item.Key] = go;
+                NextId = Math.Max(NextId, item.Key + 1);
+                go.FinishCreate();
             }
         }
 
@@ -704,7 +732,7 @@ namespace Ixtarex.Engine
             }
             else
             {
-                synchronizedComponentsGroup = World.GetGroup((type) => { return GetSyncInfo(type).NeedNetworkId || type == typeof(UnsynchronizableComponent); }, ComponentGroupOptions.AllowDisabledComponent | ComponentGroupOptions.AllowDisabledGameObject);
+                synchronizedComponentsGroup = World.GetGroup((type) => { return GetSyncInfo(type).NeedNetworkId || type == typeof(UnsynchronizableComponent); }, ComponentGroupOptions.IncludeInactives);
                 synchronizedComponentsGroup.Components.ForEach(c =>
                 {
                     SynchronizedComponentAdded(c, synchronizedComponentsGroup);
@@ -1874,7 +1902,7 @@ namespace Ixtarex.Engine
             catch (Exception e)
             {
                 bufferedMessages.Clear();
-                OnSynchronizationException(args.Channel.Connection, e, args.Channel.Connection.CancellationToken).FireAndForget();
+                OnSynchronizationException(args.Channel.Connection, e, args.Channel.Connection.CancellationToken).FireAndForgetTask();
             }
 
         }

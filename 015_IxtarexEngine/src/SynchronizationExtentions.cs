@@ -3,8 +3,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
-using Ixtarex.Math;
 using ArraySegment = System.ArraySegment<byte>;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {

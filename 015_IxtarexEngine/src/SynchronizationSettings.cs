@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
-using Ixtarex.Math;
 using Ixtarex.Util;
 using System.IO.Compression;
 

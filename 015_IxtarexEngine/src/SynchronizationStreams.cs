@@ -1,6 +1,7 @@
 using System;
 using Ixtarex.Collections;
 using BytesArraySegment = System.ArraySegment<byte>;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {

@@ -67,7 +67,7 @@ namespace Ixtarex.Engine
         /// This list feeds the Choice attribute on Label. When there is no batch system, the scene
         /// is scanned directly, so the choices still reflect the current tags and batchers.
         /// </summary>
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         private Dictionary<string, string> Labels
         {
             get

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Collections;
-using Ixtarex.Engine.Gdpr.Policies;
 namespace Ixtarex.Engine
 {
 	/// <summary>

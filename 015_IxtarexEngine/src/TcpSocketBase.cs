@@ -6,9 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Templates;
-using Ixtarex.Engine.GameLoop;
 using Ixtarex.Util;
-using Ixtarex.Engine.Gdpr.Policies;
 using Newtonsoft.Json.Linq;
 namespace Ixtarex.Engine
 {
@@ -178,7 +176,7 @@ namespace Ixtarex.Engine
 			}
 			catch (SocketException e)
 			{
-				Log.ErrorWhen(e != null, "Failed to send anubis message " + Util.Json.ToCompactString(message), exc: e);
+				Log.ErrorWhen(e != null, "Failed to send anubis message " + Util.Json.ToCompactString(message), exception: e);
 				throw;
 			}
 			return data.Length;

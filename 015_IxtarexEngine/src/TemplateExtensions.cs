@@ -21,6 +21,12 @@ namespace Ixtarex.Engine
 			return null;
 		}
 
+		/// <summary>
+		/// Whether the node was read from a scene file (.bdae, .dae, .fbx) by ColladaTemplateReader,
+		/// which marks each node with its ColladaUID.
+		/// </summary>
+		public static bool IsColladaNode(this TObject template) => template != null && template.HasAnnotation("ColladaUID");
+
 		public static bool HasTemplateErrors(this ITemplatable instance) => instance.GetTemplateError() != TObject.Error.None;
 
 		public static TObject.Error GetTemplateError(this ITemplatable instance) => instance.GetTemplateErrorObject()?.GetError() ?? TObject.Error.None;

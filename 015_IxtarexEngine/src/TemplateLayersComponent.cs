@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
 using Ixtarex.Templates;
-using Ixtarex.Math;
 
 namespace Ixtarex.Engine
 {

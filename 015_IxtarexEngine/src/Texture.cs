@@ -277,7 +277,15 @@ namespace Ixtarex.Engine
             SRGB = 2,
             DontBind = 4,
             DontWaitForBind = 8,
-            Default = 1
+            /// <summary>
+            /// Flags only the renderer reads: a texture the CPU never writes again, a texture
+            /// loaded as an array, and no sRGB whatever the file says.
+            /// </summary>
+            Texture2D_ReadOnly = 16,
+            ArrayTexture = 32,
+            FORCE_NO_SRGB = 64,
+            Default = 1,
+            DEFAULT = Default
         }
 
 

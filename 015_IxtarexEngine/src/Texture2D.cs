@@ -250,7 +250,7 @@ namespace Ixtarex.Engine
 
             // Each parallel iteration writes only its own slot in results, so no slot is shared
             // between threads. The sum is taken after Parallel.For returns.
-            const uint NumSamples = 1024;
+            const int NumSamples = 1024;
             Vector2[] results = new Vector2[NumSamples];
             System.Threading.Tasks.Parallel.For(0, NumSamples, (int i) =>
             {

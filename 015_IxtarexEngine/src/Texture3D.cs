@@ -58,9 +58,9 @@ namespace Ixtarex.Engine
 
             public int Width { get { return GetLevelWidth_private(texture.Handle, level); } }
             public int Height { get { return GetLevelHeight_private(texture.Handle, level); } }
-            public int Depth { get { return GetLevelHeight_private(texture.Handle, level); } }
+            public int Depth { get { return GetLevelDepth_private(texture.Handle, level); } }
             public int Stride { get { return GetLevelPitch_private(texture.Handle, level); } }
-            public int SliceStride { get { return GetLevelPitch_private(texture.Handle, level); } }
+            public int SliceStride { get { return GetLevelSlicePitch_private(texture.Handle, level); } }
             public PixelFormat Format { get { return texture.Format; } }
             public int SizeInBytes { get { return GetLevelSizeInBytes_private(texture.Handle, level); } }
 

@@ -71,5 +71,51 @@ namespace Ixtarex.Engine
                 targetSurface.SetPixels((IntPtr)targetPointer);
             }
         }
+
+        /// <summary>
+        /// Fills the surface with generator(x, y) for every pixel, in the surface's format.
+        /// </summary>
+        public unsafe static void GeneratePixels<T>(this ITextureSurface surface, Func<int, int, T> generator) where T : IColor
+        {
+            var format = surface.Format;
+            int pixelSize = format.SizeInBytes();
+            int width = surface.Width, height = surface.Height, stride = surface.Stride;
+            var data = new byte[surface.SizeInBytes];
+            fixed (byte* pointer = data)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    byte* pixel = pointer + y * stride;
+                    for (int x = 0; x < width; x++, pixel += pixelSize)
+                        generator(x, y).ToColor().ToBytes(format, pixel);
+                }
+            }
+            surface.SetPixels(data);
+        }
+
+        /// <summary>
+        /// Fills the surface with generator(x, y, z) for every pixel, in the surface's format.
+        /// </summary>
+        public unsafe static void GeneratePixels<T>(this ITextureSurface3D surface, Func<int, int, int, T> generator) where T : IColor
+        {
+            var format = surface.Format;
+            int pixelSize = format.SizeInBytes();
+            int width = surface.Width, height = surface.Height, depth = surface.Depth;
+            int stride = surface.Stride, sliceStride = surface.SliceStride;
+            var data = new byte[surface.SizeInBytes];
+            fixed (byte* pointer = data)
+            {
+                for (int z = 0; z < depth; z++)
+                {
+                    for (int y = 0; y < height; y++)
+                    {
+                        byte* pixel = pointer + z * sliceStride + y * stride;
+                        for (int x = 0; x < width; x++, pixel += pixelSize)
+                            generator(x, y, z).ToColor().ToBytes(format, pixel);
+                    }
+                }
+            }
+            surface.SetPixels(data);
+        }
     }
 }

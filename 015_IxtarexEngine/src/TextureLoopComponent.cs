@@ -173,16 +173,16 @@ namespace Ixtarex.Engine
 
 			if (!string.IsNullOrWhiteSpace(textureFileName))
 			{
-				directoryPath = Path.GetDirectoryName(textureFileName);
-				textureNameWithoutExt = Path.GetFileNameWithoutExtension(textureFileName);
-				extension = Path.GetExtension(textureFileName);
+				directoryPath = System.IO.Path.GetDirectoryName(textureFileName);
+				textureNameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(textureFileName);
+				extension = System.IO.Path.GetExtension(textureFileName);
 			}
 
 			// For "fire12" this gives "fire{0}", so the frames are loaded as fire0, fire1 and so
 			// on, whatever number the chosen file had. A name with no digits gets "{0}" appended.
 			string pattern = regex.Replace(textureNameWithoutExt, "{0}", 1);
 
-			pattern = Path.Combine(directoryPath, pattern + extension);
+			pattern = System.IO.Path.Combine(directoryPath, pattern + extension);
 
 			LoadTextures(pattern);
 		}

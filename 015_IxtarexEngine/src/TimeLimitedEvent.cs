@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Templates;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
 

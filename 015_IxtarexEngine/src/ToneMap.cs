@@ -368,7 +368,7 @@ namespace Ixtarex.Engine
 
         Time GetTime()
         {
-            if( World.PlayMode == SimulationMode.Simulated )
+            if( World.PlayMode == PlayMode.Playing )
             {
                 return World.DeltaTime;
             }

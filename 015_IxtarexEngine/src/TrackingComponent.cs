@@ -8,9 +8,11 @@ using System.Threading.Tasks;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
 using Newtonsoft.Json.Linq;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {
@@ -780,7 +782,7 @@ namespace Ixtarex.Engine
 
         protected bool IsNewSNS(SocialComponent.LoginEventData e)
         {
-            if (e.Credential.CredentialType == CredentialType.GAMECENTER)
+            if (e.Credential.CredentialType == CredentialType.gamecenter)
             {
                 if (storage?.Get<string>(GAMECENTER_LAST_ACCOUNT_KEY, string.Empty) != e.Credential.ToString())
                 {
@@ -799,7 +801,7 @@ namespace Ixtarex.Engine
 
         protected void Social_LogoutEvent(object sender, SocialComponent.LoginEventData e)
         {
-            if (e.Result == SnsResult.Successful)
+            if (e.Result == SnsResult.Ok)
             {
                 TrackConnectToSocialNetwork(BaseConnectionState.DISCONNECTED, GetSocialNetworkFromSns(e.Sns), "N/A");
             }
@@ -824,7 +826,7 @@ namespace Ixtarex.Engine
                 return;
             }
 
-            if (e.Result == SnsResult.Failed || e.Result == SnsResult.Successful)
+            if (e.Result == SnsResult.Failed || e.Result == SnsResult.Ok)
             {
                 // Auto-logins are tracked only for a new Game Center account, a pending manual
                 // connect, or a pending conflict result. This keeps silent re-logins from being
@@ -837,11 +839,11 @@ namespace Ixtarex.Engine
                     if (IsConnectToSocialNetworkTracked)
                     {
                         // Anonymous credentials never report a username.
-                        string userId = (e.Credential.CredentialType == CredentialType.ANONYMOUS) ? "N/A" : e.Credential.Username;
-                        TrackConnectToSocialNetwork(e.Result == SnsResult.Successful ? BaseConnectionState.SUCCESSFUL : BaseConnectionState.FAILED, GetSocialNetworkFromSns(e.Sns), userId);
+                        string userId = (e.Credential.CredentialType == CredentialType.anonymous) ? "N/A" : e.Credential.Username;
+                        TrackConnectToSocialNetwork(e.Result == SnsResult.Ok ? BaseConnectionState.SUCCESSFUL : BaseConnectionState.FAILED, GetSocialNetworkFromSns(e.Sns), userId);
                     }
 
-                    if (e.Result == SnsResult.Successful)
+                    if (e.Result == SnsResult.Ok)
                     {
                         TrackInventoryStatus(nextInventoryStatus == 0 ? BaseInventoryTrigger.CONNECT_TO_SNS : nextInventoryStatus);
                         nextInventoryStatus = 0;
@@ -855,7 +857,7 @@ namespace Ixtarex.Engine
             {
                 // Exactly one of the two timers is finished, depending on whether friend info was
                 // found. Both are reset below either way.
-                if (e.Result == SnsResult.Successful)
+                if (e.Result == SnsResult.Ok)
                 {
                     SocialComponent.UserInfo userInfo = World.GetSocial().GetUserComponent<SocialComponent>()?.GetUserInfos(e.Sns);
                     if (userInfo != null)
@@ -935,14 +937,14 @@ namespace Ixtarex.Engine
         protected static BaseCredentialType GetCredentialType(CredentialType type)
         {
             BaseCredentialType realType;
-            // The upper-cased enum name is matched against BaseCredentialType. IPHONE and
-            // ANONYMOUS fall back to ANONYMOUS only when the name does not match, and anything
+            // The upper-cased enum name is matched against BaseCredentialType. An anonymous
+            // credential falls back to ANONYMOUS when the name does not match, and anything
             // else returns 0.
             if (Enum.TryParse(type.ToString().ToUpper(), out realType))
             {
                 return realType;
             }
-            if (type == CredentialType.IPHONE || type == CredentialType.ANONYMOUS)
+            if (type == CredentialType.anonymous)
             {
                 return BaseCredentialType.ANONYMOUS;
             }
@@ -1146,7 +1148,7 @@ namespace Ixtarex.Engine
                 HttpResponseMessage value = null;
                 try
                 {
-                    package.Protocol = Ixtarex.OnlinePlatform.Federation.Protocol.Http;
+                    package.Protocol = Federation.Protocol.HTTP;
                     value = await federation.SendRequest(package, ct);
                 }
                 catch (OnlineRequestFailedException e)
@@ -1163,7 +1165,7 @@ namespace Ixtarex.Engine
                     System.Net.HttpStatusCode status = value?.StatusCode ?? 0;
 
                     // Reschedule network call 15s later as failsafe
-                    nextSendDate.Add(TimeSpan.FromSeconds(MinSecondsIntervalPerPackage));
+                    nextSendDate = nextSendDate.Add(TimeSpan.FromSeconds(MinSecondsIntervalPerPackage));
 
                     switch (status.ToInt())
                     {
@@ -1177,12 +1179,12 @@ namespace Ixtarex.Engine
                                     QueueFailedPackage(package);
                                 }
                                 // exponentially delay network call by 30s 
-                                nextSendDate.Add(TimeSpan.FromSeconds(MinSecondsIntervalPerPackage * 2));
+                                nextSendDate = nextSendDate.Add(TimeSpan.FromSeconds(MinSecondsIntervalPerPackage * 2));
                                 break;
                             }
                         case (int)TrackingHttpStatusCode.GGIbanned_BlockedDelete:
                             // exponentially delay network call by 45s 
-                            nextSendDate.Add(TimeSpan.FromSeconds(MinSecondsIntervalPerPackage * 3));
+                            nextSendDate = nextSendDate.Add(TimeSpan.FromSeconds(MinSecondsIntervalPerPackage * 3));
                             break;
                         // Setting this to false resets nextSendDate to DateTime.MinValue.
                         // OnConstantUpdate then stops sending, but TrackServerEvent keeps
@@ -1212,7 +1214,7 @@ namespace Ixtarex.Engine
             {
                 // Any failure while sending or reading the result is only logged. The package is
                 // not re-queued from here.
-                Log.Warning(GS_TRACKING_LOG, "Issue during evaluating return code of the request", "ServerTracking");
+                Log.Warning("Issue during evaluating return code of the request", GS_TRACKING_LOG);
             }
         }
         #endregion

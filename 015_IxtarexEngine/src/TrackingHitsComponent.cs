@@ -7,11 +7,13 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.Notifications;
 using Ixtarex.Logs;
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.Collections;
 using Ixtarex.Util;
 using System.Threading.Tasks;
 using Ixtarex.Templates;
 using Ixtarex.Aspects;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {
@@ -216,8 +218,8 @@ namespace Ixtarex.Engine
         /// </summary>
         private void NotificationReceiver_NotificationReceived(object sender, Notification e)
         {
-            string type = e.Params.Get<string>("type", defaultValue: "");
-            string igpcode = e.Params.Get<string>("igpcode", defaultValue: "");
+            string type = e.Params.SafeGet<string>("type", defaultValue: "");
+            string igpcode = e.Params.SafeGet<string>("igpcode", defaultValue: "");
 
             if (type == "igpcode" && string.IsNullOrEmpty(igpcode) == false && e.Type == NotificationType.Remote)
             {
@@ -266,7 +268,7 @@ namespace Ixtarex.Engine
                 return;
             }
 
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -319,7 +321,7 @@ namespace Ixtarex.Engine
                 return;
             }
 
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -372,7 +374,7 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -405,7 +407,7 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -438,7 +440,7 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -475,7 +477,7 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -503,7 +505,7 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -531,7 +533,7 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            string baseUrl = await World.GetBrowser().FindMarketingSite(ct, logMarketingSiteErrors: false);
+            string baseUrl = await World.GetBrowser().FindMarketingSite(ct);
             if (string.IsNullOrEmpty(baseUrl))
             {
                 return;
@@ -626,22 +628,22 @@ namespace Ixtarex.Engine
             {
                 switch (credential.CredentialType)
                 {
-                    case CredentialType.Facebook:
+                    case CredentialType.facebook:
                         GameApplication.Instance.Facebook = (string)credential;
                         break;
-                    case CredentialType.GameCenter:
+                    case CredentialType.gamecenter:
                         GameApplication.Instance.GameCenter = (string)credential;
                         break;
-                    case CredentialType.Ixtarex:
+                    case CredentialType.gllive:
                         GameApplication.Instance.GLLive = (string)credential;
                         break;
-                    case CredentialType.GameAPI:
+                    case CredentialType.googleplaygames:
                         GameApplication.Instance.GameApi = (string)credential;
                         break;
-                    case CredentialType.GameCircle:
+                    case CredentialType.gamecircle:
                         GameApplication.Instance.GameCircle = (string)credential;
                         break;
-                    case CredentialType.MSN:
+                    case CredentialType.msnlive:
                         GameApplication.Instance.Msn = (string)credential;
                         break;
                 }

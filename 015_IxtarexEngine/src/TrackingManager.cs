@@ -151,7 +151,7 @@ namespace Ixtarex.Engine
 		// disposable implementation
 		private bool disposed;
 
-		[Templates.TemplateIgnore(true)]
+		[Ixtarex.Templates.TemplateIgnore(true)]
 		IntPtr INativeReference.Self
 		{
 			get
@@ -234,7 +234,7 @@ namespace Ixtarex.Engine
 			InitSelf(TrackingManager_Construct());
 		}
 
-		[Templates.TemplateIgnore(true)] private IntPtr self = IntPtr.Zero;
+		[Ixtarex.Templates.TemplateIgnore(true)] private IntPtr self = IntPtr.Zero;
 
 		protected void Initialize_private()
 		{

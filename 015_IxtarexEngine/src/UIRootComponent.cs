@@ -81,7 +81,7 @@ public abstract class UIRootComponent : SceneNodeComponent
     /// </summary>
     protected UIRootComponent() : base(CreateSceneNode_private())
     {
-        BindSceneNode(GameObject.Self);
+        BindSceneNode(((INativeReference)GameObject).Self);
         UserData.CullMode = SceneNodeCullMode.DynamicVisible;
         UserData.AddLayer(World.RenderLayer.Menu.ToInt());
     }
@@ -228,7 +228,7 @@ public abstract class UIRootComponent : SceneNodeComponent
     static extern void UIRootComponent_BindSceneNode(IntPtr self, IntPtr gameObject);
     public void BindSceneNode(IntPtr gameObject)
     {
-        UIRootComponent_BindSceneNode(Self, gameObject);
+        UIRootComponent_BindSceneNode(((INativeReference)this).Self, gameObject);
     }
 }
 }

@@ -42,6 +42,13 @@ namespace  Ixtarex.Engine
 			return EncodeToUtf8(str);
 		}
 
+		public object MarshalNativeToManaged(IntPtr pNativeData)
+		{
+			if (pNativeData == IntPtr.Zero)
+				return null;
+			return Marshal.PtrToStringUTF8(pNativeData);
+		}
+
 		IntPtr EncodeToUtf8(string toEncode)
 		{
 			byte[] utf8bytes = Encoding.UTF8.GetBytes(toEncode);

@@ -2,7 +2,6 @@ using Ixtarex.Templates;
 using Ixtarex.Aspects;
 using Ixtarex.Logs;
 using Ixtarex.Util;
-using Ixtarex.Math;
 
 namespace Ixtarex.Engine
 {

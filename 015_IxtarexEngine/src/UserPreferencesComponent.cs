@@ -112,7 +112,7 @@ namespace Ixtarex.Engine
                 // The property is set before storage, so the value is live at once but only
                 // persisted once NativeSaveUserPreferences runs.
                 property.SetValue(this, value, null);
-                this.World.GetLocalStorage().Set<JToken>(propertyName, JToken.FromObject(value));
+                this.World.GetLocalStorage().Set(propertyName, JToken.FromObject(value));
 
                 if (property.GetCustomAttributes().OfType<UserPreferenceAttribute>().FirstOrDefault().NotifyChanged)
                 {

@@ -99,7 +99,7 @@ namespace Ixtarex.Engine
             // The audio path gets its own $Level, $DateTime and numbering pass, so its name can
             // differ from the video's, for example when the seconds change or only one of the two
             // files already exists.
-            return Path.ChangeExtension(GetEffectiveFileName(World, path), ".wav");
+            return System.IO.Path.ChangeExtension(GetEffectiveFileName(World, path), ".wav");
         }
 
         /// <summary>
@@ -109,11 +109,11 @@ namespace Ixtarex.Engine
         /// </summary>
         public static string GetEffectiveFileName(World world, string path)
         {
-            string dir = Path.GetDirectoryName(path);
-            string file = Path.GetFileNameWithoutExtension(path);
-            string ext = Path.GetExtension(path);
+            string dir = System.IO.Path.GetDirectoryName(path);
+            string file = System.IO.Path.GetFileNameWithoutExtension(path);
+            string ext = System.IO.Path.GetExtension(path);
 
-            string levelName = Path.GetFileNameWithoutExtension(world.CurrentLevelPath);
+            string levelName = System.IO.Path.GetFileNameWithoutExtension(world.CurrentLevelPath);
             file = file.Replace("$Level", levelName);
 
             file = file.Replace("$DateTime", System.DateTime.Now.ToString("yyyyMMdd_HHmmss"));
@@ -124,11 +124,11 @@ namespace Ixtarex.Engine
             {
                 if (i == 1)
                 {
-                    finalPath = Path.Combine(dir, file + ext);
+                    finalPath = System.IO.Path.Combine(dir, file + ext);
                 }
                 else
                 {
-                    finalPath = Path.Combine(dir, $"{file}_{i}{ext}");
+                    finalPath = System.IO.Path.Combine(dir, $"{file}_{i}{ext}");
                 }
 
                 i++;
@@ -175,8 +175,8 @@ namespace Ixtarex.Engine
 
 					string newFileName = GetEffectiveFileName(World, absFileName);
 
-					string dir = Path.GetDirectoryName(newFileName);
-					string file = Path.GetFileNameWithoutExtension(newFileName);
+					string dir = System.IO.Path.GetDirectoryName(newFileName);
+					string file = System.IO.Path.GetFileNameWithoutExtension(newFileName);
 
 					handle = CreateCapture_private(dir, file, (E_VIDEO_CAPTURE_OUTPUT_MODE)Format,
 						(E_VIDEO_CAPTURE_VIDEO_ENCODER)Encoder, ConstantUpdate);
@@ -333,7 +333,7 @@ namespace Ixtarex.Engine
 
 				// The directory is resolved the same way OnRender resolves it before creating the
 				// capture.
-				return System.IO.Directory.Exists(Path.GetDirectoryName(GameApplication.GetAbsolutePath(FileName)));
+				return System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(GameApplication.GetAbsolutePath(FileName)));
 			}
 			catch
             {

@@ -137,9 +137,9 @@ namespace Ixtarex.Engine
 
                 // Drops only the last extension and keeps the directory, e.g. "maps/a.pvs" gives
                 // "maps/a".
-                return Path.Combine(
-                    Path.GetDirectoryName(resolvedName),
-                    Path.GetFileNameWithoutExtension(resolvedName));
+                return System.IO.Path.Combine(
+                    System.IO.Path.GetDirectoryName(resolvedName),
+                    System.IO.Path.GetFileNameWithoutExtension(resolvedName));
             }
         }
 

@@ -2,8 +2,6 @@ using System.ComponentModel;
 using Ixtarex.Util;
 using Ixtarex.Logs;
 
-using Color = Ixtarex.Color;
-
 namespace Ixtarex.Engine
 {
     /// <summary>

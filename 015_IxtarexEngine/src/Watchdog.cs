@@ -149,7 +149,7 @@ namespace Ixtarex.Engine
 		// disposable implementation
 		private bool disposed;
 
-		[Templates.TemplateIgnore(true)]
+		[Ixtarex.Templates.TemplateIgnore(true)]
 		System.IntPtr INativeReference.Self
 		{
 			get
@@ -237,7 +237,7 @@ namespace Ixtarex.Engine
 
 		bool autoDestroy = true;
 
-		[Templates.TemplateIgnore(true)] private System.IntPtr self = System.IntPtr.Zero;
+		[Ixtarex.Templates.TemplateIgnore(true)] private System.IntPtr self = System.IntPtr.Zero;
 
 		protected void Update_private(float dt)
 		{

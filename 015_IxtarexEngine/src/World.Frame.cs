@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
-using Ixtarex.Profiling;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using Ixtarex.Util;
@@ -272,6 +271,16 @@ namespace Ixtarex.Engine
 			{
 				pool.MinSize = count;
 			}
+		}
+
+		/// <summary>
+		/// Creates a new object from a <code>TemplateObject</code>, or an empty one without a template.
+		/// </summary>
+		public GameObject CreateObject(TObject template = null, string name = null,
+			Vector3? position = null, Quaternion? rotation = null,
+			CreateOptions options = CreateOptions.None, IProgress<float> progress = null)
+		{
+			return GameObject.Create( this, template, default(IntPtr), null, name, position, rotation, options, progress);
 		}
 
 		/// <summary>
@@ -1304,7 +1313,7 @@ namespace Ixtarex.Engine
 		private GameObject levelComponents;
 
 		private Dictionary<Type, ComponentSystemAttribute> allComponentSystems;
-		private HashSet<Type> processedComponentTypes = new HashSet<Type>();
+		private Ixtarex.Collections.HashSet<Type> processedComponentTypes = new Ixtarex.Collections.HashSet<Type>();
 		private ConcurrentDictionary<Type, Component> globalComponents = new ConcurrentDictionary<Type, Component>();
 
 		private void InitWorldComponents()
@@ -1347,7 +1356,7 @@ namespace Ixtarex.Engine
 					worldComponents.FinishCreate(null);
 				}
 			}
-			catch( Exception e) when (e.CanHandleException())
+			catch( Exception e) when (ExceptionUtil.CanHandleException(e))
 			{
 			}
 

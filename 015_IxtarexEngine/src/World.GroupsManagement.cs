@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
-using Ixtarex.Physics;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 
@@ -168,9 +167,9 @@ namespace Ixtarex.Engine
 
 		public ComponentGroup GetGroup( MethodInfo methodInfo )
 		{
-			// Method groups are always ordered and subscribe based on the result, unlike type
-			// groups, whose options come from the caller.
-			const ComponentGroupOptions options = ComponentGroupOptions.Ordered | ComponentGroupOptions.UseResultBasedSubscription;
+			// Method groups are always ordered, unlike type groups, whose options come from the
+			// caller.
+			const ComponentGroupOptions options = ComponentGroupOptions.Ordered;
 			return GetGroup( ComponentGroup.CreateMethodSelector( methodInfo ), methodInfo, options );
 		}
 

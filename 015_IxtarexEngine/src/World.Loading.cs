@@ -9,11 +9,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
-using Ixtarex.Physics;
 using Ixtarex.Aspects;
 using Ixtarex.Logs;
 using Ixtarex.Collections;
-using Ixtarex.Profiling;
 using Ixtarex.Util;
 using ScriptableAttribute = Ixtarex.Sequences.ScriptableAttribute;
 
@@ -216,6 +214,22 @@ namespace Ixtarex.Engine
 			// Simply destroy the loadingMenu. The manager will create also detach it from its container upon destruction,
 			// so any subsequent calls to LoadingMenu will return null.
 			LoadingMenu?.GameObject.Destroy();
+		}
+
+		/// <summary>
+		/// The template of a file, loaded once and shared through the template manager.
+		/// </summary>
+		public Task<TObject> CreateTemplateFromFile( string path )
+		{
+			return TemplateManager.Default.GetTemplateAsync( path );
+		}
+
+		/// <summary>
+		/// A template read from a stream, in the format its source name's extension names.
+		/// </summary>
+		public Task<TObject> CreateTemplateFromIntermediateStream( Stream stream, string sourceName )
+		{
+			return TemplateManager.Default.LoadTemplateAsync( stream, sourceName );
 		}
 
 		public TemplateContext CreateTemplateContext()
@@ -601,7 +615,7 @@ namespace Ixtarex.Engine
 			return RunTask( () => { action(); return true; } );
 		}
 
-		private HashSet<Task> objectCreationTasks = new HashSet<Task>();
+		private Ixtarex.Collections.HashSet<Task> objectCreationTasks = new Ixtarex.Collections.HashSet<Task>();
 
 		/// <summary>
 		/// Tracked so that disposal can wait for creations still in progress.
@@ -626,7 +640,7 @@ namespace Ixtarex.Engine
 		public TObject SaveToTemplate()
 		{
 			var context = new TemplateContext( true );
-			context.ExternalReferenceMode = TemplateContext.ExternalReferenceModeType.AbsolutePath;
+			context.ExternalReferenceMode = TemplateContext.ExternalReferenceModeType.NotAllowed;
 			return Root.CreateTemplateFromRoot( context);
 		}
 
@@ -722,7 +736,7 @@ namespace Ixtarex.Engine
 
 		#region Debug
 
-		private HashSet<ObjectRootInfo> unrootedObjects = new HashSet<ObjectRootInfo>();
+		private Ixtarex.Collections.HashSet<ObjectRootInfo> unrootedObjects = new Ixtarex.Collections.HashSet<ObjectRootInfo>();
 
 		[Conditional( "LOG_UNROOTED_OBJECTS")]
 		internal void AddUnrootedObject( GameObject gameObject, string previousPath )

@@ -7,7 +7,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.Templates;
 using Ixtarex.Logs;
-using Ixtarex.Physics;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 

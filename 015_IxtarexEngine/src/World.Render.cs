@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.Logs;
-using Ixtarex.Profiling;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using Ixtarex.Util;
@@ -165,7 +164,7 @@ namespace Ixtarex.Engine
 					{
 						renderer.Render(renderInfo, target, filter, techniqueMap, root);
 					}
-					catch ( Exception e ) when ( e.CanHandleException() )
+					catch ( Exception e ) when ( ExceptionUtil.CanHandleException(e) )
 					{
 					}
 				}
@@ -655,7 +654,7 @@ namespace Ixtarex.Engine
 					{
 						( (EventHandler< PlayModeChangedEventArgs >) callback )( this, args );
 					}
-					catch ( Exception e ) when( e.CanHandleException() )
+					catch ( Exception e ) when( ExceptionUtil.CanHandleException(e) )
 					{
 					}
 				}

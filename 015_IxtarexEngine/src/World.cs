@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using Ixtarex.Aspects;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
-using Ixtarex.Profiling;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using Ixtarex.Util;

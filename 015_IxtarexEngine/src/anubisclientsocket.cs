@@ -1,4 +1,5 @@
 using Ixtarex.OnlinePlatform;
+using EngineOnline.OnlinePlatform;
 using Ixtarex.OnlinePlatform.Lobby;
 using Ixtarex.Util;
 using Newtonsoft.Json;

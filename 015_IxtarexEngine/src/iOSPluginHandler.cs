@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using MonoTouch;
-using MonoTouch.Foundation;
 
 namespace Ixtarex.Engine
 {
@@ -32,7 +31,7 @@ using System.Runtime.InteropServices.ComTypes;
 		[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr iOSPluginHandler_GetAppDelegate(IntPtr self);
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         IntPtr INativeReference.Self { get {
             if (self == IntPtr.Zero)
                 throw new ObjectDisposedException("Object " + GetType().Name + " is disposed.");
@@ -71,7 +70,7 @@ using System.Runtime.InteropServices.ComTypes;
             (this as IDisposable).Dispose();
         }
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         protected virtual void Dispose2(bool disposing)
         {
             if (!disposed)
@@ -92,7 +91,7 @@ using System.Runtime.InteropServices.ComTypes;
             Console.WriteLine("WARNING: Object of type iOSPluginHandler was not disposed");
         }
 
-        [Templates.TemplateIgnore(true)]
+        [Ixtarex.Templates.TemplateIgnore(true)]
         protected virtual void ConstructNative(OnDidFinishLaunchingWithOptions didFinishLaunchingWithOptionsCallback, OnContinueUserActivity continueUserActivityCallback, OnDidRegisterForRemoteNotificationsWithDeviceToken didRegisterForRemoteNotificationsWithDeviceTokenCallback, OnDidReceiveRemoteNotification didReceiveRemoteNotificationCallback, OnApplicationDidBecomeActive applicationDidBecomeActiveCallback, OnOpenURL openURLCallback, OnLog logCallback)
         {
             InitSelf(iOSPluginHandler_Construct(didFinishLaunchingWithOptionsCallback, continueUserActivityCallback, didRegisterForRemoteNotificationsWithDeviceTokenCallback, didReceiveRemoteNotificationCallback, applicationDidBecomeActiveCallback, openURLCallback, logCallback));

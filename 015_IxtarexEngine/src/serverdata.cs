@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine
 {

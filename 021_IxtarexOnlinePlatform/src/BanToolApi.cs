@@ -7,6 +7,8 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 
+using EngineOnline.OnlinePlatform;
+
 namespace Ixtarex.OnlinePlatform
 {
 	public static class BanToolApi

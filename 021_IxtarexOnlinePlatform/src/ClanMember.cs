@@ -1,11 +1,10 @@
 using System;
-using Ixtarex.OnlinePlatform.Helpers;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
 
-namespace Ixtarex.OnlinePlatform
+namespace EngineOnline.OnlinePlatform
 {
 	public class ClanMember : ICustomProperties
 	{

@@ -11,10 +11,11 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
+using Ixtarex;
 using Ixtarex.Util;
-using Session = Ixtarex.OnlinePlatform.Session;
+using Session = EngineOnline.OnlinePlatform.Session;
 
-namespace Ixtarex.OnlinePlatform
+namespace EngineOnline.OnlinePlatform
 {
     /// <summary>
     /// Entry point for the online backend: picks the datacenter, loads its configuration, locates
@@ -255,11 +256,11 @@ namespace Ixtarex.OnlinePlatform
                             Log.Error($"[{requestMessage?.Session?.Credential}] SendRequest cancelled: [{requestMessage?.Service}]/{requestMessage?.Path}", "Online", null, null, file, member, line);
                             if (ct.IsCancellationRequested)
                                 throw;
-                            throw new OnlineRequestTimeout($"[{requestMessage?.Session?.Credential}] SendRequest cancelled: [{requestMessage?.Service}]/{requestMessage?.Path}", null, requestMessage, e);
+                            throw new OnlineRequestTimeout($"[{requestMessage?.Session?.Credential}] SendRequest cancelled: [{requestMessage?.Service}]/{requestMessage?.Path}", (HttpResponseMessage)null, requestMessage, e);
                         }
 
                         Log.Error($"[{requestMessage?.Session?.Credential}] SendRequest failed: [{requestMessage?.Service}]/{requestMessage?.Path} with parameters {requestMessage?.Parameters}", "Online", null, e, file, member, line);
-                        throw new OnlineRequestFailedException($"[{requestMessage?.Session?.Credential}] SendRequest failed: [{requestMessage?.Service}]/{requestMessage?.Path} with parameters {requestMessage?.Parameters}", null, requestMessage, e);
+                        throw new OnlineRequestFailedException($"[{requestMessage?.Session?.Credential}] SendRequest failed: [{requestMessage?.Service}]/{requestMessage?.Path} with parameters {requestMessage?.Parameters}", (HttpResponseMessage)null, requestMessage, e);
                     }
                     
                     cts.Token.ThrowIfCancellationRequested(requestMessage);
@@ -431,7 +432,7 @@ namespace Ixtarex.OnlinePlatform
                     {
                         if (string.IsNullOrEmpty(datacenter.Prefered.Name))
                         {
-                            throw new OnlineRequestFailedException("Incorrect datacenter",null,null);
+                            throw new OnlineRequestFailedException("Incorrect datacenter",(HttpResponseMessage)null,null);
                         }
                         DatacenterName = datacenter.Prefered.Name;
                         Log.Debug("Default datacenter is [" + DatacenterName + "]");
@@ -460,7 +461,7 @@ namespace Ixtarex.OnlinePlatform
                     Configuration config = await GetConfig(ct);
                     if (!config.Services.ContainsKey(service))
                     {
-                        throw new OnlineRequestFailedException($"Invalid online configuration. Config does not contain service [{service}]", null, null);
+                        throw new OnlineRequestFailedException($"Invalid online configuration. Config does not contain service [{service}]", (HttpResponseMessage)null, null);
                     }
                     string uri = FormatUri(config.Services[service].ToString(), (int)protocol == 0 ? DefaultProtocol : protocol);
                     Log.Debug($"Service [{service}] located. Caching adress : {uri}");
@@ -481,7 +482,7 @@ namespace Ixtarex.OnlinePlatform
                 // Drops the failed cache entry so that the next LocateService call tries again
                 // instead of reusing the failure.
                 DropCachedService(service);
-                Log.Error($"LocateService [{service}] failed", E:e);
+                Log.Error($"LocateService [{service}] failed", exception:e);
                 throw;
             }
         }
@@ -554,7 +555,7 @@ namespace Ixtarex.OnlinePlatform
 
             using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct))
             {
-                using (var request = new FedRequestMessage(OnlineService.Authentication,path))
+                using (var request = new FedRequestMessage(OnlineService.Authentication,path,null))
                 {
                     request.Parameters["client_id"] = ClientId;
                     exists = (await SendRequest(request,cts.Token))?.StatusCode == HttpStatusCode.OK;

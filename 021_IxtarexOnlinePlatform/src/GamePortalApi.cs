@@ -1,3 +1,5 @@
+using EngineOnline.OnlinePlatform;
+
 namespace Ixtarex.OnlinePlatform
 {
     public static class GamePortalApi

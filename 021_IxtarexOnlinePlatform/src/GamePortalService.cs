@@ -1,6 +1,8 @@
 using System.Threading;
 using System.Threading.Tasks;
 
+using EngineOnline.OnlinePlatform;
+
 namespace Ixtarex.OnlinePlatform
 {
 	public class GamePortalService : Service

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 
+using EngineOnline.OnlinePlatform;
+
 namespace Ixtarex.OnlinePlatform
 {
     public static class GameStatsApi

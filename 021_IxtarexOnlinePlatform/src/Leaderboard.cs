@@ -1,3 +1,4 @@
+using Ixtarex;
 using Ixtarex.Logs;
 using Newtonsoft.Json.Linq;
 using System;
@@ -7,7 +8,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Ixtarex.OnlinePlatform
+namespace EngineOnline.OnlinePlatform
 {
     /// <summary>
     /// Client for one named leaderboard; every request sends the sort direction along with the

@@ -1,4 +1,5 @@
 using System;
+using Ixtarex;
 using Ixtarex.Logs;
 using System.Collections;
 using Newtonsoft.Json.Linq;
@@ -7,7 +8,7 @@ using System.Threading;
 using System.Collections.Generic;
 
 
-namespace Ixtarex.OnlinePlatform
+namespace EngineOnline.OnlinePlatform
 {
     /// <summary>
     /// Client for events, rewards, connections and connection requests; unlike the profile service,

@@ -14,7 +14,7 @@ using CallerFilePath = System.Runtime.CompilerServices.CallerFilePathAttribute;
 using CallerLineNumber = System.Runtime.CompilerServices.CallerLineNumberAttribute;
 using CallerMemberName = System.Runtime.CompilerServices.CallerMemberNameAttribute;
 
-namespace Ixtarex.OnlinePlatform
+namespace EngineOnline.OnlinePlatform
 {
     public class StandardProfile : ProfileSection
     {

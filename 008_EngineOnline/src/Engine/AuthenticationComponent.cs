@@ -318,6 +318,180 @@ namespace EngineOnline.Engine
 			return await this.openSession.RunTask(() => this.RunOpenAnonymousSession(initialScope, ct), ct);
 		}
 
+		/// <summary>
+		/// Scopes of the session a game server opens with its super credential.
+		/// </summary>
+		public List<string> InitialScopesServer { get; set; } = new List<string>() { "storage_restricted", "chat", "message", "storage_ro", "leaderboard_override", "social_trophies", "storage", "social_group", "leaderboard_ro", "social_event", "clusters", "config", "message_secured", "leaderboard_restricted", "message_broadcast", "alert", "auth", "lobby", "leaderboard", "social", "social_clan" };
+
+		public async Task<ResultWithException> OpenGameServerSession(CancellationToken ct)
+		{
+			return await this.OpenGameServerSession(this.InitialScopesServer, ct);
+		}
+
+		public async Task<ResultWithException> OpenGameServerSession(List<string> initialScope, CancellationToken ct)
+		{
+			if (this.Session != null && this.Session.IsOpen)
+			{
+				return true;
+			}
+			try
+			{
+				Federation fed = base.World.GetOnlinePlatform().Federation;
+				this.Session = await fed.OpenSession(this.SuperCredential, this.SuperPassword, await this.DeviceId, null, initialScope, ct);
+				ct.ThrowIfCancellationRequested();
+			}
+			catch (Exception e)
+			{
+				// Online errors come back as a failed result; any other error is rethrown.
+				if (!(e is IOnlineRequestException))
+				{
+					throw;
+				}
+				return e;
+			}
+			return this.Session?.IsOpen ?? false;
+		}
+
+		private async Task<ResultWithException> RunOpenAnonymousSession(List<string> initialScope, CancellationToken ct)
+		{
+			// A caller that arrives after a session is already open gets true straight away.
+			if (this.Session != null && this.Session.IsOpen)
+			{
+				return true;
+			}
+			try
+			{
+				// Once an upgrade or mandatory update has been flagged, every later attempt fails
+				// here without a request being sent.
+				if (!this.CanMakeRequests)
+				{
+					throw new UpgradeRequiredException("An upgrade is required");
+				}
+				OnlinePlatformComponent platform = base.World.GetOnlinePlatform();
+				if (platform == null)
+				{
+					return (Exception)null;
+				}
+				Federation fed = platform.Federation;
+
+				string deviceId;
+				// The device id waits for the GDID that OnUpdate publishes, for at most
+				// DeviceIdTimeOut milliseconds.
+				using (CancellationTokenSource lcts = CancellationTokenSource.CreateLinkedTokenSource(ct))
+				{
+					lcts.CancelAfter(this.DeviceIdTimeOut);
+					deviceId = await this.DeviceId.WithCancellation(lcts.Token);
+					if (lcts.IsCancellationRequested)
+					{
+						throw new OnlineRequestTimeout("DeviceId timeout");
+					}
+				}
+
+				Dictionary<string, object> deviceInfos = null;
+				if (this.DeviceInfos != null)
+				{
+					deviceInfos = new Dictionary<string, object>();
+					deviceInfos["firmware"] = this.DeviceInfos.Firmware;
+					deviceInfos["country"] = this.DeviceInfos.Country;
+					deviceInfos["carrier"] = this.DeviceInfos.Carrier;
+					deviceInfos["model"] = this.DeviceInfos.Model;
+					deviceInfos["resolution"] = this.DeviceInfos.ResolutionStr;
+					deviceInfos["language"] = this.DeviceInfos.Language;
+				}
+
+				this.Session = await fed.OpenSession(this.AnonymousCredential, this.Password, deviceId, deviceInfos, initialScope, ct);
+				ct.ThrowIfCancellationRequested();
+				if (this.Session.IsOpen)
+				{
+					this.Session.UserBanned += this.Session_UserBanned;
+
+					Configuration.ConfigStatus status = await this.Session.Federation.GetEveStatus(ct);
+					ct.ThrowIfCancellationRequested();
+					// A required update throws before OpenSessionSucceded is raised.
+					this.IsMandatoryUpdate = (status == Configuration.ConfigStatus.Required);
+					if (this.IsMandatoryUpdate)
+					{
+						throw new UpgradeRequiredException("An upgrade is required");
+					}
+
+					this.OnOpenSessionSucceded(this.Session);
+				}
+				this.IsFullyBanned = false;
+			}
+			catch (Exception e)
+			{
+				// Only online request errors are turned into a returned result.
+				if (!(e is IOnlineRequestException))
+				{
+					throw;
+				}
+				if (e is OperationCanceledException)
+				{
+					this.OnOpenSessionFailed(e);
+				}
+				else if (e is UserBannedException)
+				{
+					this.IsFullyBanned = true;
+					this.OnUserBanned(((UserBannedException)e).BanInfo);
+				}
+				else if (e is UpgradeRequiredException)
+				{
+					this.IsUpgradeRequired = true;
+					base.World.RaiseEvent(ClientLink.UpgradeRequired, new ClientLink.EventArgs(base.World.GetClient().CurrentClientLink));
+				}
+				else
+				{
+					this.OnOpenSessionFailed(e);
+				}
+				return e;
+			}
+			return this.Session?.IsOpen ?? false;
+		}
+
+		private void Session_UserBanned(object sender, UserBannedException ex)
+		{
+			this.OnUserBanned(ex.BanInfo);
+		}
+
+		public async Task<Session> OpenSessionForUser(Credential credential, string deviceId, string clientId, List<string> initialScopes = null, CancellationToken ct = default(CancellationToken))
+		{
+			Session session = null;
+			try
+			{
+				Federation fed = base.World.GetOnlinePlatform().Federation;
+				// The server's super credential opens the session on behalf of the given user.
+				session = await fed.OpenSessionForUser(this.SuperCredential, this.SuperPassword, credential, deviceId, null, initialScopes, ct);
+				if (session.IsOpen)
+				{
+					this.OnOpenSessionSucceded(session);
+				}
+			}
+			catch (UserBannedException e)
+			{
+				this.OnUserBanned(e.BanInfo);
+				throw;
+			}
+			catch (UpgradeRequiredException)
+			{
+				throw;
+			}
+			catch (Exception e)
+			{
+				// Only online request errors are swallowed: null is returned after OpenSessionFailed.
+				if (!(e is IOnlineRequestException))
+				{
+					throw;
+				}
+				this.OnOpenSessionFailed(e);
+			}
+			return session;
+		}
+
+		protected virtual void OnUserBanned(BannedFrom bannedFrom)
+		{
+			base.World.RaiseEvent(ClientLink.UserBanned, bannedFrom);
+		}
+
 		private EngineOnline.OnlinePlatform.FedRequestMessage GetLinkAnonymousRequest(string accessToken)
 		{
 			EngineOnline.OnlinePlatform.FedRequestMessage requestMessage = new EngineOnline.OnlinePlatform.FedRequestMessage((string)OnlineService.Authentication, this.Session, "users/me/credentials");

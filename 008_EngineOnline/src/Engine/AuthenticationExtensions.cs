@@ -13,5 +13,10 @@ namespace EngineOnline.Engine
         {
             return world.GetGlobalComponent<AuthenticationComponent>();
         }
+
+        public static AuthenticationComponent GetAuthentication_Atlas(this World world)
+        {
+            return world.GetAuthentication();
+        }
     }
 }

@@ -119,7 +119,7 @@ namespace EngineOnline.Engine
                 if (CrmConfig != null)
                 {
                     NotifyCrmRefreshAttempted();
-                    TheAtlas.CRM.PushCrmConfig(crmConfig.JsonConfigStr);
+                    atlas.CRM.PushCrmConfig(crmConfig.JsonConfigStr);
                 }
             }
         }

@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Logs.Metrics;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 

@@ -1,5 +1,5 @@
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.StorageApi;
+using static EngineOnline.OnlinePlatform.StorageApi;
 
 namespace EngineOnline.Engine
 {

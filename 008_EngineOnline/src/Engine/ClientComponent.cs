@@ -8,6 +8,7 @@ using Ixtarex.Util;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using System.ComponentModel;
+using Component = Ixtarex.Engine.Component;
 
 namespace EngineOnline.Engine
 {
@@ -41,7 +42,7 @@ namespace EngineOnline.Engine
 
         #endregion
 
-        public enum ClientMode {Undefined, Offline, Embedded, Remote, Connectionless}
+        public enum ClientMode {Undefined, Offline, Embedded, Remote, Connectionless, Online, Replay, DEV_SERVER, STATIC_LOBBY_SERVER, NONE_LOBBY_SERVER, MATCH_LOBBY_SERVER, LOBBY_CREATE_ROOM, LOBBY_JOIN_ROOM, UTILS_COMMANDS}
 
         #region autoconnect
 

@@ -499,5 +499,10 @@ namespace EngineOnline.Engine
 		{
 			TeamRoom = await TeamLobby.GetRoomInfo(TeamRoom, ct);
 		}
+
+		// No fast tokens are declared for this type, so every member resolves to token 0 and is
+		// reached through reflection; a token addressed to it is an error.
+		void IFastAccess.SetFastValue(int token, int level, object value) => throw new FastAccessException(token);
+		object IFastAccess.GetFastValue(int token, int level) => throw new FastAccessException(token);
 	}
 }

@@ -12,6 +12,11 @@ namespace EngineOnline.Engine
             var result = world.GetGlobalComponent<ClientComponent>();
             return result;
         }
+
+        public static ClientComponent GetClient_Atlas(this World world)
+        {
+            return world.GetClient();
+        }
     }
 
 }

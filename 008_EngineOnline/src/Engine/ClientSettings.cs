@@ -546,12 +546,21 @@ namespace EngineOnline.Engine
             AllowReconnect = other.AllowReconnect;
         }
 
+        // No fast tokens are declared for this type, so every member resolves to token 0 and is
+        // reached through reflection; a token addressed to it is an error.
+        void IFastAccess.SetFastValue(int token, int level, object value) => throw new FastAccessException(token);
+        object IFastAccess.GetFastValue(int token, int level) => throw new FastAccessException(token);
+
         [FastAccess]
         public struct TimeoutEntry : IFastAccess
         {
             public string RequestName { get; set; }
 
             public int Timeout { get; set; }
+
+            // As for ClientSettings: no fast tokens, members are reached through reflection.
+            void IFastAccess.SetFastValue(int token, int level, object value) => throw new FastAccessException(token);
+            object IFastAccess.GetFastValue(int token, int level) => throw new FastAccessException(token);
         }
     }
 }

@@ -1,7 +1,6 @@
 using EngineOnline.OnlinePlatform;
 using Ixtarex;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -296,6 +295,46 @@ namespace EngineOnline.Engine
 
 		private static string InstallVerified = "install_verified_status";
 		private static string InstallVerifiedResult = InstallVerified + ".result";
+
+		/// <summary>
+		/// Reads the install check result from the user's profile and deletes the field; a result
+		/// other than "1" fails the handshake when PerformIapCheck is set.
+		/// </summary>
+		private async Task ValidateInstall(CancellationToken ct)
+		{
+			using (CancellationTokenSource cts = CancellationTokenSource.CreateLinkedTokenSource(ct, cancellationTokenSource.Token))
+			{
+				var valid = true;
+				try
+				{
+					try
+					{
+						valid = (await Session.GetService<StorageService>().GetProfileField(InstallVerifiedResult, cts.Token)) == "1";
+					}
+					catch (OnlineRequestFailedException ex) when (ex.Response.StatusCode == HttpStatusCode.Forbidden || ex.Response.StatusCode == HttpStatusCode.NotFound)
+					{
+						valid = false;
+					}
+				}
+				finally
+				{
+					try
+					{
+						await Session.GetService<StorageService>().DeleteProfileField(InstallVerified, cts.Token);
+					}
+					catch (OnlineRequestFailedException ex) when (ex.Response.StatusCode == HttpStatusCode.Forbidden || ex.Response.StatusCode == HttpStatusCode.NotFound)
+					{
+					}
+				}
+
+				if (!valid)
+				{
+					var message = "Failed to authenticate the installation. Likely a hack attempt.";
+					if (GameApplication.Instance.Args.PerformIapCheck)
+						throw new InvalidInstallationException(message);
+				}
+			}
+		}
 
 		public int Send(ArraySegment<byte> segment, TransportProtocol transportProtocol)
 		{

@@ -14,5 +14,14 @@ namespace EngineOnline.Engine
             Manager = World.GetCRM();
             base.OnCreate();
         }
+
+        /// <summary>
+        /// Token lookup of this layer. It declares no fast tokens, and a call for a base member
+        /// goes straight to Component, so every key passes to Component's lookup at the same level.
+        /// </summary>
+        protected static int rd(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        {
+            return Component.__ne3d4c169e652bd281002979e(fastTokenKey, level);
+        }
     }
 }

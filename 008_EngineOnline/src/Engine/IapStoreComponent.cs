@@ -9,12 +9,11 @@ using System.Threading;
 using EngineOnline.Engine;
 using EngineOnline.Engine.Utils;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.StandardCrm;
+using static EngineOnline.OnlinePlatform.StandardCrm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Atlas;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Logs;
 using Ixtarex.Util;
 using MonoTouch;
@@ -1159,7 +1158,7 @@ namespace EngineOnline.Engine
                     if (diff.Count != 0)
                     {
                         await GetComponent<CRMComponent>().CrmConfigAsync(ct);
-                        GetComponent<CRMComponent>().IapPurchase(packId);
+                        GetComponent<CRMComponent>().IapPurchase(packId, 1);
                     }
                 }
 

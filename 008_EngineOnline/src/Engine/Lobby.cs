@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EngineOnline.OnlinePlatform;
 using EngineOnline.OnlinePlatform.Lobby;
-using Ixtarex.OnlinePlatform.Federation;
+using static EngineOnline.OnlinePlatform.Federation;
 using Ixtarex.Templates;
 using Newtonsoft.Json.Linq;
 

@@ -24,7 +24,7 @@ namespace EngineOnline.Engine
 			}
         }
 
-        public static readonly RoutedEvent<ManagerEventArgs> ManagerCreated = new RoutedEvent<ManagerEventArgs>(RoutingStrategy.BubblingDown);
+        public static readonly RoutedEvent<ManagerEventArgs> ManagerCreated = new RoutedEvent<ManagerEventArgs>(RoutingStrategy.Tunnel);
 
         /// <summary>
         /// Per credential, one completion source per requested or registered type; each inner

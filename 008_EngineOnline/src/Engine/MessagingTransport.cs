@@ -168,7 +168,7 @@ namespace EngineOnline.Engine
         /// </summary>
         public Task DeleteMessage(MessageData data, CancellationToken ct)
         {
-            return messaging.DeleteMessages(ct, data.Id);
+            return messaging.DeleteMessages(ct, new[] { data.Id });
         }
 
         public Task DeleteMessages(IEnumerable<MessageData> messages, CancellationToken ct)

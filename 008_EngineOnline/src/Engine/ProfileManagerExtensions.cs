@@ -13,5 +13,10 @@ namespace EngineOnline.Engine
         {
             return world.GetGlobalComponent<ProfileManagerComponentBase>();
         }
+
+        public static ProfileManagerComponentBase GetProfileManager_Atlas(this World world)
+        {
+            return world.GetProfileManager();
+        }
     }
 }

@@ -1,3 +1,5 @@
+using Ixtarex.Engine;
+
 namespace EngineOnline.Engine {
     public class RequestResult {
         public uint Id { get; set; }

@@ -48,12 +48,12 @@ public static class SocialEnumExt
     
     public static atlas.SNS ToAtlas(this SnsBridge val)
     {
-        // Returned as is, relying on an implicit conversion between the two types.
-        return val;
+        // Both enums hold the same values, so the value converts as is.
+        return (atlas.SNS)val;
     }
     
     public static SnsBridge ToBridge(this atlas.SNS val)
     {
-        return val;
+        return (SnsBridge)val;
     }
 }

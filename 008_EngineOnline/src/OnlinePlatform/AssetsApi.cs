@@ -1,4 +1,3 @@
-using EngineOnline.Network;
 
 namespace EngineOnline.OnlinePlatform
 {

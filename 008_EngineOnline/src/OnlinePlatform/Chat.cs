@@ -263,7 +263,7 @@ namespace EngineOnline.OnlinePlatform
 		/// <param name="reportDescription">The description of the report</param>
 		///<param name="history">The log of the messages</param>
         /// <returns>The request message</returns>
-        public static FedRequestMessage ReportUser(Session session, ChatUser sender, ChatUser reported, string clientId, string language, ChannelType channelType, string channelName, ReportType reportType, string reportDescription, Ixtarex.Collections.SortedSet<ChatMessage> history)
+        public static FedRequestMessage ReportUser(Session session, ChatUser sender, ChatUser reported, string clientId, string language, ChannelType channelType, string channelName, ReportType reportType, string reportDescription, System.Collections.Generic.SortedSet<ChatMessage> history)
 		{
 			// Absolute URL to a separate reporting endpoint, not a path under the GroupChat
 			// service.
@@ -293,7 +293,7 @@ namespace EngineOnline.OnlinePlatform
 		/// Turns the message history into a JSON array, one object per message, in the order of the
 		/// underlying sorted set. Every entry is tagged with the same channel name.
 		/// </summary>
-		private static JArray ToJson(this Ixtarex.Collections.SortedSet<ChatMessage> history, string channelName)
+		private static JArray ToJson(this System.Collections.Generic.SortedSet<ChatMessage> history, string channelName)
 		{
 			var json = new JArray();
 			// Casts to the System SortedSet to enumerate, so messages come out in the set's

@@ -11,8 +11,6 @@ using Ixtarex.Collections;
 using Ixtarex.Logs;
 
 using Ixtarex.Util;
-using Ixtarex.Util.Json;
-using Ixtarex.Util.Json.Converters;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -68,7 +66,7 @@ namespace EngineOnline.OnlinePlatform
         public IEnumerable<ChatMessage> ChatMessages { get { return chatMessages.AsEnumerable(); } }
 
         private CancellationTokenSource listeningCancellationSource = new CancellationTokenSource();
-        protected Ixtarex.Collections.SortedSet<ChatMessage> chatMessages = new Ixtarex.Collections.SortedSet<ChatMessage>();
+        protected System.Collections.Generic.SortedSet<ChatMessage> chatMessages = new System.Collections.Generic.SortedSet<ChatMessage>();
 
         internal ChatRoom() { }
 

@@ -241,7 +241,7 @@ namespace EngineOnline.OnlinePlatform
         public async Task PromoteMemberToOwner(CancellationToken ct, Credential member, Session ownerSession)
         {
             // The request is signed with ownerSession but sent through this clan's Session.
-            using (var request = ClanApi.UpdateClan(ownerSession, Id, addOwners: new List<string> { member }))
+            using (var request = ClanApi.UpdateClan(ownerSession, Id, promoteToOwnerCredentials: new List<string> { member }))
             {
                 var response = await Session.JsonRequest(request, ct);
                 var data = response.Token as JObject;
@@ -258,7 +258,7 @@ namespace EngineOnline.OnlinePlatform
 
         public async Task DemoteOwnerToMember(CancellationToken ct, Credential owner, Session ownerSession)
         {
-            using (var request = ClanApi.UpdateClan(ownerSession, Id, removeOwners: new List<string> { owner }))
+            using (var request = ClanApi.UpdateClan(ownerSession, Id, demoteFromOwnerCredentials: new List<string> { owner }))
             {
                 var response = await Session.JsonRequest(request, ct);
                 var data = response.Token as JObject;
@@ -349,7 +349,7 @@ namespace EngineOnline.OnlinePlatform
             return Members?.FirstOrDefault(x => x.Credential == credentialOrFedId || x.FedId == credentialOrFedId); // Credential can be null for some members
         }
 
-        public async Task<ObjectResponse<T>> GetField<T>(CancellationToken ct, string fieldName, T defaultValue)
+        public async Task<ObjectResponse<T>> GetField<T>(CancellationToken ct, string fieldName, T defaultValue = default(T))
         {
             ObjectResponse<T> response = null;
 

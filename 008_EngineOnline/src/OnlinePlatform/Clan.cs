@@ -2,12 +2,10 @@ using System;
 using System.Net.Http;
 using System.Security.Cryptography;
 
-using EngineOnline.OnlinePlatform.REST;
 using Ixtarex.Collections;
 using Ixtarex.Logs;
 
 using Ixtarex.Util;
-using Ixtarex.Util.Json;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using EngineOnline.Network;
 using System.Net.Http.Headers;
 
 namespace EngineOnline.OnlinePlatform
@@ -8,7 +7,7 @@ namespace EngineOnline.OnlinePlatform
         /// <summary>
         /// Requests both the config and read-only storage scopes in one space-separated string.
         /// </summary>
-        public static FedRequestMessage GetConfigRequest(Session session, string selector, EntityTagHeaderValue etag)
+        public static FedRequestMessage GetConfigRequest(Session session, string selector = null, EntityTagHeaderValue etag = null)
         {
             var uri = "configs/users/me";
             if (!string.IsNullOrEmpty(selector))

@@ -38,7 +38,7 @@ namespace EngineOnline.OnlinePlatform
 		/// <summary>
 		/// A null scope makes new List throw, because scope?.Split gives null.
 		/// </summary>
-		public FedRequestMessage(string path, Session session, string scope) : this(default(OnlineService), path, session, new List<string>(scope?.Split(' '))) { }
+		public FedRequestMessage(string url, Session session, string scope) : this(default(OnlineService), url, session, new List<string>(scope?.Split(' '))) { }
 
 		/// <summary>
 		/// Construct a new call without session.

@@ -67,6 +67,14 @@ namespace EngineOnline.OnlinePlatform
 		}
 
 		/// <summary>
+		/// The body as a stream read while it arrives (a listen stream); ct stops the wait for it.
+		/// </summary>
+		public static Task<System.IO.Stream> GetBinaryStreamSocket(this HttpResponseMessage response, System.Threading.CancellationToken ct)
+		{
+			return response.Content.ReadAsStreamAsync(ct);
+		}
+
+		/// <summary>
 		/// Does not block: if the body has not been read yet, the message is left empty.
 		/// </summary>
 		public static string GetMessageSynchronously(this HttpResponseMessage response)

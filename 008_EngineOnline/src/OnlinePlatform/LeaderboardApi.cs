@@ -1,4 +1,3 @@
-using EngineOnline.Network;
 using System.Net.Http;
 
 namespace EngineOnline.OnlinePlatform

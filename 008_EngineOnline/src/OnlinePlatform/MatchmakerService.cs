@@ -5,7 +5,6 @@ namespace EngineOnline.OnlinePlatform
     using System.Threading;
     using System.Threading.Tasks;
     using Ixtarex.Aspects;
-    using IxtarexAtlas;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
 

@@ -1,4 +1,3 @@
-using EngineOnline.Network;
 using System;
 using System.Collections.Generic;
 using System.Linq;

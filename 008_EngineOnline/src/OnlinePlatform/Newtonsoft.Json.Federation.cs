@@ -60,7 +60,7 @@ namespace EngineOnline.OnlinePlatform
 			JToken jtoken = JToken.Load(reader);
 			// Fills the declared members first. Underscore fields are then copied as well, so such
 			// a field may appear both on a declared member and in CustomProperties.
-			jtoken.Populate<ICustomProperties>((ICustomProperties)prop);
+			((JObject)jtoken).Populate<ICustomProperties>((ICustomProperties)prop);
 			JObject jobj = jtoken as JObject;
 
 			if (jobj != null)

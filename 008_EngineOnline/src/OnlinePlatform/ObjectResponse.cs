@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http.Headers;
-using Ixtarex.Collections.Json;
 using Newtonsoft.Json.Linq;
 
 namespace EngineOnline.OnlinePlatform

@@ -1,4 +1,5 @@
 using Ixtarex.Collections;
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 namespace EngineOnline.OnlinePlatform

@@ -7,8 +7,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Net.Http.Headers;
-using StorageApi = EngineOnline.OnlinePlatform.Api.StorageApi;
-using EngineOnline.OnlinePlatform.Api;
+using StorageApi = EngineOnline.OnlinePlatform.StorageApi;
 
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;

@@ -184,7 +184,7 @@ namespace EngineOnline.OnlinePlatform
                     }
                     catch (OperationCanceledException) when (!ct.IsCancellationRequested)
                     {
-                        throw new OnlineRequestTimeout($"SetDeviceInfo timeout" , null, request);
+                        throw new OnlineRequestTimeout($"SetDeviceInfo timeout" , (HttpResponseMessage)null, request);
                     }
                 }
             }
@@ -245,11 +245,11 @@ namespace EngineOnline.OnlinePlatform
             }
             catch (TimeoutException e)
             {
-                throw new OnlineRequestFailedException("JsonRequest request failed", null, null, e);
+                throw new OnlineRequestFailedException("JsonRequest request failed", (HttpResponseMessage)null, null, e);
             }
             catch (HttpRequestException e)
             {
-                throw new OnlineRequestFailedException("JsonRequest request failed: " + e.Message, null, null, e);
+                throw new OnlineRequestFailedException("JsonRequest request failed: " + e.Message, (HttpResponseMessage)null, null, e);
             }
         }
 

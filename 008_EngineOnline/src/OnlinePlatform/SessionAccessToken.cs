@@ -97,6 +97,27 @@ namespace EngineOnline.OnlinePlatform
             return services[typeof(T)] as T;
         }
 
+        /// <summary>
+        /// Asks the authentication service for an access token for the scopes. A 403 that
+        /// carries a ban raises UserBanned and ends as UserBannedException.
+        /// </summary>
+        protected async Task<string> Authorize(IEnumerable<string> scopes, IReadOnlyDictionary<string, object> deviceArgs, CancellationToken ct)
+        {
+            using (var request = GetAuthorizeRequest(scopes.ToList(), deviceArgs))
+            {
+                try
+                {
+                    var response = await JsonRequest(request, ct);
+                    return (response.Token as JObject).SafeGetString("access_token", "");
+                }
+                catch (OnlineRequestFailedException e) when (e.Response?.StatusCode == HttpStatusCode.Forbidden)
+                {
+                    await ParseForbidden(e, ct);
+                    throw;
+                }
+            }
+        }
+
         protected Task<string> Authorize_Atlas(string scopes, CancellationTokenSource cts)
         {
             var tcs = new TaskCompletionSource<string>();

@@ -157,7 +157,7 @@ namespace EngineOnline.OnlinePlatform
                     }
                     catch (OperationCanceledException) when (!ct.IsCancellationRequested)
                     {
-                        throw new OnlineRequestTimeout($"GetTransferCode timeout", null, request);
+                        throw new OnlineRequestTimeout($"GetTransferCode timeout", (HttpResponseMessage)null, request);
                     }
                 }
             }
@@ -181,7 +181,7 @@ namespace EngineOnline.OnlinePlatform
                     }
                     catch (OperationCanceledException) when (!ct.IsCancellationRequested)
                     {
-                        throw new OnlineRequestTimeout($"AuthorizeTransferCode timeout", null, request);
+                        throw new OnlineRequestTimeout($"AuthorizeTransferCode timeout", (HttpResponseMessage)null, request);
                     }
                 }
             }
@@ -203,7 +203,7 @@ namespace EngineOnline.OnlinePlatform
                     }
                     catch (OperationCanceledException) when (!ct.IsCancellationRequested)
                     {
-                        throw new OnlineRequestTimeout($"CreateAlias timeout", null, request);
+                        throw new OnlineRequestTimeout($"CreateAlias timeout", (HttpResponseMessage)null, request);
                     }
                 }
             }
@@ -228,7 +228,7 @@ namespace EngineOnline.OnlinePlatform
                     }
                     catch (OperationCanceledException) when (!ct.IsCancellationRequested)
                     {
-                        throw new OnlineRequestTimeout($"LookupAlias timeout", null, request);
+                        throw new OnlineRequestTimeout($"LookupAlias timeout", (HttpResponseMessage)null, request);
                     }
                 }
             }

@@ -162,6 +162,75 @@ namespace EngineOnline.OnlinePlatform
             }
         }
 
+        #region IFastAccess
+        void IFastAccess.SetFastValue(int token, int level, object value)
+        {
+            if (level != 0) throw new FastAccessException(token);
+            switch (token)
+            {
+                case 1: Id = (string)value; break;
+                case 2: Name = (string)value; break;
+                case 3: Revision = (int)value; break;
+                case 4: StartDate = (DateTime)value; break;
+                case 5: EndDate = (DateTime)value; break;
+                case 6: ParticipationType = (EParticipationType)value; break;
+                case 7: TournamentType = (TournamentMethod)value; break;
+                case 8: LeaderboardId = (string)value; break;
+                case 9: LeaderboardSort = (string)value; break;
+                case 10: LeaderboardMinScore = (int)value; break;
+                case 11: LeaderboardRewards = (List<TournamentRewards>)value; break;
+                case 12: Fields = (Dictionary<string, object>)value; break;
+                default: throw new FastAccessException(token);
+            }
+        }
+
+        object IFastAccess.GetFastValue(int token, int level)
+        {
+            if (level != 0) throw new FastAccessException(token);
+            switch (token)
+            {
+                case 1: return Id;
+                case 2: return Name;
+                case 3: return Revision;
+                case 4: return StartDate;
+                case 5: return EndDate;
+                case 6: return ParticipationType;
+                case 7: return TournamentType;
+                case 8: return LeaderboardId;
+                case 9: return LeaderboardSort;
+                case 10: return LeaderboardMinScore;
+                case 11: return LeaderboardRewards;
+                case 12: return Fields;
+                default: throw new FastAccessException(token);
+            }
+        }
+
+        private static Dictionary<FastTokenKey, int> __FastAccessMap;
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+        private static int GetFastToken(FastTokenKey fastTokenKey, int level)
+        {
+            if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(12)
+            {
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "Id")] = 1,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "Name")] = 2,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "Revision")] = 3,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "StartDate")] = 4,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "EndDate")] = 5,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "ParticipationType")] = 6,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "TournamentType")] = 7,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "LeaderboardId")] = 8,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "LeaderboardSort")] = 9,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "LeaderboardMinScore")] = 10,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "LeaderboardRewards")] = 11,
+                [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent", "Fields")] = 12,
+            };
+            int token;
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) return 0;
+            return token | (level << 24);
+        }
+        #endregion
+
         /// <summary>
         /// Base type for one reward tier; a cast tells whether it is ranked or by percentile.
         /// </summary>
@@ -169,6 +238,42 @@ namespace EngineOnline.OnlinePlatform
         public class TournamentRewards : IFastAccess
         {
             public List<Reward> Rewards { get; set; }
+
+            #region IFastAccess
+            void IFastAccess.SetFastValue(int token, int level, object value)
+            {
+                if (level != 0) throw new FastAccessException(token);
+                switch (token)
+                {
+                    case 1: Rewards = (List<Reward>)value; break;
+                    default: throw new FastAccessException(token);
+                }
+            }
+
+            object IFastAccess.GetFastValue(int token, int level)
+            {
+                if (level != 0) throw new FastAccessException(token);
+                switch (token)
+                {
+                    case 1: return Rewards;
+                    default: throw new FastAccessException(token);
+                }
+            }
+
+            private static Dictionary<FastTokenKey, int> __FastAccessMap;
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            private static int GetFastToken(FastTokenKey fastTokenKey, int level)
+            {
+                if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(1)
+                {
+                    [new FastTokenKey("[Game.dll]EngineOnline.OnlinePlatform.SocialEvent/TournamentRewards", "Rewards")] = 1,
+                };
+                int token;
+                if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) return 0;
+                return token | (level << 24);
+            }
+            #endregion
         }
 
         [FastAccess]

@@ -5,7 +5,7 @@ namespace EngineOnline.OnlinePlatform
     using System.Net.Http;
     using System.Threading;
     using System.Threading.Tasks;
-    using static IxtarexAtlas.SocialProfileApi;
+    using static SocialProfileApi;
 
     public class SocialProfileService : Service
     {

@@ -1,4 +1,3 @@
-using Ixtarex.ECL;
 using Ixtarex.Util;
 using System;
 using System.Collections.Generic;

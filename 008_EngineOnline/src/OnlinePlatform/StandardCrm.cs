@@ -1,4 +1,3 @@
-using Ixtarex.Crm;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,4 +1,3 @@
-using EngineOnline.Network;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;

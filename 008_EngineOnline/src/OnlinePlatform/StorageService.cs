@@ -5,7 +5,6 @@ namespace EngineOnline.OnlinePlatform
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
-    using IxtarexAtlas;
     using Newtonsoft.Json.Linq;
 
     // <summary>

@@ -1,5 +1,4 @@
 using System;
-using Ixtarex.Collections.Json;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
 

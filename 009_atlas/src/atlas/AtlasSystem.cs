@@ -63,18 +63,23 @@ namespace atlas
     }
 }
 
+// Repeats of the atlas enums above, which callers name (atlas.SNS, atlas.LeaderboardType); each is
+// built once, from namespace atlas.
+#if ATLAS_ENUM_REPEATS
 public enum LinkCredentialFlow
 {
     NO_LINK,
     SINGLE_DEVICE,
     MULTIPLE_DEVICES,
 }
+#endif
 
 namespace Ixtarex.Atlas
 {
     using Ixtarex.Util;
     using Ixtarex.Engine;
 
+#if ATLAS_ENUM_REPEATS
     public enum LeaderboardType
     {
         TOP = 1,
@@ -89,6 +94,7 @@ namespace Ixtarex.Atlas
         SINGLE_DEVICE,
         MULTIPLE_DEVICES,
     }
+#endif
 
 
     internal static class NativeAtlas
@@ -96,6 +102,7 @@ namespace Ixtarex.Atlas
         public const string DllName = "NativeAtlas";
     }
 
+#if ATLAS_ENUM_REPEATS
     public enum SNS : int
     {
         Undefined = 0,
@@ -105,6 +112,7 @@ namespace Ixtarex.Atlas
         MicrosoftGraph = 4,
         AppleSignIn = 5
     }
+#endif
 
     public class NativeAtlasDll
     {
@@ -204,7 +212,7 @@ namespace Ixtarex.Atlas
                 case PlayMode.Stopped:
                     // Stopping out of a reload keeps the library alive, so a reload does not
                     // destroy and recreate it.
-                    if (e.PreviousPlayMode != PlayMode.Reloading && isCreated)
+                    if (e.PreviousPlayMode != PlayMode.Loading && isCreated)
                     {
                         atlas.Bridge.Destroy();
                         isCreated = false;

@@ -4,7 +4,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Util;
 
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 
 using Reflection = System.Reflection;
 
@@ -13,7 +12,7 @@ namespace Game
 {
     [Component("Scripting/Room Definition", false)]
     [FastAccess]
-    public class RoomDefinitionComponent : Component
+    public class RoomDefinitionComponent : Ixtarex.Engine.Component
     {
         public Color Color
         {

@@ -10,7 +10,6 @@ using Jsonal = Ixtarex.Util.Json;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Ixtarex.Engine.Math;
 
 
 namespace Game

@@ -77,11 +77,11 @@ namespace Ixtarex
             bool info = this.Info;
             bool server = this.Server;
 
-            Log.DisableLogFileMemberLine = !FileMemberLine;
+            Ixtarex.Log.DisableLogFileMemberLine = !FileMemberLine;
             // Hands the lists over by reference, so later edits to Files or Members reach the
             // logger without calling Apply.
-            Log.LogFilesFilter = Files;
-            Log.LogMembersFilter = Members;
+            Ixtarex.Log.LogFilesFilter = Files;
+            Ixtarex.Log.LogMembersFilter = Members;
         }
 
         
@@ -109,13 +109,13 @@ namespace Ixtarex
         {
             // The current logger state acts as the fallback for any key that is missing from the
             // file.
-            this.Warning = Log.TestLogCategory(Logs.LogLevel.Warning);
-            this.Debug = Log.TestLogCategory(Logs.LogLevel.Debug);
-            this.Info = Log.TestLogCategory(Logs.LogLevel.Info);
-            this.Server = Log.TestLogCategory(Logs.LogLevel.Server);
+            this.Warning = Ixtarex.Log.TestLogCategory(Logs.LogLevel.Warning);
+            this.Debug = Ixtarex.Log.TestLogCategory(Logs.LogLevel.Debug);
+            this.Info = Ixtarex.Log.TestLogCategory(Logs.LogLevel.Info);
+            this.Server = Ixtarex.Log.TestLogCategory(Logs.LogLevel.Server);
 
-            Files = Log.LogFilesFilter;
-            Members = Log.LogMembersFilter;
+            Files = Ixtarex.Log.LogFilesFilter;
+            Members = Ixtarex.Log.LogMembersFilter;
 
             var json = LoadJsonFromFile();
             if (json == null)

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using EngineOnline.Engine;
 
 namespace Ixtarex.Engine.Notifications
 {

@@ -236,7 +236,7 @@ namespace Ixtarex.Engine.Templates
 			    return true;
 			// A template whose base was not found but comes from a .bdae file is still treated as
 			// a scene template.
-			if(obj.GetError() == TObject.Error.BaseObjectNotFound &&
+			if(obj.GetError() == TObject.Error.FileNotFound &&
 			        obj.SourceName.Contains(".bdae"))
 			    return true;
 			return false;

@@ -140,7 +140,7 @@ namespace Ixtarex.Engine.Text
             if (TalrolinStream.Exists(metafile))
             {
                 FontMetaFileReader reader = new FontMetaFileReader();
-                using (var stream = AssetStream.OpenRead(TalrolinStream.ResolvePath(metafile, TalrolinStream_private.LocationType.Asset), BypassPointerResolution: false))
+                using (var stream = AssetStream.OpenRead(TalrolinStream.ResolvePath(metafile, TalrolinStream_private.LocationType.Asset)))
                 {
                     if (!stream.IsOpen)
                         return;
@@ -152,7 +152,7 @@ namespace Ixtarex.Engine.Text
                     {
                         // Meta files are read as little-endian. A read that throws leaves the font
                         // without a lookup table.
-                        MetaFileData = reader.ReadFile(stream, Endianess.LittleEndian);
+                        MetaFileData = reader.ReadFile(stream, Endianess.Little);
                     }
                     catch (Exception)
                     {

@@ -71,15 +71,15 @@ namespace Ixtarex.Engine
         }
         #endregion
 
-        public Connection InConnection { get; private set; }
+        public Sequences.Connection InConnection { get; private set; }
 
-        public Connection InputInstanceConnection { get; private set; }
+        public Sequences.Connection InputInstanceConnection { get; private set; }
 
-        public Connection OutConnection { get; private set; }
+        public Sequences.Connection OutConnection { get; private set; }
 
-        public Connection EndOfClipConnection { get; private set; }
+        public Sequences.Connection EndOfClipConnection { get; private set; }
 
-        public Connection OutInstanceConnection { get; private set; }
+        public Sequences.Connection OutInstanceConnection { get; private set; }
 
         #region Constructor
 
@@ -106,7 +106,7 @@ namespace Ixtarex.Engine
             this.cinematicComponent = GetCinematicComponent(context);
         }
 
-        public override void Run(Connection input, IScriptContext context, RunResult result)
+        public override void Run(Sequences.Connection input, IScriptContext context, RunResult result)
         {
             // A connected instance input can change between runs, so the component is looked up
             // again each time instead of reusing the cached one.
@@ -133,9 +133,9 @@ namespace Ixtarex.Engine
                 OutInstanceConnection.SetValue(InputInstanceConnection.GetValue(context), context);
             }
 
-            // Flow stays Waiting on "out"; the end of the clip is reported through the separate
+            // Flow stays Running on "out"; the end of the clip is reported through the separate
             // event output.
-            result.Set(OutConnection, BehaviorTreeFlowResult.Waiting);
+            result.Set(OutConnection, BehaviorTreeFlowResult.Running);
         }
 
         public override void OnStop(IScriptContext context)
@@ -165,7 +165,7 @@ namespace Ixtarex.Engine
                     OutInstanceConnection.SetValue(cinematicComponent.GameObject, eventContext);
                 }
 
-                EventTriggered?.Invoke(this, new EventTriggeredEventArgs(EndOfClipConnection, null, new Dictionary<Connection, object>()));
+                EventTriggered?.Invoke(this, new EventTriggeredEventArgs(EndOfClipConnection, null, new Dictionary<Sequences.Connection, object>()));
             }
         }
 

@@ -138,7 +138,7 @@ namespace Ixtarex.Atlas
                 return false;
 
             StringBuilder strData = new StringBuilder(dataSize);
-            atlas.ResponseValue ret = atlas.GameOptions.GetDeviceSpecsData(strData, (uint)dataSize);
+            atlas.ResponseValue ret = (atlas.ResponseValue)atlas.GameOptions.GetDeviceSpecsData(strData, (uint)dataSize);
             if (ret != atlas.ResponseValue.SUCCESS)
                 return false;
 

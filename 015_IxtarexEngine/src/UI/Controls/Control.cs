@@ -89,7 +89,7 @@ namespace Ixtarex.Engine.UI.Controls
 		protected virtual object ControlValue { get; set; }
 
 		[System.ComponentModel.Category("Anchor")]
-		[Util.ForceEnumList(Util.ForceEnumListAttribute.ViewTypes.HorizontalDropDown)]
+		[Util.ForceEnumList(Util.ForceEnumListAttribute.ViewTypes.DropDown)]
 		public AnchorReference AnchorReference
 		{
 			get { return anchorReference; }

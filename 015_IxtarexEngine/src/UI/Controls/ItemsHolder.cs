@@ -1,9 +1,7 @@
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Data.List;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Templates.Behaviour;
 using Ixtarex.Engine.UI.Utils;
 using Ixtarex.Templates;
 using Ixtarex.Engine.UI.Layout;

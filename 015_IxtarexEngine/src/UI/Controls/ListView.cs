@@ -5,10 +5,8 @@ using System.Linq;
 
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Data.List;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Templates.Behaviour;
 using Ixtarex.Engine.UI.Utils;
 using Ixtarex.Templates;
 using Ixtarex.Engine.UI.Layout;
@@ -473,12 +471,16 @@ namespace Ixtarex.Engine.UI.Controls
 		}
 		#endregion //Selection logic
 
-		protected virtual void SetItem(DisplayObject item, int index)
+		/// <summary>
+		/// Returns the display item the ItemData handlers left in the event, which may replace
+		/// the given one.
+		/// </summary>
+		protected virtual DisplayObject SetItem(DisplayObject item, int index)
 		{
 			var dataItem = dataSource?.ElementAt(index);
 			if (item is IListDataHandler && dataItem != null)
 			{
-				((item as IListDataHandler).SetData(dataItem));
+				(item as IListDataHandler).SetData(dataItem);
 			}
 
 			//Fires always, with or without data object.
@@ -486,7 +488,9 @@ namespace Ixtarex.Engine.UI.Controls
 			{
 				ListViewItemEventArgs e = new ListViewItemEventArgs(index) { DisplayItem = item, Data = dataItem };
 				ItemData?.Invoke(this, e);
+				return e.DisplayItem;
 			}
+			return item;
 		}
 
 		public virtual void DisplayList()

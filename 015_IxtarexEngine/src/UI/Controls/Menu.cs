@@ -345,10 +345,5 @@ namespace Ixtarex.Engine.UI.Controls
         }
     }
 
-    /// <summary>
-    /// Menu stack - dedicate event handler
-    /// </summary>
-    public delegate void MenuStackEventHandler(object sender, MenuEventArgs e);
-
     #endregion
 }

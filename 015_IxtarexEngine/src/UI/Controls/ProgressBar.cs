@@ -1,6 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Drawing.Fill;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Sprites;

@@ -5,7 +5,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Graphics;
 using Ixtarex.Logs;
 using Ixtarex.Util;
 
@@ -531,7 +530,7 @@ namespace Ixtarex.Engine.UI.Controls
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
 				// Names unknown here are looked up in the base class one level higher.
-				token= ContainerControl.csl(fastTokenKey, level+1);
+				token= ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
 			}
 			else
 			{

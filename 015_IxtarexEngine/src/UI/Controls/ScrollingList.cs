@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Color32 = Ixtarex.Util.Color32;
+using Color32 = Ixtarex.Engine.Color32;
 using Rectangle = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
 using Matrix = Ixtarex.Engine.UI.Flash.Geom.Matrix;
 using Borders = Ixtarex.Engine.UI.Flash.Geom.Borders;
@@ -243,7 +243,7 @@ namespace Ixtarex.Engine.UI.Controls
 
         [System.ComponentModel.Browsable(false)]
         [FastAccess]
-        public Tween.EaseDelegate ScrollEase { get; set; } = Easing.Quintic.EaseOut;
+        public Tween.EaseDelegate ScrollEase { get; set; } = Animation.Easing.Quintic.EaseOut;
 
         [System.ComponentModel.Category("Configuration - Scroll"), FastAccess]
         public float AutoScrollDuration { get; set; } = 1000;
@@ -973,10 +973,10 @@ namespace Ixtarex.Engine.UI.Controls
                                     : HorizontalAnchor.None,
                                     layout?.HSpacing ?? 0f);
                     objs.PositionRelativeTo(bounds,
-                                            vAnchor: orientation == Orientation.Vertical
+                                            vertical: orientation == Orientation.Vertical
                                                      ? layout?.VAnchor ?? VerticalAnchor.Center
                                                      : VerticalAnchor.None,
-                                            hAnchor: orientation == Orientation.Horizontal
+                                            horizontal: orientation == Orientation.Horizontal
                                                      ? layout?.HAnchor ?? HorizontalAnchor.Center
                                                      : HorizontalAnchor.None);
                 }
@@ -1033,8 +1033,8 @@ namespace Ixtarex.Engine.UI.Controls
                     obj.Translation = boundsTracker.GetCachedPositionAtIndex(index);
                 else
                     obj.PositionRelativeTo(bounds,
-                                           vAnchor: layout?.VAnchor ?? VerticalAnchor.Center,
-                                           hAnchor: layout?.HAnchor ?? HorizontalAnchor.Center);
+                                           vertical: layout?.VAnchor ?? VerticalAnchor.Center,
+                                           horizontal: layout?.HAnchor ?? HorizontalAnchor.Center);
 
                 StoreItemTransform(obj);
                 // Same gap correction for single items. It runs only when this call first stored

@@ -6,7 +6,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Ui;
 
 namespace Ixtarex.Engine.UI.Controls
 {
@@ -135,7 +134,10 @@ namespace Ixtarex.Engine.UI.Controls
 
         #endregion
 
-		void IFastAccess.SetFastValue(int token, int level, object value)
+		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
 		{
 			if (level!=0)
 			{
@@ -189,7 +191,7 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 		}
 		
-		object IFastAccess.GetFastValue(int token, int level)
+		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
 		{
 			if (level!=0)
 			{
@@ -211,7 +213,7 @@ namespace Ixtarex.Engine.UI.Controls
 		}
 		
 		[MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int cud(FastTokenKey fastTokenKey, int level)
+        protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap==null)
 			{
@@ -231,7 +233,7 @@ namespace Ixtarex.Engine.UI.Controls
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
-				token= CheckBox.csk(fastTokenKey, level+1);
+				token= CheckBox.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
 			}
 			else
 			{

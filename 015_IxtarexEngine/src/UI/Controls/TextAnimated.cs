@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Ixtarex.Aspects.Weaver;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -245,7 +244,7 @@ namespace Ixtarex.Engine.UI.Controls
 			int fieldId;
 			if (!(TextAnimated.__FastAccessMap.TryGetValue (fastTokenKey, out fieldId))) {
 				// was not found in the dictionary, maybe it is public
-				fieldId = Textfield.cnc (fastTokenKey, level+1);
+				fieldId = Textfield.__ne3d4c169e652bd281002979e (fastTokenKey, level+1);
 			} else {
 				// The level is packed above bit 24, and the field id sits in the low bits.
 				fieldId |= (level << 24);

@@ -157,12 +157,10 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 btnClose.LabelSprite = text_sprite;
                 btnClose.AddChildAt(CreateBackground(btnClose.LocalBounds, defaultBackColor), 0);
                 btnClose.SetAnchorHelper(
-                    VerticalAnchor: null,
-                    HorizontalAnchor: HorizontalAnchor.Right,
-                    Bottom: null,
-                    Right: null,
-                    AnchorX: 260 * MenuScale,
-                    AnchorY: 260 * MenuScale 
+                    vAnchor: null,
+                    hAnchor: HorizontalAnchor.Right,
+                    bottomPadding: null,
+                    rightPadding: 260 * MenuScale
                     );
                 AddChild(btnClose);
             }
@@ -178,12 +176,10 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 btnCancel.LabelSprite = text_sprite;
                 btnCancel.AddChildAt(CreateBackground(btnCancel.LocalBounds, Color32.FromARGB(0xFF_A5_00_00)), 0);
                 btnCancel.SetAnchorHelper(
-                    VerticalAnchor: null,
-                    HorizontalAnchor: HorizontalAnchor.Right,
-                    Bottom: null,
-                    Right: null,
-                    AnchorX: 150 * MenuScale,
-                    AnchorY: 150 * MenuScale
+                    vAnchor: null,
+                    hAnchor: HorizontalAnchor.Right,
+                    bottomPadding: null,
+                    rightPadding: 150 * MenuScale
                     );
                 AddChild(btnCancel);
             }
@@ -199,12 +195,10 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 btnApply.LabelSprite = text_sprite;
                 btnApply.AddChildAt(CreateBackground(btnApply.LocalBounds, defaultBackColor), 0);
                 btnApply.SetAnchorHelper(
-                    VerticalAnchor: null,
-                    HorizontalAnchor: HorizontalAnchor.Right,
-                    Bottom: null,
-                    Right: null,
-                    AnchorX: 10,
-                    AnchorY: 10
+                    vAnchor: null,
+                    hAnchor: HorizontalAnchor.Right,
+                    bottomPadding: null,
+                    rightPadding: 10
                     );
                 AddChild(btnApply);
             }
@@ -324,7 +318,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             listViewItems.ItemCount = filteredItems.Count;
             listViewItems.DisplayList();
             //Update the Category colors
-            foreach (var button in listViewCategories.GetAllDisplayItems())
+            foreach (Button button in listViewCategories.GetAllDisplayItems())
             {
                 Textfield label = button.LabelSprite as Textfield;
                 label.TextColor32 = (button.Label == currentCategory) ? Color32.Green : Color32.White;

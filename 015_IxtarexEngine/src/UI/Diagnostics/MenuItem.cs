@@ -560,7 +560,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 }
             int tk;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out tk))
-                return csr(fastTokenKey, level + 1);
+                return __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 tk |= (level << 24);
             return tk;

@@ -185,7 +185,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             // level in the bits from 24 upward, e.g. token 2 at level 1 gives 0x01000002.
             int fastToken;
             if ((__FastAccessMap.TryGetValue(fastTokenKey, out fastToken) == false))
-                fastToken = ScrollBar.ctw(fastTokenKey, (level + 1));
+                fastToken = ScrollBar.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1));
             else
                 fastToken |= level << 24;
             return fastToken;

@@ -86,7 +86,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
         };
             int fastToken;
             if ((__FastAccessMap.TryGetValue(fastTokenKey, out fastToken) == false))
-                fastToken = Switch.cud(fastTokenKey, (level + 1));
+                fastToken = Switch.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1));
             else
                 fastToken |= level << 24;
             return fastToken;

@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace Ixtarex.Engine.UI.Drawing
 {
+    using Graphics = Ixtarex.Engine.UI.Flash.Display.Graphics;
+
     /// <summary>
     /// Nine-slice scaler: corners keep their size, edges stretch along one axis and the center
     /// along both.

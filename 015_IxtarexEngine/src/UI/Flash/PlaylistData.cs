@@ -4,6 +4,8 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Filters;
 
 namespace Ixtarex.Engine.UI.Flash {
+    using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
+
     /// <summary>
     /// Placement record for one display-list tag, laid out to match the native struct: strings as
     /// LPStr, bools as single bytes, matrices as 6 floats and colour transforms as 8.

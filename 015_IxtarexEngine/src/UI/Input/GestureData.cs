@@ -1,5 +1,4 @@
 using Ixtarex.Engine.UI.Flash;
-using Ixtarex.Engine.UI.Flash.DataStructures;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 

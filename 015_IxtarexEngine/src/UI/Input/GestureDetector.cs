@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Util.Events;
 
 namespace Ixtarex.Engine.UI.Input
 {

@@ -38,7 +38,7 @@ namespace Ixtarex.Engine.UI.Layout
 
             // Spacing is always computed automatically, so the gaps between objects fill the
             // reference width exactly, whatever HSpacing holds.
-            Distribute(interactiveObjects, referenceBounds, autoVSpacing: false, autoHSpacing: true, vertical: VerticalAnchor.None, horizontal: hAnchor);
+            interactiveObjects.Distribute(referenceBounds, autoVSpacing: false, autoHSpacing: true, vertical: VerticalAnchor.None, horizontal: hAnchor);
         }
     }
 }

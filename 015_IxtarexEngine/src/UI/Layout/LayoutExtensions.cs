@@ -654,7 +654,7 @@ namespace Ixtarex.Engine.UI.Layout
         /// ScaleTo, centred in the target. Stretch returns identity, and NoScaleGlobal keeps scale
         /// 1 but is still centred.
         /// </summary>
-        internal static Matrix GetScaleModeMatrix(Rectangle source, Rectangle target, ScaleMode scaleMode)
+        internal static Matrix GetScaleModeMatrix(this Rectangle source, Rectangle target, ScaleMode scaleMode)
         {
             if (scaleMode == ScaleMode.Stretch)
                 return Matrix.Identity;

@@ -63,6 +63,7 @@ namespace Ixtarex.Engine.UI.Layout
         ShowAll,
         FitWidth,
         FitHeight,
+        Stretch,
         NoScaleGlobal
     };
 

@@ -176,8 +176,8 @@ namespace Ixtarex.Engine.UI.Sprites
             // Converts the older single-axis padding into Padding once and then clears it. The
             // horizontal step runs last and overwrites padding, so only one axis survives if both
             // are set.
-            if( vPadding != 0 && VAnchor != VerticalAnchor.NONE ) { padding = LayoutExtensions.ConvertPadding( this, 0, vPadding ); vPadding = 0; }
-            if( hPadding != 0 && HAnchor != HorizontalAnchor.NONE ) { padding = LayoutExtensions.ConvertPadding( this, hPadding, 0 ); hPadding = 0; }
+            if( vPadding != 0 && VAnchor != VerticalAnchor.None ) { padding = LayoutExtensions.ConvertPadding( this, 0, vPadding ); vPadding = 0; }
+            if( hPadding != 0 && HAnchor != HorizontalAnchor.None ) { padding = LayoutExtensions.ConvertPadding( this, hPadding, 0 ); hPadding = 0; }
 
             // Children listen to LayoutEnd to relayout themselves, so turning off dispatch also
             // stops them from cascading.

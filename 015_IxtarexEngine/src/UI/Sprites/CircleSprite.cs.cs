@@ -3,7 +3,7 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Drawing.Fill;
 using System;
 using System.ComponentModel;
-using Color = Ixtarex.Engine.UI.Flash.Display.Color32;
+using Color = Ixtarex.Engine.Color32;
 
 namespace Ixtarex.Engine.UI.Sprites
 {

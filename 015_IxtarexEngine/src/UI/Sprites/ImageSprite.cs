@@ -237,7 +237,7 @@ namespace Ixtarex.Engine.UI.Sprites
 		{
 			// Scaling needs valid bounds, a scaling mode and loaded pixels; otherwise the bitmap
 			// keeps its natural size.
-			if (imageBounds.IsValid && scaleMode != ScaleMode.None && bitmap.BitmapData != null)
+			if (imageBounds.IsValid && scaleMode != ScaleMode.Stretch && bitmap.BitmapData != null)
 			{
 				UpdateImageBoundsSprite();
 				bitmap.ScaleTo(imageBounds, scaleMode);

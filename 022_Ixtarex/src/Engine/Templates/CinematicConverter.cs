@@ -238,10 +238,10 @@ namespace Ixtarex.Engine.Templates
         public static PropertyReference CreatePropertyReferences(object instance, string path)
         {
             PathQuery path_query = new PathQuery(path);
-            if (path_query.IsSupported(PathObjectType.GameObject, PathObjectType.Field))
+            if (path_query.IsSupported(PathObjectType.Object, PathObjectType.Property))
                 return path_query.FindProperties(instance as GameObject).FirstOrDefault();
 
-            if (path_query.IsSupported(PathObjectType.Component, PathObjectType.Field))
+            if (path_query.IsSupported(PathObjectType.Component, PathObjectType.Property))
                 return path_query.FindProperties(instance as Component).FirstOrDefault();
 
             return null;

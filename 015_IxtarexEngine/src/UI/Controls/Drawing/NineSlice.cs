@@ -5,7 +5,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Util;
 
 using Ixtarex.Engine.Input;
-using Ixtarex.Engine.InputOld;
 
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -865,7 +864,7 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 			// 0x01000003.
 			if (!NineSlice.__FastAccessMap.TryGetValue(fastTokenKey, out int code))
 			{
-				code = Control.csr(fastTokenKey, (level + 1));
+				code = Control.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1));
 			}
 			else
 			{

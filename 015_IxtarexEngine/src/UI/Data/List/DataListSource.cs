@@ -21,7 +21,7 @@ namespace Ixtarex.Engine.UI.Data.List
         }
     }
 
-    public class DataListSource<T> : IDataListSource<T>
+    public class DataListSource<T> : IDataListSource<T>, IEnumerable<T>
     {
         internal IList<T> entries;
 

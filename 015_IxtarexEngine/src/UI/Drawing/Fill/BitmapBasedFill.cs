@@ -5,6 +5,8 @@ using System;
 
 namespace Ixtarex.Engine.UI.Drawing.Fill
 {
+    using Graphics = Ixtarex.Engine.UI.Flash.Display.Graphics;
+
     /// <summary>
     /// Base for fills that map a texture through a 2D matrix built from translation, scale and
     /// rotation.

@@ -8,6 +8,8 @@ using Ixtarex.Util;
 
 namespace Ixtarex.Engine.UI.Drawing.Fill
 {
+    using Graphics = Ixtarex.Engine.UI.Flash.Display.Graphics;
+
     /// <summary>
     /// Textured fill loaded from a file path; an empty path leaves no bitmap, and then BeginFill
     /// draws nothing.

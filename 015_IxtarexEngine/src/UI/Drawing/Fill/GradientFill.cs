@@ -6,6 +6,8 @@ using System.Collections.Generic;
 
 namespace Ixtarex.Engine.UI.Drawing.Fill
 {
+    using Graphics = Ixtarex.Engine.UI.Flash.Display.Graphics;
+
     public struct ColorStop
     {
         public Color32 Color { get; set; }

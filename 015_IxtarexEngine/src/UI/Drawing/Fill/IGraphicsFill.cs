@@ -3,6 +3,8 @@ using System;
 
 namespace Ixtarex.Engine.UI.Drawing.Fill
 {
+    using Graphics = Ixtarex.Engine.UI.Flash.Display.Graphics;
+
     /// <summary>
     /// Interface for fill objects that can be used in combination with a <see cref="Graphics" /> object.
     /// </summary>

@@ -4,6 +4,8 @@ using System;
 
 namespace Ixtarex.Engine.UI.Drawing.Fill
 {
+    using Graphics = Ixtarex.Engine.UI.Flash.Display.Graphics;
+
     /// <summary>
     /// Single-colour fill; Change fires only when the colour actually changes.
     /// </summary>

@@ -15,7 +15,7 @@ using Ixtarex.Util;
 
 namespace Ixtarex.Engine.UI.Flash.Display {
     [FastAccess]
-    public abstract class DisplayObject : EventDispatcher, ITemplatable {
+    public abstract class DisplayObject : EventDispatcher, ITemplatable, IFastAccess {
         [Flags]
         public enum FlagsType : byte {
             CanSave = 2
@@ -1100,8 +1100,8 @@ namespace Ixtarex.Engine.UI.Flash.Display {
             base.DispatchEvent(func, sender, e);
 
             // Each level forwards to its parent, so one call bubbles to the root unless the phase
-            // is AtTarget or the event does not bubble.
-            if (e.Phase != EventPhase.AtTarget && e.Bubbles && Parent != null) {
+            // is Capturing (each capture candidate is called on its own) or the event does not bubble.
+            if (e.Phase != EventPhase.Capturing && e.Bubbles && Parent != null) {
                 e.Phase = EventPhase.Bubbling;
                 Parent.DispatchEvent(func, sender, e);
             }
@@ -1219,7 +1219,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
         }
 
         private HashSet<TName> overrides = null;
-        public void SetTemplateOverride(TName name, bool value) {
+        public void SetTemplateOverride(TName name, bool value = true) {
             if (value) {
                 if (overrides == null) {
                     overrides = new HashSet<TName>();
@@ -1321,6 +1321,27 @@ namespace Ixtarex.Engine.UI.Flash.Display {
         private static Dictionary<string, Type> mapping = new Dictionary<string, Type>();
 
         /**********************************************************
+         **   FAST ACCESS
+         **********************************************************/
+
+        // DisplayObject has no fast tokens of its own: its token lookup finds none, so its members
+        // are reached through reflection, and a token addressed to its level is an error.
+        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+        protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value) {
+            throw new FastAccessException(token);
+        }
+
+        protected object __n7e112281d370f3d69a0cd4d1(int token, int level) {
+            throw new FastAccessException(token);
+        }
+
+        protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level) {
+            return level << 24;
+        }
+
+        /**********************************************************
          **   CREATION
          **********************************************************/
 
@@ -1331,7 +1352,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
             }
 
             // Create the context for the template we'll apply:
-            TemplateContext context = new TemplateContext(defaultTypeInclusive: true);
+            TemplateContext context = new TemplateContext(defaultBase: true);
             context.AddConverter(new UITemplateConverter());
             context.AddTypeResolver(new DictionaryTemplateTypeResolver(mapping));
 

@@ -597,10 +597,13 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 			children.Clear();
 		}
 
-		void IFastAccess.SetFastValue(int token, int level, object value) {
+		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value) {
 			// A level above 0 is passed up to the base class with one fewer level; level 0 is this
 			// class.
-			if (level != 0) base.SetFastValue(token, level - 1, value);
+			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 			else switch (token) {
 				// NumChildren is derived from the list, so writing it does nothing.
 				case (5):
@@ -622,8 +625,8 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 			}
 		}
 
-		object IFastAccess.GetFastValue(int token, int level) {
-			return (level != 0) ? base.GetFastValue(token, level - 1) : token switch {
+		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level) {
+			return (level != 0) ? base.__n7e112281d370f3d69a0cd4d1(token, level - 1) : token switch {
 					1 => ChildAdded,
 					2 => ChildRemoved,
 					3 => children,
@@ -634,7 +637,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int GetFastToken(FastTokenKey fastTokenKey, int level) {
+		protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level) {
 			if (__FastAccessMap == null) {
 				__FastAccessMap = new Dictionary<FastTokenKey, int>(5) {
 					[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.UI.Flash.Display.DisplayObjectContainer", "ChildAdded")] = 1,
@@ -647,7 +650,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) {
-				token = InteractiveObject.GetFastToken(fastTokenKey, level + 1);
+				token = InteractiveObject.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			} else {
 				// The inheritance level goes in bits 24 and up, and the member id in the low bits;
 				// for example MouseChildren at level 1 is 4 | 1 << 24.

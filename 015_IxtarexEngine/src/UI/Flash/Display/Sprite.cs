@@ -262,7 +262,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
         }
 
         protected void ReplaceDisplayObject(int characterID, string className, string name, int depth, Nullable<Matrix> matrix,
-            Nullable<ColorTransform> cxform, BlendMode blendMode, Filters.Filter[] filers, float ratio, int clipDepth)
+            Nullable<ColorTransform> cxform, BlendMode blendMode, Filters.Filter[] filters, float ratio, int clipDepth)
         {
             CharacterDefinition characterDef = GetCharacterDefinition(characterID, className);
 
@@ -270,9 +270,9 @@ namespace Ixtarex.Engine.UI.Flash.Display
             displayObj.ID = characterID;
             displayObj.Name = name;
 
-            if (filers != null)
+            if (filters != null)
             {
-                displayObj.Filters = filers;
+                displayObj.Filters = filters;
             }
 
             ReplaceDisplayObject(displayObj, depth, matrix, cxform, blendMode, ratio, clipDepth);

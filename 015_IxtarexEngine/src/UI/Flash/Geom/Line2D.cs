@@ -238,7 +238,7 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 			}
 		}
 
-		protected static int __getToken(FastTokenKey fastTokenKey, int level)
+		private static int __getToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null) __FastAccessMap =
 				new Dictionary<FastTokenKey, int>(9)

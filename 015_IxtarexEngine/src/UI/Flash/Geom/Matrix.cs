@@ -101,6 +101,17 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 		}
 
 		/// <summary>
+		/// Writes through the reference, so the caller's matrix changes.
+		/// </summary>
+		static unsafe void SetIndex(ref Matrix m, int index, float value)
+		{
+			fixed (Matrix* pm = &m)
+			{
+				((float*)pm)[index] = value;
+			}
+		}
+
+		/// <summary>
 		/// Reads a 2D affine matrix in To2dArray order (M11, M12, M14, M21, M22, M24). data needs
 		/// at least six elements, and every other field stays at identity.
 		/// </summary>
@@ -677,7 +688,7 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 			}
 		}
 
-		protected static int __getToken(FastTokenKey fastTokenKey, int level)
+		private static int __getToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null) __FastAccessMap =
 				new Dictionary<FastTokenKey, int>(16)

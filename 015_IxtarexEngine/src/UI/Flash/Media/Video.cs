@@ -1,5 +1,6 @@
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
+using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Util;
 using System.ComponentModel;
 using System;
@@ -277,7 +278,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 			// reduced by one.
 			if (level > 0)
 			{
-				base.SetFastValue(token, level - 1, value);
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 				return;
 			}
 
@@ -337,7 +338,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			if (level > 0)
 			{
-				return base.GetFastValue(token, level - 1);
+				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 			}
 
 			switch (token)
@@ -391,7 +392,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 			{
 				// A name not found here is looked up in the base class at level plus one, so the
 				// returned token also records which class in the chain owns it.
-				result = DisplayObjectContainer.GetFastToken(fastTokenKey, level + 1);
+				result = DisplayObjectContainer.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			else
 			{
@@ -595,11 +596,11 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			base.Advance(ref dt);
 			
-			// The native side returns an array of events ended by an entry with uid None; reading
-			// stops there, so that terminator must always be present.
+			// The native side returns an array of events ended by an entry with uid Invalid;
+			// reading stops there, so that terminator must always be present.
 			var eventPtr = (VideoEvent*)nativeVideo.Update();
 
-			for(int i=0; eventPtr[i].uid != VideoEventID.None; i++ ) {
+			for(int i=0; eventPtr[i].uid != VideoEventID.Invalid; i++ ) {
 				switch( eventPtr[i].uid ) {
 					case VideoEventID.PlaybackStarted:
 						// Start and stop clear the timestamp. Subtitles stay unrefreshed until a
@@ -729,7 +730,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			if (level > 0)
 			{
-				base.SetFastValue(token, level - 1, value);
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 				return;
 			}
 
@@ -775,7 +776,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			if (level > 0)
 			{
-				return base.GetFastValue(token, level - 1);
+				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 			}
 
 			switch (token)
@@ -817,7 +818,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 			int result;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result))
 			{
-				result = DisplayObjectContainer.GetFastToken(fastTokenKey, level + 1);
+				result = DisplayObjectContainer.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -35,7 +35,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 
         public TextFormatVAlign Valign { get; set; }
 
-        [Ixtarex.Util.ForceEnumList(Ixtarex.Util.ForceEnumListAttribute.ViewTypes.Default)]
+        [Ixtarex.Util.ForceEnumList(Ixtarex.Util.ForceEnumListAttribute.ViewTypes.Auto)]
         public TextDirection Direction { get; set; }
     }
 
@@ -129,7 +129,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
                 if (format.LetterSpacing != 0)
                     retVal += "  letter-spacing: " + format.LetterSpacing + ";\n";
 
-                if (format.Direction != TextDirection.Default)
+                if (format.Direction != TextDirection.Auto)
                     retVal += "  direction: " + (format.Direction == TextDirection.RightToLeft ? "rtl" : "ltr") + ";\n";
 
                 retVal += "}\n";

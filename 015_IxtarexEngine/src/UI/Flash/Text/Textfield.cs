@@ -4,16 +4,10 @@ using System.Runtime.CompilerServices;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.UI.Flash.Events.Specialized;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Logs;
 using Ixtarex.Util;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
-using Ixtarex.Richi.Input;
-using Ixtarex.Richi;
-using Ixtarex.Richi.Logging;
 
 namespace Ixtarex.Engine.UI.Flash.Text
 {
@@ -108,7 +102,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		}
 
 		[Category("TextFormat")]
-		[ForceEnumList(ForceEnumListAttribute.ViewTypes.HorizontalList)]
+		[ForceEnumList(ForceEnumListAttribute.ViewTypes.Radio)]
 		public TextFormatAlign Align
 		{
 			get 
@@ -127,7 +121,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		}
 
 		[Category("TextFormat")]
-		[ForceEnumList(ForceEnumListAttribute.ViewTypes.HorizontalList)]
+		[ForceEnumList(ForceEnumListAttribute.ViewTypes.Radio)]
 		public TextFormatVAlign VAlign
 		{
 			get 
@@ -239,7 +233,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		}
 
 		[Category("TextOptions")]
-		[ForceEnumList(ForceEnumListAttribute.ViewTypes.HorizontalList)]
+		[ForceEnumList(ForceEnumListAttribute.ViewTypes.Radio)]
 		public AntiSpillType AntiSpillType { get; set; }
 
 		[Category("TextOptions")]
@@ -297,7 +291,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		}
 
 		[Category("TextOptions")]
-		[ForceEnumList(ForceEnumListAttribute.ViewTypes.HorizontalList)]
+		[ForceEnumList(ForceEnumListAttribute.ViewTypes.Radio)]
 		public GridFitType GridFitType
 		{
 			get 
@@ -316,7 +310,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		}
 
 		[Category("TextOptions")]
-		[ForceEnumList(ForceEnumListAttribute.ViewTypes.HorizontalList)]
+		[ForceEnumList(ForceEnumListAttribute.ViewTypes.Radio)]
 		public TextfieldType TextfieldType
 		{
 			get 
@@ -566,7 +560,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
 		
 		
 		
-		[ForceEnumList(ForceEnumListAttribute.ViewTypes.HorizontalList)]
+		[ForceEnumList(ForceEnumListAttribute.ViewTypes.Radio)]
 		public NativeTextfield.SoftKeyboardType KeyboardType
 		{
 			get

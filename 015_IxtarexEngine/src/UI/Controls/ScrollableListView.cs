@@ -1,0 +1,408 @@
+using System;
+using Ixtarex.Engine.UI.Animation;
+using Ixtarex.Engine.UI.Controls.List;
+using Ixtarex.Engine.UI.Flash.Display;
+
+namespace Ixtarex.Engine.UI.Controls
+{
+	/// <summary>
+	/// A list that shows only the items inside its view: the strategy of its settings places them
+	/// and moves them, items that scroll out are freed and come back when they scroll in again.
+	/// Dragging scrolls it, a released drag is thrown on and the list then settles with an item on
+	/// the strategy's main position.
+	/// </summary>
+	public class ScrollableListView : ListView
+	{
+		public delegate void IndexChangeDelegate(object sender, ListViewIndexEventArgs e);
+		public delegate void ItemDistanceDelegate(DisplayObject displayItem, float distance);
+
+		/// <summary>
+		/// Raised when another item comes onto the main position.
+		/// </summary>
+		public event IndexChangeDelegate IndexChanged;
+
+		/// <summary>
+		/// Called for every displayed item after each move, with its distance from the main
+		/// position.
+		/// </summary>
+		public ItemDistanceDelegate ItemDistance;
+
+		public ListSettings Setting { get; private set; }
+
+		protected IListStrategy Strategy => Setting.Strategy;
+
+		/// <summary>
+		/// Index of the first displayed item. A looped list counts on past its ends, and
+		/// DataIndex wraps such an index back into the data.
+		/// </summary>
+		protected int firstVisibleIndex;
+		protected int mainIndex;
+
+		private bool dragging;
+		private int dragTouchID;
+		private Vector2 lastStagePos;
+		private Vector2 lastDelta;
+
+		private Vector2 throwDistance;
+		private int throwUpdates;
+		private int throwStep;
+		private bool toNearest;
+		private float lastRest = float.MaxValue;
+		private bool ticking;
+
+		public ScrollableListView(ListSettings setting) : base(setting.ItemType)
+		{
+			Setting = setting;
+			TouchBegin += OnTouchBegin;
+			RemovedFromStage += OnRemovedFromStage;
+		}
+
+		protected int DataIndex(int index)
+		{
+			if (!Setting.Looped || ItemCount <= 0)
+			{
+				return index;
+			}
+			return ((index % ItemCount) + ItemCount) % ItemCount;
+		}
+
+		private bool HasIndex(int index)
+		{
+			return ItemCount > 0 && (Setting.Looped || (index >= 0 && index < ItemCount));
+		}
+
+		public override void DisplayList()
+		{
+			DisplayList(0);
+		}
+
+		/// <summary>
+		/// Rebuilds the displayed items with the line of the given index on the main position.
+		/// </summary>
+		public void DisplayList(int index)
+		{
+			StopThrowEffect();
+			StopToNearest();
+			while (items.Count > 0)
+			{
+				RemoveItem(items[items.Count - 1], DataIndex(firstVisibleIndex + items.Count - 1));
+			}
+
+			Strategy.SetItemsHolder(holder);
+			Strategy.SetListSetting(Setting);
+			Strategy.SetItemCount(ItemCount);
+			if (ItemCount <= 0)
+			{
+				return;
+			}
+
+			int increments = Math.Max(1, Setting.IndexIncrements);
+			if (!Setting.Looped)
+			{
+				index = Math.Max(0, Math.Min(index, ItemCount - 1));
+			}
+			index -= ((index % increments) + increments) % increments;
+			firstVisibleIndex = index;
+			if (!AddBack(index))
+			{
+				return;
+			}
+			Fill();
+
+			// An index near the end leaves the list past its end; it is brought back at once.
+			if (Strategy.OutOfBoundsAtFront() || Strategy.OutOfBoundsAtBack())
+			{
+				Scroll(Strategy.GetNearestPos(), false);
+			}
+			SetMainIndex(index);
+			ApplyItemDistance();
+		}
+
+		public DisplayObject[] GetAllDisplayItems()
+		{
+			return GetDisplayedItems();
+		}
+
+		public override int GetItemIndex(DisplayObject item)
+		{
+			int position = items.IndexOf(item);
+			return position < 0 ? -1 : DataIndex(firstVisibleIndex + position);
+		}
+
+		public override DisplayObject GetItemByDataIndex(int index)
+		{
+			for (int i = 0; i < items.Count; i++)
+			{
+				if (DataIndex(firstVisibleIndex + i) == index)
+				{
+					return items[i];
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Scrolls the items; at the ends the move stops, up to the elastic distance past them.
+		/// </summary>
+		public virtual void MoveItemsBy(Vector2 deltaPos)
+		{
+			Scroll(deltaPos, Setting.UseElasticBounds);
+		}
+
+		private void Scroll(Vector2 deltaPos, bool elastic)
+		{
+			if (items.Count == 0)
+			{
+				return;
+			}
+			Strategy.Move(deltaPos, firstVisibleIndex, mainIndex, elastic, out int newMainIndex);
+			Fill();
+			SetMainIndex(newMainIndex);
+			ApplyItemDistance();
+		}
+
+		private void SetMainIndex(int index)
+		{
+			if (index == mainIndex)
+			{
+				return;
+			}
+			int previous = DataIndex(mainIndex);
+			mainIndex = index;
+			IndexChanged?.Invoke(this, new ListViewIndexEventArgs(DataIndex(index), previous));
+		}
+
+		private void ApplyItemDistance()
+		{
+			if (ItemDistance == null)
+			{
+				return;
+			}
+			foreach (var item in items)
+			{
+				ItemDistance(item, Strategy.GetItemDistance(item));
+			}
+		}
+
+		#region Items in view
+
+		/// <summary>
+		/// Frees the items that left the view, then adds items at both ends while there is room.
+		/// An item without size could never fill the view, so it ends the filling.
+		/// </summary>
+		private void Fill()
+		{
+			while (items.Count > 1 && Strategy.CanRemoveItemsFromFront())
+			{
+				RemoveItem(items[0], DataIndex(firstVisibleIndex));
+				firstVisibleIndex++;
+			}
+			while (items.Count > 1 && Strategy.CanRemoveItemsFromBack())
+			{
+				RemoveItem(items[items.Count - 1], DataIndex(firstVisibleIndex + items.Count - 1));
+			}
+
+			while (Strategy.CanAddItemsToBack() && HasIndex(firstVisibleIndex + items.Count))
+			{
+				if (!AddBack(firstVisibleIndex + items.Count))
+				{
+					break;
+				}
+			}
+			while (Strategy.CanAddItemsToFront() && HasIndex(firstVisibleIndex - 1))
+			{
+				if (!AddFront(firstVisibleIndex - 1))
+				{
+					break;
+				}
+				firstVisibleIndex--;
+			}
+		}
+
+		/// <summary>
+		/// The item from CreateItemFunction goes through the ItemData handlers, which may supply
+		/// it themselves when the function gives none.
+		/// </summary>
+		private DisplayObject CreateItem(int dataIndex)
+		{
+			DisplayObject item = SetItem(CreateItemFunction?.Invoke(dataIndex), dataIndex);
+			if (item == null)
+			{
+				return null;
+			}
+			if (item is InteractiveObject io)
+			{
+				io.TouchEnd -= OnItemTouchEnd;
+				io.TouchTap -= OnItemTap;
+				io.TouchHold -= OnItemHold;
+				io.TouchEnd += OnItemTouchEnd;
+				io.TouchTap += OnItemTap;
+				io.TouchHold += OnItemHold;
+			}
+			if (item.Parent != holder)
+			{
+				holder.AddChild(item);
+			}
+			item.CanSave = false;
+			return item;
+		}
+
+		private bool AddBack(int index)
+		{
+			DisplayObject item = CreateItem(DataIndex(index));
+			if (item == null)
+			{
+				return false;
+			}
+			holder.SetChildIndex(item, holder.NumChildren - 1);
+			AddItem(item, items.Count);
+			Strategy.PlaceItemBack(item, index);
+			return item.LocalBounds.Width > 0 || item.LocalBounds.Height > 0;
+		}
+
+		private bool AddFront(int index)
+		{
+			DisplayObject item = CreateItem(DataIndex(index));
+			if (item == null)
+			{
+				return false;
+			}
+			holder.SetChildIndex(item, 0);
+			AddItem(item, 0);
+			Strategy.PlaceItemFront(item, index);
+			return item.LocalBounds.Width > 0 || item.LocalBounds.Height > 0;
+		}
+
+		#endregion
+
+		#region Dragging, throw and settling
+
+		private void OnTouchBegin(object sender, TouchEventArgs touchEvent)
+		{
+			if (dragging || Stage == null)
+			{
+				return;
+			}
+			dragging = true;
+			dragTouchID = touchEvent.TouchID;
+			lastStagePos = touchEvent.StagePos;
+			lastDelta = Vector2.Zero;
+			StopThrowEffect();
+			StopToNearest();
+			// Followed on the stage, so the drag goes on when the finger leaves the list.
+			Stage.CaptureTouchMove += OnStageTouchMove;
+			Stage.CaptureTouchEnd += OnStageTouchEnd;
+		}
+
+		private Vector2 StageToHolder(Vector2 stagePos)
+		{
+			return holder.GlobalToLocal(Stage.LocalToGlobal(stagePos));
+		}
+
+		private void OnStageTouchMove(object sender, TouchEventArgs touchEvent)
+		{
+			if (touchEvent.TouchID != dragTouchID)
+			{
+				return;
+			}
+			lastDelta = StageToHolder(touchEvent.StagePos) - StageToHolder(lastStagePos);
+			lastStagePos = touchEvent.StagePos;
+			MoveItemsBy(lastDelta);
+		}
+
+		private void OnStageTouchEnd(object sender, TouchEventArgs touchEvent)
+		{
+			if (touchEvent.TouchID != dragTouchID)
+			{
+				return;
+			}
+			EndDrag();
+			throwDistance = Strategy.GetThrowPos(lastDelta, out throwUpdates);
+			throwStep = 0;
+			toNearest = true;
+			lastRest = float.MaxValue;
+			UpdateTicking();
+		}
+
+		private void EndDrag()
+		{
+			if (!dragging)
+			{
+				return;
+			}
+			dragging = false;
+			Stage.CaptureTouchMove -= OnStageTouchMove;
+			Stage.CaptureTouchEnd -= OnStageTouchEnd;
+		}
+
+		private void OnRemovedFromStage(object sender, EventArgs e)
+		{
+			EndDrag();
+			StopThrowEffect();
+			StopToNearest();
+		}
+
+		public void StopThrowEffect()
+		{
+			throwUpdates = 0;
+			UpdateTicking();
+		}
+
+		public void StopToNearest()
+		{
+			toNearest = false;
+			UpdateTicking();
+		}
+
+		private void UpdateTicking()
+		{
+			bool needed = throwUpdates > 0 || toNearest;
+			if (needed && !ticking)
+			{
+				Ticker.Instance.Tick += OnTick;
+			}
+			else if (!needed && ticking)
+			{
+				Ticker.Instance.Tick -= OnTick;
+			}
+			ticking = needed;
+		}
+
+		/// <summary>
+		/// A throw moves by throwDistance * (1 - m) * m^k at its step k, which adds up to the whole
+		/// distance; settling then moves a ToNearestMultiplier share of the way on each tick.
+		/// </summary>
+		private void OnTick(object sender, EventArgs e)
+		{
+			if (throwUpdates > 0)
+			{
+				float m = Setting.ThrowMultiplier;
+				MoveItemsBy(throwDistance * ((1f - m) * (float)Math.Pow(m, throwStep)));
+				throwStep++;
+				if (throwStep >= throwUpdates || Strategy.OutOfBoundsAtFront() || Strategy.OutOfBoundsAtBack())
+				{
+					throwUpdates = 0;
+				}
+			}
+			else if (toNearest)
+			{
+				// Settling ends once the rest is under half a pixel, or when it stops shrinking
+				// because the ends hold the items back.
+				Vector2 rest = Strategy.GetNearestPos();
+				if (rest.Length < 0.5f || Setting.ToNearestMultiplier <= 0f || Setting.ToNearestMultiplier >= 1f || rest.Length >= lastRest)
+				{
+					MoveItemsBy(rest);
+					toNearest = false;
+				}
+				else
+				{
+					MoveItemsBy(rest * Setting.ToNearestMultiplier);
+				}
+				lastRest = rest.Length;
+			}
+			UpdateTicking();
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,176 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using EngineOnline;
+using EngineOnline.Engine;
+using EngineOnline.OnlinePlatform;
+using Ixtarex.Engine;
+using Newtonsoft.Json.Linq;
+using Stubs;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The online layer of the engine (008 EngineOnline.Engine): login through the authentication
+    /// component, purchases through the store component, and the rules they rest on. The servers
+    /// are the OnlinePlatformServer stand-in, found through the launch argument the code reads
+    /// (EnvironmentSwitcherUrl); the store stand-in answers every purchase unpaid.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class EngineOnlineTests
+    {
+        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        /// <summary>
+        /// An application whose launch arguments point the online layer at the server stand-in, and
+        /// a world holding the components the login needs.
+        /// </summary>
+        private static World StartWorld(OnlinePlatformServer server, string user)
+        {
+            GameApplication.Destroy();
+            GameApplication.Create(new GameApplication.Arguments
+            {
+                ClientId = server.ClientId,
+                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
+                Credential = new Credential(CredentialType.anonymous, user).ToString(),
+                Password = "secret",
+                DeviceId = "device-1",
+            });
+            var world = new World(headless: true);
+            world.WorldComponents.AddComponent<OnlinePlatformComponent>();
+            world.WorldComponents.AddComponent<AuthenticationComponent>();
+            return world;
+        }
+
+        [Fact]
+        public async Task ClientConnectsAndLogsInAnonymously()
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                var world = StartWorld(server, "player-login");
+                // The connection: the platform reads its configuration from the servers and takes
+                // their datacenter.
+                var platform = world.GetOnlinePlatform();
+                Assert.Same(platform.Federation, await platform.InitializeAsync(Timeout));
+                Assert.Equal(server.Datacenter, platform.Datacenter);
+
+                var auth = world.GetAuthentication();
+                Session opened = null;
+                auth.OpenSessionSucceded += (sender, session) => opened = session;
+
+                ResultWithException result = await auth.OpenAnonymousSession(Timeout);
+
+                Assert.True(result);
+                Assert.True(auth.Session.IsOpen);
+                Assert.Same(auth.Session, opened);
+                Assert.Equal(CredentialType.fed_id, auth.FedId.CredentialType);
+                // A second call while the session is open answers at once with the same session.
+                Assert.True(await auth.OpenAnonymousSession(Timeout));
+                Assert.Same(opened, auth.Session);
+            }
+        }
+
+        [Fact]
+        public async Task BannedUserIsRefusedAndTheBanIsRaised()
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                var world = StartWorld(server, "player-banned");
+                var auth = world.GetAuthentication();
+                Assert.True(await auth.OpenAnonymousSession(Timeout));
+                auth.Disconnect();
+                server.Ban(auth.AnonymousCredential.ToString(), "bans", "cheating");
+
+                BannedFrom banned = null;
+                Exception failed = null;
+                world.AddHandler<BannedFrom>(ClientLink.UserBanned, (sender, e) => banned = e);
+                auth.OpenSessionFailed += (sender, e) => failed = e;
+
+                ResultWithException result = await auth.OpenAnonymousSession(Timeout);
+
+                Assert.False(result);
+                Assert.IsType<UserBannedException>(result.Exception);
+                Assert.True(auth.IsFullyBanned);
+                Assert.NotNull(banned);
+                Assert.Null(failed);
+            }
+        }
+
+        [Fact]
+        public async Task PurchaseTheStoreLeavesUnpaidFails()
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                var world = StartWorld(server, "player-buyer");
+                var store = world.WorldComponents.AddComponent<IapStoreComponent>();
+                IapStoreComponent.PurchaseResult? failedWith = null;
+                bool completed = false;
+                store.PurchaseFailed += (sender, e) => failedWith = e.Result;
+                store.PurchaseCompleted += (sender, e) => completed = true;
+
+                await Assert.ThrowsAnyAsync<IapStoreComponent.Exception>(() => store.BuyItem("coins_pack_1", Timeout));
+
+                Assert.NotNull(failedWith);
+                Assert.NotEqual(IapStoreComponent.PurchaseResult.Ok, failedWith.Value);
+                Assert.False(completed);
+                // The failed purchase leaves nothing pending: the next one reaches the store again
+                // instead of being refused as a second purchase in flight.
+                var again = await Assert.ThrowsAnyAsync<IapStoreComponent.Exception>(() => store.BuyItem("coins_pack_2", Timeout));
+                Assert.NotEqual(IapStoreComponent.PurchaseResult.PendingPurchase, (again as IapStoreComponent.PurchaseFailedException)?.Result);
+            }
+        }
+
+        [Fact]
+        public void StoreCodesMapToPurchaseResults()
+        {
+            Assert.Equal(IapStoreComponent.PurchaseResult.Ok, IapStoreComponent.IntToPurchaseResult(0));
+            foreach (int code in new[] { -6003, 2, -1005 })
+                Assert.Equal(IapStoreComponent.PurchaseResult.Canceled, IapStoreComponent.IntToPurchaseResult(code));
+            foreach (int code in new[] { -43, -44, -45 })
+                Assert.Equal(IapStoreComponent.PurchaseResult.LimitReached, IapStoreComponent.IntToPurchaseResult(code));
+            Assert.Equal(IapStoreComponent.PurchaseResult.CrmMismatch, IapStoreComponent.IntToPurchaseResult(-65));
+            foreach (int code in new[] { -1200, -301 })
+                Assert.Equal(IapStoreComponent.PurchaseResult.StoreError, IapStoreComponent.IntToPurchaseResult(code));
+            // Other codes from 0 to 7 land on the member with that value.
+            Assert.Equal(IapStoreComponent.PurchaseResult.Unavailable, IapStoreComponent.IntToPurchaseResult(1));
+        }
+
+        [Fact]
+        public void LeaderboardRequestsHoldOneSlotEach()
+        {
+            var callbacks = CallbackManager.GetInstance();
+            var post = new TaskCompletionSource<bool>();
+            var postCallback = callbacks.PostLeaderboardCallback(CancellationToken.None, post);
+            Assert.NotNull(postCallback);
+            // A second post while the first is pending is refused.
+            Assert.Null(callbacks.PostLeaderboardCallback(CancellationToken.None, new TaskCompletionSource<bool>()));
+
+            // A pending post does not block a read, but a pending read blocks a second read.
+            var read = new TaskCompletionSource<EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData>();
+            var readCallback = callbacks.LeaderboardDataCallback(CancellationToken.None, read);
+            Assert.NotNull(readCallback);
+            Assert.Null(callbacks.LeaderboardDataCallback(CancellationToken.None, new TaskCompletionSource<EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData>()));
+
+            // The native answers complete the waiting requests and free both slots.
+            postCallback(0, "");
+            readCallback(0, new JArray(new JObject()).ToString());
+            Assert.True(post.Task.Result);
+            Assert.NotNull(read.Task.Result);
+            var nextPost = callbacks.PostLeaderboardCallback(CancellationToken.None, new TaskCompletionSource<bool>());
+            var nextRead = callbacks.LeaderboardDataCallback(CancellationToken.None, new TaskCompletionSource<EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData>());
+            Assert.NotNull(nextPost);
+            Assert.NotNull(nextRead);
+            nextPost(0, "");
+            nextRead(0, new JArray(new JObject()).ToString());
+        }
+
+        [Fact]
+        public void PointcutsWithoutAnAdLocationShowNothing()
+        {
+            Assert.Equal(-1, EngineOnlineDll.OnPointcutTriggered(atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INTERSTITIAL, true, "{}"));
+            Assert.Equal(-1, EngineOnlineDll.OnPointcutTriggered(atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INCENTIVIZED_VIDEO, true, "{\"ads_location\":\"\"}"));
+            Assert.Equal(-1, EngineOnlineDll.OnPointcutTriggered(atlas.CRM.CrmActionType.CRM_ACTION_GIFT, true, "{\"ads_location\":\"menu\"}"));
+        }
+    }
+}
