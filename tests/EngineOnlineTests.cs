@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using EngineOnline;
@@ -121,6 +123,109 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Ticks the client as the world's frames do (its links' sockets are read and written
+        /// there) until the task ends.
+        /// </summary>
+        private static async Task<T> Frames<T>(ClientComponent client, Task<T> task)
+        {
+            await Frames(client, (Task)task);
+            return await task;
+        }
+
+        private static async Task Frames(ClientComponent client, Task task)
+        {
+            var end = DateTime.UtcNow.AddSeconds(30);
+            while (!task.IsCompleted && DateTime.UtcNow < end)
+            {
+                client.OnUpdate();
+                await Task.Delay(5);
+            }
+            await task;
+        }
+
+        /// <summary>
+        /// A client with an open session and the components the handshake reads.
+        /// </summary>
+        private static async Task<ClientComponent> StartClient(OnlinePlatformServer server, string user)
+        {
+            var world = StartWorld(server, user);
+            Assert.True(await world.GetAuthentication().OpenAnonymousSession(Timeout));
+            world.WorldComponents.AddComponent<LocalizationFormatterComponent>();
+            world.WorldComponents.AddComponent<LocalizationComponent>();
+            return world.WorldComponents.AddComponent<ClientComponent>();
+        }
+
+        [Fact]
+        public async Task ClientLinkConnectsExchangesDataAndSeesTheServerLeave()
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            using (var game = new GameServer("game-server-1"))
+            {
+                var client = await StartClient(server, "player-link");
+                var link = new ClientLink(client, "remote");
+                link.Settings.ClientMode = ClientComponent.ClientMode.Remote;
+                link.Settings.ServerIp = game.Host;
+                link.Settings.ServerPort = game.Port;
+                var received = new TaskCompletionSource<byte[]>();
+                var disconnected = new TaskCompletionSource<bool>();
+                client.DataReceived += (sender, e) => received.TrySetResult(e.Data.ToArray());
+                client.Disconnected += (sender, e) => disconnected.TrySetResult(true);
+                // Asked for before the link exists, the current link is given once it is ready.
+                var current = client.GetCurrentClientLinkAsync(Timeout);
+                Assert.False(current.IsCompleted);
+
+                await Frames(client, client.Connect(link, Timeout));
+
+                Assert.Same(link, await current);
+                Assert.True(client.IsConnected);
+                Assert.Equal("game-server-1", link.Connection.ServerClientId);
+                Assert.Equal(client.Authentication.Session.Credential.ToString(), game.Logins.Single());
+                var message = Encoding.UTF8.GetBytes("lap 3: 01:02.345");
+                Assert.Equal(message.Length, client.Send(new ArraySegment<byte>(message), TransportProtocol.Reliable));
+                Assert.Equal(message, await Frames(client, received.Task));
+
+                game.DisconnectClients();
+                await Frames(client, disconnected.Task);
+                Assert.False(client.IsConnected);
+                Assert.Null(link.Connection);
+                // Nothing is sent without a connection.
+                Assert.Equal(-1, client.Send(new ArraySegment<byte>(message), TransportProtocol.Reliable));
+            }
+        }
+
+        [Fact]
+        public async Task ClientLinkThatCannotConnectFailsThroughTheClient()
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                var client = await StartClient(server, "player-nolink");
+                Exception failed = null;
+                bool ready = false;
+                client.ConnectionFailed += (sender, e) => failed = e;
+                client.LinkReady += (sender, e) => ready = true;
+
+                // No server listens on the configured port.
+                int port;
+                using (var game = new GameServer())
+                    port = game.Port;
+                var link = new ClientLink(client, "nowhere");
+                link.Settings.ClientMode = ClientComponent.ClientMode.Remote;
+                link.Settings.ServerIp = "127.0.0.1";
+                link.Settings.ServerPort = port;
+                var error = await Assert.ThrowsAnyAsync<Exception>(() => Frames(client, client.Connect(link, Timeout)));
+                Assert.Same(error, failed);
+                Assert.False(ready);
+                Assert.False(client.IsConnected);
+                Assert.Null(link.Connection);
+
+                // A mode with no server to reach fails before any socket is opened.
+                var offline = new ClientLink(client, "offline");
+                offline.Settings.ClientMode = ClientComponent.ClientMode.Offline;
+                await Assert.ThrowsAsync<InvalidOperationException>(() => client.Connect(offline, Timeout));
+            }
+        }
+
         [Fact]
         public void StoreCodesMapToPurchaseResults()
         {
@@ -154,7 +259,7 @@ namespace Tests
 
             // The native answers complete the waiting requests and free both slots.
             postCallback(0, "");
-            readCallback(0, new JArray(new JObject()).ToString());
+            readCallback(0, new JArray(new JObject { ["data"] = new JArray() }).ToString());
             Assert.True(post.Task.Result);
             Assert.NotNull(read.Task.Result);
             var nextPost = callbacks.PostLeaderboardCallback(CancellationToken.None, new TaskCompletionSource<bool>());
@@ -162,7 +267,7 @@ namespace Tests
             Assert.NotNull(nextPost);
             Assert.NotNull(nextRead);
             nextPost(0, "");
-            nextRead(0, new JArray(new JObject()).ToString());
+            nextRead(0, new JArray(new JObject { ["data"] = new JArray() }).ToString());
         }
 
         [Fact]

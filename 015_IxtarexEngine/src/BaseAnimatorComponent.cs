@@ -1,6 +1,7 @@
 using Ixtarex.Aspects;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
+using Ixtarex.Util;
 using System.Collections.Concurrent;
 using System;
 using System.Collections.Generic;

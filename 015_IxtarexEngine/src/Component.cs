@@ -1894,6 +1894,8 @@ namespace Ixtarex.Engine
 		{
 		}
 
+		public bool IsColladaNode() => this.IsTemplated() && this.GetDeclaringTemplate().IsColladaNode();
+
 		#endregion
 		#region IFastAccess
 		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);

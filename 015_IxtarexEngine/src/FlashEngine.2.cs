@@ -4,6 +4,7 @@ using System.Linq;
 using Ixtarex.Engine.Diagnostic;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Util;
 
 namespace Ixtarex.Engine
 {

@@ -1250,7 +1250,7 @@ namespace Ixtarex.Engine
             foreach (var attribute in t.GetCustomAttributes(typeof(DependsOfAttribute), true))
             {
                 Type dependency = (attribute as DependsOfAttribute).Dependency;
-                dependencyEdges.Add((t, dependency));
+                dependencyEdges.Add((dependency, t));
             }
         }
 

@@ -43,6 +43,7 @@ namespace Ixtarex.Engine
 
 		public static float Lerp(float from, float to, float t) => from + (to - from) * t;
 		public static double Lerp(double from, double to, double t) => from + (to - from) * t;
+		public static Vector3 Lerp(Vector3 from, Vector3 to, float t) => Vector3.Lerp(from, to, t);
 
 		/// <summary>
 		/// Hermite curve 3t^2 - 2t^3 over t clamped to [0, 1].
@@ -69,11 +70,11 @@ namespace Ixtarex.Engine
 		public static float Log(float value, float newBase) => (float)Math.Log(value, newBase);
 		public static double Log(double value, double newBase) => Math.Log(value, newBase);
 
-		public static float Sin(float angle) => (float)Math.Sin(angle);
-		public static float Cos(float angle) => (float)Math.Cos(angle);
-		public static float Tan(float angle) => (float)Math.Tan(angle);
-		public static float Atan(float value) => (float)Math.Atan(value);
-		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+		public static float Sin(Angle angle) => (float)Math.Sin(angle.Radians);
+		public static float Cos(Angle angle) => (float)Math.Cos(angle.Radians);
+		public static float Tan(Angle angle) => (float)Math.Tan(angle.Radians);
+		public static Angle Atan(float value) => Angle.FromRadians((float)Math.Atan(value));
+		public static Angle Atan2(float y, float x) => Angle.FromRadians((float)Math.Atan2(y, x));
 		public static double Sin(double angle) => Math.Sin(angle);
 		public static double Cos(double angle) => Math.Cos(angle);
 		public static double Tan(double angle) => Math.Tan(angle);

@@ -14,6 +14,7 @@ namespace Ixtarex.Engine
 	using System.Threading.Tasks;
 
 	[DependsOn(typeof(PerformanceOptionSystem))]
+	[DependsOn(typeof(GameDefinitionSystem))]
 	public class GraphicsSystem : IDisposable, INativeReference, ISystem
 	{
 		public enum ThreadMode

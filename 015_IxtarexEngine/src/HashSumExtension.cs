@@ -10,7 +10,8 @@ namespace Ixtarex.Engine
 	{
 		public static void RegisterAll()
 		{
-
+			// An application created again after GameApplication.Destroy finds them registered.
+			if (HashSum.GetGenerator(typeof(Quaternion)) != null) return;
 			HashSum.RegisterGenerator(typeof(Quaternion), (o) => ComputeHash((Quaternion)o));
 			HashSum.RegisterGenerator(typeof(Vector2), (x) => ComputeHash((Vector2)x));
 			HashSum.RegisterGenerator(typeof(Vector3), (o) => ComputeHash((Vector3)o));

@@ -149,7 +149,7 @@ namespace Ixtarex.Engine
 							if (Enum.TryParse(parameter.GetMetadata("WRAPMODE"), out mode))
 							{
 								if (tex == null)
-									tex = Texture.FromHandle(handle);
+									tex = Texture.FromHandle(handle, true);
 								if (tex != null)
 									tex.WrapMode = new TextureWrap(mode);
 							}

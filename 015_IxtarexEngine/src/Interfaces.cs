@@ -379,7 +379,10 @@ namespace Ixtarex.Engine
         /// </summary>
         void Initialize();
 
-        float GetHeight(Vector3 position, float down);
+        /// <summary>
+        /// Distance from position down to the navmesh, probing at most down (no limit when left out); negative when none is found.
+        /// </summary>
+        float GetHeight(Vector3 position, float down = float.MaxValue);
         bool SnapToNavMesh(Vector3 point, Vector3 maxDistance, out Vector3 snapedPoint);
         bool IsOverNavMesh(Vector3 position, float down);
 

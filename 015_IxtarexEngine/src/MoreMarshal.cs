@@ -186,4 +186,12 @@ namespace Ixtarex.Engine
             return MoreMarshal_GetNativeStringByteCount(nativeString);
         }
     }
+
+    public static class MarshalExtensions
+    {
+        /// <summary>
+        /// MoreMarshal.ToUtf8 in the form data.ToUtf8(size).
+        /// </summary>
+        public static string ToUtf8(this IntPtr ptr, uint size) => MoreMarshal.ToUtf8(ptr, size);
+    }
 }

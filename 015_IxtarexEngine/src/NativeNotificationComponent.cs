@@ -262,7 +262,7 @@ switch (token) {
 			// gets the level packed into bits 24 and up, for example token 2 at level 1 becomes
 			// 0x01000002.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = Ixtarex.Engine.BaseNotificationComponent.ban(fastTokenKey, level + 1);
+				token = Ixtarex.Engine.BaseNotificationComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 

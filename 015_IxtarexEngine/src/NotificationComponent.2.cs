@@ -78,7 +78,7 @@ namespace Ixtarex.Engine {
 			}
 			else
 			{
-				value = Ixtarex.Engine.Component.bcu(fastTokenKey, level + 1);
+				value = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 
 			return value;
@@ -238,7 +238,7 @@ namespace Ixtarex.Engine {
 		static private void DispatchNotificationReceived( int id, System.IntPtr notif ) {
 			NotificationComponent instance;
 			if( instances.TryGetValue( id, out instance ) ) {
-				instance.OnNotificationReceived( new Notification( MarshalledNotification.FromUnmanagedPtr( notif ) ) );
+				instance.OnNotificationReceived( new Notification( MarshalledNotification.FromUnmanagedPtr( notif ), instance.System.Context ) );
 			}
 		}
 		[MonoTouch.MonoPInvokeCallback( typeof( AlertWasDismissedFunc ) )]

@@ -16,7 +16,7 @@ namespace Ixtarex.Engine
 			handle = GCHandle.Alloc(target, GCHandleType.Pinned);
 		}
 
-		public static explicit operator IntPtr(PinnedPointer pointer) => pointer.handle.IsAllocated ? pointer.handle.AddrOfPinnedObject() : IntPtr.Zero;
+		public static implicit operator IntPtr(PinnedPointer pointer) => pointer.handle.IsAllocated ? pointer.handle.AddrOfPinnedObject() : IntPtr.Zero;
 
 		public void Dispose()
 		{

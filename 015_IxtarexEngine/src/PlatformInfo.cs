@@ -82,6 +82,16 @@ namespace Ixtarex.Engine
             Linux,
 
             /// <summary>
+            /// Microsoft's GameCore platform.
+            /// </summary>
+            GameCore,
+
+            /// <summary>
+            /// Web platform.
+            /// </summary>
+            WEB,
+
+            /// <summary>
             /// Steam platform.
             /// </summary>
             Steam = 9,

@@ -113,7 +113,7 @@ namespace Ixtarex.Engine
 			{
 				var social = World.GetSocial().GetUserComponent<SocialComponent>();
 				int goodSnsInfos = 0;
-				foreach (Sns value in Enum.GetValues(typeof(Sns)))
+				foreach (SnsBridge value in Enum.GetValues(typeof(SnsBridge)))
 				{
 					var snsInfo = social.GetUserInfos(value);
 					if (snsInfo != null)

@@ -43,6 +43,11 @@ namespace Ixtarex.Engine
         DrawDebugCulling = 1 << 6,
 
         /// <summary>
+        /// Depth buffer pass (left out by the supersampled screenshot)
+        /// </summary>
+        Depth = 1 << 7,
+
+        /// <summary>
         /// Everything has been marked dirty
         /// </summary>
         All = int.MaxValue

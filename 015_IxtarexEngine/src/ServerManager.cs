@@ -16,9 +16,9 @@ namespace Ixtarex.Engine
 {
 	public class ServerManager : ISystem, IDisposable, INativeReference
 	{
-		private struct SlotInfo
+		protected struct SlotInfo
 		{
-			public SlotInfo(string slot, World world, string roomId)
+			public SlotInfo(string slot, World world, string roomId = null)
 			{
 				Slot = slot;
 				World = world;
@@ -35,13 +35,13 @@ namespace Ixtarex.Engine
 		public event EventHandler ServerStarted;
 		public event EventHandler ServerStopped;
 
-		public int Port { get; private set; }
+		public int Port { get; protected set; }
 
 		public bool GenerateSlot { get; set; }
 		
 		public bool LocalServer => IsLocalServer();
 
-		List<SlotInfo> slotInfos = new List<SlotInfo>();
+		protected List<SlotInfo> slotInfos = new List<SlotInfo>();
 		Dictionary<string, Room> roomInfos = new Dictionary<string, Room>();
 		
 		[DllImport("nativeengine", EntryPoint = "ServerManager_Destruct", CallingConvention = CallingConvention.Cdecl)]
@@ -126,7 +126,7 @@ namespace Ixtarex.Engine
 		/// Losing the native connection shuts the native server down and stops the main loop, which
 		/// ends the process's run.
 		/// </summary>
-		private void OnConnectionClosed()
+		protected void OnConnectionClosed()
 		{
 			Shutdown_private();
 			MainLoop.Stop();
@@ -147,7 +147,7 @@ namespace Ixtarex.Engine
 		/// message is JSON, and one carrying a "slot" key is a client join while any other is room
 		/// info. Parse or handling errors are swallowed so a bad message never reaches native code.
 		/// </summary>
-		private void OnAnubisMessageReceived(string message, int socket)
+		protected void OnAnubisMessageReceived(string message, int socket)
 		{
 			if (LocalServer)
 			{
@@ -176,7 +176,7 @@ namespace Ixtarex.Engine
 			OnClientConnected(clientData, new TcpNativeSocket(socket));
 		}
 
-		private void OnClientConnected(JObject clientData, ITcpSocket socket)
+		protected virtual void OnClientConnected(JObject clientData, ITcpSocket socket)
 		{
 			AddClientAsync(new ClientConnectionData(clientData), socket, CancellationToken.None)
 				.FireAndForgetTask();
@@ -186,7 +186,7 @@ namespace Ixtarex.Engine
 		/// Waits for the client handshake on the raw socket, then builds the same credential and
 		/// fed_id fields a remote join would carry, so both paths end in AddClientAsync.
 		/// </summary>
-		private async Task OnClientConnectedAsync(int socket)
+		protected virtual async Task OnClientConnectedAsync(int socket)
 		{
 			try
 			{
@@ -208,7 +208,7 @@ namespace Ixtarex.Engine
 		/// A later message with the same room id replaces the stored room; a room that fails to
 		/// build is dropped silently.
 		/// </summary>
-		private void OnRoomInfo(JObject roomInfo)
+		protected virtual void OnRoomInfo(JObject roomInfo)
 		{
 			try
 			{
@@ -373,7 +373,7 @@ namespace Ixtarex.Engine
 		/// Room entries for the world's slots are dropped before the slots themselves, while the
 		/// room ids can still be read from them.
 		/// </summary>
-		public void RemoveSlotInfo(World world)
+		public virtual void RemoveSlotInfo(World world)
 		{
 			foreach (var w in slotInfos.Where(r => r.World == world && r.RoomId != null))
 			{
@@ -396,12 +396,14 @@ namespace Ixtarex.Engine
 		}
 		#endregion
 
-		public void StartServer()
+		public virtual void StartServer()
 		{
 			var args = GameApplication.Instance.Args;
 			// Falls back to DefaultLocalPort when no port argument is given. The return value
-			// becomes Port; zero or below means the start failed.
-			Port = StartServer_private(args.UnixDomainSocketPath, OnAnubidMessageReceivedDelegate, OnConnectionClosedDelegate, args.Port ?? DefaultLocalPort, args.Tunneling);
+			// becomes Port; zero or below means the start failed. A subclass that already started
+			// the native server (Port set) only gets the rest of the start here.
+			if (Port <= 0)
+				Port = StartServer_private(args.UnixDomainSocketPath, OnAnubidMessageReceivedDelegate, OnConnectionClosedDelegate, args.Port ?? DefaultLocalPort, args.Tunneling);
 
 			Type type = Type.GetType("Mono.Runtime");
 			if (type != null)
@@ -431,11 +433,12 @@ namespace Ixtarex.Engine
 		/// Slot and room tables are cleared before the native shutdown, so no stale world mapping
 		/// outlives the server.
 		/// </summary>
-		public void StopServer()
+		public virtual void StopServer()
 		{
 			slotInfos.Clear();
 			roomInfos.Clear();
 			Shutdown_private();
+			Port = 0;
 
 			ServerStopped?.Invoke(null, null);
 

@@ -915,17 +915,17 @@ namespace Ixtarex.Engine
             TrackingManager.ResumeLoadingTime(actionId);
         }
 
-        protected static BaseSocialNetwork GetSocialNetworkFromSns(Sns network)
+        protected static BaseSocialNetwork GetSocialNetworkFromSns(SnsBridge network)
         {
             switch (network)
             {
-                case Sns.Facebook:
+                case SnsBridge.Facebook:
                     return BaseSocialNetwork.FACEBOOK;
-                case Sns.GameCenter:
+                case SnsBridge.GameCenter:
                     return BaseSocialNetwork.GAME_CENTER;
-                case Sns.Msn:
+                case SnsBridge.MicrosoftGraph:
                     return BaseSocialNetwork.MSN;
-                case Sns.GooglePlayGames:
+                case SnsBridge.GameAPI:
                     return BaseSocialNetwork.GOOGLE_PLAY_GAMES;
                 default:
                     // Networks without a mapping return 0, which is not a BaseSocialNetwork

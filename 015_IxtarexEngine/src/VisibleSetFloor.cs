@@ -123,14 +123,14 @@ namespace Ixtarex.Engine
         float MapColor(int count)
         {
             float minPos, maxPos;
-            // Normalized uses the floor's own spread, Total uses 0 to the scene total, and any
+            // Normalized uses the floor's own spread, Efficiency uses 0 to the scene total, and any
             // other mode uses the fixed profileRange.
             if (profileMode == VisibilityProfileMode.Normalized)
             {
                 minPos = profileMin;
                 maxPos = profileMax;
             }
-            else if (profileMode == VisibilityProfileMode.Total)
+            else if (profileMode == VisibilityProfileMode.Efficiency)
             {
                 minPos = 0;
                 maxPos = profileTotal;

@@ -239,8 +239,8 @@ namespace EngineOnline.Engine
 		{
 			base.OnUpdate();
 			// Once the GDID task has completed, polling stops. TrySetResult also means only the
-			// first value ever sticks.
-			if (infos.gdidTcs.Task.IsCompleted)
+			// first value ever sticks. Without device infos there is no GDID to wait for.
+			if (infos == null || infos.gdidTcs.Task.IsCompleted)
 				return;
 			// While Gaia is initialized, an empty GDID is not published, so the next update tries
 			// again.

@@ -1,8 +1,6 @@
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using EngineOnline.OnlinePlatform.Lobby;
-using EngineOnline.Platform;
-using EngineOnline.PlatformModel;
 using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
@@ -282,12 +280,12 @@ namespace EngineOnline.Engine
 				ct.ThrowIfCancellationRequested();
 				if (Settings.EnableReliableChannel)
 				{
-					var channel = await Connection.OpenChannel(TransportProtocol.ReliableProtocol, ct);
+					var channel = await Connection.OpenChannel(TransportProtocol.Reliable, ct);
 					ct.ThrowIfCancellationRequested();
 				}
 				if (Settings.EnableUnreliableChannel)
 				{
-					var channel = await Connection.OpenChannel(TransportProtocol.UnreliableProtocol, ct);
+					var channel = await Connection.OpenChannel(TransportProtocol.Unreliable, ct);
 					ct.ThrowIfCancellationRequested();
 				}
 				// Raised only after the handshake and every enabled channel have opened, so

@@ -515,7 +515,7 @@ namespace EngineOnline.Engine
 				delay = Math.Max(delay, GetControlRequestTimeout(RequestName.Ping));
 				while (!ct.IsCancellationRequested)
 				{
-					if (World.PlayMode != PlayMode.Paused && State != ConnectionState.Handshaking
+					if (World.PlayMode != PlayMode.PlayingPaused && State != ConnectionState.Handshaking
 						&& World.TotalTime.Milliseconds > delay)
 					{
 						// Cleared before each ping so only a stall between Update calls during
@@ -537,7 +537,7 @@ namespace EngineOnline.Engine
 							// is still running and past handshaking; otherwise the failure is
 							// ignored.
 							CheckSlowFrame();
-							if (World.PlayMode != PlayMode.Paused && State != ConnectionState.Handshaking && World.TotalTime.Milliseconds > delay && !slowFrame)
+							if (World.PlayMode != PlayMode.PlayingPaused && State != ConnectionState.Handshaking && World.TotalTime.Milliseconds > delay && !slowFrame)
 							{
 								if (PingRetryCount < maxRetries)
 								{
@@ -1875,7 +1875,7 @@ namespace EngineOnline.Engine
 							// returns with no reply and without running the reply handler.
 							if (ct.IsCancellationRequested) throw;
 							if (connectionToken.IsCancellationRequested) throw;
-							if (World.PlayMode != PlayMode.Paused)
+							if (World.PlayMode != PlayMode.PlayingPaused)
 							{
 								throw new ControlRequestTimeoutException("ControlRequest " + Json.ToCompactString(request) + " timeout after " + timeoutMS + " ms," +
 									" elapsed " + chronometer.ElapsedMilliseconds + " ms. " + ServerType + ", " + FedId + ", " + Credential + ", in state " + State, null, request, null);

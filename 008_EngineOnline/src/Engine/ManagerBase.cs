@@ -44,9 +44,9 @@ namespace EngineOnline.Engine
             var go = root.GetChildByName(session.FedId);
             if (go == null)
             {
-                // SkipCreateAll defers creation so every UserComponentBase gets its Session before
+                // SuspendCreate defers creation so every UserComponentBase gets its Session before
                 // FinishCreate runs.
-                go = root.AddGameObjectFromFile(UserObjectTemplate, session.FedId, null, null, CreateOptions.SkipCreateAll);
+                go = root.AddGameObjectFromFile(UserObjectTemplate, session.FedId, null, null, CreateOptions.SuspendCreate);
                 go.AllComponents.OfType<UserComponentBase>().ForEach(x => x.Session = session);
                 go.FinishCreate();
             }
@@ -61,7 +61,7 @@ namespace EngineOnline.Engine
             var go = root.GetChildByName(session.FedId);
             if (go == null)
             {
-                go = await root.AddGameObjectFromFileAsync(UserObjectTemplate, session.FedId, null, null, CreateOptions.SkipCreateAll, ct);
+                go = await root.AddGameObjectFromFileAsync(UserObjectTemplate, session.FedId, null, null, CreateOptions.SuspendCreate, ct);
                 // Checked again after the await so a cancelled request does not finish creating
                 // the object.
                 ct.ThrowIfCancellationRequested();

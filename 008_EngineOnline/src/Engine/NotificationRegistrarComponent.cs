@@ -12,8 +12,6 @@ using Newtonsoft.Json.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 
-using EngineOnline.OnlineServices;
-
 
 namespace EngineOnline.Engine 
 {

@@ -19,8 +19,7 @@ namespace EngineOnline.Engine
         {
             switch (GameApplication.Instance.PlatformId)
             {
-                case PlatformId.WindowsPhone: return MessagingTransportType.wns;
-                case PlatformId.Tizen: return MessagingTransportType.mpns;
+                case PlatformId.WindowsPhone8: return MessagingTransportType.wns;
                 case PlatformId.Android: return MessagingTransportType.fcm;
                 default: return MessagingTransportType.apns;
             }
@@ -38,8 +37,7 @@ namespace EngineOnline.Engine
             // Only these platforms forward the token as the push endpoint here; others keep it in
             // DeviceToken only.
             if (GameApplication.Instance.PlatformId == PlatformId.tvOS ||
-                GameApplication.Instance.PlatformId == PlatformId.iOS ||
-                GameApplication.Instance.PlatformId == PlatformId.BlackBerry)
+                GameApplication.Instance.PlatformId == PlatformId.iOS)
             {
                 atlas.OnlineLibsUtils.RegisterPNEndpoint(deviceToken);
             }

@@ -123,6 +123,17 @@ namespace Ixtarex.Engine
 			return b.IsEmpty || (Contains(b.MinEdge) && Contains(b.MaxEdge));
 		}
 
+		/// <summary>
+		/// True when the boxes overlap or touch; an empty box meets nothing.
+		/// </summary>
+		public bool Intersects(AxisBox3 b)
+		{
+			return !IsEmpty && !b.IsEmpty
+				&& MinEdge.X <= b.MaxEdge.X && b.MinEdge.X <= MaxEdge.X
+				&& MinEdge.Y <= b.MaxEdge.Y && b.MinEdge.Y <= MaxEdge.Y
+				&& MinEdge.Z <= b.MaxEdge.Z && b.MinEdge.Z <= MaxEdge.Z;
+		}
+
 		public AxisBox3 Translate(Vector3 offset)
 		{
 			return new AxisBox3 { MinEdge = MinEdge + offset, MaxEdge = MaxEdge + offset };

@@ -32,7 +32,7 @@ namespace Ixtarex.Engine.Notifications
         /// </summary>
         /// <param name="databasePath"></param>
         /// <param name="tableName"></param>
-        public void LoadDatabase(string databasePath, string tableName)
+        public void LoadDatabase(EngineOnline.OnlinePlatform.Credential credential, string databasePath, string tableName)
         {
             if (!String.IsNullOrEmpty(databasePath) && !String.IsNullOrEmpty(tableName))
             {
@@ -40,7 +40,7 @@ namespace Ixtarex.Engine.Notifications
                 // database and table it had reached.
                 try
                 {
-                    SetDatabase(Ixtarex.Engine.Database.GetDatabase(databasePath, true));
+                    SetDatabase(EngineOnline.Engine.PerUserDatabase.GetDatabase(databasePath, credential, true));
 
                     if (Database != null)
                     {

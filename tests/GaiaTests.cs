@@ -1,0 +1,57 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using EngineOnline;
+using EngineOnline.Engine;
+using EngineOnline.OnlinePlatform;
+using Ixtarex.Engine;
+using Stubs;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The sign-in module as the online layer joins it (008 Engine.Landscape and the authentication
+    /// component), over the Gaia stand-in and the OnlinePlatformServer stand-in.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class GaiaTests
+    {
+        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        [Fact]
+        public async Task LoginTakesTheDeviceIdOnceGaiaRunsOnThePlatformsDatacenter()
+        {
+            using (var server = new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay"))
+            {
+                // No device id among the launch arguments: the login waits for Gaia's.
+                GameApplication.Destroy();
+                GameApplication.Create(new GameApplication.Arguments
+                {
+                    ClientId = server.ClientId,
+                    EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
+                    Credential = new Credential(CredentialType.anonymous, "player-gaia").ToString(),
+                    Password = "secret",
+                });
+                // Gaia's start listener looks for the platform in the application's world.
+                var world = GameApplication.Instance.World;
+                var platform = world.WorldComponents.AddComponent<OnlinePlatformComponent>();
+                var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
+                EngineOnlineDll.GaiaIsInitialized = false;
+
+                await platform.InitializeAsync(Timeout);
+                auth.OnUpdate();
+                Assert.False(auth.DeviceId.IsCompleted);
+
+                // As EngineOnlineDll.RegisterAtlasCallbacks registers it, whose other libraries are native.
+                atlas.Gaia.RegisterGaiaInitCallback(EngineOnlineDll.OnGaiaInit);
+                Assert.True(EngineOnlineDll.GaiaIsInitialized);
+                Assert.Equal(server.Datacenter, atlas.Gaia.GetDataCenter());
+
+                auth.OnUpdate();
+                Assert.Equal(atlas.Gaia.GetGDID(), await auth.DeviceId);
+                Assert.True(await auth.OpenAnonymousSession(Timeout));
+            }
+        }
+    }
+}
