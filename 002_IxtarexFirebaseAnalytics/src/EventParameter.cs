@@ -16,7 +16,11 @@ namespace Ixtarex.Firebase.Analytics
         {
             DOUBLE = (byte)'D',
             LONG = (byte)'L',
-            STRING = (byte)'S'
+            STRING = (byte)'S',
+            // The names the game's analytics helper uses for the same types.
+            INT_PARAM = LONG,
+            FLOAT_PARAM = DOUBLE,
+            STRING_PARAM = STRING
         }
 
         private string name; /// The parameter name.

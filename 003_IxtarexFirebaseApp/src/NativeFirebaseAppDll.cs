@@ -1,3 +1,5 @@
+using Ixtarex.Firebase.Analytics;
+
 namespace Ixtarex.Firebase.App
 {
 	public class NativeFirebaseAppDll

@@ -12,7 +12,7 @@ namespace  Ixtarex.Engine
 		/// state.
 		/// </summary>
 		static ICustomMarshaler marshalerInstance = new UTF8StringMarshaler();
-		public static ICustomMarshaler GetInstance(string optionalCookie)
+		public static ICustomMarshaler GetInstance(string optionalCookie = null)
 		{
 			return marshalerInstance;
 		}

@@ -70,7 +70,7 @@ namespace Ixtarex.Firebase.Crashlytics
 		{				
 			// Only Android converts managed crashes into native ones; other platforms ignore the
 			// event.
-			if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.AndroidOS)
+			if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
 			{					
 				// Skipped when Crashlytics is not ready, so early crashes before Start are not
 				// reported this way.

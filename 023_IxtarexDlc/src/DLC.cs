@@ -190,7 +190,7 @@ namespace Ixtarex.Dlc
 
 		public IEnumerable<string> ActiveTags { get { return activeTags; } }
 
-		private string ActiveTagsAbsFilename { get { return Path.Combine(DlcSystem.CachePath, "activeTags.json"); } }
+		private string ActiveTagsAbsFilename { get { return System.IO.Path.Combine(DlcSystem.CachePath, "activeTags.json"); } }
 
 		public RequestInfos GetActiveTagsRequestInfos()
 		{
@@ -301,7 +301,7 @@ namespace Ixtarex.Dlc
 		[Preserve]
 		public DlcSystem()
 		{
-			if (!MainLoop.IsEditor && PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.Switch)
+			if (!MainLoop.IsEditor && PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.Nx)
 			{
 				//DlcPath will be added to the data paths on platforms from where they are downloaded
 				if (!Directory.Exists(DlcPath))
