@@ -14,6 +14,15 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
+    /// The tests that create the application. Creating it changes state the whole process shares (the
+    /// log's loggers and stack traces, the template types), so these run alone, after the others.
+    /// </summary>
+    [CollectionDefinition("GameApplication", DisableParallelization = true)]
+    public class GameApplicationCollection
+    {
+    }
+
+    /// <summary>
     /// The online layer of the engine (008 EngineOnline.Engine): login through the authentication
     /// component, purchases through the store component, and the rules they rest on. The servers
     /// are the OnlinePlatformServer stand-in, found through the launch argument the code reads
@@ -23,6 +32,17 @@ namespace Tests
     public class EngineOnlineTests
     {
         private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        /// <summary>
+        /// Runs the test on this thread as the main loop runs the game: the application the test creates
+        /// takes the thread, and its context, where the engine sends its work, is pumped while the test waits.
+        /// </summary>
+        private static void OnGameThread(Func<Task> test)
+        {
+            Task run = test();
+            GameSynchronizationContext.Join(run);
+            run.GetAwaiter().GetResult();
+        }
 
         /// <summary>
         /// An application whose launch arguments point the online layer at the server stand-in, and
@@ -46,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ClientConnectsAndLogsInAnonymously()
+        public void ClientConnectsAndLogsInAnonymously() => OnGameThread(async () =>
         {
             using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
             {
@@ -71,10 +91,10 @@ namespace Tests
                 Assert.True(await auth.OpenAnonymousSession(Timeout));
                 Assert.Same(opened, auth.Session);
             }
-        }
+        });
 
         [Fact]
-        public async Task BannedUserIsRefusedAndTheBanIsRaised()
+        public void BannedUserIsRefusedAndTheBanIsRaised() => OnGameThread(async () =>
         {
             using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
             {
@@ -97,10 +117,10 @@ namespace Tests
                 Assert.NotNull(banned);
                 Assert.Null(failed);
             }
-        }
+        });
 
         [Fact]
-        public async Task PurchaseTheStoreLeavesUnpaidFails()
+        public void PurchaseTheStoreLeavesUnpaidFails() => OnGameThread(async () =>
         {
             using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
             {
@@ -121,7 +141,7 @@ namespace Tests
                 var again = await Assert.ThrowsAnyAsync<IapStoreComponent.Exception>(() => store.BuyItem("coins_pack_2", Timeout));
                 Assert.NotEqual(IapStoreComponent.PurchaseResult.PendingPurchase, (again as IapStoreComponent.PurchaseFailedException)?.Result);
             }
-        }
+        });
 
         /// <summary>
         /// Ticks the client as the world's frames do (its links' sockets are read and written
@@ -151,13 +171,13 @@ namespace Tests
         {
             var world = StartWorld(server, user);
             Assert.True(await world.GetAuthentication().OpenAnonymousSession(Timeout));
-            world.WorldComponents.AddComponent<LocalizationFormatterComponent>();
+            // The localization formatter, with its supported languages, comes from the game data's WorldComponents.tx.
             world.WorldComponents.AddComponent<LocalizationComponent>();
             return world.WorldComponents.AddComponent<ClientComponent>();
         }
 
         [Fact]
-        public async Task ClientLinkConnectsExchangesDataAndSeesTheServerLeave()
+        public void ClientLinkConnectsExchangesDataAndSeesTheServerLeave() => OnGameThread(async () =>
         {
             using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
             using (var game = new GameServer("game-server-1"))
@@ -192,10 +212,10 @@ namespace Tests
                 // Nothing is sent without a connection.
                 Assert.Equal(-1, client.Send(new ArraySegment<byte>(message), TransportProtocol.Reliable));
             }
-        }
+        });
 
         [Fact]
-        public async Task ClientLinkThatCannotConnectFailsThroughTheClient()
+        public void ClientLinkThatCannotConnectFailsThroughTheClient() => OnGameThread(async () =>
         {
             using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
             {
@@ -224,7 +244,7 @@ namespace Tests
                 offline.Settings.ClientMode = ClientComponent.ClientMode.Offline;
                 await Assert.ThrowsAsync<InvalidOperationException>(() => client.Connect(offline, Timeout));
             }
-        }
+        });
 
         [Fact]
         public void StoreCodesMapToPurchaseResults()

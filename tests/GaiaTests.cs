@@ -19,8 +19,19 @@ namespace Tests
     {
         private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
 
+        /// <summary>
+        /// Runs the test on this thread as the main loop runs the game: the application the test creates
+        /// takes the thread, and its context, where the engine sends its work, is pumped while the test waits.
+        /// </summary>
+        private static void OnGameThread(Func<Task> test)
+        {
+            Task run = test();
+            GameSynchronizationContext.Join(run);
+            run.GetAwaiter().GetResult();
+        }
+
         [Fact]
-        public async Task LoginTakesTheDeviceIdOnceGaiaRunsOnThePlatformsDatacenter()
+        public void LoginTakesTheDeviceIdOnceGaiaRunsOnThePlatformsDatacenter() => OnGameThread(async () =>
         {
             using (var server = new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay"))
             {
@@ -52,6 +63,6 @@ namespace Tests
                 Assert.Equal(atlas.Gaia.GetGDID(), await auth.DeviceId);
                 Assert.True(await auth.OpenAnonymousSession(Timeout));
             }
-        }
+        });
     }
 }

@@ -8,6 +8,10 @@ namespace Ixtarex.Engine
 {
 	public static class Connectivity
 	{
+		// NOTE: Treat as having connectivity if we couldn't determine it, so the preloader works
+		// Mostly targeted for the Editor
+		public static bool HasConnectivity => atlas.OnlineLibsUtils.DeviceInfo.GetConnectivityType() != atlas.OnlineLibsUtils.DeviceInfo.ConnectivityType._NO_CONNECTIVITY;
+
 		public static async Task<bool> IsInternetAvailable(CancellationToken ct)
 		{
 			return await IsInternetAvailable(-1, ct);

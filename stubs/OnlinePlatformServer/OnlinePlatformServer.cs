@@ -1,6 +1,7 @@
 // Stand-in for the game's online servers, which are not here: the environment switcher ("eve",
 // datacenters and service urls), the discovery service ("pandora", locate), authentication
-// (authorize, account info), storage (profiles and raw data) and assets. A plain HttpListener on
+// (authorize, account info), storage (profiles and raw data), assets and the social service's clans
+// (create, show, members, join: an open clan takes the player at once, another one queues a request). A plain HttpListener on
 // 127.0.0.1, one free port per service, keeping accounts, tokens and stored values in memory for
 // as long as it runs. The client finds it through its own setting: the environment switcher url
 // given to Federation.
@@ -43,6 +44,21 @@ namespace Stubs
 		private readonly Dictionary<string, Token> tokens = new Dictionary<string, Token>();
 		private readonly Dictionary<string, byte[]> assets = new Dictionary<string, byte[]>();
 		private readonly Dictionary<int, string> services = new Dictionary<int, string>();
+		private readonly Dictionary<string, ClanRecord> clans = new Dictionary<string, ClanRecord>();
+
+		private class ClanRecord
+		{
+			public string Id;
+			public string Name;
+			public string Category;
+			public string Description;
+			public string Avatar;
+			public string Membership;
+			public int MemberLimit;
+			public Account Owner;
+			public List<Account> Members = new List<Account>();
+			public List<Account> Requests = new List<Account>();
+		}
 		private readonly HttpListener listener = new HttpListener();
 
 		public string ClientId { get; }
@@ -52,7 +68,7 @@ namespace Stubs
 		{
 			ClientId = clientId;
 			Datacenter = datacenter;
-			foreach (var service in new[] { "eve", "pandora", "auth", "storage", "asset" })
+			foreach (var service in new[] { "eve", "pandora", "auth", "storage", "asset", "social" })
 			{
 				int port = FreePort();
 				services[port] = service;
@@ -160,6 +176,7 @@ namespace Stubs
 						case "pandora": status = Pandora(path, parameters, out result); break;
 						case "auth": status = Auth(path, parameters, out result); break;
 						case "storage": status = Storage(request.HttpMethod, path, parameters, request.Headers["If-Match"], response, out result); break;
+						case "social": status = Social(request.HttpMethod, path, parameters, out result); break;
 						default: status = Asset(path, out result); break;
 					}
 				}
@@ -479,6 +496,111 @@ namespace Stubs
 			account.ProfileCreated = true;
 			result = new JObject();
 			return 200;
+		}
+
+		/// <summary>
+		/// The members of a clan as the client reads them: credential and fed id.
+		/// </summary>
+		private static JArray MembersOf(ClanRecord clan) => new JArray(clan.Members.Select(m => new JObject
+		{
+			["credential"] = m.Credentials[0],
+			["fed_id"] = "fed_id:" + m.FedId,
+			["name"] = m.Credentials[0],
+		}));
+
+		private static JObject ClanJson(ClanRecord clan) => new JObject
+		{
+			["id"] = clan.Id,
+			["name"] = clan.Name,
+			["category"] = clan.Category,
+			["description"] = clan.Description,
+			["avatar"] = clan.Avatar,
+			["membership"] = clan.Membership,
+			["member_count"] = clan.Members.Count,
+			["member_limit"] = clan.MemberLimit,
+			["owner"] = new JObject { ["credential"] = clan.Owner.Credentials[0], ["fed_id"] = "fed_id:" + clan.Owner.FedId },
+		};
+
+		// groups (create), groups/{id} (show), groups/{id}/members (list, add: "me" joins)
+		private int Social(string method, string[] path, NameValueCollection parameters, out object result)
+		{
+			var token = FindToken(parameters);
+			if (token == null)
+			{
+				result = Error("invalid or expired access token");
+				return 401;
+			}
+			result = Error("not found");
+			if (path.Length == 0 || path[0] != "groups")
+				return 404;
+			if (path.Length == 1 && method == "POST")
+			{
+				var clan = new ClanRecord
+				{
+					Id = Guid.NewGuid().ToString("N"),
+					Name = parameters["name"],
+					Category = parameters["category"],
+					Description = parameters["description"],
+					Avatar = parameters["avatar"],
+					Membership = parameters["membership"] ?? "owner_approved",
+					MemberLimit = int.TryParse(parameters["member_limit"], out var limit) ? limit : 50,
+					Owner = token.Account,
+				};
+				if (clans.Values.Any(c => c.Members.Contains(token.Account)))
+				{
+					result = Error("already in a clan");
+					return 409;
+				}
+				clan.Members.Add(token.Account);
+				clans[clan.Id] = clan;
+				result = ClanJson(clan);
+				return 200;
+			}
+			if (path.Length < 2 || !clans.TryGetValue(path[1], out var found))
+				return 404;
+			if (path.Length == 2 && method == "GET")
+			{
+				result = ClanJson(found);
+				return 200;
+			}
+			if (path.Length == 3 && path[2] == "members")
+			{
+				if (method == "GET")
+				{
+					result = MembersOf(found);
+					return 200;
+				}
+				var credential = parameters["credential"];
+				var account = credential == null || credential == "me" ? token.Account : FindAccount(credential);
+				if (account == null)
+				{
+					result = Error("no such user");
+					return 404;
+				}
+				if (found.Members.Contains(account) || clans.Values.Any(c => c.Members.Contains(account)))
+				{
+					result = Error("already in a clan");
+					return 409;
+				}
+				if (found.Members.Count >= found.MemberLimit)
+				{
+					result = Error("clan is full");
+					return 409;
+				}
+				// A player joins an open clan at once; any other join, and every invitation, waits
+				// for an answer.
+				if (account == token.Account && found.Membership == "open")
+				{
+					found.Members.Add(account);
+					result = new JObject { ["group"] = ClanJson(found) };
+					return 200;
+				}
+				if (!found.Requests.Contains(account))
+					found.Requests.Add(account);
+				result = new JObject { ["group"] = ClanJson(found) };
+				return 202;
+			}
+			return 404;
 		}
 
 		// assets/{clientId}/{name}

@@ -1,0 +1,32 @@
+/* Stand-in for the online libraries (libNativeAtlas): the native side of 009_atlas/src/atlas/GameOptions.cs. */
+#include "stub.h"
+
+STUB_EXPORT int32_t ATLAS_GetDeviceSpecsSize(int32_t *size)
+{
+    *size = 0;
+    return 0;
+}
+
+STUB_EXPORT int32_t ATLAS_GetIntEffectsSize(int32_t *size)
+{
+    *size = 0;
+    return 0;
+}
+
+STUB_EXPORT int32_t ATLAS_GetBoolEffectsSize(int32_t *size)
+{
+    *size = 0;
+    return 0;
+}
+
+STUB_EXPORT int32_t ATLAS_GetFloatEffectsSize(int32_t *size)
+{
+    *size = 0;
+    return 0;
+}
+
+STUB_EXPORT int32_t ATLAS_GetStringEffectsSize(int32_t *size)
+{
+    *size = 0;
+    return 0;
+}

@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using EngineOnline;
+using EngineOnline.Engine;
+using EngineOnline.OnlinePlatform;
+using Game.Components.CRM;
+using Game.Components.Legal;
+using Game.Components.Market;
+using Game.Components.PlayerProfile;
+using Game.Components.Scene;
+using Game.Data;
+using Game.Data.Extensions;
+using Game.Utils.TokenTables;
+using Ixtarex.Engine;
+using Newtonsoft.Json.Linq;
+using Stubs;
+using Xunit;
+using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
+
+namespace Tests
+{
+    /// <summary>
+    /// The player's components (014_Game/src/Components): the profile's currencies, the market, the
+    /// store offers and the legal rules. The player is logged in through the online platform's
+    /// server stand-in and its profile object stands where the profile manager puts it
+    /// (Meta/Profiles/&lt;fed id&gt;); the game data are the design workbooks of Data/Design.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class GameComponentsTests
+    {
+        static GameComponentsTests()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
+                folder = Path.GetDirectoryName(folder);
+            var data = Path.Combine(folder, "Data");
+
+            Func<string, Stream> previous = Database.FileOpenRead;
+            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
+            Database.FileOpenRead = design;
+            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+        }
+
+        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        private static void OnGameThread(Func<Task> test)
+        {
+            Task run = test();
+            GameSynchronizationContext.Join(run);
+            run.GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// The application's world with a logged-in player and the profile object of that player.
+        /// </summary>
+        private static async Task<GameObject> StartProfile(OnlinePlatformServer server, string user)
+        {
+            GameApplication.Destroy();
+            GameApplication.Create(new GameApplication.Arguments
+            {
+                Headless = true,
+                ClientId = server.ClientId,
+                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
+                Credential = new Credential(CredentialType.anonymous, user).ToString(),
+                Password = "secret",
+                DeviceId = "device-1",
+            });
+            var world = GameApplication.Instance.World;
+            world.WorldComponents.AddComponent<OnlinePlatformComponent>();
+            var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
+            Assert.True(await auth.OpenAnonymousSession(Timeout));
+            return world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+        }
+
+        private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
+
+        private static async Task Give(InventoryComponent inventory, Token token, int amount)
+            => Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.BUG_FIX))).IsSuccess);
+
+        private static Task<InventoryComponent.OperationResult> Spend(InventoryComponent inventory, Token token, int amount)
+            => inventory.WithdrawAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.Shop));
+
+        [Fact]
+        public void ProfileCurrenciesAreCreditedAndSpent() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var inventory = (await StartProfile(server, "player-wallet")).AddComponent<InventoryComponent>();
+                var sc = Token.SCToken;
+
+                await Give(inventory, sc, 100);
+                Assert.Equal(100, inventory.GetToken(sc));
+
+                Assert.True((await Spend(inventory, sc, 30)).IsSuccess);
+                Assert.Equal(70, inventory.GetToken(sc));
+            }
+        });
+
+        [Fact]
+        public void SpendingIsRefusedBeyondTheBalanceAndHardCurrencyWaitsForTheConfirmation() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var inventory = (await StartProfile(server, "player-spender")).AddComponent<InventoryComponent>();
+                await Give(inventory, Token.SCToken, 50);
+                await Give(inventory, Token.HCToken, 20);
+
+                // More than held: refused, nothing taken.
+                Assert.False((await Spend(inventory, Token.SCToken, 51)).IsSuccess);
+                Assert.Equal(50, inventory.GetToken(Token.SCToken));
+
+                // Hard currency always asks the player first: with nobody to confirm it is refused,
+                // once confirmed it is taken.
+                Assert.False((await Spend(inventory, Token.HCToken, 5)).IsSuccess);
+                Assert.Equal(20, inventory.GetToken(Token.HCToken));
+                inventory.OnWithdrawalPrompt += resolver => resolver.Confirm();
+                Assert.True((await Spend(inventory, Token.HCToken, 5)).IsSuccess);
+                Assert.Equal(15, inventory.GetToken(Token.HCToken));
+            }
+        });
+
+        private const string OfflineOffer = @"{
+            ""item"": ""starter"", ""group"": ""starter_pack"", ""category"": [""#Bundle""],
+            ""billing_methods"": [ { ""type"": ""offline"", ""price"": [ { ""currency"": ""hc"", ""price"": 10 } ], ""replaced_price"": [] } ],
+            ""bundle"": [ { ""item"": ""sc"", ""quantity"": 50 } ] }";
+
+        [Fact]
+        public void AnOfferIsShownAndItsPurchaseIsRefusedUnpaid() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var inventory = (await StartProfile(server, "player-shopper")).AddComponent<InventoryComponent>();
+                var offer = new CRMStoreItemData(new OfflineStoreItem(JObject.Parse(OfflineOffer)), null);
+
+                Assert.True(offer.IsOffline && offer.Visible);
+                Assert.Equal("starter_pack", offer.Id);
+                Assert.Same(Token.HCToken, offer.Pricing.Currency);
+                Assert.Equal(10f, offer.Pricing.Price);
+                Assert.Equal(new[] { ("sc", 50) }, offer.Items.Select(i => (i.Token.Id, i.Quantity)));
+
+                // The store's offline purchase: the price is withdrawn, then the goods deposited.
+                var goods = new BaseTokenTable();
+                foreach (var item in offer.Items)
+                    goods.Add(item.Token, item.Quantity);
+                var price = new BaseTokenTable(offer.Pricing.Currency, (int)offer.Pricing.Price);
+                var processIAP = typeof(InventoryComponent).GetMethod("ProcessIAP", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<Task<bool>> buy = () => (Task<bool>)processIAP.Invoke(inventory, new object[] { goods, price, null });
+
+                // The player agrees to pay but holds no hard currency: refused, nothing given.
+                inventory.OnWithdrawalPrompt += resolver => resolver.Confirm();
+                Assert.False(await buy());
+                Assert.Equal(0, inventory.GetToken(Token.SCToken));
+                Assert.Equal(0, inventory.GetToken(Token.HCToken));
+
+                await Give(inventory, Token.HCToken, 15);
+                Assert.True(await buy());
+                Assert.Equal(50, inventory.GetToken(Token.SCToken));
+                Assert.Equal(5, inventory.GetToken(Token.HCToken));
+            }
+        });
+
+        [Fact]
+        public void MarketOfferIsAddedToItsSlotAndQueuedForTheServer() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var profile = await StartProfile(server, "player-seller");
+                var inventory = profile.AddComponent<InventoryComponent>();
+                var market = profile.AddComponent<MarketComponent>();
+                var wood = "wood".ToToken();
+                await Give(inventory, Token.PrimaryLevelToken, 1);
+                await Give(inventory, wood, 5);
+
+                var added = market.AddOffer(new MarketOfferEventArgs(PendingTransactionType.ADD_OFFER, slotIndex: 0, tokenId: "wood", quantity: 2, price: 8));
+
+                Assert.Equal(Game.Online.RequestResponse.RequestStatus.Success, added.Status);
+                var offer = (JObject)market.Market["0"];
+                Assert.Equal(("wood", 2, 8, false), (offer["tokenId"].Value<string>(), offer["quantity"].Value<int>(), offer["price"].Value<int>(), offer["sold"].Value<bool>()));
+                Assert.Equal(3, inventory.GetToken(wood));
+                // The operation waits in the queue for the next profile save to reach the server.
+                Assert.Contains("wood", Assert.Single(market.OperationQueue));
+            }
+        });
+
+        [Fact]
+        public void MarketRefusesAnOfferItCannotTake() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var profile = await StartProfile(server, "player-refused");
+                var inventory = profile.AddComponent<InventoryComponent>();
+                var market = profile.AddComponent<MarketComponent>();
+                var wood = "wood".ToToken();
+                await Give(inventory, Token.PrimaryLevelToken, 1);
+                await Give(inventory, wood, 5);
+                Func<int, int, int, Game.Online.RequestResponse.RequestStatus> offer = (slot, quantity, price)
+                    => market.AddOffer(new MarketOfferEventArgs(PendingTransactionType.ADD_OFFER, slotIndex: slot, tokenId: "wood", quantity: quantity, price: price)).Status;
+
+                Assert.Equal(Game.Online.RequestResponse.RequestStatus.Success, offer(0, 1, 5));
+                var failure = Game.Online.RequestResponse.RequestStatus.Failure;
+                // A taken slot, more goods than held, a price above the token's ceiling.
+                Assert.Equal(failure, offer(0, 1, 5));
+                Assert.Equal(failure, offer(1, 6, 5));
+                Assert.Equal(failure, offer(1, 1, (int)wood.MaxSellPrice + 1));
+                Assert.Equal(4, inventory.GetToken(wood));
+                Assert.Single(market.OperationQueue);
+            }
+        });
+
+        [Fact]
+        public void CountriesFallInTheirLegalGroups()
+        {
+            var countries = new CountriesInfo();
+
+            Assert.Equal(CountriesInfo.CountryType.IT_UK_DK, countries.GetCountryType("gb"));
+            Assert.Equal(CountriesInfo.CountryType.IT_UK_DK, countries.GetCountryType("DK"));
+            Assert.Equal(CountriesInfo.CountryType.COPPA, countries.GetCountryType("US"));
+            Assert.Equal(CountriesInfo.CountryType.GDPR, countries.GetCountryType("FR"));
+            Assert.Equal(CountriesInfo.CountryType.RotW, countries.GetCountryType("JP"));
+            Assert.Equal(CountriesInfo.CountryType.RotW, countries.GetCountryType(null));
+        }
+    }
+}

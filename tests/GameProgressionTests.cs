@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Game.Components.Scene;
+using Game.Tutorial;
+using Game.Utils;
+using Game.Utils.Calculator;
+using Ixtarex.Engine;
+using Xunit;
+using Flags = Game.Tutorial.TutorialComponent.TutoFlags;
+
+namespace Tests
+{
+    /// <summary>
+    /// The game's tutorial progression (014_Game/src/Tutorial) over the design workbook
+    /// Data/Design/Tutorials.xlsx, and the utilities its jobs rest on (014_Game/src/Utils).
+    /// </summary>
+    [Collection("GameApplication")]
+    public class GameProgressionTests : IDisposable
+    {
+        static GameProgressionTests()
+        {
+            // The game loads its workbooks through GameDataComponent; the engine's asset reader is
+            // replaced for the design folder while they load.
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
+                folder = Path.GetDirectoryName(folder);
+            var data = Path.Combine(folder, "Data");
+
+            Func<string, Stream> previous = Database.FileOpenRead;
+            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
+            Database.FileOpenRead = design;
+            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+        }
+
+        private readonly SyncTutorialComponent profile;
+        private readonly TutorialProgression progression;
+
+        /// <summary>
+        /// A player's tutorial profile component and the progression that sequences drive on it.
+        /// </summary>
+        public GameProgressionTests()
+        {
+            GameApplication.Destroy();
+            GameApplication.Create(new GameApplication.Arguments { Headless = true });
+            profile = new World(headless: true).WorldComponents.AddGameObject(name: "Profile").AddComponent<SyncTutorialComponent>();
+            progression = new TutorialProgression(profile);
+        }
+
+        public void Dispose()
+        {
+            GameApplication.Destroy();
+        }
+
+        [Fact]
+        public void TutorialStepRunsOnceEnteredAndIsCompletedOnceExited()
+        {
+            progression.EnterStep(null, "TUT_FRIEND_SHOP_VISIT", Flags.ClientFlag);
+            Assert.True(progression.IsRunning("TUT_FRIEND_SHOP_VISIT"));
+            Assert.False(profile.IsStepFinished("TUT_FRIEND_SHOP_VISIT"));
+
+            progression.ExitStep(null, "TUT_FRIEND_SHOP_VISIT", Flags.ClientFlag);
+            Assert.False(progression.IsRunning("TUT_FRIEND_SHOP_VISIT"));
+            Assert.True(progression.IsCompleted("TUT_FRIEND_SHOP_VISIT"));
+            Assert.True(profile.IsStepFinished("TUT_FRIEND_SHOP_VISIT"));
+        }
+
+        [Fact]
+        public void FinishingTheCarCenterTutorialUnlocksTheRaceCareerTutorial()
+        {
+            var next = TutorialProgression.ResolveTutorialData("TUT_RACECAREER_RACE_1");
+            Assert.False(progression.ExecuteStep(next.RequirementID));
+
+            progression.EnterStep(null, "TUT_CARCENTER_UNLOCK_1", Flags.ClientFlag);
+            progression.ExitStep(null, "TUT_CARCENTER_UNLOCK_1", Flags.ClientFlag);
+
+            // The step's reward reaches the achievement's amount: the achievement is kept as a
+            // requirement met and the rewards it took are spent.
+            Assert.True(progression.ExecuteStep(next.RequirementID));
+            Assert.Equal(new[] { "ACH_CARCENTER" }, profile.Requirements);
+            Assert.Equal(0, profile.Rewards["carcenter_unlocked"]);
+        }
+
+        [Fact]
+        public void StepsOnlyFinishOnceEnteredAndRewardOnlyOnce()
+        {
+            // Exiting a step that never started records nothing.
+            progression.ExitStep(null, "TUT_CARCENTER_UNLOCK_1", Flags.ClientFlag);
+            Assert.False(progression.IsCompleted("TUT_CARCENTER_UNLOCK_1"));
+            Assert.Empty(profile.Rewards);
+
+            progression.EnterStep(null, "TUT_CARCENTER_UNLOCK_1", Flags.ClientFlag);
+            progression.ExitStep(null, "TUT_CARCENTER_UNLOCK_1", Flags.ClientFlag);
+            progression.ExitStep(null, "TUT_CARCENTER_UNLOCK_1", Flags.ClientFlag);
+            Assert.Equal(0, profile.Rewards["carcenter_unlocked"]);
+            Assert.Single(profile.Requirements);
+
+            // Each side keeps its own flags; a blank condition always passes, an unknown one never.
+            Assert.True(profile.Steps["TUT_CARCENTER_UNLOCK_1"].IsFinished(Flags.ClientFlag));
+            Assert.False(profile.Steps["TUT_CARCENTER_UNLOCK_1"].IsFinished(Flags.ServerFlag));
+            Assert.True(progression.ExecuteStep(" "));
+            Assert.False(progression.ExecuteStep("ACH_UNKNOWN"));
+            Assert.Null(TutorialProgression.ResolveTutorialData("TUT_UNKNOWN_2"));
+        }
+
+        [Fact]
+        public void FormulasFollowPrecedenceAndRejectWhatDoesNotParse()
+        {
+            float Calc(string formula) => CalculatorParser.ParseString(formula).Calc(new List<object>());
+
+            Assert.Equal(7f, Calc("1+2*3"));
+            Assert.Equal(5f, Calc("10-2-3"));
+            Assert.Equal(2f, Calc("8/2/2"));
+            Assert.Equal(9f, Calc("(1+2)*3"));
+            Assert.Equal(8f, Calc("pow(2,3)"));
+            Assert.Equal(3f, Calc("root(9)"));
+            Assert.Equal(2f, Calc("log(100)"));
+            Assert.Equal(5f, Calc("min(7,5)"));
+            Assert.Equal(4f, Calc("if(2>1&&1==1,4,5)"));
+            Assert.Equal(3f, Calc("ceil(2.1)"));
+            Assert.Null(CalculatorParser.ParseString("2x"));
+            Assert.Equal(0f, new CalculatorAutoGenerateFromString("2x").Calc(new List<object>()));
+            Assert.Equal(12f, new CalculatorAutoGenerateFromString("3*4").Calc(new List<object>()));
+        }
+
+        public class Level
+        {
+            [ContextualValue("player")]
+            public Level Player => this;
+            public int Value { get; set; }
+        }
+
+        [Fact]
+        public void ContextualQuantitiesReadTheirContextsAndFunctions()
+        {
+            var value = new ContextualValue(new Level { Value = 3 });
+
+            Assert.Equal(8.0, value.GetDouble("{player.Value}*2+floor(2.7)"));
+            Assert.Equal(5.0, value.GetDouble("1+floor(2.7)+ceil(1.2)"));
+            // Unknown names read 0, division by zero gives 0 and unbalanced brackets make the whole 0.
+            Assert.Equal(0.0, value.GetDouble("{nobody.Value}"));
+            Assert.Equal(0.0, value.GetDouble("4/0"));
+            Assert.Equal(0.0, value.GetDouble("floor(2.7"));
+        }
+
+        [Fact]
+        public void ScrambledValuesReadBackWhatWasStored()
+        {
+            var date = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            var scrambledInt = new ScrambledInt(-1234);
+
+            Assert.Equal(-1234, scrambledInt.Value);
+            Assert.NotEqual(-1234, scrambledInt.Scrambled);
+            Assert.Equal(2.5f, new ScrambledFloat(2.5f).Value);
+            Assert.Equal(date, new ScrambledDateTime(date).Value);
+            Assert.Equal(DateTimeKind.Utc, new ScrambledDateTime(date).Value.Kind);
+        }
+
+        [Fact]
+        public void TimedUpdatesRunInDueOrderOnceDrainedAndCancelledOnesNever()
+        {
+            var ran = new List<string>();
+            Scheduler.ScheduleUpdate(0.06, () => ran.Add("later"));
+            Scheduler.ScheduleUpdate(0.02, () => ran.Add("sooner"));
+            var cancelled = Scheduler.ScheduleUpdate(0.04, () => ran.Add("cancelled"));
+            Scheduler.CancelUpdate(ref cancelled);
+
+            Assert.Equal(Scheduler.INVALID_UPDATE_ID, cancelled);
+            Thread.Sleep(300);
+            Assert.Empty(ran);
+            Scheduler.HandleQueuedUpdates();
+            Assert.Equal(new[] { "sooner", "later" }, ran);
+        }
+
+        public class Item : ISyncDictItem<string, Slim>
+        {
+            public string Key { get; set; }
+            public int Amount;
+            public Slim ToSlim() => new Slim { Key = Key, Amount = Amount };
+            public void FromSlim(Slim slim) { Key = slim.Key; Amount = slim.Amount; }
+        }
+
+        public class Slim : ISyncDictSlimItem<string>
+        {
+            public string Key { get; set; }
+            public int Amount;
+        }
+
+        [Fact]
+        public void SyncedDictionariesFollowTheirSlimCopiesByKey()
+        {
+            var removed = new List<string>();
+            var dict = new SyncDict<string, Item, Slim>(slim => new Item());
+            dict.OnItemRemoved += item => removed.Add(item.Key);
+            dict.Add(new Item { Key = "a", Amount = 1 });
+            dict.Add(new Item { Key = "b", Amount = 2 });
+            var kept = dict["a"];
+
+            dict.FromSlim(new List<Slim> { new Slim { Key = "a", Amount = 5 }, new Slim { Key = "c", Amount = 3 } });
+
+            Assert.Same(kept, dict["a"]);
+            Assert.Equal(5, dict["a"].Amount);
+            Assert.Equal(3, dict["c"].Amount);
+            Assert.Equal(new[] { "b" }, removed);
+            Assert.Equal(new[] { ("a", 5), ("c", 3) }, dict.ToSlim().Select(s => (s.Key, s.Amount)).OrderBy(s => s.Key));
+        }
+    }
+}
