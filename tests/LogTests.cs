@@ -9,10 +9,15 @@ namespace Tests
     [Collection("Log")]
     public class LogTests
     {
+        // Keeps only the entries these tests make: other tests log from other threads meanwhile.
         private class ListLogger : ILogger
         {
             public readonly List<LogEntry> Entries = new List<LogEntry>();
-            public void EntryAdded(LogEntry entry) { Entries.Add(entry); }
+            public void EntryAdded(LogEntry entry)
+            {
+                if (entry.File.EndsWith("Car.cs") || entry.File.EndsWith(nameof(LogTests) + ".cs"))
+                    lock (Entries) Entries.Add(entry);
+            }
         }
 
         [Fact]
