@@ -13,25 +13,37 @@ using Xunit;
 
 namespace Tests
 {
-	public class EngineUITests
+	// In the application's collection: the stand-in engine below must not be seen by an application
+	// that another test creates meanwhile.
+	[Collection("GameApplication")]
+	public class EngineUITests : IDisposable
 	{
+		private static readonly FieldInfo engineField = typeof(FlashEngine).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+		private readonly bool installed;
+
 		/// <summary>
 		/// Display objects report their creation to the Flash engine. An engine object that was
 		/// never built natively takes those reports, so the display list runs without the native
-		/// engine.
+		/// engine; it is taken away again after each test.
 		/// </summary>
-		static EngineUITests()
+		public EngineUITests()
 		{
-			var field = typeof(FlashEngine).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-			if (field.GetValue(null) == null)
+			if (engineField.GetValue(null) == null)
 			{
 				object engine = RuntimeHelpers.GetUninitializedObject(typeof(FlashEngine));
 				GC.SuppressFinalize(engine);
 				// Sprites look their definition up among the loaded files; this engine has none.
 				var files = typeof(FlashEngine).GetField("swfFiles", BindingFlags.NonPublic | BindingFlags.Instance);
 				files.SetValue(engine, Activator.CreateInstance(files.FieldType));
-				field.SetValue(null, engine);
+				engineField.SetValue(null, engine);
+				installed = true;
 			}
+		}
+
+		public void Dispose()
+		{
+			if (installed)
+				engineField.SetValue(null, null);
 		}
 
 		/// <summary>
