@@ -1,11 +1,13 @@
 /* Stand-in for the native engine's boot (libnativeengine): the main loop that hands the arguments to
  * the managed start callback and then calls the application's update callback once a frame until the
- * loop is ended, and the application object that the managed GameApplication wraps. */
+ * loop is ended; the application object that the managed GameApplication wraps; and the native side of
+ * what the boot calls on its way: the systems the application creates, the world and its objects, the
+ * file system the game data is read through (data paths, the save and cache folders) and the menus'
+ * movies. Nothing is drawn. */
 #define _POSIX_C_SOURCE 200809L
 
 #include "stub.h"
 
-#include <errno.h>
 #include <stdatomic.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -19,13 +21,12 @@ typedef void (*OnEndedFunction)(void);
 typedef bool (*UpdateWorldsFunction)(double frameTime, double dt);
 typedef void (*AppEventFunction)(void);
 
-/* Values cross as int: NativeHostsDotNet = 0, DotNetHostsNative = 1, FormsHostsNative = 2, NotStarted = -1. */
-enum { MODE_NATIVE_HOSTS_DOTNET = 0, MODE_NOT_STARTED = -1 };
+/* MainLoop.ModeType crosses as int; NotStarted = -1. */
+enum { MODE_NOT_STARTED = -1 };
 
 static int mode = MODE_NOT_STARTED;
 static atomic_bool started;
 static atomic_bool ending;
-static bool doNotStart;
 static OnEndedFunction onEnded;
 
 /* The one application the loop updates: set by GameApplication_Construct, cleared when it is destroyed. */
@@ -44,8 +45,9 @@ static double loopStart;
 
 /* ---- MainLoop ---- */
 
-/* Runs the frames until MainLoop_End or MainLoop_Stop, then lets the managed side end. */
-STUB_EXPORT void MainLoop_Loop(void)
+/* The loop: the registered update callback once a frame, with the time since the loop started and
+ * the time since the previous frame, until MainLoop_End or MainLoop_Stop; then the managed side ends. */
+static void run_loop(void)
 {
     double previous = now_seconds();
     while (!atomic_load(&ending)) {
@@ -64,7 +66,8 @@ STUB_EXPORT void MainLoop_Loop(void)
     }
 }
 
-/* The engine passes its command line to the managed side as one string, one argument a line. */
+/* The engine passes its command line to the managed side as one string, one argument a line, and
+ * then runs the loop in the thread that started it. */
 STUB_EXPORT int MainLoop_Start(int argc, const char **argv, int startMode, OnStartedFunction onStarted)
 {
     size_t length = 1;
@@ -84,10 +87,7 @@ STUB_EXPORT int MainLoop_Start(int argc, const char **argv, int startMode, OnSta
     loopStart = now_seconds();
     int result = onStarted ? onStarted(joined) : 0;
     free(joined);
-
-    /* When the engine hosts .NET it runs the loop itself; otherwise the host calls MainLoop_Loop. */
-    if (startMode == MODE_NATIVE_HOSTS_DOTNET && !doNotStart)
-        MainLoop_Loop();
+    run_loop();
     return result;
 }
 
@@ -114,11 +114,6 @@ STUB_EXPORT int MainLoop_GetMode(void)
 STUB_EXPORT void MainLoop_SetOnEnded(OnEndedFunction function)
 {
     onEnded = function;
-}
-
-STUB_EXPORT void MainLoop_SetDoNotStart_private(bool value)
-{
-    doNotStart = value;
 }
 
 STUB_GLOBAL_PROPERTY(bool, MainLoop, IsEditor_private)
@@ -233,8 +228,11 @@ STUB_EXPORT void *FileSystemManager_Construct(void)
     return stub_new();
 }
 
+/* The engine has one file system manager at a time: its data paths go with it. */
 STUB_EXPORT void FileSystemManager_Destruct(void *self)
 {
+    while (dataPathCount > 0)
+        free(dataPaths[--dataPathCount]);
     stub_free(self);
 }
 
@@ -365,16 +363,22 @@ static void make_parent_folders(const char *path)
     }
 }
 
+static bool is_file(const char *path)
+{
+    struct stat st;
+    return stat(path, &st) == 0 && S_ISREG(st.st_mode);
+}
+
 /* The file a relative asset path names: the first data path that holds it, else the first data path. */
 static bool asset_path(const char *relativePath, bool mustExist, char *out, size_t size)
 {
     if (relativePath[0] == '/') {
         snprintf(out, size, "%s", relativePath);
-        return !mustExist || access(out, F_OK) == 0;
+        return !mustExist || is_file(out);
     }
     for (int i = 0; i < dataPathCount; i++) {
         snprintf(out, size, "%s/%s", dataPaths[i], relativePath);
-        if (access(out, F_OK) == 0)
+        if (is_file(out))
             return true;
     }
     if (mustExist || dataPathCount == 0)
@@ -476,7 +480,7 @@ STUB_EXPORT void TalrolinStream_private_SetLength(void *self, int length)
     if (stream->file) {
         fflush(stream->file);
         if (ftruncate(fileno(stream->file), length) != 0)
-            errno = 0;
+            return;
     }
 }
 
@@ -547,7 +551,7 @@ STUB_EXPORT void GameObject_Destruct(void *self)
 {
     void *node, *userData;
     stub_get(self, "GameObject.SceneNode", &node, sizeof node);
-    stub_get(self, "GameObject.SceneNodeUserData", &userData, sizeof userData);
+    stub_get(self, "GameObject.OwnSceneNodeUserData", &userData, sizeof userData);
     stub_free(userData);
     stub_free(node);
     stub_free(self);
@@ -560,6 +564,7 @@ STUB_EXPORT void GameObject_BindToNewSceneNode_private(void *self, void *world)
     Quaternion identity = { 0, 0, 0, 1 };
     stub_set(self, "GameObject.SceneNode", &node, sizeof node);
     stub_set(self, "GameObject.SceneNodeUserData", &userData, sizeof userData);
+    stub_set(self, "GameObject.OwnSceneNodeUserData", &userData, sizeof userData);
     stub_set(self, "GameObject.LocalScale", &one, sizeof one);
     stub_set(self, "GameObject.LocalRotation", &identity, sizeof identity);
 }
@@ -602,7 +607,20 @@ STUB_EXPORT int32_t SWFFile_GetFPS(void *self)
     return fps;
 }
 
-/* ==== Plain stand-ins: a _Construct hands back a fresh zeroed handle, a setter keeps its value for its getter, other calls return zero ==== */
+/* ---- GraphicsSystem: a render pass state is a handle of its own ---- */
+
+STUB_EXPORT void *GraphicsSystem_CreateRenderPassState_private(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void GraphicsSystem_DestroyRenderPassState_private(void *state)
+{
+    stub_free(state);
+}
+
+/* ==== The other entry points the boot calls: a _Construct hands back a fresh zeroed handle, a setter keeps its
+ * value where its getter reads it back, other calls return zero. ==== */
 
 /* ---- AssetBuilder ---- */
 
@@ -739,11 +757,6 @@ STUB_EXPORT void GraphicsSystem_CommitRenderWarmup(void *self)
 STUB_EXPORT void *GraphicsSystem_Construct(void)
 {
     return stub_new();
-}
-
-STUB_EXPORT void *GraphicsSystem_CreateRenderPassState_private(void)
-{
-    return NULL;
 }
 
 STUB_EXPORT void GraphicsSystem_Destruct(void *self)
