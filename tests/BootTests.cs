@@ -60,8 +60,7 @@ namespace Tests
             int result;
             try
             {
-                // Headless: the world is neither rendered nor shown, as on a machine without a screen.
-                result = MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-Headless" });
+                result = MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable });
             }
             finally
             {

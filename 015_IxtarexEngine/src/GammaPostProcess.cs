@@ -8,7 +8,7 @@ namespace Ixtarex.Engine
 	/// <summary>
 	/// Runs the same Gamma material as GammaComponent, but as a standalone post process.
 	/// </summary>
-	public class GammaPostProcess : PostProcessComponent
+	public class GammaPostProcess : BasePostProcess
 	{
 		public GammaPostProcess() : base(@"PostProcess/Gamma.bdae", false)
 		{

@@ -236,8 +236,8 @@ namespace Ixtarex.Engine
 				depthTexture = null;
 			}
 			// The resource handle is released only on an explicit Dispose, not from the finalizer
-			// path.
-			if (disposing)
+			// path. The screen target has none.
+			if (disposing && !isScreenTarget)
 				resourceHandle.Release();
 			RenderTarget removed;
 			// Unregisters from the native-pointer map. Reading Self throws once the pointer is
