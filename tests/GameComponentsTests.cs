@@ -32,7 +32,11 @@ namespace Tests
     [Collection("GameApplication")]
     public class GameComponentsTests
     {
-        static GameComponentsTests()
+        /// <summary>
+        /// Loads the design workbooks as GameDataComponent loads them (once per process), read from the
+        /// repository's Data folder in place of the engine's asset reader.
+        /// </summary>
+        private static void LoadGameData()
         {
             var folder = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
@@ -70,11 +74,25 @@ namespace Tests
                 Password = "secret",
                 DeviceId = "device-1",
             });
+            LoadGameData();
             var world = GameApplication.Instance.World;
             world.WorldComponents.AddComponent<OnlinePlatformComponent>();
             var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
             Assert.True(await auth.OpenAnonymousSession(Timeout));
             return world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+        }
+
+        /// <summary>
+        /// The profile with the game's client beside it, as a market reads whose player the scene shows.
+        /// </summary>
+        private static async Task<GameObject> StartMarketProfile(OnlinePlatformServer server, string user)
+        {
+            var profile = await StartProfile(server, user);
+            GameApplication.Instance.Settings.AddComponent("Game.Components.Util.GameDebugAppPreferenceComponent");
+            profile.World.WorldComponents.AddComponent<LocalizationComponent>();
+            profile.World.WorldComponents.AddComponent<MessagingManager>();
+            profile.World.WorldComponents.AddComponent<Game.Online.GameClientComponent>();
+            return profile;
         }
 
         private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
@@ -169,7 +187,7 @@ namespace Tests
         {
             using (var server = NewServer())
             {
-                var profile = await StartProfile(server, "player-seller");
+                var profile = await StartMarketProfile(server, "player-seller");
                 var inventory = profile.AddComponent<InventoryComponent>();
                 var market = profile.AddComponent<MarketComponent>();
                 var wood = "wood".ToToken();
@@ -192,7 +210,7 @@ namespace Tests
         {
             using (var server = NewServer())
             {
-                var profile = await StartProfile(server, "player-refused");
+                var profile = await StartMarketProfile(server, "player-refused");
                 var inventory = profile.AddComponent<InventoryComponent>();
                 var market = profile.AddComponent<MarketComponent>();
                 var wood = "wood".ToToken();

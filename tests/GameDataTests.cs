@@ -9,6 +9,7 @@ using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
 using Game.Data.Economy;
 using Game.Data.Extensions;
+using Game.Utils;
 using Ixtarex.Engine;
 using Xunit;
 
@@ -21,18 +22,36 @@ namespace Tests
     {
         static GameDataTests()
         {
-            // The game loads its workbooks through GameDataComponent; the engine's asset reader is
-            // replaced for the design folder while they load.
+            // The workbooks GameDataComponent loads that the repository's Data folder holds, as it
+            // loads them (once per process), read from there in place of the engine's asset reader.
             var folder = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
                 folder = Path.GetDirectoryName(folder);
             var data = Path.Combine(folder, "Data");
 
-            Func<string, Stream> previous = Database.FileOpenRead;
-            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
-            Database.FileOpenRead = design;
-            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+            var files = (string[])typeof(GameDataComponent).GetField("DATABASE_FILES", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            if (GameDatabase.NumDBs == 0)
+            {
+                foreach (var file in files.Where(f => File.Exists(Path.Combine(data, f))))
+                {
+                    // Other tests swap the reader too: it is put in place and taken back only if
+                    // unchanged, and a load that met another reader is made again.
+                    GameDatabase db;
+                    do
+                    {
+                        Func<string, Stream> previous, design;
+                        do
+                        {
+                            previous = Database.FileOpenRead;
+                            design = name => name == file ? File.OpenRead(Path.Combine(data, name)) : previous(name);
+                        }
+                        while (Interlocked.CompareExchange(ref Database.FileOpenRead, design, previous) != previous);
+                        db = new GameDatabase(file);
+                        Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+                    }
+                    while (db.File == null);
+                }
+            }
         }
 
         [Fact]

@@ -30,11 +30,17 @@ namespace Tests
                 folder = Path.GetDirectoryName(folder);
             var data = Path.Combine(folder, "Data");
 
+            // The engine's streams stand over a running application.
+            bool made = GameApplication.Instance == null;
+            if (made)
+                GameApplication.Create(new GameApplication.Arguments { Headless = true });
             Func<string, Stream> previous = Database.FileOpenRead;
             Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
             Database.FileOpenRead = design;
             typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+            if (made)
+                GameApplication.Destroy();
         }
 
         private readonly SyncTutorialComponent profile;

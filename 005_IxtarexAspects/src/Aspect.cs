@@ -1,3 +1,5 @@
+using System;
+
 namespace Ixtarex.Aspects
 {
     public class Aspect
@@ -10,5 +12,15 @@ namespace Ixtarex.Aspects
 
         public static void InvokeIntercept()
         { }
+
+        /// <summary>
+        /// The aspect weaver's id for a class; it carries no data at run time.
+        /// </summary>
+        [AttributeUsage(AttributeTargets.Class)]
+        public class IdAttribute : Attribute
+        {
+            public IdAttribute(uint id)
+            { }
+        }
     }
 }

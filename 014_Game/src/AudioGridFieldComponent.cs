@@ -34,6 +34,22 @@ namespace Game
         // Access to the listener position
         public GameObject listener { get; set; }
 
+#if DEBUG
+        private Game.Components.DebugUtilities.DebugComponent.OnScreenDisplay onScreenNotif;
+
+        /// <summary>
+        /// Shows the text on the debug component's on-screen display in place of the one shown before.
+        /// </summary>
+        private void AddOnScreenNotif(string text)
+        {
+            var debug = Game.Components.DebugUtilities.DebugComponent.GetInstance();
+            if (debug == null) return;
+            debug.OnScreenDisplayHandler -= onScreenNotif;
+            onScreenNotif = () => text;
+            debug.OnScreenDisplayHandler += onScreenNotif;
+        }
+#endif
+
         public override void OnStart()
         {
             base.OnStart();

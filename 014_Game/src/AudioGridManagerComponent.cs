@@ -32,7 +32,7 @@ namespace Game
             r.NextBytes(lo);
 
             // Convert rgb to Color
-            return Color.FromBytes(PixelFormat.Rgb, lo, 0);
+            return Color.FromBytes(PixelFormat.RGB, lo, 0);
         }
 
         protected override void OnCreate()

@@ -4,9 +4,7 @@ using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Orders;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
-using Game.Components.Gameplay.Buildings.Productions.Generic.Animations;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Associations;
 using Game.Components.Settings;
 using Game.Data;
 using Game.Data.Economy;
@@ -18,8 +16,6 @@ using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
 using Game.Utils.Extensions;
-using Ixtarex.Rpc.Objects.Properties;
-using Object = Ixtarex.VSSFramework.Template.SpawnObjectRule.Object;
 
 namespace Game
 {
@@ -233,7 +229,7 @@ namespace Game
         {
             switch (adsEvent)
             {
-                case AdEvent.ChartBoostCreativeDisplayed:
+                case AdEvent.MusikPaused:
                    
                    // WasMuted stops a repeated "displayed" event from saving the already muted
                    // state over the player's real settings. Without it, audio would stay off after
@@ -255,7 +251,7 @@ namespace Game
                        _SoundState.WasMuted = true;
                    }
                    break;
-                case AdEvent.PreAdView:
+                case AdEvent.MusikResumed:
                   
                     // Restores only if this component did the muting, so a PreAdView with no
                     // earlier display leaves audio as it is.
@@ -283,7 +279,7 @@ namespace Game
         public void IncentiveAdPlay(AdUse type)
         {
             SetCanShowFullscreen(false);
-            InvokeAdEvent(AdEvent.IncentivizedVideoStarted);
+            InvokeAdEvent(AdEvent.HudLock);
             
             // The use must be stored before the ad finishes, because the finish callback reads it
             // to decide the reward.
@@ -394,7 +390,7 @@ namespace Game
             {
                 switch (error)
                 {
-                    case ErrorType.UnknownAdError:
+                    case ErrorType.Unknown:
                         raiseErrorClientOnly?.Invoke(this, new UnknownAdError());
                         break;
                 }
@@ -415,46 +411,46 @@ namespace Game
             switch (CurrentAdUse) {
                 case AdUse.AdsTruck:
                     AddReward();
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ReduceTimerRecipe:
                     ReduceProductionTimer();
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ReduceTimerBoatOrder:
                     ReduceBoatOrderTimer();
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ReduceTimerGarageOrderCancelation:
                     ReduceGarageOrderCooldownTimer();
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ReduceTimerBuilding:
                     ReduceConstructionTimer();
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.AddKey:
                 case AdUse.AddKeyRace:
                 case AdUse.AddKeyGarage:
                     AddReward(KeyToken.Id, 1);
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ResearchCenterRefresh:
                     RefreshResearchCenter?.Invoke(this, new EventArgs());
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ClearingTool:
                 case AdUse.ToolIncreaseStorage:
                 case AdUse.ToolExpansionArea:
                 case AdUse.ToolIngredients:
                     AddRewardToken();
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ExtraBlueprintRace:
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
                 case AdUse.ExtraRacePoint:
-                    InvokeAdEvent(AdEvent.IncetivizedVideoFinished);
+                    InvokeAdEvent(AdEvent.HudUnlock);
                     break;
             }
 
@@ -767,7 +763,7 @@ namespace Game
                     value,
                     InventoryComponent.OperationContext.EReason.Ads,
                     InventoryComponent.OperationContext.EInteraction.OnlyIfError,
-                    trackingID: InventoryComponent.OperationContext.TRACK_INCENTIVIZED_ADS
+                    trackName: InventoryComponent.OperationContext.TRACK_INCENTIVIZED_ADS
                 );
                 
                 if (quantity > 0)
@@ -808,7 +804,7 @@ namespace Game
         protected override void RaiseAdsEvent(AdEvent adEvent)
         {
             base.RaiseAdsEvent(adEvent);
-            if (adEvent == AdEvent.IncetivizedVideoFinished)
+            if (adEvent == AdEvent.HudUnlock)
             {
                 RaiseAvaillabilityChange(location: menu_adstruck, status: AvailabilityStatus(AdUse.AdsTruck));
             }

@@ -1,8 +1,6 @@
 using EngineOnline.Engine;
-using EngineOnline.Engine.Web;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.GLUtility;
 
 namespace Game
 {

@@ -6,27 +6,23 @@ using System.Threading;
 using System.Threading.Tasks;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.Error;
-using EngineOnline.OnlinePlatform.StandardCrm;
+using static EngineOnline.OnlinePlatform.StandardCrm;
 using Game.Components;
 using Game.Components.CRM;
 using Game.Components.DebugUtilities;
-using Game.Components.End;
-using Game.Components.End.Club;
 using Game.Components.PlayerProfile;
 using Game.Components.Scene;
 using Game.Online;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.IO;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Firebase.Analytics;
 using Ixtarex.Firebase.Crashlytics;
 using Ixtarex.Util;
 using Newtonsoft.Json.Linq;
-using Vector3 = Ixtarex.Engine.Math.Vector3;
+using Vector3 = Ixtarex.Engine.Vector3;
 
 namespace Game
 {
@@ -112,7 +108,7 @@ namespace Game
         public JToken GetRawGameToken(string name, char sep = '.')
         {
 	        var parameters = CrmConfig?.RawGameParameters;
-            return parameters.FindToken(name, sep);
+            return parameters.FindValue<JToken>(name, null, sep);
         }
 
         public override void OnStart()
@@ -684,7 +680,7 @@ namespace Game
 		        if (!string.IsNullOrEmpty(StartupMethod))
 		        {
 			        inboxProfile.StartupMethod =
-				        (InboxComponent.EInboxStartupMethod)StartupMethod.GetEnumValueFromString(
+				        (InboxComponent.EInboxStartupMethod)GenericEnumConverter.GetEnumValueFromString(StartupMethod,
 					        typeof(InboxComponent.EInboxStartupMethod));
 		        }
 	        }
@@ -809,7 +805,7 @@ namespace Game
 	        }
         }
         
-        public void SetCrmData(Data data)
+        public void SetCrmData(StandardCrm.Data data)
         {
             CrmConfig = data;
         }

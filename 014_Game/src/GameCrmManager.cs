@@ -1,10 +1,7 @@
-using ProjectVSS.Settings;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Engine;
-using Ixtarex.VSSFramework.Entities;
-using Portal.Common.Settings;
-using EngineOnline.OnlinePlatform.Messaging.GiftData;
+using static EngineOnline.OnlinePlatform.Messaging.GiftData;
 using System.Threading.Tasks;
 using System;
 using System.Threading;
@@ -12,8 +9,6 @@ using Game.Components;
 using Game.Components.PlayerProfile;
 using Ixtarex.Dlc;
 using Ixtarex.Logs;
-using Game.Components.EntitiesGame;
-using Ixtarex.Engine.Math;
 
 namespace Game
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Game.Utils.Extensions;
 using System.Collections.Generic;
-using Game.Components.Gameplay.MiniGames.Racing;
 using EngineOnline.OnlinePlatform;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.Buildings.Generic;
@@ -15,15 +14,11 @@ using Game.Components.PlayerProfile;
 using Game.Data.Extensions;
 using Game.Utils;
 using Game.Utils.TokenTables;
-using Ixtarex.Engine.Import.GameInterfaces;
-using Credential = EngineOnline.OnlinePlatform.Session.Credential;
-using Data;
-using Portal.Protos;
+using Credential = EngineOnline.OnlinePlatform.Credential;
 using System.Text;
 using Newtonsoft.Json;
 using GameExt = Game.Utils.Extensions.GameExt;
 using Ixtarex.Aspects;
-using GlobalConfig = Game.Utils.GlobalConfig;
 
 namespace Game
 {
@@ -240,11 +235,11 @@ namespace Game
 
 
             //Finder usage deltadna event definition
-            _finderUsageEvt = Path.Combine(TalrolinStream.SavePath, "FinderUsageEvt.data");
+            _finderUsageEvt = System.IO.Path.Combine(TalrolinStream.SavePath, "FinderUsageEvt.data");
             //transaction deltaDNA event definition
-            _globalTransactionEvt = Path.Combine(TalrolinStream.SavePath, "GlobalTransactionEvt.data");
+            _globalTransactionEvt = System.IO.Path.Combine(TalrolinStream.SavePath, "GlobalTransactionEvt.data");
             //visitor gifts deltaDNA event definition
-            _visitorGiftsTransactionEvt = Path.Combine(TalrolinStream.SavePath, "VisitorGiftsTransactionEvt.data");
+            _visitorGiftsTransactionEvt = System.IO.Path.Combine(TalrolinStream.SavePath, "VisitorGiftsTransactionEvt.data");
 
             // The three buffers are replaced with whatever an earlier session saved to disk, so
             // anything added to them before this point is dropped.

@@ -78,7 +78,7 @@ namespace Game
 			public bool ResumeTransaction { get; private set; }
 		}
 
-		public IReadOnlyList<GameItemData> AllPacks => PackSC.Concat(PackHC).Concat(PackBundle).Concat(PremiumBundle).Concat(PackHCShop).Concat(OfflineBundle).ToList();
+		public IReadOnlyList<GameItemData> AllPacks => PackSC.Concat<GameItemData>(PackHC).Concat(PackBundle).Concat(PremiumBundle).Concat(PackHCShop).Concat(OfflineBundle).ToList();
 
 		public bool HasAnySCPromo => PackSC.Where(p => p.HasPromo()).Any();
 		private List<GameSingleItemData> _packSC;
@@ -168,7 +168,7 @@ namespace Game
 				allValid = token == null ? false : allValid;
 
 				if (token == null)
-					GameLog.Message("[IAP]", "BUY: Can't find token by id " + item + " for item: " + name);
+					Log.Info("BUY: Can't find token by id " + item + " for item: " + name, "[IAP]");
 			}
 			return allValid;
 		}
@@ -185,7 +185,7 @@ namespace Game
 			if (Inventory == null || !ItemIsValid(item.Id, item.CRMData.Items.Select(x => x.Token.Id).ToList()))
 			{
 				TriggerPurchaseProcessCompleted();
-				OnError?.Invoke(PurchaseResult.InvalidItem);
+				OnError?.Invoke(PurchaseResult.Unavailable);
 				return;
 			}
 
@@ -260,7 +260,7 @@ namespace Game
 			try
 			{
 				_transactionInProgress++;
-				GameLog.Message("[BuyItem] ", item);
+				Log.Info(item, "[BuyItem] ");
 				await base.BuyItem(item, ct);
 			}
 			catch (IapStoreComponent.Exception)
@@ -272,7 +272,7 @@ namespace Game
 
 		private void OnPurchaseFailed(object sender, PurchaseFailedArgs e)
 		{
-			if (e.Result == PurchaseResult.ProvinderError)
+			if (e.Result == PurchaseResult.StoreError)
 			{
 				var playerProfile = World.GetProfileComponent<PlayerProfileComponent>(FedId);
 				playerProfile.ForceRefreshCRM();
@@ -457,7 +457,7 @@ namespace Game
 
 		protected override void trackPurchase(JObject transactionJson, JObject storeITemsJson, string transactionMessage, int result)
 		{
-			if (result == (int)PurchaseResult.Success)
+			if (result == (int)PurchaseResult.Ok)
 			{
 				var packTable = new BaseTokenTable();
 				var playerProfile = World.GetPlayerProfile(FedId);
@@ -513,31 +513,31 @@ namespace Game
 
 					switch (Ixtarex.Engine.PlatformInfo.CurrentPlatform)
 					{
-						case Ixtarex.Engine.PlatformInfo.PlatformType.Google:
+						case Ixtarex.Engine.PlatformInfo.PlatformType.Android:
 							transaction.AddParam("transactionReceipt", transactionJson.SafeGetString("store_certificate"))
 							.AddParam("transactionReceiptSignature", transactionJson.SafeGetString("store_signature"))
 							.AddParam("transactionServer", "GOOGLE");
 							break;
 
-						case Ixtarex.Engine.PlatformInfo.PlatformType.Apple:
+						case Ixtarex.Engine.PlatformInfo.PlatformType.iOS:
 							transaction.AddParam("transactionID", transactionJson.SafeGetString("original_transaction_identifier"))
 							.AddParam("transactionReceipt", transactionJson.SafeGetString("transaction_receipt"))
 							.AddParam("transactionServer", "APPLE");
 							break;
 
-						case Ixtarex.Engine.PlatformInfo.PlatformType.Valve:
+						case Ixtarex.Engine.PlatformInfo.PlatformType.Steam:
 							transaction.AddParam("transactionID", transactionJson.SafeGetString("transaction_id"))
 							.AddParam("transactionReceipt", transactionJson.SafeGetString("store_certificate"))
 							.AddParam("transactionServer", "VALVE");
 							break;
 
-						case Ixtarex.Engine.PlatformInfo.PlatformType.Windows:
+						case Ixtarex.Engine.PlatformInfo.PlatformType.UWP:
 							transaction.AddParam("transactionID", transactionJson.SafeGetString("transaction_id"))
 							.AddParam("transactionReceipt", transactionJson.SafeGetString("store_certificate"))
 							.AddParam("transactionServer", "WINDOWS");
 							break;
 
-						case Ixtarex.Engine.PlatformInfo.PlatformType.Ggwp:
+						case Ixtarex.Engine.PlatformInfo.PlatformType.Win32:
 							transaction.AddParam("transactionID", transactionJson.SafeGetString("transaction_id"))
 							.AddParam("transactionReceipt", transactionJson.SafeGetString("store_certificate"))
 							.AddParam("transactionServer", "WINDOWS");
@@ -580,7 +580,7 @@ namespace Game
 						.AddParam("autoreconnect", 0);
 				DDNA.Instance?.RecordEvent(errorLog);
 
-				string actionIAP = result == (int)PurchaseResult.Cancelled ? "Canceled" : result == (int)PurchaseResult.Success ? "Error" : "Error";
+				string actionIAP = result == (int)PurchaseResult.Canceled ? "Canceled" : result == (int)PurchaseResult.Ok ? "Error" : "Error";
 
 				var gameEvent = new GameEvent("flowIAP")
 						.AddPlayerProgress(playerProfile)

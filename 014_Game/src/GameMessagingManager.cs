@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixtarex.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.Messaging;
+using static EngineOnline.OnlinePlatform.Messaging;
 using EngineOnline.Engine;
 using Game.Components;
 
@@ -42,7 +42,7 @@ namespace Game
         /// <param name="targetCredential">Target account</param>
         /// <param name="message">Message</param>
         /// <param name="transport">Transport protocol</param>
-        public Task PostMessage(Credential targetCredential, System.Threading.CancellationToken ct, string message, MessagingTransportType transport = MessagingTransportType.Default)
+        public Task PostMessage(Credential targetCredential, System.Threading.CancellationToken ct, string message, MessagingTransportType transport = MessagingTransportType.inbox)
         {
             try
             {
@@ -90,24 +90,24 @@ namespace Game
         /// Delete one message received
         /// </summary>
         /// <param name="message">Message to delete</param>
-        public Task DeleteMessage(MessageData message, System.Threading.CancellationToken ct) => DeleteMessage(MessagingTransportType.Default, message, ct);
+        public Task DeleteMessage(MessageData message, System.Threading.CancellationToken ct) => DeleteMessage(MessagingTransportType.inbox, message, ct);
         /// <summary>
         /// Delete one secure message received
         /// </summary>
         /// <param name="message">Message to delete</param>
-        public Task DeleteSecureMessage(MessageData message, System.Threading.CancellationToken ct) => DeleteMessage(MessagingTransportType.Secure, message, ct);
+        public Task DeleteSecureMessage(MessageData message, System.Threading.CancellationToken ct) => DeleteMessage(MessagingTransportType.secured, message, ct);
 
         /// <summary>
         /// Delete a collection of messages 
         /// </summary>
         /// <param name="messages">Collection to delete</param>
-        public Task DeleteMessages(IEnumerable<MessageData> messages, System.Threading.CancellationToken ct) => DeleteMessages(MessagingTransportType.Default, messages, ct);
+        public Task DeleteMessages(IEnumerable<MessageData> messages, System.Threading.CancellationToken ct) => DeleteMessages(MessagingTransportType.inbox, messages, ct);
 
         /// <summary>
         /// Delete a collection of secure messages 
         /// </summary>
         /// <param name="messages">Collection to delete</param>
-        public Task DeleteSecureMessages(IEnumerable<MessageData> messages, System.Threading.CancellationToken ct) => DeleteMessages(MessagingTransportType.Secure, messages, ct);
+        public Task DeleteSecureMessages(IEnumerable<MessageData> messages, System.Threading.CancellationToken ct) => DeleteMessages(MessagingTransportType.secured, messages, ct);
 
         /// <summary>
         /// Call this one to force message retrieval on demand
@@ -115,14 +115,14 @@ namespace Game
         public void RetrieveMessages()
         {
             // Only the session is null-checked here; the transport is assumed present.
-            _messaging?.GetTransport(MessagingTransportType.Default).RetrieveMessages();
+            _messaging?.GetTransport(MessagingTransportType.inbox).RetrieveMessages();
         }
         /// <summary>
         /// Call this one to force secure message retrieval on demand
         /// </summary>
         public void RetrieveSecureMessages()
         {
-            _messaging?.GetTransport(MessagingTransportType.Secure).RetrieveMessages();
+            _messaging?.GetTransport(MessagingTransportType.secured).RetrieveMessages();
         }
 
         /// <summary>
@@ -131,11 +131,11 @@ namespace Game
         private void InitMessaging(object sender, MessagingSessionComponent e)
         {
             _messaging = e;
-            _messaging.GetTransport(MessagingTransportType.Default).MessageReceived -= DispatchMessage;
-            _messaging.GetTransport(MessagingTransportType.Default).MessageReceived += DispatchMessage;
+            _messaging.GetTransport(MessagingTransportType.inbox).MessageReceived -= DispatchMessage;
+            _messaging.GetTransport(MessagingTransportType.inbox).MessageReceived += DispatchMessage;
 
-            _messaging.GetTransport(MessagingTransportType.Secure).MessageReceived -= DispatchSecureMessage;
-            _messaging.GetTransport(MessagingTransportType.Secure).MessageReceived += DispatchSecureMessage;
+            _messaging.GetTransport(MessagingTransportType.secured).MessageReceived -= DispatchSecureMessage;
+            _messaging.GetTransport(MessagingTransportType.secured).MessageReceived += DispatchSecureMessage;
 
             // Raised after both transports are hooked, so listeners can retrieve messages right
             // away.

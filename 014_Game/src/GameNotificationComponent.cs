@@ -9,20 +9,15 @@ namespace Game
     using EngineOnline.OnlinePlatform;
     using Ixtarex.Engine.UI.Diagnostics;
     using Utils;
-    using EngineOnline.Utils.Extensions;
     using Ixtarex.Engine;
     using Ixtarex.Engine.Notifications;
     using Ixtarex.Util;
-    using Ixtarex.VSSFramework;
-    using EngineOnline.Utils;
     using System.Threading;
-    using Random = Ixtarex.Engine.Random;
     using Game.Components;
     using Game.Online;
     using Data;
     using EngineOnline.Engine;
     using Notifications;
-    using EngineOnline.Utils.Report;
 
     /// <summary>
     /// Schedules local reminders on minimize and clears them on resume, sends localized push

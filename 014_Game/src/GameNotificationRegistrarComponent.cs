@@ -1,6 +1,5 @@
 using System;
 using EngineOnline.Engine;
-using EngineOnline.Engine.Web;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
 

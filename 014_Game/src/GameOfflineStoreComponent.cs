@@ -2,7 +2,7 @@ using Ixtarex.Engine;
 using Game.Components.CRM;
 using Ixtarex.Aspects;
 using EngineOnline.Engine;
-using EngineOnline.OnlinePlatform.StandardCrm;
+using static EngineOnline.OnlinePlatform.StandardCrm;
 
 namespace Game
 {
@@ -25,7 +25,7 @@ namespace Game
         {
         }
 
-        protected override void OnNewCrmData(object sender, Data crm)
+        protected override void OnNewCrmData(object sender, EngineOnline.OnlinePlatform.StandardCrm.Data crm)
         {
             base.OnNewCrmData(sender, crm);
 

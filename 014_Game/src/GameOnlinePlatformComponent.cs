@@ -1,9 +1,6 @@
 using EngineOnline.Engine;
-using EngineOnline.Engine.Web;
 using Ixtarex.Engine;
-using Ixtarex.Engine.GLUtility;
 using Ixtarex.Aspects;
-using Ixtarex.Scripting;
 
 namespace Game {
    /// <summary>

@@ -1,4 +1,4 @@
-using EngineOnline.OnlinePlatform.Messaging.GiftData;
+using static EngineOnline.OnlinePlatform.Messaging.GiftData;
 
 namespace Game
 {

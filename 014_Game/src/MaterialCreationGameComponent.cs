@@ -6,8 +6,6 @@ using Ixtarex.Templates;
 using System.IO;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using Ixtarex.Profiling;
-using Ixtarex.Render;
 using Ixtarex.Util;
 
 namespace Game
@@ -91,7 +89,7 @@ namespace Game
             // "art/cars/car_red.dae" gives "car_red".
             string MatName = material.Name;
             string SourceName = material.SourceName;
-            string fileNameRaw = Path.GetFileNameWithoutExtension(SourceName);
+            string fileNameRaw = System.IO.Path.GetFileNameWithoutExtension(SourceName);
 
             return CreateDefault(material.BaseColor, MatName, fileNameRaw);
         }

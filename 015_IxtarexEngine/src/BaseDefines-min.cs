@@ -291,6 +291,24 @@ namespace Ixtarex.Engine
         RenameDuplicate = 64,
         Unordered = 128,
         SupportExternalReference = 256,
+        CreateDefaultTransform = 512,
+        Synchronous = 1 << 10,
+        DelayedActivation = 1 << 11,
+        DontInitializeObjectNow = 1 << 12,
+        DontDestroy = 1 << 13,
+        ResourcesManualUnload = 1 << 14,
+        Unlocked = 1 << 15,
+        Local = 1 << 16,
+        CDIsLocalEnabled = 1 << 17,
+        CDIsEditorCreated = 1 << 18,
+        SyncWithEmitter = 1 << 19,
+        REPLICATION_OMIT = 1 << 20,
+        KEEP_GAMEOBJECT_DATA = 1 << 21,
+        IncludeHidden = 1 << 22,
+        DontUpdateBoundingBox = 1 << 23,
+        World = 1 << 24,
+        Untemplated = 1 << 25,
+        NotSerialized = 1 << 26,
     }
     
     // glitchRenderMisc.h
@@ -338,6 +356,7 @@ namespace Ixtarex.Engine
         Textured = 5,
         TexturedBlend = 6,
         MultiTexturedBlend = 15,
+        LitLightMap = 16,
     }
     
     // glitchRenderMisc.h

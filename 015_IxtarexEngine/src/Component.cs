@@ -124,11 +124,13 @@ namespace Ixtarex.Engine
 			// Attach clears Detached before the GameObject sees the component. Detach sets it
 			// first, so Path and the template parent already read as detached.
 			SetStatus(StatusFlags.Detached, false);
+			SetStatus(StatusFlags.Added, true);
 			((IEngineFriendObject)GameObject).AttachComponent(this);
 		}
 		void IEngineFriendComponent.Detach()
 		{
 			SetStatus(StatusFlags.Detached, true);
+			SetStatus(StatusFlags.Added, false);
 			((IEngineFriendObject)GameObject).DetachComponent(this);
 		}
 
@@ -422,6 +424,7 @@ namespace Ixtarex.Engine
 			Created = 1 << 4,
 			Destroyed = 1 << 5,
 			Detached = 1 << 6,
+			Added = 1 << 7,
 		};
 
 		public class StatusChangedArgs : EventArgs

@@ -13,6 +13,12 @@ namespace Ixtarex.Engine
         private static extern void DrawDebug_DrawAABB(IntPtr minEdge, IntPtr maxEdge, Color32 color);
 
         [DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void DrawDebug_DrawCircle(IntPtr center, float radius, Color32 color, int duration);
+
+        [DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void DrawDebug_DrawPoint(IntPtr position, Color32 color, int duration);
+
+        [DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
         private static extern void DrawDebug_SwapAndClear();
 
         /// <summary>
@@ -21,6 +27,19 @@ namespace Ixtarex.Engine
         public static unsafe void DrawAABB(Vector3 minEdge, Vector3 maxEdge, Color32 color)
         {
             DrawDebug_DrawAABB((IntPtr)(&minEdge), (IntPtr)(&maxEdge), color);
+        }
+
+        /// <summary>
+        /// The circle of the radius around the center, kept for duration frames.
+        /// </summary>
+        public static unsafe void DrawCircle(Vector3 center, float radius, Color color, int duration)
+        {
+            DrawDebug_DrawCircle((IntPtr)(&center), radius, (Color32)color, duration);
+        }
+
+        public static unsafe void DrawPoint(Vector3 position, Color color, int duration)
+        {
+            DrawDebug_DrawPoint((IntPtr)(&position), (Color32)color, duration);
         }
 
         /// <summary>

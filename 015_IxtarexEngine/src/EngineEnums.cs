@@ -25,7 +25,8 @@ namespace Ixtarex.Engine
         PlayingPaused = 1,
         PlayingStep = 2,
         Loading = 3,
-        Stopped = 4
+        Stopped = 4,
+        MATCH = 5
     }
 
     /// <summary>

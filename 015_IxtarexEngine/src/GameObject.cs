@@ -5465,10 +5465,10 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// Persisted object flags, stored in one byte.
+        /// Persisted object flags, stored in two bytes.
         /// </summary>
         [Flags]
-        public enum FlagsType : byte
+        public enum FlagsType : ushort
         {
             EditorOnly = 1,
             CanSave = 2,
@@ -5477,6 +5477,10 @@ namespace Ixtarex.Engine
             IsSceneRoot = 16,
             Pickable = 32,
             Unordered = 64,
+            DontSave = 128,
+            HideInExplorer = 256,
+            KeepAlive = 512,
+            Serial = 1024,
         }
 
         public enum Space
@@ -5501,6 +5505,10 @@ namespace Ixtarex.Engine
             SuspendCreate = 128,
             Rooted = 256,
             Untemplated = 512,
+            NotEditable = 1024,
+            PersistentCreation = 2048,
+            Hidden = 4096,
+            RenderingDisabled = 8192,
         }
     }
 }

@@ -22,7 +22,12 @@ namespace Ixtarex.Engine
         /// Force the <see cref="IndexBuffer"/> to be read again from the system and transfered to the device and the binding status of the device memory
         /// to be checked to detect any corruptions.
         /// </summary>
-        Bind = 1 << 1
+        Bind = 1 << 1,
+        NoCopy = 1 << 2,
+        U16 = 1 << 3,
+        DynamicIndices = 1 << 4,
+        RecalculateBounds = 1 << 5,
+        E_NoOptimize = 1 << 6,
     }
     
     /// <summary>
@@ -138,7 +143,8 @@ namespace Ixtarex.Engine
         LineStripList,
         IndexedTriangleList,
         IndexedLineList,
-        IndexedLineStripList
+        IndexedLineStripList,
+        TriangleStrip
     }
     
     /// <summary>

@@ -27,6 +27,10 @@ namespace Ixtarex.Engine
         /// <summary>
         /// Creates the mesh with both <see cref="VertexBufferUsage.Dynamic"/> and <see cref="IndexBufferUsage.Dynamic"/>.
         /// </summary>
-        Dynamic = DynamicVertex | DynamicIndex
+        Dynamic = DynamicVertex | DynamicIndex,
+        INDEX_SHORT_BUFFER = 1 << 2,
+        VERTEX_BUFFER = 1 << 3,
+        NoSkinning = 1 << 4,
+        SimpleVertexSet = 1 << 5,
     }
 }

@@ -105,6 +105,11 @@ namespace Ixtarex.Engine
             /// Unknown platform.
             /// </summary>
             Unknown,
+
+            /// <summary>
+            /// Android on Amazon's devices and store.
+            /// </summary>
+            AmazonAndroid,
         }
 
         /// <summary>

@@ -31,7 +31,12 @@ namespace Ixtarex.Engine
         /// <summary>
         /// Target is supposed to have a cube map.
         /// </summary>
-        CubeMap = 1 << 3
+        CubeMap = 1 << 3,
+
+        /// <summary>
+        /// Sampled point-filtered, never blending two texels.
+        /// </summary>
+        Point = 1 << 4
     }
 
     /// <summary>

@@ -625,6 +625,8 @@ namespace Ixtarex.Engine
                     return PixelFormat.B10f_G11f_R11f;
                 case glitch.video.E_PIXEL_FORMAT.EPF_E5_BGR9:
                     return PixelFormat.E5_BGR9;
+                case glitch.video.E_PIXEL_FORMAT.EPF_DEPTH24:
+                    return PixelFormat.DEPTH24;
                 default:
                     return PixelFormat.Unknown;
             }
@@ -675,6 +677,8 @@ namespace Ixtarex.Engine
                     return glitch.video.E_PIXEL_FORMAT.EPF_B10F_G11F_R11F;
                 case PixelFormat.E5_BGR9:
                     return glitch.video.E_PIXEL_FORMAT.EPF_E5_BGR9;
+                case PixelFormat.DEPTH24:
+                    return glitch.video.E_PIXEL_FORMAT.EPF_DEPTH24;
                 default:
                     throw new InvalidOperationException("Unknown pixel format.");
             }

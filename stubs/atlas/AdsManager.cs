@@ -28,6 +28,11 @@ namespace atlas
             NotAvailable
         }
 
+        public enum AdsResult
+        {
+            Unknown
+        }
+
         public enum AdsAlign
         {
             Bottom

@@ -204,6 +204,7 @@ namespace EngineOnline.Engine
                 if(PendingRewardReceivedArgs != null)
                 {
                     RewardReceived?.Invoke(this, PendingRewardReceivedArgs);
+                    InvokeAdEvent(AdEvent.onClaimed);
                 }
             }
         }
@@ -582,7 +583,8 @@ namespace EngineOnline.Engine
             MusikPaused = 0,
             MusikResumed = 1,
             HudLock = 2,
-            HudUnlock = 3
+            HudUnlock = 3,
+            onClaimed = 4
         }
 
         public event EventHandler<AdEvent> AdsEvent;

@@ -4,7 +4,6 @@ using Game.Components.Util.BezierSolutionPhantom;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using System;
@@ -318,8 +317,8 @@ namespace BezierSolution
             if (notShownOnExplorer)
             {
                 // The async path keeps the object hidden and locked in the explorer.
-                SplineGo.SetFlag(GameObject.FlagsType.HideInExplorer);
-                SplineGo.SetStatus(GameObject.StatusFlags.NotEditable);
+                SplineGo.SetFlag(GameObject.FlagsType.HideInExplorer, true);
+                SplineGo.SetStatus(GameObject.StatusFlags.NotEditable, true);
             }else
             {
                 // The editor verb places the path under the root so it can be inspected.

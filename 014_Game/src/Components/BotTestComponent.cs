@@ -5,7 +5,7 @@ using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Map;
 using Game.Data;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Utils.TokenTables;
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ using Game.Menus.Debug;
 using Game.Tutorial;
 using Game.Utils.Extensions;
 using Ixtarex;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine;
 using Ixtarex.Util;
@@ -172,7 +172,7 @@ namespace Game.Components
             instance = this;
             if (GameApplication.Instance.Args.Args.Contains("-BotTest"))
             {
-                Log.Settings.AddLogger(new BotTestLogger());
+                Ixtarex.Log.Settings.AddLogger(new BotTestLogger());
                 BotTestArgs botArgs = ApplicationArguments.Parse<BotTestArgs>(string.Join("\n", GameApplication.Instance.Args.Args));
                 MoreAsync.FireAndForgetTask(Test(botArgs, CancellationToken));
             }
@@ -237,7 +237,7 @@ namespace Game.Components
                 autoClaimProduction.Remove(productionCmp);
                 return false;
             }
-            BotTestLog(LogLevel.LM_INFO, "Claiming production");
+            BotTestLog(LogLevel.Info, "Claiming production");
             // Each claim uses up one count. Completions add back one each through
             // OnTokenCompleted.
             autoClaimProduction[productionCmp] = claimInfo.Value - 1;
@@ -254,7 +254,7 @@ namespace Game.Components
         {
             if (MustLog)
             {
-                Log.AddEntry(level, BOTTEST_LOG + " " + message);
+                Ixtarex.Log.AddEntry(level, BOTTEST_LOG + " " + message);
             }
         }
 
@@ -274,7 +274,7 @@ namespace Game.Components
             // again.
             if (garage == null)
             {
-                BotTestLog(LogLevel.LM_INFO, "Restarting Auto Play (Connection retrieved)");
+                BotTestLog(LogLevel.Info, "Restarting Auto Play (Connection retrieved)");
                 StartAutoPlay();
             }
             else
@@ -294,7 +294,7 @@ namespace Game.Components
                     // This is done one building per step.
                     foreach (BuildingComponent pending in pendingBuilding.Where(b => b.StageTimeLeft.IsNegOrZero()))
                     {
-                        BotTestLog(LogLevel.LM_INFO, "Activating new building");
+                        BotTestLog(LogLevel.Info, "Activating new building");
                         pending.Interact();
                         return;
                     }
@@ -303,7 +303,7 @@ namespace Game.Components
                 // canVerifyPendingProduction, so that fresh stock is counted first.
                 if (canVerifyPendingProduction && storage.CanUpgradeStorage && storage.IsOperational && Inventory.CanWithdraw(storage.GetCostToAdvanceStage()))
                 {
-                    BotTestLog(LogLevel.LM_INFO, "Upgrading storage");
+                    BotTestLog(LogLevel.Info, "Upgrading storage");
                     MoreAsync.FireAndForgetTask(storage.UpgradeStorage());
                 }
                 else if (mustClaimFirst && HasAutoClaimProduction)
@@ -328,7 +328,7 @@ namespace Game.Components
                                 int newAmount = pendingToken.CanProduceAmount(inventory);
                                 if (newAmount > 0)
                                 {
-                                    BotTestLog(LogLevel.LM_INFO, "Starting pending production");
+                                    BotTestLog(LogLevel.Info, "Starting pending production");
                                     MoreAsync.FireAndForgetTask(StartPendingProduction(pendingToken, newAmount, i, inventory));
                                     return;
                                 }
@@ -347,7 +347,7 @@ namespace Game.Components
                         {
                             if (InitNextOrder())
                             {
-                                BotTestLog(LogLevel.LM_INFO, "Starting new production");
+                                BotTestLog(LogLevel.Info, "Starting new production");
                                 MoreAsync.FireAndForgetTask(StartRecipe(currentOrder.Recipe));
                                 return;
                             }
@@ -358,7 +358,7 @@ namespace Game.Components
                             // it. Until then the bot waits for production.
                             if (currentOrder.CanFulfill() && currentOrder.IsFulfillable)
                             {
-                                BotTestLog(LogLevel.LM_INFO, "Completing an order");
+                                BotTestLog(LogLevel.Info, "Completing an order");
                                 garage.FulfillOrder(currentOrder);
                                 currentOrder = null;
                                 return;
@@ -380,7 +380,7 @@ namespace Game.Components
                             if (updateUselessCount > 200)
                             {
                                 updateUselessCount = 0;
-                                BotTestLog(LogLevel.LM_WARN, "Reseting+Restarting Auto Play (Maybe stuck)");
+                                BotTestLog(LogLevel.Warning, "Reseting+Restarting Auto Play (Maybe stuck)");
                                 ResetAutoPlay();
                                 StartAutoPlay();
                             }

@@ -17,7 +17,6 @@ using Ixtarex.Templates;
 using Ixtarex.Util;
 
 using Settings = Game.Components.Settings;
-using Instrumentation = Game.Utils.Instrumentation;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Market;
 using Game.Components.CRM;
@@ -109,6 +108,11 @@ namespace Game.Components
       public virtual EngineOnline.OnlinePlatform.Credential SceneFedId => World.SceneCredential();
       public virtual bool IsLocalPlayer => (string)World.LocalCredential() == (string)FedId;
       public bool IsSceneLoaded => World.IsSceneLoaded();
+      /// <summary>
+      /// The world's synchronization decides; without one the component runs as a client.
+      /// </summary>
+      public bool IsServer => World != null && Ixtarex.Engine.SceneExtentions.IsServer(World);
+      public bool IsClient => !IsServer;
       /// <summary>
       /// Always true, so a SynchronizationReady requirement is cleared as soon as it is checked.
       /// </summary>
@@ -421,6 +425,14 @@ namespace Game.Components
       {
          
       }
+      #endregion
+
+      #region Fast access
+      // GameComponent keeps no fast-access member of its own, so it adds no level to the chain:
+      // its subclasses reach Component's members through these as through Component's own.
+      protected void SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+      protected object GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+      protected static int fkh(FastTokenKey fastTokenKey, int level) => __ne3d4c169e652bd281002979e(fastTokenKey, level);
       #endregion
 
       #region Reflection Optimization

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 
 using Game.Components.CRM;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.Social;
 using Game.Components.Map;
 using Game.Components.Market;
 using Game.Components.PlayerProfile;

@@ -2,7 +2,6 @@ using Game.Components.DebugUtilities;
 using Game.Components.Util;
 using Game.Data;
 using Game.Data.Generic;
-using Game.Online.OnlineAuth;
 using Game.Utils;
 using Game.Utils.Extensions;
 using EngineOnline.OnlinePlatform;
@@ -23,7 +22,7 @@ namespace Game.Components
 {
     [Component("Settings/", false)]
     [FastAccess]
-    public class GameDllComponent : Component
+    public class GameDllComponent : Ixtarex.Engine.Component
     {
         public static readonly SafeLoader<GameDllComponent> SafeLoader = new SafeLoader<GameDllComponent>();
 
@@ -51,7 +50,7 @@ namespace Game.Components
         {
             base.OnPostStart();
             EngineOnline.EngineOnlineDll.OnCreate();
-            UnfoldBlocker.Init();
+            Util.UnfoldBlocker.Init();
             SafeLoader.RaiseLoad(this);
         }
 
@@ -189,7 +188,7 @@ namespace Game.Components
                 {
                     Console.WriteLine("Fixing '" + bad.Name + "' with data '" + dataName + "' using template '" + buildingData.TemplatePath + "'.");
                     var template = TObject.FromFile(buildingData.TemplatePath);
-                    var ctx = new TemplateContext(strict: true);
+                    var ctx = new TemplateContext();
                     var tmpPos = bad.LocalPosition;
                     ctx["World"] = bad.World;
                     template?.ApplyTo(bad, (ApplyOptions)3, ctx);

@@ -45,6 +45,7 @@ namespace Game.Data
             Shop,
             Storage,
             Upgrade,
+            Goals,
         }
 
         /// <summary>

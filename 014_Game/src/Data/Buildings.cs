@@ -15,7 +15,7 @@ namespace Game.Data
     {
         private static GameDataTableMergedDict<string, Building> _table;
 
-        public static GameDataTableMergedDict<string, Building> Table => _table ?? (_table = new GameDataTableMergedDict<string, Building>("Buildings"));
+        public static GameDataTableMergedDict<string, Building> Table => _table ?? (_table = new GameDataTableMergedDict<string, Building>(new[] { "Buildings" }));
         /// <summary>
         /// Keys combine table index and name so equal names from different merged tables stay
         /// distinct; duplicate index and name pairs would throw.

@@ -30,7 +30,7 @@ namespace Game.Data
         static System.Collections.Generic.Dictionary<string, ChapterRewardsList> Table = new System.Collections.Generic.Dictionary<string, ChapterRewardsList>();
     }
 
-    public class ChapterReward : Generic.BaseData, TableLoader.GenericElement<string>
+    public class ChapterReward : Generic.BaseData, Ixtarex.Engine.TableLoader.GenericElement<string>
     {
         public string Id { get; set; } = string.Empty;
 

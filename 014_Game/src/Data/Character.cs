@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Game.Data
 {
-    public class Character : Generic.BaseData, TableLoader.GenericElement<string>
+    public class Character : Generic.BaseData, Ixtarex.Engine.TableLoader.GenericElement<string>
     {
         /// <summary>
         /// Fallback used when no enabled character exists or an id lookup fails, so callers never

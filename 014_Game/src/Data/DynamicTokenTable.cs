@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Util;
 using Game.Data.Extensions;
+using Game.Utils.TokenTables;
 
 namespace Game.Data
 {

@@ -4,7 +4,6 @@ using Game.Data.Generic.Cells;
 using Game.Data.Progression;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Ixtarex.Engine.Serialized;
 using Ixtarex.Engine.TableLoader;
 using System;
 using System.Collections.Generic;

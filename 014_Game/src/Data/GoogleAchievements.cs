@@ -39,7 +39,7 @@ namespace Game.Data
         /// </summary>
         public Task GetTask()
         {
-            return new Task(Type, ParamID, Amount);
+            return new Task(Type, ParamID, Amount, new TokenTable());
         }
     }
 }

@@ -6,9 +6,7 @@ using Ixtarex.Engine.TableLoader;
 using Game.Components.PlayerProfile;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
-using Game.Configs;
-using Game.Views.UIComponent;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 
 namespace Game.Data
 {

@@ -1,13 +1,9 @@
 using Game.Components.PlayerProfile;
 using Game.Data.Generic;
-using Game.Data.Shop;
 using Ixtarex.Engine;
 using Ixtarex.Engine.TableLoader;
-using Game.Online.CloudSave;
-using Game.Configs;
 using Game.Utils;
 using Ixtarex.Logs;
-using Game.Online.Requests;
 
 namespace Game.Data
 {

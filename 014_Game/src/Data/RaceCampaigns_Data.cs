@@ -18,7 +18,7 @@ namespace Game.Data
             => _table ??= GameDatabase.FindDict<string, RaceCampaign>("RaceCampaigns");
     }
 
-    public class RaceCampaign : Generic.BaseData, TableLoader.GenericElement<string>
+    public class RaceCampaign : Generic.BaseData, Ixtarex.Engine.TableLoader.GenericElement<string>
     {
         public string Id => RaceCampaignID; // impl GenericElement<K> = string
 

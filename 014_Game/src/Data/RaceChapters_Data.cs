@@ -3,10 +3,7 @@ using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cells;
-using Game.Data.Cells.Misc;
-using Game.Data.Enums;
 using Game.Data.Racing;
-using Game.Templates.Particles;
 using Game.Utils;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,7 +37,7 @@ namespace Game.Data
             => (Table?.ToList() ?? new List<RaceChapter>() { }).Concat(GeneratedChapter.Select(kvp => kvp.Value));
     }
 
-    public class RaceChapter : Generic.BaseData, TableLoader.GenericElement<string>
+    public class RaceChapter : Generic.BaseData, Ixtarex.Engine.TableLoader.GenericElement<string>
     {
         public string Id => RaceChapterID; // impl GenericElement<K> = string
 

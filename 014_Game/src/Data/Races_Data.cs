@@ -1,29 +1,19 @@
 using Portal;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Game;
-using Game.Cinematic.Scripting;
 using Game.Data.Cells;
-using Game.Data.Cells.Misc;
 using Game.Data.Cars;
-using Game.Data.Enums;
 using Game.Data.Generic;
-using Game.Data.Generic.Bank;
-using Game.Templates.Particles;
 using Game.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Tier = Game.Data.Cars.Car.Tier;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Utils.TokenTables;
 using Game.Data.Racing;
 using Game.Utils.Extensions;
-using Game.Components.Firebase;
-using Game.Utils.FirebaseEvents;
 using Ixtarex.Atlas;
-using Game.Components.GameState;
 using Game.Components.PlayerProfile;
 
 namespace Game.Data
@@ -68,7 +58,7 @@ namespace Game.Data
         public static Dictionary<string, RaceList> Table = new Dictionary<string, RaceList>();
     }
 
-    public class Race : Generic.BaseData, TableLoader.GenericElement<string>
+    public class Race : Generic.BaseData, Ixtarex.Engine.TableLoader.GenericElement<string>
     {
         /// <summary>
         /// ValidateRequirement returns the first failing reason in its check order.
@@ -184,7 +174,7 @@ namespace Game.Data
                 return false;
             }
 
-            if (!CarIdRequired.IsNullOrEmpty() && car.Id != CarIdRequired)
+            if (!string.IsNullOrEmpty(CarIdRequired) && car.Id != CarIdRequired)
             {
                 return false;
             }
@@ -195,7 +185,7 @@ namespace Game.Data
             }
 
             // Assumes every shown car has a CarClass.
-            if (!CarClassRequired.IsNullOrEmpty() && car.CarClass.Id != CarClassRequired)
+            if (!string.IsNullOrEmpty(CarClassRequired) && car.CarClass.Id != CarClassRequired)
             {
                 return false;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerStats;
 using Ixtarex.Logs;
 using Ixtarex.Engine;
 using Game.Components.Gameplay;

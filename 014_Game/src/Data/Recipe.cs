@@ -85,10 +85,10 @@ namespace Game.Data
                 containsOriginalToken = containsOriginalToken || entry.Token == token;
             }
 
-            // The produced token is inserted at QuantityProduced only when the rewards do not
-            // already list it.
+            // The produced token is inserted first, QuantityProduced of it, only when the rewards
+            // do not already list it.
             if (!containsOriginalToken)
-                result.FastInsert(token, QuantityProduced);
+                result.FastInsert(token, QuantityProduced, 0);
 
             return result;
         }

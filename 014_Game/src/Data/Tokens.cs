@@ -16,12 +16,12 @@ namespace Game.Data
         /// Several tables are merged into one lookup.
         /// </summary>
         public static GameDataTableMergedDict<string, Token> Table => _table
-            ?? (_table = new GameDataTableMergedDict<string, Token>(
+            ?? (_table = new GameDataTableMergedDict<string, Token>(new[] {
                 "Tokens",
                 "Tokens_CarUnlock",
                 "Tokens_Meta",
                 "Tokens_Buildings"
-            ));
+            }));
 
         public static IEnumerable<Token> ActiveTokens => Table.Where(t => t.IsDataScopeActive);
         public static IEnumerable<Token> ProdTokens => Table.Where(t => t.IsProductionScope);

@@ -1,34 +1,24 @@
 using System;
 using System.Linq;
-using UnityEngine;
 using EngineOnline;
-using MyInput = Ixtarex.InputHAL.Input;
-using GLUI_Binding;
 using System.Collections.Generic;
 using System.Collections;
-using NP;
 using Ixtarex.Rpc;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Util;
 using Ixtarex.Templates;
-using PlayerData;
 using Game.Data;
 using Game.Data.Generic;
 using Game.Data.Generic.Extensions;
-using Game.Data.Buildings;
+using static Game.Data.Buildings;
 using Game.Data.Cells;
 using Game.Data.SemEvents;
 using Game.Components.PlayerProfile;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using Movement;
-using Spawn;
-using Atlas;
 using Game;
 using Game.Data.Cars;
-using Game.Metrics;
 
 namespace Game.Data {
 public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericElement<string> {
@@ -59,6 +49,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 	public static Token GameDiggerOneToken => GetHardcodeToken(EHardcodeType.GameDiggerOne);
 	public static Token GameDiggerRowToken => GetHardcodeToken(EHardcodeType.GameDiggerRow);
 	public static Token GameDiggerAoEToken => GetHardcodeToken(EHardcodeType.GameDiggerAoE);
+	public static Token EventPitStopTicketToken => GetHardcodeToken(EHardcodeType.EventPitStopTicket);
 	public string Id => ID;
 	/// <summary>
 	/// Equals compares by Id, so any token whose ID is empty also counts as Empty here.
@@ -366,6 +357,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		GameDiggerOne,
 		GameDiggerRow,
 		GameDiggerAoE,
+		EventPitStopTicket,
 		/// <summary>
 		/// COUNT sizes the hardcoded-token array, so new hardcoded types must go before it. The
 		/// alias names share values with the primary ones.
@@ -639,7 +631,7 @@ public class DataTokenTable<T> : Generic.DataList<T>, Utils.TokenTables.ITokenTa
 	void ICollection<Utils.TokenTables.ITokenTableEntry>.Clear() {}
 	bool ICollection<Utils.TokenTables.ITokenTableEntry>.Contains(Utils.TokenTables.ITokenTableEntry item) => IndexOf(item as T) != -1;
 	bool ICollection<Utils.TokenTables.ITokenTableEntry>.Remove(Utils.TokenTables.ITokenTableEntry item) => false;
-	void ICollection<Utils.TokenTables.ITokenTableEntry>.CopyTo(Utils.TokenTables.ITokenTableEntry[] array, int arrayIndex) => base.CopyTo((T[])(object)array, arrayIndex);
+	void ICollection<Utils.TokenTables.ITokenTableEntry>.CopyTo(Utils.TokenTables.ITokenTableEntry[] array, int arrayIndex) => ((ICollection<T>)this).CopyTo((T[])(object)array, arrayIndex);
 
 	int IList<Utils.TokenTables.ITokenTableEntry>.IndexOf(Utils.TokenTables.ITokenTableEntry item) => IndexOf(item as T);
 	void IList<Utils.TokenTables.ITokenTableEntry>.Insert(int index, Utils.TokenTables.ITokenTableEntry item) { }

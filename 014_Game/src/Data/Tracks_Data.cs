@@ -1,27 +1,17 @@
 using Portal;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Game;
-using Game.Cinematic.Scripting;
 using Game.Data.Cells;
-using Game.Data.Cells.Misc;
 using Game.Data.Cars;
-using Game.Data.Enums;
 using Game.Data.Generic;
-using Game.Data.Generic.Bank;
-using Game.Templates.Particles;
 using Game.Utils;
 using System.Linq;
 
-using Tier = Game.Data.Cars.Car.Tier;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Utils.TokenTables;
 using Game.Data.Racing;
 using Game.Utils.Extensions;
-using Game.Components.Firebase;
-using Game.Utils.FirebaseEvents;
 using Ixtarex.Atlas;
-using Game.Components.GameState;
 
 namespace Game.Data
 {
@@ -35,7 +25,7 @@ namespace Game.Data
             => _table ??= GameDatabase.FindDict<string, Track>("Tracks");
     }
 
-    public class Track : Data.Generic.BaseData, TableLoader.GenericElement<string>
+    public class Track : Data.Generic.BaseData, Ixtarex.Engine.TableLoader.GenericElement<string>
     {
         public string Id => TrackID; // impl GenericElement<K> = string
 

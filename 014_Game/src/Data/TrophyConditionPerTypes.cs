@@ -1,4 +1,4 @@
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Data.Generic;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;

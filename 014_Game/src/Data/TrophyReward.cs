@@ -5,16 +5,15 @@ using Game.Data.Cells;
 using Game.Components.PlayerProfile;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.MiniGames;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
-using Game.Configs;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Utils;
 using Game.Utils.Calculator;
-using static Game.Utils.Extensions.StringExt;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Game.Data.SemEvents;
 using Game.Data.MiniGameEvents.Extensions;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Game.Data
 {

@@ -153,11 +153,11 @@ namespace Game.Inputs
         {
             if (this.touches[0] != null)
             {
-                OnTouchEnded(new TouchEventArgs(TouchEventArgs.TouchType.TouchEnded, true, true, this.touches[0].TouchID, false, new Vector2(), new Vector2()));
+                OnTouchEnded(new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, this.touches[0].TouchID, false, new Vector2(), new Vector2()));
             }
             if (this.touches[1] != null)
             {
-                OnTouchEnded(new TouchEventArgs(TouchEventArgs.TouchType.TouchEnded, true, true, this.touches[1].TouchID, false, new Vector2(), new Vector2()));
+                OnTouchEnded(new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, this.touches[1].TouchID, false, new Vector2(), new Vector2()));
             }
         }
 

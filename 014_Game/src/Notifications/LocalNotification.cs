@@ -158,7 +158,7 @@ namespace Game.Notifications
             {
                 shops = buildings.Where(b => b is ShopComponent && b.Stage.Operational && b.Data.Id == data.BuildingID).Select(b => b as ShopComponent).ToList();
             }
-            else if (data.BuildingType != Data.Building.EType.None)
+            else if (data.BuildingType != Data.Building.EType.UNKNOWN)
             {
                 shops = buildings.Where(b => b is ShopComponent && b.Stage.Operational && b.Data.Type == data.BuildingType).Select(b => b as ShopComponent).ToList();
             }
@@ -218,7 +218,7 @@ namespace Game.Notifications
                 // ones waiting on a timer.
                 productions = buildings.Where(b => !b.Stage.Operational && b.Data.Id == data.BuildingID).ToList();
             }
-            else if (data.BuildingType != Data.Building.EType.None)
+            else if (data.BuildingType != Data.Building.EType.UNKNOWN)
             {
                 productions = buildings.Where(b => !b.Stage.Operational && b.Data.Type == data.BuildingType).ToList();
             }
@@ -257,7 +257,7 @@ namespace Game.Notifications
             {
                 orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.Id == data.BuildingID).Select(b => b as OrderComponent).ToList();
             }
-            else if (data.BuildingType != Data.Building.EType.None)
+            else if (data.BuildingType != Data.Building.EType.UNKNOWN)
             {
                 orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.Type == data.BuildingType).Select(b => b as OrderComponent).ToList();
             }
@@ -293,7 +293,7 @@ namespace Game.Notifications
             {
                 orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.Id == data.BuildingID).Select(b => b as OrderComponent).ToList();
             }
-            else if (data.BuildingType != Data.Building.EType.None)
+            else if (data.BuildingType != Data.Building.EType.UNKNOWN)
             {
                 orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.Type == data.BuildingType).Select(b => b as OrderComponent).ToList();
             }
@@ -335,7 +335,7 @@ namespace Game.Notifications
             {
                 orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.ID == data.BuildingID).Select(b => b as OrderComponent).ToList();
             }
-            else if (data.BuildingType != Data.Building.EType.None)
+            else if (data.BuildingType != Data.Building.EType.UNKNOWN)
             {
                 orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.Type == data.BuildingType).Select(b => b as OrderComponent).ToList();
             }

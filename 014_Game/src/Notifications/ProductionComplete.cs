@@ -1,4 +1,3 @@
-using Ixtarex.Engine.Serialized;
 using System;
 using System.Linq;
 

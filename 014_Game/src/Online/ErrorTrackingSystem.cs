@@ -5,8 +5,6 @@ using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Ixtarex.Math;
-using UnityEngine;
 using Ixtarex.Util;
 
 namespace Game.Online
@@ -14,7 +12,7 @@ namespace Game.Online
     /// <summary>
     /// Tracks errors and connections from the player
     /// </summary>
-    [ComponentSystem(ComponentSystemCreationMode.Headless)]
+    [ComponentSystem(ComponentSystemCreationMode.Accessed)]
     public sealed class ErrorTrackingSystem : ComponentSystem<GameClientComponent>
     {
         /// <summary>

@@ -1,4 +1,3 @@
-using EngineOnline.Components;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Engine;

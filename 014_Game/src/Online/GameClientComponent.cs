@@ -1,4 +1,3 @@
-using static GameMethods;
 
 namespace Game.Online
 {
@@ -23,7 +22,7 @@ namespace Game.Online
     using Ixtarex.Rpc.Core;
     using Portal.Common;
     using Ixtarex.Sequences;
-    using EngineOnline.OnlinePlatform.Configuration;
+    using static EngineOnline.OnlinePlatform.Configuration;
 
     [Component("Online/Client Component", false)]
     [Scriptable]
@@ -71,7 +70,7 @@ namespace Game.Online
             {
                 // The cached id is refetched while it is unset or still has the default credential
                 // type, because authentication may only fill it in after the session opens.
-                if (!_localPlayer.HasValue || _localPlayer.Value.CredentialType == default(Credential.Type))
+                if (!_localPlayer.HasValue || _localPlayer.Value.CredentialType == default(CredentialType))
                 {
                     _localPlayer = base.World.GetAuthentication().FedId;
                 }
@@ -122,7 +121,7 @@ namespace Game.Online
             set
             {
                 _client_fatal = value;
-                UpdateLogLevel(LogLevel.FATAL, value);
+                UpdateLogLevel(LogLevel.Fatal, value);
             }
         }
         [Debug("DebugLog")]
@@ -132,7 +131,7 @@ namespace Game.Online
             set
             {
                 _client_error = value;
-                UpdateLogLevel(LogLevel.ERROR, value);
+                UpdateLogLevel(LogLevel.Error, value);
             }
         }
         [Debug("DebugLog")]
@@ -142,7 +141,7 @@ namespace Game.Online
             set
             {
                 _client_warning = value;
-                UpdateLogLevel(LogLevel.WARNING, value);
+                UpdateLogLevel(LogLevel.Warning, value);
             }
         }
         [Debug("DebugLog")]
@@ -152,7 +151,7 @@ namespace Game.Online
             set
             {
                 _client_info = value;
-                UpdateLogLevel(LogLevel.INFO, value);
+                UpdateLogLevel(LogLevel.Info, value);
             }
         }
         [Debug("DebugLog")]
@@ -162,7 +161,7 @@ namespace Game.Online
             set
             {
                 _client_debug = value;
-                UpdateLogLevel(LogLevel.DEBUG, value);
+                UpdateLogLevel(LogLevel.Debug, value);
             }
         }
         [Debug("DebugLog")]
@@ -172,7 +171,7 @@ namespace Game.Online
             set
             {
                 _client_server = value;
-                UpdateLogLevel(LogLevel.SERVER, value);
+                UpdateLogLevel(LogLevel.Server, value);
             }
         }
 
@@ -241,7 +240,7 @@ namespace Game.Online
                 {
                     string message = e.GetLocalizedMessage(this.World.GetLocalization().Language.LanguageCode);
 
-                    await PromptHandler.ShowPromptAsync(new Prompt.Prompt(new Button("settings.GENERAL_COMMUNITY_CUSTOMERCARE", ResultValue.PromptResult.Accept, Button.ButtonType.Green), null, "", "", message, false, ResultValue.PromptResult.Cancel), ct);
+                    await PromptHandler.ShowPromptAsync(new Game.Prompt.Prompt(new Button("settings.GENERAL_COMMUNITY_CUSTOMERCARE", ResultValue.PromptResult.Accept, Button.ButtonType.Green), null, "", "", message, false, ResultValue.PromptResult.Cancel), ct);
 
                     this.World.GetGlobalComponent<BrowserComponent>()?.ShowCustomerCareWithBANType(0);
                 }
@@ -326,7 +325,7 @@ namespace Game.Online
         private async Task ShowMultipleConnectionMessage(Alert alert, CancellationToken ct)
         {
             var promptParams = new PromptParams(World.GetGameClient().PromptHandler, "menu.MULTIPLE_CONNECTION_TITLE", null, "menu.MULTIPLE_CONNECTION_DESC");
-            var promptData = new Prompt.Prompt(
+            var promptData = new Game.Prompt.Prompt(
                         new[] { Button.Close() },
                         null, promptParams.Title, promptParams.SubTitle, promptParams.Message,
                         false,
@@ -338,7 +337,7 @@ namespace Game.Online
             profile.DisableSave();
 
             ResultValue result = await PromptHandler.ShowPromptAsync(promptData, ct);
-            if (result.Result == Prompt.ResultValue.PromptResult.Close)
+            if (result.Result == Game.Prompt.ResultValue.PromptResult.Close)
             {
                 this.World.KillApp();
             }
@@ -400,39 +399,39 @@ namespace Game.Online
             TaskCompletionSource<bool> eveStatusTaskSource = new TaskCompletionSource<bool>();
 
             // Defaults to Passed, so an unrecognised status lets startup continue.
-            ConfigStatus status = ConfigStatus.Passed;
+            ConfigStatus status = ConfigStatus.None;
             try
             {
                 status = await World.GetOnlinePlatform().Federation.GetEveStatus(World.CancellationToken);
             }
             catch (UpgradeRequiredException)
             {
-                status = ConfigStatus.MandatoryUpdate;
+                status = ConfigStatus.UpgradeRequired;
             }
 
             switch (status)
             {
-                case ConfigStatus.MandatoryMaintenance:
-                case ConfigStatus.OptionalMaintenance:
+                case ConfigStatus.Maintenance:
+                case ConfigStatus.MaintenanceNotice:
                     ShowMaintenanceNotice(eveStatusTaskSource);
                     break;
 
-                case ConfigStatus.BlockingMaintenance:
+                case ConfigStatus.MaintenanceBlock:
                     await ShowMaintenanceBlock(ct, eveStatusTaskSource);
                     break;
 
-                case ConfigStatus.OptionalUpdate:
-                case ConfigStatus.StoreAsset:
+                case ConfigStatus.Optional:
+                case ConfigStatus.OptionalWithWifi:
                     ShowOptionalUpdate(eveStatusTaskSource);
                     break;
 
-                case ConfigStatus.ForceUpdate:
-                case ConfigStatus.ForceReversePatchRequest:
-                case ConfigStatus.ForceHardUpdate:
+                case ConfigStatus.Required:
+                case ConfigStatus.UpgradeRequiredWithWifi:
+                case ConfigStatus.UpgradeRequired:
                     await ShowMandatoryUpdate(ct, eveStatusTaskSource);
                     break;
 
-                case ConfigStatus.Passed:
+                case ConfigStatus.None:
                 default:
                     eveStatusTaskSource.TrySetResult(true);
                     break;
@@ -774,10 +773,9 @@ namespace Game.Online
                 catch (Exception e) when (e is RpcException || e is IOnlineRequestException)
                 {
                     //uh-oh, it's like we cannot connect to the server at all - let the player retry or keep loading
-                    var promptData = new Prompt.Prompt(TaskProcessor.GetButtonList(promptParams.CanCancel),
+                    var promptData = new Game.Prompt.Prompt(TaskProcessor.GetButtonList(promptParams.CanCancel),
                       e,
-                      promptParams.Title, promptParams.SubTitle, promptParams.Message,
-                      isFromEngine: true);
+                      promptParams.Title, promptParams.SubTitle, promptParams.Message);
                     ResultValue result = await promptParams.Handler.ShowPromptAsync(promptData, ct);
                     if (result.Result == ResultValue.PromptResult.Cancel)
                     {
@@ -871,7 +869,7 @@ namespace Game.Online
         {
             // The save file path is the profile manager's local path under the platform save
             // folder.
-            string savePath = Path.Combine(TalrolinStream.SavePath, (World.GetProfileManager() as ProfileManagerComponent).LocalProfilePath);
+            string savePath = System.IO.Path.Combine(TalrolinStream.SavePath, (World.GetProfileManager() as ProfileManagerComponent).LocalProfilePath);
             if (File.Exists(savePath))
             {
                 File.Delete(savePath);

@@ -48,22 +48,22 @@ namespace Game.Online
 
 
         [Debug("DebugLog")]
-        public static bool SERVER_FATAL { get { return _server_fatal; } set { _server_fatal = value; UpdateLogLevel(LogLevel.FATAL, value); } }
+        public static bool SERVER_FATAL { get { return _server_fatal; } set { _server_fatal = value; UpdateLogLevel(LogLevel.Fatal, value); } }
 
         [Debug("DebugLog")]
-        public static bool SERVER_ERROR { get { return _server_error; } set { _server_error = value; UpdateLogLevel(LogLevel.ERROR, value); } }
+        public static bool SERVER_ERROR { get { return _server_error; } set { _server_error = value; UpdateLogLevel(LogLevel.Error, value); } }
 
         [Debug("DebugLog")]
-        public static bool SERVER_WARNING { get { return _server_warning; } set { _server_warning = value; UpdateLogLevel(LogLevel.WARNING, value); } }
+        public static bool SERVER_WARNING { get { return _server_warning; } set { _server_warning = value; UpdateLogLevel(LogLevel.Warning, value); } }
 
         [Debug("DebugLog")]
-        public static bool SERVER_INFO { get { return _server_info; } set { _server_info = value; UpdateLogLevel(LogLevel.INFO, value); } }
+        public static bool SERVER_INFO { get { return _server_info; } set { _server_info = value; UpdateLogLevel(LogLevel.Info, value); } }
 
         [Debug("DebugLog")]
-        public static bool SERVER_DEBUG { get { return _server_debug; } set { _server_debug = value; UpdateLogLevel(LogLevel.DEBUG, value); } }
+        public static bool SERVER_DEBUG { get { return _server_debug; } set { _server_debug = value; UpdateLogLevel(LogLevel.Debug, value); } }
 
         [Debug("DebugLog")]
-        public static bool SERVER_SERVER { get { return _server_server; } set { _server_server = value; UpdateLogLevel(LogLevel.CONSOLE, value); } }
+        public static bool SERVER_SERVER { get { return _server_server; } set { _server_server = value; UpdateLogLevel(LogLevel.Server, value); } }
 
         private static bool _server_fatal = true;
         private static bool _server_error = true;

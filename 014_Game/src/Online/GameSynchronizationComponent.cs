@@ -3,12 +3,9 @@ namespace Game.Online
     using Attributes;
     using Game.Components;
     using Game.Components.PlayerProfile;
-    using Components.Debug;
-    using Debugging;
     using EngineOnline.Engine;
     using EngineOnline.OnlinePlatform;
     using System;
-    using Game.Components.World;
     using Ixtarex.Engine;
     using Ixtarex.Engine.UI.Diagnostics;
     using Ixtarex.Util;
@@ -17,7 +14,7 @@ namespace Game.Online
     using Game.Utils;
     using Game.Utils.Extensions;
 
-    public class GameSynchronizationComponent : EngineOnline.Engine.SynchronizationComponent
+    public class GameSynchronizationComponent : Ixtarex.Engine.SynchronizationComponent
     {
         /// <summary>
         /// Matches only when the loaded level, the level named by the last server synchronization

@@ -2,7 +2,6 @@ using System;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Data;
 using Game.Data.Progression;
-using Game.Scenes.City;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 
@@ -104,8 +103,8 @@ namespace Game.Progression
 				return;
 			}
 
-			// Placement only counts in STORYTELLER play mode; other play modes are ignored.
-			if (this.Owner.Context.World.PlayMode == PlayMode.STORYTELLER && this._GetPredicate()(building.Data))
+			// Placement only counts while the world is Playing; other play modes are ignored.
+			if (this.Owner.Context.World.PlayMode == PlayMode.Playing && this._GetPredicate()(building.Data))
 			{
 				this.OnAddedToMap(building);
 			}
@@ -121,7 +120,7 @@ namespace Game.Progression
 			}
 
 			// An empty or blank ParamID makes every removal count, whatever the building.
-			if (this.Owner.Context.World.PlayMode == PlayMode.STORYTELLER && 
+			if (this.Owner.Context.World.PlayMode == PlayMode.Playing && 
 					(this._GetPredicate()(building.Data) || string.IsNullOrWhiteSpace(this.Data.ParamID)))
 			{
 				this.OnRemovedFromMap(building);

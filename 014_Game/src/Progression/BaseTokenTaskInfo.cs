@@ -1,5 +1,4 @@
 using Game.Components.PlayerProfile;
-using Game.UI.Windows.Toasts;
 
 namespace Game.Progression
 {
@@ -7,8 +6,7 @@ namespace Game.Progression
     using Components;
     using Utils;
     using Utils.TokenTables;
-    using Diagnostics.Strategies;
-    using Diagnostics.Builders;
+    using PlayerProfile = Game.Components.PlayerProfile;
 
     /// <summary>
     /// Base for quest tasks that follow the player's stock of tokens matching Data.ParamID.
@@ -109,8 +107,8 @@ namespace Game.Progression
             {
                 case PlayerProfile.InventoryComponent.OperationContext.EReason.CHEAT:
                 case PlayerProfile.InventoryComponent.OperationContext.EReason.Gift:
-                case PlayerProfile.InventoryComponent.OperationContext.EReason.Donate_From_Clan:
-                case PlayerProfile.InventoryComponent.OperationContext.EReason.Donate:
+                case PlayerProfile.InventoryComponent.OperationContext.EReason.ClanHelp:
+                case PlayerProfile.InventoryComponent.OperationContext.EReason.OrderHelp:
                     return false;
             }
             return true;

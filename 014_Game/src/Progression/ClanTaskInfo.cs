@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 
 using Game.Utils;
-using Game.Scenes.City;
 using Game.Data;
 using Game.Utils.Extensions;
 using Game.Components.Gameplay.Buildings.Generic;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Components.PlayerProfile;
 using Game.Data;
-using Game.Data.Buildings;
+using static Game.Data.Buildings;
 using Game.Utils;
 using Ixtarex.Util;
 

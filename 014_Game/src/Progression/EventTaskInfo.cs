@@ -18,8 +18,8 @@ using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.PlayerProfile;
 using static Game.Data.Building;
 using static Game.Components.Gameplay.MiniGames.Events.EventComponent;
-using static Game.Data.MiniGameEvents;
-using static Game.Utils.TokenTables;
+using Game.Data.MiniGameEvents;
+using Game.Utils.TokenTables;
 
 namespace Game.Progression
 {
@@ -589,8 +589,8 @@ namespace Game.Progression
         }
         protected override BuildingComponent CalcHint()
         {
-            // Excludes obstructions from the query, yet filters for them, as the code stands.
-            return Owner.Context.Map.GetBuildings(includeObstructions: false).FirstOrDefault(b => b is ObstructionComponent);
+            // The hint is the first obstruction on the map.
+            return Owner.Context.Map.GetBuildings().FirstOrDefault(b => b is ObstructionComponent);
         }
     }
 }

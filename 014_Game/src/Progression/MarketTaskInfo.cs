@@ -7,7 +7,6 @@ using Game.Utils;
 
 using Game.Components.PlayerProfile;
 using Game.Components.Market;
-using Game.Components.Clans;
 using Game.Components.Gameplay.Buildings.Generic;
 
 namespace Game.Progression

@@ -1,7 +1,4 @@
-using Game.Components.Visual.State;
-using Game.Events;
 using Game.Utils;
-using Game.Utils.Components;
 using Game.Utils.TokenTables;
 using System;
 

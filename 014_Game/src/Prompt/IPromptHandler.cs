@@ -2,7 +2,6 @@ using Game.Data;
 using System.Threading;
 using System.Threading.Tasks;
 using Game;
-using Message = Game.Social.Message;
 
 namespace Game.Prompt
 {

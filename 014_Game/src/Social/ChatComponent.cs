@@ -4,13 +4,9 @@ using System.Threading.Tasks;
 using EngineOnline;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using Game.Components.Online;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
-using Ixtarex.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using UnityEngine;
 
 namespace Game.Social
 {
@@ -177,11 +173,11 @@ namespace Game.Social
 
                 switch (RoomType)
                 {
-                    case ChannelType.LanguageChannel:
+                    case ChannelType.Channel:
                         // Each subscription is given a new random GUID string.
                         this.ChatRoom = await session.GetService<ChatService>().SubscribeToChannel(RoomName, Language.LanguageCode, Guid.NewGuid().ToString(), ct);
                         break;
-                    case ChannelType.Channel:
+                    case ChannelType.Room:
                         this.ChatRoom = await session.GetService<ChatService>().SubscribeToRoom(RoomName, Language.LanguageCode, Guid.NewGuid().ToString(), ct);
                         break;
                     default:
@@ -277,7 +273,7 @@ namespace Game.Social
             this.Session = null;
         }
 
-        public async Task<bool> Start(string roomName, ChannelType type = ChannelType.LanguageChannel)
+        public async Task<bool> Start(string roomName, ChannelType type = ChannelType.Channel)
         {
             // Any current room is closed first so that switching rooms leaves a single
             // subscription; RoomName and RoomType are set afterwards and read by

@@ -58,14 +58,14 @@ namespace Game.Social
         {
             var inGameFriendsCount =
                 _friends.FindAll(o => o.connection.Credential.CredentialType != CredentialType
-                    .Device_Id).Count; // count friends added
+                    .anonymous).Count; // count friends added
             return (inGameFriendsCount + _sentRequests.Count < maxInGameFriends); // count sent requests
         }
 
         public bool IsInGameFriend(string fedId)
         {
             return _friends.Find(o =>
-                       o.connection.Credential.CredentialType != CredentialType.Device_Id &&
+                       o.connection.Credential.CredentialType != CredentialType.anonymous &&
                        o.info.FedId == fedId) !=
                    null;
         }
@@ -111,7 +111,7 @@ namespace Game.Social
             if (response.Status == RequestResponse.RequestStatus.Success)
             {
                 // Only accepting adds a friend, so the friend list is reloaded only for that case.
-                await Refresh(ct, socialComponent, callback, true, op == SocialApi.RequestOperation.Accepted);
+                await Refresh(ct, socialComponent, callback, true, op == SocialApi.RequestOperation.accept);
                 return response;
             }
             if (response.SubStatus == SocialRequestStatus.Error)

@@ -1,33 +1,22 @@
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.IxtaRex;
-using EngineOnline.OnlinePlatform.Messaging;
-using EngineOnline.OnlinePlatform.Rpc.IxtaRex;
+using static EngineOnline.OnlinePlatform.Messaging;
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
 using Ixtarex.Firebase.Crashlytics;
-using Ixtarex.Macros;
 using Ixtarex.Rpc.Core;
-using Ixtarex.Engine.Aspects;
-using Ixtarex.Engine.Network;
-using Ixtarex.Engine.Utils;
 using Google.Protobuf;
 using EngineClan = EngineOnline.OnlinePlatform.Clan;
-using Game.Components.Items;
 using Game.Components.Messaging;
 using Game.Components.PlayerProfile;
 using Game.Components.Util;
-using Game.Components.Visual;
 using Game.Data;
 using Game.Data.Social;
-using Game.UI.Messaging;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Save3;
 using Game.Utils.TokenTables;
 using Game.Online;
-using Game.Online.Integration;
 using Ixtarex.Logs;
 using Portal.Common;
 using System;
@@ -38,17 +27,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Util;
-using Game.Data.EventsAndQuests;
 using Game.Components;
-using Game.Components.Events;
-using Game.Components.EventsAndQuests;
-using Game.Components.IAP;
-using Game.Core;
-using Game.UI.Clans;
-using Game.VisualTokenFramework;
-using IAPManager = Game.IAP.IAPManager;
 using TokenTable = Game.Utils.TokenTables.BaseTokenTable;
-using ClanClaimRewardRequest = Portal.Common.ClanClaimRewardRequest;
 
 namespace Game.Social
 {
@@ -70,7 +50,7 @@ namespace Game.Social
 			{
 				var costTable = new BaseTokenTable(p.CreationCostToken, p.CreationCostAmount);
 				opContext = new InventoryComponent.OperationContext(costTable, InventoryComponent.OperationContext.EReason.Clan,
-					InventoryComponent.OperationContext.EInteraction.OnlyIfError, sourceGo: ClanBuilding);
+					InventoryComponent.OperationContext.EInteraction.OnlyIfError, origin: ClanBuilding);
 
 				// The cost is taken before the clan is created. If the withdrawal fails, no
 				// creation request is sent.
@@ -202,9 +182,9 @@ namespace Game.Social
 
 			// Refresh clan info
 			if (status == SocialRequestStatus.Success)
-				return await _RefreshClansInfoTask(ct, invalidate: true);
+				return await _RefreshClansInfoTask(ct, true);
 					
-			await _RefreshClansInfoTask(ct, invalidate: true);
+			await _RefreshClansInfoTask(ct, true);
 
 			return status;
 		}
@@ -300,9 +280,9 @@ namespace Game.Social
 
 			// Refresh clan info
 			if (result == SocialRequestStatus.Success)
-				return await _RefreshClansInfoTask(ct, invalidate: true);
+				return await _RefreshClansInfoTask(ct, true);
 					
-			await _RefreshClansInfoTask(ct, invalidate: true);
+			await _RefreshClansInfoTask(ct, true);
 			// Error is returned here even on the NoConnections-free failure paths, since every
 			// exception other than OnlineRequestFailedException is swallowed.
 			return SocialRequestStatus.Error;
@@ -407,9 +387,9 @@ namespace Game.Social
 
 			// Refresh clan info
 			if (status == SocialRequestStatus.Success)
-				return await _RefreshClansInfoTask(ct, invalidate: true);
+				return await _RefreshClansInfoTask(ct, true);
 					
-			await _RefreshClansInfoTask(ct, invalidate: true);
+			await _RefreshClansInfoTask(ct, true);
 
 			return status;
 		}
@@ -551,7 +531,7 @@ namespace Game.Social
 
         private void _StartSocial()
         {
-	        Log.d(Log.EC.Social, "Trying to _StartSocial");;
+	        Log.Debug("Trying to _StartSocial", "Social");;
 	        
 	        // A non-null source means initialisation is already running or done. A second start is
 	        // skipped until _StopSocial clears it.
@@ -561,12 +541,12 @@ namespace Game.Social
 		        // the world shuts down.
 		        _initCts = CancellationTokenSource.CreateLinkedTokenSource(World.CancellationToken);
 		        
-		        Log.d(Log.EC.Social, "...Applying");
+		        Log.Debug("...Applying", "Social");
 		        InitSocial(_initCts.Token).FireAndForgetTask();	        
 	        }
 	        else
 	        {
-		        Log.d(Log.EC.Social, $"...Skipped");
+		        Log.Debug($"...Skipped", "Social");
 	        }
 
         }
@@ -633,14 +613,14 @@ namespace Game.Social
 				// Friends and clans are then skipped for this start.
 				if (client.IsPlayerLevelLoaded) // Do not refresh friends when changing levels
 				{
-					RefreshFriends(invalidate: _isFirstInit).FireAndForgetTask();
+					RefreshFriends(_isFirstInit).FireAndForgetTask();
 
 					// Clans
 					if (_isFirstInit)
 					{
 						_isFirstInit = false; // We don't need this anymore. We can use it for other social first inits
 
-						await RefreshClansAsync(invalidate: true);
+						await RefreshClansAsync(true);
 						_OnStartClans();
 					}
 				}
@@ -738,7 +718,7 @@ namespace Game.Social
 
             // Listeners are told of the refresh even when it failed. Errors are reported
             // separately through the sub-status.
-            if (response.Status != SocialRequestStatus.Success)
+            if (response.Status != RequestResponse.RequestStatus.Success)
             {
                 InvokeSocialRequestError(response.SubStatus);
             }

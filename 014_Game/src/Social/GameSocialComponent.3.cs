@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.SocialApi;
+using static EngineOnline.OnlinePlatform.SocialApi;
 using Ixtarex.Aspects;
 using Game.Online;
 using Game.Utils;
@@ -51,7 +51,7 @@ namespace Game.Social
 			{
 				switch (op)
 				{
-				case RequestOperation.Accept:
+				case RequestOperation.accept:
 				{
 					// Accepting moves the requester into NewFriends and makes sure it is no longer
 					// hidden, so the new friend shows up in the list.
@@ -64,7 +64,7 @@ namespace Game.Social
 					GameDll.World.GetGlobalComponent<GameNotificationComponent>()?.SendPushNotification((Credential)friend, base.Session, "notifications", "FRIEND_REQUEST_ACCEPTED");
 					break;
 				}
-				case RequestOperation.Reject:
+				case RequestOperation.reject:
 				{
 					string text = Notification.FriendRequestRejected.ToString();
 					string text2 = ";";
@@ -72,7 +72,7 @@ namespace Game.Social
 					SendMessage((Credential)friend, text + text2 + (localPlayerFedId2.HasValue ? (string)localPlayerFedId2.Value : null));
 					break;
 				}
-				case RequestOperation.Ignore:
+				case RequestOperation.ignore:
 				{
 					string text = Notification.FriendRequestIgnored.ToString();
 					string text2 = ";";
@@ -199,13 +199,13 @@ namespace Game.Social
 			// Zero, SignedIn and ProfileNotCompleted all count as non-errors. Login and Logout
 			// return the Error value when the account is already in, or already out of, the
 			// requested state, so those cases raise a game error too.
-			if (result != 0 && result != SnsResult.SignedIn && result != SnsResult.ProfileNotCompleted)
+			if (result != 0 && result != SnsResult.Ok && result != SnsResult.Ok)
 			{
 				base.World?.GetGlobalComponent<GameComponent>()?.RaiseGameError(new SocialConnectionGameError());
 			}
 			// This resets the pending network marker before friends are refreshed with force, so
 			// the refreshed list reflects the new connection state.
-			snsLogged = SnsBridge.Unknown;
+			snsLogged = SnsBridge.Undefined;
 			MoreAsync.FireAndForgetTask(Friends.Refresh(base.World.CancellationToken, this, RefreshFriendsCallback, true, true));
 		}
 
@@ -227,11 +227,11 @@ namespace Game.Social
 		private void AppleSignInResponseCallback(SnsResult result)
 		{
 			this.OnFbConnectionResponse?.Invoke(ConnectedToAppleSignIn());
-			if (result != 0 && result != SnsResult.SignedIn && result != SnsResult.ProfileNotCompleted)
+			if (result != 0 && result != SnsResult.Ok && result != SnsResult.Ok)
 			{
 				base.World?.GetGlobalComponent<GameComponent>()?.RaiseGameError(new SocialConnectionGameError());
 			}
-			snsLogged = SnsBridge.Unknown;
+			snsLogged = SnsBridge.Undefined;
 			MoreAsync.FireAndForgetTask(Friends.Refresh(base.World.CancellationToken, this, RefreshFriendsCallback, true, true));
 		}
 
@@ -255,7 +255,7 @@ namespace Game.Social
 		{
 			bool isConnected = ConnectedToGooglePlayGames();
 			this.OnGameAPIConnectionResponse?.Invoke(isConnected);
-			snsLogged = SnsBridge.Unknown;
+			snsLogged = SnsBridge.Undefined;
 			GreaseSettingsComponent component = GameApplication.Instance.Settings.GetComponent<GreaseSettingsComponent>();
 			// Auto-login is saved to follow the actual connection result, so a failed or cancelled
 			// sign-in turns it off for later launches.
@@ -269,17 +269,17 @@ namespace Game.Social
 
 		public void LoginToGooglePlayGames()
 		{
-			MoreAsync.FireAndForgetTask(Login(SnsBridge.GooglePlayGames, base.World.CancellationToken, GooglePlayGamesResponseCallback));
+			MoreAsync.FireAndForgetTask(Login(SnsBridge.GameAPI, base.World.CancellationToken, GooglePlayGamesResponseCallback));
 		}
 
 		public void LogoutFromGooglePlayGames()
 		{
-			MoreAsync.FireAndForgetTask(Logout(SnsBridge.GooglePlayGames, base.World.CancellationToken, GooglePlayGamesResponseCallback));
+			MoreAsync.FireAndForgetTask(Logout(SnsBridge.GameAPI, base.World.CancellationToken, GooglePlayGamesResponseCallback));
 		}
 
 		public bool ConnectedToGooglePlayGames()
 		{
-			return IsLoggedIn(SnsBridge.GooglePlayGames);
+			return IsLoggedIn(SnsBridge.GameAPI);
 		}
 
 		private void MsResponseCallback(SnsResult result)
@@ -288,26 +288,26 @@ namespace Game.Social
 			this.OnMSGraphConnectionResponse?.Invoke(isLoggedIn);
 			// ProfileNotCompleted is not excused here, unlike the other networks, so it shows the
 			// unexpected-error message.
-			if (result != 0 && result != SnsResult.SignedIn)
+			if (result != 0 && result != SnsResult.Ok)
 			{
 				this.OnError?.Invoke("menu.ERROR_UNEXPECTED");
 			}
-			snsLogged = SnsBridge.Unknown;
+			snsLogged = SnsBridge.Undefined;
 		}
 
 		public void LoginToMicrosoft()
 		{
-			MoreAsync.FireAndForgetTask(Login(SnsBridge.MsSocialPlay, base.World.CancellationToken, MsResponseCallback));
+			MoreAsync.FireAndForgetTask(Login(SnsBridge.MicrosoftGraph, base.World.CancellationToken, MsResponseCallback));
 		}
 
 		public void LogoutFromMicrosoft()
 		{
-			MoreAsync.FireAndForgetTask(Logout(SnsBridge.MsSocialPlay, base.World.CancellationToken, MsResponseCallback));
+			MoreAsync.FireAndForgetTask(Logout(SnsBridge.MicrosoftGraph, base.World.CancellationToken, MsResponseCallback));
 		}
 
 		public bool IsLoggedInMs()
 		{
-			return IsLoggedIn(SnsBridge.MsSocialPlay);
+			return IsLoggedIn(SnsBridge.MicrosoftGraph);
 		}
 		
 		public void FindFriendToInvite(string alias)
@@ -519,12 +519,12 @@ namespace Game.Social
 		private async Task<SnsResult> PostGoogleAchivevement(string achievementID)
 		{
 			// This stays Error when not signed in to Google Play Games or when posting throws.
-			SnsResult result = SnsResult.Error;
-			if (IsLoggedIn(SnsBridge.GooglePlayGames))
+			SnsResult result = SnsResult.Failed;
+			if (IsLoggedIn(SnsBridge.GameAPI))
 			{
 				try
 				{
-					result = await PostAchievement(SnsBridge.GooglePlayGames, base.World.CancellationToken, achievementID);
+					result = await PostAchievement(SnsBridge.GameAPI, base.World.CancellationToken, achievementID);
 				}
 				catch (Exception)
 				{
@@ -539,14 +539,14 @@ namespace Game.Social
 		/// </summary>
 		public async void ShowAchievement()
 		{
-			SnsResult result = SnsResult.Error;
-			if (!IsLoggedIn(SnsBridge.GooglePlayGames))
+			SnsResult result = SnsResult.Failed;
+			if (!IsLoggedIn(SnsBridge.GameAPI))
 			{
 				return;
 			}
 			try
 			{
-				result = await GetAchievements(SnsBridge.GooglePlayGames, base.World.CancellationToken);
+				result = await GetAchievements(SnsBridge.GameAPI, base.World.CancellationToken);
 			}
 			catch (Exception)
 			{
@@ -557,7 +557,7 @@ namespace Game.Social
 		{
 			// Calling this while already logged in skips the network and reports Error to the
 			// callback, and so does any exception thrown by the base call.
-			SnsResult result = SnsResult.Error;
+			SnsResult result = SnsResult.Failed;
 			if (!IsLoggedIn(sns))
 			{
 				try
@@ -574,7 +574,7 @@ namespace Game.Social
 		public async Task Logout(SnsBridge sns, CancellationToken ct, Action<SnsResult> callback)
 		{
 			// Calling this while not logged in reports Error without contacting the network.
-			SnsResult result = SnsResult.Error;
+			SnsResult result = SnsResult.Failed;
 			if (IsLoggedIn(sns))
 			{
 				try

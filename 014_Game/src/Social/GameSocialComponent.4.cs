@@ -10,9 +10,8 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
 using Ixtarex.Util;
-using Ixtarex.Util.Json;
+using static Ixtarex.Util.Json;
 using Game.Components.PlayerProfile;
-using Game.Components.Synchronization;
 using Game.Components.Settings;
 using Game.Components.Messaging;
 using Game.Data.Social;
@@ -20,7 +19,6 @@ using Game.Utils;
 using Game.Online;
 using static Game.Online.RequestResponse;
 using Portal.Common;
-using Ixtarex.Dlc.Internal;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -37,7 +35,7 @@ namespace Game.Social
 
         private readonly TimeSpan COOLDOWN_AFTER_IGNORE = TimeSpan.FromHours(24);
 
-        public SnsBridge snsLogged = SnsBridge.none;
+        public SnsBridge snsLogged = SnsBridge.Undefined;
 
         private List<GoogleAchievementInfo> _googleAchievements = new List<GoogleAchievementInfo>();
 
@@ -131,6 +129,32 @@ namespace Game.Social
             return response;
         }
         #endregion
+        #region SendFriendRequestTask
+        public async Task<SocialRequestResponse> SendFriendRequestTask(CancellationToken ct, Credential targetCredential)
+        {
+            var response = new SocialRequestResponse() { Status = RequestResponse.RequestStatus.Failure };
+
+            // Sent requests count against the friend limit, so a full list fails with
+            // TooManyFriends without contacting the service.
+            if (!Friends.CanAddNewFriend(MAX_IN_GAME_FRIENDS))
+            {
+                response.SubStatus = SocialRequestStatus.TooManyFriends;
+                return response;
+            }
+
+            try
+            {
+                await _socialRequests.GetAddConnectionRequest(targetCredential, ct: ct);
+                response.Status = RequestResponse.RequestStatus.Success;
+            }
+            catch (Exception)
+            {
+                response.SubStatus = SocialRequestStatus.Error;
+            }
+
+            return response;
+        }
+        #endregion
         #region AnswerFriendRequestTask
         public async Task<SocialRequestResponse> AnswerFriendRequestTask(CancellationToken ct, SocialApi.RequestOperation op, string requestId, bool isUndoRejected = false)
         {
@@ -138,7 +162,7 @@ namespace Game.Social
 
             // The friend limit is checked locally before any network call, so an ACCEPT over
             // MAX_IN_GAME_FRIENDS fails with TooManyFriends and the service is never contacted.
-            if (op == SocialApi.RequestOperation.ACCEPT && !Friends.CanAddNewFriend(MAX_IN_GAME_FRIENDS))
+            if (op == SocialApi.RequestOperation.accept && !Friends.CanAddNewFriend(MAX_IN_GAME_FRIENDS))
             {
                 response.SubStatus = SocialRequestStatus.TooManyFriends;
                 return response;
@@ -150,7 +174,7 @@ namespace Game.Social
 
                 // IGNORE counts as success even when the service returns null; ACCEPT and the
                 // other operations need a non-null result object.
-                if (result != null || op == SocialApi.RequestOperation.IGNORE)
+                if (result != null || op == SocialApi.RequestOperation.ignore)
                 {
                     response.Status = RequestResponse.RequestStatus.Success;
                 }
@@ -212,7 +236,7 @@ namespace Game.Social
             {
                 // The status is set only if posting completes without throwing. On an exception
                 // the response keeps its default status and no substatus.
-                await _messagingManager.PostMessage(targetCredential, ct, message, EngineOnline.Engine.MessagingTransportType.ENCRYPTED);
+                await _messagingManager.PostMessage(targetCredential, ct, message, EngineOnline.Engine.MessagingTransportType.secured);
                 response.Status = RequestResponse.RequestStatus.Success;
             }
             catch (Exception ex)
@@ -240,7 +264,7 @@ namespace Game.Social
         {
             // Records which social network the conflicting account uses, or none when the event
             // carries no conflicting account, before listeners react.
-            snsLogged = conflictEvent.Infos.ConflictingAccount?.Sns ?? SnsBridge.none;
+            snsLogged = conflictEvent.Infos.ConflictingAccount?.Sns ?? SnsBridge.Undefined;
             OnConflictAccount?.Invoke(conflictEvent);
         }
         #endregion
@@ -297,7 +321,7 @@ namespace Game.Social
         public void AskForRestartGame(object sender, EventArgs e)
         {
             // iOS gets the restart prompt; every other platform gets the manual-restart text.
-            var cRestart = PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.IOS ? "menu.SNS_REQUIRE_RESTART".LocString() : "menu.SNS_REQUIRE_MANUAL_RESTART".LocString();
+            var cRestart = PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS ? "menu.SNS_REQUIRE_RESTART".LocString() : "menu.SNS_REQUIRE_MANUAL_RESTART".LocString();
             OnChangedProfile?.Invoke(cRestart);
         }
         #endregion

@@ -13,18 +13,12 @@ using Ixtarex.Util;
 using Game.Utils;
 using System.Net.Http.Headers;
 using EngineOnline.Engine;
-using Game.Social.Interfaces;
-using Game.Calendar;
-using Game.Navigation;
-using DeltaDNA;
 
 namespace Game.Social
 {
     
     public partial class GameSocialComponent : SocialComponent
     {
-        [FastAccess]
-        protected new GameWorld _owner;
 
         #region Class members
 
@@ -378,7 +372,7 @@ namespace Game.Social
                     {
                         var status = await _listenTask;
 
-                        if (status == ChatRoomState.Exited)
+                        if (status == ChatRoomState.DisconnectedIdleRoom)
                             Enter();
                     }
                     catch { }
@@ -468,7 +462,7 @@ namespace Game.Social
                 value = new T();
             }
 
-            public ClanField(T v, EntityTagHeaderValue e)
+            public ClanField(T v, EntityTagHeaderValue e = null)
             {
                 value = v ?? new T();
                 etag = e;

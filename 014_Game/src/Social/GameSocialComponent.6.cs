@@ -51,6 +51,9 @@ namespace Game.Social {
                     .FirstOrDefault(m => m.FedId == memberId);
             }
 
+            public ClanTokenRequestData FindTokenRequest(string requestId) =>
+                Data?.tokenRequests.FirstOrDefault(r => r.UniqueID == requestId);
+
             public bool IsMember(ClanMemberInfo memberInfo) =>
                 Data.members.ContainsKey(memberInfo?.FedId);
 
@@ -204,8 +207,8 @@ namespace Game.Social {
                         credentials.AddRange(requests.Select(r => r.Requester.Credential.FormattedCredential));
                         credentials.AddRange(invites.Select(i => i.Requester.Credential.FormattedCredential));
                         PlayerMembership = requests.Count > 0 ?
-                            EMembershipState.RequestSent :
-                            EMembershipState.NotMember;
+                            EMembershipState.PendingMember :
+                            EMembershipState.NonMember;
                     }
                     // The player lookup is skipped when no credentials were gathered. In that case
                     // friendInfo stays empty, so the member, request and invite lists are all
@@ -300,7 +303,7 @@ namespace Game.Social {
                     res  |= _SyncMembersData();
                     res  |= _CleanUpRequests(socialCmp);
                     res  |= _UpdatePlayerInfo(socialCmp);
-                    return res ? ESaveOrRetryResult.Save : ESaveOrRetryResult.Cancel;
+                    return res ? ESaveOrRetryResult.Save : ESaveOrRetryResult.Skip;
                 });
             }
 

@@ -3,32 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
-using EngineOnline.Templates;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
 using Game.Utils;
 using System.Reflection;
-using Game.ClanManager.Clan;
 using Game.Utils.Extensions;
-using EngineOnline.Analytics;
-using Game.Analytics;
 using Game.Online;
 using EngineOnline.OnlinePlatform;
 using Game.Components;
 using Game.Components.PlayerProfile;
 using Game.Utils.TokenTables;
 using Game.Data.Extensions;
-using Ixtarex.Engine.Math;
 using EngineOnline.Engine;
-using EngineOnline.Push;
 using Game.Data;
-using Game.Localization;
-using Game.Online.KairosAlerts;
-using Game.Online.LastPlayed;
-using Game.Online.RequestResponse;
-using Game.Tutorial.Runner.Actions;
+using static Game.Online.RequestResponse;
 using Newtonsoft.Json.Linq;
-using SpecialOffer = Game.Data.SpecialOffer;
 
 #pragma warning disable CS0649
 
@@ -47,7 +36,7 @@ namespace Game.Social
             var clan = _clansInfo.FindClan(clanId);
             
             var member = clan?.FindMember(memberId);
-            var request = clan?.Data.tokenRequests.FirstOrDefault(descriptor => descriptor.requestId == requestId);
+            var request = clan?.Data.tokenRequests.FirstOrDefault(descriptor => descriptor.UniqueID == requestId);
             var token = request?.tokenId.ToToken();
             var inventory = World.GetInventoryProfile(FedId);
 
@@ -221,7 +210,7 @@ namespace Game.Social
         /// cached board has no own entry or its score differs. For example, cached 900 and known
         /// 950 forces a refresh. When previousKnowScore is null, force is passed through unchanged.
         /// </summary>
-        public async Task<LeaderboardRequestResponse> RefreshLeaderboard(string leaderboardId, int size, LeaderboardFilter filter, bool force, int? previousKnowScore)
+        public async Task<LeaderboardRequestResponse> RefreshLeaderboardRequest(string leaderboardId, int size, LeaderboardFilter filter, bool force, int? previousKnowScore)
         {
             if (!force && previousKnowScore != null)
             {
@@ -232,13 +221,13 @@ namespace Game.Social
             return new LeaderboardRequestResponse(srr, Leaderboards);
         }
 
-        public async Task<LeaderboardResponse> GetLeaderboard(CancellationToken ct, string leaderboardId, int size, LeaderboardFilter filter)
+        public async Task<LeaderboardResponse> GetLeaderboardTask(CancellationToken ct, string leaderboardId, int size, LeaderboardFilter filter)
         {
             LeaderboardResponse lr = new LeaderboardResponse();
             lr.Status = RequestResponse.RequestStatus.Failure;
             
             // Sorted descending, so a higher score gets a better (lower) rank.
-            var lb = Session.GetService<LeaderboardService>().GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.Desc);    // DESC = higher score is better
+            var lb = Session.GetService<LeaderboardService>().GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.Descending);    // DESC = higher score is better
             EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData data = new EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData();
             try
             {

@@ -3,7 +3,7 @@ namespace Game.Social
 using System;
 using Game.Online;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.Leaderboard;
+using static EngineOnline.OnlinePlatform.Leaderboard;
 using Game.Utils;
 using Game.Data;
 using Game.Progression;
@@ -94,7 +94,7 @@ public partial class GameSocialComponent : EngineOnline.Engine.SocialComponent, 
 
     public delegate void TimeErrorDelegate(string errorLocKey, TimeSpan time);
 
-    public delegate void TokenRequestClaimHandler(TokenTables.BaseTokenTable collectedTokens);
+    public delegate void TokenRequestClaimHandler(Utils.TokenTables.BaseTokenTable collectedTokens);
 
     /// <summary>
     /// Carries both sides of a donation: who asked, what was asked for, who gave and how much.
@@ -125,7 +125,7 @@ public static class ClanExt
     #region Display Name
     public static string GetDisplayName(this CustomProperties self)
     {
-        return self?.Get<string>("displayName");
+        return self?.Get<string>("displayName", null);
     }
 
     /// <summary>

@@ -9,12 +9,10 @@ using static Game.Utils.LocStringExtensions;
 using static Game.Utils.Extensions.GameExt;
 using static Ixtarex.Util.MoreAsync;
 using Newtonsoft.Json.Linq;
-using Ixtarex.Extensions;
 using EngineOnline.Engine;
 using Game.Utils;
 using Ixtarex.Aspects;
 using System.Threading;
-using Net;
 
 namespace Game.Social
 {
@@ -105,7 +103,7 @@ namespace Game.Social
                     // The remote step only subscribes; entering is deferred to the completion step
                     // so it happens only after success.
                     var chatInfo = await _JoinChatRoomTask(World.CancellationToken, roomName, false);
-                    return new SocialRequestResponse { SubStatus = chatInfo == null ? SocialRequestStatus.ServerFailure : SocialRequestStatus.Success };
+                    return new SocialRequestResponse { SubStatus = chatInfo == null ? SocialRequestStatus.Error : SocialRequestStatus.Success };
                 },
                 async r => {
                     // The second call finds the room already stored and only applies
@@ -159,7 +157,7 @@ namespace Game.Social
                         message,
                         props,
                         cts.Token);
-                    return result ? SocialRequestStatus.Success : SocialRequestStatus.ServerFailure;
+                    return result ? SocialRequestStatus.Success : SocialRequestStatus.Error;
                 }
                 catch(Exception e) when(e is OnlineRequestFailedException || e is OperationCanceledException)
                 {

@@ -4,14 +4,13 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using EngineOnline.OnlinePlatform;
-using Ixtarex.Engine.Math;
 using Ixtarex.Rpc.Core;
 using Ixtarex.Util;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.NativeUtils;
 using Game.Utils.TokenTables;
 using Game.Data;
+using Game.Data.Extensions;
 using Game.Data.Social;
 using Game.Online;
 using Game.Components.PlayerProfile;
@@ -313,7 +312,7 @@ namespace Game.Social
 
 			_HandleClanDataChange(clanInfo, result);
 			if (taskResult)
-				TRACK_ClanTokenHelp(requestInfo.tokenId.ToToken(), amount, result.Value.members.Count);
+				TRACK_ClanTokenHelp(requestInfo.tokenId.ToToken(), amount, BaseTokenTable.Empty);
 			return taskResult;
 		}
 
@@ -381,10 +380,10 @@ namespace Game.Social
 		
 
 		public void HelpWithClanToken(ClanTokenRequestData request, int amount = 1)
-			=> _HelpWithClanToken(PlayerClan?.Id, PlayerMemberInfo?.FedId, request?.UniqueID, amount).FireAndForgetTask();
+			=> HelpWithClanToken(PlayerClan?.Id, PlayerMemberInfo?.FedId, request?.UniqueID, amount).FireAndForgetTask();
 				
 		public Task<ClanOpResult<int>> HelpWithClanTokenAsync(ClanTokenRequestData request, int amount = 1)
-			=> _HelpWithClanToken(PlayerClan?.Id, PlayerMemberInfo?.FedId, request?.UniqueID, amount);
+			=> HelpWithClanToken(PlayerClan?.Id, PlayerMemberInfo?.FedId, request?.UniqueID, amount);
 		
 
 		public void ClaimClanTokens()
@@ -418,10 +417,10 @@ namespace Game.Social
 				}
 				else
 				{
-					var value = await clan.GetField<T>(fieldName, ct, false);
+					var fieldResponse = await clan.GetField<T>(ct, fieldName);
 					ct.ThrowIfCancellationRequested();
-					
-					var etag = value == null  ? null : clan.GetLastETag(fieldName);
+					var value = fieldResponse?.Value;
+					var etag = value == null  ? null : fieldResponse.Etag;
 					return new ClanField<T>(value, etag);
 				}
 			}

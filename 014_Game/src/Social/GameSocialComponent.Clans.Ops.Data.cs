@@ -1,9 +1,7 @@
-using Game.Data.Localization;
 using System.Threading.Tasks;
 using Ixtarex.Util;
 using static Game.Utils.Extensions.GameExt;
 using static Ixtarex.Util.MoreAsync;
-using static Ixtarex.Util.TextUtility;
 using System.Collections.Generic;
 using static Ixtarex.Util.MoreLinq;
 using System.Linq;

@@ -9,7 +9,6 @@ using Ixtarex.Util;
 using Newtonsoft.Json;
 using Portal.Common;
 using RpcStatusCode = Ixtarex.Rpc.Core.StatusCode;
-using PortalSession = EngineOnline.OnlinePlatform.PortalSession;
 using System.Net.Http.Headers;
 
 namespace Game.Social

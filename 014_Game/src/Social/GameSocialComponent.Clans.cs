@@ -5,11 +5,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using Game.Components.Portal;
+using Portal.Common;
 using Game.Components.PlayerProfile;
 using Game.Data.Social;
 using Game.Social;
-using Game.UITools;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Util;
@@ -380,7 +379,7 @@ namespace Game.Social
                 return;
 
             var leaderboardService = Session?.GetService<LeaderboardService>();
-            var board = leaderboardService?.GetLeaderboard(leaderboardId, Leaderboard.LeaderboardSort.HighValue);
+            var board = leaderboardService?.GetLeaderboard(leaderboardId, Leaderboard.LeaderboardSort.Descending);
             if (board == null)
                 return;
 
@@ -444,7 +443,7 @@ namespace Game.Social
                     else
                     {
                         var clan = await ClanSvc.CreateClan(ct, clanName, CLAN_CATEGORY, string.Empty, ClanParams.NumMembers,
-                                                            icon: icon);
+                                                            clanAvatarUrl: icon);
                         ct.ThrowIfCancellationRequested();
 
                         if (clan != null)

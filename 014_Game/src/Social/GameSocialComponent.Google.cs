@@ -91,7 +91,7 @@ namespace Game.Social
             _ModifAchievementCache(googleInfo.Data.Id, googleInfo.Data.Amount);
             SnsResult result = await PostGoogleAchivevement(googleInfo.Data.GoogleAchievementID);
 
-            if (result != SnsResult.SNSRESULT_OK)
+            if (result != SnsResult.Ok)
                 return;
             _ModifAchievementCache(googleInfo.Data.Id, IsClaimed: true);
         }

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.SocialApi;
+using static EngineOnline.OnlinePlatform.SocialApi;
 using Game.Components.PlayerProfile;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -334,7 +334,7 @@ namespace Game.Social
         private void _AnswerClanRequestCallback(ClanOpResult result, string inviteeId, string clanId, bool accept)
         {
             _CommonClanCallback(result);
-            var clanAccepted = accept ? Notification.ClanRequestAccepted : Notification.ClanRequestRejected;
+            var clanAccepted = accept ? Notification.ClanRequestAccepted : Notification.ClanRequestDeclined;
             if (result && inviteeId != null)
                 SendMessage(inviteeId, $"{clanAccepted};{clanId}");
         }
@@ -590,7 +590,7 @@ namespace Game.Social
             _CommonClanCallback(result);
             if (result && clanInfo != null)
             {
-                var notificationType = accept ? Notification.ClanInviteAccepted : Notification.ClanInviteRejected;
+                var notificationType = accept ? Notification.ClanInviteAccepted : Notification.ClanInviteDeclined;
                 // Members with invite rights are notified, but never the invitee.
                 var recipients = clanInfo.Members.Where(m => m.Data.Rank.InvitePlayer && m.FedId != inviteeId);
                 SendMessages(recipients.Select(m => m.FedId), $"{notificationType};{inviteeId}");
@@ -644,9 +644,8 @@ namespace Game.Social
                 await _RefreshClansInfoTask(World.CancellationToken, true);
             }
 
-            // The invite id is passed where the callback expects the invitee id, so the recipient
-            // filter and the payload use the request id.
-            _AnswerClanInviteCallback(ClanOpResult.Success, invite.Id, clanInfo, accept);
+            // The invitee is this player: left out of the recipients and named in the payload.
+            _AnswerClanInviteCallback(ClanOpResult.Success, FedId, clanInfo, accept);
 
             return ClanOpResult.Success;
         }
@@ -672,8 +671,8 @@ namespace Game.Social
         public void RecedeClanInvite(SocialRequestObject invite) => _RecedeClanInvite(invite).FireAndForgetTask();
         public Task<ClanOpResult> RecedeClanInviteAsync(SocialRequestObject invite) => _RecedeClanInvite(invite);
 
-        public void AnswerClanInvite(SocialRequestObject invite, RequestOperation op) => _AnswerClanInvite(invite, op == RequestOperation.Accept).FireAndForgetTask();
-        public Task<ClanOpResult> AnswerClanInviteAsync(SocialRequestObject invite, RequestOperation op) => _AnswerClanInvite(invite, op == RequestOperation.Accept);
+        public void AnswerClanInvite(SocialRequestObject invite, RequestOperation op) => _AnswerClanInvite(invite, op == RequestOperation.accept).FireAndForgetTask();
+        public Task<ClanOpResult> AnswerClanInviteAsync(SocialRequestObject invite, RequestOperation op) => _AnswerClanInvite(invite, op == RequestOperation.accept);
 
         public void JoinClan(string clanId) => _JoinClan(clanId).FireAndForgetTask();
         public Task<ClanOpResult> JoinClanAsync(string clanId) => _JoinClan(clanId);
@@ -683,8 +682,8 @@ namespace Game.Social
         public void CancelClanRequest(SocialRequestObject request) => _CancelClanRequest(request).FireAndForgetTask();
         public Task<ClanOpResult> CancelClanRequestAsync(SocialRequestObject request) => _CancelClanRequest(request);
 
-        public void AnswerClanRequest(SocialRequestObject request, RequestOperation op) => _AnswerClanRequest(request, op == RequestOperation.Accept).FireAndForgetTask();
-        public Task<ClanOpResult> AnswerClanRequestAsync(SocialRequestObject request, RequestOperation op) => _AnswerClanRequest(request, op == RequestOperation.Accept);
+        public void AnswerClanRequest(SocialRequestObject request, RequestOperation op) => _AnswerClanRequest(request, op == RequestOperation.accept).FireAndForgetTask();
+        public Task<ClanOpResult> AnswerClanRequestAsync(SocialRequestObject request, RequestOperation op) => _AnswerClanRequest(request, op == RequestOperation.accept);
         #endregion
     }
 }

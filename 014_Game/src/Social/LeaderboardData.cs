@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using EngineOnline.OnlinePlatform.Leaderboard;
+using static EngineOnline.OnlinePlatform.Leaderboard;
 using Game.Online;
 using Game.Utils;
 using Ixtarex.Util;

@@ -76,9 +76,9 @@ namespace Game.Tutorial
         {
             base.OnUpdate();
             // Runs only after a request is pending, no social login check is in progress and play
-            // mode is Normal. The flag is cleared first, so many requests made within one frame
+            // mode is Playing. The flag is cleared first, so many requests made within one frame
             // start a single pass.
-            if (_initTutorials && !_isSNSConnecting && World.PlayMode == PlayMode.Normal)
+            if (_initTutorials && !_isSNSConnecting && World.PlayMode == PlayMode.Playing)
             {
                 _initTutorials = false;
                 MoreAsync.FireAndForgetTask(InitTutorialSequence());
@@ -87,9 +87,9 @@ namespace Game.Tutorial
 
         private void OnSNSLoginEvent(object sender, SocialComponent.LoginEventData data)
         {
-            // While the login result is SNS_CHECKING, pending tutorial starts wait. Any other
+            // While the login result is Connecting, pending tutorial starts wait. Any other
             // result lets the next update run them.
-            _isSNSConnecting = (SnsResult.SNS_CHECKING == data.Result);
+            _isSNSConnecting = (SnsResult.Connecting == data.Result);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace Game.Tutorial
         }
 
         /// <summary>
-        /// Tycoon maps match on the own map (None), a friend visit (FriendMap) or an AI visit
+        /// Tycoon maps match on the own map (PlayerMap), a friend visit (FriendMap) or an AI visit
         /// (AIMap). Any other client only matches PlayerRace. A null client counts as non-tycoon.
         /// </summary>
         bool IsValidActiveMap(Data.Tutorial.Tutorial data, GameClientComponent client)
@@ -184,7 +184,7 @@ namespace Game.Tutorial
             bool flag = false;
             if (client?.IsTycoon == true)
             {
-                flag |= data.ActiveMapType == MapType.None && !client.VisitedPlayer;
+                flag |= data.ActiveMapType == MapType.PlayerMap && !client.VisitedPlayer;
                 flag |= data.ActiveMapType == MapType.FriendMap && client.VisitedPlayer;
                 flag |= data.ActiveMapType == MapType.AIMap && client.VisitedPlayer && client.VisitAI;
             }

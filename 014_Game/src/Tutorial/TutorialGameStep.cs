@@ -1,11 +1,9 @@
 using Ixtarex.Sequences;
-using Game.Gameplay;
-using Game.Gameplay.Buildings;
 using Game.Tutorial.Menu;
 using Game.Components;
+using Game.Menus.Debug;
 using Ixtarex.Engine;
 using Game.Data;
-using Cinematic = Game.Map.Cinematic;
 using Ixtarex.Aspects;
 
 namespace Game.Tutorial

@@ -20,7 +20,7 @@ namespace Game.Tutorial
         {
             // Headless worlds count as the server side and all others as the client, so one step
             // can be started or finished by each side separately.
-            return owner.World.Headless ? TutorialComponent.TutoFlags.Server : TutorialComponent.TutoFlags.Client;
+            return owner.World.Headless ? TutorialComponent.TutoFlags.ServerFlag : TutorialComponent.TutoFlags.ClientFlag;
         }
 
         public TutorialComponent.TutoFlags Started = TutorialComponent.TutoFlags.NoneFlag;

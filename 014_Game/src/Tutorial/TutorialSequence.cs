@@ -7,17 +7,15 @@ using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Map;
 using Game.Components.PlayerProfile;
 using Game.Data;
+using Token = Game.Data.Token;
 using Game.Online;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
-using Game.Components.Gameplay.Productions;
-using Cinematic = Game.Map.Cinematic;
 using Game.Utils.Extensions;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Aspects;
 using Game.Utils;
-using Game.Components.Rebus;
 
 namespace Game.Tutorial
 {
@@ -249,7 +247,7 @@ namespace Game.Tutorial
         /// </summary>
         public override void OnStart()
         {
-            if (this.World.PlayMode == PlayMode.Single)
+            if (this.World.PlayMode == PlayMode.Playing)
             {
                 var syncComponent = World.GetProfileComponent<SyncTutorialComponent>();
                 if (syncComponent != null)
@@ -369,15 +367,13 @@ namespace Game.Tutorial
 
 
         /// <summary>
-        /// NO_CHANGE counts as success, so dropping a building back in place satisfies tutorial
-        /// steps; every other result is a failure.
+        /// SUCCESS satisfies tutorial steps; every other result is a failure.
         /// </summary>
         void Inputs_OnExitEditMode(LayoutManagement.MoveResult result, Data.Building building)
         {
             switch (result)
             {
                 case LayoutManagement.MoveResult.SUCCESS:
-                case LayoutManagement.MoveResult.NO_CHANGE:
                     LayoutEditSuccess?.Invoke(this, EventArgs.Empty);
                     break;
                 default:

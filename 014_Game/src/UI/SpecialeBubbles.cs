@@ -2,7 +2,7 @@ using System;
 using Ixtarex.Engine;
 using Game.Components.Gameplay.Emotes;
 using Game.Data;
-using Game.Components.Map.TrafficComponent;
+using static Game.Components.Map.TrafficComponent;
 using Game.Utils;
 
 namespace Game.UI

@@ -23,15 +23,15 @@ namespace Game.Utils
                 int off = i * typeSize + offset;
                 switch (type)
                 {
-                    case VertexAttributeTypes.F32:
+                    case VertexAttributeTypes.Float:
                         value[i] = System.BitConverter.ToSingle(b, off);
                         break;
 
-                    case VertexAttributeTypes.I8:
+                    case VertexAttributeTypes.Byte:
                         value[i] = b[off];
                         break;
 
-                    case VertexAttributeTypes.I32:
+                    case VertexAttributeTypes.Int:
                         value[i] = System.BitConverter.ToInt32(b, off);
                         break;
                 }
@@ -50,19 +50,19 @@ namespace Game.Utils
                 int off = i * typeSize;
                 switch (type)
                 {
-                    case VertexAttributeTypes.F32:
+                    case VertexAttributeTypes.Float:
                         {
                             byte[] vBytes = System.BitConverter.GetBytes(v[i]);
                             System.Buffer.BlockCopy(vBytes, 0, bytes, off, typeSize);
                             break;
                         }
 
-                    case VertexAttributeTypes.I8:
+                    case VertexAttributeTypes.Byte:
                         // The cast drops the fraction.
                         bytes[off] = (byte)(v[i]);
                         break;
 
-                    case VertexAttributeTypes.I32:
+                    case VertexAttributeTypes.Int:
                         {
                             byte[] vBytes = System.BitConverter.GetBytes(v[i]);
                             System.Buffer.BlockCopy(vBytes, 0, bytes, off, typeSize);
@@ -96,21 +96,21 @@ namespace Game.Utils
                 int off = i * typeSize;
                 switch (type)
                 {
-                    case VertexAttributeTypes.F32:
+                    case VertexAttributeTypes.Float:
                         {
                             byte[] vBytes = System.BitConverter.GetBytes(((float)v));
                             System.Buffer.BlockCopy(vBytes, 0, bytes, off, typeSize);
                             break;
                         }
 
-                    case VertexAttributeTypes.I8:
-                    case VertexAttributeTypes.U8:
+                    case VertexAttributeTypes.Byte:
+                    case VertexAttributeTypes.UByte:
                         {
                             bytes[off] = v;
                             break;
                         }
 
-                    case VertexAttributeTypes.I32:
+                    case VertexAttributeTypes.Int:
                         {
                             byte[] vBytes = System.BitConverter.GetBytes(((int)v));
                             System.Buffer.BlockCopy(vBytes, 0, bytes, off, typeSize);
@@ -197,10 +197,10 @@ namespace Game.Utils
             // Only I8 to F32 and F32 to I8 are converted. Every other pair leaves dst unchanged.
             switch (srcType)
             {
-                case VertexAttributeTypes.I8:
+                case VertexAttributeTypes.Byte:
                     switch (dstType)
                     {
-                        case VertexAttributeTypes.F32:
+                        case VertexAttributeTypes.Float:
                         {
                             sbyte i = (sbyte)src[srcOffset];
                             // Signed normalised value. For example, 127 becomes 1.0 and -127
@@ -213,16 +213,16 @@ namespace Game.Utils
                     }
                     break;
 
-                case VertexAttributeTypes.I32:
+                case VertexAttributeTypes.Int:
                     break;
 
-                case VertexAttributeTypes.U8:
+                case VertexAttributeTypes.UByte:
                     break;
 
-                case VertexAttributeTypes.F32:
+                case VertexAttributeTypes.Float:
                     switch (dstType)
                     {
-                        case VertexAttributeTypes.I8:
+                        case VertexAttributeTypes.Byte:
                         {
                             // The reverse scale. For example, 0.5 × 127 = 63.5, which truncates to
                             // 63. Values outside -1 to 1 wrap around in the sbyte cast.
@@ -231,8 +231,8 @@ namespace Game.Utils
                             dst[dstOffset] = (byte)bytes;
                             break;
                         }
-                        case VertexAttributeTypes.I32:
-                        case VertexAttributeTypes.U8:
+                        case VertexAttributeTypes.Int:
+                        case VertexAttributeTypes.UByte:
                             break;
                         default:
                             break;

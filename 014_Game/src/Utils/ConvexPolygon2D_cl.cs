@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using System.Collections.Generic;
-using Ixtarex.Engine.Math;
 
 namespace Game.Utils
 {

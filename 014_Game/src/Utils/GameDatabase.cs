@@ -3,7 +3,6 @@ using Ixtarex.Engine;
 using System.IO;
 using Game.Utils;
 using System.Collections.Generic;
-using Ixtarex.Engine.Objects;
 using Game.Components.Scene;
 using static Game.Components.Scene.GameDataComponent;
 
@@ -173,7 +172,7 @@ namespace Game.Utils
     }
 
     public GameDataTableDict<KeyType, DataType> GetDict<KeyType, DataType>(string tableName)
-        where DataType : class, IGameDataType, TableLoader.GenericElement<KeyType>
+        where DataType : class, IGameDataType, Ixtarex.Engine.TableLoader.GenericElement<KeyType>
     {
       return _GetTable(tableName, (GameDatabase d, string n) => new GameDataTableDict<KeyType, DataType>(d, n)) as GameDataTableDict<KeyType, DataType>;
     }
@@ -205,7 +204,7 @@ namespace Game.Utils
     }
     
     public static GameDataTableDict<KeyType, DataType> FindDict<KeyType, DataType>(string tableName)
-        where DataType: class, IGameDataType, TableLoader.GenericElement<KeyType>
+        where DataType: class, IGameDataType, Ixtarex.Engine.TableLoader.GenericElement<KeyType>
     {
       _EnsureLoaded();
       

@@ -1,4 +1,3 @@
-using Game.Constants;
 using Ixtarex.Util;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
@@ -6,10 +5,8 @@ using Ixtarex.Engine.UI.Diagnostics;
 using System;
 using System.Text;
 using System.Collections.Generic;
-using Ixtarex.Engine.API;
 using System.IO.Compression;
 using System.IO;
-using Ixtarex.Engine.Objects;
 
 namespace Game.Utils
 {

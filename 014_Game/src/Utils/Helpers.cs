@@ -62,7 +62,7 @@ namespace Game.Utils
       return defaultValue;
     }
     
-    public static EnumType ParseEnum<EnumType>(string value)
+    public static EnumType ParseEnum<EnumType>(this string value)
         where EnumType : struct, IConvertible
     {
       // Without a default argument, an unparsed value yields the enum's zero value unless a member
@@ -70,13 +70,13 @@ namespace Game.Utils
       return (EnumType) ParseEnum(typeof(EnumType), value, default(EnumType));
     }
     
-    public static EnumType ParseEnum<EnumType>(string value, EnumType defaultValue)
+    public static EnumType ParseEnum<EnumType>(this string value, EnumType defaultValue)
         where EnumType : struct, IConvertible
     {
       return (EnumType) ParseEnum(typeof(EnumType), value, defaultValue);
     }
     
-    public static IEnumerable<EnumType> ParseEnumList<EnumType>(string value, EnumType defaultValue, char sep = ',')
+    public static IEnumerable<EnumType> ParseEnumList<EnumType>(this string value, EnumType defaultValue, char sep = ',')
         where EnumType: struct, IConvertible
     {
       // A null input gives an empty sequence. Unparsed parts map to the default, and Distinct

@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using GDK;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;

@@ -1,6 +1,5 @@
 using Game.Components.Settings;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Components;
 using System;
 
 namespace Game.Utils

@@ -35,7 +35,7 @@ public class NeedShopGameError : DataGameError
 
     public override string Message => "[Buy Currency Shop HERE] " + base.Message;
 
-    public NeedShopGameError(Utils.TokenTables.ITokenTable tokens, PlayerProfile.InventoryComponent inv, [CallerFilePath] string file = "", [CallerLineNumber] int line = 0, [CallerMemberName] string caller = "") : base("INSUFFICIENT_HARD_CURRENCY".ToError(), file, line, caller)
+    public NeedShopGameError(Utils.TokenTables.ITokenTable tokens, Components.PlayerProfile.InventoryComponent inv, [CallerFilePath] string file = "", [CallerLineNumber] int line = 0, [CallerMemberName] string caller = "") : base("INSUFFICIENT_HARD_CURRENCY".ToError(), file, line, caller)
     {
         // Looks up the inventory amount per token; duplicate tokens in the table sum their
         // requests but keep the first available value.

@@ -7,8 +7,6 @@ using static Ixtarex.Engine.Database;
 using Ixtarex.Engine.TableLoader;
 using System.Collections;
 using System.Text.RegularExpressions;
-using Ixtarex.Engine.Managing.Data;
-using Ixtarex.Engine.Configuration;
 
 namespace Game.Utils
 {

@@ -3,7 +3,6 @@ namespace Game.Utils
     using Game.Utils.Extensions;
     using Ixtarex.Engine;
     using Newtonsoft.Json.Linq;
-    using static Game.WorldSystem.Backend.Sync.CollectionList.CollectionList;
 
     public class SyncJObject : JObject, ISyncType
     {

@@ -1,4 +1,4 @@
-using Ixtarex.Engine.Database;
+using Ixtarex.Engine; using static Ixtarex.Engine.Database;
 using System;
 using System.Collections;
 using System.Collections.Generic;

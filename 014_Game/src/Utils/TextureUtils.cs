@@ -25,7 +25,7 @@ namespace Game.Utils
                 // code gives a green texture.
                 Color32.TryParseHex(hex, out color);
 
-                return Texture2D.FromSolidColor(color, PixelFormat.FORMAT_BYTE_RGBA);
+                return Texture2D.FromSolidColor(color, PixelFormat.RGBA8);
             }
 
             // Any exception from loading the file is swallowed and the method falls through to

@@ -140,7 +140,7 @@ namespace Game.Visuals
                         return obj;
                     }
                 }
-                return parent.AddGameObject(_Template, worldPosition: position);
+                return parent.AddGameObject(_Template, position: position);
             }
 
             /// <summary>

@@ -23,6 +23,7 @@ namespace glitch.video
         EPF_A2_BGR10,
         EPF_B10F_G11F_R11F,
         EPF_E5_BGR9,
+        EPF_DEPTH24,
         EPF_UNKNOWN = 255
     }
 

@@ -161,7 +161,7 @@ namespace Game.Components.Audio
 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Audio.AudioHUDTrackerComponent", "AudioGlobalActorComponent")] = 1156,
 };
             int r;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Game.Components.Utils.HUDTrackerComponent.lgf(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Game.Components.Utils.HUDTrackerComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else r |= level << 24;
             return r;
         }

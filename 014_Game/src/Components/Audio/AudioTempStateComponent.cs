@@ -69,7 +69,7 @@ namespace Game.Components.Audio
                 }
                 else
                 {
-                    VoxSoundSystemFramework.SetVariable(m_stateSetName, m_state);
+                    World.GetGlobalComponent<AudioGlobalActorComponent>()?.SetState(m_stateSetName, m_state);
                 }
             }
         }

@@ -2,16 +2,15 @@ using System.ComponentModel.Design;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.VSS;
-using static Ixtarex.Aspects.FastAccessManager;
 using Ixtarex.Aspects;
 
 
 namespace Game.Components.Audio
 {
+    [Component("Audio/_3dAudioSound", true)]
+    [KeepInHeadlessMode(false)]
     internal partial class _3dAudioSound : Component, IFastAccess
     {
-        [Component("Audio/_3dAudioSound", true)]
-        [KeepInHeadlessMode(false)]
         CameraComponent _mainCamera;
         public string OnStartAction = "";
         public string OnStopAction = "";

@@ -5,10 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EngineOnline.Engine;
-using EngineOnline.Engine.IapStoreComponent.StoreData;
+using static EngineOnline.Engine.IapStoreComponent.StoreData;
 using EngineOnline.OnlinePlatform;
-using Ixtarex.Engine.Rendering;
-using Ixtarex.Engine.Utils;
 using Ixtarex.Util;
 
 namespace Game.Components.CRM
@@ -439,7 +437,7 @@ namespace Game.Components.CRM
                     if (bundleCar?.IsValid ?? false)
                     {
                         var carId = bundleCar.ToCarBP().CarID;
-                        var carName = Cars.Cars.Table.Where(c => c.Id == carId).FirstOrDefault()?.Token?.ToCar()?.LongName ?? "";
+                        var carName = Game.Data.Cars.Cars.Table.Where(c => c.Id == carId).FirstOrDefault()?.Token?.ToCar()?.LongName ?? "";
                         return strName.LocString(carName.LocString(false));
                     }
                 }

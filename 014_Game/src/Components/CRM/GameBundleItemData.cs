@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using EngineOnline.Engine.IapStoreComponent.StoreData;
+using static EngineOnline.Engine.IapStoreComponent.StoreData;
 using EngineOnline.OnlinePlatform;
 using Game.Components.PlayerProfile;
 using Ixtarex.Util;

@@ -34,7 +34,7 @@ namespace Game.Components.CRM
             base.OnCreate();
 
             if (!string.IsNullOrEmpty(Subdirectory)) {
-                Directory.CreateDirectory(Path.Combine(TalrolinStream.CachePath, Subdirectory));
+                Directory.CreateDirectory(System.IO.Path.Combine(TalrolinStream.CachePath, Subdirectory));
 			}
             else if (!Directory.Exists(TalrolinStream.CachePath)) {
                 Directory.CreateDirectory(TalrolinStream.CachePath);
@@ -43,7 +43,7 @@ namespace Game.Components.CRM
 
         public string GetAssetPath(string assetName)
         {
-            return Path.Combine(Subdirectory, assetName);
+            return System.IO.Path.Combine(Subdirectory, assetName);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Game.Components.CRM
 
             // Error: We do not have this asset on the device, we download it
             if (!CacheStream.Exists(assetPath)) {
-                Log.Message($"[CRM] Asset does not exist on device. Retrieving it remotely." );
+                Log.Info($"[CRM] Asset does not exist on device. Retrieving it remotely." );
                 return await RetrieveRemoteAsset(assetName, session, ct);
 			}
 
@@ -95,20 +95,20 @@ namespace Game.Components.CRM
                         // Success: hash_local == hash_remote
                         if (hashRemoteStr == hashLocalStr)
                         {
-                            Log.Message($"[CRM] Asset found on device is up to date");
+                            Log.Info($"[CRM] Asset found on device is up to date");
                             return CacheStream.ReadAllBytes(assetPath);
                         }
 
                         // Error: hash_local != hash_remote > we download the remote asset
-                        Log.Message($"[CRM] Found hash mismatch for asset");
+                        Log.Info($"[CRM] Found hash mismatch for asset");
                     }
                 }
 
-                Log.Message($"[CRM] Retrieving remote asset");
+                Log.Info($"[CRM] Retrieving remote asset");
                 return await RetrieveRemoteAsset(assetName, session, ct);
             }
 
-            Log.Message($"[CRM] Asset found on device. We don't validate the hash.");
+            Log.Info($"[CRM] Asset found on device. We don't validate the hash.");
             return CacheStream.ReadAllBytes(assetPath);
         }
 
@@ -170,14 +170,14 @@ namespace Game.Components.CRM
                 switch (asset.State)
                 {
                     case IrisAsset.EAssetState.Downloaded:
-                        Log.Message($"[CRM] Asset already downloaded");
+                        Log.Info($"[CRM] Asset already downloaded");
                         callback?.Invoke(true, asset);
                         return true;
                     case IrisAsset.EAssetState.Fetching:
-                        Log.Message($"[CRM] Asset already fetching");
+                        Log.Info($"[CRM] Asset already fetching");
                         return await WaitAssetDownloading(asset, callback);
                     case IrisAsset.EAssetState.Error:
-                        Log.Message($"[CRM] Asset fetched with error");
+                        Log.Info($"[CRM] Asset fetched with error");
                         callback?.Invoke(false, asset);
                         return false;
                     default:

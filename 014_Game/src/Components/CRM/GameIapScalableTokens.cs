@@ -1,3 +1,4 @@
+using Game.Data;
 using Game.Data.Cells;
 using Game.Data.Extensions;
 using Game.Data.Generic;

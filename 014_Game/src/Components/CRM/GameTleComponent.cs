@@ -5,17 +5,14 @@ using Game.Data.SemEvents;
 using System.Threading.Tasks;
 using Game.Utils;
 using Ixtarex.Util;
-using EngineOnline.Engine.IapStoreComponent.TLEDatas;
 using Game.Data.Extensions;
 using Game.Data;
 using EngineOnline.OnlinePlatform;
 using Game.Components.PlayerProfile;
 using Game.Utils.Extensions;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Data.Inventory;
 using System;
-using Game.Utils.Snapshot;
-using Game.Data.MiniGameEvents.Calendar;
+using static Game.Data.MiniGameEvents.Calendar;
 using Ixtarex.Engine.UI.Diagnostics;
 
 namespace Game.Components.CRM

@@ -3,16 +3,13 @@ using EngineOnline.Engine;
 using Game.Data.SemEvents;
 using Game.Utils;
 using Ixtarex.Util;
-using EngineOnline.Engine.IapStoreComponent.TLEDatas;
 using Game.Data.Extensions;
 using Game.Data;
 using EngineOnline.OnlinePlatform;
 using Game.Components.PlayerProfile;
 using Game.Utils.Extensions;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Data.Inventory;
-using Game.Utils.Snapshot;
-using Game.Data.MiniGameEvents.Calendar;
+using static Game.Data.MiniGameEvents.Calendar;
 using Ixtarex.Engine.UI.Diagnostics;
 
 namespace Game.Components.CRM
@@ -45,6 +42,29 @@ namespace Game.Components.CRM
             base.OnStop();
         }
         public static readonly SafeLoader<GameTleDataComponent> SafeLoader = new SafeLoader<GameTleDataComponent>();
+
+        /// <summary>
+        /// What an event hands to the level it loads and the level hands back (a race's setup,
+        /// then its results).
+        /// </summary>
+        [System.Serializable]
+        public abstract class BaseUserData
+        {
+        }
+
+        /// <summary>
+        /// Kept by this component, which outlives the level loads.
+        /// </summary>
+        public BaseUserData UserData { get; set; }
+
+        /// <summary>
+        /// Sets the data and marks it for the next synchronization, so the other side gets it.
+        /// </summary>
+        public void SetUserDataSync(BaseUserData data)
+        {
+            UserData = data;
+            SetSyncDirty(nameof(UserData));
+        }
         /// <summary>
         /// Levels above 0 are passed to the base class with one less level. This class has no
         /// fields of its own for level 0.

@@ -1,4 +1,4 @@
-using EngineOnline.Engine.IapStoreComponent.StoreData;
+using static EngineOnline.Engine.IapStoreComponent.StoreData;
 using EngineOnline.OnlinePlatform;
 
 namespace Game.Components.CRM

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Game.Tutorial;
 using Game.Data.Tutorial;
+using Ixtarex;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
@@ -42,7 +43,7 @@ namespace Game.Components.CRM
         }
 
         /// <summary>
-        /// The out connection is always set to True, even when no event is sent, so the sequence
+        /// The out connection is always set to Success, even when no event is sent, so the sequence
         /// never stalls on a missing step or an unknown tutorial id.
         /// </summary>
         public override void Run(Connection input, IScriptContext context, RunResult result)
@@ -75,7 +76,7 @@ namespace Game.Components.CRM
 				Log.Warning("No context for tutorial");
             }
 
-            result.Set(outConnection, BehaviorTreeFlowResult.True);
+            result.Set(outConnection, BehaviorTreeFlowResult.Success);
         }
     }
 }

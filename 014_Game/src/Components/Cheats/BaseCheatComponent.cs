@@ -9,5 +9,9 @@ namespace Game.Components.Cheats
 	[Component("Cheats/", true)]
 	public class BaseCheatComponent : GameComponent
 	{
+		// Fast access: no member of its own, so no level of its own either.
+		protected void __SetFastValue(int token, int level, object value) => SetFastValue(token, level, value);
+		protected object __GetFastValue(int token, int level) => GetFastValue(token, level);
+		protected static int lfn(FastTokenKey fastTokenKey, int level) => fkh(fastTokenKey, level);
 	}
 }

@@ -3,20 +3,13 @@ using Game.Components.Gameplay.Buildings;
 using Game.Components.Map;
 using Game.Components.PlayerProfile;
 using Game.Data;
-using Game.Data.Auto;
 using Game.Data.Extensions;
-using Game.GameSystem.Character;
-using Game.GameSystem.Convoy;
-using Game.GameSystem.Data;
-using Game.GameSystem.MyBank;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Diagnostics;
-using Ixtarex.Portal.Common.Tasks;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using System.ComponentModel;
@@ -83,7 +76,7 @@ namespace Game.Components.Cheats
 			var cheats = Inst;
 			// Falls back to an empty sequence so a missing instance or map leaves nothing to
 			// clear.
-			var storages = cheats?.Map.GetBuildings(includeSubBuildings: true).OfType<StorageComponent>() ?? Enumerable.Empty<StorageComponent>();
+			var storages = cheats?.Map.GetBuildings(recurse: true).OfType<StorageComponent>() ?? Enumerable.Empty<StorageComponent>();
 			var inventory = cheats?.Inventory;
 
 			// Materialised first so setting counts to zero cannot alter the sequences being
@@ -104,11 +97,10 @@ namespace Game.Components.Cheats
 			{
 				var content = new BaseTokenTable(token, quantity);
 
-				// Marked as a validated cheat operation so deposit and withdraw take it as a cheat
+				// Marked with the cheat reason so deposit and withdraw take it as a cheat
 				// change.
 				var ctxt = new InventoryComponent.OperationContext(content, InventoryComponent.OperationContext.EReason.CHEAT,
-					destination: Inventory.GetStorageForToken(token)?.GameObject,
-					wasValidated: true);
+					origin: Inventory.GetStorageForToken(token)?.GameObject);
 
 				// When both toggles are on, increment wins and the tokens are deposited.
 				if (INV_IncrementToken)

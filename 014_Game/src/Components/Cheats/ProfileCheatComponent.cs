@@ -9,7 +9,7 @@ using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data.Extensions;
-using Ixtarex.Util.MoreLinq;
+using static Ixtarex.Util.MoreLinq;
 using System.Collections.Generic;
 using System;
 using Game.Components.Market;
@@ -267,7 +267,7 @@ namespace Game.Components.Cheats
                 #line 88
                 // In the editor outside play mode there is no live player, so 0 is reported
                 // instead.
-                if (MainLoop.IsEditor && (this.World.PlayMode != World.EPlayMode.Playing))
+                if (MainLoop.IsEditor && (this.World.PlayMode != PlayMode.Playing))
                 {
                     #line 89
                     return 0;
@@ -422,7 +422,7 @@ namespace Game.Components.Cheats
         {
             get
             {
-                if (MainLoop.IsEditor && (this.World.PlayMode != World.EPlayMode.Playing))
+                if (MainLoop.IsEditor && (this.World.PlayMode != PlayMode.Playing))
                 {
                     return 0;
                 }

@@ -68,10 +68,10 @@ namespace Game.Components.CustomerCare
                 AtEventsList = new List<ATEvent>();
             }
 
-            // Only the platform-wide "All" entry of this event type is merged into; a report for
-            // any other platform type always appends a new entry, even if one with the same type
+            // Only the client-side (ClientEvent) entry of this event type is merged into; a report for
+            // the other platform type always appends a new entry, even if one with the same type
             // already exists.
-            ATEvent similarEvent = AtEventsList.Where(e => e.PlatformType == ATPlatformType.ATPlatformTypeAll && e.EventType == eventType).FirstOrDefault();
+            ATEvent similarEvent = AtEventsList.Where(e => e.PlatformType == ATPlatformType.ClientEvent && e.EventType == eventType).FirstOrDefault();
 
             tmpEvent.ExtraInfo = extraInfo;
 
@@ -158,7 +158,7 @@ namespace Game.Components.CustomerCare
                 invDictionary[kvp.Key] = new FileStore.Item(kvp.Value, kvp.Key, string.Empty);
             }
 
-            var filePath = Path.Combine(TalrolinStream.SavePath, "InvFile.data");
+            var filePath = System.IO.Path.Combine(TalrolinStream.SavePath, "InvFile.data");
 
 
             // Writing the snapshot replaces the previous one, so each comparison covers only what
@@ -172,7 +172,7 @@ namespace Game.Components.CustomerCare
         {
             InvLocalOperations.Clear();
 
-            var filePath = Path.Combine(TalrolinStream.SavePath, "InvFile.data");
+            var filePath = System.IO.Path.Combine(TalrolinStream.SavePath, "InvFile.data");
 
             if (File.Exists(filePath))
             {
@@ -184,7 +184,7 @@ namespace Game.Components.CustomerCare
         {
             try
             {
-                var existingFilePath = Path.Combine(TalrolinStream.SavePath, "InvFile.data");
+                var existingFilePath = System.IO.Path.Combine(TalrolinStream.SavePath, "InvFile.data");
 
                 var oldInvFile = FileStore.Read(existingFilePath, true);
 
@@ -248,7 +248,7 @@ namespace Game.Components.CustomerCare
 
                 JObject extraInfoJson = new JObject(InvDiffProp, mergedBalanceProp, invLocalOp);
 
-                Report(ATPlatformType.ATPlatformTypeAll, ATEventType.ATEventTypeBalance, lastDate: ServerTime.Now.ToUniversalTime(), accuracy: 100, occurency: 1, $"balance diff totalBalance - MergedBalance {totalBalance - MergedBalance} or totalBalance - totalBalanceInvOp {totalBalance - totalBalanceInvOp}", extraInfo: JsonConvert.SerializeObject(extraInfoJson));
+                Report(ATPlatformType.ClientEvent, ATEventType.InventoryDataManipulation, lastDate: ServerTime.Now.ToUniversalTime(), accuracy: 100, occurency: 1, $"balance diff totalBalance - MergedBalance {totalBalance - MergedBalance} or totalBalance - totalBalanceInvOp {totalBalance - totalBalanceInvOp}", extraInfo: JsonConvert.SerializeObject(extraInfoJson));
             }
 
             // Pending operations and the balance are cleared after every comparison, reported or
@@ -339,7 +339,7 @@ namespace Game.Components.CustomerCare
         {
             // Server verdicts are applied only on a successful save; a failed save leaves pending
             // IAP operations queued so the server can check them later.
-            if (hookEvent.Response.Result == SetProfileResult.Success)
+            if (hookEvent.Response.Result == SetProfileResult.Valid)
             {
                 var newDataList = hookEvent?.Response?.AntiCheatResponseList?.AntiCheatEventList;
                 int? lastInvOperationChecked = hookEvent?.Response?.AntiCheatResponseList?.LastInvOperationChecked;
@@ -368,10 +368,10 @@ namespace Game.Components.CustomerCare
                 var existedEvent = AtEventsList.Where(e => e.EventType == atEvent.EventType && e.PlatformType == atEvent.PlatformType).FirstOrDefault();
                 if (existedEvent != null)
                 {
-                    // A server event for a specific platform is sent to analytics only when its
-                    // count has grown, so repeated responses don't send it again; "All" events are
+                    // A ServerEvent event is sent to analytics only when its
+                    // count has grown, so repeated responses don't send it again; ClientEvent events are
                     // never re-tracked here because Report already tracked them locally.
-                    if (atEvent.Occurency > existedEvent.Occurency && atEvent.PlatformType != ATPlatformType.ATPlatformTypeAll)
+                    if (atEvent.Occurency > existedEvent.Occurency && atEvent.PlatformType != ATPlatformType.ClientEvent)
                     {
                         trackAtEvent(atEvent);
                     }
@@ -388,7 +388,7 @@ namespace Game.Components.CustomerCare
                 {
                     AtEventsList.Add(new ATEvent(atEvent.PlatformType, atEvent.EventType, atEvent.LastDate.ToDateTime(), atEvent.Accuracy, atEvent.Occurency, atEvent.TrackInfo, ""));
 
-                    if (atEvent.PlatformType != ATPlatformType.ATPlatformTypeAll)
+                    if (atEvent.PlatformType != ATPlatformType.ClientEvent)
                     {
                         trackAtEvent(atEvent);
                     }

@@ -1,24 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Game.Components.Gameplay.Configuration.BalancingSheet;
-using Game.Managers.Configuration;
-using Game.Managers.GameState;
-using Game.Managers.GameState.SavePlayerProgress;
-using Game.Proto.Generated;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.Physics;
 using Game.Utils;
-using Game.Interface;
-using Game.Components.SharedComponents;
 using Game.Components.Gameplay;
-using Game.Components.Gameplay.Crew;
-using Game.Behaviors;
 using Game.Utils.Extensions;
-using Game.Proto.Generated.Configuration;
-using Game.Components.Gameplay.Managers;
-using Game.Components.Templates;
-using Game.Components.StructureEditor;
 using Ixtarex.Aspects;
 
 namespace Game.Components.DebugUtilities

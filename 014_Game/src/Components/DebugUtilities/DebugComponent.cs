@@ -70,9 +70,9 @@ namespace Game.Components.DebugUtilities
             // Every dump command looks up the GameDllComponent and uses "?." so a world without
             // one does nothing instead of throwing.
             var gamedll = GameDll.World.Root.FindComponent<GameDllComponent>(GameExt.FindDirection.Leaf);
-            GameDllComponent.EDumpOptions opts = GameDllComponent.EDumpOptions.Hierarchy;
+            GameDllComponent.EDumpOptions opts = GameDllComponent.EDumpOptions.NONE;
             if (DBG_DumpComponents)
-                opts |= GameDllComponent.EDumpOptions.Components;
+                opts |= GameDllComponent.EDumpOptions.ShowComponents;
             gamedll?.DEBUG_DumpHierarchy(opts);
         }
 
@@ -80,9 +80,9 @@ namespace Game.Components.DebugUtilities
         public static void DBG_DumpBuildings()
         {
             var gamedll = GameDll.World.Root.FindComponent<GameDllComponent>(GameExt.FindDirection.Leaf);
-            GameDllComponent.EDumpOptions opts = GameDllComponent.EDumpOptions.Hierarchy;
+            GameDllComponent.EDumpOptions opts = GameDllComponent.EDumpOptions.NONE;
             if (DBG_DumpComponents)
-                opts |= GameDllComponent.EDumpOptions.Components;
+                opts |= GameDllComponent.EDumpOptions.ShowComponents;
             gamedll?.DEBUG_DumpHierarchyOf(GameDll.World.Root.GetChildByName("Buildings"), opts);
         }
 
@@ -97,9 +97,9 @@ namespace Game.Components.DebugUtilities
         public static void DBG_DumpExpansions()
         {
             var gamedll = GameDll.World.Root.FindComponent<GameDllComponent>(GameExt.FindDirection.Leaf);
-            GameDllComponent.EDumpOptions opts = GameDllComponent.EDumpOptions.Hierarchy;
+            GameDllComponent.EDumpOptions opts = GameDllComponent.EDumpOptions.NONE;
             if (DBG_DumpComponents)
-                opts |= GameDllComponent.EDumpOptions.Components;
+                opts |= GameDllComponent.EDumpOptions.ShowComponents;
 
             // Expansions is looked up with the extra true argument, while Buildings is not, so the
             // two lookups can search differently.

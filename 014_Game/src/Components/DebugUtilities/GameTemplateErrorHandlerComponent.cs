@@ -13,7 +13,7 @@ namespace Game.Components.DebugUtilities
         {
             // The handler is installed only in the editor; on other platforms the component does
             // nothing.
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Editor)
+            if (MainLoop.IsEditor)
                 Ixtarex.Templates.TemplateActivator.DefaultErrorHandler = new GameTemplateErrorHandler(GameApplication.Instance.Args.Headless);
         }
         /// <summary>

@@ -13,10 +13,8 @@ using Game.Online;
 using EngineOnline.Engine;
 using Game.Components.CRM;
 using Game.Data.SemEvents;
-using Game.Components.World.Events;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
-using Ixtarex.Engine.UI.LegacyHUD;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Settings;
 using EngineOnline.OnlinePlatform;
@@ -30,7 +28,6 @@ using Ixtarex.Firebase.Analytics;
 using Ixtarex.Firebase.Crashlytics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ixtarex.Firebase.RemoteConfig;
 using Ixtarex.Firebase;
 using Game.Components.Market;
 using Game.Components.Scene;
@@ -38,27 +35,18 @@ using Ixtarex.DeltaDNA;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Orders;
-using Game.Data.MiniGameEvents.Calendar;
+using static Game.Data.MiniGameEvents.Calendar;
 using Game.Data.MiniGameEvents.Extensions;
-using Game.Components.UI.Minigame;
-using Ixtarex.Engine.Asset;
-using Game.Components.UI.Minigame.Components;
 using Ixtarex.Util;
 using Game.Components.Social;
 using Game.Data.Social;
-using Ixtarex.Portal.Common.Api;
 using Game.Data;
 using Game.Components.Map;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Components.UI.Dialog;
-using Game.Components.PlayerProfile.ConsumableItem;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.RideMode;
-using Game.Components.Customization.Paint.Modify;
 using Game.Components.CustomerCare;
 using Game.Components.Graphics.VFX;
-using Ixtarex.Engine.IO;
 
 namespace Game.Components.DebugUtilities
 {
@@ -143,12 +131,12 @@ public class GlobalOnScreenDisplayComponent : Component, IFastAccess
         {
             var ads = debug.World.GetGameAdsComponent();
             ads?.SetHudIsLocked(isEnable);
-            ads?.InvokeAdEvent(isEnable ? EngineOnline.Engine.AdsComponent.AdEvent.HudLocked : EngineOnline.Engine.AdsComponent.AdEvent.HudUnlocked);
+            ads?.InvokeAdEvent(isEnable ? EngineOnline.Engine.AdsComponent.AdEvent.HudLock : EngineOnline.Engine.AdsComponent.AdEvent.HudUnlock);
         }
     }
 
     /// <summary>
-    /// Fakes the start or end of an ad by raising AdStarted or AdFinished; no ad is actually
+    /// Fakes the start or end of an ad by raising MusikPaused or MusikResumed; no ad is actually
     /// played, only the listeners react.
     /// </summary>
     private static void Mute_ads(ref bool memberVar, bool isEnable)
@@ -157,7 +145,7 @@ public class GlobalOnScreenDisplayComponent : Component, IFastAccess
         var debug = DebugComponent.GetInstance();
         if (debug != null)
         {
-            debug.World.GetGameAdsComponent()?.InvokeAdEvent(isEnable ? EngineOnline.Engine.AdsComponent.AdEvent.AdStarted : EngineOnline.Engine.AdsComponent.AdEvent.AdFinished);
+            debug.World.GetGameAdsComponent()?.InvokeAdEvent(isEnable ? EngineOnline.Engine.AdsComponent.AdEvent.MusikPaused : EngineOnline.Engine.AdsComponent.AdEvent.MusikResumed);
         }
     }
 
@@ -883,7 +871,7 @@ public class GlobalOnScreenDisplayComponent : Component, IFastAccess
         GOProfileStr += $"\n";
         GOProfileStr += $"SkipMipmapLevelCount / EnableForceBias: {TexturePolicySelector.SkipMipmapLevelCount} / {GameOptionComponent.ForceEnableSpriteMipMapBias}\n";
 
-        var safeArea = PlatformInfo.GetSafeAreaInsets();
+        var safeArea = PlatformInfo.SafeArea;
         GOProfileStr += $"SafeArea top={safeArea.Top} right={safeArea.Right} bottom={safeArea.Bottom} left={safeArea.Left}";
 
         return GOProfileStr;

@@ -1,13 +1,10 @@
-using EngineOnline.Data.GameObject;
 using EngineOnline.Engine;
-using Game.Legacy.Services.Observers;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.ZimplWrapper;
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Ixtarex.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

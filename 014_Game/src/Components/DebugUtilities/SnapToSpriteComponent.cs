@@ -1,4 +1,3 @@
-using EngineOnline.Data.GameObject;
 using Game.Components.Graphics._2D;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
@@ -41,7 +40,7 @@ namespace Game.Components.DebugUtilities
                 Line3 line = new Line3(rot * start + GameObject.LocalPosition, rot * end + GameObject.LocalPosition);
                 // Hits are sorted by distance from the end, so First() is the hit closest to the
                 // start; with no hit, CollisionResult.False stands in.
-                var results = GameApplication.Instance.World.CollideAllWithLine(line, ~CollisionMask.Trigger).OrderByDescending(x => (line.End - x.CollisionPoint).Length).DefaultIfEmpty(CollisionResult.False);
+                var results = GameApplication.Instance.World.CollideAllWithLine(line, CollisionMask.DefaultQuery).OrderByDescending(x => (line.End - x.CollisionPoint).Length).DefaultIfEmpty(CollisionResult.False);
                 if (results.First().Collided)
                 {
                     // Offsets 0.1 units along the surface normal so the sprite sits just above the

@@ -10,7 +10,6 @@ using Game.Extensions;
 using Game.Utils.Extensions;
 
 using Game.Components.Graphics;
-using Game.Components.Graphics.CameraCombatComponents;
 using Game.Components.Graphics.MenuRoom;
 using Ixtarex.Logs;
 

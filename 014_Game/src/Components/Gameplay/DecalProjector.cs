@@ -217,26 +217,26 @@ namespace Game.Components.Gameplay
 
             if (_renderTarget[STATIC_RENDER] == null)
             {
-                _renderTarget[STATIC_RENDER] = new RenderTarget((int) Res, (int) Res, PixelFormat.R8G8B8A8,
-                    DepthFormat.D24S8);
+                _renderTarget[STATIC_RENDER] = new RenderTarget((int) Res, (int) Res, PixelFormat.RGBA8,
+                    DepthFormat.Depth24Stencil8);
                 rendered.Add(_renderTarget[STATIC_RENDER]);
             }
 
             if (_renderTarget[DEPTH_MAP] == null)
             {
-                var depthPixelFormat = PixelFormat.R8G8B8A8;
+                var depthPixelFormat = PixelFormat.RGBA8;
                 var format = Texture.ToGlitchFormat(PixelFormat.DEPTH24);
                 var supportsRT = GameApplication.Instance.GetSystem<GraphicsSystem>().GetPixelFormatInfo(format).SupportsRenderTarget;
                 // Prefer a true depth format. Use the post-process colour format only when it is
                 // not A32B32G32R32F; in that case DEPTH24 is used anyway.
                 if (supportsRT)
                     depthPixelFormat = PixelFormat.DEPTH24;
-                else if (PostProcessManager.RenderTargetPixelFormat == PixelFormat.A32B32G32R32F)
+                else if (PostProcessManager.RenderTargetPixelFormat == PixelFormat.RGBA32F)
                     depthPixelFormat = PixelFormat.DEPTH24;
                 else
                     depthPixelFormat = PostProcessManager.RenderTargetPixelFormat;
 
-                _renderTarget[DEPTH_MAP] = new RenderTarget((int) Res, (int) Res, depthPixelFormat, DepthFormat.D24 | DepthFormat.S8);
+                _renderTarget[DEPTH_MAP] = new RenderTarget((int) Res, (int) Res, depthPixelFormat, DepthFormat.Depth24Stencil8);
                 rendered.Add(_renderTarget[DEPTH_MAP]);
             }
 
@@ -244,8 +244,8 @@ namespace Game.Components.Gameplay
             {
                 if (_renderTarget[LIVE_RENDER] == null)
                 {
-                    _renderTarget[LIVE_RENDER] = new RenderTarget((int) Res, (int) Res, PixelFormat.R8G8B8A8,
-                        DepthFormat.D24S8);
+                    _renderTarget[LIVE_RENDER] = new RenderTarget((int) Res, (int) Res, PixelFormat.RGBA8,
+                        DepthFormat.Depth24Stencil8);
                     rendered.Add(_renderTarget[LIVE_RENDER]);
                 }
                 if (_renderTarget[LAYER_MAP] == null)
@@ -253,8 +253,8 @@ namespace Game.Components.Gameplay
                     // The layer map is a quarter of the resolution in each direction (256 px for
                     // R1024) and point-filtered, so a sampled texel always holds one whole layer
                     // id and never a blend of two.
-                    _renderTarget[LAYER_MAP] = new RenderTarget((int) Res / 4, (int) Res / 4, PixelFormat.R32,
-                        DepthFormat.D24 | DepthFormat.S8, RenderTargetOptions.Point);
+                    _renderTarget[LAYER_MAP] = new RenderTarget((int) Res / 4, (int) Res / 4, PixelFormat.R32F,
+                        DepthFormat.Depth24Stencil8, RenderTargetOptions.Point);
                     rendered.Add(_renderTarget[LAYER_MAP]);
                 }
             }
@@ -271,7 +271,7 @@ namespace Game.Components.Gameplay
                 World.BeginScene();
                 foreach (var renderTarget in rendered)
                 {
-                    renderTarget.Clear(ClearBufferBit.ColorAndDepthAndStencil);
+                    renderTarget.Clear(ClearBufferBit.All);
                 }
                 World.EndScene();
             }

@@ -1,7 +1,7 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Game.Components.PlayerProfile.CustomizationComponent;
-using Ixtarex.Engine.GraphicsSystem;
+using static Game.Components.PlayerProfile.CustomizationComponent;
+using static Ixtarex.Engine.GraphicsSystem;
 
 
 namespace Game.Components.Gameplay

@@ -3,7 +3,6 @@ using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Compilation;
 using Game.Components.Gameplay.Camera;
 
 namespace Game.Components.Gameplay
@@ -11,9 +10,9 @@ namespace Game.Components.Gameplay
     [Component("Gameplay/Camera/FollowCameraComponent"), KeepInHeadlessMode(false)]
     public class FollowCameraComponent : CameraBehaviorComponent
     {
-        [FastAccessGenerated]
+        [FastAccess]
         public Vector3 Translation { get; set; } = Vector3.Zero;
-        [FastAccessGenerated]
+        [FastAccess]
         public bool ApplyTargetRotationToCamera { get; set; } = true;
 
         protected override void OnCreate()

@@ -3,13 +3,11 @@ using Ixtarex.Aspects;
 using System.Runtime.CompilerServices;
 using System;
 using Ixtarex.Engine;
-using Ixtarex.Engine.InputManager;
+using static Ixtarex.Engine.InputManager;
 using Ixtarex.Atlas;
-using Game.Components.Gameplay.Horde;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Map;
 using Game.Data;
-using Game.Templates.Gameplay.Datas;
 using Game.Utils.Extensions;
 using Ixtarex.Sequences;
 using Game.Inputs;
@@ -21,18 +19,10 @@ using Ixtarex.Atlas;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.Buildings.Utils;
-using Game.Components.Gameplay.Horde;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Map;
-using Game.Components.UI.Buildings;
-using Game.Components.Gameplay.Buildings.Slots;
-using Game.Components.Gameplay.Buildings.Productions.Characters;
-using Game.Components.Gameplay.Buildings.Artisanat;
-using Game.Components.Gameplay.Buildings.Productions.Crafting;
-using Game.Components.Gameplay.Buildings.Productions.Decorating;
 using Game.Components.Gameplay.Buildings.Productions;
 using Ixtarex.Aspects;
-using Game.Components.Gameplay.Buildings.Field;
 
 
 namespace Game.Components.Gameplay {

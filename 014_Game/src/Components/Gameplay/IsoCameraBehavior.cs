@@ -2,22 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Engine;
-using Ixtarex.Engine.InputManager;
+using static Ixtarex.Engine.InputManager;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Atlas;
 using Ixtarex.Aspects;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.Buildings.Utils;
-using Game.Components.Gameplay.Horde;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Map;
 using Game.Data;
-using Game.Templates.Gameplay.Datas;
 using Game.Utils.Extensions;
 using Ixtarex.Sequences;
 using Game.Inputs;
-using Game.Templates.Scripting.Singleton;
 using Game.Extensions;
 using Game.Utils;
 using Game.Components.Gameplay.Animations;
@@ -159,13 +156,13 @@ namespace Game.Components.Gameplay {
         bool ProcessInput(InputEvent inputEvent) {
             if (!CanMoveByMouse) return false;
 
-            if (inputEvent.type == InputEvent.EVENT_TYPE_POINTER_DOWN ||
-                inputEvent.type == InputEvent.EVENT_TYPE_POINTER_UP) {
+            if (inputEvent.type == InputEventType.Mouse_Button_Down ||
+                inputEvent.type == InputEventType.Mouse_Button_Up) {
 
                 MouseEvent mouseEvent = inputEvent as MouseEvent;
                 switch (mouseEvent.button) {
-                    case MouseButton.MOUSE_BUTTON_CENTER:
-                        if (inputEvent.type == InputEvent.EVENT_TYPE_POINTER_DOWN) {
+                    case MouseButton.Middle:
+                        if (inputEvent.type == InputEventType.Mouse_Button_Down) {
                             if (MouseMiddleActivated) {
                                 ResetMouseMove();
                                 return true;
@@ -188,8 +185,8 @@ namespace Game.Components.Gameplay {
                             }
                         }
                         break;
-                    case MouseButton.MOUSE_BUTTON_LEFT:
-                    case MouseButton.MOUSE_BUTTON_RIGHT:
+                    case MouseButton.Left:
+                    case MouseButton.Right:
                         if (MouseMiddleActivated) {
                             ResetMouseMove();
                             return true;
@@ -197,7 +194,7 @@ namespace Game.Components.Gameplay {
                         break;
                 }
             }
-            if (inputEvent.type == InputEvent.EVENT_TYPE_POINTER_MOVE) {
+            if (inputEvent.type == InputEventType.Mouse_Moved) {
                 if (MouseMiddleActivated) {
                     MouseEvent mouseEvent = inputEvent as MouseEvent;
                     Vector2 newPos = new Vector2(mouseEvent.pointX, mouseEvent.pointY);
@@ -209,19 +206,19 @@ namespace Game.Components.Gameplay {
                 }
             }
 
-            if (inputEvent.type == InputEvent.EVENT_TYPE_KEY_UP) {
+            if (inputEvent.type == InputEventType.Key_Released) {
                 KeyboardEvent kbd = inputEvent as KeyboardEvent;
                 if (MouseMiddleActivated) {
                     switch (kbd.key) {
-                        case Key.KEY_LEFT:
-                        case Key.KEY_RIGHT:
-                        case Key.KEY_UP:
-                        case Key.KEY_DOWN:
+                        case Key.Left:
+                        case Key.Right:
+                        case Key.Up:
+                        case Key.Down:
                             ResetMouseMove();
                             break;
                     };
                     // Any known key release ends the pan here, whether or not it is an arrow key.
-                    if (kbd.key != Key.KEY_UNKNOWN) {
+                    if (kbd.key != Key.NoKey) {
                         ResetMouseMove();
                         return true;
                     }
@@ -277,7 +274,7 @@ namespace Game.Components.Gameplay {
             if (targetZoom == 0) {
                 return;
             }
-            float scaling = PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.STANDALONE ? -0.05f : -0.01f;
+            float scaling = PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32 ? -0.05f : -0.01f;
             if (CAM_FastZoom) {
                 scaling = -0.25f;
             }

@@ -7,8 +7,6 @@ namespace Game.Components.Gameplay
     using Ixtarex.Engine;
     using Ixtarex.Engine.Input;
     using Game.Components.Gameplay.Buildings.Generic;
-    using Game.Components.Gameplay.Buildings.Productions.Mining;
-    using Game.Components.Gameplay.Buildings.Productions.Store;
     using Game.Components.Gameplay.Buildings.Utils;
     using Game.Components.Gameplay.Utils;
     using Game.Components.Graphics;
@@ -17,10 +15,9 @@ namespace Game.Components.Gameplay
     using Game.Components.PlayerProfile;
     using Game.Data.Misc;
     using Game.Extensions;
-    using Game.Inputs.FlashDevice;
+    using static Game.Inputs.FlashDevice;
     using Game.Online;
     using Game.Utils.Extensions;
-    using Game.Utils.TokenTables.Implementations;
     using Ixtarex.VSS;
 
     [KeepInHeadlessMode(false)]
@@ -440,7 +437,7 @@ namespace Game.Components.Gameplay
                         layoutRef.OnEditingObjectChanged?.Invoke(layoutRef.SelectedObject); // notify about change in building position
                         // Flash keeps the moved building centered, while other platforms rely only
                         // on auto-panning near the screen edges.
-                        if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Flash)
+                        if(PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WEB)
                         {
                             // center camera to the building being moved
                             cam?.CenterAtPosition(layoutRef.SelectedObject.WorldPosition);
@@ -881,7 +878,7 @@ namespace Game.Components.Gameplay
         {
             // The first enabled, non-editor-only, movable object inside the created preview
             // becomes the selection. If none exists, nothing changes and no preview state is set.
-            this.SelectedObject = World.GetMap()?.CreatePreview(b, position.ToIsometricPos())?.EnumerateRecursively().FirstOrDefault(o =>
+            this.SelectedObject = World.GetMap()?.CreatePreview(b, position.ToIsometricPos())?.EnumerateRecursively(o => true).FirstOrDefault(o =>
                 !o.EditorOnly && o.Enabled && o.GetComponent<Moveable>() != null &&
                 o.GetComponent<Moveable>().CanBeMoved);
             if (this.SelectedObject != null)

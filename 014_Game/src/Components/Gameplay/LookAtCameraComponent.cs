@@ -3,7 +3,6 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Compilation;
 using Ixtarex.Util;
 using System;
 
@@ -12,31 +11,31 @@ namespace Game.Components.Gameplay
     [Component("Gameplay/Camera/LookAtCameraComponent"), KeepInHeadlessMode(false)]
     public class LookAtCameraComponent : CameraBehaviorComponent
     {
-        [FastAccessGenerated]
+        [FastAccess]
         public Angle TargetAngle { get; set; }
-        [FastAccessGenerated]
+        [FastAccess]
         public bool LookAtTarget { get; set; } = false;
-        [FastAccessGenerated]
+        [FastAccess]
         public bool LookAtFollowWorldRot { get; set; } = false;
-        [FastAccessGenerated]
+        [FastAccess]
         public bool ignorePitch { get; set; } = false;
-        [FastAccessGenerated]
+        [FastAccess]
         float initialPitchAngle = 0f;
-        [FastAccessGenerated]
+        [FastAccess]
         public bool OrbitalRotationAround { get; set; } = false;
-        [FastAccessGenerated]
+        [FastAccess]
         public bool OrbitalFollowYAxis { get; set; } = false;
 
-        [FastAccessGenerated]
+        [FastAccess]
         bool _initialized = false;
 
-        [FastAccessGenerated]
+        [FastAccess]
         Quaternion _initialRotation;
-        [FastAccessGenerated]
+        [FastAccess]
         Angle _initialAngle;
-        [FastAccessGenerated]
+        [FastAccess]
         float _initialDistance;
-        [FastAccessGenerated]
+        [FastAccess]
         Vector3 _initialCameraToTarget;
 
         public LookAtCameraComponent() : base(new CameraCurve(true, false, false))

@@ -6,9 +6,9 @@ namespace Game.Components.Gameplay
     using Ixtarex.Engine;
     using Ixtarex.Aspects;
     using Game.Motion;
+    using Game.Utils.Extensions;
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Animation.Easing;
-    using Utils.Extensions;
 
     [KeepInHeadlessMode(false)]
     [Component("Camera/", false)]

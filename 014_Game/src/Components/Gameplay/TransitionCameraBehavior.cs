@@ -5,7 +5,6 @@ using Ixtarex.Util;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using Ixtarex.Engine.Compilation;
 using Ixtarex.Aspects;
 
 namespace Game.Components.Gameplay
@@ -24,9 +23,9 @@ namespace Game.Components.Gameplay
     {
         public CameraComponent ParentCamera;
 
-        [FastAccessGenerated]
+        [FastAccess]
         protected CameraComponent fromRef;
-        [FastAccessGenerated]
+        [FastAccess]
         protected CameraComponent toRef;
         public CameraComponent ToRef
         {
@@ -36,14 +35,14 @@ namespace Game.Components.Gameplay
             }
         }
 
-        [FastAccessGenerated]
+        [FastAccess]
         public CameraTransition cameraPanXTransition = new CameraTransition();
-        [FastAccessGenerated]
+        [FastAccess]
         public CameraTransition cameraPanZTransition = new CameraTransition();
-        [FastAccessGenerated]
+        [FastAccess]
         public CameraTransition cameraZoomTransition = new CameraTransition();
 
-        [FastAccessGenerated]
+        [FastAccess]
         [Browsable(true)]
         public List<TransitionArgs> Transitions { get; set; } = new List<TransitionArgs>();
 

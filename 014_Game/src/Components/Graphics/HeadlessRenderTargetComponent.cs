@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Game.Components.Save;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Aspects;
-using Ixtarex.Portal.Kernel.Time;
 using Ixtarex.Util;
-using Ixtarex.Util.Platform;
-using Ixtarex.Vssframework;
 
 namespace Game.Components.Graphics
 {
@@ -25,13 +20,13 @@ namespace Game.Components.Graphics
         /// <summary>
         /// Tokens at level 0 are ignored, since this class declares no fields of its own.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.SetFastValue(token,level-1,value); } }
+        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token,level-1,value); } }
 
         /// <summary>
         /// Level 0 reads return null because there are no fields of its own. Other levels are
         /// passed to the base class.
         /// </summary>
-        object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.GetFastValue(token,level-1); return null; }
+        object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token,level-1); return null; }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
         protected static new int gqw(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(0) {

@@ -1,6 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
-using Ixtarex.Portal.Kernel;
 namespace Game.Components.Legal
 {
     /// <summary>

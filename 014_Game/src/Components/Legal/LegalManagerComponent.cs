@@ -1,4 +1,5 @@
 using System;
+using EngineOnline;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Engine;
@@ -6,10 +7,7 @@ using Ixtarex.Aspects;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using EngineOnline.Engine.OnlineManager;
-using EngineOnline.OnlinePlatform.Grease.PlayerProfile;
 using Game.Components.PlayerProfile;
-using Ixtarex.Engine.Core;
 
 namespace Game.Components.Legal
 {
@@ -355,7 +353,7 @@ namespace Game.Components.Legal
         /// Tokens 10 and 11 go through the property setters and their checks. Tokens 6 and 7 write
         /// the fields directly.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.SetFastValue(token,level-1,value); return; } switch(token) {
+        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token,level-1,value); return; } switch(token) {
             case 1: { OnAgeReset = (EventHandler)value; break; }
             case 2: { OnAgeSet = (EventHandler<AgeSetEventArgs>)value; break; }
             case 3: { _countriesInfo = (CountriesInfo)value; break; }
@@ -370,7 +368,7 @@ namespace Game.Components.Legal
             default: throw new FastAccessException(token);
         } }
 
-        object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.GetFastValue(token,level-1);  switch(token) {
+        object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token,level-1);  switch(token) {
             case 1: return OnAgeReset;
             case 2: return OnAgeSet;
             case 3: return _countriesInfo;

@@ -1,7 +1,5 @@
 using EngineOnline.Engine;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
-using Ixtarex.Portal.Kernel;
 
 namespace Game.Components.Legal
 {

@@ -175,7 +175,7 @@ namespace Game.Components.Level
                 // Clearing first keeps exactly one part, since UpdateGrid later writes to
                 // Parts.ElementAt(0).
                 ClearParts();
-                var lines = AddPart<Vertex>(PrimitiveType.Lines, vertexCount, 0, frontMaterial);
+                var lines = AddPart<Vertex>(PrimitiveType.LineList, vertexCount, 0, frontMaterial);
                 lines.PrimitiveCount = totalLines;
 
                 vertices = new Vertex[vertexCount];

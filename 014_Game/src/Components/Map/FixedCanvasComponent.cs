@@ -4,14 +4,13 @@ using System.ComponentModel;
 using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
-using Ixtarex.VSSFramework;
 using static Game.Utils.Extensions.GameExt;
 using static Ixtarex.Templates.TName;
 
 namespace Game.Components.Map
 {
     [Component(@"Level/")]
-    public class FixedCanvasComponent : Component
+    public class FixedCanvasComponent : Ixtarex.Engine.Component
     {
         /// <summary>
         /// This is static so tile data outlives the component instance across an editor play
@@ -25,7 +24,7 @@ namespace Game.Components.Map
         /// Backups apply only in the editor, and only to components that have a parent.
         /// </summary>
         private Boolean UseBackup => MainLoop.IsEditor && GameObject.Parent != null;
-        private Boolean UseSave => MainLoop.IsEditor && World.PlayMode == PlayMode.Offline;
+        private Boolean UseSave => MainLoop.IsEditor && World.PlayMode == PlayMode.Playing;
 
         [Browsable(false)]
         public List<UInt16> __Layers
@@ -58,7 +57,7 @@ namespace Game.Components.Map
                     component.SetName($"{component.__Id:X8}");
                     // The id is marked as a template override so the binding is kept with the
                     // object rather than reset to the template value.
-                    component.SetTemplateOverride(PropertyName(nameof(__Id)));
+                    component.SetTemplateOverride(PropertyName(nameof(__Id)), true);
 
                     return component;
                 }
@@ -74,7 +73,7 @@ namespace Game.Components.Map
                 // Tile data is written into the component only in the editor while in offline play
                 // mode. Elsewhere, Save does nothing.
                 canvas.CopyTileDataTo(ref _layerInfo);
-                SetTemplateOverride(PropertyName(nameof(__Layers)));
+                SetTemplateOverride(PropertyName(nameof(__Layers)), true);
             }
         }
 
@@ -106,7 +105,7 @@ namespace Game.Components.Map
             if (UseBackup && _s_backups.TryGetValue(__Id, out var data))
             {
                 GroundComponent.Canvas.CopyTileDataTo(data, ref _layerInfo);
-                SetTemplateOverride(PropertyName(nameof(__Layers)));
+                SetTemplateOverride(PropertyName(nameof(__Layers)), true);
                 _s_backups.Remove(__Id);
             }
         }
@@ -126,7 +125,7 @@ namespace Game.Components.Map
         {
             base.OnEditorUpdate();
 
-            if (World.PlayMode == PlayMode.Editor)
+            if (World.PlayMode == PlayMode.Stopped)
             {
                 _LoadBackup();
             }

@@ -1,4 +1,4 @@
-using static GroundComponent.TileInfo;
+using static Game.Components.Map.GroundComponent.TileInfo;
 
 namespace Game.Components.Map
 {

@@ -3,15 +3,10 @@ using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.PlayerProfile;
 using Game.Data;
-using Game.Data.Attributes;
 using Game.Data.Extensions;
 using Game.Data.Misc;
-using Game.IO;
-using Game.Logic;
-using Game.Resources;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.UI.Scripts;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -635,7 +630,7 @@ namespace Game.Components.Map
 			groundCounters = counters;
 
 			// Loads all painted tiles and adds their bases to ground counters
-			Grounds.Table.Where(g => (g.Type == EGroundType.Standard) && g.IsBaseTile).ForEach(g => counters.Add(g, 0));
+			Grounds.Table.Where(g => (g.Type == Ground.EType.Ground) && g.IsBaseTile).ForEach(g => counters.Add(g, 0));
 
 			// Count tiles
 			foreach (var canvas in profile.Canvasses) foreach (var tile in canvas.CachedTiles)

@@ -1243,8 +1243,8 @@ namespace Game.Components.Map
 
             // The callback result decides placement; returning true here only means the withdrawal
             // was started, not that the building was placed.
-            ITokenTable tokenTable = building.Data.GetPlaceOnMapCost(World, Inventory, isHooded: true);
-            InventoryComponent.OperationContext opCtx = new InventoryComponent.OperationContext(tokenTable, reason: InventoryComponent.OperationContext.EReason.Building, callback: cb, contextName: building.GameObject, userData: building.Data, withTutorial: true, context: building is DecorationComponent ? InventoryComponent.OperationContext.TRACK_DECORATION_PURCHASE : InventoryComponent.OperationContext.TRACK_BUILDING_PURCHASE);
+            ITokenTable tokenTable = building.Data.GetPlaceOnMapCost(World, Inventory, buildingPreviewExists: true);
+            InventoryComponent.OperationContext opCtx = new InventoryComponent.OperationContext(tokenTable, reason: InventoryComponent.OperationContext.EReason.Building, callback: cb, origin: building.GameObject, otherReason: building.Data, trackName: building is DecorationComponent ? InventoryComponent.OperationContext.TRACK_DECORATION_PURCHASE : InventoryComponent.OperationContext.TRACK_BUILDING_PURCHASE);
             Inventory.Withdraw(opCtx);
             return true;
         }
@@ -1295,8 +1295,8 @@ namespace Game.Components.Map
                 cb(false);
                 return false;
             }
-            BaseTokenTable tokenTable = new BaseTokenTable(token);
-            InventoryComponent.OperationContext opCtx = new InventoryComponent.OperationContext(tokenTable, reason: InventoryComponent.OperationContext.EReason.Building, callback: cb, contextName: building.GameObject);
+            BaseTokenTable tokenTable = new BaseTokenTable(token, 1);
+            InventoryComponent.OperationContext opCtx = new InventoryComponent.OperationContext(tokenTable, reason: InventoryComponent.OperationContext.EReason.Building, callback: cb, origin: building.GameObject);
             Inventory.Deposit(opCtx);
             return true;
         }
@@ -1466,7 +1466,7 @@ namespace Game.Components.Map
             // during this window is refused.
             _creatingPreview = true;
             TObject instanceObject = TObject.FromFile(buildingPath);
-            string name = Path.GetFileNameWithoutExtension(instanceObject.SourceName);
+            string name = System.IO.Path.GetFileNameWithoutExtension(instanceObject.SourceName);
             // GetUniqueName may still return a name in use; any child already holding it is
             // destroyed so the new preview does not clash.
             name = parent.GetUniqueName(name);
@@ -1524,7 +1524,7 @@ namespace Game.Components.Map
             if (!opResult.IsSuccess)
                 return ReturnFailure();
 
-            InventoryComponent.OperationContext depositCtx = new InventoryComponent.OperationContext(tokenTable: obstruction.Stage.AdvanceReward, context: obstruction.CreateContextualValue(), contextName: obstruction.GameObject);
+            InventoryComponent.OperationContext depositCtx = new InventoryComponent.OperationContext(tokenTable: obstruction.Stage.AdvanceReward, contextValue: obstruction.CreateContextualValue(), origin: obstruction.GameObject);
             Inventory.Deposit(depositCtx);
 
             VFXManager vfxMgr = World.GetVfxMgr();

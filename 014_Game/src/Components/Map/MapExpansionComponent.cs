@@ -64,7 +64,7 @@ namespace Game.Components.Map
         private bool _IsUnlockedCellArea( MapComponent.Area area, MapComponent map )
         {
             var state = map.GetAreaState( area );
-            return state != MapComponent.EAreaState.Blocked;
+            return state != MapComponent.EAreaState.OutOfBound;
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace Game.Components.Map
                 var finalRegion = _CreateRegion();
 
                 _buildings = new List<WeakRef<Game.Components.Gameplay.Buildings.Generic.BuildingComponent>>();
-                var buildings = this.Map.GetBuildings( gameLocked: true );
+                var buildings = this.Map.GetBuildings();
                 foreach ( var building in buildings )
                     if ( finalRegion.Overlaps( building.Area ) )
                         _buildings.Add( new WeakRef<Game.Components.Gameplay.Buildings.Generic.BuildingComponent>( building ) );
@@ -231,9 +231,8 @@ namespace Game.Components.Map
             var costTable = new Game.Utils.TokenTables.ResolvedTokenTable( Data.CostTable, CreateContextualValue() );
             var opContext = new Game.Components.PlayerProfile.InventoryComponent.OperationContext(
                                     costTable,
-                                    trackingName : "mapext_" + Path,
-                                    successSfx : "",
-                                    source : GameObject );
+                                    trackName : "mapext_" + Path,
+                                    origin : GameObject );
             // If the withdrawal fails, the plot stays locked and a null-message error is returned.
             if ( ( await Inventory.WithdrawAsync( opContext ) ).IsSuccess )
             {

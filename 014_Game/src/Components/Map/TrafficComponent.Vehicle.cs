@@ -837,8 +837,8 @@ namespace Game.Components.Map
 							vfxMgr.UnSpawn(ref _rRearWheelVfx);
 						}
 						if (!String.IsNullOrEmpty(newPath)){
-							_lRearWheelVfx = vfxMgr.SpawnVFXOnObject(_rearWheels, newPath, loop: true, attachToParent: true, localOffset: new Vector3(0.0836921f, 0, 0), mergeOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, creationOptions: CreateOptions.CDIsLocalEnabled);
-							_rRearWheelVfx = vfxMgr.SpawnVFXOnObject(_rearWheels, newPath, loop: true, attachToParent: true, localOffset: new Vector3(-0.0836921f, 0, 0), mergeOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, creationOptions: CreateOptions.CDIsLocalEnabled);
+							_lRearWheelVfx = vfxMgr.SpawnVFXOnObject(_rearWheels, newPath, loop: true, offset: new Vector3(0.0836921f, 0, 0), destroyOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, options: CreateOptions.CDIsLocalEnabled);
+							_rRearWheelVfx = vfxMgr.SpawnVFXOnObject(_rearWheels, newPath, loop: true, offset: new Vector3(-0.0836921f, 0, 0), destroyOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, options: CreateOptions.CDIsLocalEnabled);
 						}
 					}
 				}
@@ -853,7 +853,7 @@ namespace Game.Components.Map
 					}
 					if (!String.IsNullOrWhiteSpace(vfxPath))
 					{
-						_emoteVfx = vfxMgr.SpawnVFXOnObject(this._visual, vfxPath, loop: true, attachToParent: true, localOffset: new Vector3(), mergeOption: VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd, creationOptions: CreateOptions.CDIsLocalEnabled);
+						_emoteVfx = vfxMgr.SpawnVFXOnObject(this._visual, vfxPath, loop: true, offset: new Vector3(), destroyOption: VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd, options: CreateOptions.CDIsLocalEnabled);
 					}
 				}
 			}

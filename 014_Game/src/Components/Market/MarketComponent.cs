@@ -1,10 +1,6 @@
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using Game.Components.Economy;
-using Game.Components.Generic;
-using Game.Components.Localization;
 using Game.Components.PlayerProfile;
-using Game.Components.Tutorial;
 using Game.Data;
 using Game.Data.Economy;
 using Game.Data.Extensions;
@@ -227,20 +223,20 @@ namespace Game.Components.Market
                             {
                                 switch (op.Type)
                                 {
-                                    case MarketOperationType.MarketOpAddOffer:
-                                        marketOperations.AddOffer(Market, op, ref operationResult);
+                                    case MarketOperationType.AddOffer:
+                                        marketOperations.AddOffer(Market, op, out operationResult);
                                         break;
 
-                                    case MarketOperationType.MarketOpAdvertise:
-                                        marketOperations.AdvertiseOffer(Market, op, ref operationResult);
+                                    case MarketOperationType.AdvertiseOffer:
+                                        marketOperations.AdvertiseOffer(Market, op, out operationResult);
                                         break;
 
-                                    case MarketOperationType.MarketOpRemoveOffer:
-                                        marketOperations.RemoveOffer(Market, op, ref operationResult);
+                                    case MarketOperationType.RemoveOffer:
+                                        marketOperations.RemoveOffer(Market, op, out operationResult);
                                         break;
 
-                                    case MarketOperationType.MarketOpCollect:
-                                        marketOperations.CollectOffer(Market, op, ref operationResult);
+                                    case MarketOperationType.CollectOffer:
+                                        marketOperations.CollectOffer(Market, op, out operationResult);
                                         break;
                                 }
                             }
@@ -432,7 +428,7 @@ namespace Game.Components.Market
                     var op = new MarketOperation()
                     {
                         Id = GetNextMarketOperationId(),
-                        Type = MarketOperationType.MarketOpAddOffer,
+                        Type = MarketOperationType.AddOffer,
                         SlotIndex = slotIndex,
                         AddOffer = new AddOffer()
                         {
@@ -445,7 +441,7 @@ namespace Game.Components.Market
 
                     // These operations are never queued, because the NPC market is generated
                     // locally and is not replayed on the server.
-                    marketOperations.AddOffer(NPCMarket, op, ref addedOffer);
+                    marketOperations.AddOffer(NPCMarket, op, out addedOffer);
                 }
             }
         }
@@ -461,7 +457,7 @@ namespace Game.Components.Market
                 var op = new MarketOperation()
                 {
                     Id = GetNextMarketOperationId(),
-                    Type = MarketOperationType.MarketOpBuy,
+                    Type = MarketOperationType.BuyOffer,
                     SlotIndex = slotIndex,
                     BuyOffer = new BuyOffer()
                     {
@@ -476,7 +472,7 @@ namespace Game.Components.Market
                 request.Operations.Add(op);
 
                 var response = await World.GetPortal().Market.BuyOfferAsync(request, World.CancellationToken);
-                if (response.Result == MarketResult.Success)
+                if (response.Result == MarketResult.Ok)
                 {
                     // Fixed pseudo-credential for the simulated buyer. Collection analytics later
                     // counts an invalid buyer credential as an NPC sale.
@@ -645,7 +641,7 @@ namespace Game.Components.Market
             // Live profile alerts are subscribed only when viewing a real visited player whose
             // name matches this object. That keeps the visited market current while it is on
             // screen.
-            if (VisitedPlayer && !VisitAI && World.PlayMode == PlayMode.Game
+            if (VisitedPlayer && !VisitAI && World.PlayMode == PlayMode.Playing
                 && World.GetGameClient().CurrentPlayerFedId?.FormattedCredential == this.GameObject.Name)
             {
                 if (_alertListener == null)
@@ -852,7 +848,7 @@ namespace Game.Components.Market
             var op = new MarketOperation()
             {
                 Id = GetNextMarketOperationId(),
-                Type = MarketOperationType.MarketOpAddOffer,
+                Type = MarketOperationType.AddOffer,
                 SlotIndex = args.SlotIndex,
                 AddOffer = new AddOffer()
                 {
@@ -865,7 +861,7 @@ namespace Game.Components.Market
             };
 
             JToken addedOffer = null;
-            marketOperations.AddOffer(Market, op, ref addedOffer);
+            marketOperations.AddOffer(Market, op, out addedOffer);
             _operationQueue.Enqueue(op);
 
             if (args.Advertise)
@@ -900,7 +896,7 @@ namespace Game.Components.Market
             // Check player's credentials are correct (prevent cheating)
             if (!VisitAI && !(LocalProfileComponent.IsCheater == this.PlayerProfileComponent.IsCheater))
             {
-                response.BuyStatus = LocalProfileComponent.IsCheater ? MarketBuyOfferEventArgs.BUY_STATUS.CREDENTIALS_IF_LOCAL_PLAYER_IS_CHEATER : MarketBuyOfferEventArgs.BUY_STATUS.CREDENTIALS_IF_LOCAL_PLAYER_IS_NOT_CHEATER;
+                response.BuyStatus = LocalProfileComponent.IsCheater ? MarketBuyOfferEventArgs.BUY_STATUS.YOU_RESTRICTED : MarketBuyOfferEventArgs.BUY_STATUS.OTHER_RESTRICTED;
                 response.Status = global::Game.Online.RequestResponse.RequestStatus.Failure;
                 return response;
             }
@@ -993,13 +989,13 @@ namespace Game.Components.Market
                     request.Operations.Add(new MarketOperation()
                     {
                         Id = GetNextMarketOperationId(),
-                        Type = MarketOperationType.MarketOpBuy,
+                        Type = MarketOperationType.BuyOffer,
                         SlotIndex = args.SlotIndex,
                         BuyOffer = new BuyOffer(),
                     });
 
                     var buyResponse = await World.GetPortal().Market.BuyOfferAsync(request, World.CancellationToken);
-                    response.BuyStatus = buyResponse.Result == MarketResult.Success ? MarketBuyOfferEventArgs.BUY_STATUS.SUCCESS : MarketBuyOfferEventArgs.BUY_STATUS.GENERIC_FAIL;
+                    response.BuyStatus = buyResponse.Result == MarketResult.Ok ? MarketBuyOfferEventArgs.BUY_STATUS.SUCCESS : MarketBuyOfferEventArgs.BUY_STATUS.REQUEST_ERROR;
                     args.BuyStatus = response.BuyStatus;
                 }
                 else
@@ -1067,7 +1063,7 @@ namespace Game.Components.Market
             var op = new MarketOperation()
             {
                 Id = GetNextMarketOperationId(),
-                Type = MarketOperationType.MarketOpBuy,
+                Type = MarketOperationType.BuyOffer,
                 SlotIndex = args.SlotIndex,
             };
 
@@ -1176,12 +1172,12 @@ namespace Game.Components.Market
             var op = new MarketOperation()
             {
                 Id = GetNextMarketOperationId(),
-                Type = MarketOperationType.MarketOpAdvertise,
+                Type = MarketOperationType.AdvertiseOffer,
                 SlotIndex = args.SlotIndex,
             };
 
             JToken advertisedOffer = null;
-            marketOperations.AdvertiseOffer(Market, op, ref advertisedOffer);
+            marketOperations.AdvertiseOffer(Market, op, out advertisedOffer);
             _operationQueue.Enqueue(op);
 
             LastFreeAddTimestamp = ServerTime.Now;
@@ -1310,7 +1306,7 @@ namespace Game.Components.Market
             }
 
             var costTable = new BaseTokenTable(Token.HCToken, GetGemsForUnlock());
-            var opContext = new InventoryComponent.OperationContext(costTable, InventoryComponent.OperationContext.EReason.Market, checkLimits: true, source: new BuyMarketSlotReason());
+            var opContext = new InventoryComponent.OperationContext(costTable, InventoryComponent.OperationContext.EReason.Market, checkLimits: true, otherReason: new BuyMarketSlotReason());
             var result = await Inventory.WithdrawAsync(opContext);
             if (!result.IsSuccess)
             {
@@ -1353,7 +1349,7 @@ namespace Game.Components.Market
             }
 
             var costTable = new BaseTokenTable(Token.HCToken, DELETE_OFFER_COST);
-            var opContext = new InventoryComponent.OperationContext(costTable, InventoryComponent.OperationContext.EReason.Market, InventoryComponent.OperationContext.EInteraction.Always, 0, checkLimits: true, source: new RemoveOfferReason() { data = offer });
+            var opContext = new InventoryComponent.OperationContext(costTable, InventoryComponent.OperationContext.EReason.Market, InventoryComponent.OperationContext.EInteraction.Always, 0, checkLimits: true, otherReason: new RemoveOfferReason() { data = offer });
             var result = await Inventory.WithdrawAsync(opContext);
             if (!result.IsSuccess)
             {
@@ -1363,12 +1359,12 @@ namespace Game.Components.Market
             var op = new MarketOperation()
             {
                 Id = GetNextMarketOperationId(),
-                Type = MarketOperationType.MarketOpRemoveOffer,
+                Type = MarketOperationType.RemoveOffer,
                 SlotIndex = args.SlotIndex,
             };
 
             JToken removedOffer = null;
-            marketOperations.RemoveOffer(Market, op, ref removedOffer);
+            marketOperations.RemoveOffer(Market, op, out removedOffer);
             _operationQueue.Enqueue(op);
 
             _TRACK_SellOfferRemoved(Token.HCToken, DELETE_OFFER_COST);
@@ -1415,12 +1411,12 @@ namespace Game.Components.Market
             var op = new MarketOperation()
             {
                 Id = GetNextMarketOperationId(),
-                Type = MarketOperationType.MarketOpCollect,
+                Type = MarketOperationType.CollectOffer,
                 SlotIndex = args.SlotIndex,
             };
 
             JToken collectedOffer = null;
-            marketOperations.CollectOffer(Market, op, ref collectedOffer);
+            marketOperations.CollectOffer(Market, op, out collectedOffer);
             _operationQueue.Enqueue(op);
 
             SellOfferCollected?.Invoke(this, new SellOfferCollectedEventArgs(offer));

@@ -1,13 +1,11 @@
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Game.Components;
-using Game.Components.Meta.Investor;
 using Game.Components.PlayerProfile;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework.Portal.Common.Alert;
 using System;
 using System.Numerics;
 using System.Threading;

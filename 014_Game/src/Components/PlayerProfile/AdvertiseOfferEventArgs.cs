@@ -1,4 +1,3 @@
-using Ixtarex.Portal;
 
 namespace Game.Components.PlayerProfile
 {

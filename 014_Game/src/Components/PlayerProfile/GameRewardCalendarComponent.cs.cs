@@ -3,25 +3,16 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Attributes;
-using Ixtarex.Engine.IAP;
 using Ixtarex.DeltaDNA;
 
 using Game;
 using Game.Data;
-using Game.Data.Define;
 using Game.Data.Extensions;
 using Game.Data.Misc;
-using Game.Controls.Menu;
-using Game.Components.Orders;
-using Game.Components.Inventory;
-using Game.Components.Attributes;
-using Game.Components.Buildings;
 using Game.Components.PlayerProfile;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using Game.Instances;
 using Ixtarex.Engine.UI.Input;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.Attributes;
@@ -625,9 +616,9 @@ namespace Game.Components.PlayerProfile
             calendarComp?.CheckLogin(ServerTime.Now);
         }
 
-        public int GetTokenAmountScaled(Token token, int amount)
+        public int GetTokenAmountScaled(Game.Data.Token token, int amount)
         {
-            if (token == Token.SCToken)
+            if (token == Game.Data.Token.SCToken)
             {
                 var scaling = base.World.GetPlayerProfile(FedId).Progression?.SCScaling ?? 1.0f;
                 if (scaling <= 0)

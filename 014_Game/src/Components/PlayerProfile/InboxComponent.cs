@@ -1,8 +1,7 @@
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.Arguments;
-using EngineOnline.OnlinePlatform.Messaging;
-using EngineOnline.OnlinePlatform.StandardCrm;
+using static EngineOnline.OnlinePlatform.Messaging;
+using static EngineOnline.OnlinePlatform.StandardCrm;
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
@@ -25,7 +24,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using static Game.Utils.Extensions.EnumExt;
 
 namespace Game.Components.PlayerProfile
 {
@@ -410,7 +408,7 @@ namespace Game.Components.PlayerProfile
             Action resetAgeCallback = null;
             
             var inventory = Inventory;
-            var itemTable = new TokenTables.BaseTokenTable();
+            var itemTable = new Game.Utils.TokenTables.BaseTokenTable();
             foreach (GiftItemInstance gift in gifts)
             {
                 if (gift.IsSpecialGift == false)
@@ -502,7 +500,7 @@ namespace Game.Components.PlayerProfile
             this.Record(new GameEvent("transaction").AddEmptyPlayerProgress(Player).AddTransaction("Reset Profile Gift", "customer service gifting").AddParam("productsSpent", new Product()).AddParam("productsReceived", new Product()));
         }
 
-        private void TrackingGift(TokenTables.BaseTokenTable itemTable, EMessageSource source, String context)
+        private void TrackingGift(Game.Utils.TokenTables.BaseTokenTable itemTable, EMessageSource source, String context)
         {
             this.Record(new GameEvent("transaction").AddPlayerProgress(Player).AddTransaction("Claim Gift", source == EMessageSource.CRM ? "inbox gifting" : "customer service gifting", context).AddParam("productsSpent", new Product()).AddProduct("productsReceived", itemTable));
         }

@@ -824,7 +824,7 @@ namespace Game.Components.PlayerProfile
 /*************** INVENTORY OPERATIONS ***************/
 namespace Game.Components.PlayerProfile
 {
-    using Utils.TokenTables;
+    using Game.Utils.TokenTables;
 
     public partial class InventoryComponent
     {
@@ -1008,7 +1008,7 @@ namespace Game.Components.PlayerProfile
                 _FilterProductionTokens();
             }
 
-            public OperationContext(TokenTable tokenTable, Utils.ContextualValue contextValue, EReason reason = EReason.UNKNOWN, EInteraction interaction = EInteraction.OnlyIfError, int seed = 0, bool monitorSC = false, string uniqueId = null, bool allowConverters = false, string randomDeposit = null, bool checkLimits = true,
+            public OperationContext(TokenTable tokenTable, Game.Utils.ContextualValue contextValue, EReason reason = EReason.UNKNOWN, EInteraction interaction = EInteraction.OnlyIfError, int seed = 0, bool monitorSC = false, string uniqueId = null, bool allowConverters = false, string randomDeposit = null, bool checkLimits = true,
                                     string title = "", GameObject origin = null, object otherReason = null, Task task = null, bool tracked = true, string trackName = null, object trackLocation = null, SimpleOperationResultCallback callback = null, FullOperationResultCallback fcallback = null, OperationValidationCallback vcallback = null)
                 : this(vcallback, callback, fcallback, reason, interaction, seed, monitorSC, uniqueId, allowConverters, randomDeposit, checkLimits, title, origin, otherReason, task, tracked, trackName, trackLocation)
             {
@@ -1142,7 +1142,7 @@ namespace Game.Components.PlayerProfile
 
             if (context.Tokens == null || context.Tokens.Any(e => e.Token == null))
             {
-                RaiseGameError(new Utils.InternalGameError("Invalid token table provided."));
+                RaiseGameError(new Game.Utils.InternalGameError("Invalid token table provided."));
                 internalCallback(new OperationResult(context, false));
                 return;
             }
@@ -1411,7 +1411,7 @@ namespace Game.Components.PlayerProfile
 
             if (context.Tokens == null || context.Tokens.Any(e => e.Token == null))
             {
-                RaiseGameError(new Utils.InternalGameError("Invalid token tables provided."));
+                RaiseGameError(new Game.Utils.InternalGameError("Invalid token tables provided."));
                 return new OperationResult(context, false);
             }
 
@@ -1573,7 +1573,7 @@ namespace Game.Components.PlayerProfile
 
             if (context.Tokens == null || context.Tokens.Any(e => e.Token == null))
             {
-                RaiseGameError(new Utils.InternalGameError("Invalid token tables provided."));
+                RaiseGameError(new Game.Utils.InternalGameError("Invalid token tables provided."));
                 return new OperationResult(context, false);
             }
 
@@ -1908,7 +1908,7 @@ namespace Game.Components.PlayerProfile
 /*************** RESOLVERS ***************/
 namespace Game.Components.PlayerProfile
 {
-    using Utils.TokenTables;
+    using Game.Utils.TokenTables;
 
     public partial class InventoryComponent
     {
@@ -1949,7 +1949,7 @@ namespace Game.Components.PlayerProfile
             private OperationContext _context;
             private OperationResult _result;
             private SimpleOperationResultCallback _callback;
-            private Utils.NeedShopGameError _queuedShop;
+            private Game.Utils.NeedShopGameError _queuedShop;
             private bool? _answer;
 
             protected bool HasCallback { get { return _callback != null; } }
@@ -1981,7 +1981,7 @@ namespace Game.Components.PlayerProfile
                 Ixtarex.Log.ErrorWhen(_callback != null, "Resolver never provided with a result.");
             }
 
-            protected void BeginShopQueue() => _queuedShop = _queuedShop ?? new Utils.NeedShopGameError();
+            protected void BeginShopQueue() => _queuedShop = _queuedShop ?? new Game.Utils.NeedShopGameError();
 
             protected void EndShopQueue()
             {
@@ -1997,7 +1997,7 @@ namespace Game.Components.PlayerProfile
             {
                 if (_queuedShop == null)
                 {
-                    Inventory.RaiseGameError(new Utils.NeedShopGameError(token, requested, available));
+                    Inventory.RaiseGameError(new Game.Utils.NeedShopGameError(token, requested, available));
                 }
                 else
                 {
@@ -2672,7 +2672,7 @@ namespace Game.Components.PlayerProfile
 /*************** ERRORS ***************/
 namespace Game.Components.PlayerProfile
 {
-    using Utils.TokenTables;
+    using Game.Utils.TokenTables;
 
     public partial class InventoryComponent
     {
@@ -2725,7 +2725,7 @@ namespace Game.Components.PlayerProfile
 /*************** TRACKING ***************/
 namespace Game.Components.PlayerProfile
 {
-    using Utils.TokenTables;
+    using Game.Utils.TokenTables;
 
     public partial class InventoryComponent
     {
@@ -3084,7 +3084,7 @@ namespace Game.Components.PlayerProfile
             if (anticheatValue.Value != oldQuantity)
             {
                 string msg = string.Format("Token {0} was supposed to be {1}. It was {2}.", token.Id, anticheatValue.Value, oldQuantity);
-                GameExt.GetCarWasherAT(World)?.Report(Portal.Common.ATPlatformType.IOS, Portal.Common.ATEventType.Inventory, ServerTime.Now.ToUniversalTime(), 100, 1, msg);
+                GameExt.GetCarWasherAT(World)?.Report(Portal.Common.ATPlatformType.ClientEvent, Portal.Common.ATEventType.InventoryMemManipulation, ServerTime.Now.ToUniversalTime(), 100, 1, msg);
             }
 
             // Negative new amounts count as zero, and a negative old amount records no delta. For

@@ -12,7 +12,7 @@ namespace Game.Components.PlayerProfile
 	/// <summary>
 	/// used to serialize upon "save" (changed data).
 	/// </summary>
-	[ComponentSystem(ComponentSystemCreationMode.DynamicSingleton)]
+	[ComponentSystem(ComponentSystemCreationMode.Accessed)]
 	public sealed class LevelTemplateSystem : ComponentSystem<GameComponent>
 	{
 		private readonly Dictionary<string, TNode> pendingChanges = new Dictionary<string, TNode>();
@@ -56,7 +56,7 @@ namespace Game.Components.PlayerProfile
 				var child = content.Nodes().FirstOrDefault(x => x.Name.Name == name);
 				if (child is null)
 				{
-					child = new TObject(new TName(name));
+					child = new TObject(TName.ChildName(name));
 					content.Add(child);
 				}
 				content = child;
@@ -65,7 +65,7 @@ namespace Game.Components.PlayerProfile
 			// A null value marks a removed object; OnComponentRemoved stores it.
 			if (nodeContent is not null)
 			{
-				content.SetNode(new TName(tokens.Last()), nodeContent);
+				content.SetNode(TName.ChildName(tokens.Last()), nodeContent);
 			}
 			else
 			{
@@ -77,7 +77,7 @@ namespace Game.Components.PlayerProfile
 		public void Invalidate(GameComponent? gameComponent)
 		{
 			// Components under World.WorldComponents are never recorded.
-			if (gameComponent is null || gameComponent.Parents().Any(x => x == World.WorldComponents))
+			if (gameComponent is null || gameComponent.Parents.Any(x => x == World.WorldComponents))
 			{
 				return;
 			}
@@ -91,7 +91,7 @@ namespace Game.Components.PlayerProfile
 			}
 
 			var override2 = gameComponent.GameObject.CreateOverrideTemplate();
-			override2.Name = new TName(gameComponent.Name);
+			override2.Name = TName.ChildName(gameComponent.Name);
 			// A base without a source name is dropped from the override.
 			if (override2.DeclaredBase is not null && override2.DeclaredBase.SourceName == null)
 			{

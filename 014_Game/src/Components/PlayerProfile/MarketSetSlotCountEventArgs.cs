@@ -1,4 +1,3 @@
-using Game.Serialization;
 
 namespace Game.Components.PlayerProfile
 {

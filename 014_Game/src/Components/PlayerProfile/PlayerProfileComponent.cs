@@ -12,18 +12,17 @@ using System.Threading.Tasks;
 using Ixtarex.DeltaDNA;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.StorageApi;
+using static EngineOnline.OnlinePlatform.StorageApi;
 using Game.Attributes;
 using Game.Components.CustomerCare;
 using Game.Components.Cheats;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Market;
 using Game.Components.Messaging;
-using Game.Components.UI;
 using Game.Data;
 using Game.Data.Economy;
 using Game.Data.Misc;
-using Game.Data.MiniGameEvents.Calendar;
+using static Game.Data.MiniGameEvents.Calendar;
 using Game.Online;
 using Game.Social;
 using Game.Utils;
@@ -39,7 +38,6 @@ using Portal.Common;
 using Ixtarex.Logs;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Game.Data.RaceChallenges;
 using Portal.Common.IDs;
 using BuildingsEvents = Game.Components.Gameplay.Buildings.Events;
 using PortalProfile = Portal.Common.LocalProfile;
@@ -861,7 +859,7 @@ namespace Game.Components.PlayerProfile
 				var inventory = Inventory;
 				// The score token is the XP of all completed secondary levels plus the XP inside
 				// the current one.
-				LevelProgression.HandleXPRepeat(token, Token.SecondaryLevelToken, inventory, Progressions.SecondaryXpTable, xpQty: oldQuantity + newQuantity);
+				LevelProgression.HandleXPRepeat(token, Token.SecondaryLevelToken, inventory, Progressions.SecondaryXpTable);
 				var currentSecondaryLevel = inventory.GetToken(Token.SecondaryLevelToken);
 				var currentSecondaryXPForCurrentLevel = inventory.GetToken(Token.SecondaryXPToken);
 				var secondaryScoreXP = LevelProgression.GetPreviousMaxXP(currentSecondaryLevel, Progressions.SecondaryXpTable) + currentSecondaryXPForCurrentLevel;
@@ -1150,7 +1148,7 @@ namespace Game.Components.PlayerProfile
 				try
 				{
 					// A failed request returns null, as does a blank id.
-					return await LeaderboardSvc.GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.ASC).AroundMe();
+					return await LeaderboardSvc.GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.Ascending).AroundMe();
 				}
 				catch (OnlineRequestFailedException)
 				{ }
@@ -1164,7 +1162,7 @@ namespace Game.Components.PlayerProfile
 			{
 				try
 				{
-					return await LeaderboardSvc.GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.ASC).Top();
+					return await LeaderboardSvc.GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.Ascending).Top();
 
 				}
 				catch (EngineOnline.OnlinePlatform.OnlineRequestFailedException e)
@@ -1218,7 +1216,7 @@ namespace Game.Components.PlayerProfile
 					        // This blocks the calling thread until the save finishes or the 5 s
 					        // token cancels it. Native tasks are pumped in 0.033 s slices
 					        // meanwhile so the request can make progress.
-					        t.Join(()=> GameApplication.Instance.ConsumeNativeTasks(0.033));
+					        GameSynchronizationContext.Join(t, ()=> GameApplication.Instance.ConsumeNativeTasks(0.033));
 				        }
 			        }
 			        catch (OperationCanceledException) //means playerprofile could not be saved in alloted time
@@ -1580,7 +1578,7 @@ namespace Game.Components.PlayerProfile
 
 			// A non-Ok result means the server rejected this copy. The app is killed if a level is
 			// loaded, and the tycoon profile is then reloaded from the server.
-			if(newLocalProfile.Result != StatusCode.Ok)
+			if(newLocalProfile.Result != Portal.Common.SetProfileResult.Valid)
 			{
 				if(World.GetGameClient().IsPlayerLevelLoaded)
 				{
@@ -2024,7 +2022,7 @@ namespace Game.Components.PlayerProfile
 			{
 				// A cancelled or failed submit returns false instead of throwing. Failures while
 				// fetching the profile above still propagate.
-				await profile.Save(Operation.SUBMIT, ct);
+				await profile.Save(Operation.Set, ct);
 				ct.ThrowIfCancellationRequested();
 			}
 			catch (OperationCanceledException)

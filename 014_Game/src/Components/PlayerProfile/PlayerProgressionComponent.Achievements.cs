@@ -1,4 +1,5 @@
 using Ixtarex.Aspects;
+using Game.Attributes;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Game.Data;
@@ -136,7 +137,7 @@ namespace Game.Components.PlayerProfile
                 int leftOver = tasks.LastOrDefault(t => t.IsCompleted)?.GetLeftover() ?? 0;
                 Deactivate();
                 Activate();
-                ((ActiveTask as TaskInfo)?.SetLeftover(leftOver));
+                (ActiveTask as TaskInfo)?.SetLeftover(leftOver);
             }
 
             public void Activate()

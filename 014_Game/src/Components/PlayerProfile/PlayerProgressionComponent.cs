@@ -7,10 +7,7 @@ using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
-using Game.Communication.CheckIn;
 using Game.Attributes;
-using Game.Communication.CheckIn.Exceptions;
-using Game.Communication.CRM;
 using Game.Components.Cheats;
 using Game.Data;
 using Game.Data.Cars;
@@ -23,16 +20,11 @@ using Game.Progression;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using Game.World;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Util;
-using Game.Components.App;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Map;
 using Game.Data.Generic.Extensions;
-using Game.Online.Sdb;
-using Game.Online.Sdb.HubsdbMessages;
-using Game.Utils.GameStates;
 
 namespace Game.Components.PlayerProfile
 {
@@ -675,13 +667,13 @@ namespace Game.Components.PlayerProfile
             BaseTokenTable depositTable = new BaseTokenTable(bpToken.SellCurrency, scAmt);
             InventoryComponent.OperationContext withdrawContext = new InventoryComponent.OperationContext
             (
-                table: withdrawTable,
+                tokenTable: withdrawTable,
                 reason: InventoryComponent.OperationContext.EReason.BUG_FIX,
                 interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError
             );
             InventoryComponent.OperationContext depositContext = new InventoryComponent.OperationContext
             (
-                table: depositTable,
+                tokenTable: depositTable,
                 reason: InventoryComponent.OperationContext.EReason.BUG_FIX,
                 interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError
             );
@@ -739,7 +731,7 @@ namespace Game.Components.PlayerProfile
 
             InventoryComponent.OperationContext opContext = new InventoryComponent.OperationContext(costTable
                 , InventoryComponent.OperationContext.EReason.CarProgression, InventoryComponent.OperationContext.EInteraction.OnlyIfError
-                , displayToken: true, origin: _CarsOrigin);
+                , origin: _CarsOrigin);
             InventoryComponent.OperationResult opResult = await inv.WithdrawAsync(opContext);
 
             if (!opResult.IsSuccess)
@@ -813,7 +805,7 @@ namespace Game.Components.PlayerProfile
             BaseTokenTable costTable = new BaseTokenTable(carInfo.NextTierCostTable[entryIndex]);
             InventoryComponent.OperationContext opContext = new InventoryComponent.OperationContext(costTable
                 , InventoryComponent.OperationContext.EReason.CarProgression, InventoryComponent.OperationContext.EInteraction.OnlyIfError
-                , displayToken: true, origin: _CarsOrigin);
+                , origin: _CarsOrigin);
             InventoryComponent.OperationResult opResult = await inv.WithdrawAsync(opContext);
 
             if (!opResult.IsSuccess)

@@ -85,7 +85,7 @@ namespace Game.Components.PlayerProfile
                     // A non-success result other than a conflict leaves the stored file in place,
                     // so it is read back to replace the in-memory copy.
                     var response = await SaveProfileToPortal(localProfile, ct);
-                    if (response.Result == Portal.Common.SetProfileResult.Success)
+                    if (response.Result == Portal.Common.SetProfileResult.Valid)
                     {
                         localProfile.OnlineProfile.Etag = response.Etag;
                     }
@@ -304,15 +304,15 @@ namespace Game.Components.PlayerProfile
             // touching the etag.
             switch (response.Result)
             {
-                case Portal.Common.SetProfileResult.Success:
+                case Portal.Common.SetProfileResult.Valid:
                     newProfile.OnlineProfile.Etag = response.Etag;
                     playerProfile?.GameProfileSection?.SetProfileEtag(response.Etag);
                     SaveLocalProfile(newProfile);
                     break;
                 // Both conflict results replace the local copy with the server profile, then
                 // restart the app when a player is loaded.
-                case Portal.Common.SetProfileResult.BackupProfile:
-                case Portal.Common.SetProfileResult.CaseConflict:
+                case Portal.Common.SetProfileResult.EtagMismatch:
+                case Portal.Common.SetProfileResult.ReloadRequired:
                     World.GetCarWasherAT()?.ResetAtCarWasherData(); //As we are overwriting the car washer data with the ones from the server, we should reset the in memory data as well 
 
                     var getProfileResponse = await GetProfileAsync(ct);
@@ -530,12 +530,36 @@ namespace Game.Components.PlayerProfile
                     JObject accMatcher = null;
                     // Matchers are generated from the raw "Profile" JSON, before any ClientEvent
                     // key rewrite, starting at depth 0.
-                    MatcherSection.GenerateMatchers((JObject)fullAccProfile["Profile"], 0, ref accMatcher);
+                    MatcherSection.GenerateMatchers((JObject)fullAccProfile["Profile"], 0, out accMatcher);
                     playerProfileComponent.MatchersProfileSection = accMatcher;
                     existingPlayer.FinishCreate();
                 }
                 return existingPlayer;
             });
+        }
+
+        public enum EnsureProfileCreatedResult
+        {
+            ProfileReady,
+            ProfileError,
+        }
+
+        /// <summary>
+        /// Loads the player's standard profile section, which the storage creates when the player
+        /// has none yet. A failed request gives ProfileError.
+        /// </summary>
+        public async Task<EnsureProfileCreatedResult> EnsureProfileCreated(Session session, CancellationToken ct)
+        {
+            var standard = session.GetService<StorageService>().GetProfile().GetProfileSection<StandardProfile>("standard");
+            try
+            {
+                await standard.Load(ct);
+            }
+            catch (OnlineRequestFailedException)
+            {
+                return EnsureProfileCreatedResult.ProfileError;
+            }
+            return standard.IsLoaded ? EnsureProfileCreatedResult.ProfileReady : EnsureProfileCreatedResult.ProfileError;
         }
 
         public void UnloadAllSharedPlayerProfiles(Credential localPlayerCredential)

@@ -1,5 +1,4 @@
 using Game.Utils;
-using Ixtarex.Portal;
 
 namespace Game.Components.PlayerProfile
 {

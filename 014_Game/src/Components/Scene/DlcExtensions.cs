@@ -1,13 +1,9 @@
-using Engine;
 using Game.Components;
 using Game.Components.Scene;
-using Game.Events;
-using Game.Tweaks;
 using Game.Utils;
 using Ixtarex.Dlc;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using static Game.Data.NotificationsGenerator.Notifications;
 
 
 namespace Game.Components.Scene

@@ -2,18 +2,14 @@ using System.Security;
 
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
-using Ixtarex.Utilities.Tools;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
 
-using Ixtarex.Vssf.PatcherCommon;
 using Newtonsoft.Json;
 
-using Game.Data.Scene;
 
-using Game.Components.MiniGames;
 using Game.Utils;
-using Game.Data.Building;
+using static Game.Data.Building;
 
 
 namespace Game.Components.Scene

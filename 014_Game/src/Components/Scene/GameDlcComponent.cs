@@ -1,5 +1,4 @@
 using Game.Data;
-using Game.Network.Services;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.DeltaDNA;
@@ -16,7 +15,6 @@ using Ixtarex.Util;
 using Newtonsoft.Json;
 using Ixtarex.Engine;
 using Game.Components.PlayerProfile;
-using Ixtarex.VSSFramework.Procedural.ExportedReferences.UI;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Aspects;
@@ -378,7 +376,7 @@ namespace Game.Components.Scene
             if (dlcSys != null)
             {
                 isAbs = true;
-                return Path.Combine(dlcSys.DlcPath, path);
+                return System.IO.Path.Combine(dlcSys.DlcPath, path);
             }
 
             _Log("Error making the path \"" + path + "\" absolute : DLC System doesn't exist (yet) !");
@@ -567,13 +565,13 @@ namespace Game.Components.Scene
                         }
                         else
                         {
-                            var dirPath = Path.GetDirectoryName(zip);
-                            var fileName = Path.GetFileNameWithoutExtension(zip);
-                            var ext = Path.GetExtension(zip);
+                            var dirPath = System.IO.Path.GetDirectoryName(zip);
+                            var fileName = System.IO.Path.GetFileNameWithoutExtension(zip);
+                            var ext = System.IO.Path.GetExtension(zip);
 
                             for (int tries = 0; ; ++tries)
                             {
-                                var p = Path.Combine(dirPath, $"{fileName}{tries}{ext}");
+                                var p = System.IO.Path.Combine(dirPath, $"{fileName}{tries}{ext}");
                                 if (TalrolinStream.Exists(p))
                                 {
                                     TalrolinStream.AddZipPath(p);
@@ -728,7 +726,7 @@ namespace Game.Components.Scene
 
             // Space is checked up front against the whole request, so a download that could never
             // fit is never started.
-            if (infos.TotalDiskSizeNeeded > diskSpaceInfo.Available)
+            if ((ulong)infos.TotalDiskSizeNeeded > diskSpaceInfo.Available)
             {
                 _CompleteRequest(req.requestedTag, EResult.Failure_OutOfDiskSpace);
                 return;
@@ -868,7 +866,7 @@ namespace Game.Components.Scene
         //--------
         private static void _GenerateDlcXtra(string path, string[] tags)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             using (var str = File.CreateText(path))
             {
                 str.Write("{\n"
@@ -889,19 +887,19 @@ namespace Game.Components.Scene
 
         private static void _GenerateDlcTags()
         {
-            var dataPath = Path.Combine(GameApplication.GetAbsolutePath(string.Empty), "..", "DataDLC");
+            var dataPath = System.IO.Path.Combine(GameApplication.GetAbsolutePath(string.Empty), "..", "DataDLC");
 
             var vehicleMakes = Buildings.Table.Where(b => b.CarMake != null);
             foreach (var make in vehicleMakes)
             {
                 var makeID = make.MakeID.Value.ToLower();
-                var makePath = Path.Combine(dataPath, "Videos", "CarMakes");
+                var makePath = System.IO.Path.Combine(dataPath, "Videos", "CarMakes");
                 // Each car make gets a level-based tag plus the shared "videos" tag. UnlockLevel 5
                 // gives ["level5", "videos"].
                 var tags = new string[] { $"level{make.UnlockLevel}", "videos" };
 
-                _GenerateDlcXtra(Path.Combine(makePath, makeID + ".xtra"), tags);
-                Directory.CreateDirectory(Path.Combine(makePath, makeID));
+                _GenerateDlcXtra(System.IO.Path.Combine(makePath, makeID + ".xtra"), tags);
+                Directory.CreateDirectory(System.IO.Path.Combine(makePath, makeID));
             }
         }
     }

@@ -289,7 +289,7 @@ namespace Game.Components.Settings
                         }
                     }
 
-                    if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WindowsXna
+                    if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32
                      || EnableSpriteMipMapBias || ForceEnableSpriteMipMapBias)
                     {
                         ColladaFactory.AddShaderDefine("USE_MIP_MAP_BIAS");
@@ -310,7 +310,7 @@ namespace Game.Components.Settings
                             spriteMipMapBias = -1.0f;
                         }
 
-                        if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WindowsXna
+                        if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32
                          || EnableSpriteMipMapBias || ForceEnableSpriteMipMapBias)
                         {
                             ColladaFactory.AddShaderDefine("USE_MIP_MAP_BIAS");
@@ -491,7 +491,7 @@ namespace Game.Components.Settings
         /// </summary>
         private static bool GameOptionOverrideSettings(string filename, float? scale)
         {
-            string path = Path.Combine(TalrolinStream.SavePath, filename);
+            string path = System.IO.Path.Combine(TalrolinStream.SavePath, filename);
             bool exists = SaveStream.Exists(filename);
             if (!exists)
             {
@@ -515,7 +515,7 @@ namespace Game.Components.Settings
         {
             get
             {
-                string path = Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_HALF_RESOLUTION);
+                string path = System.IO.Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_HALF_RESOLUTION);
                 return File.Exists(path);
             }
 
@@ -539,7 +539,7 @@ namespace Game.Components.Settings
         {
             get
             {
-                string path = Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_FULL_RESOLUTION);
+                string path = System.IO.Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_FULL_RESOLUTION);
                 return File.Exists(path);
             }
 
@@ -561,7 +561,7 @@ namespace Game.Components.Settings
         {
             get
             {
-                string path = Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_FULL_MIPMAP);
+                string path = System.IO.Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_FULL_MIPMAP);
                 return File.Exists(path);
             }
             set
@@ -575,7 +575,7 @@ namespace Game.Components.Settings
         {
             get
             {
-                string path = Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_TEST_MIPMAP_BIAS);
+                string path = System.IO.Path.Combine(TalrolinStream.SavePath, GAMEOPTION_SAVE_FILE_TEST_MIPMAP_BIAS);
                 return File.Exists(path);
             }
             set

@@ -13,8 +13,6 @@ using Game.Progression;
 using Game.Social;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Logging;
-using Game.Utils.Performance;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine;
 using Ixtarex.Util;
@@ -844,7 +842,7 @@ namespace Game.Components.Social
             {
                 ClanTask ourTask = OurTask;
                 Game.Data.Progression.Task newData = ourTask.ToTaskData();
-                __CurrentTask.SetInfo(this, newData);
+                __CurrentTask.SetInfo(this, newData, 0);
 
                 if (ourTask.EndTime.IsFutur())
                 {

@@ -1,6 +1,5 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Game.Game.Scripts.Util;
 
 namespace Game.Components.Util
 {

@@ -1,7 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework;
 using System.ComponentModel;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Templates;

@@ -6,7 +6,7 @@ using Ixtarex.Aspects;
 namespace Game.Components.Util
 {
     [Ixtarex.Engine.ComponentAttribute("Util/")]
-    public class SpawnedTemplateRenamer : Ixtarex.Engine.GameComponent
+    public class SpawnedTemplateRenamer : GameComponent
     {
         public string PostFix { set; get; }
 
@@ -19,7 +19,7 @@ namespace Game.Components.Util
             {
                 // Example: "crate.tx" with PostFix "_b" gives "crate_b.tx". The postfix goes
                 // before the extension.
-                var ext = Path.GetExtension(templateInput);
+                var ext = System.IO.Path.GetExtension(templateInput);
                 var postfixWithExt = PostFix + ext;
                 var ret = templateInput.Replace(ext, postfixWithExt);
                 return ret;

@@ -6,10 +6,8 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Sequences;
-using Ixtarex.Engine.Timelines;
 using Ixtarex.Util;
 using Ixtarex.Engine.UI.Diagnostics;
-using static Ixtarex.Aspects.FastAccessManager;
 using Ixtarex.Aspects;
 using Game.Components.Level;
 

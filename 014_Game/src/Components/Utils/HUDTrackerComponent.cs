@@ -18,7 +18,7 @@ namespace Game.Components.Utils
     [Scriptable]
     [Component("HUD/HUDTrackerComponent", true)]
     [KeepInHeadlessMode(false)]
-    public class HUDTrackerComponent : Component
+    public class HUDTrackerComponent : Ixtarex.Engine.Component
     {
         protected SWFComponent _swfComponent;
         protected DisplayObjectContainer _root;

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Game.Utils.Extensions;
+using Game.Data.Generic;
 
 namespace Game.Data.Cars
 {

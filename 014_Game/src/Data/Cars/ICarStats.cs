@@ -1,5 +1,4 @@
 using Ixtarex.Dlc;
-using Ixtarex.Generic;
 using Ixtarex.Util;
 using Ixtarex.VSS;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Game.Utils;
+using Game.Data.Generic;
 
 namespace Game.Data.Cars
 {

@@ -1,20 +1,16 @@
-using Game.SugarInitializer.Singleton;
 using Ixtarex.Engine.TableLoader;
 using Game.Data.Generic;
 using System.Collections.Generic;
 using Game.Data.Cells;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Core.Data;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Game.Data.Generic.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
 using Game.Data.Generic.Cells;
 using Game.Data.Progression;
 using Game.Data.Economy.Cells;
 using Game.Utils;
 using Game.Components.Scene;
-using Game.Data.Cells.NewspaperOffers;
 
 namespace Game.Data.Economy
 {
@@ -94,13 +90,13 @@ namespace Game.Data.Economy
 		public IEnumerable<Task> GetTasks()
 		{
 			if (RewardTable1.IsValid)
-				yield return new Task(Type, ParamID, Amount1, RewardTable1, ParamID2, Amount1b, FinderHint: FinderHint);
+				yield return new Task(Type, ParamID, Amount1, RewardTable1, ParamID2, Amount1b, finderHint: FinderHint);
 
 			if (RewardTable2.IsValid)
-				yield return new Task(Type, ParamID, Amount2, RewardTable2, ParamID2, Amount2b, FinderHint: FinderHint);
+				yield return new Task(Type, ParamID, Amount2, RewardTable2, ParamID2, Amount2b, finderHint: FinderHint);
 
 			if (RewardTable3.IsValid)
-				yield return new Task(Type, ParamID, Amount3, RewardTable3, ParamID2, Amount3b, FinderHint: FinderHint);
+				yield return new Task(Type, ParamID, Amount3, RewardTable3, ParamID2, Amount3b, finderHint: FinderHint);
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using Game.Data.Generic;
 using Game.Data.Progression;
-using Game.Data.UI;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 

@@ -3,7 +3,6 @@ using Game.Data.Generic;
 using Ixtarex.Engine.TableLoader;
 using Game.Data.Generic.Cells;
 using Game.Data.Progression;
-using Game.Utils.Accessors;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;

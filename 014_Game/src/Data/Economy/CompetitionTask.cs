@@ -2,7 +2,6 @@ using Game.Data.Generic;
 using Ixtarex.Engine.TableLoader;
 using Game.Data.Generic.Cells;
 using Game.Data.Progression;
-using Game.Utils.Accessors;
 using Game.Utils;
 using Game.Utils.Extensions;
 using System.Linq;
@@ -33,6 +32,8 @@ namespace Game.Data.Economy
 		public string TaskParamID { get; set; }
 
 		public Task.EType TaskType { get; set; } = Task.EType.UNKNOWN;
+
+		public ECompetitionTaskType Type { get; set; }
 
 		/// <summary>
 		/// UNKNOWN marks a task whose concrete type is chosen at random.

@@ -1,10 +1,6 @@
 using Game.Data.Cells;
 using Game.Data.Generic;
 using Game.Data.Generic.Cells;
-using Game.Data.Progression.Wallet;
-using Game.Data.Progression.Wallet.Extensions.Token;
-using Game.Data.Progression.Wallet.Cells;
-using Game.Data.UI;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 

@@ -1,13 +1,9 @@
 using Game.Data.Generic;
 using Game.Data.Progression;
-using Game.SugarInitializer.Singleton;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.TableLoader;
-using Ixtarex.Engine.World;
-using Ixtarex.Rpc.Protocol;
-using Ixtarex.Engine.Core.Data;
-using SharedProtocol;
+using static Ixtarex.Engine.World;
 using System.Linq;
 using System.Collections.Generic;
 using Game.Utils;

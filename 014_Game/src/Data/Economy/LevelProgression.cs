@@ -233,7 +233,7 @@ namespace Game.Data.Economy
                 if (giveRewards)
                 {
                     ITokenTable rewards = prog.RewardTokens;
-                    Game.Components.PlayerProfile.InventoryComponent.OperationContext context = new Game.Components.PlayerProfile.InventoryComponent.OperationContext(rewards, Game.Components.PlayerProfile.InventoryComponent.OperationContext.EReason.LevelUp, seed_: seed);
+                    Game.Components.PlayerProfile.InventoryComponent.OperationContext context = new Game.Components.PlayerProfile.InventoryComponent.OperationContext(rewards, Game.Components.PlayerProfile.InventoryComponent.OperationContext.EReason.LevelUp, seed: seed);
                     inventory.Deposit(context);
                 }
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using Newtonsoft.Json;
-using Game.SugarInitializer.Singleton;
 using Game.Utils;
 using Game.Data.Generic.Cells;
 using Game.Data.Generic;

@@ -23,7 +23,7 @@ namespace Game.Data.Economy
     public string TokenFilter { get; set; }                 // TableLoader.TokenFilter
     public int TutoCash { get; set; }                       // TableLoader.TutoCash
     public int TutoXP { get; set; }                         // TableLoader.TutoXP
-    public Cells.TokenCell TutoTokenID { get; set; }        // TableLoader.TutoTokenId
+    public Data.Cells.TokenCell TutoTokenID { get; set; }        // TableLoader.TutoTokenId
     public int TutoAmount { get; set; }                     // TableLoader.TutoAmount
 
     public string Title => TitleID.LocString();

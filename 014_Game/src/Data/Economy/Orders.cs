@@ -1,8 +1,7 @@
-using Game.SugarInitializer.Singleton;
 using Game.UI;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 using Newtonsoft.Json;
 using System.Linq;
 
@@ -21,6 +20,18 @@ namespace Game.Data.Economy
 		{
 			// The first row is cached after the first read; an empty table caches Empty.
 			get { return _parameters ?? (_parameters = ParametersTable?.FirstOrDefault() ?? OrderParameters.Empty); }
+		}
+
+		private static GameDataTableList<OrderCustomer> _customers;
+		public static GameDataTableList<OrderCustomer> Customers
+		{
+			get { return _customers ?? (_customers = GameDatabase.FindList<OrderCustomer>("OrderBoard_Customers")); }
+		}
+
+		private static GameDataTableList<OrderCustomerFlavor> _customerFlavors;
+		public static GameDataTableList<OrderCustomerFlavor> CustomerFlavors
+		{
+			get { return _customerFlavors ?? (_customerFlavors = GameDatabase.FindList<OrderCustomerFlavor>("OrderBoard_CustomerFlavors")); }
 		}
 	}
 }

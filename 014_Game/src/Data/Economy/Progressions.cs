@@ -1,4 +1,3 @@
-using Game.SugarInitializer.Singleton;
 using Ixtarex.Engine.TableLoader;
 using Game.Data.Progression;
 using Game.Utils;

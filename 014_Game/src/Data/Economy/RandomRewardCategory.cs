@@ -4,10 +4,8 @@ using Game.Data.Generic;
 using Game.Data.Generic.Cells;
 using Game.Data.Generic.Extensions;
 using Game.Utils;
-using Game.Utils.Accessors;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.TableLoader;
-using Ixtarex.Lib;
 
 namespace Game.Data.Economy
 {

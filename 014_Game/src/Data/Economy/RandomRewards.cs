@@ -2,7 +2,6 @@ using Game.Components.Scene;
 using Game.Data.Generic.Extensions;
 using Game.Data.Cells;
 using Game.Data.Generic.Cells;
-using Game.SugarInitializer.Singleton;
 using Ixtarex.Engine.TableLoader;
 using Game.Utils;
 

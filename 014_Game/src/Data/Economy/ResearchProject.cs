@@ -1,6 +1,7 @@
 using Game.Data.Generic;
 using Game.Data.Generic.Cells;
 using Game.Utils;
+using Game.Utils.TokenTables;
 
 namespace Game.Data.Economy
 {
@@ -42,7 +43,7 @@ namespace Game.Data.Economy
     public bool AutoClaim { get; set; }
 
     /// Do NOT rename, excel header and database rely on key to parse value.
-    public Cells.TokenCell UnlockTokenID { get; set; }
+    public Data.Cells.TokenCell UnlockTokenID { get; set; }
 
     /// Do NOT rename, excel header and database rely on key to parse value.
     public int UnlockLevel { get; set; }
@@ -57,7 +58,7 @@ namespace Game.Data.Economy
     public int Order { get; set; }
 
     /// Do NOT rename, excel header and database rely on key to parse value.
-    public Cells.TokenCell CostTokenID { get; set; }
+    public Data.Cells.TokenCell CostTokenID { get; set; }
 
     /// Do NOT rename, excel header and database rely on key to parse value.
     public int CostAmount { get; set; }

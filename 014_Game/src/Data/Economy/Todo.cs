@@ -1,6 +1,7 @@
 using Game.Data.Generic;
 using Game.Data.Generic.Cells;
 using Game.Data.Progression;
+using Game.Utils.TokenTables;
 
 namespace Game.Data.Economy
 {
@@ -25,7 +26,7 @@ namespace Game.Data.Economy
     #region IUnlockable
 
     /// Do NOT rename, excel header and database rely on key to parse value.
-    public Cells.TokenCell UnlockTokenID { get; set; }
+    public Data.Cells.TokenCell UnlockTokenID { get; set; }
     /// Do NOT rename, excel header and database rely on key to parse value.
     public string UnlockProjectID { get; set; }
     /// Do NOT rename, excel header and database rely on key to parse value.

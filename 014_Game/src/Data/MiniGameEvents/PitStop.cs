@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Ixtarex.Engine;
+using Ixtarex.Engine.TableLoader;
 
 using Game.Utils;
 using Game.Data.Cells;
-using Game.Data.Tokens;
-using Game.Data.Terrain;
+using static Game.Data.Tokens;
 using Game.Data.Cars.Cells;
 using Game.Data.Cars;
 using Game.Data.Generic;

@@ -1,11 +1,11 @@
 using Ixtarex.Engine;
+using Ixtarex.Engine.TableLoader;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Utils;
 using Game.Data.Cells;
-using Game.Data.Tokens;
-using Game.Data.Terrain;
+using static Game.Data.Tokens;
 using Game.Data.Cars.Cells;
 using Game.Data.Cars;
 using Game.Data.MiniGameEvents.Helpers;
@@ -198,6 +198,11 @@ namespace Game.Data.MiniGameEvents
 
 		public TrackCell TrackID { get; set; }
 		public Track Track => TrackID?.Data;
+
+		/// <summary>
+		/// The level the race is run in: its track's.
+		/// </summary>
+		public string Level => Track?.LevelPath;
 
 		public RacingProgression.RacingMode RacingMode { get; set; }
 	}

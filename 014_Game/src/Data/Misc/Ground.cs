@@ -40,6 +40,14 @@ namespace Game.Data.Misc
 			Water,
 		}
 
+		/// <summary>
+		/// The layers a ground is painted on (Layer): paving is the base layer, roads go above it.
+		/// </summary>
+		public static class GroundLayer
+		{
+			public const int PAVING = 0;
+		}
+
 		#region Data
 
 		// GROUND

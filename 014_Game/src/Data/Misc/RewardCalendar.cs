@@ -1,9 +1,6 @@
 using Game.Data.Cars;
 using Game.Data.Cars.Cells;
 using Game.Data.Generic;
-using Game.Data.Skins;
-using Game.Data.Upgrades;
-using Game.Data.Upgrades.Types;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 

@@ -2,7 +2,6 @@ using Game.Data;
 using System.Linq;
 using Game.Data.Generic.Cells;
 using Game.Utils;
-using Ixtarex.Engine.Math;
 using Game.Data.Misc;
 
 namespace Game.Data.Misc 

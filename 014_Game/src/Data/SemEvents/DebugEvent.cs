@@ -3,8 +3,6 @@ using Game.Data.MiniGameEvents;
 using System;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.User;
-using EngineOnline.Pairing;
 
 namespace Game.Data.SemEvents
 {

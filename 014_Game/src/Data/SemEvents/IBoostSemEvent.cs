@@ -1,9 +1,7 @@
 using System;
 using Game.Components.PlayerProfile;
-using Game.Events;
 using Game.Data.Events;
 using Game.Data.MiniGameEvents;
-using Game.Status;
 using Ixtarex.Engine;
 using Ixtarex.VSS;
 using JetBrains.Annotations;

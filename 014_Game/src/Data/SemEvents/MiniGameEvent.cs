@@ -11,7 +11,6 @@ using Game.Components.PlayerProfile;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using MiniJSON;
 using Newtonsoft.Json.Linq;
 using Portal.Common.IDs;
 

@@ -1,5 +1,4 @@
 using Game.Data.Generic;
-using Game.Data.World;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 

@@ -9,10 +9,8 @@ using Game.Data.SemEvents;
 using Game.Data.Cells;
 using Game.Data.Extensions;
 using Game.Data.Events.Extensions;
-using Game.Components.Gameplay.MiniGames.Event;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Extensions;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
 

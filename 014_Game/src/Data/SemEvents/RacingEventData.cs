@@ -1,7 +1,6 @@
 using Game.Data.Cells;
 using Game.Data.Generic;
 using Game.Data.MiniGameEvents.Common;
-using Game.Data.World;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 using System.Linq;

@@ -1,6 +1,4 @@
 using Game.Data.Generic;
-using Game.Data.Quests.QuestUtils;
-using Game.Data.World;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 

@@ -1,7 +1,5 @@
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Data.Generic;
-using Game.Data.Quests.QuestUtils;
-using Game.Data.World;
 using Game.Utils;
 using Ixtarex.Engine.TableLoader;
 using System.Collections.Generic;

@@ -3,8 +3,9 @@ using System.Linq;
 using EngineOnline.OnlinePlatform;
 using Game.Components.PlayerProfile;
 using Game.Utils;
+using Game.Utils.Extensions;
+using Game.Data.Extensions;
 using Game.Utils.TokenTables;
-using MiniJSON;
 using Newtonsoft.Json.Linq;
 using Ixtarex.Util;
 

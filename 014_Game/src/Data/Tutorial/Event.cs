@@ -1,4 +1,3 @@
-using Game.Managers.Analytics;
 using Ixtarex.Engine.TableLoader;
 using Game.Data.Generic;
 

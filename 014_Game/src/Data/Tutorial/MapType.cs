@@ -1,4 +1,3 @@
-using Game.Components.UI.Navigation;
 
 namespace Game.Data.Tutorial
 {

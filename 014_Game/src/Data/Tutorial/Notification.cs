@@ -1,5 +1,4 @@
 using Game.Data.Generic;
-using Game.Managers.Tutorial;
 using Ixtarex.Engine;
 using Ixtarex.Engine.TableLoader;
 using Game.Utils;

@@ -3,12 +3,8 @@ using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Engine.TableLoader;
 using Game.Data.Generic;
-using Game.Interfaces;
 using Game.Utils;
 using Game.Data.Cars;
-using Game.Managers.MapEntities;
-using Game.Managers.Profile;
-using Game.Managers.Consumables;
 
 
 

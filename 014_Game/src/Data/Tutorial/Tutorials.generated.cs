@@ -1,22 +1,13 @@
 using System.Linq;
-using UnityEngine;
 using EngineOnline;
-using MyInput = Ixtarex.InputHAL.Input;
-using GLUI_Binding;
 using System.Collections.Generic;
-using NP;
 using Ixtarex.Rpc;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Util;
 using Ixtarex.Templates;
-using PlayerData;
 using Game.Data;
 using Game.Data.Generic;
 using Game.Data.Events;
-using Movement;
-using Spawn;
-using Atlas;
 using Game;
 
 namespace Game.Data.Tutorial {

@@ -4,7 +4,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Properties = Ixtarex.Templates.Properties;
 
 namespace Ixtarex.VSS
 {

@@ -66,7 +66,7 @@ namespace Game.Menus.Debug
                 await socialComp.CancelFriendRequest(friend.request);
 
             foreach (var friend in socialComp.Friends.receivedRequests)
-                await socialComp.AnswerFriendRequest(friend.request, EngineOnline.OnlinePlatform.SocialApi.RequestOperation.rt_Deny);
+                await socialComp.AnswerFriendRequest(friend.request, EngineOnline.OnlinePlatform.SocialApi.RequestOperation.reject);
 
             // Pending clan requests are denied before leaving, since this player may no longer be
             // able to answer them afterwards.
@@ -74,7 +74,7 @@ namespace Game.Menus.Debug
             {
                 foreach (var request in socialComp.PlayerClan.Requests)
                     await socialComp.AnswerClanRequestAsync(request.request,
-                        EngineOnline.OnlinePlatform.SocialApi.RequestOperation.rt_Deny);
+                        EngineOnline.OnlinePlatform.SocialApi.RequestOperation.reject);
 
                 await socialComp.LeaveClanAsync();
             }

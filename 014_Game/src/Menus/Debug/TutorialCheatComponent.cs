@@ -104,19 +104,19 @@ namespace Game.Menus.Debug
                 if (logLevel == TutorialLogLevels.Fatal)
                 {
                     if (Inst != null)
-                        Inst.Fatal(message);
+                        Ixtarex.Log.Fatal(message, category);
                     else
-                        Log.Fatal(message, category);
+                        Ixtarex.Log.Fatal(message, category);
                 }
                 else if (logLevel >= TutorialLogLevels.Warning)
                 {
                     if (Inst != null)
-                        Inst.Warning(message);
+                        Inst.Log.Warning(message, category);
                 }
                 else
                 {
                     if (Inst != null)
-                        Inst.Info(message);
+                        Inst.Log.Info(message, category);
                 }
             }
         }

@@ -52,7 +52,7 @@ namespace Game.Sequence.Camera
             float val = (float)value1.GetValue(context) + (float)value2.GetValue(context);
             result.SetValue(val, context);
 
-            r.Set(outConnection, BehaviorTreeFlowResult.SUCCESS);
+            r.Set(outConnection, BehaviorTreeFlowResult.Success);
         }
         #endregion
     }

@@ -196,7 +196,7 @@ namespace Game.Sequence.Camera
             // Clamp runs after both paths, so out-of-range targets are limited to the camera's
             // allowed range.
             cb.Clamp();
-            result.Set(outConnection, BehaviorTreeFlowResult.SUCCESS);
+            result.Set(outConnection, BehaviorTreeFlowResult.Success);
         }
 
         private void OnCameraUpdate(object sender, System.EventArgs e)

@@ -83,7 +83,7 @@ namespace Game.Sequence.Camera
             val = GameMath.Clamp(val, clampMin, clampMax);
 
             result.SetValue(val, context);
-            r.Set(outConnection, BehaviorTreeFlowResult.SUCCESS);
+            r.Set(outConnection, BehaviorTreeFlowResult.Success);
         }
         #endregion
     }

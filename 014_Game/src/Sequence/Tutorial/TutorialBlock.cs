@@ -1,5 +1,5 @@
 using System.Linq;
-using GameDll;
+using static Game.GameDll;
 using Ixtarex.VSS;
 
 using Ixtarex.Engine;
@@ -19,16 +19,16 @@ namespace Game.Sequence.Tutorial
         const bool DoAsserts = true;
         public void EnterStep(object gameobject, string name, Game.Tutorial.TutorialComponent.TutoFlags source = TutorialComponent.TutoFlags.NoneFlag)
         {
-            Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " completed.", print:true);
+            Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " completed.", condition: true);
         }
         public void ExitStep(object gameobject, string name, Game.Tutorial.TutorialComponent.TutoFlags source = TutorialComponent.TutoFlags.NoneFlag)
         {
-            Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " completed.", print:true);
+            Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " completed.", condition: true);
         }
-        public bool IsRunning(string name, Game.Tutorial.TutorialComponent.TutoFlags source = TutorialComponent.TutoFlags.NoneFlag) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " NOT running.", print:true); return false; }
-        public bool IsCompleted(string name, Game.Tutorial.TutorialComponent.TutoFlags source = TutorialComponent.TutoFlags.NoneFlag) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " NOT completed.", print:true); return false; }
-        public bool ExecuteStep(string condition_name) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial with condition '" + condition_name + "' EXECUTING.", print:true); return true; }
-        public void ProgressionTracking__dbg(ProgressionState state, TutorialSequence seq, Block element) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + seq.Tutorial + " ProgressionTracking block=" + element.GetType().Name + " state=" + state.ToString() + ".", print: true); }
+        public bool IsRunning(string name, Game.Tutorial.TutorialComponent.TutoFlags source = TutorialComponent.TutoFlags.NoneFlag) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " NOT running.", condition: true); return false; }
+        public bool IsCompleted(string name, Game.Tutorial.TutorialComponent.TutoFlags source = TutorialComponent.TutoFlags.NoneFlag) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + name + " NOT completed.", condition: true); return false; }
+        public bool ExecuteStep(string condition_name) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial with condition '" + condition_name + "' EXECUTING.", condition: true); return true; }
+        public void ProgressionTracking__dbg(ProgressionState state, TutorialSequence seq, Block element) { Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Info, "Tutorial " + seq.Tutorial + " ProgressionTracking block=" + element.GetType().Name + " state=" + state.ToString() + ".", condition: true); }
     }
 
     // ReSharper disable once InconsistentNaming
@@ -85,7 +85,7 @@ namespace Game.Sequence.Tutorial
         /// </summary>
         public override void Run(Connection input, IScriptContext context, RunResult r)
         {
-            Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Verbose, "Sequence block " + this.GetType().Name + " in " + this.Sequence.SequencePath + " Running", print: true);
+            Game.Menus.Debug.TutorialCheatComponent.Print(Game.Menus.Debug.TutorialCheatComponent.TutorialLogLevels.Verbose, "Sequence block " + this.GetType().Name + " in " + this.Sequence.SequencePath + " Running", condition: true);
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 using Game.Components;
-using Game.Gameplay;
 using Game.Tutorial.Menu;
 using Ixtarex.Engine;
-using Cinematic = Game.Map.Cinematic;
 using Ixtarex.Aspects;
 
 namespace Game.Tutorial.Menu

@@ -1,4 +1,3 @@
-using Game.Sequences;
 using Ixtarex.Sequences;
 using System;
 using System.Collections.Generic;
@@ -627,7 +626,7 @@ namespace Game.Utils.Calculator
                 {
                     if ((currentParsingOperator == 1 && (operators[i] == CalculatorConditionAndOr.BinaryOperation.BI_And)) || (currentParsingOperator == 2 && (operators[i] == CalculatorConditionAndOr.BinaryOperation.BI_Or)))
                     {
-                        if (conditions[i].type == CalculatorConditionBase.ConditionType.CT_AND_OR && ((CalculatorConditionAndOr)conditions[i]).operation == operators[i])
+                        if (conditions[i].type == CalculatorConditionBase.ConditionType.CC_AndOr && ((CalculatorConditionAndOr)conditions[i]).operation == operators[i])
                         {
                             ((CalculatorConditionAndOr)conditions[i]).conditions.Add(conditions[i + 1]);
                             operators.RemoveAt(i);

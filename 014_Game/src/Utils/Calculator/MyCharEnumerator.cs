@@ -23,8 +23,8 @@ namespace Game.Utils.Calculator
         }
 
         /// <summary>
-        /// Advances only when the current character appears in validCharacter; returns false once
-        /// the end has been reached or on a mismatch.
+        /// Advances only when the current character appears in validCharacter; returns false when
+        /// the end was already reached or on a mismatch.
         /// </summary>
         public bool CheckCurrentAndMoveNextIfValid(string validCharacter)
         {
@@ -33,7 +33,8 @@ namespace Game.Utils.Calculator
             if (validCharacter.IndexOf(Current) < 0)
                 return false;
 
-            return MoveNext();
+            MoveNext();
+            return true;
         }
 
         public bool MoveNext()

@@ -1,5 +1,3 @@
-using Ixtarex.Templates.Attributes;
-using Game.Serialization;
 using Game.Data;
 
 namespace Game.Utils.TokenTables

@@ -45,6 +45,7 @@ namespace Ixtarex.Engine
 		/// A renderer format that none of the above names.
 		/// </summary>
 		Unknown,
+		DEPTH24,
 
 		Empty = None,
 		RGBA = RGBA8,
@@ -89,6 +90,7 @@ namespace Ixtarex.Engine
 				case PixelFormat.A2_BGR10:
 				case PixelFormat.B10f_G11f_R11f:
 				case PixelFormat.E5_BGR9:
+				case PixelFormat.DEPTH24:
 					return 4;
 				case PixelFormat.R16F:
 					return 2;

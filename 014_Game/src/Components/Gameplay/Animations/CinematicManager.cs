@@ -290,7 +290,7 @@ namespace Game.Components.Gameplay.Animations
         void OnBeforeCutScene(string cutSceneGroup)
         {
             BackupValuesBeforeCutScene(cutSceneGroup);
-            Utils.HUDCommandComponent hudCommandComp = World.GetGlobalComponent<Utils.HUDCommandComponent>();
+            Game.Components.Utils.HUDCommandComponent hudCommandComp = World.GetGlobalComponent<Game.Components.Utils.HUDCommandComponent>();
             if (hudCommandComp != null)
             {
                 if (hudCommandComp.IsFadeVisible())
@@ -306,7 +306,7 @@ namespace Game.Components.Gameplay.Animations
             {
                 RestoreValueAfterCutScene();
             }
-            Utils.HUDCommandComponent hudCommandComp = World.GetGlobalComponent<Utils.HUDCommandComponent>();
+            Game.Components.Utils.HUDCommandComponent hudCommandComp = World.GetGlobalComponent<Game.Components.Utils.HUDCommandComponent>();
             if (hudCommandComp != null)
             {
                 if (hudCommandComp.IsFadeVisible())
@@ -339,7 +339,7 @@ namespace Game.Components.Gameplay.Animations
             if (cinematicSender != null && (cinematicSender.Loop == false || _cinematicManagerCurrentState == CinematicManagerState.Skipped) )
             {
                 _resetAllCurrentKeyFrame(cinematicSender);
-                Utils.HUDCommandComponent hudCommandComp = World.GetGlobalComponent<Utils.HUDCommandComponent>();
+                Game.Components.Utils.HUDCommandComponent hudCommandComp = World.GetGlobalComponent<Game.Components.Utils.HUDCommandComponent>();
                 if (hudCommandComp != null && (!hudCommandComp.IsFadeVisible() && _showFadeOutAtTheEnd))
                 {
                     // Zero duration shows the fade at once so the cut to black matches the last

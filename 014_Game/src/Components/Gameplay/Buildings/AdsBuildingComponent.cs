@@ -10,8 +10,7 @@ using System.ComponentModel;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Utils;
 using Game.Utils.Extensions;
-using EngineOnline.Utils;
-using EngineOnline.Engine.AdsComponent;
+using static EngineOnline.Engine.AdsComponent;
 using Game;
 
 namespace Game.Components.Gameplay.Buildings
@@ -19,8 +18,8 @@ namespace Game.Components.Gameplay.Buildings
     /// <summary>
     /// This component is in charge of handling the Ad building. Deliver Truck when there are Ads
     /// </summary>
-    [Engine.Component("Building/AdsBuildingComponent")]
-    [Sequences.ScriptableAttribute]
+    [Ixtarex.Engine.Component("Building/AdsBuildingComponent")]
+    [Ixtarex.Sequences.ScriptableAttribute]
     public class AdsBuildingComponent : MenuComponent
     {
         public static SafeLoader<AdsBuildingComponent> SafeLoader { get; } = new SafeLoader<AdsBuildingComponent>();
@@ -45,7 +44,7 @@ namespace Game.Components.Gameplay.Buildings
 
         DateTime TimeToSwitchAnim;
 
-        public AdsBuildingComponent() : this(Data.Building.EType.Atomic)
+        public AdsBuildingComponent() : this(Game.Data.Building.EType.Atomic)
         {
 
         }
@@ -90,7 +89,7 @@ namespace Game.Components.Gameplay.Buildings
 
                 // If there is no "menu_video_ads" row or no player, the missing value counts as
                 // level 0. With both missing, ads are allowed.
-                int adlevel = Data.Buildings.Table.Where(t => t.ID == "menu_video_ads").FirstOrDefault()?.UnlockLevel ?? 0;
+                int adlevel = Game.Data.Buildings.Table.Where(t => t.ID == "menu_video_ads").FirstOrDefault()?.UnlockLevel ?? 0;
                 int playerLevel = GameDll.World.GetPlayer()?.Level ?? 0;
 
                 canShowAds = playerLevel >= adlevel;

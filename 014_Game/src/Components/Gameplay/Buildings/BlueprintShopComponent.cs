@@ -113,7 +113,7 @@ namespace Game.Components.Gameplay.Buildings
                 return RespondError(new GameError());
             }
 
-            Utils.TokenTables.BaseTokenTable giftTable = new Utils.TokenTables.BaseTokenTable(SpecialEventItem.Token, 1);
+            Game.Utils.TokenTables.BaseTokenTable giftTable = new Game.Utils.TokenTables.BaseTokenTable(SpecialEventItem.Token, 1);
             InventoryComponent.OperationContext depositCtx = new InventoryComponent.OperationContext(giftTable, InventoryComponent.OperationContext.EReason.Shop, InventoryComponent.OperationContext.EInteraction.OnlyIfError, 0, false, null, false, null, false, "", GameObject);
             
             // Checks that the inventory can take one blueprint before anything is withdrawn, so
@@ -123,7 +123,7 @@ namespace Game.Components.Gameplay.Buildings
                 return RespondError(new GameError());
             }
 
-            Utils.TokenTables.ITokenTable itemCost = SpecialEventItem.CostTable;
+            Game.Utils.TokenTables.ITokenTable itemCost = SpecialEventItem.CostTable;
             InventoryComponent.OperationContext opContext = new InventoryComponent.OperationContext(itemCost, InventoryComponent.OperationContext.EReason.Shop, InventoryComponent.OperationContext.EInteraction.OnlyIfError, 0, false, null, false, null, true, "", GameObject);
             if ((await Inventory.WithdrawAsync(opContext)).IsSuccess == false)
             {

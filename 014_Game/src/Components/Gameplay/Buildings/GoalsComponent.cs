@@ -4,22 +4,16 @@ using System.Security;
 
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
-using Ixtarex.Utilities.Tools;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
 using Ixtarex.Sequences;
 
-using Ixtarex.Vssf.PatcherCommon;
 using Newtonsoft.Json;
 
-using Game.Components.Menus;
 using Game.Components.PlayerProfile;
 using Game.Utils;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Flow;
-using Game.Components.SceneCircuit;
-using Ixtarex.Vssf.Shared;
 
 namespace Game.Components.Gameplay.Buildings {
 	/// <summary>
@@ -74,10 +68,10 @@ namespace Game.Components.Gameplay.Buildings {
 			List<PlayerProgressionComponent.ResearchProjectReport> projectReports = PlayerProgressionComponent.GetResearchProjectReportsWithType(PlayerProgression, ProjectType, false);
 			switch(ProjectType)
 			{
-			case Data.Economy.ResearchProject.EType.Research:
+			case Game.Data.Economy.ResearchProject.EType.Research:
 				RefreshBubbleResearchCenter(projectReports);
 				break;
-			case Data.Economy.ResearchProject.EType.Car:
+			case Game.Data.Economy.ResearchProject.EType.Car:
 				RefreshBubbleCarCenter(projectReports);
 				break;
 			default:
@@ -213,7 +207,7 @@ namespace Game.Components.Gameplay.Buildings {
 		{
 			// A change to any project reaches every centre, so each one refreshes only for
 			// projects of its own ProjectType.
-			var projectRow = Data.Economy.Projects.ResearchTable.GetByKey( project.Id );
+			var projectRow = Game.Data.Economy.Projects.ResearchTable.GetByKey( project.Id );
 			Data.Economy.ResearchProject data = projectRow.Data;
 			
 			if(data.Type == ProjectType)
@@ -226,7 +220,7 @@ namespace Game.Components.Gameplay.Buildings {
 			
 			if(project != null)
 			{
-				var projectRow = Data.Economy.Projects.ResearchTable.GetByKey( project.Id );
+				var projectRow = Game.Data.Economy.Projects.ResearchTable.GetByKey( project.Id );
 				Data.Economy.ResearchProject data = projectRow.Data;
 				
 				if(data.Type == ProjectType)

@@ -4,7 +4,6 @@ using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
-using Ixtarex.VSSFramework;
 
 namespace Game.Components.Gameplay.Buildings
 {
@@ -21,6 +20,9 @@ namespace Game.Components.Gameplay.Buildings
 		/// Interaction leaves the camera where it is.
 		/// </summary>
 		public override bool CenterCamOnInteraction => false;
+
+		// MenuComponent keeps no fast-access member: lookups go on to BuildingComponent at the same level.
+		protected static int GetFastTokenByLevel(FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
 
 		protected override void DoInteraction()
 		{

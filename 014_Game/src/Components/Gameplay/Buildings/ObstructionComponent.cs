@@ -4,18 +4,11 @@ using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
-using Game.Components.InGameNotifications;
 using Game.Components.Map;
-using Game.Components.Missions;
-using Game.Components.Notifications;
-using Game.Components.Sound;
 using Game.Components.PlayerProfile;
 using Game.Components.Gameplay.Utils;
-using Game.Components.Services;
-using Game.Components.Statistics;
 using Game.Data.Extensions;
 using Game.Scripting;
 using Game.UI;
@@ -25,7 +18,6 @@ using Game.Utils.Extensions;
 namespace Game.Components.Gameplay.Buildings
 {
 #if _GAME_
-    using Ixtarex.VSSFramework;
     using Game.Components.Gameplay.Buildings.Generic;
     using Game.Utils.TokenTables;
     using Game.Data;
@@ -38,7 +30,7 @@ namespace Game.Components.Gameplay.Buildings
 
         public bool IsBeingRemoved { get; set; }
 
-        public ObstructionComponent() : this(Data.Building.EType.Obstruction)
+        public ObstructionComponent() : this(Game.Data.Building.EType.Obstruction)
         {
         }
 
@@ -72,10 +64,7 @@ namespace Game.Components.Gameplay.Buildings
                                             this, 
                                             removalToken, 
                                             Inventory,
-                                            1,
-                                            onlyHardCurrency: true,
-                                            free: false,
-                                            itemsWithinLimit: true
+                                            1
                                             );
             }
         }
@@ -84,7 +73,7 @@ namespace Game.Components.Gameplay.Buildings
         {
             if (action is TokenAction a && ReferenceEquals(a.Token, _GetRemovalToken()))
             {
-                Map.PayAndRemoveObstruction(this)._FireAndForget();
+                Map.PayAndRemoveObstruction(this).FireAndForgetTask();
                 a.IsHandled = true;
                 return Task.CompletedTask;
             }

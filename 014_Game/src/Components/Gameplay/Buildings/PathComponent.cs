@@ -1,7 +1,7 @@
 using Game.Components.Map;
 using Game.Components.DebugUtilities;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
@@ -708,7 +708,7 @@ namespace Game.Components.Gameplay.Buildings
 			base.RemovedFromMap();
 			// Once a building is off the map it is no longer active, so the refresh is forced in
 			// edit mode to let traffic drop its routes.
-			_Refresh(World.PlayMode == PlayMode.Edition);
+			_Refresh(World.PlayMode == PlayMode.Stopped);
 			_ClearCacheFor(this);
 		}
 

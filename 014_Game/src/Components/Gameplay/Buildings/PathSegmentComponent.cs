@@ -1,23 +1,20 @@
-using Game.Serializer;
 using Game.Components.Gameplay.Buildings.Generic;
 using System.Linq;
-using Game.Aspects;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Game.Utils;
 using Game.Utils.TokenTables;
-using Game.Sounds;
 using PlayerProfile = Game.Components.PlayerProfile;
 using Building = Game.Data.Building;
 using Game.Data;
-using Path = Game.Data.Path;
+using Ixtarex.Engine;
+using Ixtarex.Aspects;
 using Game.Utils.Extensions;
-using Game.Utils.Extensions.TokenTables;
 
 namespace Game.Components.Gameplay.Buildings
 {
     [KeepInHeadlessMode(false), Component(path: "Buildings/")]
-    public class PathSegmentComponent : Engine.Component, IFastAccess
+    public class PathSegmentComponent : Ixtarex.Engine.Component, IFastAccess
     {
         /// <summary>
         /// A segment counts as valid only once it has a child object, because that child marks
@@ -30,11 +27,11 @@ namespace Game.Components.Gameplay.Buildings
         /// PathComponent.
         /// </summary>
         public PathComponent Owner => GameObject.FindComponent<PathComponent>(GameExt.FindDirection.Root);
-        public Engine.Vector3 StartPoint => GameObject.WorldPosition;
+        public Ixtarex.Engine.Vector3 StartPoint => GameObject.WorldPosition;
         /// <summary>
         /// With no child the segment has zero length, since the end falls back to the start point.
         /// </summary>
-        public Engine.Vector3 EndPoint => GameObject.Children.FirstOrDefault()?.WorldPosition ?? StartPoint;
+        public Ixtarex.Engine.Vector3 EndPoint => GameObject.Children.FirstOrDefault()?.WorldPosition ?? StartPoint;
 
         [Browsable(true)]
         public bool NeedReservation { get; set; }

@@ -2,11 +2,12 @@ using Portal.Common;
 using PlayerProfile = Game.Components.PlayerProfile;
 using Building = Game.Data.Building;
 using System.Linq;
-using Game.Aspects;
-using PromiseHelpers.Extensions;
-using PromiseHelpers;
 using Game.Utils;
 using Game.Utils.TokenTables;
+using Game.Data;
+using Ixtarex.Engine;
+using Ixtarex.Sequences;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings
 {
@@ -47,7 +48,7 @@ namespace Game.Components.Gameplay.Buildings
                 bool isArrow = false;
                 // Only the first Series campaign is checked, and an empty list is used when there
                 // is none, so no bubble comes from this block.
-                var list = Data.RaceCampaigns.Table.Where(rc => rc.Type == ChapterType.Series).FirstOrDefault()?.ChaptersList ?? new System.Collections.Generic.List<Data.RaceChapter>();
+                var list = Game.Data.RaceCampaigns.Table.Where(rc => rc.Type == ChapterType.Series).FirstOrDefault()?.ChaptersList ?? new System.Collections.Generic.List<Data.RaceChapter>();
 
                 foreach (var chapter in list)
                 {
@@ -59,7 +60,7 @@ namespace Game.Components.Gameplay.Buildings
                         if (progress.GetRaceProgress(raceId).trophies != Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg.RaceTrophy.All)
                         {
                             
-                            if(chapter.RaceList[raceId].ValidateRequirement(chapter, RacingrProgression) == Data.Race.EInvalidRaceReason.None)
+                            if(chapter.RaceList[raceId].ValidateRequirement(chapter, RacingrProgression) == Game.Data.Race.EInvalidRaceReason.None)
                             {
                                 // The first race that can be started right now shows the bubble at
                                 // once.

@@ -1,12 +1,13 @@
-using Game.Aspects;
 using Game.Utils;
 using Game.Utils.TokenTables;
 using System.Linq;
 using Portal.Common;
 using PlayerProfile = Game.Components.PlayerProfile;
 using Building = Game.Data.Building;
-using PromiseHelpers.Extensions;
-using PromiseHelpers;
+using Game.Data;
+using Ixtarex.Engine;
+using Ixtarex.Sequences;
+using Token = Game.Data.Token;
 
 #if PORTAL
 
@@ -55,7 +56,7 @@ namespace Game.Components.Gameplay.Buildings
                 && Inventory.GetToken(Token.KeyToken) > 0
                 && IsOperational)
             {
-                var trials = Data.RaceCampaigns.Table
+                var trials = Game.Data.RaceCampaigns.Table
                     .Where(rc => rc.Type == ChapterType.Trials && rc.ChaptersList.Count > 0)
                     .Select(c=>c.ChaptersList[0])
                     .ToList();
@@ -67,7 +68,7 @@ namespace Game.Components.Gameplay.Buildings
                     {
                         if (progress.GetRaceProgress(raceId).trophies != Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg.RaceTrophy.All)
                         {
-                            if (chapter.RaceList[raceId].ValidateRequirement(chapter, RacingrProgression) == Data.Race.EInvalidRaceReason.None)
+                            if (chapter.RaceList[raceId].ValidateRequirement(chapter, RacingrProgression) == Game.Data.Race.EInvalidRaceReason.None)
                             {
                                 return true;
                             }

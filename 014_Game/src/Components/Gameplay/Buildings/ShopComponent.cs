@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using Ixtarex;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Util;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
@@ -25,22 +24,16 @@ using Game.Online;
 using Game.Components.Map;
 using Game.Components.PlayerProfile;
 using Game.Components.Cheats;
-using Game.Components.Overlay.Shop;
-using Game.UI.GenericLists;
 using Game.Utils;
-using Game.Utils.Scheduler;
+using static Game.Utils.Scheduler;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using Portal.Config.Rules;
 
 using Random = System.Random;
 using static Game.Utils.Extensions.GameExt;
-using static Ixtarex.Util.NaughtyCat;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Abstract.Logic.Economy;
 using Ixtarex.Logs;
-using Game.Utils.TokenTables.Events;
-using Game.Utils.TokenTables.Extensions;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings
 {
@@ -513,7 +506,7 @@ namespace Game.Components.Gameplay.Buildings
 				0, false, null, false, null, false, "", GameObject);
 
 			// Check in advance if deposit will be successful
-			if(!Inventory.CanDeposit(giftTable, checkLimits: true, ctx: depositCtx)) return RespondError(new GameError());
+			if(!Inventory.CanDeposit(giftTable, validate: true, context: depositCtx)) return RespondError(new GameError());
 
 			// Retrieve price
 			var costTable = item.CostTable;
@@ -562,7 +555,7 @@ namespace Game.Components.Gameplay.Buildings
 			var opContext = new InventoryComponent.OperationContext(costTable,
 				InventoryComponent.OperationContext.EReason.Shop, InventoryComponent.OperationContext.EInteraction.OnlyIfError,
 				0, false, null, false, null, true, "", GameObject,
-				customTrack: InventoryComponent.OperationContext.TRACK_SHOP_REFRESH);
+				trackName: InventoryComponent.OperationContext.TRACK_SHOP_REFRESH);
 			
 			var opResult = await Inventory.WithdrawAsync(opContext);
 			if (!opResult.IsSuccess) return RespondError(new GameError());

@@ -11,27 +11,18 @@ using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
-using Game.Components.InGameNotifications;
 using Game.Components.Map;
-using Game.Components.Notifications;
-using Game.Components.Cinematics;
-using Game.Components.Recipe;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Utils;
-using Game.Components.Sound;
 using Game.Components.PlayerProfile;
-using Game.Components.Services;
-using Game.Components.Skills.Skill;
-using Game.Components.Skills;
-using Game.Components.UI;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Scripting;
-using Game.Services;
 using Game.UI;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings
 {
@@ -78,7 +69,7 @@ namespace Game.Components.Gameplay.Buildings
 
         public override bool CenterCamOnInteraction => false;
 
-        public StorageComponent() : base(Data.Building.EType.Storage)
+        public StorageComponent() : base(Game.Data.Building.EType.Storage)
         {
         }
 

@@ -1,7 +1,6 @@
 using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.VSSFramework;
 using Ixtarex.Sequences;
 using System.ComponentModel;
 using Game.Components.Gameplay.Utils;

@@ -1,7 +1,6 @@
 using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.VSSFramework;
 using System;
 using Ixtarex.Sequences;
 using System.ComponentModel;

@@ -9,7 +9,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework;
 
 namespace Game.Components.Gameplay.Buildings
 {
@@ -117,7 +116,7 @@ namespace Game.Components.Gameplay.Buildings
 			// regardless, passing false.
 			if(IsOperational) {
 				if (SelectedType != Upgrade.EType.UNKNOWN) {
-					var info = GetSharedUpgradeInfo(World, Data.UpgradingTarget, SelectedType);
+					var info = GetSharedUpgradeInfo(World, Data.UpgradingTarget, SelectedType, true);
 					info?.AddExtLevel(this);
 				}
 			}

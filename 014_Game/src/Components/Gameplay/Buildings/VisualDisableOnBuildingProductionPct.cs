@@ -9,6 +9,7 @@ namespace Game.Components.Gameplay.Buildings
     using Ixtarex.Aspects;
     using Ixtarex.Engine;
     using Ixtarex.Util;
+using Component = Ixtarex.Engine.Component;
 
 
     #region VisualDisableOnBuildingBase
@@ -23,7 +24,7 @@ namespace Game.Components.Gameplay.Buildings
         /// <summary>
         /// The fraction of stage time after which the visual turns off; 1 means at the very end.
         /// </summary>
-        [Util.Range(0f, 1)]
+        [Range(0f, 1)]
         public float FullPercentageToDeactivate { get; set; } = 1f;
         protected bool HasTimedUpdate  { get => TimedUpdateID != 0; }
 

@@ -5,12 +5,12 @@ namespace Game.Components.Gameplay.Buildings
     using Ixtarex.Engine;
     using Data.Generic.Extensions;
     using Ixtarex.Util;
-    using Utils.Extensions;
     using System.Linq;
     using Game.Data;
     using Ixtarex.Sequences;
     using Game.Components.PlayerProfile;
     using Game.Components.Gameplay.Buildings.Productions.Generic;
+    using Token = Game.Data.Token;
 
     [Component( "Buildings/" )]	
     [Scriptable]
@@ -58,7 +58,7 @@ namespace Game.Components.Gameplay.Buildings
                                 {
                                     // Each tier cost entry is checked on its own; one affordable
                                     // entry not yet Fulfilled is enough for the bubble.
-                                    if ( _invCmp.CanWithdraw( new Utils.TokenTables.BaseTokenTable( item.NextTierCostTable[ i ] ), false ) && item.GetNextTierCostState( i ) != PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled )
+                                    if ( _invCmp.CanWithdraw( new Game.Utils.TokenTables.BaseTokenTable( item.NextTierCostTable[ i ] ), false ) && item.GetNextTierCostState( i ) != PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled )
                                     {
                                         return true;
                                     }
@@ -258,7 +258,7 @@ namespace Game.Components.Gameplay.Buildings
         {
             if (TimedUpdateID != 0)
             {
-                Utils.Scheduler.CancelUpdate(ref TimedUpdateID);
+                Game.Utils.Scheduler.CancelUpdate(ref TimedUpdateID);
             }
         }
 
@@ -267,7 +267,7 @@ namespace Game.Components.Gameplay.Buildings
             // Only one timer lives at a time; a new schedule replaces the old one.
             StopTimedUpdate();
 
-            TimedUpdateID = Utils.Scheduler.ScheduleUpdate(delaySec, handler);
+            TimedUpdateID = Game.Utils.Scheduler.ScheduleUpdate(delaySec, handler);
         }
     }
 

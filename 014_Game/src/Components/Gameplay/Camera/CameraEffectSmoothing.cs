@@ -7,7 +7,7 @@ using Game.Components;
 
 namespace Game.Components.Gameplay.Camera
 {    
-    [Engine.Component( "Gameplay/Camera/CameraEffectSmoothing" )]
+    [Ixtarex.Engine.Component( "Gameplay/Camera/CameraEffectSmoothing" )]
     [KeepInHeadlessMode(false)]
     
  public class CameraEffectSmoothing :CameraBehaviorComponent
@@ -24,8 +24,8 @@ namespace Game.Components.Gameplay.Camera
     public EnumTypeToSmooth VariableTypeToSmooth { get { return _variableTypeToSmooth; } set { _variableTypeToSmooth = value;} }
     private EnumTypeToSmooth _variableTypeToSmooth = EnumTypeToSmooth.Orientation;
 
-    private Engine.Quaternion _lastOrientation;
-    private Engine.Vector3 _lastPosition;
+    private Ixtarex.Engine.Quaternion _lastOrientation;
+    private Ixtarex.Engine.Vector3 _lastPosition;
 
     private float _lastFOV;
     private float _lastMag;
@@ -94,27 +94,27 @@ namespace Game.Components.Gameplay.Camera
         base.OnUpdate();
         if (!Idle && _camera != null && Enabled)
         {
-            float abscissa = Curve.AbscisseType == CameraCurve.EAbscisseType.Time ? Curve.UpdateAbscisseTime(World.DeltaTime.Milliseconds) : Curve.Step;
+            float abscissa = Curve.AbscisseType == CameraCurve.abscisseType.Time ? Curve.UpdateAbscisseTime(World.DeltaTime.Milliseconds) : Curve.Step;
 
             //smoooth out orientation in pitch and yaw 
             if (VariableTypeToSmooth == EnumTypeToSmooth.Orientation)
             {
-                Engine.Angle angleRot = Engine.Quaternion.AngleBetween(_camera.GameObject.WorldRotation, _lastOrientation);
+                Ixtarex.Engine.Angle angleRot = Ixtarex.Engine.Quaternion.AngleBetween(_camera.GameObject.WorldRotation, _lastOrientation);
                 if (LogInfo)
-                    Debug.Log(string.Format("CameraRotationSmoothing abscissa={0}  tady={1}(deg)", abscissa, angleRot.Degrees));
+                    Ixtarex.Log.Debug(string.Format("CameraRotationSmoothing abscissa={0}  tady={1}(deg)", abscissa, angleRot.Degrees));
 
                 // Rotates from the previous frame's orientation toward the new one by the abscissa
                 // fraction of the gap, so an abscissa of 0.25 with a 40 degree gap moves 10
                 // degrees.
-                _camera.GameObject.WorldRotation = Engine.Quaternion.RotateTowards(_lastOrientation, _camera.GameObject.WorldRotation, abscissa * angleRot);
+                _camera.GameObject.WorldRotation = Ixtarex.Engine.Quaternion.RotateTowards(_lastOrientation, _camera.GameObject.WorldRotation, abscissa * angleRot);
 
             }
             //smoooth out position
             else  if (VariableTypeToSmooth == EnumTypeToSmooth.Position)
             {
-                float dist = Engine.Vector3.Distance(_camera.GameObject.WorldPosition, _lastPosition);
+                float dist = Ixtarex.Engine.Vector3.Distance(_camera.GameObject.WorldPosition, _lastPosition);
                 if (LogInfo)
-                    Debug.Log(string.Format("CameraRotationSmoothing abscissa={0} posY={1} dist={2}", abscissa, _camera.GameObject.WorldPosition.y, dist));
+                    Ixtarex.Log.Debug(string.Format("CameraRotationSmoothing abscissa={0} posY={1} dist={2}", abscissa, _camera.GameObject.WorldPosition.Y, dist));
                 if (dist != 0f)
                 {
                     // Same blend for position: with an abscissa of 0.5 and a 4 unit gap the camera
@@ -128,16 +128,16 @@ namespace Game.Components.Gameplay.Camera
             {
                 float distFov = _camera.FOV.Degrees - _lastFOV;
                 if (LogInfo)
-                    Debug.Log(string.Format("CameraRotationSmoothing abscissa={0} posY={1} distFOV={2}", abscissa, _camera.FOV.Degrees, distFov));
+                    Ixtarex.Log.Debug(string.Format("CameraRotationSmoothing abscissa={0} posY={1} distFOV={2}", abscissa, _camera.FOV.Degrees, distFov));
                 // Linear blend of the field of view, for example last 60, target 70 and abscissa
                 // 0.3 give 63 degrees.
-                _camera.FOV = Engine.Angle.FromDegrees(_lastFOV + abscissa * distFov);
+                _camera.FOV = Ixtarex.Engine.Angle.FromDegrees(_lastFOV + abscissa * distFov);
             }
             else if (VariableTypeToSmooth == EnumTypeToSmooth.Magnification)
             {
                 float distMag = _camera.Magnification - _lastMag;
                 if (LogInfo)
-                    Debug.Log(string.Format("CameraRotationSmoothing abscissa={0} posY={1} distMag={2}", abscissa, _camera.Magnification, distMag));
+                    Ixtarex.Log.Debug(string.Format("CameraRotationSmoothing abscissa={0} posY={1} distMag={2}", abscissa, _camera.Magnification, distMag));
                 if (distMag != 0f)
                 {
                     _camera.Magnification = _lastMag + abscissa * distMag;

@@ -3,11 +3,8 @@ using System.ComponentModel;
 using Game.Components.Gameplay.Conditions.Contexts;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using ILogProperties = Ixtarex.Logs.ILogProperties;
-using LogExt = Ixtarex.Logs.LogExt;
 using LogLevel = Ixtarex.Logs.LogLevel;
 using Ixtarex.Util;
-using Ixtarex.Engine.Math;
 using Game.Attributes;
 
 namespace Game.Components.Gameplay.Conditions

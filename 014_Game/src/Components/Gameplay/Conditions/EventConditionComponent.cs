@@ -3,8 +3,6 @@ using System.ComponentModel;
 using Game.Components.Gameplay.Conditions.Contexts;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using ILogProperties = Ixtarex.Logs.ILogProperties;
-using LogExt = Ixtarex.Logs.LogExt;
 using LogLevel = Ixtarex.Logs.LogLevel;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.Buildings.Events;

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using Game.Components.Gameplay.Conditions.Contexts;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using ILogProperties = Ixtarex.Logs.ILogProperties;
-using LogExt = Ixtarex.Logs.LogExt;
 using LogLevel = Ixtarex.Logs.LogLevel;
 using Ixtarex.Util;
 using Game.Components.PlayerProfile;

@@ -2,14 +2,10 @@ using Ixtarex.Engine;
 using System;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
-using Ixtarex.Engine.Scripts;
 using Ixtarex.Util;
-using Ixtarex.Engine.Math;
 using Game.Components.Gameplay.Conditions.Contexts;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using ILogProperties = Ixtarex.Logs.ILogProperties;
-using LogExt = Ixtarex.Logs.LogExt;
 using LogLevel = Ixtarex.Logs.LogLevel;
 using Game.Attributes;
 

@@ -2,7 +2,6 @@ using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
 using Ixtarex.Util;
-using Game.Aspects;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Map;
@@ -25,7 +24,7 @@ using System.Threading.Tasks;
 
 namespace Game.Components.Gameplay.Emotes
 {
-	[Aspect("APIS")]
+	[Aspect]
 	public class EmoteManagerComponent : GameComponent, IFastAccess
 	{
 		[Serializable]
@@ -120,7 +119,7 @@ namespace Game.Components.Gameplay.Emotes
 			public BuildingComponent HintBuildingInst { get { return GetHintBuilding(); } }
 
 			public ITokenTable CostTable { get { return _costTable ?? BaseTokenTable.Empty; } }
-			public ITokenTable RewardsTable { get { return _rewardsTable ?? Data.RewardsTable ?? BaseTokenTable.Empty; } }
+			public ITokenTable RewardsTable { get { return _rewardsTable ?? (ITokenTable)Data.RewardsTable ?? BaseTokenTable.Empty; } }
 
 
 			public EmoteInfo(EmoteManagerComponent owner, uint id)
@@ -451,7 +450,7 @@ namespace Game.Components.Gameplay.Emotes
 				return ReturnFailure(new GameError());
 
 			var opContext = new InventoryComponent.OperationContext(emote.RewardsTable, InventoryComponent.OperationContext.EReason.Emotes,
-				listenerObj: emote.ListenerObject);
+				origin: emote.ListenerObject);
 			Inventory.Deposit(opContext);
 
 			_TRACK_Gift(emote.RewardsTable);
@@ -470,8 +469,7 @@ namespace Game.Components.Gameplay.Emotes
 			if (Inventory == null)
 				return ReturnFailure(new GameError());
 
-			var opContext = new InventoryComponent.OperationContext(emote.CostTable, InventoryComponent.OperationContext.EReason.Emotes,
-				checkBalance: true, listenerObj: emote.ListenerObject);
+			var opContext = new InventoryComponent.OperationContext(emote.CostTable, InventoryComponent.OperationContext.EReason.Emotes, origin: emote.ListenerObject);
 
 			InventoryComponent.OperationResult opResult = await Inventory.WithdrawAsync(opContext);
 
@@ -479,7 +477,7 @@ namespace Game.Components.Gameplay.Emotes
 				return ReturnFailure();
 
 			var depositContext = new InventoryComponent.OperationContext(emote.RewardsTable, InventoryComponent.OperationContext.EReason.Emotes,
-				listenerObj: emote.ListenerObject);
+				origin: emote.ListenerObject);
 			Inventory.Deposit(depositContext);
 
 			_TRACK_Trade(emote.RewardsTable, emote.CostTable);
@@ -794,7 +792,7 @@ namespace Game.Components.Gameplay.Emotes
 				DateTime nextAvailTime = _GetCooldown(emote.Id);
 				// Created when no cooldown has been set or the stored one has expired.
 				if (!nextAvailTime.IsValid() || nextAvailTime.IsPast())
-					_emotes.AddOne()?.Init(emote);
+					_emotes.AddOne()?.Init(emote, null);
 			}
 		}
 

@@ -537,7 +537,7 @@ namespace Game.Components.Gameplay.MiniGames
       {
         return;
       }
-      var context = new InventoryComponent.OperationContext(new Utils.TokenTables.BaseTokenTable(tool, 1), 
+      var context = new InventoryComponent.OperationContext(new Game.Utils.TokenTables.BaseTokenTable(tool, 1), 
                                                             InventoryComponent.OperationContext.EReason.MiniGame,
                                                             InventoryComponent.OperationContext.EInteraction.OnlyIfError,
                                                             0,

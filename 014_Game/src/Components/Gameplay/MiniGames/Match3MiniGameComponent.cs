@@ -772,7 +772,7 @@ namespace Game.Components.Gameplay.MiniGames {
     };
     Int32 __v;
     if (!__FastAccessMap.TryGetValue(fastTokenKey, out __v))
-      __v = hjw(fastTokenKey, level + 1);
+      __v = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
     else
       __v |= level << 24;
     return __v;

@@ -2,7 +2,6 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 using System;
 using Game.Components.Map;
-using Ixtarex.EngineOnline.BaseServices;
 using System.Linq;
 using Game.Utils.TokenTables;
 using System.Threading.Tasks;
@@ -13,7 +12,7 @@ namespace Game.Components.Gameplay.Utils
 {
     [FastToken(nameof(MapArea), nameof(IsInteractive), nameof(AreAlienActionsIgnored), nameof(IsTimerSkippable), nameof(CenterCamOnInteraction))]
     [Component("Buildings/Utils/")]
-    public abstract class InteractableComponent : GameComponent
+    public abstract class InteractableComponent : GameComponent, IFastAccess
     {
         public static event InteractionHandler OnInteraction;
         public static bool InteractionLocked { get; internal set; } = false;
@@ -61,6 +60,45 @@ namespace Game.Components.Gameplay.Utils
         public virtual IEnumerable<IAction> GetSubActions(int index) => Enumerable.Empty<IAction>();
         protected void HandleAction(IAction action, int index) => MoreAsync.FireAndForgetTask(HandleActionAsync(action, index));
         protected virtual Task HandleActionAsync(IAction action, int index) => Task.CompletedTask;
+        #region Fast access
+        void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValue(token, level, value);
+        object IFastAccess.GetFastValue(int token, int level) => GetFastValue(token, level);
+
+        /// <summary>
+        /// Tokens 1 to 5 are the FastToken members, all read-only, so setting them does nothing.
+        /// </summary>
+        protected new void SetFastValue(int token, int level, object value)
+        {
+            if (level != 0)
+                base.SetFastValue(token, level - 1, value);
+            else if (token < 1 || token > 5)
+                throw new FastAccessException(token);
+        }
+
+        protected new object GetFastValue(int token, int level)
+        {
+            if (level != 0)
+                return base.GetFastValue(token, level - 1);
+            switch (token)
+            {
+                case 1: return MapArea;
+                case 2: return IsInteractive;
+                case 3: return AreAlienActionsIgnored;
+                case 4: return IsTimerSkippable;
+                case 5: return CenterCamOnInteraction;
+                default: throw new FastAccessException(token);
+            }
+        }
+
+        private static readonly string[] s_fastTokenNames = { nameof(MapArea), nameof(IsInteractive), nameof(AreAlienActionsIgnored), nameof(IsTimerSkippable), nameof(CenterCamOnInteraction) };
+
+        protected static int GetFastToken(FastTokenKey fastTokenKey, int level)
+        {
+            int index = fastTokenKey.TypeName == "[Game.dll]Game.Components.Gameplay.Utils.InteractableComponent" ? Array.IndexOf(s_fastTokenNames, fastTokenKey.MemberName) : -1;
+            return index < 0 ? fkh(fastTokenKey, level + 1) : (index + 1) | (level << 24);
+        }
+        #endregion
+
         public Task DoAction(IAction action, int index = -1)
         {
             if (action.IsHandled) return Task.CompletedTask;
@@ -124,11 +162,12 @@ namespace Game.Components.Gameplay.Utils
             bool IsDraggable { get; }
         }
 
-        public abstract class Action : IAction
+        public abstract class BaseAction : IAction
         {
             [Flags]
             protected enum EFeatures
             {
+                None = 0x0,
                 Level = 0x1,
                 Cost = 0x2,
                 Timer = 0x4,
@@ -162,7 +201,7 @@ namespace Game.Components.Gameplay.Utils
 
             private EFeatures _features = (EFeatures)0;
 
-            protected Action(InteractableComponent origin, bool enabled = true, EFeatures features = (EFeatures)0x0)
+            protected BaseAction(InteractableComponent origin, bool enabled = true, EFeatures features = (EFeatures)0x0)
             {
                 _features = features;
                 Origin = origin;

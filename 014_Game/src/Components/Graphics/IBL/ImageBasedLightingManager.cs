@@ -4,6 +4,7 @@ using Ixtarex.Templates;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Graphics.IBL
 {
@@ -85,7 +86,7 @@ namespace Game.Components.Graphics.IBL
 				ColladaFactory.AddShaderDefine("REQUEST_CUBE_MAP_IBL");
 			}
 			
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Desktop)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
 			{
 				ColladaFactory.AddShaderDefine("REQUEST_MASK_EDGE_SPECULAR");
 			}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
-using Ixtarex.Aspects.Definitions;
 using Ixtarex.Engine;
 
 namespace Game.Components.Graphics.MenuRoom

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.VSS;
 using Game.Data;
 using Game.Data.Cars;
-using Game.Module;
 using Game.Motion;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -20,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Game.Components.Utils;
-using Game.Utils.PlayableSelectionChecker;
 using Ixtarex.Util;
 
 namespace Game.Components.Graphics.MenuRoom
@@ -521,7 +519,7 @@ namespace Game.Components.Graphics.MenuRoom
             var hudCommand = World.GetGlobalComponent<HUDCommandComponent>();
             if (hudCommand != null && hideFadeScreen)
             {
-                hudCommand.ShowFadeScreen();
+                hudCommand.ShowFadeScreen(hudCommand.FadingTimeDefault);
             }
         
             if (_lastMainCameraRef != null && _lastMainCameraRef.Target != null && _lastMainCameraRef.Target.Destroyed == false)
@@ -572,7 +570,7 @@ namespace Game.Components.Graphics.MenuRoom
             var hudCommand = World.GetGlobalComponent<HUDCommandComponent>();
             if (hudCommand != null)
             {
-                hudCommand.ShowFadeScreen();
+                hudCommand.ShowFadeScreen(hudCommand.FadingTimeDefault);
             }
             _pointOnSplineUpdated = false;
             IsInLoading = true;
@@ -621,7 +619,7 @@ namespace Game.Components.Graphics.MenuRoom
             if (e.CancellationTokenSource.IsCancellationRequested == false)
             {
                 e.GameObject.SetFlag(GameObject.FlagsType.DontSave, false);
-                e.GameObject.SetStatus(GameObject.StatusFlags.Activated, false);
+                e.GameObject.SetStatus(GameObject.StatusFlags.Active, false);
 
                 e.GameObject.WorldPosition = GameObject.WorldPosition + -_topLeftLine.NormalizedDirection * _distSplineFromPlane;
                 var mesh = e.GameObject.FindComponent<MeshComponent>(GameExt.FindDirection.Leaf);
@@ -631,7 +629,7 @@ namespace Game.Components.Graphics.MenuRoom
                     if (e.CancellationTokenSource.IsCancellationRequested == false)
                     {
                         splineCreator.IsALoopSpline = false;
-                        if (splineCreator != null && splineCreator.GenerateSpline(silent: true))
+                        if (splineCreator != null && splineCreator.GenerateSpline(notShownOnExplorer: true))
                         {
                             checkifWeCanSetupCarOnSpline();
                         }
@@ -980,7 +978,7 @@ namespace Game.Components.Graphics.MenuRoom
                 }
                 else if (_alreadyShownCarMoveForThisRace)
                 {
-                    _menuCareerManager.AddLine(true, _playerCarLoader.LastObjectLoaded.AddGameObject(), _splinecreatorComponent, LineSpeed, endOfTrajectory: _lastRaceIndexCompletedThisNextRace);
+                    _menuCareerManager.AddLine(true, _playerCarLoader.LastObjectLoaded.AddGameObject(), _splinecreatorComponent, LineSpeed, initialPointPosition: _lastRaceIndexCompletedThisNextRace);
                     _menuCareerManager.AddCar(true, _playerCarLoader.LastObjectLoaded, _splinecreatorComponent, CarSpeed, 0, _lastRaceIndexCompletedThisNextRace);
                     MoveCameraToSeeThisPosition(_playerCarLoader.LastObjectLoaded.WorldPosition);
                 }
@@ -1152,7 +1150,7 @@ namespace Game.Components.Graphics.MenuRoom
                     // per unit takes 1200 ms. The tween runs from 0 to the delta, which is added
                     // to _cameraPosBeforeMove.
                     _cameraMovement = new Tween<float>(new TimeSpan(0, 0, 0, 0, GameMath.FloorInt(GameMath.Abs(_cameraMoveToDo) * timeToDoOneLengthItInMs)),
-                        0, _cameraMoveToDo, Interpolation.Lerp, Easing.Sine.EaseInOut);
+                        0, _cameraMoveToDo, Interpolation.Lerp, Ixtarex.Engine.UI.Animation.Easing.Sine.EaseInOut);
                     _cameraMovement.OnUpdate += UpdateCameraMovement;
                     _cameraMovement.OnFinish += FinishCameraMovement;
                     _cameraPosBeforeMove = _currentMoveOfTheCamera;

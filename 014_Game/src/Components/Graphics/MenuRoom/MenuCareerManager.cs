@@ -19,29 +19,29 @@ namespace Game.Components.Graphics.MenuRoom
     public class MenuCareerManager : Component
     {
         #region vars
-        [FastAccessAspect]
+        [FastAccess]
         MenuCareerLoader _menuCareerLoader = null;
-        [FastAccessAspect]
+        [FastAccess]
         List<BezierWalkerWithSpeed> _cars = new List<BezierWalkerWithSpeed>();
 
-        [FastAccessAspect]
+        [FastAccess]
         BezierWalkerWithSpeed _playerCar;
-        [FastAccessAspect]
+        [FastAccess]
         BezierWalkerWithSpeed _playerLine;
 
-        [FastAccessAspect]
+        [FastAccess]
         int _nextPointToStop = 0;
-        [FastAccessAspect]
+        [FastAccess]
         int _lastPointStopped = 0;
-        [FastAccessAspect]
+        [FastAccess]
         int _nextLinePointToStop = 0;
-        [FastAccessAspect]
+        [FastAccess]
         int _lastLinePointStopped = -1;
-        [FastAccessAspect]
+        [FastAccess]
         public PathIndicator PathIndicator;
-        [FastAccessAspect]
+        [FastAccess]
         float _lastProgressUpdated = -1f;
-        [FastAccessAspect]
+        [FastAccess]
         float _lastLineProgressUpdated = -1f;
 
         public int CurrentPointToStop { get => _lastPointStopped; set => _lastPointStopped = value; }
@@ -51,11 +51,11 @@ namespace Game.Components.Graphics.MenuRoom
 
         public Action<int> OnCarReachNewPoint;
 
-        [FastAccessAspect]
+        [FastAccess]
         float _initialCarSpeed = 0;
-        [FastAccessAspect]
+        [FastAccess]
         float _currentSpeed = 0;
-        [FastAccessAspect]
+        [FastAccess]
         float _progToDecelerate = 0;
 
         #endregion

@@ -13,19 +13,10 @@ using Game.Components.Graphics._2D;
 
 using Game.Components.Gameplay;
 using Ixtarex.Aspects;
-using Game.Shared;
-using static Game.Components.Gameplay.Buildings.BuildingRoomIndicator;
-using static Game.Components.Gameplay.IdleFarmableComponent;
 using Game.Utils.Extensions;
-using Game.Components.Shared;
 using Game.Utils;
 using System.IO;
-using Game.Components.App;
 using Game.Components.Utils;
-using Game.Loaders;
-using EngineOnline.Scripting;
-using Game.Components.Gameplay.Player;
-using Game.Components.GameServices;
 
 namespace Game.Components.Graphics.MenuRoom
 {
@@ -115,7 +106,7 @@ namespace Game.Components.Graphics.MenuRoom
         /// </summary>
         private void OnCutSceneStop(object sender, CinematicManager.CinematicEventArgs e)
         {
-			if (e.CinematicManagerState == CinematicManager.State.Stopped)
+			if (e.CinematicManagerState == CinematicManager.CinematicManagerState.Stop)
 			{
 				if (ResetCameraMainAfterCutscene)
 				{

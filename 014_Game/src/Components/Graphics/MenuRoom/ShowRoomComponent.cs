@@ -1,4 +1,4 @@
-using Ixtarex.Engine.Keyboard;
+using static Ixtarex.Engine.Keyboard;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -7,9 +7,10 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
-using Game.Inputs.FlashDevice;
+using static Game.Inputs.FlashDevice;
 using Game.Components.Level;
 using Ixtarex.Engine.Input;
+using Game.Data;
 
 namespace Game.Components.Graphics.MenuRoom
 {
@@ -120,13 +121,13 @@ namespace Game.Components.Graphics.MenuRoom
             PosX2 = CreateInputAction("PosX2");
             PosY2 = CreateInputAction("PosY2");
 
-            showRoomPreset.AddBinding("Zoom", Ixtarex.Engine.Mouse.InputSource.Mouse_Scroll_Up);
-            showRoomPreset.AddBinding("ZoomDown", Ixtarex.Engine.Mouse.InputSource.Mouse_Scroll_Down);
+            showRoomPreset.AddBinding("Zoom", Ixtarex.Engine.Mouse.InputSource.WheelPositive);
+            showRoomPreset.AddBinding("ZoomDown", Ixtarex.Engine.Mouse.InputSource.WheelNegative);
             showRoomPreset.AddBinding("Touch", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch0));
             showRoomPreset.AddBinding("MoveX", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch0DeltaX));
             showRoomPreset.AddBinding("MoveY", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch0DeltaY));
             showRoomPreset.AddBinding("Touch2", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch1));
-            showRoomPreset.AddBinding("Touch2", Ixtarex.Engine.Keyboard.Key.LEFT_CONTROL);
+            showRoomPreset.AddBinding("Touch2", Ixtarex.Engine.Keyboard.Key.LeftControl);
             showRoomPreset.AddBinding("MoveX2", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch1DeltaX));
             showRoomPreset.AddBinding("MoveY2", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch1DeltaY));
             showRoomPreset.AddBinding("PosX", new global::Game.Inputs.FlashDevice.Binding(InputSource.Touch0AbsX));
@@ -511,13 +512,13 @@ namespace Game.Components.Graphics.MenuRoom
         {
             // Works on the first showroom found in the world, so the UI can call it without
             // holding a reference. Does nothing if there is none.
-            ShowRoomComponent showRoomComponent = Ixtarex.Engine.GameApplication.Instance.World.Root.FindComponents<ShowRoomComponent>(Utils.Extensions.GameExt.FindDirection.Leaf).FirstOrDefault();
+            ShowRoomComponent showRoomComponent = Ixtarex.Engine.GameApplication.Instance.World.Root.FindComponents<ShowRoomComponent>(GameExt.FindDirection.Leaf).FirstOrDefault();
             showRoomComponent?.nextCar();
         }
 
         public static void PreviousCar()
         {
-            ShowRoomComponent showRoomComponent = Ixtarex.Engine.GameApplication.Instance.World.Root.FindComponents<ShowRoomComponent>(Utils.Extensions.GameExt.FindDirection.Leaf).FirstOrDefault();
+            ShowRoomComponent showRoomComponent = Ixtarex.Engine.GameApplication.Instance.World.Root.FindComponents<ShowRoomComponent>(GameExt.FindDirection.Leaf).FirstOrDefault();
             showRoomComponent?.previousCar();
         }
 

@@ -11,7 +11,7 @@ using Ixtarex.Engine.UI.Diagnostics;
 
 namespace Game.Components.Graphics.MenuRoom
 {
-    [ComponentDesc(DisplayName = "Graphics/Menu/VisualLoaderComponent", KeepInHeadlessMode = false)]
+    [Component("Graphics/Menu/VisualLoaderComponent"), KeepInHeadlessMode(false)]
     public class VisualLoaderComponent : Component, IFastAccess
     {
         public string LastObjectPathRequested = string.Empty;
@@ -32,7 +32,7 @@ namespace Game.Components.Graphics.MenuRoom
 
         public bool DisabledOnSpawn { get; set; } = false;
 
-        [Debug(DebugType.Debug)] 
+        [Debug("Debug")] 
         public static bool DisableTasksInVisualLoaders { get; set; } = false;
 
         //event
@@ -54,7 +54,7 @@ namespace Game.Components.Graphics.MenuRoom
         private List<LoadedObject> _loadedObjects = new List<LoadedObject>();
         static bool _diplayVisualLoader = false;
 
-        [Debug(DebugType.OSD)]
+        [Debug("OSD")]
         public static bool DisplayVisualLoader
         {
             get
@@ -359,7 +359,7 @@ namespace Game.Components.Graphics.MenuRoom
             }
 
             if (DisabledOnSpawn)
-                options |= CreateOptions.Disable;
+                options |= CreateOptions.Disabled;
     
             if (VisualContainer != null && path != null)
             {
@@ -479,7 +479,7 @@ namespace Game.Components.Graphics.MenuRoom
             Object.CanSave = false;
 
             // The object is enabled only when DisabledOnSpawn is off, because with it on the
-            // loader added CreateOptions.Disable on purpose.
+            // loader added CreateOptions.Disabled on purpose.
             if (Object.Enabled == false && !DisabledOnSpawn)
             {
                 Object.Enabled = true;

@@ -1,5 +1,4 @@
 using Ixtarex.Aspects;
-using Ixtarex.Aspects.Definitions;
 using Ixtarex.Engine;
 
 

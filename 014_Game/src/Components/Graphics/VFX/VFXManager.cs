@@ -109,7 +109,7 @@ namespace Game.Components.Graphics.VFX
         {
             // A level counts as racing when its template's directory contains "Speed_Control".
             // That choice picks the racing or tycoon preset template.
-            bool isRacing = Path.GetDirectoryName(e.Parameters.TemplateFile).Contains("Speed_Control");
+            bool isRacing = System.IO.Path.GetDirectoryName(e.Parameters.TemplateFile).Contains("Speed_Control");
 
             string path = isRacing ? "/Templates/VfxManager/racing.tx" : "/Templates/VfxManager/tycoon.tx";
 
@@ -661,7 +661,7 @@ namespace Game.Components.Graphics.VFX
         {
             // Spawning onto an object that is not a valid gameplay object returns null without
             // touching the pool.
-            if (VfxFile == null || attachedGameObject.IsValidGameplayObject() == false)
+            if (VfxFile == null || GameObjectExt.IsValidGameplayObject(attachedGameObject) == false)
                 return null;
 
             GameObject vfxGo = null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Util;
 using Game.Utils.Extensions;
 using Ixtarex.Templates;

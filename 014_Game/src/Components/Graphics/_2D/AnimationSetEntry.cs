@@ -10,10 +10,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using Ixtarex.Sequences;
 
-using Engine;
-using Engine.Messaging;
 
-using Game.Events;
 
 using Game.Data;
 using Game.Utils;

@@ -63,7 +63,7 @@ namespace Game.Components.Graphics._2D
             Texture2D tex = null;
             if (path == null || path == "")
             {
-                tex = Texture2D.FromSolidColor(Color32.Cyan, PixelFormat.R8G8B8A8);
+                tex = Texture2D.FromSolidColor(Color32.Cyan, PixelFormat.RGBA8);
                 //Loading invalid texture
             }
             else
@@ -76,13 +76,13 @@ namespace Game.Components.Graphics._2D
                     }
                     catch
                     {
-                        tex = Texture2D.FromSolidColor(Color.Cyan, PixelFormat.R8G8B8A8);
+                        tex = Texture2D.FromSolidColor(Color.Cyan, PixelFormat.RGBA8);
                         //Loading not found Texture
                     }
                 }
                 else
                 {
-                    tex = Texture2D.FromSolidColor(Color.Red, PixelFormat.R8G8B8A8);
+                    tex = Texture2D.FromSolidColor(Color.Red, PixelFormat.RGBA8);
                 }
             }
 
@@ -103,7 +103,7 @@ namespace Game.Components.Graphics._2D
             if (path == null || path == "")
             {
                 // Empty path gives black here, unlike the cyan of LoadTextureFromPath.
-                tex = Texture2D.FromSolidColor(Color32.Black, PixelFormat.R8G8B8A8);
+                tex = Texture2D.FromSolidColor(Color32.Black, PixelFormat.RGBA8);
             }
             else if (path.StartsWith(TexturePrefix + "#"))
             {
@@ -112,7 +112,7 @@ namespace Game.Components.Graphics._2D
                 // Parsing starts at the '#' itself; if parsing fails, the colour is whatever
                 // TryParseHex leaves in c.
                 Color32.TryParseHex(path.Substring(TexturePrefix.Length), out c);
-                tex = Texture2D.FromSolidColor(c, PixelFormat.R8G8B8A8);
+                tex = Texture2D.FromSolidColor(c, PixelFormat.RGBA8);
             }
             else
             {
@@ -124,13 +124,13 @@ namespace Game.Components.Graphics._2D
                     }
                     catch
                     {
-                        tex = Texture2D.FromSolidColor(Color.Red, PixelFormat.R8G8B8A8);
+                        tex = Texture2D.FromSolidColor(Color.Red, PixelFormat.RGBA8);
                         //Loading not found Texture
                     }
                 }
                 else
                 {
-                    tex = Texture2D.FromSolidColor(Color.Red, PixelFormat.R8G8B8A8);
+                    tex = Texture2D.FromSolidColor(Color.Red, PixelFormat.RGBA8);
                     //Loading invalid texture
                 }
             }

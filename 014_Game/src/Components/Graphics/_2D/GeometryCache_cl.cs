@@ -6,12 +6,8 @@ using Ixtarex.Aspects;
 using Ixtarex.Util;
 using Ixtarex.Engine;
 
-using Engine;
-using Engine.Messaging;
 
 using Game.Engine;
-using Game.Components.Enums;
-using Game.Systems;
 using Game.Utils;
 
 using Ixtarex.Sequences;
@@ -534,7 +530,7 @@ namespace Game.Components.Graphics._2D
 			// recorded as PartId.
 			int previousPartCount = meshComponent.GetPartCount();
 
-			m_part = (MeshPart<Vertex>)meshComponent.AddPart<Vertex>( Ixtarex.Engine.PrimitiveType.TriangleList, m_iVertexCount, m_iIndexCount, mat, MeshOptions.E_Auto );
+			m_part = (MeshPart<Vertex>)meshComponent.AddPart<Vertex>( Ixtarex.Engine.PrimitiveType.TriangleList, m_iVertexCount, m_iIndexCount, mat, MeshOptions.None );
 
 			PartId = -1;
 			if ( m_part != null )
@@ -573,7 +569,7 @@ namespace Game.Components.Graphics._2D
 			{
 				// This assumes m_part is not null. If AddPart returned null, the upload here would
 				// fail.
-				m_part.SetVertices( TargetVertexArray, MeshVertexOptions.E_Nothing );
+				m_part.SetVertices( TargetVertexArray, MeshVertexOptions.None );
 				m_part.SetIndices( TargetIndexArray, MeshIndexOptions.E_NoOptimize );
 			}
 

@@ -292,7 +292,7 @@ namespace Game.Components.Graphics._2D
                     [new FastTokenKey("[Game.dll]Game.Components.Graphics._2D.RootSpriteController", "CameraDistanceLayer")] = 3,
                 };
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = SpriteRenderableComponent.hev(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = SpriteRenderableComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
         }

@@ -613,7 +613,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 		public override void OnEditorUpdate()
 		{
 			List<SpriteRenderableComponent> cacheSpriteRenderableEditorUpdateSet = SpriteRenderableEditorUpdateSet.ToList();
-			if(( World as World) .PlayMode == PlayMode.Editor)
+			if(( World as World) .PlayMode == PlayMode.Stopped)
 			{
 			foreach(SpriteRenderableComponent src in cacheSpriteRenderableEditorUpdateSet)
 			{
@@ -1075,7 +1075,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 							ometc.InvalidateAllParts();
 							ometc.AllowImplicitBoundingBoxUpdate = false;
 							ometc.Enabled = true;
-							ometc.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.CULL_TO_FRUSTUM_AND_OCCLUSION_BOX_2);
+							ometc.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.EAC_FRUSTUM_BOX);
 						}
 						else
 						{
@@ -1195,7 +1195,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 								BatchRenderDescriptor_cl value = BatchRenderDescriptorArray[key];
 								Int32 layer = value.material_layer;
 								
-								(entry.Value.BatchedMeshComponent as MeshComponent).RegisterForRendering(0, entry.Value.BatchedMaterial.Handle, SceneNodeComponent.RenderPass.OPAQUE, new Vector3(), layer);
+								(entry.Value.BatchedMeshComponent as MeshComponent).RegisterForRendering(0, entry.Value.BatchedMaterial.Handle, SceneNodeComponent.RenderPass.Solid, new Vector3(), layer);
 
 							}
 						}
@@ -1210,7 +1210,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 			{
 				//-------------------------------------
 				// Second sprite group (non-batched)
-				RenderSpriteBaseComponentList(SpriteBaseComponentFromDagListCache, SceneNodeComponent.RenderPass.ALPHA, ref drawCallCount, -1 );
+				RenderSpriteBaseComponentList(SpriteBaseComponentFromDagListCache, SceneNodeComponent.RenderPass.Transparent, ref drawCallCount, -1 );
 				SpriteBaseComponentFromDagListCache = null;
 			}
 
@@ -1711,7 +1711,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 
 						gbcd.BatchedMeshComponent = GridGameLayerObjectList[sbc.CurrentBatchingRenderLayerIndex].AddComponent<MeshComponent>();
 						gbcd.BatchedMeshComponent.AllowImplicitBoundingBoxUpdate = false;
-						gbcd.BatchedMeshComponent.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.CULL_TO_FRUSTUM_AND_OCCLUSION_BOX_2);
+						gbcd.BatchedMeshComponent.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.EAC_FRUSTUM_BOX);
 
 						gbcd.BatchedRegistrationInfoList = new DynamicList<GridBatchingCellData.RegistrationInfo_st>(16,16, GridBatchingCellData.RegistrationInfo_st.NOT_INITIALIZED);
 						gbcd.BatchedVertexList = new DynamicList<Vertex>(bd.NUM_VERTEX_PER_SPRITE_MESH * 16,bd.NUM_VERTEX_PER_SPRITE_MESH*16);
@@ -2365,7 +2365,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 
 									gbcd.BatchedMeshComponent = GridGameLayerObjectList[brli].AddComponent<MeshComponent>();
 									gbcd.BatchedMeshComponent.AllowImplicitBoundingBoxUpdate = false;
-									gbcd.BatchedMeshComponent.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.CULL_TO_FRUSTUM_AND_OCCLUSION_BOX_2);
+									gbcd.BatchedMeshComponent.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.EAC_FRUSTUM_BOX);
 
 									gbcd.BatchedRegistrationInfoList = new DynamicList<GridBatchingCellData.RegistrationInfo_st>(16,16 ,GridBatchingCellData.RegistrationInfo_st.NOT_INITIALIZED);
 									gbcd.BatchedVertexList = new DynamicList<Vertex>(bhd.NUM_VERTEX_PER_SPRITE_MESH * 16,bhd.NUM_VERTEX_PER_SPRITE_MESH*16);
@@ -2534,10 +2534,9 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 			case SpriteBaseComponent.SpriteRenderLayer.AlphaTest_No_Bend:
 				switch(cm)
 				{
-				case SpriteBaseComponent.ColorMap_e.Default:
+				case SpriteBaseComponent.ColorMap_e.None:
 					return 3;
 				default:
-				case SpriteBaseComponent.ColorMap_e.Colormap_uisprite0:
 					return 4;
 				}
 			case SpriteBaseComponent.SpriteRenderLayer.AlphaTest_Shiny:

@@ -703,7 +703,7 @@ namespace Game.Components.Graphics._2D
             }
             else
             {
-                RootSpriteControllerCache.UpdateRegistrationForRendering();
+                RootSpriteControllerCache.UpdateRegistrationForRendering(false, false);
             }
         }
 

@@ -12,18 +12,13 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using Ixtarex.Sequences;
 
-using Engine;
-using Engine.Messaging;
 
-using Game.Components.Interface;
 using Game.Components.Gameplay;
-using Game.Components.Gameplay.Trigger;
 using Game.Components.Graphics;
-using Game.Components.Enums;
-using Game.Events;
 
 using Game.Data;
 using Game.Utils;
+using Component = Ixtarex.Engine.Component;
 
 #endregion
 

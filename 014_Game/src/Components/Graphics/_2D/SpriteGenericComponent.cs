@@ -13,7 +13,6 @@ using Game.Utils.Extensions;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Ixtarex.Aspects;
-using ProceduralNoiseProject;
 
 namespace Game.Components.Graphics._2D
 {
@@ -124,9 +123,9 @@ namespace Game.Components.Graphics._2D
 
         public void SetTemplateOverrideAll()
         {
-            SetTemplateOverride(TName.PropertyName("SpriteConfig"));
-            SetTemplateOverride(TName.PropertyName("SpriteSetting"));
-            SetTemplateOverride(TName.PropertyName("SpriteState"));
+            SetTemplateOverride(TName.PropertyName("SpriteConfig"), true);
+            SetTemplateOverride(TName.PropertyName("SpriteSetting"), true);
+            SetTemplateOverride(TName.PropertyName("SpriteState"), true);
         }
 
         [Category("EntryData")]

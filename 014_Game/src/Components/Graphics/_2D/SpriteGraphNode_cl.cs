@@ -2,12 +2,9 @@ using Ixtarex.Engine;
 
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Graphics.Common;
 using Game.Components.Graphics._2D;
-using Game.Components.Graphics._2D.Physics;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils._2D;
 namespace Game.Components.Graphics._2D
 {
     // Represent the informations about the SpriteComponent which are used for the graph decomposition

@@ -2,6 +2,7 @@ using Ixtarex.Engine;
 using Ixtarex.Aspects;
 using Ixtarex.Templates;
 using System.ComponentModel;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Graphics._2D
 {

@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Graphics._2D
 {

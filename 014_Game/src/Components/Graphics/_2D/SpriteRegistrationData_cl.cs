@@ -1,5 +1,4 @@
 #region Using directives
-using Engine;
 using Game.Utils;
 using System.Collections.Concurrent;
 using Game.Data;

@@ -3,20 +3,16 @@ using System.Linq;
 using System.Reflection;
 
 using Ixtarex.Engine;
-using Ixtarex.Game.Events;
 using Game.Components.Gameplay;
-using Game.Components.Graphics.Common;
-using Game.Components.Gameplay.Projectiles;
-using Game.Components.Gameplay.Units.Attackers;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Utils;
 using System.ComponentModel;
-using Game.Utils._2D;
 using Game.Utils.Extensions;
 
 using Game.Components.Gameplay.Buildings;
 using Ixtarex.Templates;
 using Ixtarex.Sequences;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Graphics._2D
 {
@@ -103,41 +99,41 @@ namespace Game.Components.Graphics._2D
         public float TileDepth { get; set; } = 1;
 
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(true)]
         public float EffectiveTileWidth { get => BuildingComponentCache?.Width ?? TileWidth; }
 
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(true)]
         public float EffectiveTileDepth { get => BuildingComponentCache?.Depth ?? TileDepth; }
 
 
         //TemplateIgnore
         [Browsable(false)]
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         public float TileRadius { get => Math.Max(EffectiveTileDepth, EffectiveTileWidth); }
 
 
         // graph access ids
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(false)]
         public int GraphAccessId { get; set; } = -1;
 
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(true)]
         public bool DebugGraph { get; set; } = false;
 
         // SPRITE GRAPH
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(false)]
         public GameObject GeneratedComposedRootObjectCache = null;
         
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(false)]
         public RootSpriteController RootSpriteControllerCache = null;
 
@@ -146,11 +142,11 @@ namespace Game.Components.Graphics._2D
         public BuildingComponent BuildingComponentCache { get; private set; }
 
         [Browsable(false)]
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         public GameObject BuildingObjectCache = null;
 
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(false)]
         public bool HierarchyChildOfNodeCTRL = false;
 
@@ -165,7 +161,7 @@ namespace Game.Components.Graphics._2D
 
 
         //TemplateIgnore
-        [Templates.TemplateIgnore]
+        [TemplateIgnore]
         [Browsable(false)]
         public bool m_visualDirty = true;
 

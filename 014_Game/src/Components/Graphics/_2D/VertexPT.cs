@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.Graphics;
-using Ixtarex.Engine.Materials;
 
 namespace Game.Components.Graphics._2D
 {

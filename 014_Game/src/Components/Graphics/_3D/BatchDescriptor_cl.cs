@@ -19,7 +19,7 @@ namespace Game.Components.Graphics._3D
         public Material MATERIAL = null;
 
         // A Glitch Vertex Descriptor Basis.
-        public GlitchVertexDescriptor GVD = null;
+        public GlitchVertexDescriptor GVD = default;
 
 
         /////////////////////
@@ -303,7 +303,7 @@ namespace Game.Components.Graphics._3D
                 this.IndexPerBlock = indexPerBlock;
 
                 MESH = bd.OBJECT.AddComponent<MeshComponent>();
-                MESH.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.CT_NONE);
+                MESH.SetAutomaticCulling(glitch.scene.E_CULLING_TYPE.EAC_OFF);
                 MESH.AllowImplicitBoundingBoxUpdate = false;
 
                 MATERIAL = bd.MATERIAL.Clone(true);
@@ -380,32 +380,32 @@ namespace Game.Components.Graphics._3D
                 {
                     // The first allocation creates the part with zeroed vertex and index data;
                     // later growth resizes that part instead.
-                    var newPart = MESH.AddPart(PrimitiveType.PT_TRIANGLES, gvd, newNumVertex, newNumIndex, MATERIAL, BD.MemoryConfig.USE_SINGLE_BUFFER ? MeshOptions.NONE : MeshOptions.INDEX_SHORT_BUFFER | MeshOptions.VERTEX_BUFFER);
+                    var newPart = MESH.AddPart(PrimitiveType.TriangleList, gvd, newNumVertex, newNumIndex, MATERIAL, BD.MemoryConfig.USE_SINGLE_BUFFER ? MeshOptions.None : MeshOptions.INDEX_SHORT_BUFFER | MeshOptions.VERTEX_BUFFER);
                     MESH.SetBoundingBox(new AxisBox3());
 
 
                     Byte[] vertex = new Byte[newNumVertex * gvd.VertexSize];
-                    newPart.SetVertices(vertex, MeshVertexOptions.NONE);
+                    newPart.SetVertices(vertex, MeshVertexOptions.None);
                     UInt16[] indices = new UInt16[newNumIndex];
-                    newPart.SetIndices(indices, MeshIndexOptions.SHORT_VALUE);
+                    newPart.SetIndices(indices, MeshIndexOptions.U16);
 
 
                     if (BD.MemoryConfig.USE_UNBIND_BUFFER)
                     {
-                        MESH.UnbindVertexBuffer();
-                        MESH.UnbindIndexBuffer();
+                        MESH.UnbindVertexBuffer(0);
+                        MESH.UnbindIndexBuffer(0);
                     }
 
 
                     // The primitive count covers every allocated block, whether used or not.
-                    MESH.GetPart().PrimitiveCount = PrimitivePerBlock * newNumBlock;
+                    MESH.GetPart(0).PrimitiveCount = PrimitivePerBlock * newNumBlock;
                 }
 
                 // Resize buffers to desired number of elements
                 else
                 {
-                    MESH.GetPart().ResizeMeshPart(newNumVertex, newNumIndex, false, true);
-                    MESH.GetPart().PrimitiveCount = PrimitivePerBlock * newNumBlock;
+                    MESH.GetPart(0).ResizeMeshPart(newNumVertex, newNumIndex, false, true);
+                    MESH.GetPart(0).PrimitiveCount = PrimitivePerBlock * newNumBlock;
                 }
 
 

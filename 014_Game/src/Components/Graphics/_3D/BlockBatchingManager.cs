@@ -294,11 +294,11 @@ namespace Game.Components.Graphics._3D
                                 byte[] vertices = null;
                                 int startIndex = 0;
                                 int vertexCount = 0;
-                                part0.GetVertices(ref vertices, ref startIndex, ref vertexCount);
+                                part0.GetVertices(out vertices, out startIndex, out vertexCount);
 
                                 var indices = part0.GetIndices<ushort>(MeshIndexOptions.NoCopy);
 
-                                var newPart = nonBatchedResult.MC.AddPart(PrimitiveType.TRIANGLE_LIST,
+                                var newPart = nonBatchedResult.MC.AddPart(PrimitiveType.TriangleList,
                                     part0.GlitchVertexDescriptor,
                                     part0.VertexCount,
                                     part0.IndexCount,
@@ -1436,7 +1436,7 @@ namespace Game.Components.Graphics._3D
                     Vector4 byteBlock0 = new Vector4(float.MaxValue, float.MaxValue, float.MaxValue, 1);
                     // The far-away position is encoded as float data sized to this field's type
                     // and array length.
-                    byte[] byteBlock1 = ByteArrayUtils.Vector4ToByteArray(byteBlock0, VertexAttributeTypes.FLOAT, (int)GVDSafe.FieldTypesSizes[fieldIndex], (int)GVDSafe.FieldArraySizes[fieldIndex]);
+                    byte[] byteBlock1 = ByteArrayUtils.Vector4ToByteArray(byteBlock0, VertexAttributeTypes.Float, (int)GVDSafe.FieldTypesSizes[fieldIndex], (int)GVDSafe.FieldArraySizes[fieldIndex]);
                     Buffer.BlockCopy(byteBlock1, 0, V, fieldOffset, (int)(GVDSafe.FieldTypesSizes[fieldIndex] * GVDSafe.FieldArraySizes[fieldIndex]));
                 }
             }
@@ -1452,7 +1452,7 @@ namespace Game.Components.Graphics._3D
 
                 byte[] VERTICES = RD.VERTICES[l];
 
-                if ((VERTICES == null) && (attr != VertexAttributes.BatchID))
+                if ((VERTICES == null) && (attr != VertexAttributes.InstanceId))
                 { continue; }
 
                 for (int index = 0, endIndex = vertexMap.Length; index < endIndex; index++)
@@ -1469,7 +1469,7 @@ namespace Game.Components.Graphics._3D
 
                     int baseLocation = blockIndex * (int)GVDSafe.VertexSize + (int)GVDSafe.FieldOffsets[l];
 
-                    if (attr == VertexAttributes.BatchID)
+                    if (attr == VertexAttributes.InstanceId)
                     {
                         // The BatchID attribute receives the block index as a float. This lets the
                         // shader pick the matching ObjectInstanceWorld entry that

@@ -3,7 +3,6 @@ using System.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
-using Game.Components.Rendering;
 using Ixtarex.Util;
 using System.ComponentModel;
 using Game.Components.PlayerProfile;
@@ -295,7 +294,7 @@ namespace Game.Components.Graphics._3D
 
                     if (!loadBase)
                     {
-                        BreakTopLevelTemplate();
+                        this.BreakTopLevelTemplate();
                     }
                     else
                     {

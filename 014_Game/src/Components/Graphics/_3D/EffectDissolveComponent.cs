@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using System.ComponentModel;
-using Ixtarex.Engine.Math;
 
 using Ixtarex.Templates;
 using Ixtarex.Aspects;

@@ -113,7 +113,7 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 	public override void OnEditorUpdate()
 	{
 		// Positions are only refreshed from here in editor play mode.
-		if (base.World.PlayMode == PlayMode.WP_EDITOR)
+		if (base.World.PlayMode == PlayMode.Stopped)
 		{
 			var ar = GBCDM.GetAllKeys();
 			for (int i = 0; i < ar.Length; i++)
@@ -390,17 +390,17 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 			var startVertexOffset = 0;
 			var VERTICES = batchData.VERTICES;
 			// tool mesh render invalid the first vertex, so graident pattern's result started at second. 
-			var tmpIndex = SGVD.FieldAttributesReverseMap[(int)VertexAttributes.POSITION];
+			var tmpIndex = SGVD.FieldAttributesReverseMap[(int)VertexAttributes.Position];
 			// FieldAttributesReverseMap yields an index at or beyond FieldCount when the
 			// descriptor has no position field, so the marker write is skipped for such layouts.
 			if (tmpIndex < SGVD.FieldCount)// Vertex descriptor have Position data
 			{
 				var tmpAttrib = (VertexAttributes)SGVD.FieldAttributes[tmpIndex];
-				if (tmpAttrib == VertexAttributes.POSITION)
+				if (tmpAttrib == VertexAttributes.Position)
 				{
 					var tmpOffset = (int)SGVD.FieldOffsets[tmpIndex];
 					var tmpVector = new Vector4(float.MaxValue, float.MaxValue, float.MaxValue, 1);
-					var tmpArray = ByteArrayUtils.Vector4ToByteArray(tmpVector, VertexAttributeTypes.FLOAT32, (int)SGVD.FieldTypesSizes[tmpIndex], (int)SGVD.FieldArraySizes[tmpIndex]);
+					var tmpArray = ByteArrayUtils.Vector4ToByteArray(tmpVector, VertexAttributeTypes.Float, (int)SGVD.FieldTypesSizes[tmpIndex], (int)SGVD.FieldArraySizes[tmpIndex]);
 					Buffer.BlockCopy(tmpArray, 0, VERTICES, tmpOffset, (int)(SGVD.FieldTypesSizes[tmpIndex] * SGVD.FieldArraySizes[tmpIndex]));
 				}
 			}
@@ -417,7 +417,7 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 				var tmp = rawData.VERTICES[k];
 				// INFO_0 is written even when the source mesh has no data for it, because its
 				// value comes from the block index and not from the mesh.
-				if (tmp == null && va != VertexAttributes.INFO_0) continue;
+				if (tmp == null && va != VertexAttributes.InstanceId) continue;
 				for (int j = 0; j < vim.Length; j++)
 				{
 					var vertexIndex = vim[j];
@@ -430,16 +430,16 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 						var dbase = vertexIndex;
 						var dstOffset = dbase * (int)SGVD.VertexSize + (int)SGVD.FieldOffsets[k];
 						#region Vertex Patching
-						if (va == VertexAttributes.INFO_0)
+						if (va == VertexAttributes.InstanceId)
 						{
 							// Every vertex of the block gets the block index as a float in INFO_0;
 							// for example, block 5 stores 5.0f in each of its vertices.
 							var blockIndexBytes = BitConverter.GetBytes((float)blockIndex);
 							Buffer.BlockCopy(blockIndexBytes, 0, VERTICES, dstOffset, vTotalLength);
 						}
-						else if (va == VertexAttributes.POSITION)
+						else if (va == VertexAttributes.Position)
 						{
-							var positionVec4 = tmp.ByteArrayToVector4(sbase * vTotalLength, vt, vstride, vbalength);
+							var positionVec4 = ByteArrayUtils.ByteArrayToVector4(tmp, sbase * vTotalLength, vt, vstride, vbalength);
 							// W is forced to 1 so that the translation in the world matrix is
 							// applied to the position.
 							positionVec4.W = 1;
@@ -519,11 +519,11 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 			var tmpAttrib = (VertexAttributes)SGVD.FieldAttributes[tmpIndex];
 			// Unlike the valid path, the marker is only written when field 0 is the position, and
 			// the vertices are re-sent only in that case; the indices are always rewritten.
-			if (tmpAttrib == VertexAttributes.POSITION)
+			if (tmpAttrib == VertexAttributes.Position)
 			{
 				var tmpVector = new Vector4(float.MaxValue, float.MaxValue, float.MaxValue, 1);
 				// tool mesh render invalid the first vertex, so graident pattern's result started at second. 
-				var tmpArray = ByteArrayUtils.Vector4ToByteArray(tmpVector, VertexAttributeTypes.FLOAT32, (int)SGVD.FieldTypesSizes[tmpIndex], (int)SGVD.FieldArraySizes[tmpIndex]);
+				var tmpArray = ByteArrayUtils.Vector4ToByteArray(tmpVector, VertexAttributeTypes.Float, (int)SGVD.FieldTypesSizes[tmpIndex], (int)SGVD.FieldArraySizes[tmpIndex]);
 				var tmpOffset = (int)SGVD.FieldOffsets[tmpIndex];
 				Buffer.BlockCopy(tmpArray, 0, VERTICES, tmpOffset, (int)(SGVD.FieldTypesSizes[tmpIndex] * SGVD.FieldArraySizes[tmpIndex]));
 				((MeshComponent.MeshPartInternal)bm).SetVertices(VERTICES, batchData.BD.BatchConfig.BlockConfig.NUM_VERTEX_PER_BLOCK, (int)SGVD.VertexSize, startVertexOffset, vertexOffset);

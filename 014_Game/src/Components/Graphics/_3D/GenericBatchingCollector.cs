@@ -2,7 +2,6 @@ using System;
 using Ixtarex.Engine;
 using Ixtarex.Engine.Input;
 using Game.Utils;
-using Game.Customization;
 using System.Runtime.CompilerServices;
 
 namespace Game.Components.Graphics._3D

@@ -3,7 +3,6 @@ using Ixtarex.Engine;
 using Ixtarex.Templates;
 using System.Linq;
 using System.ComponentModel;
-using Assets.Scripts.GlobalData;
 using Game.Components.Graphics._3D;
 using Ixtarex.Aspects;
 

@@ -2,6 +2,7 @@ using Ixtarex.Engine;
 
 using Ixtarex.Templates;
 using System.ComponentModel;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Graphics._3D
 {

@@ -16,6 +16,7 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using System.Runtime.CompilerServices;
 using EngineOnline.Engine;
+using Component = Ixtarex.Engine.Component;
 
 
 namespace Game.Components.Graphics._3D
@@ -426,8 +427,8 @@ namespace Game.Components.Graphics._3D
 
 					// Parts that are neither triangle lists nor strips still add to the totals
 					// above, but they are never counted in any batch.
-					if (mp.PrimitiveType != PrimitiveType.PrimitiveType_TriangleList && 
-						mp.PrimitiveType != PrimitiveType.PrimitiveType_TriangleStrip )
+					if (mp.PrimitiveType != PrimitiveType.TriangleList && 
+						mp.PrimitiveType != PrimitiveType.TriangleStrip )
 					{
 						
 					}
@@ -676,7 +677,7 @@ namespace Game.Components.Graphics._3D
 				
 				for (int j = 0; j < numMeshSections; ++j)
 				{
-					MeshPart mp = mc.AddPart(PrimitiveType.PrimitiveType_TriangleList, glitchVD, FileDataList[i].GFD[j].VertexCount,
+					MeshPart mp = mc.AddPart(PrimitiveType.TriangleList, glitchVD, FileDataList[i].GFD[j].VertexCount,
 												FileDataList[i].GFD[j].IndexCount, bd.RD[i].MATERIAL);
 
 					if(FileDataList[i].TAD != null && matDescr.Count != 0)

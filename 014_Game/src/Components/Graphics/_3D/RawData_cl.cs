@@ -65,6 +65,85 @@ namespace Game.Components.Graphics._3D
             // the array is passed by ref.
             RawDataArray = null;
         }
+
+        /// <summary>
+        /// One entry per part of the mesh, laid out for the part's material switched to its
+        /// technique named with appendTech added; null for a part whose material has no such
+        /// technique.
+        /// </summary>
+        public static void CreateRawDataArrayFromMesh(MeshComponent mc, ref RawData_cl[] RawDataArray, string appendTech)
+        {
+            RawDataArray = new RawData_cl[mc.PartCount];
+            for (int i = 0; i < RawDataArray.Length; ++i)
+            {
+                MeshPart part = mc.GetPart(i);
+                Material material = part.Material;
+                if (material == null)
+                {
+                    continue;
+                }
+
+                string technique = material.CurrentTechnique + appendTech;
+                if (material.GetTechniqueId(technique) < 0)
+                {
+                    continue;
+                }
+
+                Material clone = material.Clone(true);
+                clone.CurrentTechnique = technique;
+                RawDataArray[i] = CreateFromMeshPart(part, clone);
+            }
+        }
+
+        /// <summary>
+        /// The part's vertices, one stream per field of the material technique's layout and
+        /// converted to that field's type, and its indices. A field the part has no data for
+        /// keeps a null stream.
+        /// </summary>
+        public static RawData_cl CreateFromMeshPart(MeshPart part, Material material)
+        {
+            GlitchVertexDescriptor gvd = BatchingUtils.CreateVertexDescriptorFromTechniqueAttributeDescriptor(material.GetCurrentTechniqueAttributeDescriptor());
+            var target = new BatchingUtils.SafeGlitchVertexDescriptor(gvd);
+            var source = new BatchingUtils.SafeGlitchVertexDescriptor(part.GlitchVertexDescriptor);
+
+            RawData_cl rd = new RawData_cl();
+            rd.MATERIAL = material;
+            rd.GVD = gvd;
+            rd.VertexCount = part.VertexCount;
+            rd.VERTICES = new byte[target.FieldCount][];
+
+            for (int k = 0; k < target.FieldCount; ++k)
+            {
+                var attribute = (VertexAttributes)target.FieldAttributes[k];
+                if (!part.HasAttribute(attribute))
+                {
+                    continue;
+                }
+
+                byte[] vertices;
+                int vertexCount;
+                int vertexSize;
+                part.GetVertices(attribute, out vertices, out vertexCount, out vertexSize);
+
+                int typeSize = (int)target.FieldTypesSizes[k];
+                int arraySize = (int)target.FieldArraySizes[k];
+                uint sourceField = source.FieldAttributesReverseMap[(int)attribute];
+                if (vertexSize == typeSize * arraySize || sourceField >= source.FieldCount)
+                {
+                    rd.VERTICES[k] = vertices;
+                    continue;
+                }
+
+                var converted = new byte[typeSize * arraySize * vertexCount];
+                Game.Utils.ByteArrayUtils.ConvertStream(converted, 0, (VertexAttributeTypes)target.FieldTypes[k], typeSize, arraySize,
+                    vertices, (VertexAttributeTypes)source.FieldTypes[sourceField], (int)source.FieldTypesSizes[sourceField], (int)source.FieldArraySizes[sourceField], vertexCount);
+                rd.VERTICES[k] = converted;
+            }
+
+            rd.INDICES = part.GetIndices<ushort>();
+            rd.IndexCount = rd.INDICES.Length;
+            return rd;
+        }
     }
 
     public class SafeRawData_cl

@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using Ixtarex.Templates;
 using Ixtarex.Engine;
-using Assets.Scripts;
-using Assets.Scripts.GlobalData;
 using Ixtarex.Aspects;
 
 namespace Game.Components.Graphics._3D

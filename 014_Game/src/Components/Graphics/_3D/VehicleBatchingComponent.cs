@@ -2,7 +2,6 @@ using glitch.core.extensions;
 using glitch.core.utility;
 using glitch.scene;
 using Ixtarex.Aspects;
-using Ixtarex.Behavior;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using System;
@@ -55,7 +54,7 @@ namespace Game.Components.Graphics._3D {
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		protected static new System.Int32 fxi( Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
-			// The map is empty, so every lookup falls through to UnitBatchingComponent.fxc with
+			// The map is empty, so every lookup falls through to the base class lookup with
 			// the level raised by one.
 			if ( __FastAccessMap == null )
 				__FastAccessMap = new System.Collections.Generic.Dictionary< Ixtarex.Aspects.FastTokenKey, int >(0)
@@ -64,7 +63,7 @@ namespace Game.Components.Graphics._3D {
 			int token;
 			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out token ) )
 			{
-				token = UnitBatchingComponent.fxc( fastTokenKey, level+1 );
+				token = UnitBatchingComponent.__ne3d4c169e652bd281002979e( fastTokenKey, level+1 );
 			}
 			else
 			{

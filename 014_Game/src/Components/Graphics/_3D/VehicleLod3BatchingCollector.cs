@@ -1,5 +1,4 @@
 using Game.Components.Graphics._2D;
-using Game.Modules.Car3dShow;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using System;

@@ -2,9 +2,6 @@ using Game.Components.Graphics._2D;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
-using Ixtarex.Engine.Math;
-using Ixtarex.SDK.Services;
 using System;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
-using Assets.Scripts.GlobalData;
 using Game.Components.Graphics._3D;
 using Ixtarex.Aspects;
 

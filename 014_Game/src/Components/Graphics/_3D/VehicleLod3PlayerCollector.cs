@@ -1,10 +1,6 @@
-using Game.Modules.Car3dShow;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
-using Ixtarex.Engine.Math;
-using Ixtarex.SDK.Services;
 
 namespace Game.Components.Graphics._3D
 {

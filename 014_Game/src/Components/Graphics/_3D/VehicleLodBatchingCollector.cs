@@ -1,9 +1,6 @@
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
-using Ixtarex.Engine.Math;
-using Ixtarex.SDK.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ namespace Game.Components.Graphics._3D
 	using Ixtarex;
 	using System.Diagnostics;
 	using Ixtarex.Engine;
-	using Ixtarex.Engine.Template;
 	using Ixtarex.Templates;
 	using Type = System.Type;
 	using ComponentAttribute = global::Ixtarex.Engine.ComponentAttribute;

@@ -371,7 +371,7 @@ namespace Game.Components.Graphics._3D
             //Cache.
             if (HasReflection)
             {
-                uint ColorFieldIndex = SafeMaster.FieldAttributesReverseMap[(int)VertexAttributes.Color];
+                uint ColorFieldIndex = SafeMaster.FieldAttributesReverseMap[(int)VertexAttributes.Color0];
                 // byte.MaxValue in the reverse map marks a vertex layout that has no colour field.
                 // In that case no alpha test is done and positions are copied unchanged.
                 if (ColorFieldIndex != byte.MaxValue)
@@ -430,7 +430,7 @@ namespace Game.Components.Graphics._3D
                 // A missing source stream is skipped only for ordinary attributes. VertexId is
                 // generated here, and Color falls back to the default missing colour, so those two
                 // are always written.
-                if (PassVertexAttributeBuffer == null && PassAttribute != VertexAttributes.VertexId && PassAttribute != VertexAttributes.Color)
+                if (PassVertexAttributeBuffer == null && PassAttribute != VertexAttributes.InstanceId && PassAttribute != VertexAttributes.Color0)
                 {
                     continue;
                 }
@@ -454,7 +454,7 @@ namespace Game.Components.Graphics._3D
                         // The block index is stored as a float in every vertex. This is the same
                         // BlockId used as the slot in ObjectInstanceWorldParameter when world
                         // matrices are set.
-                        if (PassAttribute == VertexAttributes.VertexId)
+                        if (PassAttribute == VertexAttributes.InstanceId)
                         {
                             byte[] TransferBuffer = BitConverter.GetBytes((float)BlockID);
                             Buffer.BlockCopy(TransferBuffer, 0, BufferArray, i00, PassAttributeByteSize);
@@ -489,7 +489,7 @@ namespace Game.Components.Graphics._3D
                                 Buffer.BlockCopy(PassVertexAttributeBuffer, i0 * PassAttributeByteSize, BufferArray, i00, PassAttributeByteSize);
                             }
                         }
-                        else if (PassAttribute == VertexAttributes.Color)
+                        else if (PassAttribute == VertexAttributes.Color0)
                         {
                             // A null CategorySetting counts as reflection enabled.
                             bool HasDefaultReflection = vlbcd.CategorySetting?.EnableReflection ?? true;

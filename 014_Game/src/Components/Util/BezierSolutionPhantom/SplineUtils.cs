@@ -1,5 +1,6 @@
 using BezierSolution;
 using Ixtarex.Engine;
+using Game.Utils.Extensions;
 
 namespace Game.Components.Util.BezierSolutionPhantom
 {

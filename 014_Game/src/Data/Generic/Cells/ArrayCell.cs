@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using System.Diagnostics.CodeAnalysis;
 
-using Game.Utils.SmartTableLoader;
+using static Game.Utils.SmartTableLoader;
 
 namespace Game.Data.Generic.Cells
 {

@@ -1,6 +1,6 @@
 using System;
 
-using Game.Utils.SmartTableLoader;
+using static Game.Utils.SmartTableLoader;
 
 
 namespace Game.Data.Generic.Cells

@@ -2,7 +2,7 @@ using System;
 
 using Ixtarex.Engine;
 
-using Game.Utils.SmartTableLoader;
+using static Game.Utils.SmartTableLoader;
 
 
 namespace Game.Data.Generic.Cells

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-using Game.Utils.SmartTableLoader;
+using static Game.Utils.SmartTableLoader;
 
 
 

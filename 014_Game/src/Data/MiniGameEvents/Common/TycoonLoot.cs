@@ -33,7 +33,7 @@ namespace Game.Data.MiniGameEvents.Common
 
         public RandomTokenTableEntry PickTokenEntry(Building building, Random rng)
         {
-            return GetTokenTable(building).SelectRandom(random: rng);
+            return GetTokenTable(building).SelectRandom(rng: rng);
         }
     }
 }

@@ -59,6 +59,10 @@ namespace Game.Data.MiniGameEvents.Extensions
         public static string EventName(this IEvent e) =>
             string.Format("{0}_{1}_{2}", EVENT_NAME, e.Type, e.Id);
 
+        /// <summary> The event as the mini-game event type wanted, or null when it is another kind. </summary>
+        public static T GetMiniGameEvent<T>(this IEvent e) where T : class, IEvent =>
+            e as T;
+
         #endregion
 
 

@@ -2,7 +2,6 @@ using Ixtarex.Sequences;
 
 using Game.Menus.Debug;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Components.PlayerProfile;
@@ -10,7 +9,6 @@ using Ixtarex.Engine;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
-using Game.Components.Gameplay.MiniGames.Events.FaceOff.Blocks;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Utils.Extensions;
 
@@ -52,7 +50,7 @@ namespace Game.Sequence.Tutorial.Event
             {
                 CanUpgrade.SetValue(false, context);
                 CanUpgradeTierState.SetValue(0, context);
-                r.Set(outpin, BehaviorTreeFlowResult.Failed);
+                r.Set(outpin, BehaviorTreeFlowResult.Failure);
                 return;
             }
 
@@ -77,7 +75,7 @@ namespace Game.Sequence.Tutorial.Event
             // True when any tier can be paid.
             CanUpgrade.SetValue(nextTierMask != 0 , context);
             CanUpgradeTierState.SetValue(nextTierMask, context);
-            r.Set(outpin, BehaviorTreeFlowResult.Failed);
+            r.Set(outpin, BehaviorTreeFlowResult.Failure);
         }
     }
 }

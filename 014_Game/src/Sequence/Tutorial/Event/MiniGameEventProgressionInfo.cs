@@ -4,7 +4,6 @@ using Ixtarex.Sequences;
 
 using Game.Menus.Debug;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Components.PlayerProfile;
@@ -42,7 +41,7 @@ namespace Game.Sequence.Tutorial.Event
                 TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Error,
                     "Tutorial " + this.Sequence.Tutorial + ", block=" + this.GetType().Name + 
                     " : Cannot find a Event to execute block instruction !");
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
                 return;
             }
 
@@ -53,7 +52,7 @@ namespace Game.Sequence.Tutorial.Event
             MaxMileStones.SetValue(EventManager.ActiveEvent.Data?.MilestoneRewards?.Steps?.Count() ?? 0, context);
             
             // Both results are set before the "out" output is taken.
-            r.Set(outpin, BehaviorTreeFlowResult.Failed);
+            r.Set(outpin, BehaviorTreeFlowResult.Failure);
         }
     }
 }

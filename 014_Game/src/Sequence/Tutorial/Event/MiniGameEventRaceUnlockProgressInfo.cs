@@ -4,7 +4,6 @@ using Ixtarex.Sequences;
 
 using Game.Menus.Debug;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Components.PlayerProfile;
@@ -41,7 +40,7 @@ namespace Game.Sequence.Tutorial.Event
             RacingEventComponent eventComponent = EventManager?.ActiveEvent as RacingEventComponent;
             if (eventComponent == null)
             {
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
                 return;
             }
             
@@ -49,7 +48,7 @@ namespace Game.Sequence.Tutorial.Event
             // Entries 1 and 2 are indexed below, so the chapter needs at least three races.
             if(chapter == null || chapter.RaceEventList.Count < 3)
             {
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
                 return;
             }
 
@@ -60,7 +59,7 @@ namespace Game.Sequence.Tutorial.Event
             MediumUnlock.SetValue(claimedTotalScore >= chapter.RaceEventList[1].TrophyRequired, context);
             HardUnlock.SetValue(claimedTotalScore >= chapter.RaceEventList[2].TrophyRequired, context);
 
-            r.Set(outpin, BehaviorTreeFlowResult.Failed);
+            r.Set(outpin, BehaviorTreeFlowResult.Failure);
         }
     }
 }

@@ -2,13 +2,11 @@ using Ixtarex.Sequences;
 
 using Game.Menus.Debug;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Components.PlayerProfile;
 using Ixtarex.Engine;
 using Game.Components.Gameplay.Buildings.Events;
-using Game.Components.Gameplay.MiniGames.Races;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 
@@ -44,7 +42,7 @@ namespace Game.Sequence.Tutorial.Event
                 TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Error,
                     "Tutorial " + this.Sequence.Tutorial + ", block=" + this.GetType().Name + 
                     " : Cannot find a Event to execute block instruction !");
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
                 return;
             }
 
@@ -53,23 +51,23 @@ namespace Game.Sequence.Tutorial.Event
             switch (EventManager.ActiveEvent.State)
             {
                 case EventComponent.EEventState.Pending:
-                    r.Set(Pending, BehaviorTreeFlowResult.Failed);
+                    r.Set(Pending, BehaviorTreeFlowResult.Failure);
                     break;
                 case EventComponent.EEventState.InProgress:
-                    r.Set(InProgress, BehaviorTreeFlowResult.Failed);
+                    r.Set(InProgress, BehaviorTreeFlowResult.Failure);
                     break;
                 case EventComponent.EEventState.CoolOff:
-                    r.Set(CoolOff, BehaviorTreeFlowResult.Failed);
+                    r.Set(CoolOff, BehaviorTreeFlowResult.Failure);
                     break;
                 case EventComponent.EEventState.Completed:
-                    r.Set(Completed, BehaviorTreeFlowResult.Failed);
+                    r.Set(Completed, BehaviorTreeFlowResult.Failure);
                     break;
                 case EventComponent.EEventState.None:
                 // None combined with Pending goes to "None", not to "Pending".
                 case EventComponent.EEventState.None | EventComponent.EEventState.Pending:
                 // Any unlisted state also goes to "None".
                 default:
-                    r.Set(None, BehaviorTreeFlowResult.Failed);
+                    r.Set(None, BehaviorTreeFlowResult.Failure);
                     break;
             }
         }

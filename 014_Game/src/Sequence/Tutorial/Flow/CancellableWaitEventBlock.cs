@@ -1,5 +1,5 @@
 using Ixtarex.Sequences;
-using Game.Sequence;
+using Game.Tutorial;
 using Game.Menus.Debug;
 
 namespace Game.Sequence.Tutorial.Flow

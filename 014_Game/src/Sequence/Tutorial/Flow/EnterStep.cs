@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Menus.Debug;
-using Game.Sequence.Tutorial.Components;
 using Game.Tutorial;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
@@ -122,7 +121,7 @@ namespace Game.Sequence.Tutorial.Flow
             }
             if(ShouldResolveTutorialRequirements)
             {
-                Data.Tutorial.Tutorial data = TutorialProgression.ResolveTutorialData(Sequence.Tutorial);
+                Data.Tutorial.Tutorial data = Game.Tutorial.TutorialProgression.ResolveTutorialData(Sequence.Tutorial);
                 Requirement = data?.RequirementID;
                 Blocker = data?.DisableID;
                 ActiveMapType = data?.ActiveMapType ?? MapType.PlayerMap;
@@ -220,7 +219,7 @@ namespace Game.Sequence.Tutorial.Flow
         }
         private void CheckGameState()
         {
-            bool IsPlaying = Sequence.World.PlayMode == PlayMode.Play;
+            bool IsPlaying = Sequence.World.PlayMode == PlayMode.Playing;
             // Unsubscribe before any resubscribe so the handler is attached at most once.
             Sequence.World.PlayModeChanged -= World_PlayModeChanged;
             if (!IsPlaying)
@@ -243,7 +242,7 @@ namespace Game.Sequence.Tutorial.Flow
         private void World_PlayModeChanged(object sender, PlayModeChangedEventArgs e)
         {
             PlayMode mode = e.PlayMode;
-            if (e.PlayMode == PlayMode.Play)
+            if (e.PlayMode == PlayMode.Playing)
             {
                 // Unsubscribe before completing, so a later switch back into Play cannot complete
                 // the source a second time.

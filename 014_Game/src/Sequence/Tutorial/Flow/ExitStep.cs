@@ -7,7 +7,6 @@ using Ixtarex.Util;
 using Game.Components;
 using Game.Menus.Debug;
 using Game.Tutorial;
-using Game.Dev.Tutorial;
 using Game.Data.Tutorial;
 
 namespace Game.Sequence.Tutorial.Flow
@@ -44,7 +43,7 @@ namespace Game.Sequence.Tutorial.Flow
             // Uses a null owner object when the context or owner is missing.
             this.Flow.ExitStep(context?.GetScriptOwner()?.GetGameObject(), Name.Evaluate(context));
             Completed = true;
-            r.Set(completed, BehaviorTreeFlowResult.Failed);
+            r.Set(completed, BehaviorTreeFlowResult.Failure);
             // Set after the output, and dereferences Sequence without a null check.
             Sequence.SequenceCompleted = true;
         }

@@ -6,7 +6,6 @@ using Ixtarex.Sequences;
 using Game.Components;
 using Game.Menus.Debug;
 using Ixtarex.Util;
-using Game.Dev.Tutorial;
 
 namespace Game.Sequence.Tutorial.Flow
 {
@@ -79,7 +78,7 @@ namespace Game.Sequence.Tutorial.Flow
         protected Step()
         {
             this.inConnection = base.AddInput("in");
-            Name = AddProperty("Name", true, true, "");
+            Name = AddProperty<string>("Name", true, true, "");
             this.error = base.AddOutput("error");
             this.errors = base.AddResult("errors", typeof(string));
         }
@@ -108,7 +107,7 @@ namespace Game.Sequence.Tutorial.Flow
             // so a later Set may replace it.
             if ( string.IsNullOrWhiteSpace(Name.Evaluate(context)) || Flow == null)
             {
-                r.Set(error, BehaviorTreeFlowResult.Failed);
+                r.Set(error, BehaviorTreeFlowResult.Failure);
             }
         }
     }

@@ -6,6 +6,7 @@ using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Productions;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Data;
+using Token = Game.Data.Token;
 using Game.Menus.Debug;
 using Game.Sequence.Tutorial.Util;
 using Game.Tutorial;
@@ -411,7 +412,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 switch (state)
                 {
                     case State.added:
-                        r.Set(construct, BehaviorTreeFlowResult.Failure, persistent: false);
+                        r.Set(construct, BehaviorTreeFlowResult.Failure, completed: false);
                         // pending fires once, then the block waits in building until a stage event
                         // changes the state.
                         state = State.building;
@@ -420,7 +421,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                         r.setPending();
                         break;
                     case State.claimable:
-                        r.Set(reveal, BehaviorTreeFlowResult.Failure, persistent: false);
+                        r.Set(reveal, BehaviorTreeFlowResult.Failure, completed: false);
                         // claimable fires once. The block then stays pending until a stage change
                         // reports that the building is operational.
                         state = State.waitingForClaim;
@@ -430,7 +431,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                         r.setPending();
                         break;
                     case State.operational:
-                        r.Set(operate, BehaviorTreeFlowResult.Failure, persistent: true);
+                        r.Set(operate, BehaviorTreeFlowResult.Failure, completed: true);
                         HasFinished = true;
                         break;
                     default:

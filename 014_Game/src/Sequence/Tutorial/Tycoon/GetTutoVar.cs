@@ -39,7 +39,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 // The 0 is written before failing, so downstream readers never see the value left
                 // over from an earlier run.
                 valuePin.SetValue(0, context);
-                r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.FAILURE);
+                r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.Failure);
             }
         }
     }

@@ -85,20 +85,20 @@ namespace Game.Sequence.Tutorial.Tycoon
             if ((task != null && task.IsClaimed) || (achievement != null && achievement.AllClaimed))
             {
                 TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasAchievement : Claimed");
-                r.Set(ClaimedConnection, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(ClaimedConnection, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
             else if (task != null 
                 && task.IsCompleted)
             {
                 TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasAchievement : Completed");
-                r.Set(CompletedConnection, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(CompletedConnection, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
             else
             {
                 // Progress is logged as "current / total", for example "3 / 5".
                 string infoStr = task != null ? $"{task.CurrentAmount} / {task.TotalAmount}" : "task is null";
                 TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasAchievement : Not Done " + infoStr);
-                r.Set(NothingConnection, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(NothingConnection, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
 
             HasFinished = true;

@@ -47,7 +47,7 @@ namespace Game.Sequence.Tutorial.Tycoon
             // Once finished, later runs end the flow without firing any output.
             if (HasFinished)
             {
-                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
             else
             {
@@ -60,14 +60,14 @@ namespace Game.Sequence.Tutorial.Tycoon
                     if (queued.Links.Any() && Crafting != null && Crafting.WorkQueueCount > 0)
                     {
                         TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasTokenCrafted : WorkQueue = " + Crafting.WorkQueueCount);
-                        r.Set(queued, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                        r.Set(queued, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
                         hasToSetFlow = true;
                     }
 
                     if (ready.Links.Any() && Crafting != null && Crafting.PickupQueueCount > 0)
                     {
                         TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasTokenCrafted : PickupQueue = " + Crafting.PickupQueueCount);
-                        r.Set(ready, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                        r.Set(ready, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
                         hasToSetFlow = true;
                     }
 
@@ -75,7 +75,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                     if (Crafting == null || (Crafting.PickupQueueCount == 0 && Crafting.WorkQueueCount == 0))
                     {
                         TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasTokenCrafted : Idle");
-                        r.Set(idle, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                        r.Set(idle, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
                         hasToSetFlow = true;
                     }
 
@@ -84,7 +84,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                     if (!hasToSetFlow)
                     {
                         TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "HasTokenCrafted : Factory not idle but no output connection enabled.");
-                        r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                        r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
                     }
 
                     HasFinished = true;

@@ -54,7 +54,7 @@ namespace Game.Sequence.Tutorial.Tycoon
             // After success, later runs end the flow with no output fired.
             if (HasFinished)
             {
-                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
             else
             {
@@ -75,7 +75,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 // Progression tracking is marked finished even when the block takes the "error"
                 // path.
                 this.Flow.ProgressionTracking__dbg(Game.Tutorial.ProgressionState.Finished, this.Sequence, this);
-                r.Set(HasFinished ? done : failed, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(HasFinished ? done : failed, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
                 if (HasFinished)
                 {
                     DeregisterEvents();

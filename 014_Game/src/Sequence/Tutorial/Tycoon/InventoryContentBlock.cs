@@ -2,7 +2,6 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Menus.Debug;
@@ -76,17 +75,17 @@ namespace Game.Sequence.Tutorial.Tycoon
                     this.Flow.ProgressionTracking__dbg(ProgressionState.Finished, this.Sequence, this);
                     // Both branches report Failed; the chosen output connection, not the result,
                     // decides where the flow goes.
-                    r.Set(this.no, BehaviorTreeFlowResult.Failed);
+                    r.Set(this.no, BehaviorTreeFlowResult.Failure);
                 }
                 else
                 {
                     this.Flow.ProgressionTracking__dbg(ProgressionState.Finished, this.Sequence, this);
-                    r.Set(this.yes, BehaviorTreeFlowResult.Failed);
+                    r.Set(this.yes, BehaviorTreeFlowResult.Failure);
                 }
             }
             else
             {
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
             }
         }
 

@@ -3,7 +3,6 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Menus.Debug;
@@ -64,7 +63,7 @@ namespace Game.Sequence.Tutorial.Tycoon
             // once per block instance.
             if (this.HasFinished)
             {
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
                 return;
             }
 
@@ -79,12 +78,12 @@ namespace Game.Sequence.Tutorial.Tycoon
                     this.Flow.ProgressionTracking__dbg(ProgressionState.Finished, this.Sequence, this);
                     // Failing the check leaves HasFinished false, so a later run checks the map
                     // again.
-                    r.Set(this.no, BehaviorTreeFlowResult.Failed);
+                    r.Set(this.no, BehaviorTreeFlowResult.Failure);
                 }
                 else
                 {
                     this.Flow.ProgressionTracking__dbg(ProgressionState.Finished, this.Sequence, this);
-                    r.Set(this.yes, BehaviorTreeFlowResult.Failed);
+                    r.Set(this.yes, BehaviorTreeFlowResult.Failure);
                     this.HasFinished = true;
                 }
             }
@@ -92,7 +91,7 @@ namespace Game.Sequence.Tutorial.Tycoon
             {
                 // Without a valid FedId and a map, no output is taken and HasFinished is
                 // unchanged.
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
             }
 
             // Releases the event hooks after success; both handlers here are empty.

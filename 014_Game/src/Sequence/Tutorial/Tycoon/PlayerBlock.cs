@@ -3,8 +3,8 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
+using Token = Game.Data.Token;
 using Game.Tutorial;
 using Game.Menus.Debug;
 using Game.Components.Gameplay.Buildings.Generic;
@@ -66,7 +66,7 @@ namespace Game.Sequence.Tutorial.Tycoon
             // A block that has finished takes no output on later runs.
             if (this.HasFinished)
             {
-                r.Set((Connection)null, BehaviorTreeFlowResult.Failed);
+                r.Set((Connection)null, BehaviorTreeFlowResult.Failure);
                 return;
             }
 
@@ -81,7 +81,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 {
                     // Only raises the level and never lowers it. For example, a stored level of 3
                     // with Value 5 sets the level to 5.
-                    this.Sequence.Inventory.SetSpecialToken(Token.PrimaryLevelToken, Value, forcedDelayed: true, clearOldKeyRemainingDelayedQuantity: false);
+                    this.Sequence.Inventory.SetSpecialToken(Token.PrimaryLevelToken, Value);
                 }
 
                 // Marked finished whether or not the level changed; without a valid FedId and an
@@ -91,7 +91,7 @@ namespace Game.Sequence.Tutorial.Tycoon
 
             // Progression is reported as finished even on the "error" path.
             this.Flow.ProgressionTracking__dbg(ProgressionState.Finished, this.Sequence, this);
-            r.Set(HasFinished ? done : failed, BehaviorTreeFlowResult.Failed);
+            r.Set(HasFinished ? done : failed, BehaviorTreeFlowResult.Failure);
 
             if (HasFinished)
             {

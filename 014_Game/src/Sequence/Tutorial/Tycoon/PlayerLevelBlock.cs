@@ -5,7 +5,6 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Game.Utils;
-using Game.OnlineServices.CloudSave;
 using Game.Data;
 using Game.Tutorial;
 using Game.Menus.Debug;

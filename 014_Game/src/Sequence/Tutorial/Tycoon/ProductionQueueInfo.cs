@@ -46,7 +46,7 @@ namespace Game.Sequence.Tutorial.Tycoon
 
                 // With no production building the flow ends with no output fired, so none of the
                 // results are written.
-                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
             else
             {
@@ -62,7 +62,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 // For example, max capacity 8 with capacity 5 gives 3 locked slots.
                 LockedCount.SetValue(inQueueMaxMax - inQueueMax, context);
 
-                r.Set(outpin, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(outpin, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
         }
         #endregion

@@ -38,7 +38,7 @@ namespace Game.Sequence.Tutorial.Tycoon
             }
             else
             {
-                r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.FAILURE);
+                r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.Failure);
             }
         }
     }

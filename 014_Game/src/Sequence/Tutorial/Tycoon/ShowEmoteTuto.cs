@@ -46,7 +46,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 else
                 {
                     vehiclePin.SetValue(null, context);
-                    r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.FAILURE);
+                    r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.Failure);
                 }
             }
             else
@@ -62,7 +62,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 else if (vehicle.IsAutoEmoteEnabled || vehicle.Emote.Data.Id != emoteId)
                 {
                     vehiclePin.SetValue(null, context);
-                    r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.FAILURE);
+                    r.Set(outPin, Ixtarex.Sequences.BehaviorTreeFlowResult.Failure);
                 }
                 else
                 {

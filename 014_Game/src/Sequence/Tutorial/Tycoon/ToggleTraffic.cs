@@ -37,7 +37,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                 }
                 else
                 {
-                    traffic.HideAll(onlyHide ? TrafficComponent.EHideType.VehicleOnly : TrafficComponent.EHideType.All);
+                    traffic.HideAll(onlyHide ? TrafficComponent.EHideType.HideVehicles : TrafficComponent.EHideType.DespawnVehicles);
                 }
             }
 

@@ -1,5 +1,6 @@
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Data;
+using Token = Game.Data.Token;
 using Game.Data.Economy;
 using Game.Menus.Debug;
 using Game.Utils.Extensions;
@@ -94,7 +95,7 @@ namespace Game.Sequence.Tutorial.Tycoon
 
             if (HasFinished)
             {
-                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                r.Set(null, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
             }
             else
             {
@@ -114,7 +115,7 @@ namespace Game.Sequence.Tutorial.Tycoon
                     switch(state)
                     {
                         case State.started:
-                            r.Set(started, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, false);
+                            r.Set(started, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, false);
                             state = State.crafting;
                             this.Flow.ProgressionTracking__dbg(Game.Tutorial.ProgressionState.Pending, this.Sequence, this);
                             break;
@@ -128,14 +129,14 @@ namespace Game.Sequence.Tutorial.Tycoon
                             // If "claimed" is connected, "done" fires without ending the block,
                             // and the block keeps waiting for the claim event. Otherwise the block
                             // finishes here.
-                            r.Set(completed, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, !claimed.Connected);
+                            r.Set(completed, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, !claimed.Connected);
                             HasFinished = !claimed.Connected;
-                            var StateNeeded = HasFinished ? Game.Tutorial.ProgressionState.Finished : Game.Tutorial.ProgressionState.Waiting;
+                            var StateNeeded = HasFinished ? Game.Tutorial.ProgressionState.Finished : Game.Tutorial.ProgressionState.Pending;
                             this.Flow.ProgressionTracking__dbg(StateNeeded, this.Sequence, this);
                             break;
 
                         case State.claimed:
-                            r.Set(claimed, Ixtarex.Sequences.BehaviorTreeFlowResult.SUCCESS, true);
+                            r.Set(claimed, Ixtarex.Sequences.BehaviorTreeFlowResult.Success, true);
                             HasFinished = true;
                             this.Flow.ProgressionTracking__dbg(Game.Tutorial.ProgressionState.Finished, this.Sequence, this);
                             break;

@@ -76,7 +76,7 @@ namespace Game.Sequence.Tutorial.Util
                         {
                             missingtoken = true;
                             index.SetValue(exploreIndex, context);
-                            r.Set(missingToken, BehaviorTreeFlowResult.Success, persistent: true);
+                            r.Set(missingToken, BehaviorTreeFlowResult.Success, completed: true);
                             break;
                         }
 
@@ -88,12 +88,12 @@ namespace Game.Sequence.Tutorial.Util
                         // a shortfall on the first entry, so read the index only after the
                         // missingToken output.
                         index.SetValue(0, context);
-                        r.Set(ready, BehaviorTreeFlowResult.Success, persistent: true);
+                        r.Set(ready, BehaviorTreeFlowResult.Success, completed: true);
                     }
                 }
                 else
                 {
-                    r.Set(notReady, BehaviorTreeFlowResult.Success, persistent: true);
+                    r.Set(notReady, BehaviorTreeFlowResult.Success, completed: true);
                 }
             }
             else

@@ -1,6 +1,5 @@
 using Game.Data;
 using Ixtarex.Sequences;
-using Ixtarex.Sequences.Operations.ScriptingAPI;
 using Newtonsoft.Json;
 
 namespace Game.Sequence.Tutorial.Util
@@ -28,7 +27,7 @@ namespace Game.Sequence.Tutorial.Util
             // The cast with as yields null if the progression owner is not a
             // SyncTutorialComponent. The member access then throws.
             versionPin.SetValue((ProgressionOwner as Game.Tutorial.SyncTutorialComponent).TutorialBaseTableName, context);
-            r.Set(outPin, BehaviorTreeFlowResult.Failure, persistent:true);
+            r.Set(outPin, BehaviorTreeFlowResult.Failure, completed: true);
         }
     }
 

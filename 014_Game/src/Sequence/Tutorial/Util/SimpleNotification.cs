@@ -15,6 +15,8 @@ using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
+using Ixtarex.Util;
+using Connection = Ixtarex.Sequences.Connection;
 
 namespace Game.Sequence.Tutorial.Util
 {
@@ -31,7 +33,7 @@ namespace Game.Sequence.Tutorial.Util
 		/// Entries are re-filtered on every access, so changing Tutorial changes which steps are
 		/// offered and matched.
 		/// </summary>
-		private IEnumerable<Notification> DataEntries => Notifications.Table.Where(t => t != null && t.AssociatedTutorialID == Tutorial);
+		private IEnumerable<Notification> DataEntries => Game.Data.Tutorial.Notifications.Table.Where(t => t != null && t.AssociatedTutorialID == Tutorial);
 		private Notification dataEntry_;
 		/// <summary>
 		/// The entry is cached on first lookup; later changes to Data or the linked Data value are
@@ -43,7 +45,7 @@ namespace Game.Sequence.Tutorial.Util
 		/// Evaluated with a null context, so the entry is matched against the Data property rather
 		/// than any linked value. With no entry this defaults to DebugMessage.
 		/// </summary>
-		public Notification.TypeEnum Notification => DataEntry(null)?.Type ?? Notification.TypeEnum.DebugMessage;
+		public Notification.TypeEnum Notification => DataEntry(null)?.Type ?? Game.Data.Tutorial.Notification.TypeEnum.DebugMessage;
 		protected SequenceProperty<int> Timeout;
 
 		protected Connection cancelConnection;
@@ -60,7 +62,7 @@ namespace Game.Sequence.Tutorial.Util
 			string localized = unlocalized;
 			// In the editor with mouse and keyboard control, a message prefers an id + "_MOUSE"
 			// variant if the table contains one.
-			if (isMessage && PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Editor)
+			if (isMessage && MainLoop.IsEditor)
 			{
 				//if using mouse keyboard, attempt to get _MOUSE version of the message instead
 				if (GameApplication.Instance.Settings.GetComponent<GreaseSettingsComponent>().SavedSettings.UseMouseKeyboardControl)
@@ -155,7 +157,7 @@ namespace Game.Sequence.Tutorial.Util
 
 			// character may be null here, and Replace would then throw when the mouse setting is
 			// on.
-			if (isVideo && PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Editor)
+			if (isVideo && MainLoop.IsEditor)
 			{
 				//if using mouse keyboard, attempt to get _MOUSE version of the video instead
 				if (GameApplication.Instance.Settings.GetComponent<GreaseSettingsComponent>().SavedSettings.UseMouseKeyboardControl)
@@ -246,53 +248,53 @@ namespace Game.Sequence.Tutorial.Util
 			{
 				switch (Notification)
 				{
-				case Notification.TypeEnum.DebugMessage:
+				case Game.Data.Tutorial.Notification.TypeEnum.DebugMessage:
 					// DebugMessage, DebugPopup and the default case leave completion null, so the
 					// block finishes on the same call.
-					Utils?.Notify(Message(context), (float)Timeout.Evaluate(context), Owner?.GetComponent<BuildingComponent>()?.GameObject);
+					Utils?.Notify(Message(context), Timeout.Evaluate(context), Owner?.GetComponent<BuildingComponent>()?.GameObject);
 					break;
-				case Notification.TypeEnum.DebugPopup:
+				case Game.Data.Tutorial.Notification.TypeEnum.DebugPopup:
 					Utils?.PopUp(Title(context), Message(context));
 					break;
-				case Notification.TypeEnum.ActorChar:
+				case Game.Data.Tutorial.Notification.TypeEnum.ActorChar:
 					// An actor bubble anchors to the linked object, or to the sequence's object
 					// when none is linked.
 					GameObject gameObject = GetDataObj(context) ?? Sequence.GameObject;
 
 					completion = Utils?.ActorBubble(Message(context), Character(context), gameObject, new Vector3(OffsetX, OffsetY, OffsetZ));
 					break;
-				case Notification.TypeEnum.PanelPrompt:
+				case Game.Data.Tutorial.Notification.TypeEnum.PanelPrompt:
 					completion = Utils?.PopUp(Title(context), Message(context));
 					break;
-				case Notification.TypeEnum.SpeedControlHowTo:
+				case Game.Data.Tutorial.Notification.TypeEnum.SpeedControlHowTo:
 					completion = Utils?.SpeedControlHowToPopupShow(Title(context), Message(context), Character(context));
 					break;
-				case Notification.TypeEnum.CharPrompt:
+				case Game.Data.Tutorial.Notification.TypeEnum.CharPrompt:
 					completion = Utils?.CharPrompt(Title(context), MessageLocalized(context), Character(context), Character3d(context), DataEntry(context)?.HasFollowup ?? false);
 					break;
-				case Notification.TypeEnum.VideoPopup:
+				case Game.Data.Tutorial.Notification.TypeEnum.VideoPopup:
 					// 1.7777778 is 16 / 9; the large variant uses 1.6, which is 16 / 10.
 					completion = Utils?.TutorialVideoPopup(Title(context), Character(context, true), 1.7777778f);
 					break;
-				case Notification.TypeEnum.VideoPopupLarge:
+				case Game.Data.Tutorial.Notification.TypeEnum.VideoPopupLarge:
 					completion = Utils?.TutorialVideoPopup(Title(context), Character(context, true), 1.6f);
 					break;
 				default:
-					Utils?.Notify(Message(context), (float)Timeout.Evaluate(context), Owner);
+					Utils?.Notify(Message(context), Timeout.Evaluate(context), Owner);
 					break;
 				}
 			}
 
 			// Actor bubbles never block the flow; every other prompt stays pending until its task
 			// completes.
-			if (completion != null && !completion.Task.IsCompleted && Notification != Notification.TypeEnum.ActorChar)
+			if (completion != null && !completion.Task.IsCompleted && Notification != Game.Data.Tutorial.Notification.TypeEnum.ActorChar)
 			{
 				Flow.ProgressionTracking__dbg(ProgressionState.Pending, Sequence, this);
 				r.setPending();
 			}
 			else
 			{
-				if (Notification != Notification.TypeEnum.ActorChar)
+				if (Notification != Game.Data.Tutorial.Notification.TypeEnum.ActorChar)
 				{
 					Flow.ProgressionTracking__dbg(ProgressionState.Finished, Sequence, this);
 					completion = null;

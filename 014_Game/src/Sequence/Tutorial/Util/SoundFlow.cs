@@ -1,5 +1,5 @@
 using System;
-using GameDll;
+using static Game.GameDll;
 using Ixtarex.VSS;
 
 using Ixtarex.Engine;

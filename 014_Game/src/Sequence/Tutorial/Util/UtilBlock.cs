@@ -9,6 +9,7 @@ using Game.Sequence.Tutorial;
 using Ixtarex.Engine;
 
 using Game.Data;
+using Token = Game.Data.Token;
 using Game.Tutorial;
 
 namespace Game.Sequence.Tutorial.Util

@@ -13,7 +13,7 @@ namespace Game.Components.Gameplay.Buildings.Events
 	{
 		public IEnumerable<IEvent> UpcomingEvents => base.World.GetEventMgr().UpcomingEvents;
 		
-        public EventCalendarComponent() : base(Data.Building.EType.Event)
+        public EventCalendarComponent() : base(Game.Data.Building.EType.Event)
 		{ }
 
         public override void OnPostStart()
@@ -42,7 +42,7 @@ namespace Game.Components.Gameplay.Buildings.Events
             // writes are ignored.
             if (level > 0)
             {
-                base.RedirectSetFastValue(token, level - 1, value);
+                base.SetFastValue(token, level - 1, value);
                 return;
             }
         }
@@ -50,7 +50,7 @@ namespace Game.Components.Gameplay.Buildings.Events
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level > 0)
-                return base.RedirectGetFastValue(token, level - 1);
+                return base.GetFastValue(token, level - 1);
 
             switch (token)
             {
@@ -78,7 +78,7 @@ namespace Game.Components.Gameplay.Buildings.Events
 
             int result;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out result))
-                result = MenuComponent.imp(fastTokenKey, level + 1);
+                result = MenuComponent.GetFastTokenByLevel(fastTokenKey, level + 1);
             else
                 result |= level << 24;
 

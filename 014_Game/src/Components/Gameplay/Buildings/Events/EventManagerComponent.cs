@@ -12,7 +12,7 @@ using Game.Components.PlayerProfile;
 using Game.Components.Cheats;
 using Game.Data;
 using Game.Data.Tutorial;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Data.Cars;
 using Game.Data.SemEvents;
 using Game.Data.MiniGameEvents;
@@ -23,14 +23,11 @@ using Game.Utils.TokenTables;
 using Game.UI;
 using Game.Tutorial;
 using Game.Utils.Extensions;
-using Ixtarex.Engine.Networking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using EngineOnline;
-using Ixtarex.Engine.UI.Screens.Pages;
-using Portal.v1.Api.Messenger.Data.Events;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Globalization;
@@ -40,6 +37,8 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Game.Data.Cars.Extensions;
+using Calendar = Game.Data.MiniGameEvents.Calendar;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Events
 {
@@ -132,7 +131,7 @@ namespace Game.Components.Gameplay.Buildings.Events
                 // it is Upcoming, before EndDate InProgress, before the remove date CoolOff, and
                 // Completed after that. Example: an event ending at 12:00 whose remove date is
                 // 12:05 reads CoolOff at 12:03 and Completed at 12:06.
-                var newEvState = _event.Data.StartDate.IsFutur() ? EventComponent.EEventState.Upcoming :
+                var newEvState = _event.Data.StartDate.IsFutur() ? EventComponent.EEventState.Pending :
                                  _event.Data.EndDate.IsFutur() ? EventComponent.EEventState.InProgress :
                                  _event.Data.GetRemoveDate().IsFutur() ? EventComponent.EEventState.CoolOff : EventComponent.EEventState.Completed;
 
@@ -493,7 +492,7 @@ namespace Game.Components.Gameplay.Buildings.Events
         #endregion
 
         #region ITokenConverter
-        ETokenConversionResult ITokenConverter.ConvertToken( Token token, int amount, System.Random rng, out Utils.TokenTables.ITokenTable outTable )
+        ETokenConversionResult ITokenConverter.ConvertToken( Token token, int amount, System.Random rng, out Game.Utils.TokenTables.ITokenTable outTable )
         {
             // Conversion applies only while a RacingEvent is in progress or in cool-off. A mapping
             // that returns the same id counts as no conversion. Example: 5 of a converted token
@@ -503,7 +502,7 @@ namespace Game.Components.Gameplay.Buildings.Events
                 var invToken = racingEvent.ConvertEventRewardTokenId( token.Id );
                 if ( invToken != null && invToken.Id != token.Id )
                 {
-                    outTable = new Utils.TokenTables.BaseTokenTable
+                    outTable = new Game.Utils.TokenTables.BaseTokenTable
                     {
                         { invToken, amount }
                     };
@@ -833,7 +832,7 @@ namespace Game.Components.Gameplay.Buildings.Events
                     // shorter payload can leave old bytes at the end.
                     if ( PlatformInfo.IsDevelopment() && saveObj is object )
                     {
-                        var savePath = Path.Combine( TalrolinStream.SavePath, "backupDebugEvent.json" );
+                        var savePath = System.IO.Path.Combine( TalrolinStream.SavePath, "backupDebugEvent.json" );
                         try
                         {
                             using ( var stream = File.Open( savePath, FileMode.OpenOrCreate ) )
@@ -1255,7 +1254,7 @@ namespace Game.Components.Gameplay.Buildings.Events
 
         private void _ReloadSavedEvent( JObject saveObj = null )
         {
-            var savePath = Path.Combine( TalrolinStream.SavePath, "backupDebugEvent.json" );
+            var savePath = System.IO.Path.Combine( TalrolinStream.SavePath, "backupDebugEvent.json" );
             // The backup is reloaded only in persistent debug mode. It is deleted once the TLE
             // already has events.
             if ( EVT_RacingPersistent && File.Exists( savePath ) )
@@ -1332,7 +1331,7 @@ namespace Game.Components.Gameplay.Buildings.Events
         {
             GameTleComponent.SafeLoader.Client.DBG_removeDebugEvents();
 
-            var savePath = Path.Combine( TalrolinStream.SavePath, "backupDebugEvent.json" );
+            var savePath = System.IO.Path.Combine( TalrolinStream.SavePath, "backupDebugEvent.json" );
             if ( PlatformInfo.IsDevelopment() && File.Exists( savePath ) )
             {
                 File.Delete( savePath );
@@ -1585,7 +1584,7 @@ namespace Game.Components.Gameplay.Buildings.Events
         {
             if( __FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(14){[new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "OnStateWillChange")] = 1, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "OnStateChanged")] = 2, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "OnRewardReady")] = 3, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "_container")] = 4, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "_event")] = 5, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "_isInitializing")] = 6, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "_shoudRecallInitEvent")] = 7, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "_isFirstUpdateSinceStart")] = 8, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "_waitRewardReadyTask")] = 9, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "ActiveEvent")] = 10, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "Type")] = 11, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "State")] = 12, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "UpcomingEvents")] = 13, [new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Events.EventManagerComponent", "IsInteractive")] = 14};
             int t;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out t)) t = BuildingComponent.__FastAccessProxy( fastTokenKey, level + 1 );
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out t)) t = BuildingComponent.GetFastToken( fastTokenKey, level + 1 );
             else t |= level<<24;
             return t;
         }

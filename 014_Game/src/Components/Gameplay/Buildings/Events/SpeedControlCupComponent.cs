@@ -5,23 +5,16 @@ using System.Security;
 
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
-using Ixtarex.Utilities.Tools;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
 using Ixtarex.Sequences;
 
-using Ixtarex.Vssf.PatcherCommon;
 using Newtonsoft.Json;
 
-using Game.Components.Menus;
 using Game.Utils;
-using Game.Data.Building;
-using Game.Components.MiniGames;
+using static Game.Data.Building;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Flow;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Components.SceneCircuit;
-using Ixtarex.Vssf.Shared;
 
 namespace Game.Components.Gameplay.Buildings.Events {
 	/// <summary>

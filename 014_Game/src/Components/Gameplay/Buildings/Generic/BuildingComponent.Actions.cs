@@ -5,10 +5,10 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine;
+using Ixtarex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TriggerMetric.Objectives;
 
 namespace Game.Components.Gameplay.Buildings.Generic
 {
@@ -17,7 +17,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
     {
         #region Fields
 
-        public class TokenAction : InteractableComponent.Action, InteractableComponent.IAction
+        public class TokenAction : InteractableComponent.BaseAction, InteractableComponent.IAction
         {
             public Token Token => _token;
             private Token FirstIngredient
@@ -85,7 +85,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             }
         }
 
-        protected class ToolAction: InteractableComponent.Action, InteractableComponent.IAction
+        protected class ToolAction: InteractableComponent.BaseAction, InteractableComponent.IAction
         {
             public Tool Tool => _tool;
 

@@ -68,7 +68,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             {
                 // Slashes become underscores so the created hook is a single child named after the
                 // whole path. It is not serialized.
-                cachedHook = root.AddGameObject(null, path.Replace('/', '_'), flags: CreateOptions.NotSerialized);
+                cachedHook = root.AddGameObject(null, path.Replace('/', '_'), options: CreateOptions.NotSerialized);
             }
 
             // A freshly found hook is rotated once to match the current orientation. Hooks already

@@ -93,13 +93,13 @@ namespace Game.Components.Gameplay.Buildings.Generic
 
         protected System.Collections.Generic.IEnumerable<Token> GetDefaultRelatedTokens()
         {
-            var eventType = Game.Data.MiniGameEvents.Calendar.Get(World)?.CurrentMiniGameEvent?.Type ?? Game.Data.MiniGameEvents.EEventType.None;
+            var eventType = Game.Data.MiniGameEvents.Calendar.Get(World)?.CurrentMiniGameEvent?.Type ?? Game.Data.MiniGameEvents.EEventType.UNKNOWN;
             // Keeps tokens with no event type or tokens of the current mini-game event, ordered by
             // unlock level, then by index.
             return Data?.RelatedTokenTable?
                        .Select(e => e.Token)
                        .Where(t => t != null)
-                       .Where(t => t.EventType == Game.Data.MiniGameEvents.EEventType.None || t.EventType == eventType)
+                       .Where(t => t.EventType == Game.Data.MiniGameEvents.EEventType.UNKNOWN || t.EventType == eventType)
                        .OrderBy(t => t.UnlockLevel)
                        .ThenBy(t => t.Index) ?? Enumerable.Empty<Token>();
         }
@@ -272,7 +272,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                 _IncrementActiveCount(false);
                 if (!IsSlave)
                 {
-                    if (Map?.AddBuilding(this, GameObject.WorldPosition, check: checkPlayableArea) ?? false)
+                    if (Map?.AddBuilding(this, GameObject.WorldPosition, checkPlayableArea: checkPlayableArea) ?? false)
                     {
                         _map = Map;
                         GameObject.WorldPosition = Position;

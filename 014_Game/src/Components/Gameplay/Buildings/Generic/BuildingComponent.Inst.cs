@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Game.Components.Gameplay.Buildings.Utils;
@@ -15,12 +14,9 @@ using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Data.SemEvents;
-using Game.Data.TypedEvents;
-using Game.Debugging;
 using Game.UI;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Components.PlayerProfile.Levels;
 using Ixtarex.Sequences;
 using Game.Components.Graphics.VFX;
 using Game.Components.Graphics._2D;
@@ -28,11 +24,10 @@ using Game.Utils.TokenTables;
 using Game.Components.Util;
 using Game.Components.Graphics;
 using Game.Components.CRM;
-using Ixtarex.Engine.EditorIntegration;
 using Game.Components.Audio;
 using static Game.Utils.Extensions.GameExt;
+using Token = Game.Data.Token;
 
-using TriggerMetric.Objectives;
 
 namespace Game.Components.Gameplay.Buildings.Generic
 {
@@ -955,7 +950,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             if (isSlave != _isSlave)
             {
                 _isSlave = isSlave;
-                GameObject.FindComponents<Buildings.Utils.Moveable>(FindDirection.Leaf).ForEach(m => (m.Enabled = !isSlave));
+                GameObject.FindComponents<Buildings.Utils.Moveable>(FindDirection.Leaf).ForEach(m => m.Enabled = !isSlave);
             }
         }
         protected virtual void AddedToMap()
@@ -1197,7 +1192,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             {
                 string tplPath = Data.GetVariantTemplatePath(index);
                 var tpl = TObject.FromFile(tplPath);
-                var go = World.Root.AddGameObject(tpl, flags: CreateOptions.Disabled);
+                var go = World.Root.AddGameObject(tpl, options: CreateOptions.Disabled);
 
                 _SwapSubObject("Visual", go);
                 _SwapSubObject("PathSegments", go);
@@ -1444,7 +1439,9 @@ namespace Game.Components.Gameplay.Buildings.Generic
         /// Level 0 means this class. Higher levels are passed to the base class with the level
         /// lowered by one. The token numbers must match those in GetFastToken.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, System.Object value)
+        void IFastAccess.SetFastValue(int token, int level, System.Object value) => SetFastValue(token, level, value);
+        System.Object IFastAccess.GetFastValue(int token, int level) => GetFastValue(token, level);
+        protected new void SetFastValue(int token, int level, System.Object value)
         {
             if (level != 0)
                 base.SetFastValue(token, level - 1, value);
@@ -1511,7 +1508,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             default: throw new FastAccessException(token);
             }
         }
-        System.Object IFastAccess.GetFastValue(int token, int level)
+        protected new System.Object GetFastValue(int token, int level)
         {
             System.Object r;
             if (level != 0)

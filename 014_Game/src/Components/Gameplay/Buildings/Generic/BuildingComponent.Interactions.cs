@@ -1,7 +1,6 @@
 using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Game.Components.Gameplay.Buildings.Utils;
@@ -12,12 +11,9 @@ using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Data.SemEvents;
-using Game.Data.TypedEvents;
-using Game.Debugging;
 using Game.UI;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Components.PlayerProfile.Levels;
 using Ixtarex.Sequences;
 using Game.Components.Graphics.VFX;
 using Game.Components.Graphics._2D;
@@ -25,10 +21,8 @@ using Game.Utils.TokenTables;
 using Game.Components.Util;
 using Game.Components.Graphics;
 using Game.Components.CRM;
-using Ixtarex.Engine.EditorIntegration;
 using Game.Components.Audio;
 
-using TriggerMetric.Objectives;
 using System.Threading.Tasks;
 
 namespace Game.Components.Gameplay.Buildings.Generic
@@ -79,7 +73,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
         /// <summary>
         /// Timers cover all similar stages while the building is not operational.
         /// </summary>
-        public override (TimeSpan currentTime, TimeSpan requiredTime) GetTimer(int index = -1)
+        public override (TimeSpan, TimeSpan) GetTimer(int index = -1)
         {
             if (!IsOperational)
             {

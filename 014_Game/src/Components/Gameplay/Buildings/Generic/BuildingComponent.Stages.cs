@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Game.Components.Map;
 using Game.Data;
 using Ixtarex.Sequences;
-using TriggerMetric.Objectives;
 using Ixtarex.Util;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -236,9 +235,8 @@ namespace Game.Components.Gameplay.Buildings.Generic
 
             var cost = GetCostToAdvanceStage();
 
-            var opContext = new InventoryComponent.OperationContext(cost, reason, showCost ? InventoryComponent.OperationContext.EInteraction.User : InventoryComponent.OperationContext.EInteraction.OnlyIfError,
-                                                                    analyticName: (this is StorageComponent) ? $"stage_skip_{Data.Id}" : null, source: GameObject, popupTitle: title, associatedData: Data,
-                                                                    forcedTrackableMetric: TRACK_IsStageSkipAutoTracked, trackableMetricName: (Stage.AdvanceType == BuildingStage.EAdvanceType.TimeSkip) ? InventoryComponent.OperationContext.TRACK_BUILDING_SKIPBUILDTIMER : string.Empty);
+            var opContext = new InventoryComponent.OperationContext(cost, reason, showCost ? InventoryComponent.OperationContext.EInteraction.Always : InventoryComponent.OperationContext.EInteraction.OnlyIfError, origin: GameObject, title: title, otherReason: Data,
+                                                                    tracked: TRACK_IsStageSkipAutoTracked, trackName: (Stage.AdvanceType == BuildingStage.EAdvanceType.TimeSkip) ? InventoryComponent.OperationContext.TRACK_BUILDING_SKIPBUILDTIMER : string.Empty);
             
             var opResult = await Inventory.WithdrawAsync(opContext);
             if (!opResult.IsSuccess)
@@ -262,7 +260,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                 {
                     // The reward given is the one of the stage being left, since the index has not
                     // changed yet.
-                    Inventory?.Deposit(new InventoryComponent.OperationContext(Stage.AdvanceReward, CreateContextualValue(), reason: InventoryComponent.OperationContext.EReason.Building, interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError, source: GameObject, forcedTrackableMetric: true));
+                    Inventory?.Deposit(new InventoryComponent.OperationContext(Stage.AdvanceReward, CreateContextualValue(), reason: InventoryComponent.OperationContext.EReason.Building, interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError, origin: GameObject, tracked: true));
                 }
 
                 _stageIndex = stageIdx;

@@ -9,7 +9,6 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
-using TriggerMetric.Objectives;
 
 namespace Game.Components.Gameplay.Buildings.Generic
 {

@@ -1,6 +1,5 @@
 using Game.Components.PlayerProfile;
 using Ixtarex.Engine;
-using TriggerMetric.Objectives;
 
 namespace Game.Components.Gameplay.Buildings.Generic
 {

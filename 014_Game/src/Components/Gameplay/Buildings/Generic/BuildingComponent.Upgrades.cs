@@ -10,9 +10,7 @@ using System.Linq;
 using Game.Components.PlayerProfile;
 using System.Threading.Tasks;
 using Game.Components.Audio;
-using TriggerMetric.Objectives;
 using Game.Components.Gameplay.Utils;
-using Game.Components.PlayerProfile.Levels;
 using Ixtarex.Aspects;
 using Game.Data.Generic;
 using Game.Data.Generic.Extensions;
@@ -228,12 +226,12 @@ namespace Game.Components.Gameplay.Buildings.Generic
 
             var cost = upgrade.UpgradeCost;
 
-            var reason = InventoryComponent.OperationContext.EReason.BuildingUpgrade;
+            var reason = InventoryComponent.OperationContext.EReason.Building;
             // Public upgrades only prompt the user on error. All other visibilities use a user
             // interaction.
-            var interaction = (upgrade.Data.Visibility == Upgrade.EVisibility.Public) ? InventoryComponent.OperationContext.EInteraction.OnlyIfError : InventoryComponent.OperationContext.EInteraction.User;
-            var opContext = new InventoryComponent.OperationContext(cost, reason, interaction, source: GameObject, associatedData: upgrade,
-                                                                    forcedTrackableMetric: TRACK_IsUpgradeAutoTracked(upgrade), trackableMetricName: InventoryComponent.OperationContext.TRACK_BUILDING_UPGRADE);
+            var interaction = (upgrade.Data.Visibility == Upgrade.EVisibility.Public) ? InventoryComponent.OperationContext.EInteraction.OnlyIfError : InventoryComponent.OperationContext.EInteraction.Always;
+            var opContext = new InventoryComponent.OperationContext(cost, reason, interaction, origin: GameObject, otherReason: upgrade,
+                                                                    tracked: TRACK_IsUpgradeAutoTracked(upgrade), trackName: InventoryComponent.OperationContext.TRACK_BUILDING_UPGRADE);
 
             var opResult = await Inventory.WithdrawAsync(opContext);
             if (!opResult.IsSuccess)

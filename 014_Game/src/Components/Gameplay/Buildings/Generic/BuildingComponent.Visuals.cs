@@ -15,7 +15,6 @@ using Game.Utils.Extensions;
 using Game.Components.Graphics._2D;
 using Game.Components.Audio;
 using Ixtarex.Logs;
-using Ixtarex.Engine.Serialization;
 using Game.Components.Graphics.VFX;
 using static Game.Utils.Extensions.GameExt;
 
@@ -168,7 +167,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             if (!string.IsNullOrEmpty(Data.SpawnVFXPath))
             {
                 var vfxManager = World.GetVfxMgr();
-                vfxManager?.SpawnVFXOnObject(GameObject, Data.SpawnVFXPath, isLoop: false, destroyOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, inFlags: CreateOptions.IncludeHidden);
+                vfxManager?.SpawnVFXOnObject(GameObject, Data.SpawnVFXPath, loop: false, destroyOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, options: CreateOptions.IncludeHidden);
             }
         }
 
@@ -177,7 +176,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
             if (!string.IsNullOrEmpty(Data.DespawnVFXPath))
             {
                 var vfxManager = World.GetVfxMgr();
-                vfxManager?.SpawnVFXAtPosition(GameObject.WorldPosition, Data.DespawnVFXPath, isLoop: false, destroyOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, inFlags: CreateOptions.IncludeHidden);
+                vfxManager?.SpawnVFXAtPosition(GameObject.WorldPosition, Data.DespawnVFXPath, loop: false, destroyOption: VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, options: CreateOptions.IncludeHidden);
             }
         }
 
@@ -267,7 +266,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                     }
                     if (slot != null)
                     {
-                        slot.SetToken(t, addToTail: slot.Index == _pickupStartIndex);
+                        slot.SetToken(t, setHighlight: slot.Index == _pickupStartIndex);
                     }
                 }
             }
@@ -316,11 +315,11 @@ namespace Game.Components.Gameplay.Buildings.Generic
                         // items 0 and 1, slot 0 gets item 2, and slot 1 is cleared.
                         for (int ii = _pickupStartIndex, slotCount = slots.Count; ii < slotCount; ++ii, ++itemIndex)
                         {
-                            slots[ii].SetToken(itemIndex < itemCount ? items[itemIndex] : null, addToTail: (ii == _pickupStartIndex));
+                            slots[ii].SetToken(itemIndex < itemCount ? items[itemIndex] : null, setHighlight: (ii == _pickupStartIndex));
                         }
                         for (int ii = 0; ii < _pickupStartIndex; ++ii, ++itemIndex)
                         {
-                            slots[ii].SetToken(itemIndex < itemCount ? items[itemIndex] : null, addToTail: false);
+                            slots[ii].SetToken(itemIndex < itemCount ? items[itemIndex] : null, setHighlight: false);
                         }
                     }
                     else
@@ -329,7 +328,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                         // only the first slot adds to the tail.
                         for (int ii = items.Count, slotCount = slots.Count; ii < slotCount; ++ii)
                         {
-                            slots[ii].SetToken(null, addToTail: false);
+                            slots[ii].SetToken(null, setHighlight: false);
                         }
 
                         var count = Math.Min(items.Count, slots.Count);
@@ -349,6 +348,13 @@ namespace Game.Components.Gameplay.Buildings.Generic
         #region Bubbles
 
         public delegate void BubbleHandler(GameObject anchor, Vector3 offset);
+
+        /// <summary>
+        /// Offset from the building's object at which its bubbles and billboards stand.
+        /// </summary>
+        public float BubbleOffsetX { get; set; }
+        public float BubbleOffsetY { get; set; }
+        public float BubbleOffsetZ { get; set; }
         public delegate void NoBubbleHandler(GameObject anchor);
 
         //Shared with subclasses. Keep in sync.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Game.Components.Gameplay.Buildings.Utils;
@@ -14,12 +13,9 @@ using Game.Data;
 using Game.Data.Extensions;
 using Game.Data.Generic.Extensions;
 using Game.Data.SemEvents;
-using Game.Data.TypedEvents;
-using Game.Debugging;
 using Game.UI;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Components.PlayerProfile.Levels;
 using Ixtarex.Sequences;
 using Game.Components.Graphics.VFX;
 using Game.Components.Graphics._2D;
@@ -27,9 +23,7 @@ using Game.Utils.TokenTables;
 using Game.Components.Util;
 using Game.Components.Graphics;
 using Game.Components.CRM;
-using Ixtarex.Engine.EditorIntegration;
 using Game.Components.Audio;
-using TriggerMetric.Objectives;
 
 namespace Game.Components.Gameplay.Buildings.Generic
 {

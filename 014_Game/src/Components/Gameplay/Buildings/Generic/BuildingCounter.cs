@@ -1,8 +1,4 @@
-using Game.Components.Gameplay.Buildings.ActionPoints;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
-using Game.Components.Gameplay.Buildings.Productions.Mines;
-using Game.Components.Gameplay.Buildings.Residence;
-using Game.Components.Gameplay.Common;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using System.Collections.Generic;

@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using Game.Attributes;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
-using Game.Components.Gameplay.Shared;
 using Game.Components.PlayerProfile;
 using Game.Data;
-using Game.Data.Audio;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Data.Economy;
 using Game.Data.Extensions;
 using Game.Online;
@@ -19,10 +17,8 @@ using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Aspects;
-using Ixtarex.Engine.Math;
 using Ixtarex.Sequences;
-using Ixtarex.VSSFramework.Profiling;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Orders
 {
@@ -420,12 +416,14 @@ namespace Game.Components.Gameplay.Buildings.Orders
 
 		public class SkipSharedCooldownReason : OrderReason
 		{}
-		void Ixtarex.Aspects.IFastAccess.SetFastValue( int token , int level , object value )
+		void Ixtarex.Aspects.IFastAccess.SetFastValue( int token , int level , object value ) => SetFastValue( token , level , value ) ;
+		object Ixtarex.Aspects.IFastAccess.GetFastValue( int token , int level ) => GetFastValue( token , level ) ;
+		protected new void SetFastValue( int token , int level , object value )
 		{
 			// A nonzero level targets an ancestor; it is passed to the base with the level
 			// decreased by one.
 			if( level != 0 )
-				base.__n93c51a8a61f0a7dde6eca4fe( token , level - 1 , value ) ;
+				base.SetFastValue( token , level - 1 , value ) ;
 			else switch( token )
 			{
 				// Tokens 1-9 are computed or read-only members, so writes to them are ignored.
@@ -460,11 +458,11 @@ namespace Game.Components.Gameplay.Buildings.Orders
 					throw new Ixtarex.Aspects.FastAccessException( token ) ;
 			}
 		}
-		object Ixtarex.Aspects.IFastAccess.GetFastValue( int token , int level )
+		protected new object GetFastValue( int token , int level )
 		{
 			object result ;
 			if( level != 0 )
-				result = base.__n7e112281d370f3d69a0cd4d1( token , level - 1 ) ;
+				result = base.GetFastValue( token , level - 1 ) ;
 			else switch( token )
 			{
 				case 1 :

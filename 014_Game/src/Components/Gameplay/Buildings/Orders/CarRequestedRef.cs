@@ -1,21 +1,16 @@
 using System.Collections.Generic;
 using Game.Components.Gameplay.Buildings.Orders;
 using Game.Data;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Data.Economy;
 using Game.Data.Extensions;
 using Game.Online;
-using Game.Online.UserProfileAspect;
-using Game.Template;
 using Game.Utils.Extensions;
-using Game.Utils.Scheduler;
+using static Game.Utils.Scheduler;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Aspects;
-using Ixtarex.Engine.Math;
 using Ixtarex.Sequences;
-using Ixtarex.VSSFramework.Profiling;
 
 namespace Game.Components.Gameplay.Buildings.Orders
 {

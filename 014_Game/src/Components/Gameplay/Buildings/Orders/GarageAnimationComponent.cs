@@ -11,7 +11,7 @@ using Game.Online;
 using Game.Components.PlayerProfile;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Game.Utils.Scheduler;
+using static Game.Utils.Scheduler;
 using Portal.Common;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Data.Cars;
@@ -261,7 +261,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 		{
 			// Spawned cars live in one shared container under the world root, not under the
 			// building. It is created on demand and never saved.
-			var	visualContainer	= World.Root.GetChildByName(VISUAL_CONTAINER, includeInactive: false);
+			var	visualContainer	= World.Root.GetChildByName(VISUAL_CONTAINER, false);
 			if (visualContainer == null)
 			{
 				visualContainer			= World.Root.AddGameObject(null, VISUAL_CONTAINER);
@@ -763,7 +763,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 
 		void IFastAccess.SetFastValue( int token, int level, object value )
 		{
-			if (level != 0) { base.__setFastValue(token, level-1, value); return; }
+			if (level != 0) { base.SetFastValue(token, level-1, value); return; }
 					switch(token) 
 			{
 				case 8: break; 
@@ -809,12 +809,12 @@ namespace Game.Components.Gameplay.Buildings.Orders
 				};
             // The token keeps the field id in the low bits and the class depth in the bits above
             // 24. Names not found here are passed to the base class with level + 1.
-            return __FastAccessMap.TryGetValue(fastTokenKey, out int token) ? (token | (level << 24)) : GameComponent.__fkh(fastTokenKey, level + 1 );
+            return __FastAccessMap.TryGetValue(fastTokenKey, out int token) ? (token | (level << 24)) : GameComponent.fkh(fastTokenKey, level + 1 );
 		}
 
 		object IFastAccess.GetFastValue( int token, int level )
 		{
-					if (level != 0) return base.__getFastValue(token, level-1);
+					if (level != 0) return base.GetFastValue(token, level-1);
 			switch(token) 
 			{
 				case 1: return (object)_carBySlot;

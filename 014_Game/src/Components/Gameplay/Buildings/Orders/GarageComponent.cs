@@ -6,22 +6,16 @@ using System.Runtime.CompilerServices;
 using Game.Attributes;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Data;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Data.Economy;
-using Game.Data.Templates;
-using Game.Gui.Events;
-using Game.Gui.Events.Telemetry;
 using Game.Templates;
-using Game.Templates.Gui.Events._Game_HUD;
 using Game.Utils;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Newtonsoft.Json;
-using OrderType = Game.Data.OrderType;
 
 namespace Game.Components.Gameplay.Buildings.Orders
 {

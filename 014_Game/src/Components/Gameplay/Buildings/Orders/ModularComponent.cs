@@ -5,17 +5,16 @@ using System.Runtime.CompilerServices;
 using Game.Attributes;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Data;
-using Game.Data.Building;
+using static Game.Data.Building;
 using Game.Data.Economy;
 using Game.Data.Extensions;
-using Game.Data.Templates;
 using Game.Utils;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Newtonsoft.Json;
-using OrderType = Game.Data.OrderType;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Orders
 {

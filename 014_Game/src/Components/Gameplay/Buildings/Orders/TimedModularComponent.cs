@@ -11,6 +11,7 @@ using Game.Data.Economy;
 using Game.Utils;
 using Game.Utils.TokenTables;
 using Game.Data.Extensions;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Orders
 {
@@ -267,7 +268,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
             PlayAnimClip(IdleClip);
         }
 
-        [Code.Obfuscation(Exclude = true, ApplyToMembers = true)]
+        [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = true)]
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             // A non-zero level means the token belongs to an ancestor class. The level is reduced
@@ -316,7 +317,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
             }
         }
 
-        [Code.Obfuscation(Exclude = true, ApplyToMembers = true)]
+        [System.Reflection.Obfuscation(Exclude = true, ApplyToMembers = true)]
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
@@ -385,7 +386,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
             // Keys this class does not declare go to the base class with level + 1, so the
             // resulting token points at the class that owns the member.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int token))
-                return Buildings.Orders.Generic.OrderComponent.GetFastTokenKey(fastTokenKey, level + 1);
+                return Buildings.Orders.Generic.OrderComponent.jff(fastTokenKey, level + 1);
 
 			// Packs the level into the top byte above the local token number. For example, token 3
 			// found one level up becomes 3 | (1 << 24) = 0x01000003. SetFastValue and GetFastValue

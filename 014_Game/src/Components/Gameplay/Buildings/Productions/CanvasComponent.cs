@@ -4,6 +4,7 @@ using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Data;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Productions
 {
@@ -11,13 +12,16 @@ namespace Game.Components.Gameplay.Buildings.Productions
     [Scriptable]
     public class CanvasComponent : QueueItemsComponent
     {
+        // CanvasComponent keeps no fast-access member: lookups go on to QueueItemsComponent at the same level.
+        protected static int FastAccess(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => iph(fastTokenKey, level);
+
         public override bool HasPickupTool => true;
 
         /// <summary>
         /// Defaults to the Canvas building type; subclasses pass their own through the protected
         /// constructor.
         /// </summary>
-        public CanvasComponent() : this(Data.Building.EType.Canvas)
+        public CanvasComponent() : this(Game.Data.Building.EType.Canvas)
         {
         }
 

@@ -12,9 +12,8 @@ using Game.Templates;
 using Game.Utils.Extensions;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Map;
-using Game.Components.Managers;
-using Game.Components.Gameplay.CustomAction;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Productions
 {
@@ -186,7 +185,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
         if (__FastAccessMap == null)
           __FastAccessMap = new Dictionary<FastTokenKey, int>();
         if (!__FastAccessMap.TryGetValue(fastTokenKey, out int fastAccessToken))
-          fastAccessToken = ParallelItemsComponent.FastAccess(fastTokenKey, level + 1);
+          fastAccessToken = ParallelItemsComponent.iss(fastTokenKey, level + 1);
         else fastAccessToken |= (level << 24);
         return fastAccessToken;
       }

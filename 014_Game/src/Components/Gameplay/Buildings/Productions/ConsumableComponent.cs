@@ -141,7 +141,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
 				case EWorkState.DoneIdle:
 					return new List<InteractableComponent.IAction>()
 					{
-						new BuildingComponent.ToolAction(this, PickupTool, showProgress: true)
+						new BuildingComponent.ToolAction(this, PickupTool, true)
 					};
 			}
 

@@ -18,6 +18,7 @@ using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.Utils;
 using Ixtarex.Aspects;
+using Token = Game.Data.Token;
 using ScriptableAttribute = Ixtarex.Sequences.ScriptableAttribute;
 
 namespace Game.Components.Gameplay.Buildings.Productions
@@ -42,7 +43,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
 
         #region Properties
 
-        private GameObject HooksObject => GetHook(HOOKS_OBJECT_PATH, addIfMissing: false);
+        private GameObject HooksObject => GetHook(HOOKS_OBJECT_PATH, create: false);
             
 		private Data.Building ContentData => Data.ContentBuilding;
 		private IEnumerable<ContentComponent> IdleComponents => _contents.Where(c => c.WorkState == EWorkState.Idle && !c.HasContent);
@@ -377,7 +378,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
             var removedTokens = new BaseTokenTable();
 
             // NOTE: Check work queue for matching token
-            _contents.ForEach(c => removedTokens.Add(c.RemoveIf(predicate), sort: false));
+            _contents.ForEach(c => removedTokens.Add(c.RemoveIf(predicate)));
 
             // NOTE: Check pickup queue for matching token
             bool hasContentChanged = false;
@@ -391,7 +392,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
                 contentNode = contentNode.Next;
                 if (predicate(currTokenNode.Value))
                 {
-                    removedTokens.Add(currTokenNode.Value, 1, sort: false);
+                    removedTokens.Add(currTokenNode.Value, 1);
                     _RemovePickupItem(currTokenNode, currContentNode);
 					hasContentChanged = true;
                 }
@@ -404,7 +405,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
             }
 
             // NOTE: Check team queue for matching token
-            removedTokens.Add(base.RemoveIf(predicate), sort: false);
+            removedTokens.Add(base.RemoveIf(predicate));
 
             return removedTokens;
         }
@@ -443,9 +444,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
 
             ITokenTable rewards = GetClaimRewardsFor(nextToken);
 			var opContext = new InventoryComponent.OperationContext(rewards, InventoryComponent.OperationContext.EReason.Building,
-																	postWithdrawAnimation: true,
-																	randomRewardId: ContentData.RandomRewardID,
-																	chanceSkipCost: !isAutoClaim || !Player.Progression.FreeSkip,
+																	randomDeposit: ContentData.RandomRewardID,
 																	origin: GameObject);
             var opResult = await Inventory.DepositAsync(opContext);
 			if (!opResult.IsSuccess) return RespondError();
@@ -561,11 +560,11 @@ namespace Game.Components.Gameplay.Buildings.Productions
 				var tokenActions = GetTokenActions(0, false);
 				if (tokenActions.Count > 0)
                 {
-					actions.Add(new TokenAction(this, tokenActions[0].Token, Inventory, 1, repeat: WorkingComponents.Count() < _contents.Count));
+					actions.Add(new TokenAction(this, tokenActions[0].Token, Inventory, 1, enabled: WorkingComponents.Count() < _contents.Count));
 				}
 				if (PickupTool != null)
                 {
-					actions.Add(new ToolAction(this, PickupTool, enable: PickupQueueCount > 0));
+					actions.Add(new ToolAction(this, PickupTool, enabled: PickupQueueCount > 0));
                 }
 				return actions;
 			}

@@ -10,11 +10,11 @@ using Game.Data;
 using Game.Utils.Extensions;
 using Game.Components.Map;
 using Game.Components.Gameplay.Utils;
-using Game.Components.Gameplay.CustomAction;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Templates;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Attributes;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Productions
 {
@@ -124,7 +124,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
       if (WorkQueueCount == 0 && PickupQueueCount == 0)
       {
         SetWorkState(ProductionComponent.EWorkState.Idle,
-          defaultState: (TokenPending) ? ProductionComponent.EWorkState.DoneIdle : ProductionComponent.EWorkState.Idle);
+          visualWorkState: (TokenPending) ? ProductionComponent.EWorkState.DoneIdle : ProductionComponent.EWorkState.Idle);
       }
       else if (WorkQueueCount > 0 && HasRoomInPickupQueue)
       {

@@ -13,7 +13,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
         /// Uses the Transformer building type; subclasses pass their own type through the protected
         /// constructor.
         /// </summary>
-        public TransformerComponent() : this(Data.Building.EType.Transformer)
+        public TransformerComponent() : this(Game.Data.Building.EType.Transformer)
         {
         }
 

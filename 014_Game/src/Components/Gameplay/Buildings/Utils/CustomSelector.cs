@@ -7,9 +7,8 @@ using Ixtarex.Util;
 
 using Game.Components.Gameplay;
 using Game.Components.Graphics._3D;
-using Game.Components.Graphics._3D.VertexUtils;
+using static Game.Components.Graphics._3D.VertexUtils;
 
-using Ixtarex.Cinematic.Player.Scene;
 
 namespace Game.Components.Gameplay.Buildings.Utils
 {

@@ -1,9 +1,7 @@
-using Game.Api.Network.ContentService.Models;
 using Game.Components.Graphics._2D;
-using Game.Components.Graphics._3D.VertexUtils;
+using static Game.Components.Graphics._3D.VertexUtils;
 using Game.Components.Graphics.VFX;
 using Game.Data;
-using Game.Manager;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;

@@ -4,12 +4,8 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Ixtarex.Templates;
-using Ixtarex.Engine.Math;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Utils;
-using Game.Components.Sound;
-using Game.Components.Recipe;
-using Game.Components.Skills.Skill;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
@@ -17,23 +13,9 @@ using Game.Data.Cars.Extensions;
 using Game.UI;
 using Game.Utils;
 using GameTask = System.Threading.Tasks.Task;
-using CarProduction = Game.Data.Cars.ProductionTask;
-using CarStyle = Game.Data.Cars.Style;
-using Game.Components.Dialogs;
-using Game.Components.InGameNotifications;
 using Game.Components.Map;
-using Game.Components.Missions;
-using Game.Components.Notifications;
-using Game.Components.Cinematics;
-using Game.Components.PlayerProfile.Extensions;
-using Game.Components.Services;
-using Game.Components.Skills;
 using Game.Data.Extensions;
 using Game.Scripting;
-using Game.Services;
-using Game.Services.Analytics;
-using Game.Services.Analytics.Delegates;
-using Game.UI.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.DeltaDNA;
@@ -42,7 +24,7 @@ using Ixtarex.DeltaDNA;
 namespace Game.Components.Gameplay.Buildings.Utils
 {
 #if _GAME_
-    [KeepInHeadlessMode(value:false)]
+    [KeepInHeadlessMode(false)]
     [Component("Buildings/Utils/", false)]
     public class ProducedTokenSpawner : GameComponent, IFastAccess
     {

@@ -4,7 +4,7 @@ using Ixtarex.Engine;
 namespace Game.Components.Gameplay.Buildings.Utils
 {
 #if _GAME_
-    [KeepInHeadlessMode(value:false)]
+    [KeepInHeadlessMode(false)]
     [Component("Buildings/Utils/", false)]
     public class SelectionCameraAnchor : Component, IFastAccess
     {

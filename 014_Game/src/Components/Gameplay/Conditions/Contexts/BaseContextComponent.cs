@@ -6,11 +6,8 @@ using Game.Components.Gameplay.Conditions;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using ILogProperties = Ixtarex.Logs.ILogProperties;
-using LogExt = Ixtarex.Logs.LogExt;
 using LogLevel = Ixtarex.Logs.LogLevel;
 using Ixtarex.Util;
-using Ixtarex.Engine.Math;
 using Game.Attributes;
 
 namespace Game.Components.Gameplay.Conditions.Contexts

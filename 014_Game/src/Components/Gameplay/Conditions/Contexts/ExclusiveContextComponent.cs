@@ -4,8 +4,6 @@ using Game.Components.Gameplay.Conditions;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using ILogProperties = Ixtarex.Logs.ILogProperties;
-using LogExt = Ixtarex.Logs.LogExt;
 using LogLevel = Ixtarex.Logs.LogLevel;
 using Game.Attributes;
 

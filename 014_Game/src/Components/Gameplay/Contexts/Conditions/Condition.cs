@@ -7,7 +7,7 @@ using Ixtarex.Util;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.Contexts;
-using Game.Utils.Extensions.GameExt;
+using static Game.Utils.Extensions.GameExt;
 using MGS = Game.Components.Gameplay.MiniGames.Events;
 
 namespace Game.Components.Gameplay.Contexts.Conditions

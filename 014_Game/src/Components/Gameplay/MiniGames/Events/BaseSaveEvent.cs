@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Managers;
 using Game.Utils.Extensions;
 
 namespace Game.Components.Gameplay.MiniGames.Events
@@ -200,7 +199,7 @@ namespace Game.Components.Gameplay.MiniGames.Events
                {
                     // The deposit is forced and tagged as an event cleanup collection. The event
                     // manager's GameObject, when present, is passed along with it.
-                    var context = new InventoryComponent.OperationContext(CleanUpToGivedTable, InventoryComponent.OperationContext.EReason.EventCollectCleanUp, InventoryComponent.OperationContext.EInteraction.Forced, eventGo: inventory.World?.GetEventMgr()?.GameObject);
+                    var context = new InventoryComponent.OperationContext(CleanUpToGivedTable, InventoryComponent.OperationContext.EReason.SpecialEvent, InventoryComponent.OperationContext.EInteraction.None, origin: inventory.World?.GetEventMgr()?.GameObject);
                     inventory?.Deposit(context);
                 }
 

@@ -106,8 +106,8 @@ namespace Game.Components.Gameplay.MiniGames.Events
 		public virtual Token ScoreToken { get { return _scoreToken ??= global::Game.Data.Tokens.Table.FirstOrDefault(t => t.EventType == Type && t.Type == Token.EType.EventScore); } }
 		public virtual int Score { get { return (Inventory?.GetToken(ScoreToken)).GetValueOrDefault(); } }
 		public bool CompensationsPending { get { return AddedCompensations?.Count > 0; } }
-		public Utils.TokenTables.BaseTokenTable AddedCompensations { get { return SavedData?.CleanUpToGivedTable; } }
-		public Utils.TokenTables.BaseTokenTable RemovedCompensations { get { return SavedData?.CleanUpRemovedTable; } }
+		public Game.Utils.TokenTables.BaseTokenTable AddedCompensations { get { return SavedData?.CleanUpToGivedTable; } }
+		public Game.Utils.TokenTables.BaseTokenTable RemovedCompensations { get { return SavedData?.CleanUpRemovedTable; } }
 		public bool LeaderboardsEnabled { get { return !string.IsNullOrEmpty(Data?.RankLeaderboardId); } }
 
 		[TemplateOverride(true)]
@@ -378,7 +378,7 @@ namespace Game.Components.Gameplay.MiniGames.Events
 			else _CollectCompensations();
 		}
 
-		public async Task<Utils.TokenTables.ITokenTable> GetRankedRewards(int? rank = null)
+		public async Task<Game.Utils.TokenTables.ITokenTable> GetRankedRewards(int? rank = null)
 		{
 			if (Data != null)
 			{

@@ -14,6 +14,7 @@ using System.Linq;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Game.Data.Extensions;
+using Game.Utils.TokenTables;
 
 namespace Game.Components.Gameplay.MiniGames.Events
 {
@@ -58,18 +59,18 @@ namespace Game.Components.Gameplay.MiniGames.Events
 		private PitStopTeam _team = default;
 		private SyncList<Race, SlimRace> _races = default;
 
-		[Fast] public event PitStopHandler OnTeamSelected = default;
-		[Fast] public event RaceHandler OnRaceReady = default;
-		[Fast] public event RaceHandler OnRaceStarted = default;
-		[Fast] public event RaceHandler OnRaceStopped = default;
-		[Fast] public event RacerHandler OnRacerLeftPit = default;
-		[Fast] public event RacerHandler OnRacerReturnedToPit = default;
-		[Fast] public event ResourceHandler OnResourceReplenished = default;
-		[Fast] public event ResourceHandler OnResourceReplenishing = default;
-		[Fast] public event AssignHandler OnResourceAssigned = default;
-		[Fast] public event AssignHandler OnResourceUnassigned = default;
-		[Fast] private Race _ActiveRace => _races.FirstOrDefault(r => r.State == ERaceState.InProgress);
-		[Fast] protected override IEnumerable<string> Leaderboards => _GetLeaderboards();
+		[FastAccess] public event PitStopHandler OnTeamSelected = default;
+		[FastAccess] public event RaceHandler OnRaceReady = default;
+		[FastAccess] public event RaceHandler OnRaceStarted = default;
+		[FastAccess] public event RaceHandler OnRaceStopped = default;
+		[FastAccess] public event RacerHandler OnRacerLeftPit = default;
+		[FastAccess] public event RacerHandler OnRacerReturnedToPit = default;
+		[FastAccess] public event ResourceHandler OnResourceReplenished = default;
+		[FastAccess] public event ResourceHandler OnResourceReplenishing = default;
+		[FastAccess] public event AssignHandler OnResourceAssigned = default;
+		[FastAccess] public event AssignHandler OnResourceUnassigned = default;
+		[FastAccess] private Race _ActiveRace => _races.FirstOrDefault(r => r.State == ERaceState.InProgress);
+		[FastAccess] protected override IEnumerable<string> Leaderboards => _GetLeaderboards();
 
 		protected PitStopParams EventParams => CommonParams as PitStopParams;
 		protected PitStopProgression EventProgression => CommonProgression as PitStopProgression ?? PitStopProgression.Empty;

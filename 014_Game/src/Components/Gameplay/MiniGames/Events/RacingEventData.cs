@@ -367,8 +367,8 @@ namespace Game.Components.Gameplay.MiniGames.Events.FaceOff
                 Game.Components.PlayerProfile.InventoryComponent.OperationResult opResult = null;
                 if (finalTable.Count() > 0)
                 {
-                    Game.Components.PlayerProfile.InventoryComponent.OperationContext opContext = new Game.Components.PlayerProfile.InventoryComponent.OperationContext(finalTable, Game.Components.PlayerProfile.InventoryComponent.OperationContext.EReason.Event,
-                     Game.Components.PlayerProfile.InventoryComponent.OperationContext.EInteraction.OnlyIfError, randSeed: randSeed, sourceGameObject: this.GameObject, fullResultCb: r => opResult = r);
+                    Game.Components.PlayerProfile.InventoryComponent.OperationContext opContext = new Game.Components.PlayerProfile.InventoryComponent.OperationContext(finalTable, Game.Components.PlayerProfile.InventoryComponent.OperationContext.EReason.SpecialEvent,
+                     Game.Components.PlayerProfile.InventoryComponent.OperationContext.EInteraction.OnlyIfError, seed: randSeed, origin: this.GameObject, fcallback: r => opResult = r);
 
                     // Blocks until the deposit ends so opResult is set by the callback before it
                     // is tracked and returned.
@@ -398,7 +398,7 @@ namespace Game.Components.Gameplay.MiniGames.Events.FaceOff
         }
 
         public Game.Components.Gameplay.MiniGames.racing.RacingProgression.StartRaceResult CanRace(int raceIdx) =>
-             (raceIdx < Event.Chapter.RaceList.Count) ? CanRace(Event.Chapter.RaceList[raceIdx]) : RacingProgression.StartRaceResult.InvalidArguments;
+             (raceIdx < Event.Chapter.RaceList.Count) ? CanRace(Event.Chapter.RaceList[raceIdx]) : RacingProgression.StartRaceResult.InvalidRace;
         public Game.Components.Gameplay.MiniGames.racing.RacingProgression.StartRaceResult CanRace(Game.Data.Race race)
         {
             // Checks run in order, so the first failing condition decides the result.

@@ -18,6 +18,7 @@ using Game.Components.PlayerProfile;
 using Game.Utils;
 using Game.Attributes;
 using Game.Utils.Extensions;
+using Game.Utils.TokenTables;
 
 using Ixtarex.Engine;
 using Ixtarex.Util;

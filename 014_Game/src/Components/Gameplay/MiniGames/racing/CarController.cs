@@ -15,7 +15,6 @@ using Game.Components.Gameplay.MiniGames.Events;
 using static Game.Components.Gameplay.MiniGames.Events.SpeedControlEventComponent;
 using Game.Components.Gameplay.Camera;
 using System.Linq;
-using Game.Data.MiniGameEvents.Enums;
 using Ixtarex.VSS;
 
 namespace Game.Components.Gameplay.MiniGames.racing

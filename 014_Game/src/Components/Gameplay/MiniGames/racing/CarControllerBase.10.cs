@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Game.Components.Gameplay.MiniGames;
-using LevelManagerSpace;
-using Ixtarex.Marketplace;
 using Game.Components.Gameplay.Camera;
 using Ixtarex.Templates;
-using Ixtarex.Utils.i18n;
 using BezierSolution;
-using Game.Managers;
-using SimpleStorage;
 using Game.Utils.Extensions;
-using Game.Components.Gameplay.Audio;
 using Game.Data;
 
 namespace Game.Components.Gameplay.MiniGames.racing

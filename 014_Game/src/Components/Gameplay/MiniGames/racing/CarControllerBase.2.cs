@@ -1,22 +1,17 @@
 using System;
 using System.Linq;
 using BezierSolution;
-using Game.Components.Data;
-using Game.Components.DLC;
 using Game.Components.Gameplay.Camera;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Graphics.VFX;
-using Game.Components.World;
 using Game.Data;
-using Game.Data.Constants;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using Ixtarex.VSS;
 using Newtonsoft.Json;
-using PortalCommon.Stats;
-using RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {

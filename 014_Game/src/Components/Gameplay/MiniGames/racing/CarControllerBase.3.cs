@@ -8,7 +8,6 @@ using Ixtarex.Engine;
 using Ixtarex.Util;
 using Ixtarex.VSS;
 using static Game.Components.Gameplay.MiniGames.racing.RaceManager;
-using static Game.Components.Gameplay.MiniGames.racing.SplineFollower;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {

@@ -8,15 +8,11 @@ using GameExQuat = Game.Utils.Extensions.GameExQuat;
 using GameExt = Game.Utils.Extensions.GameExt;
 
 using BezierSolution;
-using Game.Managers;
 using Game.Components.Gameplay.Camera;
 using Game.Utils;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Components.Gameplay.MiniGames.FeatureBuster;
 using Game.Components.DebugUtilities;
 using Ixtarex.VSS;
-using Game.Components.Gameplay.MiniGames.racing.Data;
-using Game.Components.Gameplay.MiniGames.racing.Handlers;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {

@@ -1,28 +1,12 @@
 using BezierSolution;
-using Game.Aspects.GameObjectContext;
-using Game.Common.Constants;
 using Game.Components.Gameplay.Camera;
-using Game.Components.Gameplay.KeyboardShortcuts;
-using Game.Components.Gameplay.MiniGames.racing.debuggers;
-using Game.Components.Gameplay.MiniGames.racing.messages;
-using Game.Components.NetworkHandler.ServerData;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.profile;
-using Game.Components.PlayerProfile.profile.global;
-using Game.Components.Popups.inGameNotification;
-using Game.Components.Popups.inGameNotification.stages;
-using Game.Components.SceneManager;
-using Game.Components.Sequence;
-using Game.Core.Analytics.GameAnalytic;
-using Game.Game.Miniatura.Cinematics;
-using Game.Gameplay.Callbacks;
 using Ixtarex.Aspects;
 using Ixtarex.Atlas;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.Util;
 using Ixtarex.VSS;
-using Ixtarex.VSSFramework;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -163,7 +147,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 		public bool ShowTargetPointOnSpline { get; set; } = false;
 		public bool ShowTrajectoryOnSpline { get; set; } = false;
 
-		public RacingProgression.RaceProg.RaceTrophy _cheatTrophy { get; set; } = RacingProgression.RaceProg.RaceTrophy.History;
+		public RacingProgression.RaceProg.RaceTrophy _cheatTrophy { get; set; } = RacingProgression.RaceProg.RaceTrophy.None;
 
 		public float CurrentProg = 0f;
 		protected bool _movingForward = true;
@@ -483,12 +467,12 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
             if (ShowDebugSound)
             {
-                Debug.Log("RPM : " + rpm);
-                Debug.Log("throttle : " + throttle);
-                Debug.Log("adherence : " + adherence);
-                Debug.Log("speed : " + speed);
-                Debug.Log("onRoad : " + onRoad);
-                Debug.Log("load : " + load);
+                Ixtarex.Log.Debug("RPM : " + rpm);
+                Ixtarex.Log.Debug("throttle : " + throttle);
+                Ixtarex.Log.Debug("adherence : " + adherence);
+                Ixtarex.Log.Debug("speed : " + speed);
+                Ixtarex.Log.Debug("onRoad : " + onRoad);
+                Ixtarex.Log.Debug("load : " + load);
             }
         }
 	}

@@ -1,20 +1,15 @@
 using BezierSolution;
 using Game.Components.Gameplay.Camera;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Components.Gameplay.MiniGames.Racing.AI;
-using Game.Components.Gameplay.Missions.Arguments;
 using Game.Components.Graphics;
 using Game.Components.Graphics._3D;
 using Game.Components.Graphics.VFX;
-using Game.Components.Network;
 using Game.Components.PlayerProfile;
-using Game.Components.UI.Screens._2D;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.VSS;
 using Ixtarex.Sequences;
 using System;
-using Ixtarex.VSSFramework.ResourceManagement;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {
@@ -39,7 +34,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // base, level 2 by the base of that base, and so on. A negative level is treated like
             // 0 and answered here.
             if (level > 0)
-                value = base.GetFastValue(token, level - 1);
+                value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             else
             {
                 // Tokens are fixed numbers that callers store, so renumbering, reusing or removing

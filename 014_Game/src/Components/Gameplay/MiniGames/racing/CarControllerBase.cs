@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {
@@ -60,6 +61,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
         [Browsable(false)]
         public Vector3 ProjPoint { get => hle; set => hle = value; }
+        private Vector3 hle;
 
         public bool IsCollidingWithPlayer => _collidingProgress > 0;
 		

@@ -1,16 +1,10 @@
-using Game.Components.Gameplay.Audio;
 using Game.Components.Gameplay.Camera;
-using Game.Components.Gameplay.MiniGames.Shared;
 using Game.Data;
 using Game.Utils.Extensions;
 using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Marketplace;
 using Ixtarex.Templates;
-using Ixtarex.Utils.i18n;
-using LevelManagerSpace;
-using SimpleStorage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -411,7 +405,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 			int fastToken;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
-				fastToken = __nab74d5a4b86dd31eb48ad9d1(fastTokenKey, level + 1);
+				fastToken = hlf(fastTokenKey, level + 1);
 			else
 				fastToken = fastToken | level << 24;
 

@@ -1,6 +1,4 @@
 using System.Linq;
-using Game.Components.Gameplay.Waypoint;
-using Game.Components.Overworld.Entities;
 
 #region Ixtarex Header
 
@@ -9,22 +7,15 @@ using System.Collections.Generic;
 using Ixtarex.Engine;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Configuration;
-using Game.Components.Ixtarex.Gameplay.Cinematic;
-using Synchronization;
 using Game.Components.Gameplay.Camera;
-using VSS.Multiplayer.Realtime;
-using Ixtarex.VSS.MultiPlayerRace;
 using Ixtarex.Cinematic.Player;
-using Game.Components.Overworld;
-using Game.Debugging;
 using Game.Components.Graphics.VFX;
 using Ixtarex.Aspects;
 #endregion
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {
-	[Aspect(Formatting.Tabbed)]
+	[Aspect]
 	public class CarControllerDragRace : CarControllerBase
 	{
 		protected CameraBehaviorComponent _cameraEffectGearUpFOV;
@@ -39,7 +30,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 		// Get All races were beat
 		public bool IsAllRacesEnded => currentRaceIdx >= _raceManager.GetAICarsController(false).Count
-			|| _cheatTrophy != MiniGameTrophyType.NONE;
+			|| _cheatTrophy != RacingProgression.RaceProg.RaceTrophy.None;
 		public float timeForPreGamePlayPhase = 10000;
 
 		private Vector3 _vectorDirFromStartToEnd;
@@ -139,7 +130,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 			// A car placed past the midpoint in its travel direction is marked as having already
 			// passed the lap trigger.
 			_onLapCompletedCalled = (IsGoingForward && progress > 0.50f) || (!IsGoingForward && progress < 0.50f);
-			if (IsPlayer) this.CameraLookAt = _world.Root.AddGameObject(null, "CameraLookAt");
+			if (IsPlayer) this.CameraLookAt = World.Root.AddGameObject(null, "CameraLookAt");
 			if (LookForward)
 			{
 				Quaternion rot;
@@ -161,7 +152,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 			_CameraEffectSmoothingPos = (CameraBehaviorComponent)_cameraAllEffectList.Where(c => c.Name == "CameraEffectSmoothingPos").FirstOrDefault();
 			_CameraEffectSmoothingOr = (CameraBehaviorComponent)_cameraAllEffectList.Where(c => c.Name == "CameraEffectSmoothingOr").FirstOrDefault();
-			_cameraList = _world.MainCamera.GetComponents<CameraBaseComponent>().Where(c => c.Curve != null && c.Curve.AbscisseType == CameraBaseComponent.CameraCurve.abscisseType.ExternalVariable && !(c is CameraEffectFOV) && !(c is CameraEffectSmoothing)).ToList();
+			_cameraList = World.MainCamera.GetComponents<CameraBaseComponent>().Where(c => c.Curve != null && c.Curve.AbscisseType == CameraBaseComponent.CameraCurve.abscisseType.ExternalVariable && !(c is CameraEffectFOV) && !(c is CameraEffectSmoothing)).ToList();
 
 			if (_carRMPEngine != null) 
 			{
@@ -325,14 +316,14 @@ namespace Game.Components.Gameplay.MiniGames.racing
 				AIRankingList.Add(car.GetRaceTotalTime());
 			}
 			AIRankingList.Sort();
-			RacingProgression racingProgression = _world.GetRacingProgression();
+			RacingProgression racingProgression = World.GetRacingProgression();
 			if (racingProgression != null && racingProgression.__CurrentRacingConfig != null)
 			{
 				// Send finish for all races
 				if (IsAllRacesEnded)
 				{
 					racingProgression.RaceResult(0, _totalTimeInMilliseconds + _timeInMilliseconds, _winCount, _cheatTrophy);
-					_skillComponent = _world.GetSkillComponent();
+					_skillComponent = World.GetSkillComponent();
 					if (_skillComponent != null)
 					{
 						// The autopilot share is the progress made under autopilot over total
@@ -352,7 +343,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 				// Before the start, revs decay steadily, so the player must keep pressing to hold
 				// RPM up.
-				_carRMPEngine.Decelerate(dt, 10f);
+				_carRMPEngine.Decelerate(dt, 10f, 0f, false);
 
 				// The countdown starts only after the player first revs. Once 6000 ms have passed
 				// (10000 down below 4000), the race moves to the next phase and the timer is reset
@@ -448,7 +439,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 					// from 2000 to 0 ms. Halfway through, the look-at point covers half of the
 					// current gap in that frame.
 					lookTarget = CameraLookAt.WorldPosition + direction * (1 - (_lookAtViewCurrentTime / _lookAtViewTotalTime));
-					_lookAtViewCurrentTime -= _world.DeltaTime.Milliseconds;
+					_lookAtViewCurrentTime -= World.DeltaTime.Milliseconds;
 					if (_lookAtViewCurrentTime <= 0)
 					{
 						_switchingLookAtView = false;
@@ -484,8 +475,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 				if (_vfxCameraTarget != null)
 				{
-					_vfxCameraTarget.WorldPosition = _world.MainCamera.GameObject.WorldPosition + _distanceVfx * Vector3.Normalize(this.CameraTarget.WorldPosition - _world.MainCamera.GameObject.WorldPosition);
-					_vfxCameraTarget.WorldRotation = _world.MainCamera.GameObject.WorldRotation;
+					_vfxCameraTarget.WorldPosition = World.MainCamera.GameObject.WorldPosition + _distanceVfx * Vector3.Normalize(this.CameraTarget.WorldPosition - World.MainCamera.GameObject.WorldPosition);
+					_vfxCameraTarget.WorldRotation = World.MainCamera.GameObject.WorldRotation;
 				}
 			}
 		}

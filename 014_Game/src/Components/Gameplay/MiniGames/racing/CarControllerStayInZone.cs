@@ -12,7 +12,6 @@ using Ixtarex.Aspects;
 // Project
 using Game;
 using Game.Utils.Extensions;
-using Ixtarex.VSS.Animation.Extensions;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {

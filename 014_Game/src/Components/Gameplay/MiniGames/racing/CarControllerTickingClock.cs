@@ -7,14 +7,12 @@ using Ixtarex.Engine;
 using Ixtarex.Templates;
 using Ixtarex.VSS;
 using Ixtarex.Util;
-using Ixtarex.VSS.Animation.Extensions;
 using Ixtarex.Aspects;
 
 // Project
 using Game;
 using Game.Utils.Extensions;
 using Game.Utils;
-using Firebase.Analytics;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {

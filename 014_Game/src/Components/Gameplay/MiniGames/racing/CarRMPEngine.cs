@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixtarex.VSSFramework;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
 using Ixtarex.Collections;

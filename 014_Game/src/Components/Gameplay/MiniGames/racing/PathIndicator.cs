@@ -158,13 +158,13 @@ namespace Game.Components.Gameplay.MiniGames.racing
                     var objDebug = GameApplication.Instance.World.Root.FindObject("tempsDbgGo");
                     if (objDebug == null)
                     {
-                        objDebug = GameApplication.Instance.World.Root.AddGameObject("tempsDbgGo");
+                        objDebug = GameApplication.Instance.World.Root.AddGameObject(name: "tempsDbgGo");
                     }
                   
                     var debugObject = objDebug.GetChildByName($"PathIndicator-{index}");
                     if (debugObject == null)
                     {
-                        debugObject = objDebug.AddGameObject($"PathIndicator-{index}");
+                        debugObject = objDebug.AddGameObject(name: $"PathIndicator-{index}");
                     }
                     debugObject.WorldPosition = _vertices[currentVerticeShapeIndex];
                 }

@@ -1,16 +1,12 @@
 using BezierSolution;
 using EngineOnline.Engine;
 using Game.Components.CRM;
-using Game.Components.CutScenes;
-using Game.Components.Dialogs;
 using Game.Components.Gameplay.Camera;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Components.Gameplay.Racing.UI;
 using Game.Components.Graphics;
 using Game.Components.Graphics._3D;
 using Game.Components.Graphics.VFX;
 using Game.Components.Level;
-using Game.Components.Online;
 using Game.Components.PlayerProfile;
 using Game.Components.Settings;
 using Game.Components.Utils;
@@ -23,14 +19,10 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Atlas;
 using Ixtarex.Engine.Diagnostic;
-using Ixtarex.Engine.ParticleSystem;
-using Ixtarex.Engine.Sound;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -38,6 +30,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Component = Ixtarex.Engine.Component;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {
@@ -729,7 +722,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 }
                 if (playerCarInfo == null)
                 {
-                    Logs.Logger.Warning($"<b>{GetType().Name}</b>::SetupConfig -> player car id not found");
+                    Ixtarex.Log.Warning($"<b>{GetType().Name}</b>::SetupConfig -> player car id not found");
                     return;
                 }
                 var carColor = _raceInformations.Item3.OverrideOpponentCarColor;
@@ -943,7 +936,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             }
             else
             {
-                Logs.Logger.Warning("Failed to build cars information for the current race");
+                Ixtarex.Log.Warning("Failed to build cars information for the current race");
             }
         }
 
@@ -1323,7 +1316,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                     // handle is not set on this path, so loading never finishes.
                     if (c1 == null)
                     {
-                        Logs.Logger.Warning($"<b>{GetType().Name}</b>::SetupSpline -> Failed to find the Reference car. Refreshing the tycoon.");
+                        Ixtarex.Log.Warning($"<b>{GetType().Name}</b>::SetupSpline -> Failed to find the Reference car. Refreshing the tycoon.");
                         World.GetGlobalComponent<GameClientComponent>().LoadTycoon(World.GetAuthentication().FedId, true);
                         return;
                     }

@@ -7,20 +7,18 @@ using System.IO;
 using System.Linq;
 using Ixtarex.Engine;
 using Ixtarex.Templates;
-using Ixtarex.Templates.Serializer;
 using Ixtarex.Util;
 using Ixtarex.Aspects;
 using Game.Components.PlayerProfile;
 using Game.Components;
 using BezierSolution;
-using Brainiac.Design.Utils;
 using Ixtarex.Logs;
 using Game.Utils.Extensions;
 using Game.Utils;
 using System.Threading;
 using System.Threading.Tasks;
-using SplineMesh;
 using System.Collections.Concurrent;
+using Track = Game.Data.Track;
 using CarInfo = Game.Components.PlayerProfile.PlayerProgressionComponent.CarInfo;
 
 namespace Game.Components.Gameplay.MiniGames.racing
@@ -84,9 +82,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // progress is the x axis of all three curves.
             foreach (var d in data)
             {
-                accCurve.Add(new Vector2(d.Item1, d.Item4), CurveInterpolation.Line);
-                speedCurve.Add(new Vector2(d.Item1, d.Item5), CurveInterpolation.Line);
-                timeCurve.Add(new Vector2(d.Item1, d.Item2), CurveInterpolation.Line);
+                accCurve.Add(new Vector2(d.Item1, d.Item4), CurveInterpolation.Linear);
+                speedCurve.Add(new Vector2(d.Item1, d.Item5), CurveInterpolation.Linear);
+                timeCurve.Add(new Vector2(d.Item1, d.Item2), CurveInterpolation.Linear);
             }
         }
         [Verb]
@@ -112,7 +110,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 {
                     trackList = Tracks.Table.Distinct().ToList();
                 }
-                Car car = string.IsNullOrEmpty(CarId) ? null : Cars.Cars.Table.Where(c => c.CarID == CarId).FirstOrDefault();
+                Car car = string.IsNullOrEmpty(CarId) ? null : Cars.Table.Where(c => c.CarID == CarId).FirstOrDefault();
                 List<Car> carList;
                 if (car != null)
                 {
@@ -123,7 +121,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 }
                 else
                 {
-                    carList = Cars.Cars.Table.ToList();
+                    carList = Cars.Table.ToList();
                 }
                 NumberTaskToFinish = trackList.Count;
                 LaunchSimulation(RacingMode, trackList, ref carList);
@@ -145,7 +143,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 // which the catch below turns into a finished task.
                 var simulatedTrackRelatedTx = track.SplineRelatedTx.Split(new[] { '_' }, 2)[1];
                 simulatedTrackRelatedTx = "Spline_" + simulatedTrackRelatedTx;
-                var simulatedTrackRelatedTxFolder = Path.GetDirectoryName(track.SplineRelatedTx).Replace("\\", "/");
+                var simulatedTrackRelatedTxFolder = System.IO.Path.GetDirectoryName(track.SplineRelatedTx).Replace("\\", "/");
                 simulatedTrackRelatedTx = simulatedTrackRelatedTxFolder + "/" + simulatedTrackRelatedTx;
 
 
@@ -281,7 +279,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 {
                     fieldsToShow.Add(fileName.Id);
                 }
-                lst.ToCSV<RaceSimulationResult>("SimulationResult.csv", true, fieldsToShow);
+                FileStore.ToCSV<RaceSimulationResult>(lst, "SimulationResult.csv", true, fieldsToShow);
                 _simulationRunning = false;
             });
         }
@@ -302,8 +300,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
             if (success)
             {
                 raceManager.LengthSpline = gp_spline.Spline.Length;
-                raceManager.BestSpeedKmH = Cars.Cars.Table.Max(c => c.TopSpeed);
-                raceManager.WorstSpeedKmH = Cars.Cars.Table.Min(c => c.TopSpeed);
+                raceManager.BestSpeedKmH = Cars.Table.Max(c => c.TopSpeed);
+                raceManager.WorstSpeedKmH = Cars.Table.Min(c => c.TopSpeed);
                 for (int i = 0; i < carList.Count; i++)
                 {
                     var currentCar = carList[i];

@@ -94,6 +94,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             [Flags]
             public enum RaceTrophy
             {
+                None = 0,
                 Completition = 1,
                 Bronze = 2,
                 Silver = 4,
@@ -1173,7 +1174,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                     }
 
                     var opwithdawContext = new InventoryComponent.OperationContext(tokenTable: costToWithdrawRace,
-                    reason: InventoryComponent.OperationContext.EReason.Racing, interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError, seedMoneyToken: true);
+                    reason: InventoryComponent.OperationContext.EReason.Racing, interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError);
 
                     Inventory.Withdraw(opwithdawContext);
                     // Daily quests are active only while the key-withdraw event is raised, so
@@ -1762,8 +1763,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 var costToUnlockRace = this.GetCostForRace(ref raceInfo, null);
 
                 var opContext = new InventoryComponent.OperationContext(tokenTable: costToUnlockRace, reason: InventoryComponent.OperationContext.EReason.Racing,
-                    interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError, seedMoneyToken: true,
-                    postFabberCompleteCallback: (success) =>
+                    interaction: InventoryComponent.OperationContext.EInteraction.OnlyIfError,
+                    callback: (success) =>
                     {
                         if (success)
                         {
@@ -1866,7 +1867,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 }
 
                 Race.EInvalidRaceReason reason = currentChapter.RaceList[0].ValidateRequirement(currentChapter, this);
-                if (reason == Race.EInvalidRaceReason.Valid
+                if (reason == Race.EInvalidRaceReason.None
                     || reason == Race.EInvalidRaceReason.MissingToken)
                 {
                     result = i;

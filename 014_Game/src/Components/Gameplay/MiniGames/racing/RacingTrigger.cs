@@ -1,5 +1,4 @@
 using BezierSolution;
-using Game.Components.AudioManagement;
 using Game.Data;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;

@@ -12,6 +12,7 @@ using Game.Data.Cars;
 using Game.Utils;
 
 using Game.Components.PlayerProfile;
+using Track = Game.Data.Track;
 
 namespace Game.Components.Gameplay.MiniGames.racing
 {

@@ -2,7 +2,6 @@ using Game.Data.Tutorial;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
-using Sequences.Gameplay.MiniGames.racing;
 using System.Collections.Generic;
 
 namespace Game.Components.Gameplay.MiniGames.racing

@@ -3,22 +3,17 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Game.App;
 using Game.Attributes;
 using Game.Components.Audio;
-using Game.Components.Dialog;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Components.Gameplay.MiniGames.UI;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Economy;
 using Game.Data.Events;
 using Game.Data.Extensions;
 using Game.Data.MiniGameEvents;
-using Game.Data.Persistence;
-using Game.Data.Rules;
 using Game.Data.SemEvents;
 using Game.Online;
 using Game.Tutorial;
@@ -31,6 +26,7 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using Newtonsoft.Json;
+using Token = Game.Data.Token;
 using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
 using OperationResult = Game.Components.PlayerProfile.InventoryComponent.OperationResult;
 
@@ -40,6 +36,9 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 	[Scriptable]
 	public abstract class OrderComponent : BuildingComponent
 	{
+		// OrderComponent keeps no fast-access member: lookups go on to BuildingComponent at the same level.
+		protected static int jff(FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
+
 		private const String ORDER_HIGHLIGHTS_PATH = "Orders";
 
 		public const int FAST_ORDER_FULFILL_TIME = 120;
@@ -175,7 +174,7 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 		{
 			// Visited players, non-simulation modes and non-operational buildings skip the logic,
 			// but the loop still reschedules.
-			if (IsOperational && Player != null && World.PlayMode == PlayMode.Simulation)
+			if (IsOperational && Player != null && World.PlayMode == PlayMode.Playing)
 			{
 				var prog = Progression;
 
@@ -308,7 +307,7 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 
 		protected virtual void DeliveryClipEnded()
 		{
-			PlayAnimClipInFullToEndAt(ReturnClip, ServerTime.Now + TimeToEndOfDelivery, startByEnd: false);
+			PlayAnimClipInFullToEndAt(ReturnClip, ServerTime.Now + TimeToEndOfDelivery);
 		}
 
 		protected virtual void ReturnClipEnded()

@@ -3,19 +3,10 @@ using System.Threading.Tasks;
 using System;
 using Game.Data;
 using Game.Data.Economy;
-using Game.Data.Local;
-using Game.Data.Quests;
-using Game.Status;
-using Game.Tracking;
 using Ixtarex.Aspects;
 using Ixtarex.Dlc;
 using Ixtarex.VSS;
 using JetBrains.Annotations;
-using Milestone = Game.Data.Missions.Milestone;
-using Mission = Game.Data.Missions.Mission;
-using Ixtarex.Portal;
-using Ixtarex.VSSFramework;
-using LootPackHelper = Game.Status.LootPackHelper;
 using Game.Utils.TokenTables;
 
 namespace Game.Components.Gameplay.Buildings.Productions.Generic

@@ -17,6 +17,7 @@ using Game.Online;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Productions.Generic
 {
@@ -417,10 +418,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
 
             var tokenTable = GetClaimRewardsFor(item.Token);
 
-            var opResult = await Inventory.DepositAsync(new InventoryComponent.OperationContext(tokenTable, InventoryComponent.OperationContext.EReason.Produce,
-                powerUpRandomRewardTableId: Data.RandomRewardID,
-                playEffect: !isAutoClaim || !Player.Progression.FreeSkip,
-                view: GameObject));
+            var opResult = await Inventory.DepositAsync(new InventoryComponent.OperationContext(tokenTable, InventoryComponent.OperationContext.EReason.Production,
+                randomDeposit: Data.RandomRewardID,
+                origin: GameObject));
 
             if(!opResult.IsSuccess)
                 // Don't remove the item from the list if not successful.
@@ -571,10 +571,12 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
         /// Tokens 3 to 18 are read-only members, so setting them does nothing. Unknown tokens throw
         /// FastAccessException. A non-zero level is passed on with the level reduced by one.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value)
+        void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValue(token, level, value);
+        object IFastAccess.GetFastValue(int token, int level) => GetFastValue(token, level);
+        protected new void SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValue(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -615,9 +617,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
         /// <summary>
         /// The token numbers here must match both the setter and the map in iub.
         /// </summary>
-        object IFastAccess.GetFastValue(int token, int level)
+        protected new object GetFastValue(int token, int level)
         {
-            return level != 0 ? __n7e112281d370f3d69a0cd4d1(token, level - 1) : token switch
+            return level != 0 ? base.GetFastValue(token, level - 1) : token switch
             {
                 1 => WorkItems,
                 2 => PickupItems,

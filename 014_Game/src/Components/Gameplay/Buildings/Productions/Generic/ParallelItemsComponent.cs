@@ -76,7 +76,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic {
             // Capture the token before MoveToPickup, since moving the item to the pickup queue may
             // clear or reassign it.
             var newToken = item.Token;
-            MoveToPickup( item );
+            MoveToPickup( item, false );
             RaiseTokenCompleted( newToken );
 
             UpdateWorkState();
@@ -108,7 +108,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic {
 
                 foreach ( var item in WorkItems ) {
                     if ( predicate( item.Token ) ) {
-                        removedItems.Add( item.Token );
+                        removedItems.Add( item.Token, 1 );
                         item.Clear();
                         UpdateWorkState();
 
@@ -122,7 +122,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic {
 
                 // Work-slot tokens are collected first, then anything the base class removes is
                 // appended without running recipe post logic.
-                removedItems.Add( base.RemoveIf( predicate ), processRecipePostLogic: false );
+                removedItems.Add( base.RemoveIf( predicate ) );
                 return removedItems;
             }
 
@@ -162,10 +162,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic {
 
             var opContext = new InventoryComponent.OperationContext(
                 token.Recipe.TokenList,
-                InventoryComponent.OperationContext.EReason.Production
-            ) {
-                TargetGameObject = GameObject
-            };
+                InventoryComponent.OperationContext.EReason.Production,
+                origin: GameObject
+            );
 
             // Ingredients are withdrawn before the slot is assigned; if the withdrawal fails, the
             // slot stays empty and nothing is started.
@@ -214,12 +213,11 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic {
             // The skip cost is computed from both the token and the slot index.
             var opContext = new InventoryComponent.OperationContext(
                 CalcCostToSkipWork( item.Token, item.Index ),
-                InventoryComponent.OperationContext.EReason.Production
-            ) {
-                TargetGameObject = GameObject,
-                Arg = item.Token,
-                TrackName = InventoryComponent.OperationContext.TRACK_PRODUCTION_SKIPTIMER
-            };
+                InventoryComponent.OperationContext.EReason.Production,
+                origin: GameObject,
+                otherReason: item.Token,
+                trackName: InventoryComponent.OperationContext.TRACK_PRODUCTION_SKIPTIMER
+            );
 
             var opResult = await Inventory.WithdrawAsync( opContext );
             if ( !opResult.IsSuccess )
@@ -264,18 +262,20 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic {
 
         private static Dictionary<FastTokenKey, int> __FastAccessMap;
 
-        void IFastAccess.SetFastValue( int token, int level, object value )
+        void IFastAccess.SetFastValue( int token, int level, object value ) => SetFastValue( token, level, value );
+        object IFastAccess.GetFastValue( int token, int level ) => GetFastValue( token, level );
+        protected new void SetFastValue( int token, int level, object value )
         {
-               if( level != 0) base.__n93c51a8a61f0a7dde6eca4fe( token, level - 1, value );
+               if( level != 0) base.SetFastValue( token, level - 1, value );
                else { int fastTKey = token; }
 
         }
 
-        object IFastAccess.GetFastValue( int token, int level )
+        protected new object GetFastValue( int token, int level )
         {
             // A non-zero level forwards the lookup to the base class with the level reduced by
             // one.
-            return level != 0 ? base.__n7e112281d370f3d69a0cd4d1( token, level - 1 )
+            return level != 0 ? base.GetFastValue( token, level - 1 )
  : token switch
             {
 

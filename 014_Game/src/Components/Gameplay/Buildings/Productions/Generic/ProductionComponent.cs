@@ -8,8 +8,6 @@ using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Events;
 using Game.Data.SemEvents;
-using Game.Managers.Gameplay;
-using Game.Managers.Social;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
@@ -19,13 +17,12 @@ using Ixtarex.Engine;
 using Ixtarex.Sequences;
 using Ixtarex.Templates;
 using Ixtarex.Util;
-using Ixtarex.Util.Collections.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using static Game.Utils.VectorExt;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Productions.Generic
 {
@@ -33,6 +30,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
     [Component("Buildings/Productions/", true)]
     public abstract class ProductionComponent : BuildingComponent, IProduction, DebugComponent.IDebugHudText, IFastAccess
     {
+        // ProductionComponent keeps no fast-access member: lookups go on to BuildingComponent at the same level.
+        protected static int ivo(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
+
         public const int FAST_PRODUCTION_TIME = 10;
 
 
@@ -692,7 +692,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
             }
         }
 
-        public override (TimeSpan timeLeft, TimeSpan totalTime) GetTimer(int index = -1)
+        public override (TimeSpan, TimeSpan) GetTimer(int index = -1)
         {
             return IsOperational
                     ? (GetWorkTimeLeft(index), GetWorkTotalTime(index))

@@ -8,10 +8,11 @@ using Game.Data.Extensions;
 using Game.Online;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Scheduler;
+using static Game.Utils.Scheduler;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine;
 using Ixtarex.Sequences;
+using Token = Game.Data.Token;
 
 namespace Game.Components.Gameplay.Buildings.Productions.Generic
 {
@@ -19,6 +20,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
     [Scriptable]
     public abstract class QueueItemsComponent : ItemsComponent
     {
+        // QueueItemsComponent keeps no fast-access member: lookups go on to ItemsComponent at the same level.
+        protected static int iph(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => iub(fastTokenKey, level);
+
         protected override bool ShowEmptyWorkSlots => true;
 
         protected QueueItemsComponent(Data.Building.EType type) : base(type)
@@ -126,7 +130,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
                     if (predicate(item.Token))
                     {
                         var time = item.EndTime;
-                        removedTokens.Add(item.Token);
+                        removedTokens.Add(item.Token, 1);
 
                         //Move next item (if any) to current index and clear it
                         for (int j = item.Index + 1, count = WorkItems.Count; j < count; j++)
@@ -190,8 +194,8 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
                 token.Recipe.TokenList,
                 InventoryComponent.OperationContext.EReason.Production,
                 InventoryComponent.OperationContext.EInteraction.OnlyIfError,
-                trackingSourceGameObject: GameObject,
-                trackingItem: null 
+                origin: GameObject,
+                otherReason: null 
             );
 
             var opResult = await Inventory.WithdrawAsync(opContext);
@@ -239,9 +243,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
                 CalcCostToSkipWork(item.Token, item.Index),
                 InventoryComponent.OperationContext.EReason.Production,
                 InventoryComponent.OperationContext.EInteraction.OnlyIfError,
-                trackingSourceGameObject: GameObject,
-                trackingItem: item.Token,
-                trackingSkip: InventoryComponent.OperationContext.TRACK_PRODUCTION_SKIPTIMER
+                origin: GameObject,
+                otherReason: item.Token,
+                trackName: InventoryComponent.OperationContext.TRACK_PRODUCTION_SKIPTIMER
             );
 
             var opResult = await Inventory.WithdrawAsync(opContext);
