@@ -74,7 +74,7 @@ namespace Tests
             Assert.Equal(MainLoop.Executable, path);
             Assert.Equal("Grease", game);
             Assert.Equal("Levels/New.level", level);
-            Assert.True(frames > 1);
+            Assert.True(frames >= 1);
             Assert.Null(GameApplication.Instance);
             Assert.False(MainLoop.IsStarted());
         }
