@@ -15,6 +15,9 @@ using Xunit;
 
 namespace Tests
 {
+    // Its reader replaces the engine's for good: it runs apart from the game tests, which read the
+    // design workbooks through the engine's reader.
+    [Collection("GameApplication")]
     public class EngineDatabaseTests
     {
         /// <summary>

@@ -441,7 +441,7 @@ namespace Game.Utils.TokenTables
         bool ICollection<ITokenTableEntry>.IsReadOnly => false;
         void IList<ITokenTableEntry>.Insert(int index, ITokenTableEntry item) => _container.Insert(index, new BaseTokenTableEntry(item));
         public void RemoveAt(int index) => _container.RemoveAt(index);
-        void ICollection<ITokenTableEntry>.CopyTo(ITokenTableEntry[] array, int arrayIndex) { throw new NotImplementedException(); }
+        void ICollection<ITokenTableEntry>.CopyTo(ITokenTableEntry[] array, int arrayIndex) { foreach (var entry in _container) array[arrayIndex++] = entry; }
         int IList<ITokenTableEntry>.IndexOf(ITokenTableEntry item)
         {
             for (int i = 0, e = _container.Count; i != e; ++i)

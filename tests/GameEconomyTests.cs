@@ -1,0 +1,227 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using EngineOnline.Engine;
+using EngineOnline.OnlinePlatform;
+using Game.Components.Gameplay.Buildings.Orders;
+using Game.Components.Gameplay.Buildings.Orders.Generic;
+using Game.Components.Gameplay.Buildings.Productions;
+using Game.Components.Gameplay.Buildings.Productions.Generic;
+using Game.Components.Map;
+using Game.Components.PlayerProfile;
+using Game.Components.Scene;
+using Game.Data;
+using Game.Data.Extensions;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Game.Utils.TokenTables;
+using Ixtarex.Engine;
+using Stubs;
+using Xunit;
+using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
+
+namespace Tests
+{
+    /// <summary>
+    /// The city's economy (014_Game/src/Components/Gameplay/Buildings: Productions, Orders): a
+    /// production building makes goods from the player's inventory and hands them over, and the order
+    /// board asks for goods and pays for them, by the design workbooks of Data/Design. The player is
+    /// logged in through the online platform's server stand-in and its profile object stands where the
+    /// profile manager puts it (Meta/Profiles/&lt;fed id&gt;).
+    /// </summary>
+    [Collection("GameApplication")]
+    public class GameEconomyTests
+    {
+        private static void LoadGameData()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
+                folder = Path.GetDirectoryName(folder);
+            var data = Path.Combine(folder, "Data");
+
+            Func<string, Stream> previous = Database.FileOpenRead;
+            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
+            Database.FileOpenRead = design;
+            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+        }
+
+        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        /// <summary>
+        /// Runs the test on the game's context; the application and the timers its buildings left
+        /// queued end with it.
+        /// </summary>
+        private static void OnGameThread(Func<Task> test)
+        {
+            Task run = RunAndStop(test);
+            GameSynchronizationContext.Join(run);
+            run.GetAwaiter().GetResult();
+        }
+
+        private static async Task RunAndStop(Func<Task> test)
+        {
+            try
+            {
+                await test();
+            }
+            finally
+            {
+                GameApplication.Destroy();
+                Scheduler.ClearQueuedUpdates();
+            }
+        }
+
+        private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
+
+        /// <summary>
+        /// The application's world with a logged-in player, the profile object of that player with its
+        /// inventory, and the given goods in it.
+        /// </summary>
+        private static async Task<InventoryComponent> StartPlayer(OnlinePlatformServer server, string user, params (string token, int amount)[] goods)
+        {
+            GameApplication.Destroy();
+            GameApplication.Create(new GameApplication.Arguments
+            {
+                Headless = true,
+                ClientId = server.ClientId,
+                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
+                Credential = new Credential(CredentialType.anonymous, user).ToString(),
+                Password = "secret",
+                DeviceId = "device-1",
+            });
+            LoadGameData();
+            var world = GameApplication.Instance.World;
+            world.WorldComponents.AddComponent<OnlinePlatformComponent>();
+            var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
+            Assert.True(await auth.OpenAnonymousSession(Timeout));
+            var profile = world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+            var inventory = profile.AddComponent<InventoryComponent>();
+            foreach (var (token, amount) in goods)
+                await Give(inventory, token, amount);
+            return inventory;
+        }
+
+        private static async Task Give(InventoryComponent inventory, string token, int amount)
+            => Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(token.ToToken(), amount), OperationContext.EReason.BUG_FIX))).IsSuccess);
+
+        /// <summary>
+        /// A building of the design tables on the city's map, which places it when its id is set.
+        /// </summary>
+        private static T AddBuilding<T>(string buildingId) where T : Game.Components.Gameplay.Buildings.Generic.BuildingComponent, new()
+        {
+            var world = GameApplication.Instance.World;
+            if (world.GetMap() == null)
+                world.Root.AddGameObject(name: "Map").AddComponent<MapComponent>();
+            var building = world.Root.AddGameObject(name: buildingId).AddComponent<T>();
+            building.BuildingID = buildingId;
+            return building;
+        }
+
+        /// <summary>
+        /// Lets the game's timers run as its frame does (Scheduler.HandleQueuedUpdates) until done
+        /// holds, for at most ten seconds.
+        /// </summary>
+        private static void RunTimersUntil(Func<bool> done)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Thread.Sleep(50);
+                Scheduler.HandleQueuedUpdates();
+            }
+        }
+
+        [Fact]
+        public void AProductionIsStartedFromTheInventoryAndCollectedIntoIt() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var inventory = await StartPlayer(server, "player-sawmill", ("level", 1), ("wood", 5));
+                var sawmill = AddBuilding<TransformerComponent>("sawmill");
+                var sawdust = "sawdust".ToToken();
+
+                // The recipe (one wood, one second) is paid at the start.
+                await sawmill.StartTokenAsync(sawdust);
+                Assert.Equal(4, inventory.GetToken("wood".ToToken()));
+                Assert.Equal(ProductionComponent.EWorkState.Working, sawmill.WorkState);
+                Assert.Same(sawdust, sawmill.WorkToken);
+
+                // Once its time has passed the good waits to be collected, then goes to the inventory.
+                RunTimersUntil(() => sawmill.PickupQueueCount > 0);
+                Assert.Equal(new[] { sawdust }, sawmill.PickupQueue);
+                Assert.Equal(ProductionComponent.EWorkState.DoneIdle, sawmill.WorkState);
+                sawmill.ClaimToken();
+                Assert.Equal(2, inventory.GetToken(sawdust));
+                Assert.Equal(0, sawmill.PickupQueueCount);
+                Assert.Equal(ProductionComponent.EWorkState.Idle, sawmill.WorkState);
+            }
+        });
+
+        [Fact]
+        public void AProductionTheInventoryCannotPayIsRefusedAndNothingIsCollectedBeforeItEnds() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var inventory = await StartPlayer(server, "player-short", ("level", 2), ("wood", 2), ("sc", 10));
+                var sawmill = AddBuilding<TransformerComponent>("sawmill");
+                var wood = "wood".ToToken();
+                var plank = "plank".ToToken();
+
+                // Planks take three wood and five coins: with two wood nothing starts and nothing is taken.
+                await sawmill.StartTokenAsync(plank);
+                Assert.Equal((2, 10), (inventory.GetToken(wood), inventory.GetToken(Token.SCToken)));
+                Assert.Equal(0, sawmill.WorkQueueCount);
+                Assert.Equal(ProductionComponent.EWorkState.Idle, sawmill.WorkState);
+
+                // Paid, it works for the recipe's five minutes; collecting before that gives nothing.
+                await Give(inventory, "wood", 4);
+                await sawmill.StartTokenAsync(plank);
+                Assert.Equal((3, 5), (inventory.GetToken(wood), inventory.GetToken(Token.SCToken)));
+                Assert.InRange(sawmill.WorkTimeLeft, TimeSpan.FromMinutes(4), TimeSpan.FromMinutes(5));
+                sawmill.ClaimToken();
+                Assert.Equal(0, inventory.GetToken(plank));
+                Assert.Same(plank, sawmill.WorkToken);
+                Assert.Equal(0, sawmill.PickupQueueCount);
+            }
+        });
+
+        [Fact]
+        public void AnOrderOfTheBoardIsPaidWithGoodsAndRewarded() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var inventory = await StartPlayer(server, "player-orders", ("level", 1));
+                inventory.GameObject.AddComponent<PlayerProfileComponent>();
+                var board = AddBuilding<AtomicComponent>("order_board");
+                var wood = "wood".ToToken();
+
+                // The board fills the orders of the player's level (OrderProgression_Atomic): wood,
+                // the level's fallback token, as much as its difficulty allows, paid 10 coins and
+                // 2 XP a unit times the level's multipliers.
+                RunTimersUntil(() => board.NumOrders > 0 && board.Orders.All(o => o.Recipe?.Any() == true));
+                Assert.Equal(2, board.NumOrders);
+                var order = board.Orders.First();
+                Assert.Equal(new[] { ("wood", 1) }, order.Recipe.Select(e => (e.Token.Id, e.Amount)));
+                var rewards = order.Rewards.ToDictionary(e => e.Token.Id, e => e.Amount);
+                Assert.InRange(rewards["sc"], 10, 15);
+                Assert.InRange(rewards["xp"], 2, 3);
+
+                // Without the goods the order is refused and stays as it is.
+                board.FulfillOrder(order);
+                Assert.Equal(0, inventory.GetToken(Token.SCToken));
+                Assert.Equal(OrderComponent.EOrderState.Ready, order.State & OrderComponent.EOrderState.Ready);
+
+                // With them it is paid, completed and its rewards deposited at once.
+                await Give(inventory, "wood", 5);
+                board.FulfillOrder(order);
+                Assert.Equal(4, inventory.GetToken(wood));
+                Assert.Equal(rewards["sc"], inventory.GetToken(Token.SCToken));
+                Assert.Equal(rewards["xp"], inventory.GetToken(Token.PrimaryXPToken));
+            }
+        });
+    }
+}
