@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Threading;
+using Game.Components;
+using Game.Components.Scene;
+using Game.Components.Settings;
 using Ixtarex.Engine;
 using Xunit;
 
@@ -9,7 +12,8 @@ namespace Tests
     /// <summary>
     /// The engine's boot as the program runs it: MainLoop.Start hands the arguments to the native engine,
     /// which calls back OnStarted (GameApplication.Create), runs the frames until the loop ends, then
-    /// OnEnded (GameApplication.Destroy). The game data is the repository's Data folder.
+    /// OnEnded (GameApplication.Destroy). The game data is the repository's Data folder: the game's settings
+    /// (Grease.game), its world components (WorldComponents.tx) and the first level's settings (New.level).
     /// </summary>
     [Collection("GameApplication")]
     public class BootTests
@@ -23,8 +27,10 @@ namespace Tests
             GameApplication booted = null;
             string path = null, game = null, level = null;
             int frames = 0;
+            GreaseSettingsComponent settings = null;
+            World[] gameWorlds = null;
             // The host's side: once the frames run, a work item on the game's own context waits there for
-            // the first level to play, then reads the application and ends the loop.
+            // the first level to play and for the game's data to load, then reads the application and ends the loop.
             var host = new Thread(() =>
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -35,8 +41,17 @@ namespace Tests
                 booted = GameApplication.Instance;
                 void EndOnceTheLevelPlays()
                 {
-                    if (level == null && booted.World.PlayMode == PlayMode.Playing && booted.World.CurrentLevelPath != null)
+                    if (level == null && booted.World.PlayMode == PlayMode.Playing && booted.World.CurrentLevelPath != null
+                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null)
                     {
+                        settings = booted.Settings.GetComponent<GreaseSettingsComponent>();
+                        gameWorlds = new[]
+                        {
+                            booted.World,
+                            GameDllComponent.SafeLoader.GetInst(booted.World)?.World,
+                            GameDataComponent.SafeLoader.GetInst(booted.World)?.World,
+                            booted.World.WorldComponents.GetComponent<Game.Online.GameClientComponent>()?.World,
+                        };
                         path = booted.Args.Path;
                         game = booted.Defs.GameName;
                         level = booted.World.CurrentLevelPath;
@@ -52,6 +67,7 @@ namespace Tests
                 while (booted != null && level == null && DateTime.UtcNow < deadline)
                 {
                     Thread.Sleep(10);
+                    booted.Context.Post(_ => EndOnceTheLevelPlays(), null);
                 }
                 MainLoop.End();
             });
@@ -75,6 +91,13 @@ namespace Tests
             Assert.Equal("Grease", game);
             Assert.Equal("Levels/New.level", level);
             Assert.True(frames >= 1);
+            // The game's parts the start creates: its settings, the level's settings component (GameDll) and
+            // its world components, among them the client and the game data, which has loaded the workbooks.
+            Assert.NotNull(settings);
+            Assert.All(gameWorlds, world => Assert.Same(gameWorlds[0], world));
+            // Ended and destroyed, the game's components let go of what they held.
+            Assert.Null(GameDllComponent.SafeLoader.Client);
+            Assert.Null(GameDataComponent.SafeLoader.Client);
             Assert.Null(GameApplication.Instance);
             Assert.False(MainLoop.IsStarted());
         }

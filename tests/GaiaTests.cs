@@ -46,16 +46,15 @@ namespace Tests
                 });
                 // Gaia's start listener looks for the platform in the application's world.
                 var world = GameApplication.Instance.World;
-                var platform = world.WorldComponents.AddComponent<OnlinePlatformComponent>();
-                var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
+                var platform = world.GetOnlinePlatform();
+                var auth = world.GetAuthentication();
                 EngineOnlineDll.GaiaIsInitialized = false;
-
-                await platform.InitializeAsync(Timeout);
                 auth.OnUpdate();
                 Assert.False(auth.DeviceId.IsCompleted);
 
-                // As EngineOnlineDll.RegisterAtlasCallbacks registers it, whose other libraries are native.
-                atlas.Gaia.RegisterGaiaInitCallback(EngineOnlineDll.OnGaiaInit);
+                // The start registered Gaia's listener (EngineOnlineDll.RegisterAtlasCallbacks): Gaia runs
+                // once the platform has its datacenter.
+                await platform.InitializeAsync(Timeout);
                 Assert.True(EngineOnlineDll.GaiaIsInitialized);
                 Assert.Equal(server.Datacenter, atlas.Gaia.GetDataCenter());
 

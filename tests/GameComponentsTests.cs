@@ -76,23 +76,9 @@ namespace Tests
             });
             LoadGameData();
             var world = GameApplication.Instance.World;
-            world.WorldComponents.AddComponent<OnlinePlatformComponent>();
-            var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
+            var auth = world.GetAuthentication();
             Assert.True(await auth.OpenAnonymousSession(Timeout));
             return world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
-        }
-
-        /// <summary>
-        /// The profile with the game's client beside it, as a market reads whose player the scene shows.
-        /// </summary>
-        private static async Task<GameObject> StartMarketProfile(OnlinePlatformServer server, string user)
-        {
-            var profile = await StartProfile(server, user);
-            GameApplication.Instance.Settings.AddComponent("Game.Components.Util.GameDebugAppPreferenceComponent");
-            profile.World.WorldComponents.AddComponent<LocalizationComponent>();
-            profile.World.WorldComponents.AddComponent<MessagingManager>();
-            profile.World.WorldComponents.AddComponent<Game.Online.GameClientComponent>();
-            return profile;
         }
 
         private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
@@ -187,7 +173,7 @@ namespace Tests
         {
             using (var server = NewServer())
             {
-                var profile = await StartMarketProfile(server, "player-seller");
+                var profile = await StartProfile(server, "player-seller");
                 var inventory = profile.AddComponent<InventoryComponent>();
                 var market = profile.AddComponent<MarketComponent>();
                 var wood = "wood".ToToken();
@@ -210,7 +196,7 @@ namespace Tests
         {
             using (var server = NewServer())
             {
-                var profile = await StartMarketProfile(server, "player-refused");
+                var profile = await StartProfile(server, "player-refused");
                 var inventory = profile.AddComponent<InventoryComponent>();
                 var market = profile.AddComponent<MarketComponent>();
                 var wood = "wood".ToToken();

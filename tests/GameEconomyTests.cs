@@ -95,8 +95,7 @@ namespace Tests
             });
             LoadGameData();
             var world = GameApplication.Instance.World;
-            world.WorldComponents.AddComponent<OnlinePlatformComponent>();
-            var auth = world.WorldComponents.AddComponent<AuthenticationComponent>();
+            var auth = world.GetAuthentication();
             Assert.True(await auth.OpenAnonymousSession(Timeout));
             var profile = world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
             var inventory = profile.AddComponent<InventoryComponent>();

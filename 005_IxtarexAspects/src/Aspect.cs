@@ -14,6 +14,14 @@ namespace Ixtarex.Aspects
         { }
 
         /// <summary>
+        /// Whether the weaver keeps one aspect state per instance of the marked class.
+        /// </summary>
+        public enum AspectScope
+        {
+            Instance
+        }
+
+        /// <summary>
         /// The aspect weaver's id for a class; it carries no data at run time.
         /// </summary>
         [AttributeUsage(AttributeTargets.Class)]

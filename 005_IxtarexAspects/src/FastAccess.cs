@@ -14,6 +14,49 @@ namespace Ixtarex.Aspects
 
         public FastAccessAttribute(bool include)
         { }
+
+        public FastAccessAttribute(string name)
+        { }
+
+        public FastAccessAttribute(FastAccessType type)
+        { }
+
+        public FastAccessAttribute(FastAccessFlag flag)
+        { }
+
+        public string Name { get; set; }
+        public bool Setter { get; set; }
+        public bool SetFast { get; set; }
+        public bool GetFast { get; set; }
+        public bool NoChange { get; set; }
+        public bool IgnoreBaseMembers { get; set; }
+        public FastScope FieldDefaultScope { get; set; }
+        public FastScope MethodDefaultScope { get; set; }
+    }
+
+    /// <summary>
+    /// The accessors the weaver generates for a FastAccess member.
+    /// </summary>
+    public enum FastAccessType
+    {
+        All,
+        GetOnly,
+        SetOnly
+    }
+
+    public enum FastAccessFlag
+    {
+        None,
+        Relevant
+    }
+
+    /// <summary>
+    /// The part of the type hierarchy that fast-access tokens are resolved in.
+    /// </summary>
+    public enum FastScope
+    {
+        Type,
+        Level
     }
 
     /// <summary>
@@ -25,6 +68,9 @@ namespace Ixtarex.Aspects
     {
         public string TypeName;
         public string MemberName;
+
+        /// <summary>The member index a fast token carries below bit 24, as the weaved switches name it.</summary>
+        public enum FastTokenMemberIndexType { }
 
         public FastTokenKey(string typeName, string memberName)
         {

@@ -13,6 +13,10 @@ namespace Ixtarex.Aspects
         public FastAccessException(int token)
         { }
 
+        public FastAccessException(FastTokenKey.FastTokenMemberIndexType token)
+            : this((int)token)
+        { }
+
         public FastAccessException(string message, int token)
             : base(message)
         { }

@@ -7,5 +7,10 @@ namespace Ixtarex.Aspects
         /// </summary>
         void SetFastValue(int token, int level, object value);
         object GetFastValue(int token, int level);
+
+        /// <summary>
+        /// The first token of the implementing class; the tokens below it belong to its bases.
+        /// </summary>
+        int FA_TokenStart => 0;
     }
 }

@@ -958,14 +958,20 @@ namespace Ixtarex.Engine
         {
             TObject obj = TemplateManager.Default.GetTemplate(path);
 
-            GameObject go = obj.ToObject<GameObject>(world.CreateTemplateContext());
+            TemplateContext tc = world.CreateTemplateContext();
+            tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
+            GameObject go = obj.ToObject<GameObject>(tc);
 
             if (go == null)
             {
                 go = new GameObject(world);
             }
 
-            InitGameObject(go, parent, name, position, rotation, options);
+            InitGameObject(go, parent, name, position, rotation, options | CreateOptions.SuspendCreate);
+            if (!options.HasFlag(CreateOptions.SuspendCreate))
+            {
+                go.FinishCreate();
+            }
 
             return go;
         }
@@ -988,8 +994,8 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// Unlike Create, this neither pools nor runs OnCreate or OnStart. Unless the options lead
-        /// somewhere else, callers get an object whose lifecycle has not run.
+        /// Unlike Create, this does not pool. As in Create, the template is built suspended and its
+        /// lifecycle runs once it is whole, unless the options ask to suspend it.
         /// </summary>
         public static async Task<GameObject> CreateFromFileAsync(World world, string path, GameObject parent = null, string name = null,
             Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None, CancellationToken cancellationToken = default(CancellationToken))
@@ -1000,14 +1006,20 @@ namespace Ixtarex.Engine
             // file load finish, but no object is built.
             cancellationToken.ThrowIfCancellationRequested();
 
-            GameObject go = obj.ToObject<GameObject>(world.CreateTemplateContext());
+            TemplateContext tc = world.CreateTemplateContext();
+            tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
+            GameObject go = obj.ToObject<GameObject>(tc);
 
             if (go == null)
             {
                 go = new GameObject(world);
             }
 
-            InitGameObject(go, parent, name, position, rotation, options);
+            InitGameObject(go, parent, name, position, rotation, options | CreateOptions.SuspendCreate);
+            if (!options.HasFlag(CreateOptions.SuspendCreate))
+            {
+                go.FinishCreate();
+            }
 
             return go;
         }

@@ -77,6 +77,7 @@ namespace Ixtarex.Engine
 			TemplateActivator.AddConverter(new Templates.ColorConverter());
 			TemplateActivator.AddConverter(new Templates.Color32Converter());
 			TemplateActivator.AddConverter(new Templates.Vector2Converter());
+			TemplateActivator.AddConverter(new Templates.CurveConverter());
 			TemplateActivator.AddConverter(new Templates.Vector4Converter());
 			TemplateActivator.AddConverter(new Templates.QuaternionConverter());
 			TemplateActivator.AddConverter(new Templates.AngleConverter());

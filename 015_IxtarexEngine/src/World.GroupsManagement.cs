@@ -168,8 +168,8 @@ namespace Ixtarex.Engine
 		public ComponentGroup GetGroup( MethodInfo methodInfo )
 		{
 			// Method groups are always ordered, unlike type groups, whose options come from the
-			// caller.
-			const ComponentGroupOptions options = ComponentGroupOptions.Ordered;
+			// caller. They are permanent: the world's per-frame groups must outlive a level change.
+			const ComponentGroupOptions options = ComponentGroupOptions.Ordered | ComponentGroupOptions.Permanent;
 			return GetGroup( ComponentGroup.CreateMethodSelector( methodInfo ), methodInfo, options );
 		}
 

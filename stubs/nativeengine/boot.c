@@ -199,6 +199,12 @@ STUB_EXPORT const char *GameApplication_GetCurrentPlatform(void *self)
     return "Linux";
 }
 
+/* PlatformId: Linux = 7. */
+STUB_EXPORT int GameApplication_GetPlatformId(void *self)
+{
+    return 7;
+}
+
 /* ---- Called on the way: the native log and the platform ---- */
 
 typedef void (*LogFunction)(int logLevel, const char *category, const char *log);
@@ -895,11 +901,21 @@ STUB_EXPORT void *PostProcessManager_Construct(void)
     return stub_new();
 }
 
+STUB_EXPORT void PostProcessManager_Destruct(void *self)
+{
+    stub_free(self);
+}
+
 /* ---- RenderTarget ---- */
 
 STUB_EXPORT void *RenderTarget_Construct(int32_t displayId)
 {
     return stub_new();
+}
+
+STUB_EXPORT void RenderTarget_Destruct(void *self)
+{
+    stub_free(self);
 }
 
 STUB_EXPORT int32_t RenderTarget_GetHeight_private(void *self)

@@ -248,6 +248,15 @@ namespace EngineOnline.Engine
             return info;
         }
 
+        /// <summary>
+        /// Ties the credential of a network the player is already logged in to to the account, as
+        /// an auto login does.
+        /// </summary>
+        public void EnsureLinkCredential(SnsBridge sns)
+        {
+            MoreAsync.FireAndForgetTask(DoLogin(sns, true, CancellationToken));
+        }
+
         public Task<SnsResult> Login(SnsBridge sns, CancellationToken ct)
         {
             return DoLogin(sns, false, ct);

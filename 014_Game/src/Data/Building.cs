@@ -46,6 +46,11 @@ namespace Game.Data
             Storage,
             Upgrade,
             Goals,
+            Garage,
+            Harbour,
+            CAR_CENTER,
+            MINE,
+            CASINO,
         }
 
         /// <summary>

@@ -8,7 +8,9 @@ namespace Game.Data
         None,
         Series,
         Trials,
-        SpecialEvent
+        SpecialEvent,
+        // Named by the UI (010); no chapter of the tables has these types.
+        BasicEvents, CarEvents, Daily, Boss, Story, Racing, TOURNAMENT
     }
 
 }

@@ -74,7 +74,9 @@ namespace Game.Data
             Flavour,
             Hint,
             Rewards,
-            Trade
+            Trade,
+            Task,
+            Find
         }
 
         public EType Type { get; set; } = EType.UNKNOWN;

@@ -71,7 +71,10 @@ namespace Game.Data
             MissingTrophies = 3,
             NeedFinishPreviousMap = 4,
             InsuffisantPP = 5,
-            MissingToken = 6
+            MissingToken = 6,
+            // Named by the UI (010); ValidateRequirement does not return them.
+            CarBroken, AllLivesSpent, RequiredSkillLevel, Other, Completed, CarAlreadyUnlocked,
+            CAR_IMPOSSIBLE, INDEX, HAS_BEEN_WON, NotBestCarForRace, PPNotEnough
         };
 
         public string Id => RaceID; // impl GenericElement<K> = string

@@ -311,6 +311,9 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		Tool,
 		MiniGame,
 		EventScore,
+		// Kinds the UI names that no token of this data has (comparisons with them stay false).
+		Worker, Bonus, TimeInstant_Quest, Static, Multiplier, ENERGY_LIGHT, Statue, PREMIUM_PASS, PACK_STORAGE, BOOST, BUNDLE, Avatar, Calendar, Tournament,
+		REQ, PLEDGE, Consumable_BuildingUpgradeRepair, PirateBooster, TOKEN_SPECIAL_PC, MIRACLE, Premium, Material, Part,
 	}
 
 	public enum EFilterType {
@@ -338,6 +341,9 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		Special,
 		StepProduct,
 		Tool,
+		// Filters the UI names that no token of this data has.
+		NonDropable, Partners, Affiliates, VIP, FarmCrop, Tradeable,
+		Tips, Parts, Real, PlayerCar, Money, Gems, Hoot, Alien,
 	}
 
 	public enum EHardcodeType {
@@ -364,6 +370,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		/// </summary>
 		COUNT,
 		INVALID = COUNT + 1,
+		EH_RACE_TOKEN,
 	}
 
 	public bool CanBeFoundInGame(Ixtarex.Engine.World world)

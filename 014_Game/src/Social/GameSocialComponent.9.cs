@@ -80,7 +80,11 @@ public partial class GameSocialComponent : EngineOnline.Engine.SocialComponent, 
         ClanMemberLeft,
         KickedFromClan,
         //  Profile Migration
-        MessageToOldProfile
+        MessageToOldProfile,
+        // Clan results and friend-search steps the social menus report; errorList stays last.
+        GENERIC_SUCCESS, CLAN_JOIN_SUCCESS, CLAN_PROMOTE_SUCCESS, CLAN_DEMOTE_SUCCESS, CLAN_ABDICATE_SUCCESS,
+        searchingFriendToInvite,
+        errorList
     }
 
     public delegate void NotificationDelegate(Notification notification);

@@ -179,7 +179,7 @@ namespace Game.Components.Gameplay
             }
         }
 
-        public void StartProjector(ProjectorMode mode, Resolution res)
+        public void StartProjector(ProjectorMode mode = ProjectorMode.RenderOnly, Resolution res = Resolution.R1024)
         {
             // Targets are sized from Res, so a change of resolution has to throw away every
             // existing target before new ones are created below.

@@ -310,7 +310,7 @@ namespace Game.Components.PlayerProfile
             }
         }
 
-        private Dictionary<string, MaterialPreset> _staticMaterialPresets = new Dictionary<string, MaterialPreset>();
+        private static Dictionary<string, MaterialPreset> _staticMaterialPresets = new Dictionary<string, MaterialPreset>();
 
         [TemplateIgnore(true)]
         public Dictionary<string, MaterialPreset> StaticMaterialPresets

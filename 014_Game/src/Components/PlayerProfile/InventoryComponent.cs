@@ -32,7 +32,9 @@ namespace Game.Components.PlayerProfile
 
             Repair,
 
-            Confirm
+            Confirm,
+
+            RideModificationPackage
         }
 
         public enum EResolveState
@@ -50,7 +52,8 @@ namespace Game.Components.PlayerProfile
             /// <summary>
             /// Token is sufficient or token replacement fulfilled.
             /// </summary>
-            AgreedOn
+            AgreedOn,
+            PARTIAL_ALMOST_THERE
         }
 
         #region --- Fields & Properties ---
@@ -940,6 +943,10 @@ namespace Game.Components.PlayerProfile
                 Shop, 
                 SpecialEvent, 
                 Tutorial, 
+                StorageOverCapacity,
+                Cleaning,
+                CRM,
+                CRM_MERCHANDISING,
             }
             
 

@@ -431,7 +431,11 @@ namespace Game.Components.PlayerProfile
             TokenLocked,
             ProgLocked,
             Unlocked,
-            Completed
+            Completed,
+            None,
+            NeedsUpgrade,
+            UnlockedNeedsUpgrade,
+            RESEARCHABLE
         }
 
         public enum ECarInfoTierCostState
@@ -439,7 +443,8 @@ namespace Game.Components.PlayerProfile
             Locked,
             Fulfillable,
             Fulfilled,
-            Insufficient
+            Insufficient,
+            Invalid
         }
 
         public interface ICarInfo
@@ -933,7 +938,15 @@ namespace Game.Components.PlayerProfile
             BackBumper = 1 << 6,
             All = LeftDoorFront | LeftDoorBack
                 | RightDoorFront | RightDoorBack
-                | FrontBumper | BackBumper
+                | FrontBumper | BackBumper,
+            None = 0,
+            Engine = 1 << 7,
+            Turbo = 1 << 8,
+            Interior = 1 << 9,
+            Suspension = 1 << 10,
+            Wing = 1 << 11,
+            Decal = 1 << 12,
+            Final = Engine | Turbo | Interior | Suspension | Wing | Decal
         }
 
         [TemplateOverride(true), Browsable(false)]

@@ -31,7 +31,25 @@ namespace Game.Components.Utils
         {
             Touch,
             Menu,
-            Custom
+            Custom,
+            // The kinds that the user interface reports through CustomEvent; tagged like Custom.
+            Action,
+            BUTTON,
+            BuyWindow,
+            CLICK,
+            Cancel,
+            EnhancedBI,
+            MENU_OPEN,
+            MenuAction,
+            MenuOpen,
+            MenuPush,
+            Payload,
+            Shown,
+            SubScreenOpen,
+            TAB_CHANGE,
+            Tap,
+            menu_action,
+            menu_close
         }
 
         [Debug("Menus")]
@@ -237,7 +255,7 @@ namespace Game.Components.Utils
         /// Lets other code report its own events through the same identifier format and subclass
         /// hook.
         /// </summary>
-        public void CustomEvent(string MenuName, string ElementName, MenuEventType MenuEventType, int MenuEvent)
+        public void CustomEvent(string MenuName, string ElementName, MenuEventType MenuEventType = MenuEventType.Custom, int MenuEvent = 0)
         {
             OnEvent(MenuName, ElementName, MenuEventType, MenuEvent);
         }

@@ -44,6 +44,8 @@ namespace Game.Data.Cars
 
             Livery = 1 << 8, //256
 
+            Special = 1 << 9,
+
             /// <summary>
             /// Combined masks. All covers bits 0 to 8.
             /// </summary>

@@ -7,7 +7,8 @@ namespace Game.Data.Generic
     {
         Unlocked,
         LockedByLevel,
-        LockedByProgression
+        LockedByProgression,
+        LOCKED
     }
 }
 namespace Game.Data.Generic

@@ -9,7 +9,8 @@ namespace Game.Data.MiniGameEvents
         PitStop,
         SpeedControl,
         Racing,
-        DailyQuests
+        DailyQuests,
+        MiniGame
     }
 
     public enum ESpeedControlCategory

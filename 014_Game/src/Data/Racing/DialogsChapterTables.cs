@@ -71,7 +71,8 @@ namespace Game.Data.Racing
         public enum dialogTypeId
         {
             Default,
-            Small
+            Small,
+            Popup
         }
     }
 }

@@ -119,6 +119,14 @@ namespace Ixtarex.Engine.UI.Animation
 		}
 
 		/// <summary>
+		/// A tween to the <paramref name="vars"/> values that starts after <paramref name="delay"/> ms, using <paramref name="ease"/>.
+		/// </summary>
+		public Tween(object target, float duration, object vars, float delay, EaseDelegate ease)
+			: this(target, duration, new TweenProperties(vars, delay, ease))
+		{
+		}
+
+		/// <summary>
 		/// Tweens to <paramref name="properties"/> target values, using ease.
 		/// </summary>
 		/// <param name="target">The target to apply tween to.</param>

@@ -62,6 +62,13 @@ namespace Ixtarex.Engine.UI.Animation
 		}
 
 		/// <summary>
+		/// Tween properties constructor, without delay.
+		/// </summary>
+		public TweenProperties(object toValues, Tween.EaseDelegate easeMethod) : this(toValues, 0f, easeMethod)
+		{
+		}
+
+		/// <summary>
 		/// Tween delay upon tween starting.
 		/// </summary>
 		public float Delay

@@ -342,6 +342,38 @@ namespace Ixtarex.Engine.UI.Controls
 			StopToNearest();
 		}
 
+		/// <summary>
+		/// True while the first item sits at the start of the view.
+		/// </summary>
+		public bool AtBeginning => Strategy.AtBeginning(firstVisibleIndex);
+
+		/// <summary>
+		/// True while the last item sits at the end of the view.
+		/// </summary>
+		public bool AtEnd
+		{
+			get
+			{
+				float offsetX, offsetY;
+				return Strategy.AtEnd(firstVisibleIndex, out offsetX, out offsetY);
+			}
+		}
+
+		/// <summary>
+		/// Clips the list to its view bounds, so items scrolled out of the view are not drawn.
+		/// </summary>
+		public void AddMask()
+		{
+			AddMask(Setting.ViewBounds);
+		}
+
+		public void AddMask(Flash.Geom.Rectangle bounds)
+		{
+			var mask = new Sprites.RectangleSprite(bounds);
+			AddChild(mask);
+			Mask = mask;
+		}
+
 		public void StopThrowEffect()
 		{
 			throwUpdates = 0;

@@ -28,7 +28,13 @@ namespace Ixtarex.Engine.UI.Layout
         Center,
         Bottom,
         Stretch,
-        BoundsStretch
+        BoundsStretch,
+        // Spellings the user interface writes.
+        CENTER = Center,
+        TOP = Top,
+        BOTTOM = Bottom,
+        Middle = Center,
+        MIDDLE = Center
     }
 
     public enum HorizontalAnchor
@@ -38,7 +44,12 @@ namespace Ixtarex.Engine.UI.Layout
         Center,
         Right,
         Stretch,
-        BoundsStretch
+        BoundsStretch,
+        // Spellings the user interface writes.
+        CENTER = Center,
+        RIGHT = Right,
+        LEFT = Left,
+        STRETCH = Stretch
     }
 
     /// <summary>

@@ -75,6 +75,29 @@ namespace Ixtarex.Engine.UI.Sprites
         {
         }
 
+        /// <summary>
+        /// A filled rectangle with no outline (masks and blockers); black unless a colour is given.
+        /// </summary>
+        public RectangleSprite(Rectangle rectangle)
+            : this(rectangle, Color32.Black)
+        {
+        }
+
+        public RectangleSprite(Rectangle rectangle, Color32 fillColor)
+            : this(rectangle, fillColor, fillColor, 0f)
+        {
+        }
+
+        public RectangleSprite(Rectangle rectangle, Color32 lineColor, BitmapData fillBitmapData)
+            : this(rectangle, lineColor, fillBitmapData, Matrix.Identity, false)
+        {
+        }
+
+        public RectangleSprite(float width, float height, Color32 lineColor, BitmapData fillBitmapData)
+            : this(new Rectangle(0f, 0f, width, height), lineColor, fillBitmapData, Matrix.Identity, false)
+        {
+        }
+
         public RectangleSprite()
             : this(100f, 100f, Color32.Black, Color32.DarkGray, 1f, -1f, -1f)
         {

@@ -122,6 +122,8 @@ namespace Game.Components.Gameplay.Utils
             Timer,
             SkippableTimer,
             CustomMenu,
+            LongClick,
+            LongClickHold,
         }
 
         public class Args

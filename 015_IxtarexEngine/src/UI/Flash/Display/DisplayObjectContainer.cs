@@ -236,6 +236,13 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 		}
 
 		/// <summary>
+		/// The first child of that name, as T; null when it is missing or of another type.
+		/// </summary>
+		public T GetChildByName<T>(string name) where T : DisplayObject {
+			return GetChildByName(name) as T;
+		}
+
+		/// <summary>
 		/// Returns the topmost interactive DisplayObject instance under the point specified by the screenX and screenY parameters.
 		/// An interactive object is one that is enabled to receive user input through the mouse or keyboard, such as a Sprite or SimpleButton DisplayObject.
 		/// </summary>

@@ -67,7 +67,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 			graphics.beginFill(color);
 		}
 
-		public void BeginFill(uint rgb) {
+		public void BeginFill(uint rgb = 0) {
 			// RGB input is forced to full opacity; for example 0x336699 becomes 0xFF336699.
 			graphics.beginFill(Color32.FromARGB(0xFF000000 | rgb));
 		}

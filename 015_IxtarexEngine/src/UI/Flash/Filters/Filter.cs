@@ -84,6 +84,18 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         {
         }
 
+        public float BlurX
+        {
+            get { return data.blur.blur_x; }
+            set { data.blur.blur_x = value; }
+        }
+
+        public float BlurY
+        {
+            get { return data.blur.blur_y; }
+            set { data.blur.blur_y = value; }
+        }
+
         public byte[] BlurParamsToByteArray()
         {
             return ToBytes(data.blur);
@@ -95,6 +107,20 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         internal DropShadowFilter(FilterData data) : base(data)
         {
         }
+
+        /// <summary>
+        /// A black shadow at the given distance and angle (radians), one blur pass of 4 pixels.
+        /// </summary>
+        public DropShadowFilter(float distance, float angle, float strength, bool inner)
+            : base(new FilterData { id = (int)FilterID.DropShadow })
+        {
+            data.drop_shadow.drop_shadow_color = new Color32(0, 0, 0, 255);
+            data.drop_shadow.distance = distance;
+            data.drop_shadow.angle = angle;
+            data.drop_shadow.strength = strength;
+            data.drop_shadow.inner_shadow = inner;
+            data.blur = new FilterData.BlurParams { blur_x = 4, blur_y = 4, passes = 1 };
+        }
     }
 
     public class GlowFilter : BlurFilter
@@ -102,12 +128,49 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         internal GlowFilter(FilterData data) : base(data)
         {
         }
+
+        public GlowFilter(Color32 color, float blurX, float blurY, float strength, bool inner = false)
+            : base(new FilterData { id = (int)FilterID.Glow })
+        {
+            data.glow.glow_color = color;
+            data.glow.strength = strength;
+            data.glow.inner_glow = inner;
+            data.blur = new FilterData.BlurParams { blur_x = blurX, blur_y = blurY, passes = 1 };
+        }
+
+        public float Strength
+        {
+            get { return data.glow.strength; }
+            set { data.glow.strength = value; }
+        }
     }
 
     public class ColorMatrixFilter : Filter
     {
         internal ColorMatrixFilter(FilterData data) : base(data)
         {
+        }
+
+        public ColorMatrixFilter() : base(new FilterData { id = (int)FilterID.ColorMatrix })
+        {
+        }
+
+        /// <summary>
+        /// The 4x4 part of the colour matrix, applied to (r, g, b, a).
+        /// </summary>
+        public Ixtarex.Engine.UI.Flash.Geom.Matrix Matrix
+        {
+            get { return data.color.matrix; }
+            set { data.color.matrix = value; }
+        }
+
+        /// <summary>
+        /// The offsets added to r, g, b and a after the matrix.
+        /// </summary>
+        public Vector4 Matrix4
+        {
+            get { return data.color.matrix2; }
+            set { data.color.matrix2 = value; }
         }
     }
 }

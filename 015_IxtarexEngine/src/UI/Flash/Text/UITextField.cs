@@ -67,7 +67,11 @@ namespace Ixtarex.Engine.UI.Flash.Text
         Left,
         Right,
         Center,
-        Justify
+        Justify,
+        RIGHT = Right,
+        // Spellings the user interface writes.
+        CENTER = Center,
+        LEFT = Left
     }
 
     /// <summary>
@@ -81,7 +85,13 @@ namespace Ixtarex.Engine.UI.Flash.Text
         Baseline,
         Top,
         Bottom,
-        Center
+        Center,
+        // Spellings the user interface writes.
+        Middle = Center,
+        MIDDLE = Center,
+        CENTER = Center,
+        BOTTOM = Bottom,
+        TOP = Top
     }
 
     #endregion Enums

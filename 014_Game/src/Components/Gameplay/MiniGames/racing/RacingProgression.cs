@@ -40,7 +40,24 @@ namespace Game.Components.Gameplay.MiniGames.racing
             Derby = 5,
             StayInZone = 6,
             DragRace = 7,
-            EmergencyStop = 8
+            EmergencyStop = 8,
+            // Named by the UI (010); no race of the tables has these modes and RacingModeRules
+            // sets up none of them.
+            Race, Drift, DRIFT_RACE, Drop, Endurance, DontSlow, Combo, ScoreToReach, TouchTile, CarZone,
+            MAIN_RACE, SOLO_RUN, FACE_OFF_1v2, FACE_OFF_2v1, PINPOINT, SCARDesert, Overtake, Showdown,
+            CaptureTheFlag, Evolution, COSMOLEAGUE_CUP, RISING_TYCOON_GP, RISING_TYCOON_WEEK_CHAMPIONSHIP,
+            RUSH_HOUR, GP_FLASH_EVENT, SOCIAL_GRID, TIME_TASK, RM_ClassicRace, RM_Displacement,
+            RM_1v1_1m_Sprint, RM_Duel, RM_TimeAttack
+        }
+
+        /// <summary>
+        /// Finishing rank of each trophy tier (the UI ranks ticking-clock times with it).
+        /// </summary>
+        public enum RacingPosition
+        {
+            Gold = 1,
+            Silver = 2,
+            Bronze = 3
         }
 
         public enum StartRaceResult

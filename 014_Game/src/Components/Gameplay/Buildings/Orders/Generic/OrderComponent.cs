@@ -1529,7 +1529,8 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 		{
 			Waiting = 0,
 			Fulfillable,
-			Fulfilled
+			Fulfilled,
+			Canceled
 		}
 		[Flags]
 		public enum EOrderFlags
@@ -1556,7 +1557,9 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 			Fulfilled = 1 << 4,
 			Completed = 1 << 5,
 			Fulfillable = 1 << 6,
-			Cancelled = 1 << 7
+			Cancelled = 1 << 7,
+			Stocked = 1 << 8,
+			OWNED = 1 << 12
 		}
 		[Flags]
 		private enum EUpdateState

@@ -1,0 +1,28 @@
+/* Stand-in for the online libraries (libNativeAtlas): the native side of what the game's start calls
+ * as it brings them up (008_EngineOnline EngineOnlineDll.Init): the loggers, the paths, the callbacks
+ * the libraries would raise and the bridge's initialization. No library is here to raise a callback
+ * or to finish initializing, so the callbacks are taken and never called. */
+#include "stub.h"
+
+/* ---- Bridge ---- */
+STUB_EXPORT int32_t ATLAS_EnableFileLogger(void) { return 0; }
+STUB_EXPORT void ATLAS_EnableCustomLogger(void *cb) { }
+STUB_EXPORT void ATLAS_SetApplicationSavePath(const char *sb) { }
+STUB_EXPORT int32_t ATLAS_InitializeBridge(void *cb) { return 0; }
+
+/* ---- IAPManager, CRM, UserProfile, GLSocialManager, IGP ---- */
+STUB_EXPORT int32_t ATLAS_SetIAPFakeDataPath(const char *sb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterConfigRefreshedCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterTriggerPointcutCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterUserProfileInitCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterAutoLoginCompletedCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterIGPFreeGamesStatusChanged(void *cb) { return 0; }
+
+/* ---- GLAds and PopUpsLib automation ---- */
+STUB_EXPORT int32_t ATLAS_RegisterGLAdsOnQueryServerAutomationCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterGLAdsOnServerResponseAutomationCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterGLAdsOnJavaScriptEvaluateAutomationCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterGLAdsOnAdPositionChangedAutomationCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterOnPopUpDisplayedAutomationCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterOnPopUpClosedAutomationCallback(void *cb) { return 0; }
+STUB_EXPORT int32_t ATLAS_RegisterOnPopUpJavaScriptEvalAutomationCallback(void *cb) { return 0; }
