@@ -562,6 +562,14 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
+        /// The safe area insets, as SafeArea reads them.
+        /// </summary>
+        public static SafeAreaInsets GetSafeAreaInsets()
+        {
+            return SafeArea;
+        }
+
+        /// <summary>
         /// Gets the safe area.
         /// </summary>
         /// <value>The safe area.</value>

@@ -314,6 +314,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		// Kinds the UI names that no token of this data has (comparisons with them stay false).
 		Worker, Bonus, TimeInstant_Quest, Static, Multiplier, ENERGY_LIGHT, Statue, PREMIUM_PASS, PACK_STORAGE, BOOST, BUNDLE, Avatar, Calendar, Tournament,
 		REQ, PLEDGE, Consumable_BuildingUpgradeRepair, PirateBooster, TOKEN_SPECIAL_PC, MIRACLE, Premium, Material, Part,
+		SPECIAL, Hard, PRODUCTION_WHEEL, WEEKLY_REWARD,
 	}
 
 	public enum EFilterType {
@@ -371,6 +372,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		COUNT,
 		INVALID = COUNT + 1,
 		EH_RACE_TOKEN,
+		PLAYER_COMPENSATION,
 	}
 
 	public bool CanBeFoundInGame(Ixtarex.Engine.World world)

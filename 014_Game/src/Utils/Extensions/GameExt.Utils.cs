@@ -3,8 +3,8 @@ using Ixtarex.Engine;
 namespace Game.Utils.Extensions
 {
     /// <summary>
-    /// The piece of GameExt that the Utils and Progression files call: bit rotations, an end-index
-    /// substring and whether a component still hangs in its world.
+    /// The piece of GameExt that the Utils, Progression and race HUD files call: bit rotations, an end-index
+    /// substring, whether a component still hangs in its world and a get-or-add of a component.
     /// </summary>
     public static partial class GameExt
     {
@@ -34,6 +34,14 @@ namespace Game.Utils.Extensions
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// The object's first component of type T; one is added when it has none.
+        /// </summary>
+        public static T GetOrAddComponent<T>(this GameObject self) where T : Component
+        {
+            return self.GetComponent<T>() ?? self.AddComponent<T>();
         }
     }
 }

@@ -57,6 +57,32 @@ namespace Ixtarex.Engine.UI.Controls
 			RemovedFromStage += OnRemovedFromStage;
 		}
 
+		public ScrollableListView(IListStrategy strategy, Type itemType, Flash.Geom.Rectangle listBounds, Flash.Geom.Rectangle? viewBounds = null,
+			float itemScale = 1, int indexIncrement = 1, float rowSpacing = 0, float columnSpacing = 0, bool looped = false,
+			float toNearestMultiplier = 0.1f, float valueToValueMultiplier = 0.1f, float throwMultiplier = 0.75f, float elasticBoundsDistance = 20f)
+			: this(new ListSettings(strategy, itemType, listBounds, viewBounds, itemScale, indexIncrement, rowSpacing, columnSpacing, looped,
+				toNearestMultiplier, valueToValueMultiplier, throwMultiplier, elasticBoundsDistance))
+		{
+		}
+
+		public ScrollableListView(ListStrategies strategy, Type itemType, Flash.Geom.Rectangle listBounds, Flash.Geom.Rectangle? viewBounds = null,
+			float itemScale = 1, int indexIncrement = 1, float rowSpacing = 0, float columnSpacing = 0, bool looped = false,
+			float toNearestMultiplier = 0.1f, float valueToValueMultiplier = 0.1f, float throwMultiplier = 0.75f, float elasticBoundsDistance = 20f)
+			: this(CreateStrategy(strategy), itemType, listBounds, viewBounds, itemScale, indexIncrement, rowSpacing, columnSpacing, looped,
+				toNearestMultiplier, valueToValueMultiplier, throwMultiplier, elasticBoundsDistance)
+		{
+		}
+
+		private static IListStrategy CreateStrategy(ListStrategies strategy)
+		{
+			switch (strategy)
+			{
+				case ListStrategies.TopAligned: return new TopAlignedList();
+				case ListStrategies.HorizontalCentered: return new HorizontalCenteredList();
+				default: return new LeftAlignedList();
+			}
+		}
+
 		protected int DataIndex(int index)
 		{
 			if (!Setting.Looped || ItemCount <= 0)

@@ -749,7 +749,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 else
                 {
                     overrideCarInfo.Add(new Tuple<PlayerProgressionComponent.CarInfo, string>(
-                                new PlayerProgressionComponent.CarInfo(null, Cars.Table.Where(c => c.Id == (_raceInformations.Item1.PlayerCarID ?? playerCarID)).FirstOrDefault() as Game.Data.Cars.Car, true), null));
+                                new PlayerProgressionComponent.CarInfo(null, Cars.Table.Where(c => c.Id == (string.IsNullOrEmpty(_raceInformations.Item1.PlayerCarID) ? playerCarID : _raceInformations.Item1.PlayerCarID)).FirstOrDefault() as Game.Data.Cars.Car, true), null));
                 }
 
                 currentConfig = new Game.Components.Gameplay.MiniGames.Events.RaceConfig();

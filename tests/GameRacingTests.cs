@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using EngineOnline;
+using EngineOnline.Engine;
+using EngineOnline.OnlinePlatform;
+using Game.Components.CRM;
+using Game.Components.Gameplay.MiniGames.racing;
+using Game.Components.PlayerProfile;
+using Game.Components.Scene;
+using Game.Data;
+using Game.Utils.TokenTables;
+using Ixtarex.Engine;
+using Stubs;
+using Xunit;
+using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
+using RacingConfig = Game.Components.Gameplay.MiniGames.racing.RacingProgression.RacingConfig;
+using StartRaceResult = Game.Components.Gameplay.MiniGames.racing.RacingProgression.StartRaceResult;
+using RaceTrophy = Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg.RaceTrophy;
+
+namespace Tests
+{
+    /// <summary>
+    /// The game's races (014_Game/src/Components/Gameplay/MiniGames/racing) over the race tables of
+    /// Data/Design/Racing.xlsm: a race launched from the player's racing progression, run by the race
+    /// level's RaceManager, and its result paid into the profile. The player is logged in through the
+    /// online platform's server stand-in and its profile object stands where the profile manager puts it.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class GameRacingTests
+    {
+        private static string DataFolder()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
+                folder = Path.GetDirectoryName(folder);
+            return Path.Combine(folder, "Data");
+        }
+
+        /// <summary>
+        /// Loads the design workbooks as GameDataComponent loads them (once per process), read from the
+        /// repository's Data folder in place of the engine's asset reader.
+        /// </summary>
+        private static void LoadGameData()
+        {
+            var data = DataFolder();
+            Func<string, Stream> previous = Database.FileOpenRead;
+            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
+            Database.FileOpenRead = design;
+            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+        }
+
+        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        private static void OnGameThread(Func<Task> test)
+        {
+            var previous = SynchronizationContext.Current;
+            try
+            {
+                Task run = test();
+                GameSynchronizationContext.Join(run);
+                run.GetAwaiter().GetResult();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
+
+        /// <summary>
+        /// A logged-in player whose profile holds an inventory, the starter car and the racing
+        /// progression, as the profile manager restores them.
+        /// </summary>
+        private static async Task<RacingProgression> StartRacer(OnlinePlatformServer server, string user)
+        {
+            GameApplication.Destroy();
+            // A headless world keeps no RaceManager ([KeepInHeadlessMode(false)]): the race runs in a
+            // rendering world, over the renderer's stand-in.
+            GameApplication.Create(new GameApplication.Arguments
+            {
+                Headless = false,
+                ClientId = server.ClientId,
+                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
+                Credential = new Credential(CredentialType.anonymous, user).ToString(),
+                Password = "secret",
+                DeviceId = "device-1",
+            });
+            // The game's code resumes on the game's thread, between the world's frames.
+            SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
+            LoadGameData();
+            var world = GameApplication.Instance.World;
+            // The components the game definition gives the world and its settings, where they are not loaded.
+            T Add<T>(GameObject to) where T : Component => to.GetComponent<T>() ?? to.AddComponent<T>();
+            Add<OnlinePlatformComponent>(world.WorldComponents);
+            var auth = Add<AuthenticationComponent>(world.WorldComponents);
+            Assert.True(await auth.OpenAnonymousSession(Timeout));
+            var profile = world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+            if (GameApplication.Instance.Settings.GetComponent<Game.Components.Settings.GreaseSettingsComponent>() == null)
+            {
+                GameApplication.Instance.Settings.AddComponent("Game.Components.Util.GameDebugAppPreferenceComponent");
+                GameApplication.Instance.Settings.AddComponent<Game.Components.Settings.GreaseSettingsComponent>();
+            }
+            Add<LocalizationComponent>(world.WorldComponents);
+            Add<MessagingManager>(world.WorldComponents);
+            Add<Game.Online.GameClientComponent>(world.WorldComponents);
+            Add<GameTleDataComponent>(world.WorldComponents);
+            Add<Game.Components.Graphics._3D.OfflineStaticBatchingManager>(world.WorldComponents);
+            profile.AddComponent<InventoryComponent>();
+            profile.AddComponent<PlayerProfileComponent>();
+            var cars = profile.AddComponent<PlayerProgressionComponent>();
+            cars.__CarInfos = new Dictionary<string, PlayerProgressionComponent.CarInfo>
+            {
+                ["car_starter"] = new PlayerProgressionComponent.CarInfo { dataId = "car_starter", rank = 1 },
+            };
+            return profile.AddComponent<RacingProgression>();
+        }
+
+        private static async Task Give(InventoryComponent inventory, Token token, int amount)
+            => Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.BUG_FIX))).IsSuccess);
+
+        private static RacingConfig Career(int raceIndex) => new RacingConfig
+        {
+            chapterId = "Chapter_Series1",
+            raceIndex = raceIndex,
+            carId = "car_starter",
+            racingMode = RacingProgression.RacingMode.Faceoff,
+        };
+
+        [Fact]
+        public void ARaceLaunchedFromTheCareerRunsToItsFinishAndPaysItsTrophies() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var racing = await StartRacer(server, "player-racer");
+                var world = racing.World;
+                await Give(racing.Inventory, Token.KeyToken, 2);
+                // The player lets the car drive itself, as the race menu's auto-drive switch does.
+                racing.SetAutpilot(true);
+
+                var config = Career(0);
+                Assert.Equal(StartRaceResult.Success, await racing.LaunchRaceAsync(config));
+                Assert.Same(config, racing.__CurrentRacingConfig);
+
+                // LoadRace opens the track's race level. Its RaceManager sets the race up from the
+                // progression's config (the track, the cars, a run of the reference car); the HUD
+                // starts the race once it is ready.
+                RaceManager raceManager = null;
+                for (int wait = 0; wait < 3000 && !(raceManager?.IsReady ?? false); wait++)
+                {
+                    await Task.Delay(10);
+                    raceManager = world.EnumerateActiveComponents<RaceManager>().FirstOrDefault();
+                }
+                Assert.True(raceManager.IsReady);
+                raceManager.StartRace();
+                for (int frame = 0; frame < 5000 && !raceManager.RaceFinished; frame++)
+                {
+                    await Task.Delay(1);
+                    world.Update(0.02);
+                }
+
+                // The auto-driven car beats its opponent (the same model, driven to the race's target
+                // time): first place is worth every podium trophy.
+                Assert.True(raceManager.RaceFinished);
+                Assert.Equal(RacingConfig.RaceState.Finish, config.raceState);
+                Assert.Equal(1, config.position);
+                Assert.True(config.raceTime > 0);
+                Assert.Equal(RaceTrophy.All, config.raceTrophies);
+
+                // The end of race collects: the entry key is spent, the completion and each trophy
+                // pay their share of the race's reward row (100 credits and 10 XP, gold twice).
+                Assert.True(racing.CollectRaceReward());
+                Assert.Equal(RacingConfig.RaceState.Claimed, config.raceState);
+                Assert.Equal((1, 500, 50), (racing.Inventory.GetToken(Token.KeyToken), racing.Inventory.GetToken(Token.SCToken), racing.Inventory.GetToken(Token.PrimaryXPToken)));
+                var progress = racing.GetRaceProgression(racing.GetRaceChapter("Chapter_Series1")).GetRaceProgress(0);
+                Assert.True(progress.HasTrophy(RaceTrophy.All));
+                Assert.Equal(config.raceTime, progress.bestTime);
+                Assert.Equal(0, racing.LastRaceWasLost);
+            }
+        });
+
+        [Fact]
+        public void ARaceIsRefusedWithoutAnEntryKeyOrToACarOfAnotherClass() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var racing = await StartRacer(server, "player-refused");
+
+                // The entry key is checked first, then the car: the starter car is of class D and
+                // the chapter's second race takes class C cars; there is no third race.
+                Assert.Equal(StartRaceResult.MissingEnergy, await racing.LaunchRaceAsync(Career(0)));
+                await Give(racing.Inventory, Token.KeyToken, 1);
+                Assert.Equal(StartRaceResult.InvalidRace, await racing.LaunchRaceAsync(Career(1)));
+                Assert.Equal(StartRaceResult.InvalidRace, await racing.LaunchRaceAsync(Career(2)));
+
+                // Nothing is started and nothing is charged.
+                Assert.Null(racing.__CurrentRacingConfig);
+                Assert.False(racing.HasARaceResult());
+                Assert.Equal(1, racing.Inventory.GetToken(Token.KeyToken));
+            }
+        });
+    }
+}
