@@ -35,6 +35,9 @@ namespace Tests
 				// Sprites look their definition up among the loaded files; this engine has none.
 				var files = typeof(FlashEngine).GetField("swfFiles", BindingFlags.NonPublic | BindingFlags.Instance);
 				files.SetValue(engine, Activator.CreateInstance(files.FieldType));
+				// The tweens' ticker registers its timer with the engine.
+				var timers = typeof(FlashEngine).GetField("activeTimers", BindingFlags.NonPublic | BindingFlags.Instance);
+				timers.SetValue(engine, Activator.CreateInstance(timers.FieldType));
 				engineField.SetValue(null, engine);
 				installed = true;
 			}
@@ -216,6 +219,37 @@ namespace Tests
 			touch(2);
 			touch(0);
 			Assert.Equal(new[] { 1, 2 }, list.SelectedIndexes);
+		}
+
+		public class Point
+		{
+			public float X { get; set; }
+			public float ScaleX { get; set; }
+		}
+
+		[Fact]
+		public void TweenKeysFindTheirPropertyWhateverTheCase()
+		{
+			var target = new Point();
+			var tween = Ixtarex.Engine.UI.Animation.Tween.To(target, 500f, new { x = 50f, ScaleX = 2f });
+			tween.Kill(true);
+			Assert.Equal(50f, target.X);
+			Assert.Equal(2f, target.ScaleX);
+		}
+
+		[Fact]
+		public void ColorPluginTweensTheColourTransformTowardsTheTint()
+		{
+			Ixtarex.Engine.UI.Animation.Plugin.ColorTransformPlugin.Activate();
+			var box = new Box();
+			box.ColorTransform = new ColorTransform(new Vector2(1, 0), new Vector2(1, 0), new Vector2(1, 0), new Vector2(0.5f, 0));
+			var tween = Ixtarex.Engine.UI.Animation.Tween.To(box, 500f, new { Color = new { Tint = new Color32(255, 0, 0), TintAmount = 0.5f } });
+			tween.Kill(true);
+			ColorTransform t = box.ColorTransform;
+			Assert.Equal(new Vector2(0.5f, 127.5f), t.red);
+			Assert.Equal(new Vector2(0.5f, 0f), t.green);
+			// The alpha is the object's own.
+			Assert.Equal(new Vector2(0.5f, 0f), t.alpha);
 		}
 	}
 }

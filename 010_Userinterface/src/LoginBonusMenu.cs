@@ -2,12 +2,11 @@ using Game;
 using Game.Components;
 using Game.Components.CRM;
 using Game.Components.PlayerProfile;
-using Game.Components.Quest;
+using Ixtarex;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Extensions;
 using Game.Data.Misc;
-using Game.Sound;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -36,7 +35,6 @@ using UserInterface.Bridges;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
-using UserInterface.Menus.IAP_OffersMenu;
 using UserInterface.Menus.LoginBonus.component;
 using UserInterface.Popups;
 using UserInterface.Popups.IAPBundlePopup;
@@ -250,7 +248,7 @@ namespace UserInterface
                 // Keys not declared in this class are looked up in MenuBase one level further up
                 // the hierarchy.
                 if (!__FastAccessMap.TryGetValue(fastTokenKey, out __r))
-                    __r = UserInterface.Controls.MenuBase.cxy(fastTokenKey, level + 1);
+                    __r = UserInterface.Controls.MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
                 else __r |= (level << 24);
                 return __r;
             }
@@ -515,9 +513,9 @@ namespace UserInterface
                 _mainContainer.X = _stageBounds.X;
                 _mainContainer.Y = _stageBounds.Y + HUD.HUD.topBarHeight;
 
-                this._window.AnchorReference = AnchorReference.AnchorReferenceAnchorBounds;
-                this._window.HAnchor = HorizontalAnchor.HorizontalAnchorCenter;
-                this._window.VAnchor = VerticalAnchor.VerticalAnchorCenter;
+                this._window.AnchorReference = AnchorReference.Parent;
+                this._window.HAnchor = HorizontalAnchor.Center;
+                this._window.VAnchor = VerticalAnchor.Center;
                 this._window.UpdateLayout();
                 this._window.closeButton.onClick += OnClose;
 
@@ -536,15 +534,15 @@ namespace UserInterface
                 _rightPanel.AddChildAt(_calendarsTabBarContainer, 0);
                 _tabBarLayout = new HorizontalLayout();
                 _tabBarLayout.HSpacing = 5;
-                _tabBarLayout.HAnchor = HorizontalAnchor.HorizontalAnchorLeft;
+                _tabBarLayout.HAnchor = HorizontalAnchor.Left;
                 _tabBarLayout.Container = _calendarsTabBarContainer;
 
                 GridLayout gridLayout = new GridLayout();
-                gridLayout.Orientation = GridLayout.GridLayoutOrientation.GridLayoutOrientationHorizontal;
+                gridLayout.Orientation = GridLayout.GridLayoutOrientation.Horizontal;
                 gridLayout.HSpacing = 10f;
                 gridLayout.VSpacing = 10f;
-                gridLayout.HAnchor = HorizontalAnchor.HorizontalAnchorLeft;
-                gridLayout.VAnchor = VerticalAnchor.VerticalAnchorTop;
+                gridLayout.HAnchor = HorizontalAnchor.Left;
+                gridLayout.VAnchor = VerticalAnchor.Top;
                 gridLayout.CellHeight = 165f;
                 // With horizontal orientation this small value reads as a fraction of the width,
                 // about 1/7, which fits seven day cells per row.
@@ -681,7 +679,7 @@ namespace UserInterface
                 rewards?.CleanupCalendars(LoginTime);
 
                 NeedsAdvance = false;
-                Interactions?.StateChanged((MenusTypes)UserInterface.Bridges.MenuInteractions.MenuNames.LoginBonus
+                Interactions?.StateChanged(MenusTypes.DAILY_LOGIN
                  , MenuInteractions.MenuStates.Hidden);
 
                 base.OnPop(sender, e);
@@ -864,7 +862,7 @@ namespace UserInterface
 
                 CheckCalendarCompletion(_rewards);
 
-                Interactions.StateChanged((MenusTypes)UserInterface.Bridges.MenuInteractions.MenuNames.LoginBonus
+                Interactions.StateChanged(MenusTypes.DAILY_LOGIN
                     , MenuInteractions.MenuStates.Shown);
             }
 
@@ -1167,17 +1165,17 @@ namespace UserInterface
                             }
                             else
                             {
-                                Ixtarex.Logs.Log.LogError("UI", "GameIapStoreComponent Rebuy is not found");
+                                Ixtarex.Log.Error("GameIapStoreComponent Rebuy is not found", "UI");
                             }
                         }
                         else
                         {
-                            Ixtarex.Logs.Log.LogError("UI", "GameIapStoreComponent is not found");
+                            Ixtarex.Log.Error("GameIapStoreComponent is not found", "UI");
                         }
                     }
                     else
                     {
-                        Log.LogInfo("UI", "The Calendar " + item.CalendarID + " isnt finished");
+                        Log.Info("The Calendar " + item.CalendarID + " isnt finished", "UI");
                     }
                 }
             }
@@ -1374,9 +1372,9 @@ namespace UserInterface
                 text_label.FontName = "Raleway_SemiBoldItalic";
                 text_label.TextColor = textColor;
                 text_label.X = 20f;
-                text_label.Align = TextFormatAlign.TextFormatAlignLeft;
-                text_label.VAlign = TextFormatVAlign.TextFormatVAlignCenter;
-                text_label.AntiSpillType = AntiSpillType.Horizontal | AntiSpillType.Fade;
+                text_label.Align = TextFormatAlign.Left;
+                text_label.VAlign = TextFormatVAlign.Center;
+                text_label.AntiSpillType = AntiSpillType.None | AntiSpillType.None;
                 text_label.FontSize = 35;
                 text_label.Width = availableTextSpace;
                 text_label.Height = _calendarsTabBarContainer.AnchorBounds.Height;

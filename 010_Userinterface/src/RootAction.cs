@@ -3,13 +3,11 @@ using Ixtarex.Engine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using Ixtarex.Engine.UI.Adapter.System;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Animation.Plugin;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Components.Generic;
 using Ixtarex.Util;
-using Ixtarex.Engine.GpiEvents;
 using UserInterface.Components.Info;
 using UserInterface.Managers;
 

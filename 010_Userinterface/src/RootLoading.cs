@@ -1,6 +1,4 @@
 using EngineOnline.Engine;
-using Game.Bridges;
-using Game.Bridges.Prompts;
 using Game.Components;
 using Game.Components.Scene;
 using Game.Components.Settings;
@@ -12,7 +10,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.World;
 using Ixtarex.Util;
 using System;
 using System.Collections.Generic;
@@ -27,6 +24,7 @@ using UserInterface.Menus.HUD;
 using UserInterface.Menus.Legal;
 using UserInterface.Menus.Main;
 using UserInterface.Prompts;
+using static Ixtarex.Engine.World;
 
 namespace UserInterface
 {
@@ -317,7 +315,7 @@ namespace UserInterface
         {
             // Back key order: an open prompt first, then a popup, then the menu stack. A prompt
             // that neither closes nor cancels on back exits the application.
-            if (key == Ixtarex.Engine.Keyboard.Key.ANDROID_BACK_KEY)
+            if (key == Ixtarex.Engine.Keyboard.Key.Back)
             {
                 if (PromptManager.CurrentPrompt != null)
                 {
@@ -428,9 +426,9 @@ namespace UserInterface
         {
             switch (type)
             {
-                case Game.Prompt.Button.ButtonType.Cancel:
+                case Game.Prompt.Button.ButtonType.Red:
                     return Assets.common.btn_generique_red;
-                case Game.Prompt.Button.ButtonType.Action:
+                case Game.Prompt.Button.ButtonType.Green:
                 default:
                     return Assets.common.btn_generique_green;
             }
@@ -488,7 +486,7 @@ namespace UserInterface
                 closeOnBackButton = false,
                 closeButtonHasAnim = true,
                 cancelOnBackButton = data.CancelOnBackButton,
-                onCancel = () => tcs.TrySetResult(ResultValue.PromptResult.Cancelled),
+                onCancel = () => tcs.TrySetResult(ResultValue.PromptResult.Cancel),
             };
 
             PromptManager.ShowPrompt(promptData);
@@ -522,7 +520,7 @@ namespace UserInterface
                     case 4:
                         return;
                 }
-            else { this.MA_SetFastValue(token, level - 1, value); return; }
+            else { this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
             // Reached only for an unknown token at level 0.
             throw new FastAccessException(token);
         }
@@ -545,7 +543,7 @@ namespace UserInterface
                     }
                     break;
                 default:
-                    return this.MA_GetFastValue(token, level - 1);
+                    return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
             throw new FastAccessException(token);
         }
@@ -568,7 +566,7 @@ namespace UserInterface
             // Names not found here are looked up in RootManager one level deeper; found tokens
             // carry the level in bits 24 and up, e.g. token 2 at level 1 becomes 2 | 0x01000000.
             if (!RootLoading.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = RootManager.__BRK_150fc9f3_cde3_40e5_aec9_2c3f63e405c1_Tt(fastTokenKey, level + 1);
+                token = RootManager.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -1,11 +1,8 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.Adapter.System;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Managers;
 using UserInterface.Managers;
-using static UserInterface.Managers.DisplayObjectExtensions;
 
 namespace UserInterface
 {

@@ -3,7 +3,6 @@ using System;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.Drawing;
 using Ixtarex.Engine.UI;
 
 using Game.Motion;

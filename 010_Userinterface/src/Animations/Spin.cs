@@ -14,6 +14,13 @@ namespace UserInterface.Animations
         private Tween _spinMotion;
         public ContainerControl spinnyContainer { get; private set; }
 
+        /// <summary>
+        /// Half a turn a second, at an even pace.
+        /// </summary>
+        public Spin(float width, float height) : this(width, height, 0.5f, Ixtarex.Engine.UI.Animation.Easing.Linear.EaseNone)
+        {
+        }
+
         public Spin(float width, float height, float speed, Tween.EaseDelegate easing)
         {
             AnchorBounds = new Rectangle(0, 0, width, height);
@@ -30,7 +37,7 @@ namespace UserInterface.Animations
             float duration = Math.Abs(1000f / speed);
             // The sign of speed picks the direction: negative turns -360, otherwise +360.
             float rotation = speed < 0f ? -360f : 360f;
-            _spinMotion = new Tween(spinnyContainer, duration, new TweenProperties(new { rotation = rotation }, 0, easing));
+            _spinMotion = new Tween(spinnyContainer, duration, new TweenProperties(new { RotationZ = rotation }, 0, easing));
             _spinMotion.Loop = true;
         }
 

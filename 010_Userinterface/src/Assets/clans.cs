@@ -1,11 +1,5 @@
 using System.Linq;
-using Dws;
-using Dws.Atlas;
 
-using SDK;
-using SDK.Manager;
-using Dws.VSSFramework.VSSManager;
-using UIExtension;
 using System.Diagnostics.CodeAnalysis;
 
 namespace UserInterface.Assets
@@ -84,5 +78,10 @@ namespace UserInterface.Assets
 			[ExcludeFromCodeCoverage]
 			set;
 		} = "clans/icon_crew_placeholder.png";
+		/// <summary>
+		/// A constant, not a property like the images above, because it is read as an attribute
+		/// argument.
+		/// </summary>
+		public const string clans_menu = "Menus/UITemplates/menu/clans/clans_menu.ui";
 	}
 }

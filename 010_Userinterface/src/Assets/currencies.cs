@@ -1,11 +1,5 @@
 using System.Linq;
-using Dws;
-using Dws.Atlas;
 
-using SDK;
-using SDK.Manager;
-using Dws.VSSFramework.VSSManager;
-using UIExtension;
 using System.Diagnostics.CodeAnalysis;
 
 namespace UserInterface.Assets

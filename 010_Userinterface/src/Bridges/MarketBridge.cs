@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System;
 using Ixtarex.Logs;
 using Ixtarex.Engine.UI.Data;
-using Ixtarex.UI.Events;
-using Ixtarex.Util.Json;
 using UserInterface.Bridges;
 using System.Collections.Generic;
 using System.Threading;
@@ -182,7 +180,7 @@ namespace UserInterface.Bridges
             TutorialComponent tutorialComponent = Root.Stage.World.GetGlobalComponent<TutorialComponent>();
             // Throws on the next statement if the tutorial component has no character with this
             // id.
-            Character requestedCharacter = tutorialComponent.FindCharacter(_aiFriendId);
+            Game.Data.Tutorial.Character requestedCharacter = tutorialComponent.FindCharacter(_aiFriendId);
             Player visitingAiPlayer = new Player()
             {
                 info = new PlayerInfo
@@ -204,7 +202,7 @@ namespace UserInterface.Bridges
 
         public void AddOffer(int slotIndex, Bridges.Market.Offer offer)
         {
-            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.Add, slotIndex, offer.TokenId, offer.Quantity, offer.Price, offer.Advertised, 0)));
+            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.ADD_OFFER, slotIndex, offer.TokenId, offer.Quantity, offer.Price, offer.Advertised, 0)));
         }
 
         /// <summary>
@@ -229,7 +227,7 @@ namespace UserInterface.Bridges
 
         public void Advertise(int slotIndex)
         {
-            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.Advertise, slotIndex, null, 0, 0, true,0)));
+            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.ADVERTISE_OFFER, slotIndex, null, 0, 0, true,0)));
         }
 
         public void SkipAddTimer()
@@ -245,7 +243,7 @@ namespace UserInterface.Bridges
         public void Collect(int slotIndex)
         {
             // The tapped slot is collected first, whatever its sold state.
-            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.Collect, slotIndex, null, 0, 0)));
+            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.COLLECT_OFFER, slotIndex, null, 0, 0)));
 
             if (SingleClickMultipleCollect)
             {
@@ -256,7 +254,7 @@ namespace UserInterface.Bridges
                 slotIndex++;
                 while (MarketComponent.Market[slotIndex.ToString()] as JObject is JObject jobject && jobject[SharedProfileSection.SoldKey].Value<bool>() == true)
                 {
-                    MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.Collect, slotIndex, null, 0, 0)));
+                    MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.COLLECT_OFFER, slotIndex, null, 0, 0)));
                     slotIndex++;
                 }
             }
@@ -264,13 +262,13 @@ namespace UserInterface.Bridges
 
         public void RemoveOffer(int slotIndex, Action<MarketOperationResponse> callback = null)
         {
-            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.Remove, slotIndex, null, 0, 0), callback));
+            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.REMOVE_OFFER, slotIndex, null, 0, 0), callback));
         }
 
         public void AddSlotGems()
         {
             // -1 is passed because buying a stall with gems does not target an existing slot.
-            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.Gems, -1, null, 0, 0)));
+            MoreAsync.FireAndForgetTask(MarketComponent.ApplyOperation(new MarketOfferEventArgs(PendingTransactionType.BUY_SLOT, -1, null, 0, 0)));
         }
 
         public void AddSlotFacebookFriends()

@@ -599,7 +599,7 @@ namespace UserInterface.Bridges
                         // child is looked up by name first, so enabling again never stacks a
                         // second indicator.
                         if ((((context.target is DisplayObjectContainer) &&
-                        ((context.target as DisplayObjectContainer).GetChildByName("tutorial_pulse")) as TutorialPulse) == null))
+                        ((context.target as DisplayObjectContainer).GetChildByName("tutorial_pulse") as TutorialPulse) == null)))
                         {
                             TutorialPulse tutArrow = new TutorialPulse();
                             tutArrow.Name = "tutorial_pulse";
@@ -609,7 +609,7 @@ namespace UserInterface.Bridges
                     else
                     {
                         if ((((context.target is DisplayObjectContainer) &&
-                        ((context.target as DisplayObjectContainer).GetChildByName("tutorial_arrow_hilight")) as TutorialHighlightArrow) == null))
+                        ((context.target as DisplayObjectContainer).GetChildByName("tutorial_arrow_hilight") as TutorialHighlightArrow) == null)))
                         {
                             TutorialHighlightArrow tutArrow = new TutorialHighlightArrow();
                             tutArrow.Name = "tutorial_arrow_hilight";

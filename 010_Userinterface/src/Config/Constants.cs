@@ -1,5 +1,4 @@
-using Game.Data.Token;
-
+using static Game.Data.Token;
 namespace UserInterface.Config
 {
     /// <summary>

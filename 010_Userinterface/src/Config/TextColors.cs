@@ -40,6 +40,12 @@ namespace UserInterface.Config
         public const uint MenuWhite = 0xD9E9F6;
         public const uint MenuInactiveGrey = 0x4D5154;
         public const uint MenuNavy = 0x1C2E66;
+        public const uint Black = 0x000000;
+        public const uint Gray = MenuGrey;
+        public const uint Green = MenuGreen;
+        public const uint Blue = BasicBlue;
+        public const uint BlueLight = MenuLightBlue;
+        public const uint BlueLight2 = MenuPowderBlue;
 
         public static StyleSheet GetInboxStyleSheet(int mediumBig, int bigFontSize, int veryBigFontSize)
         {

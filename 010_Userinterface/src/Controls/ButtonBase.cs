@@ -2,7 +2,6 @@ namespace UserInterface.Controls;
 
 using System;
 using Ixtarex.Aspects;
-using Ixtarex.Aspects.Attributes;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
@@ -411,7 +410,7 @@ public partial class ButtonBase : Button, IFastAccess
 
         // Animates back to the rest pose from wherever the content currently is, since no reset
         // precedes it.
-        tween_out = TweenLite.To(mc_content!, OutAnimationDuration, new TweenLiteArgs(x: 0, y: 0, scaleX: 1, scaleY: 1, overwrite: 0, immediateRender: false));
+        tween_out = TweenLite.To(mc_content!, OutAnimationDuration, new TweenLiteArgs(x: 0, y: 0, scaleX: 1, scaleY: 1));
     }
 
     protected virtual void TapAnimation()

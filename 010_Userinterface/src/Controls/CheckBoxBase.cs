@@ -2,7 +2,6 @@ namespace UserInterface.Controls;
 
 using System;
 using Ixtarex.Aspects;
-using Ixtarex.Aspects.Attributes;
 using Ixtarex.Engine.UI.Flash.Display;
 
 [FastAccess]

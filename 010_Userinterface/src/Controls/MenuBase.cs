@@ -5,7 +5,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Utils;
 using UserInterface.Bridges;
 using UserInterface.Utilities;
 using UserInterface.Managers;

@@ -6,12 +6,9 @@ using Sprite = Ixtarex.Engine.UI.Flash.Display.Sprite;
 using Newtonsoft.Json.Linq;
 using UserInterface.Utilities;
 using UserInterface.Managers;
-using UserInterface.Static;
-using Game_Events_logs.Components;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Game.Online;
-using Ixtarex.Framework;
 
 namespace UserInterface.Controls {
 	/// <summary>

@@ -3,7 +3,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Util.Unity;
 
 namespace UserInterface.Controls {
 	public class ScrollEventArgs : EventArgs {

@@ -8,7 +8,7 @@ using UserInterface.Config;
 
 namespace UserInterface.Controls
 {
-    [AdaptTo(""+Extension.Type+ "[UserInterface.dll]UserInterface.Controls.ContainerBase,[:Extension]")]
+    [AdaptTo("[UserInterface.dll]UserInterface.Controls.ContainerBase,[:Extension]")]
     public class SidePanel : ContainerBase
     {
         public enum SidePanelSide

@@ -9,7 +9,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Config;
-using UserInterface.Config.Constants;
+using static UserInterface.Config.Constants;
 
 namespace UserInterface.Controls
 {
@@ -266,7 +266,7 @@ namespace UserInterface.Controls
 
       Width = 300;
       Multiline = false;
-      AntiSpillType = AntiSpillType.AntiSpill;
+      AntiSpillType = AntiSpillType.None;
       TextFormat = tf;
 
       // Copies the static debug flag once at construction; changing DebugShowAllBounds later does

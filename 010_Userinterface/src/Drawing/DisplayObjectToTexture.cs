@@ -2,7 +2,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using System;
 using Ixtarex.Engine;
 using System.Collections.Generic;
-using Game.Utility;
 using System.Linq;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -133,9 +132,9 @@ namespace UserInterface.Drawing
                 Multiline = false,
                 WordWrap = false,
                 FontName = fontName,
-                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.DROP_SHADOW_HORIZONTAL | Ixtarex.Engine.UI.Flash.Text.AntiSpillType.MICRO_DROP_SHADOW_VERTICAL,
-                Align = TextFormatAlign.TF_ALIGN_CENTER,
-                VAlign = TextFormatVAlign.TF_VALIGN_BOTTOM,
+                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None | Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Bottom,
                 Width = textureSize.X,
                 Height = textureSize.Y,
                 FontSize = (int)fontSize,
@@ -202,9 +201,9 @@ namespace UserInterface.Drawing
                 Multiline = false,
                 WordWrap = false,
                 FontName = _fontName,
-                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.DROP_SHADOW_HORIZONTAL | Ixtarex.Engine.UI.Flash.Text.AntiSpillType.MICRO_DROP_SHADOW_VERTICAL,
-                Align = TextFormatAlign.TF_ALIGN_CENTER,
-                VAlign = TextFormatVAlign.TF_VALIGN_BOTTOM,
+                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None | Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Bottom,
                 Width = (float)_textureSize,
                 Height = (float)_textureSize,
                 FontSize = (int)_fontSize,

@@ -8,28 +8,20 @@ using Game.Utils.Extensions;
 using Game.Components.Gameplay.Utils;
 using UserInterface.Utilities;
 using UserInterface.Bridges;
-using Game.Components.MiniGame.Navigation;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Graphics._2D;
-using Game.Components.Player;
 using UserInterface.Menus.Orders.Boat;
 using UserInterface.Menus.Orders.Truck;
 using Game.Data;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
-using Game.Components.MiniGame.Chantier;
 using UserInterface.Menus.Inventory;
 using Game;
 using Game.Utils;
-using UserInterface.Menus.Orders.Complex;
 using Game.Components.Gameplay.Buildings.Orders;
-using UserInterface.Menus.Orders.BoatTransport;
 using Game.Tutorial;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
-using Game.Components.Player.Lists;
 using Game.Tutorial.Menu;
-using Game.Configuration;
-using Game.Data.Partition;
 namespace UserInterface.Managers
 {
 	/// <summary>
@@ -147,7 +139,7 @@ namespace UserInterface.Managers
 
 			switch(iargs.Type) {
 				
-				case InteractableComponent.EInteractionType.MENU:
+				case InteractableComponent.EInteractionType.CustomMenu:
 					if(icmp is StorageComponent) {
 
 						MenuStack.Push(
@@ -172,8 +164,8 @@ namespace UserInterface.Managers
                     }
 					
 					break;
-				case InteractableComponent.EInteractionType.COLLECT:
-				case InteractableComponent.EInteractionType.PUSH:
+				case InteractableComponent.EInteractionType.ActionList:
+				case InteractableComponent.EInteractionType.DraggableActionList:
                     // highlight if we interact, so the highlight won't stay after tutorial building click
                     Interactions.Highlight(
 						icmp.GameObject,
@@ -184,7 +176,7 @@ namespace UserInterface.Managers
 					// while highlighted; CloseRecipeSelector moves it back.
 					GameExt.ChangeCameraLayer(
 						icmp.GameObject, 
-						RootSpriteController.CameraDistanceLayers.InteractiveObjects
+						RootSpriteController.CameraDistanceLayers.Selected
 					);
 
 					Vector2 screenSize = Stage.GlobalViewportSize;
@@ -200,8 +192,8 @@ namespace UserInterface.Managers
 						buildingEventsFirstPhase.Collected = false;
 					}
 					break;
-				case InteractableComponent.EInteractionType.MULTI_PUSH:
-				case InteractableComponent.EInteractionType.MULTI_PUSH_COLLECT:
+				case InteractableComponent.EInteractionType.Timer:
+				case InteractableComponent.EInteractionType.SkippableTimer:
 				default:
 					// Multi-push and any unlisted type skip the menu and go straight to the
 					// production handling.
@@ -250,7 +242,7 @@ namespace UserInterface.Managers
 							// make building clickable
 							GameExt.ChangeCameraLayer(
 								selfProduction.GameObject,
-								RootSpriteController.CameraDistanceLayers.InteractiveObjects
+								RootSpriteController.CameraDistanceLayers.Selected
 							);
 
                             BuildingInteractionEventsComponent buildingEvents = BuildingEvents(selected);
@@ -298,7 +290,7 @@ namespace UserInterface.Managers
 			
 			GameExt.ChangeCameraLayer(
 				selected,
-				RootSpriteController.CameraDistanceLayers.NonInteractiveObjects
+				RootSpriteController.CameraDistanceLayers.Default
 			);
 			
 			this.selected = null;

@@ -1,7 +1,6 @@
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using System.Collections.Generic;
-using UserInterface.Mvc;
 using UserInterface.Popups;
 using System;
 using Ixtarex.Logs;

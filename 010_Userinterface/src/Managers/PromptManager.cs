@@ -1,7 +1,6 @@
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
 using System.Collections.Generic;
-using UserInterface.Mvc;
 using UserInterface.Prompts;
 using Game.Utils;
 using System.Runtime.CompilerServices;

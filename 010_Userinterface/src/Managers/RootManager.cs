@@ -1,25 +1,20 @@
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Components.Animation;
 using UserInterface.Menus.Main;
 using UserInterface.Menus.SpecialEvents;
 using UserInterface.Menus.Racing;
-using UserInterface.Menus.RaceSelection;
 using UserInterface.Menus.Buildings;
 using UserInterface.Menus.GroundPainting;
 using UserInterface.Menus.Debug;
 using UserInterface.Menus.ResearchCenter;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.Offer;
-using Ixtarex.Engine.I18N;
-using UserInterface.Controls.Prompts;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.VFX;
-using Matrix2D = Ixtarex.Engine.Math.Matrix2D;
 using Vector2 = Ixtarex.Engine.Vector2;
 using System.Collections.Generic;
 using System;
@@ -28,25 +23,17 @@ using System.Linq;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.Components.Legal;
 using UserInterface.Components.Info;
-using UserInterface.Components.Marketing;
 using UserInterface.Menus.Store;
 using UserInterface.Bridges;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Bridges.Goals;
 
-using UserInterface.Controls.Notifications;
-using GameEconomy;
-using ParticleManager;
-using CrmManager;
 using System.IO;
-using MarketingPrefabs;
 using static UserInterface.Bridges.PlayerProfile.PlayerProfileBridge;
 using UserInterface.Utilities;
 using Game.Online;
-using Game.Logging;
 using EngineOnline.Engine;
-using Ixtarex.Util.I18N;
 using UserInterface.Bridges.Setting;
 using Game.Components.PlayerProfile;
 
@@ -588,7 +575,7 @@ namespace UserInterface.Managers
         [Debug("CRM")]
         public static void GeneratePoitcuts()
         {
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Windows)
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
             {
                 // These three fixed triggers always come first in the output.
                 List<string> pointcuts = new List<string> { "TutorialStart", "PreChurnSurvey", "StorageFull" };
@@ -609,7 +596,7 @@ namespace UserInterface.Managers
                 pointcuts.AddRange(carUnlocks.Select(c => "BrandUnlock_" + c.CarMake.CarMakeID).Distinct());
 
                 // Chapters
-                var careerRaceCampaign = Game.Data.RaceCampaigns.Table.Where(rc => rc.Type == Game.Data.ChapterType.Career).FirstOrDefault();
+                var careerRaceCampaign = Game.Data.RaceCampaigns.Table.Where(rc => rc.Type == Game.Data.ChapterType.Series).FirstOrDefault();
                 // The first chapter ID is skipped. For chapters [1, 2, 3] this gives
                 // CareerChapterComplete_2 and CareerChapterComplete_3.
                 pointcuts.AddRange(careerRaceCampaign.ChaptersListID.Skip(1).Select(id => "CareerChapterComplete_"+id));

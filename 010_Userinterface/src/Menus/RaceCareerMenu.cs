@@ -17,7 +17,6 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Assets;
 using UserInterface.Bridges;
 using UserInterface.Controls;
-using UserInterface.FreemiumUtils;
 using UserInterface.Managers;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.CareerMenu;
@@ -106,7 +105,7 @@ namespace UserInterface.Menus
             // The last campaign of type CAREER wins. If there is none, _currentCampaign stays null
             // and the next line throws.
             for (int i = 0; i < _campaign.Count; i++)
-                if (_campaign[i].Type == ChapterType.CAREER)
+                if (_campaign[i].Type == ChapterType.Series)
                     _currentCampaign = _campaign[i];
 
             _raceChapters = _currentCampaign.ChaptersList;
@@ -128,7 +127,7 @@ namespace UserInterface.Menus
 
             Ixtarex.Engine.Vector2 size = MenuUtils.GetMenuSize(viewPort, 0f, 0f);
             _window = new TopBarWindow(size.X, size.Y, "menu.CAREER".LocString(), TopBarWindow.Style.LargeMenu)
-            { AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.VIEWPORT, HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER, VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER };
+            { AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport, HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center, VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center };
             _window.closeButton.TouchTap += OnClose;
             centeringContainer.AddChild(_window);
 
@@ -172,9 +171,9 @@ namespace UserInterface.Menus
 
             _levelUpUnlockBox = new LevelUpUnlockBox(LevelUpUnlockBox.RecapBoxMode.levelUp);
             _window.Parent.AddChild(_levelUpUnlockBox);
-            _levelUpUnlockBox.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.VIEWPORT;
-            _levelUpUnlockBox.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER;
-            _levelUpUnlockBox.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
+            _levelUpUnlockBox.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport;
+            _levelUpUnlockBox.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
+            _levelUpUnlockBox.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
             _levelUpUnlockBox.Visible = false;
             _levelUpUnlockBox.CloseButton.Visible = false;
         }
@@ -283,7 +282,7 @@ namespace UserInterface.Menus
             Root.LayerMenus.Visible = false;
             Root.LayerBackground.Visible = false;
             
-            Interactions.StateChanged(MenusTypes.CAREER_RACE_CAR_PANEL, MenuInteractions.MenuStates.Shown);
+            Interactions.StateChanged(MenusTypes.RaceCareerCarSelection, MenuInteractions.MenuStates.Shown);
         }
 
         protected override void OnResize(object sender, EventArgs e)
@@ -317,7 +316,7 @@ namespace UserInterface.Menus
         private void CloseAll(object sender, Ixtarex.Engine.UI.Flash.Display.TouchEventArgs touchEvent)
         {
             CloseDetails();
-            Interactions.StateChanged(MenusTypes.CAREER_RACE_CAR_PANEL, MenuInteractions.MenuStates.Hidden);
+            Interactions.StateChanged(MenusTypes.RaceCareerCarSelection, MenuInteractions.MenuStates.Hidden);
             // Closing from the car selection also leaves this menu, returning to the HUD.
             MenuStack.PopAllAbove(typeof(HUD.HUD));
         }
@@ -368,10 +367,10 @@ namespace UserInterface.Menus
 
                 //Lock tabs whose trophy requirement is not met
                 Race.EInvalidRaceReason reason;
-                // Only the chapter's first race decides whether the tab is usable. SPONSORFAILED
+                // Only the chapter's first race decides whether the tab is usable. MissingToken (only the key tokens lacking)
                 // still counts as valid here.
                 reason = _raceChapters[i].RaceList[0].ValidateRequirement(_raceChapters[i], _racingProgression);
-                bool valid = reason == Race.EInvalidRaceReason.NONE || reason == Race.EInvalidRaceReason.SPONSORFAILED;
+                bool valid = reason == Race.EInvalidRaceReason.None || reason == Race.EInvalidRaceReason.MissingToken;
                 if (_raceChapters[i].RaceList[0].TrophyRequired > _racingProgression.GetNbTrophies())
                 {
                     tab.Locked = true;
@@ -397,8 +396,8 @@ namespace UserInterface.Menus
             //Set layout
             HorizontalLayout layout = new HorizontalLayout();
             layout.HSpacing = 5;
-            layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.RIGHT;
-            layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
+            layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Right;
+            layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
             layout.Container = tabContainer;
             layout.UpdateLayout();
 
@@ -470,11 +469,11 @@ namespace UserInterface.Menus
             _pcentCompletionLabel.Width = 180;
             _pcentCompletionLabel.Leading -= 13;
             _pcentCompletionLabel.Height = _headerContainer.AnchorBounds.Height;
-            _pcentCompletionLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.STROKE;
+            _pcentCompletionLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _pcentCompletionLabel.FontName = "rajdhani_semibold";
             _pcentCompletionLabel.TextColor = 0xd9e8f2;
             _pcentCompletionLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.RIGHT;
-            _pcentCompletionLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
+            _pcentCompletionLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
             _pcentCompletionLabel.MouseEnabled = false;
             _pcentCompletionLabel.Text = "menu.CAREER_PROGRESS".LocString();
             _pcentCompletionLabel.Multiline = true;
@@ -489,7 +488,7 @@ namespace UserInterface.Menus
             _pcentCompletionValue.FontName = "rajdhani_semibold";
             _pcentCompletionValue.TextColor = 0xd9e8f2;
             _pcentCompletionValue.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.RIGHT;
-            _pcentCompletionValue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
+            _pcentCompletionValue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
             _pcentCompletionValue.MouseEnabled = false;
             // Overwritten with the real percentage in OnPush.
             _pcentCompletionValue.Text = "99%";
@@ -505,8 +504,8 @@ namespace UserInterface.Menus
         {
             HorizontalLayout layoutCenter = new HorizontalLayout()
             {
-                HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.RIGHT,
-                VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.TOP
+                HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Right,
+                VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Top
             };
 
             Rectangle centerListBoundaries = new Rectangle(
@@ -603,7 +602,7 @@ namespace UserInterface.Menus
                     Interactions.Highlight(item as Ixtarex.Engine.UI.Flash.Display.DisplayObject, false, HighlightPriority.prio_tutorial);
                 }
             }
-            Interactions.ClearRegisteredControl(MenusTypes.CAREER_RACE_BUTTONS, null);
+            Interactions.ClearRegisteredControl(MenusTypes.RaceCareerRaceButtonMenu, null);
         }
 
         private void OnValueChange(object sender, Ixtarex.Engine.UI.Controls.ValueChangeEventArgs e)
@@ -619,7 +618,7 @@ namespace UserInterface.Menus
 
             // Race buttons are re-registered for the visible chapter. OnMoveBegin clears them
             // whenever the list starts moving.
-            Interactions.RegisterControl(MenusTypes.CAREER_RACE_BUTTONS, (_racesMapList.GetItemByDataIndex(_racesMapList.Value) as CareerRaceMapView).RaceButtonList, null);
+            Interactions.RegisterControl(MenusTypes.RaceCareerRaceButtonMenu, (_racesMapList.GetItemByDataIndex(_racesMapList.Value) as CareerRaceMapView).RaceButtonList, null);
 
             //Highlight the right race for the tutorial
             if (_tutoHilightName != string.Empty)
@@ -647,8 +646,8 @@ namespace UserInterface.Menus
         {
             base.OnPush(sender, e);
 
-            float a = _racingProgression.GetNbTrophiesForType(ChapterType.CAREER);
-            float b = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.CAREER);
+            float a = _racingProgression.GetNbTrophiesForType(ChapterType.Series);
+            float b = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.Series);
 
             // Trophies earned as a rounded percentage. For example, 37 of 120 gives 30.83, shown
             // as 31%. Math.Round rounds midpoints to even, so 62.5 shows 62. With b at 0 the float
@@ -701,8 +700,8 @@ namespace UserInterface.Menus
             CareerRaceMapView listItem = _racesMapList.GetItemByDataIndex(_selectedTab) as CareerRaceMapView;
 
             //Register to interaction Manager.
-            Interactions.RegisterControl(MenusTypes.CAREER_RACE_START, _rightDetailsPanel.StartRaceBtn);
-            Interactions.StateChanged(MenusTypes.CAREER, MenuInteractions.MenuStates.Shown);
+            Interactions.RegisterControl(MenusTypes.RaceCareerStartRaceButton, _rightDetailsPanel.StartRaceBtn);
+            Interactions.StateChanged(MenusTypes.RaceCareerMenu, MenuInteractions.MenuStates.Shown);
             // Runs last, after the tabs, list and interactions are set up for this push.
             ClaimRewards();
         }
@@ -730,7 +729,7 @@ namespace UserInterface.Menus
                     (_racesMapList.GetItemByDataIndex(0) as CareerRaceMapView).CurrentRace = _currentRace;                    
                     (_racesMapList.GetItemByDataIndex(0) as CareerRaceMapView).SelectButton();
                     
-                    Interactions.Highlight(MenusTypes.CAREER_RACE_START, true, HighlightPriority.prio_redirect, "");
+                    Interactions.Highlight(MenusTypes.RaceCareerStartRaceButton, true, HighlightPriority.prio_redirect, "");
                 }
             }
         }
@@ -761,9 +760,9 @@ namespace UserInterface.Menus
             Root.LayerPopUps.RemoveChild(_carDetails);
 
             //Clear interactions.
-            Interactions.ClearRegisteredControl(MenusTypes.CAREER_RACE_START);
+            Interactions.ClearRegisteredControl(MenusTypes.RaceCareerStartRaceButton);
             // Matches the Shown state sent in OnPush.
-            Interactions.StateChanged(MenusTypes.CAREER, MenuInteractions.MenuStates.Hidden);
+            Interactions.StateChanged(MenusTypes.RaceCareerMenu, MenuInteractions.MenuStates.Hidden);
             
         }
 
@@ -782,7 +781,7 @@ namespace UserInterface.Menus
             int nbClaimable = 0;
             foreach (RacingProgression.MilestoneData milestone in milestones)
             {
-                if (milestone.State == RacingProgression.MilestoneData.MilestoneState.COMPLETED)
+                if (milestone.State == RacingProgression.MilestoneData.MilestoneState.Available)
                 {
                     nbClaimable++;
                 }
@@ -835,7 +834,7 @@ namespace UserInterface.Menus
         {
             // Clears the redirect highlight on the start button that OnCurrentPopupClose may have
             // set.
-            Interactions.Highlight(MenusTypes.CAREER_RACE_START, false, HighlightPriority.prio_redirect, "");
+            Interactions.Highlight(MenusTypes.RaceCareerStartRaceButton, false, HighlightPriority.prio_redirect, "");
             //Condition locked
             if (_currentChapter.RaceList[0].TrophyRequired > _racingProgression.GetNbTrophies())
             {
@@ -923,7 +922,7 @@ namespace UserInterface.Menus
         protected override void UnregisterBaseListeners()
         {
             base.UnregisterBaseListeners();
-            Interactions.Close[MenusTypes.CAREER] -= OnCloseMenu;
+            Interactions.Close[MenusTypes.RaceCareerMenu] -= OnCloseMenu;
 
             _window.closeButton.TouchTap -= OnClose;
             _trophyBtn.TouchTap -= OnTrophiesClicked;
@@ -994,7 +993,7 @@ namespace UserInterface.Menus
         {
             base.RegisterBaseListeners();
 
-            Interactions.Close[MenusTypes.CAREER] += OnCloseMenu;
+            Interactions.Close[MenusTypes.RaceCareerMenu] += OnCloseMenu;
         }
 
         private void OnCloseMenu(object sender, Ixtarex.Engine.UI.Flash.Display.TouchEventArgs e)

@@ -3,7 +3,6 @@ using Game.Components.Gameplay.Animations;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
-using Game.Components.Gameplay.Buildings.Productions.BuildingTokens;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Graphics.IBL;
@@ -33,10 +32,10 @@ using UserInterface.Bridges.Inventory;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Keyboard;
 using UserInterface.Utilities;
 using OrderComponent = Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 using Stage = Ixtarex.Engine.UI.Flash.Display.Stage;
+using TokenTables = Game.Utils.TokenTables;
 using UserInterface.Menus.Buildings;
 
 namespace UserInterface.Menus
@@ -503,9 +502,9 @@ namespace UserInterface.Menus
                 TextColor = 0xFFFFFF,
                 Multiline = true,
                 WordWrap = false,
-                Align = TextFormatAlign.CENTER,
-                VAlign = TextFormatVAlign.BOTTOM,
-                AntiSpillType = AntiSpillType.BASIC,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Bottom,
+                AntiSpillType = AntiSpillType.None,
                 Width = padContainer.Width - skewedMaggie.Width - 30f,
                 Height = skewedMaggie.Height,
                 Filters = TextColors.LightBlueShadow,
@@ -519,7 +518,7 @@ namespace UserInterface.Menus
                 // car.
                 carNameTextfield.Text = carNameTextfield.Text.Insert(7, " ");
             }
-            carNameTextfield.BlendMode = BlendMode.LIGHTEN;
+            carNameTextfield.BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode.Lighten;
             padContainer.AddChild(carNameTextfield);
             carNameTextfield.X = skewedMaggie.Width + 30;
             carNameTextfield.Y = 0;
@@ -564,9 +563,9 @@ namespace UserInterface.Menus
             timerTextfield.FontSize = 42;
             timerTextfield.FontName = "rajdhani_semibold";
             timerTextfield.TextColor = 0xB4EEF9;
-            timerTextfield.AntiSpillType = AntiSpillType.FORCE_PARAGRAPH;
-            timerTextfield.Align = TextFormatAlign.LEFT;
-            timerTextfield.VAlign = TextFormatVAlign.BOTTOM;
+            timerTextfield.AntiSpillType = AntiSpillType.None;
+            timerTextfield.Align = TextFormatAlign.Left;
+            timerTextfield.VAlign = TextFormatVAlign.Bottom;
             timerTextfield.Multiline = false;
             timerTextfield.Text = "00:00";
             clockIconAndValueContainer.AddChild(timerTextfield);
@@ -587,9 +586,9 @@ namespace UserInterface.Menus
             quantityTxtfield.FontSize = 42;
             quantityTxtfield.FontName = "rajdhani_semibold";
             quantityTxtfield.TextColor = 0xB4EEF9;
-            quantityTxtfield.AntiSpillType = AntiSpillType.BASIC;
-            quantityTxtfield.Align = TextFormatAlign.LEFT;
-            quantityTxtfield.VAlign = TextFormatVAlign.BOTTOM;
+            quantityTxtfield.AntiSpillType = AntiSpillType.None;
+            quantityTxtfield.Align = TextFormatAlign.Left;
+            quantityTxtfield.VAlign = TextFormatVAlign.Bottom;
             quantityTxtfield.Multiline = false;
             capacityAndStorageContainer.AddChild(quantityTxtfield);
 
@@ -597,8 +596,8 @@ namespace UserInterface.Menus
             quantityTxtfield.X = capacityIcon.X + capacityIcon.Width + 10;
 
             HorizontalLayout horizontalLayout = new HorizontalLayout();
-            horizontalLayout.HAnchor = HorizontalAnchor.CENTER;
-            horizontalLayout.VAnchor = VerticalAnchor.CENTER;
+            horizontalLayout.HAnchor = HorizontalAnchor.Center;
+            horizontalLayout.VAnchor = VerticalAnchor.Center;
             horizontalLayout.Container = timeAndCapacityContainer;
 
             // The layout centres the timer and storage groups inside their shared container before
@@ -623,9 +622,9 @@ namespace UserInterface.Menus
                 FontSize = 22,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xFFFFFF,
-                AntiSpillType = AntiSpillType.FORCE_PARAGRAPH,
-                Align = TextFormatAlign.LEFT,
-                VAlign = TextFormatVAlign.TOP,
+                AntiSpillType = AntiSpillType.None,
+                Align = TextFormatAlign.Left,
+                VAlign = TextFormatVAlign.Top,
                 StyleSheet = styleSheet,
                 Multiline = true,
                 Text = @"Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod tempor incididunt ut labore et dolore magna aliqua. Ut enim ad minim veniam, quis nostrud exercitation ullamco laboris nisi ut aliquip ex ea commodo consequat. Duis aute irure dolor in reprehenderit in voluptate velit esse cillum dolore eu fugiat nulla pariatur. Excepteur sint occaecat cupidatat non proident, sunt in culpa qui officia deserunt mollit anim id est laborum."
@@ -680,9 +679,9 @@ namespace UserInterface.Menus
             noBlueprint.FontName = "rajdhani_semibold";
             noBlueprint.TextColor = 0xFC5775;
             noBlueprint.Filters = TextColors.LightRedShadow;
-            noBlueprint.AntiSpillType = AntiSpillType.FORCE_PARAGRAPH;
-            noBlueprint.Align = TextFormatAlign.CENTER;
-            noBlueprint.VAlign = TextFormatVAlign.TOP;
+            noBlueprint.AntiSpillType = AntiSpillType.None;
+            noBlueprint.Align = TextFormatAlign.Center;
+            noBlueprint.VAlign = TextFormatVAlign.Top;
             noBlueprint.Text = "menu.NOT_ENOUGH_BLUEPRINTS".LocString();
             noBlueprint.Visible = false;
             buyDetailsContainer.AddChild(noBlueprint);
@@ -695,13 +694,13 @@ namespace UserInterface.Menus
             requiresBlueprints.FontName = "rajdhani_semibold";
             requiresBlueprints.TextColor = 0xB8F1FF;
             requiresBlueprints.Filters = TextColors.LightBlueShadow;
-            requiresBlueprints.AntiSpillType = AntiSpillType.FORCE_PARAGRAPH;
-            requiresBlueprints.Align = TextFormatAlign.CENTER;
-            requiresBlueprints.VAlign = TextFormatVAlign.TOP;
+            requiresBlueprints.AntiSpillType = AntiSpillType.None;
+            requiresBlueprints.Align = TextFormatAlign.Center;
+            requiresBlueprints.VAlign = TextFormatVAlign.Top;
             buyDetailsContainer.AddChild(requiresBlueprints);
             // Unlocked: shows build time, current quantity and a storage icon, and hides the lock
             // block.
-            if (lockState == ELockState.UNLOCKED)
+            if (lockState == ELockState.Unlocked)
             {
                 buyDetailsContainer.Visible = false;
                 timerTextfield.Text = UserInterface.Utilities.TextUtilities.FormatTime(recipe.Timer);
@@ -734,7 +733,7 @@ namespace UserInterface.Menus
                 clockIconAndValueContainer.AnchorBounds = new Rectangle(40, 0, clockIcon.Width + 10 + timerTextfield.TextWidth, clockIcon.Height);
                 capacityAndStorageContainer.AnchorBounds = new Rectangle(-40, 0, capacityIcon.Width + 10 + quantityTxtfield.TextWidth, capacityIcon.Height);
             }
-            else if (lockState == ELockState.LOCKED_PREVIOUS_UPGRADE)
+            else if (lockState == ELockState.LockedByProgression)
             {
                 timeAndCapacityContainer.Visible = false;
                 skewedMaggie.Tint(0xCC3F4B, 50);
@@ -963,15 +962,15 @@ namespace UserInterface.Menus
                 {
                     case ProductionStateEnum.StartProduction:
                         _cinematicManager.StopCurrentCutScene();
-                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionStart");
+                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionStart", null, null);
                         break;
                     case ProductionStateEnum.LoopProduction:
                         _cinematicManager.StopCurrentCutScene();
-                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionLoop");
+                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionLoop", null, null);
                         break;
                     case ProductionStateEnum.EndProduction:
                         _cinematicManager.StopCurrentCutScene();
-                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionStop");
+                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionStop", null, null);
                         // Effects, sparks sound, flicker and lighting are reset only once all
                         // three welding effects have been found.
                         if (_vfxToTriggerOnArm1StartWelding1 != null && _vfxToTriggerOnArm1StartWelding2 != null && _vfxToTriggerOnArm2StartWelding1 != null)
@@ -984,7 +983,7 @@ namespace UserInterface.Menus
                         }
                         break;
                     case ProductionStateEnum.Nothing:
-                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionWaiting");
+                        _menuRoom.PlayCutsceneOnCurrentMenuRoom("carProductionWaiting", null, null);
                         break;
                 }
             }
@@ -1023,7 +1022,7 @@ namespace UserInterface.Menus
         {
             // "carProductionStart" ended by itself (not by a forced stop), so the head car moves
             // to the loop stage and the second car is brought onto the free lift.
-            if (e.CinematicManagerState != CinematicManager.CinematicManagerState.Stopped && _cinematicManager.CurrentCinematicPlaying == "carProductionStart")
+            if (e.CinematicManagerState != CinematicManager.CinematicManagerState.Stop && _cinematicManager.CurrentCinematicPlaying == "carProductionStart")
             {
                 _productionState = ProductionStateEnum.LoopProduction;
                 _carsInProduction.First().ProductionStateEnum = ProductionStateEnum.LoopProduction;

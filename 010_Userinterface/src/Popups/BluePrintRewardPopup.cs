@@ -1,30 +1,24 @@
 using System;
 using System.Linq;
 using Ixtarex.VSS;
-using Game.GameEvents;
 using Ixtarex.Aspects;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.Math;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Sprites;
 using Color32 = Ixtarex.Engine.Color32;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using UserInterface.Controls;
 using UserInterface.Widgets;
-using UserInterface.Components.Game.Blueprints;
 using UserInterface.Components.Generic;
-using UserInterface.Extensions;
 using UserInterface.Utilities;
-using UserInterface.Input;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Media;
 using UserInterface.Config;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Game.Utils;
 using UserInterface.Menus.HUD;
-using Ixtarex.Engine.Net.Utilities;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.VFX;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -618,7 +612,7 @@ namespace UserInterface.Popups
 			_amountBluePrintLabel.FontSize = 60;
 			_amountBluePrintLabel.Width = _amountBluePrintBg.Width;
 			_amountBluePrintLabel.Height = _amountBluePrintBg.Height;
-			_amountBluePrintLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.MOVE_UP;
+			_amountBluePrintLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
 			_amountBluePrintLabel.FontName = "rajdhani_semibold";
 			_amountBluePrintLabel.TextColor = 0xFFFFFF;
 			_amountBluePrintLabel.Filters = TextColors.LightBlueShadow;
@@ -645,7 +639,7 @@ namespace UserInterface.Popups
 			_requiredBluePrintLabel.Height = _requiredBluePrintBg.Height;
 			// Long localised texts shrink toward a minimum font size instead of spilling out of
 			// the background.
-			_requiredBluePrintLabel.AntiSpillType = AntiSpillType.MIN_FONT_SIZE;
+			_requiredBluePrintLabel.AntiSpillType = AntiSpillType.ReduceFont;
 			_requiredBluePrintLabel.FontName = "rajdhani_semibold";
 			_requiredBluePrintLabel.TextColor = 0xFFFFFF;
 			_requiredBluePrintLabel.Filters = TextColors.LightBlueShadow;

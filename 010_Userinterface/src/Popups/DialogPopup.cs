@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.VFX;
-using Ixtarex.Extensions;
 using System;
 using System.ComponentModel;
 using UserInterface.Controls;
@@ -16,13 +15,13 @@ using UserInterface.Widgets;
 using Game.Data.Racing;
 using Ixtarex.Aspects;
 using Game.Motion;
+using Clip = Game.Motion.Clip;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Media;
 using Game;
 using Game.Utils;
-using Teams;
-using CreeperLib;
 using System.Runtime.CompilerServices;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups
 {
@@ -169,7 +168,7 @@ namespace UserInterface.Popups
 			this.tf_tap_to_continue.Multiline = false;
 			this.tf_tap_to_continue.FontName = "rajdhani_semibold";
 			this.tf_tap_to_continue.Filters = new Filter[] { new DropShadowFilter(4, (float)Math.PI * 0.25f, 1, false)};
-			this.tf_tap_to_continue.Align = TextFormatAlign.TEXT_ALIGN_CENTER;
+			this.tf_tap_to_continue.Align = TextFormatAlign.Center;
 			this.tf_tap_to_continue.Text = "menu.TAP_TO_CONTINUE".LocString(true);
 			this.tf_tap_to_continue.FontSize = 75;
 			this.AddChild(this.tf_tap_to_continue);
@@ -395,7 +394,7 @@ namespace UserInterface.Popups
 			// to the bubble so it moves with it.
 			if(_data.HasButton && _button == null)
             {
-				_button = MenuUtils.CreateNineSliceButton(456, 64, "Menus/assets/png/" + Assets.common.btn_generique_green, data.ButtonStringID.LocString(false), 40, 0x3A3A32, TextFormatAlign.TEXT_ALIGN_CENTER, null, 0, 0, 20, false, true, "", "rajdhani_semibold", 0);
+				_button = MenuUtils.CreateNineSliceButton(456, 64, "Menus/assets/png/" + Assets.common.btn_generique_green, data.ButtonStringID.LocString(false), 40, 0x3A3A32, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", "rajdhani_semibold", 0);
 
 				this.mc_bubble_container.AddChild(_button);
 			}

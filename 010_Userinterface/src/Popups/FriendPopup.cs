@@ -97,7 +97,7 @@ namespace UserInterface.Popups
             friendName.FontSize                 = 40;
             friendName.FontName                 = "rajdhani_semibold";
             friendName.TextColor                = 3424846;
-            friendName.AntiSpillType            = AntiSpillType.Font;
+            friendName.AntiSpillType            = AntiSpillType.ReduceFont;
             friendName.Align                    = TextFormatAlign.Center;
             friendName.VAlign                   = TextFormatVAlign.Middle;
             LocalizationComponent localization  = Stage.World.GetGlobalComponent<LocalizationComponent>();
@@ -113,7 +113,7 @@ namespace UserInterface.Popups
             description.Height                  = 100;
             description.Align                   = TextFormatAlign.Center;
             description.VAlign                  = TextFormatVAlign.Top;
-            description.AntiSpillType           = AntiSpillType.Char;
+            description.AntiSpillType           = AntiSpillType.None;
             description.FontSize                = 40;
             description.Multiline               = true;
             description.Text                    = popupData.desc;

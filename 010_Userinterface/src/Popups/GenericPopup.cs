@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -29,7 +28,7 @@ namespace UserInterface.Popups
 		{
 			// A level above zero belongs to a base class, so the call goes up and the cases below
 			// only serve the fields this class declares.
-			if (level > 0) { base.SetFastValue(token, --level, value); return; }
+			if (level > 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
 			switch (token)
 			{
 				case 1:
@@ -48,7 +47,7 @@ namespace UserInterface.Popups
 		[ReplaceAspect]
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level > 0) return base.GetFastValue(token, --level);
+			if (level > 0) return base.__n7e112281d370f3d69a0cd4d1(token, --level);
 			switch (token)
 			{
 				case 1: return this._window;
@@ -72,7 +71,7 @@ namespace UserInterface.Popups
 			int fastToken;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
 			{
-				fastToken = PopupBase.GetFastTokenAndAdjustLevel(fastTokenKey, level + 1);
+				fastToken = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
 			}
 			else
 			{
@@ -156,9 +155,9 @@ namespace UserInterface.Popups
 			desc.Height = _window.content.AnchorBounds.Height;
 			// Without a footer, the margin is taken from the text height instead.
 			if (_popupData.footerHeight == 0) desc.Height -= _vMargins;
-			desc.Align = TextFormatAlign.TEXT_ALIGN_CENTER;
-			desc.VAlign = TextFormatVAlign.TEXT_ALIGN_CENTER;
-			desc.AntiSpillType = AntiSpillType.MODE_11;
+			desc.Align = TextFormatAlign.Center;
+			desc.VAlign = TextFormatVAlign.Center;
+			desc.AntiSpillType = AntiSpillType.None;
 			desc.FontSize = _popupData.descFontSize;
 			desc.Multiline = true;
 			desc.Text = data.desc;

@@ -1,5 +1,5 @@
 using Game;
-using Game.Components.Crafting;
+using Ixtarex.Engine.UI.Controls;
 using Game.Components.CRM;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Orders;
@@ -7,15 +7,12 @@ using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Market;
 using Game.Components.PlayerProfile;
 using Game.Data;
-using Game.Data.Events.InSeasonChallenge;
 using Game.Data.Misc;
-using Game.Factories;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tweener;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -32,13 +29,10 @@ using UserInterface.Bridges.Market;
 using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Menus;
-using UserInterface.Menus.Avatar;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.Garage;
-using UserInterface.Menus.Garage.Engine;
 using UserInterface.Menus.Market;
 using UserInterface.Popups.IAPBundlePopup.Component;
-using UserInterface.Popups.InSeasonChallenge;
 using UserInterface.Popups.Resolver;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -47,7 +41,7 @@ using UserInterface.Widgets.FullWidthWindow;
 using static Game.Components.Gameplay.Buildings.Generic.BuildingComponent;
 using static Game.Components.PlayerProfile.InventoryComponent;
 using static UserInterface.Config.Constants;
-using static UserInterface.Menus.Market.MarketSlotViewsStates;
+using UserInterface.Menus.Market.MarketSlotViewsStates;
 using Engine = Ixtarex.Engine;
 
 namespace UserInterface.Popups
@@ -153,7 +147,7 @@ namespace UserInterface.Popups
                     case OperationContext.EReason.Market:
                         // Only a detailed market resolve counts as an expansion. A simple market
                         // resolve keeps the default section.
-                        if (_menuType == EResolveMenu.Detailed)
+                        if (_menuType == EResolveMenu.Full)
                         {
                             _sectionID = "Popup_InsufficientResourcesPopup_EXPAND";
                         }
@@ -175,10 +169,10 @@ namespace UserInterface.Popups
                 case EResolveMenu.RideModificationPackage:
                     CreateFullContentPopup(_resolver);
                     break;
-                case EResolveMenu.Detailed:
+                case EResolveMenu.Full:
                     CreateFullContentPopup(_resolver);
                     break;
-                case EResolveMenu.Simple:
+                case EResolveMenu.MissingOnly:
                     CreateMissingOnlyPopup(_resolver);
                     break;
                 case EResolveMenu.Confirm:
@@ -252,13 +246,7 @@ namespace UserInterface.Popups
             // This is a 450 ms fade to alpha 0.01 with a quartic ease-in. Hide runs only from
             // OnComplete, so the closing arguments are read after the fade has finished.
             _tween = Tween.To(target, 450f,
-                               new Ixtarex.Engine.UI.Animation.TweenProperties(
-                                   properties: new Properties()
-                                               .Add(new Property<float>((v) => target.Alpha = v, 0.01f))
-                                           .Property,
-                                   targetValue: 0.0f,
-                                   easing: Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseIn
-                               )
+                               new Ixtarex.Engine.UI.Animation.TweenProperties(new { Alpha = 0.01f }, 0.0f, Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseIn)
                                {
                                    OnComplete = ClosePopup
                                }
@@ -286,14 +274,7 @@ namespace UserInterface.Popups
                 _popup.X -= _popup.X * 0.4f;
                 _tween?.Kill();
                 _tween = Tween.To(_popup, 450f,
-                                   new Ixtarex.Engine.UI.Animation.TweenProperties(
-                                       properties: new Properties()
-                                                .Add(new Property<float>((v) => _popup.Alpha = v, 1.0f))
-                                                .Add(new Property<float>((v) => _popup.X = v, startX))
-                                               .Property,
-                                       targetValue: 0.0f,
-                                       easing: Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseOut
-                                   )
+                                   new Ixtarex.Engine.UI.Animation.TweenProperties(new { Alpha = 1.0f, X = startX }, 0.0f, Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseOut)
                                    );
             }
         }
@@ -383,13 +364,13 @@ namespace UserInterface.Popups
             // on whether the transaction is already possible.
             if (resolver.CanDoTransaction())
             {
-                CreatePopup(1260, 800, "menu.expand_popup_title".LocString(), "menu.expand_popup_desc".LocString(), resolver, EResolveMenu.Detailed);
+                CreatePopup(1260, 800, "menu.expand_popup_title".LocString(), "menu.expand_popup_desc".LocString(), resolver, EResolveMenu.Full);
                 resolverCanDoTransaction = true;
             }
             else
             {
                 string insufficientResourcesMessage = "menu.insufficient_resources_message".LocString(true);
-                CreatePopup(1260, 800, "menu.insufficient_resources".LocString(), insufficientResourcesMessage, resolver, EResolveMenu.Detailed);
+                CreatePopup(1260, 800, "menu.insufficient_resources".LocString(), insufficientResourcesMessage, resolver, EResolveMenu.Full);
             }
 
             _confirmButton = MenuUtils.CreateNineSliceButton(350, 90, "Menus/assets/png/" + common.btn_generique_green, "menu.EXPAND".LocString(), 40, 0x3A3532, TextFormatAlign.Center, null, 0, 0, 20, false, true);
@@ -414,7 +395,7 @@ namespace UserInterface.Popups
             // cannot already pay.
             if (_gameAdsComponent != null && _sectionID.Contains("EXPAND") && !resolver.CanDoTransaction())
             {
-                bool adAvailable = _gameAdsComponent?.AdAvailable(Game.GameAdsComponent.AdUse.Expand_watch) ?? false;
+                bool adAvailable = _gameAdsComponent?.AdAvailable(Game.GameAdsComponent.AdUse.ToolExpansionArea) ?? false;
                 // If there is no profile, the level counts as 0. If there is no ads component, the
                 // required level counts as 0.
                 bool playerProfileLevelReqFulfilled = (Game.GameDll.World.GetPlayerProfile()?.Level ?? 0) >= (_gameAdsComponent?.WatchAdsLevel ?? 0);
@@ -469,9 +450,9 @@ namespace UserInterface.Popups
                     // The ad use follows the section: expansion first, then cleaning, otherwise
                     // storage.
                     if (_sectionID.Contains("EXPAND"))
-                        _gameAdsComponent.IncentiveAdPlay(Game.GameAdsComponent.AdUse.Expand_watch);
+                        _gameAdsComponent.IncentiveAdPlay(Game.GameAdsComponent.AdUse.ToolExpansionArea);
                     else
-                        _gameAdsComponent.IncentiveAdPlay(_sectionID.Contains("CLEANING") ? Game.GameAdsComponent.AdUse.Clean_watch : Game.GameAdsComponent.AdUse.Storage_watch);
+                        _gameAdsComponent.IncentiveAdPlay(_sectionID.Contains("CLEANING") ? Game.GameAdsComponent.AdUse.ClearingTool : Game.GameAdsComponent.AdUse.ToolIncreaseStorage);
 
                     // After the ad is started, the transaction is confirmed straight away. If
                     // nothing is missing or there is no ads component, the popup is cancelled
@@ -487,7 +468,7 @@ namespace UserInterface.Popups
         {
             string insufficientResourcesMessage = "menu.insufficient_resources_message".LocString(true);
 
-            CreatePopup(1150, 620, "menu.insufficient_resources".LocString(), insufficientResourcesMessage, resolver, EResolveMenu.Simple);
+            CreatePopup(1150, 620, "menu.insufficient_resources".LocString(), insufficientResourcesMessage, resolver, EResolveMenu.MissingOnly);
 
             Token token = null;
             int totalHC = 0;
@@ -536,7 +517,7 @@ namespace UserInterface.Popups
                 {
                     // The ad availability check uses the cleaning use when the section is
                     // cleaning, and the storage use otherwise.
-                    bool adAvailable = _gameAdsComponent.AdAvailable(_sectionID.Contains("CLEANING") ? Game.GameAdsComponent.AdUse.Clean_watch : Game.GameAdsComponent.AdUse.Storage_watch);
+                    bool adAvailable = _gameAdsComponent.AdAvailable(_sectionID.Contains("CLEANING") ? Game.GameAdsComponent.AdUse.ClearingTool : Game.GameAdsComponent.AdUse.ToolIncreaseStorage);
                     bool playerProfileLevelReqFulfilled = (Game.GameDll.World.GetPlayerProfile()?.Level ?? 0) >= (_gameAdsComponent?.WatchAdsLevel ?? 0);
 
                     if ((adAvailable && playerProfileLevelReqFulfilled) || MenuUtils.s_dbgToggleShowAdsButton)
@@ -664,7 +645,7 @@ namespace UserInterface.Popups
                 MarketComponent.RemoveOfferReason removeReason = (MarketComponent.RemoveOfferReason)reason;
                 // The offer is rebuilt from the reason's JSON data, with no credential, purely to
                 // render a preview.
-                Offer signature = new Offer(removeReason.data as Newtonsoft.Json.Linq.JObject, (EngineOnline.OnlinePlatform.Credential)null, true);
+                Offer signature = new Offer(removeReason.data as Newtonsoft.Json.Linq.JObject, (EngineOnline.OnlinePlatform.Credential)null, true, null);
                 offerPreview = new Menus.Market.MarketSlotViewsStates.OfferPreview(new MarketSlot() { offer = signature });
                 deleteButton = new BitmapBase(UserInterface.Assets.edit_mode.icon_cancel, false, 50, 50);
                 // The preview replaces the single image, so the shared bitmap is left empty.
@@ -727,7 +708,7 @@ namespace UserInterface.Popups
 
             if (frameImg != null)
             {
-                frameImg.AnchorReference = Engine.UI.Layout.AnchorReference.parent;
+                frameImg.AnchorReference = Engine.UI.Layout.AnchorReference.Parent;
                 frameImg.HAnchor = Engine.UI.Layout.HorizontalAnchor.Center;
                 // Content is stacked below the description with a 48-unit gap. The frame, preview,
                 // shared image and token view all start at this Y.
@@ -738,7 +719,7 @@ namespace UserInterface.Popups
                 {
                     var mc = new RectangleSprite(65, 65, Engine.Color32.White, Engine.Color32.White, 0, 8, 8);
                     mc.EnableAntiAliasing = true;
-                    mc.AnchorReference = Engine.UI.Layout.AnchorReference.parent;
+                    mc.AnchorReference = Engine.UI.Layout.AnchorReference.Parent;
                     mc.HAnchor = Engine.UI.Layout.HorizontalAnchor.Center;
                     mc.VAnchor = Engine.UI.Layout.VerticalAnchor.Center;
                     mc.Padding = new Borders(10, 0, 0, 0);
@@ -770,7 +751,7 @@ namespace UserInterface.Popups
                 // past the preview's right edge, aligned to the top.
                 deleteButton.Width = offerPreview.Width * 0.5f;
                 deleteButton.ScaleY = deleteButton.ScaleX;
-                Engine.UI.Flash.Filters.Colorize.Tint(deleteButton, 0xE14B65, 1);
+                UserInterface.Utilities.Colorize.Tint(deleteButton, 0xE14B65, 1);
                 deleteButton.X = offerPreview.X + offerPreview.Width - deleteButton.Width * 0.8f;
                 deleteButton.Y = offerPreview.Y;
                 _newUIpopup.content.AddChild(deleteButton);
@@ -781,7 +762,7 @@ namespace UserInterface.Popups
             congratsImgBmp.Img = img;
             congratsImgBmp.Height = imgSize;
             congratsImgBmp.ScaleX = congratsImgBmp.ScaleY;
-            congratsImgBmp.AnchorReference = Engine.UI.Layout.AnchorReference.parent;
+            congratsImgBmp.AnchorReference = Engine.UI.Layout.AnchorReference.Parent;
             congratsImgBmp.HAnchor = Engine.UI.Layout.HorizontalAnchor.Center;
             _newUIpopup.content.AddChild(congratsImgBmp);
             congratsImgBmp.Y = _newUIpopup.Description.Y + _newUIpopup.Description.TextHeight + spacing;
@@ -794,7 +775,7 @@ namespace UserInterface.Popups
                 tokenView.HasAnimation = true;
                 tokenView.ShowQuantity = false;
 
-                tokenView.AnchorReference = Engine.UI.Layout.AnchorReference.parent;
+                tokenView.AnchorReference = Engine.UI.Layout.AnchorReference.Parent;
                 tokenView.HAnchor = Engine.UI.Layout.HorizontalAnchor.Center;
                 // The token view takes the shared image's position and size. Its content is the
                 // first item of the bundle's CRM data.
@@ -832,11 +813,11 @@ namespace UserInterface.Popups
             }
 
             _confirmButton.Name = "PayButton";
-            _confirmButton.AnchorReference = Engine.UI.Layout.AnchorReference.parent;
+            _confirmButton.AnchorReference = Engine.UI.Layout.AnchorReference.Parent;
             _confirmButton.HAnchor = Engine.UI.Layout.HorizontalAnchor.Center;
             _confirmButton.Y = congratsImgBmp.Y + congratsImgBmp.Height + spacing;
             _newUIpopup.content.AddChild(_confirmButton);
-            (_confirmButton as FancyButtonAnimated).StartFocusAnimation();
+            (_confirmButton as FancyButtonAnimated).StartFocusAnimation(true);
 
             if (frameImg != null)
             {
@@ -881,7 +862,7 @@ namespace UserInterface.Popups
             description.Height = _popup.topBar.AnchorBounds.Height * 1.5f - 15;
             description.Align = TextFormatAlign.Center;
             description.VAlign = TextFormatVAlign.Top;
-            description.AntiSpillType = AntiSpillType.Both;
+            description.AntiSpillType = AntiSpillType.None;
             description.FontSize = 40;
             description.Multiline = true;
             description.Leading = -10;
@@ -899,7 +880,7 @@ namespace UserInterface.Popups
 
         private void CreatePopupNewUI(float width, float height, string title, string desc, IResolver resolver, EResolveMenu menuType)
         {
-            _newUIpopup = FullWidthAdaptableBaseWindow.Create() as FullWidthAdaptableBaseWindow;
+            _newUIpopup = FullWidthAdaptableBaseWindow.Create<FullWidthAdaptableBaseWindow>() as FullWidthAdaptableBaseWindow;
             AddChild(_newUIpopup);
 
             _newUIpopup.Title.Text = title.ToUpper();

@@ -129,7 +129,7 @@ namespace UserInterface.Popups
             tf_label.Name = "tf_label";
             tf_label.Width = 480f;
             tf_label.FontName = "rajdhani_semibold";
-            tf_label.Align = TextFormatAlign.TEXT_ALIGN_LEFT;
+            tf_label.Align = TextFormatAlign.Left;
             // Placeholder texts below are replaced in Show.
             tf_label.Text = "THE RACE IS UNLOCKED";
             tf_label.FontSize = 60;
@@ -140,7 +140,7 @@ namespace UserInterface.Popups
             tf_label_part2.Name = "tf_label_part2";
             tf_label_part2.Width = 480f;
             tf_label_part2.FontName = "rajdhani_semibold";
-            tf_label_part2.Align = TextFormatAlign.TEXT_ALIGN_LEFT;
+            tf_label_part2.Align = TextFormatAlign.Left;
             tf_label_part2.Text = "AT LEVEL";
             tf_label_part2.FontSize = 60;
             tf_label_part2.TextColor = 0xFFFFFF;
@@ -151,9 +151,9 @@ namespace UserInterface.Popups
             tf_sub_label.Width = 360f;
             tf_sub_label.FontName = "rajdhani_semibold";
             tf_sub_label.Multiline = true;
-            tf_sub_label.Align = TextFormatAlign.TEXT_ALIGN_LEFT;
+            tf_sub_label.Align = TextFormatAlign.Left;
             tf_sub_label.TextColor = 0x62d9ff;
-            tf_sub_label.AntiSpillType = AntiSpillType.TEXT_AA_MODE_NONE;
+            tf_sub_label.AntiSpillType = AntiSpillType.None;
             tf_sub_label.Text = "Send ships to islands to bring back exotic goods.";
             tf_sub_label.FontSize = 30;
             AddChild(tf_sub_label);
@@ -162,7 +162,7 @@ namespace UserInterface.Popups
             tf_label_lock.Name = "tf_label_lock";
             // Matches the lock icon's width so centred digits sit over the icon.
             tf_label_lock.Width = mc_lock.Width;
-            tf_label_lock.Align = TextFormatAlign.TEXT_ALIGN_CENTER;
+            tf_label_lock.Align = TextFormatAlign.Center;
             tf_label_lock.Text = "99";
             tf_label_lock.FontName = "rajdhani_semibold";
             tf_label_lock.FontSize = 58;

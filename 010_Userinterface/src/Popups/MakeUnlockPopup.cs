@@ -10,8 +10,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.Font;
-using Ixtarex.Engine.UI.Skin;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Logs;
 using Game.Components.Audio;
@@ -19,10 +18,8 @@ using Game.Data.Cars;
 using Game.Utils;
 using UserInterface.Popups.MakeUnlockPopupObjects;
 using UserInterface.Popups.Params;
-using UserInterface.Showcases;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
-using UserInterface.Widgets.TNF;
 using UserInterface.Controls;
 
 namespace UserInterface.Popups
@@ -41,7 +38,7 @@ namespace UserInterface.Popups
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			// A level above zero belongs to a base class, so the call goes up.
-			if (level > 0) { base.SetFastValue(token, --level, value); return; }
+			if (level > 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
 			switch (token)
 			{
 				case 1:
@@ -90,7 +87,7 @@ namespace UserInterface.Popups
 		[ReplaceAspect]
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level > 0) return base.GetFastValue(token, --level);
+			if (level > 0) return base.__n7e112281d370f3d69a0cd4d1(token, --level);
 			switch (token)
 			{
 				case 1: return this.AnimDone;
@@ -134,7 +131,7 @@ namespace UserInterface.Popups
 			int fastToken;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
 			{
-				fastToken = ContainerControl.GetFastTokenAndAdjustLevel(fastTokenKey, level + 1);
+				fastToken = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			else
 			{
@@ -229,7 +226,7 @@ namespace UserInterface.Popups
 				Name = "_tapToContinue",
 				Width = bounds.Width,
 				FontName = "rajdhani_semibold",
-				Align = TextFormatAlign.TEXT_ALIGN_CENTER,
+				Align = TextFormatAlign.Center,
 				Text = "menu.TAP_TO_CONTINUE".LocString(),
 				FontSize = 80,
 				MouseEnabled = false,
@@ -324,7 +321,7 @@ namespace UserInterface.Popups
 		{
 			// Only the end of playback matters; the prompt, the tap listener, the logo and the
 			// video fade all start then.
-			if (videoEvent.Code == VideoPlaybackEventArgs.StatusCode.PLAY_COMPLETE)
+			if (videoEvent.Code == VideoPlaybackEventArgs.StatusCode.Stop)
 			{
 				_tapToContinueAnim = Tween.To(_tapToContinue, 550, new TweenProperties(new { Alpha = 1f }, 0, Easing.Circular.EaseOut));
 				// The tap is listened for on the whole stage, so any tap after the video closes
@@ -385,9 +382,9 @@ namespace UserInterface.Popups
 
 			title.FontName = "rajdhani_semibold";
 			title.TextColor = 0xfffec2;
-			title.AntiSpillType = AntiSpillType.MODE_12;
-			title.Align = TextFormatAlign.TEXT_ALIGN_CENTER;
-			title.VAlign = TextFormatVAlign.TEXT_ALIGN_CENTER;
+			title.AntiSpillType = AntiSpillType.None;
+			title.Align = TextFormatAlign.Center;
+			title.VAlign = TextFormatVAlign.Center;
 			title.Text = "menu.NEW_MAKE_UNLOCKED".LocString(false);
 			title.MouseEnabled = false;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Game.Network.ServerData.Responses;
 
 namespace UserInterface.Popups
 {

@@ -6,7 +6,6 @@ using UserInterface.Popups.HintEditMode;
 using UserInterface.Controls;
 using UserInterface.Assets;
 using Ixtarex.Aspects;
-using UserInterface.Profiles;
 
 
 namespace UserInterface.Popups

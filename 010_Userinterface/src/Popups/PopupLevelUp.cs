@@ -6,11 +6,9 @@ using UserInterface.Utilities;
 using UserInterface.Controls;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Assets;
-using UserInterface.Localization;
 using UserInterface.Popups.LevelUp;
 
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -23,11 +21,13 @@ using Ixtarex.Engine.UI.VFX;
 
 using Game.Components.PlayerProfile;
 using Game.Utils;
+using Game.Utils.Extensions;
 using EngineOnline;
-using CarDealerEngineHook = Game.Components.CarDealerRPC.CarDealerEngineHook;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.VSS;
 using Ixtarex.Aspects;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 
 namespace UserInterface.Popups
 {
@@ -370,7 +370,7 @@ namespace UserInterface.Popups
 
             // Only CASH tokens are credited on close. Each one gets its own collect animation with
             // its own amount.
-            var cashOrGclaToken = _unlockedItems.Where(ui => ui is PlayerProfileComponent.TokenInfo && (ui as PlayerProfileComponent.TokenInfo).Type == Game.Data.Token.EType.CASH).ToList();
+            var cashOrGclaToken = _unlockedItems.Where(ui => ui is PlayerProfileComponent.TokenInfo && (ui as PlayerProfileComponent.TokenInfo).Type == Game.Data.Token.EType.Currency).ToList();
 
             for (int i = 0; i < cashOrGclaToken.Count; i++)
             {

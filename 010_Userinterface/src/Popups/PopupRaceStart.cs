@@ -2,9 +2,7 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Helpers;
 using UserInterface.Utilities;
-using UserInterface.ConceptUI.Screens;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Game.Components.Gameplay.MiniGames.racing;
@@ -45,8 +43,8 @@ namespace UserInterface.Popups {
             _tapToContinue.FontName = "Raleway_SemiBoldItalic";
             _tapToContinue.TextColor = 0x89E3F3;
             _tapToContinue.Filters = TextColors.LightBlueShadow;
-            _tapToContinue.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
-            _tapToContinue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.BOTTOM;
+            _tapToContinue.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+            _tapToContinue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
             // Lets taps pass through the text to the blocker underneath, so tapping the label also
             // closes the popup.
             _tapToContinue.MouseEnabled = false;
@@ -75,38 +73,38 @@ namespace UserInterface.Popups {
 			switch (_data.racingModeRules.racingMode)
 			{
 				// FACE_OFF and PINPOINT share one string.
-				case RacingProgression.RacingMode.FACE_OFF:
+				case RacingProgression.RacingMode.Faceoff:
 				case RacingProgression.RacingMode.PINPOINT:
 					{
 						_tapToContinue.Text = "menu.RACE_START_SCREEN_FACEOFF".LocString();
                         break;
 					}
-                case RacingProgression.RacingMode.TICKING_CLOCK:
+                case RacingProgression.RacingMode.TickingClock:
                     {
                         _tapToContinue.Text = "menu.RACE_START_SCREEN_TICKINGCLOCK".LocString();
                         break;
                     }
-                case RacingProgression.RacingMode.CATCH_UP:
+                case RacingProgression.RacingMode.CatchUp:
                     {
                         _tapToContinue.Text = "menu.RACE_START_SCREEN_CATCHUP".LocString();
                         break;
                     }
-                case RacingProgression.RacingMode.DERBY:
+                case RacingProgression.RacingMode.Derby:
                     {
                         _tapToContinue.Text = "menu.RACE_START_SCREEN_DERBY".LocString();
                         break;
                     }
-                case RacingProgression.RacingMode.STAY_IN_ZONE:
+                case RacingProgression.RacingMode.StayInZone:
                     {
                         _tapToContinue.Text = "menu.RACE_START_SCREEN_STAYINZONE".LocString();
                         break;
                     }
-                case RacingProgression.RacingMode.DRAG_RACE:
+                case RacingProgression.RacingMode.DragRace:
                     {
                         _tapToContinue.Text = "menu.RACE_START_SCREEN_DRAGRACE".LocString();
                         break;
                     }
-                case RacingProgression.RacingMode.EMERGENCY_STOP:
+                case RacingProgression.RacingMode.EmergencyStop:
                     {
                         _tapToContinue.Text = "menu.RACE_START_SCREEN_EMERGENCYSTOP".LocString();
                         break;

@@ -4,7 +4,6 @@ namespace UserInterface.Popups
     using Game;
     using Game.Components.PlayerProfile;
     using Game.UI;
-    using Game.UI.Models;
 
     /// <summary>
     /// Holds the player's progression for reward popups to read; the field is public and carries no

@@ -5,13 +5,12 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.VFX;
 
-using UserInterface.Audio;
 using UserInterface.Controls;
 using UserInterface.Popups.SpecRewards;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Popups
 {
@@ -400,7 +399,7 @@ namespace UserInterface.Popups
             TextBase okText = new TextBase() { FontName = "rajdhani_semibold", TextColor = 0x3A3532 };
             okText.Name = "buttonText";
             okText.Align = TextFormatAlign.Center;
-            okText.VAlign = TextFormatVAlign.Middle;
+            okText.VAlign = TextFormatVAlign.Center;
             okText.FontSize = fontSize;
             okText.Width = fancyButton.AnchorBounds.Width;
             okText.Height = fancyButton.AnchorBounds.Height;

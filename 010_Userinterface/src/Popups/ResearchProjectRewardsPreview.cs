@@ -1,18 +1,10 @@
 namespace UserInterface.Popups
 {
     using Ixtarex.Aspects;
-    using Anarres.Utils;
     using Game;
     using Game.Components;
-    using Game.Cheats;
-    using Game.EventSystem;
-    using Game.Resources;
     using Game.Utils;
-    using Game.Analytics;
-    using Game.Utils.Gifts;
-    using Config = UserInterface.Config.RawData.RawConfig;
     using Ixtarex.Engine;
-    using Ixtarex.Engine.Math;
     using Ixtarex.Engine.UI;
     using Ixtarex.Engine.UI.Controls;
     using Ixtarex.Engine.UI.Flash.Display;
@@ -21,14 +13,10 @@ namespace UserInterface.Popups
     using Ixtarex.Engine.UI.Flash.Text;
     using Ixtarex.Engine.UI.Layout;
     using Ixtarex.Engine.UI.Sprites;
-    using Ixtarex.Engine.UI.Supplementary;
     using UserInterface.Controls;
-    using UserInterface.Ranks;
     using UserInterface.Widgets;
     using UserInterface.Widgets.FlatGrey;
     using UserInterface.Utilities;
-    using UserInterface.Config.RawData;
-    using UserInterface.Analytics;
 
     public class ResearchProjectRewardsPreview : PopupBase
     {
@@ -51,7 +39,7 @@ namespace UserInterface.Popups
 
             _window = new TopBarWindow(internalRectangle.Width,internalRectangle.Height,"menu.RESEARCH_CENTER".LocString())
             {
-                AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Screen,
+                AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport,
                 HAnchor         = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center,
                 VAnchor         = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center,
                 VPadding        = 50,

@@ -1,5 +1,4 @@
 using EngineOnline.Engine;
-using EngineOnline.Engine.Analytics;
 using Game.Components.PlayerProfile;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
@@ -10,7 +9,6 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Helpers;
 using UserInterface.Popups.Params;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -94,7 +92,7 @@ namespace UserInterface.Popups
 			title.Y = 30;
 			title.Align = TextFormatAlign.LEFT;
 			title.VAlign = TextFormatVAlign.BOTTOM;
-			title.AntiSpillType = AntiSpillType.AUTO;
+			title.AntiSpillType = AntiSpillType.None;
 			title.FontSize = 35;
 			title.Multiline = true;
 			title.Text = surveyData.subtitle;
@@ -110,7 +108,7 @@ namespace UserInterface.Popups
 			desc.Y = title.Y + title.Height + 5;
 			desc.Align = TextFormatAlign.LEFT;
 			desc.VAlign = TextFormatVAlign.BOTTOM;
-			desc.AntiSpillType = AntiSpillType.AUTO;
+			desc.AntiSpillType = AntiSpillType.None;
 			desc.FontSize = 32;
 			desc.Multiline = true;
 			desc.Text = surveyData.desc;
@@ -127,7 +125,7 @@ namespace UserInterface.Popups
 			_window.content.AddChild(menuchar);
 
 			NineSliceSprite glow = new NineSliceSprite("Menus/assets/png/" + common.btn_generique_glow, 780, 220, 60, 75, 60, 75);
-			glow.AnchorReference = AnchorReference.INSET;
+			glow.AnchorReference = AnchorReference.Parent;
 			glow.HAnchor = HorizontalAnchor.CENTER;
 			glow.VAnchor = VerticalAnchor.CENTER;
 			glow.MouseEnabled = glow.MouseChildren = false;
@@ -135,7 +133,7 @@ namespace UserInterface.Popups
 
 			FancyButton button = MenuUtils.CreateNineSliceButton(640f, 90f, "Menus/assets/png/" + common.btn_generique_green, surveyData.button,
 				40, 0x3A3532, TextFormatAlign.CENTER, null, 0f, 0f, 20, false, true, "", "rajdhani_semibold");
-			button.AnchorReference = AnchorReference.INSET;
+			button.AnchorReference = AnchorReference.Parent;
 			button.HAnchor = HorizontalAnchor.CENTER;
 			button.VAnchor = VerticalAnchor.CENTER;
 			button.onClick += () => OpenSurvey(surveyData.url, surveyData.markAsOpened);

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.VFX;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
 
@@ -20,6 +19,8 @@ using UserInterface.Controls;
 using UserInterface.Popups.SpecRewards;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Popups
 {
@@ -84,9 +85,9 @@ namespace UserInterface.Popups
 			_newRewardsLabel.FontName = "rajdhani_semibold";
 			_newRewardsLabel.TextColor = 16748304;
 			_newRewardsLabel.Align = TextFormatAlign.Center;
-			_newRewardsLabel.VAlign = TextFormatVAlign.Middle;
+			_newRewardsLabel.VAlign = TextFormatVAlign.Center;
 			_newRewardsLabel.MouseEnabled = false;
-			_newRewardsLabel.AntiSpillType = AntiSpillType.Color;
+			_newRewardsLabel.AntiSpillType = AntiSpillType.None;
 			AddChild(_newRewardsLabel);
 			_newRewardsLabel.Text = LocStringExtensions.LocString("event.NEW_REWARDS_REACHED", false);
 
@@ -177,7 +178,7 @@ namespace UserInterface.Popups
             int value;
             // Names that are not found here are passed to the base class with level + 1. Names
             // that are found carry the level in the bits from bit 24 up.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.acv(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

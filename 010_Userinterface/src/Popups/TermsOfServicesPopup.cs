@@ -72,7 +72,7 @@ namespace UserInterface.Popups
       this._desc.Height = 250f;
       this._desc.FontName = "rajdhani_semibold";
       this._desc.Align = TextFormatAlign.LEFT;
-      this._desc.AntiSpillType = AntiSpillType.NORMAL;
+      this._desc.AntiSpillType = AntiSpillType.None;
       this._desc.TextColor = 16777215U;
       this._desc.FontSize = 30;
       this._desc.Multiline = true;
@@ -93,15 +93,15 @@ namespace UserInterface.Popups
       verticalLayout.Container = (DisplayObjectContainer) this._buttonContainer;
       verticalLayout.HSpacing = 0.0f;
       verticalLayout.VSpacing = 25f;
-      this._privacyPolicy = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique, "menu.IXTAREX_PRIVACY_POLICY".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (TextFormat) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
+      this._privacyPolicy = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique, "menu.IXTAREX_PRIVACY_POLICY".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (string) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
       this._privacyPolicy.Name = "PrivacyPolicyButton";
       this._privacyPolicy.onClick += new FancyButton.OnClick(this.OnPrivacyPolicy);
       this._buttonContainer.AddChild((DisplayObject) this._privacyPolicy);
-      this._termOfUse = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique, "menu.TERMS_OF_USES".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (TextFormat) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
+      this._termOfUse = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique, "menu.TERMS_OF_USES".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (string) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
       this._termOfUse.Name = "TermOfUseButton";
       this._termOfUse.onClick += new FancyButton.OnClick(this.OnTermsOfUses);
       this._buttonContainer.AddChild((DisplayObject) this._termOfUse);
-      this._endUserLicense = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique, "menu.END_USER_LICENSE_AGREEMENT".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (TextFormat) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
+      this._endUserLicense = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique, "menu.END_USER_LICENSE_AGREEMENT".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (string) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
       this._endUserLicense.Name = "EndUserLicenseButton";
       this._endUserLicense.onClick += new FancyButton.OnClick(this.EndUserLicenseAgrement);
       this._buttonContainer.AddChild((DisplayObject) this._endUserLicense);
@@ -115,7 +115,7 @@ namespace UserInterface.Popups
       this._descPart2.FontName = "rajdhani_semibold";
       this._descPart2.Align = TextFormatAlign.LEFT;
       // Only the second text block uses MULTILINE anti-spill. The first uses NORMAL.
-      this._descPart2.AntiSpillType = AntiSpillType.MULTILINE;
+      this._descPart2.AntiSpillType = AntiSpillType.None;
       this._descPart2.TextColor = 16777215U;
       this._descPart2.FontSize = 30;
       this._descPart2.Multiline = true;
@@ -125,7 +125,7 @@ namespace UserInterface.Popups
       // the second text block starts below the full container minus 10.
       this._descPart2.Y = this._buttonContainer.Y + this._buttonContainer.AnchorBounds.Height - 10f;
       this._scrollPaneContent.AddChild((DisplayObject) this._descPart2);
-      this._confirm = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique_green, "menu.ACCEPT_BUTTON".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (TextFormat) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
+      this._confirm = MenuUtils.CreateNineSliceButton(590f, 80f, "Menus/assets/png/" + Assets.common.btn_generique_green, "menu.ACCEPT_BUTTON".LocString(), 40, 3814706U, TextFormatAlign.CENTER, (string) null, 0.0f, 0.0f, 20, false, true, "", "rajdhani_semibold", 0);
       this._confirm.Name = "ConfirmButton";
       this._confirm.onClick += new FancyButton.OnClick(this.OnConfirm);
       this._window.content.AddChild((DisplayObject) this._confirm);

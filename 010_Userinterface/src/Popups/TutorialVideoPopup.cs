@@ -5,13 +5,10 @@ using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.Flash.Media.Playlist;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using VFX = Ixtarex.Engine.UI.VFX.VFX;
-using VFXManager = Ixtarex.Engine.UI.VFX.VFXManager;
-using AnimatorComponent = Ixtarex.Engine.UI.VFX.AnimatorComponent;
 using Ixtarex.Engine;
 using Ixtarex.Aspects;
 
@@ -21,6 +18,7 @@ using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using Game.Utils;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups
 {
@@ -203,7 +201,7 @@ namespace UserInterface.Popups
 
 		private void OnPlaybackChangedEvent(object sender, VideoPlaybackEventArgs args)
 		{
-			if (args.Code == VideoPlaybackEventArgs.StatusCode.PlaybackEnd)
+			if (args.Code == VideoPlaybackEventArgs.StatusCode.Stop)
 			{
 				// The visibility check makes the fade-in and the blocker handler run only once,
 				// even though the video loops and keeps raising PlaybackEnd.
@@ -230,7 +228,7 @@ namespace UserInterface.Popups
             int value;
             // Same chained lookup as in the base class: names not found here go up with level + 1,
             // and local indices carry the level in the bits from bit 24 up.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.acv(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

@@ -7,7 +7,6 @@ namespace UserInterface.Popups
     using Ixtarex.Engine.UI.Flash.Media;
     using System;
     using System.Runtime.CompilerServices;
-    using UserInterface.State;
     using UserInterface.Utilities;
 
     internal class VideoPopup : PopupBase
@@ -71,7 +70,7 @@ namespace UserInterface.Popups
             video.File = "Menus/video/" + videoFileName;
             video.PlaybackChanged += (sender, videoEvent) =>
             {
-                if (videoEvent.Code == VideoPlaybackEventArgs.StatusCode.PLAYBACK_FINISHED)
+                if (videoEvent.Code == VideoPlaybackEventArgs.StatusCode.Stop)
                     Hide();
             };
 

@@ -1,10 +1,8 @@
 using System;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Events.Delegates;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.GestureRecognizer.Api;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Config;
 using UserInterface.Controls;
@@ -13,7 +11,6 @@ using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using Draw = UserInterface.Utilities.Draw;
 using Ixtarex.Engine;
-using Ixtarex.Engine.GpiEvents;
 
 namespace UserInterface.Prompts
 {
@@ -74,7 +71,7 @@ namespace UserInterface.Prompts
                 subtitleText.Height = 60f;
                 subtitleText.Align = TextFormatAlign.CENTER;
                 subtitleText.VAlign = TextFormatVAlign.BOTTOM;
-                subtitleText.AntiSpillType = AntiSpillType.Fnt;
+                subtitleText.AntiSpillType = AntiSpillType.None;
                 subtitleText.FontSize = 40;
                 subtitleText.Multiline = true;
                 subtitleText.Text = data.subtitle;
@@ -95,7 +92,7 @@ namespace UserInterface.Prompts
                 descText.Height = 100f;
                 descText.Align = TextFormatAlign.CENTER;
                 descText.VAlign = TextFormatVAlign.BOTTOM;
-                descText.AntiSpillType = AntiSpillType.Fnt;
+                descText.AntiSpillType = AntiSpillType.None;
                 descText.FontSize = 35;
                 descText.Multiline = true;
                 descText.HtmlText = data.desc;

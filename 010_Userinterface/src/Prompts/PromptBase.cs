@@ -1,10 +1,7 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Events.Delegates;
-using Ixtarex.Engine.GpiEvents;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Managers;
 using UserInterface.Utilities;
-using Link = UserInterface.Utilities.Link;
 
 namespace UserInterface.Prompts
 {

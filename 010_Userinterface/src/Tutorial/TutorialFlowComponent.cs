@@ -5,7 +5,6 @@ using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.World;
 using Ixtarex.Sequences;
 using Ixtarex.Util;
 using static Ixtarex.Engine.World.LoadingEventArgs;

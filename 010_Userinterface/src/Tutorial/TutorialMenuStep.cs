@@ -8,7 +8,7 @@ namespace UserInterface.Tutorial
     /// This will guarantee a seamless flow of the steps, regardless of their nature. Do not use step class
     /// other than this as this will create issue for movie overlay step process.
     /// </summary>
-    [Ixtarex.Engine.Component("Tutorial/MenuStep",isReadonly:false)]
+    [Ixtarex.Engine.Component("Tutorial/MenuStep")]
     class TutorialMenuStep : TutorialSequence
     {
         #region Constructor

@@ -78,7 +78,7 @@ namespace UserInterface.Tutorial
             TouchTap += OnTap;
             Visible = true;
             // Pins the button to the bottom trailing corner.
-            Anchor(HorizontalAnchor.Trailing, 0);
+            Anchor(HorizontalAnchor.Right, 0);
             Anchor(VerticalAnchor.Bottom, 0);
         }
 

@@ -76,7 +76,7 @@ namespace UserInterface.Tutorial
         {
             TouchTap += OnTap;
             Visible = true;
-            Anchor(HorizontalAnchor.Trailing, 0);
+            Anchor(HorizontalAnchor.Right, 0);
             Anchor(VerticalAnchor.Bottom, 0);
         }
 

@@ -6,13 +6,10 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Sequences;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.Missions.Components;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Settings;
 using Game.Menus.Debug;
 using UserInterface.Bridges;
-using UserInterface.Bridges.MenuInteractions;
 using UserInterface.Components;
 using UserInterface.Managers;
 using UserInterface.Menus;
@@ -23,16 +20,15 @@ using UserInterface.Menus.Garage;
 using UserInterface.Menus.LoginBonus;
 using UserInterface.Popups;
 using UserInterface.Utilities;
-using UserInterface.Utilities.Message;
 using Game.Data.Tutorial;
 using Game.Data;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Util;
-using Game.Data.Achievements;
-using Game.Data.Offers;
 using UserInterface.Menus.Shop;
 using Game.Components.Gameplay.Buildings.Generic;
+using static UserInterface.Bridges.MenuInteractions;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 
 namespace UserInterface.Tutorial
 {
@@ -692,7 +688,7 @@ namespace UserInterface.Tutorial
 		public bool IsPopupStackEmpty()
 		{
 			// A missing root is treated as an empty popup stack.
-			return (Root?.PopupManager.GetPopupState() ?? PopupManagerState.Empty) == PopupManagerState.Empty;
+			return (Root?.PopupManager.GetPopupState() ?? PopupStates.Empty) == PopupStates.Empty;
 		}
 		
 		/// <summary>
@@ -708,7 +704,7 @@ namespace UserInterface.Tutorial
 
 			switch (deviceInteractionType)
 			{
-				case InputManager.DeviceInteractionType.MouseKeyboardOnly:
+				case InputManager.DeviceInteractionType.NoTouch:
 					settingsComponent.SavedSettings.UseMouseKeyboardControl = true;
 					break;
 				case InputManager.DeviceInteractionType.TouchOnly:
@@ -720,7 +716,7 @@ namespace UserInterface.Tutorial
 			}
 			settingsComponent.SaveToFile();
 			// True only on Windows with both touch and mouse-and-keyboard input available.
-			return PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Windows && deviceInteractionType == InputManager.DeviceInteractionType.TouchAndMouseKeyboard;
+			return PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32 && deviceInteractionType == InputManager.DeviceInteractionType.TouchAndMouseKeyboard;
 		}
         
 		[Scriptable]
@@ -743,7 +739,7 @@ namespace UserInterface.Tutorial
 		[Scriptable]
 		public void ShowUWPShortKeysHint()
 		{
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Windows)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
 			{
 				Layer.ShowShortKeysHint();
 			}
@@ -771,7 +767,7 @@ namespace UserInterface.Tutorial
             else
             {
                 currentSlotIndex = -1;
-                currentOrderState = OrderComponent.EOrderState.Opened;
+                currentOrderState = OrderComponent.EOrderState.Vacant;
                 currentOrder = null;
                 return false;
             }
@@ -825,17 +821,17 @@ namespace UserInterface.Tutorial
 						var rm = World.EnumerateActiveComponents<RaceManager>().FirstOrDefault();
 						switch (rm.RacingModeRules.racingMode)
 						{
-							case RacingMode.SPEED_TRAP:
+							case RacingMode.TickingClock:
 								RaceTickingClockStart?.Invoke(this, EventArgs.Empty);
 								break;
-							case RacingMode.DERBY:
+							case RacingMode.Derby:
 								RaceDerbyStart?.Invoke(this, EventArgs.Empty);
 								break;
-							case RacingMode.DRAG_RACE:
+							case RacingMode.DragRace:
 								RaceDragRaceStart?.Invoke(this, EventArgs.Empty);
 								break;
-							case RacingMode.FACE_OFF:
-							case RacingMode.DIRT_TRACK:
+							case RacingMode.Faceoff:
+							case RacingMode.FaceOffBoss:
 								RaceFaceoffStart?.Invoke(this, EventArgs.Empty);
 								break;
 						}

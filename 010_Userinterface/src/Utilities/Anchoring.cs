@@ -4,14 +4,12 @@ namespace UserInterface.Utilities
 	using Ixtarex.Engine;
 	using Ixtarex.Engine.UI.Flash.Display;
 	using Ixtarex.Engine.UI.Flash.Geom;
-	using Ixtarex.Engine.UI.Components;
 	using Ixtarex.Engine.UI.Animation;
 	using Ixtarex.Engine.UI.Animation.Easing;
 	using Ixtarex.Engine.UI.Controls;
 	using Game.Utils;
 	
 	using UserInterface.Controls;
-	using UserInterface.Overlays;
 
 	/// <summary>
 	/// Pins AnchoredObject's anchor point to a point on a parent, plus an offset, in absolute

@@ -4,9 +4,9 @@ using Stage = Ixtarex.Engine.UI.Flash.Display.Stage;
 
 namespace UserInterface.Utilities
 {
-    public class DisplayObjectUtilities
+    public static class DisplayObjectUtilities
     {
-        public static UserInterface.Managers.RootManager GetRoot(DisplayObject displayObject)
+        public static UserInterface.Managers.RootManager GetRoot(this DisplayObject displayObject)
         {
             if (displayObject == null)
                 return null;
@@ -14,7 +14,7 @@ namespace UserInterface.Utilities
             return GetRoot(displayObject.Stage);
         }
 
-        public static UserInterface.Managers.RootManager GetRoot(Stage stage)
+        public static UserInterface.Managers.RootManager GetRoot(this Stage stage)
         {
             if (stage == null)
                 return null;

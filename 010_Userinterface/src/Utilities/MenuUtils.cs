@@ -2,12 +2,9 @@ using Game;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
-using Game.Components.Gameplay.Currency;
-using Game.Components.Gameplay.Inventory;
+using UserInterface.Menus.Inventory;
+using UserInterface.Menus.HUD.Controls;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.Racing;
-using Game.Components.Gameplay.Racing.RacingClass;
-using Game.Components.Gameplay.Racing.RacingClass.NPC;
 using Game.Components.Gameplay.Utils;
 using Game.Components.PlayerProfile;
 using Game.Components.Settings;
@@ -15,13 +12,10 @@ using Game.Data.Cars;
 using Game.Data.Generic;
 using Game.Progression;
 using Game.Utils;
-using Game.Utils.DateExt;
 using Game.Utils.Extensions;
-using Game.Utils.Interpolators;
 using UserInterface.Components;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
-using UserInterface.Components.Info.ToolTipDatas;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.Debug;
@@ -552,7 +546,7 @@ namespace UserInterface.Utilities
             freeLabel.FontSize = 35;
             freeLabel.FontName = "rajdhani_semibold";
             freeLabel.TextColor = 0x04161D;
-            freeLabel.AntiSpillType = AntiSpillType.aasSafeMode;
+            freeLabel.AntiSpillType = AntiSpillType.None;
             freeLabel.Align = TextFormatAlign.Center;
             freeLabel.VAlign = TextFormatVAlign.Middle;
             freeLabel.Text = "menu.FREE".LocString();
@@ -598,7 +592,7 @@ namespace UserInterface.Utilities
             freeLabel.FontSize = 35;
             freeLabel.FontName = "rajdhani_semibold";
             freeLabel.TextColor = 0x04161D;
-            freeLabel.AntiSpillType = AntiSpillType.aasSafeMode;
+            freeLabel.AntiSpillType = AntiSpillType.None;
             freeLabel.Align = TextFormatAlign.Center;
             freeLabel.VAlign = TextFormatVAlign.Middle;
             freeLabel.Text = "menu.FREE".LocString();
@@ -638,7 +632,7 @@ namespace UserInterface.Utilities
                 txt.TextColor = 0xFFFFFF;
                 txt.Width = banner.AnchorBounds.Width;
                 txt.Height = banner.AnchorBounds.Height;
-                txt.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.aasSafeMode;
+                txt.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
                 txt.Text = "menu.REDUCE_TIMER_BY".LocString(30);
                 banner.AddChild(txt);
                 // The banner sits centred on the button with an 8-unit shift to the right, and
@@ -694,7 +688,7 @@ namespace UserInterface.Utilities
                 newRight.VAnchor = VerticalAnchor.Top;
 
                 newRight.Height = height;
-                newRight.AntiSpillType = AntiSpillType.aasShrink;
+                newRight.AntiSpillType = AntiSpillType.Squeeze;
                 newRight.HtmlText = priceWithIcon;
                 // The price field is as wide as its text plus 56 units of padding. When no price
                 // is given, it stays an empty, unsized text whose width is also passed as the
@@ -799,7 +793,7 @@ namespace UserInterface.Utilities
             return button;
         }
 
-        public static FancyButton CreateBitmapButton(float width, float height, string bgImg, string text, string iconImg, float hitOvershoot = 0f, float icoMargin = 0f)
+        public static FancyButton CreateBitmapButton(float width, float height, string bgImg, string text = null, string iconImg = null, float hitOvershoot = 0f, float icoMargin = 0f)
         {
             var stateUp = CreateBitmapButtonState(width, height, bgImg, text, iconImg, false, icoMargin);
             var statePress = CreateBitmapButtonState(width, height, bgImg, text, iconImg, true, icoMargin);
@@ -846,7 +840,7 @@ namespace UserInterface.Utilities
             txt.TextColor = 0x2D3141;
             txt.Width = button.AnchorBounds.Width - 40f - icon.Width;
             txt.Height = button.AnchorBounds.Height;
-            txt.AntiSpillType = AntiSpillType.aasSafeMode;
+            txt.AntiSpillType = AntiSpillType.None;
             txt.Text = text.LocString();
             button.additionalContent.AddChild(txt);
 
@@ -908,7 +902,7 @@ namespace UserInterface.Utilities
             buttonText.X = labelMargin;
             buttonText.Width = buttonLanguage.AnchorBounds.Width - labelMargin * 2;
             buttonText.Height = buttonLanguage.AnchorBounds.Height;
-            buttonText.AntiSpillType = AntiSpillType.aasSafeMode;
+            buttonText.AntiSpillType = AntiSpillType.None;
             buttonText.HtmlText = text;
             buttonLanguage.additionalContent.AddChild(buttonText);
             return buttonLanguage;
@@ -928,7 +922,7 @@ namespace UserInterface.Utilities
             buttonText.FontSize = 30;
             buttonText.Width = width;
             buttonText.Height = height;
-            buttonText.AntiSpillType = AntiSpillType.aasSafeMode;
+            buttonText.AntiSpillType = AntiSpillType.None;
             buttonText.Text = text;
             buttonOpt.AddChild(buttonText);
 
@@ -940,7 +934,7 @@ namespace UserInterface.Utilities
             // darkened disabled state, and the tap animation.
             return CreateNineSliceButton(width, height, "Menus/assets/png/" + Assets.common.btn_generique, text, 40, 0x3A3532, TextFormatAlign.Center, icon, 0, 0, 20, false, true, font: "rajdhani_semibold", hitOvershoot: 0);
         }
-        public static FancyButton CreateNineSliceButton(float width, float height, string bg, string text, int fontSize = 40, uint textColor = 0x3A3532, TextFormatAlign textAlign = TextFormatAlign.Center, string icon = null, float iconMargins = 0, float textMargins = 0, int darkenStrength = 20, bool desaturate = false, bool hasAnimation = true, string stringID = "", string font = "rajdhani_semibold", int hitOvershoot = 0)
+        public static FancyButton CreateNineSliceButton(float width, float height, string bg, string text = null, int fontSize = 40, uint textColor = 0x3A3532, TextFormatAlign textAlign = TextFormatAlign.Center, string icon = null, float iconMargins = 0, float textMargins = 0, int darkenStrength = 20, bool desaturate = false, bool hasAnimation = true, string stringID = "", string font = "rajdhani_semibold", int hitOvershoot = 0)
         {
             // All states use fixed 26-unit left and right slices. The disabled copy is darkened
             // (and optionally desaturated), and the pressed copy always gets a 20-strength
@@ -984,7 +978,7 @@ namespace UserInterface.Utilities
                 label.X = textMargins;
                 label.Width = button.AnchorBounds.Width - textMargins * 2.0f;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.aasSafeMode;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
                 button.Label = label;
@@ -1042,7 +1036,7 @@ namespace UserInterface.Utilities
             label.VAlign = TextFormatVAlign.Middle;
             label.Width = fancyButton.AnchorBounds.Width;
             label.Height = fancyButton.AnchorBounds.Height;
-            label.AntiSpillType = AntiSpillType.aasSafeMode;
+            label.AntiSpillType = AntiSpillType.None;
             label.HtmlText = text;
             fancyButton.additionalContent.AddChild(label);
 
@@ -1108,7 +1102,7 @@ namespace UserInterface.Utilities
             crossedOldPrice.X = textMargins;
             crossedOldPrice.Width = button.AnchorBounds.Width - textMargins * 2.0f;
             crossedOldPrice.Height = button.AnchorBounds.Height;
-            crossedOldPrice.AntiSpillType = AntiSpillType.aasSafeMode;
+            crossedOldPrice.AntiSpillType = AntiSpillType.None;
             crossedOldPrice.HtmlText = "Old";
             crossedOldPrice.Name = "Old";
             crossedOldPrice.Visible = false;
@@ -1126,7 +1120,7 @@ namespace UserInterface.Utilities
                 label.X = textMargins;
                 label.Width = button.AnchorBounds.Width - textMargins * 2.0f;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.aasSafeMode;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
             }
@@ -1292,7 +1286,7 @@ namespace UserInterface.Utilities
                 label.Y = textYOffset;
                 label.Width = button.AnchorBounds.Width - textMargins * 2.0f;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.aasSafeMode;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
             }
@@ -1361,7 +1355,7 @@ namespace UserInterface.Utilities
                 label.X = textMargins;
                 label.Width = button.AnchorBounds.Width - textMargins * 2.0f;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.aasSafeMode;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
             }
@@ -1432,7 +1426,7 @@ namespace UserInterface.Utilities
                 label.X = textMargins;
                 label.Width = button.AnchorBounds.Width - textMargins * 2.0f;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.aasSafeMode;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
             }
@@ -1489,7 +1483,7 @@ namespace UserInterface.Utilities
                 X = textMargin,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Middle,
-                AntiSpillType = AntiSpillType.aasSafeMode,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = fontSize,
                 Width = width - textMargin * 2,
                 Height = height,
@@ -1567,7 +1561,7 @@ namespace UserInterface.Utilities
             {
                 buttonText.Height = size;
             }
-            buttonText.AntiSpillType = AntiSpillType.aasSafeMode;
+            buttonText.AntiSpillType = AntiSpillType.None;
             buttonText.Text = text;
             squareButton.AddChild(buttonText);
             return squareButton;
@@ -1616,7 +1610,7 @@ namespace UserInterface.Utilities
             {
                 buttonText.Height = size;
             }
-            buttonText.AntiSpillType = AntiSpillType.aasSafeMode;
+            buttonText.AntiSpillType = AntiSpillType.None;
             buttonText.Text = text;
             squareButton.AddChild(buttonText);
             return squareButton;
@@ -1679,7 +1673,7 @@ namespace UserInterface.Utilities
                 txt.TextColor = 0xEAECF6;
                 txt.Align = TextFormatAlign.Center;
                 txt.VAlign = TextFormatVAlign.Middle;
-                txt.AntiSpillType = AntiSpillType.aasSafeMode;
+                txt.AntiSpillType = AntiSpillType.None;
                 txt.FontSize = 40;
                 txt.Width = width;
                 txt.Height = height;
@@ -2277,28 +2271,28 @@ namespace UserInterface.Utilities
         {
             string icon = "";
             switch (type) {
-                case RacingProgression.RacingMode.Brackets:
+                case RacingProgression.RacingMode.FaceOffBoss:
                     icon = "Menus/assets/png/" + Assets.racing.icon_bossrace;
                     break;
-                case RacingProgression.RacingMode.Classic:
+                case RacingProgression.RacingMode.Race:
                     icon = "Menus/assets/png/" + Assets.racing.icon_classicrace;
                     break;
-                case RacingProgression.RacingMode.TimeTrial:
+                case RacingProgression.RacingMode.TickingClock:
                     icon = "Menus/assets/png/" + Assets.racing.icn_tickingclock;
                     break;
-                case RacingProgression.RacingMode.SprintCatchUp:
+                case RacingProgression.RacingMode.CatchUp:
                     icon = "Menus/assets/png/" + Assets.racing.icon_catchup;
                     break;
-                case RacingProgression.RacingMode.Elimination:
+                case RacingProgression.RacingMode.RM_ClassicRace:
                     icon = "Menus/assets/png/" + Assets.racing.icon_classicrace;
                     break;
-                case RacingProgression.RacingMode.Challenge:
+                case RacingProgression.RacingMode.Showdown:
                     icon = "Menus/assets/png/" + Assets.racing.icon_classicrace;
                     break;
-                case RacingProgression.RacingMode.Trial:
+                case RacingProgression.RacingMode.RM_TimeAttack:
                     icon = "Menus/assets/png/" + Assets.racing.icon_classicrace;
                     break;
-                case RacingProgression.RacingMode.Library:
+                case RacingProgression.RacingMode.PracticeRace:
                     icon = "Menus/assets/png/" + Assets.racing.icon_classicrace;
                     break;
                 default:
@@ -2340,7 +2334,7 @@ namespace UserInterface.Utilities
         /// ratio. If the image fails to load, an empty string is returned so that no broken tag is
         /// inserted.
         /// </summary>
-        public static string GetHtmlScaledIcon(string path, int height, int paddingRight = 15, int paddingLeft = 0)
+        public static string GetHtmlScaledIcon(string path, int height = 50, int paddingRight = 15, int paddingLeft = 0)
         {
             BitmapBase b = new BitmapBase("Menus/assets/png/" + path, false, 50, 50);
             b.Height = height;

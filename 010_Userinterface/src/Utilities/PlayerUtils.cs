@@ -16,7 +16,7 @@ using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Cheats;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Base;
+using EngineOnline.OnlinePlatform;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Social;
@@ -24,7 +24,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.VSS;
-using Ixtarex.VSSFramework;
 using UserInterface.Assets;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.CarCenter;
@@ -37,16 +36,9 @@ using UserInterface.Popups.CarUnlock;
 using UserInterface.Popups.CarUpgrade;
 using UserInterface.Popups.CarCollectFirstTime;
 using UserInterface.Popups.RateGamePopup;
-using UserInterface.Exts;
-using UserInterface.Menus.Store.ItemRefund;
-using Game.Components.Ad;
-using Utils = Game.Utils.Utils;
-using UInterface = UserInterface.Assets.Interface;
 using static Game.Components.PlayerProfile.InventoryComponent;
 using static UserInterface.Utilities.MenuUtils;
-using EngineOnline.Components;
-using EngineOnline.Utils;
-using Ixtarex.Engine.Exts;
+using static UserInterface.Menus.Store.ItemRefund;
 
 namespace UserInterface.Utilities
 {
@@ -215,16 +207,15 @@ namespace UserInterface.Utilities
         private static void OnPurchaseFailed(object sender, IapStoreComponent.PurchaseFailedArgs e)
         {
             var result = e.Result;
-            if (result == IapStoreComponent.PurchaseResult.None) return;
+            if (result == IapStoreComponent.PurchaseResult.Ok) return;
 
             string errorLS = "";
 
             switch (result)
             {
-                case IapStoreComponent.PurchaseResult.Error:
-                case IapStoreComponent.PurchaseResult.SkuUnavailable:
-                case IapStoreComponent.PurchaseResult.Cancelled:
-                case IapStoreComponent.PurchaseResult.UserCanceled:
+                case IapStoreComponent.PurchaseResult.Unknown:
+                case IapStoreComponent.PurchaseResult.Unavailable:
+                case IapStoreComponent.PurchaseResult.Canceled:
                     errorLS = "menu.ERROR_IAP_CANCELLED";
                     break;
 
@@ -249,7 +240,7 @@ namespace UserInterface.Utilities
             promptData.title = (errorLS + "_TITLE").LocString();
             promptData.subtitle = (errorLS + "_SUBTITLE").LocString();
 
-            if (result != IapStoreComponent.PurchaseResult.UserCanceled)
+            if (result != IapStoreComponent.PurchaseResult.Canceled)
             {
                 promptData.desc = (errorLS + "_DESC").LocString();
             }
@@ -295,7 +286,7 @@ namespace UserInterface.Utilities
                 data.layer = Root.LayerFreemiumBar;
                 Root.PopupManager.ShowPopup(data);
 
-                var blueprints = parameters.ItemList.Where((bi) => bi.Token.Type == Token.EType.BLUEPRINT).ToList();
+                var blueprints = parameters.ItemList.Where((bi) => bi.Token.Type == Token.EType.Blueprint).ToList();
                 for (int i = 0; i < blueprints.Count; i++)
                 {
                     var bptParameters = new BluePrintRewardPopupArgs();
@@ -574,13 +565,13 @@ namespace UserInterface.Utilities
                 {
                     switch (resetError.ResetType)
                     {
-                        case GiftItemInstance.ESpecialGIft.PROFILE_RESET_AGE:
+                        case GiftItemInstance.ESpecialGIft.Age:
                             data.desc = "menu.CC_RESET_AGE".LocString();
                             break;
-                        case GiftItemInstance.ESpecialGIft.PROFILE_RESET_CURRENCY:
+                        case GiftItemInstance.ESpecialGIft.CurrencyReset:
                             data.desc = "menu.CC_RESET_CURRENCY".LocString();
                             break;
-                        case GiftItemInstance.ESpecialGIft.PROFILE_RESET_FULL:
+                        case GiftItemInstance.ESpecialGIft.ProfileReset:
                             data.desc = "menu.CC_RESET_PROFILE".LocString();
                             break;
                     }

@@ -51,18 +51,18 @@ namespace UserInterface.Utilities
             SetFullScreen(target, stage, padding, padding, padding, padding);
         }
 
-        public static void FlipInPosition(DisplayObject target, UserInterface.ScaleAxis axis = UserInterface.ScaleAxis.ScaleX)
+        public static void FlipInPosition(DisplayObject target, UserInterface.Utilities.ScaleAxis axis = UserInterface.Utilities.ScaleAxis.ScaleX)
         {
             switch (axis)
             {
-                case UserInterface.ScaleAxis.ScaleX:
+                case UserInterface.Utilities.ScaleAxis.ScaleX:
                     // A negative scale mirrors the object around its own origin, so X or Y is
                     // moved by the object's size to bring it back over its old area.
                     target.ScaleX *= -1;
                     target.X = target.Width;
                     break;
 
-                case UserInterface.ScaleAxis.ScaleY:
+                case UserInterface.Utilities.ScaleAxis.ScaleY:
                     target.ScaleY *= -1;
                     target.Y = target.Height;
                     break;

@@ -4,7 +4,6 @@ using Game.Components.PlayerProfile;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.Utils;
 using UserInterface.Managers;
 
 namespace UserInterface.Utilities

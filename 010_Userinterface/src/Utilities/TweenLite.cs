@@ -333,13 +333,13 @@ namespace UserInterface.Utilities
           if (this.Repeat > 0)
             --this.Repeat;
           if (this.OnRepeat != null)
-            this.OnRepeat((object)this, this.OnRepeatParam);
+            this.OnRepeat(this, this.OnRepeatParam);
         }
         else
         {
           if (this.OnComplete == null)
             return;
-          this.OnComplete((object)this, this.OnCompleteParam);
+          this.OnComplete(this, this.OnCompleteParam);
           return;
         }
       }
@@ -406,10 +406,10 @@ namespace UserInterface.Utilities
       if (this.useBrightness || this.useContrast || this.useSaturation)
         TweenMax.SetColorMatrix(this.target, this.factorBrightness * this.Ratio, this.factorContrast * this.Ratio, this.factorSaturation * this.Ratio);
       if (this.isStartFrame && this.OnStart != null)
-        this.OnStart((object)this, this.OnStartParam);
+        this.OnStart(this, this.OnStartParam);
       if (!this.isUpdateFrame || this.OnUpdate == null)
         return;
-      this.OnUpdate((object)this, this.OnUpdateParam);
+      this.OnUpdate(this, this.OnUpdateParam);
     }
     /// <summary>
     /// Splits a 0xRRGGBB colour into channels, each multiplied by n; e.g. 0x336699 with n 1 gives

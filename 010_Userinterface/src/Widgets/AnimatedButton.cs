@@ -2,15 +2,11 @@ using UserInterface.Config;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.Asset.Model;
 using System;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.UI.StateMgr;
 using Console = System.Console;
-using Ixtarex.Engine.UI.Flash.Events.Core;
 using UserInterface.Utilities;
 using Assets = UserInterface.Assets;
-using UserInterface.Extentions;
 
 namespace UserInterface.Widgets
 {

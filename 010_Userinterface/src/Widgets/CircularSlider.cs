@@ -1,17 +1,11 @@
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Drawing.Shapes;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Tween;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.SubTexturing;
-using Ixtarex.Engine.UI.CurveAnimations;
 using Ixtarex.Engine.UI.Drawing;
-using Ixtarex.Engine.UI.Handlers;
-using Ixtarex.Engine.UI.Accessibility;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using UserInterface.Utilities;

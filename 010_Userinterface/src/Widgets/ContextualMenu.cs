@@ -1,4 +1,3 @@
-using Ixtarex.Engine.UI.Accessibility;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;

@@ -34,9 +34,9 @@ namespace UserInterface.Widgets
             _text.FontSize = 40;
             _text.Width = width;
             _text.Height = height;
-            _text.AntiSpillType = AntiSpillType.AntiSpillOmni;
+            _text.AntiSpillType = AntiSpillType.None;
             _text.IsUpperCase = true;
-            _text.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.PARENT;
+            _text.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
             _text.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
             _text.Padding = new Ixtarex.Engine.UI.Flash.Geom.Borders(20,0,0,0);
             AddChild(_text);
@@ -70,9 +70,9 @@ namespace UserInterface.Widgets
                 _text.FontSize = 40;
                 _text.Width = width;
                 _text.Height = height;
-                _text.AntiSpillType = AntiSpillType.AntiSpillOmni;
+                _text.AntiSpillType = AntiSpillType.None;
                 _text.IsUpperCase = true;
-                _text.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.PARENT;
+                _text.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
                 _text.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
                 _text.Padding = new Ixtarex.Engine.UI.Flash.Geom.Borders(20, 0, 0, 0);
                 AddChild(_text);

@@ -1,17 +1,10 @@
-using Ixtarex.DeltaDNA.SorenaInterface.Service;
-using Ixtarex.Engine.CPPInterop;
-using Ixtarex.Engine.CPPInterop.AssetManagement;
-using Ixtarex.Engine.UI.Accessibility;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Handlers;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Localization;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Tween;
 using Ixtarex.Logs;
 using System;
 using System.Collections.Generic;

@@ -4,16 +4,15 @@ using System.Runtime.CompilerServices;
 using Game.Motion;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Asset;
+using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
-using Ixtarex.Engine.UI.Animation.Tween;
-using Ixtarex.Engine.UI.Aspects;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using Rectangle = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
+using static Ixtarex.Engine.UI.Animation.Tween;
 
 namespace UserInterface.Widgets
 {
@@ -508,7 +507,7 @@ namespace UserInterface.Widgets
                 };
             int value;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-                return AnimatedButton.wg(fastTokenKey, level + 1);
+                return AnimatedButton.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 return value | (level << 24);
         }

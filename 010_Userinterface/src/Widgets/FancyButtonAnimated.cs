@@ -6,6 +6,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
+using UserInterface.Utilities;
 
 namespace UserInterface.Widgets
 {

@@ -6,6 +6,7 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Controls;
 using TextField = Ixtarex.Engine.UI.Flash.Text.Textfield;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Widgets
 {
@@ -72,7 +73,7 @@ namespace UserInterface.Widgets
             _message.TextColor = 0xFFFFFF;
             _message.Align = TextFormatAlign.Center;
             _message.VAlign = TextFormatVAlign.Bottom;
-            _message.AntiSpillType = AntiSpillType.Outline;
+            _message.AntiSpillType = AntiSpillType.None;
             _message.FontSize = 45;
             _message.Width = width;
             _message.Height = height;

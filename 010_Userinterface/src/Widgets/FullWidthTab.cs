@@ -1,18 +1,12 @@
 using System;
-using Game.Components.Controls;
 using Ixtarex;
-using Ixtarex.Api;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Helpers;
-using Ixtarex.Engine.Sound;
-using Ixtarex.Engine.Sprites;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Scripting.References;
 using UserInterface.Controls;
 
 namespace UserInterface.Widgets

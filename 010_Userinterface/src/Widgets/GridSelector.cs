@@ -84,14 +84,14 @@ namespace UserInterface.Widgets
             AddChild(_bg);
 
             GridLayout gridLayout = new GridLayout();
-            gridLayout.Orientation = GridLayout.GridLayoutOrientation.ColumnMajor;
+            gridLayout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             // Cell sizes are given as fractions of the list bounds, and Justify stretches the
             // cells to fill them.
             gridLayout.CellHeight = 1.0f / (float)nbLine;
             gridLayout.CellWidth = 1.0f / (float)nbColumn;
             gridLayout.VSpacing = gridLayout.HSpacing = spacing;
-            gridLayout.HAnchor = HorizontalAnchor.Justify;
-            gridLayout.VAnchor = VerticalAnchor.Justify;
+            gridLayout.HAnchor = HorizontalAnchor.Stretch;
+            gridLayout.VAnchor = VerticalAnchor.Stretch;
 
             // Inset by one spacing on each side, so the outer gaps come from the bounds and the
             // inner gaps come from the layout spacing.

@@ -7,7 +7,6 @@ using Ixtarex.Util;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Utilities;
-using UserInterface.ValueProxies;
 using Ixtarex.Engine.UI.Controls;
 
 namespace UserInterface.Widgets
@@ -37,7 +36,7 @@ namespace UserInterface.Widgets
         {
             if (__FastAccessMap == null) __FastAccessMap=new System.Collections.Generic.Dictionary<FastTokenKey, int>(0);;
             int result;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result=FancyButtonAnimated.wi (fastTokenKey, level + 1); else result |= (level << 24);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result=FancyButtonAnimated.__ne3d4c169e652bd281002979e (fastTokenKey, level + 1); else result |= (level << 24);
             return result;
         }
         public HUDFancyButton()

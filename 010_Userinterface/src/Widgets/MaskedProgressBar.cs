@@ -83,7 +83,7 @@ namespace UserInterface.Widgets
         private void Init()
         {
             // Bounds must be set first because both images and masks size themselves from them.
-            AnchorBounds = new Flash.Geom.Rectangle(0, 0, _width, _height);
+            AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, _width, _height);
 
             // Configure delta image and mask
 			_delta = new BitmapBase();

@@ -20,10 +20,10 @@ namespace UserInterface.Widgets
         /// </summary>
         public Notification(float size, int fontSize = -1, string fontName = "rajdhani_semibold", bool colorizeBg = false, uint bgColor = 0, int textOffset = 0)
         {
-            AnchorBounds = new Flash.Geom.Rectangle(0, 0, size, size);
+            AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, size, size);
 
             _container = new ContainerControl();
-            _container.AnchorBounds = new Flash.Geom.Rectangle(0, 0, size, size);
+            _container.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, size, size);
             AddChild(_container);
 
             BitmapBase img = new BitmapBase(Assets.common.notification);
@@ -40,9 +40,9 @@ namespace UserInterface.Widgets
             _value = new Textfield();
             _value.FontName = fontName;
             _value.TextColor = 0xFFFFFF;
-            _value.Align = Flash.Text.TextFormatAlign.CENTER;
-            _value.VAlign = Flash.Text.TextFormatVAlign.MIDDLE;
-            _value.AntiSpillType = Flash.Text.AntiSpillType.K_TWO_AND_A_HALF;
+            _value.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
+            _value.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
+            _value.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             // For size 40: 45 * 40 / 60 = 30.
             _value.FontSize = fontSize == -1 ? (int)(45f * size / 60f) : fontSize;
             _value.Width = img.Width;

@@ -19,7 +19,7 @@ namespace UserInterface.Widgets
         public OrbitCameraController(float width, float height, float friction, float smoothing, float mouseWheelFudgeFactor)
         {
             _mouseWheelFudgeFactor = mouseWheelFudgeFactor;
-            AnchorBounds = new Flash.Geom.Rectangle(0, 0, width, height);
+            AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, width, height);
 
             var hitBox = Draw.DrawRectangle(width, height);
             // Nearly transparent instead of fully, keeping an area drawn across the whole control

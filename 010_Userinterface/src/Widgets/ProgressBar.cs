@@ -2,7 +2,6 @@ using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Libraries;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Utilities;
 

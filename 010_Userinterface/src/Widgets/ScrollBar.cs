@@ -5,10 +5,7 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Screens;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Devices;
-using Ixtarex.Engine.UI.Devices.Inputs;
 using Ixtarex.Sequences;
 
 namespace UserInterface.Widgets
@@ -181,7 +178,7 @@ namespace UserInterface.Widgets
 					TextColor = 0x89B0F3,
 					Align = TextFormatAlign.Center,
 					VAlign = TextFormatVAlign.Middle,
-					AntiSpillType = AntiSpillType.Smart,
+					AntiSpillType = AntiSpillType.None,
 					FontSize = 40
 				};
 

@@ -4,11 +4,11 @@ using System.Runtime.CompilerServices;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Game.Motion;
+using static Ixtarex.Engine.UI.Animation.Tween;
 
 namespace UserInterface.Widgets
 {

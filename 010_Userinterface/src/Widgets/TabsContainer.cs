@@ -36,7 +36,7 @@ namespace UserInterface.Widgets
 		ToggleGroup _toggleGroup = new ToggleGroup(false);
 		Ixtarex.Engine.UI.Layout.UILayout _tabBarLayout;
 
-		public TabsContainer(float width, float height, Layout layout, float buttonHeight, float buttonSpacing, float buttonPadding, float contentMargins)
+		public TabsContainer(float width, float height, Layout layout, float buttonHeight, float buttonSpacing = 0f, float buttonPadding = 0f, float contentMargins = 0f)
 		{
 			_contentMargins = contentMargins;
 

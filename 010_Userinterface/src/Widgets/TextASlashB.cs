@@ -84,7 +84,7 @@ namespace UserInterface.Widgets
 		
 
 
-		public TextASlashB( float width, float height, float slashWidth, string font, int fontSize, TextFormatAlign align, TextFormatVAlign vAlign)
+		public TextASlashB( float width, float height, float slashWidth, string font = "rajdhani_semibold", int fontSize = 50, TextFormatAlign align = TextFormatAlign.Center, TextFormatVAlign vAlign = TextFormatVAlign.Middle)
 		{
 			_align = align;
 			
@@ -97,7 +97,7 @@ namespace UserInterface.Widgets
 			_a.FontName = font;
 			_a.TextColor = 0xFFFFFF;
 			_a.Multiline = false;
-			_a.AntiSpillType = AntiSpillType.GLOW;
+			_a.AntiSpillType = AntiSpillType.None;
 			_a.Align = TextFormatAlign.Right;
 			_a.VAlign = vAlign;
 			AddChild(_a);
@@ -108,7 +108,7 @@ namespace UserInterface.Widgets
 			_b.FontName = font;
 			_b.Multiline = false;
 			_b.TextColor = 0xFFFFFF;
-			_b.AntiSpillType = AntiSpillType.GLOW;
+			_b.AntiSpillType = AntiSpillType.None;
 			_b.Align = TextFormatAlign.Left;
 			_b.VAlign = vAlign;
 			AddChild(_b);
@@ -119,7 +119,7 @@ namespace UserInterface.Widgets
 			_slash.FontSize = fontSize;
 			_slash.FontName = font;
 			_slash.TextColor = 0xFFFFFF;
-			_slash.AntiSpillType = AntiSpillType.GLOWSMOOTH;
+			_slash.AntiSpillType = AntiSpillType.None;
 			_slash.Align = TextFormatAlign.Center;
 			_slash.VAlign = vAlign;
 			_slash.Text = "/";

@@ -6,6 +6,7 @@ using Ixtarex.Engine.UI.Sprites;
 using System;
 using Ixtarex.Engine.UI.Flash.Display;
 using System.ComponentModel;
+using UserInterface.Utilities;
 
 namespace UserInterface.Widgets
 {
@@ -96,14 +97,14 @@ namespace UserInterface.Widgets
 					BackgroundSprite.ImagePath = "Menus/assets/png/newUIAssets/nine_slice/textfield_grey.png";
 					Colorize.Tint(EditSprite, 0xC9C9C9);
 					Colorize.Tint(InputTextfield, 0xC9C9C9);
-					InputTextfield.TextfieldType = TextfieldType.DYNAMIC;
+					InputTextfield.TextfieldType = TextfieldType.Dynamic;
 					return;
 				}
 
 				BackgroundSprite.ImagePath = "Menus/assets/png/newUIAssets/nine_slice/textfield.png";
 				Colorize.ClearColorTransform(EditSprite);
 				Colorize.ClearColorTransform(InputTextfield);
-				InputTextfield.TextfieldType = TextfieldType.INPUT;
+				InputTextfield.TextfieldType = TextfieldType.Input;
 			}
 		}
 	}

@@ -82,7 +82,7 @@ namespace UserInterface.Widgets
 
 			_inputFieldVisual.MouseEnabled = true;
 			_inputFieldVisual.FontSize = 30;
-			_inputFieldVisual.AntiSpillType = AntiSpillType.GLOW | AntiSpillType.SMOOTH;
+			_inputFieldVisual.AntiSpillType = AntiSpillType.None | AntiSpillType.None;
 			_inputFieldVisual.FontName = fontName;
 			_inputFieldVisual.TextColor = textColor;
 			_inputFieldVisual.Align = TextFormatAlign.Left;
@@ -105,7 +105,7 @@ namespace UserInterface.Widgets
 			AddChild(_inputFieldVisual);
 
 			_inputField = new Textfield();
-			_inputField.TextfieldType = TextfieldType.INPUT;
+			_inputField.TextfieldType = TextfieldType.Input;
 
 			_inputField.MaxChars = maxCharacters;
 
@@ -115,7 +115,7 @@ namespace UserInterface.Widgets
 
 			_inputField.MouseEnabled = true;
 			_inputField.FontSize = 30;
-			_inputField.AntiSpillType = AntiSpillType.GLOW | AntiSpillType.SMOOTH;
+			_inputField.AntiSpillType = AntiSpillType.None | AntiSpillType.None;
 			_inputField.FontName = fontName;
 			_inputField.TextColor = textColor;
 			_inputField.Align = TextFormatAlign.Left;

@@ -67,7 +67,7 @@ namespace UserInterface.Widgets
             _text.FontName = "rajdhani_semibold";
             _text.TextColor = 0xFFFFFF;
             _text.Multiline = false;
-            _text.AntiSpillType = AntiSpillType.ChannelRGB;
+            _text.AntiSpillType = AntiSpillType.None;
             _text.Align = TextFormatAlign.Center;
             _text.VAlign = TextFormatVAlign.Middle;
             _text.Name = "Text";
@@ -88,7 +88,7 @@ namespace UserInterface.Widgets
             UpdateVisuals();
         }
 
-        public TextWithIcon(float width, float height, string font, int fontSize, string icon, float iconSize, float spacing, TextFormatAlign align, TextFormatVAlign vAlign, bool iconBeforeText = false)
+        public TextWithIcon(float width, float height, string font, int fontSize, string icon, float iconSize = 35, float spacing = 5, TextFormatAlign align = TextFormatAlign.Center, TextFormatVAlign vAlign = TextFormatVAlign.Middle, bool iconBeforeText = false)
         {
             // set params
 
@@ -109,7 +109,7 @@ namespace UserInterface.Widgets
             _text.FontName = font;
             _text.TextColor = 0xFFFFFF;
             _text.Multiline = false;
-            _text.AntiSpillType = AntiSpillType.ChannelRGB;
+            _text.AntiSpillType = AntiSpillType.None;
             _text.Align = align;
             _text.VAlign = vAlign;
             _text.Text = "";
@@ -462,7 +462,7 @@ namespace UserInterface.Widgets
             // The level counts how many class steps up the token belongs, matching the level + 1
             // that __FastTokenMap uses when it falls through to Control.
             if (level != 0)
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             else
             {
                 switch (token)
@@ -560,7 +560,7 @@ namespace UserInterface.Widgets
         {
             if (level != 0)
             {
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
             else
             {
@@ -666,7 +666,7 @@ namespace UserInterface.Widgets
             // A name not declared here is looked up in Control's map with the level raised by one,
             // so the returned code records which class owns it.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
-                return Control.__FastTokenMap(fastTokenKey, level + 1);
+                return Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             // The token sits in the low 24 bits and the level in the bits above. Example: token 21
             // at level 1 gives 0x01000015. Tokens must stay below 2^24.
             return result | (level << 24);

@@ -5,6 +5,7 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
+using UserInterface.Utilities;
 
 namespace UserInterface.Widgets
 {

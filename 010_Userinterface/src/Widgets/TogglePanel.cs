@@ -8,7 +8,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Aspects;
 using Game;
 using Game.Motion;
@@ -84,7 +84,7 @@ namespace UserInterface.Widgets
         /// <param name="toggleButton">Button to open and close panel</param>
         /// <param name="direction">Toggle Direction</param>
         /// <param name="toggleDuration">Duration in seconds of opening/closing animation</param>
-        public TogglePanel(float width, float height, FancyButton toggleButton, Direction direction, float toggleDuration)
+        public TogglePanel(float width, float height, FancyButton toggleButton, Direction direction, float toggleDuration = 0.3f)
         {
             AnchorBounds = new Rectangle(0, 0, width, height);
 

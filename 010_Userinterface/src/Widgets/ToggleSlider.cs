@@ -7,7 +7,8 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Aspects;
-using UserInterface.Menus.PlayerProfile.GameSettingsMenu;
+using UserInterface.Menus.PlayerProfile;
+using static UserInterface.Menus.PlayerProfile.GameSettingsMenu;
 
 namespace UserInterface.Widgets
 {
@@ -176,7 +177,7 @@ namespace UserInterface.Widgets
             _labelLeft.MouseEnabled      = false;
             _labelLeft.LocID             = _textOff;
             _labelLeft.X                 = _textOffset + _textMargin;
-            _labelLeft.AntiSpillType     = AntiSpillType.BoldAndBright;
+            _labelLeft.AntiSpillType     = AntiSpillType.None;
             AddChild(_labelLeft);
             
             _labelRight                  = new LanguageChangeRefreshedText();
@@ -195,7 +196,7 @@ namespace UserInterface.Widgets
             // Mirrors the left label: measured from the right edge using the same offset and
             // margin.
             _labelRight.X                = AnchorBounds.Width - _labelRight.Width - _textOffset - _textMargin;
-            _labelRight.AntiSpillType    = AntiSpillType.BoldAndBright;
+            _labelRight.AntiSpillType    = AntiSpillType.None;
             AddChild(_labelRight);
         }
 

@@ -51,6 +51,7 @@ namespace Game.Data
             CAR_CENTER,
             MINE,
             CASINO,
+            Market,
         }
 
         /// <summary>

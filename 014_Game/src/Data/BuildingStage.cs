@@ -13,7 +13,7 @@ namespace Game.Data
     {
         public const int FAST_DELAY = 15;
 
-        public enum EAdvanceType { None, TimeSkip, PayWall, Destroy };
+        public enum EAdvanceType { None, TimeSkip, PayWall, Destroy, Auto, Tap }; // Auto, Tap: named by the UI (010); no stage of the tables has them.
 
         /// <summary>
         /// Per-building cache of resolved delays; Building.Empty holds the value when Delay is a

@@ -315,6 +315,9 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		Worker, Bonus, TimeInstant_Quest, Static, Multiplier, ENERGY_LIGHT, Statue, PREMIUM_PASS, PACK_STORAGE, BOOST, BUNDLE, Avatar, Calendar, Tournament,
 		REQ, PLEDGE, Consumable_BuildingUpgradeRepair, PirateBooster, TOKEN_SPECIAL_PC, MIRACLE, Premium, Material, Part,
 		SPECIAL, Hard, PRODUCTION_WHEEL, WEEKLY_REWARD,
+		HQ_AD_BIG_POSTER, ScratchDaily,
+		Tower, special_event, Scrap, FlashSaleGift, VIP_POINTS, FIRST_TIME_CAR, CashToken,
+		COIN,
 	}
 
 	public enum EFilterType {
@@ -373,6 +376,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		INVALID = COUNT + 1,
 		EH_RACE_TOKEN,
 		PLAYER_COMPENSATION,
+		VIP_TOKEN, GAMEPLAY_FEATURE, EXPERIENCE_PER_LEVEL,
 	}
 
 	public bool CanBeFoundInGame(Ixtarex.Engine.World world)

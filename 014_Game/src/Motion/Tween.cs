@@ -10,6 +10,7 @@ namespace Game.Motion {
 
         public delegate void UpdateHandler(T value, float progress);
         public delegate void FinishHandler();
+        public delegate T InterpolationFunction(T from, T to, float scale);
 
         public event UpdateHandler OnUpdate;
         public event FinishHandler OnFinish;
@@ -17,12 +18,12 @@ namespace Game.Motion {
         private readonly TimeSpan _duration;
         private readonly T _from;
         private readonly T _to;
-        private readonly Func<T, T, float, T> _interpolate;
+        private readonly InterpolationFunction _interpolate;
         private readonly Ixtarex.Engine.UI.Animation.Tween.EaseDelegate _ease;
         private TimeSpan _elapsed;
         private bool _finished;
 
-        public Tween(TimeSpan duration, T from, T to, Func<T, T, float, T> interpolate, Ixtarex.Engine.UI.Animation.Tween.EaseDelegate ease) {
+        public Tween(TimeSpan duration, T from, T to, InterpolationFunction interpolate, Ixtarex.Engine.UI.Animation.Tween.EaseDelegate ease) {
             _duration = duration;
             _from = from;
             _to = to;

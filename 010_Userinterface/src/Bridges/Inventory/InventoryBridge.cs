@@ -4,28 +4,17 @@ using System.Collections.Generic;
 using Ixtarex.Engine;
 using Game.Data;
 using Game.Data.Extensions;
-using Game.Game;
+using Game;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Gameplay.Buildings.PowerPlant;
-using Game.Components.Gameplay.Buildings.Market;
-using Game.Components.Gameplay.Buildings.Shop;
-using Game.Components.Gameplay.Buildings.CashCow;
-using Game.Components.Gameplay.Buildings.Monument;
-using Game.Components.Gameplay.Buildings.Laboratory;
-using Game.Components.Store;
-using Game.Menus.HUD;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Factory;
 using Game.Components.PlayerProfile;
 
 using UserInterface.Managers;
 using UserInterface.Bridges.Gameplay.VO;
-using UserInterface.Bridges.Inventory.VO;
-using UserInterface.Bridges.Market.StoreVO;
 
 namespace UserInterface.Bridges.Inventory
 {
@@ -114,7 +103,7 @@ namespace UserInterface.Bridges.Inventory
                     var token = Tokens.Table.GetByKey(elem.Key)?.Data;
 
                     if (token != null
-                        && token.Type == Token.EType.Component
+                        && token.Type == Token.EType.Part
                         && token.IsDataScopeActive)
                         ret.Add(new KeyValuePair<Token, int>(token, elem.Value));
                 }

@@ -1,27 +1,15 @@
-using Ixtarex.Cinematic.Player.DataModels;
 using Ixtarex.Engine;
 using Game.Data;
 using Game.Data.Misc;
-using Game.Data.Chara;
 using Game.Data.Extensions;
-using Game.Game;
-using Game.Game.Missions;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Gameplay.Buildings.CharaHouse;
 using Game.Components.Gameplay.Utils;
-using Game.Game.Missions.Tracking;
-using Game.Game.Missions.Extensions;
-using Game.Game.MissionPlanets;
-using Game.Game.MissionPlanets.Extensions;
-using Game.Menus.HUD;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Factory;
 using Ixtarex.Cinematic.Player;
 using Ixtarex.Sequences;
 using UserInterface.Managers;
-using Game.Components.Gameplay.Buildings.Player;
 
 namespace UserInterface.Bridges.Layout
 {
@@ -128,7 +116,7 @@ namespace UserInterface.Bridges.Layout
 
         public bool IsEditing()
         {
-            return _layout.EditorCurrentState == LayoutManagement.EditorState.Edit;
+            return _layout.EditorCurrentState == LayoutManagement.EditorState.EDIT_MODE_ACTIVE;
         }
 
         public bool BuildingIsPreview()
@@ -206,11 +194,11 @@ namespace UserInterface.Bridges.Layout
         /// </summary>
         void EditModeEnded(LayoutManagement.MoveResult result, Building building)
         {
-            if (result == LayoutManagement.MoveResult.CollisionWithRoad || result == LayoutManagement.MoveResult.OutsideOfMap)
+            if (result == LayoutManagement.MoveResult.FAILED_INVALID_POSITION || result == LayoutManagement.MoveResult.FAILED_INVALID_POSITION_PURCHASE)
             {
                 (Root as RootAction)?.FloatingText.SendFloatingText(GetLocalizedString("menu.invalid_position"));
             }
-            else if (result == LayoutManagement.MoveResult.WrongResources)
+            else if (result == LayoutManagement.MoveResult.FAILED_MISSING_RESOURCE)
             {
                 (Root as RootAction)?.FloatingText.SendFloatingText(GetLocalizedString("menu.not_enough_resources"));
             }

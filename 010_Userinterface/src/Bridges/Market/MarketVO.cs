@@ -6,7 +6,6 @@ using Game.Data.Extensions;
 using EngineOnline;
 using EngineOnline.OnlinePlatform;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Composers;
 using Game.Social;
 
 namespace UserInterface.Bridges.Market

@@ -6,7 +6,6 @@ using Ixtarex.Engine;
 using Game.Utils.Extensions;
 using Game.Data;
 using Game.Data.Extensions;
-using Game.Game;
 using Game.Components.PlayerProfile;
 using Game.Menus.Debug;
 using Game.Components.Gameplay;
@@ -108,7 +107,7 @@ namespace UserInterface.Bridges.PlayerProfile
             // Buildings not of type Market
             featuresList.AddRange(buildings.Where(b => b.IsNew && b.Data.Type != Game.Data.Building.EType.Market));
             // Tokens not of type Gem
-            featuresList.AddRange(tokens.Where(t => t.IsNew && t.Data.Type != Game.Data.Token.EType.Gem));
+            featuresList.AddRange(tokens.Where(t => t.IsNew && t.Data.Type != Game.Data.Token.EType.Hard));
             // Buildings of type Market
             featuresList.AddRange(buildings.Where(b => b.IsNew && b.Data.Type == Game.Data.Building.EType.Market));
 

@@ -137,7 +137,7 @@ namespace UserInterface.Components.Firebase
                             Game.Components.Gameplay.MiniGames.Events.EventComponent currEvent = eventManager.ActiveEvent;
                             // A finished, inactive or missing event sends the player to the
                             // calendar instead.
-                            if (currEvent != null && currEvent.State != EEventState.Finished && currEvent.Active)
+                            if (currEvent != null && currEvent.State != EEventState.Completed && currEvent.Active)
                             {
                                 menuDirection = typeof(EventMenu);
                             }

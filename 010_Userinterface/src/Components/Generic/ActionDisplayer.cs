@@ -1,9 +1,5 @@
-using Game.Gameplay.Interactions;
-using Game.Components.Gameplay.Utils.InteractableComponent;
-using Game.Components.PowerUps;
-using Game.Configuration;
+using Game.Components.Gameplay.Utils;
 using Game.Data;
-using Game.Interactions;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash;
@@ -19,6 +15,7 @@ using UserInterface.Controls;
 using UserInterface.Widgets;
 using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Layout;
+using static Game.Components.Gameplay.Utils.InteractableComponent;
 
 namespace UserInterface.Components.Generic
 {

@@ -1,7 +1,4 @@
-using Game.Controllers.Cars;
 using Game.Data.Cars;
-using Game.Data.HudHub;
-using Game.UI.UserInterface.Components.Generic.PIP;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -10,9 +7,6 @@ using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Data;
-using UserInterface.Enums;
-using UserInterface.Helpers.Audio;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.VFX;
-using Game.Config;
 using UserInterface.Assets;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;

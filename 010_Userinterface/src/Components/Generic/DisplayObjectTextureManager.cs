@@ -1,8 +1,8 @@
-using Game.Components.PlayerProfile.CustomizationComponent;
 using Ixtarex.Engine;
 using System.Collections.Generic;
 using System.Linq;
 using UserInterface.Drawing;
+using static Game.Components.PlayerProfile.CustomizationComponent;
 
 namespace UserInterface.Components.Generic
 {

@@ -2,7 +2,6 @@ using System;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.EaseMethod;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
@@ -92,9 +91,9 @@ namespace UserInterface.Components.Generic
                 _spinnerAsset.Y = _loaderContainer.AnchorBounds.Height * 0.5f - _spinnerAsset.Height * 0.5f;
             }
 
-            _loaderContainer.AnchorReference = AnchorReference.ParentBounds;
-            _loaderContainer.HAnchor = HorizontalAnchor.LeftCenter;
-            _loaderContainer.VAnchor = VerticalAnchor.CenterBottom;
+            _loaderContainer.AnchorReference = AnchorReference.Parent;
+            _loaderContainer.HAnchor = HorizontalAnchor.Center;
+            _loaderContainer.VAnchor = VerticalAnchor.Center;
             // Keeps the loader 64 away from the parent edges it is anchored to.
             _loaderContainer.Padding = new Borders(0, 64, 64, 0);
         }

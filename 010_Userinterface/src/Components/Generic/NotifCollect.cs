@@ -20,8 +20,10 @@ using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Menus.HUD;
 using UserInterface.Popups;
-using UserInterface.Bridges.MenuInteractions;
+using UserInterface.Bridges;
 using UserInterface.Bridges.Goals;
+using static UserInterface.Bridges.MenuInteractions;
+using UserInterface.Menus.LoginBonus.component;
 
 namespace UserInterface.Components.Generic 
 {
@@ -75,7 +77,7 @@ namespace UserInterface.Components.Generic
 			_taskStack = new List<ITask>();
 			Visible = false;
 			
-			projectName.AntiSpillType = AntiSpillType.SHRINK;
+			projectName.AntiSpillType = AntiSpillType.Squeeze;
 			projectName.Multiline = false;
 			
 			
@@ -181,7 +183,7 @@ namespace UserInterface.Components.Generic
 			
 			Visible = true;
 
-			_showAnim = Tween.To(this, 420, new TweenProperties(new XProperty<float>(XPos), 0, Quartic.EaseOut) { OnComplete = OnShown });
+			_showAnim = Tween.To(this, 420, new TweenProperties(new TweenX<float>(XPos), 0, Quartic.EaseOut) { OnComplete = OnShown });
 		}
 
 		/// <summary>
@@ -206,7 +208,7 @@ namespace UserInterface.Components.Generic
 			checkmark.ScaleX = checkmark.ScaleY = _checkmarkScale + 1f;
 			checkmark.Visible = true;
 			
-			_checkAnim = Tween.To(checkmark, 300, new TweenProperties(new ScaleProperty<float, float>(_checkmarkScale, _checkmarkScale), 75, Back.EaseOut));
+			_checkAnim = Tween.To(checkmark, 300, new TweenProperties(new TweenScaleXY<float, float>(_checkmarkScale, _checkmarkScale), 75, Back.EaseOut));
 		}
 		
 		private void OnPopupStackChange()
@@ -297,7 +299,7 @@ namespace UserInterface.Components.Generic
 			_isShown = false;
 			
 			_hideAnim = Tween.To(this, 420,
-										 new TweenProperties(new XProperty<float>(XPos + 700), 0, Quartic.EaseOut) { OnComplete = OnHidden });
+										 new TweenProperties(new TweenX<float>(XPos + 700), 0, Quartic.EaseOut) { OnComplete = OnHidden });
 		}
 
 		/// <summary>

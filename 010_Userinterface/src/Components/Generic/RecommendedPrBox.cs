@@ -10,6 +10,7 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Config;
 using UserInterface.Controls;
 using Game.Utils;
+using UserInterface.Utilities;
 
 namespace UserInterface.Components.Generic
 {

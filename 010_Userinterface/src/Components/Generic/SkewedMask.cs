@@ -1,5 +1,4 @@
 using System;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Controls;
 
 namespace UserInterface.Components.Generic
@@ -27,7 +26,7 @@ namespace UserInterface.Components.Generic
         public Int32 LineThickness { get => _lineThickness; set { _lineThickness = value; Draw(); } }
         public SkewedMask(){}
 
-        public SkewedMask(Single width, Single height, Single offset, Boolean stroke = false, uint strokeColor = 0xFFFFFF, Boolean noFill = false, Int32 lineThickness = 1, uint fillColor = 0)
+        public SkewedMask(Single width, Single height, Single offset = 0, Boolean stroke = false, uint strokeColor = 0xFFFFFF, Boolean noFill = false, Int32 lineThickness = 1, uint fillColor = 0)
         {
             _width = width;
             _height = height;

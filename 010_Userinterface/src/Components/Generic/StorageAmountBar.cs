@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Timers;
-using Game.Components.PlayerProfile.InventoryComponent;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Enums;
+using Game.Components.PlayerProfile;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Media;
@@ -12,6 +12,7 @@ using Ixtarex.Engine.UI.VFX;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using static Game.Components.PlayerProfile.InventoryComponent;
 
 namespace UserInterface.Components.Generic
 {

@@ -5,6 +5,7 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;
 using System;
+using UserInterface.Utilities;
 
 namespace UserInterface.Components.Generic
 {
@@ -57,7 +58,7 @@ namespace UserInterface.Components.Generic
             _tfTitle.TextColor = 0x884a0;
             _tfTitle.Multiline = false;
             _tfTitle.FontName = "rajdhani_semibold";
-            _tfTitle.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.BoldAndUnderline;
+            _tfTitle.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _tfTitle.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
             _tfTitle.Text = "Lorem ipsum";
             _tfTitle.FontSize = 35;
@@ -73,7 +74,7 @@ namespace UserInterface.Components.Generic
             _tfContent.TextColor = 0x19191b;
             _tfContent.Multiline = true;
             _tfContent.FontName = "rajdhani_semibold";
-            _tfContent.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.BoldAndUnderline;
+            _tfContent.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _tfContent.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
             _tfContent.Text = "Lorem ipsum dolor sit amet, consectetur adipiscing elit. Aliquam quis ex condimentum, varius nibh vel, aliquam est. Integer laoreet facilisis velit quis ultrices. Maecenas nulla velit, blandit nec massa vitae, ullamcorper tempor nibh. Nunc in tempus nisl, consectetur consectetur nunc. Ut pharetra commodo ex eget tincidunt.";
             _tfContent.FontSize = 30;

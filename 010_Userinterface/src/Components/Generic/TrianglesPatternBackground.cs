@@ -4,6 +4,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Sprites;
 using System.ComponentModel;
+using UserInterface.Utilities;
 
 
 namespace UserInterface.Components.Generic

@@ -10,6 +10,7 @@ namespace UserInterface.Components.Generic
     using UserInterface.Controls;
     using Ixtarex.Engine.UI.Animation.Easing;
     using Ixtarex.Engine.UI.Animation;
+    using UserInterface.Utilities;
 
     /// <summary>
     /// Tinted circle at its parent's centre that shrinks, fades and restarts in a loop.

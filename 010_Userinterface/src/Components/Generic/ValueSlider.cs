@@ -7,6 +7,7 @@ using UserInterface.Controls;
 
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Aspects;
+using UserInterface.Utilities;
 
 namespace UserInterface.Components.Generic
 {

@@ -10,14 +10,10 @@ using Game;
 using Game.Utils;
 using UserInterface.Config;
 using Ixtarex.Engine.UI.Flash.Text;
-using UserInterface.States;
-using Ixtarex.Engine.Vector2_Math;
 using Ixtarex.Engine.UI.Flash.Media;
 using UserInterface.Managers;
 using static UserInterface.Utilities.DisplayObjectExtensions;
 using UserInterface.Utilities;
-using Ixtarex.Cinematic.Runtime.VarObjects;
-using Ixtarex.Cinematic.Core;
 using System;
 
 namespace UserInterface.Components.Info
@@ -72,8 +68,8 @@ namespace UserInterface.Components.Info
             tf_label = new Textfield();
             tf_label.Name = "tf_label";
             tf_label.Width = viewport.Width / 1.5f;
-            tf_label.AntiSpillType = AntiSpillType.DIRECTIONAL;
-            tf_label.TextColor = TextColors.BrightYellow;
+            tf_label.AntiSpillType = AntiSpillType.None;
+            tf_label.TextColor = TextColors.BasicYellow;
             tf_label.Filters = TextColors.BlueShadow;
             tf_label.FontName = "SairaExtraCondensed-BoldItalic";
             tf_label.Align = TextFormatAlign.CENTER;

@@ -5,7 +5,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.VFX;
-using Ixtarex.Engine.Vector2_Math;
 using UserInterface.Utilities;
 using System;
 

@@ -9,6 +9,7 @@ using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.VFX;
 using UserInterface.Utilities;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Components.Info
 {

@@ -14,7 +14,6 @@ using Game.Data.Cars;
 using Game.Data.Extensions;
 using Game.Data.Generic.Cells;
 using Game.Data.MiniGameEvents;
-using Game.Data.RecipeTokens;
 using Game.Online;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -28,7 +27,6 @@ using Ixtarex.Engine.UI.Layout;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
-using UserInterface.Config.Common;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.Debug;
@@ -207,7 +205,7 @@ namespace UserInterface.Components.Info
         private void OnDeposit(InventoryComponent.OperationContext context) {
             // While inactive, deposits are dropped with no animation or popup.
             if (!Active) { }
-            else if (context != null && context.Reason == InventoryComponent.OperationContext.EReason.AdReward) {
+            else if (context != null && context.Reason == InventoryComponent.OperationContext.EReason.Ads) {
                 // The ad reward popup shows only the first token of the context.
                 var Data = new PopupData(typeof(PopupClaimAdsReward), null) {
                     Data = new PopupClaimAdsRewardArgs {
@@ -234,7 +232,7 @@ namespace UserInterface.Components.Info
                     if (context.Tokens[i] != null && context.Tokens[i].Amount > 0) {
                         int tokenAmount = inventory.GetToken(context.Tokens[i].Token);
                         bool isOverflow = context.Reason == InventoryComponent.OperationContext.EReason.MissionContractRefreshReward ||
-                                          context.Reason == InventoryComponent.OperationContext.EReason.DailyReward ||
+                                          context.Reason == InventoryComponent.OperationContext.EReason.CalendarReward ||
                                           context.Reason == InventoryComponent.OperationContext.EReason.PlayerRewards || context.Reason == InventoryComponent.OperationContext.EReason.ClaimMission;
 
                         // A token animates only when its storage is unlimited (-1), the reason
@@ -246,7 +244,7 @@ namespace UserInterface.Components.Info
 
                             // Blueprints fly only for MissionReward. Any other reason takes the
                             // popup branch below instead.
-                            if (context.Tokens[i].Token.Type != Data.Token.EType.Blueprint || context.Reason == InventoryComponent.OperationContext.EReason.MissionReward) {
+                            if (context.Tokens[i].Token.Type != Game.Data.Token.EType.Blueprint || context.Reason == InventoryComponent.OperationContext.EReason.MissionReward) {
 
                                 HUDTrackerUtils.Tracker?.CustomEvent("DepositAnimStart", "", HUDTrackerComponent.MenuEventType.MenuOpen, 0);
 
@@ -326,12 +324,12 @@ namespace UserInterface.Components.Info
             else {
                 // When there is no origin, DailyReward and UpgradeCrateReward deposits show no
                 // animation here.
-                if (context.Reason != InventoryComponent.OperationContext.EReason.DailyReward && 
+                if (context.Reason != InventoryComponent.OperationContext.EReason.CalendarReward && 
                     context.Reason != InventoryComponent.OperationContext.EReason.UpgradeCrateReward) {
 
                     // A ClaimMission deposit with no origin whose first token is a blueprint shows
                     // nothing. Only the first token is checked.
-                    if (context.Tokens.Count > 0 && context.Tokens[0].Token.Type == Data.Token.EType.Blueprint && context.Reason == InventoryComponent.OperationContext.EReason.ClaimMission) {
+                    if (context.Tokens.Count > 0 && context.Tokens[0].Token.Type == Game.Data.Token.EType.Blueprint && context.Reason == InventoryComponent.OperationContext.EReason.ClaimMission) {
                         return;
                     }
                     else {
@@ -403,7 +401,7 @@ namespace UserInterface.Components.Info
         }
 
 
-        public void ShowSingleTokenPayement(Data.Token token, int amount, Vector2 StartPosition) {
+        public void ShowSingleTokenPayement(Game.Data.Token token, int amount, Vector2 StartPosition) {
             if (!Active) return;
             if (amount <= 0) return;
 
@@ -596,7 +594,7 @@ namespace UserInterface.Components.Info
             }
         }
 
-        public void ShowCollectSingleToken(Data.Token token, int amount, Vector2 StartPosition) {
+        public void ShowCollectSingleToken(Game.Data.Token token, int amount, Vector2 StartPosition) {
             if (!Active) return;
             if (amount <= 0) return;
 
@@ -645,10 +643,10 @@ namespace UserInterface.Components.Info
                     amo += List[i].Quantity;
                 }
 
-                if (List[i].TokenId == Constants.BLUEPRINT_CURRENCY || token.Type == Data.Token.EType.Blueprint || token.EventType != Data.MiniGameEvents.EEventType.Undefined && si == null) {
+                if (List[i].TokenId == Constants.BLUEPRINT_CURRENCY || token.Type == Game.Data.Token.EType.Blueprint || token.EventType != Game.Data.MiniGameEvents.EEventType.UNKNOWN && si == null) {
                     // Break stops the whole scan, so storage amounts of later tokens in the list
                     // are not added either.
-                    if (token.Type == Data.Token.EType.Blueprint && wasBlueprintSHow) break;
+                    if (token.Type == Game.Data.Token.EType.Blueprint && wasBlueprintSHow) break;
                     _eventWallet.Show(token);
                 }
             }
@@ -677,9 +675,9 @@ namespace UserInterface.Components.Info
                     amo += List[i].Quantity;
                 }
 
-                if (List.ElementAt(i).Token.ID == Constants.BLUEPRINT_CURRENCY || List.ElementAt(i).Token.Type == Data.Token.EType.Blueprint
-                    || List.ElementAt(i).Token.EventType != Data.MiniGameEvents.EEventType.Undefined && si == null) {
-                    if (List.ElementAt(i).Token.Type == Data.Token.EType.Blueprint && wasBlueprintSHow) break;
+                if (List.ElementAt(i).Token.ID == Constants.BLUEPRINT_CURRENCY || List.ElementAt(i).Token.Type == Game.Data.Token.EType.Blueprint
+                    || List.ElementAt(i).Token.EventType != Game.Data.MiniGameEvents.EEventType.UNKNOWN && si == null) {
+                    if (List.ElementAt(i).Token.Type == Game.Data.Token.EType.Blueprint && wasBlueprintSHow) break;
                     _eventWallet.Show(List.ElementAt(i).Token);
                 }
             }
@@ -707,9 +705,9 @@ namespace UserInterface.Components.Info
                 }
 
                 // Only this overload keeps fuel out of the event wallet.
-                if (List.ElementAt(i).Token.ID == Constants.BLUEPRINT_CURRENCY || List.ElementAt(i).Token.Type == Data.Token.EType.Blueprint
-                    || List.ElementAt(i).Token.EventType != Data.MiniGameEvents.EEventType.Undefined && si == null && List.ElementAt(i).Token.Id != Constants.CURRENCYID_FUEL) {
-                    if (List.ElementAt(i).Token.Type == Data.Token.EType.Blueprint && wasBlueprintSHow) break;
+                if (List.ElementAt(i).Token.ID == Constants.BLUEPRINT_CURRENCY || List.ElementAt(i).Token.Type == Game.Data.Token.EType.Blueprint
+                    || List.ElementAt(i).Token.EventType != Game.Data.MiniGameEvents.EEventType.UNKNOWN && si == null && List.ElementAt(i).Token.Id != Constants.CURRENCYID_FUEL) {
+                    if (List.ElementAt(i).Token.Type == Game.Data.Token.EType.Blueprint && wasBlueprintSHow) break;
                     _eventWallet.Show(List.ElementAt(i).Token);
                 }
             }
@@ -721,7 +719,7 @@ namespace UserInterface.Components.Info
         /// A single token has no running storage, so it always starts a fresh sum. It still calls
         /// Show again on the bar.
         /// </summary>
-        private void SetupStorageBar(Data.Token token, int amount) {
+        private void SetupStorageBar(Game.Data.Token token, int amount) {
             var b = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
             var cur = "";
             var amo = 0;
@@ -823,14 +821,14 @@ namespace UserInterface.Components.Info
         /// Order matters: Tower, then blueprint, then fuel, then event tokens without storage, are
         /// checked before the currency IDs. A token that matches nothing goes to StorageBar.
         /// </summary>
-        private TokenDisplayerAnimated.DestinationType GetDestination(Data.Token token) {
+        private TokenDisplayerAnimated.DestinationType GetDestination(Game.Data.Token token) {
             var       a        = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
             StorageComponent si       = a.GetStorageForToken(token);
 
-            if (token.Type == Data.Token.EType.Tower)
+            if (token.Type == Game.Data.Token.EType.Tower)
                 return TokenDisplayerAnimated.DestinationType.Shop;
 
-            if (token.Type         == Data.Token.EType.Blueprint || token.ID == Constants.BLUEPRINT_CURRENCY)
+            if (token.Type         == Game.Data.Token.EType.Blueprint || token.ID == Constants.BLUEPRINT_CURRENCY)
                 return TokenDisplayerAnimated.DestinationType.SpecialEvent;
 
             if (token.ID == Constants.CURRENCYID_FUEL)
@@ -838,7 +836,7 @@ namespace UserInterface.Components.Info
 
             // An event token that has its own storage goes to the storage bar, not to the event
             // wallet.
-            if (token.EventType != EEventType.Undefined && si == null)
+            if (token.EventType != EEventType.UNKNOWN && si == null)
                 return TokenDisplayerAnimated.DestinationType.SpecialEvent;
 
             if (token.ID == Constants.CURRENCYID_KEYS)

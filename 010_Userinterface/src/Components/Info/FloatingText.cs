@@ -1,4 +1,3 @@
-using Game.Managers;
 using Ixtarex.Aspects;
 using Ixtarex.Cinematic.Player;
 using Ixtarex.Engine;
@@ -10,7 +9,6 @@ using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
-using Size = Ixtarex.Engine.UI.Graphics.Size;
 using Timer = Ixtarex.Engine.UI.Flash.Display.Timer;
 
 namespace UserInterface.Components.Info

@@ -1,4 +1,3 @@
-using Game.Managers;
 using Game.Online;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -15,7 +14,6 @@ using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
-using Color = Ixtarex.Engine.UI.Graphics.Color;
 
 namespace UserInterface.Components.Info
 {
@@ -105,7 +103,7 @@ namespace UserInterface.Components.Info
                 IsUpperCase = true,
                 FontName = "rajdhani_semibold",
                 Leading = -10,
-                AntiSpillType = AntiSpillType.VERTICAL,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.CENTER,
                 TextColor = 5789784,
                 FontSize = 34,
@@ -157,7 +155,7 @@ namespace UserInterface.Components.Info
 
             CameraComponent cmp = Stage.World.Root.FindComponent<CameraComponent>(MenuUtils.MainCameraPath);
 
-            updateRef = cmp?.GameObject.FindComponent<Game.Components.Gameplay.IsoCameraBehavior>();
+            updateRef = cmp?.GameObject.GetComponent<Game.Components.Gameplay.IsoCameraBehavior>();
             if (updateRef != null)
             {
                 updateRef.CameraPostUpdate += Camcmp_CameraPostUpdate;

@@ -8,7 +8,6 @@ using System;
 using UserInterface.Managers;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
-using Color = Ixtarex.Engine.UI.Graphics.Color;
 
 namespace UserInterface.Components.Info
 {

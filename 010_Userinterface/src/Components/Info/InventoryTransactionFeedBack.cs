@@ -5,8 +5,6 @@ using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.VFX;
-using Game.CDN;
-using Game.Configuration;
 using Game.Data;
 using Ixtarex.Aspects;
 using Ixtarex.Logs;

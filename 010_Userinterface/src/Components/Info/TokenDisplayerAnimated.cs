@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;

@@ -1,8 +1,6 @@
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Misc;
-using Game.Managers;
-using Game.Managers.Data;
 using System.Collections.Generic;
 using System.Linq;
 using System;
@@ -164,7 +162,7 @@ namespace UserInterface.Components.Info
 			_currentAmount.Height = _amountCircleSize;
 			_currentAmount.Align = TextFormatAlign.Left;
 			_currentAmount.VAlign = TextFormatVAlign.Middle;
-			_currentAmount.AntiSpillType = AntiSpillType.Aggressive;
+			_currentAmount.AntiSpillType = AntiSpillType.None;
 			_currentAmount.FontSize = 45;
 			_currentAmount.Text = "";
 			_currentAmount.MouseEnabled = false;
@@ -765,7 +763,7 @@ namespace UserInterface.Components.Info
 			buildingName.Align = TextFormatAlign.Right;
 			buildingName.VAlign = TextFormatVAlign.Middle;
 
-			buildingName.AntiSpillType = AntiSpillType.Center;
+			buildingName.AntiSpillType = AntiSpillType.None;
 			buildingName.FontSize = 24;
 			buildingName.Text = step.ToString() + ". " + building.Name;
 			buildingName.Multiline = true;

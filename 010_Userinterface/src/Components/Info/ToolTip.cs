@@ -1,51 +1,30 @@
 using UserInterface.Menus.Shop;
-using UserInterface.Bridges.Framework;
 using UserInterface.Bridges.Layout;
 using UserInterface.Bridges.Gameplay;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Managers;
 using UserInterface.Utilities;
-using UserInterface.Menus.Consent;
 using UserInterface.Bridges.Gameplay.VO;
-using UserInterface.Components.Shared;
 using UserInterface.Menus.Store;
-using UserInterface.Components.Map;
-using UserInterface.Menus.RotatingEvent;
-using UserInterface.Menus.Wishlist;
-using UserInterface.Bridges.Globals.VO;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.Keyboard;
-using Ixtarex.Util.Extensions;
-using EngineOnline.Internet;
 using EngineOnline.Engine;
-using DeltaDNA;
-using BridgeComponents;
 using Game;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Utils;
 using Game.Data;
-using Game.Logic;
-using Game.Systems;
-using Game.Globals;
-using Game.Managers;
 using Game.Data.Generic;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Unlockables;
 using Game.Progression;
-using Game.Components.Tutorial;
 using Game.Utils.TokenTables;
 using Game.Utils.Extensions;
-using Game.Components.World;
-using Game.Components.Builders;
 using GameUtils = Game.Utils.GameUtils;
 using UserInterface.Menus.HUD.Controls;
-using Logger = Ixtarex.Logs.Logger;
-using MenuController = UserInterface.Managers.MenuController;
 using System;
 using System.Security;
 using Ixtarex.Aspects;
+using static Ixtarex.Engine.Keyboard;
 
 namespace UserInterface.Components.Info
 {
@@ -173,7 +152,7 @@ namespace UserInterface.Components.Info
 
         private void OnKeyPressed(Key key)
         {
-            if (key == Key.BACK || key == Key.PS_TRIANGLE)
+            if (key == Key.Back || key == Key.Esc)
             {
                 OnForceClose();
             }

@@ -3,8 +3,7 @@ using System.ComponentModel;
 using Ixtarex.Aspects;
 using ConditionalAttribute = System.Diagnostics.ConditionalAttribute;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Animation;
-using Ixtarex.Engine.Animation.UI;
+using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.Drawing;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -14,10 +13,7 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.Utils;
 using Ixtarex.Util;
-using Plane = Ixtarex.Engine.UI.Flash.Geom.Plane;
-using Point = Ixtarex.Engine.UI.Flash.Geom.Point;
 using Rectangle = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
-using Vector3D = Ixtarex.Engine.UI.Flash.Geom.Vector3D;
 using TextFormat = Ixtarex.Engine.UI.Flash.Text.TextFormat;
 
 namespace UserInterface.Components.Menus

@@ -194,7 +194,7 @@ namespace UserInterface.Components.Menus
             // object it replaces.
             ObjToSwap = parent.AddGameObjectFromFile(currentTemplateSpawn,
                initialObj.Name + "_spawn",
-               null, null, CreateOptions.Default);
+               null, null, CreateOptions.None);
 
             // Excluded from saving, since it is rebuilt at runtime.
             ObjToSwap.CanSave = false;
@@ -224,7 +224,7 @@ namespace UserInterface.Components.Menus
             else
             {
                 var racingChapter = World.GetRacingProgression()?.GetRaceChapter();
-                if (OnlyBrandSE && (racingChapter == null || racingChapter.Type != ChapterType.SingleEvent))
+                if (OnlyBrandSE && (racingChapter == null || racingChapter.Type != ChapterType.SpecialEvent))
                 {
                     // current chapter is not SE
                     return;
@@ -293,7 +293,7 @@ namespace UserInterface.Components.Menus
                     // MapMaterial does nothing.
                     if (TalrolinStream.Exists(texturePath))
                     {
-                        tex = Texture.FromFile(texturePath, Texture.CreateOptions.GenerateAlpha);
+                        tex = Texture.FromFile(texturePath, Texture.CreateOptions.Default);
                         if (tex != null)
                         {
                             s_textures.Add(BrandingType, new SponsorMesh.TextureHandler(tex, texturePath).AddHandler(this));
@@ -325,7 +325,7 @@ namespace UserInterface.Components.Menus
                         // invalid text is swallowed by the empty catch and leaves the material
                         // unchanged.
                         uint colInt = System.Convert.ToUInt32(colorStr, 16);
-                        tex = Texture2D.FromSolidColor(Color32.FromARGB(colInt), Ixtarex.Engine.PixelFormat.R5G5B5X1);
+                        tex = Texture2D.FromSolidColor(Color32.FromARGB(colInt), Ixtarex.Engine.PixelFormat.RGB8);
                         if (tex != null)
                         {
                             s_textures.Add(BrandingType, new SponsorMesh.TextureHandler(tex, colorStr).AddHandler(this));

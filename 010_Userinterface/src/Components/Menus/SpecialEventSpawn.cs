@@ -8,7 +8,7 @@ using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.Graphics._3D;
-using Game.Components.Meta;
+using Game.Components.Gameplay.MiniGames;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
@@ -20,7 +20,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Logs;
 using Ixtarex.Util;
-using SemBackend;
 using Car = Game.Data.Cars.Car;
 using BrowsableAttribute = System.ComponentModel.BrowsableAttribute;
 
@@ -54,7 +53,7 @@ namespace UserInterface.Components.Menus
             if (EvtMgr == null)
             {
                 //Try to get as soon as possible if we are in a match already
-                MiniGameComponent miniGameSession = World.CurrentMiniGameComponent();
+                EventComponent miniGameSession = World.CurrentMiniGameComponent();
                 if (miniGameSession?.Data is RacingEventBase session)
                 {
                     SpawnTemplate(session);
@@ -96,7 +95,7 @@ namespace UserInterface.Components.Menus
         {
             // Only a finished event triggers a respawn for the active event; any other state
             // change resets to the placeholder.
-            SpawnTemplate(ev?.State == EventComponent.EEventState.EVENT_FINISHED ? (mgr?.ActiveEvent as RacingEventComponent)?.Event : null);
+            SpawnTemplate(ev?.State == EventComponent.EEventState.Completed ? (mgr?.ActiveEvent as RacingEventComponent)?.Event : null);
         }
 
         [Verb("Refresh")]
@@ -119,7 +118,7 @@ namespace UserInterface.Components.Menus
                 TaskCompletionSource<bool> sceneLoaded = new TaskCompletionSource<bool>();
                 EventHandler<PlayModeChangedEventArgs> onStateChange = (obj, args) =>
                 {
-                    if (args.PlayMode == PlayMode.Play)
+                    if (args.PlayMode == PlayMode.Playing)
                     {
                         sceneLoaded.SetResult(true);
                     }
@@ -201,7 +200,7 @@ namespace UserInterface.Components.Menus
         public bool IsUserCar { get; set; } = false;
 
         [Browsable(true)]
-        public EventDebugRace.EventRaceDifficulty OpponentDifficulty { get; set; } = EventDebugRace.EventRaceDifficulty.H1;
+        public EventDebugRace.EventRaceDifficulty OpponentDifficulty { get; set; } = EventDebugRace.EventRaceDifficulty.Hard;
 
         [Browsable(true)]
         public string AnimFileName { get; set; } = null;
@@ -270,7 +269,7 @@ namespace UserInterface.Components.Menus
                                 string colorTemplate = car.Customisation.ColorTable?.FirstOrDefault(c => c.Id == carColor)?.Template;
                                 if (colorTemplate != null)
                                 {
-                                    ColorCustomizationComponent colorComp = ObjToSwap.FindComponent<ColorCustomizationComponent>(GameExt.FindDirection.FROM_PARENTS);
+                                    ColorCustomizationComponent colorComp = ObjToSwap.FindComponent<ColorCustomizationComponent>(GameExt.FindDirection.Root);
 
                                     if (colorComp == null)
                                     {

@@ -14,6 +14,8 @@ using UserInterface.Popups;
 using Game.Progression;
 using Ixtarex.Engine.UI.VFX;
 using Ixtarex.Aspects;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using UserInterface.Menus.LoginBonus.component;
 
 namespace UserInterface.Components.Menus
 {
@@ -86,7 +88,7 @@ namespace UserInterface.Components.Menus
             _label.Align = TextFormatAlign.CENTER;
             _label.Text = "BRUN";
             _label.FontSize = 40;
-            _label.AntiSpillType = AntiSpillType.MEDIUM;
+            _label.AntiSpillType = AntiSpillType.None;
             AddChild(_label);
             _label.X = bounds.X + 20;
             _label.Y = bounds.Y + 10;
@@ -99,7 +101,7 @@ namespace UserInterface.Components.Menus
             _labelProgress.Align = TextFormatAlign.RIGHT;
             _labelProgress.Text = "BRUN";
             _labelProgress.FontSize = 40;
-            _labelProgress.AntiSpillType = AntiSpillType.MEDIUM;
+            _labelProgress.AntiSpillType = AntiSpillType.None;
             AddChild(_labelProgress);
             _labelProgress.X = bounds.X - 100;
             _labelProgress.Y = bounds.Y+85;
@@ -340,14 +342,14 @@ namespace UserInterface.Components.Menus
             {
                 // The completion callback starts the 6500 ms stay timer, so the time on screen is
                 // counted from the end of the slide-in, not from its start.
-                _showAnim = Tween.To(this, 420f, new TweenProperties(new Wrap<float>(this.XPos), 0f, Easing.Quartic.EaseOut)
+                _showAnim = Tween.To(this, 420f, new TweenProperties(new TweenX<float>(this.XPos), 0f, Easing.Quartic.EaseOut)
                 {
                     OnComplete = OnShown
                 });
             }
             else
             {
-                _showAnim = Tween.To(this, 420f, new TweenProperties(new Wrap<float>(this.XPos), 0f, Easing.Quartic.EaseOut)
+                _showAnim = Tween.To(this, 420f, new TweenProperties(new TweenX<float>(this.XPos), 0f, Easing.Quartic.EaseOut)
                 {
                     OnComplete = OnShownCheckList
                 });
@@ -368,7 +370,7 @@ namespace UserInterface.Components.Menus
             // at 1.5 and the Back ease-out tween shrinks it back to 0.5 over 370 ms.
             _checkmark.ScaleX = _checkmark.ScaleY = _checkmarkScale + 1;
             _checkmark.Visible = true;
-            _checkAnim = Tween.To(_checkmark, 370f, new TweenProperties(new Wrap2<float, float>(_checkmarkScale, _checkmarkScale), 150, Easing.Back.EaseOut));
+            _checkAnim = Tween.To(_checkmark, 370f, new TweenProperties(new TweenScaleXY<float, float>(_checkmarkScale, _checkmarkScale), 150, Easing.Back.EaseOut));
         }
 
         private void OnShown(object sender)
@@ -383,7 +385,7 @@ namespace UserInterface.Components.Menus
                 _checkmark.Y = bounds.Y + bounds.Height - _checkmark.Height * 0.5f ;
                 _checkmark.ScaleX = _checkmark.ScaleY = _checkmarkScale + 1;
                 _checkmark.Visible = true;
-                _checkAnim = Tween.To(_checkmark, 370f, new TweenProperties(new Wrap2<float, float>(_checkmarkScale, _checkmarkScale), 150, Easing.Back.EaseOut));
+                _checkAnim = Tween.To(_checkmark, 370f, new TweenProperties(new TweenScaleXY<float, float>(_checkmarkScale, _checkmarkScale), 150, Easing.Back.EaseOut));
             }
         }
 
@@ -408,7 +410,7 @@ namespace UserInterface.Components.Menus
                 DisplayObjectUtilities.GetRoot(Stage).VfxManager.ReleaseInstance(_particleBlast);
 
             _isShown = false;
-            _hideAnim = Tween.To(this, 420f, new TweenProperties(new Wrap<float>(this.XPos + 700), 0f, Easing.Quartic.EaseOut)
+            _hideAnim = Tween.To(this, 420f, new TweenProperties(new TweenX<float>(this.XPos + 700), 0f, Easing.Quartic.EaseOut)
             {
                 OnComplete = OnHidden
             });

@@ -185,7 +185,7 @@ namespace UserInterface.Components.Menus
                     // left untouched.
                     if (TalrolinStream.Exists(path))
                     {
-                        tex = Texture.FromFile(path, Texture.CreateOptions.linearFiltering);
+                        tex = Texture.FromFile(path, Texture.CreateOptions.Default);
 
                         if (tex != null)
                         {

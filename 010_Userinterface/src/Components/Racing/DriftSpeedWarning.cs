@@ -8,6 +8,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using EventArgs = System.EventArgs;
 using Rectangle = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 #endregion
 

@@ -12,13 +12,11 @@ using Game.Utils;
 using Ixtarex.Cinematic.Player;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Firebase;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Util;
 using Ixtarex.VSS;
-using Ixtarex.VSSFramework;
 using Newtonsoft.Json;
 using EventArgs = System.EventArgs;
 
@@ -67,8 +65,8 @@ namespace UserInterface.Components.Racing {
 
             // The half-transparent black fill covers the viewport behind the menu.
             _blocker = new RectangleSprite(viewport, Color32.Black, Color32.Black, 1f);
-            _blocker.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Fill;
-            _blocker.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Fill;
+            _blocker.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Stretch;
+            _blocker.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Stretch;
             _blocker.Alpha = 0.5f;
             AddChild(_blocker);
 
@@ -76,7 +74,7 @@ namespace UserInterface.Components.Racing {
             // Fixed 504x464 panel. The buttons are 400 wide, so each sits at X 52 (504/2 - 400/2),
             // stacked with 20 px gaps.
             _buttonContainer.AnchorBounds = new Rectangle(0, 0, 504, 464);
-            _buttonContainer.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Self;
+            _buttonContainer.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
             _buttonContainer.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
             _buttonContainer.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Middle;
             AddChild(_buttonContainer);

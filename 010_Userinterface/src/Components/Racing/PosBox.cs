@@ -5,7 +5,6 @@ using Game.Utils;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Themes;
 using Ixtarex.Aspects;
 
 namespace UserInterface.Components.Racing

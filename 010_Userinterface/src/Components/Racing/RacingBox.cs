@@ -86,7 +86,7 @@ namespace UserInterface.Components.Racing {
             _racingBoxLabel.FontName = _fontName;
             _racingBoxLabel.Width = AnchorBounds.Width - _textMargin;
             _racingBoxLabel.Height = AnchorBounds.Height;
-            _racingBoxLabel.AntiSpillType = AntiSpillType.Medium;
+            _racingBoxLabel.AntiSpillType = AntiSpillType.None;
             _racingBoxLabel.TextColor = _textColor;
             _racingBoxLabel.Align = _align;
             // This overrides the align argument just above it, so the label is always centred,

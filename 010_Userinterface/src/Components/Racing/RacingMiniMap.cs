@@ -4,24 +4,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Controls;
 using Game.Data;
-using Game.Effects;
-using Game.Managers;
 using Game.Utils;
-using Ixtarex.Assets.Characters;
-using Ixtarex.Assets.Electrons;
-using Ixtarex.Assets.Layouts;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.VSSFramework.Data;
 using UserInterface.Assets;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
+using Track = Game.Data.Track;
 
 namespace UserInterface.Components.Racing
 {

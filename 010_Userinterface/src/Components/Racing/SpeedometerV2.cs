@@ -1,20 +1,15 @@
 namespace UserInterface.Components.Racing
 {
 	using System;
-    using Aspects;
+    using Game.Components.Gameplay.MiniGames.racing;
 
-	using Game.Context;
 	using Game.Utils;
 	using Ixtarex.Aspects;
 	using Ixtarex.Engine;
-	using Ixtarex.Engine.UI.Containers;
 	using Ixtarex.Engine.UI.Controls;
 	using Ixtarex.Engine.UI.Flash.Display;
 	using Ixtarex.Util;
-	using Ixtarex.Util.Logging;
-	using UserInterface.Assets.speed_control;
 	using UserInterface.Controls;
-	using UserInterface.Frames;
 	using UserInterface.Utilities;
 	using UserInterface.Widgets;
     using Ixtarex.Engine.UI.Flash.Text;
@@ -144,15 +139,15 @@ namespace UserInterface.Components.Racing
         /// </summary>
         public void UpdateColors(CarEngineV2.GearState RpmState)
         {
-            if(RpmState == CarEngineV2.GearState.Late)
+            if(RpmState == CarEngineV2.GearState.GoodShiftUpZone)
                 {
                 _rpmValue.TextColor = 0x88F7B2u;
             }
-            else if(RpmState == CarEngineV2.GearState.Great)
+            else if(RpmState == CarEngineV2.GearState.GreatShiftUpZone)
             {
                 _rpmValue.TextColor = 0x00FF00u;
             }
-            else if(RpmState == CarEngineV2.GearState.Done)
+            else if(RpmState == CarEngineV2.GearState.BadShiftZone)
             {
                 _rpmValue.TextColor = 0xFF0000u;
             }

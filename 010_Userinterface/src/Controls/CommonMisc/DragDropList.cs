@@ -2,7 +2,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.FMath;
 using Math = System.Math;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.FMath;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

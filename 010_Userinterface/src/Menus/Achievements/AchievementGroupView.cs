@@ -15,6 +15,7 @@ using Ixtarex.Engine.UI.Controls;
 using UserInterface.Components.Generic;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.VSS;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Achievements
 {

@@ -4,8 +4,7 @@ using System.Linq;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Generic;
-using Game.Datasets;
-using Game.Datasets.Stats;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Game.Progression;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine;
@@ -17,13 +16,13 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Sprites.Text;
 using Game.Utils;
 using UserInterface.Assets;
 using UserInterface.Components;
 using UserInterface.Components.Info;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
+using UserInterface.Utilities;
 using IAchievement = Game.Components.PlayerProfile.PlayerProgressionComponent.IAchievement;
 
 namespace UserInterface.Menus.Achievements

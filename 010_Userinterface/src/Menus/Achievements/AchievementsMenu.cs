@@ -62,9 +62,9 @@ namespace UserInterface.Menus.Achievements
       AddChild(menuContent);
       Ixtarex.Engine.Vector2 size = UserInterface.Utilities.MenuUtils.GetMenuSize(localViewport);
       _window = new UserInterface.Widgets.FlatGrey.TopBarWindow(size.X, size.Y, (("menu.ACHIEVEMENTS").LocString()), UserInterface.Widgets.FlatGrey.TopBarWindow.Style.LargeMenu);
-      _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.FromBounds;
-      _window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.HCenter;
-      _window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.VCenter;
+      _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
+      _window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
+      _window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
       menuContent.AddChild(_window);
       _bgImage = new UserInterface.Controls.BitmapBase();
       _bgImage.Img = UserInterface.Assets.achievements.bg_city_tile;
@@ -102,7 +102,7 @@ namespace UserInterface.Menus.Achievements
       _GPGSText.FontSize = 30;
       _GPGSText.Width = 400;
       _GPGSText.Multiline = true;
-      _GPGSText.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Global;
+      _GPGSText.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
       _GPGSText.X = (_charContainer.Width - _GPGSText.Width) / 2f;
       _GPGSText.Y = _GPGSButton.Y + 5;
       _GPGSText.HtmlText = ("menu.GPGS_REQUIREMENT").LocString();

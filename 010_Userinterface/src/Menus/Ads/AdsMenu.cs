@@ -97,7 +97,7 @@ namespace UserInterface.Menus.Ads
 			};
 			base.AddChild(child);
 			RectangleSprite rectangleSprite = new RectangleSprite(base.LocalViewport, Color32.FromARGB(4279578179U), Color32.FromARGB(4279578179U), 1f, -1f, -1f);
-			rectangleSprite.AnchorReference = AnchorReference.Screen;
+			rectangleSprite.AnchorReference = AnchorReference.Viewport;
 			rectangleSprite.VAnchor = VerticalAnchor.Stretch;
 			rectangleSprite.HAnchor = HorizontalAnchor.Stretch;
 			rectangleSprite.Alpha = 0.8f;
@@ -151,7 +151,7 @@ namespace UserInterface.Menus.Ads
 				// Subscribed on every push and removed in OnPop, so each push adds at most one
 				// extra handler.
 				this._gameAdsComponent.TruckAvailabilityChangeEvent += this.OnAvailabilityChanged;
-				this._hasAds = this._gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.Store);
+				this._hasAds = this._gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.AdsTruck);
 				// The debug toggle forces the offer view even when no ad is available, but
 				// OnWatchAds still plays only when _hasAds is true.
 				if (this._hasAds || MenuUtils.s_dbgToggleShowAdsButton)
@@ -179,7 +179,7 @@ namespace UserInterface.Menus.Ads
 		{
 			if (this._gameAdsComponent != null && this._hasAds)
 			{
-				this._gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.Store);
+				this._gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.AdsTruck);
 				// Unsubscribed right after starting the ad, so availability changes during
 				// playback do not change this menu's views or pop menus.
 				this._gameAdsComponent.TruckAvailabilityChangeEvent -= this.OnAvailabilityChanged;
@@ -344,7 +344,7 @@ namespace UserInterface.Menus.Ads
 				return num | level << 24;
 			}
 			// Unknown keys go to the base class map with the level raised by one.
-			return MenuBase.cxy(fastTokenKey, level + 1);
+			return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 		}
 
 		private ContainerControl _windowContainer;

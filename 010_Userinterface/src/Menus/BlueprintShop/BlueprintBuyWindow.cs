@@ -230,13 +230,13 @@ namespace UserInterface.Menus.BlueprintShop
             // button
             switch (_data.State)
             {
-                case CarShop.EItemState.Sold:
+                case CarShop.EItemState.SoldOut:
                     _stockValue.Visible = false;
                     _buyButton.Visible = false;
                     _quantitylabel.Visible = true;
                     _soldOutLabel.Visible = true;
                     break;
-                case CarShop.EItemState.OutOfStock:
+                case CarShop.EItemState.Empty:
                     _quantitylabel.Visible = true;
                     break;
             }
@@ -495,7 +495,7 @@ namespace UserInterface.Menus.BlueprintShop
             base.AddChild(_container);
 
             _window = new TopBarWindow(960f, _middleContainerWidth, "menu.BUY_CONFIRMATION".LocString(), TopBarWindow.Style.LargeMenu, 0, false);
-            _window.AnchorReference = UI.Layout.AnchorReference.VIEWPORT;
+            _window.AnchorReference = UI.Layout.AnchorReference.Viewport;
             _window.HAnchor = UI.Layout.HorizontalAnchor.CENTER;
             _window.VAnchor = UI.Layout.VerticalAnchor.CENTER;
             _window.closeButton.TouchTap += OnClose;
@@ -560,7 +560,7 @@ namespace UserInterface.Menus.BlueprintShop
             _soldOutLabel.TextColor = 0xFC5775;
             _soldOutLabel.Filters = Config.TextColors.LightRedShadow;
             _soldOutLabel.StyleSheet = Config.TextColors.GetBlueprintQuantityStyleSheet(35, false);
-            _soldOutLabel.AntiSpillType = FlashText2.AntiSpillType.FULL;
+            _soldOutLabel.AntiSpillType = FlashText2.AntiSpillType.None;
             _soldOutLabel.Align = FlashText2.TextFormatAlign.CENTER;
             _soldOutLabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
             _soldOutLabel.Text = "menu.SOLD_OUT".LocString();
@@ -577,7 +577,7 @@ namespace UserInterface.Menus.BlueprintShop
             _stockValue.FontSize = 30;
             _stockValue.FontName = "rajdhani_semibold";
             _stockValue.TextColor = 0xFFFFFF;
-            _stockValue.AntiSpillType = FlashText2.AntiSpillType.FULL;
+            _stockValue.AntiSpillType = FlashText2.AntiSpillType.None;
             _stockValue.Multiline = true;
             _stockValue.Align = FlashText2.TextFormatAlign.CENTER;
             _stockValue.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
@@ -610,7 +610,7 @@ namespace UserInterface.Menus.BlueprintShop
             _eventQuantitylabel.FontName = "rajdhani_semibold";
             _eventQuantitylabel.TextColor = 0x0F2844;
             _eventQuantitylabel.StyleSheet = Config.TextColors.GetBlueprintQuantityStyleSheet(35, true);
-            _eventQuantitylabel.AntiSpillType = FlashText2.AntiSpillType.PARTIAL_WITH_TAGS;
+            _eventQuantitylabel.AntiSpillType = FlashText2.AntiSpillType.None;
             _eventQuantitylabel.Align = FlashText2.TextFormatAlign.CENTER;
             _eventQuantitylabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
             _eventQuantitylabel.Text = "menu.BLUEPRINT_REQUIRED_BELOW_5".LocString(4);
@@ -647,7 +647,7 @@ namespace UserInterface.Menus.BlueprintShop
             _eventConfirmationlabel.FontSize = 35;
             _eventConfirmationlabel.FontName = "rajdhani_semibold";
             _eventConfirmationlabel.TextColor = 0xFFFFFF;
-            _eventConfirmationlabel.AntiSpillType = FlashText2.AntiSpillType.PARTIAL_WITH_TAGS;
+            _eventConfirmationlabel.AntiSpillType = FlashText2.AntiSpillType.None;
             _eventConfirmationlabel.Align = FlashText2.TextFormatAlign.CENTER;
             _eventConfirmationlabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
             _eventConfirmationlabel.Text = "event.PURCHASE_EVENT_BLUEPRINT".LocString();
@@ -678,7 +678,7 @@ namespace UserInterface.Menus.BlueprintShop
             _confirmationlabel.FontSize = 30;
             _confirmationlabel.FontName = "rajdhani_semibold";
             _confirmationlabel.TextColor = 0xFFFFFF;
-            _confirmationlabel.AntiSpillType = FlashText2.AntiSpillType.FULL;
+            _confirmationlabel.AntiSpillType = FlashText2.AntiSpillType.None;
             _confirmationlabel.Multiline = true;
             _confirmationlabel.Align = FlashText2.TextFormatAlign.CENTER;
             _confirmationlabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
@@ -695,7 +695,7 @@ namespace UserInterface.Menus.BlueprintShop
             _quantitylabel.Filters = Config.TextColors.LightBlueShadow;
             _quantitylabel.StyleSheet = Config.TextColors.GetBlueprintQuantityStyleSheet(35, false);
             _quantitylabel.Multiline = true;
-            _quantitylabel.AntiSpillType = FlashText2.AntiSpillType.FULL;
+            _quantitylabel.AntiSpillType = FlashText2.AntiSpillType.None;
             _quantitylabel.Align = FlashText2.TextFormatAlign.CENTER;
             _quantitylabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
             _quantitylabel.Text = "menu.BLUEPRINT_REQUIRED_BELOW_5".LocString(4);
@@ -712,7 +712,7 @@ namespace UserInterface.Menus.BlueprintShop
             _maxedOutLabel.Filters = Config.TextColors.LightYellowShadow;
             _maxedOutLabel.StyleSheet = Config.TextColors.GetBlueprintQuantityStyleSheet(35, false);
             _maxedOutLabel.Multiline = true;
-            _maxedOutLabel.AntiSpillType = FlashText2.AntiSpillType.FULL;
+            _maxedOutLabel.AntiSpillType = FlashText2.AntiSpillType.None;
             _maxedOutLabel.Align = FlashText2.TextFormatAlign.CENTER;
             _maxedOutLabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
             _maxedOutLabel.Text = "menu.MAXED_OUT".LocString();
@@ -771,7 +771,7 @@ namespace UserInterface.Menus.BlueprintShop
             refreshLabel.FontSize = 35;
             refreshLabel.FontName = "rajdhani_semibold";
             refreshLabel.TextColor = 0x04161D;
-            refreshLabel.AntiSpillType = FlashText2.AntiSpillType.PARTIAL_WITH_TAGS;
+            refreshLabel.AntiSpillType = FlashText2.AntiSpillType.None;
             refreshLabel.Align = FlashText2.TextFormatAlign.LEFT;
             refreshLabel.VAlign = FlashText2.TextFormatVAlign.MIDDLE;
             refreshLabel.Text = "menu.BUY".LocString();

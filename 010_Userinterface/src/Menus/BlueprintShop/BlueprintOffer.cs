@@ -1,5 +1,5 @@
 using Game.Components.Gameplay.Buildings.Events;
-using Game.Components.Gameplay.Buildings.ShopComponent;
+using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
@@ -15,14 +15,17 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using System.Linq;
 using UserInterface.Assets;
-using UserInterface.Assets.Localization;
+using Game.Components;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
+using UserInterface.Utilities;
 using UserInterface.Menus.EventMenu;
+using Timer = UserInterface.Menus.EventMenu.Timer;
 using Engine = Ixtarex.Engine;
 using Geom = Ixtarex.Engine.UI.Flash.Geom;
 using gfx = Ixtarex.Engine.UI.Flash.Text;
+using static Game.Components.Gameplay.Buildings.ShopComponent;
 
 namespace UserInterface.Menus.BlueprintShop
 {
@@ -30,7 +33,6 @@ namespace UserInterface.Menus.BlueprintShop
     /// One blueprint shop slot, 505 by 255. SetContent can be called again on the same instance, so
     /// each call first resets every state overlay before applying the new offer.
     /// </summary>
-    [GameComponent]
     public class BlueprintOffer : ContainerControl, IFastAccess
     {
         /// <summary>
@@ -118,7 +120,7 @@ namespace UserInterface.Menus.BlueprintShop
 
             switch (_data.State)
             {
-                case EItemState.LOCKED:
+                case EItemState.Locked:
                     _rightContainer.Visible = false;
                     _bg.Visible = false;
                     _lockedContainer.Visible = true;
@@ -133,19 +135,19 @@ namespace UserInterface.Menus.BlueprintShop
                     _lockedIco.X = ((_lockedLabelContainer.AnchorBounds.Width * 0.5f) - (width * 0.5f));
                     _lockedLabel.X = _lockedIco.X + _lockedIco.Width + 10f;
                     break;
-                case EItemState.EMPTY:
+                case EItemState.Empty:
                     _lockedLabel.Text = "menu.EMPTY_CAPS".LocString(false);
                     _lockedIco.Visible = false;
                     // With no icon, the label alone is centred on its own text width.
                     _lockedLabel.X = ((_lockedLabelContainer.AnchorBounds.Width * 0.5f) - (_lockedLabel.TextWidth * 0.5f));
                     break;
-                case EItemState.SOLD_OUT:
+                case EItemState.SoldOut:
                     // Sold out always shows a stock of 0, whatever Amount holds.
                     _stockAmount.Text = "menu.STOCK".LocString(0);
                     _stateSoldOut.Visible = true;
                     _priceContainer.Desaturate();
                     break;
-                case EItemState.ON_GOING:
+                case EItemState.Available:
                     _stockAmount.Text = "menu.STOCK".LocString(_data.Amount);
                     _stateOnGoing.Visible = true;
                     break;
@@ -407,7 +409,7 @@ namespace UserInterface.Menus.BlueprintShop
             _lockedLabel.FontSize = 40;
             _lockedLabel.Width = _lockedLabelContainer.AnchorBounds.Width;
             _lockedLabel.Height = _lockedLabelContainer.AnchorBounds.Height;
-            _lockedLabel.Align = gfx.TextFormatAlign.TEXT_ALIGN_LEFT;
+            _lockedLabel.Align = gfx.TextFormatAlign.Left;
             _lockedLabel.VAlign = gfx.TextFormatVAlign.BOTTOM;
             _lockedLabel.Text = "LEVEL 16";
             _lockedLabelContainer.AddChild(_lockedLabel);
@@ -437,7 +439,7 @@ namespace UserInterface.Menus.BlueprintShop
             _rightContainer.AddChild(_stockContainer);
 
             var bgStock = new RectangleSprite(_stockContainer.AnchorBounds, Color32.Black, Color32.Black);
-            Engine.UI.Flash.Filters.Colorize.Tint(bgStock, 0xffffff, 1);
+            Utilities.Colorize.Tint(bgStock, 0xffffff, 1);
             _stockContainer.AddChild(bgStock);
 
             _stockAmount = new TextBase();
@@ -446,7 +448,7 @@ namespace UserInterface.Menus.BlueprintShop
             _stockAmount.FontSize = 30;
             _stockAmount.Width = _stockContainer.AnchorBounds.Width;
             _stockAmount.Height = _stockContainer.AnchorBounds.Height;
-            _stockAmount.Align = gfx.TextFormatAlign.TEXT_ALIGN_RIGHT;
+            _stockAmount.Align = gfx.TextFormatAlign.Right;
             _stockAmount.VAlign = gfx.TextFormatVAlign.BOTTOM;
             _stockAmount.Text = "STOCK: 0";
             _stockContainer.AddChild(_stockAmount);
@@ -485,9 +487,9 @@ namespace UserInterface.Menus.BlueprintShop
             _onGoingLabel.Height = _stateOnGoing.AnchorBounds.Height;
             _onGoingLabel.TextColor = 0xffffff;
             _onGoingLabel.Filters = TextColors.LightBlueShadow;
-            _onGoingLabel.Align = gfx.TextFormatAlign.TEXT_ALIGN_RIGHT;
+            _onGoingLabel.Align = gfx.TextFormatAlign.Right;
             _onGoingLabel.VAlign = gfx.TextFormatVAlign.BOTTOM;
-            _onGoingLabel.AntiSpillType = gfx.AntiSpillType.AntiSpill_FontSizeOnly;
+            _onGoingLabel.AntiSpillType = gfx.AntiSpillType.ReduceFont;
             _onGoingLabel.Leading = -10;
             _onGoingLabel.Multiline = true;
             _onGoingLabel.HtmlText = "menu.BLUEPRINT_REQUIRED_BELOW_5".LocString(2);
@@ -509,11 +511,11 @@ namespace UserInterface.Menus.BlueprintShop
             priceValue.FontSize = 35;
             priceValue.Width = _stateSoldOut.AnchorBounds.Width;
             priceValue.Height = _stateSoldOut.AnchorBounds.Height;
-            priceValue.Align = gfx.TextFormatAlign.TEXT_ALIGN_RIGHT;
+            priceValue.Align = gfx.TextFormatAlign.Right;
             priceValue.TextColor = 0xfc5775;
             priceValue.Filters = TextColors.LightRedShadow;
             priceValue.VAlign = gfx.TextFormatVAlign.BOTTOM;
-            priceValue.AntiSpillType = gfx.AntiSpillType.AntiSpill_FontSizeOnly;
+            priceValue.AntiSpillType = gfx.AntiSpillType.ReduceFont;
             priceValue.Text = "menu.SOLD_OUT".LocString(false);
             // Wraps only when the localized text has a space, so a single word stays on one line.
             priceValue.Multiline = priceValue.Text.Contains(" ") ? true : false;
@@ -536,10 +538,10 @@ namespace UserInterface.Menus.BlueprintShop
             _maxedOutLabel.FontSize = 35;
             _maxedOutLabel.Width = _stateMaxedOut.AnchorBounds.Width;
             _maxedOutLabel.Height = _stateMaxedOut.AnchorBounds.Height;
-            _maxedOutLabel.Align = gfx.TextFormatAlign.TEXT_ALIGN_RIGHT;
+            _maxedOutLabel.Align = gfx.TextFormatAlign.Right;
             _maxedOutLabel.VAlign = gfx.TextFormatVAlign.BOTTOM;
             _maxedOutLabel.Multiline = true;
-            _maxedOutLabel.AntiSpillType = gfx.AntiSpillType.AntiSpill_FontSizeOnly;
+            _maxedOutLabel.AntiSpillType = gfx.AntiSpillType.ReduceFont;
             _maxedOutLabel.Text = "menu.MAXED_OUT".LocString(false);
             _stateMaxedOut.AddChild(_maxedOutLabel);
             _maxedOutLabel.MouseEnabled = false;
@@ -564,7 +566,7 @@ namespace UserInterface.Menus.BlueprintShop
             _priceValue.FontSize = 35;
             _priceValue.Width = _priceContainer.AnchorBounds.Width;
             _priceValue.Height = _priceContainer.AnchorBounds.Height;
-            _priceValue.Align = gfx.TextFormatAlign.TEXT_ALIGN_LEFT;
+            _priceValue.Align = gfx.TextFormatAlign.Left;
             _priceValue.VAlign = gfx.TextFormatVAlign.BOTTOM;
             _priceValue.Text = "3000";
             _priceContainer.AddChild(_priceValue);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Game.Components.Gameplay.Buildings;
-using Game.Components.HUDTracker.Events;
-using Game.Components.HUDTracker;
-using Game.GameComponents.Utils;
+using UserInterface.Bridges;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -20,24 +18,14 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Newtonsoft.Json;
 using UserInterface.Assets;
-using UserInterface.Bridges.GameBridge;
-using UserInterface.Bridges.GameBridge.GameBridgeData;
-using UserInterface.Bridges.MenuInteractions;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
-using UserInterface.DynamicPartners;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.HUD.Controls;
-using UserInterface.Menus.TopBar;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
-using UserInterface.Widgets.FlatGrey.TopBar;
-using UserInterface.Widgets.PlayerProfile;
-using UserInterface.Widgets.Textfield;
 using UserInterface.Config;
-using UserInterface.Dynamics;
-using UserInterface.Widgets.Jobs;
 using System;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Controls;
@@ -53,12 +41,8 @@ using Ixtarex.Engine.UI.Flash.Events;
 using UserInterface.Menus;
 using UserInterface.Widgets.FlatGrey;
 using Ixtarex.Engine;
-using Ixtarex.Util.TimeUtil;
-using UserInterface.ScreenEffects;
-using UserInterface.Controls.Dragging;
-using Ixtarex.Engine.UI.Flash.Utilities;
-using Ixtarex.Util.Ref;
 using Ixtarex.Util;
+using static UserInterface.Bridges.MenuInteractions;
 
 namespace UserInterface.Menus.BlueprintShop
 {
@@ -230,9 +214,9 @@ namespace UserInterface.Menus.BlueprintShop
       ContainerControl _container = new ContainerControl();
       // The container is shifted down by the top bar height and shortened by the same amount, so
       // the window centres in the space below the top bar.
-      _container.AnchorBounds = new Rectangle(0, 0, _viewport.Width, _viewport.Height - HUD.topBarHeight);
+      _container.AnchorBounds = new Rectangle(0, 0, _viewport.Width, _viewport.Height - HUD.HUD.topBarHeight);
       _container.X = _viewport.X;
-      _container.Y = _viewport.Y + HUD.topBarHeight;
+      _container.Y = _viewport.Y + HUD.HUD.topBarHeight;
       // With mouse input off on the container, taps on empty space reach the blocker below.
       _container.MouseEnabled = false;
       AddChild(_container);
@@ -240,7 +224,7 @@ namespace UserInterface.Menus.BlueprintShop
       
       Vector2 _windowSize = MenuUtils.GetMenuSize(_viewport, 0, 0);
       _window = new TopBarWindow(_windowSize.X, _windowSize.Y, "menu.RESEARCH_CENTER".LocString(), TopBarWindow.Style.LargeMenu, 0, false, true, "");
-      _window.AnchorReference = AnchorReference.PARENT;
+      _window.AnchorReference = AnchorReference.Parent;
       _window.HAnchor = HorizontalAnchor.CENTER;
       _window.VAnchor = VerticalAnchor.CENTER;
       _container.AddChild(_window);
@@ -275,7 +259,7 @@ namespace UserInterface.Menus.BlueprintShop
     private void CreateList()
     {
       GridLayout _gridOrganizer = new GridLayout();
-      _gridOrganizer.Orientation = GridLayout.GridLayoutOrientation.VERTICAL;
+      _gridOrganizer.Orientation = GridLayout.GridLayoutOrientation.Vertical;
       _gridOrganizer.HAnchor = HorizontalAnchor.CENTER;
       _gridOrganizer.VAnchor = VerticalAnchor.CENTER;
       _gridOrganizer.CellHeight = 0.5f;
@@ -307,11 +291,11 @@ namespace UserInterface.Menus.BlueprintShop
     private void OnTapOffer(object sender, TouchEventArgs touchEvent)
     {
         BlueprintOffer _offer = touchEvent.CurrentTarget as BlueprintOffer;
-         // Only offers that have data, are not disabled, locked or in preview, and are not maxed
+         // Only offers that have data, are not empty or locked, and are not maxed
          // out open the purchase popup. Taps on any other offer do nothing.
-         if(_offer != null && _offer.Data != null && _offer.Data.State != ShopComponent.EItemState.DISABLED 
-            && _offer.Data.State != ShopComponent.EItemState.LOCKED
-            && _offer.Data.State != ShopComponent.EItemState.PREVIEW && !_offer.IsMaxedOut) 
+         if(_offer != null && _offer.Data != null && _offer.Data.State != ShopComponent.EItemState.Empty 
+            && _offer.Data.State != ShopComponent.EItemState.Locked
+            && _offer.Data.State != ShopComponent.EItemState.Empty && !_offer.IsMaxedOut) 
             {
                Interactions.StateChanged(MenusTypes.BLUEPRINT_SHOP_PURCHASE_MENU,MenuStates.Shown);
                _buyPopup.Visible = true;
@@ -368,7 +352,7 @@ namespace UserInterface.Menus.BlueprintShop
         _refreshTimelabel.TextColor = 0xffffff;
         _refreshTimelabel.Width = _refreshLabelBox.AnchorBounds.Width;
         _refreshTimelabel.Height = _refreshLabelBox.AnchorBounds.Height;
-        _refreshTimelabel.AntiSpillType = AntiSpillType.Fit;
+        _refreshTimelabel.AntiSpillType = AntiSpillType.Squeeze;
         // This placeholder text is only used to measure TextWidth for centring the icon and label;
         // the real countdown replaces it on the first RefreshTimePanel.
         _refreshTimelabel.Text = Game.Utils.LocStringExtensions.LocString("menu.ITEM_REFRESHES_IN", new object[] 
@@ -422,7 +406,7 @@ namespace UserInterface.Menus.BlueprintShop
       refreshLabel.FontSize = 35;
       refreshLabel.FontName = "rajdhani_semibold";
       refreshLabel.TextColor = 0x04161D;
-      refreshLabel.AntiSpillType = AntiSpillType.Fit;
+      refreshLabel.AntiSpillType = AntiSpillType.Squeeze;
       refreshLabel.Align = TextFormatAlign.LEFT;
       refreshLabel.VAlign = TextFormatVAlign.MIDDLE;
       refreshLabel.Text = "menu.REFRESH_NOW".LocString();
@@ -533,7 +517,7 @@ namespace UserInterface.Menus.BlueprintShop
       }
       // Names not declared here are looked up in the base class one level deeper, so a base field
       // is reached with level + 1.
-      return MenuBase.cxy(fastTokenKey, level + 1);
+      return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
     }
 }
 }

@@ -114,7 +114,7 @@ namespace UserInterface.Menus.Buildings {
             int value;
             // Unmatched names fall back to MenuBase one level further up; matched tokens carry
             // their level in bits 24 and above.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.cxy(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Game;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Gameplay.Buildings.Residential;
+using Game.Components.PlayerProfile;
 using Game.Data.Misc;
 using Game.Tutorial;
 using Game.Utils;
@@ -271,7 +271,7 @@ namespace UserInterface.Menus.Buildings
 			_buttonsContainer.X = -15f;
 			_containerBox.AddChild(_buttonsContainer);
 			_gameAdsComponent = GameDll.World.GetGameAdsComponent();
-			bool flag = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.SpeedUpBuilding) == true;
+			bool flag = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.ReduceTimerBuilding) == true;
 			// The ad button needs an ad ready and a player level of at least WatchAdsLevel; with
 			// no ads component the level check is forced false. The debug toggle shows the button
 			// either way.
@@ -313,7 +313,7 @@ namespace UserInterface.Menus.Buildings
 				_gameAdsComponent.BuildingTimerReduction -= ChangeTimerBuilding;
 				_gameAdsComponent.BuildingReduceConstructionTime = _building;
 				_gameAdsComponent.BuildingTimerReduction += ChangeTimerBuilding;
-				_gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ReduceBuildingTime);
+				_gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ReduceTimerBuilding);
 			}
 			base.MenuStack.PopAllAbove(typeof(UserInterface.Menus.HUD.HUD));
 		}

@@ -207,7 +207,7 @@ namespace UserInterface.Menus.Buildings
 			if (ir.amountOwned != 0)
 			{
 				_buttonBox.tf_value.Text = ir.amountOwned.ToString();
-				_buttonBox.ico.ScaleMode = ScaleMode.FIT;
+				_buttonBox.ico.ScaleMode = ScaleMode.ShowAll;
 				_buttonBox.ico.Path = "Menus/assets/png/" + Assets.edit_mode.icon_unload;
 				Colorize.Tint(_buttonBox.ico, 0x000000, 100);
 				_buttonBox.ico.ScaleY = _buttonBox.ico.ScaleX = 1.2f;
@@ -231,7 +231,7 @@ namespace UserInterface.Menus.Buildings
 					else
                     {
 						_buttonBox.tf_value.Text = (cost.Amount).LocNumber();
-						_buttonBox.ico.ScaleMode = ScaleMode.FIT;
+						_buttonBox.ico.ScaleMode = ScaleMode.ShowAll;
 						_buttonBox.ico.Path = "Menus/assets/png/" + cost.Token.ProductionWheelIcon;
 						Colorize.ClearColorTransform(_buttonBox.ico);
 						_buttonBox.ico.ScaleY = _buttonBox.ico.ScaleX = 1f;

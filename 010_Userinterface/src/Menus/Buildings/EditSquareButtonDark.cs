@@ -4,23 +4,11 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Data;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.KeyboardManagement;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.Flash.Net;
-using Ixtarex.Engine.UI.Flash.Utils;
-using Ixtarex.Engine.UI.Flash.Ticks;
-using Ixtarex.Engine.UI.Interactibility;
-using Ixtarex.Engine.UI.Filters;
-using Ixtarex.Engine.UI.MouseManagement;
-using Ixtarex.Engine.UI.Rendering;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.IMEManagement;
-using Ixtarex.Engine.UI.Planning;
-using Ixtarex.VSSFramework;
 using UserInterface.Controls;
 using Ixtarex.Engine.UI.Sprites;
 #pragma warning disable 169, 67
@@ -57,11 +45,11 @@ namespace UserInterface.Menus.Buildings
 				{
 					// A selected button gets a 0.4 tint toward the given color; deselecting clears
 					// the whole color transform on Bg, not just this tint.
-					Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(Bg, 0x00ffffff, 0.4f); 
+					UserInterface.Utilities.Colorize.Tint(Bg, 0x00ffffff, 0.4f); 
 				} 
 				else 
 				{
-					Ixtarex.Engine.UI.Flash.Filters.Colorize.ClearColorTransform(Bg); 
+					UserInterface.Utilities.Colorize.ClearColorTransform(Bg); 
 				}
 			}
 		}
@@ -99,7 +87,7 @@ namespace UserInterface.Menus.Buildings
 		{
 			// A nonzero level names an ancestor class, so the call moves one level up until it
 			// reaches the class that owns the token.
-			if (level != 0) { base.SetFastValue(token, level-1, value); return; }
+			if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return; }
 			switch(token)
 			{
 				// Bg and Ico are read-only views, so writing them is accepted and ignored.
@@ -145,7 +133,7 @@ namespace UserInterface.Menus.Buildings
 		
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level != 0) return base.GetFastValue(token, level-1);
+			if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
 			switch(token)
 			{
 				case 1:
@@ -200,7 +188,7 @@ namespace UserInterface.Menus.Buildings
 			// Names this class lacks fall through to ContainerControl with level raised by one; a
 			// local hit carries its level in the bits from 24 up, e.g. token 9 at level 2 becomes
 			// 9 | (2 << 24) = 33554441.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = Ixtarex.Engine.UI.Controls.ContainerControl.cru(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			else value |= level << 24;
 			return value;
 		}

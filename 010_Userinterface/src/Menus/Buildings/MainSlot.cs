@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
-using LocalNotificationType = Ixtarex.Util.LocalNotification.EDefaultNotificationType;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
@@ -11,7 +11,6 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Filters;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.VFX;
 using Ixtarex.Engine.UI.Flash.Media;
@@ -88,7 +87,7 @@ namespace UserInterface.Menus.Buildings
                 Img = Assets.common.radial_gradient,
             };
             _icoGlow.Tint(625120, 1);
-            _icoGlow.BlendMode = BlendMode.ADD;
+            _icoGlow.BlendMode = BlendMode.Add;
             _icoGlow.MouseEnabled = false;
             _content.AddChild(_icoGlow);
             _icoGlow.Visible = false;
@@ -106,7 +105,7 @@ namespace UserInterface.Menus.Buildings
                 FontName = "rajdhani_semibold",
                 TextColor = 0xFFFFFF,
                 Multiline = false,
-                AntiSpillType = AntiSpillType.NORMAL,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.RIGHT,
                 VAlign = TextFormatVAlign.CENTER,
             };
@@ -124,7 +123,7 @@ namespace UserInterface.Menus.Buildings
             _timerIco.MouseEnabled = false;
             _content.AddChild(_timerIco);
 
-            _skipButton = MenuUtils.CreateSkipButton(220.0f, 95.0f, out _payAmount, out _free, fontSize: 40, bmIconWidth: 40, bmIconHeight: 50);
+            _skipButton = MenuUtils.CreateSkipButton(220.0f, 95.0f, out _payAmount, out _free, fontSize: 40);
             _skipButton.X = width - _skipButton.AnchorBounds.Width;
             _skipButton.Y = height - _skipButton.AnchorBounds.Height - 10;
             _skipButton.AnimAmplitude = 1.5f;
@@ -140,7 +139,7 @@ namespace UserInterface.Menus.Buildings
                 FontSize = 35,
                 TextColor = 0xB9D8FF,
                 FontName = "Raleway_SemiBoldItalic",
-                AntiSpillType = AntiSpillType.STROKE,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.LEFT,
                 VAlign = TextFormatVAlign.CENTER,
                 Multiline = false,
@@ -240,7 +239,7 @@ namespace UserInterface.Menus.Buildings
                 _particleTrail.Loop = false;
                 _particleTrail.AnimatorComponent.CurrentClipName = "start";
                 _particleTrail.AnimatorComponent.TimeScale = 1.0f;
-                _particleTrail.Time = 0.0f;
+                _particleTrail.AnimatorComponent.Time = 0.0f;
             }
         }
         
@@ -371,7 +370,7 @@ namespace UserInterface.Menus.Buildings
                 elapsedTime = now - _startTime;
             }
 
-            _time.Text = remainingTime.LocalizedFormatTime();
+            _time.Text = TextUtilities.LocalizedFormatTime(remainingTime);
         }
 
         private void UpdateSkipCost()

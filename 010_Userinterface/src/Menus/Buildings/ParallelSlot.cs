@@ -14,7 +14,6 @@ using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.VFX;
-using Ixtarex.Engine.UI.XMP.Utilities;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -157,7 +156,7 @@ namespace UserInterface.Menus.Buildings
 				num = 35;
 			}
 
-			BitmapBase mc_Clock = new BitmapBase(UserInterface.Assets.common.icn_timer, normalisedXY: false, 50f, 50f);
+			BitmapBase mc_Clock = new BitmapBase(UserInterface.Assets.common.icn_timer, false, 50f, 50f);
 			mc_Clock.Width = 35f;
 			mc_Clock.ScaleY = mc_Clock.ScaleX;
 			mc_Clock.X = _time.X - mc_Clock.Width + 5f;
@@ -169,7 +168,7 @@ namespace UserInterface.Menus.Buildings
 			glowIcon.BlurY = 20f;
 			glowIcon.Strength = 2f;
 
-			_empty = new BitmapBase(UserInterface.Assets.wheelmenu.icon_available, normalisedXY: false, 50f, 50f);
+			_empty = new BitmapBase(UserInterface.Assets.wheelmenu.icon_available, false, 50f, 50f);
 			_empty.X = (width - _empty.Width) / 2f;
 			_empty.Y = (height - _empty.Height) / 2f;
 			_empty.MouseEnabled = false;
@@ -427,14 +426,14 @@ namespace UserInterface.Menus.Buildings
 				}
 				else
 				{
-					_free.Text = LocStringExtensions.LocString("menu.FREE", showErrorMessageInProduction: false);
+					_free.Text = LocStringExtensions.LocString("menu.FREE", dependOnInteractionType: false);
 					_free.Visible = true;
 					_currencyIcon.Visible = false;
 				}
 			}
 			else
 			{
-				_free.Text = LocStringExtensions.LocString("menu.FREE", showErrorMessageInProduction: false);
+				_free.Text = LocStringExtensions.LocString("menu.FREE", dependOnInteractionType: false);
 				_free.Visible = true;
 				_currencyIcon.Visible = false;
 			}

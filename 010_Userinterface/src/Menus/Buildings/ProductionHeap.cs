@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Widget;
 using Ixtarex.Aspects;
 using UserInterface.Bridges;
 using UserInterface.Widgets;
@@ -51,20 +50,20 @@ namespace UserInterface.Menus.Buildings
         public ProductionHeap(float width, float height, Game.Components.Gameplay.Buildings.Productions.Generic.ProductionComponent productionUnit, MenuInteractions interactions, bool isContainer)
         {
             this.AnchorBounds = new Rectangle(0.0F, 0.0F, width, height);
-            this.HAnchor      = HorizontalAnchor.HCenter;
+            this.HAnchor      = HorizontalAnchor.Center;
 
             _isContainer = isContainer;
 
             _heap               = new Ixtarex.Engine.UI.Controls.ContainerControl();
             _heap.Name          = "heap";
             _heap.AnchorBounds  = new Rectangle(0.0F, 0.0F, this.AnchorBounds.Width, this.AnchorBounds.Height);
-            _heap.HAnchor       = HorizontalAnchor.HCenter;
-            _heap.AnchorReference = AnchorReference.Root;
+            _heap.HAnchor       = HorizontalAnchor.Center;
+            _heap.AnchorReference = AnchorReference.Parent;
             this.AddChild(_heap);
 
             _heapLayout = new HorizontalLayout();
             _cellWidth  = 256; _cellHeight = 192;
-            _heapLayout.HAnchor    = HorizontalAnchor.HCenter;
+            _heapLayout.HAnchor    = HorizontalAnchor.Center;
             _heapLayout.VAnchor    = VerticalAnchor.Top;
             _heapLayout.HSpacing   = 40;
             _heapLayout.Container = _heap;

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Widget;
 using Ixtarex.Aspects;
 using UserInterface.Bridges;
 using UserInterface.Widgets;
@@ -44,7 +43,7 @@ namespace UserInterface.Menus.Buildings
             _productionUnit = productionUnit;
             FullWidth       = width;
 
-            this.HAnchor  = HorizontalAnchor.HCenter;
+            this.HAnchor  = HorizontalAnchor.Center;
             this.VAnchor  = VerticalAnchor.Bottom;
             this.Padding  = new Borders(0.0F, 0.0F, 40.0F, 0.0F);
 

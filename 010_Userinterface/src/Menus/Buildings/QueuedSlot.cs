@@ -3,8 +3,7 @@ using System.ComponentModel;
 using Game;
 using Game.Data;
 using Game.Engine;
-using Game.View;
-using Ixtarex.Engine.Consts.UI.Flash;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -14,14 +13,9 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.VFX;
-using Ixtarex.Engine.UI.Widgets;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Controls;
-using UserInterface.Properties;
-using UserInterface.StateMachine;
-using UserInterface.UtilityClasses.Utility;
-using UserInterface.UtilityClasses.Wrappers;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Game.Utils.TokenTables;
@@ -144,7 +138,7 @@ namespace UserInterface.Menus.Buildings
                 Img = Assets.common.radial_gradient
             };
             _icoGlow.Tint(0x0989E0u, 1f);
-            _icoGlow.BlendMode = BlendMode.BLEND_ADD;
+            _icoGlow.BlendMode = BlendMode.Add;
             _icoGlow.MouseEnabled = false;
             _icoGlow.Visible = false;
             AddChild(_icoGlow);
@@ -505,7 +499,7 @@ namespace UserInterface.Menus.Buildings
             }
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
             {
-                result = FancyButtonAnimated.wi(fastTokenKey, level + 1);
+                result = FancyButtonAnimated.wv(fastTokenKey, level + 1);
             }
             else
             {

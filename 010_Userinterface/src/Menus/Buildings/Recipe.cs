@@ -23,6 +23,8 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Config;
 using UserInterface.Utilities;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 
 namespace UserInterface.Menus.Buildings
 {
@@ -89,7 +91,7 @@ namespace UserInterface.Menus.Buildings
 
             // Click-to-execute is wired only on desktop; other platforms start production by
             // dragging.
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Desktop)
+            if (PlatformInfo.CurrentPlatform is PlatformInfo.PlatformType.Win32 or PlatformInfo.PlatformType.macOS or PlatformInfo.PlatformType.Linux or PlatformInfo.PlatformType.Steam)
             {
                 _executeRecipe = executeRecipe;
                 CaptureMouseClick += OnMouseClicked;
@@ -116,7 +118,7 @@ namespace UserInterface.Menus.Buildings
 
             // A blend mode of ADD brightens whatever lies under the glow instead of covering it.
             Colorize.Tint(_icoGlow, 625120);
-            _icoGlow.BlendMode = BlendMode.ADD;
+            _icoGlow.BlendMode = BlendMode.Add;
             _icoGlow.MouseEnabled = false;
 
             // A negative offset lets the glow spill past the icon's top-left edge.
@@ -139,7 +141,7 @@ namespace UserInterface.Menus.Buildings
             _amount.FontSize = 40;
             _amount.FontName = "rajdhani_semibold";
             _amount.TextColor = 0xb8f1ff;
-            _amount.AntiSpillType = AntiSpillType.All;
+            _amount.AntiSpillType = AntiSpillType.None;
             _amount.Align = TextFormatAlign.Left;
             _amount.VAlign = TextFormatVAlign.Middle;
 
@@ -154,7 +156,7 @@ namespace UserInterface.Menus.Buildings
             _lockedText.FontName = "rajdhani_semibold";
             _lockedText.TextColor = 0xb8f1ff;
             _lockedText.Filters = TextColors.LightBlueShadow;
-            _lockedText.AntiSpillType = AntiSpillType.All;
+            _lockedText.AntiSpillType = AntiSpillType.None;
             _lockedText.Align = TextFormatAlign.Center;
             _lockedText.VAlign = TextFormatVAlign.Bottom;
 
@@ -246,7 +248,7 @@ namespace UserInterface.Menus.Buildings
         public void SetContent(float width, float height, float stageWidth, InteractableComponent.IAction data, ELockState lockState, System.Action<RecipeIcon, Vector2, int> onGrab,
                 System.Action<InteractableComponent.IAction> onFind, Action<RecipeIcon> executeRecipe, BitmapBase selectedBg = null)
         {
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Desktop)
+            if (PlatformInfo.CurrentPlatform is PlatformInfo.PlatformType.Win32 or PlatformInfo.PlatformType.macOS or PlatformInfo.PlatformType.Linux or PlatformInfo.PlatformType.Steam)
             {
                 _executeRecipe = executeRecipe;
                 CaptureMouseClick += OnMouseClicked;
@@ -281,9 +283,9 @@ namespace UserInterface.Menus.Buildings
             
             // The pressed highlight is fully transparent while locked, so a locked tile gives no
             // pressed feedback.
-            PressedState.Alpha = (lockState == ELockState.OPENED) ? 1 : 0;
+            PressedState.Alpha = (lockState == ELockState.Unlocked) ? 1 : 0;
 
-            if (lockState == ELockState.OPENED)
+            if (lockState == ELockState.Unlocked)
             {
                 Name = $"UnlockedSlotBtn";
                 
@@ -303,14 +305,14 @@ namespace UserInterface.Menus.Buildings
                 lockedContainer.Visible = true;
                 _amount.Visible = false;
 
-                if (lockState == ELockState.LEVEL_NOT_REACHED)
+                if (lockState == ELockState.LockedByLevel)
                 {
                     Name = $"LockedSlotBtn";
 
                     _lockedText.Text = "menu.RECIPE_UNLOCK_LEVEL".LocString(data.Level.ToString()).ToLocalUpper();
                     _bluePrintProgression.Visible = false;
                 }
-                else if (lockState == ELockState.CLASS_NOT_REACHED)
+                else if (lockState == ELockState.LockedByProgression)
                 {
                     Name = $"LockedSlotBtn";
 
@@ -394,7 +396,7 @@ namespace UserInterface.Menus.Buildings
                 label.X = textMargins;
                 label.Width = button.AnchorBounds.Width - textMargins * 2;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.All;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
 
                 button.additionalContent.AddChild(label);
@@ -424,7 +426,7 @@ namespace UserInterface.Menus.Buildings
                     PressedState.Visible = true;
                     _selected = true;
 
-                    if (lockState == ELockState.OPENED)
+                    if (lockState == ELockState.Unlocked)
                     {
                         GlowSprite.Visible = true;
                     }
@@ -476,7 +478,7 @@ namespace UserInterface.Menus.Buildings
                 _goToCarCenterClassBtn.onClick -= GoToCarCenter;
             }
 
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Desktop)
+            if (PlatformInfo.CurrentPlatform is PlatformInfo.PlatformType.Win32 or PlatformInfo.PlatformType.macOS or PlatformInfo.PlatformType.Linux or PlatformInfo.PlatformType.Steam)
             {
                 CaptureMouseClick -= OnMouseClicked;
             }
@@ -485,7 +487,7 @@ namespace UserInterface.Menus.Buildings
         private void OnTouchBegin(object sender, TouchEventArgs touchEvent)
         {
             // Only the primary touch on an opened recipe can start a grab.
-            if (touchEvent.PrimaryTouch && lockState == ELockState.OPENED)
+            if (touchEvent.PrimaryTouch && lockState == ELockState.Unlocked)
             {
                 _grabbed = true;
                 _startTouch = touchEvent.StagePos;
@@ -530,10 +532,10 @@ namespace UserInterface.Menus.Buildings
         {
             var mouseButton = mouseEvent.Button;
             // Only left clicks execute the recipe.
-            if (mouseButton != InputManager.MouseButton.MB_LEFT)
+            if (mouseButton != InputManager.MouseButton.Left)
                 return;
 
-            if (lockState == ELockState.OPENED)
+            if (lockState == ELockState.Unlocked)
             {
                 _executeRecipe?.Invoke(new RecipeIcon(_icon, data));
             }

@@ -1,14 +1,10 @@
-using Game.Components.Gameplay.Production.Recipe;
-using Game.Factories;
 using Game.Data;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine;
 using System.Linq.Expressions;
 using Game.Utils;
-using Ixtarex.Engine.UI.Util;
 using UserInterface.Bridges;
 using Game.Tutorial;
-using Ixtarex.Engine.UI.Widget;
 using UserInterface.Widgets;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;

@@ -1,4 +1,3 @@
-using Game.Components.Generic;
 using Ixtarex.Aspects;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Gameplay.Utils;
@@ -112,9 +111,9 @@ namespace UserInterface.Menus.Buildings
             _canBeUsedLabel.FontSize = 35;
             _canBeUsedLabel.FontName = "rajdhani_semibold";
             _canBeUsedLabel.TextColor = 12054527u;
-            _canBeUsedLabel.AntiSpillType = AntiSpillType._3;
-            _canBeUsedLabel.Align = TextFormatAlign._Center;
-            _canBeUsedLabel.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _canBeUsedLabel.AntiSpillType = AntiSpillType.None;
+            _canBeUsedLabel.Align = TextFormatAlign.Center;
+            _canBeUsedLabel.VAlign = TextFormatVAlign.Bottom;
             _canBeUsedLabel.Text = "menu.can_be_used".LocString();
             AddChild(_canBeUsedLabel);
             // Set after adding the child, because TextHeight is read here to sit the label just
@@ -122,8 +121,8 @@ namespace UserInterface.Menus.Buildings
             _canBeUsedLabel.Y = _buildingsContainer.Y - _canBeUsedLabel.TextHeight;
 
             _buildingsLayout = new VerticalLayout();
-            _buildingsLayout.HAnchor = HorizontalAnchor._Center;
-            _buildingsLayout.VAnchor = VerticalAnchor._Top;
+            _buildingsLayout.HAnchor = HorizontalAnchor.Center;
+            _buildingsLayout.VAnchor = VerticalAnchor.Top;
             _buildingsLayout.VSpacing = 5f;
             _buildingsLayout.Container = _buildingsContainer;
 
@@ -137,9 +136,9 @@ namespace UserInterface.Menus.Buildings
             _name.FontSize = 48;
             _name.FontName = "Raleway_SemiBoldItalic";
             _name.TextColor = 12054527u;
-            _name.AntiSpillType = AntiSpillType._3;
-            _name.Align = TextFormatAlign._Center;
-            _name.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _name.AntiSpillType = AntiSpillType.None;
+            _name.Align = TextFormatAlign.Center;
+            _name.VAlign = TextFormatVAlign.Bottom;
             _name.Multiline = true;
 
             AddChild(_name);
@@ -160,9 +159,9 @@ namespace UserInterface.Menus.Buildings
             _specialEventLabel.FontSize = 40;
             _specialEventLabel.FontName = "Raleway_SemiBoldItalic";
             _specialEventLabel.TextColor = (uint)13225452F;
-            _specialEventLabel.AntiSpillType = AntiSpillType._3;
-            _specialEventLabel.Align = TextFormatAlign._Center;
-            _specialEventLabel.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _specialEventLabel.AntiSpillType = AntiSpillType.None;
+            _specialEventLabel.Align = TextFormatAlign.Center;
+            _specialEventLabel.VAlign = TextFormatVAlign.Bottom;
 
 
             AddChild(_specialEventLabel);
@@ -184,9 +183,9 @@ namespace UserInterface.Menus.Buildings
             _desc.FontSize = 30;
             _desc.FontName = "rajdhani_semibold";
             _desc.TextColor = 12054527u;
-            _desc.AntiSpillType = AntiSpillType._3;
-            _desc.Align = TextFormatAlign._Center;
-            _desc.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _desc.AntiSpillType = AntiSpillType.None;
+            _desc.Align = TextFormatAlign.Center;
+            _desc.VAlign = TextFormatVAlign.Bottom;
             AddChild(_desc);
 
             _quantityValue = new Textfield();
@@ -198,9 +197,9 @@ namespace UserInterface.Menus.Buildings
             _quantityValue.FontSize = 45;
             _quantityValue.FontName = "rajdhani_semibold";
             _quantityValue.TextColor = 12054527u;
-            _quantityValue.AntiSpillType = AntiSpillType._2;
-            _quantityValue.Align = TextFormatAlign._Center;
-            _quantityValue.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _quantityValue.AntiSpillType = AntiSpillType.None;
+            _quantityValue.Align = TextFormatAlign.Center;
+            _quantityValue.VAlign = TextFormatVAlign.Bottom;
             AddChild(_quantityValue);
 
             _projectRequirements = new Textfield();
@@ -213,9 +212,9 @@ namespace UserInterface.Menus.Buildings
             _projectRequirements.FontSize = 30;
             _projectRequirements.FontName = "rajdhani_semibold";
             _projectRequirements.TextColor = 12054527u;
-            _projectRequirements.AntiSpillType = AntiSpillType._2;
-            _projectRequirements.Align = TextFormatAlign._Center;
-            _projectRequirements.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _projectRequirements.AntiSpillType = AntiSpillType.None;
+            _projectRequirements.Align = TextFormatAlign.Center;
+            _projectRequirements.VAlign = TextFormatVAlign.Bottom;
             AddChild(_projectRequirements);
 
             _icoLocked = new BitmapBase();
@@ -236,9 +235,9 @@ namespace UserInterface.Menus.Buildings
             _lockedDesc.FontSize = 35;
             _lockedDesc.FontName = "rajdhani_semibold";
             _lockedDesc.TextColor = 4935506;
-            _lockedDesc.AntiSpillType = AntiSpillType._2;
-            _lockedDesc.Align = TextFormatAlign._Left;
-            _lockedDesc.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _lockedDesc.AntiSpillType = AntiSpillType.None;
+            _lockedDesc.Align = TextFormatAlign.Left;
+            _lockedDesc.VAlign = TextFormatVAlign.Bottom;
 
             _lockedDesc.Text = "locked";
 
@@ -270,9 +269,9 @@ namespace UserInterface.Menus.Buildings
             _time.FontSize = 42;
             _time.FontName = "rajdhani_semibold";
             _time.TextColor = 11857657u;
-            _time.AntiSpillType = AntiSpillType._3;
-            _time.Align = TextFormatAlign._Left;
-            _time.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _time.AntiSpillType = AntiSpillType.None;
+            _time.Align = TextFormatAlign.Left;
+            _time.VAlign = TextFormatVAlign.Bottom;
             _time.Multiline = false;
             _time.Text = "00:00";
             _timeContainer.AddChild(_time);
@@ -294,9 +293,9 @@ namespace UserInterface.Menus.Buildings
             _ownedAmount.FontSize = 42;
             _ownedAmount.FontName = "rajdhani_semibold";
             _ownedAmount.TextColor = 11857657u;
-            _ownedAmount.AntiSpillType = AntiSpillType._2;
-            _ownedAmount.Align = TextFormatAlign._Left;
-            _ownedAmount.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _ownedAmount.AntiSpillType = AntiSpillType.None;
+            _ownedAmount.Align = TextFormatAlign.Left;
+            _ownedAmount.VAlign = TextFormatVAlign.Bottom;
             _ownedAmount.Multiline = false;
 
             _storageContainer.AddChild(_ownedAmount);
@@ -306,8 +305,8 @@ namespace UserInterface.Menus.Buildings
             _ownedAmount.X = _storageIcon.X + _storageIcon.Width + _middleMargins;
 
             _middleInfoLayout = new HorizontalLayout();
-            _middleInfoLayout.HAnchor = HorizontalAnchor._Center;
-            _middleInfoLayout.VAnchor = VerticalAnchor._Bottom;
+            _middleInfoLayout.HAnchor = HorizontalAnchor.Center;
+            _middleInfoLayout.VAnchor = VerticalAnchor.Bottom;
             _middleInfoLayout.Container = _middleContainer;
 
             // Laid out after the time and storage containers are added, so both are arranged along
@@ -350,7 +349,7 @@ namespace UserInterface.Menus.Buildings
             var token = recipe.Id.ToToken();
 
             _time.Text = UserInterface.Utilities.TextUtilities.FormatTime(recipe.Timer);
-            _time.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            _time.VAlign = TextFormatVAlign.Bottom;
             _buildingsContainer.RemoveAllChildren();
             // Requires at least one result. Only the first result's token decides which buildings
             // are listed; an empty Results list throws here.
@@ -451,7 +450,7 @@ namespace UserInterface.Menus.Buildings
             {
                 TimerSprite.Img = "Menus/assets/png/newUIAssets/icons/cadena_icon_24.png";
                 _time.Text = "menu.RECIPE_UNLOCK_LEVEL".LocString(recipe.Level.ToString()).ToLocalUpper();
-                if (lockState == Game.Data.Generic.ELockState.BlueprintRequired)
+                if (lockState == Game.Data.Generic.ELockState.LockedByProgression)
                 {
                     C.PlayerProfile.PlayerProgressionComponent playerProg = GameExt.GetPlayerProgression(Game.GameDll.World);
                     // Picks the profile entry whose token matches the recipe id. The first match
@@ -523,9 +522,9 @@ namespace UserInterface.Menus.Buildings
             textfield.FontSize = 35;
             textfield.FontName = "Raleway_SemiBoldItalic";
             textfield.TextColor = (uint)11923451F;
-            textfield.AntiSpillType = AntiSpillType._3;
-            textfield.Align = TextFormatAlign._Center;
-            textfield.VAlign = TextFormatVAlign._root_flash_text_TextFormatVAlign___TextFormatVAlign_Bottom;
+            textfield.AntiSpillType = AntiSpillType.None;
+            textfield.Align = TextFormatAlign.Center;
+            textfield.VAlign = TextFormatVAlign.Bottom;
             textfield.Text = (building.Data.Name).ToLocalUpper();
             containerControl.AddChild(textfield);
             // Bounds are shrunk to the measured text height minus 4. This needs the text to be set
@@ -541,7 +540,7 @@ namespace UserInterface.Menus.Buildings
         /// </summary>
         private FancyButton CreateFindButton()
         {
-            FancyButton button = MenuUtils.CreateNineSliceButton(120f, (int)_topMargins, "Menus/assets/png/" + common.btn_generique_blue, default, 40, 0x3A3532u, TextFormatAlign._Center, "");
+            FancyButton button = MenuUtils.CreateNineSliceButton(120f, (int)_topMargins, "Menus/assets/png/" + common.btn_generique_blue, default, 40, 0x3A3532u, TextFormatAlign.Center, "");
 
             var img = new BitmapBase();
             img.Img = common.icon_find;

@@ -1,38 +1,31 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Components.Gameplay.Buildings.CarCenter;
+using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Productions;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
-using Game.Components.Gameplay.Cars.Generic;
-using Game.Components.Gameplay.Simulation;
+using Game;
+using static Game.Components.Gameplay.Utils.InteractableComponent;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Graphics;
 using Game.Components.Map;
 using Game.Components.PlayerProfile;
 using Game.Components.Utils;
 using Game.Data;
-using Game.Data.Gameplay.Buildings;
 using Game.Data.Generic;
-using Game.Data.NamedIndexDataContainers;
-using Game.Managers;
 using Game.Tutorial.Menu;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Managers;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Utils.Extensions;
-using Game.Components.Gameplay.Mission;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Managers;
 using UserInterface.Bridges;
 using UserInterface.Bridges.Inventory;
-using UserInterface.Containers;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.CarCenter;
@@ -40,7 +33,6 @@ using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
 using UserInterface.Utilities.Anchored;
 using UserInterface.Widgets;
-using Input = Ixtarex.Engine.Managers.Input;
 using static Game.Utils.LocStringExtensions;
 
 namespace UserInterface.Menus.Buildings
@@ -138,7 +130,7 @@ namespace UserInterface.Menus.Buildings
                 HSpacing = 20.0f,
                 VSpacing = 40,
                 HAnchor = HorizontalAnchor.Right,
-                VAnchor = VerticalAnchor.Auto
+                VAnchor = VerticalAnchor.None
             };
 
             RectangleSprite globalActionBackgroundSprite = new RectangleSprite(actionBounds, Color32.Black, Color32.Black, 1.0f, -1, -1)
@@ -170,7 +162,7 @@ namespace UserInterface.Menus.Buildings
                 HSpacing = 40.0f,
                 VSpacing = 20,
                 HAnchor = HorizontalAnchor.Left,
-                VAnchor = VerticalAnchor.Auto
+                VAnchor = VerticalAnchor.None
             };
 
             _gGroupList = new ScrollingList()
@@ -427,12 +419,12 @@ namespace UserInterface.Menus.Buildings
                 if (_building is ProductionComponent prodComp)
                 {
                     _gameAdsComponent.ProductionBuildingForTimerReduction = prodComp;
-                    _gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ReduceProductionTimer);
+                    _gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ReduceTimerRecipe);
                 }
                 else if (_building.Data.Type == Building.EType.MINE)
                 {
                     _gameAdsComponent.TokenReward = new GameAdsComponent.TokenRewardInfo(_recipeReqId);
-                    _gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.TokenRewardClaim);
+                    _gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ToolIngredients);
                 }
             }
 
@@ -491,7 +483,7 @@ namespace UserInterface.Menus.Buildings
         protected override void OnPop(object sender, EventArgs e)
         {
             ReleaseRecipe();
-            _interactions?.StateChanged(Tutorial.MenusTypes.RECIPE_SELECTOR, MenuInteractions.MenuStates.Hidden);
+            _interactions?.StateChanged(Game.Tutorial.MenusTypes.RECIPE_SELECTOR, MenuInteractions.MenuStates.Hidden);
             if (Root != null)
             {
                 Root.LayerBackground.Visible = true;
@@ -512,7 +504,7 @@ namespace UserInterface.Menus.Buildings
             MouseEnabled = false;
             if (_interactions != null)
             {
-                _interactions.Close[Tutorial.MenusTypes.RECIPE_SELECTOR] += OnClose;
+                _interactions.Close[Game.Tutorial.MenusTypes.RECIPE_SELECTOR] += OnClose;
             }
 
             _inventoryBridge = Root?.GetBridge<InventoryBridge>();
@@ -528,7 +520,7 @@ namespace UserInterface.Menus.Buildings
         /// </summary>
         protected virtual void OnRemoved(object sender, EventArgs e)
         {
-            _building?.GetVisualStateOwner()?.ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.kProductionFilter);
+            _building?.GetVisualStateOwner()?.ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.RecipeDragOver);
             if (WatchAdsButton != null)
             {
                 WatchAdsButton.onClick -= OnWatchAds;
@@ -589,18 +581,18 @@ namespace UserInterface.Menus.Buildings
             GameApplication.Instance.AppFocusGained -= Instance_AppFocusGained;
             if (_interactions != null)
             {
-                _interactions.Close[Tutorial.MenusTypes.RECIPE_SELECTOR] -= OnClose;
+                _interactions.Close[Game.Tutorial.MenusTypes.RECIPE_SELECTOR] -= OnClose;
             }
 
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SELL_ACC);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SELL_ACC);
 
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_CARD);
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SLOT);
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SLOT_ADD);
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SLOT_HEAP);
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SLOT_USED);
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SLOT_PROCESSING);
-            _interactions?.ClearRegisteredControl(Tutorial.MenusTypes.PRODUCTION_SLOT_EMPTY);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_CARD);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SLOT);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SLOT_ADD);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SLOT_HEAP);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SLOT_USED);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SLOT_PROCESSING);
+            _interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.PRODUCTION_SLOT_EMPTY);
         }
 
         /// <summary>
@@ -676,7 +668,7 @@ namespace UserInterface.Menus.Buildings
                 ReleaseRecipe();
             }
 
-            _building?.GetVisualStateOwner()?.ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.kProductionFilter);
+            _building?.GetVisualStateOwner()?.ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.RecipeDragOver);
             _wheel?.UnHighlight();
 
             UpdateSlotHighlights(Vector2.Zero);
@@ -789,12 +781,12 @@ namespace UserInterface.Menus.Buildings
                 if (_dropZones[0].rect.ContainsPoint(recipePos))
                 {
                     _wheel?.Highlight();
-                    _building.GetVisualStateOwner().SetVisualFilter(VisualStateOwnerComponent.VisualFilter.kProductionFilter);
+                    _building.GetVisualStateOwner().SetVisualFilter(VisualStateOwnerComponent.VisualFilter.RecipeDragOver);
                 }
                 else
                 {
                     _wheel?.UnHighlight();
-                    _building.GetVisualStateOwner().ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.kProductionFilter);
+                    _building.GetVisualStateOwner().ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.RecipeDragOver);
                 }
             }
         }
@@ -985,7 +977,7 @@ namespace UserInterface.Menus.Buildings
 
             Stage.World.Root.FindComponent<CameraComponent>(MenuUtils.MainCameraPath).Main = true;
 
-            IsoCameraBehavior _cameraBehaviour = ((Component)Stage.World.MainCamera).GameObject.FindComponent<IsoCameraBehavior>(GameExt.FindDirection.SELF_ONLY);
+            IsoCameraBehavior _cameraBehaviour = ((Component)Stage.World.MainCamera).GameObject.GetComponent<IsoCameraBehavior>();
             parameters.building = Stage.World.GetMap().GetBuildings().FirstOrDefault(b => b.Data.Id == "menu_collections");
             _cameraBehaviour.SelectInteractable(parameters.building, true);
             RootManager menuManager = Root;
@@ -1111,7 +1103,7 @@ namespace UserInterface.Menus.Buildings
                 _closeMenuOnAction = true;
             }
 
-            IsoCameraBehavior _cameraBehaviour2 = ((Component)Stage.World.MainCamera).GameObject.FindComponent<IsoCameraBehavior>(GameExt.FindDirection.SELF_ONLY);
+            IsoCameraBehavior _cameraBehaviour2 = ((Component)Stage.World.MainCamera).GameObject.GetComponent<IsoCameraBehavior>();
             // RecipeSelector3d skips recentring the camera.
             if (_cameraBehaviour2 != null && GetType() != typeof(RecipeSelector3d))
             {
@@ -1236,7 +1228,7 @@ namespace UserInterface.Menus.Buildings
                 bool any = (productionUnit?.FirstIndexTimeNotNull() ?? -1) != -1;
                 if (_gameAdsComponent != null)
                 {
-                    bool enabled = _gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ReduceProductionTimer);
+                    bool enabled = _gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ReduceTimerRecipe);
                     bool levelReached = (GameDll.World.GetPlayerProfile()?.Level ?? 0) >= _gameAdsComponent.WatchAdsLevel;
                     WatchAdsButton.Visible = (enabled && levelReached || MenuUtils.s_dbgToggleShowAdsButton) && any;
                     WatchAdsButton.StartFocusAnimation(WatchAdsButton.Visible);
@@ -1270,7 +1262,7 @@ namespace UserInterface.Menus.Buildings
 
                     if (_gameAdsComponent != null)
                     {
-                        bool enabled = _gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.TokenRewardClaim);
+                        bool enabled = _gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ToolIngredients);
                         bool levelReached = (GameDll.World.GetPlayerProfile()?.Level ?? 0) >= _gameAdsComponent.WatchAdsLevel;
                         WatchAdsButton.Visible = (enabled && levelReached || MenuUtils.s_dbgToggleShowAdsButton) && any;
                         WatchAdsButton.StartFocusAnimation(WatchAdsButton.Visible);
@@ -1495,7 +1487,7 @@ namespace UserInterface.Menus.Buildings
             buildingName.FontSize = 45;
             buildingName.FontName = "Raleway_SemiBoldItalic";
             buildingName.TextColor = 0xB7D4FF;
-            buildingName.AntiSpillType = AntiSpillType.PARENT;
+            buildingName.AntiSpillType = AntiSpillType.None;
             buildingName.Align = TextFormatAlign.CENTER;
             buildingName.VAlign = TextFormatVAlign.BOTTOM;
             buildingName.Text = name.ToLocalUpper();

@@ -5,12 +5,8 @@ using System.Runtime.CompilerServices;
 using Game;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
-using Game.Components.Gameplay.Buildings.Recipes;
-using Game.Components.Gameplay.Destruction;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Map;
-using Game.Components.Meta;
-using Game.Components.Notifications;
 using Game.Components.PlayerProfile;
 using Game.Data.Generic;
 using Game.Data.Generic.Extensions;
@@ -300,7 +296,7 @@ namespace UserInterface.Menus.Buildings
 			gridLayout.VAnchor = VerticalAnchor.Top;
 			// Column-major order fills each column top to bottom before moving right, matching the
 			// three-row layout of the other styles.
-			gridLayout.Orientation = GridLayout.GridLayoutOrientation.ColumnMajor;
+			gridLayout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
 
 			ContainerControl grid = new ContainerControl();
 
@@ -950,7 +946,7 @@ namespace UserInterface.Menus.Buildings
 			pageLabelText.FontSize = 38;
 			pageLabelText.FontName = "Raleway_SemiBoldItalic";
 			pageLabelText.TextColor = 0xB8F1FFu;
-			pageLabelText.AntiSpillType = AntiSpillType.Overlay;
+			pageLabelText.AntiSpillType = AntiSpillType.None;
 			pageLabelText.Align = TextFormatAlign.Left;
 			pageLabelText.VAlign = TextFormatVAlign.Top;
 			pageLabelText.X = 25f;
@@ -967,7 +963,7 @@ namespace UserInterface.Menus.Buildings
 			_currentPageValue.FontSize = 38;
 			_currentPageValue.FontName = "Raleway_SemiBoldItalic";
 			_currentPageValue.TextColor = 0xB8F1FFu;
-			_currentPageValue.AntiSpillType = AntiSpillType.Overlay;
+			_currentPageValue.AntiSpillType = AntiSpillType.None;
 			_currentPageValue.Align = TextFormatAlign.Left;
 			_currentPageValue.VAlign = TextFormatVAlign.Bottom;
 			_currentPageValue.X = 20f;

@@ -4,15 +4,11 @@ using Game;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
-using Game.Data.Spawning;
-using Game.Data.Wiggle;
 using Game.Motion;
-using Game.Session;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Callbacks;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -20,7 +16,6 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using HandleEntryEvent = Game.Handle.HandleEntryEvent;
 using UserInterface.Controls;
 using UserInterface.Menus.CarCenter.AutoMakerHub;
 using UserInterface.Utilities;
@@ -71,8 +66,8 @@ namespace UserInterface.Menus.CarCenter
 
             _window = new TopBarWindow(menuSize.X, menuSize.Y, title, TopBarWindow.Style.LargeMenu, 0f, false, false)
             {
-                AnchorReference = AnchorReference.Stage,
-                HAnchor = HorizontalAnchor.Middle,
+                AnchorReference = AnchorReference.Parent,
+                HAnchor = HorizontalAnchor.Center,
                 VAnchor = VerticalAnchor.Middle,
                 Name = "window"
             };

@@ -5,7 +5,6 @@ using UserInterface.Menus.CarCenter.Utils;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Callbacks;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;

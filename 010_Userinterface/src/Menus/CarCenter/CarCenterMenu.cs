@@ -5,7 +5,7 @@ using Game.Tutorial;
 using System;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Widgets.FancyButton;
+using static UserInterface.Widgets.FancyButton;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Cinematic.Player;
@@ -97,7 +97,7 @@ namespace UserInterface.Menus.CarCenter
                                     TopBarWindow.Style.LargeMenu
              )
             {
-                AnchorReference = AnchorReference.PARENT,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.CENTER,
                 VAnchor = VerticalAnchor.CENTER
             };
@@ -117,7 +117,7 @@ namespace UserInterface.Menus.CarCenter
             CarProjectView.height = ((itemHeight - _vMargins * 2 - _itemsSpacing) / _rows);
 
             var layout = new GridLayout();
-            layout.Orientation = GridLayout.GridLayoutOrientation.VERTICAL;
+            layout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             layout.CellWidth = CarProjectView.width;
             layout.CellHeight = CarProjectView.height;
             // The negative horizontal spacing makes neighbouring columns overlap by 75 units.
@@ -485,7 +485,7 @@ namespace UserInterface.Menus.CarCenter
                 Align = TextFormatAlign.LEFT,
                 VAlign = TextFormatVAlign.MIDDLE,
                 FontSize = 40,
-                AntiSpillType = AntiSpillType.VECTOR,
+                AntiSpillType = AntiSpillType.None,
                 Height = _footerHeight
             };
             _footer.AddChild(textLabel);

@@ -1,19 +1,14 @@
 using Game;
-using Game.Components.Framework;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
-using Game.Data.Hks;
-using Game.Data.Tokens;
-using Game.Objects.Tokens.Racing.CarTokens;
+using static Game.Data.Tokens;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Translation;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -30,7 +25,6 @@ using UserInterface.Menus;
 using UserInterface.Menus.CareerMenu;
 using UserInterface.Menus.CarCenter.CarCenterV2Components;
 using UserInterface.Menus.HUD;
-using UserInterface.Menus.Language.Dialogs;
 using UserInterface.Menus.Racing;
 using UserInterface.Utilities;
 using UserInterface.Widgets.FlatGrey;
@@ -70,7 +64,7 @@ namespace UserInterface.Menus.CarCenter
         private string _preselectedCar = string.Empty;
 
         private RacingEventComponent _currentEvent => EventManagerComponent.SafeLoader.Client?.ActiveEvent as RacingEventComponent;
-        private bool _eventInProgress => _currentEvent?.State == EventComponent.EEventState.eESRun;
+        private bool _eventInProgress => _currentEvent?.State == EventComponent.EEventState.InProgress;
         private ICarInfo _eventCarInfo => _eventInProgress ? GameDll.World.GetPlayerProgression().GetCarInfo(_currentEvent?.Event.CarIdReal) : null;
         public CarCenterV2()
         {
@@ -103,7 +97,7 @@ namespace UserInterface.Menus.CarCenter
             _blocker = new RectangleSprite(contentR,
                     Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 1f, -1.0f, -1.0f);
 
-            _blocker.AnchorReference = AnchorReference.RIGHTMENUBOTTOM;
+            _blocker.AnchorReference = AnchorReference.Parent;
             _blocker.VAnchor = VerticalAnchor.CENTER;
             _blocker.HAnchor = HorizontalAnchor.CENTER;
             // Nearly zero but not zero, so the blocker is invisible yet can still be hit and
@@ -130,7 +124,7 @@ namespace UserInterface.Menus.CarCenter
                 size.Y,
                 "menu.CAR_CENTER".LocString(),
                 TopBarWindow.Style.LargeMenu, 0, backButton);
-            _window.AnchorReference = AnchorReference.LEFTMENUCENTER;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.RIGHT;
             _window.VAnchor = VerticalAnchor.BOTTOM;
             itemContainer.AddChild(_window);
@@ -140,7 +134,7 @@ namespace UserInterface.Menus.CarCenter
             // ----------------------
 
             GridLayout layout = new GridLayout();
-            layout.Orientation = GridLayout.GridLayoutOrientation.ROWS;
+            layout.Orientation = GridLayout.GridLayoutOrientation.Horizontal;
             layout.HSpacing = _itemsSpacing;
             layout.VSpacing = _itemsVSpacing;
             layout.HAnchor = HorizontalAnchor.LEFT;

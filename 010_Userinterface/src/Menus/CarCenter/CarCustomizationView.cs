@@ -4,7 +4,7 @@ using System.Linq;
 using Game;
 using Game.Data;
 using Game.Data.Cars;
-using Game.Managers;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Game.Motion;
 using Game.Components.Gameplay;
 using Game.Components.Settings;
@@ -663,7 +663,7 @@ namespace UserInterface.Menus.CarCenter
 			label.X = 68;
 			label.Align = TextFormatAlign.Left;
 			label.VAlign = TextFormatVAlign.Middle;
-			label.AntiSpillType = AntiSpillType.Combined;
+			label.AntiSpillType = AntiSpillType.None;
 			label.FontSize = 35;
 			label.Width = width - 68;
 			label.Height = height;
@@ -684,7 +684,7 @@ namespace UserInterface.Menus.CarCenter
 			_spinner.AddChild(inputs);
 
 			//Spinning sprite
-			Spin spinnyContainer = new Spin(_spinnerSize, _spinnerSize, 0.5f);
+			Spin spinnyContainer = new Spin(_spinnerSize, _spinnerSize, 0.5f, Linear.EaseNone);
 			// This centres the 100×100 spinner within the full view.
 			spinnyContainer.X = (_spinner.AnchorBounds.Width - spinnyContainer.AnchorBounds.Width) / 2;
 			spinnyContainer.Y = (_spinner.AnchorBounds.Height - spinnyContainer.AnchorBounds.Height) / 2;

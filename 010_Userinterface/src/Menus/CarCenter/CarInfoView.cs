@@ -6,7 +6,6 @@ using Game.Data.Cars;
 using Game.Utils;
 using UserInterface.Controls;
 using UserInterface.Managers;
-using UserInterface.UICommon;
 
 using BitmapBase = UserInterface.Controls.BitmapBase;
 using TextBase = UserInterface.Controls.TextBase;
@@ -61,10 +60,10 @@ namespace UserInterface.Menus.CarCenter
 
 			_carDesc.FontName = "rajdhani_semibold";
 
-			_carDesc.Align = TextFormatAlign.left;
+			_carDesc.Align = TextFormatAlign.Left;
 			_carDesc.Text = "CAR NAME";
 			_carDesc.Multiline = true;
-			_carDesc.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Blur;
+			_carDesc.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
 			_carDesc.FontSize = 30;
 			_carDesc.TextColor = 0xB8F1FF;
 			_panel.AddChild(_carDesc);

@@ -6,8 +6,7 @@ using UserInterface.Bridges;
 using Game.Components.Graphics.MenuRoom;
 using Game.Data.Cars;
 using Game.Data;
-using UserInterface.Bridges.Tutorial;
-using UserInterface.Bridges.Gameplay.CarCenter;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 using Game.Utils.Extensions;
 using Game.Components.PlayerProfile;
 using Game.Utils;
@@ -588,11 +587,11 @@ namespace UserInterface.Menus.CarCenter
 
                         if (FloatingVfxGoL != null && FloatingVfxGoR != null && FloatingVfxGoFR != null && FloatingVfxGoFL != null)
                         {
-                            BackLightLVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoL, _vfxPathRedBackLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.Time, CreateOptions.DontAutoSave);//loop
-                            BackLightRVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoR, _vfxPathRedBackLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.Time, CreateOptions.DontAutoSave);//loop
+                            BackLightLVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoL, _vfxPathRedBackLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd, CreateOptions.None);//loop
+                            BackLightRVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoR, _vfxPathRedBackLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd, CreateOptions.None);//loop
 
-                            FrontLightLVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoFR, _vfxPathFrontLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.Time, CreateOptions.DontAutoSave);//loop
-                            FrontLightRVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoFL, _vfxPathFrontLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.Time, CreateOptions.DontAutoSave);//loop
+                            FrontLightLVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoFR, _vfxPathFrontLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd, CreateOptions.None);//loop
+                            FrontLightRVfx = _vFXManager?.SpawnVFXOnObject(FloatingVfxGoFL, _vfxPathFrontLight, "loop", 1f, true, true, default(Vector3), null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd, CreateOptions.None);//loop
                         }
                     }
 
@@ -645,7 +644,7 @@ namespace UserInterface.Menus.CarCenter
                         {
                             // The projector must start before SetCar and DrawAll so the saved
                             // livery decals have a target to draw into.
-                            _projector.StartProjector(DecalProjector.ProjectorMode.Cm3, DecalProjector.Resolution.Size_1024);
+                            _projector.StartProjector(DecalProjector.ProjectorMode.RenderOnly, DecalProjector.Resolution.R1024);
                             _projector.SetCar(loader.LastObjectLoaded, CarInfo?.Data?.CarID);
                             _projector.DrawAll(li);
                         }
@@ -773,7 +772,7 @@ namespace UserInterface.Menus.CarCenter
             textfield.WordWrap = false;
             textfield.Align = TextFormatAlign.Left;
             textfield.VAlign = TextFormatVAlign.Bottom;
-            textfield.AntiSpillType = AntiSpillType.Medium;
+            textfield.AntiSpillType = AntiSpillType.None;
             // Both text fields are twice the logo width so longer names fit on one line, as word
             // wrap is off.
             textfield.Width = logoBitmap.Width * 2.0f;
@@ -788,7 +787,7 @@ namespace UserInterface.Menus.CarCenter
             Textfield textfield2 = new Textfield();
             textfield2.TextColor = 0x111111;
             textfield2.Multiline = false;
-            textfield2.AntiSpillType = AntiSpillType.Medium;
+            textfield2.AntiSpillType = AntiSpillType.None;
             textfield2.WordWrap = false;
             textfield2.Align = TextFormatAlign.Left;
             textfield2.VAlign = TextFormatVAlign.Bottom;
@@ -807,7 +806,7 @@ namespace UserInterface.Menus.CarCenter
             // this line.
             _carNameBitmap = new BitmapData((int)containerControl.Width, (int)containerControl.Height, true);
             _carNameBitmap.Clear();
-            _carNameBitmap.Draw(containerControl, null, null);
+            _carNameBitmap.Draw(containerControl);
         }
 
         private void BindToMaterial()

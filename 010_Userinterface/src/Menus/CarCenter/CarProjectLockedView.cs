@@ -169,7 +169,7 @@ namespace UserInterface.Menus.CarCenter
             _carName.FontName = "Raleway_SemiBoldItalic"; 
             _carName.Align = TextFormatAlign.CENTER;
             _carName.VAlign = TextFormatVAlign.BOTTOM;
-            _carName.AntiSpillType = AntiSpillType.SCALE_ALIGNCENTER;
+            _carName.AntiSpillType = AntiSpillType.ReduceFont;
             _carName.TextColor = 0xB8F1FF;
             _carName.FontSize = 70;
 
@@ -186,7 +186,7 @@ namespace UserInterface.Menus.CarCenter
             _reachLevel.FontName = "rajdhani_semibold"; 
             _reachLevel.Align = TextFormatAlign.CENTER;
             _reachLevel.VAlign = TextFormatVAlign.BOTTOM;
-            _reachLevel.AntiSpillType = AntiSpillType.WIDTH_ALIGNCENTER;
+            _reachLevel.AntiSpillType = AntiSpillType.None;
             _reachLevel.TextColor = 0xB8F1FF;
             _reachLevel.FontSize = 45;
             _reachLevel.MouseEnabled = false;
@@ -207,7 +207,7 @@ namespace UserInterface.Menus.CarCenter
 
             _keysDisplay = new CurrencyButton(290, 90, Constants.CURRENCYID_KEYS);
             _keysDisplay.Name = "btn_keys";
-            _keysDisplay.AnchorReference = AnchorReference.PARENT;
+            _keysDisplay.AnchorReference = AnchorReference.Parent;
             _keysDisplay.HAnchor = HorizontalAnchor.RIGHT;
             _keysDisplay.VAnchor = VerticalAnchor.TOP;
             // The padding pins the key counter near the top-right corner.
@@ -341,7 +341,7 @@ namespace UserInterface.Menus.CarCenter
             message.FontName = "rajdhani_semibold"; 
             message.Align = TextFormatAlign.LEFT;
             message.VAlign = TextFormatVAlign.TOP;
-            message.AntiSpillType = AntiSpillType.WIDTH_ALIGNCENTER;
+            message.AntiSpillType = AntiSpillType.None;
             message.TextColor = 0xFFFFFF;
             message.FontSize = 40;
             message.Text = task.Message;
@@ -354,7 +354,7 @@ namespace UserInterface.Menus.CarCenter
             carName.FontName = "Raleway_SemiBoldItalic"; 
             carName.Align = TextFormatAlign.LEFT;
             carName.VAlign = TextFormatVAlign.MIDDLE;
-            carName.AntiSpillType = AntiSpillType.WIDTH_ALIGNCENTER;
+            carName.AntiSpillType = AntiSpillType.None;
             carName.TextColor = 0xffffff;
             carName.FontSize = 35;
             carName.X = 120;
@@ -457,7 +457,7 @@ namespace UserInterface.Menus.CarCenter
             _timeleft.FontName = "rajdhani_semibold"; 
             _timeleft.Align = TextFormatAlign.CENTER;
             _timeleft.VAlign = TextFormatVAlign.BOTTOM;
-            _timeleft.AntiSpillType = AntiSpillType.WIDTH_ALIGNCENTER;
+            _timeleft.AntiSpillType = AntiSpillType.None;
             _timeleft.TextColor = 0xFFFFFF;
             _timeleft.FontSize = 45;
             panel.AddChild(_timeleft);
@@ -475,7 +475,7 @@ namespace UserInterface.Menus.CarCenter
             researchInProgressLabel.FontName = "rajdhani_semibold"; 
             researchInProgressLabel.Align = TextFormatAlign.CENTER;
             researchInProgressLabel.VAlign = TextFormatVAlign.BOTTOM;
-            researchInProgressLabel.AntiSpillType = AntiSpillType.WIDTH_ALIGNCENTER;
+            researchInProgressLabel.AntiSpillType = AntiSpillType.None;
             researchInProgressLabel.TextColor = 0xC9D1D5;
             researchInProgressLabel.FontSize = 35;
             researchInProgressLabel.Text = "menu.RESEARCH_ENDS_IN_TITLE".LocString();
@@ -509,7 +509,7 @@ namespace UserInterface.Menus.CarCenter
             start.Align = TextFormatAlign.CENTER;
             start.VAlign = TextFormatVAlign.MIDDLE;
             start.FontSize = 40;
-            start.AntiSpillType = AntiSpillType.WIDTH_ALIGNCENTER;
+            start.AntiSpillType = AntiSpillType.None;
             start.Text = "menu.START_RESEARCH_BUTTON".LocString();
             button.AddChild(start);
 

@@ -86,7 +86,7 @@ namespace UserInterface.Menus.CarCenter
 			_label.Align = TextFormatAlign.Center;
 			_label.VAlign = TextFormatVAlign.Middle;
 			_label.FontSize = 40;
-			_label.AntiSpillType = AntiSpillType.Mode7;
+			_label.AntiSpillType = AntiSpillType.None;
 			_label.Width = base.AnchorBounds.Width;
 			_label.Height = base.AnchorBounds.Height;
 			AddChild(_label);

@@ -1,5 +1,5 @@
 using Game.Data.Cars;
-using Game.Global;
+using CheckBox = UserInterface.Components.Generic.CheckBox;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
@@ -13,6 +13,7 @@ using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Popups.CarUnlock;
 using UserInterface.Utilities;
+using CarStats = UserInterface.Popups.CarUnlock.CarStats;
 
 namespace UserInterface.Menus.CarCenter
 {
@@ -71,7 +72,7 @@ namespace UserInterface.Menus.CarCenter
 			_checkboxLabel = new TextBase();
 			_checkboxLabel.FontName = "rajdhani_semibold";
 			_checkboxLabel.Align = TextFormatAlign.Left;
-			_checkboxLabel.AntiSpillType = AntiSpillType.Mode7;
+			_checkboxLabel.AntiSpillType = AntiSpillType.None;
 			_checkboxLabel.TextColor = 16777215u;
 			_checkboxLabel.FontSize = 30;
 			_checkboxLabel.Multiline = true;
@@ -100,7 +101,7 @@ namespace UserInterface.Menus.CarCenter
 			_carDesc = new TextBase();
 			_carDesc.FontName = "rajdhani_semibold";
 			_carDesc.Align = TextFormatAlign.Left;
-			_carDesc.AntiSpillType = AntiSpillType.Mode7;
+			_carDesc.AntiSpillType = AntiSpillType.None;
 			_carDesc.TextColor = 16777215u;
 			_carDesc.FontSize = 30;
 			_carDesc.Multiline = true;

@@ -1,7 +1,6 @@
 #define MODULE_USERINTERFACE_MENUS_CARCENTER_CARPROJECTUNLOCKEDVIEW
 
 using System;
-using AOT;
 using System.Collections.Generic;
 
 using Ixtarex.Engine;
@@ -10,11 +9,10 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 
-using UserInterface.FastAccess;
 using UserInterface.Bridges;
-using UserInterface.Utility;
 using UserInterface.Assets;
-using UserInterface.Assets.preloader_icons;
+using Flash = Ixtarex.Engine.UI.Flash;
+using Ixtarex.Aspects;
 
 namespace UserInterface.Menus.CarCenter
 {

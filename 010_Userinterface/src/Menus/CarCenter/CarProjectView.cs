@@ -9,6 +9,8 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Game.Progression;
 using Ixtarex.Engine.UI.Animation;
 using UserInterface.Controls;
+using UserInterface.Utilities;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 
 namespace UserInterface.Menus.CarCenter
 {
@@ -73,7 +75,7 @@ namespace UserInterface.Menus.CarCenter
 			AddChild(_tintScreenColor);
 			// Child order is draw order. The colour copy of the tint is screen-blended over the
 			// plain tint, and the card background and car drawn next sit above both.
-			_tintScreenColor.BlendMode = BlendMode.SCREEN;
+			_tintScreenColor.BlendMode = BlendMode.Screen;
 
 			_bgImage = new BitmapBase();
 			_bgImage.Img = Assets.collection.bg_car_black_white;
@@ -108,7 +110,7 @@ namespace UserInterface.Menus.CarCenter
 			_carMakeName.FontName = "Raleway_SemiBoldItalic";
 			_carMakeName.Align = TextFormatAlign.Left;
 			_carMakeName.VAlign = TextFormatVAlign.Center;
-			_carMakeName.AntiSpillType = AntiSpillType.EXPAND_SPACING;
+			_carMakeName.AntiSpillType = AntiSpillType.Expand;
 			_carMakeName.TextColor = 0xB8F1FF;
 			_carMakeName.FontSize = 30;
 			_carMakeName.Text = "NISSAN";
@@ -122,7 +124,7 @@ namespace UserInterface.Menus.CarCenter
 			_carName.FontName = "Raleway_SemiBoldItalic";
 			_carName.Align = TextFormatAlign.Left;
 			_carName.VAlign = TextFormatVAlign.Center;
-			_carName.AntiSpillType = AntiSpillType.EXPAND_SPACING;
+			_carName.AntiSpillType = AntiSpillType.Expand;
 			_carName.TextColor = 0xB8F1FF;
 			_carName.FontSize = 40;
 			_carName.Text = "VERSA";
@@ -149,7 +151,7 @@ namespace UserInterface.Menus.CarCenter
 			_glowNotif.X = -45;
 			_glowNotif.Y = -80;
 			AddChild(_glowNotif);
-			_glowNotif.BlendMode = BlendMode.ADD;
+			_glowNotif.BlendMode = BlendMode.Add;
 			_glowNotif.Visible = false;
 		}
 
@@ -157,7 +159,7 @@ namespace UserInterface.Menus.CarCenter
 		{
 			// Together with OnFadeOutComplete this makes an endless loop: each 550 ms tween starts
 			// the other when it ends. _glowNotifAnim always holds the tween now running.
-			_glowNotifAnim = Tween.To(_glowNotif, 550, new TweenProperties(new aa<float>(0.5f), 0.0f, Sine.EaseOut)
+			_glowNotifAnim = Tween.To(_glowNotif, 550, new TweenProperties(new { Alpha = 0.5f }, 0.0f, Sine.EaseOut)
 				{
 					OnComplete = OnFadeOutComplete
 				}, null);
@@ -165,7 +167,7 @@ namespace UserInterface.Menus.CarCenter
 
 		void OnFadeOutComplete(object sender)
 		{
-			_glowNotifAnim = Tween.To(_glowNotif, 550, new TweenProperties(new aa<float>(1f), 0.0f, Sine.EaseIn)
+			_glowNotifAnim = Tween.To(_glowNotif, 550, new TweenProperties(new { Alpha = 1f }, 0.0f, Sine.EaseIn)
 				{
 					OnComplete = OnFadeInComplete
 				}, null);
@@ -219,7 +221,7 @@ namespace UserInterface.Menus.CarCenter
 			_lockedLabel.FontName = "rajdhani_semibold";
 			_lockedLabel.Align = TextFormatAlign.Left;
 			_lockedLabel.VAlign = TextFormatVAlign.Center;
-			_lockedLabel.AntiSpillType = AntiSpillType.EXPAND_SPACING;
+			_lockedLabel.AntiSpillType = AntiSpillType.Expand;
 			_lockedLabel.TextColor = 0x4D5053;
 			_lockedLabel.FontSize = 35;
 			_lockedLabel.Text = "lvl";

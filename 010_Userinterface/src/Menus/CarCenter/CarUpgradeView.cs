@@ -34,13 +34,14 @@ using UserInterface.Widgets;
 using Ixtarex.Aspects;
 using Game.Data.Cars.Extensions;
 using Ixtarex.Engine.UI.Flash.Text;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using UserInterface.Menus.HUD;
 using UserInterface.Managers;
 using Game.Components.Cheats;
 using Game.Utils.TokenTables;
 using System.Collections.Generic;
 using System.Linq;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.CarCenter
 {
@@ -67,7 +68,7 @@ namespace UserInterface.Menus.CarCenter
                 // The tween in PrAnim writes this property by its name through reflection, so
                 // renaming it breaks the PR count-up. Each write re-renders the label with the
                 // value rounded to an int.
-                _prLabel.Text = ((int)(_animatedPr.Round())).LocNumber() + " " + LocStringExtensions.LocString("menu.PR");
+                _prLabel.Text = ((int)(Math.Round(_animatedPr))).LocNumber() + " " + LocStringExtensions.LocString("menu.PR");
             }
         }
         [FastAccess]
@@ -237,7 +238,7 @@ namespace UserInterface.Menus.CarCenter
             // The cost strip spans the width to the right of the left panel and is pinned to the
             // bottom.
             _costContainer.AnchorBounds = new Rectangle(0, 0, AnchorBounds.Width - _leftPanel.AnchorBounds.Width, 160);
-            _costContainer.AnchorReference = AnchorReference.ParentSize;
+            _costContainer.AnchorReference = AnchorReference.Parent;
             _costContainer.HAnchor = HorizontalAnchor.LEFT;
             _costContainer.VAnchor = VerticalAnchor.BOTTOM;
             _costContainer.Padding = new Borders(0, 0, 200, 0);
@@ -460,7 +461,7 @@ namespace UserInterface.Menus.CarCenter
             _leftPanel = new ContainerControl();
             AddChild(_leftPanel);
             _leftPanel.AnchorBounds = new Rectangle(0, 0, _leftPanelWidth, AnchorBounds.Height);
-            _leftPanel.AnchorReference = AnchorReference.ParentSize;
+            _leftPanel.AnchorReference = AnchorReference.Parent;
             _leftPanel.HAnchor = HorizontalAnchor.LEFT;
             _leftPanel.VAnchor = VerticalAnchor.CENTER;
 
@@ -671,7 +672,7 @@ namespace UserInterface.Menus.CarCenter
             // The tween runs from the current AnimatedPr to the new power rating over 1000 ms with
             // a quartic ease-out. When it completes, it triggers the full refresh in
             // OnAnimComplete.
-            _prAnim = Tween.To(this, 1000, new TweenProperties(new ReflectionProperty<float>("AnimatedPr", _carInfo.Stats.ToPowerRating()), 0, Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseOut){OnComplete = OnAnimComplete});
+            _prAnim = Tween.To(this, 1000, new TweenProperties(new { AnimatedPr = _carInfo.Stats.ToPowerRating() }, 0, Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseOut){OnComplete = OnAnimComplete});
         }
 
         void StatsAnim(CarUpgradeTrail.Destination destination)
@@ -754,12 +755,12 @@ namespace UserInterface.Menus.CarCenter
 
         void OnFadeInComplete(object sender)
         {
-            _buttonGlowAnim = Tween.To(_buttonGlow, 0.75f * 1000f, new TweenProperties(new ReflectionProperty<float>("Alpha", 0.0f), 0f, Easing.Quartic.EaseOut) { OnComplete = OnFadeOutComplete });
+            _buttonGlowAnim = Tween.To(_buttonGlow, 0.75f * 1000f, new TweenProperties(new { Alpha = 0.0f }, 0f, Easing.Quartic.EaseOut) { OnComplete = OnFadeOutComplete });
         }
 
         void OnFadeOutComplete(object sender)
         {
-            _buttonGlowAnim = Tween.To(_buttonGlow, 0.75f * 1000f, new TweenProperties(new ReflectionProperty<float>("Alpha", 1f), 0f, Easing.Quartic.EaseOut) { OnComplete = OnFadeInComplete });
+            _buttonGlowAnim = Tween.To(_buttonGlow, 0.75f * 1000f, new TweenProperties(new { Alpha = 1f }, 0f, Easing.Quartic.EaseOut) { OnComplete = OnFadeInComplete });
         }
         void StarAnim(CarUpgradeTrail.Destination destination)
         {
@@ -923,9 +924,9 @@ namespace UserInterface.Menus.CarCenter
             CarUpgradeRecipeItem bullet = touchEvent.CurrentTarget as CarUpgradeRecipeItem;
             if (bullet != null)
             {
-                // Only Unlocked or MissingBluePrint parts open the upgrade popup. Taps in other
+                // Only Fulfillable or Insufficient parts open the upgrade popup. Taps in other
                 // states do nothing.
-                if (bullet.State == PlayerProgressionComponent.ECarInfoTierCostState.Unlocked || bullet.State == PlayerProgressionComponent.ECarInfoTierCostState.MissingBluePrint)
+                if (bullet.State == PlayerProgressionComponent.ECarInfoTierCostState.Fulfillable || bullet.State == PlayerProgressionComponent.ECarInfoTierCostState.Insufficient)
                 {
                     // The index is kept so the popup's token and stat difference refer to the same
                     // part.
@@ -1175,7 +1176,7 @@ namespace UserInterface.Menus.CarCenter
             // The backing field is written directly so the next PR tween starts from the displayed
             // value. This avoids running the property setter as well as the label update below.
             _animatedPr = pr;
-            _prLabel.Text = ((int)(pr.Round())).LocNumber() + " " + LocStringExtensions.LocString("menu.PR");
+            _prLabel.Text = ((int)(Math.Round(pr))).LocNumber() + " " + LocStringExtensions.LocString("menu.PR");
         }
 
         void RefreshBlueprints()
@@ -1273,7 +1274,7 @@ namespace UserInterface.Menus.CarCenter
                         // was not Complete before, is Complete now, and no new car was just
                         // loaded. When it plays, SetContent is skipped and PlayCompleteAnim
                         // receives the new data instead.
-                        if (bullet.Data != null && bullet.State != PlayerProgressionComponent.ECarInfoTierCostState.Complete && tmpState == PlayerProgressionComponent.ECarInfoTierCostState.Complete && !fromSetContent)
+                        if (bullet.Data != null && bullet.State != PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled && tmpState == PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled && !fromSetContent)
                         {
                             needsToPlayAnim = true;
                         }
@@ -1309,7 +1310,7 @@ namespace UserInterface.Menus.CarCenter
                         }
 
 
-                        if (tmpState != PlayerProgressionComponent.ECarInfoTierCostState.Complete)
+                        if (tmpState != PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled)
                         {
                             allCompleted = false;
                         }
@@ -1335,7 +1336,7 @@ namespace UserInterface.Menus.CarCenter
                     _buttonGlow.Alpha = 1.0f;
                     // The tween fades alpha from 1 to 0 over 750 ms. Its completion callbacks then
                     // keep alternating 0→1 and 1→0 every 750 ms until the tween is stopped.
-                    _buttonGlowAnim = Tween.To(_buttonGlow, 0.75f * 1000f, new TweenProperties(new ReflectionProperty<float>("Alpha", 0.0f), 0f, Easing.Circular.EaseOut) { OnComplete = OnFadeOutComplete });
+                    _buttonGlowAnim = Tween.To(_buttonGlow, 0.75f * 1000f, new TweenProperties(new { Alpha = 0.0f }, 0f, Easing.Circular.EaseOut) { OnComplete = OnFadeOutComplete });
                 }
                 _buttonGlow.Visible = true;
                 // The tier label and the tier-up button share the tier bar, so only one of them is

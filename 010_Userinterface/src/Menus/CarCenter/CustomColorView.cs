@@ -65,7 +65,7 @@ namespace UserInterface.Menus.CarCenter
 
             ContainerControl rightPanel = new ContainerControl();
             rightPanel.AnchorBounds = new Rectangle(0, 0, _rightPanelWidth, height);
-            rightPanel.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Global;
+            rightPanel.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport;
             rightPanel.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Middle;
             rightPanel.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Right;
             rightPanel.Padding = new Borders(0, 0, 0, 0);
@@ -77,7 +77,7 @@ namespace UserInterface.Menus.CarCenter
             rightPanel.AddChild(panel);
             
             NineSliceSprite bg = new NineSliceSprite("Menus/assets/png/" + Assets.common.panel_bg, panel.AnchorBounds.Width, panel.AnchorBounds.Height, 0, 0, 0, 0);
-            Colorize.Tint(bg, 674443, tintPercentage: 100);
+            Colorize.Tint(bg, 674443, amount: 100);
             panel.AddChild(bg);
 
             FancyButton buttonConfirm = MenuUtils.CreateDefaultNineSliceButton(400, _tabHeight, "//Confirm");
@@ -166,7 +166,7 @@ namespace UserInterface.Menus.CarCenter
             // Must run before onColorChanged so listeners receive the updated preset.
             CustomizationComponent.UpdatePreset(_currentCustomPreset, _currentPreset);
 
-            Colorize.Tint(_currentColor, color.ToARGB(), tintPercentage: 100);
+            Colorize.Tint(_currentColor, color.ToARGB(), amount: 100);
             onColorChanged?.Invoke(_currentPreset);
         }
 
@@ -184,7 +184,7 @@ namespace UserInterface.Menus.CarCenter
                 case CarPart.Secondary:
                     // With the PaintedEdge shader the secondary colour is the edge colour;
                     // otherwise it is the custom main colour.
-                    _colorPicker.color = _currentCustomPreset.Shader == CustomizationComponent.ShaderType.PaintedEdge ? _currentPreset.EdgeColorBody.ToColor32() : _currentPreset.MainColorCustom.ToColor32();
+                    _colorPicker.color = _currentCustomPreset.Shader == CustomizationComponent.ShaderType.TwoTone ? _currentPreset.EdgeColorBody.ToColor32() : _currentPreset.MainColorCustom.ToColor32();
                     break;
             }
         }
@@ -214,7 +214,7 @@ namespace UserInterface.Menus.CarCenter
             }
 
             HorizontalLayout layout = new HorizontalLayout();
-            layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Middle;
+            layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
             layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Middle;
             layout.Container = content;
             layout.UpdateLayout();
@@ -244,7 +244,7 @@ namespace UserInterface.Menus.CarCenter
             // 0xFFFFFF is the default and means no tint, so a white tint can't be requested
             // through this parameter.
             if(bgColor != 0xFFFFFF)
-                Colorize.Tint(bg, bgColor, tintPercentage: 100);
+                Colorize.Tint(bg, bgColor, amount: 100);
             skin.AddChild(bg);
 
             Textfield _category_textfield = new Textfield();
@@ -253,9 +253,9 @@ namespace UserInterface.Menus.CarCenter
             // The label starts 68 in from the left and its width is cut by the same amount so it
             // ends at the right edge of the tab.
             _category_textfield.X = 68;
-            _category_textfield.Align = TextFormatAlign.TEXTALIGNLEFT;
-            _category_textfield.VAlign = TextFormatVAlign.TEXTVALIGNMIDDLE;
-            _category_textfield.AntiSpillType = AntiSpillType.TextAntiSpillType_ALL;
+            _category_textfield.Align = TextFormatAlign.Left;
+            _category_textfield.VAlign = TextFormatVAlign.Center;
+            _category_textfield.AntiSpillType = AntiSpillType.None;
             _category_textfield.FontSize = 35;
             _category_textfield.Width = width - 68;
             _category_textfield.Height = height;

@@ -1,14 +1,9 @@
-using Fabric;
+using Ixtarex.Aspects;
 using Game.Components;
-using Game.Components.Car;
-using Game.Components.Core;
 using Game.Components.Gameplay;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
 using Game.Extensions;
-using Game.Helpers;
-using Game.Services;
-using Game.Singletons;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -16,15 +11,10 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Text;
-using Ixtarex.UniRx;
 using Ixtarex.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UserInterface.Attributes;
-using UserInterface.Menus.CarCenter.Components;
-using UserInterface.Menus.Common.Dialogs;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 
@@ -114,7 +104,7 @@ namespace UserInterface.Menus.CarCenter
 			base.AnchorBounds = new Rectangle(0f, 0f, width, height);
 			_outOfMeshSprite = new ImageSprite();
 			_outOfMeshSprite.ImageBounds = new Rectangle(0f, 0f, _outOfMeshSize, _outOfMeshSize);
-			_outOfMeshSprite.ScaleMode = ScaleMode.HCenter;
+			_outOfMeshSprite.ScaleMode = ScaleMode.ShowAll;
 			_outOfMeshSprite.MouseEnabled = (_outOfMeshSprite.MouseChildren = false);
 			_outOfMeshSprite.Visible = false;
 			Colorize.Tint(_outOfMeshSprite, 12977413u, 100);
@@ -142,9 +132,9 @@ namespace UserInterface.Menus.CarCenter
 			_colorPicker = new HSLCircularColorPicker(
 				width:togglePanel.Content.AnchorBounds.Width - 200f, 
 				height:togglePanel.Content.AnchorBounds.Height - _currentColor.Y - _currentColor.Height - 200f, 
-				value:5, 
-				saturation:95, 
-				thickness:40f
+				minLightness:5, 
+				maxLightness:95, 
+				sliderHeight:40f
 				);
 			_colorPicker.X = (togglePanel.Content.AnchorBounds.Width - _colorPicker.AnchorBounds.Width) / 2f;
 			_colorPicker.Y = _currentColor.Height + _currentColor.Y + 20f;
@@ -189,7 +179,7 @@ namespace UserInterface.Menus.CarCenter
 			base.NeedsAdvance = true;
 			// Live rendering is used while the editor is open. Hide restarts the projector with
 			// its default settings and redraws the stored set.
-			_projector.StartProjector(DecalProjector.ProjectorMode.LiveRendering, DecalProjector.Resolution._1024x1024);
+			_projector.StartProjector(DecalProjector.ProjectorMode.Edit, DecalProjector.Resolution.R1024);
 			// The collider is created on demand and removed again in Hide and OnRemoved, so it
 			// only exists while the editor is open.
 			_carCollider = _carColliderObj?.GetComponent<LegacyMeshColliderComponent>();
@@ -689,7 +679,7 @@ namespace UserInterface.Menus.CarCenter
 			// Magnification grows with the drag distance beyond the radius and shrinks inside it,
 			// and is always kept between 0.1 and 1.5.
 			_projector.Projector.Magnification = GameMath.Clamp(_startScale + moveDistance * _projector.ScaleSpeed, _minProjectorSize, _maxProjectorSize);
-			Angle add = pos.ToAngle();
+			Angle add = Vector2Ext.ToAngle(pos);
 			// Roll is relative: the angle at touch start plus the drag vector's angle, so each
 			// drag continues from the current rotation.
 			Angle rollAngle = _startAngle + add;

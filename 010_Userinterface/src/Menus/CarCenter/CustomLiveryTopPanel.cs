@@ -4,7 +4,6 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.MilliDom;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;

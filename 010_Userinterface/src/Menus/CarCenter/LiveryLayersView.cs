@@ -13,8 +13,6 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Game;
 using Game.Components.PlayerProfile;
-using Game.Components.UserProfile;
-using Debug = Ixtarex.Logs.Debug;
 using UserInterface.Controls;
 using Ixtarex.Aspects;
 

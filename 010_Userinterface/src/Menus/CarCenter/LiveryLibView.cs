@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.VSSFramework;
 using UserInterface.Menus.CarCenter.Customization.SubViews.Liveries;
 
 namespace UserInterface.Menus.CarCenter
@@ -123,8 +122,8 @@ namespace UserInterface.Menus.CarCenter
 
             //-- Creating the layout of the list to put it inside the content container
             _layout = new VerticalLayout();
-            _layout.HAnchor = HorizontalAnchor.HA_CENTER;
-            _layout.VAnchor = VerticalAnchor.VA_TOP;
+            _layout.HAnchor = HorizontalAnchor.Center;
+            _layout.VAnchor = VerticalAnchor.Top;
 
             // Assigning the mask to the scrollpane
             _scrollPane.Mask = mask;

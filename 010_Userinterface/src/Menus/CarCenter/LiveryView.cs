@@ -83,7 +83,7 @@ namespace UserInterface.Menus.CarCenter
 			base.AddChild(this._spriteContainer);
 			this._sprite = new ImageSprite();
 			this._sprite.ImageBounds = new Rectangle(0f, 0f, this._spriteContainer.AnchorBounds.Width, this._spriteContainer.AnchorBounds.Height);
-			this._sprite.ScaleMode = ScaleMode.RESIZE_NOSCALING;
+			this._sprite.ScaleMode = ScaleMode.NoScale;
 			ImageSprite sprite = this._sprite;
 			float x = this._sprite.ImageBounds.Width / 2f;
 			float y = this._sprite.ImageBounds.Height / 2f;

@@ -1,4 +1,3 @@
-using Game.Assets;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
 using Game.Utils;
@@ -11,19 +10,18 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Mgine.ResourceManager;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using UserInterface.Bridges;
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
 using UserInterface.Menus.CarCenter.MakeMenuComponents;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
-using UserInterface.Widgets.FancyButton;
+using static UserInterface.Widgets.FancyButton;
 using UserInterface.Widgets.FlatGrey;
 
 namespace UserInterface.Menus.CarCenter
@@ -75,7 +73,7 @@ namespace UserInterface.Menus.CarCenter
 
             var windowSize = MenuUtils.GetMenuSize(localViewport, 0, 0);
             _window = new TopBarWindow(windowSize.X, windowSize.Y, "menu.AUTOMAKER_HUB".LocString(), TopBarWindow.Style.LargeMenu);
-            _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.LocalViewport;
+            _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport;
             _window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
             _window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
             _window.Name = "window"; //Name is for artists. Developers can use DebugName!
@@ -102,7 +100,7 @@ namespace UserInterface.Menus.CarCenter
             _topContainer = new ContainerControl();
             _topContainer.AnchorBounds = new Rectangle(0, 0,
                 _window.content.AnchorBounds.Width, 410);
-            _topContainer.AnchorReference = AnchorReference.LocalViewport;
+            _topContainer.AnchorReference = AnchorReference.Viewport;
             _topContainer.HAnchor = HorizontalAnchor.Center;
             _topContainer.VAnchor = VerticalAnchor.Top; 
             _window.content.AddChild(_topContainer);
@@ -128,7 +126,7 @@ namespace UserInterface.Menus.CarCenter
             _bottomContainer.AnchorBounds = new Rectangle(0, 0,
                 _window.content.AnchorBounds.Width,
                 _window.content.AnchorBounds.Height - _topContainer.AnchorBounds.Height);
-            _bottomContainer.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.LocalViewport;
+            _bottomContainer.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport;
             _bottomContainer.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
             _bottomContainer.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Bottom;
             _window.content.AddChild(_bottomContainer);

@@ -10,7 +10,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Transform;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 
@@ -70,7 +69,7 @@ namespace UserInterface.Menus.CarCenter {
 
             ContainerControl container = new ContainerControl();
             container.AnchorBounds = new Rectangle(0f, 0f, _rightPanelWidth, height);
-            container.AnchorReference = AnchorReference.PARENT;
+            container.AnchorReference = AnchorReference.Parent;
             container.VAnchor = VerticalAnchor.BOTTOM;
             container.HAnchor = HorizontalAnchor.RIGHT;
             container.Padding = new Borders(0, 0, 0, 0);
@@ -101,7 +100,7 @@ namespace UserInterface.Menus.CarCenter {
             OfficialColorView.height = 0.6f * presetWidth;
 
             var layout = new GridLayout();
-            layout.Orientation = GridLayout.GridLayoutOrientation.COL;
+            layout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             layout.CellWidth = OfficialColorView.width;
             layout.CellHeight = OfficialColorView.height;
             layout.VSpacing = _presetsSpacing;
@@ -225,7 +224,7 @@ namespace UserInterface.Menus.CarCenter {
             this._name.FontSize = 45;
             this._name.FontName = "rajdhani_semibold";
             this._name.TextColor = 0xFFFFFFu;
-            this._name.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.SHRINK;
+            this._name.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Squeeze;
             this._name.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
             this._name.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
             AddChild(this._name);

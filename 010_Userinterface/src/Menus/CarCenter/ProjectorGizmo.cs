@@ -32,7 +32,7 @@ namespace UserInterface.Menus.CarCenter
             this.Radius = width / 2f;
             ImageSprite imageSprite = new ImageSprite();
             imageSprite.ImageBounds = new Rectangle(0f, 0f, width, height);
-            imageSprite.ScaleMode = ScaleMode.RESIZE_NOSCALING;
+            imageSprite.ScaleMode = ScaleMode.NoScale;
             imageSprite.Path = "Menus/assets/png/" + Assets.car_customization.wheel_circle;
             imageSprite.MouseChildren = false;
             imageSprite.MouseEnabled = false;

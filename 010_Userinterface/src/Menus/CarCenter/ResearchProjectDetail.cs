@@ -7,11 +7,10 @@ using Game.Components.Gameplay;
 using Game.Components.Graphics;
 using Game.Components.Graphics.MenuRoom;
 using Game.Components.Graphics._2D;
-using Game.Components.Player;
+using Ixtarex.Engine.UI.Flash.Text;
 using Game.Components.PlayerProfile;
 using Game.Components.Settings;
 using Game.Data.Cars;
-using Game.Data.UnityTables.MenuRoom;
 using Game.UI;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -25,7 +24,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Logs;
@@ -419,7 +417,7 @@ namespace UserInterface.Menus.CarCenter
 			float _assemblyWidth = 1370;
 			_assemblyContainer = new ContainerControl();
 			_assemblyContainer.AnchorBounds = new Rectangle(0, 0, _assemblyWidth, 125);
-			_assemblyContainer.AnchorReference = AnchorReference.Component;
+			_assemblyContainer.AnchorReference = AnchorReference.Parent;
 			_assemblyContainer.HAnchor = HorizontalAnchor.Left;
 			_assemblyContainer.VAnchor = VerticalAnchor.Bottom;
 
@@ -717,6 +715,7 @@ namespace UserInterface.Menus.CarCenter
 		}
 	}
 
+#if RESEARCH_ASSEMBLY_PART_REPEAT
 	namespace ResearchProjectDetailComponents
 	{
 		[FastAccess]
@@ -761,4 +760,5 @@ namespace UserInterface.Menus.CarCenter
 			}
 		}
 	}
+#endif
 }

@@ -1,8 +1,4 @@
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Book;
-using Game.Components.PlayerProfile.Catalog;
-using Game.Components.Profile;
-using Game.Components.Profile.Item;
 using System;
 
 namespace UserInterface.Menus.CarCenter

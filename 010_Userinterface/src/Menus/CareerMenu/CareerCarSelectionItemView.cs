@@ -5,7 +5,6 @@ using Game.Data.Cars.Extensions;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.Components;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -14,13 +13,13 @@ using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Menus.Innovation.Important;
+using UserInterface.Utilities;
 using UserInterface.Menus.Racing;
-using UserInterface.Components.Canvas;
 using static UserInterface.Assets.collection;
 
 namespace UserInterface.Menus.CareerMenu
 {
+    using PlayerProfile = Game.Components.PlayerProfile;
     [Fast]
     internal class CareerCarSelectionItemView : ContainerControl
     {
@@ -132,7 +131,7 @@ namespace UserInterface.Menus.CareerMenu
             _carContainer.AddChild(_tintScreenColor);
             // Screen blend of a second copy of the same art over the plain one lets the tint
             // lighten it.
-            _tintScreenColor.BlendMode = BlendMode.SCREEN;
+            _tintScreenColor.BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode.Screen;
 
             _tintScreenColor.X = _tintScreen.X = _bgUnlocked.X = 7;
             _tintScreenColor.Y = _tintScreen.Y = _bgUnlocked.Y = 10;
@@ -164,14 +163,14 @@ namespace UserInterface.Menus.CareerMenu
             _prValue.Name = "_prValue";
             _prValue.FontName = "rajdhani_semibold";
             _prValue.Align = TextFormatAlign.RIGHT;
-            _prValue.VAlign = TextFormatVAlign.MIDDLE;
+            _prValue.VAlign = TextFormatVAlign.Center;
             _prValue.FontSize = 30;
             _prValue.TextColor = 0xFFFFFF;
             _prValue.Filters = TextColors.BlueShadow;
 
             _prValue.Width = _bgPr.Width;
             _prValue.Height = _bgPr.Height;
-            _prValue.AntiSpillType = AntiSpillType.STRONG_FILTER;
+            _prValue.AntiSpillType = AntiSpillType.None;
             _prValue.Text = "_prValue";
             _prValue.Y = _bgPr.Y;
             _prValue.X = _bgPr.X;

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Game;
 using Game.Components;
-using Game.Components.Gameplay.Cinematics;
 using Game.Components.Gameplay.MiniGames;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Graphics.MenuRoom;
-using Game.Components.Graphics.MenuRoom.Camera;
-using Game.Components.Graphics.MenuRoom.CustomizationCar;
-using Game.Components.Graphics.MenuRoom.Materials;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
@@ -20,7 +16,6 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Core;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
@@ -41,7 +36,6 @@ using UserInterface.Managers;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.CarCenter.Customization;
 using UserInterface.Menus.CarCenter.CarUpgrade;
-using UserInterface.Menus.CarCenter.Factories;
 using UserInterface.Menus.CarCenter.Utils;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.HUD.Controls;
@@ -228,7 +222,7 @@ namespace UserInterface.Menus.CareerMenu
 
             GameDll.World.GetProfileComponent<PlayerProgressionComponent>().OnCarInfoStateChanged -= OnCarChanged;
 
-            _interactions.ClearRegisteredControl(MenusTypes.CAREER_CAR_INFORMATION);
+            _interactions.ClearRegisteredControl(MenusTypes.RaceCarSelectionStartRaceButton);
             Stage.StageResized -= OnResize;
 
         }
@@ -244,7 +238,7 @@ namespace UserInterface.Menus.CareerMenu
             _interactions = Stage.GetRoot()?.GetBridge<MenuInteractions>();
 
             var viewport = this.LocalViewport;
-            _safeAreaInsets = PlatformInfo.GetSafeAreaInsets();
+            _safeAreaInsets = PlatformInfo.SafeArea;
 
             AnchorBounds = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
@@ -318,7 +312,7 @@ namespace UserInterface.Menus.CareerMenu
 
             _keysButton = new CurrencyButton(290, 90, Constants.CURRENCYID_KEYS);
             _keysButton.Name = "btn_keys";
-            _keysButton.AnchorReference = AnchorReference.Stage;
+            _keysButton.AnchorReference = AnchorReference.Parent;
             _keysButton.HAnchor = HorizontalAnchor.Right;
             _keysButton.VAnchor = VerticalAnchor.Top;
             // The keys button is anchored top-right of the stage; the large right padding moves it
@@ -433,7 +427,7 @@ namespace UserInterface.Menus.CareerMenu
             _carMake.FontSize = 45;
             _carMake.Width = this._leftPanelHeader.AnchorBounds.Width;
             _carMake.Height = 50;
-            _carMake.AntiSpillType = AntiSpillType.DilateErode;
+            _carMake.AntiSpillType = AntiSpillType.None;
             _carMake.FontName = "Raleway_SemiBoldItalic";
             _carMake.TextColor = 0xffffff;
             _carMake.Align = TextFormatAlign.Left;
@@ -451,7 +445,7 @@ namespace UserInterface.Menus.CareerMenu
             _carName.FontSize = 50;
             _carName.Width = this._leftPanelHeader.AnchorBounds.Width;
             _carName.Height = 55;
-            _carName.AntiSpillType = AntiSpillType.DilateErode;
+            _carName.AntiSpillType = AntiSpillType.None;
             _carName.FontName = "Raleway_SemiBoldItalic";
             _carName.TextColor = 0xffffff;
             _carName.Align = TextFormatAlign.Left;
@@ -482,7 +476,7 @@ namespace UserInterface.Menus.CareerMenu
             // Bottom-aligns the rating box inside the 200-high header: 200 - 75 = 125.
             _prContainer.Y = _leftPanelHeader.AnchorBounds.Height - _prContainer.AnchorBounds.Height;
             this._leftPanelHeader.AddChild(_prContainer);
-            SkewedMask prBg = new SkewedMask(460, 75);
+            SkewedMask prBg = new SkewedMask(460, 75, 11);
             prBg.Alpha = .5f;
             _prContainer.AddChild(prBg);
 
@@ -491,7 +485,7 @@ namespace UserInterface.Menus.CareerMenu
             _prValue.FontSize = 50;
             _prValue.Width = _prContainer.AnchorBounds.Width;
             _prValue.Height = _prContainer.AnchorBounds.Height;
-            _prValue.AntiSpillType = AntiSpillType.DilateErode;
+            _prValue.AntiSpillType = AntiSpillType.None;
             _prValue.FontName = "rajdhani_semibold";
             _prValue.TextColor = 0xffffff;
             _prValue.Align = TextFormatAlign.Right;
@@ -577,7 +571,7 @@ namespace UserInterface.Menus.CareerMenu
             this._startRaceBtn.onClick += OnStartRaceBtnClicked;
             this._rightPanelContainer.AddChild(this._startRaceBtn);
 
-            _interactions.RegisterControl<FancyButton>(MenusTypes.CAREER_CAR_INFORMATION, this._startRaceBtn);
+            _interactions.RegisterControl<FancyButton>(MenusTypes.RaceCarSelectionStartRaceButton, this._startRaceBtn);
         }
 
         /// <summary>
@@ -601,7 +595,7 @@ namespace UserInterface.Menus.CareerMenu
             }
 
             _racingConfig.carId = _cars.ElementAt<PlayerProgressionComponent.ICarInfo>(0).Data.CarID;
-            this._prBox.SetContent((float)_prRecommendedValue);
+            this._prBox.SetContent(_prRecommendedValue);
             this._carsScrollList.ItemCount = _cars.Count<PlayerProgressionComponent.ICarInfo>();
             this.CurrentCar = _cars.ElementAt<PlayerProgressionComponent.ICarInfo>(0);
             this.SetSelectedData(_cars.ElementAt<PlayerProgressionComponent.ICarInfo>(0));
@@ -775,7 +769,7 @@ namespace UserInterface.Menus.CareerMenu
             var raceCost = _racingProgression.GetCostForRace(ref raceInformation);
             // RaceCostValidate receives whether the purchase went through. Only a successful
             // launch leaves input disabled, because the menus above the HUD are popped.
-            _racingProgression.Inventory.PurchaseIfNeeded(raceCost.Select(c => c.Token.ID).ToList(), raceCost.Select(c => c.Amount).ToList(), InventoryComponent.OperationContext.EReason.CareerRace, RaceCostValidate, "RaceCareer");
+            _racingProgression.Inventory.PurchaseIfNeeded(raceCost.Select(c => c.Token.ID).ToList(), raceCost.Select(c => c.Amount).ToList(), InventoryComponent.OperationContext.EReason.Racing, RaceCostValidate, "RaceCareer");
         }
 
         private async void RaceCostValidate(bool valid)
@@ -789,7 +783,7 @@ namespace UserInterface.Menus.CareerMenu
 
                     switch (result)
                     {
-                        case RacingProgression.StartRaceResult.Ok:
+                        case RacingProgression.StartRaceResult.Success:
                             GameDll.World.GetGlobalComponent<AudioGlobalActorComponent>()?.StartAction("Play_sfx_career_start_race");
                             var hud = menuStack.GetMenuByType(typeof(HUD.HUD)) as HUD.HUD;
                             hud.IsGoingToLoad = true;
@@ -798,7 +792,7 @@ namespace UserInterface.Menus.CareerMenu
                         default:
                             // Results ordered below Ok raise a generic game error. Results above
                             // Ok just re-enable input.
-                            if (result < RacingProgression.StartRaceResult.Ok)
+                            if (result < RacingProgression.StartRaceResult.Success)
                             {
                                 GameDll.World?.GetGlobalComponent<GameComponent>()?.RaiseGameError(new UnknownError());
                             }
@@ -822,7 +816,7 @@ namespace UserInterface.Menus.CareerMenu
             // The list leaves 255 units on the right for the start panel. Its inner area is
             // narrowed by another 255.
             _listContainer.AnchorBounds = new Rectangle(0, 0, this.AnchorBounds.Width - 255f, _listHeight);
-            _listContainer.AnchorReference = AnchorReference.Stage;
+            _listContainer.AnchorReference = AnchorReference.Parent;
             _listContainer.HAnchor = HorizontalAnchor.Left;
             _listContainer.VAnchor = VerticalAnchor.Bottom;
             this.AddChild(_listContainer);
@@ -831,7 +825,7 @@ namespace UserInterface.Menus.CareerMenu
             // A negative spacing makes adjacent car cards overlap by 30 units.
             layout.HSpacing = -30;
             layout.HAnchor = HorizontalAnchor.Left;
-            layout.VAnchor = VerticalAnchor.Middle;
+            layout.VAnchor = VerticalAnchor.Center;
             //Create the listArea
             var listArea = new Rectangle(_listContainer.AnchorBounds.X, _listContainer.AnchorBounds.Y, _listContainer.AnchorBounds.Width - 255f, _listContainer.AnchorBounds.Height);
             var outer = _listContainer.AnchorBounds;
@@ -962,7 +956,7 @@ namespace UserInterface.Menus.CareerMenu
             sortLabel.TextColor = 0x617B9D;
             sortLabel.Width = sortBg.Width - 20;
             sortLabel.Height = sortBg.Height;
-            sortLabel.AntiSpillType = AntiSpillType.DilateErode;
+            sortLabel.AntiSpillType = AntiSpillType.None;
             sortLabel.Text = "menu.SORT_BY".LocString();
             sortLabel.Y = sortBg.Y;
             sortLabel.X = sortBg.X;
@@ -1006,7 +1000,7 @@ namespace UserInterface.Menus.CareerMenu
                 textii.X = textMargins;
                 textii.Width = newButton.AnchorBounds.Width - textMargins * 2;
                 textii.Height = newButton.AnchorBounds.Height;
-                textii.AntiSpillType = AntiSpillType.Erode;
+                textii.AntiSpillType = AntiSpillType.None;
                 textii.Multiline = false;
                 textii.HtmlText = text;
                 newButton.additionalContent.AddChild(textii);

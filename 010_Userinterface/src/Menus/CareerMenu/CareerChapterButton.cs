@@ -100,11 +100,11 @@ namespace UserInterface.Menus.CareerMenu
             // Label fills the 27 units above the strip, so vertical centering puts the text in
             // that band.
             _lockStateChapterLabel.Height = _bgSelected.Y;
-            _lockStateChapterLabel.AntiSpillType = AntiSpillType.ANTI_SPILL_USER;
+            _lockStateChapterLabel.AntiSpillType = AntiSpillType.None;
             _lockStateChapterLabel.FontName = "rajdhani_semibold";
             _lockStateChapterLabel.TextColor = 0xd9e8f2;
-            _lockStateChapterLabel.Align = TextFormatAlign.CENTER;
-            _lockStateChapterLabel.VAlign = TextFormatVAlign.CENTER;
+            _lockStateChapterLabel.Align = TextFormatAlign.Center;
+            _lockStateChapterLabel.VAlign = TextFormatVAlign.Center;
 
             _lockStateChapterLabel.MouseEnabled = false;
 
@@ -121,8 +121,8 @@ namespace UserInterface.Menus.CareerMenu
                 "Menus/assets/png/" + Assets.tle.img_trophy_gold,
                 _bg.Width * 0.12f,
                 2,
-                TextFormatAlign.CENTER,
-                TextFormatVAlign.RIGHT,
+                TextFormatAlign.Center,
+                TextFormatVAlign.Center,
                 true);
 
             // Placeholder count until SetContent writes the real requirement.

@@ -1,6 +1,5 @@
 using Game.Data;
 using Game.Data.Cars;
-using Game.Systems;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
@@ -8,24 +7,18 @@ using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Core;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Text;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Utils;
-using UserInterface.Widgets.Chapter;
-using UserInterface.Widgets.FancyButton;
+using static UserInterface.Widgets.FancyButton;
 using UserInterface.Widgets.FlatGrey;
 //----------------------------
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Flash.Events;
-using Game.Logic.Cinematics;
 using Ixtarex.Engine.UI.Sprites;
 
 #pragma warning disable 649
@@ -57,9 +50,9 @@ namespace UserInterface.Menus.CareerMenu
 
 			// Anchor the window to the viewport centre before laying it out, so its width is known
 			// when OnPush computes the slide target.
-			_window.AnchorReference = AnchorReference.VIEWPORT;
-			_window.HAnchor = HorizontalAnchor.CENTER;
-			_window.VAnchor = VerticalAnchor.CENTER;
+			_window.AnchorReference = AnchorReference.Viewport;
+			_window.HAnchor = HorizontalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Center;
 			_window.UpdateLayout();
 			_window.SetTitle("menu.COMING_SOON".LocString().ToLocalUpper());
 #pragma warning disable 169

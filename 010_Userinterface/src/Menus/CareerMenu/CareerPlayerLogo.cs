@@ -12,6 +12,7 @@ using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.EmpireBrand;
 using UserInterface.Utilities;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.CareerMenu
 {
@@ -56,7 +57,7 @@ namespace UserInterface.Menus.CareerMenu
 
             PlayerProfileBridge playerProfileBridge = root.GetBridge<PlayerProfileBridge>();
 
-            _logo = new EmpireLogo(useImageCache: false);
+            _logo = new EmpireLogo();
             _logo.LogoData = new Game.Components.PlayerProfile.PlayerProfileComponent.EmpireLogoData(playerProfileBridge.PlayerProfile.EmpireLogo);
             _logo.Height = 116;
             // Match the horizontal scale to the vertical scale that setting Height produced, so

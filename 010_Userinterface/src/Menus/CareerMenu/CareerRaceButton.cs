@@ -172,13 +172,13 @@ namespace UserInterface.Menus.CareerMenu
             Name = "_blueprintAmountLabel",
             FontSize = 15,
             Width = _bluePrintBG.Width - _bg.Width * 0.5f,
-            AntiSpillType = Flash::Text.AntiSpillType.HINTING_OR_NORMAL,
+            AntiSpillType = Flash::Text.AntiSpillType.None,
             FontName = "rajdhani_semibold",
             TextColor = 14281206,
             Align = Flash::Text.TextFormatAlign.RIGHT,
-            VAlign = Flash::Text.TextFormatVAlign.BOTTOM
+            VAlign = Flash::Text.TextFormatVAlign.Bottom
         };
-        _blueprintAmountLabel.AntiSpillType = Flash::Text.AntiSpillType.NONE;
+        _blueprintAmountLabel.AntiSpillType = Flash::Text.AntiSpillType.None;
         _blueprintAmountLabel.MouseEnabled = false;
         _blueprintAmountLabel.Text = "x12";
         _blueprintAmountLabel.Y = _bluePrintBG.Y + _bluePrintBG.Height * 0.75f;
@@ -219,11 +219,11 @@ namespace UserInterface.Menus.CareerMenu
     Name = "_levelLabel",
     FontSize = 40,
     Width = AnchorBounds.Width,
-    AntiSpillType = Flash::Text.AntiSpillType.HINTING_OR_NORMAL,
+    AntiSpillType = Flash::Text.AntiSpillType.None,
     FontName = "rajdhani_semibold",
     TextColor = 14280946,
     Align = Flash::Text.TextFormatAlign.RIGHT,
-    VAlign = Flash::Text.TextFormatVAlign.TOP,
+    VAlign = Flash::Text.TextFormatVAlign.Top,
     MouseEnabled = false,
     Text = "2/3"
    };
@@ -236,11 +236,11 @@ namespace UserInterface.Menus.CareerMenu
                 Width = AnchorBounds.Width,
                 Height = 45,
                 FontSize = 32,
-                AntiSpillType = Flash::Text.AntiSpillType.HINTING,
+                AntiSpillType = Flash::Text.AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 651541,
                 Align = Flash::Text.TextFormatAlign.RIGHT,
-                VAlign = Flash::Text.TextFormatVAlign.BOTTOM,
+                VAlign = Flash::Text.TextFormatVAlign.Bottom,
                 MouseEnabled = false,
                 Multiline = false,
                 Text = "menu.FREE_PRACTICE".LocString(),
@@ -269,8 +269,8 @@ namespace UserInterface.Menus.CareerMenu
     Height = _lockedConditionContainer.AnchorBounds.Height,
     FontName = "rajdhani_semibold",
     TextColor = 16537461,
-    Align = Flash::Text.TextFormatAlign.LEFT,
-    VAlign = Flash::Text.TextFormatVAlign.BOTTOM,
+    Align = Flash::Text.TextFormatAlign.Left,
+    VAlign = Flash::Text.TextFormatVAlign.Bottom,
     Multiline = true,
     MouseEnabled = false,
     Text = "90 000 PR"
@@ -400,7 +400,7 @@ namespace UserInterface.Menus.CareerMenu
     }
     _freePractice.Visible = false;
     // The race counts as complete on a first-place finish or with all three trophies.
-    if (progression.trophies == GamePlay::MiniGames.racing.RacingProgression.RaceProg.RaceTrophy.COMPLETED_FIRST_PLACE || progression.trophiesCnt == 3)
+    if (progression.trophies == GamePlay::MiniGames.racing.RacingProgression.RaceProg.RaceTrophy.All || progression.trophiesCnt == 3)
     {
      _completeCheckmark.Visible = true;
      _raceTypeIco.Alpha = 0.5f;
@@ -431,24 +431,23 @@ namespace UserInterface.Menus.CareerMenu
    switch(reason)
    {
     case Data::Race.EInvalidRaceReason.CarAlreadyUnlocked:isLocked = false;break;
-    case Data::Race.EInvalidRaceReason.CarNotUnlocked:
+    case Data::Race.EInvalidRaceReason.MissingCar:
      showConditionCnt = true;
      // racingProgression is read only in this case, so callers may pass null for other reasons
      // only.
      conditionStr = racingProgression.GetCarInfo(_data.CarIdRequired).Data.LongName.LocString().ToLocalUpper();
      break;
-    case Data::Race.EInvalidRaceReason.CarClassNotMatching:
+    case Data::Race.EInvalidRaceReason.InvalidCarClass:
      showConditionCnt = true;
      conditionStr = "menu.CAR_CLASS".LocString() + " " + _data.CarClassRequired;
      break;
     // Missing blueprints or money lock the tile but show no condition line.
-    case Data::Race.EInvalidRaceReason.NotEnoughBlueprints:break;
-    case Data::Race.EInvalidRaceReason.NotEnoughMoney:break;
-    case Data::Race.EInvalidRaceReason.PPNotReached:
+    case Data::Race.EInvalidRaceReason.MissingToken:break;
+    case Data::Race.EInvalidRaceReason.InsuffisantPP:
      showConditionCnt = true;
      conditionStr = _data.PlayerCarPPRequired + "menu.PR".LocString();
      break;
-    case Data::Race.EInvalidRaceReason.NoError:isLocked = false;break;
+    case Data::Race.EInvalidRaceReason.None:isLocked = false;break;
    }
    _lockedConditionContainer.Visible = showConditionCnt;
    // Assigning Locked refreshes the backgrounds, lock icon and alpha.

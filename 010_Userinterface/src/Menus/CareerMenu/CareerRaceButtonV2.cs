@@ -5,16 +5,12 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Game.Managers;
-using Game.Managers.Gameplay;
 using Game.Data;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Gameplay;
-using Game.Localization;
 using Game.Utils;
 using UserInterface.Assets;
 using UserInterface.Components.Generic;
-using UserInterface.Components.Generic.Reward;
 using UserInterface.Controls;
 using UserInterface.Config;
 using UserInterface.Utilities;
@@ -209,12 +205,12 @@ namespace UserInterface.Menus.CareerMenu
                 FontSize = 70,
                 Width = _conditionContainer.AnchorBounds.Width,
                 Height = _conditionContainer.AnchorBounds.Height / 2,
-                AntiSpillType = AntiSpillType.RICH_TEXT,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FFu,
                 Filters = TextColors.LightBlueShadow,
-                Align = TextFormatAlign.CENTER,
-                VAlign = TextFormatVAlign.BOTTOM,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
                 Text = "7"
             };
@@ -317,8 +313,8 @@ namespace UserInterface.Menus.CareerMenu
                 Height = _lockedConditionContainer.AnchorBounds.Height,
                 FontName = "rajdhani_semibold",
                 TextColor = (uint)0xFC5775,
-                Align = TextFormatAlign.LEFT,
-                VAlign = TextFormatVAlign.BOTTOM,
+                Align = TextFormatAlign.Left,
+                VAlign = TextFormatVAlign.Bottom,
                 Multiline = true,
                 MouseEnabled = false,
                 Text = "90 000 PR"
@@ -419,11 +415,11 @@ namespace UserInterface.Menus.CareerMenu
                 case Race.EInvalidRaceReason.None:  
                     hasLockedCondition = false;
                     break;
-                case Race.EInvalidRaceReason.RequiredCar:
+                case Race.EInvalidRaceReason.MissingCar:
                     hasRequirement = true;
                     requirement = racingProgression.GetCarInfo(_data.CarIdRequired).Data.Name.ToLocalUpper();
                     break;
-                case Race.EInvalidRaceReason.RequiredCarClass:
+                case Race.EInvalidRaceReason.InvalidCarClass:
                     hasRequirement = true;
                     // The class value is appended after the localized "menu.CAR_CLASS" text with
                     // one space between them.
@@ -432,7 +428,7 @@ namespace UserInterface.Menus.CareerMenu
                 case Race.EInvalidRaceReason.CarBroken:
                 case Race.EInvalidRaceReason.AllLivesSpent:
                     break;
-                case Race.EInvalidRaceReason.CarPPTooLowForRace:
+                case Race.EInvalidRaceReason.InsuffisantPP:
                     hasRequirement = true;
                     // The number is joined directly to the localized "menu.PR" suffix with no
                     // separator, so any spacing has to come from that string.

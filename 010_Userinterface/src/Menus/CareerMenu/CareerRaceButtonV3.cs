@@ -1,5 +1,3 @@
-using Fuse.Assets;
-using Fuse.Utils;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -9,12 +7,12 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Sprites;
-using GameplayTags;
 using System;
 using System.Linq;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.CareerMenu
 {
@@ -318,16 +316,16 @@ namespace UserInterface.Menus.CareerMenu
 
             switch (reason)
             {
-                case Game.Data.Race.EInvalidRaceReason.Valid:
+                case Game.Data.Race.EInvalidRaceReason.None:
                     locked = false;
                     break;
-                case Game.Data.Race.EInvalidRaceReason.CarRequired:
+                case Game.Data.Race.EInvalidRaceReason.MissingCar:
                     _condition = racingProgression.GetCarInfo(_data.CarIdRequired).Data.LongName.LocString(false).ToLocalUpper();
                     break;
-                case Game.Data.Race.EInvalidRaceReason.CarClassRequired:
+                case Game.Data.Race.EInvalidRaceReason.InvalidCarClass:
                     _condition = "menu.CAR_CLASS".LocString(false) + " " + _data.CarClassRequired;
                     break;
-                case Game.Data.Race.EInvalidRaceReason.TrophiesRequired:
+                case Game.Data.Race.EInvalidRaceReason.MissingTrophies:
                     // Only boss races show the trophy count; other races locked by trophies get no
                     // banner.
                     if (_isBoss)
@@ -335,9 +333,9 @@ namespace UserInterface.Menus.CareerMenu
                         _condition = "menu.REACH_TROPHIES".LocString(new object[] { _data.TrophyRequired });
                     }
                     break;
-                case Game.Data.Race.EInvalidRaceReason.PreviousRaceRequired:
+                case Game.Data.Race.EInvalidRaceReason.NeedFinishPreviousMap:
                     break;
-                case Game.Data.Race.EInvalidRaceReason.PerformanceRequired:
+                case Game.Data.Race.EInvalidRaceReason.InsuffisantPP:
                     _condition = _data.PlayerCarPPRequired + "menu.PR".LocString(false);
                     break;
                 // Other is treated as playable, same as Valid.

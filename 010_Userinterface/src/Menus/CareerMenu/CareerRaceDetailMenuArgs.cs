@@ -6,27 +6,16 @@ namespace UserInterface.Menus.CareerMenu
   using Ixtarex.Engine.UI.Flash.Text;
   using Ixtarex.Engine.UI.Controls;
   using Ixtarex.Engine.UI.Layout;
-  using Ixtarex.Engine.UI.Motion;
   using Game.Components;
-  using Game.Components.Economy;
   using Game.Components.Gameplay.MiniGames;
   using Game.Components.Gameplay.MiniGames.racing;
-  using Game.Components.UI;
   using Game.Data;
   using Game.Data.Generic;
-  using Game.Entities;
   using Ixtarex.Util;
   using UserInterface.Controls;
-  using Game.Damage;
   using Game.Components.Gameplay;
   using Game;
-  using Ixtarex.Engine.UI.Controls.AttributeControl;
-  using Game.Components.Economy.Rewards;
-  using Ixtarex.Engine.Audio;
-  using Game.Components.UI.Alert;
   using UserInterface.Assets;
-  using UserInterface.Components.Races;
-  using UserInterface.Menus.StarterPacks;
 
     /// <summary>
     /// Bundle of the campaign, chapter, race and player progression handed to the race detail menu;

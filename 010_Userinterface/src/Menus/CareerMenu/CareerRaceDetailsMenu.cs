@@ -5,7 +5,7 @@ using System.Linq;
 using UserInterface.Menus.Racing.TrialsMenu;
 using Ixtarex.Aspects;
 
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Data.Cars.Extensions;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -27,7 +27,6 @@ using UserInterface.Config;
 using Ixtarex.Engine.UI.Flash;
 using UserInterface.Utilities;
 using UserInterface.Popups.BlueprintFinder;
-using Game.Gameplay.NarrativeContent.Spec.Generated;
 using UserInterface.Popups;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Managers;
@@ -159,7 +158,7 @@ namespace UserInterface.Menus.CareerMenu
         {
             base.OnPop(sender, e);
             Interactions.ClearRegisteredControl(Game.Tutorial.MenusTypes.TR_CP_3, null);
-            Interactions.StateChanged(Game.Tutorial.MenusTypes.Map, MenuInteractions.MenuStates.Hidden);
+            Interactions.StateChanged(Game.Tutorial.MenusTypes.CareerRaceDetail, MenuInteractions.MenuStates.Hidden);
 
             if (_carDetails != null)
             {
@@ -286,7 +285,7 @@ namespace UserInterface.Menus.CareerMenu
                 // Completed and Valid share one layout. The race can be entered either way, and
                 // only the blueprint state changes what is shown.
                 case Game.Data.Race.EInvalidRaceReason.Completed:
-                case Game.Data.Race.EInvalidRaceReason.Valid:
+                case Game.Data.Race.EInvalidRaceReason.None:
                     {
                         //careercardetailview
                         _carDetails = new UserInterface.Menus.CarCenter.CarProjectDetailsView(_stageBounds.Width, _stageBounds.Height, Root.GetBridge<Bridges.PlayerProfile.PlayerProfileBridge>(), Interactions)
@@ -494,7 +493,7 @@ namespace UserInterface.Menus.CareerMenu
                     }
                     break;
 
-                case Game.Data.Race.EInvalidRaceReason.ClassNotUnlocked:
+                case Game.Data.Race.EInvalidRaceReason.InvalidCarClass:
                     {
                         _classLockedContainer.Visible = true;
                         _lockedBaseContainer = _classLockedContainer.GetChildByName("LockedBaseContainer") as ContainerControl;
@@ -558,7 +557,7 @@ namespace UserInterface.Menus.CareerMenu
                     }
                     break;
 
-                case Game.Data.Race.EInvalidRaceReason.NotEnoughTrophies:
+                case Game.Data.Race.EInvalidRaceReason.MissingTrophies:
                     {
                         _trophyLockedContainer.Visible = true;
                         _lockedBaseContainer = _trophyLockedContainer.GetChildByName("LockedBaseContainer") as ContainerControl;
@@ -577,7 +576,7 @@ namespace UserInterface.Menus.CareerMenu
                     }
                     break;
 
-                case Game.Data.Race.EInvalidRaceReason.PreviousEventNotCompleted:
+                case Game.Data.Race.EInvalidRaceReason.NeedFinishPreviousMap:
                     {
                         _previousEventLockedContainer.Visible = true;
                         _lockedBaseContainer = _previousEventLockedContainer.GetChildByName("LockedBaseContainer") as ContainerControl;
@@ -666,7 +665,7 @@ namespace UserInterface.Menus.CareerMenu
                     }
                     break;
 
-                case Game.Data.Race.EInvalidRaceReason.PlayerCarPPTooLow:
+                case Game.Data.Race.EInvalidRaceReason.InsuffisantPP:
                     {
                         _PRLockedContainer.Visible = true;
                         _lockedBaseContainer = _PRLockedContainer.GetChildByName("LockedBaseContainer") as ContainerControl;
@@ -683,7 +682,7 @@ namespace UserInterface.Menus.CareerMenu
                         var activeRacingEvent = Game.Components.Gameplay.Buildings.Events.EventManagerComponent.SafeLoader.Client?.ActiveEvent as Game.Components.Gameplay.MiniGames.Events.FaceOff.RacingEventComponent;
                         // A racing event counts when it is active or complete. Its car is then
                         // left out of the list below.
-                        bool isEvent = activeRacingEvent != null && activeRacingEvent.State == Game.Components.Gameplay.MiniGames.Events.EventComponent.EEventState.Active || activeRacingEvent?.State == Game.Components.Gameplay.MiniGames.Events.EventComponent.EEventState.Complete;
+                        bool isEvent = activeRacingEvent != null && activeRacingEvent.State == Game.Components.Gameplay.MiniGames.Events.EventComponent.EEventState.InProgress || activeRacingEvent?.State == Game.Components.Gameplay.MiniGames.Events.EventComponent.EEventState.Completed;
                         var _eventCarInfo = isEvent ? Game.Utils.Extensions.GameExt.GetPlayerProgression(Game.GameDll.World).GetCarInfo(activeRacingEvent?.Event.CarIdReal) : null;
 
                         // All unlocked cars except the event car, strongest first. The top two are
@@ -716,7 +715,7 @@ namespace UserInterface.Menus.CareerMenu
                     }
                     break;
 
-                case Game.Data.Race.EInvalidRaceReason.CarLocked:
+                case Game.Data.Race.EInvalidRaceReason.MissingCar:
                     {
                         _carLockedContainer.Visible = true;
                         _lockedBaseContainer = _carLockedContainer.GetChildByName("LockedBaseContainer") as ContainerControl;
@@ -824,7 +823,7 @@ namespace UserInterface.Menus.CareerMenu
             // The select-car button is registered for tutorial step TR_CP_3. It stays null for
             // locked races, and OnPop clears the registration.
             Interactions.RegisterControl<UserInterface.Popups.IAPBundlePopup.Component.IAPButton>(Game.Tutorial.MenusTypes.TR_CP_3, this._selectCarBtn);
-            Interactions.StateChanged(Game.Tutorial.MenusTypes.Map, MenuInteractions.MenuStates.Shown);
+            Interactions.StateChanged(Game.Tutorial.MenusTypes.CareerRaceDetail, MenuInteractions.MenuStates.Shown);
         }
 
         private void OnFind(object sender, TouchEventArgs touchEvent)
@@ -893,7 +892,7 @@ namespace UserInterface.Menus.CareerMenu
             var playerProgression = Game.Utils.Extensions.GameExt.GetPlayerProgression(Game.GameDll.World);
             List<Game.Components.PlayerProfile.PlayerProgressionComponent.ICarInfo> carList;
 
-            var raceProg = Game.Utils.Extensions.GameExt.FindComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>(Game.GameDll.World.Root, Game.Utils.Extensions.GameExt.FindDirection.Descendants)?
+            var raceProg = Game.Utils.Extensions.GameExt.FindComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>(Game.GameDll.World.Root, Game.Utils.Extensions.GameExt.FindDirection.Down)?
                 .RaceStates[_data.race.Index].RaceProg;
 
             // Races that ignore requirements once gold is won list every unlocked car. Otherwise
@@ -1025,8 +1024,8 @@ namespace UserInterface.Menus.CareerMenu
             _blocker = new RectangleSprite(_stageBounds, Color32.Black, Color32.Black, 1, -1f, -1f)
             {
                 Name = "BgBlocker",
-                HAnchor = HorizontalAnchor.Both,
-                VAnchor = VerticalAnchor.Both,
+                HAnchor = HorizontalAnchor.Stretch,
+                VAnchor = VerticalAnchor.Stretch,
                 Alpha = 0.5f
             };
 

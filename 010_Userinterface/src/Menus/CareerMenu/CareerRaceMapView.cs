@@ -8,27 +8,16 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Motion;
 using Game.Components;
-using Game.Components.Economy;
 using Game.Components.Gameplay.MiniGames;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.UI;
 using Game.Data;
 using Game.Data.Generic;
-using Game.Entities;
 using Ixtarex.Util;
 using UserInterface.Controls;
-using Game.Damage;
 using Game.Components.Gameplay;
 using Game;
-using Ixtarex.Engine.UI.Controls.AttributeControl;
-using Game.Components.Economy.Rewards;
-using Ixtarex.Engine.Audio;
-using Game.Components.UI.Alert;
 using UserInterface.Assets;
-using UserInterface.Components.Races;
-using UserInterface.Menus.StarterPacks;
     
 /// <summary>
 /// Map of one chapter's races drawn as buttons at fixed positions, plus a chapter lock button that
@@ -93,8 +82,8 @@ internal class CareerRaceMapView : ContainerControl
         AddChild(_lockChapterBtn);
 
         _raceContainerLayout = new GridLayout();
-        _raceContainerLayout.HAnchor = HorizontalAnchor.HAnchor_Left;
-        _raceContainerLayout.VAnchor = VerticalAnchor.VAnchor_Bottom;
+        _raceContainerLayout.HAnchor = HorizontalAnchor.Left;
+        _raceContainerLayout.VAnchor = VerticalAnchor.Bottom;
         _raceContainerLayout.CellHeight = 0.35f;
         _raceContainerLayout.CellWidth = 0.18f;
 

@@ -2,14 +2,10 @@ using Game;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Graphics.MenuRoom;
-using Game.Components.Input;
 using Game.Components.Settings;
 using Game.Data;
 using Game.Data.Racing;
-using Game.Managers;
 using Game.Tutorial;
-using Game.UI.Extensions;
-using Game.UI.TextureAtlases.Menus;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
@@ -32,7 +28,6 @@ using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.CarCenter;
-using UserInterface.Menus.CareerLevel.Maps.Components;
 using UserInterface.Menus.CareerMenu.Components;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.HUD.Controls;
@@ -259,8 +254,8 @@ internal class RaceCareerChapterMenu : MenuBase
             _onCameraMovementCompleted = null;
         }
         UnloadMenu();
-        Interactions.ClearRegisteredControl(MenusTypes.TYPE_63_EventMenu);
-        Interactions.StateChanged(MenusTypes.TYPE_72_RaceCareerChapterMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Hidden);
+        Interactions.ClearRegisteredControl(MenusTypes.RaceCareerRaceButtonMenu);
+        Interactions.StateChanged(MenusTypes.RaceCareerMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Hidden);
         Game.Components.Graphics.FXAA.TrySetEnableFrom(base.GetType().Name, false);
         _audioGlobalActorComponent?.SetState("AE_ST_GameMode", "ST_GameMode_Tycoon");
 
@@ -277,7 +272,7 @@ internal class RaceCareerChapterMenu : MenuBase
         List<RaceCampaign> list = RaceCampaigns.Table.ToList();
         for (int i = 0; i < list.Count; i++)
         {
-            if (list[i].Type == ChapterType.Race)
+            if (list[i].Type == ChapterType.Series)
             {
                 _currentCampaign = list[i];
             }
@@ -328,8 +323,8 @@ internal class RaceCareerChapterMenu : MenuBase
         _args = e.Param as RaceCareerChapterMenuArg;
         _chapterLabel.Text = "menu.CHAPTER".LocString() + " " + (_currentChapter.Index + 1);
         _chapterTitleLabel.Text = _currentChapter.Name.LocString().ToLocalUpper();
-        float nbTrophiesForType = _racingProgression.GetNbTrophiesForType(ChapterType.Race);
-        float nbPotentialTrophiesForType = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.Race);
+        float nbTrophiesForType = _racingProgression.GetNbTrophiesForType(ChapterType.Series);
+        float nbPotentialTrophiesForType = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.Series);
         // Career-wide trophy ratio as a rounded percentage, e.g. 12 of 48 trophies gives 25.
         double num3 = Math.Round(nbTrophiesForType / nbPotentialTrophiesForType * 100f);
         _chapterProgLabel.Text = num3 + "% " + "menu.COMPLETED".LocString();
@@ -354,7 +349,7 @@ internal class RaceCareerChapterMenu : MenuBase
             Root.PopupManager.CurrentPopupClose += OnCurrentPopupClose;
             Root.PopupManager.ShowPopup(popupData);
         }
-        Interactions.Close[MenusTypes.TYPE_72_RaceCareerChapterMenu] += OnCloseMenu;
+        Interactions.Close[MenusTypes.RaceCareerMenu] += OnCloseMenu;
         Game.Components.Graphics.FXAA.TrySetEnableFrom(base.GetType().Name, GameApplication.Instance.Settings.GetComponent<GreaseSettingsComponent>().SavedSettings.EnableFXAA);
     }
 
@@ -385,7 +380,7 @@ internal class RaceCareerChapterMenu : MenuBase
                     // bronze, or when the last race still lacks bronze; otherwise -1 means every
                     // race has bronze and no car move is pending. The same rule recurs wherever
                     // the chapter changes.
-                    _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.RR_None || r.RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward).LastOrDefault()) : (-1);
+                    _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
                     UpdateRaceBtnsContent();
                     if (_menuCareer.MenuCareerManager != null)
                     {
@@ -611,9 +606,9 @@ internal class RaceCareerChapterMenu : MenuBase
             Width = 100f,
             Height = 50f,
             Align = TextFormatAlign.Center,
-            VAlign = TextFormatVAlign.Middle,
+            VAlign = TextFormatVAlign.Center,
             TextColor = 16777215u,
-            AntiSpillType = AntiSpillType.Oversampling,
+            AntiSpillType = AntiSpillType.None,
             Text = "menu.COMING_SOON".LocString()
         };
         NineSliceSprite nineSliceSprite = new NineSliceSprite("Menus/assets/png/" + UserInterface.Assets.racing.bg_race, textBase.Width + 40f, textBase.Height + 20f, 26f, 26f, 26f, 26f);
@@ -768,9 +763,9 @@ internal class RaceCareerChapterMenu : MenuBase
             _raceBtnList[index].Selected = true;
         }
         // The registered controls are replaced with this chapter's race buttons.
-        Interactions.ClearRegisteredControl(MenusTypes.TYPE_63_EventMenu);
-        Interactions.RegisterControl<CareerRaceButtonV3>(MenusTypes.TYPE_63_EventMenu, _raceBtnList.ToArray());
-        Interactions.StateChanged(MenusTypes.TYPE_72_RaceCareerChapterMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Shown);
+        Interactions.ClearRegisteredControl(MenusTypes.RaceCareerRaceButtonMenu);
+        Interactions.RegisterControl<CareerRaceButtonV3>(MenusTypes.RaceCareerRaceButtonMenu, _raceBtnList.ToArray());
+        Interactions.StateChanged(MenusTypes.RaceCareerMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Shown);
     }
 
     private void OnCameraFrustrumChanged()
@@ -883,9 +878,9 @@ internal class RaceCareerChapterMenu : MenuBase
         AddChild(_blocker);
         _levelUpUnlockBox = new LevelUpUnlockBox(RecapBoxMode.levelUp);
         AddChild(_levelUpUnlockBox);
-        _levelUpUnlockBox.AnchorReference = AnchorReference.CENTER;
-        _levelUpUnlockBox.HAnchor = HorizontalAnchor.CENTER;
-        _levelUpUnlockBox.VAnchor = VerticalAnchor.MIDDLE;
+        _levelUpUnlockBox.AnchorReference = AnchorReference.Parent;
+        _levelUpUnlockBox.HAnchor = HorizontalAnchor.Center;
+        _levelUpUnlockBox.VAnchor = VerticalAnchor.Center;
         _levelUpUnlockBox.Visible = false;
         _levelUpUnlockBox.CloseButton.Visible = false;
     }
@@ -895,8 +890,8 @@ internal class RaceCareerChapterMenu : MenuBase
         _header = new ContainerControl
         {
             AnchorBounds = new Rectangle(0f, 0f, _stageBounds.Width, 140f),
-            VAnchor = VerticalAnchor.TOP,
-            HAnchor = HorizontalAnchor.MIDDLE
+            VAnchor = VerticalAnchor.Top,
+            HAnchor = HorizontalAnchor.Center
         };
         AddChild(_header);
         _trophyBtn = new RaceCareerTrophiesButton();
@@ -904,7 +899,7 @@ internal class RaceCareerChapterMenu : MenuBase
         _trophyBtn.TrophyAmount = 0;
         _trophyBtn.TouchTap += OnTrophiesClicked;
         _header.AddChild(_trophyBtn);
-        _closeButton = MenuUtils.CreateBitmapButton(130f, 80f, UserInterface.Assets.common.btn_home);
+        _closeButton = MenuUtils.CreateBitmapButton(130f, 80f, UserInterface.Assets.common.btn_home, null, null);
         _closeButton.Name = "btn_close";
         // Header buttons line up from the right: close at the edge, then keys, then blueprints,
         // with 50-unit gaps.
@@ -932,8 +927,8 @@ internal class RaceCareerChapterMenu : MenuBase
         _footer = new ContainerControl
         {
             AnchorBounds = new Rectangle(0f, 0f, _stageBounds.Width, 140f),
-            VAnchor = VerticalAnchor.BOTTOM,
-            HAnchor = HorizontalAnchor.MIDDLE
+            VAnchor = VerticalAnchor.Bottom,
+            HAnchor = HorizontalAnchor.Center
         };
         AddChild(_footer);
         _chapterLabel = new TextBase
@@ -948,7 +943,7 @@ internal class RaceCareerChapterMenu : MenuBase
         _chapterLabel.FontName = "rajdhani_semibold";
         _chapterLabel.TextColor = 16777215u;
         _chapterLabel.Align = TextFormatAlign.Right;
-        _chapterLabel.VAlign = TextFormatVAlign.Middle;
+        _chapterLabel.VAlign = TextFormatVAlign.Center;
         _chapterLabel.MouseEnabled = false;
         _chapterLabel.Text = "menu.CHAPTER".LocString() + 1;
         _chapterLabel.Multiline = false;
@@ -967,7 +962,7 @@ internal class RaceCareerChapterMenu : MenuBase
             FontName = "Raleway_SemiBoldItalic",
             TextColor = 16777215u,
             Align = TextFormatAlign.Right,
-            VAlign = TextFormatVAlign.Middle,
+            VAlign = TextFormatVAlign.Center,
             MouseEnabled = false,
             Text = "HOMETOWN SHOWDOWN",
             Multiline = false
@@ -985,7 +980,7 @@ internal class RaceCareerChapterMenu : MenuBase
             FontSize = 38,
             Width = nineSliceBase.Width,
             Height = nineSliceBase.Height * 0.5f,
-            AntiSpillType = AntiSpillType.Clamp,
+            AntiSpillType = AntiSpillType.Squeeze,
             FontName = "rajdhani_semibold",
             TextColor = 16777215u,
             Align = TextFormatAlign.Center,
@@ -1003,7 +998,7 @@ internal class RaceCareerChapterMenu : MenuBase
             FontSize = 28,
             Width = nineSliceBase.Width,
             Height = nineSliceBase.Height * 0.5f,
-            AntiSpillType = AntiSpillType.Clamp,
+            AntiSpillType = AntiSpillType.Squeeze,
             FontName = "rajdhani_semibold",
             TextColor = 12120575u,
             Filters = TextColors.LightBlueShadow,
@@ -1030,7 +1025,7 @@ internal class RaceCareerChapterMenu : MenuBase
             _currentChapter = _raceChapters[_lastChapterIndex];
             _races = _currentChapter.RaceList.ToList();
             _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
-            _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.RR_None || r.RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward).LastOrDefault()) : (-1);
+            _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
             UpdateRaceBtnsContent();
             UpdateNextPrevButton(_currentChapter.Index);
             if (_menuCareer.MenuCareerManager != null)
@@ -1058,7 +1053,7 @@ internal class RaceCareerChapterMenu : MenuBase
             _currentChapter = _raceChapters[num];
             _races = _currentChapter.RaceList.ToList();
             _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
-            _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.RR_None || r.RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward).LastOrDefault()) : (-1);
+            _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
             UpdateRaceBtnsContent();
             if (_menuCareer.MenuCareerManager != null)
             {
@@ -1131,7 +1126,7 @@ internal class RaceCareerChapterMenu : MenuBase
             UpdateNextPrevButton(num);
             _races = _currentChapter.RaceList.ToList();
             _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
-            _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.RR_None || r.RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward).LastOrDefault()) : (-1);
+            _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
             UpdateRaceBtnsContent();
             if (_menuCareer.MenuCareerManager != null)
             {
@@ -1160,7 +1155,7 @@ internal class RaceCareerChapterMenu : MenuBase
         _chapterLabel.Text = "menu.CHAPTER".LocString() + " " + (_currentChapter.Index + 1);
         _chapterTitleLabel.Text = _currentChapter.Name.LocString().ToLocalUpper();
         ShowAllBtns();
-        _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.RR_None || r.RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward).LastOrDefault()) : (-1);
+        _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
         SetSelectedRace();
     }
 
@@ -1191,7 +1186,7 @@ internal class RaceCareerChapterMenu : MenuBase
         int num = 0;
         foreach (RacingProgression.MilestoneData item in milestones)
         {
-            if (item.State == RacingProgression.MilestoneData.MilestoneState.Claimable)
+            if (item.State == RacingProgression.MilestoneData.MilestoneState.Available)
             {
                 num++;
             }
@@ -1258,7 +1253,7 @@ internal class RaceCareerChapterMenu : MenuBase
         if (_lastRaceIndexUnlocked == -1)
         {
             Race race = _currentChapter.RaceList.Last();
-            DialogChapter dialogChapter = _currentChapter.DialogTablecRef?.Where((DialogChapter d) => d.RaceID == race.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.RaceCompleted).FirstOrDefault();
+            DialogChapter dialogChapter = _currentChapter.DialogTablecRef?.Where((DialogChapter d) => d.RaceID == race.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.EndRaceWin).FirstOrDefault();
             if (dialogChapter != null)
             {
                 if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
@@ -1286,7 +1281,7 @@ internal class RaceCareerChapterMenu : MenuBase
         if (_lastRaceIndexUnlocked != -1 && _lastRaceIndexUnlocked < _currentChapter.RaceList.Count)
         {
             Race race = _currentChapter.RaceList.ElementAt(_lastRaceIndexUnlocked);
-            DialogChapter dialogChapter = _currentChapter.DialogTablecRef?.Where((DialogChapter d) => d.RaceID == race.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.OnRaceUnlocked).FirstOrDefault();
+            DialogChapter dialogChapter = _currentChapter.DialogTablecRef?.Where((DialogChapter d) => d.RaceID == race.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.BeforeCarMoves).FirstOrDefault();
             if (dialogChapter != null)
             {
                 if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
@@ -1316,7 +1311,7 @@ internal class RaceCareerChapterMenu : MenuBase
         if (_lastRaceIndexUnlocked != -1 && _lastRaceIndexUnlocked < _currentChapter.RaceList.Count)
         {
             Race race = _currentChapter.RaceList.ElementAt(_lastRaceIndexUnlocked);
-            DialogChapter dialogChapter = _currentChapter.DialogTablecRef?.Where((DialogChapter d) => d.RaceID == race.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.OnRaceUnlockedPostCarMove).FirstOrDefault();
+            DialogChapter dialogChapter = _currentChapter.DialogTablecRef?.Where((DialogChapter d) => d.RaceID == race.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.AfterCarMoves).FirstOrDefault();
             if (dialogChapter != null)
             {
                 if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
@@ -1366,7 +1361,7 @@ internal class RaceCareerChapterMenu : MenuBase
     /// </summary>
     private void OnDialogFinished(DialogChapter dialogChapter)
     {
-        if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.OnRaceUnlocked)
+        if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.BeforeCarMoves)
         {
             if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
             {
@@ -1390,7 +1385,7 @@ internal class RaceCareerChapterMenu : MenuBase
                 MoveCar();
             }
         }
-        if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.OnRaceUnlockedPostCarMove)
+        if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.AfterCarMoves)
         {
             if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
             {
@@ -1410,7 +1405,7 @@ internal class RaceCareerChapterMenu : MenuBase
                 ShowAnimateRaceDetails(null);
             }
         }
-        if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.RaceCompleted && _currentChapter.Index != _currentCampaign.ChaptersList.Count - 1)
+        if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.EndRaceWin && _currentChapter.Index != _currentCampaign.ChaptersList.Count - 1)
         {
             LockInteraction();
             MoveCar(999);
@@ -1470,7 +1465,7 @@ internal class RaceCareerChapterMenu : MenuBase
     private void OnCarReachNewPoint(int obj)
     {
         UnlockInteraction();
-        Interactions.StateChanged(MenusTypes.TYPE_72_RaceCareerChapterMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Changed);
+        Interactions.StateChanged(MenusTypes.RaceCareerMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Changed);
         if (obj != 999)
         {
             bool flag = ShowDialogAfterCarMove();
@@ -1664,7 +1659,7 @@ internal class RaceCareerChapterMenu : MenuBase
                 _menuCareer.OnMenuCareerManagerLoaded += OnMenuCareerManagerLoaded;
                 _menuCareer.OnFgLoaded += OnFgLoaded;
                 UpdateRaceButtons();
-                _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.RR_None || r.RaceValidateReason == Race.EInvalidRaceReason.RR_ChapterReward).LastOrDefault()) : (-1);
+                _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
                 if (_menuCareer.MenuCareerManager != null)
                 {
                     _menuCareer.MenuCareerManager.OnCarReachNewPoint -= OnCarReachNewPoint;
@@ -1725,7 +1720,7 @@ internal class RaceCareerChapterMenu : MenuBase
     protected override void RemoveBaseListeners()
     {
         base.RemoveBaseListeners();
-        Interactions.Close[MenusTypes.TYPE_72_RaceCareerChapterMenu] -= OnCloseMenu;
+        Interactions.Close[MenusTypes.RaceCareerMenu] -= OnCloseMenu;
     }
 
     private void OnCloseMenu(object sender, TouchEventArgs e)

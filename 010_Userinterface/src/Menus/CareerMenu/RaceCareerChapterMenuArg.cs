@@ -1,7 +1,5 @@
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data;
-using Ixtarex.JsonStructures;
-using Rivals;
 using UserInterface.Widgets;
 using System.Collections.Generic;
 

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Utils.Extensions;
 using System.Collections.Generic;
-using Game.Utils.Registries.Data;
 using System.Linq;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
@@ -20,16 +19,12 @@ using UserInterface.Utilities;
 using UserInterface.Widgets.FlatGrey;
 using Game.Data;
 using UserInterface.Menus.Garage;
-using UserInterface.Menus.Careers;
-using UserInterface.Cinematics;
-using UserInterface.Popups.Career;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Store.Products;
 using UserInterface.Managers;
 using UserInterface.Bridges;
-using UserInterface.Navigation;
 using Game.Tutorial;
 using UserInterface.Tutorial;
+using Game.Utils;
 
 namespace UserInterface.Menus.CareerMenu
 {
@@ -87,7 +82,7 @@ namespace UserInterface.Menus.CareerMenu
 			// A key found here gives its field id with the level in the top bits, so ids must stay
 			// below 2^24. For example, field 7 at level 2 gives 7 | (2 << 24) = 33554439. Keys not
 			// declared in this class go to MenuBase.cxy with level + 1.
-			return __FastAccessMap.TryGetValue(fastTokenKey, out var num) ? num | (level << 24) : MenuBase.cxy(fastTokenKey, level + 1);
+			return __FastAccessMap.TryGetValue(fastTokenKey, out var num) ? num | (level << 24) : MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 		}
 		// Field ids
 
@@ -206,7 +201,7 @@ namespace UserInterface.Menus.CareerMenu
 			// table wins.
 			for (int i = 0; i < _campaign.Count; i++)
 			{
-				if (_campaign[i].Type == ChapterType.Career)
+				if (_campaign[i].Type == ChapterType.Series)
 				{
 					_currentCampaign = _campaign[i];
 				}
@@ -234,7 +229,7 @@ namespace UserInterface.Menus.CareerMenu
 
 			_window = new TopBarWindow(size.X, size.Y, "menu.CHAPTER_SELECTION_MENU_TITLE".LocString(),
 				TopBarWindow.Style.LargeMenu);
-			_window.AnchorReference = AnchorReference.Self;
+			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
 			_window.VAnchor = VerticalAnchor.Center;
 			backgroundContainer.AddChild(_window);
@@ -273,7 +268,7 @@ namespace UserInterface.Menus.CareerMenu
 			// Tightens the line spacing of the multiline label relative to its default leading.
 			_pcentCompletionLabel.Leading -= 13;
 			_pcentCompletionLabel.Height = _footer.AnchorBounds.Height;
-			_pcentCompletionLabel.AntiSpillType = AntiSpillType.VerticalAntiSpill;
+			_pcentCompletionLabel.AntiSpillType = AntiSpillType.None;
 			_pcentCompletionLabel.FontName = "rajdhani_semibold";
 			_pcentCompletionLabel.TextColor = 0xD9E8F2;
 			_pcentCompletionLabel.Align = TextFormatAlign.Right;
@@ -394,7 +389,7 @@ namespace UserInterface.Menus.CareerMenu
 			{
 				// Only milestones in the Reached state count toward the badge. An empty list shows
 				// 0.
-				if (milestoneData.State == RacingProgression.MilestoneData.MilestoneState.Reached) {
+				if (milestoneData.State == RacingProgression.MilestoneData.MilestoneState.Available) {
 					numberToAlert++;
 				}
 			}
@@ -409,17 +404,17 @@ namespace UserInterface.Menus.CareerMenu
 			// OnItemData, using _chaptersList from Init.
 			_raceChaptersListView.ItemCount = _chaptersList.Count;
 
-			_tutoListHelper.Init(Interactions, _raceChaptersListView, MenusTypes.RacingChapterSelection);
+			_tutoListHelper.Init(Interactions, _raceChaptersListView, MenusTypes.RaceSelectionMenu);
 			// The tutorial helper is set up before the Shown state is reported, and OnPop reverses
 			// both steps.
-			Interactions.StateChanged(MenusTypes.RacingChapterSelection, MenuInteractions.MenuStates.Shown);
+			Interactions.StateChanged(MenusTypes.RaceSelectionMenu, MenuInteractions.MenuStates.Shown);
 		}
 
 		protected override void OnPop(object sender, System.EventArgs e)
 		{
 			base.OnPop(sender, e);
 
-			Interactions.StateChanged(MenusTypes.RacingChapterSelection, MenuInteractions.MenuStates.Hidden);
+			Interactions.StateChanged(MenusTypes.RaceSelectionMenu, MenuInteractions.MenuStates.Hidden);
 			_tutoListHelper.Clear();
 		}
 
@@ -433,8 +428,8 @@ namespace UserInterface.Menus.CareerMenu
 		{
 			base.OnFocusIn(sender, e);
 
-			float nbTrophies = _racingProgression.GetNbTrophiesForType(ChapterType.Career);
-			float totalTrophies = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.Career);
+			float nbTrophies = _racingProgression.GetNbTrophiesForType(ChapterType.Series);
+			float totalTrophies = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.Series);
 			
 			// Math.Round rounds halves to even by default. For example, 25 of 40 trophies gives
 			// 62.5, which shows as "62%". 12 of 40 gives "30%".

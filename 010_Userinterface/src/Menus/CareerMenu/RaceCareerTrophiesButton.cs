@@ -4,16 +4,12 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Transitions;
-using Ixtarex.Engine.UI.Widgets;
-using Ixtarex.JsonStructures;
 using Game.Utils;
 using Ixtarex.Engine.UI.Controls;
 
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Menus.Common;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 
@@ -76,7 +72,7 @@ namespace UserInterface.Menus.CareerMenu
 
             FancyButton rewardsButton;
 
-            rewardsButton = MenuUtils.CreateBitmapButton(trophyBmp.Height * 1.1f, trophyBmp.Height, common.btn_reward);
+            rewardsButton = MenuUtils.CreateBitmapButton(trophyBmp.Height * 1.1f, trophyBmp.Height, common.btn_reward, null, null);
             // Pins the button to the right edge of the panel.
             rewardsButton.X = this.AnchorBounds.Width - rewardsButton.AnchorBounds.Width;
             rewardsButton.Y = this.AnchorBounds.Height * 0.5f - rewardsButton.AnchorBounds.Height * 0.5f;
@@ -99,11 +95,11 @@ namespace UserInterface.Menus.CareerMenu
             // The label fills the gap between the trophy and the rewards button.
             _amountTrophyLabel.Width = this.AnchorBounds.Width - (trophyBmp.X + trophyBmp.Width + rewardsButton.AnchorBounds.Width);
             _amountTrophyLabel.Height = areaRS.Height*0.95f;
-            _amountTrophyLabel.FontName = Fonts.Interface.Defined.Semibold;
-            _amountTrophyLabel.TextColor = TextColors.LightBlue;
+            _amountTrophyLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
+            _amountTrophyLabel.TextColor = TextColors.MenuLightBlue;
             _amountTrophyLabel.Filters = TextColors.LightBlueShadow;
-            _amountTrophyLabel.Align = TextFormatAlign.CENTER;
-            _amountTrophyLabel.VAlign = TextFormatVAlign.CENTER;
+            _amountTrophyLabel.Align = TextFormatAlign.Center;
+            _amountTrophyLabel.VAlign = TextFormatVAlign.Center;
             _amountTrophyLabel.Multiline = false;
             _amountTrophyLabel.MouseEnabled = false;
             // Placeholder text shown until TrophyAmount is first set.

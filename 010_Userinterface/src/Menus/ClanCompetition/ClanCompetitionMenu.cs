@@ -512,7 +512,7 @@ namespace UserInterface.Menus.ClanCompetition
 			// A key not in this class's map is passed to MenuBase.cxy with level + 1. A key that
 			// is found keeps its token in the low bits and gets the level in bits 24 and up. For
 			// example, "tf_status" at level 1 gives 4 | (1 << 24) = 0x01000004.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.cxy(fastTokenKey, level + 1); else value |= level << 24;
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else value |= level << 24;
 			return value;
 		} 
 		private static Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;

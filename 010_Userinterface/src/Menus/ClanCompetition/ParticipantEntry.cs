@@ -1,16 +1,13 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.UI.Assets;
-using Ixtarex.Engine.UI.Asset;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
-using Ixtarex.Engine.UI.Flash.Graphics;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Bridges.ClanCompetition;
 using UserInterface.Controls;
-using UserInterface.Menus.Popups;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.ClanCompetition {
     /// <summary>
@@ -52,8 +49,8 @@ namespace UserInterface.Menus.ClanCompetition {
                 FontSize = 30,
                 TextColor = 0xEAECF6,
                 Width = _background.Width,
-                Align = TextFormatAlign.left,
-                VAlign = TextFormatVAlign.center
+                Align = TextFormatAlign.Left,
+                VAlign = TextFormatVAlign.Center
             };
             AddChild(tf_name);
 
@@ -63,8 +60,8 @@ namespace UserInterface.Menus.ClanCompetition {
                 FontSize = 30,
                 TextColor = 0xEAECF6,
                 Width = _background.Width,
-                Align = TextFormatAlign.right,
-                VAlign = TextFormatVAlign.center
+                Align = TextFormatAlign.Right,
+                VAlign = TextFormatVAlign.Center
 
             };
             AddChild(tf_points);
@@ -75,8 +72,8 @@ namespace UserInterface.Menus.ClanCompetition {
                 FontName = "rajdhani_semibold",
                 FontSize = 30,
                 Width = _background.Width,
-                Align = TextFormatAlign.right,
-                VAlign = TextFormatVAlign.center
+                Align = TextFormatAlign.Right,
+                VAlign = TextFormatVAlign.Center
             };
             AddChild(tf_progress);
 

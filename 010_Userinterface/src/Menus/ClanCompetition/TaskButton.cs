@@ -1,5 +1,4 @@
 using System;
-using Game.Managers;
 using Game.Utils;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;

@@ -1,4 +1,3 @@
-using Game.Car;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;

@@ -3,7 +3,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Game.Car;
 using Game.Components.PlayerProfile;
 
 namespace UserInterface.Menus.Collection

@@ -1,19 +1,15 @@
 namespace UserInterface.Menus.Collection
 {
     using Ixtarex.Engine.UI.Flash.Display;
-    using Ixtarex.Engine.UI.Flash.Errors;
     public class CollectionPageContainer : Sprite
     {
     }
 }
 namespace UserInterface.Menus.Collection
 {
-    using Ixtarex.Engine.Math;
     using Ixtarex.Engine.UI.Controls;
     using Ixtarex.Engine.UI.Flash.Display;
-    using Ixtarex.Engine.UI.Flash.Errors;
     using Ixtarex.Engine.UI.Flash.Geom;
-    using Ixtarex.Engine.UI.Tools;
     using UserInterface.Assets;
     using UserInterface.Controls;
     public partial class CollectionTabButton : Sprite
@@ -67,9 +63,7 @@ namespace UserInterface.Menus.Collection
 }
 namespace UserInterface.Menus.Collection
 {
-    using Ixtarex.Engine.Math;
     using Ixtarex.Engine.UI.Flash.Display;
-    using Ixtarex.Engine.UI.Flash.Errors;
     using Ixtarex.Engine.UI.Flash.Events;
     using Ixtarex.Engine.UI.Flash.Geom;
     using Ixtarex.Engine.UI.Flash.Text;
@@ -79,9 +73,7 @@ namespace UserInterface.Menus.Collection
     using System.Collections.Generic;
     using System.Linq;
     using UserInterface.Assets;
-    using UserInterface.Components.Menu;
     using UserInterface.Controls;
-    using UserInterface.Effects;
     using UserInterface.Utilities;
     public partial class CollectionTabButton : Sprite
     {
@@ -131,18 +123,15 @@ namespace UserInterface.Menus.Collection
 }
 namespace UserInterface.Menus.WhatsNew
 {
-    using Ixtarex.Engine.Math;
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Animation.Easing;
     using Ixtarex.Engine.UI.Controls;
     using Ixtarex.Engine.UI.Flash.Display;
-    using Ixtarex.Engine.UI.Flash.Errors;
     using Ixtarex.Engine.UI.Flash.Geom;
     using Ixtarex.Engine.UI.Layout;
     using Ixtarex.Engine.UI.Sprites;
     using Game.Components.PlayerProfile;
     using Game.Utils;
-    using Parameters;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -176,8 +165,8 @@ namespace UserInterface.Menus.WhatsNew
             // Height scales with viewport width against an 800 px design height at 1920 wide. For
             // example, at 1280 wide: 800 * (1280 / 1920) ≈ 533.
             _mainContainer.AnchorBounds = new(0, 0, viewport.Width, 800 * (viewport.Width / 1920));
-            _mainContainer.HAnchor = HorizontalAnchor.HCenter;
-            _mainContainer.VAnchor = VerticalAnchor.VCenter;
+            _mainContainer.HAnchor = HorizontalAnchor.Center;
+            _mainContainer.VAnchor = VerticalAnchor.Center;
             AddChild(_mainContainer);
 
             // The slide manager is sized from the container bounds, so those bounds must be set
@@ -188,21 +177,21 @@ namespace UserInterface.Menus.WhatsNew
             _slideManager.IsPos = true;
             _slideManager.EaseIn = Quartic.EaseOut;
             _slideManager.EaseOut = Quartic.EaseOut;
-            _slideManager.AnchorReference = AnchorReference.Bounds;
-            _slideManager.HAnchor = HorizontalAnchor.HCenter;
-            _slideManager.VAnchor = VerticalAnchor.VCenter;
+            _slideManager.AnchorReference = AnchorReference.Parent;
+            _slideManager.HAnchor = HorizontalAnchor.Center;
+            _slideManager.VAnchor = VerticalAnchor.Center;
             _slideManager.OnSlideChange += OnSlideChange;
 
             _dotPagination = new ();
             _dotPagination.AnchorBounds = new(0,0,160,32);
             _mainContainer.AddChild(_dotPagination);
-            _dotPagination.AnchorReference = AnchorReference.Bounds;
-            _dotPagination.HAnchor = HorizontalAnchor.HCenter;
+            _dotPagination.AnchorReference = AnchorReference.Parent;
+            _dotPagination.HAnchor = HorizontalAnchor.Center;
             _dotPagination.VAnchor = VerticalAnchor.Bottom;
             _dotPagination.Padding = new(0, 0, 80, 0);
             
             _nextButton = MenuUtils.CreatePlainColorButton("menu.NEXT".LocString(), 34, 200 * 2, 80, -1, -1, 0xFFFFFF, 0x061A32);
-            _nextButton.AnchorReference = AnchorReference.Bounds;
+            _nextButton.AnchorReference = AnchorReference.Parent;
             _nextButton.HAnchor = HorizontalAnchor.Right;
             _nextButton.VAnchor = VerticalAnchor.Bottom;
             _nextButton.Padding = new(0, 32 * 2, 32 * 2, 0);
@@ -296,7 +285,6 @@ namespace UserInterface.Menus.WhatsNew
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Controls;
     using Ixtarex.Engine.UI.Flash.Display;
-    using Ixtarex.Engine.UI.Flash.Errors;
     using System.ComponentModel;
     using UserInterface.Controls;
 
@@ -348,46 +336,21 @@ namespace UserInterface.Menus.WhatsNew
 }
 namespace UserInterface.Menus.Store
 {
-    using Ixtarex.Engine.Math;
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Animation.Easing;
     using Ixtarex.Engine.UI.Controls;
-    using Ixtarex.Engine.UI.Flash.Errors;
-    using Ixtarex.Engine.UI.Tools;
     using Game;
-    using Game.Collectibles;
     using Game.Components.CRM;
-    using Game.Components.CRM.Actions;
-    using Game.Components.Profile;
-    using Game.Core;
     using Game.Data;
-    using Game.Data.Challenges;
-    using Game.Events;
-    using Game.External;
-    using Game.Logic.Challenges;
-    using Game.Pickups;
     using Game.Utils;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using UserInterface.Bridges;
     using UserInterface.Components.Generic;
-    using UserInterface.Components.Menu;
     using UserInterface.Controls;
-    using UserInterface.Effects;
-    using UserInterface.Menus.Challenges;
-    using UserInterface.Menus.Challenges.Missions;
-    using UserInterface.Menus.Dyno;
-    using UserInterface.Menus.Profile;
-    using UserInterface.Parameters;
-    using UserInterface.Pickups;
-    using UserInterface.Popups.Store.Bundles;
-    using UserInterface.Resources;
-    using UserInterface.Sounds.FSMEventsHandlers;
     using UserInterface.Utilities;
-    using UserInterface.Weapons;
     using UserInterface.Widgets;
-    using AlignV = Game.Data.AlignV;
 
     public class BaseBundle : ContainerControl
     {
@@ -444,7 +407,7 @@ namespace UserInterface.Menus.Store
             ScaleX = ScaleY = 0f;
             // 750 is the tween duration passed to Tween.To. The easing is ZensavexBack, so the
             // scale overshoots 1 before settling on exactly 1.
-            _bounce = Tween.To(this, 750, new TweenProperties(new { ScaleX = 1f, ScaleY = 1f }, easing: ZensavexBack));
+            _bounce = Tween.To(this, 750, new TweenProperties(new { ScaleX = 1f, ScaleY = 1f }, 0f, ZensavexBack));
         }
 
         private double ZensavexBack(double t, double b, double c, double d)
@@ -476,7 +439,7 @@ namespace UserInterface.Menus.Store
         {
             // Tweens toward scale 1 with Yoyo and Loop, so it keeps pulsing between the starting
             // scale and 1 until stopped.
-            _bounce = Tween.To(this, 800, new TweenProperties(new { ScaleX = 1.0f, ScaleY = 1.0f }, easing: Sine.EaseInOut));
+            _bounce = Tween.To(this, 800, new TweenProperties(new { ScaleX = 1.0f, ScaleY = 1.0f }, 0f, Sine.EaseInOut));
             _bounce.Yoyo = true;
             _bounce.Loop = true;
         }

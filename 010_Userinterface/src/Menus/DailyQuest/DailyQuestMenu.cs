@@ -46,7 +46,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 		base.Init();
 		Rectangle localViewport = base.LocalViewport;
 		_blackBg = new RectangleSprite(base.LocalViewport, Color32.FromARGB(4279578179u), Color32.FromARGB(4279578179u), 1f, -1f, -1f);
-		_blackBg.AnchorReference = AnchorReference.EntireScreen;
+		_blackBg.AnchorReference = AnchorReference.Viewport;
 		_blackBg.VAnchor = VerticalAnchor.Stretch;
 		_blackBg.HAnchor = HorizontalAnchor.Stretch;
 		((DisplayObject)_blackBg).Alpha = 0.0001f;
@@ -59,9 +59,9 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 		AddChild((DisplayObject)(object)containerControl);
 		_panel = DisplayObject.CreateFromFile("Menus/UITemplates/menu/daily_quest/daily_quest_full_panel.ui") as DailyQuestPanel;
 		((DisplayObjectContainer)containerControl).AddChild((DisplayObject)(object)_panel);
-		((Control)_panel).AnchorReference = AnchorReference.EntireContainer;
-		((Control)_panel).HAnchor = HorizontalAnchor.Fit;
-		((Control)_panel).VAnchor = VerticalAnchor.Fit;
+		((Control)_panel).AnchorReference = AnchorReference.Parent;
+		((Control)_panel).HAnchor = HorizontalAnchor.Stretch;
+		((Control)_panel).VAnchor = VerticalAnchor.Stretch;
 		// The top bar height is subtracted again from a height that already excludes it. Example:
 		// a 1080 high viewport with a 100 bar gives 880.
 		float num = ((Control)containerControl).AnchorBounds.Height - HUD.HUD.topBarHeight;
@@ -108,7 +108,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 
 	private void ResetButton()
 	{
-		HUD.HUD menuByType = (((DisplayObject)this).Root as RootAction).MenuStack.GetMenuByType(typeof(HUD.HUD)) as HUD.HUD;
+		HUD.HUD menuByType = (this.Root as RootAction).MenuStack.GetMenuByType(typeof(HUD.HUD)) as HUD.HUD;
 		// Only a button that exists and is disabled gets touched, so calling this twice in a row
 		// does nothing extra.
 		if (menuByType != null && menuByType.DailyQuestButton != null && !menuByType.DailyQuestButton.interactable)
@@ -210,7 +210,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 			}
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out var value))
 			{
-				value = MenuBase.cxy(fastTokenKey, level + 1);
+				value = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			else
 			{

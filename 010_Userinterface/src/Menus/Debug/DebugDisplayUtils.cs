@@ -6,11 +6,8 @@ using System.Diagnostics;
 
 using Game.Components;
 using Game.Components.DebugUtilities;
-using LogicDef.Energy;
 
 using UserInterface.Controls;
-using UserInterface.Popup.Commands;
-using UserInterface.Sequences;
 using UserInterface.Utilities;
 
 using Ixtarex.Aspects;
@@ -18,16 +15,8 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.System;
-using Ixtarex.Engine.UI.Flash.Interfaces;
-using Ixtarex.Engine.UI.Flash.Ui;
 using Ixtarex.Engine.UI;
-using Game.Worlds;
 using Game.Utils;
-using Ixtarex.Engine.UI.Camera;
-using Ixtarex.Engine.Entities;
-using Ixtarex.Engine.UI.Flash.Shapes;
-using Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Animation.Easing;
 
 using Quaternion = Ixtarex.Engine.Quaternion;

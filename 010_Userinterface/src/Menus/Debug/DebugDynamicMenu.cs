@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Ui;
 using UserInterface.Controls;
 using UserInterface.Widgets;
 
@@ -340,16 +339,16 @@ namespace UserInterface.Menus.Debug
         
         protected void OnDebugMenuAction(object sender, DgMObjectEventArgs dgMObjectEvent)
         {
-            if (dgMObjectEvent.TypeElement != DebugComponent.TypeElement.TextField)
+            if (dgMObjectEvent.TypeElement != DebugComponent.TypeElement.Textfield)
             {
                 return;
             }
 
             switch (dgMObjectEvent.TypeAction)
             {
-                case DebugComponent.TypeAction.Suppress:
+                case DebugComponent.TypeAction.Destroy:
                 {
-                    // Suppress removes the entry from HudObjectList before disposing its display
+                    // Destroy removes the entry from HudObjectList before disposing its display
                     // object, so Update never reaches a disposed label. An unknown name is
                     // ignored.
                     if (HudObjectList.ContainsKey(dgMObjectEvent.Name))
@@ -373,7 +372,7 @@ namespace UserInterface.Menus.Debug
                 return; 
             }
             
-            if (dgMObjectEvent.TypeElement != DebugComponent.TypeElement.TextField)
+            if (dgMObjectEvent.TypeElement != DebugComponent.TypeElement.Textfield)
             {
                 return; 
             }
@@ -536,7 +535,7 @@ namespace UserInterface.Menus.Debug
                     // A label with a DbgInterface takes its text from DEBUG_Text every frame. The
                     // reflected ValueToUpdate property is used only when DbgInterface is null.
                     if (objTodisplay.Value.DbgInterface != null &&
-                        objTodisplay.Value.TypeElement == DebugComponent.TypeElement.TextField)
+                        objTodisplay.Value.TypeElement == DebugComponent.TypeElement.Textfield)
                     {
                         var dplObj = (Textfield) objTodisplay.Value.DplObject;
                         dplObj.Text = objTodisplay.Value.DbgInterface.DEBUG_Text;
@@ -546,7 +545,7 @@ namespace UserInterface.Menus.Debug
                         DebugComponent.ValueToUpdate value = null;
                         _debugComponent.ValuesToUpdate.TryGetValue(objTodisplay.Key, out value);
 
-                        if (objTodisplay.Value.TypeElement.Equals(DebugComponent.TypeElement.TextField))
+                        if (objTodisplay.Value.TypeElement.Equals(DebugComponent.TypeElement.Textfield))
                         {
                             Textfield dplObj = (Textfield)objTodisplay.Value.DplObject;
 

@@ -7,7 +7,6 @@ namespace UserInterface.Menus.Debug
     using Ixtarex.Engine.UI.Flash.Events;
     using Ixtarex.Engine;
     using Ixtarex.Engine.UI.Controls;
-    using Ixtarex.Engine.Graphic;
     using UserInterface.Controls;
 
     /// <summary>
@@ -463,7 +462,7 @@ namespace UserInterface.Menus.Debug
             // A name declared here gets its token with the level in the top bits. Example: "Next"
             // at level 1 gives 9 | (1 << 24) = 0x1000009. An unknown name is looked up in
             // ContainerBase one level up.
-            int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ContainerBase.cxj(fastTokenKey, level + 1); else token = token | (level << 24);
+            int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ContainerBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token = token | (level << 24);
             return token;
         }
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;

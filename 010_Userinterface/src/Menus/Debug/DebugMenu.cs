@@ -1,7 +1,6 @@
 using System;
 
 using Ixtarex.Engine;
-using Ixtarex.Engine.Logic;
 
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
@@ -227,7 +226,7 @@ namespace UserInterface.Menus.Debug
 			   label.FontSize = 50;
             label.FontName = "rajdhani_semibold";
             label.TextColor = (uint)0x3A3532;
-            label.AntiSpillType = AntiSpillType.SHADOW;
+            label.AntiSpillType = AntiSpillType.None;
             label.Align = TextFormatAlign.CENTER;
             label.VAlign = TextFormatVAlign.MIDDLE;
             AddChild(label);

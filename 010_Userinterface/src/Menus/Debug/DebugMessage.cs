@@ -2,8 +2,6 @@
 //
 // Summary: user interface class: debug message
 
-using Game.Common;
-using Game.Globalization;
 using Game.Utils;
 
 using Ixtarex.Engine.UI.Flash.Geom;

@@ -53,8 +53,8 @@ namespace UserInterface.Menus.Debug {
             AddChild(bg);
             
             _window = new Widgets.FlatGrey.TopBarWindow("Video Player", Widgets.FlatGrey.TopBarWindow.Style.LargeMenu);
-            _window.HAnchor = HorizontalAnchor.center;
-            _window.VAnchor = VerticalAnchor.center;
+            _window.HAnchor = HorizontalAnchor.Center;
+            _window.VAnchor = VerticalAnchor.Center;
             AddChild(_window);
 			_window.closeButton.onClick += CloseWindow;
 			

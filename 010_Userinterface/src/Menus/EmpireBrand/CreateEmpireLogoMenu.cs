@@ -18,7 +18,6 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 
 using UserInterface.Animations;
-using UserInterface.Animations.Devices;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
@@ -28,7 +27,6 @@ using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
-using UserInterface.Flash;
 
 namespace UserInterface.Menus.EmpireBrand
 {
@@ -99,7 +97,7 @@ namespace UserInterface.Menus.EmpireBrand
 
             var black = new RectangleSprite(bounds, Color32.FromARGB(0xFF152E43), Color32.FromARGB(0xFF152E43));
             black.HAnchor = HorizontalAnchor.STRETCH;
-            black.VAnchor = VerticalAnchor.STRETCH;
+            black.VAnchor = VerticalAnchor.Stretch;
             AddChild(black);
             black.Alpha = 0.8f;
 
@@ -113,7 +111,7 @@ namespace UserInterface.Menus.EmpireBrand
 
             _window = new TopBarWindow("menu.EMPIRE_LOGO".LocString(), TopBarWindow.Style.MediumMenu);
 
-            _window.AnchorReference = AnchorReference.Screen;
+            _window.AnchorReference = AnchorReference.Viewport;
             _window.HAnchor = HorizontalAnchor.CENTER;
             _window.VAnchor = VerticalAnchor.CENTER;
             horizontalContainer.AddChild(_window);

@@ -3,11 +3,13 @@ using System.Drawing;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 using Ixtarex.Engine.UI.Flash.Filters;
 
 using UserInterface.Controls;
 
 using Game.Components.PlayerProfile;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.EmpireBrand
 {
@@ -114,13 +116,13 @@ namespace UserInterface.Menus.EmpireBrand
             _background2 = new BitmapBase();
             _background2.X = _backgroundRect.X;
             _background2.Y = _backgroundRect.Y;
-            _background2.BlendMode = BlendMode.ADD;
+            _background2.BlendMode = BlendMode.Add;
             AddChild(_background2);
 
             _refection = new BitmapBase();
             _refection.X = _backgroundRect.X;
             _refection.Y = _backgroundRect.Y;
-            _refection.BlendMode = BlendMode.SCREEN;
+            _refection.BlendMode = BlendMode.Screen;
             AddChild(_refection);
         }
         #endregion

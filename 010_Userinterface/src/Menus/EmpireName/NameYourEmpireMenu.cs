@@ -7,7 +7,6 @@ using UserInterface.Controls;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using UserInterface.Utilities;
-using UserInterface.Component;
 using UserInterface.Prompts;
 using UserInterface.Animations;
 using Ixtarex.Engine;
@@ -69,7 +68,7 @@ namespace UserInterface.Menus.EmpireName
 
             _blocker = new RectangleSprite(viewport, Color32.FromARGB(0xFF152E43), Color32.FromARGB(0xFF152E43), 1f, -1, -1);
             _blocker.HAnchor = HorizontalAnchor.STRETCH;
-            _blocker.VAnchor = VerticalAnchor.STRETCH;
+            _blocker.VAnchor = VerticalAnchor.Stretch;
             AddChild(_blocker);
             _blocker.Alpha = 0.8f;
 
@@ -83,7 +82,7 @@ namespace UserInterface.Menus.EmpireName
             AddChild(main);
 
             _window = new TopBarWindow("menu.NAME_YOUR_EMPIRE_TITLE".LocString(), TopBarWindow.Style.MediumMenu, 0);
-            _window.AnchorReference = AnchorReference.SELF;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.CENTER;
             _window.VAnchor = VerticalAnchor.CENTER;
             main.AddChild(_window);
@@ -132,7 +131,7 @@ namespace UserInterface.Menus.EmpireName
             _window.content.AddChild(_intructionsBottom);
 
             // Validate Button
-            _setNameButton = MenuUtils.CreateNineSliceButton(600, 75, "Menus/assets/png/" + Assets.common.btn_generique_green, "menu.CONFIRM".LocString(), 40, 0x3A3532, TextFormatAlign.CENTER, null, 0F, 0f, yOffset: 20, text_font: "rajdhani_semibold");
+            _setNameButton = MenuUtils.CreateNineSliceButton(600, 75, "Menus/assets/png/" + Assets.common.btn_generique_green, "menu.CONFIRM".LocString(), 40, 0x3A3532, TextFormatAlign.CENTER, null, 0F, 0f, font: "rajdhani_semibold");
             _setNameButton.onClick += SetEmpireName;
             // The confirm button is centered both ways inside the bottom panel.
             _setNameButton.X = shape.X + shape.Width * 0.5f - _setNameButton.AnchorBounds.Width * 0.5f;

@@ -9,7 +9,6 @@ using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Utilities;
-using UserInterface.Localization;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -82,7 +81,7 @@ namespace UserInterface.Menus.EventMenu
 			_amount.FontName = "Raleway_SemiBoldItalic";
 			_amount.TextColor = 0xD7DBE6;
 			_amount.Align = TextFormatAlign.Left;
-			_amount.VAlign = TextFormatVAlign.Middle;
+			_amount.VAlign = TextFormatVAlign.Center;
 			_amount.MouseEnabled = false;
 			// Placeholder text that SetContent replaces.
 			_amount.Text = "BRUH";

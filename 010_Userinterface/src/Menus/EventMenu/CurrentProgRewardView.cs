@@ -7,19 +7,16 @@ using UserInterface.Controls;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
-using Ixtarex.Engine.UI.Audio;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.Resources;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.Service;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
-using Ixtarex.Engine.UI.VisualState;
 
 using Game.Data.Economy;
 using Game.Data.MiniGameEvents.Common;
 using Game.Utils;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -105,8 +102,8 @@ namespace UserInterface.Menus.EventMenu
             _currentProgName.Height = 65;
             _currentProgName.FontName = "Raleway_SemiBoldItalic";
             _currentProgName.TextColor = 0xFF9D17;
-            _currentProgName.Align = TextFormatAlign.left;
-            _currentProgName.VAlign = TextFormatVAlign.center;
+            _currentProgName.Align = TextFormatAlign.Left;
+            _currentProgName.VAlign = TextFormatVAlign.Center;
             _currentProgName.MouseEnabled = false;
             _currentProgName.Text = "BRUH";
             AddChild(_currentProgName);
@@ -118,8 +115,8 @@ namespace UserInterface.Menus.EventMenu
             _nextRewardLabel.Height = 45;
             _nextRewardLabel.TextColor = 0xFFFFFF;
             _nextRewardLabel.FontName = "rajdhani_semibold";
-            _nextRewardLabel.Align = TextFormatAlign.right;
-            _nextRewardLabel.VAlign = TextFormatVAlign.center;
+            _nextRewardLabel.Align = TextFormatAlign.Right;
+            _nextRewardLabel.VAlign = TextFormatVAlign.Center;
             _nextRewardLabel.MouseEnabled = false;
             _nextRewardLabel.Text = "NEXT REWARD";
             AddChild(_nextRewardLabel);

@@ -7,7 +7,7 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Controls;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.CarCenter.Utils;
@@ -37,7 +37,7 @@ namespace UserInterface.Menus.EventMenu
             // Both lookups use null propagation, so a missing event room leaves the camera fields
             // null; focus changes then throw on _menuRoom.
             _menuRoom = Stage?.World.Root.FindComponent("/MenuRoom:EventRoom") as Game.Components.Graphics.MenuRoom.MenuRoomComponent;
-            _orbitCamera = _menuRoom?.MenuCamera.GameObject.FindComponents<OrbitCameraBehavior>(GameExt.FindDirection.CHILDREN).FirstOrDefault();
+            _orbitCamera = _menuRoom?.MenuCamera.GameObject.FindComponents<OrbitCameraBehavior>(GameExt.FindDirection.Down).FirstOrDefault();
             _carDetailViewStack = new CarDetailViewStack();
             // CameraOrbitView pushes are hosted inside this menu.
             _carDetailViewStack.RegisterTypeContainer(typeof(CameraOrbitView), this);
@@ -57,17 +57,33 @@ namespace UserInterface.Menus.EventMenu
         protected override void OnFocusIn(object sender, EventArgs e)
         {
             base.OnFocusIn(sender, e);
-            Interactions?.StateChanged(MenusTypes.ALBUM, MenuStates.Shown);
+            Interactions?.StateChanged(MenusTypes.EventUpgradeMenu, MenuStates.Shown);
 
-            _menuRoom.CameraTransitionIn();
+            _menuRoom.CameraTransitionIn(false);
         }
 
         protected override void OnFocusOut(object sender, EventArgs e)
         {
             base.OnFocusOut(sender, e);
-            Interactions?.StateChanged(MenusTypes.ALBUM, MenuStates.Hidden);
+            Interactions?.StateChanged(MenusTypes.EventUpgradeMenu, MenuStates.Hidden);
 
-            _menuRoom.CameraTransitionOut();
+            _menuRoom.CameraTransitionOut(false, null);
+        }
+
+        /// <summary>
+        /// A pushed orbit view asks its host to hide its close controls while it has the focus and
+        /// to show them again when it leaves; here that is the whole menu UI.
+        /// </summary>
+        private void OnStackChange(object sender, ViewsStackActionArgs<CarDetailView> args)
+        {
+            if (args.Action == ViewsStackActionArgs<CarDetailView>.ActionType.Push && args.Target is CameraOrbitView orbitView)
+            {
+                orbitView.ToggleCloseButton = shown =>
+                {
+                    if (_menuUI != null)
+                        _menuUI.Visible = shown;
+                };
+            }
         }
 
         private void OnStageTouchTap(object sender, TouchEventArgs touchEvent)

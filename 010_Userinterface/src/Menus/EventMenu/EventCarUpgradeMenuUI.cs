@@ -8,9 +8,6 @@ using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
-using Game.GeoNetwork;
-using Game.Managers;
-using Game.UnityWrapper.Reflection;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
@@ -22,7 +19,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.VFX;
 using UserInterface.Bridges;
 using UserInterface.Config;
 using UserInterface.Controls;
@@ -33,6 +29,8 @@ using UserInterface.Popups;
 using UserInterface.Popups.CarUpgrade;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Utilities;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -491,7 +489,7 @@ namespace UserInterface.Menus.EventMenu
                 // The trail and completion animation play only when the slot was already filled,
                 // has just changed to Completed, and the caller asked for animation. Every other
                 // case is a plain content update.
-                if (item.Data != null && item.State != PlayerProgressionComponent.ECarInfoTierCostState.Completed && stateCompletedCheck == PlayerProgressionComponent.ECarInfoTierCostState.Completed && playAnimation)
+                if (item.Data != null && item.State != PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled && stateCompletedCheck == PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled && playAnimation)
                 {
                     // The item's point is converted to global space and back into this container's
                     // space, because the trail manager is a child of this container.
@@ -529,7 +527,7 @@ namespace UserInterface.Menus.EventMenu
             if (_demoCarInfo == null) return;
             // The button shows only when every one of the four slots exists and is Completed, and
             // the car is not at its final tier. One null slot keeps the button hidden.
-            bool showUpgradeButton = _recipeList.All(item => item != null && _demoCarInfo.GetNextTierCostState(item.RecipeItem.Index) == PlayerProgressionComponent.ECarInfoTierCostState.Completed)
+            bool showUpgradeButton = _recipeList.All(item => item != null && _demoCarInfo.GetNextTierCostState(item.RecipeItem.Index) == PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled)
                 && _demoCarInfo.Tier != _demoCarInfo.Data.RealMaxTier;
             if (UpgradeButton != null) UpgradeButton.Visible = showUpgradeButton;
             if (TierLabel != null) TierLabel.Visible = !showUpgradeButton;
@@ -644,7 +642,7 @@ namespace UserInterface.Menus.EventMenu
             {
                 // The part popup opens only for slots that are missing parts or invalid. Tapping
                 // any other state does nothing.
-                if (recipe.State == PlayerProgressionComponent.ECarInfoTierCostState.Missing_RDs || recipe.State == PlayerProgressionComponent.ECarInfoTierCostState.Invalid)
+                if (recipe.State == PlayerProgressionComponent.ECarInfoTierCostState.Insufficient || recipe.State == PlayerProgressionComponent.ECarInfoTierCostState.Invalid)
                 {
                     int index = recipe.Index;
                     CarUpgradePopupArgs args = new CarUpgradePopupArgs

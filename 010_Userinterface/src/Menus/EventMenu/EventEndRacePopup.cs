@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Ixtarex.DeltaDNA;
-using Ixtarex.DeltaDNA.Common;
 using Ixtarex.Engine.UI.Flash.Display;
 using EngineOnline;
 using Ixtarex.VSS;
@@ -18,25 +17,17 @@ using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
 using Game.Utils.TokenTables;
-using Game.State;
 using Game.Utils;
-using Game.Graphics.MenuAnimations;
 using UserInterface.Config;
-using UserInterface.Util;
 using System.Linq;
 using Game.Data.SemEvents;
 using Ixtarex.Engine;
 using Game.Utils.Extensions;
 using UserInterface.Popups;
 using UserInterface.Popups.RaceEndPopup;
-using UserInterface.State.Factory;
-using UserInterface.State.Record;
-using UserInterface.Views.Racing;
-using UserInterface.Visitors;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Ixtarex;
-using Ixtarex.Engine.IO;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -130,7 +121,7 @@ namespace UserInterface.Menus.EventMenu
             // here makes closing the results go straight to Hide instead of playing the toolbox
             // animation.
             _toolboxCount = result.Context.OriginalTokens.FirstOrDefault(t => t.Token.ID != scoreToken.ID && t.Token.ID != blueprintShopToken.ID)?.Amount ?? 0;
-			TrackSpecialEvent(result.Context.Tokens);
+			TrackSpecialEvent(new BaseTokenTable(result.Context.Tokens));
         }
 
         private void TrackSpecialEvent(BaseTokenTable reward)
@@ -166,13 +157,13 @@ namespace UserInterface.Menus.EventMenu
         {
             // Only races entered through a race event are tracked; other access modes send
             // nothing.
-            if (data.raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.RaceEvent)
+            if (data.raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.SpecialEvent)
             {
 
                 // Outside Chasing mode the finish position is reported as is.
                 int raceStatus = data.PathCompletedsArg.Position;
 
-                if (data.raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.Chasing && raceinfos.Item3 != null)
+                if (data.raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.CatchUp && raceinfos.Item3 != null)
                 {
                     // Integer division by 1000 happens before the value becomes a float, so
                     // milliseconds become whole seconds. For example, 65999 ms gives 65.
@@ -211,15 +202,15 @@ namespace UserInterface.Menus.EventMenu
                     .AddParam("researchpointsAmount", (int)(reward.Where(t => t.Token.Type == Token.EType.Currency).FirstOrDefault()?.Amount ?? 0))
                     .AddParam("replayFlag", lastRaceUnlocked > data.raceManager.RaceInformations.Item3.Index ? 1 : 0)
                     .AddParam("raceEntry", (int)(costToUnlockRace.FirstOrDefault()?.Amount ?? 0))
-                    .AddParam("blueprintName", (string)(reward.Where(t => t.Token.Type == Token.EType.Part).FirstOrDefault()?.Token.ID ?? string.Empty))
-                    .AddParam("blueprintAmount", (int)(reward.Where(t => t.Token.Type == Token.EType.Part).FirstOrDefault()?.Amount ?? 0))
+                    .AddParam("blueprintName", (string)(reward.Where(t => t.Token.Type == Token.EType.Blueprint).FirstOrDefault()?.Token.ID ?? string.Empty))
+                    .AddParam("blueprintAmount", (int)(reward.Where(t => t.Token.Type == Token.EType.Blueprint).FirstOrDefault()?.Amount ?? 0))
                     .AddParam("researchpointBalance", activeBlueprintAmount ?? 0)
                     .AddParam("playerFinishRank", (int)raceStatus)
-                    .AddParam("carPR", (int)car.CarInfo.Stats.ToPowerRating().RoundInt())
-                    .AddParam("playerTime", (float)(data.raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.Chasing
+                    .AddParam("carPR", GameMath.RoundInt(car.CarInfo.Stats.ToPowerRating()))
+                    .AddParam("playerTime", (float)(data.raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.CatchUp
                         ? data.PathCompletedsArg.TotalTimeInMilliseconds
                         : data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault()))
-                    .AddParam("aiTime", (float)(data.raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.Chasing
+                    .AddParam("aiTime", (float)(data.raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.CatchUp
                         ? data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault()
                         : 0))
                     .AddParam("offRoadTracker", (string)car.OffRoadTracker?.WithMaxLength(510))

@@ -11,11 +11,9 @@ using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Components.Generic;
-using UserInterface.Menus.RaceMenu;
 using UserInterface.Popups.RaceEndPopup;
 using UserInterface.Popups.NewRaceEndPopup;
 using UserInterface.Popups.IAPBundlePopup.Component;
-using UserInterface.Resources;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Utils.Extensions;
 using Game.Utils;
@@ -27,15 +25,13 @@ using Game.Data.SemEvents;
 using UserInterface.Components.Info;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine;
-using UserInterface.Events;
-using Ixtarex.Engine.UI.Flash.Text.Cells;
 using System.Threading.Tasks;
-using UserInterface.Resources.Sprites;
 using Ixtarex.Logs;
 using Game.Components.PlayerProfile;
 using UserInterface.Utilities;
 using Game.Utils.TokenTables;
 using UserInterface.Config;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -255,7 +251,7 @@ namespace UserInterface.Menus.EventMenu
                     // starts at 100 and runs 400 ms, step 2 starts at 500, step 3 at 700.
                     var totalDelay = delay + (i - 1) * 200;
                     if (i > 1) totalDelay += 200;
-                    sequence.Add(Tween.FromTo(target, i == 1 ? 400 : 200, new TweenProperties { Ease = Easing.Quartic.EaseInOut, Delay = totalDelay }, new au<Borders>(from), new au<Borders>(to)));
+                    sequence.Add(Tween.FromTo(target, i == 1 ? 400 : 200, new TweenProperties { Ease = Easing.Quartic.EaseInOut, Delay = totalDelay }, new { Padding = from }, new { Padding = to }));
                 }
         }
 
@@ -264,11 +260,11 @@ namespace UserInterface.Menus.EventMenu
             // Ends any earlier show animation before a new one starts, so two sequences never
             // drive the same panels at once.
             if (_showPopupCancellationToken != null)
-                _showPopupCancellationToken?.Invoke(cancelled: false);
+                _showPopupCancellationToken?.Invoke(false);
 
             _showPopupCancellationToken = new TweenCancellationToken();
             var sequence = new TweenSequence(null, _showPopupCancellationToken);
-            var safeArea = PlatformInfo.GetSafeAreaInsets();
+            var safeArea = PlatformInfo.SafeArea;
 
             if (TitlePanel != null)
             {
@@ -287,7 +283,7 @@ namespace UserInterface.Menus.EventMenu
                 var initialStep = new Borders(-115, -810, 0, 0);
                 // Pins the panel at its off-screen position for the length of its start delay, so
                 // it does not show at its layout position before its slide begins.
-                sequence.Add(Tween.FromTo(ResultsPanel, 100, null, new au<Borders>(initialStep), new au<Borders>(initialStep)));
+                sequence.Add(Tween.FromTo(ResultsPanel, 100, null, new { Padding = initialStep }, new { Padding = initialStep }));
 
                 var steps = new[]
                 {
@@ -302,7 +298,7 @@ namespace UserInterface.Menus.EventMenu
             if (CurrenciesPanel != null)
             {
                 var initialStep = new Borders(0, 0, -90, 39);
-                sequence.Add(Tween.FromTo(CurrenciesPanel, 200, null, new au<Borders>(initialStep), new au<Borders>(initialStep)));
+                sequence.Add(Tween.FromTo(CurrenciesPanel, 200, null, new { Padding = initialStep }, new { Padding = initialStep }));
 
                 var steps = new[]
                 {
@@ -317,7 +313,7 @@ namespace UserInterface.Menus.EventMenu
             if (ContinueButton != null)
             {
                 var initialStep = new Borders(0, 10, -140, 0);
-                sequence.Add(Tween.FromTo(ContinueButton, 300, null, new au<Borders>(initialStep), new au<Borders>(initialStep)));
+                sequence.Add(Tween.FromTo(ContinueButton, 300, null, new { Padding = initialStep }, new { Padding = initialStep }));
 
                 var steps = new[]
                 {
@@ -444,10 +440,10 @@ namespace UserInterface.Menus.EventMenu
 
             // Only championship chapters pass the current racing config on to reward lookups;
             // other chapter types look rewards up with no config.
-            var config = _chapter.Type == ChapterType.Championship ? _racingProgression.__CurrentRacingConfig : null;
+            var config = _chapter.Type == ChapterType.Trials ? _racingProgression.__CurrentRacingConfig : null;
             // The Finish trophy table holds the per-race currency rewards. It is empty unless the
             // Finish flag is set in the trophies this race earned.
-            var rewardsTotal = GetTrophyRewards(RacingProgression.RaceProg.RaceTrophy.Finish, config);
+            var rewardsTotal = GetTrophyRewards(RacingProgression.RaceProg.RaceTrophy.Completition, config);
 
             var rewardTickets = rewardsTotal.FirstOrDefault(reward => reward.Token.ID == scoreToken?.ID);
             var rewardTicketsAmount = rewardTickets != null ? rewardTickets.Amount : 0;
@@ -508,7 +504,7 @@ namespace UserInterface.Menus.EventMenu
                 // The 1000 ms delay lines up the icon's scale pulse with the trail reaching the
                 // box.
                 var imgAnimationProps = new TweenProperties { Ease = Easing.Back.EaseOut, Delay = 1000 };
-                Tween.FromTo(currencyImage, 420, imgAnimationProps, new aw<Vector3>(new Vector3(1.04f, 1.04f, 1)), new aw<Vector3>(Vector3.One));
+                Tween.FromTo(currencyImage, 420, imgAnimationProps, new { Scale = new Vector3(1.04f, 1.04f, 1) }, new { Scale = Vector3.One });
             }
         }
 
@@ -519,7 +515,7 @@ namespace UserInterface.Menus.EventMenu
             // With no trophy list there is no table to index, so no reward fields are filled in.
             if (!_chapter.TrophiesList.Any()) return;
 
-            var config = _chapter.Type == ChapterType.Championship ? _racingProgression.__CurrentRacingConfig : null;
+            var config = _chapter.Type == ChapterType.Trials ? _racingProgression.__CurrentRacingConfig : null;
             // The upgrade-tool token is taken from the Bronze reward with the chapter config, and
             // the label and tooltip use it as the token for all three tiers.
             var upgradeToolsToken = _race.GetTrophiesRewards(_chapter, RacingProgression.RaceProg.RaceTrophy.Bronze, config)?.FirstOrDefault()?.Token;
@@ -551,7 +547,7 @@ namespace UserInterface.Menus.EventMenu
             // bonus below is the Finish amount minus this, e.g. Finish 150 with base 100 shows a
             // bonus of 50.
             var baseScore = _currentEvent?.EventData.BaseScores[_chapter.GetRaceIdx(_race)];
-            var rewards = GetTrophyRewards(RacingProgression.RaceProg.RaceTrophy.Finish, config);
+            var rewards = GetTrophyRewards(RacingProgression.RaceProg.RaceTrophy.Completition, config);
             var scoreToken = _currentEvent.EventData.ScoreToken?.Data;
             var tooltipData = new TokenToolTipData(scoreToken) { ShowDesc = true, ShowFind = false, ShowDuration = false };
 

@@ -3,14 +3,11 @@ using System.CodeDom;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Helpers;
 using Ixtarex.Engine.UI.Sprites;
 using Game;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
-using Game.GameAssets.Buildings.Events;
-using Game.GameAssets.Products;
 using Game.Utils;
 using Game.Utils.Extensions;
 using UserInterface.Popups;
@@ -18,7 +15,6 @@ using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using Ixtarex.Aspects;
-using Button = UserInterface.Widgets.FlatGrey.Button;
 using System.Runtime.CompilerServices;
 
 namespace UserInterface.Menus.EventMenu

@@ -1,12 +1,12 @@
 using System;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Game.Motion;
-using Ixtarex.Util.Auditing;
 using Ixtarex.Aspects;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.EventMenu
 {

@@ -69,8 +69,8 @@ namespace UserInterface.Menus.EventMenu
 
             var stackLayout = new VerticalLayout();
             stackLayout.VSpacing = _entrySpacing;
-            stackLayout.HAnchor = HorizontalAnchor.CENTER;
-            stackLayout.VAnchor = VerticalAnchor.TOP;
+            stackLayout.HAnchor = HorizontalAnchor.Center;
+            stackLayout.VAnchor = VerticalAnchor.Top;
 
             var viewRect = new Rectangle(0, 0, AnchorBounds.Width - 2 * _hMargins, AnchorBounds.Height - 2 * _vMargins);
             var totalRect = new Rectangle(0, 0, AnchorBounds.Width, AnchorBounds.Height);
@@ -543,7 +543,7 @@ namespace UserInterface.Menus.EventMenu
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -566,7 +566,7 @@ namespace UserInterface.Menus.EventMenu
         object IFastAccess.GetFastValue(int token, int level)
         {
             object value;
-            if (level != 0) value = base.GetFastValue(token, level - 1);
+            if (level != 0) value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             else switch (token)
                 {
                     case 1: value = visitPlayer; break;
@@ -597,7 +597,7 @@ namespace UserInterface.Menus.EventMenu
                 __FastAccessMap = map = new Dictionary<FastTokenKey, int>(12) { { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "visitPlayer"), 1 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_entries"), 2 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_rewards"), 3 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_entriesView"), 4 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_playerRank"), 5 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_contextualMenuAnchor"), 6 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_contextualMenu"), 7 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_selectedEntry"), 8 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_moveOneRank"), 9 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_moveOneRankDelay"), 10 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "CollectLeagueRewardScreen"), 11 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "origin"), 12 } };
             int value;
             if (!map.TryGetValue(fastTokenKey, out value))
-                value = Control.GetFastToken(fastTokenKey, level + 1);
+                value = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

@@ -11,28 +11,20 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Aspects;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings.Events;
-using Game.Components.Gameplay.CinematicMap;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
-using Game.Components.Gameplay.Upgrades;
-using Game.Components.Gameplay.Upgrades.Data;
 using Game.Components.Graphics.MenuRoom;
-using Game.Components.Graphics.Particles;
 using Game.Components.Graphics.VFX;
-using Game.Components.Properties;
 using Game.Components.Settings;
 using Game.Data.Cars;
 using Game.Tutorial;
 using Game.UI;
-using Game.UI.Console.Command;
 using Game.Utils;
-using Game.Utils.Applications;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
-using UserInterface.Menus.Graphics;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -41,15 +33,9 @@ using Game.Data.SemEvents;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Popups;
 using Ixtarex.Util;
-using Game.Data.EconomyProcessors;
 using Ixtarex.Cinematic.Player;
-using Ixtarex.Cinematic.Player.Shot;
-using UserInterface.Bridges.MenuInteractions;
-using Game.Components.Gameplay.StorablePerks;
-using Ixtarex.Engine.CameraProcessors;
+using static UserInterface.Bridges.MenuInteractions;
 using Ixtarex.VSS;
-using Ixtarex.Analytics;
-using Keyboard = Game.UI.Keyboard;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -134,10 +120,10 @@ namespace UserInterface.Menus.EventMenu
                 _menuUI.onClaimToolbox += StartToolboxAnimation;
             }
 
-            _backButton = MenuUtils.CreateCustomNineSliceButton(130, 93, "Menus/assets/png/" + Assets.common.btn_back, default(Borders), " ", "rajdhani_semibold", 40, 0x3A3532, TextFormatAlign.CENTER);
+            _backButton = MenuUtils.CreateCustomNineSliceButton(130, 93, "Menus/assets/png/" + Assets.common.btn_back, default(Borders), " ", "rajdhani_semibold", 40, 0x3A3532, TextFormatAlign.Center);
             _backButton.Padding = new Borders(58,0,0,0);
-            _backButton.VAnchor = VerticalAnchor.BOTTOM;
-            _backButton.HAnchor = HorizontalAnchor.LEFT;
+            _backButton.VAnchor = VerticalAnchor.Bottom;
+            _backButton.HAnchor = HorizontalAnchor.Left;
             _backButton.Visible = false;
             
             AddChild(_backButton);
@@ -148,10 +134,10 @@ namespace UserInterface.Menus.EventMenu
 
             // These buttons are registered against menu interaction types so other systems can
             // reach them. OnPop clears the same four registrations.
-            Interactions.RegisterControl(MenusTypes.EventMenuSelectTrackButton, _menuUI.SelectTrackButton.Button);
+            Interactions.RegisterControl(MenusTypes.EventMenuSelectTrack, _menuUI.SelectTrackButton.Button);
             Interactions.RegisterControl(MenusTypes.EventMenuCompetitionButton, _menuUI.CompetitionButton.Button);
             Interactions.RegisterControl(MenusTypes.EventMenuUpgradeButton, _menuUI.UpgradeButton.Button);
-            Interactions.RegisterControl(MenusTypes.EventMenuRewardsButton, _menuUI.RewardsButton.Button);
+            Interactions.RegisterControl(MenusTypes.EventMenuProgRewardsButton, _menuUI.RewardsButton.Button);
 
             _backButton.onClick += TransitionOut;
             Stage.CaptureTouchTap += OnStageTouchTap;
@@ -273,7 +259,7 @@ namespace UserInterface.Menus.EventMenu
         /// </summary>
         void OnEventStateChange( EventManagerComponent mgr, EventComponent ev, EventComponent.EEventState oldState)
         {
-            if(ev==null || ev.State == EventComponent.EEventState.Ended)
+            if(ev==null || ev.State == EventComponent.EEventState.Completed)
             {
                 // The offline check runs on a separate task so the menu pop below is not delayed
                 // by the network probe. It waits up to 2000 ms and is cancelled with the world's
@@ -340,7 +326,7 @@ namespace UserInterface.Menus.EventMenu
                     // SyncTaskOnCar spawns the new car's lights.
                     if (_menuRoom.Isvisible || _menuRoom.IsLoading) //If the room is visible or is currently loading but we request a new car, request new assets and re do vfxs.
                     {
-                        if (_loaderCar != null && !_loaderCar.FastReloadIfAlreadyRequested(carModelPath))
+                        if (_loaderCar != null && !_loaderCar.FastReloadIfAlreadyRequested(carModelPath, false))
                         {
                             _vfxPathRedBackLight = _lastVfxPathRedBackLight = activeCar.VfxTableRef?.Where(vfx => vfx.VFXElementID == "Rearlight")?.FirstOrDefault()?.VFXPath;
                             _vfxPathFrontLight = _lastVfxPathFrontLight = activeCar.VfxTableRef?.Where(vfx => vfx.VFXElementID == "Frontlight")?.FirstOrDefault()?.VFXPath;
@@ -386,9 +372,9 @@ namespace UserInterface.Menus.EventMenu
             // Interaction listeners learn the menu is hidden before its controls are unregistered.
             Interactions?.StateChanged(MenusTypes.EventMenu, MenuStates.Hidden);
             
-            Interactions.ClearRegisteredControl(MenusTypes.EventMenuSelectTrackButton, null);
+            Interactions.ClearRegisteredControl(MenusTypes.EventMenuSelectTrack, null);
             Interactions.ClearRegisteredControl(MenusTypes.EventMenuCompetitionButton, null);
-            Interactions.ClearRegisteredControl(MenusTypes.EventMenuRewardsButton, null);
+            Interactions.ClearRegisteredControl(MenusTypes.EventMenuProgRewardsButton, null);
             Interactions.ClearRegisteredControl(MenusTypes.EventMenuUpgradeButton, null);
 
             if (_evtMgr != null)
@@ -483,7 +469,7 @@ namespace UserInterface.Menus.EventMenu
         /// </summary>
         public void TransitionOut()
         {
-            _menuRoom.CameraTransitionOut();
+            _menuRoom.CameraTransitionOut(false, null);
             _cameraController.Enabled = false;
             _menuUI.Visible = true;
             _backButton.Visible = false;
@@ -495,7 +481,7 @@ namespace UserInterface.Menus.EventMenu
         /// </summary>
         public void TransitionIn()
         {
-            _menuRoom.CameraTransitionIn();
+            _menuRoom.CameraTransitionIn(false);
             _cameraController.Enabled = true;
             _menuUI.Visible = false;
             _backButton.Visible = true;

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
 using UserInterface.Controls;
+using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
@@ -18,13 +19,12 @@ using UserInterface.Managers;
 using UserInterface.Utilities;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Data.SemEvents;
-using Logger = Ixtarex.Logs.Logger;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
 using Game.Social;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using UserInterface.Bridges.PlayerProfile;
 using System.ComponentModel;
 using UserInterface.Popups.IAPBundlePopup.Component;
@@ -42,6 +42,10 @@ using UserInterface.Menus.Leaderboards;
 using UserInterface.Menus.TLEProgressiveRewards;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.Shop;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using Game.Utils;
+using Game.Data.Extensions;
+using Game.Data.Cars.Extensions;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -376,7 +380,7 @@ namespace UserInterface.Menus.EventMenu
                 // overshoots to -408 before settling at -396.
                 var show = new Borders(0,  -1000 * RightPanel.Scale.X, 0, 0);
                 sequence.Add(Tween.FromTo(RightPanel, delay, null, new { Padding = show }, new { Padding = show }));
-                var safeArea = PlatformInfo.GetSafeAreaInsets();
+                var safeArea = PlatformInfo.SafeArea;
                 Borders[] PanelSteps = { show, new Borders(0, -360 * RightPanel.Scale.X + safeArea.Right, 0, 0), new Borders(0, -408 * RightPanel.Scale.X + safeArea.Right, 0, 0), new Borders(0, -396 * RightPanel.Scale.X + safeArea.Right, 0, 0) };
                 AddToShowSequence(sequence, RightPanel, PanelSteps, delay);
             }
@@ -634,7 +638,7 @@ namespace UserInterface.Menus.EventMenu
                 int temp = _carInfo.NextRankCostTable.Count > 0 ? _carInfo.NextRankCostTable[0].Amount : 0;
                 int quantity = _inventory.GetToken(_carInfo.Data.BlueprintToken.ID);
                 if(BigBlueprint != null) BigBlueprint.SetContent(_carInfo.Data);
-                if(StarContainer != null) StarContainer.SetContent(_carInfo);
+                if(StarContainer != null) StarContainer.SetContent(_carInfo, _carInfo.IsUnlocked);
 
                 bool maxed = _carInfo.NextRankCostTable.Count == 0;
                 
@@ -687,7 +691,7 @@ namespace UserInterface.Menus.EventMenu
                 if(PRLabel != null)PRLabel.Text = ((int)Math.Round(_demoCarInfo.Stats.ToPowerRating())).LocNumber() + " " + "menu.PR".LocString();
                 // The upgrade dot shows when some next tier reports car and blueprint both
                 // available. IndexOf maps each item back to its tier index.
-                var firstUpgrade = _demoCarInfo.NextTierCostTable.FirstOrDefault(item => _demoCarInfo.GetNextTierCostState(_demoCarInfo.NextTierCostTable.IndexOf(item)) == PlayerProgressionComponent.ECarInfoTierCostState.CarAndBlueprintAvailable);
+                var firstUpgrade = _demoCarInfo.NextTierCostTable.FirstOrDefault(item => _demoCarInfo.GetNextTierCostState(_demoCarInfo.NextTierCostTable.IndexOf(item)) == PlayerProgressionComponent.ECarInfoTierCostState.Fulfillable);
                 if(UpgradeButton != null) UpgradeButton.Notification.Visible = firstUpgrade != null;
             }
         }
@@ -761,15 +765,15 @@ namespace UserInterface.Menus.EventMenu
             
             if (RewardsButton != null) RewardsButton.Notification.Visible = _currentEvent.RewardsPending;
             if (FuelButton != null) FuelButton.Visible = _currentEvent.IsInProgress;
-            string totalStarsLabel = scoreToken != null ? scoreToken.ProductionWheelIcon.GetHtmlScaledIcon(60, 20) : string.Empty;
+            string totalStarsLabel = scoreToken != null ? MenuUtils.GetHtmlScaledIcon(scoreToken.ProductionWheelIcon, 60, 20) : string.Empty;
             if (TicketsTotalLabel != null) TicketsTotalLabel.HtmlText = totalStarsLabel + " " + ((int)actualScore).LocNumber();
         }
 
         private void SetButtonLabels()
         {
-            if (CompetitionButton != null) CompetitionButton.SetLabel(tle.icon_competition.GetHtmlIcon(52, 40, 15) + " " + "menu.COMPETITION".LocString());
-            if (RewardsButton != null) RewardsButton.SetLabel(tle.reward_icon_event.GetHtmlIcon(41, 48, 15) + " " + "menu.REWARDS_BUTTON".LocString());
-            if (UpgradeButton != null) UpgradeButton.SetLabel(tle.upgrade_icon_event.GetHtmlIcon(36, 33, 15) + " " + "menu.UPGRADE_CAPS".LocString());
+            if (CompetitionButton != null) CompetitionButton.SetLabel(MenuUtils.GetHtmlIcon(tle.icon_competition, 52, 40, 15) + " " + "menu.COMPETITION".LocString());
+            if (RewardsButton != null) RewardsButton.SetLabel(MenuUtils.GetHtmlIcon(tle.reward_icon_event, 41, 48, 15) + " " + "menu.REWARDS_BUTTON".LocString());
+            if (UpgradeButton != null) UpgradeButton.SetLabel(MenuUtils.GetHtmlIcon(tle.upgrade_icon_event, 36, 33, 15) + " " + "menu.UPGRADE_CAPS".LocString());
             if (SelectTrackButton != null) SelectTrackButton.SetLabel("event.SELECT_TRACK_BUTTON".LocString());
         }
 
@@ -1033,7 +1037,7 @@ namespace UserInterface.Menus.EventMenu
         {
             for (int i = 0; i < rewards.Count; i++)
             {
-                if (rewards[i].token.Type != Token.EType.BluePrint)
+                if (rewards[i].token.Type != Token.EType.Blueprint)
                 {
                     return true;
                 }

@@ -176,7 +176,7 @@ namespace UserInterface.Menus.EventMenu
             // from the building table instead of the building menu.
             if (building == null)
             {
-                var bldData = Buildings.Table.FirstOrDefault(x => x.Id == "menu_blueprint_shop");
+                var bldData = Game.Data.Buildings.Table.FirstOrDefault(x => x.Id == "menu_blueprint_shop");
                 _menuStack?.Push(typeof(ShopMenu), new ShopMenuArg { tabID = bldData.MenuTypeID, buildingID = bldData.Id });
             }
             else

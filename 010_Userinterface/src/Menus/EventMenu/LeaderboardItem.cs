@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Game;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
-using Game.Components.Hub.URL;
 using Game.Components.PlayerProfile;
 using Game.Data.SemEvents;
 using Game.Social;
@@ -16,7 +15,6 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Utilities;
-using Ixtarex.Util.Auditing;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Aspects;
 

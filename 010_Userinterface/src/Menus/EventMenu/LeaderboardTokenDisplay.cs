@@ -7,7 +7,6 @@ using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using Game.Utils;
-using Ixtarex.Util.Auditing;
 using Ixtarex.Aspects;
 
 namespace UserInterface.Menus.EventMenu

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using Game;
 using Game.Data;
-using Game.Entities;
-using Game.Localization;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
-using UserInterface.Data;
 using UserInterface.Popups;
 using UserInterface.Popups.LevelUp;
 using UserInterface.Utilities;
@@ -35,7 +32,7 @@ namespace UserInterface.Menus.EventMenu
             AddChild(_rewardsBox);
 
             _rewardsBox.Window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
-            _rewardsBox.Window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Middle;
+            _rewardsBox.Window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
 
             // Rewards are only filled and animated when the payload is milestone data; other
             // payloads show an empty box.

@@ -14,7 +14,7 @@ namespace UserInterface.Menus.EventMenu
   /// uic -> UserInterface/Menus/EventMenu/SpeedControlCompetition.cs
   /// </summary>
   [UIAsset("Menus/UITemplates/tle/speed_control/speed_control_menu_competition.ui")]
-	[UIDesigner(uic: "D:\\projects\\grease\\local_game\\UserInterface\\Menus\\EventMenu\\SpeedControlCompetition.cs",instanceName: "", uiElementId: 9)]
+	[UIDesigner("D:\\projects\\grease\\local_game\\UserInterface\\Menus\\EventMenu\\SpeedControlCompetition.cs", "", 9)]
 	public class SpeedControlCompetition : ContainerControl
 	{
     /// <summary>

@@ -16,7 +16,7 @@ namespace UserInterface.Menus.EventMenu
   /// uic -> UserInterface/Menus/EventMenu/SpeedControlRewards.cs
   /// </summary>
   [UIAsset("Menus/UITemplates/tle/speed_control/speed_control_menu_rewards.ui")]
-	[UIDesigner(uic: "D:\\projects\\grease\\local_game\\UserInterface\\Menus\\EventMenu\\SpeedControlRewards.cs",instanceName: "", uiElementId: 10)]
+	[UIDesigner("D:\\projects\\grease\\local_game\\UserInterface\\Menus\\EventMenu\\SpeedControlRewards.cs", "", 10)]
 	public class SpeedControlRewards : ContainerControl
 	{
     private EventProgression _data;

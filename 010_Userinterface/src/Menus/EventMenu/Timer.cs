@@ -62,7 +62,7 @@ namespace UserInterface.Menus.EventMenu
                 if (flag)
                 {
                     // Auto while the first text is set, then Clip after it has been measured.
-                    this.TimerLabel.AntiSpillType = AntiSpillType.Auto;
+                    this.TimerLabel.AntiSpillType = AntiSpillType.None;
                 }
                 // Compared against server time instead of local time, so device clock changes do
                 // not affect the countdown.
@@ -91,7 +91,7 @@ namespace UserInterface.Menus.EventMenu
                             this.TimerLabel.FontSize = num;
                         }
                     }
-                    this.TimerLabel.AntiSpillType = AntiSpillType.Clip;
+                    this.TimerLabel.AntiSpillType = AntiSpillType.Squeeze;
                     if (TimerBackground != null)
                     {
                         this.TimerLabel.Width = this.TimerBackground.Width;

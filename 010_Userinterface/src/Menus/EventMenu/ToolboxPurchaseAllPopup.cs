@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Game.Data;
-using Game.Data.Market.Bundles.Provider;
-using Game.Scripting.Events;
-using Game.Services;
-using Game.Services.Providers;
 using Game.Utils;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Camera;
 using Ixtarex.Engine.UI.Controls; 
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -18,11 +13,9 @@ using Ixtarex.Engine.UI.Sprites;
 using Newtonsoft.Json;
 using UserInterface.Popups;
 using UserInterface.Popups.IAPBundlePopup.Component;
-using UserInterface.Screens;
 using UserInterface.Utilities;
-using Game.Events;
-using Game.Data.Market.Bundles;
 using Ixtarex.Aspects;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -61,7 +54,7 @@ namespace UserInterface.Menus.EventMenu
             var tweenSequence = new TweenSequence(null, _cancellationToken);
             // The first tween holds the item at scale zero for the whole delay, so the item stays
             // invisible until its turn instead of showing at full size while it waits.
-            tweenSequence.Add(Tween.FromTo(this, delay, objectFrom: new { ScaleX = 0.0f, ScaleY = 0.0f }, objectTo: new { ScaleX = 0.0f, ScaleY = 0.0f }));
+            tweenSequence.Add(Tween.FromTo(this, delay, properties: null, fromValues: new { ScaleX = 0.0f, ScaleY = 0.0f }, toValues: new { ScaleX = 0.0f, ScaleY = 0.0f }));
             tweenSequence.Add(Tween.FromTo(this, 200, new TweenProperties {Ease = Easing.Quartic.EaseInOut, Delay = delay}, new { ScaleX = 0.0f, ScaleY = 0.0f }, new { ScaleX = 1.5f, ScaleY = 1.5f }));
             // Each pop-in follows the same shape: it overshoots to 1.5, settles back to 0.9, then
             // lands on 1.0, taking 200 + 150 + 100 = 450 ms in all. The Delay values are offsets

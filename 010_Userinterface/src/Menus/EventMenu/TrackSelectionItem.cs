@@ -226,7 +226,7 @@ namespace UserInterface.Menus.EventMenu
             
             // Coins come from the first gold tier's rewards. Only the reward whose token matches
             // the event's dust token is used, and the amount is blank when none matches.
-            var itemsRewards = _data?.GetTrophiesRewards(_currentEvent.Event.Chapter, RacingProgression.RaceProg.RaceTrophy.Gold1);
+            var itemsRewards = _data?.GetTrophiesRewards(_currentEvent.Event.Chapter, RacingProgression.RaceProg.RaceTrophy.Gold);
             var coinsAmount = itemsRewards.FirstOrDefault(reward => reward.Token.ID == _currentEvent.Event.BPDustToken?.ID)?.Amount;
             if (CoinsValue != null)
                 CoinsValue.HtmlText = string.Format("{0} {1}", coinsIcon, coinsAmount);
@@ -235,7 +235,7 @@ namespace UserInterface.Menus.EventMenu
 
             // The upgrade-tools figure takes the first reward of the top gold tier and is shown as
             // an "up to" amount.
-            var upgradeToolRewards = _data.GetTrophiesRewards(_currentEvent.Event.Chapter, RacingProgression.RaceProg.RaceTrophy.Gold9)[0];
+            var upgradeToolRewards = _data.GetTrophiesRewards(_currentEvent.Event.Chapter, RacingProgression.RaceProg.RaceTrophy.Gold)[0];
             var upgradeToolsIcon = MenuUtils.GetHtmlScaledIcon(upgradeToolRewards.Token.ProductionWheelIcon, 50, 10);
             if (DetailsUpgradeToolsTooltip != null)
                 DetailsUpgradeToolsTooltip.TooltipData = MenuUtils.GetTokenTooltip(upgradeToolRewards.Token, true, false, false);
@@ -273,8 +273,8 @@ namespace UserInterface.Menus.EventMenu
             if (originalLabel != null)
             {
                 originalLabel.Text = "menu.start_race".LocString();
-                originalLabel.Align = TextFormatAlign.LEFT;
-                originalLabel.AntiSpillType = AntiSpillType.ELLIPSIS;
+                originalLabel.Align = TextFormatAlign.Left;
+                originalLabel.AntiSpillType = AntiSpillType.Squeeze;
                 originalLabel.X = 60;
 
                 // Create the race cost label
@@ -288,7 +288,7 @@ namespace UserInterface.Menus.EventMenu
                     raceCostLabel.FontName = originalLabel.FontName;
                     raceCostLabel.Width = originalLabel.Width;
                     raceCostLabel.Height = originalLabel.Height;
-                    raceCostLabel.VAlign = TextFormatVAlign.CENTER;
+                    raceCostLabel.VAlign = TextFormatVAlign.Center;
                     raceCostLabel.Align = TextFormatAlign.RIGHT;
                     raceCostLabel.FontSize = 33;
                     // Right-aligned with an offset so the cost sits at the far end of the button,

@@ -2,7 +2,7 @@ using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Controls;
 using UserInterface.Widgets;
 namespace UserInterface.Menus.EventMenu
@@ -80,8 +80,8 @@ namespace UserInterface.Menus.EventMenu
         protected override void OnFocusIn(object sender, EventArgs e)
         {
             base.OnFocusIn(sender, e);
-            Interactions.RegisterControl<FancyButton>(Game.Tutorial.MenusTypes.TrackSelectionCardButton, _menuUI.TrackItemEasy.StartRaceButton.Button);
-            Interactions?.StateChanged(Game.Tutorial.MenusTypes.TrackSelectionOpenedMenu, MenuStates.Shown);
+            Interactions.RegisterControl<FancyButton>(Game.Tutorial.MenusTypes.TLETrackSelectionStartButton, _menuUI.TrackItemEasy.StartRaceButton.Button);
+            Interactions?.StateChanged(Game.Tutorial.MenusTypes.TLETrackSelection, MenuStates.Shown);
         }
 
         /// <summary>
@@ -91,13 +91,13 @@ namespace UserInterface.Menus.EventMenu
         protected override void OnPop(object sender, EventArgs e)
         {
             base.OnPop(sender, e);
-            Interactions?.StateChanged(Game.Tutorial.MenusTypes.TrackSelectionOpenedMenu, MenuStates.Hidden);
-            Interactions.ClearRegisteredControl(Game.Tutorial.MenusTypes.TrackSelectionCardButton);
+            Interactions?.StateChanged(Game.Tutorial.MenusTypes.TLETrackSelection, MenuStates.Hidden);
+            Interactions.ClearRegisteredControl(Game.Tutorial.MenusTypes.TLETrackSelectionStartButton);
         }
 
         void IFastAccess.SetFastValue(int fastTokenKey, int level, object value)
         {
-            if (level > 0) { __SetFastValue(fastTokenKey, level - 1, value); return; }
+            if (level > 0) { __n93c51a8a61f0a7dde6eca4fe(fastTokenKey, level - 1, value); return; }
             switch (fastTokenKey)
             {
                 case 1:
@@ -112,7 +112,7 @@ namespace UserInterface.Menus.EventMenu
 
         object IFastAccess.GetFastValue(int fastTokenKey, int level)
         {
-            if (level > 0) return __GetFastValue(fastTokenKey, level - 1);
+            if (level > 0) return __n7e112281d370f3d69a0cd4d1(fastTokenKey, level - 1);
             switch (fastTokenKey)
             {
                 case 1:
@@ -141,7 +141,7 @@ namespace UserInterface.Menus.EventMenu
             int index;
             if (__FastAccessMap.TryGetValue(fastTokenKey, out index))
                 return index | (level << 24);
-            return MenuBase.__GetFastTokenIndex(fastTokenKey, level + 1);
+            return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
         }
     }
 }

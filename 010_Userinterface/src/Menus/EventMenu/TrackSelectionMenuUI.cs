@@ -7,7 +7,7 @@ using Game.Components;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
@@ -17,17 +17,13 @@ using Game.Data.Generic.Cells;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using Ixtarex.Aspects.Attributes;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Easings;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Controls.Constants;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Util.ExtensionMethods;
 using Ixtarex.VSS;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
@@ -38,9 +34,9 @@ using UserInterface.Menus.HUD;
 using UserInterface.Popups;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Popups.PRWarning;
-using UserInterface.Popups.ScoreRewards;
 using UserInterface.Utilities;
 using UserInterface.Widgets.FlatGrey;
+using Ixtarex.Util;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -166,7 +162,7 @@ namespace UserInterface.Menus.EventMenu
                 CarPRLabel.Text = ((int)Math.Round(_demoCarInfo.Stats.ToPowerRating())).LocNumber() + " " + "menu.PR".LocString();
             // Finds the first tier cost entry whose state is CAN_PROGRESS. If one exists, the
             // upgrade button shows its notification dot.
-            var next = _demoCarInfo.NextTierCostTable.FirstOrDefault(item => _demoCarInfo.GetNextTierCostState(_demoCarInfo.NextTierCostTable.IndexOf(item)) == PlayerProgressionComponent.ECarInfoTierCostState.CAN_PROGRESS);
+            var next = _demoCarInfo.NextTierCostTable.FirstOrDefault(item => _demoCarInfo.GetNextTierCostState(_demoCarInfo.NextTierCostTable.IndexOf(item)) == PlayerProgressionComponent.ECarInfoTierCostState.Fulfillable);
             if (UpgradeButton != null) UpgradeButton.Notification.Visible = next != null;
         }
 

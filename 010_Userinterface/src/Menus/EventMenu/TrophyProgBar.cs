@@ -1,17 +1,15 @@
 using System;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Controls;
-using UserInterface.Core.Components.Tooltips;
-using UserInterface.Localization;
 using UserInterface;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Aspects;
+using UserInterface.Utilities;
 
 
 namespace UserInterface.Menus.EventMenu
@@ -110,10 +108,10 @@ namespace UserInterface.Menus.EventMenu
             _progValue.Name = "_nextRewardLabel";
             _progValue.FontSize = 83;
             _progValue.Width = AnchorBounds.Width;
-            _progValue.TextColor = Colors.WHITE;
+            _progValue.TextColor = 0xFFFFFF;
             _progValue.FontName = "rajdhani_semibold";
-            _progValue.Align = TextFormatAlign.LEFT;
-            _progValue.VAlign = TextFormatVAlign.MIDDLE;
+            _progValue.Align = TextFormatAlign.Left;
+            _progValue.VAlign = TextFormatVAlign.Center;
             _progValue.MouseEnabled = false;
             // Placeholder text, replaced on the first refresh.
             _progValue.Text = "872/999";
@@ -136,7 +134,7 @@ namespace UserInterface.Menus.EventMenu
             // top, and only differs by the orange tint.
             AddChild(_gauge);
 
-            Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(_gauge, 0xFF8F10u, 1f);
+            UserInterface.Utilities.Colorize.Tint(_gauge, 0xFF8F10u, 1f);
 
             _handle = new BitmapBase();
             _handle.Img = Assets.tle.img_gauge_reper;

@@ -6,13 +6,11 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Utils.TokenTables;
-using Game5.Game.HSP.RaceObjectives;
 using System.ComponentModel;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.States.Track;
 using UserInterface.Utilities;
 
 namespace UserInterface.Menus.EventMenu

@@ -6,13 +6,13 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Utils.TokenTables;
-using Game5.Game.HSP.RaceObjectives;
 using System.ComponentModel;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Utilities;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.EventMenu
 {
@@ -88,7 +88,7 @@ namespace UserInterface.Menus.EventMenu
 		/// Delay is in the same units as the tween durations, so several items can be staggered by
 		/// passing increasing delays.
 		/// </summary>
-		public void AnimateShowReward(float delay)
+		public void AnimateShowReward(float delay = 0)
 		{
 			if (Image == null) return;
 			// Resets the image to the start state so the animation begins from scale zero or alpha
@@ -146,7 +146,7 @@ namespace UserInterface.Menus.EventMenu
 			else
 			{
 				// Locked rewards only fade in over 300 with no scale pop.
-				Tween.FromTo(Image, 300f, new TweenProperties { Ease = new Tween.EaseDelegate(Easing.Quartic.EaseInOut), Delay = delay}, from: new { Alpha = 0 }, to: new { Alpha = 1 });
+				Tween.FromTo(Image, 300f, new TweenProperties { Ease = new Tween.EaseDelegate(Easing.Quartic.EaseInOut), Delay = delay}, fromValues: new { Alpha = 0 }, toValues: new { Alpha = 1 });
 			}
 		}
 		

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine.UI.Controls;
@@ -9,6 +9,7 @@ using UserInterface.Controls;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 
 namespace UserInterface.Menus.FuelDepot
 {

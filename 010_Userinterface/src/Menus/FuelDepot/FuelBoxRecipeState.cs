@@ -1,12 +1,13 @@
 using System;
 using System.Linq;
-using Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Popups.IAPBundlePopup.Component;
+using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 
 namespace UserInterface.Menus.FuelDepot
 {

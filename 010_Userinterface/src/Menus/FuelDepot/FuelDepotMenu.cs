@@ -9,31 +9,22 @@ using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.Buildings.Orders;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
-using Game.Components.Gameplay.MiniGames.Events.RacingEvent;
-using Game.Components.GameSparks;
+using UserInterface.Bridges;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
-using Game.Data.Math;
-using Game.Events.Dispatchers;
-using Game.Factories.ResultControllers.Market;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
 
 using Ixtarex.Aspects;
 
-using UserInterface.Bridges.MenuInteractions;
-using UserInterface.Bridges.Sounds;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
-using UserInterface.Menus.Market.Tabs;
 using UserInterface.Popups.IAPBundlePopup.Component;
-using UserInterface.Widgets.FancyButton;
 using UserInterface.Widgets.FlatGrey;
-using UserInterface.Widgets.PopUp;
 
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
@@ -42,8 +33,8 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Engine.UI.VFX;
+using static UserInterface.Bridges.MenuInteractions;
 
 namespace UserInterface.Menus.FuelDepot
 {
@@ -106,8 +97,8 @@ namespace UserInterface.Menus.FuelDepot
                 Color32.FromARGB(0xFF152E43),
                 1f, -1f, -1f)
             {
-                AnchorReference = AnchorReference.DIMENSION,
-                VAnchor = VerticalAnchor.STRETCH,
+                AnchorReference = AnchorReference.Parent,
+                VAnchor = VerticalAnchor.Stretch,
                 HAnchor = HorizontalAnchor.STRETCH,
                 Alpha = 0.8f,
             };
@@ -130,7 +121,7 @@ namespace UserInterface.Menus.FuelDepot
             newTabContainer.AddChild(_windowContainer);
 
             _windowContainer.AnchorBounds = new Rectangle(0, 0, newTabContainer.AnchorBounds.Width, newTabContainer.AnchorBounds.Height);
-            _windowContainer.AnchorReference = AnchorReference.VIEWPORT;
+            _windowContainer.AnchorReference = AnchorReference.Viewport;
             _windowContainer.HAnchor = HorizontalAnchor.CENTER;
             _windowContainer.VAnchor = VerticalAnchor.BOTTOM;
 

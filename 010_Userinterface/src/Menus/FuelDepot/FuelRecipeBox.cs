@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Game;
-using Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
@@ -11,6 +11,8 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Config;
 using UserInterface.Controls;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 
 namespace UserInterface.Menus.FuelDepot
 {
@@ -143,23 +145,23 @@ namespace UserInterface.Menus.FuelDepot
 
 			switch (_data.State)
 			{
-				case EOrderState.QUEUED:
+				case EOrderState.Waiting:
 
 					_fuelLoadingState.Hide();
 					_producingContainer.Visible = true;
 					_producingContainer.SetContent(data, _forceRefresh);
 					break;
 
-				case EOrderState.PENDING_START:
-				case EOrderState.PENDING_START_CONFIRMATION:
+				case EOrderState.Vacant:
+				case EOrderState.Ready:
 
 					_fuelLoadingState.Hide();
 					_recipeContainer.Visible = true;
 					_recipeContainer.SetContent(data);
 					break;
 
-				case EOrderState.PRODUCING:
-				case EOrderState.PRODUCED:
+				case EOrderState.Fulfilled:
+				case EOrderState.Completed:
 
 					_fuelLoadingState.Hide();
 					// Anything that is not an Order is treated as not claimable.

@@ -1,8 +1,7 @@
-using Game.Components.Gameerance;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
-using Game.Data.Characters;
+using static Game.Data.Characters;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Controls;
@@ -11,7 +10,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Util;
 using System;
 using System.Linq;
 using UserInterface.Components.Generic;
@@ -156,8 +154,8 @@ namespace UserInterface.Menus.Garage
 		bool CanComplete()
 		{
 
-			// Only an order in the Claim state can be completed, whatever the inventory holds.
-			if (_data.State != EOrderState.Claim) return false;
+			// Only an order in the Ready state can be completed, whatever the inventory holds.
+			if (_data.State != EOrderState.Ready) return false;
 
 			bool canComplete = true;
 
@@ -218,8 +216,8 @@ namespace UserInterface.Menus.Garage
 
 			switch (state)
 			{
-				case EOrderState.Cancel:
-				case EOrderState.Wait:
+				case EOrderState.Cancelled:
+				case EOrderState.Waiting:
 
 					_lockedLabel.Visible = false;
 					_timerLabel.Visible = true;
@@ -233,7 +231,7 @@ namespace UserInterface.Menus.Garage
 					_checkmark.Visible = false;
 					StartCooldownTimer();
 				break;
-				case EOrderState.Claim:
+				case EOrderState.Ready:
 
 					_lockedLabel.Visible = false;
 					_timeBar.Visible = false;
@@ -481,7 +479,7 @@ namespace UserInterface.Menus.Garage
 			_timerLabel.FontName = "rajdhani_semibold";
 			_timerLabel.TextColor = 0xFFFFFF;
 			_timerLabel.Multiline = false;
-			_timerLabel.AntiSpillType = AntiSpillType.OFF;
+			_timerLabel.AntiSpillType = AntiSpillType.None;
 			_timerLabel.Align = TextFormatAlign.LEFT;
 			_timerLabel.VAlign = TextFormatVAlign.CENTER;
 			_timerLabel.MouseEnabled = false;
@@ -493,7 +491,7 @@ namespace UserInterface.Menus.Garage
 			_lockedLabel.Width = _cardWidth;
 			_lockedLabel.FontName = "rajdhani_semibold";
 			_lockedLabel.Multiline = false;
-			_lockedLabel.AntiSpillType = AntiSpillType.OFF;
+			_lockedLabel.AntiSpillType = AntiSpillType.None;
 			_lockedLabel.Align = TextFormatAlign.LEFT;
 			_lockedLabel.TextColor = 0x4D5053;
 			_lockedLabel.Text = "00:00:00";

@@ -1,5 +1,5 @@
 using System;
-using Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Components.Generic;

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DeltaDNA;
 using Game;
 using IOrder = Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.IOrder;
 using Game.Components.PlayerProfile;
-using Game.Engine.Components;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -71,9 +69,8 @@ namespace UserInterface.Menus.Garage {
                     _skipButton.Visible = (_data as Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.Order).WasCancelled;
 
                     if(_watchAdsButton != null) {
-                        var isAdAvailable = _gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.Order);
-                        // The ad button also needs an ad for AdUse.Order, which can differ from
-                        // the AdUse.OrderGarage check made when the button was created.
+                        var isAdAvailable = _gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ReduceTimerGarageOrderCancelation);
+                        // Availability is checked again here, as it can change after the button was created.
                         _watchAdsButton.Visible = (_data as Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.Order).WasCancelled & isAdAvailable;
                     }
                 }
@@ -124,7 +121,7 @@ namespace UserInterface.Menus.Garage {
             // Without an ads component, or while the ad is unavailable or the player's level is
             // below WatchAdsLevel, no watch-ads button is created and _watchAdsButton stays null,
             // unless the debug toggle forces it.
-            var available = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.OrderGarage) ?? false;
+            var available = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.ReduceTimerGarageOrderCancelation) ?? false;
             var levelAllowed = (GameDll.World.GetPlayerProfile()?.Level ?? 0) >= (_gameAdsComponent?.WatchAdsLevel ?? 0);
             // A missing component would otherwise compare the level against 0 and pass, so the
             // level check is forced to fail here.
@@ -145,7 +142,7 @@ namespace UserInterface.Menus.Garage {
                 // The order index and owner are stored before the ad plays, so the reward can be
                 // applied to this order.
                 _gameAdsComponent.GarageOrder = new GameAdsComponent.GarageOrderInfo(_data.Index, _data.Owner, true);
-                _gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.FreeOrderGarage);
+                _gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ReduceTimerGarageOrderCancelation);
             }
             // Closes every menu above the HUD, whether or not an ad was requested.
             GetParentOfType<Controls.MenuBase>().MenuStack.PopAllAbove(typeof(HUD.HUD));

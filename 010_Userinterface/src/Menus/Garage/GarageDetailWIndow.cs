@@ -24,6 +24,7 @@ using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.PlayerProfile;
 using Game.Utils;
 using Game.Utils.Extensions;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Garage
 {
@@ -225,7 +226,7 @@ namespace UserInterface.Menus.Garage
             }
             
             // by default can't send truck if order is consumerOrder
-            UpdateRepairButton(_data.Owner is AtomicComponent order && (order._sharedCooldown - ServerTime.Now).TotalSeconds <= 0);
+            UpdateRepairButton(_data.Owner is AtomicComponent order && (order.__SharedCooldown - ServerTime.Now).TotalSeconds <= 0);
 
             _buttonGlow.Visible = CanComplete();
         }
@@ -270,7 +271,7 @@ namespace UserInterface.Menus.Garage
         /// </summary>
         private bool CanComplete()
         {
-            if (_data.State != OrderComponent.EOrderState.Finished)
+            if (_data.State != OrderComponent.EOrderState.Completed)
             {
                 return false;
             }
@@ -634,7 +635,7 @@ namespace UserInterface.Menus.Garage
                 _buttonText.X = textMargins;
                 _buttonText.Width = btn.AnchorBounds.Width - textMargins*2;
                 _buttonText.Height = btn.AnchorBounds.Height;
-                _buttonText.AntiSpillType = AntiSpillType.ShrinkToFit;
+                _buttonText.AntiSpillType = AntiSpillType.Squeeze;
                 _buttonText.HtmlText = text;
                 btn.additionalContent.AddChild(_buttonText);
             }

@@ -10,7 +10,6 @@ namespace UserInterface.Menus.Garage
     using Game.Components.Graphics.MenuRoom;
     using Game.Components.Graphics.VFX;
     using Game.Components.PlayerProfile;
-    using Game.Components.Reward;
     using Game.Components.Settings;
     using Game.Components.Utils;
     using Game.Data;
@@ -23,9 +22,7 @@ namespace UserInterface.Menus.Garage
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine.UI.Animation.Easing;
     using Ixtarex.Engine.UI.Controls;
-    using Ixtarex.Engine.UI.Controls.Navigation;
     using Ixtarex.Engine.UI.Diagnostics;
-    using Ixtarex.Engine.UI.Effects;
     using Ixtarex.Engine.UI.Flash.Display;
     using Ixtarex.Engine.UI.Flash.Events;
     using Ixtarex.Engine.UI.Flash.Filters;
@@ -259,7 +256,7 @@ namespace UserInterface.Menus.Garage
             // so it stays at the right edge on resize.
             if (PlatformInfo.CurrentPlatform != PlatformInfo.PlatformType.iOS)
             {
-                _bgRight.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.TopRight;
+                _bgRight.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
             }
             // The background is wider than the panel by 350 px plus the right safe inset, so it
             // also covers the notch area and a margin left of the panel.
@@ -436,10 +433,10 @@ namespace UserInterface.Menus.Garage
                         // ones, so switching cars never leaves four stale effects attached to the
                         // old body.
                         DestroyVfx();
-                        BackLightLVfx = _vFXManager?.SpawnVFXOnObject(BackLightL, _vfxPathRedBackLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.onlyOwnerDeath, CreateOptions.NoPhysics);
-                        BackLightRVfx = _vFXManager?.SpawnVFXOnObject(BackLightR, _vfxPathRedBackLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.onlyOwnerDeath, CreateOptions.NoPhysics);
-                        FrontLightLVfx = _vFXManager?.SpawnVFXOnObject(FrontLightL, _vfxPathFrontLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.onlyOwnerDeath, CreateOptions.NoPhysics);
-                        FrontLightRVfx = _vFXManager?.SpawnVFXOnObject(FrontLightR, _vfxPathFrontLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.onlyOwnerDeath, CreateOptions.NoPhysics);
+                        BackLightLVfx = _vFXManager?.SpawnVFXOnObject(BackLightL, _vfxPathRedBackLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.Nothing, CreateOptions.None);
+                        BackLightRVfx = _vFXManager?.SpawnVFXOnObject(BackLightR, _vfxPathRedBackLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.Nothing, CreateOptions.None);
+                        FrontLightLVfx = _vFXManager?.SpawnVFXOnObject(FrontLightL, _vfxPathFrontLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.Nothing, CreateOptions.None);
+                        FrontLightRVfx = _vFXManager?.SpawnVFXOnObject(FrontLightR, _vfxPathFrontLight, "loop", 1f, true, true, Vector3.Zero, null, VFXManager.Vfx.vfxDestroyOption.Nothing, CreateOptions.None);
                     }
                     var camTarget = loaderCar.LastObjectLoaded.FindComponent<CameraTarget>();
                     var camTargetMesh = loaderCar.LastObjectLoaded.GetChildByName("carpaint", true)?.GetComponent<MeshComponent>();
@@ -485,7 +482,7 @@ namespace UserInterface.Menus.Garage
             descText.FontName = "rajdhani_semibold";
             descText.Align = TextFormatAlign.Center;
             descText.VAlign = TextFormatVAlign.Middle;
-            descText.AntiSpillType = AntiSpillType.Height;
+            descText.AntiSpillType = AntiSpillType.None;
             descText.TextColor = 0x34424E;
             descText.FontSize = 40;
             descText.Text = "menu.CANCEL_ORDER_DESC".LocString();
@@ -508,7 +505,7 @@ namespace UserInterface.Menus.Garage
             iconCancel.Y = _confirmCancelPopupImg.Y + iconCancel.Height;
             _confirmCancelPopup.content.AddChild(iconCancel);
 
-            _confirmCancelPopupButton = MenuUtils.CreateNineSliceButton(350, 90, $"Menus/assets/png/{Assets.common.btn_generique_green}", "menu.CONFIRM".LocString(), fontColor: 0x3A3532);
+            _confirmCancelPopupButton = MenuUtils.CreateNineSliceButton(350, 90, $"Menus/assets/png/{Assets.common.btn_generique_green}", "menu.CONFIRM".LocString(), textColor: 0x3A3532);
             _confirmCancelPopupButton.Name = "ConfirmCancelOrderButton";
             _confirmCancelPopupButton.X = (_confirmCancelPopup.AnchorBounds.Width - _confirmCancelPopupButton.AnchorBounds.Width) * 0.5f;
             _confirmCancelPopupButton.Y = _confirmCancelPopup.AnchorBounds.Height - _confirmCancelPopupButton.AnchorBounds.Height - 30;
@@ -722,7 +719,7 @@ namespace UserInterface.Menus.Garage
                 // Only the idle clipboard clip (clip 0) is shown while the garage is free or its
                 // serviced order is already filled. Otherwise the three-man servicing clips 1 to 3
                 // play, but only when the servicing order is in this slot.
-                if (_currentSlotState == OrderComponent.EOrderState.FILLED && (_garageAnimationComponent.OrderInServicing == null || _garageAnimationComponent.OrderInServicing.IsFilled))
+                if (_currentSlotState == OrderComponent.EOrderState.Fulfilled && (_garageAnimationComponent.OrderInServicing == null || _garageAnimationComponent.OrderInServicing.IsFilled))
                 {
                     ResetWorkerPositions();
                     if (!HideMechanics)
@@ -842,7 +839,7 @@ namespace UserInterface.Menus.Garage
 
             for (var i = 0; i < _orderData.Count(); ++i)
             {
-                if (_orderData.ElementAt(i).State == OrderComponent.EOrderState.FILLED)
+                if (_orderData.ElementAt(i).State == OrderComponent.EOrderState.Fulfilled)
                     return i;
             }
 
@@ -957,7 +954,7 @@ namespace UserInterface.Menus.Garage
                 _backButton.Visible = false;
             }
             _detailWindow.MouseEnabled = _detailWindow.MouseChildren = true;
-            _menuRoom.CameraTransitionOut(false);
+            _menuRoom.CameraTransitionOut(false, null);
             KillAnimation();
             _animTopLeftContainer = Tween.To(_topLeftContainer, 750, new TweenProperties(new { Alpha = 1.0f }, 0, Quartic.EaseOut));
             _animPanelDetail = Tween.To(_detailWindow, 750, new TweenProperties(new { Alpha = 1.0f }, 0, Quartic.EaseOut));
@@ -1002,7 +999,7 @@ namespace UserInterface.Menus.Garage
             }
             
             _detailWindow.MouseEnabled = _detailWindow.MouseChildren = false;
-            _menuRoom.CameraTransitionIn();
+            _menuRoom.CameraTransitionIn(false);
             KillAnimation();
             _animTopLeftContainer = Tween.To(_topLeftContainer, 750, new TweenProperties(new { Alpha = 0.0f }, 0, Quartic.EaseOut));
             _animPanelDetail = Tween.To(_detailWindow, 750, new TweenProperties(new { Alpha = 0.0f }, 0, Quartic.EaseOut));
@@ -1153,7 +1150,7 @@ namespace UserInterface.Menus.Garage
             _currentIndexSlot = index;
             _currentOrder = item.Data;
 
-            if (_currentSlotState == OrderComponent.EOrderState.FILLED)
+            if (_currentSlotState == OrderComponent.EOrderState.Fulfilled)
             {
                 if (_currentOrder != null && !_currentOrder.IsFulfillable)
                 {
@@ -1296,7 +1293,7 @@ namespace UserInterface.Menus.Garage
                             {
                                 if (shouldUpdate || _garageAnimationComponent.OrderInServicing == null || _garageAnimationComponent.OrderInServicing.Character == null)
                                 {
-                                    if (!loaderCar.FastReloadIfAlreadyRequested("3d/Animations/part_order_menu/Parts_order_menu_garage_mesh_waiting.tx"))
+                                    if (!loaderCar.FastReloadIfAlreadyRequested("3d/Animations/part_order_menu/Parts_order_menu_garage_mesh_waiting.tx", false))
                                     {
                                         // The waiting mesh is not an order car, so the
                                         // car-specific async task is cleared before requesting it.
@@ -1439,7 +1436,7 @@ namespace UserInterface.Menus.Garage
                 // handler that removes itself. The requested show value is captured, so the last
                 // call before the load completes is the one applied for each pending handler in
                 // order.
-                if (Bkgdloader.LoadedObjects.FirstOrDefault() != null && Bkgdloader.LoadedObjects.FirstOrDefault().Status != VisualLoaderComponent.LoadedObject.LoadedObjectStatus.Ready)
+                if (Bkgdloader.LoadedObjects.FirstOrDefault() != null && Bkgdloader.LoadedObjects.FirstOrDefault().Status != VisualLoaderComponent.LoadedObject.LoadedObjectStatus.Active)
                 {
                     EventHandler<VisualLoaderComponent.LoadedObjectEventArgs> OnBackgroundLoaded = null;
 

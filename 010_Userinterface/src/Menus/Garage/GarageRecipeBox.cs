@@ -6,13 +6,9 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Game.Car;
-using Game.Components.Finance;
-using Game.Drafting;
 using Game.Utils.TokenTables;
 using UserInterface.Bridges;
 using UserInterface.Controls;
-using UserInterface.Localization;
 using UserInterface.Utilities;
 using Game.Tutorial;
 
@@ -85,7 +81,7 @@ namespace UserInterface.Menus.Garage
 
             GridLayout layout = new GridLayout();
 
-            layout.Orientation = GridLayout.GridLayoutOrientation.VERTICAL;
+            layout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             layout.CellWidth = GarageRecipeItem.width;
             layout.CellHeight = GarageRecipeItem.height;
             layout.VSpacing = 20.0f;

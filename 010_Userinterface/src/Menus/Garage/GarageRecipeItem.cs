@@ -2,13 +2,10 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Game.Car;
 using Game.Components.PlayerProfile;
-using Game.Drafting;
 using Game.Utils.TokenTables;
 using UserInterface.Components.Info;
 using UserInterface.Controls;
-using UserInterface.Menus.Garage.Derby;
 using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Garage

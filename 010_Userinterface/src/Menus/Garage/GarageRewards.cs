@@ -1,9 +1,7 @@
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Game.Drafting;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using UserInterface.Controls;

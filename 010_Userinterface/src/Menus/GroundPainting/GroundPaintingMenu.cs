@@ -5,7 +5,6 @@ using Game.Utils.Extensions;
 using UserInterface.Bridges;
 using UserInterface.Bridges.Gameplay;
 using UserInterface.Bridges.Layout;
-using UserInterface.Bridges.MenuInteractions;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus.Buildings;
@@ -20,6 +19,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Menus.GroundPainting.Components;
+using static UserInterface.Bridges.MenuInteractions;
 
 namespace UserInterface.Menus.GroundPainting
 {
@@ -82,6 +82,19 @@ namespace UserInterface.Menus.GroundPainting
             // The whole panel area is hidden while a piece is being placed on the map, so the map
             // under it stays reachable.
             _container.Visible = false;
+        }
+
+        /// <summary>
+        /// A preview ends once this menu is back on top of the menu stack: the panels show again.
+        /// </summary>
+        private void OnMenuStackChanged(object sender, MenuEventArgs e)
+        {
+            if (MenuStack.Top == this)
+            {
+                if (_tiles != null)
+                    _tiles.Visible = true;
+                _container.Visible = true;
+            }
         }
 
         protected override void AddBaseListeners()

@@ -3,17 +3,11 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 
 using Ixtarex.Engine;
-using Ixtarex.Engine.Localization;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Managers;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.Utils;
 using Ixtarex.Aspects;
 
-using UserInterface.Menus.Tutorials;
-using UserInterface.Menus.Dialogs;
-using UserInterface.Menus.Ranking;
 using UserInterface.Menus.Buildings;
 using UserInterface.Menus.GroundPainting.Components;
 
@@ -99,7 +93,7 @@ namespace UserInterface.Menus.GroundPainting
 			// aro encodes.
 			if (level != 0)
 			{
-				base.SetFastValue(token, level - 1, value);
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -135,7 +129,7 @@ namespace UserInterface.Menus.GroundPainting
 		{
 			if (level != 0)
 			{
-				return base.GetFastValue(token, level - 1);
+				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 			}
 			switch (token)
 			{
@@ -180,7 +174,7 @@ namespace UserInterface.Menus.GroundPainting
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
-				return ContainerControl.arp(fastTokenKey, level + 1);
+				return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -179,7 +179,7 @@ namespace UserInterface.Menus.GroundPainting
 			parent.AnchorBounds = new Rectangle(0f, 0f, this._okButton.Bg.Width, this._okButton.Bg.Height);
 			BitmapBase bitmapBase = new BitmapBase(img, false, 50f, 50f);
 			bitmapBase.Bitmap.ImageBounds = new Rectangle(0f, 0f, parent.AnchorBounds.Width, parent.AnchorBounds.Height);
-			bitmapBase.Bitmap.ScaleMode = ScaleMode.BRICK_WALL_TILE;
+			bitmapBase.Bitmap.ScaleMode = ScaleMode.NoScale;
 			parent.AddChild(bitmapBase);
 			return parent;
 		}

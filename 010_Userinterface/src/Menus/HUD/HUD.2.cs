@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.CreaLive;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Diagnostics;
@@ -13,29 +12,16 @@ using Ixtarex.Util;
 using Game;
 using UserInterface.Config;
 using UserInterface.Prompts;
-using UserInterface.Assets.hud;
-using UserInterface.Assets.common;
-using UserInterface.Assets.offer_carousel;
-using UserInterface.Assets.helper;
+using static UserInterface.Assets.common;
 using UserInterface.Managers;
 using UserInterface.Utilities;
-using UserInterface.Helpers;
 using UserInterface.Bridges;
 using UserInterface.Popups;
 using UserInterface.Widgets;
-using UserInterface.Bridges.Notification;
 using UserInterface.Bridges.Layout;
-using UserInterface.Bridges.ItemList;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Bridges.Research;
-using UserInterface.Bridges.Tutorial;
-using UserInterface.Bridges.Inbox;
-using UserInterface.Bridges.InputOutput;
-using UserInterface.Bridges.Events;
-using UserInterface.Bridges.GameVisitor;
 using UserInterface.Menus.HUD.Controls;
-using UserInterface.Menus.Extensions;
-using UserInterface.Menus.MiniGamesMenus;
+using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Data;
 using Game.Tutorial;
@@ -45,23 +31,17 @@ using Game.Components.PlayerProfile;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Events;
-using Game.Components.Gameplay.Map;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Graphics;
-using Game.Components.Store;
 using Game.Online;
 using Game.Social;
 
 using AuthenticationExtensions = EngineOnline.Engine.AuthenticationExtensions;
 using SocialManagerExtensions = EngineOnline.Engine.SocialManagerExtensions;
-using SocialManagerComponent = EngineOnline.Engine.SocialManagerComponent;
-using AdsBridgeV2 = EngineOnline.Engine.AdsBridgeV2;
 
-using static Game.Product;
-using Ixtarex.Engine.Keyboard;
+using static Ixtarex.Engine.Keyboard;
 using Ixtarex.Engine.UI.Flash.Geom;
-using UserInterface.Bridges.Quest;
 using UserInterface.Assets;
 
 namespace UserInterface.Menus.HUD
@@ -71,63 +51,8 @@ namespace UserInterface.Menus.HUD
     /// visiting, and the overlay reacts to social, inbox, ads, pop-up, quest and language events
     /// registered in RegisterBaseListeners.
     /// </summary>
-    internal class HUD : TycoonHUDBase, IFastAccess
+    internal partial class HUD : TycoonHUDBase, IFastAccess
     {
-        #region variables
-
-        public Game.Online.GameClientComponent ClientComponent
-        {
-            // This is null when no GameClientComponent is registered. Several handlers below
-            // dereference it without a check, so they rely on it existing once listeners are
-            // registered.
-            get { return GameDll.World.GetGlobalComponent<GameClientComponent>() ?? null; }
-        }
-        
-        private PlayerProfileBridge _playerBridgeInstance;
-        private TopBar _playerTopBar;
-        private ContainerControl _playerVisitedTopBar;
-
-        private FancyButton _homeButton;
-        private FancyButton _homeFromShowroomButton;
-
-        private FancyButton _shopButton;
-        private FancyButton _editButton;
-        private FancyButton _dailyQuestButton;
-        private Notification _dailyQuestNotif;
-        private ContainerControl _bottomRightContainer;
-        private FancyButton _clansButton;
-        private Notification _clansNotif;
-        private FancyButton _competitionButton;
-        private Notification _newFriends;
-        
-        private CarrouselDisplay _offerCaroussel;
-        private GameSocialComponent _social;
-        private GameIapStoreComponent _store;
-
-        private RectangleSprite _blackBg;
-        private Sprite _blackBgPPMT;
-
-        private MenuInteractions Interactions // Convenience property
-        {
-            get { return _interactions ?? (_interactions = new MenuInteractions()); }
-        }
-        private MenuInteractions _interactions;
-
-        /// <summary>
-        /// This is static, so it is shared by every HUD instance and read by InitLayout and both
-        /// social error handlers. It must be updated before a layout pass for the visible buttons
-        /// to match the mode.
-        /// </summary>
-        public static bool visitPlayer = false;
-
-        private CurrencyButton _coinButton { get; }
-        private CurrencyButton _gemsButton { get; }
-        private CurrencyButton _keysButton { get; }
-        private XpGaugeBtn _xpButton { get; }
-
-        #endregion
-
-
         /// <summary>
         /// The prompt is shown only while visiting a real player (not an AI city) and only when the
         /// HUD is on top of the menu stack. This keeps social errors from stacking over other menus
@@ -174,7 +99,7 @@ namespace UserInterface.Menus.HUD
                     {
                         title = (errorLocKey + "_TITLE").LocString(),
                         subtitle = (errorLocKey + "_SUBTITLE").LocString(),
-                        desc = string.Format((errorLocKey + "_DESC").LocString(), time.FormatTime()),
+                        desc = string.Format((errorLocKey + "_DESC").LocString(), TextUtilities.FormatTime(time)),
                         promptType = PromptType.Alert
                     };
 
@@ -471,7 +396,7 @@ namespace UserInterface.Menus.HUD
         {
             // Event menus close when an event newly reaches Finished. A null event is also treated
             // as a reason to close them.
-            if(MenuStack != null && (ev == null ||  ev.State != oldState && ev.State == EventComponent.EEventState.Finished))
+            if(MenuStack != null && (ev == null ||  ev.State != oldState && ev.State == EventComponent.EEventState.Completed))
             {
                 // We changed to Finished state so all previous opened events states must be closed.
                 CloseEventMenus();
@@ -510,11 +435,11 @@ namespace UserInterface.Menus.HUD
             {
                 // While an ad plays, the loading screen and the dim layer cover the HUD. Finished
                 // removes both, and other ad events change nothing.
-                case EngineOnline.Engine.AdsComponent.AdEvent.Starting:
+                case EngineOnline.Engine.AdsComponent.AdEvent.HudLock:
                     (Root as RootAction).LoadingScreen.Show();
                     _blackBgPPMT.Visible = true;
                     break;
-                case EngineOnline.Engine.AdsComponent.AdEvent.Finished:
+                case EngineOnline.Engine.AdsComponent.AdEvent.HudUnlock:
                     (Root as RootAction).LoadingScreen.Hide();
                     _blackBgPPMT.Visible = false;
                     break;

@@ -8,51 +8,35 @@ using Game.Components.CRM;
 using Game.Components.Gameplay;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Events;
-using Game.Components.Gameplay.Buildings.Placeables;
-using Game.Components.Gameplay.Civs;
 using Game.Components.Gameplay.Utils;
 using Game.Components.Graphics;
 using Game.Online;
 using Game.Components.PlayerProfile;
-using Game.Components.Tutorial;
 using Game.Data;
 using Game.Social;
 using Game.Tutorial;
 using Game.UI;
-using Game.UI.Api;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Exceptions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Keyboard;
-using Ixtarex.Engine.Math;
+using static Ixtarex.Engine.Keyboard;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Controls.Containers;
 using Ixtarex.Logs;
-using InputHelpers = Ixtarex.Engine.InputHelpers;
 using Newtonsoft.Json.Linq;
 using UserInterface.Bridges;
-using UserInterface.Bridges.Firebase.DynamicLinks;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Bridges.Layout;
-using UserInterface.Bridges.Tutorial;
 using UserInterface.Components.Firebase;
-using UserInterface.Effects;
-using UserInterface.Extensions;
 using UserInterface.Managers;
 using UserInterface.Menus.HUD.Controls;
-using UserInterface.Menus.HUD.Controls.Notifications;
-using UserInterface.Menus.HotEvent;
-using UserInterface.Menus.HotEvent.Draw_A_Dream;
 using UserInterface.Menus.Inbox;
 using UserInterface.Menus.Market;
-using UserInterface.Menus.Office;
 using UserInterface.Menus.Shop;
 using UserInterface.Menus.Store;
 using UserInterface.Widgets;
-using UserInterface.Menus.UpsellChain;
 using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Aspects;
 
 using Menu = Ixtarex.Engine.UI.Controls.Menu;
 
@@ -86,7 +70,7 @@ namespace UserInterface.Menus.HUD
                     var slot = int.Parse(pack.CRMData?.GetTagData(GameItemData.TAG_SLOT));
                     // A slot that already has purchase data is left out, so bought HC shop offers
                     // drop out of the carousel.
-                    if (playerProfile.GetHCShopItemPurchased(slot)==default(GameSHCPurchasedData))
+                    if (playerProfile.GetHCShopItemPurchased(slot)==default(string))
                         _AvailableOfferBundle.Add(pack);
                 }
                 else
@@ -113,7 +97,7 @@ namespace UserInterface.Menus.HUD
                         {
                             // Any CAR token in the bundle selects the car template. Otherwise the
                             // storage template is used.
-                            var isCarTemplate = bundle.Items.Where(bi => bi.Token.Type == Token.EType.CAR).ToList().Count != 0;
+                            var isCarTemplate = bundle.Items.Where(bi => bi.Token.Type == Token.EType.Cars).ToList().Count != 0;
                             if (isCarTemplate)
                             {
                                 bundleData = DisplayObject.CreateFromFile("Menus/UITemplates/iap/hud_notif/hud_notif_car.ui") as BundleNotifBase;
@@ -193,7 +177,7 @@ namespace UserInterface.Menus.HUD
                         if (hasFreeBlueprint)
                         {
                             // First() throws if a VIP bundle holds no BUILDING token.
-                            var token = _store.PremiumBundle[i].Items.Where(c => c.Token.Type == Token.EType.BUILDING).First().Token;
+                            var token = _store.PremiumBundle[i].Items.Where(c => c.Token.Type == Token.EType.Buildings).First().Token;
                             var rewardCalendar = Game.Components.PlayerProfile.ProfileComponentsExtension.GetPlayerProfile((Game.GameDll.World)).GetComponent<GameRewardCalendarComponent>();
                             if (rewardCalendar.IsAlreadyPurchased(token.ID))
                             {
@@ -210,7 +194,7 @@ namespace UserInterface.Menus.HUD
                         }
                         else
                         {
-                            var isCarTemplate = _store.PremiumBundle[i].Items.Where(bi => bi.Token.Type == Token.EType.CAR).ToList().Count != 0;
+                            var isCarTemplate = _store.PremiumBundle[i].Items.Where(bi => bi.Token.Type == Token.EType.Cars).ToList().Count != 0;
                             if (isCarTemplate)
                             {
                                 bundleData = DisplayObject.CreateFromFile("Menus/UITemplates/iap/hud_notif/hud_notif_car.ui") as BundleNotifBase;
@@ -254,8 +238,8 @@ namespace UserInterface.Menus.HUD
         /// </summary>
         private void OnExitLayout(Game.Components.Gameplay.LayoutManagement.MoveResult result, Building building)
         {
-            if (result == Game.Components.Gameplay.LayoutManagement.MoveResult.Success || result == Game.Components.Gameplay.LayoutManagement.MoveResult.EmpireComplete ||
-                result == Game.Components.Gameplay.LayoutManagement.MoveResult.ResetSucceed)
+            if (result == Game.Components.Gameplay.LayoutManagement.MoveResult.SUCCESS || result == Game.Components.Gameplay.LayoutManagement.MoveResult.SUCCESS ||
+                result == Game.Components.Gameplay.LayoutManagement.MoveResult.SUCCESS)
             {
                 MenuType menuType = null;
                 if (building != null)
@@ -355,7 +339,7 @@ namespace UserInterface.Menus.HUD
                 MenuStack.StackChanged -= OnMenuStackChanged;
             }
 
-            if (Root != default(UserInterfaceRootComponent))
+            if (Root != default(RootManager))
             {
                 var _layoutBridge = Root.GetBridge<LayoutBridge>();
                 if (_layoutBridge != default(LayoutBridge))
@@ -485,7 +469,7 @@ namespace UserInterface.Menus.HUD
                 Utilities.PlayerUtils.IsFromMarketOrNewsPaper = false;
                 // A missing trading entry gives an unlock level of 0, so the level check always
                 // passes.
-                int minLevelTrading = Buildings.Table.Where(t => t.ID == "menu_trading").FirstOrDefault()?.UnlockLevel ?? 0;
+                int minLevelTrading = Game.Data.Buildings.Table.Where(t => t.ID == "menu_trading").FirstOrDefault()?.UnlockLevel ?? 0;
                 // Reopens the market only when visiting another player and the trading level is
                 // reached. The flag is cleared first so this happens once.
                 if (Player.PlayerProfile.Level >= minLevelTrading && ClientComponent?.VisitedPlayer == true)

@@ -1,4 +1,3 @@
-using EngineOnline.Online;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -96,11 +95,11 @@ namespace UserInterface.Menus.HUD {
                 if (racingProgression.HasARaceResult()) {
                     // Marks the stored race as having reached its result popup, so the result is
                     // handled as shown.
-                    racingProgression.__CurrentRacingConfig.raceState = RacingProgression.RacingConfig.RaceState.POP_UP_RESULT;
+                    racingProgression.__CurrentRacingConfig.raceState = RacingProgression.RacingConfig.RaceState.Finish;
                     //Do event abort if current event payout occurred
                     String chapterId = racingProgression.__CurrentRacingConfig.chapterId;
                     RaceChapter chapter = RaceChapters.TableWithGenerated.FirstOrDefault(rc => rc.Id == chapterId);
-                    if (chapter.Type == ChapterType.Trial) {
+                    if (chapter.Type == ChapterType.Trials) {
                         RacingProgression.MilestoneData.MilestoneState milestoneState = racingProgression.IsCompletitionRewardReadyToCLaim(chapter);
 
                         // Trial results rebuild the menu path class selection, then campaign, then
@@ -110,7 +109,7 @@ namespace UserInterface.Menus.HUD {
 
                         TrialsCarSelectionsMenuArg menuArg = new TrialsCarSelectionsMenuArg();
 
-                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.COMPLETED)  {
+                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Claimed)  {
                             menuArg.ClaimableChapterId = chapter.Id;
                         }
 
@@ -120,14 +119,14 @@ namespace UserInterface.Menus.HUD {
 
                         // The race selection screen is added only when the campaign still needs
                         // another car, using the player's car for this campaign when one exists.
-                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.NEED_MORE_CAR) {
+                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Locked) {
                             TrialsRaceSelectionMenuArg raceArgs = new TrialsRaceSelectionMenuArg();
                             raceArgs.CarInfo = progression.CarInfos.Where(cp => cp.Data.Id == chapter.campaign.PlayerCarID).FirstOrDefault();
                             raceArgs.RaceCampaign = chapter.campaign;
                             MenuStack.Push(typeof(TrialsRaceSelection), raceArgs);
                         }
                     }
-                    else if (chapter.Type == ChapterType.Race) {
+                    else if (chapter.Type == ChapterType.Racing) {
 
                         RacingProgression.MilestoneData.MilestoneState milestoneState = racingProgression.IsCompletitionRewardReadyToCLaim(chapter);
 
@@ -136,7 +135,7 @@ namespace UserInterface.Menus.HUD {
 
                         r_args.RaceCampaign = chapter.campaign;
 
-                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.COMPLETED) {
+                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Claimed) {
                             r_args.ChapterRewardClaimable = true;
                             r_args.Chapters.Add(chapter);
 
@@ -162,7 +161,7 @@ namespace UserInterface.Menus.HUD {
                             MenuStack.Push(typeof(RaceCareerChapterMenu), rCareer_args);
                         }
                     }
-                    else if (chapter.Type == ChapterType.face_off) {
+                    else if (chapter.Type == ChapterType.Boss) {
 
                         MoreAsync.FireAndForgetTask(GameDll.World.GetPlayerProfile().TrySaveToPortalAsync(GameDll.World.LevelCancellationToken));
                         // Keeps the fade screen up and holds back the menu queue until the
@@ -208,7 +207,7 @@ namespace UserInterface.Menus.HUD {
                                         // The event menu opens only while the event is still
                                         // running and its building exists in the world.
                                         if (eventBuilding != null && _camera != null && racingEvent.Data.EndDate > ServerTime.Now) {
-                                            _camera.SelectInteractable(eventBuilding);
+                                            _camera.SelectInteractable(eventBuilding, false);
                                             MenuStack.Push(typeof(EventMenu.EventMenu), new EventMenu.EventMenuArgs() { Score = totalScore });
                                         }
                                         else {
@@ -414,7 +413,7 @@ namespace UserInterface.Menus.HUD {
             _friendName.HtmlText = empireNameWithFont;
 
             //Change page2
-            IEnumerable<TycoonNameComponent> components = GameExt.FindComponents<TycoonNameComponent>(Stage.World.Root, GameExt.FindDirection.SUBNODES);
+            IEnumerable<TycoonNameComponent> components = GameExt.FindComponents<TycoonNameComponent>(Stage.World.Root, GameExt.FindDirection.Down);
             // Every name mesh with a material is bound in turn, so the last one found sets the
             // final material.
             foreach (TycoonNameComponent component in components.Where(p => p.TycoonNameMaterial?.Material != null)) {
@@ -424,10 +423,10 @@ namespace UserInterface.Menus.HUD {
 
             // The logo is refreshed on the first 3D composite mesh and the first non-composite
             // mesh.
-            IEnumerable<TycoonBrandLogoMesh> meshes = GameExt.FindComponents<TycoonBrandLogoMesh>(Stage.World.Root, GameExt.FindDirection.SUBNODES).Where(c => c.Use3dComposite == true);
+            IEnumerable<TycoonBrandLogoMesh> meshes = GameExt.FindComponents<TycoonBrandLogoMesh>(Stage.World.Root, GameExt.FindDirection.Down).Where(c => c.Use3dComposite == true);
             meshes.FirstOrDefault()?.ApplylogoChanged(true);
 
-            meshes = GameExt.FindComponents<TycoonBrandLogoMesh>(Stage.World.Root, GameExt.FindDirection.SUBNODES).Where(c => c.Use3dComposite == false);
+            meshes = GameExt.FindComponents<TycoonBrandLogoMesh>(Stage.World.Root, GameExt.FindDirection.Down).Where(c => c.Use3dComposite == false);
             meshes.FirstOrDefault()?.ApplylogoChanged(true);
         }
 
@@ -504,7 +503,7 @@ namespace UserInterface.Menus.HUD {
             if (_hasCheckedLoadedMenuPush == false) {
                 HUDCommandComponent hudComp = GameDll.World.GetGlobalComponent<HUDCommandComponent>();
                 hudComp?.ShowFadeScreen(0);
-                hudComp?.ShowFadeScreenOnNextLevel();
+                hudComp?.ShowFadeScreenOnNextLevel(true);
             }
         }
 

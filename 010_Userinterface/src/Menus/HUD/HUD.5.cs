@@ -8,118 +8,54 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 
-using Ixtarex.Game;
 
 using UserInterface.Components.Info;
-using UserInterface.Components.Scrolling;
 using UserInterface.Controls;
-using UserInterface.Controls.Alerts;
-using UserInterface.Controls.Scrolling;
 using UserInterface.Managers;
 using UserInterface.Menus.Buildings;
 using UserInterface.Menus.FuelDepot;
 using UserInterface.Menus.Garage;
 using UserInterface.Menus.HUD.Controls;
 using UserInterface.Menus.Leaderboards;
-using UserInterface.Menus.Alert;
 using UserInterface.Popups;
 using UserInterface.Popups.Params;
-using UserInterface.Menus.Quests;
 using UserInterface.Menus.Store;
-using UserInterface.Menus.CarPark;
-using UserInterface.Utils;
 using UserInterface.Widgets;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
-using Game.Behaviors;
-using Game.Components.Gameplay.Traffic;
 using Game.Components.Graphics;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Loader;
 using Game.Utils.TokenTables;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Data.SemEvents;
 using Game.Online;
 using Game.Components.PlayerProfile;
-using Game.Components.Account;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Gameplay.Isometric;
-using Game.Components.Gameplay.Slots;
-using Game.Components.TutorialManager;
 using Game.Components.Gameplay.Buildings.Events;
-using Game.Components.Gameplay.Buildings.Events.Logic;
-using Game.Components.Gameplay.Buildings.Events.Player;
-using Game.Constants;
 using Game.UI;
-using UserInterface.Menus.MiniGames;
-using UserInterface.Menus.CarBoss;
-using Game.UI.Loader;
 using Ixtarex.Util;
-using RemoteResources;
 using UserInterface.Menus.EventMenu;
 using UserInterface.Components;
-using Game.Utils.Text;
-using Game.Components.Gameplay.Movable;
-using UserInterface.Menus.HUD.Controls.CityEvent;
 using UserInterface.Menus.TLEProgressiveRewards;
-using UserInterface.Controls.Buttons;
-using UserInterface.Menus.Slots;
-using Game.Components.Gameplay.Buildings.Events.Logic.SemRace.SaveEvent;
 using UserInterface.Bridges.PlayerProfile;
-using Game.Components.Gameplay.Multiplayer;
 using Ixtarex.Cinematic.Player;
-using UserInterface.Config.Context;
-using UserInterface.Restrictions;
-using Ixtarex.Engine.UI.Controls.Tweening;
 using Ixtarex.Logs;
-using Game.Components.Firebase;
-using Ixtarex.Debug;
-using Game.Components.Gameplay.Tutorial;
 using Ixtarex.DeltaDNA;
-using Game.Utils.I2Localize;
-using Game.Components.Gameplay.Cars;
-using Game.Managers.Tsv;
 using Game.Tutorial;
-using UserInterface.Menus.HUD.Controls.Generic;
-using Game.Components.Marketing.Ad;
-using Game.Backend.Managers;
 using Game.Components.Gameplay;
-using UserInterface.Clans;
-using UserInterface.Controls.Generic.HUBBar;
-using UserInterface.Controls.Generic.HUBBar.Items;
-using UserInterface.Menus.TLEProgressiveRewardsMenu;
-using UserInterface.Menus.CityQuests;
 using UserInterface.Menus.PlayerProfile;
 using UserInterface.Menus.SpecialEvents;
 using UserInterface.Menus.SpecialEvents.Racing;
-using UserInterface.Menus.Loading;
-using UserInterface.Widgets.Generic;
-using UserInterface.Bridges.AtlasBridge;
-using Game.Components.RebootsReplay;
-using Game.Components.GameplayStats;
-using Game.Components.Clans;
-using Game.Utils.Cinematic;
-using Game.Tsv;
-using Game.Backend.Managers.LiveOps;
-using UserInterface.Menus.Clans;
-using UserInterface.Bridges.Clans;
-using Game.Components.ScriptableObjects;
-using InputMode = Ixtarex.Engine.UI.Flash.Events.KeyboardEventArgs.InputMode;
 using VisualFilter = Game.Components.Graphics.VisualStateOwnerComponent.VisualFilter;
 using Key = Ixtarex.Engine.Keyboard.Key;
-using Game.Components.AnalyticsPlayerProfile;
-using Game.Services;
-using Game.Components.Account.Citadel;
-using Game.Components.PlayerProfileMwa;
-using Game.Components.NewsBoard;
 using UserInterface.Bridges;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Menus.Inventory.Controls;
-using UserInterface.Menus.NewsBoard;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.HUD
 {
@@ -423,7 +359,7 @@ namespace UserInterface.Menus.HUD
 			_shopButtonIco.ScaleX = _shopButtonIco.ScaleY = originScale + 0.4f;
 
 			Tween.To(_shopButtonIco, 475f,
-				properties: new TweenProperties(new { ScaleX = originScale, ScaleY = originScale }, easeDelegate: Easing.Exponential.EaseOut));
+				properties: new TweenProperties(new { ScaleX = originScale, ScaleY = originScale }, 0f, Easing.Exponential.EaseOut));
 		}
 
 		/// <summary>
@@ -496,10 +432,10 @@ namespace UserInterface.Menus.HUD
             }
 
             // Any currency button other than the coin button opens the store on the Gems tab.
-            StoreMenu.EStoreSection section = StoreMenu.EStoreSection.Gems;
+            StoreMenu.EStoreSection section = StoreMenu.EStoreSection.HardCurrency;
 			if (args.CurrentTarget == _coinButton)
 			{
-				section = StoreMenu.EStoreSection.Coins;
+				section = StoreMenu.EStoreSection.HcShop;
 			}
 
             // This assumes the tapped target is a CurrencyButton; any other target would fail on
@@ -616,7 +552,7 @@ namespace UserInterface.Menus.HUD
             // loop never ends.
             while (_tutorialHighlight.Count > 0)
             {
-                _tutorialHighlight[0].ResetVisualFilter(VisualFilter.Tutorial);
+                _tutorialHighlight[0].ResetVisualFilter(VisualFilter.TutorialHighlight);
             }
         }
 
@@ -728,7 +664,7 @@ namespace UserInterface.Menus.HUD
             // Back is handled in priority order: the store, then prompts, then popups, then
             // overlay popups, then loading, then the top menu. Only the first match acts. Back is
             // ignored completely while the loading screen shows.
-            if (key == Key.NavigateBack && !LoadingScreenIsShowing)
+            if (key == Key.Back && !LoadingScreenIsShowing)
             {
                 // If StoreMenu is currently displayed
                 if (MenuStack.Top is StoreMenu)
@@ -792,7 +728,7 @@ namespace UserInterface.Menus.HUD
             if (key == Key.LeftControl || key == Key.RightControl)
             {
                 // The short-keys hint exists only on Windows PC, and pressing Control hides it.
-                if (_shortKeysHintContainer != null && PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.PC_Windows)
+                if (_shortKeysHintContainer != null && PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Win32)
                 {
                     HideShortKeysHint();
                 }

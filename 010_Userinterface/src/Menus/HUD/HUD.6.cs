@@ -11,10 +11,8 @@ using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.tutorial;
 using Game.Components.Legal;
 using Game.Components.Gameplay.Utils;
-using Game.Components.Misc.XP;
 using Game.Components.PlayerProfile;
 using Game.Tutorial;
 using Game.Tutorial.Menu;
@@ -32,7 +30,6 @@ using UserInterface.Menus.Debug;
 using UserInterface.Menus.EmpireBrand;
 using UserInterface.Menus.EmpireName;
 using UserInterface.Menus.FuelDepot;
-using UserInterface.Menus.InGameMessages;
 using UserInterface.Menus.Inventory;
 using UserInterface.Menus.Leaderboards;
 using UserInterface.Menus.LoginBonus;
@@ -43,23 +40,14 @@ using UserInterface.Menus.Orders.Truck;
 using UserInterface.Menus.Racing;
 using UserInterface.Menus.Social;
 using UserInterface.Menus.SpecialEvents;
-using UserInterface.Menus.StageSystem;
-using UserInterface.Menus.Tutorial;
 using UserInterface.Popups;
 using System;
-using EngineOnline.Engine.Loc;
 using System.Linq;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Debug;
-using Ixtarex.Engine.Geom;
-using Ixtarex.Engine.Data;
-using Ixtarex.Engine.Data.Managers;
-using Ixtarex.Engine.Events;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -96,7 +84,7 @@ namespace UserInterface.Menus.HUD
 
 		    switch (iargs.Type) 
 		    {
-			    case InteractableComponent.EInteractionType.Interact:
+			    case InteractableComponent.EInteractionType.CustomMenu:
 			    {
 				    if (!string.IsNullOrWhiteSpace(iargs.MenuID)) 
 				    {
@@ -147,7 +135,7 @@ namespace UserInterface.Menus.HUD
 								// claimable. The first of them sets the campaign that both menu
 								// paths rely on.
 								var chapterRewardClaimable = RaceChapters.Table
-									.Where(rc => rc.Type == ChapterType.Career && rc.CompletitionRewardVal != null)
+									.Where(rc => rc.Type == ChapterType.Series && rc.CompletitionRewardVal != null)
 									.ToList();
 								// With no such chapter, RaceCampaign is left unset, and the old
 								// career path below reads it.
@@ -164,7 +152,7 @@ namespace UserInterface.Menus.HUD
 									RaceChapter chapter = chapterRewardClaimable[i];
 									RacingProgression.MilestoneData.MilestoneState chapterCompleted =
 										rpc.IsCompletitionRewardReadyToCLaim(chapter);
-									if (chapterCompleted == RacingProgression.MilestoneData.MilestoneState.ReadyToClaim)
+									if (chapterCompleted == RacingProgression.MilestoneData.MilestoneState.Available)
 									{
 										arg.ChapterRewardClaimable = true;
 										arg.Chapters.Add(chapter);
@@ -324,7 +312,7 @@ namespace UserInterface.Menus.HUD
 			    } 
 
 			    case InteractableComponent.EInteractionType.LongClick:
-			    case InteractableComponent.EInteractionType.Click:
+			    case InteractableComponent.EInteractionType.ActionList:
 			    {
 				    this.MenuStack.PopAllAbove(typeof(HUD));
 
@@ -362,7 +350,7 @@ namespace UserInterface.Menus.HUD
 			    }
 
 			    case InteractableComponent.EInteractionType.LongClickHold:
-			    case InteractableComponent.EInteractionType.ClickHold:
+			    case InteractableComponent.EInteractionType.DraggableActionList:
 			    {
 				    this.MenuStack.PopAllAbove(typeof(HUD));
 
@@ -448,7 +436,7 @@ namespace UserInterface.Menus.HUD
             if (pcmp != null || ocmp != null)
             {
                 //Skip the "Generic" building instant advancement option
-                var adv_type = BuildingStage.EAdvanceType.Instant;
+                var adv_type = BuildingStage.EAdvanceType.TimeSkip;
                 if (pcmp != null)
                 {
                     adv_type = pcmp.Stage.AdvanceType;
@@ -459,7 +447,7 @@ namespace UserInterface.Menus.HUD
                 }
                 switch (adv_type)
                 {
-                    case BuildingStage.EAdvanceType.Instant:
+                    case BuildingStage.EAdvanceType.TimeSkip:
                         bcmp.SkipStage(true);
                         break;
 

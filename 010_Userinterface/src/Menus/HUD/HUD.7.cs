@@ -16,7 +16,6 @@ using UserInterface.Menus.Buildings;
 using UserInterface.Menus.DailyQuest;
 using UserInterface.Menus.GroundPainting;
 using UserInterface.Menus.Leaderboards;
-using UserInterface.Menus.Social.Inbox;
 using Game;
 using Game.Extensions;
 using Game.Components.Gameplay.Buildings;
@@ -30,19 +29,15 @@ using UserInterface.Menus.Market;
 using UserInterface.Utilities;
 using UserInterface.Menus.LoginBonus;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Game.Components.Gameplay.Events;
 using EngineOnline.Engine;
 using UserInterface.Menus.Social.GooglePlays;
 using Game.Social;
 using UserInterface.Popups;
 using UserInterface.Popups.Params;
-using UserInterface.PlatformComponent;
 using UserInterface.Bridges.Gameplay;
 using UserInterface.Bridges.Layout;
 using UserInterface.Bridges.PlayerProfile;
-using Game.Components.Commands;
 using UserInterface.Components.Firebase;
-using Game.Game.Commands.Commands;
 using System.Linq;
 
 namespace UserInterface.Menus.HUD
@@ -171,7 +166,7 @@ namespace UserInterface.Menus.HUD
                         _playerTopBar.ChangeFrameColor(0x182A29u);
                         if (selected != null)
                         {
-                                GameExt.GetVisualStateOwner(selected)?.SetVisualFilter(VisualStateOwnerComponent.VisualFilter.Highlight);
+                                GameExt.GetVisualStateOwner(selected)?.SetVisualFilter(VisualStateOwnerComponent.VisualFilter.MenuHighlight);
                         }
                 }
 
@@ -180,7 +175,7 @@ namespace UserInterface.Menus.HUD
                         _playerTopBar.ChangeFrameColor(0x61724Au);
                         if (selected != null)
                         {
-                                GameExt.GetVisualStateOwner(selected)?.ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.Highlight);
+                                GameExt.GetVisualStateOwner(selected)?.ResetVisualFilter(VisualStateOwnerComponent.VisualFilter.MenuHighlight);
                         }
                 }
 

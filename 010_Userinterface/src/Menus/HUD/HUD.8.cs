@@ -1,7 +1,6 @@
 using Game;
 using Game.Data;
 using Game.Social;
-using Game.Event;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
@@ -12,53 +11,23 @@ using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Util;
 using UserInterface.Bridges.Gameplay;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Bridges.Tutorials;
 using UserInterface.Components.Menus;
 using UserInterface.Drawing;
-using UserInterface.external;
-using UserInterface.Events;
-using UserInterface.Menus.GeneralMenus;
-using UserInterface.Menus.HUD.States;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
-using UserInterface.iOS;
 using System.Collections.Generic;
 using UserInterface.Bridges;
 using UserInterface.Menus.HUD.Controls;
-using UserInterface.Menus.NewHUD;
-using UserInterface.Utils;
-using UserInterface.Bridges.Gameplay.Social;
-using UserInterface.Menus.Competition;
-using UserInterface.Menus.Events;
-using Ixtarex.Engine.UI.Pipeline;
-using UserInterface.Menus.HUD.Controls.Events;
-using UserInterface.Menus.HUD.Controls.HighlightCurrency;
 using UserInterface.Popups;
 using Ixtarex.Engine.UI.Flash.Text;
-using UserInterface.Bridges.Gameplay.Features;
 using Game.Components.Gameplay.Buildings;
-using Game.Components.Gameplay.Buildings.ConstructionSite;
-using UserInterface.Popups.Offers;
-using UserInterface.Drawing.MeshGenerator;
-using Game.Components.Gameplay.Buildings.NoticeEffect;
-using Game.Components.Gameplay.Buildings.PushSquare;
-using Game.Component.UI;
-using UserInterface.Bridges.Tutorials.Components;
 using static UserInterface.Menus.HUD.HUD;
 using Game.Components;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.GameFlow;
-using Game.GameFlow.States;
-using Game.GameFlowResource;
-using UserInterface.Sound;
 using UserInterface.Components.Firebase;
-using Players = UserInterface.Bridges.Gameplay.Social.Players;
 using Component = Ixtarex.Engine.Component;
-using Ixtarex.Deltadna.Facebook;
-using Ixtarex.Deltadna.Twitter;
-using UserInterface.Sound.Ambience;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 
 namespace UserInterface.Menus.HUD
@@ -156,7 +125,7 @@ namespace UserInterface.Menus.HUD
          // bits 24 and up: index 5 found one class below the caller gives 5 | (1 << 24) =
          // 16777221. Indices must therefore stay below 2^24, and level below 128 to keep the
          // result non-negative.
-         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = TycoonHUDBase.bpn(fastTokenKey, level + 1); else result |= level << 24;
+         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = TycoonHUDBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else result |= level << 24;
          return result;
       }
       #endregion

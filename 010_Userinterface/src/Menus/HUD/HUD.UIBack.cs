@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ixtarex.Database;
 using System;
 using UserInterface.Bridges;
 using UserInterface.Bridges.Gameplay;
@@ -18,19 +17,14 @@ using Game.Components.Gameplay.Buildings;
 using Ixtarex.Engine;
 using Game.Components.Gameplay.Buildings.Events;
 using EngineOnline.Engine;
-using UserInterface.Models.Social;
 using UserInterface.Widgets;
 using Game.UI;
 using UserInterface.Controls;
 using Game.Social;
 using Game.Online;
-using UserInterface.Gameplay.Components.Events;
 using Game.Utils.Extensions;
-using UserInterface.Callbacks;
 using UserInterface.Components.Firebase;
 using Game.Components.Graphics;
-using Ixtarex.Map;
-using UserInterface.Bridges.TermsAndConditions;
 using Ixtarex.Engine.UI.Animation.Easing;
 using UserInterface.Popups.Params;
 using UserInterface.Drawing;
@@ -38,16 +32,12 @@ using UserInterface.Popups;
 using UserInterface.Utilities;
 using UserInterface.Menus.HUD.Controls;
 using System.Linq;
-using UserInterface.Menus.HUD.Controls.DailyQuest;
-using Ixtarex.Engine.UI.Controls.Telltales;
 using Ixtarex.Engine.UI.Animation;
 using UserInterface.Assets;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash;
-using Ixtarex.Engine.Math;
 using System.Security.Cryptography;
 using Ixtarex.Aspects;
-using UserInterface.Models.Profile;
 
 namespace UserInterface.Menus.HUD
 {
@@ -116,7 +106,7 @@ namespace UserInterface.Menus.HUD
 
         private bool IsInCinematic()
         {
-            return Stage.World.Root.FindComponents<CinematicComponent>().Any(c => c.IsPlayingCutscene);
+            return Stage.World.Root.FindComponents<CinematicComponent>().Any(c => c.IsPlaying);
         }
 
         private WeakRef<IsoCameraBehavior> _cameraRef = new WeakRef<IsoCameraBehavior>(null);
@@ -170,9 +160,9 @@ namespace UserInterface.Menus.HUD
             base.Init();
 
 #if UNITY_IOS && !UNITY_EDITOR
-            PlatformInfo.SafeAreaInsets safeAreaInsets = PlatformInfo.GetSafeAreaInsets();
+            PlatformInfo.SafeAreaInsets safeAreaInsets = PlatformInfo.SafeArea;
 #else
-            PlatformInfo.SafeAreaInsets safeAreaInsets = new PlatformInfo.SafeAreaInsets();
+            PlatformInfo.SafeAreaInsets safeAreaInsets = new PlatformInfo.SafeAreaInsets(0, 0, 0, 0);
 #endif
             _gameplayBridgeInstance = Root.GetBridge<GameplayBridge>();
             _playerBridgeInstance = Root.GetBridge<PlayerProfileBridge>();
@@ -180,7 +170,7 @@ namespace UserInterface.Menus.HUD
             Rectangle viewBounds = Parent.GlobalToLocal(Stage.GlobalViewport);
 
             _blackBg = new RectangleSprite(LocalViewport, Color32.FromARGB(0xFF152E43), Color32.FromARGB(0xFF152E43), 1, -1, -1);
-            _blackBg.AnchorReference = AnchorReference.LOCAL_VIEWPORT;
+            _blackBg.AnchorReference = AnchorReference.Viewport;
             _blackBg.VAnchor = VerticalAnchor.CENTER;
             _blackBg.HAnchor = HorizontalAnchor.CENTER;
             _blackBg.Name = "HUDBlackBg";
@@ -232,7 +222,7 @@ namespace UserInterface.Menus.HUD
 
             _offerCaroussel = new CarrouselDisplay();
             _offerCaroussel.AnchorBounds = new Rectangle(0, 0, 240, 312);
-            _offerCaroussel.AnchorReference = AnchorReference.PARENT;
+            _offerCaroussel.AnchorReference = AnchorReference.Parent;
             _offerCaroussel.VAnchor = VerticalAnchor.TOP;
             _offerCaroussel.HAnchor = HorizontalAnchor.RIGHT;
             _offerCaroussel.Padding = new Borders(
@@ -254,18 +244,13 @@ namespace UserInterface.Menus.HUD
             InitLayout();
 
             RefreshInventoryLabels();
-            Loader.OnLoadingScheduled += OnLoadingScheduled;
             CameraComponent camera = Stage.World.Root.FindComponent<CameraComponent>(MenuUtils.MainCameraPath);
             _cameraRef.Target = camera != null ? camera.GameObject.FindComponent<IsoCameraBehavior>() : null;
-
-            _dynamicLinksHandler.IncomingLink += OnDynamicLinkRedirect;
-
-            InitEscrowSales();
         }
 
         private void OnStageResize(object sender, EventArgs e)
         {
-            PlatformInfo.SafeAreaInsets safeAreaInsets = PlatformInfo.GetSafeAreaInsets();
+            PlatformInfo.SafeAreaInsets safeAreaInsets = PlatformInfo.SafeArea;
             int rightMargin = Math.Max(safeAreaInsets.Right, 40);
             _offerCaroussel.Padding = new Borders(256, rightMargin, 0, 0);
         }
@@ -282,9 +267,9 @@ namespace UserInterface.Menus.HUD
         private void CreateVisitedPlayerTopBar(float width, float height)
         {
 #if UNITY_IOS && !UNITY_EDITOR
-            PlatformInfo.SafeAreaInsets safeAreaInsets = PlatformInfo.GetSafeAreaInsets();
+            PlatformInfo.SafeAreaInsets safeAreaInsets = PlatformInfo.SafeArea;
 #else
-            PlatformInfo.SafeAreaInsets safeAreaInsets = new PlatformInfo.SafeAreaInsets();
+            PlatformInfo.SafeAreaInsets safeAreaInsets = new PlatformInfo.SafeAreaInsets(0, 0, 0, 0);
 #endif
 
             _playerVisitedTopBar = new ContainerControl();
@@ -295,7 +280,7 @@ namespace UserInterface.Menus.HUD
 
             Root.LayerFreemiumBar.AddChild(_playerVisitedTopBar);
             NineSliceSprite bg = new NineSliceSprite("Menus/assets/png/" + UserInterface.Assets.Hud.bg_currency_keys, 450, _playerTopBarHeight - 40, 0, 20, 0, 25);
-            bg.AnchorReference = AnchorReference.PARENT;
+            bg.AnchorReference = AnchorReference.Parent;
             bg.VAnchor = VerticalAnchor.TOP;
             bg.HAnchor = HorizontalAnchor.LEFT;
             bg.Padding = new Borders(22, 0, 0, 178);
@@ -322,7 +307,7 @@ namespace UserInterface.Menus.HUD
             _friendAvatar.Height = 100;
             _friendAvatar.ScaleX = _friendAvatar.ScaleY;
             _friendAvatar.Center();
-            _friendAvatar.AnchorReference = AnchorReference.PARENT;
+            _friendAvatar.AnchorReference = AnchorReference.Parent;
             _friendAvatar.VAnchor = VerticalAnchor.TOP;
             _friendAvatar.HAnchor = HorizontalAnchor.LEFT;
             _friendAvatar.Padding = new Borders(0, 0, 15, 30);
@@ -331,7 +316,7 @@ namespace UserInterface.Menus.HUD
             BitmapBase smallLevelIcon = new BitmapBase(UserInterface.Assets.Hud.icn_lvl, false, 50, 50);
             smallLevelIcon.ScaleX = smallLevelIcon.ScaleY = 0.82f;
             smallLevelIcon.Center();
-            smallLevelIcon.AnchorReference = AnchorReference.PARENT;
+            smallLevelIcon.AnchorReference = AnchorReference.Parent;
             smallLevelIcon.VAnchor = VerticalAnchor.TOP;
             smallLevelIcon.HAnchor = HorizontalAnchor.LEFT;
             smallLevelIcon.Padding = new Borders(15, 0, 0, 103.5f);

@@ -1,4 +1,3 @@
-using Engine;
 using EngineOnline;
 using EngineOnline.Engine;
 using Game;
@@ -6,7 +5,6 @@ using Game.Components;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.PlayerProfile;
 using Game.Data;
-using Game.Data.Clans;
 using Game.Data.Extensions;
 using Game.Utils.Extensions;
 using Game.Online;
@@ -14,28 +12,21 @@ using Game.Tutorial;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.VSSFramework.DataModels;
 using System;
 using System.Linq;
 using Game.Utils;
-using Game.Version;
 using UserInterface.Assets;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Bridges.Release4;
 using UserInterface.Controls;
-using UserInterface.Extensions;
 using UserInterface.Menus.ClanCompetition;
 using UserInterface.Menus.DailyQuest;
-using UserInterface.Menus.DeliveryParkingLot;
 using UserInterface.Menus.GroundPainting;
 using UserInterface.Menus.HUD.Controls;
-using UserInterface.Menus.Parameters;
 using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Setting;
 using UserInterface.Menus.Social;
@@ -43,13 +34,10 @@ using UserInterface.Popups;
 using UserInterface.Popups.Params;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
-using Utils;
-using UserInterface.Bridges.CurrencyHolding;
 
 namespace UserInterface.Menus.HUD
 {
     using Ixtarex.Aspects;
-    using Game.Analytics;
     using Game.Social;
     using Ixtarex.Util;
 
@@ -84,7 +72,7 @@ namespace UserInterface.Menus.HUD
             // Create HOME BUTTON
             _homeButton = DisplayObject.CreateFromFile("Menus/UITemplates/hud/home_button.ui") as FancyButton;
             _homeButton.Name = "btn_home";
-            _homeButton.AnchorReference = AnchorReference.LAYOUT;
+            _homeButton.AnchorReference = AnchorReference.Parent;
             _homeButton.HAnchor = HorizontalAnchor.LEFT;
             _homeButton.VAnchor = VerticalAnchor.BOTTOM;
             _homeButton.Padding = new Borders(0, 0, bottomMargins, 24);
@@ -93,7 +81,7 @@ namespace UserInterface.Menus.HUD
 
             _homeFromShowroomButton = MenuUtils.CreateHudBigButton(Hud.icn_home, 0, 0);
             _homeFromShowroomButton.Name = "btn_home_from_showroom";
-            _homeFromShowroomButton.AnchorReference = AnchorReference.LAYOUT;
+            _homeFromShowroomButton.AnchorReference = AnchorReference.Parent;
             _homeFromShowroomButton.VAnchor = VerticalAnchor.BOTTOM;
             _homeFromShowroomButton.HAnchor = HorizontalAnchor.LEFT;
             _homeFromShowroomButton.Padding = new Borders(0, 0, bottomMargins, (margins + 230));
@@ -102,7 +90,7 @@ namespace UserInterface.Menus.HUD
 
             // Create SHOP BUTTON
             _shopButton = DisplayObject.CreateFromFile("Menus/UITemplates/hud/build_button.ui") as FancyButton;
-            _shopButton.AnchorReference = AnchorReference.PREVIOUS_ELEMENT;
+            _shopButton.AnchorReference = AnchorReference.Parent;
             _shopButton.HAnchor = HorizontalAnchor.LEFT;
             _shopButton.VAnchor = VerticalAnchor.BOTTOM;
             _shopButton.Padding = new Borders(0, 0, bottomMargins, 24);
@@ -113,7 +101,7 @@ namespace UserInterface.Menus.HUD
             _shopButtonIco = (_shopButton.GetChildByName("AdditionnalContent") as DisplayObjectContainer).GetChildByName("Ico") as BitmapBase;
             _shopButtonIcoScale = _shopButtonIco.ScaleX;
             _newShopItem = new Notification(48, 32, "SairaExtraCondensed-BoldItalic", true);
-            _newShopItem.AnchorReference = AnchorReference.LAYOUT;
+            _newShopItem.AnchorReference = AnchorReference.Parent;
             _newShopItem.HAnchor = HorizontalAnchor.RIGHT;
             _newShopItem.VAnchor = VerticalAnchor.TOP;
             _newShopItem.Padding = new Borders(-24.0f, -24, 0, 0);
@@ -121,7 +109,7 @@ namespace UserInterface.Menus.HUD
 
             // Create BUILD BUTTON
             _editButton = DisplayObject.CreateFromFile("Menus/UITemplates/hud/road_button.ui") as FancyButton;
-            _editButton.AnchorReference = AnchorReference.PREVIOUS_ELEMENT;
+            _editButton.AnchorReference = AnchorReference.Parent;
             _editButton.HAnchor = HorizontalAnchor.LEFT;
             _editButton.VAnchor = VerticalAnchor.BOTTOM;
             // This button also anchors to the previous element, but its left padding adds the shop
@@ -134,7 +122,7 @@ namespace UserInterface.Menus.HUD
 
             // Create ADD FRIEND BUTTON
             _inviteFriendButton = DisplayObject.CreateFromFile("Menus/UITemplates/hud/add_friend_button.ui") as FancyButton;
-            _inviteFriendButton.AnchorReference = AnchorReference.LAYOUT;
+            _inviteFriendButton.AnchorReference = AnchorReference.Parent;
             _inviteFriendButton.HAnchor = HorizontalAnchor.RIGHT;
             _inviteFriendButton.VAnchor = VerticalAnchor.BOTTOM;
             _inviteFriendButton.onClick += InviteFriend;
@@ -147,7 +135,7 @@ namespace UserInterface.Menus.HUD
 
             // Create REMOVE FRIEND BUTTON
             _removeFriendButton = DisplayObject.CreateFromFile("Menus/UITemplates/hud/remove_friend_button.ui") as FancyButton;
-            _removeFriendButton.AnchorReference = AnchorReference.LAYOUT;
+            _removeFriendButton.AnchorReference = AnchorReference.Parent;
             _removeFriendButton.HAnchor = HorizontalAnchor.RIGHT;
             _removeFriendButton.VAnchor = VerticalAnchor.BOTTOM;
             _removeFriendButton.Padding = new Borders(0, _shopButton.AnchorBounds.Width + 48, bottomMargins, 0);
@@ -157,7 +145,7 @@ namespace UserInterface.Menus.HUD
 
             _bottomRightContainer = new ContainerControl();
             _bottomRightContainer.AnchorBounds = new Rectangle(0, 0, 1024, 200.0f);
-            _bottomRightContainer.AnchorReference = AnchorReference.PREVIOUS_ELEMENT;
+            _bottomRightContainer.AnchorReference = AnchorReference.Parent;
             _bottomRightContainer.HAnchor = HorizontalAnchor.RIGHT;
             _bottomRightContainer.VAnchor = VerticalAnchor.BOTTOM;
             _bottomRightContainer.Padding = new Borders(0, bottomMargins, 24, 0);
@@ -188,7 +176,7 @@ namespace UserInterface.Menus.HUD
             _bottomRightContainer.AddChild(_dailyQuestButton);
 
             _dailyQuestNotif = new Notification(48, 32, "SairaExtraCondensed-BoldItalic", true);
-            _dailyQuestNotif.AnchorReference = AnchorReference.LAYOUT;
+            _dailyQuestNotif.AnchorReference = AnchorReference.Parent;
             _dailyQuestNotif.HAnchor = HorizontalAnchor.RIGHT;
             _dailyQuestNotif.VAnchor = VerticalAnchor.TOP;
             _dailyQuestNotif.Padding = new Borders(-24.0f, -24, 0, 0);
@@ -205,7 +193,7 @@ namespace UserInterface.Menus.HUD
 
             // create notification for Friends button
             _newFriends = new Notification(48, 32, "SairaExtraCondensed-BoldItalic", true);
-            _newFriends.AnchorReference = AnchorReference.LAYOUT;
+            _newFriends.AnchorReference = AnchorReference.Parent;
             _newFriends.HAnchor = HorizontalAnchor.RIGHT;
             _newFriends.VAnchor = VerticalAnchor.TOP;
             _newFriends.Padding = new Borders(-24.0f, -24, 0, 0);
@@ -213,7 +201,7 @@ namespace UserInterface.Menus.HUD
 
             // Create CLANS BUTTON
             _clansButton = DisplayObject.CreateFromFile("Menus/UITemplates/hud/clans_button.ui") as FancyButton;
-            _clansButton.AnchorReference = AnchorReference.PREVIOUS_ELEMENT;
+            _clansButton.AnchorReference = AnchorReference.Parent;
             _clansButton.HAnchor = HorizontalAnchor.RIGHT;
             _clansButton.VAnchor = VerticalAnchor.BOTTOM;
             // The bottom padding is the friends button height plus 48, so the clans button sits
@@ -229,7 +217,7 @@ namespace UserInterface.Menus.HUD
 
             // create notification for Clans button
             _clansNotif = new Notification(48, 32, "SairaExtraCondensed-BoldItalic", true);
-            _clansNotif.AnchorReference = AnchorReference.LAYOUT;
+            _clansNotif.AnchorReference = AnchorReference.Parent;
             _clansNotif.HAnchor = HorizontalAnchor.RIGHT;
             _clansNotif.VAnchor = VerticalAnchor.TOP;
             _clansNotif.Padding = new Borders(-24.0f, -24, 0, 0);
@@ -417,7 +405,7 @@ namespace UserInterface.Menus.HUD
                 var newBuildings = playerProfile.NeverSeenBuildings_v2.
                                  Select(b => b.ToBuilding()).
                                  Where(building => building != null && tabTypeList.
-                                       Contains(building.MenuTypeID) && building.GetNumberOfBuildings(Stage.World, false) == 0);
+                                       Contains(building.MenuTypeID) && BuildingComponent.GetNumberOfBuildings(building, Stage.World, false) == 0);
                 _newShopItem.SetValue(newBuildings.Count());
             }
         }
@@ -433,8 +421,8 @@ namespace UserInterface.Menus.HUD
             // a real player, never an AI city. The badges are refreshed in every case.
             if (visitPlayer == true && !ClientComponent.VisitAI)
             {
-                if (notif == GameSocialComponent.Notification.OnRemoveFriend ||
-                    notif == GameSocialComponent.Notification.OnFriendRequestRefused)
+                if (notif == GameSocialComponent.Notification.FriendDeleted ||
+                    notif == GameSocialComponent.Notification.FriendRequestRejected)
                 {
                     (Root as RootAction)?.FloatingText
                         .SendFloatingText(("menu." + notif.ToString()).LocString());

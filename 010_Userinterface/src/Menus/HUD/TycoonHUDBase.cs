@@ -1,5 +1,4 @@
 using Ixtarex.Engine;
-using Ixtarex.Engine.Interaction.UI;
 using GameplayBridge = UserInterface.Bridges.Gameplay.GameplayBridge;
 using PlayerProfileBridge = UserInterface.Bridges.PlayerProfile.PlayerProfileBridge;
 using MenuInteractions = UserInterface.Bridges.MenuInteractions;

@@ -1,11 +1,11 @@
 using Game.Components.Cheats;
 using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Localization;
+using UserInterface.Assets;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Generic;
-using Game.GameAdsComponent;
+using static Game.GameAdsComponent;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -24,7 +24,7 @@ using UserInterface.Bridges.Inventory;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
 using UserInterface.Popups.Resolver;
-using UserInterface.Texts;
+using UserInterface.Config;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
@@ -97,7 +97,7 @@ namespace UserInterface.Menus.Inventory
 
             var windowBounds = MenuUtils.GetMenuSize(viewPort);
             _window = new TopBarWindow(windowBounds.X, windowBounds.Y, "", TopBarWindow.Style.LargeMenu);
-            _window.AnchorReference = AnchorReference.BOTTOM_LEFT;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.CENTER;
             _window.VAnchor = VerticalAnchor.MIDDLE;
 
@@ -201,7 +201,7 @@ namespace UserInterface.Menus.Inventory
 
         private void GetUpgradeResolver()
         {
-            GetUpgradeResolverAsync().FireAndForget();
+            MoreAsync.FireAndForgetTask(GetUpgradeResolverAsync());
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace UserInterface.Menus.Inventory
                     int missingQty;
                     int tokenQty;
 
-                    Token inventoryToken = _upgradeStoragePanel.recipe.Resolver.GetOriginalToken(in i, out missingQty, out tokenQty);
+                    Token inventoryToken = _upgradeStoragePanel.recipe.Resolver.GetOriginalToken(i, out missingQty, out tokenQty);
 
                     // Only slots that still lack goods go into the list, so the reward never goes
                     // to a token the player already has enough of.
@@ -313,7 +313,7 @@ namespace UserInterface.Menus.Inventory
                     if (_upgradeStoragePanel.hasAds)
                     {
                         _upgradeStoragePanel.gameAdsComponent.TokenReward = new TokenRewardInfo(_tokenItemMissingList[indexRan].token.Id, 1); 
-                        _upgradeStoragePanel.gameAdsComponent.IncentiveAdPlay(AdUse.InventoryBox);
+                        _upgradeStoragePanel.gameAdsComponent.IncentiveAdPlay(AdUse.ToolIncreaseStorage);
                     }
                     // This runs whether or not an ad is available, closing every menu above the
                     // HUD, this one included.
@@ -430,7 +430,7 @@ namespace UserInterface.Menus.Inventory
 
             BitmapBase background = new BitmapBase(common.bg_popup_side);
             background.Bitmap.ImageBounds = sidePanelContainer.AnchorBounds;
-            background.Bitmap.ScaleMode = ScaleMode.NO_BORDER;
+            background.Bitmap.ScaleMode = ScaleMode.NoBorder;
             sidePanelContainer.AddChild(background);
 
             BitmapBase gaugeBG = new BitmapBase(storage.img_storage_gauge);
@@ -471,11 +471,11 @@ namespace UserInterface.Menus.Inventory
             _upgradeButton.onClick += GetUpgradeResolver;
 
             _upgradeButtonLabel = new Textfield();
-            _upgradeButtonLabel.FontName = Game.Engine.Cache.BitmapFonts.RajdhaniSemibold;
+            _upgradeButtonLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _upgradeButtonLabel.TextColor = 0x34424E;
             _upgradeButtonLabel.Align = TextFormatAlign.CENTER;
             _upgradeButtonLabel.VAlign = TextFormatVAlign.MIDDLE;
-            _upgradeButtonLabel.AntiSpillType = AntiSpillType.PAD;
+            _upgradeButtonLabel.AntiSpillType = AntiSpillType.Expand;
             _upgradeButtonLabel.FontSize = 40;
             _upgradeButtonLabel.Width = _upgradeButton.AnchorBounds.Width - _sidePanelMargins;
             _upgradeButtonLabel.Height = _upgradeButton.AnchorBounds.Height;
@@ -503,11 +503,11 @@ namespace UserInterface.Menus.Inventory
             sidePanelContainer.AddChild(_capacityText);
 
             Textfield amountTextLabel = new Textfield();
-            amountTextLabel.FontName = Game.Engine.Cache.BitmapFonts.RajdhaniSemibold;
+            amountTextLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             amountTextLabel.TextColor = 0x89E3F3;
             amountTextLabel.Align = TextFormatAlign.CENTER;
             amountTextLabel.VAlign = TextFormatVAlign.MIDDLE;
-            amountTextLabel.AntiSpillType = AntiSpillType.PAD;
+            amountTextLabel.AntiSpillType = AntiSpillType.Expand;
             amountTextLabel.FontSize = 40;
             amountTextLabel.Width = sidePanelContainer.AnchorBounds.Width * 0.7f;
             amountTextLabel.Height = _sidePanelMargins;

@@ -5,7 +5,6 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Game.GameData;
 using Game.Data;
 
 namespace UserInterface.Menus.Inventory
@@ -61,7 +60,7 @@ namespace UserInterface.Menus.Inventory
 			var panelBackground = new NineSliceSprite("Menus/assets/png/" + Assets.Hud.bg_dark, width, height, 5f, 15f, 10f, 15f);
 			tokenCont.AddChild(panelBackground);
 
-            var icon = new Controls.BitmapBase();
+            var icon = new UserInterface.Controls.BitmapBase();
             icon.Img = token.ProductionWheelIcon;
             icon.Height = height;
             // Copies the vertical scale set by the Height assignment so the icon keeps its aspect
@@ -79,7 +78,7 @@ namespace UserInterface.Menus.Inventory
 			text.FontSize = 45;
 			text.FontName = "rajdhani_semibold";
 			text.TextColor = 0xFFFFFF;
-			text.AntiSpillType = AntiSpillType.SuperSampling;
+			text.AntiSpillType = AntiSpillType.None;
 			text.Align = TextFormatAlign.Right;
 			text.VAlign = TextFormatVAlign.Center;
             text.Text = amount.ToString();

@@ -50,7 +50,7 @@ namespace UserInterface.Menus.Inventory
             TokenThumbnail.sizeH = TokenThumbnail.sizeW * 0.61f;
 
             GridLayout layout = new GridLayout();
-            layout.Orientation = GridLayout.GridLayoutOrientation.SCROLLING_VERTICAL;
+            layout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             layout.CellWidth = 0.25f;
             layout.CellHeight = 0.25f;
             layout.VSpacing = _itemsVSpacing;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 
 
-using UserInterface.Screen;
-using UserInterface.Screen.Base;
 
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -70,7 +68,7 @@ namespace UserInterface.Menus.Inventory
             _amount.FontName = "rajdhani_semibold";
             _amount.TextColor = 0x89E3F3u;
             _amount.Filters = UserInterface.Config.TextColors.LightBlueShadow;
-            _amount.AntiSpillType = AntiSpillType.LEFT_RIGHT;
+            _amount.AntiSpillType = AntiSpillType.None;
             _amount.Align = TextFormatAlign.CENTER;
             _amount.VAlign = TextFormatVAlign.BOTTOM;
 

@@ -1,4 +1,4 @@
-using Game.GameData;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using UserInterface.Controls;
 using UserInterface.Popups.Resolver;
 using UserInterface.Utilities;
@@ -15,7 +15,6 @@ using Game.Components;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game;
-using UserInterface.Utilities.Flow;
 using Loc = Game.Utils.LocStringExtensions;
 
 namespace UserInterface.Menus.Inventory
@@ -85,7 +84,7 @@ namespace UserInterface.Menus.Inventory
 			_buttonLabel.TextColor = 0x34424E;
 			_buttonLabel.Align = TextFormatAlign.Center;
 			_buttonLabel.VAlign = TextFormatVAlign.Center;
-			_buttonLabel.AntiSpillType = AntiSpillType.SuperSampling;
+			_buttonLabel.AntiSpillType = AntiSpillType.None;
             _buttonLabel.FontSize = 40;
             _buttonLabel.Width = confirmUpgradeButton.AnchorBounds.Width;
             _buttonLabel.Height = confirmUpgradeButton.AnchorBounds.Height;
@@ -105,7 +104,7 @@ namespace UserInterface.Menus.Inventory
 			_description.TextColor = 0x89E3F3;
 			_description.Align = TextFormatAlign.Center;
 			_description.VAlign = TextFormatVAlign.Center;
-			_description.AntiSpillType = AntiSpillType.SuperSampling;
+			_description.AntiSpillType = AntiSpillType.None;
             _description.FontSize = 45;
             _description.Width = window.AnchorBounds.Width;
             _description.Height = window.AnchorBounds.Height * 0.145f;
@@ -133,7 +132,7 @@ namespace UserInterface.Menus.Inventory
             // ads component the button stays hidden and inert.
             if (gameAdsComponent != null)
             {
-                hasAds = gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ExtraStorage);
+                hasAds = gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ToolIncreaseStorage);
                 // A missing profile counts as level 0, so it passes only when the required level
                 // is 0 or below.
                 bool hasSufficientLevel = (GameDll.World.GetPlayerProfile()?.Level ?? 0) >= (gameAdsComponent?.WatchAdsLevel ?? 0);
@@ -159,7 +158,7 @@ namespace UserInterface.Menus.Inventory
             {
                 // Checked again on each call because ad availability can change after
                 // construction.
-                hasAds = gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ExtraStorage);
+                hasAds = gameAdsComponent.AdAvailable(GameAdsComponent.AdUse.ToolIncreaseStorage);
                 bool hasSufficientLevel = (GameDll.World.GetPlayerProfile()?.Level ?? 0) >= (gameAdsComponent?.WatchAdsLevel ?? 0);
                 if (hasAds && hasSufficientLevel ||
                     MenuUtils.s_dbgToggleShowAdsButton)

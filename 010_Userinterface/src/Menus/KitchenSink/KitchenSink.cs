@@ -111,12 +111,12 @@ namespace UserInterface.Menus.KitchenSink
             AddChild(pauseBtn);
             // Viewport anchoring places this button relative to the screen rather than to
             // _mainContainer.
-            pauseBtn.AnchorReference = AnchorReference.VIEWPORT;
+            pauseBtn.AnchorReference = AnchorReference.Viewport;
             pauseBtn.HAnchor = HorizontalAnchor.CENTER;
             pauseBtn.VAnchor = VerticalAnchor.CENTER;
 
             FancyButton quitBtn = MenuUtils.CreatePlainColorButton(LocStringExtensions.LocString("menu.QUIT"), 34, 400, 130, -1, -1, 0xFFFFFF, 0x061A32);
-            quitBtn.AnchorReference = AnchorReference.VIEWPORT;
+            quitBtn.AnchorReference = AnchorReference.Viewport;
             quitBtn.HAnchor = HorizontalAnchor.CENTER;
             quitBtn.VAnchor = VerticalAnchor.BOTTOM;
             quitBtn.Padding = new Borders(64, 0, 0, 0);
@@ -124,7 +124,7 @@ namespace UserInterface.Menus.KitchenSink
             AddChild(quitBtn);
 
             FancyButton goBtn = MenuUtils.CreateNewUIColorButton(LocStringExtensions.LocString("menu.GO"), 400, 80, 0xFFEA00);
-            goBtn.AnchorReference = AnchorReference.VIEWPORT;
+            goBtn.AnchorReference = AnchorReference.Viewport;
             goBtn.HAnchor = HorizontalAnchor.CENTER;
             goBtn.VAnchor = VerticalAnchor.BOTTOM;
             // Quit, go and pay share the bottom-centre anchor; only their padding keeps them from
@@ -140,7 +140,7 @@ namespace UserInterface.Menus.KitchenSink
             string textPrice = LocStringExtensions.LocNumber((object)"1") + " " + iconCurr;
 
             FancyButton buyBtn = MenuUtils.CreateNewUIPayButton(textPrice, "", 400, 80, 0x63FF58, 56);
-            buyBtn.AnchorReference = AnchorReference.VIEWPORT;
+            buyBtn.AnchorReference = AnchorReference.Viewport;
             buyBtn.HAnchor = HorizontalAnchor.CENTER;
             buyBtn.VAnchor = VerticalAnchor.BOTTOM;
             buyBtn.Padding = new Borders(250, 0, 0, 0);

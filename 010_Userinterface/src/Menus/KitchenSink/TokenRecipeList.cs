@@ -55,8 +55,8 @@ namespace UserInterface.Menus.KitchenSink
             
             var layout = new HorizontalLayout();
             layout.HSpacing = _minDistanceForGrab;
-            layout.HAnchor = HorizontalAnchor.RIGHT_JUSTIFY;
-            layout.VAnchor = VerticalAnchor.BOTTOM_JUSTIFY;
+            layout.HAnchor = HorizontalAnchor.Stretch;
+            layout.VAnchor = VerticalAnchor.Stretch;
             var outerRectangle = new Rectangle(0,0, AnchorBounds.Width, AnchorBounds.Height);
             var innerRectangle = new Rectangle(0,0, AnchorBounds.Width, AnchorBounds.Height);
             var maskSprite = new RectangleSprite(new Rectangle(0,0, AnchorBounds.Width, AnchorBounds.Height), Color32.Black, Color32.Black );

@@ -21,14 +21,14 @@ using Game.Tutorial;
 using UserInterface.Animations;
 using UserInterface.Bridges;
 using EngineOnline;
+using EngineOnline.Engine;
 using UserInterface.Assets;
 using UserInterface.Controls;
 using UserInterface.Prompts;
 using UserInterface.Widgets.FlatGrey;
 using Ixtarex.Aspects;
 using Game.Online;
-using Debug = Ixtarex.Diagnostic.Debug;
-using Colorize = Ixtarex.Engine.UI.Flash.Filters.Colorize;
+using Colorize = UserInterface.Utilities.Colorize;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
 using UserInterface.Menus.TLEProgressiveRewards;
@@ -141,9 +141,9 @@ namespace UserInterface.Menus.Leaderboards {
 				_social.OnLeaderboardsRefreshed += RefreshLeaderboard;
 				// The lists are seeded from whatever the social component already holds, possibly
 				// null, so the first refresh has a previous list to compare against.
-				_cachedGlobalEntries = GetCachedEntries(_data.currentEvent.GlobalLeaderboard, LeaderboardFilter.GLOBAL);
-				_cachedFriendEntries = GetCachedEntries(_data.currentEvent.GlobalLeaderboard, LeaderboardFilter.FRIEND);
-				_cachedRankedEntries = GetCachedEntries(_data.currentEvent.RankedLeaderboard, LeaderboardFilter.GLOBAL);
+				_cachedGlobalEntries = GetCachedEntries(_data.currentEvent.GlobalLeaderboard, LeaderboardFilter.Top);
+				_cachedFriendEntries = GetCachedEntries(_data.currentEvent.GlobalLeaderboard, LeaderboardFilter.Friends);
+				_cachedRankedEntries = GetCachedEntries(_data.currentEvent.RankedLeaderboard, LeaderboardFilter.Top);
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace UserInterface.Menus.Leaderboards {
 				if (_data.currentEvent.LeaderboardsEnabled) {
 					// Only the ranked leaderboard is fetched on focus; the global and friend
 					// leaderboards load lazily when their tabs are first opened.
-					_social.RefreshLeaderboard(_data.currentEvent.RankedLeaderboard, _social.maxLeaderBoardEntries, LeaderboardFilter.GLOBAL, _data.forceRefresh, _data.currentEvent.Score).FireAndForgetTask();
+					_social.RefreshLeaderboard(_data.currentEvent.RankedLeaderboard, _social.maxLeaderBoardEntries, LeaderboardFilter.Top, _data.forceRefresh, _data.currentEvent.Score).FireAndForgetTask();
 				} else {
 					_spinner.Visible = false;
 				}
@@ -220,7 +220,7 @@ namespace UserInterface.Menus.Leaderboards {
 			List<LeaderboardReward> rewards = tab == Tab.RankedLeaderboard ? _data.currentEvent.Data.RankedRewards.ToList() : null;
 			// The global and friend tabs read the same leaderboard id and differ only by filter.
 			string leaderboardId = tab == Tab.GlobalLeaderboard || tab == Tab.FriendLeaderboard ? _data.currentEvent.GlobalLeaderboard : _data.currentEvent.RankedLeaderboard;
-			List<Player> cachedEntries = GetCachedEntries(leaderboardId, tab == Tab.FriendLeaderboard ? LeaderboardFilter.FRIEND : LeaderboardFilter.GLOBAL);
+			List<Player> cachedEntries = GetCachedEntries(leaderboardId, tab == Tab.FriendLeaderboard ? LeaderboardFilter.Friends : LeaderboardFilter.Top);
 			var view = tab == Tab.GlobalLeaderboard ? _globalLeaderboardView : tab == Tab.FriendLeaderboard ? _friendLeaderboardView : _rankedLeaderboardView;
 			var entries = tab == Tab.GlobalLeaderboard ? _cachedGlobalEntries : tab == Tab.FriendLeaderboard ? _cachedFriendEntries : _cachedRankedEntries;
 			view.RefreshLeaderboard(cachedEntries, entries, rewards);
@@ -292,19 +292,19 @@ namespace UserInterface.Menus.Leaderboards {
 				Height = 150,
 				X = 250,
 				Y = 125,
-				Align = TextFormatAlign.CENTER,
-				VAlign = TextFormatVAlign.MIDDLE,
+				Align = TextFormatAlign.Center,
+				VAlign = TextFormatVAlign.Center,
 				FontSize = 50,
 				FontName = "rajdhani_semibold",
 				TextColor = 0xFFFFFF,
-				AntiSpillType = AntiSpillType.DROP,
+				AntiSpillType = AntiSpillType.None,
 				Multiline = true
 			};
 			_noEntryContainer.AddChild(text);
 			text.Filters = new Filter[] {
-				new GlowFilter(new Color32(10, 93, 204, 255), 6, 6, 2, showInner: false) { BlurX = 10, BlurY = 10, Strength = 2 }
+				new GlowFilter(new Color32(10, 93, 204, 255), 6, 6, 2, inner: false) { BlurX = 10, BlurY = 10, Strength = 2 }
 			};
-			var btn = MenuUtils.CreateBitmapButton(180, 143, tle.btn_rewards);
+			var btn = MenuUtils.CreateBitmapButton(180, 143, tle.btn_rewards, null, null);
 			btn.X = (_noEntryContainer.AnchorBounds.Width - btn.AnchorBounds.Width) / 2;
 			btn.Y = text.Y + text.Height + 60;
 			btn.onClick += ShowProgressiveRewards;
@@ -315,10 +315,10 @@ namespace UserInterface.Menus.Leaderboards {
 				Height = 80,
 				FontName = "rajdhani_semibold",
 				TextColor = 0xFFFFFF,
-				Align = TextFormatAlign.CENTER,
-				VAlign = TextFormatVAlign.TOP,
+				Align = TextFormatAlign.Center,
+				VAlign = TextFormatVAlign.Top,
 				FontSize = 40,
-				AntiSpillType = AntiSpillType.DROP,
+				AntiSpillType = AntiSpillType.None,
 				Text = "menu.SEE_TIERS_HINT".LocString()
 			};
 			_noEntryContainer.AddChild(seeMore);
@@ -352,8 +352,8 @@ namespace UserInterface.Menus.Leaderboards {
 			var text = new Textfield {
 				FontName = "rajdhani_semibold",
 				TextColor = 0x7BFDFD,
-				Align = TextFormatAlign.LEFT,
-				VAlign = TextFormatVAlign.MIDDLE,
+				Align = TextFormatAlign.Left,
+				VAlign = TextFormatVAlign.Center,
 				X = 150,
 				Width = width - 150,
 				Height = button.AnchorBounds.Height,
@@ -420,10 +420,10 @@ namespace UserInterface.Menus.Leaderboards {
 			if (_social != null) {
 				if (tab == Tab.GlobalLeaderboard && !_globalLeaderboardRequested) {
 					_globalLeaderboardRequested = true;
-					_social.RefreshLeaderboard(_data.currentEvent.GlobalLeaderboard, _social.maxLeaderBoardEntries, LeaderboardFilter.GLOBAL, _data.forceRefresh, _data.currentEvent.Score).FireAndForgetTask();
+					_social.RefreshLeaderboard(_data.currentEvent.GlobalLeaderboard, _social.maxLeaderBoardEntries, LeaderboardFilter.Top, _data.forceRefresh, _data.currentEvent.Score).FireAndForgetTask();
 				} else if (tab == Tab.FriendLeaderboard && !_friendLeaderboardRequested) {
 					_friendLeaderboardRequested = true;
-					_social.RefreshLeaderboard(_data.currentEvent.GlobalLeaderboard, _social.maxLeaderBoardEntries, LeaderboardFilter.FRIEND, _data.forceRefresh, _data.currentEvent.Score).FireAndForgetTask();
+					_social.RefreshLeaderboard(_data.currentEvent.GlobalLeaderboard, _social.maxLeaderBoardEntries, LeaderboardFilter.Friends, _data.forceRefresh, _data.currentEvent.Score).FireAndForgetTask();
 				}
 			}
 		}
@@ -457,9 +457,9 @@ namespace UserInterface.Menus.Leaderboards {
 				FontName = "Raleway_SemiBoldItalic",
 				TextColor = textColor,
 				X = 20,
-				Align = TextFormatAlign.LEFT,
-				VAlign = TextFormatVAlign.MIDDLE,
-				AntiSpillType = AntiSpillType.DROP,
+				Align = TextFormatAlign.Left,
+				VAlign = TextFormatVAlign.Center,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 35,
 				Width = width - 35,
 				Height = height,
@@ -541,14 +541,14 @@ namespace UserInterface.Menus.Leaderboards {
 			var state = new ContainerControl { AnchorBounds = new Rectangle(0, 0, width, height) };
 			var bg = new NineSliceSprite("Menus/assets/png/" + bgImg, width, height, 10, 27, 14, 27);
 			// White is the "no tint" value; any other colour is applied at full strength.
-			if (bgColor != 0xFFFFFF) Colorize.Tint(bg, bgColor, percentage: 100f);
+			if (bgColor != 0xFFFFFF) Colorize.Tint(bg, bgColor, amount: 100f);
 			state.AddChild(bg);
 			var textElt = new Textfield {
 				FontName = "rajdhani_semibold",
 				TextColor = textColor,
-				Align = TextFormatAlign.CENTER,
-				VAlign = TextFormatVAlign.MIDDLE,
-				AntiSpillType = AntiSpillType.DROP,
+				Align = TextFormatAlign.Center,
+				VAlign = TextFormatVAlign.Center,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 35,
 				Width = width,
 				Height = height,

@@ -11,28 +11,9 @@ using Game.Utils;
 using UserInterface.Assets;
 using Game;
 using Game.Components.PlayerProfile;
-using Game.Components.Loot;
 using Ixtarex.Engine;
-using Game.Components.CrewProfile;
-using Game.Events;
-using Game.Components.Consumable;
-using Game.Data.ConsumableBonuses;
-using Game.Components.Levels;
-using Game.Components.WeaponSystems;
-using Game.Components.ShipBuilding;
-using UserInterface.Menus.Crew;
-using Ixtarex.Engine.UI.Flash.Ui;
-using Game.Components.Paperworks;
-using Game.Components.Orders;
 using Game.Data;
-using PF;
-using Game.Components.Drops;
-using Game.Brain;
-using Game.Components.MatchSessions;
-using Ixtarex.Engine.GraphicsAbstractLayer;
 using Ixtarex.Engine.UI.Flash.Events;
-using Game.Common;
-using Ixtarex.Engine.UI.Flash.Controls;
 
 namespace UserInterface.Menus.Leaderboards
 {
@@ -115,7 +96,7 @@ namespace UserInterface.Menus.Leaderboards
 			player_name.HtmlText = loc.ApplyIdealFont(string.IsNullOrEmpty(name) ? "menu.DEFAULT_EMPIRE_NAME".LocString() : name);
 
 			// player level controll
-			level_number.AntiSpillType = AntiSpillType.Both; 
+			level_number.AntiSpillType = AntiSpillType.None; 
 			// Level 0 or below shows as 1.
 			level_number.Text = level > 0 ? level.ToString() : "1";
 

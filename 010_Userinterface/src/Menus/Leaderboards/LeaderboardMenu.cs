@@ -20,7 +20,6 @@ using System.Linq;
 using EngineOnline.Engine;
 using Game.Online;
 using Game.Social;
-using UserInterface.Widgets.Leaderboard;
 using UserInterface.Menus.Social;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -99,8 +98,8 @@ namespace UserInterface.Menus.Leaderboards
 			var menuSize = Utilities.MenuUtils.GetMenuSize(viewport, 225);
 			_window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.LEADERBOARD".LocString(), TopBarWindow.Style.LargeMenu);
 			_window.AnchorReference = AnchorReference.Parent;
-			_window.HAnchor = HorizontalAnchor.Middle;
-			_window.VAnchor = VerticalAnchor.Middle;
+			_window.HAnchor = HorizontalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Center;
 			container.AddChild(_window);
 			
 			_contextualMenuAnchor = new ContainerControl();
@@ -295,17 +294,17 @@ namespace UserInterface.Menus.Leaderboards
 			{
 				case Filter.Friends:
 				{
-					_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Buddies_OnlyFriends, forceRefreshAtInit ? forceRefreshAtInit : _data.forceRefresh).FireAndForgetTask();
+					_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Friends, forceRefreshAtInit ? forceRefreshAtInit : _data.forceRefresh).FireAndForgetTask();
 					break;
 				}
 				case Filter.Clan:
 				{
-					_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Buddies_OnlyOnClan, forceRefreshAtInit ? forceRefreshAtInit : _data.forceRefresh).FireAndForgetTask();
+					_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Clan, forceRefreshAtInit ? forceRefreshAtInit : _data.forceRefresh).FireAndForgetTask();
 					break;
 				}
 				case Filter.Global:
 				{
-					_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.AllPlayers, forceRefreshAtInit ? forceRefreshAtInit : _data.forceRefresh).FireAndForgetTask();
+					_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Top, forceRefreshAtInit ? forceRefreshAtInit : _data.forceRefresh).FireAndForgetTask();
 					break;
 				}
 			}
@@ -318,7 +317,7 @@ namespace UserInterface.Menus.Leaderboards
 			{
 				case Filter.Friends:
 				{
-					var entries = _social.Leaderboards.FindLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Buddies_OnlyFriends);
+					var entries = _social.Leaderboards.FindLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Friends);
 					// A missing leaderboard returns null rather than an empty list. A copy is
 					// taken so the stored snapshot is unaffected by later changes to the source
 					// entries.
@@ -326,12 +325,12 @@ namespace UserInterface.Menus.Leaderboards
 				}
 				case Filter.Clan:
 				{
-					var entries = _social.Leaderboards.FindLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Buddies_OnlyOnClan);
+					var entries = _social.Leaderboards.FindLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Clan);
 					return entries != null ? entries.entries.ToList<Player>() : null;
 				}
 				case Filter.Global:
 				{
-					var entries = _social.Leaderboards.FindLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.AllPlayers);
+					var entries = _social.Leaderboards.FindLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Top);
 					return entries != null ? entries.entries.ToList<Player>() : null;
 				}
 			}
@@ -387,7 +386,7 @@ namespace UserInterface.Menus.Leaderboards
 				
 				// This request bypasses the cache with true, regardless of the caller's
 				// forceRefresh.
-				_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Buddies_OnlyFriends, true).FireAndForgetTask();
+				_social.RefreshLeaderboard(_data.leaderboardId, _social.maxLeaderBoardEntries, LeaderboardFilter.Friends, true).FireAndForgetTask();
 			}
 		}
 		
@@ -464,8 +463,8 @@ namespace UserInterface.Menus.Leaderboards
 			textField.FontName = "rajdhani_semibold";
 			textField.TextColor = textColor;
 			textField.Align = TextFormatAlign.Center;
-			textField.VAlign = TextFormatVAlign.VAlignMiddle;
-			textField.AntiSpillType = AntiSpillType.Block;
+			textField.VAlign = TextFormatVAlign.Center;
+			textField.AntiSpillType = AntiSpillType.None;
 			textField.FontSize = 40;
 			textField.Width = width;
 			textField.Height = height;

@@ -7,5 +7,6 @@ namespace UserInterface.Menus.Leaderboards
     {
         SpecialEvent,
         Boat,
+        Unknown,
     }
 }

@@ -59,7 +59,7 @@ namespace UserInterface.Menus.Leaderboards
 		public void SetContent(int rank)
 		{
 			// The number always shows; medals only appear for ranks 1 to 3.
-			number.AntiSpillType = AntiSpillType.Both; 
+			number.AntiSpillType = AntiSpillType.None; 
 			number.Text = rank.ToString();
 
 			_goldBadge.Visible = rank == 1;

@@ -15,7 +15,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using System.Collections.Generic;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
-using Game.Audio;
 using UserInterface.Widgets;
 using UserInterface.Controls;
 using Game.Data.SemEvents;
@@ -104,7 +103,7 @@ namespace UserInterface.Menus.Leaderboards
             VerticalLayout entryLayout = new VerticalLayout();
             entryLayout.VSpacing = _entrySpacing;
             entryLayout.HAnchor = HorizontalAnchor.Center;
-            entryLayout.VAnchor = VerticalAnchor.Inner;
+            entryLayout.VAnchor = VerticalAnchor.None;
 
             // LeaderboardEntryView.width is static, so every row view shares it. RefreshEntryWidth
             // must update it when the panel is resized.
@@ -188,7 +187,7 @@ namespace UserInterface.Menus.Leaderboards
         /// from its index in oldEntries, puts the player back at the old index so Advance can
         /// animate the climb one rank per step.
         /// </summary>
-        public void RefreshLeaderboard(List<Player> entries, List<Player> oldEntries, bool connectedToFb, List<LeaderboardReward> rewards = null)
+        public void RefreshLeaderboard(List<Player> entries, List<Player> oldEntries, bool connectedToFb = false, List<LeaderboardReward> rewards = null)
         {
             _entries = entries;
             _rewards = rewards;
@@ -631,11 +630,11 @@ namespace UserInterface.Menus.Leaderboards
             title.Height = _menuButtonHeight;
             title.Y = empty.Y + empty.Height;
             title.Align = TextFormatAlign.Center;
-            title.VAlign = TextFormatVAlign.Middle;
+            title.VAlign = TextFormatVAlign.Center;
             title.FontSize = 50;
             title.FontName = "rajdhani_semibold";
             title.TextColor = 0xF0A73A;
-            title.AntiSpillType = AntiSpillType.TwoPass;
+            title.AntiSpillType = AntiSpillType.None;
             title.Multiline = false;
             title.Text = "menu.NO_FRIENDS_IN_LEADERBOARD_TITLE".LocString();
             _noFriendContainer.AddChild(title);
@@ -645,11 +644,11 @@ namespace UserInterface.Menus.Leaderboards
             text.Height = 130;
             text.Y = title.Y + title.Height;
             text.Align = TextFormatAlign.Center;
-            text.VAlign = TextFormatVAlign.Middle;
+            text.VAlign = TextFormatVAlign.Center;
             text.FontSize = 40;
             text.FontName = "rajdhani_semibold";
             text.TextColor = 0xFFFFFF;
-            text.AntiSpillType = AntiSpillType.TwoPass;
+            text.AntiSpillType = AntiSpillType.None;
             text.Multiline = true;
             text.Text = "menu.NO_FRIENDS_IN_LEADERBOARD_DESC".LocString();
             _noFriendContainer.AddChild(text);
@@ -704,14 +703,14 @@ namespace UserInterface.Menus.Leaderboards
             txt.FontName = "rajdhani_semibold";
             txt.TextColor = 0xEAECF6;
             txt.Align = TextFormatAlign.Center;
-            txt.VAlign = TextFormatVAlign.Middle;
+            txt.VAlign = TextFormatVAlign.Center;
             txt.FontSize = 45;
             // The left _menuButtonHeight pixels are reserved for the icon, which is centred in
             // that slot.
             txt.Width = btn.AnchorBounds.Width - _menuButtonHeight;
             txt.Height = btn.AnchorBounds.Height;
             txt.X = _menuButtonHeight;
-            txt.AntiSpillType = AntiSpillType.TwoPass;
+            txt.AntiSpillType = AntiSpillType.None;
             txt.Text = "menu.CONNECT_TO_FB_HINT".LocString();
             btn.additionalContent.AddChild(txt);
 

@@ -4,16 +4,9 @@ using common = UserInterface.Assets.common;
 
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.UI;
-using Ixtarex.Engine.Helpers;
-using Ixtarex.Engine.SoundManager;
-using NativeWrapper;
-using UserInterface.Audio;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
-using vertical;
 
 namespace UserInterface.Menus.Legal
 {

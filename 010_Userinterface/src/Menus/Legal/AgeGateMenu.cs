@@ -18,10 +18,10 @@ using UserInterface.Popups.Params;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine;
-using Ixtarex.Engine.NativeTextfield;
 using UserInterface.Bridges.PlayerProfile;
 using Ixtarex.VSS;
 using EngineOnline.Engine;
+using static Ixtarex.Engine.NativeTextfield;
 
 #pragma warning disable 108
 namespace UserInterface.Menus.Legal
@@ -60,19 +60,19 @@ internal class AgeGateMenu : MenuBase
         Rectangle localViewport = this.LocalViewport;
         RectangleSprite rectangleSprite1 = new RectangleSprite(localViewport, Color32.Black, Color32.Black);
         rectangleSprite1.Alpha = 0.5f;
-        rectangleSprite1.HAnchor = HorizontalAnchor.SCREEN_CENTER;
-        rectangleSprite1.VAnchor = VerticalAnchor.SCREEN_MIDDLE;
+        rectangleSprite1.HAnchor = HorizontalAnchor.Center;
+        rectangleSprite1.VAnchor = VerticalAnchor.Center;
         this.AddChild(rectangleSprite1);
         ContainerControl containerControl1 = new ContainerControl();
         containerControl1.AnchorBounds = new Rectangle(0.0f, 0.0f, localViewport.Width, localViewport.Height);
-        containerControl1.AnchorReference = AnchorReference.TARGET_REGION;
-        containerControl1.HAnchor = HorizontalAnchor.IN_TARGET;
-        containerControl1.VAnchor = VerticalAnchor.IN_TARGET;
+        containerControl1.AnchorReference = AnchorReference.Parent;
+        containerControl1.HAnchor = HorizontalAnchor.None;
+        containerControl1.VAnchor = VerticalAnchor.None;
         this.AddChild(containerControl1);
         this._window = new TopBarWindow(_width, _height, "menu.LEGAL_AGE_GATE_MENU_TITLE".LocString(), "Menus/assets/png/" + common.bg_popup_big, "Menus/assets/png/" + common.img_title_band_reward, 0.0f, 0.0f, 0.0f);
-        this._window.AnchorReference = AnchorReference.TARGET_REGION;
-        this._window.HAnchor = HorizontalAnchor.IN_TARGET;
-        this._window.VAnchor = VerticalAnchor.IN_TARGET;
+        this._window.AnchorReference = AnchorReference.Parent;
+        this._window.HAnchor = HorizontalAnchor.None;
+        this._window.VAnchor = VerticalAnchor.None;
         this._window.closeButton.Visible = false;
         containerControl1.AddChild(_window);
         this.CreateContent();
@@ -123,8 +123,8 @@ internal class AgeGateMenu : MenuBase
         _inputUserAge.MaxChars = 2;
         _inputUserAge.TextColor = 3424846U;
         _inputUserAge.Restrict = "0-9";
-        _inputUserAge.TextfieldType = TextfieldType.INPUT;
-        _inputUserAge.KeyboardType = SoftKeyboardType.NumberPad;
+        _inputUserAge.TextfieldType = TextfieldType.Input;
+        _inputUserAge.KeyboardType = SoftKeyboardType.Number;
         containerControl1.AddChild(_inputUserAge);
 
         this._invalidAge = new TextBase();
@@ -184,7 +184,7 @@ internal class AgeGateMenu : MenuBase
         this._invalidGender.Visible = false;
 
         _separateLine1 = new RectangleSprite(1200f, 3f, Color32.Black, Color32.Black);
-        _separateLine1.HAnchor = HorizontalAnchor.IN_TARGET;
+        _separateLine1.HAnchor = HorizontalAnchor.None;
         // The first line sits just under the top 30% of the window: 279 + 10 = 289.
         _separateLine1.Y = _height * 0.3f + 10.0f;
         _window.content.AddChild(_separateLine1);
@@ -211,42 +211,42 @@ internal class AgeGateMenu : MenuBase
 
         ContainerControl containerControl3 = new ContainerControl();
         containerControl3.AnchorBounds = new Rectangle(0.0f, 0.0f, 1300, 100);
-        containerControl3.AnchorReference = AnchorReference.TARGET_REGION;
-        containerControl3.HAnchor = HorizontalAnchor.IN_TARGET;
+        containerControl3.AnchorReference = AnchorReference.Parent;
+        containerControl3.HAnchor = HorizontalAnchor.None;
         // The button row sits 60 below the 150-high disclaimer, at 210.
         containerControl3.Y = textBase4.Height + 60;
         containerControl2.AddChild(containerControl3);
 
         this._privacyPolicyBtn = MenuUtils.CreateNineSliceButton(420f, 80f, "Menus/assets/png/" + common.btn_generique_green, "menu.IXTAREX_PRIVACY_POLICY".LocString(), 32, 3814706U, TextFormatAlign.Center, null, 0f, 20f);
         this._privacyPolicyBtn.X = 0;
-        this._privacyPolicyBtn.AnchorReference = AnchorReference.TARGET_REGION;
-        this._privacyPolicyBtn.VAnchor = VerticalAnchor.IN_TARGET;
+        this._privacyPolicyBtn.AnchorReference = AnchorReference.Parent;
+        this._privacyPolicyBtn.VAnchor = VerticalAnchor.None;
         containerControl3.AddChild(this._privacyPolicyBtn);
 
         this._termsOfUserBtn = MenuUtils.CreateNineSliceButton(420f, 80f, "Menus/assets/png/" + common.btn_generique_green, "menu.TERMS_OF_USES".LocString(), 32, 3814706U, TextFormatAlign.Center, null, 0f, 20f);
         // Each of the three 420-wide buttons is placed 440 apart, leaving 20 gaps. The last one
         // ends at 1300, which matches the row width.
         this._termsOfUserBtn.X = 440;
-        this._termsOfUserBtn.AnchorReference = AnchorReference.TARGET_REGION;
-        this._termsOfUserBtn.VAnchor = VerticalAnchor.IN_TARGET;
+        this._termsOfUserBtn.AnchorReference = AnchorReference.Parent;
+        this._termsOfUserBtn.VAnchor = VerticalAnchor.None;
         containerControl3.AddChild(this._termsOfUserBtn);
 
         this._eulaBtn = MenuUtils.CreateNineSliceButton(420f, 80f, "Menus/assets/png/" + common.btn_generique_green, "menu.LEGAL_EULA".LocString(), 32, 3814706U, TextFormatAlign.Center, null, 0f, 20f);
         this._eulaBtn.X = 880;
-        this._eulaBtn.AnchorReference = AnchorReference.TARGET_REGION;
-        this._eulaBtn.VAnchor = VerticalAnchor.IN_TARGET;
+        this._eulaBtn.AnchorReference = AnchorReference.Parent;
+        this._eulaBtn.VAnchor = VerticalAnchor.None;
         containerControl3.AddChild(this._eulaBtn);
 
 
         _separeteLine2 = new RectangleSprite(1200f, 3f, Color32.Black, Color32.Black);
-        _separeteLine2.HAnchor = HorizontalAnchor.IN_TARGET;
+        _separeteLine2.HAnchor = HorizontalAnchor.None;
         // The second line is at 651 + 10 = 661. The Accept button below it is at 651 + 60 = 711.
         _separeteLine2.Y = containerControl2.Y + containerControl2.AnchorBounds.Height + 10f;
         _window.content.AddChild(_separeteLine2);
 
         this._acceptBtn = MenuUtils.CreateNineSliceButton(400f, 85f, "Menus/assets/png/" + common.btn_generique_green, "menu.ACCEPT_BUTTON".LocString(), 40, 3814706U, TextFormatAlign.Center, null, 0f, 0f);
-        this._acceptBtn.AnchorReference = AnchorReference.TARGET_REGION;
-        this._acceptBtn.HAnchor = HorizontalAnchor.IN_TARGET;
+        this._acceptBtn.AnchorReference = AnchorReference.Parent;
+        this._acceptBtn.HAnchor = HorizontalAnchor.None;
         this._acceptBtn.Y = containerControl2.Y + containerControl2.AnchorBounds.Height + 60f;
         _window.content.AddChild(this._acceptBtn);
     }

@@ -37,18 +37,15 @@ namespace UserInterface.Menus.Legal
             _window.closeButton.Visible = castData.showCloseButton;
             AddChild(_window);
 
-            // FontName is assigned twice in this initializer; the later value is the one that
-            // stays.
             _desc = new Controls.TextBase
             {
-                FontName = "rajdhani_semibold",
                 Name = "Disclaimer",
                 Width = _window.content.AnchorBounds.Width - 2 * _hMargin,
                 Height = _window.content.AnchorBounds.Height,
                 FontName = "Raleway_SemiBoldItalic",
                 Align = TextFormatAlign.CENTER,
                 VAlign = TextFormatVAlign.MIDDLE,
-                AntiSpillType = AntiSpillType.NONE,
+                AntiSpillType = AntiSpillType.None,
                 TextColor = 0x34424E,
                 FontSize = 40,
                 Multiline = true,

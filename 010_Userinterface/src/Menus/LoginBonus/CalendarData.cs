@@ -1,5 +1,4 @@
 using Game.Data;
-using Game.Event;
 using System.Collections.Generic;
 
 namespace UserInterface.Menus.LoginBonus

@@ -6,21 +6,13 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Util;
-using UserInterface.Utilities.Prompts;
-using UserInterface.Menus.Tutorial;
 using System;
-using UserInterface.Utilities.Rooms;
-using UserInterface.Menus.StarterPack;
-using UserInterface.Utilities.Utils;
 using Game.UI;
 using Game.Utils;
 using System.Linq;
-using UserInterface.Bridges.Leadership;
 using EngineOnline;
 using Game.Social;
-using Game.Events;
 
 namespace UserInterface.Menus.Main
 {

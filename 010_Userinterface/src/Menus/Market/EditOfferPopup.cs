@@ -51,7 +51,7 @@ namespace UserInterface.Menus.Market
 
             _window = new UserInterface.Widgets.FlatGrey.TopBarWindow(Game.Utils.LocStringExtensions.LocString("menu.EDIT_SALE"), UserInterface.Widgets.FlatGrey.TopBarWindow.Style.MediumMenu);
 
-            _window.AnchorReference = AnchorReference.BOUNDS;
+            _window.AnchorReference = AnchorReference.Parent;
 
             _window.HAnchor = HorizontalAnchor.CENTER;
             _window.VAnchor = VerticalAnchor.CENTER;
@@ -229,7 +229,7 @@ namespace UserInterface.Menus.Market
                 MarketSlot slot = new MarketSlot();
                 slot.offer = _offer;
                 slot.state = MarketSlotState.Unlocked;
-                _marketSlot.SetContent(slot);
+                _marketSlot.SetContent(slot, false);
 
                 _slotIndex = slotIndex;
                 Visible = true;

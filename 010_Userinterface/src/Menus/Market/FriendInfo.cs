@@ -66,7 +66,7 @@ namespace UserInterface.Menus.Market
             _friendName.Width = this.AnchorBounds.Width;
             _friendName.FontName = "rajdhani_semibold";
             _friendName.Align = TextFormatAlign.Center;
-            _friendName.AntiSpillType = AntiSpillType.BottomRightShadow;
+            _friendName.AntiSpillType = AntiSpillType.None;
             _friendName.TextColor = 0x021427;
             _friendName.Text = "BRUH";
             _friendName.FontSize = 40;

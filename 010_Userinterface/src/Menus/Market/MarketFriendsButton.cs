@@ -62,9 +62,9 @@ namespace UserInterface.Menus.Market
                 FontSize = 30,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xeaecf6,
-                AntiSpillType = AntiSpillType.ENUM_ANTI_SPILL_DEFAULT,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.TF_VALIGN_BASELINE,
+                VAlign = TextFormatVAlign.Baseline,
             };
             content.AddChild(_friendName);
 
@@ -86,9 +86,9 @@ namespace UserInterface.Menus.Market
                 FontSize = 30,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xeaecf6,
-                AntiSpillType = AntiSpillType.ENUM_ANTI_SPILL_DEFAULT,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.TF_VALIGN_MIDDLE,
+                VAlign = TextFormatVAlign.Center,
             };
             content.AddChild(_level);
 
@@ -134,7 +134,7 @@ namespace UserInterface.Menus.Market
 
             if (_fbIcon != null)
             {
-                _fbIcon.Visible = data.connection != null && data.connection.Credential.CredentialType == CredentialType.Facebook;
+                _fbIcon.Visible = data.connection != null && data.connection.Credential.CredentialType == CredentialType.facebook;
             }
         }
     }

@@ -1,34 +1,23 @@
 using EngineOnline.Engine;
-using EngineOnline.Modes.Services;
-using EngineOnline.NetAdapter;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using List = Ixtarex.Engine.UI.Controls.List;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Components;
-using Ixtarex.Engine.UI.Containers;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.VSSFramework;
 using Game;
 using Game.Components;
-using Game.Components.Economy.Credits;
 using Game.Components.Gameplay.Buildings.Generic;
-using Game.Components.Gameplay.Inventory;
 using Game.Components.Market;
 using Game.Components.PlayerProfile;
-using Game.Components.Protos;
-using Game.Components.Tutorial;
 using Game.Components.Utils;
 using Game.Data;
-using Game.Modes.StateCallback;
 using Game.Online;
-using Game.Services;
 using Game.Social;
 using Game.Tutorial;
 using Game.Utils;
@@ -43,14 +32,9 @@ using UserInterface.Bridges;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Bridges.Market;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Bridges.CaddyPurchase;
-using UserInterface.Configs;
 using UserInterface.Controls;
 using UserInterface.Menus.Offer;
 using UserInterface.Menus.Social;
-using UserInterface.Misc.Catalog;
-using UserInterface.Misc.ContentPack.ShopcaseBanners;
-using UserInterface.Misc;
 using UserInterface.Popups;
 using UserInterface.Prompts;
 using UserInterface.Utilities;
@@ -60,7 +44,6 @@ using UserInterface;
 using System.Threading;
 using UserInterface.Menus.Market;
 using UserInterface.Menus;
-using UserInterface.Utilities.System;
 using UserInterface.Menus.HUD;
 
 namespace UserInterface.Menus.Market
@@ -108,7 +91,7 @@ namespace UserInterface.Menus.Market
 			base.AddChild(containerControl);
 			Vector2 menuSize = MenuUtils.GetMenuSize(localViewport, 0f, 0f);
 			this._window = new PlainWindow(menuSize.X, menuSize.Y, 82f);
-			this._window.AnchorReference = AnchorReference.PARENT;
+			this._window.AnchorReference = AnchorReference.Parent;
 			this._window.HAnchor = HorizontalAnchor.CENTER;
 			this._window.VAnchor = VerticalAnchor.CENTER;
 			this._window.closeButton.Visible = false;
@@ -132,7 +115,7 @@ namespace UserInterface.Menus.Market
 			this._urlText.Align = TextFormatAlign.LEFT;
 			this._urlText.VAlign = TextFormatVAlign.CENTER;
 			this._urlText.MouseEnabled = false;
-			this._urlText.AntiSpillType = AntiSpillType.TRUNCATING;
+			this._urlText.AntiSpillType = AntiSpillType.Squeeze;
 			this._urlText.X = 50f;
 			this._urlText.Y = 36f;
 			this._window.topBar.AddChild(this._urlText);
@@ -145,7 +128,7 @@ namespace UserInterface.Menus.Market
 			MarketSlotView.width = 441f;
 			GridLayout child = new GridLayout
 			{
-				Orientation = GridLayout.GridLayoutOrientation.COLUMN,
+				Orientation = GridLayout.GridLayoutOrientation.Vertical,
 				CellWidth = 0.33f,
 				CellHeight = 0.33f,
 				VSpacing = 0f,
@@ -178,12 +161,12 @@ namespace UserInterface.Menus.Market
 			this._window.content.AddChild(this._slotsView);
 			this._rightPanelContainer = new ContainerControl();
 			this._rightPanelContainer.AnchorBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height);
-			this._rightPanelContainer.AnchorReference = AnchorReference.PARENT;
+			this._rightPanelContainer.AnchorReference = AnchorReference.Parent;
 			this._rightPanelContainer.HAnchor = HorizontalAnchor.RIGHT;
 			this._rightPanelContainer.VAnchor = VerticalAnchor.CENTER;
 			this._window.content.AddChild(this._rightPanelContainer);
 			this._rightPanelHeader = new ContainerControl();
-			this._rightPanelHeader.AnchorReference = AnchorReference.PARENT;
+			this._rightPanelHeader.AnchorReference = AnchorReference.Parent;
 			this._rightPanelHeader.HAnchor = HorizontalAnchor.RIGHT;
 			this._rightPanelHeader.VAnchor = VerticalAnchor.TOP;
 			this._rightPanelHeader.AnchorBounds = new Rectangle(0f, 0f, 555f, 70f);
@@ -193,7 +176,7 @@ namespace UserInterface.Menus.Market
 			this._titleList.Width = 555f;
 			this._titleList.FontName = "Raleway_SemiBoldItalic";
 			this._titleList.Align = TextFormatAlign.LEFT;
-			this._titleList.AntiSpillType = AntiSpillType.GROWING;
+			this._titleList.AntiSpillType = AntiSpillType.Expand;
 			this._titleList.TextColor = 16777215U;
 			this._titleList.FontSize = 38;
 			this._titleList.Text = "menu.MY_FRIENDS".LocString();
@@ -412,7 +395,7 @@ namespace UserInterface.Menus.Market
 		/// </summary>
 		private void RefreshFriends()
 		{
-			int level = Buildings.Table.Where((Building t) => t.ID == "menu_trading").FirstOrDefault<Building>()?.UnlockLevel ?? 0;
+			int level = Game.Data.Buildings.Table.Where((Building t) => t.ID == "menu_trading").FirstOrDefault<Building>()?.UnlockLevel ?? 0;
 			this._friends = new List<Game.Social.Player>();
 			this._friends.Add(this._marketBridge.GetAiFriendPlayerInfo());
 			this._friends.AddRange(from o in this._social.Friends.validProfileFriends
@@ -480,12 +463,12 @@ namespace UserInterface.Menus.Market
 		}
 
 		/// <summary>
-		/// The post-offer handler is hooked while OfferMenu is on the stack. It is added on SHOWN
-		/// and removed on HIDDEN so that a posted offer goes into the slot in _selected.
+		/// The post-offer handler is hooked while OfferMenu is on the stack. It is added on Push
+		/// and removed on Pop so that a posted offer goes into the slot in _selected.
 		/// </summary>
 		private void StackChanged(object sender, MenuEventArgs e)
 		{
-			if (base.MenuStack != null && e.Type == MenuEvent.SHOWN)
+			if (base.MenuStack != null && e.Type == MenuEvent.Push)
 			{
 				OfferMenu offerMenu = base.MenuStack.GetMenuByType(typeof(OfferMenu)) as OfferMenu;
 				if (offerMenu != null)
@@ -494,7 +477,7 @@ namespace UserInterface.Menus.Market
 					return;
 				}
 			}
-			else if (base.MenuStack != null && e.Type == MenuEvent.HIDDEN)
+			else if (base.MenuStack != null && e.Type == MenuEvent.Pop)
 			{
 				OfferMenu offerMenu2 = base.MenuStack.GetMenuByType(typeof(OfferMenu)) as OfferMenu;
 				if (offerMenu2 != null)
@@ -637,7 +620,7 @@ namespace UserInterface.Menus.Market
 			textfield.FontName = "rajdhani_semibold";
 			textfield.Align = TextFormatAlign.CENTER;
 			textfield.VAlign = TextFormatVAlign.CENTER;
-			textfield.AntiSpillType = AntiSpillType.GROWING;
+			textfield.AntiSpillType = AntiSpillType.Expand;
 			textfield.TextColor = 3424846U;
 			textfield.FontSize = 40;
 			textfield.Text = "menu.ADD_A_SLOT_MARKET_DESC".LocString();
@@ -740,15 +723,15 @@ namespace UserInterface.Menus.Market
 		/// </summary>
 		private void OnBuyOfferCompleted(object sender, BuyOfferCompletedEventArgs args)
 		{
-			if (args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.ERROR)
+			if (args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.REQUEST_ERROR)
 			{
 				this.ShowErrorPrompt("menu.ERROR_UNEXPECTED_TITLE", "menu.ERROR_UNEXPECTED_SUBTITLE", "menu.ERROR_UNEXPECTED_DESC");
 			}
-			else if (args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.ERROR_SUSPICIOUS_ACCOUNT_CONTACT)
+			else if (args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.OTHER_RESTRICTED)
 			{
 				this.ShowErrorPrompt("menu.ERROR_UNEXPECTED_TITLE", "menu.ERROR_UNEXPECTED_SUBTITLE", "menu.SUSPICIOUS_ACCOUNT_RESTRICTION_CONTACT");
 			}
-			else if (args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.ERROR_SUSPICIOUS_ACCOUNT)
+			else if (args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.YOU_RESTRICTED)
 			{
 				this.ShowErrorPrompt("menu.ERROR_UNEXPECTED_TITLE", "menu.ERROR_UNEXPECTED_SUBTITLE", "menu.SUSPICIOUS_ACCOUNT_RESTRICTION");
 			}

@@ -8,35 +8,19 @@ using Ixtarex.Engine.UI.Animation;
 using Game.Components.Market;
 using Game.Data;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.AnimatedSprites;
-using Ixtarex.Engine.Math;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.SceneObjects;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Util;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Library;
-using UserInterface.Menus.Game;
 using UserInterface.Menus.Market.MarketSlotViewsStates;
-using UserInterface.Resources;
-using static Ixtarex.Aspects.FastAccessTokens;
 using Control = Ixtarex.Engine.UI.Controls.Control;
-using static UserInterface.GraphicalComponents.UIButton;
-using Ixtarex.Engine.UI.Extensions;
-using Game.Components.TouchTasksAlias;
-using UserInterface.Controls.Buttons;
-using Game.Components.Market.Components;
-using Game.Data.Tokens;
-using Game.Managers.Class.Data.Tokens;
-using Game.Managers.Data;
-using Game.Utilities.Tick;
-using UserInterface.Common;
-using UserInterface.SFX.Audio;
-using UserInterface.UiEvents;
+using static Game.Data.Tokens;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Market
 {
@@ -131,7 +115,7 @@ namespace UserInterface.Menus.Market
             labelEmpty.FontName = "rajdhani_semibold";
             labelEmpty.FontSize = 40;
             labelEmpty.TextColor = 0x2E4765;
-            labelEmpty.AntiSpillType = AntiSpillType.STRONGEST;
+            labelEmpty.AntiSpillType = AntiSpillType.None;
             labelEmpty.Align = TextFormatAlign.CENTER;
             labelEmpty.Text = "menu.EMPTY_CAPS".LocString();
             _emptyContainer.AddChild(labelEmpty);

@@ -57,7 +57,7 @@ namespace UserInterface.Menus.Newspaper
             _offerTitle.FontSize = 45;
             _offerTitle.FontName = "Raleway_SemiBoldItalic";
             _offerTitle.TextColor = 15396086;
-            _offerTitle.AntiSpillType = AntiSpillType.Advanced;
+            _offerTitle.AntiSpillType = AntiSpillType.None;
             _offerTitle.Align = TextFormatAlign.Center;
             _offerTitle.VAlign = TextFormatVAlign.Middle;
             _offerTitle.Text = "GREAT OFFER!";
@@ -71,7 +71,7 @@ namespace UserInterface.Menus.Newspaper
             _offerReduction.FontSize = 120;
             _offerReduction.FontName = "rajdhani_semibold";
             _offerReduction.TextColor = 15396086;
-            _offerReduction.AntiSpillType = AntiSpillType.Advanced;
+            _offerReduction.AntiSpillType = AntiSpillType.None;
             _offerReduction.Align = TextFormatAlign.Center;
             _offerReduction.VAlign = TextFormatVAlign.Middle;
             _offerReduction.Text = "-50%";
@@ -137,7 +137,7 @@ namespace UserInterface.Menus.Newspaper
             _tokenAmount.FontSize = 65;
             _tokenAmount.FontName = "rajdhani_semibold";
             _tokenAmount.TextColor = 15396086;
-            _tokenAmount.AntiSpillType = AntiSpillType.Advanced;
+            _tokenAmount.AntiSpillType = AntiSpillType.None;
             _tokenAmount.Align = TextFormatAlign.Center;
             _tokenAmount.VAlign = TextFormatVAlign.Middle;
             _tokenAmount.Text = "x2";

@@ -1,6 +1,5 @@
 using Game.Data;
 using Game.Data.Extensions;
-using Game.GameDll;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -60,7 +59,7 @@ namespace UserInterface.Menus.Newspaper
 
             // Car listings use the double-frame background, whose thicker border (16 against 14)
             // also pushes the avatar, badge, name and amount inward.
-            if (adData.data.TokenId.ToToken().Type == Token.EType.CAR)
+            if (adData.data.TokenId.ToToken().Type == Token.EType.Cars)
             {
                 _bg = new NineSliceSprite($"Menus/assets/png/{UserInterface.Assets.magazine.btn_magazine_double}", width, height, 16f, 16f, 20f, 16f);
                 _shadowBGMargin = 16f;
@@ -99,7 +98,7 @@ namespace UserInterface.Menus.Newspaper
             _level.FontSize = 30;
             _level.FontName = "rajdhani_semibold";
             _level.TextColor = 0xEAECF6;
-            _level.AntiSpillType = AntiSpillType.STRONGEST;
+            _level.AntiSpillType = AntiSpillType.None;
             _level.Align = TextFormatAlign.CENTER;
             _level.VAlign = TextFormatVAlign.CENTER;
             // Placeholder texts below only show until SetContent runs at the end of the
@@ -117,7 +116,7 @@ namespace UserInterface.Menus.Newspaper
             _name.FontSize = 30;
             _name.FontName = "Raleway_SemiBoldItalic";
             _name.TextColor = 0x3A3532;
-            _name.AntiSpillType = AntiSpillType.STRONGEST;
+            _name.AntiSpillType = AntiSpillType.None;
             _name.Align = TextFormatAlign.LEFT;
             _name.VAlign = TextFormatVAlign.CENTER;
             _name.Text = "TEST Friend Name".ToLocalUpper();
@@ -139,7 +138,7 @@ namespace UserInterface.Menus.Newspaper
             _tokenAmount.FontSize = 50;
             _tokenAmount.FontName = "rajdhani_semibold";
             _tokenAmount.TextColor = 0xB8F1FF;
-            _tokenAmount.AntiSpillType = AntiSpillType.STRONGEST;
+            _tokenAmount.AntiSpillType = AntiSpillType.None;
             _tokenAmount.Align = TextFormatAlign.CENTER;
             _tokenAmount.VAlign = TextFormatVAlign.CENTER;
             _tokenAmount.Filters = UserInterface.Config.TextColors.BlueShadow;
@@ -157,7 +156,7 @@ namespace UserInterface.Menus.Newspaper
             _desc.FontSize = 30;
             _desc.FontName = "Raleway_SemiBoldItalic";
             _desc.TextColor = 0x34424E;
-            _desc.AntiSpillType = AntiSpillType.STRONGEST;
+            _desc.AntiSpillType = AntiSpillType.None;
             _desc.Align = TextFormatAlign.LEFT;
             _desc.VAlign = TextFormatVAlign.CENTER;
             _desc.Text = "TEST BRAND";
@@ -196,7 +195,7 @@ namespace UserInterface.Menus.Newspaper
             if (data != null)
             {
 
-                var locComponent = World.GetGlobalComponent<LocalizationComponent>();
+                var locComponent = Game.GameDll.World.GetGlobalComponent<LocalizationComponent>();
                 // An empty DisplayName falls back to the localized default empire name.
                 _name.HtmlText = locComponent.ApplyIdealFont(string.IsNullOrEmpty(data.DisplayName) ? "menu.DEFAULT_EMPIRE_NAME".LocString() : data.DisplayName.ToLocalUpper()); ;
             

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using Game.Components.Market;
-using Game.Contexts;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Game.Data;
 using Game.Data.Extensions;
-using Game.Data.Token;
 using Game.Motion;
 using Game.Online;
 using Game.Tutorial;
@@ -557,8 +556,8 @@ namespace UserInterface.Menus.Newspaper {
             
             var adsCount = ads.Count;
 
-            var largeAdsType = EType.HQ_AD_BIG_POSTER;
-            var carAdsType = EType.HQ_AD_CAR;
+            var largeAdsType = Token.EType.HQ_AD_BIG_POSTER;
+            var carAdsType = Token.EType.Cars;
 
             List<AdVO> largeAds = ads.FindAll(a => a.TokenId.ToToken().Type == largeAdsType);
             ads.RemoveAll(a => a.TokenId.ToToken().Type == largeAdsType);

@@ -8,9 +8,7 @@ using Game.Data;
 using Game.Utils;
 using System.Collections.Generic;
 using UserInterface.Controls;
-using UserInterface.Utils;
 using Ixtarex.Aspects;
-using Game.Constants;
 using Game.Data.Extensions;
 
 namespace UserInterface.Menus.Newspaper
@@ -92,7 +90,7 @@ namespace UserInterface.Menus.Newspaper
             _page.FontSize = 40;
             _page.FontName = "rajdhani_semibold";
             _page.TextColor = 0x34424e;
-            _page.AntiSpillType = AntiSpillType.On;
+            _page.AntiSpillType = AntiSpillType.None;
             _page.VAlign = TextFormatVAlign.Bottom;
             
             _adsView.AddChild(_page);
@@ -273,7 +271,7 @@ namespace UserInterface.Menus.Newspaper
             date.FontSize = 30;
             date.FontName = "rajdhani_semibold";
             date.TextColor = 0xeaecf6;
-            date.AntiSpillType = AntiSpillType.On;
+            date.AntiSpillType = AntiSpillType.None;
             date.Align = TextFormatAlign.Left;
             date.VAlign = TextFormatVAlign.Bottom;
             date.Text = "menu.NEWSPAPER_SUBTITLE".LocString(false);
@@ -289,7 +287,7 @@ namespace UserInterface.Menus.Newspaper
             baseline.FontSize = 40;
             baseline.FontName = "rajdhani_semibold";
             baseline.TextColor = 0xeaecf6;
-            baseline.AntiSpillType = AntiSpillType.On;
+            baseline.AntiSpillType = AntiSpillType.None;
             baseline.Align = TextFormatAlign.Left;
             baseline.VAlign = TextFormatVAlign.Bottom;
             baseline.Text = "menu.NEWSPAPER_BASE_LINE".LocString(false).ToLocalUpper();
@@ -312,7 +310,7 @@ namespace UserInterface.Menus.Newspaper
             text.FontSize = 45;
             text.FontName = "rajdhani_semibold";
             text.TextColor = 0xeaecf6;
-            text.AntiSpillType = AntiSpillType.On;
+            text.AntiSpillType = AntiSpillType.None;
             text.Align = TextFormatAlign.Center;
             text.VAlign = TextFormatVAlign.Bottom;
             text.Text = "menu.NEWSPAPER_NEW_SALES".LocString(false).ToLocalUpper();

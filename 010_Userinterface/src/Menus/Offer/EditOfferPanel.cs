@@ -103,7 +103,7 @@ namespace UserInterface.Menus.Offer
 				int maxQuantity = 0;
 				switch (token.token.Type)
 				{
-				case Game.Data.Token.EType.Money_Hard:
+				case Game.Data.Token.EType.Currency:
 					maxQuantity = 10;
 					break;
 				case Game.Data.Token.EType.Worker:

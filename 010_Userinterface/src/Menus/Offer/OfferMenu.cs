@@ -239,12 +239,12 @@ namespace UserInterface.Menus.Offer
 
 		private void SetItemsForClans()
 		{
-			MiniGameEventLogic currentMiniGameEvent = Calendar.Get(base.Stage.World)?.CurrentMiniGameEvent;
+			Game.Data.SemEvents.MiniGameEvent currentMiniGameEvent = Calendar.Get(base.Stage.World)?.CurrentMiniGameEvent;
 			// With no calendar or no event running, the type falls back to EventNone, so the query
 			// below keeps only non-event tokens.
-			EEventType eventType = currentMiniGameEvent?.Type ?? EEventType.EventNone;
+			EEventType eventType = currentMiniGameEvent?.Type ?? EEventType.UNKNOWN;
 			IEnumerable<Token> tokens = from t in Tokens.Table
-			where t.EventType == EEventType.EventNone || t.EventType == eventType
+			where t.EventType == EEventType.UNKNOWN || t.EventType == eventType
 			select t;
 			this._tokenForClans = new List<TokenAmount>();
 			int level = GameDll.World.GetPlayerProfile().Level;
@@ -255,7 +255,7 @@ namespace UserInterface.Menus.Offer
 				Token token = tokens.ElementAt(i);
 				// First pass admits only non-event tokens whose data scope is active and that are
 				// not static, non-droppable, partner, affiliate or VIP.
-				bool isEligible = token.IsDataScopeActive && token.FilterType != Token.EFilterType.NonDropable && token.Type != Token.EType.Static && token.FilterType != Token.EFilterType.Partners && token.FilterType != Token.EFilterType.Affiliates && token.FilterType != Token.EFilterType.VIP && token.EventType == EEventType.EventNone;
+				bool isEligible = token.IsDataScopeActive && token.FilterType != Token.EFilterType.NonDropable && token.Type != Token.EType.Static && token.FilterType != Token.EFilterType.Partners && token.FilterType != Token.EFilterType.Affiliates && token.FilterType != Token.EFilterType.VIP && token.EventType == EEventType.UNKNOWN;
 				// Second pass admits tokens of the running event type. It skips the data-scope and
 				// partner checks, so event tokens are kept on type and filter alone.
 				if (!isEligible && token.EventType == eventType && token.FilterType != Token.EFilterType.Affiliates && token.FilterType != Token.EFilterType.NonDropable && token.Type != Token.EType.Static && token.FilterType != Token.EFilterType.VIP)
@@ -408,7 +408,7 @@ namespace UserInterface.Menus.Offer
 			// one step lower.
 			if (level != 0)
 			{
-				base.SetInheritedFastValue(token, level - 1, value);
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -472,7 +472,7 @@ namespace UserInterface.Menus.Offer
 		{
 			if (level != 0)
 			{
-				return base.GetInheritedFastValue(token, level - 1);
+				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 			}
 			switch (token)
 			{
@@ -547,7 +547,7 @@ namespace UserInterface.Menus.Offer
 			if (!_fastAccessMap.TryGetValue(fastTokenKey, out fastToken))
 			{
 				// Names not declared here are resolved by the base class one level deeper.
-				fastToken = MenuBase.GetFastToken(fastTokenKey, level + 1);
+				fastToken = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -1,5 +1,6 @@
 using Game.Utils;
 using UserInterface.Assets;
+using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Widgets;
 using UserInterface.Utilities;
@@ -9,8 +10,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Gestures;
-using Ixtarex.Engine.UI.Localization;
 using Ixtarex.Engine.UI.Sprites;
 
 namespace UserInterface.Menus.Offer
@@ -143,12 +142,12 @@ namespace UserInterface.Menus.Offer
             _label.Name = "_label";
             _label.Width = AnchorBounds.Width;
             _label.Height = _height;
-            _label.FontName = Assets.common.FONT_RAJDHANI_SEMIBOLD;
+            _label.FontName = Constants.RAJDHANI_SEMIBOLD;
             _label.Align = TextFormatAlign.LEFT;
             _label.VAlign = TextFormatVAlign.MIDDLE;
             _label.TextColor = 0x0;
             _label.FontSize = 40;
-            _label.AntiSpillType = AntiSpillType.FASTEST;
+            _label.AntiSpillType = AntiSpillType.None;
             _label.Multiline = true;
 
             _label.MouseEnabled = false;
@@ -166,7 +165,7 @@ namespace UserInterface.Menus.Offer
             _storageAmount.Name = "_storageAmount";
             _storageAmount.Width = AnchorBounds.Width - 35;
             _storageAmount.Height = _height;
-            _storageAmount.FontName = Assets.common.FONT_RAJDHANI_SEMIBOLD;
+            _storageAmount.FontName = Constants.RAJDHANI_SEMIBOLD;
             _storageAmount.Align = TextFormatAlign.RIGHT;
             _storageAmount.VAlign = TextFormatVAlign.MIDDLE;
             _storageAmount.FontSize = 40;

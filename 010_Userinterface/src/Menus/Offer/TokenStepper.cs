@@ -1,7 +1,7 @@
 using Game.Data;
-using Game.Meta;
 using Game.Utils;
 using UserInterface.Assets;
+using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Widgets;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -104,7 +104,7 @@ namespace UserInterface.Menus.Offer
             _quantityLabel.Name = "_quantityLabel";
             _quantityLabel.Width = bounds.Width;
             _quantityLabel.TextColor = 0xB8F1FF;
-            _quantityLabel.FontName = Assets.common.FONT_RAJDHANI_SEMIBOLD;
+            _quantityLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _quantityLabel.Align = TextFormatAlign.CENTER;
             _quantityLabel.Text = LocStringExtensions.LocString("menu.QUANTITY_LABEL");
             _quantityLabel.FontSize = 40;
@@ -115,7 +115,7 @@ namespace UserInterface.Menus.Offer
             _tokenName.Name = "_tokenName";
             _tokenName.Width = bounds.Width - 20;
             _tokenName.TextColor = 0xB8F1FF;
-            _tokenName.FontName = Assets.common.FONT_RALEWAY_SEMIBOLD_ITALIC;
+            _tokenName.FontName = Constants.RALEWAY_SEMIBOLD;
             _tokenName.Align = TextFormatAlign.CENTER;
             _tokenName.Text = "TOKEN NAME";
             _tokenName.FontSize = 40;
@@ -131,7 +131,7 @@ namespace UserInterface.Menus.Offer
             _quantityValue = new TextBase();
             _quantityValue.Name = "_quantityValue";
             _quantityValue.Width = bounds.Width;
-            _quantityValue.FontName = Assets.common.FONT_RAJDHANI_SEMIBOLD;
+            _quantityValue.FontName = Constants.RAJDHANI_SEMIBOLD;
             _quantityValue.Align = TextFormatAlign.CENTER;
             // Placeholder text shown until CurrentQuantity is first assigned.
             _quantityValue.Text = "3x";
@@ -153,7 +153,7 @@ namespace UserInterface.Menus.Offer
                 true,
                 true,
                 string.Empty,
-                Assets.common.FONT_RAJDHANI_SEMIBOLD);
+                Constants.RAJDHANI_SEMIBOLD);
 
             _buttonPlus.Name = "ButtonPlus";
 
@@ -174,7 +174,7 @@ namespace UserInterface.Menus.Offer
                 true,
                 true,
                 string.Empty,
-                Assets.common.FONT_RAJDHANI_SEMIBOLD);
+                Constants.RAJDHANI_SEMIBOLD);
 
             _buttonMinus.Name = "ButtonMinus";
 

@@ -1,14 +1,9 @@
 using Game.Components.PlayerProfile;
-using Game.Context;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Mission;
-using UnityEngine;
 using UserInterface.Components.Info;
-using UserInterface.Context;
 using UserInterface.Controls;
 
 namespace UserInterface.Menus.PlayerLevel

@@ -7,9 +7,8 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Controls;
-using UserInterface.Models.Inventory;
+using ProgressBar = UserInterface.Controls.ProgressBar;
 using Utils = Game.Utils;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Flash.Geom;
 using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Sprites;
@@ -19,7 +18,6 @@ using Ixtarex.Engine.UI.Layout;
 using UserInterface.Components.Info;
 using UserInterface.Assets;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Shared.Menu;
 using UserInterface.Bridges.PlayerProfile.VO;
 using Game.Components.PlayerProfile;
 
@@ -97,7 +95,7 @@ namespace UserInterface.Menus.PlayerLevel
 
             // WINDOW
             _window = new PlainWindow(size.X, size.Y);
-            _window.AnchorReference = AnchorReference.UpperLeft;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Center;
             _window.closeButton.onClick += CloseWindow;
@@ -273,7 +271,7 @@ namespace UserInterface.Menus.PlayerLevel
             tTextField.FontSize = 40;
             tTextField.Width = tButton.AnchorBounds.Width;
             tTextField.Height = tButton.AnchorBounds.Height;
-            tTextField.AntiSpillType = AntiSpillType.Outline;
+            tTextField.AntiSpillType = AntiSpillType.None;
             tTextField.Text = text;
             tButton.AddChild(tTextField);
 

@@ -10,7 +10,6 @@ using Ixtarex.Engine;
 using Game.Components.Audio;
 using Game.Components.Settings;
 using Ixtarex.Engine.UI.Flash.Events;
-using Ixtarex.Engine.UI.Controls.Enums;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -26,7 +25,7 @@ namespace UserInterface.Menus.PlayerProfile
     /// Settings screen with one line per option: language, music and sound effects. Each line has a
     /// localized label on the left and a control on the right.
     /// </summary>
-    [aspect]
+    [Aspect]
     [KeepInHeadlessMode(false)]
     public class GameSettingsMenu : MenuBase
     {
@@ -89,7 +88,7 @@ namespace UserInterface.Menus.PlayerProfile
             var menuSize = MenuUtils.GetMenuSize(this.LocalViewport, 0, 0);
 
             _window = new TopBarWindow(TitleStr, TopBarWindow.Style.LargeMenu, 0);
-            _window.AnchorReference = AnchorReference.ParentAnchorBounds;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Center;
             container.AddChild(_window);
@@ -114,7 +113,7 @@ namespace UserInterface.Menus.PlayerProfile
             _languageButton = MenuUtils.CreateOptionButton(580, 85,
                                                           "settings.OPTION_LANGUAGE".LocString(),
                                                           out _languageText);
-            _languageButton.AnchorReference = AnchorReference.ParentAnchorBounds;
+            _languageButton.AnchorReference = AnchorReference.Parent;
             _languageButton.HAnchor = HorizontalAnchor.Center;
             _languageButton.VAnchor = VerticalAnchor.Center;
             _languageButton.TouchTap += OnLanguage;
@@ -138,7 +137,7 @@ namespace UserInterface.Menus.PlayerProfile
             _musicSlider = MenuUtils.CreateOptionToggleSlider(394, 213,
                                                                     "Menus/assets/png/" + UserInterface.Assets.settings.bg_on,
                                                                     "menu.OFF", "menu.ON");
-            _musicSlider.AnchorReference = AnchorReference.ParentAnchorBounds;
+            _musicSlider.AnchorReference = AnchorReference.Parent;
             _musicSlider.HAnchor = HorizontalAnchor.Center;
             _musicSlider.VAnchor = VerticalAnchor.Center;
             _musicSlider.OnChanged += OnMusicToggleChange;
@@ -151,7 +150,7 @@ namespace UserInterface.Menus.PlayerProfile
             _vfxSlider = MenuUtils.CreateOptionToggleSlider(394, 213,
                                                                 "Menus/assets/png/" + UserInterface.Assets.settings.bg_on,
                                                                 "menu.OFF", "menu.ON");
-            _vfxSlider.AnchorReference = AnchorReference.ParentAnchorBounds;
+            _vfxSlider.AnchorReference = AnchorReference.Parent;
             _vfxSlider.HAnchor = HorizontalAnchor.Center;
             _vfxSlider.VAnchor = VerticalAnchor.Center;
             _vfxSlider.OnChanged += OnVfxToggleChange;
@@ -243,7 +242,7 @@ namespace UserInterface.Menus.PlayerProfile
             // Option_2 for sound.
             optionLine.Name = $"Option_{_currentOptionIndex}";
             optionLine.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width, _gameOptionLineHeight);
-            optionLine.AnchorReference = AnchorReference.ParentAnchorBounds;
+            optionLine.AnchorReference = AnchorReference.Parent;
             optionLine.HAnchor = HorizontalAnchor.Center;
             optionLine.VAnchor = VerticalAnchor.Center;
             _optionsContainer.AddChild(optionLine);
@@ -252,7 +251,7 @@ namespace UserInterface.Menus.PlayerProfile
             // The label column has a fixed width of 680. The right column takes what remains of
             // the content width.
             leftContainer.AnchorBounds = new Rectangle(0, 0, _optionlabelWidth, _gameOptionLineHeight);
-            leftContainer.AnchorReference = AnchorReference.ParentAnchorBounds;
+            leftContainer.AnchorReference = AnchorReference.Parent;
             leftContainer.HAnchor = HorizontalAnchor.Left;
             leftContainer.VAnchor = VerticalAnchor.Center;
             optionLine.AddChild(leftContainer);
@@ -272,7 +271,7 @@ namespace UserInterface.Menus.PlayerProfile
             var rightContainer = new ContainerControl();
             // For example, a content width of 1600 leaves 1600 - 680 = 920 for the control column.
             rightContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width - _optionlabelWidth, _gameOptionLineHeight);
-            rightContainer.AnchorReference = AnchorReference.ParentAnchorBounds;
+            rightContainer.AnchorReference = AnchorReference.Parent;
             rightContainer.HAnchor = HorizontalAnchor.Right;
             rightContainer.VAnchor = VerticalAnchor.Center;
             optionLine.AddChild(rightContainer);

@@ -70,12 +70,12 @@ namespace UserInterface.Menus.PlayerProfile
             }
             else
             {
-                if (token.Type == Token.EType.BLUEPRINT)
+                if (token.Type == Token.EType.Blueprint)
                 {
                     _blueprintAsset.Visible = true;
                     _blueprintAsset.SetContent(token, false);
                 }
-                else if (token.Type == Token.EType.PREMIUM)
+                else if (token.HardcodeType == Token.EHardcodeType.HardCurrency)
                 {
                     _tokenImage.Visible = true;
                     string bundleImagePath = MenuUtils.GetFancyCurrencyImage(token.Id, amount);
@@ -169,13 +169,13 @@ namespace UserInterface.Menus.PlayerProfile
             if (_data != null)
                 token = _data.ID.ToToken();
             else
-                token = _bundleData != null ? _bundleData.Token : null;
+                token = _bundleData.Token;
 
             if (token != null)
             {
                 imageOffset = 140;
 
-                if (token.Type == Token.EType.PREMIUM)
+                if (token.HardcodeType == Token.EHardcodeType.HardCurrency)
                 {
                     imageOffset = 180;
                 }

@@ -26,7 +26,6 @@ using UserInterface.Popups;
 using UserInterface.Popups.Credits;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
-using UserInterface.Widgets.Campaign;
 using UserInterface.Widgets.FlatGrey;
 
 namespace UserInterface.Menus.PlayerProfile
@@ -93,9 +92,9 @@ namespace UserInterface.Menus.PlayerProfile
 			AddChild(containerControl);
 			Vector2 menuSize = MenuUtils.GetMenuSize(localViewport, 0f, 0f);
 			_window = new TopBarWindow("menu.PLAYER_PROFILE".LocString(), TopBarWindow.Style.MediumMenu, 0f);
-			_window.AnchorReference = AnchorReference.PARENT;
-			_window.HAnchor = HorizontalAnchor.CENTERED;
-			_window.VAnchor = VerticalAnchor.CENTERED;
+			_window.AnchorReference = AnchorReference.Parent;
+			_window.HAnchor = HorizontalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Center;
 			containerControl.AddChild(_window);
 			_header = new ContainerControl();
 			_window.content.AddChild(_header);
@@ -239,7 +238,7 @@ namespace UserInterface.Menus.PlayerProfile
 			_friendCode.TextColor = 3832760u;
 			_header.AddChild(_friendCode);
 			_friendCode.Y = 75f;
-			_btnCredits = MenuUtils.CreateNineSliceButton(260f, 94f, "Menus/assets/png/" + common.btn_generique, "menu.CREDITS".LocString(), 40, 3814706u, TextFormatAlign.CENTER, null, 0f, 0f, 20, saveFrame: false, scale9Grid: true);
+			_btnCredits = MenuUtils.CreateNineSliceButton(260f, 94f, "Menus/assets/png/" + common.btn_generique, "menu.CREDITS".LocString(), 40, 3814706u, TextFormatAlign.CENTER, null, 0f, 0f, 20);
 			_btnCredits.onClick += ShowCredits;
 			_header.AddChild(_btnCredits);
 			_btnEditName = MenuUtils.CreateBitmapButton(117f, 94f, common.btn_write, "", "", 35f, 0f);
@@ -508,7 +507,7 @@ namespace UserInterface.Menus.PlayerProfile
 			{
 				// Keys not declared here are looked up in MenuBase with the level raised by one,
 				// so each ancestor step adds one to the high byte.
-				return MenuBase.cxy(fastTokenKey, level + 1);
+				return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 			// The returned token packs the class level into the high byte and the slot number into
 			// the low bits; for example slot 14 at level 2 gives 14 | (2 << 24) = 33554446.

@@ -9,6 +9,7 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Controls;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.ProductionCoodinator
 {

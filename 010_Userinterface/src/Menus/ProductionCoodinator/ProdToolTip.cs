@@ -12,7 +12,6 @@ using UserInterface.Assets;
 using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Layout;
-using Game.Controllers;
 using Ixtarex.Engine.UI.Flash.Filters;
 
 namespace UserInterface.Menus.ProductionCoodinator
@@ -239,7 +238,7 @@ namespace UserInterface.Menus.ProductionCoodinator
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Middle,
                 MouseEnabled = false,
-                AntiSpillType = AntiSpillType.Default,
+                AntiSpillType = AntiSpillType.None,
                 Text = "test",
                 X = _findButton.X + _findButton.Width,
                 Y = _findButton.Y + 5
@@ -284,7 +283,7 @@ namespace UserInterface.Menus.ProductionCoodinator
                 Name = "_buildingName",
                 FontSize = 30,
                 Height = 75,
-                AntiSpillType = AntiSpillType.HideY,
+                AntiSpillType = AntiSpillType.None,
                 Width = AnchorBounds.Width - (_findButton.X + _findButton.Width),
                 FontName = "rajdhani_semibold",
                 TextColor = 0x343343,
@@ -305,7 +304,7 @@ namespace UserInterface.Menus.ProductionCoodinator
                 FontSize = 35,
                 Height = 75,
                 StyleSheet = _styleSheet,
-                AntiSpillType = AntiSpillType.HideY,
+                AntiSpillType = AntiSpillType.None,
                 Width = AnchorBounds.Width - _toolDescHMargin * 2,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x343343,
@@ -326,8 +325,8 @@ namespace UserInterface.Menus.ProductionCoodinator
         {
             _recipeLayout = new HorizontalLayout();
             _recipeLayout.HSpacing = _toolDescMargin;
-            _recipeLayout.HAnchor = HorizontalAnchor.Centered;
-            _recipeLayout.VAnchor = VerticalAnchor.Centered;
+            _recipeLayout.HAnchor = HorizontalAnchor.Center;
+            _recipeLayout.VAnchor = VerticalAnchor.Center;
 
             _recipeContainer = new ContainerControl()
             {

@@ -11,7 +11,7 @@ using Game.Data.MiniGameEvents;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Engine.PlatformInfo;
+using static Ixtarex.Engine.PlatformInfo;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -25,6 +25,8 @@ using UserInterface.Menus.Shop;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
+using Ixtarex.Engine.UI.Sprites;
+using MiniGameEvents = Game.Data.MiniGameEvents;
 
 namespace UserInterface.Menus.ProductionCoodinator {
 	/// <summary>
@@ -242,9 +244,9 @@ namespace UserInterface.Menus.ProductionCoodinator {
 				tabs.Add(TokenTabs.Cars);
 			}
 
-			var eventType = Calendar.Get(Stage.World)?.CurrentMiniGameEvent?.Type ?? MiniGameEvents.EEventType.UNDEF;
+			var eventType = Calendar.Get(Stage.World)?.CurrentMiniGameEvent?.Type ?? MiniGameEvents.EEventType.UNKNOWN;
 		    // The Event tab exists only while a mini-game event is running.
-		    if (eventType != MiniGameEvents.EEventType.UNDEF)
+		    if (eventType != MiniGameEvents.EEventType.UNKNOWN)
 				tabs.Add(TokenTabs.Event);
 
 			// Account for safe area
@@ -297,10 +299,10 @@ namespace UserInterface.Menus.ProductionCoodinator {
 		}
 
 		void FilterItems(TokenTabs filter) {
-			var eventType = Calendar.Get(Stage.World)?.CurrentMiniGameEvent?.Type ?? MiniGameEvents.EEventType.UNDEF;
+			var eventType = Calendar.Get(Stage.World)?.CurrentMiniGameEvent?.Type ?? MiniGameEvents.EEventType.UNKNOWN;
 			// Tokens without an event, plus tokens of the running event, are the only candidates
 			// for every tab.
-			IEnumerable<Token> currentTokens = Tokens.Table.Where(t => t.EventType == MiniGameEvents.EEventType.UNDEF || t.EventType == eventType);
+			IEnumerable<Token> currentTokens = Tokens.Table.Where(t => t.EventType == MiniGameEvents.EEventType.UNKNOWN || t.EventType == eventType);
 			switch(filter) {
 				case TokenTabs.All:
 					_tokenListData = new List < Token >();
@@ -314,7 +316,7 @@ namespace UserInterface.Menus.ProductionCoodinator {
 						   || token.FilterType == Token.EFilterType.Money
 						   || token.Type == Token.EType.Premium || token.FilterType == Token.EFilterType.Gems || token.FilterType == Token.EFilterType.Hoot
 						   || token.FilterType == Token.EFilterType.Alien
-						   || token.EventType != MiniGameEvents.EEventType.UNDEF)
+						   || token.EventType != MiniGameEvents.EEventType.UNKNOWN)
 						   && !(token.EventType == eventType
 						       && !(token.FilterType == Token.EFilterType.Hoot 
 						           || token.FilterType == Token.EFilterType.Money
@@ -360,7 +362,7 @@ namespace UserInterface.Menus.ProductionCoodinator {
 					// Hoot.
 					_tokenListData = currentTokens.Where(t =>
 						 (t.UnlockLevel <= _playerLevel && t.IsDataScopeActive && t.Type == Token.EType.Part 
-						  && t.EventType == MiniGameEvents.EEventType.UNDEF)
+						  && t.EventType == MiniGameEvents.EEventType.UNKNOWN)
 						  || (t.EventType == eventType
 						      && ((t.Type == Token.EType.Part
 						        && t.FilterType != Token.EFilterType.Money
@@ -384,7 +386,7 @@ namespace UserInterface.Menus.ProductionCoodinator {
 					 for(int i = 0; i < currentTokens.Count(); i++) {
 					 	Token token = currentTokens.ElementAt(i);
 					
-					 	if(!token.IsDataScopeActive || token.Type != Token.EType.Car || token.FilterType != Token.EFilterType.PlayerCar
+					 	if(!token.IsDataScopeActive || token.Type != Token.EType.Cars || token.FilterType != Token.EFilterType.PlayerCar
 					 		|| token.FilterType == Token.EFilterType.Real || token.UnlockLevel > _playerLevel)
 					 		continue;
 					
@@ -408,7 +410,7 @@ namespace UserInterface.Menus.ProductionCoodinator {
 				// Event entries are left in table order, with no sorting.
 				_tokenListData = currentTokens.Where(t => t.UnlockLevel <= _playerLevel
 				    && t.IsDataScopeActive
-				    && t.EventType != MiniGameEvents.EEventType.UNDEF 
+				    && t.EventType != MiniGameEvents.EEventType.UNKNOWN 
 				    && (t.EventType == eventType 
 				              && t.FilterType != Token.EFilterType.Money
 				              && t.Type != Token.EType.Premium

@@ -8,6 +8,7 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Racing
 {
@@ -17,7 +18,7 @@ namespace UserInterface.Menus.Racing
 
 		public string ChapterID = string.Empty;
 
-		public Game.Data.ChapterType CampaignType = Game.Data.ChapterType.CT_TRIALS;
+		public Game.Data.ChapterType CampaignType = Game.Data.ChapterType.Trials;
 	}
 	public class CarClassItem : ContainerControl, IFastAccess
 	{
@@ -89,7 +90,7 @@ namespace UserInterface.Menus.Racing
 			_label.FontName = "rajdhani_semibold";
 			_label.TextColor = 16768374u;
 			_label.Name = "_label";
-			_label.VAlign = TextFormatVAlign.CENTER;
+			_label.VAlign = TextFormatVAlign.Center;
 			_label.Align = TextFormatAlign.RIGHT;
 			_label.Width = base.AnchorBounds.Width;
 			_label.Height = base.AnchorBounds.Height;
@@ -97,7 +98,7 @@ namespace UserInterface.Menus.Racing
 			// Overrides the full item height set just above, leaving a 75-unit label inside the
 			// 150-unit row.
 			_label.Height = 75f;
-			_label.AntiSpillType = AntiSpillType.MULTIPLIED_ALPHA;
+			_label.AntiSpillType = AntiSpillType.None;
 			// Placeholder caption shown until Label is assigned.
 			_label.HtmlText = "X300";
 			base.AddChild(_label);

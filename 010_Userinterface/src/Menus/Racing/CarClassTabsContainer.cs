@@ -4,18 +4,12 @@ using System.Linq;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data;
 using Game.Data.Cars;
-using Game.Data.Databank;
-using Game.Logic.Databank;
-using Game.Logic.Databank.Quiz;
-using Game.Systems.Loader;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.CML;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Core;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -25,9 +19,7 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Utils;
-using UserInterface.Widgets.Autos;
-using UserInterface.Widgets.FancyButton;
+using static UserInterface.Widgets.FancyButton;
 using UserInterface.Widgets.FlatGrey;
 
 //----------------------------
@@ -137,8 +129,8 @@ namespace UserInterface.Menus.Racing
 
 			var hlayout = new HorizontalLayout();
 			hlayout.HSpacing = _tabSpacing;
-			hlayout.HAnchor = HorizontalAnchor.CENTER;
-			hlayout.VAnchor = VerticalAnchor.CENTER;
+			hlayout.HAnchor = HorizontalAnchor.Center;
+			hlayout.VAnchor = VerticalAnchor.Center;
 			hlayout.Container = this;
 			hlayout.UpdateLayout();
 

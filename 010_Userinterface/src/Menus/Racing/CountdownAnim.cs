@@ -1,11 +1,11 @@
 using Game;
 using Game.Utils;
-using Ixtarex.FastAccess;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.VSS;
 using UserInterface.Config;
 using UserInterface.Controls;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Racing
 {
@@ -64,11 +64,11 @@ namespace UserInterface.Menus.Racing
 					FontSize = 256,
 					Width = _text1Container.AnchorBounds.Width,
 					Height = _text1Container.AnchorBounds.Height,
-					AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.HINTING_GRID_FIT,
+					AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Squeeze,
 					FontName = "SairaExtraCondensed-BoldItalic",
 					TextColor = 0xffffff,
-					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
-					VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.VE_CENTER,
+					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center,
+					VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 					MouseEnabled = false,
 					Text = "3",
 					Filters = TextColors.BlackShadowRace,
@@ -89,11 +89,11 @@ namespace UserInterface.Menus.Racing
 					FontSize = 256,
 					Width = _text2Container.AnchorBounds.Width,
 					Height = _text2Container.AnchorBounds.Height,
-					AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.HINTING_GRID_FIT,
+					AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Squeeze,
 					FontName = "SairaExtraCondensed-BoldItalic",
 					TextColor = 0xffffff,
-					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
-					VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.VE_CENTER,
+					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center,
+					VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 					MouseEnabled = false,
 					Text = "3",
 					Filters = TextColors.BlackShadowRace,
@@ -107,8 +107,8 @@ namespace UserInterface.Menus.Racing
 
 			_pausedLabel = new TextBase
 			{
-				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
-				VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.VE_CENTER,
+				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center,
+				VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 				FontName = "SairaExtraCondensed-BoldItalic",
 				FontSize = 64,
 				Width = 800,

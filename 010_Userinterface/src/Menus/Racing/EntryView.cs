@@ -77,7 +77,7 @@ namespace UserInterface.Menus.Racing
             _title.Width = AnchorBounds.Width;
             _title.FontSize = txtSize;
             _title.Height = txtH;
-            _title.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Fast;
+            _title.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _title.HtmlText = GetTitle();           
             _title.Y = 10;
             AddChild(_title);
@@ -234,19 +234,19 @@ namespace UserInterface.Menus.Racing
             // Any reason not listed here leaves the string null, so the entry stays unlocked.
             switch (race.ValidateRequirement(chapter, racingProgression))
             {
-                case Race.EInvalidRaceReason.CarID:
+                case Race.EInvalidRaceReason.MissingCar:
                     _missingRequirementStr = "Missing car " + (!string.IsNullOrEmpty(race.CarIdRequired) ? race.CarIdRequired : chapter.PlayerCarID);
                     break;
-                case Race.EInvalidRaceReason.CarClass:
+                case Race.EInvalidRaceReason.InvalidCarClass:
                     _missingRequirementStr = "No car for class " + race.CarClassRequired;
                     break;
-                case Race.EInvalidRaceReason.Trophy:
+                case Race.EInvalidRaceReason.MissingTrophies:
                     _missingRequirementStr = "missing trophy " + racingProgression.GetNbTrophies() + " / " + race.TrophyRequired;
                     break;
-                case Race.EInvalidRaceReason.PrevChapter:
+                case Race.EInvalidRaceReason.NeedFinishPreviousMap:
                     _missingRequirementStr = "need to finish previous mission";
                     break;
-                case Race.EInvalidRaceReason.PP:
+                case Race.EInvalidRaceReason.InsuffisantPP:
                     _missingRequirementStr = "not enough PP";
                     break;
             }

@@ -1,10 +1,10 @@
 using Game;
-using Ixtarex.FastAccess;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using System.Collections.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Racing
 {
@@ -90,8 +90,8 @@ namespace UserInterface.Menus.Racing
 				FontName = "rajdhani_semibold",
 				TextColor = 0xb8f1ff,
 				Filters = TextColors.BlueShadow,
-				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT,
-				VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.VE_CENTER,
+				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left,
+				VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 				MouseEnabled = false
 			};
 

@@ -6,17 +6,11 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Util;
 using Game;
-using Game.Audio;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Inventory;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
-using Game.GameCommand.Commands;
-using Game.GameCommand.Commands.UI;
-using Game.UI.Menu.Controls;
-using Game.UI.Screens;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
@@ -27,7 +21,6 @@ using UserInterface.Assets;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Utilities;
-using UserInterface.Utilities.Id;
 
 #endregion
 
@@ -90,7 +83,7 @@ namespace UserInterface.Menus.Racing
 
 			switch (race.ValidateRequirement(chapter, racingProgress))
 			{
-				case Race.EInvalidRaceReason.Ok:
+				case Race.EInvalidRaceReason.None:
 				// A race that lacks only recommended power is still shown as open; the power box
 				// is then tinted red instead of green to warn the player.
 				case Race.EInvalidRaceReason.PPNotEnough:
@@ -120,7 +113,7 @@ namespace UserInterface.Menus.Racing
 						// comparison uses the strongest unlocked car shown in the car center; with
 						// no such car the power stays 0.
 						if (chapter.campaign.PlayerCarID != "")
-							carPower = (int)racingProgress.GetCarPR(chapter.campaign.PlayerCarID);
+							carPower = (int)racingProgress.GetCarPR(chapter.campaign.PlayerCarID, 1);
 						else
 						{
 							PlayerProgressionComponent prof = GameDll.World.GetPlayerProgression();
@@ -148,7 +141,7 @@ namespace UserInterface.Menus.Racing
 						break;
 					}
 
-				case Race.EInvalidRaceReason.NoCar:
+				case Race.EInvalidRaceReason.MissingCar:
 					_noCarLockedContainer.Visible = true;
 
 					// When the race names no required car, the chapter's player car is the one
@@ -180,7 +173,7 @@ namespace UserInterface.Menus.Racing
 					_blueprintBig.SetContent(ci.Data.Token);
 					break;
 
-				case Race.EInvalidRaceReason.CarClassRequired:
+				case Race.EInvalidRaceReason.InvalidCarClass:
 					_classRequiredLockedContainer.Visible = true;
 
 					_lockedSubTitle.Text = "menu.CLASS_REQUIRED".LocString();
@@ -191,7 +184,7 @@ namespace UserInterface.Menus.Racing
 					_classIco.Img = MenuUtils.GetClassImage(race.CarClassRequired);
 					break;
 
-				case Race.EInvalidRaceReason.PreviousCupNotFinished:
+				case Race.EInvalidRaceReason.NeedFinishPreviousMap:
 					// For the first race of a chapter the previous event is the last race of the
 					// prior chapter, so the label uses the chapter index and the race count.
 					if (race.Index == 0)
@@ -213,7 +206,7 @@ namespace UserInterface.Menus.Racing
 
 					break;
 
-				case Race.EInvalidRaceReason.TrophyNotEnough:
+				case Race.EInvalidRaceReason.MissingTrophies:
 					_noPreviousCupLockedContainer.Visible = true;
 					_lockedSubTitle.Text = "menu.COMPLETE_PREVIOUS_EVENT".LocString();
 					_requirementTitle.Text = "menu.THIS_EVENT_REQUIRES".LocString();
@@ -233,7 +226,7 @@ namespace UserInterface.Menus.Racing
 					_requiredPreviousCupLabel.Text = trackName;
 					break;
 
-				case Race.EInvalidRaceReason.PrNotEnough:
+				case Race.EInvalidRaceReason.InsuffisantPP:
 
 					_lowPRLockedContainer.Visible = true;
 

@@ -1,25 +1,11 @@
 using System;
 using System.Linq;
 using Game;
-using Game.Components.App;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.MiniGames.racing.RaceStats;
 using Game.Data;
-using Game.Enums.Gameplay;
-using Game.Scripts.Gameplay.MiniGames.racing;
-using Game.Scripts.Gameplay.MiniGames.racing.Controller;
-using Game.Scripts.Gameplay.MiniGames.racing.Controller.GameModes;
-using Game.Scripts.Gameplay.MiniGames.racing.enums;
-using Game.Scripts.Gameplay.MiniGames.racing.Stats;
-using Game.Scripts.Gameplay.Raccoon;
-using Game.Scripts.Gameplay.Raccoon.Car;
-using Game.Scripts.Scenes;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.AssetLoader;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Core;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
@@ -27,26 +13,16 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Scaling;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Util;
-using Ixtarex.Vssframework.InputManager;
-using UserInterface.Components.Common;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Menus.Cars;
-using UserInterface.Popup.Common;
-using UserInterface.Screens;
-using UserInterface.Services.FeedbackServices.SpawnFeedback;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
-using static Game.Extensions;
+using Game.Extensions;
 using Button = Ixtarex.Engine.UI.Controls.Button;
 using GameExt = Game.Utils.Extensions.GameExt;
 using TextFormatAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign;
-using Timer = Game.Components.Gameplay.MiniGames.racing.Timer;
-using Utilities = Ixtarex.Engine.UI.Util.Utilities;
 
 namespace UserInterface.Menus.Racing
 {
@@ -95,7 +71,7 @@ namespace UserInterface.Menus.Racing
                FontName = "rajdhani_semibold",
                TextColor = 9036787,           
                Align = TextFormatAlign.Left,
-               VAlign = TextFormatVAlign.Middle,
+               VAlign = TextFormatVAlign.Center,
                MouseEnabled = false,
                Text = "00:00:00",
                X = 10
@@ -120,7 +96,7 @@ namespace UserInterface.Menus.Racing
             _rewardslayout = new HorizontalLayout
             {
                HAnchor = HorizontalAnchor.Right,
-               VAnchor = VerticalAnchor.Middle,
+               VAnchor = VerticalAnchor.Center,
                HSpacing = 10,
                Container = _rewardsContainer
             };

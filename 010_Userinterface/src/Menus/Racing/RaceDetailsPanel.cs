@@ -1,10 +1,8 @@
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data;
-using Game.Factories;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.AS3;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using System;
@@ -13,9 +11,6 @@ using UserInterface.Assets;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Managers;
-using UserInterface.Menus.CenterT;
-using UserInterface.Screens;
-using UserInterface.Screens.Garage;
 using UserInterface.Widgets;
 
 namespace UserInterface.Menus.Racing

@@ -1,22 +1,16 @@
 using System;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Ixtarex.Engine.UI.Controls;
 using Game.Data;
-using Game.Data.RewardsFilter;
-using Game.Singletons;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Assets;
 using UserInterface.Config;
 using Ixtarex.Engine.UI.Layout;
-using Game.Components.Gameplay.MiniGames.racing.RacingComponents.Track;
 using static Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg;
 using UserInterface.Components.Info;
-using Game.Components.Gameplay.MiniGames.racing.RacingComponents;
 using UserInterface.Components;
-using Game.InterchangeFormat.Configurables;
 using static Ixtarex.Engine.UI.Controls.ContainerControl;
-using Game.Gui.Textures;
 using Game.Utils;
 using Game.Utils.TokenTables;
 
@@ -81,13 +75,13 @@ namespace UserInterface.Menus.Racing
                 _prefix = "";
                 switch (trophy)
                 {
-                    case RaceTrophy.BRONZE:
+                    case RaceTrophy.Bronze:
                         _prefix = _race.ListTrophyConditions.BronzeStringID;
                         break;
-                    case RaceTrophy.SILVER:
+                    case RaceTrophy.Silver:
                         _prefix = _race.ListTrophyConditions.SilverStringID;
                         break;
-                    case RaceTrophy.GOLD:
+                    case RaceTrophy.Gold:
                         _prefix = _race.ListTrophyConditions.GoldStringID;
                         break;
                     default:
@@ -116,7 +110,7 @@ namespace UserInterface.Menus.Racing
                     }
                     ContainerControl ci = CreateTokenDisplayer(rewards[i]);
                     _rewardsContainer.AddChild(ci);
-                    if (rewards[i].Token.Type == Token.EType.BLUEPRINT)
+                    if (rewards[i].Token.Type == Token.EType.Blueprint)
                     {
                         HasBluePrint = true;
                     }
@@ -151,8 +145,8 @@ namespace UserInterface.Menus.Racing
                 label.Height = controlEntry.AnchorBounds.Height;
                 label.FontName = "rajdhani_semibold";
                 label.TextColor = 0xffffff;
-                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
-                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
+                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
                 label.MouseEnabled = false;
                 label.Text = amount.ToString();
                 label.Filters = TextColors.LightBlueShadow;
@@ -185,7 +179,7 @@ namespace UserInterface.Menus.Racing
 
                 controlEntry.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, 105, _height - 10);
 
-                if (entry.Token.Type == Token.EType.BLUEPRINT)
+                if (entry.Token.Type == Token.EType.Blueprint)
                 {
                     var blueprintComp = new MediumBlueprint();
 
@@ -214,8 +208,8 @@ namespace UserInterface.Menus.Racing
                 label.Height = controlEntry.AnchorBounds.Height;
                 label.FontName = "rajdhani_semibold";
                 label.TextColor = 0xffffff;
-                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
-                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
+                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
                 label.MouseEnabled = false;
                 label.Text = entry.Amount.ToString();
                 label.Filters = TextColors.LightBlueShadow;

@@ -12,18 +12,11 @@ using UserInterface.Utilities;
 using Game;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.MiniGames.racing.Boosts;
 using Game.Data;
 using Game.Data.MiniGameEvents.Extensions;
 using Game.Data.SemEvents;
-using Game.Modules;
-using Game.Modules.Tutorial;
-using Game.Modules.UnlockableUpgrade;
-using Game.Notifications.Pips;
 using Game.Utils;
 using UI = Ixtarex.Engine.UI;
-using Temp = UserInterface.Assets.keypad;
-using UserInterface.Menus.Change_Car;
 using SemEvents = Game.Data.SemEvents;
 
 namespace UserInterface.Menus.Racing
@@ -65,7 +58,7 @@ namespace UserInterface.Menus.Racing
             _container = new ContainerControl();
             AddChild(_container);
 
-            var safeArea = PlatformInfo.GetSafeAreaInsets();
+            var safeArea = PlatformInfo.SafeArea;
 
             _raceChapterBG = new NineSliceSprite("Menus/assets/png/" +
                                                  speed_control.speed_bg,
@@ -91,7 +84,7 @@ namespace UserInterface.Menus.Racing
             if (_currentEvent?.Event?.Chapter?.RaceList?.FirstOrDefault(race => race == _raceManager.currentConfig.Race) is {} ){
                 _raceChapterId.Text = _currentEvent?.Event?.Sponsor?.Title ?? "";
             }
-            else if (_chapter.Type == ChapterType.Main)
+            else if (_chapter.Type == ChapterType.Series)
             {
                 // Chapter position and race index are both zero-based, so one is added to each;
                 // the first race of the second chapter shows as chapter 2, race 1.
@@ -125,7 +118,7 @@ namespace UserInterface.Menus.Racing
             if (_race.ListTrophyConditions != null &&
                 _race.ListTrophyConditions.Id != "Practice")
             {
-                raceIcon = _race.RacingMode.GetRaceIcon();
+                raceIcon = MenuUtils.GetRaceIcon(_race.RacingMode);
             }
             else
                 raceIcon = "Menus/assets/png/" + racing.icon_tutorialrace;
@@ -216,8 +209,8 @@ namespace UserInterface.Menus.Racing
 
             textSprite.Text = text;
             textSprite.Align = TextFormatAlign.Left;
-            textSprite.VAlign = TextFormatVAlign.Middle;
-            textSprite.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Basic;
+            textSprite.VAlign = TextFormatVAlign.Center;
+            textSprite.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             textSprite.MouseEnabled = false;
             return textSprite;
         }
@@ -335,8 +328,8 @@ namespace UserInterface.Menus.Racing
             _classLetter.FontName = "Raleway_SemiBoldItalic";
             _classLetter.TextColor = 0xffffff;
             _classLetter.Align = TextFormatAlign.Center;
-            _classLetter.VAlign = TextFormatVAlign.Middle;
-            _classLetter.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Basic;
+            _classLetter.VAlign = TextFormatVAlign.Center;
+            _classLetter.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _classLetter.MouseEnabled = false;
             // The letter is raised slightly above the centre of the background.
             _classLetter.Y = -4;

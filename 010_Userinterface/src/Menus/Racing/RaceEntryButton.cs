@@ -76,11 +76,11 @@ namespace UserInterface.Menus.Racing
 
 			RacingProgression racingProgression = GameExt.GetRacingProgression(GameApplication.Instance.World);
 			Tuple<int, int, float> progression = racingProgression.GetRaceRogression(carClass, _campaignType);
-			if (_campaignType == ChapterType.Race)
+			if (_campaignType == ChapterType.Series)
 			{
 				// Takes the first chapter of type Race. If none exists, raceChapter is null and
 				// the next line throws.
-				var raceChapter = Game.Data.RaceChapters.Table.Where(rc => rc.Type == ChapterType.Race).FirstOrDefault();
+				var raceChapter = Game.Data.RaceChapters.Table.Where(rc => rc.Type == ChapterType.Series).FirstOrDefault();
 				int raceIndex = racingProgression.GetLastRaceIndexUnlocked(raceChapter.RaceChapterID);
 				Tuple<RaceChapter, RacingProgression.RaceChapterProg, Race> raceInformations = racingProgression.GetRaceInformations(raceChapter.Id, raceIndex);
 
@@ -136,9 +136,9 @@ namespace UserInterface.Menus.Racing
 			_footer = new ContainerControl();
 			_footer.Name = "footer";
 			_footer.AnchorBounds = new Rectangle(0, 0, AnchorBounds.Width, _footerHeight);
-			_footer.AnchorReference = AnchorReference.SELF;
-			_footer.HAnchor = HorizontalAnchor.CENTER;
-			_footer.VAnchor = VerticalAnchor.BOTTOM;
+			_footer.AnchorReference = AnchorReference.Parent;
+			_footer.HAnchor = HorizontalAnchor.Center;
+			_footer.VAnchor = VerticalAnchor.Bottom;
 			AddChild(_footer);
 
 			_footerBg = new RectangleSprite(_footer.AnchorBounds, Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black);
@@ -153,8 +153,8 @@ namespace UserInterface.Menus.Racing
 			_footerTitle.Width = _footer.AnchorBounds.Width - _footerTitleMargin;
 			_footerTitle.FontName = "Raleway_SemiBoldItalic";
 			_footerTitle.TextColor = 0xD9E8F2;
-			_footerTitle.Align = TextFormatAlign.LEFT;
-			_footerTitle.VAlign = TextFormatVAlign.CENTER;
+			_footerTitle.Align = TextFormatAlign.Left;
+			_footerTitle.VAlign = TextFormatVAlign.Center;
 			_footerTitle.MouseEnabled = false;
 			_footerTitle.Y = 55;
 			_footerTitle.X = _footerTitleMargin;

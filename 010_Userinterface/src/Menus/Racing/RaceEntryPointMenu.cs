@@ -11,7 +11,6 @@ using Game.Utils;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
 using UserInterface.Widgets.FlatGrey;
-using UserInterface.Widgets.FlatGrey.ButtonWidgets;
 using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Racing
@@ -45,9 +44,9 @@ namespace UserInterface.Menus.Racing
 			ContainerControl centerContainer = new ContainerControl ();
 			// Starts below the HUD top bar; its height is the viewport height minus the bar so the
 			// window centres in the space that remains.
-			centerContainer.AnchorBounds = new Rectangle (0, 0, windowRect.Width, windowRect.Height - HUD.topBarHeight);
+			centerContainer.AnchorBounds = new Rectangle (0, 0, windowRect.Width, windowRect.Height - HUD.HUD.topBarHeight);
 			centerContainer.X = windowRect.X;
-			centerContainer.Y = windowRect.Y + HUD.topBarHeight;
+			centerContainer.Y = windowRect.Y + HUD.HUD.topBarHeight;
 			centerContainer.MouseEnabled = false;
 			centerContainer.Name = "CenterContainer";
 			AddChild (centerContainer);
@@ -55,14 +54,14 @@ namespace UserInterface.Menus.Racing
 			Vector2 windowSize = MenuUtils.GetMenuSize(windowRect);
 
 			_window = new TopBarWindow(windowSize.X, windowSize.Y, "menu.RACING_CAMPAIGN".LocString (), TopBarWindow.Style.LargeMenu);
-			_window.AnchorReference = AnchorReference.PARENT;
-			_window.HAnchor = HorizontalAnchor.CENTER;
-			_window.VAnchor = VerticalAnchor.MIDDLE;
+			_window.AnchorReference = AnchorReference.Parent;
+			_window.HAnchor = HorizontalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Center;
 			_window.Name = "window";
 			centerContainer.AddChild (_window);
 			_window.content.Name = "WindowContent";
 
-			_trialsButton = new RaceEntryButton("STREET TRIALS", ChapterType.TRIALS);
+			_trialsButton = new RaceEntryButton("STREET TRIALS", ChapterType.Trials);
 			_trialsButton.Name = "TrialsButton";
 			_trialsButton.X = 40;
 			_trialsButton.Y = 25;
@@ -70,7 +69,7 @@ namespace UserInterface.Menus.Racing
 			_window.content.AddChild (_trialsButton);
 
 			
-			_seriessButton = new RaceEntryButton ("STREET SERIES",ChapterType.SERIES);
+			_seriessButton = new RaceEntryButton ("STREET SERIES",ChapterType.Series);
 			_seriessButton.Name = "SeriessButton ";
 			// Right-aligns the series button with a 40 margin by subtracting the trials button's
 			// width, which only lines up while both buttons share one width.
@@ -86,7 +85,7 @@ namespace UserInterface.Menus.Racing
 		private void OnTapRaceSeries (object sender, TouchEventArgs touchEvent)
 		{
 			TrialsMenuArg arg = new TrialsMenuArg ();
-			arg.CampaignType = ChapterType.SERIES;
+			arg.CampaignType = ChapterType.Series;
 			// The class is read when tapped, so the series screen opens for whichever tab is
 			// selected at that moment.
 			arg.CarClassID = _tabInfo.CarClassID;
@@ -96,7 +95,7 @@ namespace UserInterface.Menus.Racing
 		private void OnTapRaceTrials (object sender, TouchEventArgs touchEvent)
 		{
 			TrialsMenuArg arg = new TrialsMenuArg ();
-			arg.CampaignType = ChapterType.TRIALS;
+			arg.CampaignType = ChapterType.Trials;
 			arg.CarClassID = _tabInfo.CarClassID;
 			MenuStack.Push(typeof(TrialsSelectionMenu), arg);
 		}
@@ -105,9 +104,9 @@ namespace UserInterface.Menus.Racing
 		{
 			_footer = new ContainerControl ();
 			_footer.AnchorBounds = new Rectangle (0, 0, _window.content.AnchorBounds.Width, _footerHeight);
-			_footer.AnchorReference = AnchorReference.PARENT;
-			_footer.HAnchor = HorizontalAnchor.CENTER;
-			_footer.VAnchor = VerticalAnchor.BOTTOM;
+			_footer.AnchorReference = AnchorReference.Parent;
+			_footer.HAnchor = HorizontalAnchor.Center;
+			_footer.VAnchor = VerticalAnchor.Bottom;
 			_footer.Padding = new Borders(0.0f, 0.0f, 20.0f, 0.0f);
 			_window.content.AddChild (_footer);
 

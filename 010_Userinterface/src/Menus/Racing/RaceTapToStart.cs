@@ -16,7 +16,6 @@ using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Settings;
 using Game.Data;
 using UserInterface.Assets;
-using static UserInterface.Assets.racing;
 
 namespace UserInterface.Menus.Racing
 {
@@ -83,7 +82,7 @@ namespace UserInterface.Menus.Racing
             }
             else
             {
-                flagasset = "Menus/assets/png/" + icon_tutorialrace;
+                flagasset = "Menus/assets/png/" + racing.icon_tutorialrace;
             }
 
             _flags = new BitmapBase(flagasset, false, 50, 50);
@@ -111,7 +110,7 @@ namespace UserInterface.Menus.Racing
 
             // SkullBoss icons are sized by width (110) and other icons by height (128), and the
             // other axis copies that scale so the aspect ratio holds.
-            if (_race.RacingMode == RacingProgression.RacingMode.SkullBoss)
+            if (_race.RacingMode == RacingProgression.RacingMode.FaceOffBoss)
             {
                 _flags.Width = 110;
                 _flags.ScaleY = _flags.ScaleX;
@@ -194,7 +193,7 @@ namespace UserInterface.Menus.Racing
             // blank.
             tf.Text = string.IsNullOrEmpty(text) ? "test" : text;
             tf.Align = TextFormatAlign.Center;
-            tf.VAlign = TextFormatVAlign.VAlignCenter;
+            tf.VAlign = TextFormatVAlign.Center;
             tf.MouseEnabled = false;
             return tf;
         }
@@ -240,7 +239,7 @@ namespace UserInterface.Menus.Racing
         /// </summary>
         public void Resize()
         {
-            if (_race.RacingMode == RacingProgression.RacingMode.SkullBoss)
+            if (_race.RacingMode == RacingProgression.RacingMode.FaceOffBoss)
             {
                 _raceTypeTxt.Y = _flags.Y - 40; 
             }

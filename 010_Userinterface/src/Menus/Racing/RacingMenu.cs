@@ -1,48 +1,31 @@
 using System.Linq;
-using Ixtarex.Engine.Math;
-using Game.Platform;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Playout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Assets;
 using UserInterface.Bridges;
 using UserInterface.Controls;
 using UserInterface.Menus.Racing;
-using UserInterface.Menus.Racing.UserInterface.Menus.Racing;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.Fonts;
 using Ixtarex.Util;
 using Ixtarex.Logs;
-using Ixtarex.Engine.Font;
 using System;
-using Ixtarex.Engine.Internal.Game.Behaviours.GUI;
-using Ixtarex.Engine.UI.Lss;
-using Ixtarex.Engine.UI.Playout.Values;
-using Ixtarex.Os;
-using UserInterface.Actors.Misc;
-using Game.Actors.Misc;
 using System.Collections.Generic;
-using UserInterface.Widgets.InstructionTour;
 using UserInterface.Menus.HUD;
-using Game.Values;
-using UserInterface.Widgets.GenericModals;
-using UserInterface.Widgets.GenericModals.Confirmation;
 using Ixtarex.Aspects;
 using UserInterface.Widgets.FlatGrey;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data.Generic;
 using Game.Utils.Extensions;
 using Game.Components.Gameplay;
-using UserInterface.Activities;
 
 namespace UserInterface.Menus.Racing
 {
@@ -87,7 +70,7 @@ namespace UserInterface.Menus.Racing
 
             // Background window
             Vector2 bgSize = MenuUtils.GetMenuSize(rect, 0.0f, 0.0f); // Using the MenuUtils.GetMenuSize function to easily change the menu size if needed
-            _window = new TopBarWindow(bgSize.X, bgSize.Y, LocStringExtensions.LocString("menu.RACING_MENU", false), TopBarWindow.Style.LargeMenu) { HAnchor = HorizontalAnchor.CENTRED, VAnchor = VerticalAnchor.CENTRED, VPadding = HUD.HUD.topBarHeight - 60 };
+            _window = new TopBarWindow(bgSize.X, bgSize.Y, LocStringExtensions.LocString("menu.RACING_MENU", false), TopBarWindow.Style.LargeMenu) { HAnchor = HorizontalAnchor.Center, VAnchor = VerticalAnchor.Center, VPadding = HUD.HUD.topBarHeight - 60 };
             AddChild(_window);
 
             // Load the logo image
@@ -118,7 +101,7 @@ namespace UserInterface.Menus.Racing
             // This is the first car class id, or null when the class table is empty; the race list
             // below checks for that null.
             _carClassSelected = CarClasses.Table.ToList()?.FirstOrDefault()?.Id;
-            _currentCampaignType = ChapterType.SERIES;
+            _currentCampaignType = ChapterType.Series;
                         
             CreateLeftPanel();
             CreateRaceListPanel();
@@ -154,7 +137,7 @@ namespace UserInterface.Menus.Racing
         private void CreateLeftPanel()
         {
             _leftContainer = new ContainerControl();
-            _leftContainer.HAnchor = HorizontalAnchor.LEFT;
+            _leftContainer.HAnchor = HorizontalAnchor.Left;
             // The left panel is one third of the content width, e.g. 1800 / 3 = 600, and the
             // footer height is kept free below it.
             _leftContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width / 3, _window.content.AnchorBounds.Height - _footerHeigt);
@@ -162,8 +145,8 @@ namespace UserInterface.Menus.Racing
 
             _leftContainerLayout = new VerticalLayout();
             _leftContainerLayout.VSpacing = 5.0f;
-            _leftContainerLayout.HAnchor = HorizontalAnchor.CENTRED;
-            _leftContainerLayout.VAnchor = VerticalAnchor.TOP;
+            _leftContainerLayout.HAnchor = HorizontalAnchor.Center;
+            _leftContainerLayout.VAnchor = VerticalAnchor.Top;
             _leftContainerLayout.Container = _leftContainer;
 
             // Modes Button
@@ -224,7 +207,7 @@ namespace UserInterface.Menus.Racing
             // centred, and shares the area of the other two panels; only one of them is visible at
             // a time.
             _raceListContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width / 3 * 2, _window.content.AnchorBounds.Height - _footerHeigt);
-            _raceListContainer.HAnchor = HorizontalAnchor.CENTRED;
+            _raceListContainer.HAnchor = HorizontalAnchor.Center;
             _window.content.AddChild(_raceListContainer);
 
             // Set Race List Entries Width
@@ -232,8 +215,8 @@ namespace UserInterface.Menus.Racing
 
             VerticalLayout layout = new VerticalLayout();
             layout.VSpacing = 10.0f;
-            layout.HAnchor = HorizontalAnchor.LEFT;
-            layout.VAnchor = VerticalAnchor.TOP;
+            layout.HAnchor = HorizontalAnchor.Left;
+            layout.VAnchor = VerticalAnchor.Top;
 
             Rectangle showRect = new Rectangle(0, 0, _raceListContainer.AnchorBounds.Width, _raceListContainer.AnchorBounds.Height);
             Rectangle dragRect = new Rectangle(0, 0, _raceListContainer.AnchorBounds.Width, _raceListContainer.AnchorBounds.Height);
@@ -266,7 +249,7 @@ namespace UserInterface.Menus.Racing
         private void CreateCarListPanel()
         {
             _carListContainer = new ContainerControl();
-            _carListContainer.HAnchor = HorizontalAnchor.CENTRED;
+            _carListContainer.HAnchor = HorizontalAnchor.Center;
             _carListContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width / 3 * 2, _window.content.AnchorBounds.Height - _footerHeigt);
             _window.content.AddChild(_carListContainer);
 
@@ -275,8 +258,8 @@ namespace UserInterface.Menus.Racing
 
             VerticalLayout layout = new VerticalLayout();
             layout.VSpacing = 10.0f;
-            layout.HAnchor = HorizontalAnchor.RIGHT;
-            layout.VAnchor = VerticalAnchor.TOP;
+            layout.HAnchor = HorizontalAnchor.Right;
+            layout.VAnchor = VerticalAnchor.Top;
 
             Rectangle showRect = new Rectangle(0, 0, _carListContainer.AnchorBounds.Width, _carListContainer.AnchorBounds.Height);
             Rectangle dragRect = new Rectangle(0, 0, _carListContainer.AnchorBounds.Width, _carListContainer.AnchorBounds.Height);
@@ -303,7 +286,7 @@ namespace UserInterface.Menus.Racing
         private void CreateChapterListPanel()
         {
             _chapterTrialsListContainer = new ContainerControl();
-            _chapterTrialsListContainer.HAnchor = HorizontalAnchor.CENTRED;
+            _chapterTrialsListContainer.HAnchor = HorizontalAnchor.Center;
             _chapterTrialsListContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width / 3 * 2, _window.content.AnchorBounds.Height - _footerHeigt);
             _window.content.AddChild(_chapterTrialsListContainer);
 
@@ -312,8 +295,8 @@ namespace UserInterface.Menus.Racing
 
             VerticalLayout layout = new VerticalLayout();
             layout.VSpacing = 10.0f;
-            layout.HAnchor = HorizontalAnchor.RIGHT;
-            layout.VAnchor = VerticalAnchor.TOP;
+            layout.HAnchor = HorizontalAnchor.Right;
+            layout.VAnchor = VerticalAnchor.Top;
 
             Rectangle showRect = new Rectangle(0, 0, _chapterTrialsListContainer.AnchorBounds.Width, _chapterTrialsListContainer.AnchorBounds.Height);
             Rectangle dragRect = new Rectangle(0, 0, _chapterTrialsListContainer.AnchorBounds.Width, _chapterTrialsListContainer.AnchorBounds.Height);
@@ -370,9 +353,9 @@ namespace UserInterface.Menus.Racing
                 config.carId = carSelected.CarID;
                 config.chapterId = raceChapter.RaceChapterID;
                 config.raceIndex = race.Index;
-                // The mode is set to SERIES for every launch, both from the series path and the
+                // The mode is the race's own (the trophies are counted by it), both from the series path and the
                 // trials path.
-                config.racingMode = RacingProgression.RacingMode.SERIES;
+                config.racingMode = race.RacingMode;
 
                 racingProgression.LaunchRace(config);
             }
@@ -381,7 +364,7 @@ namespace UserInterface.Menus.Racing
         private void ChapterSelect(object sender, ListViewItemEventArgs e)
         {
             // trial
-            if (_currentCampaignType == ChapterType.TRIAL)
+            if (_currentCampaignType == ChapterType.Trials)
             {
                 _chapterTrialsListContainer.Visible = false;
                 _raceListContainer.Visible = true;
@@ -400,7 +383,7 @@ namespace UserInterface.Menus.Racing
         private void RaceSelect(object sender, ListViewItemEventArgs e)
         {
             // series
-            if (_currentCampaignType == ChapterType.SERIES)
+            if (_currentCampaignType == ChapterType.Series)
             {
                 _chapterTrialsListContainer.Visible = false;
                 _raceListContainer.Visible = false;
@@ -421,7 +404,7 @@ namespace UserInterface.Menus.Racing
 
         private void CarSelected(object sender, ListViewItemEventArgs e)
         {
-            if (_currentCampaignType == ChapterType.SERIES)
+            if (_currentCampaignType == ChapterType.Series)
             {
                 // The same filter as updateCarList is rebuilt here, so ItemIndex lines up with the
                 // rows as long as Cars.Table order does not change in between.
@@ -434,7 +417,7 @@ namespace UserInterface.Menus.Racing
         {
             _footerContainer = new ContainerControl();
             _footerContainer.AnchorBounds = new Rectangle(0, 0, _window.AnchorBounds.Width, _footerHeigt);
-            _footerContainer.VAnchor = VerticalAnchor.BOTTOM;
+            _footerContainer.VAnchor = VerticalAnchor.Bottom;
             // The footer is added to the menu itself, not to the window content, and is anchored
             // to the bottom.
             AddChild(_footerContainer);
@@ -477,11 +460,11 @@ namespace UserInterface.Menus.Racing
 
             // A class change returns to the first step of the current mode: the chapter list in
             // trials, the race list in series.
-            _chapterTrialsListContainer.Visible = _currentCampaignType == ChapterType.TRIAL;
-            _raceListContainer.Visible = _currentCampaignType == ChapterType.SERIES;
+            _chapterTrialsListContainer.Visible = _currentCampaignType == ChapterType.Trials;
+            _raceListContainer.Visible = _currentCampaignType == ChapterType.Series;
             _carListContainer.Visible = false;
 
-            if (_currentCampaignType == ChapterType.TRIAL)
+            if (_currentCampaignType == ChapterType.Trials)
                 updateChapterList(_carClassSelected, _currentCampaignType);
             else
             {
@@ -521,7 +504,7 @@ namespace UserInterface.Menus.Racing
             if (touchEvent.CurrentTarget == _seriesButton)
             {
                 _raceListContainer.Visible = true;
-                _currentCampaignType = ChapterType.SERIES;
+                _currentCampaignType = ChapterType.Series;
 
                 // The chapter list is cleared before it is refilled, and the first chapter then
                 // drives the race list.
@@ -537,7 +520,7 @@ namespace UserInterface.Menus.Racing
             {
                 // Trials shows the chapter list first; the race list is refilled only once a
                 // chapter is tapped.
-                _currentCampaignType = ChapterType.TRIAL;
+                _currentCampaignType = ChapterType.Trials;
                 updateChapterList(_carClassSelected, _currentCampaignType);
                 _chapterTrialsListContainer.Visible = true;
                 _raceListContainer.Visible = false;

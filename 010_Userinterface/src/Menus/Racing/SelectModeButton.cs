@@ -52,11 +52,11 @@ namespace UserInterface.Menus.Racing
             _labelText.TextColor = 0x3A3532;
             _labelText.Align = TextFormatAlign.Center;
             _labelText.Name = "Label";
-            _labelText.VAlign = TextFormatVAlign.VAlignCenter;
+            _labelText.VAlign = TextFormatVAlign.Center;
             _labelText.FontSize = 65;
             _labelText.Width = AnchorBounds.Width;
             _labelText.Height = 75;
-            _labelText.AntiSpillType = AntiSpillType.OnlyLocal;
+            _labelText.AntiSpillType = AntiSpillType.None;
             // The label is set as HTML text, so markup in it is rendered.
             _labelText.HtmlText = _label;
             AddChild(_labelText);
@@ -68,12 +68,12 @@ namespace UserInterface.Menus.Racing
             _progress.FontName = "rajdhani_semibold";
             _progress.TextColor = 0x3A3532;
             _progress.Name = "_progress";
-            _progress.VAlign = TextFormatVAlign.VAlignCenter;
+            _progress.VAlign = TextFormatVAlign.Center;
             _progress.Align = TextFormatAlign.Center;
             _progress.FontSize = 65;
             _progress.Width = AnchorBounds.Width;
             _progress.Height = 75;
-            _progress.AntiSpillType = AntiSpillType.OnlyLocal;
+            _progress.AntiSpillType = AntiSpillType.None;
             AddChild(_progress);
             _progress.Y = (AnchorBounds.Height * 0.5f) - (_progress.TextHeight * 0.5f);
             _progress.Text = "0/20";

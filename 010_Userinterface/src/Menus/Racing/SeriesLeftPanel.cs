@@ -11,7 +11,6 @@ using Ixtarex.Engine.UI.Sprites;
 using System;
 using System.Linq;
 using UserInterface.Controls;
-using Ixtarex.Engine.UI.Events;
 using Game.Data;
 using Game.Components.Gameplay.MiniGames.racing;
 using UserInterface.Widgets;
@@ -98,9 +97,9 @@ namespace UserInterface.Menus.Racing
             // When the race overrides the opponent car, the first override car's PR is shown as
             // the recommendation; otherwise the chapter's player car is used.
             int playerPR = RacingProgression.GetCarPR(raceInformations.Item3.OverrideOpponentCarID.Count > 0 ? raceInformations.Item3.OverrideOpponentCarID[0] : raceInformations.Item1.PlayerCarID, 1);
-            // The reward shown is the one for the DARK_GOLD trophy, and only its first entry is
+            // The reward shown is the one for the Gold trophy, and only its first entry is
             // displayed.
-            BaseTokenTable reward = RacingProgression.GetRaceReward(ref raceInformations, RacingProgression.RaceProg.RaceTrophy.DARK_GOLD);
+            BaseTokenTable reward = RacingProgression.GetRaceReward(ref raceInformations, RacingProgression.RaceProg.RaceTrophy.Gold);
 
             _prValue.Text = String.Format("{0} PR", playerPR);
             _trackLabel.Text = String.Format("TRACK #{0}", raceInformations.Item3.Index);
@@ -138,11 +137,11 @@ namespace UserInterface.Menus.Racing
                 Name = "_trackLabel",
                 FontSize = 35,
                 Width = 260,
-                AntiSpillType = AntiSpillType.SHADER_AA,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "Raleway_SemiBoldItalic",
                 TextColor = 0xD9E8F2,
-                Align = TextFormatAlign.LEFT,
-                VAlign = TextFormatVAlign.BOTTOM,
+                Align = TextFormatAlign.Left,
+                VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
 
                 X = 20,
@@ -155,11 +154,11 @@ namespace UserInterface.Menus.Racing
                 Name = "_timer",
                 FontSize = 35,
                 Width = 260,
-                AntiSpillType = AntiSpillType.SHADER_AA,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
                 Align = TextFormatAlign.RIGHT,
-                VAlign = TextFormatVAlign.BOTTOM,
+                VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
 
                 Text = "TICKING CLOCK",
@@ -188,11 +187,11 @@ namespace UserInterface.Menus.Racing
                 Name = "_recommendedLabel",
                 FontSize = 35,
                 Width = _centerContainer.AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.SHADER_AA,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FF,
-                Align = TextFormatAlign.CENTER,
-                VAlign = TextFormatVAlign.BOTTOM,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
 
                 Text = "menu.RECOMMENDED".LocString(),
@@ -207,11 +206,11 @@ namespace UserInterface.Menus.Racing
                 Name = "_prValue",
                 FontSize = 35,
                 Width = _centerContainer.AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.SHADER_AA,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FF,
-                Align = TextFormatAlign.CENTER,
-                VAlign = TextFormatVAlign.BOTTOM,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
 
                 Text = " PR",
@@ -220,7 +219,7 @@ namespace UserInterface.Menus.Racing
             // Positioned from the label's rendered TextHeight so it follows the localized text.
             _prValue.Y = _recommendedLabel.Y + _recommendedLabel.TextHeight + 10;
 
-            _raceButton = MenuUtils.CreateNineSliceButton(365, 75, "Menus/assets/png/" + UserInterface.Assets.common.btn_generique_green, "menu.BTN_RACE".LocString(), 40, 3814706, TextFormatAlign.CENTER);
+            _raceButton = MenuUtils.CreateNineSliceButton(365, 75, "Menus/assets/png/" + UserInterface.Assets.common.btn_generique_green, "menu.BTN_RACE".LocString(), 40, 3814706, TextFormatAlign.Center);
             _centerContainer.AddChild(_raceButton);
         }
 
@@ -246,11 +245,11 @@ namespace UserInterface.Menus.Racing
                  Name = "_rewardLabel",
                  FontSize = 25,
                  Width = 170,
-                 AntiSpillType = AntiSpillType.SHADER_AA,
+                 AntiSpillType = AntiSpillType.None,
                  FontName = "rajdhani_semibold",
                  TextColor = 0xD9E8F2,
-                 Align = TextFormatAlign.LEFT,
-                 VAlign = TextFormatVAlign.BOTTOM,
+                 Align = TextFormatAlign.Left,
+                 VAlign = TextFormatVAlign.Bottom,
                  MouseEnabled = false,
                  Height = _currencyRewardContainer.AnchorBounds.Height,
 
@@ -275,9 +274,9 @@ namespace UserInterface.Menus.Racing
                 Height = _currencyRewardContainer.AnchorBounds.Height,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
-                AntiSpillType = AntiSpillType.SHADER,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.RIGHT,
-                VAlign = TextFormatVAlign.BOTTOM,
+                VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
                 Multiline = false,
 

@@ -210,7 +210,7 @@ namespace UserInterface.Menus.Racing
             _upgradeButton.TouchTap += OnTapUpgrade;
 
             _findButton =  MenuUtils.CreateNineSliceButton(120,100,
-                "Menus/assets/png/" + Assets.common.btn_generique_blue, null, 40, 0x3A3532, TextFormatAlign.CENTER,"",0f,0f,20,false,true);
+                "Menus/assets/png/" + Assets.common.btn_generique_blue, null, 40, 0x3A3532, TextFormatAlign.Center,"",0f,0f,20,false,true);
             _findButton.TouchTap += OnFindTap;
             AddChild(_findButton);
             _findButton.Visible = false;
@@ -256,8 +256,8 @@ namespace UserInterface.Menus.Racing
             _prRecommendedLabel.Height = _prBox.AnchorBounds.Height * 0.5f;
             _prRecommendedLabel.FontName = "rajdhani_semibold";
             _prRecommendedLabel.TextColor = 0xB8F1FF;
-            _prRecommendedLabel.Align = TextFormatAlign.CENTER;
-            _prRecommendedLabel.VAlign = TextFormatVAlign.CENTER;
+            _prRecommendedLabel.Align = TextFormatAlign.Center;
+            _prRecommendedLabel.VAlign = TextFormatVAlign.Center;
             _prRecommendedLabel.MouseEnabled = false;
             _prRecommendedLabel.Text = "menu.CURRENT_PR".LocString();
             _prRecommendedLabel.Y = 5;
@@ -270,8 +270,8 @@ namespace UserInterface.Menus.Racing
             _prValue.Height = _prBox.AnchorBounds.Height * 0.5f;
             _prValue.FontName = "rajdhani_semibold";
             _prValue.TextColor = 0xCFFEAE;
-            _prValue.Align = TextFormatAlign.CENTER;
-            _prValue.VAlign = TextFormatVAlign.CENTER;
+            _prValue.Align = TextFormatAlign.Center;
+            _prValue.VAlign = TextFormatVAlign.Center;
             _prValue.MouseEnabled = false;
             _prValue.Text = "30 000 PR";
             _prValue.Y = _prRecommendedLabel.Height - 5;
@@ -310,9 +310,9 @@ namespace UserInterface.Menus.Racing
             _carMake.Width = AnchorBounds.Width - _footerHeight;
             _carMake.FontName = "Raleway_SemiBoldItalic";
             _carMake.TextColor = 0xD9E9F6;
-            _carMake.Align = TextFormatAlign.LEFT;
-            _carMake.VAlign = TextFormatVAlign.CENTER;
-            _carMake.AntiSpillType = AntiSpillType.AntiSpillAutium_Nokia_S40;
+            _carMake.Align = TextFormatAlign.Left;
+            _carMake.VAlign = TextFormatVAlign.Center;
+            _carMake.AntiSpillType = AntiSpillType.None;
             _carMake.Text = "FERRARI";
             _carMake.MouseEnabled = false;
             _carMake.X = 35;
@@ -324,10 +324,10 @@ namespace UserInterface.Menus.Racing
             _carName.FontSize = 40;
             _carName.Width = AnchorBounds.Width - _footerHeight;
             _carName.FontName = "Raleway_SemiBoldItalic";
-            _carName.AntiSpillType = AntiSpillType.AntiSpillAutium_Nokia_S40;
+            _carName.AntiSpillType = AntiSpillType.None;
             _carName.TextColor = 0xD9E9F6;
-            _carName.Align = TextFormatAlign.LEFT;
-            _carName.VAlign = TextFormatVAlign.CENTER;
+            _carName.Align = TextFormatAlign.Left;
+            _carName.VAlign = TextFormatVAlign.Center;
             _carName.Text = "ITALIA";
             _carName.MouseEnabled = false;
             _carName.X = 30;
@@ -398,9 +398,9 @@ namespace UserInterface.Menus.Racing
             _tintScreenColor.Width = _carContainer.AnchorBounds.Width;
             _tintScreenColor.Height = _carContainer.AnchorBounds.Height;
             _carContainer.AddChild(_tintScreenColor);
-            // Color blending lays this layer's tint over the texture beneath it without flattening
+            // Hard-light blending (as TrialChapterView's same layer) lays this layer's tint over the texture beneath it without flattening
             // its shading.
-            _tintScreenColor.BlendMode = BlendMode.Color;
+            _tintScreenColor.BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode.HardLight;
 
             _carImage = new Sprite();
             _carImage.Name = "_carImage";

@@ -1,16 +1,11 @@
 using System;
-using UserInterface.Resources.Managers;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls;
-using UserInterface.Graphic.Background;
 using UserInterface.Assets;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using UserInterface.Logic;
 using Game.Data;
-using Ixtarex.Engine.UI.Flash.Utils;
-using UserInterface.Flip;
 using UserInterface.Managers;
 using Ixtarex.Aspects;
 
@@ -69,12 +64,12 @@ namespace UserInterface.Menus.Racing
             _rewardQuantity.FontName = "rajdhani_semibold";
             _rewardQuantity.TextColor = 3814706u;
             _rewardQuantity.Name = "_rewardQuantity";
-            _rewardQuantity.VAlign = TextFormatVAlign.BOTTOM;
-            _rewardQuantity.Align = TextFormatAlign.CENTER;
+            _rewardQuantity.VAlign = TextFormatVAlign.Bottom;
+            _rewardQuantity.Align = TextFormatAlign.Center;
             _rewardQuantity.Width = base.AnchorBounds.Width;
             _rewardQuantity.FontSize = 65;
             _rewardQuantity.Height = 75.0f;
-            _rewardQuantity.AntiSpillType = AntiSpillType.SOFT;
+            _rewardQuantity.AntiSpillType = AntiSpillType.None;
             _rewardQuantity.HtmlText = "X300";
             AddChild(_rewardQuantity);
             // Y is computed from TextHeight after the text and font size are set, so the label
@@ -85,12 +80,12 @@ namespace UserInterface.Menus.Racing
             _recommandedPR.FontName = "rajdhani_semibold";
             _recommandedPR.TextColor = 3814706u;
             _recommandedPR.Name = "_recommandedPR";
-            _recommandedPR.VAlign = TextFormatVAlign.BOTTOM;
-            _recommandedPR.Align = TextFormatAlign.CENTER;
+            _recommandedPR.VAlign = TextFormatVAlign.Bottom;
+            _recommandedPR.Align = TextFormatAlign.Center;
             _recommandedPR.Width = base.AnchorBounds.Width;
             _recommandedPR.FontSize = 30;
             _recommandedPR.Height = 75.0f;
-            _recommandedPR.AntiSpillType = AntiSpillType.SOFT;
+            _recommandedPR.AntiSpillType = AntiSpillType.None;
             _recommandedPR.HtmlText = "X300";
             AddChild(_recommandedPR);
             // Placed 10 units above the bottom, below the reward amount, using the height of its

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -13,21 +12,21 @@ using Ixtarex.Engine.UI.Sprites;
 using Game;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.PlayerProfile;
-using Game.Components.TransmittableEvents.PurchaseEvents;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Progression;
 using Game.Utils.Extensions;
 
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
 using UserInterface.Menus.CarCenter;
-using UserInterface.Menus.Racing.Garage;
 using UserInterface.Menus.Shop;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
+using UserInterface.Bridges;
+using Game.Utils;
 
 namespace UserInterface.Menus.Racing
 {
@@ -100,8 +99,8 @@ namespace UserInterface.Menus.Racing
             //Create window
             Vector2 windowSize = MenuUtils.GetMenuSize(viewport, 0, 0);
             _window = new TopBarWindow(windowSize.X, windowSize.Y, "menu.RACING_CAMPAIGN".LocString(), TopBarWindow.Style.LargeMenu, 0, false, false);
-            _window.AnchorReference = AnchorReference.Self;
-            _window.HAnchor = HorizontalAnchor.CenterLeft;
+            _window.AnchorReference = AnchorReference.Parent;
+            _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Center;
             _window.Name = "window";
             centerContainer.AddChild(_window);
@@ -216,8 +215,8 @@ namespace UserInterface.Menus.Racing
         {
             _footer = new ContainerControl();
             _footer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width, _footerHeight);
-            _footer.AnchorReference = AnchorReference.Self;
-            _footer.HAnchor = HorizontalAnchor.CenterLeft;
+            _footer.AnchorReference = AnchorReference.Parent;
+            _footer.HAnchor = HorizontalAnchor.Center;
             _footer.VAnchor = VerticalAnchor.Bottom;
             _footer.Padding = new Borders(0, 0, 20, 0);
             _window.content.AddChild(_footer);
@@ -398,7 +397,7 @@ namespace UserInterface.Menus.Racing
         {
             // -1 marks that no car detail is open.
             _currentCarIndex = -1;
-            Interactions?.StateChanged(Game.Tutorial.MenusTypes.CarProjectDetails, MenuInteractions.MenuStates.Hidden);
+            Interactions?.StateChanged(Game.Tutorial.MenusTypes.CarProjectDetail, MenuInteractions.MenuStates.Hidden);
 
             _carDetails.Hide();
 
@@ -440,7 +439,7 @@ namespace UserInterface.Menus.Racing
                 _carDetails.ShowUpgrade();
             }
 
-            Interactions?.StateChanged(Game.Tutorial.MenusTypes.CarProjectDetails, MenuInteractions.MenuStates.Shown);
+            Interactions?.StateChanged(Game.Tutorial.MenusTypes.CarProjectDetail, MenuInteractions.MenuStates.Shown);
 
             // The details view is full screen, so the layers beneath it are hidden; CloseDetails
             // shows them again.
@@ -534,7 +533,7 @@ namespace UserInterface.Menus.Racing
                 stageSelected.carId = carSelected.CarID;
                 stageSelected.chapterId = raceChapter.RaceChapterID;
                 stageSelected.raceIndex = race.Index;
-                stageSelected.racingMode = RacingProgression.RacingMode.Career;
+                stageSelected.racingMode = race.RacingMode;
 
                 proc.LaunchRace(stageSelected);
             }

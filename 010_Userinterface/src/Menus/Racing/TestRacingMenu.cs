@@ -12,6 +12,7 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Racing
 {
@@ -75,10 +76,10 @@ namespace UserInterface.Menus.Racing
 
             var overStateBack = new Sprite();
             var arrowBase = new Controls.BitmapBase(Assets.common.btn_back, false);
-            Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(arrowBase, 0x00000000, 0.2f);
+            UserInterface.Utilities.Colorize.Tint(arrowBase, 0x00000000, 0.2f);
             overStateBack.AddChild(arrowBase);
 
-            _backButton = new Widgets.FancyButton(200, 200, upStateBack, overStateBack, overStateBack, padding: 20);
+            _backButton = new Widgets.FancyButton(200, 200, upStateBack, overStateBack, overStateBack, hitOvershoot: 20);
             AddChild(_backButton);
 
             // Adding toggle for simulation
@@ -158,8 +159,8 @@ namespace UserInterface.Menus.Racing
             // inside the state's bounds.
             label.X = 68;
             label.Align = TextFormatAlign.Center;
-            label.VAlign = TextFormatVAlign.Middle;
-            label.AntiSpillType = AntiSpillType.TextAntiSpillX3;
+            label.VAlign = TextFormatVAlign.Center;
+            label.AntiSpillType = AntiSpillType.None;
             label.FontSize = 35;
             label.Width = width - 68;
             label.Height = height;
@@ -184,7 +185,7 @@ namespace UserInterface.Menus.Racing
             var container = new ContainerControl();
             container.AnchorBounds = bound;
             container.HAnchor = HorizontalAnchor.Center;
-            container.AnchorReference = AnchorReference.LocalSpace;
+            container.AnchorReference = AnchorReference.Parent;
             container.VAnchor = vAnchor;
             container.Padding = padding;
             AddChild(container);

@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
-using Ixtarex.Engine.UI.Components.Container;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Input;
 
@@ -21,19 +20,10 @@ using System.Linq;
 
 using Game.Data;
 using Game.Data.Cars;
-using Game.Managers;
 using Game.Utils;
 using Game.Utils.TokenTables;
-using Game.Utils.UnityUI;
 using Game.Utils.Extensions;
-using Game.Data.Upgrading;
-using Game.Utils.Extensions.GameMetricsExt;
-using Game.Utils.PlayerProfile;
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Player;
-using Game.Managers.notifications;
-using Game.Utils.New_Notification_system;
-using Game.Components.MarketDataComponent;
 using Game.Components.Gameplay.MiniGames.racing;
 
 namespace UserInterface.Menus.Racing 
@@ -488,7 +478,7 @@ namespace UserInterface.Menus.Racing
             HorizontalLayout hLayout = new HorizontalLayout();
             hLayout.HSpacing = _itemsSpacing;
             hLayout.HAnchor = HorizontalAnchor.Right;
-            hLayout.VAnchor = VerticalAnchor.Middle;
+            hLayout.VAnchor = VerticalAnchor.Center;
 
             var innerBounds = new Rectangle(0, 0, _raceContainer.AnchorBounds.Width - 250, _raceContainer.AnchorBounds.Height);
             var outerBounds = new Rectangle(-100, 0, _raceContainer.AnchorBounds.Width - 100, _raceContainer.AnchorBounds.Height);
@@ -549,7 +539,7 @@ namespace UserInterface.Menus.Racing
 
             RacingProgression rp = GameApplication.Instance.World.GetRacingProgression();
             var raceInfo = rp.GetRaceInformations(_raceChapter.RaceChapterID, e.ItemIndex);
-            var reward = rp.GetRaceReward(ref raceInfo, RacingProgression.RaceProg.RaceTrophy.MY_TIME, null);
+            var reward = rp.GetRaceReward(ref raceInfo, RacingProgression.RaceProg.RaceTrophy.Completition, null);
             racingEntry.SetRewards(reward);
             racingEntry.SetContent(_raceChapter.RaceChapterID, e.ItemIndex, _lastRaceCompleted);
             // The two flags mark the first and last entries of the chapter.
@@ -588,7 +578,7 @@ namespace UserInterface.Menus.Racing
             _tintScreenColor.Width = _carContainer.AnchorBounds.Width;
             _tintScreenColor.Height = _carContainer.AnchorBounds.Height;
             _carContainer.AddChild(_tintScreenColor);
-            _tintScreenColor.BlendMode = BlendMode.HardLight;
+            _tintScreenColor.BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode.HardLight;
 
             _carImage = new Sprite();
 			_carImage.Name = "_carImage";
@@ -620,7 +610,7 @@ namespace UserInterface.Menus.Racing
             _prRecommendedLabel.FontName = "rajdhani_semibold";
             _prRecommendedLabel.TextColor = 0xB8F1FF;
             _prRecommendedLabel.Align = TextFormatAlign.Center;
-            _prRecommendedLabel.VAlign = TextFormatVAlign.Middle;
+            _prRecommendedLabel.VAlign = TextFormatVAlign.Center;
             _prRecommendedLabel.MouseEnabled = false;
             _prRecommendedLabel.Text = "menu.CURRENT_PR".LocString();
             _prRecommendedLabel.Y = 5;
@@ -634,7 +624,7 @@ namespace UserInterface.Menus.Racing
             _prValue.FontName = "rajdhani_semibold";
             _prValue.TextColor = 0xCFFEAE;
             _prValue.Align = TextFormatAlign.Center;
-            _prValue.VAlign = TextFormatVAlign.Middle;
+            _prValue.VAlign = TextFormatVAlign.Center;
             _prValue.MouseEnabled = false;
             _prValue.Text = "30 000 PR";
             _prValue.Y = _prRecommendedLabel.Height - 5;
@@ -662,7 +652,7 @@ namespace UserInterface.Menus.Racing
             _footerLabel.FontName = "Raleway_SemiBoldItalic";
             _footerLabel.TextColor = 0xD9E9F6;
             _footerLabel.Align = TextFormatAlign.Left;
-            _footerLabel.VAlign = TextFormatVAlign.Middle;
+            _footerLabel.VAlign = TextFormatVAlign.Center;
             _footerLabel.MouseEnabled = false;
             _footerLabel.Text = "TRIALS";
             _footerLabel.X = 80;
@@ -676,7 +666,7 @@ namespace UserInterface.Menus.Racing
             _footerCarName.FontName = "Raleway_SemiBoldItalic";
             _footerCarName.TextColor = 0xD9E9F6;
             _footerCarName.Align = TextFormatAlign.Left;
-            _footerCarName.VAlign = TextFormatVAlign.Middle;
+            _footerCarName.VAlign = TextFormatVAlign.Center;
             _footerCarName.Text = "FERRARI ITALIA";
             _footerCarName.MouseEnabled = false;
             _footerCarName.X = 70;
@@ -772,9 +762,9 @@ namespace UserInterface.Menus.Racing
             _lockedText.Width = AnchorBounds.Width;
             _lockedText.FontName = "Raleway_SemiBoldItalic";
             _lockedText.TextColor = 0x4D5154;
-            _lockedText.AntiSpillType = AntiSpillType.On;
+            _lockedText.AntiSpillType = AntiSpillType.None;
             _lockedText.Align = TextFormatAlign.Left;
-            _lockedText.VAlign = TextFormatVAlign.Middle;
+            _lockedText.VAlign = TextFormatVAlign.Center;
             _lockedText.Text = "FERRARI ITALIA";
             _lockedText.MouseEnabled = false;
             _lockedContainer.AddChild(_lockedText);
@@ -816,13 +806,13 @@ namespace UserInterface.Menus.Racing
                 textField.FontName = "rajdhani_semibold";
                 textField.TextColor = 0x2A3747;
                 textField.Align = TextFormatAlign.Left;
-                textField.VAlign = TextFormatVAlign.Middle;
+                textField.VAlign = TextFormatVAlign.Center;
                 textField.Name = "Label";
                 textField.FontSize = 40;
                 textField.X = 30.0f;
                 textField.Width = button.AnchorBounds.Width;
                 textField.Height = button.AnchorBounds.Height;
-                textField.AntiSpillType = AntiSpillType.On;
+                textField.AntiSpillType = AntiSpillType.None;
                 textField.HtmlText = text;
                 button.additionalContent.AddChild(textField);
             }
@@ -831,12 +821,12 @@ namespace UserInterface.Menus.Racing
             cost.FontName = "rajdhani_semibold";
             cost.TextColor = 0x2A3747;
             cost.Align = TextFormatAlign.Right;
-            cost.VAlign = TextFormatVAlign.Middle;
+            cost.VAlign = TextFormatVAlign.Center;
             cost.Name = "Label";
             cost.FontSize = 40;
             cost.Width = button.AnchorBounds.Width - _carImageOffset;
             cost.Height = button.AnchorBounds.Height;
-            cost.AntiSpillType = AntiSpillType.On;
+            cost.AntiSpillType = AntiSpillType.None;
             button.additionalContent.AddChild(cost);
 
             icon = new BitmapBase();

@@ -11,22 +11,13 @@ using Ixtarex.Engine.UI.Sprites;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data;
 using Game.Utils.TokenTables;
-using UserInterface.Common.Display;
-using UserInterface.Common.Formatters;
-using UserInterface.Common.Sequences.Transitions;
-using UserInterface.Common.Sequences.Transitions.Duo;
-using UserInterface.Common.Sequences.Transitions.Entity;
 using UserInterface.Controls;
 using RaceChapter = Game.Data.RaceChapter;
-using UserInterface.Utils.Animation;
 using Game.Utils.Extensions;
 using System.Windows;
-using Wui.Core.EngineEvent;
 using Game.Utils;
 using Game.Components.Gameplay.MiniGames;
-using Game.Components.SaveGame.Adventures;
-using Game.Components.Cars;
-using Ixtarex.Engine.Math.Vector;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Racing
 {
@@ -260,7 +251,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_currentRaceLabel",
                 FontSize = 25,
                 Width = AnchorBounds.Width - _currentRaceLabelMargin,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "Raleway_SemiBoldItalic",
                 TextColor = 0xD9E8F2,
                 Align = TextFormatAlign.Left,
@@ -278,7 +269,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_raceNumber",
                 FontSize = 45,
                 Width = AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
                 Align = TextFormatAlign.Right,
@@ -294,7 +285,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_recommendedLabel",
                 FontSize = 25,
                 Width = AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FF,
                 Align = TextFormatAlign.Right,
@@ -310,7 +301,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_prValue",
                 FontSize = 30,
                 Width = AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xBFFB00,
                 Align = TextFormatAlign.Right,
@@ -339,7 +330,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_raceNumberNext",
                 FontSize = 40,
                 Width = AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xC4547A,
                 Align = TextFormatAlign.Right,
@@ -356,7 +347,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_recommendedLabelNext",
                 FontSize = 25,
                 Width = AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FF,
                 Align = TextFormatAlign.Right,
@@ -372,7 +363,7 @@ namespace UserInterface.Menus.Racing
                 Name = "_prValueNext",
                 FontSize = 30,
                 Width = AnchorBounds.Width,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xC4547A,
                 Align = TextFormatAlign.Right,
@@ -401,7 +392,7 @@ namespace UserInterface.Menus.Racing
                 FontSize = 30,
                 Width = AnchorBounds.Width,
                 Height = 50,
-                AntiSpillType = AntiSpillType.Right,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x2C2E3D,
                 Align = TextFormatAlign.Right,
@@ -437,7 +428,7 @@ namespace UserInterface.Menus.Racing
                 FontSize = 25,
                 Width = 170,
                 Height = _currencyRewardContainer.AnchorBounds.Height,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
                 Align = TextFormatAlign.Left,
@@ -463,7 +454,7 @@ namespace UserInterface.Menus.Racing
                 Height = _currencyRewardContainer.AnchorBounds.Height,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
-                AntiSpillType = AntiSpillType.Right,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,
@@ -501,7 +492,7 @@ namespace UserInterface.Menus.Racing
                 FontSize = 20,
                 Width = 170,
                 Height = rewardContainer.AnchorBounds.Height,
-                AntiSpillType = AntiSpillType.Vertical,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
                 Align = TextFormatAlign.Left,
@@ -527,7 +518,7 @@ namespace UserInterface.Menus.Racing
                 Height = rewardContainer.AnchorBounds.Height,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
-                AntiSpillType = AntiSpillType.Right,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Bottom,
                 MouseEnabled = false,

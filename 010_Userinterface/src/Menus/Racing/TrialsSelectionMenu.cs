@@ -9,18 +9,15 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Input;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Aspects;
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Controls;
-using UserInterface.Data;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.Racing;
 using UserInterface.Menus.Shop;
-using UserInterface.Menus.WorldMap;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using Game;
@@ -36,6 +33,7 @@ using Game.Utils.Extensions;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Utilities;
+using UserInterface.Bridges;
 
 namespace UserInterface.Menus.Racing
 {
@@ -88,7 +86,7 @@ namespace UserInterface.Menus.Racing
 
 			var size = MenuUtils.GetMenuSize(local, 0, 0);
 			_window = new TopBarWindow(size.X, size.Y, "menu.RACING_CAMPAIGN".LocString(), TopBarWindow.Style.LargeMenu, 0f, false, false, "");
-			_window.AnchorReference = AnchorReference.AnchorPlusBborders;
+			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
 			_window.VAnchor = VerticalAnchor.Center;
 			_window.Name = "window";
@@ -140,7 +138,7 @@ namespace UserInterface.Menus.Racing
 		{
 			_footer = new ContainerControl();
 			_footer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width, _footerHeight);
-			_footer.AnchorReference = AnchorReference.AnchorPlusBborders;
+			_footer.AnchorReference = AnchorReference.Parent;
 			_footer.HAnchor = HorizontalAnchor.Center;
 			_footer.VAnchor = VerticalAnchor.Bottom;
 			_footer.Padding = new Ixtarex.Engine.UI.Flash.Geom.Borders(0, 0, 20, 0);
@@ -340,7 +338,7 @@ namespace UserInterface.Menus.Racing
 			// Pre-increment then modulo wraps forward, for example with 3 reports index 2 goes to
 			// 0; an empty list makes this divide by zero.
 			_currentCarIndex = ++_currentCarIndex % _projectReports.Count;
-			_carDetails.SetContent(_projectReports[_currentCarIndex]);
+			_carDetails.SetContent(_projectReports[_currentCarIndex], false, GameDll.World.GetPlayerProfile().Level);
 		}
 
 		private void SelectPrevious()
@@ -348,7 +346,7 @@ namespace UserInterface.Menus.Racing
 			--_currentCarIndex;
 			// Wraps backward to the last report, for example with 3 reports index 0 goes to 2.
 			if (_currentCarIndex < 0) _currentCarIndex = _projectReports.Count - 1;
-			_carDetails.SetContent(_projectReports[_currentCarIndex]);
+			_carDetails.SetContent(_projectReports[_currentCarIndex], false, GameDll.World.GetPlayerProfile().Level);
 		}
 
 		private void CloseDetails()
@@ -371,7 +369,7 @@ namespace UserInterface.Menus.Racing
 			// FirstOrDefault gives null when no car info matches the chapter's car, and that null
 			// is passed straight to SetContent.
 			var projectReport = _projectReports.FirstOrDefault(rp => rp.Data.Id == item.CarData.Id);
-			_carDetails.SetContent(projectReport);
+			_carDetails.SetContent(projectReport, false, GameDll.World.GetPlayerProfile().Level);
 			_carDetails.Show();
 
 			// The upgrade view is offered only for unlocked chapters; a locked chapter shows the
@@ -498,7 +496,7 @@ namespace UserInterface.Menus.Racing
 					carId = carSelected.CarID,
 					chapterId = raceChapter.RaceChapterID,
 					raceIndex = race.Index,
-					racingMode = RacingProgression.RacingMode.Campaign
+					racingMode = race.RacingMode
 				};
 				racingProgression.LaunchRace(config);
 			}

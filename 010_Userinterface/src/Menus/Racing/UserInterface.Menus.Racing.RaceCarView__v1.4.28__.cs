@@ -1,21 +1,13 @@
 using System.Collections.Generic;
 using Ixtarex.Util;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.Serialization;
-using Ixtarex.VSSFramework;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.Graphics;
-using Ixtarex.Engine.Graphics.InstancedRendering;
-using Ixtarex.Engine.Debug;
-using Ixtarex.Engine.Scene3D;
-using Ixtarex.Engine.Scene2D;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Atlas;
-using Ixtarex.Engine.UI.Managers;
 using Ixtarex.Aspects;
 
 namespace UserInterface.Menus.Racing
@@ -121,7 +113,7 @@ namespace UserInterface.Menus.Racing
 			this._carName.Width = base.AnchorBounds.Width;
 			this._carName.FontSize = 65;
 			this._carName.Height = 75f;
-			this._carName.AntiSpillType = AntiSpillType.Shrink;
+			this._carName.AntiSpillType = AntiSpillType.Squeeze;
 			this._carName.HtmlText = "X300";
 			base.AddChild(this._carName);
 			// The sample text is set before measuring, so TextHeight is defined; the name sits 20

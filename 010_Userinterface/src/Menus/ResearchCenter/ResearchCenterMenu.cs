@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Game.Localization;
-using Game.Components.Economy;
-using Game.Components.ResearchCenter;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Progression;
 using Game.Utils;
@@ -99,7 +96,7 @@ namespace UserInterface.Menus.ResearchCenter
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out int value))
 			{
 				// Unknown names go to MenuBase with the level raised by one.
-				return MenuBase.cxy(fastTokenKey, level + 1);
+				return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			}
 
 			else
@@ -173,8 +170,8 @@ namespace UserInterface.Menus.ResearchCenter
 			ResearchView.height = _window.content.AnchorBounds.Height - 60 * 2; // Content height - vertical margins, so that items would overlap vertically parent view
 			Ixtarex.Engine.UI.Layout.HorizontalLayout layout = new Ixtarex.Engine.UI.Layout.HorizontalLayout();
 			layout.HSpacing = _itemsSpacing;
-			layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Justified;
-			layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Justified;
+			layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Stretch;
+			layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Stretch;
 
 			// Inner view - items are positioted in it
 			Rectangle innerViewport = new Rectangle(
@@ -220,7 +217,7 @@ namespace UserInterface.Menus.ResearchCenter
 			_hintText.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
 			_hintText.VAlign =  Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Middle;
 			_hintText.MouseEnabled = false;
-			_hintText.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Top;
+			_hintText.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
 
 			_hintText.X = 35;
 			_hintText.Y = 25;

@@ -1,6 +1,4 @@
 using Game;
-using Game.Resource;
-using Ixtarex.Engine.Audio;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -101,7 +99,7 @@ namespace UserInterface.Menus.ResearchCenter
 			taskLabel.FontName = "rajdhani_semibold";
 			taskLabel.Align = TextFormatAlign.Left;
 			taskLabel.VAlign = TextFormatVAlign.TOP;
-			taskLabel.AntiSpillType = AntiSpillType.BLURRED;
+			taskLabel.AntiSpillType = AntiSpillType.None;
 			taskLabel.TextColor = 0xFFFFFF;
 			taskLabel.FontSize = 40;
 			taskLabel.Text = task.Message;
@@ -218,7 +216,7 @@ namespace UserInterface.Menus.ResearchCenter
 			label.Align = TextFormatAlign.Left;
 			label.VAlign = TextFormatVAlign.CENTER;
 			label.FontSize = 40;
-			label.AntiSpillType = AntiSpillType.BLURRED;
+			label.AntiSpillType = AntiSpillType.None;
 			label.Text = "menu.START_RESEARCH_BUTTON".LocString();
 			label.X = 25;
 			button.AddChild(label);

@@ -132,7 +132,7 @@ namespace UserInterface.Menus.ResearchCenter
 			_carMakeName.FontName = "Raleway_SemiBoldItalic";
 			_carMakeName.Align = TextFormatAlign.LEFT;
 			_carMakeName.VAlign = TextFormatVAlign.BOTTOM;
-			_carMakeName.AntiSpillType = AntiSpillType.SIMPLE;
+			_carMakeName.AntiSpillType = AntiSpillType.None;
 			_carMakeName.TextColor = 0xFFFFFF;
 			_carMakeName.FontSize = 35;
 			_carMakeName.Text = "CAR MAKE NAME";
@@ -144,7 +144,7 @@ namespace UserInterface.Menus.ResearchCenter
 			_carName.FontName = "Raleway_SemiBoldItalic";
 			_carName.Align = TextFormatAlign.LEFT;
 			_carName.VAlign = TextFormatVAlign.BOTTOM;
-			_carName.AntiSpillType = AntiSpillType.SIMPLE;
+			_carName.AntiSpillType = AntiSpillType.None;
 			_carName.TextColor = 0xFFFFFF;
 			_carName.FontSize = 40;
 			_carName.Text = "CAR NAME";
@@ -364,7 +364,7 @@ namespace UserInterface.Menus.ResearchCenter
 			_timeleft.FontName = "rajdhani_semibold";
 			_timeleft.Align = TextFormatAlign.CENTER;
 			_timeleft.VAlign = TextFormatVAlign.BOTTOM;
-			_timeleft.AntiSpillType = AntiSpillType.SIMPLE;
+			_timeleft.AntiSpillType = AntiSpillType.None;
 			_timeleft.TextColor = 0xFFFFFF;
 			_timeleft.FontSize = 45;
 			_researchingPanel.AddChild(_timeleft);
@@ -377,7 +377,7 @@ namespace UserInterface.Menus.ResearchCenter
 			_researchEndsIn.FontName = "rajdhani_semibold";
 			_researchEndsIn.Align = TextFormatAlign.CENTER;
 			_researchEndsIn.VAlign = TextFormatVAlign.BOTTOM;
-			_researchEndsIn.AntiSpillType = AntiSpillType.SIMPLE;
+			_researchEndsIn.AntiSpillType = AntiSpillType.None;
 			_researchEndsIn.TextColor = 0xC9D1D5;
 			_researchEndsIn.FontSize = 35;
 			_researchEndsIn.Text = LocStringExtensions.LocString("menu.RESEARCH_ENDS_IN_TITLE");
@@ -413,7 +413,7 @@ namespace UserInterface.Menus.ResearchCenter
 			_unlocksAtLevel.FontName = "rajdhani_semibold";
 			_unlocksAtLevel.Align = TextFormatAlign.LEFT;
 			_unlocksAtLevel.VAlign = TextFormatVAlign.CENTER;
-			_unlocksAtLevel.AntiSpillType = AntiSpillType.SIMPLE;
+			_unlocksAtLevel.AntiSpillType = AntiSpillType.None;
 			_unlocksAtLevel.TextColor = 0x4D5053;
 			_unlocksAtLevel.FontSize = 35;
 			_unlocksAtLevel.Text = "level 99";
@@ -423,7 +423,7 @@ namespace UserInterface.Menus.ResearchCenter
             _lockIcon.Height = 30;
             _lockIcon.ScaleX = _lockIcon.ScaleY;
 
-			Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(_lockIcon, 0x4D5053, 1f);
+			UserInterface.Utilities.Colorize.Tint(_lockIcon, 0x4D5053, 1f);
 			_lockedPanel.AddChild(_lockIcon);
 
 

@@ -5,13 +5,10 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
-using Ixtarex.Engine.Assets;
 using Ixtarex.Engine;
-using Ixtarex.Engine.PlatformService;
 using System;
 using System.Collections.Generic;
 using Game.Social;
-using Game.Social.SNS;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Game.Utils;
@@ -22,21 +19,12 @@ using Game.Components.Audio;
 using Game.Components.Legal;
 using Game.Components.PlayerProfile;
 using Game.Components.Settings;
-using Game.Components.Fidu;
-using Game.Components.Quests;
-using Game.Components.Quests.Specializations;
-using Game.Login;
-using Game.Stores;
-using Game.Global;
-using Game.Global.Tooltips;
-using Game.Widgets;
-using Ixtarex.Engine.Tween;
 using UserInterface.Animations;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Utilities;
 using UserInterface.Components.Generic;
-using Ixtarex.Engine.UI.Animation.Tween;
+using CheckBox = UserInterface.Components.Generic.CheckBox;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine.UI.Diagnostics;
 using Game.Utils.Extensions;
@@ -174,7 +162,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Right,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Edge,
+				AntiSpillType = AntiSpillType.None,
 				StringID = "settings.GENERAL_VFX",
 				FontSize = 50,
 			};
@@ -201,7 +189,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Right,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Edge,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 50,
 				StringID = "settings.GENERAL_BGM",
 			};
@@ -226,7 +214,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Right,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Edge,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 50,
 				StringID = "menu.ACCELERATION",
 			};
@@ -278,7 +266,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Left,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Edge,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 30,
 				StringID = "settings.DAILY_QUEST_SHOW_ON_BOOT",
 			};
@@ -326,7 +314,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Left,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Center,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 30,
 				StringID = "settings.GENERAL_ENABLE_NOTIFICATION",
 			};
@@ -373,7 +361,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Left,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Center,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 30,
 				StringID = "settings.GENERAL_FPS_LIMITATION",
 			};
@@ -393,7 +381,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Center,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Center,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 30
 			};
 
@@ -433,13 +421,13 @@ namespace UserInterface.Menus.Setting
 			// Only one platform-specific button is created per platform. The unused fields stay
 			// null, and UpdateStatusAllButton reads each one only under the same platform check,
 			// or, for the Microsoft button, a null check.
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WINDOWS_PHONE)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP)
 			{
 				_microsofrGraphBtn = MenuUtils.CreateNineSliceButton(300, 80, "Menus/assets/png/" + Assets.settings.bg_btn, "menu.SNS_LOGIN_BUTTON", 30, 0xFFFFFF, TextFormatAlign.Center, "Menus/assets/png/" + Assets.friends.icon_msgraph, _subLayoutDistance, 0f, 20, false, true, "menu.SNS_LOGIN_BUTTON");
 				_microsofrGraphBtn.onClick += MicrosoftGraphBtnOnClick;
 				_socialLayout.AddChild(_microsofrGraphBtn);
 			}
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.ANDROID)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
 			{
 				// This icon path is passed without the "Menus/assets/png/" prefix that the other
 				// buttons use.
@@ -447,7 +435,7 @@ namespace UserInterface.Menus.Setting
 				_googlePlayGameBtn.onClick += GooglePlayGameBtnOnClick;
 				_socialLayout.AddChild(_googlePlayGameBtn);
 			}
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.IOS)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS)
 			{
 				// The Game Center button is display only. It never gets a click handler, and
 				// UpdateStatusAllButton only switches its tint between desaturated when logged out
@@ -615,7 +603,7 @@ namespace UserInterface.Menus.Setting
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.Center,
 				VAlign = TextFormatVAlign.Middle,
-				AntiSpillType = AntiSpillType.Center,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 50,
 				StringID = text,
 			};
@@ -653,7 +641,7 @@ namespace UserInterface.Menus.Setting
 		/// </summary>
 		private void UpdateStatusAllButton(bool connected)
 		{
-			if (!this._social.IsLoggedUser(SnsBridge.FacebookBridge))
+			if (!this._social.IsLoggedIn(SnsBridge.Facebook))
 			{
 				this.UpdateStatusButton(_faceBookBtn, "menu.SNS_LOGIN_BUTTON");
 			}
@@ -665,9 +653,9 @@ namespace UserInterface.Menus.Setting
 			// On iOS, _gameCenterBtn is always created when social content exists, so it is
 			// dereferenced directly here. _appleBtn may be null and is handled by
 			// UpdateStatusButton.
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.IOS)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS)
 			{
-				if(!this._social.IsLoggedUser(SnsBridge.GameCenter))
+				if(!this._social.IsLoggedIn(SnsBridge.GameCenter))
 				{
 					_gameCenterBtn.Desaturate();
 				}
@@ -676,7 +664,7 @@ namespace UserInterface.Menus.Setting
 					_gameCenterBtn.ClearFilters();
 				}
 
-				if (!this._social.IsLoggedUser(SnsBridge.AppleSignIn))
+				if (!this._social.IsLoggedIn(SnsBridge.AppleSignIn))
 				{
 					this.UpdateStatusButton(_appleBtn, "menu.SNS_LOGIN_BUTTON");
 				}
@@ -686,9 +674,9 @@ namespace UserInterface.Menus.Setting
 				}
 			}
 
-			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.ANDROID)
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
 			{
-				if (!this._social.IsLoggedUser(SnsBridge.GooglePlayGamesBridge))
+				if (!this._social.IsLoggedIn(SnsBridge.GameAPI))
 				{
 					this.UpdateStatusButton(_googlePlayGameBtn, "menu.SNS_LOGIN_BUTTON");
 				}
@@ -705,9 +693,8 @@ namespace UserInterface.Menus.Setting
 
 			if(_microsofrGraphBtn != null)
 			{
-				// This uses IsLoggedIn, while the other networks use IsLoggedUser. The click
-				// handler uses the same check, so the label and the action agree.
-				if (!this._social.IsLoggedIn(SnsBridge.MSGraphBridge))
+				// The click handler uses the same check, so the label and the action agree.
+				if (!this._social.IsLoggedIn(SnsBridge.MicrosoftGraph))
 				{
 				   this.UpdateStatusButton(_microsofrGraphBtn, "menu.SNS_LOGIN_BUTTON");
 				}
@@ -749,7 +736,7 @@ namespace UserInterface.Menus.Setting
 			_spinner.Visible = true;
 			// The login state decides whether this click logs in or logs out, so the same button
 			// does both.
-			if (!this._social.IsLoggedUser(SnsBridge.FacebookBridge))
+			if (!this._social.IsLoggedIn(SnsBridge.Facebook))
 			{
 				this._social.LoginToFacebook();
 			}
@@ -762,7 +749,7 @@ namespace UserInterface.Menus.Setting
 		private void MicrosoftGraphBtnOnClick()
 		{
 			_spinner.Visible = true;
-			if (!this._social.IsLoggedIn(SnsBridge.MSGraphBridge))
+			if (!this._social.IsLoggedIn(SnsBridge.MicrosoftGraph))
 			{
 				this._social.LoginToMicrosoft();
 			}
@@ -775,7 +762,7 @@ namespace UserInterface.Menus.Setting
 		private void GooglePlayGameBtnOnClick()
 		{
 			_spinner.Visible = true;
-			if (!this._social.IsLoggedUser(SnsBridge.GooglePlayGamesBridge))
+			if (!this._social.IsLoggedIn(SnsBridge.GameAPI))
 			{
 				this._social.LoginToGooglePlayGames();
 			}
@@ -788,7 +775,7 @@ namespace UserInterface.Menus.Setting
 		private void AppleSignInGameBtnOnClick()
 		{
 			_spinner.Visible = true;
-			if (!this._social.IsLoggedUser(SnsBridge.AppleSignIn))
+			if (!this._social.IsLoggedIn(SnsBridge.AppleSignIn))
 			{
 				this._social.LoginToAppleSignIn();
 			}

@@ -5,7 +5,7 @@ using System.Text;
 using Game;
 using Game.Components;
 using Game.Components.Utils;
-using Game.Gui;
+using Ixtarex.Engine.UI.Controls;
 using Game.Utils;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
@@ -13,7 +13,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework;
+using Game.Tutorial;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.Setting.Tabs;
@@ -26,6 +26,7 @@ using Enum = System.Enum;
 using tabChange = UserInterface.Widgets.TabsContainer.OnTabChanged;
 using UserInterface.Bridges.Setting;
 using UserInterface.Bridges;
+using Ixtarex.Engine.UI.Sprites;
 
 namespace UserInterface.Menus.Setting
 {
@@ -118,7 +119,7 @@ namespace UserInterface.Menus.Setting
             Vector2 menuSize = MenuUtils.GetMenuSize(myViewport, 0f, 0f);
             _window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.Setting".LocString(), TopBarWindow.Style.LargeMenu)
             {
-                AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.ENTIRE_MAP,
+                AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport,
                 HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER,
                 VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER
             };
@@ -194,7 +195,7 @@ namespace UserInterface.Menus.Setting
             // On UWP with keyboard interaction, one extra slot is counted for the control-scheme
             // tab added at the end of this method. Without it, the tab buttons would be too wide
             // for the bar.
-            var nbTabs = (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP && GameApplication.Instance.GetSystem<InputManager>().GetDeviceInteractionType() == InputManager.DeviceInteractionType.Keyboard)
+            var nbTabs = (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP && GameApplication.Instance.GetSystem<InputManager>().GetDeviceInteractionType() == InputManager.DeviceInteractionType.TouchAndMouseKeyboard)
                          ? listTab.Count + 1 : listTab.Count;
 
             // The tab bar width, minus the close button, is shared evenly. For example, with 1500
@@ -244,7 +245,7 @@ namespace UserInterface.Menus.Setting
 
             // This must match the condition used for nbTabs above. Otherwise the button widths no
             // longer add up to the bar width.
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP && GameApplication.Instance.GetSystem<InputManager>().GetDeviceInteractionType() == InputManager.DeviceInteractionType.Keyboard)
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP && GameApplication.Instance.GetSystem<InputManager>().GetDeviceInteractionType() == InputManager.DeviceInteractionType.TouchAndMouseKeyboard)
             {
                 UWPControlSchemeTab _tabUWPControlScheme = new UWPControlSchemeTab(Root, _window);
                 Toggle tabControlScheme = CreateTabButton(_tabButtonWidth, _tabButtonHeight, "settings.OPTION_CONTROL_SCHEME_SELECTION");
@@ -309,12 +310,12 @@ namespace UserInterface.Menus.Setting
             {
                 // The nine-slice is widened by its side inset and moved left by the same amount,
                 // so the left edge of the art sits outside the button.
-                box = new NineSliceSprite(bgImg, width + 50, height, top: 0, left: 50, bottom: 0, right: 50);
+                box = new NineSliceSprite(bgImg, width + 50, height, borderTop: 0, borderLeft: 50, borderBottom: 0, borderRight: 50);
                 box.X = -50;
             }
             else
             {
-                box = new NineSliceSprite(bgImg, width + 20, height, top: 0, left: 20, bottom: 0, right: 20);
+                box = new NineSliceSprite(bgImg, width + 20, height, borderTop: 0, borderLeft: 20, borderBottom: 0, borderRight: 20);
                 box.X = -20;
             }
 
@@ -333,7 +334,7 @@ namespace UserInterface.Menus.Setting
                 X = 68,
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Middle,
-                AntiSpillType = AntiSpillType.ALL_SIDES,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = 35,
                 Width = width - 68,
                 Height = _tabButtonHeight,

@@ -2,7 +2,7 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls;
-using UserInterface.Utilities.ShopUtils;
+using static UserInterface.Utilities.ShopUtils;
 
 namespace UserInterface.Menus.Shop
 {

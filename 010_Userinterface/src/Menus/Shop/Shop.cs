@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Components.Gameplay;
-using Game.Components.Localization;
 using Game.Components.PlayerProfile;
 using Game.Components.Utils;
 using Game.Data;
 using Game.Data.Extensions;
-using Game.GameDll;
-using Game.Managers;
+using static Game.GameDll;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -26,14 +24,14 @@ using UserInterface.Bridges;
 using UserInterface.Bridges.Gameplay;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Controls;
-using UserInterface.Localization;
 using UserInterface.Managers;
 using UserInterface.Menus.HUD;
 using UserInterface.Popups;
 using UserInterface.Utilities;
-using UserInterface.Utilities.ShopUtils;
+using static UserInterface.Utilities.ShopUtils;
 using UserInterface.Widgets;
-using Game.Utils.Debug;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using Game;
 
 namespace UserInterface.Menus.Shop
 {
@@ -282,6 +280,17 @@ namespace UserInterface.Menus.Shop
 			else
 			{
 				Open();
+			}
+		}
+
+		/// <summary>
+		/// The shop slides over the HUD only: any menu pushed over the HUD closes it.
+		/// </summary>
+		void OnMenuStackChanged(object sender, MenuEventArgs e)
+		{
+			if (_isOpened && !(_root?.MenuStack?.Top is HUD.HUD))
+			{
+				Close();
 			}
 		}
 
@@ -582,8 +591,8 @@ namespace UserInterface.Menus.Shop
 
 			// Reopens after a move. After a place or upgrade it reopens only when the current
 			// tab's ReopenShop is nonzero. The tab read is the one selected when the shop closed.
-			bool shouldReopenShop = result == LayoutManagement.MoveResult.Moved
-				|| ((result == LayoutManagement.MoveResult.Placed || result == LayoutManagement.MoveResult.Upgraded)
+			bool shouldReopenShop = result == LayoutManagement.MoveResult.SUCCESS
+				|| ((result == LayoutManagement.MoveResult.PURCHASE_SUCCESS || result == LayoutManagement.MoveResult.SUCCESS)
 					&& _orderedTabs.ElementAt(_tabsContainer.CurrentTab()).ReopenShop != 0);
 
 			if (shouldReopenShop)
@@ -732,7 +741,7 @@ namespace UserInterface.Menus.Shop
 			t.FontSize = 24;
 			t.FontName = "rajdhani_semibold";
 			t.TextColor = color;
-			t.AntiSpillType = AntiSpillType.INSIDE;
+			t.AntiSpillType = AntiSpillType.None;
 			t.Align = TextFormatAlign.Center;
 			t.VAlign = TextFormatVAlign.Top;
 			t.Leading = -15;

@@ -8,9 +8,8 @@ using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Controls.Clips;
 using UserInterface.Utilities;
-using UserInterface.Utilities.ShopUtils;
+using static UserInterface.Utilities.ShopUtils;
 using UserInterface.Widgets;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Controls;
@@ -147,7 +146,7 @@ namespace UserInterface.Menus.Shop
                     _bg.Visible = true;
                     _price.Visible = true;
                     // Decor never shows the owned/max counter.
-                    if (_dataReport.building.Type != Building.EType.DECOR)
+                    if (_dataReport.building.Type != Building.EType.Decoration)
                     {
                         _buildingQuantityContainer.Visible = true;
                     }
@@ -216,7 +215,7 @@ namespace UserInterface.Menus.Shop
 
                     _bg.Visible = true;
                     
-                    if (_dataReport.building.Type != Building.EType.DECOR)
+                    if (_dataReport.building.Type != Building.EType.Decoration)
                     {
                         _buildingQuantityContainer.Visible = true;
                     }
@@ -351,7 +350,7 @@ namespace UserInterface.Menus.Shop
             _buildingName.Multiline = true;
 
             _buildingName.FontSize = 30;
-            _buildingName.AntiSpillType = AntiSpillType.AUTO_CAPS;
+            _buildingName.AntiSpillType = AntiSpillType.None;
             _buildingName.Text = "I HAS TEXT WOW";
             _buildingName.X = 55f;
             // _bg.Height is read here, so _bg must already be created and scaled before this line.
@@ -365,7 +364,7 @@ namespace UserInterface.Menus.Shop
             _timeToBuild.Width = AnchorBounds.Width - 67.5f;
             _timeToBuild.Height = 45f;
 
-            _timeToBuild.FontName = TextAssets.font_rajdhani_semibold;
+            _timeToBuild.FontName = Constants.RAJDHANI_SEMIBOLD;
             _timeToBuild.TextColor = TextColors.BlueLight2;
 
             _timeToBuild.Align = TextFormatAlign.RIGHT;
@@ -373,7 +372,7 @@ namespace UserInterface.Menus.Shop
             _timeToBuild.Filters = TextColors.BlueShadow;
 
             _timeToBuild.FontSize = 38;
-            _timeToBuild.AntiSpillType = AntiSpillType.AUTO_CAPS;
+            _timeToBuild.AntiSpillType = AntiSpillType.None;
             _timeToBuild.Text = "0/3";
             _timeToBuild.MouseEnabled = false;
             _timeToBuild.X = 190f;
@@ -410,20 +409,20 @@ namespace UserInterface.Menus.Shop
             _buildingQuantity.Width = _buildingQuantityContainer.AnchorBounds.Width;
             _buildingQuantity.Height = _buildingQuantityContainer.AnchorBounds.Height;
 
-            _buildingQuantity.FontName = TextAssets.font_rajdhani_semibold;
+            _buildingQuantity.FontName = Constants.RAJDHANI_SEMIBOLD;
             _buildingQuantity.TextColor = TextColors.BlueLight2;
 
             _buildingQuantity.Align = TextFormatAlign.RIGHT;
             _buildingQuantity.VAlign = TextFormatVAlign.CENTER;
 
             _buildingQuantity.FontSize = 38;
-            _buildingQuantity.AntiSpillType = AntiSpillType.AUTO_CAPS;
+            _buildingQuantity.AntiSpillType = AntiSpillType.None;
             _buildingQuantity.Text = "0/3";
             _buildingQuantity.MouseEnabled = false;
 
             _buildingQuantityContainer.AddChild(_buildingQuantity);
 
-            _price = new TextWithIcon(240f, 35f, TextAssets.font_rajdhani_semibold, 40, Assets.currencies.icon_coin, 35f, 15f);
+            _price = new TextWithIcon(240f, 35f, Constants.RAJDHANI_SEMIBOLD, 40, Assets.currencies.icon_coin, 35f, 15f);
             _price.Label.Filters = TextColors.BlueShadow;
             _price.Label.TextColor = TextColors.BlueLight;
 
@@ -453,14 +452,14 @@ namespace UserInterface.Menus.Shop
             _lockedText.Width = AnchorBounds.Width;
             _lockedText.Height = _lockedIco.Height;
 
-            _lockedText.FontName = TextAssets.font_rajdhani_semibold;
+            _lockedText.FontName = Constants.RAJDHANI_SEMIBOLD;
             _lockedText.TextColor = TextColors.Gray;
 
             _lockedText.Align = TextFormatAlign.LEFT;
             _lockedText.VAlign = TextFormatVAlign.CENTER;
 
             _lockedText.FontSize = 35;
-            _lockedText.AntiSpillType = AntiSpillType.AUTO_CAPS;
+            _lockedText.AntiSpillType = AntiSpillType.None;
             _lockedContainer.AddChild(_lockedText);
             _lockedText.MouseEnabled = false;
             _lockedText.X = _lockedIco.X + _lockedIco.Width + 15;
@@ -468,14 +467,14 @@ namespace UserInterface.Menus.Shop
             _maxReached = new TextBase();
             _maxReached.Width = AnchorBounds.Width - 20;
 
-            _maxReached.FontName = TextAssets.font_rajdhani_semibold;
+            _maxReached.FontName = Constants.RAJDHANI_SEMIBOLD;
             _maxReached.TextColor = TextColors.Green;
 
             _maxReached.Align = TextFormatAlign.RIGHT;
             _maxReached.VAlign = TextFormatVAlign.CENTER;
 
             _maxReached.FontSize = 38;
-            _maxReached.AntiSpillType = AntiSpillType.AUTO_CAPS;
+            _maxReached.AntiSpillType = AntiSpillType.None;
             _maxReached.MouseEnabled = false;
 
             AddChild(_maxReached);
@@ -505,7 +504,7 @@ namespace UserInterface.Menus.Shop
             _buildingQuantityContainer.Mask = _imageMask;
             _buildingImage.Mask = _imageMask;
 
-            _notification = new Notification(75f, -1, TextAssets.font_rajdhani_semibold);
+            _notification = new Notification(75f, -1, Constants.RAJDHANI_SEMIBOLD);
             _notification.SetValue("!");
 
             // The badge is placed at the skew offset, which is the card's top-left corner once

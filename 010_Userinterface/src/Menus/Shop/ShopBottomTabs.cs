@@ -1,5 +1,4 @@
 using Game.Data;
-using Game.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -7,10 +6,10 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;
-using UserInterface.Controls.Text;
 using UI = Ixtarex.Engine.UI;
 using Ixtarex.Aspects;
 using static Game.Utils.LocStringExtensions;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Shop
 {
@@ -68,7 +67,7 @@ namespace UserInterface.Menus.Shop
 		public void SetContent(SubMenuType data)
 		{
 			_data = data;
-			Label = LocString(_data.MenuNameID, false);
+			Label = _data.MenuNameID.LocString(false);
 		}
 
 		void Init()
@@ -102,9 +101,9 @@ namespace UserInterface.Menus.Shop
 			_label.FontName = "rajdhani_semibold";
 			_label.TextColor = 0x617B9D;
 			_label.Align = TextFormatAlign.CENTER;
-			_label.VAlign = TextFormatVAlign.VALIGN_BOTTOM;
+			_label.VAlign = TextFormatVAlign.Bottom;
 			_label.FontSize = 38;
-			_label.AntiSpillType = AntiSpillType.Normal;
+			_label.AntiSpillType = AntiSpillType.None;
 			_label.X = _hMargin;
 			AddChild(_label);
 		}

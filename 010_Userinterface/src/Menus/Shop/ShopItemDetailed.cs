@@ -1,12 +1,9 @@
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Generic;
-using Game.Data.Player;
-using Game.Data.Production;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Camera;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -15,6 +12,7 @@ using System;
 using System.Linq;
 using UserInterface.Components;
 using UserInterface.Components.Info;
+using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -97,9 +95,9 @@ internal class ShopItemDetailed : Control, IToolTippable
 
         // -> style
         _buildingName.FontSize = 45;
-        _buildingName.FontName = fonts.rajdhani_semibold;
+        _buildingName.FontName = Constants.RAJDHANI_SEMIBOLD;
         _buildingName.TextColor = Style.Color.white;
-        _buildingName.AntiSpillType = AntiSpillType.Both;
+        _buildingName.AntiSpillType = AntiSpillType.None;
         _buildingName.Align = TextFormatAlign.Left;
         _buildingName.VAlign = TextFormatVAlign.Middle;
 
@@ -116,9 +114,9 @@ internal class ShopItemDetailed : Control, IToolTippable
 
         // -> style
         _description.FontSize = 32;
-        _description.FontName = fonts.rajdhani_semibold;
+        _description.FontName = Constants.RAJDHANI_SEMIBOLD;
         _description.TextColor = Style.Color.lightGrey;
-        _description.AntiSpillType = AntiSpillType.Both;
+        _description.AntiSpillType = AntiSpillType.None;
         _description.Align = TextFormatAlign.Left;
         _description.VAlign = TextFormatVAlign.Middle;
         _description.Multiline = true;
@@ -135,9 +133,9 @@ internal class ShopItemDetailed : Control, IToolTippable
 
         // -> style
         _cost.FontSize = 40;
-        _cost.FontName = fonts.rajdhani_semibold;
+        _cost.FontName = Constants.RAJDHANI_SEMIBOLD;
         _cost.TextColor = Style.Color.orange;
-        _cost.AntiSpillType = AntiSpillType.Both;
+        _cost.AntiSpillType = AntiSpillType.None;
         _cost.Align = TextFormatAlign.Left;
         _cost.VAlign = TextFormatVAlign.Bottom;
 
@@ -153,7 +151,7 @@ internal class ShopItemDetailed : Control, IToolTippable
         container.AddChild(_coin);
 
         // I N V E N T O R Y
-        _amountInTycoon = new TextASlashB(width - _height - _hMargins, _footerHeight, _vMargins, fonts.rajdhani_semibold, 40);
+        _amountInTycoon = new TextASlashB(width - _height - _hMargins, _footerHeight, _vMargins, Constants.RAJDHANI_SEMIBOLD, 40);
         _amountInTycoon.Y = _height - _footerHeight - _vMargins;
         container.AddChild(_amountInTycoon);
 
@@ -165,9 +163,9 @@ internal class ShopItemDetailed : Control, IToolTippable
 
         // -> style
         _amountInInventory.FontSize = 40;
-        _amountInInventory.FontName = fonts.rajdhani_semibold;
+        _amountInInventory.FontName = Constants.RAJDHANI_SEMIBOLD;
         _amountInInventory.TextColor = Style.Color.orange;
-        _amountInInventory.AntiSpillType = AntiSpillType.Top;
+        _amountInInventory.AntiSpillType = AntiSpillType.None;
         _amountInInventory.Align = TextFormatAlign.Right;
         _amountInInventory.VAlign = TextFormatVAlign.Bottom;
         _amountInInventory.Multiline = false;
@@ -207,7 +205,7 @@ internal class ShopItemDetailed : Control, IToolTippable
         container.Y = _iconMargins;
         AddChild(container);
 
-        _notif = new Notification();
+        _notif = new Notification(60);
         _notif.X = _iconBg.X;
         _notif.Y = _iconBg.Y;
         AddChild(_notif);

@@ -107,9 +107,9 @@ namespace UserInterface.Menus.Shop
             this._buildingName.FontSize = 35;
             this._buildingName.FontName = "rajdhani_semibold";
             this._buildingName.TextColor = 15396086;
-            this._buildingName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.flash_antispill_rectangle;
-            this._buildingName.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.left;
-            this._buildingName.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.middle;
+            this._buildingName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
+            this._buildingName.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
+            this._buildingName.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
             this._buildingName.Leading = -10;
             this._buildingName.Multiline = true;
             container.AddChild(this._buildingName);
@@ -122,9 +122,9 @@ namespace UserInterface.Menus.Shop
             _cost.FontSize = 40;
             _cost.FontName = "rajdhani_semibold";
             _cost.TextColor = 16514180;
-            _cost.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.flash_antispill_rectangle;
-            _cost.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.left;
-            _cost.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.middle;
+            _cost.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
+            _cost.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
+            _cost.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
             container.AddChild(_cost);
             _coin = new UserInterface.Controls.BitmapBase(UserInterface.Assets.currencies.icon_coin, false, _topInfoHeight, _topInfoHeight);
             _coin.Width = _coinSize;
@@ -133,7 +133,7 @@ namespace UserInterface.Menus.Shop
             // Centres the coin vertically on the price row.
             _coin.Y = _cost.Y + (_cost.Height - _coinSize) / 2f;
             container.AddChild(_coin);
-            _amountInTycoon = new UserInterface.Widgets.TextASlashB(width - _iconMargins, _topInfoHeight, 25f, "rajdhani_semibold", 45, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.center, Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.top);
+            _amountInTycoon = new UserInterface.Widgets.TextASlashB(width - _iconMargins, _topInfoHeight, 25f, "rajdhani_semibold", 45, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center, Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Top);
             _amountInTycoon.Y = 0f;
             this.AddChild(_amountInTycoon);
             _amountInInventory = new Ixtarex.Engine.UI.Flash.Text.Textfield();
@@ -143,9 +143,9 @@ namespace UserInterface.Menus.Shop
             _amountInInventory.FontSize = 45;
             _amountInInventory.FontName = "rajdhani_semibold";
             _amountInInventory.TextColor = 16514180;
-            _amountInInventory.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.flash_antispill_metrics;
-            _amountInInventory.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.center;
-            _amountInInventory.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.top;
+            _amountInInventory.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
+            _amountInInventory.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+            _amountInInventory.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Top;
             _amountInInventory.Multiline = false;
             container.AddChild(_amountInInventory);
             _lockedIcon = new UserInterface.Controls.BitmapBase(UserInterface.Assets.common.icon_lock, false, _topInfoHeight, _topInfoHeight);

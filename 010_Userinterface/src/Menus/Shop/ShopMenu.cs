@@ -1,6 +1,5 @@
 using Game;
 using Game.Components.PlayerProfile;
-using Game.Components.Specialization;
 using Game.Data;
 using Game.Data.Generic;
 using Game.Tutorial;
@@ -17,15 +16,13 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Input;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Util.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UserInterface.Bridges;
 using UserInterface.Bridges.Gameplay;
 using UserInterface.Bridges.Inventory;
-using UserInterface.Bridges.MenuInteractions;
-using UserInterface.Bridges.Tutorial;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets.FlatGrey;
@@ -124,7 +121,7 @@ namespace UserInterface.Menus.Shop
 
             Vector2 menuSize = MenuUtils.GetMenuSize(viewport);
             _window = new TopBarWindow(menuSize.X, menuSize.Y, "", TopBarWindow.Style.LargeMenu);
-            _window.AnchorReference = AnchorReference.Container;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Center;
             container.AddChild(_window);
@@ -135,7 +132,7 @@ namespace UserInterface.Menus.Shop
 
             _footer = new ContainerControl();
             _footer.AnchorBounds = new Rectangle(0f, 0f, _window.AnchorBounds.Width, _footerHeight);
-            _footer.AnchorReference = AnchorReference.Container;
+            _footer.AnchorReference = AnchorReference.Parent;
             _footer.HAnchor = HorizontalAnchor.Center;
             _footer.VAnchor = VerticalAnchor.Bottom;
             _footer.Padding = new Borders(0f, 0f, 20f, 0f);
@@ -161,7 +158,7 @@ namespace UserInterface.Menus.Shop
             _labelEmpty = new TextBase();
             this._labelEmpty.FontName = "Raleway_SemiBoldItalic";
             this._labelEmpty.Height = 100;
-            this._labelEmpty.AntiSpillType = AntiSpillType.Shrink;
+            this._labelEmpty.AntiSpillType = AntiSpillType.Squeeze;
             this._labelEmpty.TextColor = 0xbfeffb;
             this._labelEmpty.Align = TextFormatAlign.Center;
             this._labelEmpty.VAlign = TextFormatVAlign.Middle;
@@ -571,7 +568,7 @@ namespace UserInterface.Menus.Shop
                 // The storage sub-tab ignores the level-based list and lists every building whose
                 // token is in the inventory.
                 var buildsWithInventory =
-                    Buildings.Table.Where(
+                    Game.Data.Buildings.Table.Where(
                         b => inventory.GetTokens().Any(t => t.Key == b?.Token?.ID));
                 _buildingList = GetInventoryItemReports(buildsWithInventory, Stage, Root.GetBridge<InventoryBridge>().Inventory);
             }
@@ -588,7 +585,7 @@ namespace UserInterface.Menus.Shop
                     // "All" also lists buildings hidden from the shop that the player holds tokens
                     // for. These are only reachable through storage.
                     var sortedSecondary =
-                        Buildings.Table.Where(b =>
+                        Game.Data.Buildings.Table.Where(b =>
                                 b.ShowInShop == false && inventory.GetTokens().Any(t => t.Key == b?.Token?.ID));
                     sortedBuildingList.AddRange(sortedSecondary);
                     // In "All", stored items are moved to the front. OrderByDescending on a bool
@@ -711,7 +708,7 @@ namespace UserInterface.Menus.Shop
                     // A field not declared here is passed to the base class with level + 1.
                     // SetFastValue and GetFastValue count that level back down, one class per
                     // step.
-                    _resultToken = UserInterface.Controls.MenuBase.cxy(fastTokenKey, level + 1);
+                    _resultToken = UserInterface.Controls.MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
                 }
                 else
                 {

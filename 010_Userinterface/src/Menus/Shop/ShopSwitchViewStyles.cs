@@ -10,12 +10,9 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Controls;
 using UserInterface.Utilities;
-using UserInterface.Utilities.SkinClip;
 using UserInterface.Widgets;
-using Measure = Game.Utils.ResourcesUtils.Measure;
-using UserInterface.Metadata;
 using UserInterface.Bridges;
-using UserInterface.Utilities.ShopUtils;
+using static UserInterface.Utilities.ShopUtils;
 
 namespace UserInterface.Menus.Shop
 {
@@ -85,7 +82,7 @@ namespace UserInterface.Menus.Shop
             titleText.TextColor = 0xFFFFFF;
             titleText.Align = TextFormatAlign.Left;
             titleText.VAlign = TextFormatVAlign.Middle;
-            titleText.AntiSpillType = AntiSpillType.Horizontal_Vertical;
+            titleText.AntiSpillType = AntiSpillType.None;
             titleText.FontSize = 60;
             titleText.X = _titleMargins;
             titleText.Y = containerOffset;

@@ -1,10 +1,6 @@
-using Ixtarex.CrissCross.Application;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Extensions;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Containers;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Effects;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -13,7 +9,6 @@ using Game;
 using Game.Data;
 using Game.Utils;
 using UserInterface.Controls;
-using UserInterface.Data;
 using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Widgets;
 using static Game.Utils.LocStringExtensions;
@@ -185,7 +180,7 @@ namespace UserInterface.Menus.Shop
 			_label.Align = TextFormatAlign.CENTER; ;
 			_label.VAlign = TextFormatVAlign.MIDDLE;
 			_label.FontSize = 38;
-			_label.AntiSpillType = AntiSpillType.LUMINANCE;
+			_label.AntiSpillType = AntiSpillType.None;
 			_label.X = _hMargin;
 			AddChild(_label);
 

@@ -17,6 +17,7 @@ using UserInterface.Bridges.Inventory;
 using UserInterface.Controls;
 using UserInterface.Widgets;
 using UserInterface.Utilities;
+using static UserInterface.Menus.Shop.Shop;
 
 namespace UserInterface.Menus.Shop
 {

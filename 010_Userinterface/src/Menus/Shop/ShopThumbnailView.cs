@@ -3,7 +3,6 @@ using System.Linq;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Input;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
@@ -14,7 +13,7 @@ using Ixtarex.Engine.UI;
 
 namespace UserInterface.Menus.Shop
 {
-    using Utilities.ShopUtils;
+    using static Utilities.ShopUtils;
     using Bridges;
     
 
@@ -46,13 +45,13 @@ namespace UserInterface.Menus.Shop
 
             var layout = new GridLayout()
             {
-                Orientation = GridLayout.GridLayoutOrientation.HorizontalGrid,
+                Orientation = GridLayout.GridLayoutOrientation.Horizontal,
                 CellWidth = ShopItemThumbnail.width,
                 CellHeight= ShopItemThumbnail.height,
                 VSpacing  = _itemsVSpacing,
                 HSpacing  = _itemsHSpacing,
-                HAnchor   = HorizontalAnchor.HA_CENTER,
-                VAnchor   = VerticalAnchor.VA_CENTER
+                HAnchor   = HorizontalAnchor.Center,
+                VAnchor   = VerticalAnchor.Center
             };
 
             var listViewBounds = new Rectangle(0, 0, width, height);

@@ -109,7 +109,7 @@ namespace UserInterface.Menus.Social
 				FontName = "Roboto",
 				FontSize = 30,
 				TextColor = 3814706,
-				TextfieldType = TextfieldType.INPUT,
+				TextfieldType = TextfieldType.Input,
 				Align = TextFormatAlign.LEFT,
 				X = 105,
 				Y = 925 + bottomOffset,
@@ -144,7 +144,7 @@ namespace UserInterface.Menus.Social
 			var maskRect = new Rectangle(0, 0, 1900, 664 + bottomOffset); //for the scroll list behavior
 			// Items are laid out from the bottom, so the newest messages sit next to the input
 			// row.
-			list_chatItems = new ChatItemList(ListStrategies.FROM_BOTTOM, typeof(ChatItem), maskRect, maskRect);
+			list_chatItems = new ChatItemList(ListStrategies.TopAligned, typeof(ChatItem), maskRect, maskRect);
 			list_chatItems.Name = "list_chatItems";
 			list_chatItems.X = 75;
 			list_chatItems.Y = 230;
@@ -334,7 +334,7 @@ namespace UserInterface.Menus.Social
 		protected override void OnPush(object sender, MenuEventArgs e)
 		{
 			base.OnPush(sender, e);
-			mc_blocker.SetFullScreen(Stage, true);
+			UserInterface.Utilities.PositionUtilities.SetFullScreen(mc_blocker, Stage, true);
 			// The blocker starts almost transparent and fades to full opacity over 300. The
 			// content is moved up by 200 and tweened in.
 			mc_blocker.Alpha = 0.00001f;
@@ -592,7 +592,7 @@ namespace UserInterface.Menus.Social
             // A name that is not found is passed to the base menu with level plus one. A name that
             // is found keeps its slot number in the low bits and the level in the top byte. For
             // example, "bottomOffset" found two levels up resolves to 3 | (2 << 24) = 0x02000003.
-            System.Int32 __result; if(!__FastAccessMap.TryGetValue(fastTokenKey, out __result)) __result = UserInterface.Controls.PopUpMenu.cxw(fastTokenKey, level + 1); else __result |= (level << 24);
+            System.Int32 __result; if(!__FastAccessMap.TryGetValue(fastTokenKey, out __result)) __result = UserInterface.Controls.PopUpMenu.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else __result |= (level << 24);
             return __result; }
         #endregion
     }

@@ -16,7 +16,6 @@ using UserInterface.Utilities;
 using Game.Social;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Core;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -73,13 +72,13 @@ namespace UserInterface.Menus.Social
             ClanMemberView.width = (width - 2 * _hMargins - _membersSpacing) / 2.0f;
             var layout = new EngineLayout.GridLayout
             {
-                Orientation = EngineLayout.GridLayout.GridLayoutOrientation.LeftToRight,
+                Orientation = EngineLayout.GridLayout.GridLayoutOrientation.Horizontal,
                 CellWidth = ClanMemberView.width,
                 CellHeight = ClanMemberView.height,
                 VSpacing = _membersSpacing,
                 HSpacing = _membersSpacing,
-                HAnchor = EngineLayout.HorizontalAnchor.ALIGN_LEADING,
-                VAnchor = EngineLayout.VerticalAnchor.ALIGN_TOP,
+                HAnchor = EngineLayout.HorizontalAnchor.Left,
+                VAnchor = EngineLayout.VerticalAnchor.Top,
             };
             // The visible list area is what remains below the summary, minus both margins and
             // another 50 for the bottom fade. With height 1000 and a 200-high summary it is 1000 -
@@ -208,7 +207,7 @@ namespace UserInterface.Menus.Social
 
             var member = default(GameSocialComponent.ClanMemberInfo);
             // Indices outside the list leave the cell unchanged.
-            if (_members.TryGet(e.ItemIndex, ref member))
+            if (_members.TryGet(e.ItemIndex, out member))
             {
                 (e.DisplayItem as ClanMemberView).SetContent(member);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EngineOnline.OnlinePlatform;
-using Ixtarex.Common;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -11,14 +10,11 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Social;
 using UserInterface.Utilities;
-using UserInterface.Menus.Popups;
-using UserInterface.Resources;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Menus.Popups.PopupState;
 using Ixtarex.Util;
-using Game.Player;
 using Game.Utils;
+using Ixtarex.Engine;
 
 namespace UserInterface.Menus.Social
 {
@@ -62,13 +58,13 @@ namespace UserInterface.Menus.Social
 
             GridLayout gridLayout = new GridLayout()
             {
-                Orientation = GridLayout.GridLayoutOrientation.Landscape,
+                Orientation = GridLayout.GridLayoutOrientation.Horizontal,
                 CellWidth = ClanView.width,
                 CellHeight = ClanView.height,
                 VSpacing = _clansSpacing,
                 HSpacing = _clansSpacing,
-                HAnchor = HorizontalAnchor.HAnchor_Right,
-                VAnchor = VerticalAnchor.VAnchor_Top
+                HAnchor = HorizontalAnchor.Right,
+                VAnchor = VerticalAnchor.Top
             };
 
             // Visible item area inside the margins. The extra 4 matches the list's X offset. For

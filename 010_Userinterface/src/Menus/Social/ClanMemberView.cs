@@ -1,6 +1,5 @@
 using Game;
 using Game.Components.PlayerProfile;
-using Game.Core;
 using Game.Social;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -11,8 +10,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Controls.Settings;
-using UserInterface.Types;
 
 namespace UserInterface.Menus.Social
 {
@@ -92,7 +89,7 @@ namespace UserInterface.Menus.Social
             _level.FontSize = 45;
             _level.FontName = "rajdhani_semibold";
             _level.TextColor = 0xEAECF6;
-            _level.AntiSpillType = AntiSpillType.HighContrast;
+            _level.AntiSpillType = AntiSpillType.None;
             _level.Align = TextFormatAlign.Center;
             _level.VAlign = TextFormatVAlign.Middle;
             _level.MouseEnabled = false;
@@ -104,7 +101,7 @@ namespace UserInterface.Menus.Social
             _name.FontSize = 40;
             _name.FontName = "rajdhani_semibold";
             _name.TextColor = 0x2E4765;
-            _name.AntiSpillType = AntiSpillType.HighContrast;
+            _name.AntiSpillType = AntiSpillType.None;
             _name.Align = TextFormatAlign.Center;
             _name.VAlign = TextFormatVAlign.Middle;
             _name.MouseEnabled = false;
@@ -130,7 +127,7 @@ namespace UserInterface.Menus.Social
             _rankName.FontSize = 40;
             _rankName.FontName = "rajdhani_semibold";
             _rankName.TextColor = 0x808598;
-            _rankName.AntiSpillType = AntiSpillType.HighContrast;
+            _rankName.AntiSpillType = AntiSpillType.None;
             _rankName.Align = TextFormatAlign.Left;
             _rankName.VAlign = TextFormatVAlign.Top;
             _rankName.MouseEnabled = false;

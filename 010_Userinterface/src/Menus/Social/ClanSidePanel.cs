@@ -54,7 +54,7 @@ namespace UserInterface.Menus.Social
 		private void AdaptToNotch()
 		{
 			var paddingX = 24.0f; 	
-			var paddingR = PlatformInfo.GetSafeAreaInsets().Left;
+			var paddingR = PlatformInfo.SafeArea.Left;
 			var allItems = new List<DisplayObject>()
 			{
 				HeaderBackground,
@@ -204,7 +204,7 @@ namespace UserInterface.Menus.Social
 			ShowSpinner(false);
 			if (result != null)
 			{
-				if (result.Status == Game.Social.SocialRequestStatus.Offline)
+				if (result.Status == Game.Social.SocialRequestStatus.NoConnections)
 				{
 					// Only an Offline status shows the offline notice; a null result or any other
 					// status is returned to the caller without UI feedback.
@@ -224,7 +224,7 @@ namespace UserInterface.Menus.Social
 			ShowSpinner(false);
 			if (result != null)
 			{
-				if (result.Status == Game.Social.SocialRequestStatus.Offline)
+				if (result.Status == Game.Social.SocialRequestStatus.NoConnections)
 				{
 					OfflineContainer.Show(ContentContainer, retryAction);
 				}
@@ -242,7 +242,7 @@ namespace UserInterface.Menus.Social
 			ShowSpinner(false);
 			if (result != null)
 			{
-				if (result.Status == Game.Social.SocialRequestStatus.Offline)
+				if (result.Status == Game.Social.SocialRequestStatus.NoConnections)
 				{
 					OfflineContainer.Show(ContentContainer, retryAction);
 				}

@@ -1,41 +1,25 @@
 using System;
 using Game;
-using Game.Network;
 using Game.Utils;
-using Ixtarex.Common;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.AnalogJoystick;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Errors;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Statechart;
-using Ixtarex.Engine.UI.Sw;
-using Ixtarex.Engine.UI.Sw.Controls;
-using Ixtarex.Engine.UI.Sw.Hud.Joystick;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
-using Ixtarex.Engine.UI.Sprites.Animation;
-using Ixtarex.Engine.UI.Sprites.Effects;
-using UserInterface.Animation.Curves;
 using UserInterface.Bridges;
 using UserInterface.Controls;
-using UserInterface.Menus.Popups;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
-using UserInterface.Resources;
-using UserInterface.FMaps;
-using Game.Arrays;
 using EngineOnline.OnlinePlatform;
 using Game.Tutorial;
-using UserInterface.Menus.Popups.PopupState;
 using UserInterface.Menus.Social;
-using Game.Miscellaneous;
 using Game.Social;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Social
 {
@@ -66,9 +50,9 @@ namespace UserInterface.Menus.Social
                 Color32.FromARGB(0xFF152E43),
                 Color32.FromARGB(0xFF152E43));
 
-            _blackBg.AnchorReference = AnchorReference.LocalViewport;
-            _blackBg.VAnchor = VerticalAnchor.VAnchor_Center;
-            _blackBg.HAnchor = HorizontalAnchor.HAnchor_Center;
+            _blackBg.AnchorReference = AnchorReference.Viewport;
+            _blackBg.VAnchor = VerticalAnchor.Center;
+            _blackBg.HAnchor = HorizontalAnchor.Center;
 
             // Kept just above zero rather than at zero. This full-viewport sprite is the
             // tap-outside target that OnPush wires to OnTapClose.
@@ -92,8 +76,8 @@ namespace UserInterface.Menus.Social
 
             // Right and bottom anchoring keeps the panel against the right edge, under the top
             // bar.
-            _panel.HAnchor = HorizontalAnchor.HAnchor_Right;
-            _panel.VAnchor = VerticalAnchor.VAnchor_Bottom;
+            _panel.HAnchor = HorizontalAnchor.Right;
+            _panel.VAnchor = VerticalAnchor.Bottom;
             _panel.Init();
 
 

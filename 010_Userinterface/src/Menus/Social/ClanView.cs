@@ -1,29 +1,15 @@
 using System;
 using Game.Utils;
-using Game.Analytics;
-using Game.Gesture;
-using Game.Graphics;
-using Game.Movie;
-using Game.Proc;
-using Game.EngineUtils;
-using Game.Script;
 using Game.Social;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Components;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Icons;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Modules;
-using Ixtarex.Engine.UI.Scrollers;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.StateMachine;
 using Ixtarex.Aspects;
-using UserInterface.Factory;
-using UserInterface.Screens;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 
@@ -125,7 +111,7 @@ namespace UserInterface.Menus.Social
             _clanName.FontSize = 40;
             _clanName.FontName = "rajdhani_semibold";
             _clanName.TextColor = 0xD0CECEu;
-            _clanName.AntiSpillType = AntiSpillType.a3FAST;
+            _clanName.AntiSpillType = AntiSpillType.None;
             _clanName.Align = TextFormatAlign.LEFT;
             _clanName.VAlign = TextFormatVAlign.MIDDLE;
             _clanName.MouseEnabled = false;
@@ -146,14 +132,14 @@ namespace UserInterface.Menus.Social
             // left to right in that order, packed against the right edge.
             _detailsButton = MenuUtils.CreateNineSliceButton(_buttonWidth, _buttonHeight, _assetsPath + Assets.common.btn_generique,
                 "menu.SHOW_CLAN_DETAILS".LocString(), 35, 0u,
-                TextFormatAlign.CENTER, fontName: "rajdhani_semibold", textPadding: 20);
+                TextFormatAlign.CENTER, font: "rajdhani_semibold", textMargins: 20);
             _detailsButton.Name = "Details Button";
             _detailsButton.onClick += ShowDetails;
             buttonsContainer.AddChild(_detailsButton);
             
             _joinButton = MenuUtils.CreateNineSliceButton(_buttonWidth, _buttonHeight, _assetsPath + Assets.common.btn_generique_blue,
                 "menu.JOIN_CLAN".LocString(), 35, 0xFFFFFFu,
-                TextFormatAlign.CENTER, fontName: "rajdhani_semibold", textPadding: 20);
+                TextFormatAlign.CENTER, font: "rajdhani_semibold", textMargins: 20);
             _joinButton.Name = "Join Button";
             _joinButton.interactable = true;
             _joinButton.onClick += Join;
@@ -161,7 +147,7 @@ namespace UserInterface.Menus.Social
 
             _leaveButton = MenuUtils.CreateNineSliceButton(_buttonWidth, _buttonHeight, _assetsPath + Assets.common.btn_generique_red,
                 "menu.LEAVE_CLAN".LocString(), 35, 0xFFFFFFu,
-                TextFormatAlign.CENTER, fontName: "rajdhani_semibold", textPadding: 20);
+                TextFormatAlign.CENTER, font: "rajdhani_semibold", textMargins: 20);
             _leaveButton.Name = "Leave Button";
             _leaveButton.onClick += Leave;
             buttonsContainer.AddChild(_leaveButton);
@@ -226,7 +212,7 @@ namespace UserInterface.Menus.Social
             {
                 // Join appears only when the player has no membership; any other state, such as a
                 // pending one, shows neither join nor leave.
-                _joinButton.Visible = data.PlayerMembership == EMembershipState.None;
+                _joinButton.Visible = data.PlayerMembership == EMembershipState.NonMember;
                 _leaveButton.Visible = data.PlayerMembership == EMembershipState.Member ||
                                        data.PlayerMembership == EMembershipState.Owner;
                 // Details depends only on whether a handler was given, not on the clan data.

@@ -1,52 +1,31 @@
 using EngineOnline.Engine;
-using EngineOnline.Engine.Levels;
-using EngineOnline.Engine.Matchmaking;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.SocialApi;
+using static EngineOnline.OnlinePlatform.SocialApi;
 using Game;
-using Game.General;
-using Game.Levels;
-using Game.Localization;
-using Game.Logs;
-using Game.MoneyContainer;
 using Game.Online;
-using Game.Online.Collaboration;
-using Game.Online.Collaboration.Chest;
-using Game.Online.Collaboration.Project;
-using Game.Online.Data;
-using Game.Online.LiveOps;
-using Game.Online.Schema;
-using Game.Online.Triggers;
-using Game.Plot;
 using Game.Social;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.EventListener;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Widgets;
 using Ixtarex.Logs;
 using Ixtarex.Util;
 using UserInterface.Animations;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
-using UserInterface.Controls.ScrollBar;
 using UserInterface.Menus;
-using UserInterface.Menus.ExtraMenus.ItemDetails;
 using UserInterface.Menus.Shop;
 using UserInterface.Menus.Social;
 using UserInterface.Menus.Social.Clans;
 using UserInterface.Prompts;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
-using UserInterface.Widgets.FancyTooltip;
-using UserInterface.Widgets.Flag;
 using UserInterface.Widgets.FlatGrey;
 using UserInterface.Widgets.FullWidthMenu;
 using System;
@@ -213,17 +192,17 @@ namespace UserInterface.Menus.Social
             switch (notif)
             {
                 case GameSocialComponent.Notification.GENERIC_SUCCESS:
-                case GameSocialComponent.Notification.CLAN_INVITE_ACCEPTED:
-                case GameSocialComponent.Notification.CLAN_INVITE_SENT:
-                case GameSocialComponent.Notification.CLAN_INVITE_DECLINED:
-                case GameSocialComponent.Notification.CLAN_INVITE_CANCEL:
-                case GameSocialComponent.Notification.CLAN_REQUEST_ACCEPTED:
-                case GameSocialComponent.Notification.CLAN_REQUEST_SENT:
-                case GameSocialComponent.Notification.CLAN_REQUEST_DECLINED:
-                case GameSocialComponent.Notification.CLAN_REQUEST_CANCEL:
+                case GameSocialComponent.Notification.ClanInviteAccepted:
+                case GameSocialComponent.Notification.NewClanInvite:
+                case GameSocialComponent.Notification.ClanInviteDeclined:
+                case GameSocialComponent.Notification.ClanInviteCancelled:
+                case GameSocialComponent.Notification.ClanRequestAccepted:
+                case GameSocialComponent.Notification.NewClanRequest:
+                case GameSocialComponent.Notification.ClanRequestDeclined:
+                case GameSocialComponent.Notification.ClanRequestCancelled:
                 case GameSocialComponent.Notification.CLAN_JOIN_SUCCESS:
-                case GameSocialComponent.Notification.CLAN_LEAVE_SUCCESS:
-                case GameSocialComponent.Notification.CLAN_KICK_SUCCESS:
+                case GameSocialComponent.Notification.ClanMemberLeft:
+                case GameSocialComponent.Notification.KickedFromClan:
                 case GameSocialComponent.Notification.CLAN_PROMOTE_SUCCESS:
                 case GameSocialComponent.Notification.CLAN_DEMOTE_SUCCESS:
                 case GameSocialComponent.Notification.CLAN_ABDICATE_SUCCESS:
@@ -263,7 +242,7 @@ namespace UserInterface.Menus.Social
             _spinner.Visible = false;
             if (result is Game.Social.GameSocialComponent.ClanOpResult res)
             {
-                if (res.Status == SocialRequestStatus.NoNetwork)
+                if (res.Status == SocialRequestStatus.NoConnections)
                 {
                     _offlineContainer.Show(MainContainer, retryAction);
                 }
@@ -508,9 +487,9 @@ namespace UserInterface.Menus.Social
             // The background is inserted at index 0 so it draws behind the offline container's own
             // content.
             var background = new BitmapBase("Menus/assets/png/newUIAssets/nine_slice/stripe_menu.png");
-            background.AnchorReference = Layout.AnchorReference.Self;
-            background.VAnchor = Layout.VerticalAnchor.BottomRight;
-            background.HAnchor = Layout.HorizontalAnchor.BottomRight;
+            background.AnchorReference = Layout::AnchorReference.Parent;
+            background.VAnchor = Layout::VerticalAnchor.Bottom;
+            background.HAnchor = Layout::HorizontalAnchor.Right;
 
             _offlineContainer.AddChildAt(background, 0);
 
@@ -542,7 +521,7 @@ namespace UserInterface.Menus.Social
             label.X = 68f;
             label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
             label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
-            label.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Hybrid;
+            label.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             label.FontSize = 35;
             label.Width = width - 68f;
             label.Height = height;

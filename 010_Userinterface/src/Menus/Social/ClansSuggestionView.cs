@@ -8,16 +8,10 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Layout;
 using Game.Social;
-using Game.Miscellaneous;
 using UserInterface.Assets;
 using Ixtarex.Engine.UI.Controls;
-using UserInterface.Menus.Popups.PopupState;
-using UserInterface.Resources;
 using EngineOnline.OnlinePlatform;
-using UserInterface.Menus.Popups;
 using Ixtarex.Util;
-using Game.InAppStore;
-using Game.Player;
 using Game.Utils;
 
 namespace UserInterface.Menus.Social

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Menus.EmpireBrand;
-using UserInterface.Menus.MyEmpire;
 using UserInterface.Widgets;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
@@ -136,7 +135,7 @@ namespace UserInterface.Menus.Social
 				FullWidthInput.Visible = true;
 				// A synthetic tap focuses the full-width field so typing goes there instead of the
 				// name field.
-				FullWidthInput.TextField.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TYPE_TOUCH_TAP, dispatchToHierarchy: true, useBoundingRect: true, 0, wasCanceledByEnvironment: false, default(Vector2), default(Vector2)));
+				FullWidthInput.TextField.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, true, 0, false, default(Vector2), default(Vector2)));
 			}
 		}
 

@@ -12,6 +12,7 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Assets;
+using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Popups;
 using UserInterface.Popups.Params;
@@ -71,7 +72,7 @@ namespace UserInterface.Menus.Social
             // Your Code button & label
             var yourCodeButton = new Textfield
             {
-                FontName = Fonts.rajdhani_semibold,
+                FontName = Constants.RAJDHANI_SEMIBOLD,
                 TextColor = 0xEAECF6U,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Middle,
@@ -80,12 +81,12 @@ namespace UserInterface.Menus.Social
                 Text = "menu.YOUR_CODE_BUTTON_LABEL".LocString(),
                 Height = _buttonWidth,
                 Width = 200f,
-                AntiSpillType = AntiSpillType.AntiSpill
+                AntiSpillType = AntiSpillType.None
             };
             AddChild(yourCodeButton);
 
             _alias = CreateNineSliceButton(200f, _buttonWidth, "Menus/assets/png/" + common.btn_generique_blue,
-                "Alias", 40, 0x3A3532U, TextFormatAlign.Center, null, 0, 0, 20, autoAdjustSize: false);
+                "Alias", 40, 0x3A3532U, TextFormatAlign.Center, null, 0, 0, 20);
             _alias.MouseChildren = false;
             _alias.Name = "AliasButton";
             _alias.X = yourCodeButton.X + yourCodeButton.Width;
@@ -94,7 +95,7 @@ namespace UserInterface.Menus.Social
 
             // Server Name
             _serverName = new TextBase();
-            _serverName.FontName = Fonts.rajdhani_semibold;
+            _serverName.FontName = Constants.RAJDHANI_SEMIBOLD;
             _serverName.FontSize = 45;
             _serverName.TextColor = 0xFFC000U;
             // The server name starts right after the alias button, using its anchor width.
@@ -113,13 +114,13 @@ namespace UserInterface.Menus.Social
             // List
             FriendView.width = 365f;
             var layout = new GridLayout();
-            layout.Orientation = GridLayout.GridLayoutOrientation.VERTICAL;
+            layout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             layout.CellWidth = FriendView.width;
             // Cell height of 1 leaves row height to the item views themselves.
             layout.CellHeight = 1f;
             layout.VSpacing = _friendsSpacing;
             layout.HSpacing = _friendsSpacing;
-            layout.HAnchor = HorizontalAnchor.LAYOUT;
+            layout.HAnchor = HorizontalAnchor.None;
             layout.VAnchor = VerticalAnchor.TOP;
             Rectangle innerBounds = new Rectangle(0f, 0f, width - _textHMargin - 4f, height - _textHMargin - _headerHeight);
             // The outer bounds reach one row height above and below the visible area, so rows
@@ -142,7 +143,7 @@ namespace UserInterface.Menus.Social
             AddChild(_sentRequestsView);
 
             // Gradient
-            var gradient = new BitmapBase(common.bottom_gradient, smoothing: false, _textHMargin, _textHMargin);
+            var gradient = new BitmapBase(common.bottom_gradient, false, _textHMargin, _textHMargin);
             gradient.Tint(0x04161DU);
             gradient.Alpha = 0.7f;
             gradient.Width = width;
@@ -279,13 +280,13 @@ namespace UserInterface.Menus.Social
             // The input is 16 units shorter than the container and offset by 8, which centers it
             // vertically against the full-height search button.
             _findFriendField = new TextInputField(width - _buttonWidth, height - 16f, 55, 20, "Menus/assets/png/" + common.img_skewed, new Borders(0f, 12f, 0f, 12f),
-                Fonts.rajdhani_semibold, 0x2E4765U);
+                Constants.RAJDHANI_SEMIBOLD, 0x2E4765U);
             _findFriendField.Y = 8;
             container.AddChild(_findFriendField);
 
             _findFriendButton = CreateNineSliceButton(_buttonWidth, container.AnchorBounds.Height,
                 "Menus/assets/png/" + UserInterface.Assets.common.btn_generique_blue, "", 40, 0,  
-                TextFormatAlign.Center, "Menus/assets/png/" + common.icon_find, 10, 0, 20, autoAdjustSize: false);
+                TextFormatAlign.Center, "Menus/assets/png/" + common.icon_find, 10, 0, 20);
             _findFriendButton.MouseChildren = false;
             _findFriendButton.Name = "SearchFriendButton";
             _findFriendButton.onClick += OnFindFriend;
@@ -297,7 +298,7 @@ namespace UserInterface.Menus.Social
             // prefix. It ignores the mouse so clicks reach the input.
             var hash = new Textfield
             {
-                FontName = Fonts.rajdhani_semibold,
+                FontName = Constants.RAJDHANI_SEMIBOLD,
                 TextColor = 0x3A3532U,
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Middle,
@@ -305,7 +306,7 @@ namespace UserInterface.Menus.Social
                 X = 20,
                 Width = _textfieldHeight,
                 Height = height,
-                AntiSpillType = AntiSpillType.VeryGentleSpill,
+                AntiSpillType = AntiSpillType.None,
                 Text = "#",
                 MouseEnabled = false
             };

@@ -1,6 +1,5 @@
 using Game;
 using Game.Components.PlayerProfile;
-using Game.GameUI.UISystem;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using EngineOnline.OnlinePlatform;
@@ -8,10 +7,8 @@ using EngineOnline.OnlinePlatform;
 using Game.Social;
 using Game.Utils;
 
-using Ixtarex.Aspects.Definitions;
 
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -62,7 +59,7 @@ namespace UserInterface.Menus.Social
                 CellHeight = FriendView.height,
                 VSpacing = _friendsSpacing,
                 HSpacing = _friendsSpacing,
-                HAnchor = HorizontalAnchor.Middle,
+                HAnchor = HorizontalAnchor.Center,
                 VAnchor = VerticalAnchor.Middle
             };
 
@@ -156,7 +153,7 @@ namespace UserInterface.Menus.Social
             text.TextColor = 0xA3EBFB;
             text.Width = width;
             text.Height = 150;
-            text.AntiSpillType = AntiSpillType.Stroke;
+            text.AntiSpillType = AntiSpillType.None;
             text.Text = "menu.NO_PENDING_FRIEND_REQUESTS".LocString();
             _noRequests.AddChild(text);
 
@@ -168,7 +165,7 @@ namespace UserInterface.Menus.Social
             textDesc.FontSize = 45;
             textDesc.Width = width;
             textDesc.Height = 80;
-            textDesc.AntiSpillType = AntiSpillType.Stroke;
+            textDesc.AntiSpillType = AntiSpillType.None;
             textDesc.Text = "menu.NO_PENDING_FRIEND_REQUESTS_DESC".LocString();
             _noRequests.AddChild(textDesc);
 

@@ -1,6 +1,6 @@
 using System;
 using EngineOnline.OnlinePlatform;
-using EngineOnline.OnlinePlatform.SocialApi;
+using static EngineOnline.OnlinePlatform.SocialApi;
 using Ixtarex;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
@@ -134,7 +134,7 @@ namespace UserInterface.Menus.Social
 			_level.FontSize = 45;
 			_level.FontName = "rajdhani_semibold";
 			_level.TextColor = 15396086u;
-			_level.AntiSpillType = AntiSpillType.ADVANCED;
+			_level.AntiSpillType = AntiSpillType.None;
 			_level.Align = TextFormatAlign.Center;
 			_level.VAlign = TextFormatVAlign.Middle;
 			_level.MouseEnabled = false;
@@ -146,7 +146,7 @@ namespace UserInterface.Menus.Social
 			_friendName.FontSize = 40;
 			_friendName.FontName = "rajdhani_semibold";
 			_friendName.TextColor = 3032933u;
-			_friendName.AntiSpillType = AntiSpillType.ADVANCED;
+			_friendName.AntiSpillType = AntiSpillType.None;
 			_friendName.Align = TextFormatAlign.Center;
 			_friendName.VAlign = TextFormatVAlign.Middle;
 			_friendName.MouseEnabled = false;
@@ -170,7 +170,7 @@ namespace UserInterface.Menus.Social
 			_crewName.FontSize = 40;
 			_crewName.FontName = "rajdhani_semibold";
 			_crewName.TextColor = 8422808;
-			_crewName.AntiSpillType = AntiSpillType.ADVANCED;
+			_crewName.AntiSpillType = AntiSpillType.None;
 			_crewName.Align = TextFormatAlign.Left;
 			_crewName.VAlign = TextFormatVAlign.Top;
 			_crewName.MouseEnabled = false;
@@ -199,12 +199,12 @@ namespace UserInterface.Menus.Social
 
 		private void Accept()
 		{
-			_onSendResponse?.Invoke(request.request, SocialApi.RequestOperation.Accept);
+			_onSendResponse?.Invoke(request.request, SocialApi.RequestOperation.accept);
 		}
 
 		private void Ignore()
 		{
-			_onSendResponse?.Invoke(request.request, SocialApi.RequestOperation.Ignore);
+			_onSendResponse?.Invoke(request.request, SocialApi.RequestOperation.ignore);
 		}
 
 		private void OnHint(object sender, TouchEventArgs touchEvent)
@@ -256,7 +256,7 @@ namespace UserInterface.Menus.Social
 
 			// The badge shows only when a connection exists and its credential is FACEBOOK. A null
 			// connection hides it.
-			_fbIcon.Visible = data.connection != null && data.connection.Credential.CredentialType == CredentialType.FACEBOOK;
+			_fbIcon.Visible = data.connection != null && data.connection.Credential.CredentialType == CredentialType.facebook;
 
 			if (!string.IsNullOrEmpty(data.info.CrewName))
 			{
@@ -508,7 +508,7 @@ namespace UserInterface.Menus.Social
 			hintButtonText.FontName = "Raleway_SemiBoldItalic";
 			hintButtonText.TextColor = 0xFFFFFF;
 			hintButtonText.Width = btn.Width-_levelSize;
-			hintButtonText.AntiSpillType = AntiSpillType.ADVANCED;
+			hintButtonText.AntiSpillType = AntiSpillType.None;
 			hintButtonText.Align = TextFormatAlign.Center;
 			hintButtonText.VAlign = TextFormatVAlign.Middle;
 			hintButtonText.FontSize = 35;
@@ -536,7 +536,7 @@ namespace UserInterface.Menus.Social
 			// Leaves a 50 margin on each side of the 299-wide button.
 			_hint.Width = btn.Width-100;
 			_hint.Height = 10;
-			_hint.AntiSpillType = AntiSpillType.SIMPLE;
+			_hint.AntiSpillType = AntiSpillType.None;
 			_hint.Multiline = true;
 			_hint.MouseEnabled = false;
 			_hintContainer.AddChild(_hint);

@@ -1,6 +1,5 @@
 using EngineOnline.Engine;
 using Game.Components.PlayerProfile;
-using Game.Data.Achievements;
 using Game.Social;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -13,7 +12,6 @@ using UserInterface.Controls;
 using UserInterface.Popups.Params;
 using UserInterface.Prompts;
 using UserInterface.Widgets;
-using UserInterface.Widgets.Avatar;
 using UserInterface.Widgets.FlatGrey;
 
 namespace UserInterface.Menus.Social
@@ -90,7 +88,7 @@ namespace UserInterface.Menus.Social
             Ixtarex.Engine.Vector2 menuSize = Utilities.MenuUtils.GetMenuSize(bounds, 0, 0);
 
             _window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.FRIENDS".LocString(), TopBarWindow.Style.LargeMenu, 0, false, true);
-            _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.PARENT;
+            _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
             _window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.RIGHT;
             _window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.TOP;
             content.AddChild(_window);
@@ -224,7 +222,7 @@ namespace UserInterface.Menus.Social
             // the invite popup, and acceptedRequest.
             if (notif < GameSocialComponent.Notification.errorList
              && notif != GameSocialComponent.Notification.searchingFriendToInvite
-             && notif != GameSocialComponent.Notification.acceptedRequest)
+             && notif != GameSocialComponent.Notification.FriendRequestAccepted)
             {
                 (Root as RootAction)?.FloatingText.SendFloatingText(("menu." + notif).LocString());
             }
@@ -615,7 +613,7 @@ namespace UserInterface.Menus.Social
             textLabel.X = 68;
             textLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
             textLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
-            textLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Box;
+            textLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             textLabel.FontSize = 35;
             // The label starts 68 px in and its width is reduced by the same 68, so the text box
             // ends at the tab's right edge.

@@ -1,4 +1,3 @@
-using Ixtarex.VSSFramework;
 
 namespace UserInterface.Menus.Social
 {

@@ -141,7 +141,7 @@ namespace UserInterface.Menus.Social
 				Anchor(VerticalAnchor.Top, padding);
 				return;
 			}
-			VAnchor = VerticalAnchor.FreeY;
+			VAnchor = VerticalAnchor.None;
 			Y = padding;
 		}
 

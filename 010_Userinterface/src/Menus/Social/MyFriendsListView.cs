@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using EngineOnline.Engine;
 using Game;
-using Game.Application;
 using Game.Components.PlayerProfile;
 using Game.Social;
 using Game.Tutorial;
@@ -22,7 +21,6 @@ using UserInterface.Tutorial;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Ixtarex.Aspects;
-using static OnlineManager;
 
 namespace UserInterface.Menus.Social
 {
@@ -388,7 +386,7 @@ namespace UserInterface.Menus.Social
             // removed. Ixtarex-credential friends get an in-game invite instead.
             if (!friendView.isAi)
             {
-                if (friendView.friend.connection.Credential.CredentialType != EngineOnline.OnlinePlatform.CredentialType.Ixtarex)
+                if (friendView.friend.connection.Credential.CredentialType != EngineOnline.OnlinePlatform.CredentialType.fed_id)
                 {
                     FancyButton value2 = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.REMOVE_FRIEND".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_red, delegate
                     {

@@ -2,7 +2,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Sprites;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Utils;
@@ -154,8 +153,8 @@ namespace UserInterface.Menus.Social
             _friendLists[Filter.All].RefreshFriends(friends);
             // A friend with no connection counts as in-game, so every friend lands in exactly one
             // of the InGame or Facebook lists and the two always add up to the All list.
-            _friendLists[Filter.InGame].RefreshFriends(friends.FindAll(o => o.connection == null ||  o.connection.Credential.CredentialType != EngineOnline.OnlinePlatform.CredentialType.Facebook));
-            _friendLists[Filter.Facebook].RefreshFriends(friends.FindAll(o => o.connection != null && o.connection.Credential.CredentialType == EngineOnline.OnlinePlatform.CredentialType.Facebook));
+            _friendLists[Filter.InGame].RefreshFriends(friends.FindAll(o => o.connection == null ||  o.connection.Credential.CredentialType != EngineOnline.OnlinePlatform.CredentialType.facebook));
+            _friendLists[Filter.Facebook].RefreshFriends(friends.FindAll(o => o.connection != null && o.connection.Credential.CredentialType == EngineOnline.OnlinePlatform.CredentialType.facebook));
 
             // Force to refresh the facebook visibility
             UpdateFacebookStatus(connected);
@@ -215,9 +214,9 @@ namespace UserInterface.Menus.Social
             tabText.FontName = "rajdhani_semibold";
             tabText.TextColor = textColor;
             
-            tabText.Align = TextFormatAlign.center;
-            tabText.VAlign = TextFormatVAlign.middle;
-            tabText.AntiSpillType = AntiSpillType.Color;
+            tabText.Align = TextFormatAlign.Center;
+            tabText.VAlign = TextFormatVAlign.Center;
+            tabText.AntiSpillType = AntiSpillType.None;
             tabText.FontSize = 40;            
             tabText.Width = width;
             tabText.Height = height;

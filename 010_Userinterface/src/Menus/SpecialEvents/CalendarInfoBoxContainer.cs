@@ -8,6 +8,7 @@ using System.Linq;
 
 using Game.Data.MiniGameEvents.Common;
 using Ixtarex.Engine;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.SpecialEvents
 {

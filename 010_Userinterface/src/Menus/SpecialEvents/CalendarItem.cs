@@ -5,7 +5,6 @@ namespace UserInterface.Menus.SpecialEvents
 	using Game.Data.MiniGameEvents.Common;
 	using Game.Data.MiniGameEvents.Extensions;
 	using Game.Data.SemEvents;
-	using Game.Data.SoftProcess;
 	using Game.Utils;
 	using Game.Utils.Extensions;
 	using Ixtarex.Engine.UI.Controls;
@@ -18,6 +17,7 @@ namespace UserInterface.Menus.SpecialEvents
 	using UserInterface.Menus.EventMenu;
 	using UserInterface.Utilities;
 	using TimeSpan = System.TimeSpan;
+	using Timer = UserInterface.Menus.EventMenu.Timer;
 
 	[UIAsset("Menus/UITemplates/tle/calendar_tle_box.ui"),UIDesigner("D:\\projects\\grease\\local_game\\UserInterface\\Menus\\SpecialEvents\\CalendarItem.cs", "", 54)]
 	public class CalendarItem : ContainerControl
@@ -162,7 +162,7 @@ namespace UserInterface.Menus.SpecialEvents
 			event_logo.Path = sponsorData?.Logo;
 			event_logo.Visible = true;
 			img.Visible = true;
-			img.ScaleMode = ScaleMode.FIT;
+			img.ScaleMode = ScaleMode.ShowAll;
 			img.Path = sponsorData?.CalendarBG;
 			img.Height = AnchorBounds.Height;
 			// Scale is made uniform from the height fit so the background keeps its aspect ratio.

@@ -8,7 +8,6 @@ using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Controls.Bases;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
@@ -23,8 +22,8 @@ using System.Linq;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
 using UserInterface.Menus.Leaderboards;
-using UserInterface.Utilities.Dialog;
 using UserInterface.Widgets.FlatGrey;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.SpecialEvents
 {
@@ -102,7 +101,7 @@ namespace UserInterface.Menus.SpecialEvents
                 size.Y,
                 "menu.CALENDAR".LocString(),
                 TopBarWindow.Style.LargeMenu);
-            _window.AnchorReference = AnchorReference.View;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Center;
             window.AddChild(_window);
@@ -128,10 +127,10 @@ namespace UserInterface.Menus.SpecialEvents
 
             _comeBackSoonField = new TextBase();
             _comeBackSoonField.FontName = "Raleway_SemiBoldItalic";
-            _comeBackSoonField.AntiSpillType = AntiSpillType.OneWay;
+            _comeBackSoonField.AntiSpillType = AntiSpillType.None;
             _comeBackSoonField.TextColor = 0xBFEFFB;
             _comeBackSoonField.Align = TextFormatAlign.Center;
-            _comeBackSoonField.VAlign = TextFormatVAlign.Middle;
+            _comeBackSoonField.VAlign = TextFormatVAlign.Center;
             _comeBackSoonField.FontSize = 95;
             _comeBackSoonField.Width = _window.content.AnchorBounds.Width;
             // The text is centred vertically from its measured height; this measure is taken
@@ -282,9 +281,9 @@ namespace UserInterface.Menus.SpecialEvents
 
         void OnTapPlay(object sender, TouchEventArgs touchEvent)
         {
-            // This only acts while the active event is Available, and only mini-game events open a
+            // This only acts while the active event is InProgress, and only mini-game events open a
             // menu; other types do nothing.
-            if (_eventManager.ActiveEvent.State == EventComponent.EEventState.Available)
+            if (_eventManager.ActiveEvent.State == EventComponent.EEventState.InProgress)
             {
                 switch (_eventManager.ActiveEvent.Type)
                 {

@@ -1,7 +1,6 @@
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Controls.Bases;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;

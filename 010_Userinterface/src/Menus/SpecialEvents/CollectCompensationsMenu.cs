@@ -19,6 +19,7 @@ using UserInterface.Menus.PlayerProfile;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.SpecialEvents
 {
@@ -139,19 +140,19 @@ namespace UserInterface.Menus.SpecialEvents
             txt.FontSize = 51;
             txt.FontName = "rajdhani_semibold";
             txt.TextColor = 0xffffff;
-            txt.AntiSpillType = AntiSpillType.Auto;
+            txt.AntiSpillType = AntiSpillType.None;
             txt.Align = TextFormatAlign.Right;
-            txt.VAlign = TextFormatVAlign.Middle;
+            txt.VAlign = TextFormatVAlign.Center;
             txt.Text = "event.EVENT_TOKENS_CONVERSION".LocString();
             _window.content.AddChild(txt);
 
-            _coins = new TextWithIcon(_window.content.AnchorBounds.Width / 2 - 20, 100, "rajdhani_semibold", 51, "Menus/assets/png/newUIAssets/icons/coin_icon_64.png", 60, 5, TextFormatAlign.Left, TextFormatVAlign.Middle);
+            _coins = new TextWithIcon(_window.content.AnchorBounds.Width / 2 - 20, 100, "rajdhani_semibold", 51, "Menus/assets/png/newUIAssets/icons/coin_icon_64.png", 60, 5, TextFormatAlign.Left, TextFormatVAlign.Center);
             _coins.X = txt.X + txt.Width + 20;
             _coins.Y = listArea.Y + listArea.AnchorBounds.Height;
             _window.content.AddChild(_coins);
 
             var collectBtn = MenuUtils.CreateNineSliceButton(390, 80, "Menus/assets/png/" + common.btn_generique_green, "event.EVENT_COLLECT_COMPENSATIONS_BUTTON".LocString(),
-                51, 0x3A3532, TextFormatAlign.Center, icon: null, autoSize: false, loadSystemFont: true);
+                51, 0x3A3532, TextFormatAlign.Center, icon: null);
             collectBtn.X = (_window.content.AnchorBounds.Width - collectBtn.AnchorBounds.Width) / 2;
             // Centres the button vertically in the footer. For example, with an 80 high button and
             // a 140 footer, it sits 30 units above the bottom edge.
@@ -303,7 +304,7 @@ namespace UserInterface.Menus.SpecialEvents
             _amount.FontSize = 45;
             _amount.FontName = "rajdhani_semibold";
             _amount.TextColor = 0xffffff;
-            _amount.AntiSpillType = AntiSpillType.Auto;
+            _amount.AntiSpillType = AntiSpillType.None;
             _amount.Align = TextFormatAlign.Right;
             _amount.VAlign = TextFormatVAlign.Bottom;
             AddChild(_amount);

@@ -4,7 +4,7 @@ using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation.Easing;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -25,6 +25,7 @@ using UserInterface.Prompts;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using EngineOnline.Engine;
+using Game.Utils;
 
 namespace UserInterface.Menus.SpecialEvents
 {
@@ -94,9 +95,9 @@ namespace UserInterface.Menus.SpecialEvents
 
 			_window = new ContainerControl();
 			_window.AnchorBounds = new Rectangle(0, 0, size.X, size.Y);
-			_window.AnchorReference = AnchorReference.ParentControl;
+			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Middle;
+			_window.VAnchor = VerticalAnchor.Center;
 			menuCont.AddChild(_window);
 
 			popupBg.X = _window.X;
@@ -109,7 +110,7 @@ namespace UserInterface.Menus.SpecialEvents
 			title.FontSize = 120;
 			title.FontName = "Raleway_SemiBoldItalic";
 			title.TextColor = 0xB0FFFC;
-			title.AntiSpillType = AntiSpillType.All;
+			title.AntiSpillType = AntiSpillType.None;
 			title.Align = TextFormatAlign.Center;
 			title.VAlign = TextFormatVAlign.Bottom;
 			title.Text = "event.EVENT_FINISHED_TITLE".LocString();
@@ -136,7 +137,7 @@ namespace UserInterface.Menus.SpecialEvents
 			rankTitle.FontSize = 45;
 			rankTitle.FontName = "rajdhani_semibold";
 			rankTitle.TextColor = 0xFFFFFF;
-			rankTitle.AntiSpillType = AntiSpillType.All;
+			rankTitle.AntiSpillType = AntiSpillType.None;
 			rankTitle.Multiline = false;
 			rankTitle.Text = "event.EVENT_FINISHED_RANK".LocString();
 			_myEntryContainer.AddChild(rankTitle);
@@ -148,7 +149,7 @@ namespace UserInterface.Menus.SpecialEvents
 			_rank.FontSize = 150;
 			_rank.FontName = "rajdhani_semibold";
 			_rank.TextColor = 0xFFFFFF;
-			_rank.AntiSpillType = AntiSpillType.After;
+			_rank.AntiSpillType = AntiSpillType.None;
 			_rank.Align = TextFormatAlign.Center;
 			_rank.VAlign = TextFormatVAlign.Bottom;
 			_myEntryContainer.AddChild(_rank);
@@ -180,7 +181,7 @@ namespace UserInterface.Menus.SpecialEvents
 			_noRank.FontSize = 50;
 			_noRank.FontName = "rajdhani_semibold";
 			_noRank.TextColor = 0xFFFFFF;
-			_noRank.AntiSpillType = AntiSpillType.All;
+			_noRank.AntiSpillType = AntiSpillType.None;
 			_noRank.Multiline = true;
 			_noRank.Text = "event.EVENT_FINISHED_NO_RANK".LocString();
 			_noRank.Visible = false;
@@ -202,9 +203,9 @@ namespace UserInterface.Menus.SpecialEvents
 			_levelUpUnlockBox = new LevelUpUnlockBox(LevelUpUnlockBox.RecapBoxMode.levelUp);
 			_levelUpUnlockBox.Visible = false;
 			menuCont.AddChild(_levelUpUnlockBox);
-			_levelUpUnlockBox.AnchorReference = AnchorReference.ParentControl;
+			_levelUpUnlockBox.AnchorReference = AnchorReference.Parent;
 			_levelUpUnlockBox.HAnchor = HorizontalAnchor.Center;
-			_levelUpUnlockBox.VAnchor = VerticalAnchor.Middle;
+			_levelUpUnlockBox.VAnchor = VerticalAnchor.Center;
 			_levelUpUnlockBox.ContinueButton.TouchTap += OnClaimRewards;
 			_levelUpUnlockBox.CloseButton.TouchTap += OnClaimRewards;
 

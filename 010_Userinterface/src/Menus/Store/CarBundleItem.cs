@@ -22,7 +22,7 @@ using UserInterface.Utilities;
 namespace UserInterface.Menus.Store
 {
     [UIAsset("Menus/UITemplates/iap/car_bundle_template.ui")]
-    [UIDesigner("D:\\projects\\grease\\local_game\\UserInterface\\Menus\\Store\\CarBundleItem.cs", "", (uint)25)]
+    [UIDesigner("D:\\projects\\grease\\local_game\\UserInterface\\Menus\\Store\\CarBundleItem.cs", "", 25)]
     public class CarBundleItem : BaseBundle
     {
         public bool DisplayCurrencyInTokenBox
@@ -134,7 +134,7 @@ namespace UserInterface.Menus.Store
         {
             // FirstOrDefault on a struct-like BundleItem yields a default value rather than null,
             // so a bundle without a blueprint is detected by a null Token.
-            BundleItem carItem = this._data.Items.Where(item => item.Token.Type == Token.EType.blueprint).FirstOrDefault();
+            BundleItem carItem = this._data.Items.Where(item => item.Token.Type == Token.EType.Blueprint).FirstOrDefault();
             if (carItem.Token == null)
             {
                 return;

@@ -1,4 +1,3 @@
-using Ixtarex.VSSFramework.Framework;
 
 namespace UserInterface.Menus.Store
 {

@@ -3,7 +3,6 @@ using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Util.Flash.Geom;
 using Game;
 using Game.Components.CRM;
 using UserInterface.Popups.IAPBundlePopup.Component;
@@ -11,7 +10,6 @@ using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Controls;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Body;
 
 namespace UserInterface.Menus.Store
 {

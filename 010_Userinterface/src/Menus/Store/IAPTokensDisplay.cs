@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.UI.Body;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Util.Flash.Geom;
 using UserInterface.Utilities;
 using Game.Components.CRM;
 using UserInterface.Menus.Store;
 using UserInterface.Popups.IAPBundlePopup.Component;
-using UserInterface.Popups.PopupBackgroundComponent.Component;
 
 namespace UserInterface.Menus.Store
 {

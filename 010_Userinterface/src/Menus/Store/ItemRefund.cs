@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ixtarex.Aspects;
 using Game;
 using UserInterface.Controls;
-using UserInterface.Menus.GUI;
 using UserInterface.Utilities;
 using Game.Components.CRM;
 using UserInterface.Config;
@@ -37,7 +36,7 @@ namespace UserInterface.Menus.Store
 			_amountItem.Filters = TextColors.LightRedShadow;
 			_amountItem.Align = TextFormatAlign.Center;
 			_amountItem.VAlign = TextFormatVAlign.Bottom;
-			_amountItem.AntiSpillType = AntiSpillType.Contrast;
+			_amountItem.AntiSpillType = AntiSpillType.None;
 			// The text fills the space to the right of the icon, 210 - 80 = 130 wide, and starts
 			// at X 80.
 			_amountItem.Width = AnchorBounds.Width - _icoWidth;
@@ -80,7 +79,7 @@ namespace UserInterface.Menus.Store
 					default: throw new FastAccessException(token);
 				}
 			}
-			else { base.SetFastValue(token, level - 1, value); }
+			else { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); }
 		}
 		
 		object IFastAccess.GetFastValue(int token, int level)
@@ -92,7 +91,7 @@ namespace UserInterface.Menus.Store
 					default: throw new FastAccessException(token);
 				}
 			}
-			else { return base.GetFastValue(token, level - 1); }
+			else { return base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
 		}
 		
 		#region Binding
@@ -114,7 +113,7 @@ namespace UserInterface.Menus.Store
 			// A key this class does not own is passed to the base class one level deeper. A local
 			// token has the level packed above bit 24, so for token 2 at level 1 the result is 2 |
 			// (1 << 24).
-			if (__FastAccessMap.TryGetValue(fastTokenKey, out var token) == false) { token = Control.GetFastToken(fastTokenKey, level + 1); }
+			if (__FastAccessMap.TryGetValue(fastTokenKey, out var token) == false) { token = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); }
 			else { token |= (level << 24); }
 			return token;
 		}

@@ -1,6 +1,5 @@
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -78,10 +77,10 @@ namespace UserInterface.Menus.Store
             };
             AddChild(container);
 
-            _window = new TopBarWindow(1270, 830, "menu.TRASACTION_REFUNDED_TITLE".LocString(), TopBarWindow.Style.LargeMenu, closable: false, showBackground: false)
+            _window = new TopBarWindow(1270, 830, "menu.TRASACTION_REFUNDED_TITLE".LocString(), TopBarWindow.Style.LargeMenu)
             {
-                HAnchor = HorizontalAnchor.OffsetCenter,
-                VAnchor = VerticalAnchor.OffsetCenter
+                HAnchor = HorizontalAnchor.Center,
+                VAnchor = VerticalAnchor.Center
             };
             container.AddChild(_window);
             _window.closeButton.onClick += OnCloseButton;
@@ -92,7 +91,7 @@ namespace UserInterface.Menus.Store
                 TextColor = 0xd9e9f6u,
                 Align = TextFormatAlign.CENTER,
                 VAlign = TextFormatVAlign.BOTTOM,
-                AntiSpillType = AntiSpillType.AntiSpillEnabled,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = 35,
                 Width = _window.content.AnchorBounds.Width,
                 Height = 100,
@@ -120,7 +119,7 @@ namespace UserInterface.Menus.Store
                 TextColor = 0x89e3f3u,
                 Align = TextFormatAlign.CENTER,
                 VAlign = TextFormatVAlign.BOTTOM,
-                AntiSpillType = AntiSpillType.AntiSpillEnabled,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = 30,
                 Width = itemContainer.Width,
                 Height = 100,
@@ -142,11 +141,11 @@ namespace UserInterface.Menus.Store
             footer.AddChild(_footerBackgroup);
 
             _gotItBtn = MenuUtils.CreateNineSliceButton(300, 90,
-                $"{Assets.menus.assets.png}/{common.btn_generique_green}",
+                $"{Paths.ASSETS}{common.btn_generique_green}",
                 "menu.GOT_IT".LocString(),
                 40, 0x3a3532u, TextFormatAlign.CENTER, null, 0, 0, 20, false);
             _gotItBtn.AnchorReference = AnchorReference.Parent;
-            _gotItBtn.VAnchor = VerticalAnchor.OffsetCenter;
+            _gotItBtn.VAnchor = VerticalAnchor.Center;
             // The button is placed 350 from the window's right edge. With a 1270-wide window it
             // sits at X 920.
             _gotItBtn.X = _window.AnchorBounds.Width - 350;
@@ -156,7 +155,7 @@ namespace UserInterface.Menus.Store
             _warningBtn = new BitmapBase(common.notification_new, false, 50, 50);
             _warningBtn.X = _window.AnchorBounds.X + 50;
             _warningBtn.AnchorReference = AnchorReference.Parent;
-            _warningBtn.VAnchor = VerticalAnchor.OffsetCenter;
+            _warningBtn.VAnchor = VerticalAnchor.Center;
             footer.AddChild(_warningBtn);
 
             _footerText = new Textfield()
@@ -164,7 +163,7 @@ namespace UserInterface.Menus.Store
                 TextColor = 0xffffffu,
                 Align = TextFormatAlign.LEFT,
                 VAlign = TextFormatVAlign.BOTTOM,
-                AntiSpillType = AntiSpillType.AntiSpillEnabled,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = 25,
                 Width = _gotItBtn.X - _warningBtn.X - _warningBtn.Height - 50,
                 Height = _gotItBtn.Height,
@@ -199,8 +198,8 @@ namespace UserInterface.Menus.Store
             containerControl.Y = itemContainer.Y + itemContainer.Height;
             _window.content.AddChild(containerControl);
 
-            _consumBackgroup = new NineSliceSprite($"{Assets.menus.assets.png}/{common.img_skewed_small}", 500, 100, 0, 24, 0, 24);
-            _consumBackgroup.Tint(0, 100);
+            _consumBackgroup = new NineSliceSprite($"{Paths.ASSETS}{common.img_skewed_small}", 500, 100, 0, 24, 0, 24);
+            _consumBackgroup.Tint(0u, 100);
             _consumBackgroup.Alpha = 0.5f;
             // Centres the penalty background in its area. For example, an area 600 wide and a
             // background 500 wide gives X = 300 - 250 = 50.
@@ -222,7 +221,7 @@ namespace UserInterface.Menus.Store
             {
                 TextColor = 0xfc5775u,
                 Align = TextFormatAlign.CENTER,
-                AntiSpillType = AntiSpillType.AntiSpillEnabled,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = 40,
                 Width = 170,
                 Height = 50,
@@ -239,7 +238,7 @@ namespace UserInterface.Menus.Store
                 TextColor = 0xd9e9f6u,
                 Align = TextFormatAlign.CENTER,
                 VAlign = TextFormatVAlign.BOTTOM,
-                AntiSpillType = AntiSpillType.AntiSpillEnabled,
+                AntiSpillType = AntiSpillType.None,
                 FontSize = 20,
                 Width = _consumBackgroup.Width - (_currenciesHC.X - _consumBackgroup.X) - 100,
                 Height = _consumBackgroup.Height,
@@ -297,8 +296,8 @@ namespace UserInterface.Menus.Store
                 MouseEnabled = false,
                 MouseChildren = false,
                 AnchorReference = AnchorReference.Parent,
-                HAnchor = HorizontalAnchor.OffsetCenter,
-                VAnchor = VerticalAnchor.OffsetCenter,
+                HAnchor = HorizontalAnchor.Center,
+                VAnchor = VerticalAnchor.Center,
             };
             _itemView = new ScrollingList(typeof(ItemRefund))
             {

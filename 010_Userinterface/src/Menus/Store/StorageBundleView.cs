@@ -120,7 +120,7 @@ namespace UserInterface.Menus.Store
       _onInfo = onInfo;
       promoBorder.Visible = _data.HasPromo();
 
-      _currencies = _data.Items.Where(bi => bi.Token.Type == Token.EType.RawToken).ToList();
+      _currencies = _data.Items.Where(bi => bi.Token.Type == Token.EType.Currency).ToList();
 
       if (_displayCurrencyInTokenBox)
       {
@@ -128,7 +128,7 @@ namespace UserInterface.Menus.Store
       }
       else
       {
-        _tokenList = _data.Items.Where(bi => bi.Token.Type != Token.EType.RawToken).ToList();
+        _tokenList = _data.Items.Where(bi => bi.Token.Type != Token.EType.Currency).ToList();
         // With exactly three raw-token currencies, the third one is also shown in the token box,
         // and the first two go to the currency slots. With two or four currencies, none of them
         // joins the token list.
@@ -322,14 +322,14 @@ namespace UserInterface.Menus.Store
         return;
       }
 
-      var currencies = _data.Items.Where(bi => bi.Token.Type == Token.EType.RawToken).ToList();
+      var currencies = _data.Items.Where(bi => bi.Token.Type == Token.EType.Currency).ToList();
       if (_displayCurrencyInTokenBox)
       {
         _tokenList = _data.Items.ToList();
       }
       else
       {
-        _tokenList = _data.Items.Where(bi => bi.Token.Type != Token.EType.RawToken).ToList();
+        _tokenList = _data.Items.Where(bi => bi.Token.Type != Token.EType.Currency).ToList();
         if (currencies.Count == 3)
         {
           _tokenList.Add(currencies[2]);

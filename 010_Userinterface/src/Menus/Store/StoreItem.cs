@@ -2,17 +2,14 @@ using System;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Scenes;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Filters;
 using UserInterface.Utilities;
 using UserInterface.Controls;
-using UserInterface.Defines.Keys;
 using Ixtarex.Engine.UI.VFX;
 
 using Ixtarex.Engine.UI.Flash.Media;
@@ -22,6 +19,7 @@ using Game.Utils;
 using UserInterface.Widgets;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Config;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Store
 {
@@ -416,7 +414,7 @@ namespace UserInterface.Menus.Store
             _bonusQuantitLabel.FontSize = 32;
             _bonusQuantitLabel.FontName = "rajdhani_semibold";
             _bonusQuantitLabel.TextColor = 0xFBFFF8;
-            _bonusQuantitLabel.AntiSpillType = AntiSpillType.Shadow;
+            _bonusQuantitLabel.AntiSpillType = AntiSpillType.None;
             _bonusQuantitLabel.Align = TextFormatAlign.Center;
             _bonusQuantitLabel.VAlign = TextFormatVAlign.Middle;
             _bonusQuantitLabel.Filters = TextColors.LightBlueShadow;
@@ -448,7 +446,7 @@ namespace UserInterface.Menus.Store
             _notif.FontSize = 32;
             _notif.FontName = "rajdhani_semibold";
             _notif.TextColor = 0x3A3532;
-            _notif.AntiSpillType = AntiSpillType.Shadow;
+            _notif.AntiSpillType = AntiSpillType.None;
             _notif.Align = TextFormatAlign.Center;
             _notif.VAlign = TextFormatVAlign.Middle;
             _notif.Leading = -5;
@@ -486,7 +484,7 @@ namespace UserInterface.Menus.Store
             _itemName.FontSize = 32;
             _itemName.FontName = "rajdhani_semibold";
             _itemName.TextColor = 0x9DE9FF;
-            _itemName.AntiSpillType = AntiSpillType.Shadow;
+            _itemName.AntiSpillType = AntiSpillType.None;
             _itemName.Align = TextFormatAlign.Center;
             _itemName.VAlign = TextFormatVAlign.Middle;
             _itemName.Multiline = false;
@@ -762,7 +760,7 @@ namespace UserInterface.Menus.Store
             oldLabel.Y = -5;
             oldLabel.Width = button.AnchorBounds.Width - textMargins * 2;
             oldLabel.Height = button.AnchorBounds.Height * 0.5f;
-            oldLabel.AntiSpillType = AntiSpillType.Shadow;
+            oldLabel.AntiSpillType = AntiSpillType.None;
             oldLabel.HtmlText = "Old";
             // This second name replaces "CrossedOutLabel"; SetPrice finds the label by "Old".
             oldLabel.Name = "Old";
@@ -782,7 +780,7 @@ namespace UserInterface.Menus.Store
                 label.Y = -5;
                 label.Width = button.AnchorBounds.Width - textMargins * 2;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.Shadow;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
             }

@@ -12,8 +12,6 @@ using System.Linq.Expressions;
 using UserInterface;
 using UserInterface.Config;
 using UserInterface.Controls;
-using TouchPhase = Ixtarex.Engine.UI.Flash.Events.TouchPhase;
-using GLAnalytics = Ixtarex.DeltaDNA.GLAnalytics;
 using Ixtarex.Aspects;
 
 namespace UserInterface.Menus.Store
@@ -88,7 +86,7 @@ namespace UserInterface.Menus.Store
             _label.Leading = -12;
             _label.FontName = "rajdhani_semibold";
             _label.TextColor = _textColor;
-            _label.AntiSpillType = AntiSpillType.TEXT_COLORIZE_VERT;
+            _label.AntiSpillType = AntiSpillType.None;
             _label.Align = TextFormatAlign.CENTER;
             _label.VAlign = TextFormatVAlign.MIDDLE;
             _label.Multiline = true;

@@ -14,7 +14,7 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.VFX;
-using Ixtarex.Engine.EnumExtensions;
+using static Ixtarex.Engine.EnumExtensions;
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
@@ -412,7 +412,7 @@ namespace UserInterface.Menus.Store
             );
 
             _blocker.HAnchor = HorizontalAnchor.STRETCH;
-            _blocker.VAnchor = VerticalAnchor.STRETCH;
+            _blocker.VAnchor = VerticalAnchor.Stretch;
             _blocker.Alpha = 0.8f;
             AddChild(_blocker);
 
@@ -447,7 +447,7 @@ namespace UserInterface.Menus.Store
                 "Menus/assets/png/" + iap.popup_shop
             )
             {
-                AnchorReference = AnchorReference.PARENT,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.LEFT,
                 VAnchor = VerticalAnchor.TOP
             };
@@ -498,7 +498,7 @@ namespace UserInterface.Menus.Store
             text.FontSize = 36;
             text.Align = TextFormatAlign.LEFT;
             text.VAlign = TextFormatVAlign.CENTER;
-            text.AntiSpillType = AntiSpillType.CENTER_STROKER;
+            text.AntiSpillType = AntiSpillType.None;
             text.Multiline = false;
             text.Text = "menu.LEGAL_COST_REAL_MONEY".LocString().ToLocalUpper();
 
@@ -732,7 +732,7 @@ namespace UserInterface.Menus.Store
             label.X = 68;
             label.Align = TextFormatAlign.LEFT;
             label.VAlign = TextFormatVAlign.CENTER;
-            label.AntiSpillType = AntiSpillType.CENTER_STROKER;
+            label.AntiSpillType = AntiSpillType.None;
             label.FontSize = 35;
             label.Width = width - 68;
             label.Height = 80;
@@ -882,7 +882,7 @@ namespace UserInterface.Menus.Store
 
             if (!isOffline)
             {
-                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.IOS_WIN)
+                if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.iOS)
                 {
                     loadingScreen.Update(LocalViewport.X, LocalViewport.Y);
                 }
@@ -897,7 +897,7 @@ namespace UserInterface.Menus.Store
 
                 // int.Parse throws when the slot tag is missing or not numeric. This happens
                 // before the try, so the exception leaves this async void method.
-                int hcShopSlotNumber = int.Parse(itemData.CRMData.Categories.GetTagData(GameItemData.TAG_SLOT));
+                int hcShopSlotNumber = int.Parse(itemData.CRMData.GetTagData(GameItemData.TAG_SLOT));
                 string itemID = itemData.Items.FirstOrDefault().Token.ID;
                 int itemQuantity = itemData.Items.FirstOrDefault().Quantity;
                 float itemPrice = itemData.Pricing.Price;
@@ -966,7 +966,7 @@ namespace UserInterface.Menus.Store
                 _currencyScrollPane.PositionRatioX = elementRatioX;
 
                 // Buying a reward-calendar item (premium pass) closes the store.
-                var tokenTypeCalendar = e?.Items.Where(c => c.Token.Type == Token.EType.REWARD_CALENDAR);
+                var tokenTypeCalendar = e?.Items.Where(c => c.Token.Type == Token.EType.Calendar);
                 if (tokenTypeCalendar != null && tokenTypeCalendar.Count() > 0)
                 {
                     CloseWindow();
@@ -1155,7 +1155,7 @@ namespace UserInterface.Menus.Store
             bg.Alpha = 0.5f;
             _spinner.AddChild(bg);
 
-            Spin spin = new Spin(_spinnerSize, _spinnerSize);
+            Spin spin = new Spin(_spinnerSize, _spinnerSize, 0.5f, Ixtarex.Engine.UI.Animation.Easing.Linear.EaseNone);
             spin.X = (_spinner.AnchorBounds.Width - spin.AnchorBounds.Width) / 2;
             spin.Y = (_spinner.AnchorBounds.Height - spin.AnchorBounds.Height) / 2;
             spin.Start();
@@ -1312,7 +1312,7 @@ namespace UserInterface.Menus.Store
                     // HC shop bundles are shown only in the HC shop view.
                     if (data.IsHCShop()) continue;
 
-                    bool containsCar = data.Items.Where(bi => bi.Token.Type == Token.EType.VEHICLE).ToList().Count > 0;
+                    bool containsCar = data.Items.Where(bi => bi.Token.Type == Token.EType.Cars).ToList().Count > 0;
                     string templatePath = data.MenuStorePath();
                     BaseBundle bundleObject;
 
@@ -1365,7 +1365,7 @@ namespace UserInterface.Menus.Store
 
                     IEnumerable<RewardCalendar> calendars = null;
                     Dictionary<string, GameRewardCalendarComponent.CalendarReward> rewards = null;
-                    BundleItem calendarToken = data.Items.Where(c => c.Token.Type == Token.EType.REWARD_CALENDAR).FirstOrDefault();
+                    BundleItem calendarToken = data.Items.Where(c => c.Token.Type == Token.EType.Calendar).FirstOrDefault();
 
                     if (calendarToken.Token != null)
                         calendars = _calendarsRewards.GetCalendarsFromToken(ServerTime.Now, calendarToken.Token.ID);
@@ -1376,7 +1376,7 @@ namespace UserInterface.Menus.Store
 
                     // The vehicle-reward layout is used when any calendar reward is a vehicle
                     // token, and the currency layout otherwise.
-                    PremiumPassBaseBundle bundleObject = rewards != null && rewards.Where(bi => bi.Key.ToToken().Type == Token.EType.VEHICLE).ToList().Count > 0 ? DisplayObject.Create(typeof(PremiumPassBundleBpItem)) as PremiumPassBaseBundle : DisplayObject.Create(typeof(PremiumPassBundleCurrencyItem)) as PremiumPassBaseBundle;
+                    PremiumPassBaseBundle bundleObject = rewards != null && rewards.Where(bi => bi.Key.ToToken().Type == Token.EType.Cars).ToList().Count > 0 ? DisplayObject.Create(typeof(PremiumPassBundleBpItem)) as PremiumPassBaseBundle : DisplayObject.Create(typeof(PremiumPassBundleCurrencyItem)) as PremiumPassBaseBundle;
                     _premiumPassContainer.AddChild(bundleObject);
                     bundleObject.SetContent(data, calendars, _calendarsRewards, BuyItem, OnInfo);
                     baseBounds = bundleObject.AnchorBounds;
@@ -1473,7 +1473,7 @@ namespace UserInterface.Menus.Store
 
         void OnInfo(GameBundleItemData bundle)
         {
-            BundleItem calendarToken = bundle.Items.Where(c => c.Token.Type == Token.EType.REWARD_CALENDAR).FirstOrDefault();
+            BundleItem calendarToken = bundle.Items.Where(c => c.Token.Type == Token.EType.Calendar).FirstOrDefault();
 
             if (_calendarsRewards != null && calendarToken.Token != null)
             {
@@ -1503,7 +1503,7 @@ namespace UserInterface.Menus.Store
         {
             // Soft currency layout
             GridLayout softCurrencyLayout = new GridLayout();
-            softCurrencyLayout.Orientation = GridLayout.GridLayoutOrientation.HORIZONTAL;
+            softCurrencyLayout.Orientation = GridLayout.GridLayoutOrientation.Horizontal;
             softCurrencyLayout.CellWidth = 0.3f;
             softCurrencyLayout.CellHeight = 0.5f;
             softCurrencyLayout.VSpacing = _itemSpacing;
@@ -1514,7 +1514,7 @@ namespace UserInterface.Menus.Store
 
             // Hard currency layout
             GridLayout hardCurrencyLayout = new GridLayout();
-            hardCurrencyLayout.Orientation = GridLayout.GridLayoutOrientation.HORIZONTAL;
+            hardCurrencyLayout.Orientation = GridLayout.GridLayoutOrientation.Horizontal;
             hardCurrencyLayout.CellWidth = 0.3f;
             hardCurrencyLayout.CellHeight = 0.5f;
             hardCurrencyLayout.VSpacing = _itemSpacing;
@@ -1575,7 +1575,7 @@ namespace UserInterface.Menus.Store
 
             GridLayout hcShopLayout = new GridLayout();
 
-            hcShopLayout.Orientation = GridLayout.GridLayoutOrientation.VERTICAL;
+            hcShopLayout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             hcShopLayout.CellWidth = 0.3f;
             hcShopLayout.CellHeight = 0.5f;
             hcShopLayout.VSpacing = 40;

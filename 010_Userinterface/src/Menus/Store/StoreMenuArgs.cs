@@ -1,10 +1,6 @@
-using UnityEngine;
-using UnityEngine.UI;
-using UI;
 using Game.UI;
 using Game.Data;
 using Ixtarex.Aspects;
-using Ixtarex.Sequences;
 
 namespace UserInterface.Menus.Store
 {

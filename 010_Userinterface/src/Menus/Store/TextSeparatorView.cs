@@ -9,8 +9,6 @@ using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using UserInterface.Config;
-using UIVisibility = Ixtarex.Engine.UI.Flash.Display.UIVisibility;
-using GIVisibility = UserInterface.Config.Constants.GameInspectorVisibility;
 using UserInterface.Controls;
 using Ixtarex.Aspects;
 

@@ -8,6 +8,7 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Config;
+using UserInterface.Utilities;
 using UserInterface.Popups.IAPBundlePopup.Component;
 
 namespace UserInterface.Menus.TLEProgressiveRewards
@@ -270,8 +271,8 @@ namespace UserInterface.Menus.TLEProgressiveRewards
             }
 
             // && binds tighter than ||, so the last slot always uses the single-item layout
-            // whatever its rewards, and otherwise only a lone Offer reward does.
-            if (_rewardsList.Count == 1 && _rewardsList[0].token.Type == Game.Data.Token.EType.Offer || _isLast)
+            // whatever its rewards, and otherwise only a lone blueprint reward does.
+            if (_rewardsList.Count == 1 && _rewardsList[0].token.Type == Game.Data.Token.EType.Blueprint || _isLast)
             {
                 prefab = "Menus/UITemplates/tle/component/tle_prog_reward_display/token_display_1_bp.ui";
             }

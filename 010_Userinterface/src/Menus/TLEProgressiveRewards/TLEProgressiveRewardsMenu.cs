@@ -2,7 +2,7 @@ using Game.Components.Gameplay.MiniGames.Events;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.Graphics;
-using Ixtarex.Engine.Math;
+using UserInterface.Bridges;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -13,10 +13,8 @@ using Ixtarex.Engine.UI.Sprites;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UserInterface.Bridges.MenuInteractions;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
-using UserInterface.Themes;
 using UserInterface.Utilities;
 using UserInterface.Widgets.FlatGrey;
 using Game.Components.Gameplay.Buildings.Events;
@@ -24,6 +22,7 @@ using Game.Tutorial;
 using Game.Data.MiniGameEvents.Common;
 using Game.Data.SemEvents;
 using Game.Utils;
+using static UserInterface.Bridges.MenuInteractions;
 
 namespace UserInterface.Menus.TLEProgressiveRewards
 {
@@ -69,7 +68,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
             // menuSize is computed but not used; the window has a fixed size of 1260 by 760.
             Vector2 menuSize = MenuUtils.GetMenuSize(localViewport, 100f, 50);
             _window = new TopBarWindow(1260, 760, "event.prog_rewards_title".LocString(), TopBarWindow.Style.LargeMenu, 0f);
-            _window.AnchorReference = AnchorReference.FirstParent;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Right;
             _window.VAnchor = VerticalAnchor.Bottom;
             // This offsets the window from the bottom edge by the HUD top bar height less 50.
@@ -203,15 +202,15 @@ namespace UserInterface.Menus.TLEProgressiveRewards
         /// class. Tokens 9 and 10 are read-only properties, so setting them does nothing. Any other
         /// unknown token throws.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.SetFastValueCore(token, level - 1, value); } else { switch (token) { case 9: break; case 10: break; case 1: _window = (TopBarWindow)value; break; case 2: _progressiveRewardsListView = (ScrollingList)value; break; case 3: _rewardsEnumerable = (IEnumerable<EventProgression>)value; break; case 4: _rewardsList = (List<EventProgression>)value; break; case 5: _blackBg = (Ixtarex.Engine.UI.Flash.Display.Sprite)value; break; case 6: _infoText = (TextBase)value; break; case 7: _itemsSpacing = (float)value; break; case 8: _mileStoneRewards = (IOrderedEnumerable<KeyValuePair<int, List<ScaledReward>>>)value; break; default: throw new FastAccessException(token); } } }
+        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); } else { switch (token) { case 9: break; case 10: break; case 1: _window = (TopBarWindow)value; break; case 2: _progressiveRewardsListView = (ScrollingList)value; break; case 3: _rewardsEnumerable = (IEnumerable<EventProgression>)value; break; case 4: _rewardsList = (List<EventProgression>)value; break; case 5: _blackBg = (Ixtarex.Engine.UI.Flash.Display.Sprite)value; break; case 6: _infoText = (TextBase)value; break; case 7: _itemsSpacing = (float)value; break; case 8: _mileStoneRewards = (IOrderedEnumerable<KeyValuePair<int, List<ScaledReward>>>)value; break; default: throw new FastAccessException(token); } } }
 
-        object IFastAccess.GetFastValue(int token, int level) { object _result; if (level != 0) { _result = base.GetFastValueCore(token, level - 1); } else { switch (token) { case 1: _result = _window; break; case 2: _result = _progressiveRewardsListView; break; case 3: _result = _rewardsEnumerable; break; case 4: _result = _rewardsList; break; case 5: _result = _blackBg; break; case 6: _result = _infoText; break; case 7: _result = _itemsSpacing; break; case 8: _result = _mileStoneRewards; break; case 9: _result = _eventManager; break; case 10: _result = _currentEvent; break; default: throw new FastAccessException(token); } } return _result; }
+        object IFastAccess.GetFastValue(int token, int level) { object _result; if (level != 0) { _result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); } else { switch (token) { case 1: _result = _window; break; case 2: _result = _progressiveRewardsListView; break; case 3: _result = _rewardsEnumerable; break; case 4: _result = _rewardsList; break; case 5: _result = _blackBg; break; case 6: _result = _infoText; break; case 7: _result = _itemsSpacing; break; case 8: _result = _mileStoneRewards; break; case 9: _result = _eventManager; break; case 10: _result = _currentEvent; break; default: throw new FastAccessException(token); } } return _result; }
         /// <summary>
         /// The map is built lazily on first use, and Synchronized guards that build. A key missing
         /// here is passed to MenuBase with level plus one. A key found here has the level stored in
         /// the bits above 24 of the token.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static new int GetFastToken(FastTokenKey fastTokenKey, int level) { int token; if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(10) { [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_window")] = 1, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_progressiveRewardsListView")] = 2, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_rewardsEnumerable")] = 3, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_rewardsList")] = 4, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_blackBg")] = 5, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_infoText")] = 6, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_itemsSpacing")] = 7, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_mileStoneRewards")] = 8, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_eventManager")] = 9, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_currentEvent")] = 10 }; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = MenuBase.GetFastToken(fastTokenKey, level + 1); else token |= level << 24; return token; }
+        protected static new int GetFastToken(FastTokenKey fastTokenKey, int level) { int token; if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(10) { [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_window")] = 1, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_progressiveRewardsListView")] = 2, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_rewardsEnumerable")] = 3, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_rewardsList")] = 4, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_blackBg")] = 5, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_infoText")] = 6, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_itemsSpacing")] = 7, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_mileStoneRewards")] = 8, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_eventManager")] = 9, [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLEProgressiveRewardsMenu", "_currentEvent")] = 10 }; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= level << 24; return token; }
     }
 }

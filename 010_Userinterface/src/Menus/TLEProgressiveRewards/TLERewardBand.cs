@@ -7,24 +7,13 @@ using Game.Utils;
 using Game.Utils.TokenTables;
 using Game.Data;
 using Game.Data.SemEvents;
-using Game.Utils.RewardSystem;
 using UserInterface.Utilities;
 using UserInterface.Controls;
 using UserInterface.Components.Info;
 using UserInterface.Components.Generic;
-using UserInterface.Components.EventPackComponent;
-using UserInterface.Components.AccessoryComponent;
-using UserInterface.Components.EquipmentComponent;
-using UserInterface.Components.DailyMissions;
-using UserInterface.Components.DailyBonus;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.Math;
 using Game.Data.Extensions;
-using UserInterface.Components.TopBar;
-using UserInterface.Menus.Generic;
-using Game.Character;
-using Ixtarex.Engine.Core;
 using UserInterface.Config;
 
 namespace UserInterface.Menus.TLEProgressiveRewards {
@@ -122,7 +111,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 				this._tokenTip.Height			= this._mediumBlueprint.Height;
 			} else {
 				this._tokenIcon.Visible 		= true;
-				this._tokenIcon.Path 			= entry.token.GetTokenImage();
+				this._tokenIcon.Path 			= MenuUtils.GetTokenImage(entry.token);
 				this._tokenIcon.Height 			= 120;
 				this._tokenIcon.ScaleX 			= this._tokenIcon.ScaleY;
 				this._tokenIcon.X 				= 145;
@@ -137,8 +126,8 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 			// reward.
 			this._tokenTip.TooltipData 			= MenuUtils.GetTokenTooltip(entry.token, true, false, false);
 			this._tokenTip.TooltipData.ShowDesc = true;
-			// GearParts_I amounts are shown as a bare number; every other type gets an "X" prefix.
-			if (entry.token.Type == Token.EType.GearParts_I) {
+			// Tool amounts are shown as a bare number; every other type gets an "X" prefix.
+			if (entry.token.Type == Token.EType.Tool) {
 				this._tokenAmount.Text 			= entry.Quantity.ToString();
 			} else {
 				this._tokenAmount.Text 			= "X" + entry.Quantity.ToString();
@@ -205,15 +194,15 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 			if(_initialized==false) Init();
 			this.tokens.Visible 				= true;
 			this.currencies.Visible 			= false;
-			this._tokenIcon.Path 				= token.Token.GetTokenImage();
+			this._tokenIcon.Path 				= MenuUtils.GetTokenImage(token.Token);
 			this._tokenIcon.Height 				= 120;
 			this._tokenIcon.ScaleX 				= this._tokenIcon.ScaleY;
 			this._tokenTip.Width 				= this._tokenIcon.Width;
 			this._tokenTip.Height 				= this._tokenIcon.Height;
 			this._tokenTip.TooltipData 			= MenuUtils.GetTokenTooltip(token.Token, true, false, false);
 			this._tokenTip.TooltipData.ShowDesc = true;
-			// For GearParts_I the label shows the localized token name instead of an amount.
-			if (token.Token.Type == Token.EType.GearParts_I) {
+			// For tools the label shows the localized token name instead of an amount.
+			if (token.Token.Type == Token.EType.Tool) {
 				this._tokenAmount.Text 			= token.Token.Name.LocString();
 			} else {
 				this._tokenAmount.Text 			= "X" + token.Amount.ToString();

@@ -13,7 +13,6 @@ using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Managers;
 using Game.Utils;
-using Ixtarex.Engine.UI.Scene;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.VSS;
 using Ixtarex.Aspects;

@@ -1,6 +1,5 @@
 #region USINGS
 
-using Aspects.Fast;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
@@ -9,12 +8,10 @@ using Game.Components.PlayerProfile;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.Components;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Lib;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Utils;
 using UserInterface.Assets;
@@ -130,10 +127,10 @@ namespace UserInterface.Popups.BlueprintFinder
             {
                 _locationList = new List<RacingProgression.PotentialRewardForRace>();
                 // Null entries are placeholders for the fixed rows that OnItemData fills. Index 0
-                // becomes the research center row when the event is Completed or ClaimFinalReward.
+                // becomes the research center row when the event is Completed or CoolOff.
                 // Index 1 becomes the event hub row only when it is Completed. Changing these
                 // conditions without changing OnItemData would shift the rows.
-                if (_currentEvent.State == EventComponent.EEventState.Completed || _currentEvent.State == EventComponent.EEventState.ClaimFinalReward)
+                if (_currentEvent.State == EventComponent.EEventState.Completed || _currentEvent.State == EventComponent.EEventState.CoolOff)
                     _locationList.Add(null);
                 if (_currentEvent.State == EventComponent.EEventState.Completed)
                     _locationList.Add(null);
@@ -231,7 +228,7 @@ namespace UserInterface.Popups.BlueprintFinder
             AddChild(mirror);
 
             _window = new TopBarWindow(1265, 750, Game.Utils.LocStringExtensions.LocString("menu.BLUEPRINT_FINDER"), TopBarWindow.Style.LargeMenu);
-            _window.AnchorReference = AnchorReference.LocalOwner;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.CENTER;
             _window.VAnchor = VerticalAnchor.CENTER;
             _window.closeButton.TouchTap += OnClose;
@@ -280,7 +277,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _carMake.TextColor = 0xFFFFFF;
             _carMake.Width = _header.AnchorBounds.Width;
             _carMake.Height = 50.0f;
-            _carMake.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.AntiSpill;
+            _carMake.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _carMake.Text = Game.Utils.LocStringExtensions.LocString("menu.TROPHY_PROGRESS");
             // The text is placed after the card's width after scaling, not its unscaled width,
             // because the card was scaled on line 218.
@@ -297,7 +294,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _carName.TextColor = 0xFFFFFF;
             _carName.Width = _header.AnchorBounds.Width;
             _carName.Height = 60.0f;
-            _carName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.AntiSpill;
+            _carName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _carName.Text = Game.Utils.LocStringExtensions.LocString("menu.TROPHY_PROGRESS");
             _carName.X = _blueprintAsset.AnchorBounds.Width * _blueprintAsset.ScaleX + 20;
             // The name sits just under the make, overlapping it by 10 pixels so the two lines read
@@ -315,7 +312,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _blueprintRarity.Filters = TextColors.LightBlueShadow;
             _blueprintRarity.Width = _header.AnchorBounds.Width;
             _blueprintRarity.Height = 50.0f;
-            _blueprintRarity.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.AntiSpill;
+            _blueprintRarity.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _blueprintRarity.Text = Game.Utils.LocStringExtensions.LocString("menu.TROPHY_PROGRESS");
             _blueprintRarity.X = -30;
             _blueprintRarity.Y = 35;
@@ -337,7 +334,7 @@ namespace UserInterface.Popups.BlueprintFinder
             // The right footer takes the width left over after the 380-pixel left footer. Both are
             // anchored to their own side of the footer.
             _rightFooter.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, _footer.AnchorBounds.Width - 380, _footer.AnchorBounds.Height);
-            _rightFooter.AnchorReference = AnchorReference.LocalOwner;
+            _rightFooter.AnchorReference = AnchorReference.Parent;
             _rightFooter.HAnchor = HorizontalAnchor.RIGHT;
             _rightFooter.VAnchor = VerticalAnchor.CENTER;
             _footer.AddChild(_rightFooter);
@@ -353,7 +350,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _canBeFound.TextColor = 0x4186C7;
             _canBeFound.Width = _header.AnchorBounds.Width;
             _canBeFound.Height = 50.0f;
-            _canBeFound.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.AntiSpill;
+            _canBeFound.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _canBeFound.Text = Game.Utils.LocStringExtensions.LocString("menu.CAN_BE_FOUND");
             _rightFooter.AddChild(_canBeFound);
 
@@ -366,7 +363,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _quantityLabel.TextColor = 0x4186C7;
             _quantityLabel.Width = 150;
             _quantityLabel.Height = 50.0f;
-            _quantityLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.AntiSpill;
+            _quantityLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _quantityLabel.Text = Game.Utils.LocStringExtensions.LocString("menu.QUANTITY_CAPS");
             _quantityLabel.X = 490;
             _rightFooter.AddChild(_quantityLabel);
@@ -376,7 +373,7 @@ namespace UserInterface.Popups.BlueprintFinder
         {
             _leftFooter = new ContainerControl();
             _leftFooter.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, 380, _footer.AnchorBounds.Height);
-            _leftFooter.AnchorReference = AnchorReference.LocalOwner;
+            _leftFooter.AnchorReference = AnchorReference.Parent;
             _leftFooter.HAnchor = HorizontalAnchor.LEFT;
             _leftFooter.VAnchor = VerticalAnchor.CENTER;
             _footer.AddChild(_leftFooter);
@@ -426,7 +423,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _blueprintStateLabel.Filters = TextColors.LightBlueShadow;
             _blueprintStateLabel.StyleSheet = TextColors.GetBlueprintQuantityStyleSheet(30);
             _blueprintStateLabel.Height = _blueprintState.AnchorBounds.Height;
-            _blueprintStateLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.HTML;
+            _blueprintStateLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _blueprintStateLabel.Multiline = true;
             _blueprintStateLabel.Text = Game.Utils.LocStringExtensions.LocString("menu.QUANTITY_CAPS");
             _blueprintStateLabel.X = 20;
@@ -508,7 +505,7 @@ namespace UserInterface.Popups.BlueprintFinder
             // the event hub. If no state condition matches, only the car is set on the row.
             if (_locationList[e.ItemIndex] == null && _isEventCar)
             {
-                if (e.ItemIndex == 0 && (_currentEvent.State == EventComponent.EEventState.Completed || _currentEvent.State == EventComponent.EEventState.ClaimFinalReward))
+                if (e.ItemIndex == 0 && (_currentEvent.State == EventComponent.EEventState.Completed || _currentEvent.State == EventComponent.EEventState.CoolOff))
                 {
                     v.SetResearchCenterEntry();
                 }

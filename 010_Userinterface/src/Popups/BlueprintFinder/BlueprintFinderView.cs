@@ -128,7 +128,7 @@ namespace UserInterface.Popups.BlueprintFinder
 
             RacingProgression racingProgression = Game.GameDll.World.GetRacingProgression();
 
-            if (_data.chapter.Type == ChapterType.STORY)
+            if (_data.chapter.Type == ChapterType.Series)
             {
                 // A story chapter past the last one unlocked for its campaign shows the locked
                 // text in place of the button and count.
@@ -219,7 +219,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _label.Filters = TextColors.LightBlueShadow;
             _label.Width = AnchorBounds.Width;
             _label.Height = AnchorBounds.Height;
-            _label.AntiSpillType = AntiSpillType.CHARACTER;
+            _label.AntiSpillType = AntiSpillType.None;
             _label.Text = "menu.TROPHY_PROGRESS".LocString();
             _label.MouseEnabled = false;
             AddChild(_label);
@@ -234,7 +234,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _carRequiredLabel.Filters = TextColors.LightBlueShadow;
             _carRequiredLabel.Width = AnchorBounds.Width * 0.5f;
             _carRequiredLabel.Height = AnchorBounds.Height;
-            _carRequiredLabel.AntiSpillType = AntiSpillType.CHARACTER;
+            _carRequiredLabel.AntiSpillType = AntiSpillType.None;
             _carRequiredLabel.Text = "menu.TROPHY_PROGRESS".LocString();
             _carRequiredLabel.MouseEnabled = false;
             _carRequiredLabel.Visible = false;
@@ -253,7 +253,7 @@ namespace UserInterface.Popups.BlueprintFinder
             _quantity.Filters = TextColors.LightBlueShadow;
             _quantity.Width = 150f;
             _quantity.Height = AnchorBounds.Height;
-            _quantity.AntiSpillType = AntiSpillType.CHARACTER;
+            _quantity.AntiSpillType = AntiSpillType.None;
             _quantity.MouseEnabled = false;
             _quantity.Text = "X5";
             AddChild(_quantity);
@@ -364,7 +364,7 @@ namespace UserInterface.Popups.BlueprintFinder
                 }
                 else
                 {
-                    if (_data.chapter.campaign.Type == ChapterType.TRIALS)
+                    if (_data.chapter.campaign.Type == ChapterType.Trials)
                     {
                         // The interactable flag was set from the player level in SetContent, so it
                         // also acts as the level gate for the trial building.

@@ -73,7 +73,7 @@ namespace UserInterface.Popups.BlueprintPopup
             _label.FontSize = 40;
             _label.FontName = "rajdhani_semibold";
             _label.TextColor = 0x2A5A;
-            _label.AntiSpillType = AntiSpillType.AntiSpillModified;
+            _label.AntiSpillType = AntiSpillType.None;
             _label.Multiline = true;
             _label.Align = TextFormatAlign.Right;
             _label.VAlign = TextFormatVAlign.Middle;

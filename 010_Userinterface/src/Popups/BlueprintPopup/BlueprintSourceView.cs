@@ -104,7 +104,7 @@ namespace UserInterface.Popups.BlueprintPopup
             _buildingName.FontSize = 25;
             _buildingName.FontName = "Raleway_SemiBoldItalic";
             _buildingName.TextColor = 0xFFFFFF;
-            _buildingName.AntiSpillType = AntiSpillType.NORMAL;
+            _buildingName.AntiSpillType = AntiSpillType.None;
             _buildingName.Multiline = false;
             _buildingName.Align = TextFormatAlign.CENTER;
             _buildingName.VAlign = TextFormatVAlign.MIDDLE;
@@ -119,7 +119,7 @@ namespace UserInterface.Popups.BlueprintPopup
                 40,
                 0x3A3532,
                 TextFormatAlign.CENTER,
-                null, 0, 0, padding: 20);
+                null, 0, 0, hitOvershoot: 20);
             _goButton.X = AnchorBounds.Width * 0.5f - _goButton.AnchorBounds.Width * 0.5f;
             // The button is aligned to the card's bottom edge: 375 - 60 = 315.
             _goButton.Y = AnchorBounds.Height - _goButton.AnchorBounds.Height;
@@ -162,7 +162,7 @@ namespace UserInterface.Popups.BlueprintPopup
             _lockedLabel.FontSize = 30;
             _lockedLabel.FontName = "rajdhani_semibold";
             _lockedLabel.TextColor = 0xA2EDFF;
-            _lockedLabel.AntiSpillType = AntiSpillType.NORMAL;
+            _lockedLabel.AntiSpillType = AntiSpillType.None;
             _lockedLabel.Multiline = true;
             _lockedLabel.Align = TextFormatAlign.CENTER;
             _lockedLabel.VAlign = TextFormatVAlign.MIDDLE;

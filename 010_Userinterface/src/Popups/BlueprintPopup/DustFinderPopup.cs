@@ -116,7 +116,7 @@ namespace UserInterface.Popups.BlueprintPopup
 
             // main window
             var window = _window = new TopBarWindow(1265, 830, "menu.MISSING_RESOURCES".LocString(), TopBarWindow.Style.LargeMenu, 0f);
-            window.AnchorReference = AnchorReference.Screen;
+            window.AnchorReference = AnchorReference.Viewport;
             window.HAnchor = HorizontalAnchor.Center;
             window.VAnchor = VerticalAnchor.Center;
             window.closeButton.TouchTap += OnClose;
@@ -134,7 +134,7 @@ namespace UserInterface.Popups.BlueprintPopup
             _middleLabel.FontName = "rajdhani_semibold";
             _middleLabel.TextColor = 0xC3EBFEu;
             _middleLabel.Filters = TextColors.LightBlueShadow;
-            _middleLabel.AntiSpillType = AntiSpillType.External;
+            _middleLabel.AntiSpillType = AntiSpillType.None;
             _middleLabel.Multiline = true;
             _middleLabel.Align = TextFormatAlign.Center;
             _middleLabel.VAlign = TextFormatVAlign.Center;
@@ -244,7 +244,7 @@ namespace UserInterface.Popups.BlueprintPopup
             headerLabel.FontName="rajdhani_semibold";
             headerLabel.TextColor = 0xFD254Du;
             headerLabel.Filters = TextColors.LightRedShadow;
-            headerLabel.AntiSpillType = AntiSpillType.External;
+            headerLabel.AntiSpillType = AntiSpillType.None;
             headerLabel.Multiline = true;
             headerLabel.Align = TextFormatAlign.Center;
             headerLabel.VAlign = TextFormatVAlign.Center;

@@ -6,8 +6,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Diagnostics;
 using UserInterface.Utilities;
 using UserInterface.Managers;
-using Task = Ixtarex.Engine.Task;
-using UserInterface.TemplatedViews;
 using Ixtarex.Cinematic.Player;
 using Ixtarex.Aspects;
 
@@ -64,7 +62,7 @@ namespace UserInterface.Popups.CRM
         {
             if (level != 0)
             {
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             }
             else switch (token)
                 {
@@ -75,7 +73,7 @@ namespace UserInterface.Popups.CRM
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             switch (token)
             {
                 case 1: return _templatedView;
@@ -93,7 +91,7 @@ namespace UserInterface.Popups.CRM
                     "_templatedView")] = 1};
             int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = PopupBase.acv(fastTokenKey, level + 1);
+                token = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using static UserInterface.Utilities.UILocalization;
 using Ixtarex.Logs;
 using UserInterface.Menus.Shop;
-using Settings;
-using BackEnd;
 using Game.Data;
 using Ixtarex.Aspects;
 
@@ -48,7 +45,7 @@ namespace UserInterface.Popups.CRM
         {
             if (level != 0)
             {
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             }
             else switch (token)
                 {
@@ -63,7 +60,7 @@ namespace UserInterface.Popups.CRM
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             switch (token)
             {
                 case 1: return levelup_unlock_box;

@@ -1,6 +1,5 @@
 using Game.Components.Graphics.MenuRoom;
 using Game.Data.Generic;
-using Game.Events;
 using Game.Utils;
 using System;
 using System.Collections.Generic;
@@ -59,7 +58,7 @@ namespace UserInterface.Popups.CarCollectFirstTime
                 Width = viewport.Width - 415,
                 Height = 55,
                 Filters = Config.TextColors.BasicShadow,
-                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.WHITE,
+                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None,
                 Multiline = true,
                 Text = "menu.PRODUCING_CONGRATULATIONS".LocString()
             };
@@ -297,13 +296,13 @@ namespace UserInterface.Popups.CarCollectFirstTime
             return button;
         }
         /* BEGIN FAST ACCESS GENERATED CODE*/
-        public override void SetFastValue(int token, int level, object value)
+        void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value)
         {
             // A nonzero level means the member belongs to an ancestor. It is forwarded with the
             // level reduced by one until it reaches the owning class.
             if (level != 0)
             {
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
                 return;
             }
 
@@ -349,11 +348,11 @@ namespace UserInterface.Popups.CarCollectFirstTime
             }
         }
 
-        public override object GetFastValue(int token, int level)
+        object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
             // This uses the same level forwarding as SetFastValue.
             if (level != 0)
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 
             switch (token)
             {
@@ -415,7 +414,7 @@ namespace UserInterface.Popups.CarCollectFirstTime
             // Names not declared here are looked up in PopupBase one level deeper, so a token
             // always identifies which class in the chain owns the member.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int fastToken))
-                fastToken = PopupBase.GetFastAccessTokenImpl(fastTokenKey, level + 1);
+                fastToken = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else fastToken |= level << 24;
             
             return fastToken;

@@ -1,4 +1,4 @@
-using UI;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using UserInterface.Controls;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
@@ -6,6 +6,8 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
+using UserInterface.Config;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 
 namespace UserInterface.Popups.CarUnlock
 {
@@ -120,7 +122,7 @@ namespace UserInterface.Popups.CarUnlock
             AddChild(_outerGlowContainer);
 
             _outerGlow = new NineSliceSprite("Menus/assets/png/" + Assets.collection.img_box_green, _blueprintSize.Width + 10, _blueprintSize.Height + 10, 0, 0, 0, 0);
-            _outerGlow.BlendMode = BlendMode.ADD;
+            _outerGlow.BlendMode = BlendMode.Add;
             // Offsetting by half its size centres the glow on its container, so container scaling
             // pivots around the middle.
             _outerGlow.X = -_outerGlow.Width * 0.5f;
@@ -150,8 +152,8 @@ namespace UserInterface.Popups.CarUnlock
             _projectName.FontName = "Raleway_SemiBoldItalic";
             _projectName.Align = TextFormatAlign.LEFT;
             _projectName.VAlign = TextFormatVAlign.MIDDLE;
-            _projectName.AntiSpillType = AntiSpillType.LIGHT;
-            _projectName.TextColor = InterfaceColor.White;
+            _projectName.AntiSpillType = AntiSpillType.None;
+            _projectName.TextColor = TextColors.BasicWhite;
             _projectName.FontSize = 40;
             _projectName.MouseEnabled = false;
             _projectName.Text = "THIS IS TEXT";

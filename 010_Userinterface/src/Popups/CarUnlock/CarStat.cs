@@ -48,13 +48,13 @@ namespace UserInterface.Popups.CarUnlock
 			_value = new Textfield();
 			_value.FontName = "rajdhani_semibold";
 			_value.TextColor = 0xEAECF6;
-			_value.AntiSpillType = AntiSpillType.AA_ADD_1_PIXEL_OUTLINE;
+			_value.AntiSpillType = AntiSpillType.None;
 			_value.FontSize = 50;
 
 			Textfield statTextField = new Textfield();
 			statTextField.FontName = "rajdhani_semibold";
 			statTextField.TextColor = 0x89E3F3;
-			statTextField.AntiSpillType = AntiSpillType.AA_ADD_1_PIXEL_OUTLINE;
+			statTextField.AntiSpillType = AntiSpillType.None;
 			statTextField.FontSize = 30;
 
 			_value.X = width / 2f;
@@ -115,7 +115,7 @@ namespace UserInterface.Popups.CarUnlock
 			// the rows fill one after another.
 			_sequence.Append(new Silence(_fadeInDelay));
 			Tween<float> tween = new Tween<float>(duration, _slider.value, value, Interpolation.Lerp, Ixtarex.Engine.UI.Animation.Easing.Linear.EaseNone);
-			tween.OnUpdate += new Tween<float>.UpdateEventHandler(UpdateSlider);
+			tween.OnUpdate += new Tween<float>.UpdateHandler(UpdateSlider);
 			_sequence.Append(tween);
 
 			_statFadeIn.Play();

@@ -27,6 +27,7 @@ using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.Racing.TrialsMenu;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 
 namespace UserInterface.Popups.CarUnlock
 {
@@ -261,20 +262,20 @@ namespace UserInterface.Popups.CarUnlock
                 // Each plays "loop" and moves with its anchor.
                 Stage.World.GetGlobalComponent<VFXManager>()?.SpawnVFXOnObject(_goLightRL, _vfxPathRedBackLight,
                     "loop", 1.0F, true, true, new Vector3(),
-                    null, VFXManager.Vfx.vfxDestroyOption.destroyOnSequenceEnds,
-                    CreateOptions.CreateImmediately | CreateOptions.MoveWithParent);
+                    null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd,
+                    CreateOptions.Synchronous | CreateOptions.None);
                 Stage.World.GetGlobalComponent<VFXManager>()?.SpawnVFXOnObject(_goLightRR, _vfxPathRedBackLight,
                     "loop", 1.0F, true, true, new Vector3(),
-                    null, VFXManager.Vfx.vfxDestroyOption.destroyOnSequenceEnds,
-                    CreateOptions.CreateImmediately | CreateOptions.MoveWithParent);
+                    null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd,
+                    CreateOptions.Synchronous | CreateOptions.None);
                 Stage.World.GetGlobalComponent<VFXManager>()?.SpawnVFXOnObject(_goLightFR, _vfxPathFrontLight,
                     "loop", 1.0F, true, true, new Vector3(),
-                    null, VFXManager.Vfx.vfxDestroyOption.destroyOnSequenceEnds,
-                    CreateOptions.CreateImmediately | CreateOptions.MoveWithParent);
+                    null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd,
+                    CreateOptions.Synchronous | CreateOptions.None);
                 Stage.World.GetGlobalComponent<VFXManager>()?.SpawnVFXOnObject(_goLightFL, _vfxPathFrontLight,
                     "loop", 1.0F, true, true, new Vector3(),
-                    null, VFXManager.Vfx.vfxDestroyOption.destroyOnSequenceEnds,
-                    CreateOptions.CreateImmediately | CreateOptions.MoveWithParent);
+                    null, VFXManager.Vfx.vfxDestroyOption.DestroyAtTheEnd,
+                    CreateOptions.Synchronous | CreateOptions.None);
             }
         }
 
@@ -297,20 +298,20 @@ namespace UserInterface.Popups.CarUnlock
                 WordWrap = false,
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Center,
-                AntiSpillType = AntiSpillType.RectsUnion,
+                AntiSpillType = AntiSpillType.None,
                 Width = carLogo.Width * 2,
                 Height = 256,
                 FontSize = 65,
                 FontName = "Raleway_SemiBoldItalic",
                 Text = _carData.ShortName.LocString().ToLocalUpper()
             };
-            carNameTf.BlendMode = BlendMode.Hardlight;
+            carNameTf.BlendMode = BlendMode.HardLight;
             carInfo.AddChild(carNameTf);
             var carMakeTf = new Textfield
             {
                 TextColor = 0x111111,
                 Multiline = false,
-                AntiSpillType = AntiSpillType.RectsUnion,
+                AntiSpillType = AntiSpillType.None,
                 WordWrap = false,
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Center,
@@ -320,7 +321,7 @@ namespace UserInterface.Popups.CarUnlock
                 FontName = "Raleway_SemiBoldItalic",
                 Text = _carMake.NameCaps.LocString()
             };
-            carMakeTf.BlendMode = BlendMode.Hardlight;
+            carMakeTf.BlendMode = BlendMode.HardLight;
             carInfo.AddChild(carMakeTf);
             // Make sits 10 below the logo and the name right under the make, so layout depends on
             // measured text heights.
@@ -572,7 +573,7 @@ namespace UserInterface.Popups.CarUnlock
             carUnlockTitle.FontSize = fontSize;
             carUnlockTitle.FontName = "Raleway_SemiBoldItalic";
             carUnlockTitle.TextColor = 0xE1FEEE;
-            carUnlockTitle.AntiSpillType = AntiSpillType.RectsHorizontalUnion;
+            carUnlockTitle.AntiSpillType = AntiSpillType.None;
             carUnlockTitle.Align = TextFormatAlign.Center;
             carUnlockTitle.VAlign = TextFormatVAlign.Center;
 

@@ -4,9 +4,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Animation;
 
 using Game.Data.Cars;
-using Game.Data.Unlocks;
 using Game.Motion;
-using Game.Helpers;
 using Game.Engine;
 
 using UserInterface.Menus;

@@ -12,6 +12,7 @@ using Ixtarex.Engine.UI.VFX;
 using UserInterface.Assets;
 using UserInterface.Utilities;
 using Vector2 = Ixtarex.Engine.Vector2;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.CarUpgrade
 {

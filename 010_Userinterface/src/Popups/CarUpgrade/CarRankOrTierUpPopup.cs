@@ -92,8 +92,8 @@ namespace UserInterface.Popups.CarUpgrade
 
             _window = new TopBarWindow(1260, 760, "menu.CONGRATULATIONS_EXCLAMATED".LocString(), TopBarWindow.Style.LargeMenu, 0.0f, false, false, "");
             _window.NormalizedPivot = new Ixtarex.Engine.Vector2(0.5f, 0.5f);
-            _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.RelativeToAnchorBounds;
-            _window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Middle;
+            _window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
+            _window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
             _window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Middle;
             _mainContainer.AddChild(_window);
 

@@ -3,9 +3,7 @@ using Game.Data.Cars;
 using Game.Engine;
 using System;
 using Game.Data;
-using Game.Engine.Components;
-using static UserInterface.Popups.CarRankOrTierUpPopup;
-using Engine.Util;
+using static UserInterface.Popups.CarUpgrade.CarRankOrTierUpPopup;
 
 namespace UserInterface.Popups.CarUpgrade
 {

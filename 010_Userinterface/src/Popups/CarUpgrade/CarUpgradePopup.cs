@@ -121,13 +121,13 @@ namespace UserInterface.Popups.CarUpgrade
                 // Red text and a dimmed icon mark a shortfall; green text and full opacity mark
                 // enough tokens.
                 _tokenQuantity.Filters = TextColors.RedShadow;
-                _tokenQuantity.TextColor = TextColors.red;
+                _tokenQuantity.TextColor = TextColors.BasicRed;
                 _tokenIco.Alpha = 0.7f;
             }
             else
             {
                 _tokenQuantity.Filters = TextColors.None;
-                _tokenQuantity.TextColor = TextColors.green;
+                _tokenQuantity.TextColor = TextColors.BasicGreen;
                 _tokenIco.Alpha = 1;
             }
 
@@ -265,7 +265,7 @@ namespace UserInterface.Popups.CarUpgrade
             // The title set here is only a placeholder. Show replaces it with the title of the
             // chosen stat.
             _window = new TopBarWindow(960, 565, "menu.CAR_UPGRADE_POPUP_TITLE".LocString("HIT AND RUN"), TopBarWindow.Style.LargeMenu);
-            _window.AnchorReference = AnchorReference.WidgetSize;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Center;
             container.AddChild(_window);
@@ -326,7 +326,7 @@ namespace UserInterface.Popups.CarUpgrade
             _requirementLabel.Height = middleSlashBox.AnchorBounds.Height;
             _requirementLabel.FontName = "rajdhani_semibold";
             _requirementLabel.Filters = TextColors.BlueShadow;
-            _requirementLabel.TextColor = TextColors.white;
+            _requirementLabel.TextColor = TextColors.BasicWhite;
             _requirementLabel.Align = TextFormatAlign.Right;
             _requirementLabel.VAlign = TextFormatVAlign.Middle;
             _requirementLabel.MouseEnabled = false;
@@ -354,7 +354,7 @@ namespace UserInterface.Popups.CarUpgrade
             _statsValue.Height = 60;
             _statsValue.FontName = "rajdhani_semibold";
             _statsValue.Filters = TextColors.BlueShadow;
-            _statsValue.TextColor = TextColors.white;
+            _statsValue.TextColor = TextColors.BasicWhite;
             _statsValue.Align = TextFormatAlign.Left;
             _statsValue.VAlign = TextFormatVAlign.Middle;
             _statsValue.MouseEnabled = false;
@@ -368,7 +368,7 @@ namespace UserInterface.Popups.CarUpgrade
             _statsValueAdded.Height = 60;
             _statsValueAdded.FontName = "rajdhani_semibold";
             _statsValueAdded.Filters = TextColors.LightGreenShadow;
-            _statsValueAdded.TextColor = TextColors.green;
+            _statsValueAdded.TextColor = TextColors.BasicGreen;
             _statsValueAdded.Align = TextFormatAlign.Left;
             _statsValueAdded.VAlign = TextFormatVAlign.Middle;
             _statsValueAdded.MouseEnabled = false;
@@ -382,7 +382,7 @@ namespace UserInterface.Popups.CarUpgrade
             _statsLabel.Height = 60;
             _statsLabel.FontName = "rajdhani_semibold";
             _statsLabel.Filters = TextColors.BlueShadow;
-            _statsLabel.TextColor = TextColors.white;
+            _statsLabel.TextColor = TextColors.BasicWhite;
             _statsLabel.Align = TextFormatAlign.Right;
             _statsLabel.VAlign = TextFormatVAlign.Middle;
             _statsLabel.MouseEnabled = false;
@@ -399,7 +399,7 @@ namespace UserInterface.Popups.CarUpgrade
             _prValue.Height = 60;
             _prValue.FontName = "rajdhani_semibold";
             _prValue.Filters = TextColors.BlueShadow;
-            _prValue.TextColor = TextColors.white;
+            _prValue.TextColor = TextColors.BasicWhite;
             _prValue.Align = TextFormatAlign.Left;
             _prValue.VAlign = TextFormatVAlign.Middle;
             _prValue.MouseEnabled = false;
@@ -414,7 +414,7 @@ namespace UserInterface.Popups.CarUpgrade
             _prValueAdded.Height = 60;
             _prValueAdded.FontName = "rajdhani_semibold";
             _prValueAdded.Filters = TextColors.LightGreenShadow;
-            _prValueAdded.TextColor = TextColors.green;
+            _prValueAdded.TextColor = TextColors.BasicGreen;
             _prValueAdded.Align = TextFormatAlign.Left;
             _prValueAdded.VAlign = TextFormatVAlign.Middle;
             _prValueAdded.MouseEnabled = false;
@@ -429,7 +429,7 @@ namespace UserInterface.Popups.CarUpgrade
             _prLabel.Height = 60;
             _prLabel.FontName = "rajdhani_semibold";
             _prLabel.Filters = TextColors.BlueShadow;
-            _prLabel.TextColor = TextColors.white;
+            _prLabel.TextColor = TextColors.BasicWhite;
             _prLabel.Align = TextFormatAlign.Right;
             _prLabel.VAlign = TextFormatVAlign.Middle;
             _prLabel.MouseEnabled = false;
@@ -468,8 +468,8 @@ namespace UserInterface.Popups.CarUpgrade
             _tokenQuantity.Height = _findIco.Height;
             _tokenQuantity.Width = _tokenBox.AnchorBounds.Width;
             _tokenQuantity.FontName = "rajdhani_semibold";
-            _tokenQuantity.AntiSpillType = AntiSpillType.AdvancedRetroAA;
-            _tokenQuantity.TextColor = TextColors.red;
+            _tokenQuantity.AntiSpillType = AntiSpillType.None;
+            _tokenQuantity.TextColor = TextColors.BasicRed;
             _tokenQuantity.Align = TextFormatAlign.Center;
             _tokenQuantity.VAlign = TextFormatVAlign.Bottom;
             _tokenQuantity.MouseEnabled = false;
@@ -488,7 +488,7 @@ namespace UserInterface.Popups.CarUpgrade
         {
             _footer = new ContainerControl();
             _footer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width, _footerHeigth);
-            _footer.AnchorReference = AnchorReference.WidgetSize;
+            _footer.AnchorReference = AnchorReference.Parent;
             _footer.HAnchor = HorizontalAnchor.Center;
             _footer.VAnchor = VerticalAnchor.Bottom;
             _footer.Padding = new Borders(0, 0, 0, 0);
@@ -507,10 +507,10 @@ namespace UserInterface.Popups.CarUpgrade
             _insufficientRessourceLabel.FontSize = 40;
             _insufficientRessourceLabel.Width = _hintBox.AnchorBounds.Width;
             _insufficientRessourceLabel.FontName = "rajdhani_semibold";
-            _insufficientRessourceLabel.AntiSpillType = AntiSpillType.AdvancedRetroAA;
+            _insufficientRessourceLabel.AntiSpillType = AntiSpillType.None;
             _insufficientRessourceLabel.Filters = TextColors.LightRedShadow;
             _insufficientRessourceLabel.Multiline = false;
-            _insufficientRessourceLabel.TextColor = TextColors.red;
+            _insufficientRessourceLabel.TextColor = TextColors.BasicRed;
             _insufficientRessourceLabel.Align = TextFormatAlign.Left;
             _insufficientRessourceLabel.VAlign = TextFormatVAlign.Middle;
             _insufficientRessourceLabel.MouseEnabled = false;
@@ -523,8 +523,8 @@ namespace UserInterface.Popups.CarUpgrade
             _insufficientRessourceHint.FontSize = 25;
             _insufficientRessourceHint.Width = _hintBox.AnchorBounds.Width;
             _insufficientRessourceHint.FontName = "rajdhani_semibold";
-            _insufficientRessourceHint.AntiSpillType = AntiSpillType.Retro;
-            _insufficientRessourceHint.TextColor = TextColors.white;
+            _insufficientRessourceHint.AntiSpillType = AntiSpillType.None;
+            _insufficientRessourceHint.TextColor = TextColors.BasicWhite;
             _insufficientRessourceHint.Align = TextFormatAlign.Left;
             _insufficientRessourceHint.VAlign = TextFormatVAlign.Middle;
             _insufficientRessourceHint.MouseEnabled = false;
@@ -928,7 +928,7 @@ namespace UserInterface.Popups.CarUpgrade
             // one class further up. A key found here gets its level packed into bits 24 and up.
             // For example, token 5 at level 1 gives 5 | (1 << 24) = 16777221.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out num))
-                num = PopupBase.acv(fastTokenKey, level + 1);
+                num = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else
                 num |= level << 24;
             return num;

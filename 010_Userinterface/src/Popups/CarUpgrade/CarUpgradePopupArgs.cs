@@ -1,10 +1,5 @@
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.Inventory;
 using Game.Data.Cars;
-using Game.Data.Shop;
-using Game.Data.Skins;
-using Game.Managers;
-using Game.UI.Utils;
 using Game.Utils;
 using Game.Utils.TokenTables;
 using UserInterface.Bridges;

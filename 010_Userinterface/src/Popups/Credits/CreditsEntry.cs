@@ -52,9 +52,9 @@ namespace UserInterface.Popups.Credits
             _label.Multiline = true;
             // Centered and multiline at the fixed entry width, so long names wrap instead of
             // widening the entry.
-            _label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.AlignCenter;
-            _label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.AlignTop;
-            _label.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.NORMAL;
+            _label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+            _label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Top;
+            _label.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
 
             AddChild(_label);
         }
@@ -63,7 +63,7 @@ namespace UserInterface.Popups.Credits
         {
             if (level != 0)
             {
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             }
             else switch (token)
                 {
@@ -75,7 +75,7 @@ namespace UserInterface.Popups.Credits
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             switch (token)
             {
                 case 1: return _label;

@@ -8,9 +8,10 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Menus.HUD;
-using UserInterface.Widgets.FancyButton;
+using static UserInterface.Widgets.FancyButton;
 using UserInterface.Widgets.FlatGrey;
 using Game.Utils;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.Credits
 {
@@ -105,7 +106,7 @@ namespace UserInterface.Popups.Credits
             ContainerControl screen = new ContainerControl()
             {
                 AnchorBounds = new Rectangle(0f, 0f, bounds.Width, bounds.Height - HUD.topBarHeight),
-                AnchorReference = AnchorReference.PARENT,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.CENTER,
                 VAnchor = VerticalAnchor.BOTTOM,
                 Padding = new Borders(HUD.topBarHeight, 0f, 0f, 0f)
@@ -113,7 +114,7 @@ namespace UserInterface.Popups.Credits
             this.AddChild(screen);
 
             _window = new TopBarWindow(LocStringExtensions.LocString("menu.CREDITS", false), TopBarWindow.Style.LargeMenu, 0f);
-            _window.AnchorReference = AnchorReference.PARENT;
+            _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.CENTER;
             _window.VAnchor = VerticalAnchor.MIDDLE;
             screen.AddChild(_window);
@@ -155,7 +156,7 @@ namespace UserInterface.Popups.Credits
 
         private void OnTouchBegin(object sender, TouchEventArgs touchEvent)
         {
-            if (touchEvent.Type == TouchEventArgs.TouchType.BEGAN)
+            if (touchEvent.Type == TouchEventArgs.TouchType.BEGIN)
             {
                 // Null-checked because touches can arrive before Show has created the tween.
                 _scrollingAnim?.Pause();
@@ -164,7 +165,7 @@ namespace UserInterface.Popups.Credits
 
         private void OnTouchMove(object sender, TouchEventArgs touchEvent)
         {
-            if (touchEvent.Type == TouchEventArgs.TouchType.MOVED)
+            if (touchEvent.Type == TouchEventArgs.TouchType.MOVE)
             {
                 _scrollingAnim?.Pause();
             }
@@ -172,7 +173,7 @@ namespace UserInterface.Popups.Credits
 
         private void OnTouchEnd(object sender, TouchEventArgs touchEvent)
         {
-            if (touchEvent.Type == TouchEventArgs.TouchType.ENDED)
+            if (touchEvent.Type == TouchEventArgs.TouchType.END)
             {
                 // Resumes the auto-scroll once the finger lifts.
                 _scrollingAnim?.Play(_pauseDelay);

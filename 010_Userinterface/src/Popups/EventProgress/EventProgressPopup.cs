@@ -1,18 +1,11 @@
 using Game.UI;
-using UXiMixer;
-using UXiMixer.Ranker.Base;
-using Game.Event.Events;
-using Game.Event;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Game.Zone;
 using Game.Utils;
 using UserInterface.Assets;
-using Game.Promotions;
-using Game.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using UserInterface.Menus.EventMenu;
 using Ixtarex.Aspects;
@@ -180,7 +173,7 @@ namespace UserInterface.Popups.EventProgress
             _pointsLabel.Align = TextFormatAlign.Left;
             _pointsLabel.VAlign = TextFormatVAlign.Center;
             _pointsLabel.MouseEnabled = false;
-            _pointsLabel.AntiSpillType = AntiSpillType.RightClip;
+            _pointsLabel.AntiSpillType = AntiSpillType.Squeeze;
             _pointsContainer.AddChild(_pointsLabel);
             // Placeholder text; Show replaces it with the real gain.
             _pointsLabel.Text = "1/1";
@@ -218,7 +211,7 @@ namespace UserInterface.Popups.EventProgress
             _tierReachedLabel.Align = TextFormatAlign.Right;
             _tierReachedLabel.VAlign = TextFormatVAlign.Center;
             _tierReachedLabel.MouseEnabled = false;
-            _tierReachedLabel.AntiSpillType = AntiSpillType.RightClip;
+            _tierReachedLabel.AntiSpillType = AntiSpillType.Squeeze;
             AddChild(_tierReachedLabel);
             _tierReachedLabel.Text = "event.NEW_TIER_REACHED".LocString(false);
             // Hidden until OnPart2 sets full opacity.

@@ -36,7 +36,7 @@ namespace UserInterface.Popups.HintEditMode
         private void Init()
         {
             _bgImage = new NineSliceSprite("Menus/assets/png/" + Assets.common.panel_bg_round, 900, 420, 0, 0, 0, 0);
-            Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(_bgImage, 0xFFFFFF, 1f);
+            UserInterface.Utilities.Colorize.Tint(_bgImage, 0xFFFFFF, 1f);
             AddChild(_bgImage);
 
             _bubblePoint = new BitmapBase();
@@ -65,7 +65,7 @@ namespace UserInterface.Popups.HintEditMode
             _twoFingerText.Width = 400;
             _twoFingerText.TextColor = 0x16AECF;
             _twoFingerText.FontName = "rajdhani_semibold";
-            _twoFingerText.Align = TextFormatAlign.center;
+            _twoFingerText.Align = TextFormatAlign.Center;
             _twoFingerText.Text = LocStringExtensions.LocString("menu.GROUNDPAINTING_TUTO_STEP_2", true);
             _twoFingerText.FontSize = 45;
             _twoFingerText.Y = 150;
@@ -76,7 +76,7 @@ namespace UserInterface.Popups.HintEditMode
             _oneFingerText.Width = 400;
             _oneFingerText.TextColor = 0x16AECF;
             _oneFingerText.FontName = "rajdhani_semibold";
-            _oneFingerText.Align = TextFormatAlign.center;
+            _oneFingerText.Align = TextFormatAlign.Center;
             _oneFingerText.Text = LocStringExtensions.LocString("menu.GROUNDPAINTING_TUTO_STEP_1", true);
             _oneFingerText.FontSize = 45;
             _oneFingerText.Y = 150;
@@ -87,7 +87,7 @@ namespace UserInterface.Popups.HintEditMode
             _nameChar.Width = 300;
             _nameChar.TextColor = 39354;
             _nameChar.FontName = "rajdhani_semibold";
-            _nameChar.Align = TextFormatAlign.left;
+            _nameChar.Align = TextFormatAlign.Left;
             _nameChar.Text = LocStringExtensions.LocString("tutorial.GWEN", false);
             _nameChar.FontSize = 45;
             AddChild(_nameChar);
@@ -97,7 +97,7 @@ namespace UserInterface.Popups.HintEditMode
             _hintText.Width = 300;
             _hintText.TextColor = 4218730;
             _hintText.FontName = "rajdhani_semibold";
-            _hintText.Align = TextFormatAlign.left;
+            _hintText.Align = TextFormatAlign.Left;
             _hintText.Text = LocStringExtensions.LocString("menu.GROUNDPAINTING_TUTO_TITLE", false);
             _hintText.FontSize = 45;
             AddChild(_hintText);

@@ -12,6 +12,7 @@ using UserInterface.Assets;
 using UserInterface.Managers;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Controls;
+using UserInterface.Utilities;
 
 namespace UserInterface.Popups.HowToPlay
 {
@@ -379,7 +380,7 @@ namespace UserInterface.Popups.HowToPlay
             _stepLabel.VAlign = TextFormatVAlign.TOP;
             _stepLabel.Multiline = true;
             _stepLabel.MouseEnabled = false;
-            _stepLabel.AntiSpillType = AntiSpillType.ADVANCED;
+            _stepLabel.AntiSpillType = AntiSpillType.None;
             _stepLabel.Text = "THIS IS A LONG ASS TEXT BECAUUUUUUUUU" +
                               " UUUUUUUU UUUUUUUU UUUUUUSE THIS IS";
             AddChild(_stepLabel);
@@ -468,7 +469,7 @@ namespace UserInterface.Popups.HowToPlay
                 label.X = textMargins;
                 label.Width = button.AnchorBounds.Width - textMargins * 2;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.SHRINK;
+                label.AntiSpillType = AntiSpillType.Squeeze;
                 label.Text = text;
                 button.additionalContent.AddChild(label);
             }

@@ -9,7 +9,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using Rectangle = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
-using Color = Ixtarex.Engine.UI.Flash.Filters.Colorize;
+using Color = UserInterface.Utilities.Colorize;
 
 namespace UserInterface.Popups.HowToPlay
 {
@@ -45,8 +45,8 @@ namespace UserInterface.Popups.HowToPlay
                 0, false, false, ""        
             )
             {
-                HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.center,
-                VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.center,
+                HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center,
+                VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center,
                 VPadding = Menus.HUD.HUD.topBarHeight - 60f,
             };
             AddChild(_window);
@@ -63,7 +63,7 @@ namespace UserInterface.Popups.HowToPlay
             _window.content.AddChild(_stepContainer);
 
             _buttonGotIt = CreateNineSliceButton(
-                275, 75, "Menus/assets/png/" + Assets.tle.btn_orange, LocStringExtensions.LocString("event.GOT_IT", false), 40, "", 0, 3814706, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.center, 30);
+                275, 75, "Menus/assets/png/" + Assets.tle.btn_orange, LocStringExtensions.LocString("event.GOT_IT", false), 40, "", 0, 3814706, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center, 30);
             _window.content.AddChild(_buttonGotIt);
 
             // Centres the button horizontally and keeps it 20 above the bottom of the window
@@ -199,7 +199,7 @@ namespace UserInterface.Popups.HowToPlay
         /// </summary>
         private FancyButton CreateNineSliceButton(
             float width, float height, string bg, string text, int fontSize = 40, string ico = null, uint buttonColor = 0, 
-            uint textColor = 3814706, TextFormatAlign textAlign = TextFormatAlign.center, float iconMargins = 30, float textMargins = 0)
+            uint textColor = 3814706, TextFormatAlign textAlign = TextFormatAlign.Center, float iconMargins = 30, float textMargins = 0)
         {
             var normalSkin = new Ixtarex.Engine.UI.Sprites.NineSliceSprite(bg, width, height, 0, 70, 0, 70);
             if (buttonColor != 0)
@@ -215,7 +215,7 @@ namespace UserInterface.Popups.HowToPlay
             }
             else
             {
-                Color.Tint(tapSkin, default, 0.2f);
+                Color.Tint(tapSkin, 0u, 0.2f);
             }
             // The tapped skin is used for both of the later skin arguments.
             var fancyButton = new FancyButton(normalSkin.Width, normalSkin.Height, normalSkin, tapSkin, tapSkin);
@@ -228,14 +228,14 @@ namespace UserInterface.Popups.HowToPlay
                 txt.TextColor = textColor;
                 txt.Align = textAlign;
                 txt.Name = "Label";
-                txt.VAlign = TextFormatVAlign.middle;
+                txt.VAlign = TextFormatVAlign.Center;
                 txt.FontSize = fontSize;
                 txt.X = textMargins;
                 // The label fills the button less textMargins on each side, so with the default of
                 // 0 it spans the full width.
                 txt.Width = fancyButton.AnchorBounds.Width - (textMargins * 2);
                 txt.Height = fancyButton.AnchorBounds.Height;
-                txt.AntiSpillType = AntiSpillType.ampReuseBoldAsIs;
+                txt.AntiSpillType = AntiSpillType.None;
                 txt.Text = text;
                 fancyButton.additionalContent.AddChild(txt);
             }

@@ -13,6 +13,7 @@ using Ixtarex.Engine.UI.Layout;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Widgets;
 using UserInterface.Controls;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.IAPBundlePopup
 {
@@ -22,6 +23,7 @@ namespace UserInterface.Popups.IAPBundlePopup
     {
         private Action<GameItemData> _onBuy;
         private Action<GameBundleItemData> _onInfo;
+        private GameBundleItemData _dataList { get { return _data; } set { _data = value; } }
         private TweenCancellationToken _cancellationToken;
         private Tween _maskTween;
 
@@ -94,7 +96,7 @@ namespace UserInterface.Popups.IAPBundlePopup
 
             // Only the outer sides of the left and right containers are padded, so buttons and
             // text stay out of notches.
-            PlatformInfo.SafeAreaInsets safeArea = PlatformInfo.GetSafeAreaInsets();
+            PlatformInfo.SafeAreaInsets safeArea = PlatformInfo.SafeArea;
             RightContainer.Padding = new Borders(0, safeArea.Right, 0, 0);
             LeftContainer.Padding = new Borders(0, 0, 0, safeArea.Left);
 

@@ -18,7 +18,6 @@ using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
-using Token = Game.Components.CRM.Token;
 using System;
 using Ixtarex.Aspects;
 
@@ -258,7 +257,7 @@ namespace UserInterface.Popups.IAPBundlePopup
 		{
 			// FirstOrDefault yields the default element when the bundle holds no blueprint, and
 			// the Token check below is meant to stop there in that case.
-			var blueprint = data.Items.Where(item => item.Token.Type == Game.Data.Token.EType.BluePrint).FirstOrDefault();
+			var blueprint = data.Items.Where(item => item.Token.Type == Game.Data.Token.EType.Blueprint).FirstOrDefault();
 			if (blueprint.Token == null) return;
 
 			// The car is matched through its blueprint token id; a car with no BlueprintToken is
@@ -404,7 +403,7 @@ namespace UserInterface.Popups.IAPBundlePopup
 
     void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value) {
       if (level != 0) {
-        base.SetFastValueDERIVED(token, (level - 1), value);
+        base.__n93c51a8a61f0a7dde6eca4fe(token, (level - 1), value);
         return;
       }
       switch (token) {
@@ -459,7 +458,7 @@ namespace UserInterface.Popups.IAPBundlePopup
     }
     object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level) {
       if (level != 0) {
-        return base.GetFastValueDERIVED(token, (level - 1));
+        return base.__n7e112281d370f3d69a0cd4d1(token, (level - 1));
       }
       switch (token) {
         case (1): {
@@ -603,7 +602,7 @@ namespace UserInterface.Popups.IAPBundlePopup
       // Tokens not found here go to IAPPopupContentBase with level + 1; known ones carry the level
       // from bit 24 up.
       return ((__FastAccessMap.TryGetValue(fastTokenKey, out token) == false) 
-                  ? UserInterface.Popups.IAPBundlePopup.IAPPopupContentBase.GetFastTokenDERIVED(fastTokenKey, (level + 1)) 
+                  ? UserInterface.Popups.IAPBundlePopup.IAPPopupContentBase.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1)) 
                   : (token | (level << 24)));
     }
 

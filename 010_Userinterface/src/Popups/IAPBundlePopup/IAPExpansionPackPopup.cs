@@ -9,7 +9,6 @@ using UserInterface.Widgets;
 using Game.Utils;
 using UserInterface.Widgets.FlatGrey;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.UI.Controls.Layout;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Game.Components.CRM;

@@ -11,10 +11,10 @@ using Ixtarex.Engine.UI.Sprites;
 using Game.Utils;
 using System;
 using System.ComponentModel;
-using Ixtarex.Engine.UI.Controls.Layout;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.IAPBundlePopup
 {
@@ -71,7 +71,7 @@ namespace UserInterface.Popups.IAPBundlePopup
                 
                 ButtonsContainer.AddChild(ActionButton);
 
-                (ActionButton as FancyButtonAnimated).StartFocusAnimation();
+                (ActionButton as FancyButtonAnimated).StartFocusAnimation(true);
             }
 
             // Also runs for buttons assigned from the template when ButtonsContainer is null, so
@@ -79,7 +79,7 @@ namespace UserInterface.Popups.IAPBundlePopup
             if (ActionButton != null)
             {
                 ActionButton.onClick += OnActionClicked;
-                (ActionButton as FancyButtonAnimated).StartFocusAnimation();
+                (ActionButton as FancyButtonAnimated).StartFocusAnimation(true);
             }
 
             if (CloseButton != null)
@@ -125,13 +125,13 @@ namespace UserInterface.Popups.IAPBundlePopup
             // Cancels a sequence that is still running, so a replay does not stack tweens on the
             // same mask.
             if (_cancellationToken != null)
-                _cancellationToken(false);
+                _cancellationToken.Invoke(false);
 
             _cancellationToken = new TweenCancellationToken();
             TweenSequence tweenSequence = new TweenSequence(cancellationToken:_cancellationToken);
             _initMaskWidth = 360;
 
-            MainMask.HAnchor = HorizontalAnchor.NONE;
+            MainMask.HAnchor = HorizontalAnchor.None;
             MainMask.X = 0;
             MainMask.Width = _initMaskWidth;
 
@@ -200,7 +200,7 @@ namespace UserInterface.Popups.IAPBundlePopup
                 this.MainMask.Height = BgBitmap.Height;
             }
 
-            PlatformInfo.SafeAreaInsets sa = PlatformInfo.GetSafeAreaInsets();
+            PlatformInfo.SafeAreaInsets sa = PlatformInfo.SafeArea;
             // Safe-area insets shrink only the content width; height and origin are unchanged.
             Content.AnchorBounds = new Rectangle(AnchorBounds.X, AnchorBounds.Y, AnchorBounds.Width - (sa.Left + sa.Right), desiredHeight);
 

@@ -3,7 +3,7 @@ using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Tween;
+using static Ixtarex.Engine.UI.Animation.Tween;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
@@ -38,7 +38,7 @@ namespace UserInterface.Popups.IAPBundlePopup
 			AnchorBounds = viewPort;
 			_popupContent = DisplayObject.CreateFromFile("Menus/UITemplates/popup/crm/iap_hcshop_deals_popup_template.ui") as IAPHCShopDealsContentPopup;
 			AddChild(_popupContent);
-			_popupContent.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.ParentSize;
+			_popupContent.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
 			_popupContent.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
 			_popupContent.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
 			// These handlers are removed again in ClosePopup, so the content never keeps a
@@ -55,7 +55,7 @@ namespace UserInterface.Popups.IAPBundlePopup
 			args.SelectedTab = StoreMenu.EStoreSection.HcShop;
 			// The store is pushed before the fade starts, so the store menu opens while this popup
 			// is still fading out on top of it.
-			Root?.MenuStack.Push(typeof(StoreMenu), args, GetPopupResult);
+			Root?.MenuStack.Push(typeof(StoreMenu), args);
 			HidePopupAnim();
 		}
 

@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.VSSFramework;
 using System;
 using Ixtarex.Cinematic.Player;
 using Ixtarex.Engine.UI.Flash.Text;
@@ -12,13 +11,14 @@ using Game.Components.CRM;
 using UserInterface.Menus.Store;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;
+using UserInterface.Widgets;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using Ixtarex.Engine.UI.Flash.Geom;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Utils;
 using Game.Components;
-using Game.Entities;
+using Game;
 
 namespace UserInterface.Popups.IAPBundlePopup
 {

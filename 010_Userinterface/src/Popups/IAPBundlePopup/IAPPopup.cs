@@ -18,7 +18,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Ixtarex.DeltaDNA;
 using EngineOnline.Engine;
-using UserInterface.Actions;
 using System.Runtime.CompilerServices;
 
 namespace UserInterface.Popups.IAPBundlePopup
@@ -51,7 +50,7 @@ namespace UserInterface.Popups.IAPBundlePopup
             Rectangle viewport = LocalViewport;
             AnchorBounds = viewport;
             string popupPath = bundle.MenuPopupPath();
-            var carItemBundle = bundle.Items.Where(bi => bi.Token.Type == Token.EType.VEHICLE).ToList();
+            var carItemBundle = bundle.Items.Where(bi => bi.Token.Type == Token.EType.Cars).ToList();
             bool hasCar = carItemBundle.Count > 0;
             // The layout is chosen in this order: the bundle's own popup path, then the car
             // template if any item is a vehicle, then the storage or multiple-pack template.
@@ -79,7 +78,7 @@ namespace UserInterface.Popups.IAPBundlePopup
                 }
             }
             AddChild(_popupContent);
-            _popupContent.AnchorReference = AnchorReference.ToStage;
+            _popupContent.AnchorReference = AnchorReference.Parent;
             _popupContent.HAnchor = HorizontalAnchor.Center;
             _popupContent.VAnchor = VerticalAnchor.Middle;
 
@@ -421,7 +420,7 @@ namespace UserInterface.Popups.IAPBundlePopup
             // "_popupContent" (2) give 2 | (1 << 24) = 16777218. Any other name is passed to the
             // base class with level + 1.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out var result))
-                result = PopupBase.acv(fastTokenKey, level + 1);
+                result = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else
                 result |= (level << 24);
             return result;

@@ -32,6 +32,7 @@ namespace UserInterface.Popups.IAPBundlePopup
         public OnInfo OnInfoClick;
         private IAPTokenRowContainer _tokenContainerBase;
         protected GameBundleItemData _data;
+        protected GameBundleItemData data { get { return _data; } set { _data = value; } }
 
         public FancyButton CloseButton => GetCloseButton();
 

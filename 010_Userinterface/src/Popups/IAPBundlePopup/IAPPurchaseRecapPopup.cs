@@ -17,7 +17,6 @@ using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Popups.LevelUp;
 using UserInterface.Config;
 using Ixtarex.Aspects;
-using Game.Services.InAppPurchase;
 
 namespace UserInterface.Popups.IAPBundlePopup
 {

@@ -6,11 +6,8 @@ using Game.Utils;
 using Game.Utils.TokenTables;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Facebook;
-using Ixtarex.Engine.Flags;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Assets;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -26,8 +23,6 @@ using System.Linq;
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Factories;
-using UserInterface.Factories.Text;
 using UserInterface.Menus.PlayerProfile;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -119,7 +114,7 @@ namespace UserInterface.Popups.LevelUp
             // The footer spans the full content width and is anchored to the bottom-right of the
             // content area. The list area above it is the content height minus _footerHeight.
             _footerContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width, _footerHeight);
-            _footerContainer.AnchorReference = AnchorReference.PARENT;
+            _footerContainer.AnchorReference = AnchorReference.Parent;
             _footerContainer.HAnchor = HorizontalAnchor.RIGHT;
             _footerContainer.VAnchor = VerticalAnchor.BOTTOM;
             _window.content.AddChild(_footerContainer);
@@ -174,7 +169,7 @@ namespace UserInterface.Popups.LevelUp
                     FontSize = 70,
                     Width = _window.content.AnchorBounds.Width,
                     Height = 80,
-                    AntiSpillType = AntiSpillType.Outline1,
+                    AntiSpillType = AntiSpillType.None,
                     FontName = "rajdhani_semibold",
                     TextColor = 0xB6EFFF,
                     Filters = TextColors.LightBlueShadow,
@@ -298,7 +293,7 @@ namespace UserInterface.Popups.LevelUp
             // When the level-up list is set, any index past its end reuses the first entry.
             if (_data != null && e.ItemIndex >= _data.Count)
             {
-                item.SetContent(_data[0]).FireAndForget();
+                item.SetContent(_data[0]).FireAndForgetTask();
             }
             else
             {
@@ -319,7 +314,7 @@ namespace UserInterface.Popups.LevelUp
                 }
                 else
                 {
-                    item.SetContent(_data[e.ItemIndex]).FireAndForget();
+                    item.SetContent(_data[e.ItemIndex]).FireAndForgetTask();
                 }
 
             }

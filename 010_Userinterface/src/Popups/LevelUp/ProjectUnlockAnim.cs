@@ -126,7 +126,7 @@ namespace UserInterface.Popups.LevelUp
                 FontName = "rajdhani_semibold",
                 Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
                 VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE,
-                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.SHADOW,
+                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None,
                 TextColor = 8585213,
                 FontSize= 70,
                 Name = "labelCarProjectUnlock"
@@ -146,7 +146,7 @@ namespace UserInterface.Popups.LevelUp
                 FontName = "Raleway_SemiBoldItalic",
                 Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
                 VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE,
-                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.SHADOW,
+                AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None,
                 TextColor = 16777215,
                 FontSize = 70,
                 Name = "carName"

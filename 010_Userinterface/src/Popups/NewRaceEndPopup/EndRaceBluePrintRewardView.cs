@@ -14,8 +14,6 @@ using Game.Utils;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
-using Ixtarex.Engine.UI.Flash.Player;
-using Ixtarex.Engine.UI.VFX;
 using UserInterface.Components;
 using Ixtarex.Engine.UI.Flash.Media;
 using UserInterface.Widgets;
@@ -25,6 +23,8 @@ using Game.Data.Cars;
 using Ixtarex.VSS;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine.UI.Flash.Filters;
+using UserInterface.Utilities;
+using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Popups.NewRaceEndPopup
 {
@@ -88,8 +88,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
             AnchorBounds = new Rectangle(0, 0, _width, _height);
             var bg = new RectangleSprite(_width, _height, Color32.FromARGB(0xFF0A1C33), Color32.FromARGB(0xFF0A1C33), 1f, -1, -1);
 
-            bg.VAnchor = VerticalAnchor.CENTER;
-            bg.HAnchor = HorizontalAnchor.CENTER;
+            bg.VAnchor = VerticalAnchor.Center;
+            bg.HAnchor = HorizontalAnchor.Center;
             bg.Alpha = 0.8f;
             AddChild(bg);
 
@@ -357,7 +357,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _mc_vfx.GameObject.Enabled = true;
             // The effect was loaded disabled with its time scale at zero so it stays frozen on the
             // first frame of its start clip; this enables it and plays from time zero once.
-            _mc_vfx.AnimatorComponent.FakeUpdate();
+            _mc_vfx.AnimatorComponent.FakeUpdate(0f);
             _mc_vfx.NeedsAdvance = true;
             _mc_vfx.AnimatorComponent.TimeScale = 1.0f;
             _mc_vfx.AnimatorComponent.Time = 0.0f;
@@ -421,12 +421,12 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _amountBluePrintLabel.FontSize = 60;
             _amountBluePrintLabel.Width = _amountBluePrintBg.Width;
             _amountBluePrintLabel.Height = _amountBluePrintBg.Height;
-            _amountBluePrintLabel.AntiSpillType = AntiSpillType.ADVANCED;
-            _amountBluePrintLabel.FontName = Fonts.rajdhani_semibold.font.familyName;
+            _amountBluePrintLabel.AntiSpillType = AntiSpillType.None;
+            _amountBluePrintLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _amountBluePrintLabel.TextColor = 0xFFFFFF;
             _amountBluePrintLabel.Filters = TextColors.LightBlueShadow;
-            _amountBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
-            _amountBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER;
+            _amountBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+            _amountBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
             _amountBluePrintLabel.MouseEnabled = false;
             _amountBluePrintLabel.Text = "xXX";
             _amountBluePrintLabel.Multiline = false;
@@ -444,12 +444,12 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _requiredBluePrintLabel.StyleSheet = TextColors.GetBlueprintQuantityStyleSheet(70, false);
             _requiredBluePrintLabel.Width = _requiredBluePrintBg.Width;
             _requiredBluePrintLabel.Height = _requiredBluePrintBg.Height;
-            _requiredBluePrintLabel.AntiSpillType = AntiSpillType.ADVANCED2;
-            _requiredBluePrintLabel.FontName = Fonts.rajdhani_semibold.font.familyName;
+            _requiredBluePrintLabel.AntiSpillType = AntiSpillType.None;
+            _requiredBluePrintLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _requiredBluePrintLabel.TextColor = 0xFFFFFF;
             _requiredBluePrintLabel.Filters = TextColors.LightBlueShadow;
-            _requiredBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
-            _requiredBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER;
+            _requiredBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
+            _requiredBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
             _requiredBluePrintLabel.MouseEnabled = false;
             _requiredBluePrintLabel.Text = "menu.X_MORE_REQUIRED_TO_RANK_UP".LocString().ToLocalUpper();
             _requiredBluePrintLabel.Multiline = false;
@@ -457,7 +457,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _requiredBluePrintLabel.Y = _requiredBluePrintBg.Y;
             _bluePrintContainer.AddChild(_requiredBluePrintLabel);
 
-            _bluePrintProgression = new LabeledProgressBar("Menus/assets/png/" + Assets.common.progression_bar_blueprin_bg, "Menus/assets/png/" + Assets.common.progression_bar_blueprint, new Rectangle(0, 0, _bluePrintContainer.AnchorBounds.Width * 0.72f, 110), new Rectangle(0, 0, _bluePrintContainer.AnchorBounds.Width * 0.72f - 29, 76), new Borders(15, 27, 15, 27), new Borders(0, 15, 0, 15), true, 55, Fonts.rajdhani_semibold.font.familyName, 0xFFFFFF, false);
+            _bluePrintProgression = new LabeledProgressBar("Menus/assets/png/" + Assets.common.progression_bar_blueprin_bg, "Menus/assets/png/" + Assets.common.progression_bar_blueprint, new Rectangle(0, 0, _bluePrintContainer.AnchorBounds.Width * 0.72f, 110), new Rectangle(0, 0, _bluePrintContainer.AnchorBounds.Width * 0.72f - 29, 76), new Borders(15, 27, 15, 27), new Borders(0, 15, 0, 15), true, 55, Constants.RAJDHANI_SEMIBOLD, 0xFFFFFF, false);
             _bluePrintProgression.Name = "_bluePrintProgression";
             _bluePrintProgression.X = _requiredBluePrintLabel.X - 35f;
             _bluePrintProgression.Y = _blueprint1.Y + _blueprint1.Height * 0.6f;

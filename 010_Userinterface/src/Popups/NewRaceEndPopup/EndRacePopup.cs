@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Widgets;
 using Ixtarex.VSS;
 using Newtonsoft.Json;
 using System;
@@ -15,26 +14,12 @@ using System.Linq;
 using Game;
 using Game.Data;
 using Game.Components;
-using Game.Components.Car;
-using Game.Components.Car.Stats;
-using Game.Components.Gameplay.Challenges;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Inventory;
-using Game.Components.Inventory.Upgrader;
-using Game.Components.Localization;
 using Game.Components.PlayerProfile;
 using Game.Data.Generic.Cells;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
-using Game.Data.Challenges;
 using Game.Data.Generic;
-using Game.Data.Offers;
-using Game.Data.Offers.Triggers;
-using Game.Data.Offers.Events;
-using Game.Data.Power;
-using Game.Data.TeamMastery;
-using Game.Data.TeamMastery.Cells;
-using Game.GameDataProviders;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -43,12 +28,8 @@ using Ixtarex.DeltaDNA;
 using UserInterface.Assets;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
-using UserInterface.Containers;
 using UserInterface.Controls;
-using UserInterface.Data;
-using UserInterface.Popups.Common;
 using UserInterface.Popups.RaceEndPopup;
-using UserInterface.Tutorials;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Game.Components.Gameplay.MiniGames.racing;
@@ -57,9 +38,11 @@ using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using System;
 using System.Linq;
 using Ixtarex.Aspects;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.NewRaceEndPopup
 {
+    using Race = Game.Data.Race;
     [Aspect]
     class EndRacePopup : PopupBase
     {
@@ -93,14 +76,14 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 dark_bg_bubble = new SkewedMask(_width, _height, 12f, false);
                 dark_bg_bubble.Name = "dark_bg_bubble";
 
-                Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(dark_bg_bubble, 0x172A45);
+                UserInterface.Utilities.Colorize.Tint(dark_bg_bubble, 0x172A45);
                 AddChild(dark_bg_bubble);
 
                 txt_count = new TextBase();
                 txt_count.Name = "txt_count";
                 txt_count.Width = dark_bg_bubble.Width;
                 txt_count.X = -20;
-                txt_count.FontName = Constants.FontFamily.RAJDHANI_SEMIBOLD;
+                txt_count.FontName = Constants.RAJDHANI_SEMIBOLD;
                 txt_count.TextColor = 0xB8F1FF;
                 txt_count.Filters = TextColors.LightBlueShadow;
                 txt_count.FontSize = 40;
@@ -219,8 +202,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _data = data.Data as RaceEndPopup.RaceEndPopupArgs;
             _race = _data.config.Race;
             _replayButton = CreateKeyCurrencyButton(400, 70, $"Menus/assets/png/{common.btn_generique}", "menu.REPLAY".LocString().ToLocalUpper(), 35, 0x0F2844u, TextFormatAlign.Left, tokens.token_currency_keys, 0, 0, darkenStrength: 50, desaturate: false);
-            _replayButton.HAnchor = HorizontalAnchor.RIGHT;
-            _replayButton.VAnchor = VerticalAnchor.BOTTOM;
+            _replayButton.HAnchor = HorizontalAnchor.Right;
+            _replayButton.VAnchor = VerticalAnchor.Bottom;
             // The right padding offsets the replay button by the continue button's width plus 10,
             // so ElementsSetup must already have created _continueButton.
             _replayButton.Padding = new Borders(0,_continueButton.AnchorBounds.Width + 10, 64, 0);
@@ -264,7 +247,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                         {
                             reward.Add(b.Token, b.Amount);
 
-                            if (Token.EType.BluePrint.Equals(b.Token.Type))
+                            if (Token.EType.Blueprint.Equals(b.Token.Type))
                             {
                                 // If several tiers grant a blueprint, the last one processed
                                 // (bronze after silver after gold) is what the blueprint view
@@ -282,7 +265,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                         foreach (var b in costtoUnlockRace)
                         {
                             reward.Add(b.Token, b.Amount);
-                            if (Token.EType.BluePrint.Equals(b.Token.Type))
+                            if (Token.EType.Blueprint.Equals(b.Token.Type))
                             {
                                 _bluePrintReward.SetContent(b);
                             }
@@ -296,7 +279,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                         {
                             reward.Add(b.Token, b.Amount);
 
-                            if (Token.EType.BluePrint.Equals(b.Token.Type))
+                            if (Token.EType.Blueprint.Equals(b.Token.Type))
                             {
                                 _bluePrintReward.SetContent(b);
                             }
@@ -304,7 +287,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                         nbTrophies += 1;
                     }
                     //always give finish checkered flag reward
-                    costtoUnlockRace = _chapter.TrophiesList[_race.Index].GetRewards(_chapter, _race, RacingProgression.RaceProg.RaceTrophy.Race, _chapter.Type == ChapterType.MISSION ? _racingProgression.__CurrentRacingConfig : null);
+                    costtoUnlockRace = _chapter.TrophiesList[_race.Index].GetRewards(_chapter, _race, RacingProgression.RaceProg.RaceTrophy.Completition, _chapter.Type == ChapterType.Trials ? _racingProgression.__CurrentRacingConfig : null);
                     foreach (var b in costtoUnlockRace)
                     {
                         // Player XP is left out of the tracked reward table; every other finish
@@ -316,7 +299,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                     }
                 }
                 _resultBox.SetContent(_data.PathCompletedsArg, _data.Race);
-                if(_data.raceManager.RacingModeRules.racingMode == RacingMode.TICKING_CLOCK)
+                if(_data.raceManager.RacingModeRules.racingMode == RacingMode.TickingClock)
                 {
                     _timeBox.SetContentTickingClock(_data.PathCompletedsArg, _raceProgress);
                 }
@@ -368,15 +351,15 @@ namespace UserInterface.Popups.NewRaceEndPopup
 
         private void TrackingRacingResult(RaceEndPopup.RaceEndPopupArgs data, BaseTokenTable costToUnlockRace, BaseTokenTable reward, int nbTrophies, RacingProgression racingProgression, int lastRaceUnlocked, ref Tuple<RaceChapter, RacingProgression.RaceChapterProg, Race> raceinfos)
         {
-            // Analytics are only sent when the mode lets the player race; other access modes send
+            // Analytics are only sent for the permanent races; other access modes send
             // no event.
-            if (data.raceManager.RacingModeRules.racingAccess == RacingAccess.PLAYER_CAN_RACE)
+            if (data.raceManager.RacingModeRules.racingAccess == RacingAccess.Permanent)
             {
                 //check for racing completion
                 var playerFinishRank = _data.PathCompletedsArg.Position;
                 // In ticking-clock mode the rank comes from time thresholds, not from finishing
                 // position.
-                if (_data.raceManager.RacingModeRules.racingMode == RacingMode.TICKING_CLOCK && raceinfos.Item3 != null)
+                if (_data.raceManager.RacingModeRules.racingMode == RacingMode.TickingClock && raceinfos.Item3 != null)
                 {
                     //compare time to ticking clock conditions
                     var playertiming = _data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault() / 1000;
@@ -407,19 +390,19 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 .AddParam("playerBestLapTime", playerCarController.BestTimeInMilliseconds)
 
                 .AddParam("trophyEarned", nbTrophies)
-                .AddParam("researchpointsAmount", reward.Where((tok) => tok.Token.Type == Token.EType.Standard).FirstOrDefault()?.Amount ?? 0)
+                .AddParam("researchpointsAmount", reward.Where((tok) => tok.Token.Type == Token.EType.Currency).FirstOrDefault()?.Amount ?? 0)
                 .AddParam("replayFlag", lastRaceUnlocked > data.raceManager.RaceInformations.Item3.Index ? 1 : 0)
 
                 .AddParam("raceEntry", costToUnlockRace.FirstOrDefault()?.Amount ?? 0)
-                .AddParam("blueprintName", reward.Where((tok) => tok.Token.Type == Token.EType.BluePrint).FirstOrDefault()?.Token.ID ?? "")
-                .AddParam("blueprintAmount", reward.Where((tok) => tok.Token.Type == Token.EType.BluePrint).FirstOrDefault()?.Amount ?? 0)
+                .AddParam("blueprintName", reward.Where((tok) => tok.Token.Type == Token.EType.Blueprint).FirstOrDefault()?.Token.ID ?? "")
+                .AddParam("blueprintAmount", reward.Where((tok) => tok.Token.Type == Token.EType.Blueprint).FirstOrDefault()?.Amount ?? 0)
                 .AddParam("researchpointBalance", blueprint ?? 0)
                 .AddParam("playerFinishRank", playerFinishRank)
 
                 .AddParam("carPR", GameMath.RoundInt(playerCarController.CarInfo.Stats.ToPowerRating()))
 
-                .AddParam("playerTime", data.raceManager.RacingModeRules.racingMode != RacingMode.TICKING_CLOCK ? _data.PathCompletedsArg.TotalTimeInMilliseconds : _data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault())
-                .AddParam("aiTime", data.raceManager.RacingModeRules.racingMode != RacingMode.TICKING_CLOCK ? _data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault() : 0)
+                .AddParam("playerTime", data.raceManager.RacingModeRules.racingMode != RacingMode.TickingClock ? _data.PathCompletedsArg.TotalTimeInMilliseconds : _data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault())
+                .AddParam("aiTime", data.raceManager.RacingModeRules.racingMode != RacingMode.TickingClock ? _data.PathCompletedsArg.AIsTotalTimeInMilliseconds.FirstOrDefault() : 0)
                 .AddParam("offRoadTracker", playerCarController.OffRoadTracker?.WithMaxLength(510))
                 .AddParam("autoDriveTime", playerCarController.CurrentTotalProgress > 0 ? playerCarController.TotalProgressWithAutoPilotActived / playerCarController.CurrentTotalProgress : 0);
                 var skillTier = GameExt.GetSkillComponent(Ixtarex.Engine.GameApplication.Instance.World);
@@ -527,7 +510,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             base.ElementsSetup();
 
             _stageBounds = LocalViewport;
-            var insets = Ixtarex.Engine.PlatformInfo.GetSafeAreaInsets();
+            var insets = Ixtarex.Engine.PlatformInfo.SafeArea;
             // Top, right and bottom safe-area insets are applied; on resize the left inset is
             // applied too.
             AnchorBounds = new Rectangle(_stageBounds.X, _stageBounds.Y + insets.Top, _stageBounds.Width - insets.Right, _stageBounds.Height - insets.Bottom);
@@ -536,25 +519,25 @@ namespace UserInterface.Popups.NewRaceEndPopup
             // A near-zero alpha keeps the blocker invisible while it still covers the stage behind
             // the popup.
             _blocker.Alpha = 0.00001f;
-            _blocker.VAnchor = VerticalAnchor.STRETCH;
-            _blocker.HAnchor = HorizontalAnchor.STRETCH;
+            _blocker.VAnchor = VerticalAnchor.Stretch;
+            _blocker.HAnchor = HorizontalAnchor.Stretch;
             AddChild(_blocker);
 
             _resultBox = new EndRaceResultBox();
-            _resultBox.AnchorReference = AnchorReference.PARENT;
-            _resultBox.HAnchor = HorizontalAnchor.LEFT;
-            _resultBox.VAnchor = VerticalAnchor.TOP;
+            _resultBox.AnchorReference = AnchorReference.Parent;
+            _resultBox.HAnchor = HorizontalAnchor.Left;
+            _resultBox.VAnchor = VerticalAnchor.Top;
             AddChild(_resultBox);
 
             _timeBox = new EndRaceTimeBox();
-            _timeBox.HAnchor = HorizontalAnchor.RIGHT;
-            _timeBox.VAnchor = VerticalAnchor.TOP;
+            _timeBox.HAnchor = HorizontalAnchor.Right;
+            _timeBox.VAnchor = VerticalAnchor.Top;
             AddChild(_timeBox);
 
             _rewardsBox = new EndRaceRewardsBox();
-            _rewardsBox.AnchorReference = AnchorReference.PARENT;
-            _rewardsBox.HAnchor = HorizontalAnchor.RIGHT;
-            _rewardsBox.VAnchor = VerticalAnchor.TOP;
+            _rewardsBox.AnchorReference = AnchorReference.Parent;
+            _rewardsBox.HAnchor = HorizontalAnchor.Right;
+            _rewardsBox.VAnchor = VerticalAnchor.Top;
             // Pushes the rewards box below the time box with a gap of 8% of the stage height.
             _rewardsBox.Padding = new Borders(_timeBox.AnchorBounds.Height + _stageBounds.Height * 0.08f);
             AddChild(_rewardsBox);
@@ -563,30 +546,30 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _trophyAmount = new CurrencyDisplayerView(250, 52, $"Menus/assets/png/{tle.img_trophy_gold}");
             // Both counters start at 0 so the later SetText calls count up from zero.
             _trophyAmount.SetText(0);
-            _trophyAmount.AnchorReference = AnchorReference.PARENT;
-            _trophyAmount.HAnchor = HorizontalAnchor.LEFT;
-            _trophyAmount.VAnchor = VerticalAnchor.BOTTOM;
+            _trophyAmount.AnchorReference = AnchorReference.Parent;
+            _trophyAmount.HAnchor = HorizontalAnchor.Left;
+            _trophyAmount.VAnchor = VerticalAnchor.Bottom;
             _trophyAmount.Padding = new Borders(0, 0, 64, 90);
             AddChild(_trophyAmount);
 
             _raceCoinsAmount = new CurrencyDisplayerView(250, 52, $"Menus/assets/png/{tokens.token_currency_bpcurrency}");
             _raceCoinsAmount.SetText(0);
-            _raceCoinsAmount.AnchorReference = AnchorReference.PARENT;
-            _raceCoinsAmount.HAnchor = HorizontalAnchor.LEFT;
-            _raceCoinsAmount.VAnchor = VerticalAnchor.BOTTOM;
+            _raceCoinsAmount.AnchorReference = AnchorReference.Parent;
+            _raceCoinsAmount.HAnchor = HorizontalAnchor.Left;
+            _raceCoinsAmount.VAnchor = VerticalAnchor.Bottom;
             _raceCoinsAmount.Padding = new Borders(0, 0, 64, 420);
             AddChild(_raceCoinsAmount);
 
             _continueButton = MenuUtils.CreateNineSliceButton(400.0f, 70.0f, $"Menus/assets/png/{common.btn_generique_green}", "menu.CONTINUE".LocString().ToLocalUpper(), 40, 0);
-            _continueButton.HAnchor = HorizontalAnchor.RIGHT;
-            _continueButton.VAnchor = VerticalAnchor.BOTTOM;
+            _continueButton.HAnchor = HorizontalAnchor.Right;
+            _continueButton.VAnchor = VerticalAnchor.Bottom;
             _continueButton.Padding = new Borders(0, 0, 64);
             _continueButton.onClick += OnClick;
             AddChild(_continueButton);
 
             _bluePrintReward = new EndRaceBluePrintRewardView(_stageBounds.Width, _stageBounds.Height);
-            _bluePrintReward.HAnchor = HorizontalAnchor.LEFT;
-            _bluePrintReward.VAnchor = VerticalAnchor.TOP;
+            _bluePrintReward.HAnchor = HorizontalAnchor.Left;
+            _bluePrintReward.VAnchor = VerticalAnchor.Top;
             _bluePrintReward.Visible = false;
             AddChild(_bluePrintReward);
         }
@@ -595,7 +578,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
         {
             var tutorialComponent = Root.Stage.World.GetGlobalComponent<TutorialComponent>();
             // Replay is never offered while the first career-race tutorial is running.
-            bool result = !tutorialComponent.IsRunning("TUT_RACECAREER_RACE_1", TutorialComponent.TutoFlags.NONE);
+            bool result = !tutorialComponent.IsRunning("TUT_RACECAREER_RACE_1", TutorialComponent.TutoFlags.NoneFlag);
             if (result)
             {
                 // In a tournament chapter with saved progress, replay is allowed only until gold
@@ -690,7 +673,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             Textfield label = new Textfield();
             if (!String.IsNullOrEmpty(text))
             {
-                label.FontName = UserInterface.Config.Constants.FontFamily.RAJDHANI_SEMIBOLD;
+                label.FontName = UserInterface.Config.Constants.RAJDHANI_SEMIBOLD;
                 label.TextColor = textColor;
                 label.Align = textAlign;
                 label.Name = "Label";
@@ -699,7 +682,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 label.X = 26;
                 label.Width = button.AnchorBounds.Width - textMargins * 2;
                 label.Height = button.AnchorBounds.Height;
-                label.AntiSpillType = AntiSpillType.TextSpillStealing;
+                label.AntiSpillType = AntiSpillType.None;
                 label.HtmlText = text;
                 button.additionalContent.AddChild(label);
             }
@@ -707,7 +690,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             if (_data.Race.EntryCost != 0)
             {
                 Textfield currencyLabel = new Textfield();
-                currencyLabel.FontName = UserInterface.Config.Constants.FontFamily.RAJDHANI_SEMIBOLD;
+                currencyLabel.FontName = UserInterface.Config.Constants.RAJDHANI_SEMIBOLD;
                 currencyLabel.TextColor = textColor;
                 currencyLabel.Align = TextFormatAlign.Center;
                 currencyLabel.Name = "currencyLabel";
@@ -715,7 +698,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 currencyLabel.FontSize = fontSize - 5;
                 currencyLabel.Width = button.AnchorBounds.Width * 0.18f;
                 currencyLabel.Height = button.AnchorBounds.Height;
-                currencyLabel.AntiSpillType = AntiSpillType.TextSpillStealing;
+                currencyLabel.AntiSpillType = AntiSpillType.None;
                 // Shows the key balance left after paying the entry, e.g. 5 keys with a cost of 2
                 // shows "3/2"; this can go negative when keys are short.
                 int numOwned = ProfileComponentsExtension.GetInventoryProfile(GameDll.World).GetToken(Constants.CURRENCYID_KEYS) - _race.EntryCost;
@@ -758,7 +741,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
         private void OnResize(object sender, EventArgs e)
         {
             _stageBounds = LocalViewport;
-            var insets = Ixtarex.Engine.PlatformInfo.GetSafeAreaInsets();
+            var insets = Ixtarex.Engine.PlatformInfo.SafeArea;
             // The left inset moves the origin but is not taken off the width, matching how the
             // right and bottom insets are handled.
             AnchorBounds = new Rectangle(_stageBounds.X + insets.Left, _stageBounds.Y + insets.Top, _stageBounds.Width - insets.Right, _stageBounds.Height - insets.Bottom);

@@ -23,6 +23,7 @@ using UserInterface.Widgets;
 
 namespace UserInterface.Popups.NewRaceEndPopup
 {
+	using Race = Game.Data.Race;
 	[Aspectised]
 	internal class EndRaceResultBox : ContainerControl
 	{
@@ -67,7 +68,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			AddChild(_raceTypeBg);
 			// Label is half the type strip wide with the icon sized to 60% of the strip height;
 			// the ticking clock icon and text are placeholders that SetContent replaces.
-			_raceTypeLabel = new TextWithIcon(_raceTypeBg.Width * 0.5f, _raceTypeBg.Height, "rajdhani_semibold", 32, racing.icn_tickingclock, _raceTypeBg.Height * 0.6f, 10f, TextFormatAlign.Left, TextFormatVAlign.CENTER, true);
+			_raceTypeLabel = new TextWithIcon(_raceTypeBg.Width * 0.5f, _raceTypeBg.Height, "rajdhani_semibold", 32, racing.icn_tickingclock, _raceTypeBg.Height * 0.6f, 10f, TextFormatAlign.Left, TextFormatVAlign.Center, true);
 			_raceTypeLabel.Name = "raceTypeLabel";
 			_raceTypeLabel.MouseEnabled = false;
 			_raceTypeLabel.SetText("TICKING CLOCK", 2000f);
@@ -87,11 +88,11 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			_raceResultLabel.FontSize = 50;
 			_raceResultLabel.Width = _raceResultBg.Width;
 			_raceResultLabel.Height = _raceResultBg.Height;
-			_raceResultLabel.AntiSpillType = AntiSpillType.ProtectAlignCenter;
+			_raceResultLabel.AntiSpillType = AntiSpillType.None;
 			_raceResultLabel.FontName = "rajdhani_semibold";
 			_raceResultLabel.TextColor = 14281206u;
 			_raceResultLabel.Align = TextFormatAlign.Center;
-			_raceResultLabel.VAlign = TextFormatVAlign.CENTER;
+			_raceResultLabel.VAlign = TextFormatVAlign.Center;
 			_raceResultLabel.MouseEnabled = false;
 			_raceResultLabel.Text = "menu.EVENT_COMPLETE".LocString().ToLocalUpper();
 			_raceResultLabel.Multiline = false;
@@ -109,11 +110,11 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			_raceRankLabel.FontSize = 160;
 			_raceRankLabel.Width = _raceRankBg.Width;
 			_raceRankLabel.Height = _raceRankBg.Height;
-			_raceRankLabel.AntiSpillType = AntiSpillType.ProtectAlignCenter;
+			_raceRankLabel.AntiSpillType = AntiSpillType.None;
 			_raceRankLabel.FontName = "Raleway_SemiBoldItalic";
 			_raceRankLabel.TextColor = 993348u;
 			_raceRankLabel.Align = TextFormatAlign.Center;
-			_raceRankLabel.VAlign = TextFormatVAlign.CENTER;
+			_raceRankLabel.VAlign = TextFormatVAlign.Center;
 			_raceRankLabel.MouseEnabled = false;
 			_raceRankLabel.Text = 2.ToString();
 			_raceRankLabel.Multiline = false;
@@ -135,11 +136,11 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			_raceRankDescLabel.FontSize = 40;
 			_raceRankDescLabel.Width = 595f;
 			_raceRankDescLabel.Height = 40f;
-			_raceRankDescLabel.AntiSpillType = AntiSpillType.ProtectAlignCenter;
+			_raceRankDescLabel.AntiSpillType = AntiSpillType.None;
 			_raceRankDescLabel.FontName = "rajdhani_semibold";
 			_raceRankDescLabel.TextColor = 15396086u;
 			_raceRankDescLabel.Align = TextFormatAlign.Right;
-			_raceRankDescLabel.VAlign = TextFormatVAlign.CENTER;
+			_raceRankDescLabel.VAlign = TextFormatVAlign.Center;
 			_raceRankDescLabel.MouseEnabled = false;
 			_raceRankDescLabel.Text = "menu.YOU_PLACED".LocString().ToLocalUpper();
 			_raceRankDescLabel.Filters = TextColors.BasicShadow;

@@ -2,32 +2,22 @@ using Game;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Data;
 using Game.Data.Generic;
-using Game.Data.Store.Plans;
-using Game.Data.Store.Plans.Premium;
-using Game.Data.Store.Plans.Standard;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Assets;
-using Ixtarex.Engine.UI.BitmapFonts;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
-using Ixtarex.Engine.UI.Assets.SpriteAtlas;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Containers;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.VFX;
-using Ixtarex.Vector;
 using Ixtarex.VSS;
 using System;
 using System.Collections.Generic;
@@ -37,13 +27,14 @@ using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Display_Managers.Touch_2._0;
-using UserInterface.Menus.Racing.RaceDetailsPanel;
+using static UserInterface.Menus.Racing.RaceDetailsPanel;
 using UserInterface.Utilities;
 using RaceProg = Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg;
+using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Popups.NewRaceEndPopup
 {
+    using Race = Game.Data.Race;
     class EndRaceRewardsBox : ContainerControl
     { 
         #region members
@@ -397,7 +388,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             objectivesTileTextField.FontSize = 40;
             objectivesTileTextField.Width = _objectiveTitleBg.Width;
             objectivesTileTextField.Height = _objectiveTitleBg.Height;
-            objectivesTileTextField.AntiSpillType = AntiSpillType.Both;
+            objectivesTileTextField.AntiSpillType = AntiSpillType.None;
             objectivesTileTextField.FontName = "rajdhani_semibold";
             objectivesTileTextField.TextColor = 0x000000;
             objectivesTileTextField.Align = TextFormatAlign.Center;
@@ -424,7 +415,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _bonusRewardTitle.FontSize = 30;
             _bonusRewardTitle.Width = _bonusRewardBg.Width * 0.68f;
             _bonusRewardTitle.Height = _bonusRewardBg.Height;
-            _bonusRewardTitle.AntiSpillType = AntiSpillType.Both;
+            _bonusRewardTitle.AntiSpillType = AntiSpillType.None;
             _bonusRewardTitle.FontName = "rajdhani_semibold";
             _bonusRewardTitle.TextColor = 0xB8F1FF;
             _bonusRewardTitle.Align = TextFormatAlign.Center;
@@ -446,8 +437,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
 
             //layout
             _bonusRewardslayout = new HorizontalLayout();
-            _bonusRewardslayout.HAnchor = HorizontalAnchor.RIGHT;
-            _bonusRewardslayout.VAnchor = VerticalAnchor.CENTER;
+            _bonusRewardslayout.HAnchor = HorizontalAnchor.Right;
+            _bonusRewardslayout.VAnchor = VerticalAnchor.Center;
             _bonusRewardslayout.HSpacing = 10;
             _bonusRewardslayout.Container = _bonusRewardsContainer;
             #endregion
@@ -490,8 +481,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
 
             //layout
             _totalRewardslayout = new HorizontalLayout();
-            _totalRewardslayout.HAnchor = HorizontalAnchor.RIGHT;
-            _totalRewardslayout.VAnchor = VerticalAnchor.CENTER;
+            _totalRewardslayout.HAnchor = HorizontalAnchor.Right;
+            _totalRewardslayout.VAnchor = VerticalAnchor.Center;
             _totalRewardslayout.HSpacing = 10;
             _totalRewardslayout.Container = _totalRewardsContainer;
 
@@ -501,7 +492,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             totalRewardTextField.FontSize = 60;
             totalRewardTextField.Width = _totalRewardsBg.Width * 0.35f;
             totalRewardTextField.Height = _totalRewardsBg.Height;
-            totalRewardTextField.AntiSpillType = AntiSpillType.Both;
+            totalRewardTextField.AntiSpillType = AntiSpillType.None;
             totalRewardTextField.FontName = "rajdhani_semibold";
             totalRewardTextField.TextColor = 0xB8F1FF;
             totalRewardTextField.Align = TextFormatAlign.Center;
@@ -782,7 +773,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 
             // An event chapter shows its one-based position, e.g. ChaptersList index 2 gives
             // "chapter 3". Other chapters use the trial title.
-            if(raceChapter.Type == ChapterType.EVENT)
+            if(raceChapter.Type == ChapterType.SpecialEvent)
             {
                 _bonusRewardTitle.Text = "menu.CHAPTER_X_EVENT_BONUS".LocString(raceChapter.campaign.ChaptersList.IndexOf(raceChapter) + 1).ToLocalUpper();
             }
@@ -799,7 +790,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             {
                 var racingProgression = GameExt.GetRacingProgression(GameApplication.Instance.World);
                 // The current racing config is passed only for trial chapters, otherwise null.
-                SetBonusRewards(raceChapter.TrophiesList[race.Index].GetRewards(raceChapter, race, RaceProg.RaceTrophy.GIFT, raceChapter.Type == ChapterType.TRIAL ? racingProgression.__CurrentRacingConfig : null));
+                SetBonusRewards(raceChapter.TrophiesList[race.Index].GetRewards(raceChapter, race, RaceProg.RaceTrophy.Completition, raceChapter.Type == ChapterType.Trials ? racingProgression.__CurrentRacingConfig : null));
             }
 
             //setup total rewards
@@ -820,15 +811,15 @@ namespace UserInterface.Popups.NewRaceEndPopup
             switch (trophy)
             {
 
-                case RaceProg.RaceTrophy.BRONZE0:
+                case RaceProg.RaceTrophy.Bronze:
                     txt = race.ListTrophyConditions.BronzeStringID;
                     time = race.ListTrophyConditions.Bronze;
                     break;
-                case RaceProg.RaceTrophy.SILVER0:
+                case RaceProg.RaceTrophy.Silver:
                     txt = race.ListTrophyConditions.SilverStringID;
                     time = race.ListTrophyConditions.Silver;
                     break;
-                case RaceProg.RaceTrophy.GOLD0:
+                case RaceProg.RaceTrophy.Gold:
                     txt = race.ListTrophyConditions.GoldStringID;
                     time = race.ListTrophyConditions.Gold;
                     break;
@@ -846,7 +837,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _objectives = new List<ObjectiveItemData>();
             // The order gold, silver, bronze decides row order and the index each Animate callback
             // reads.
-            var trophiesIterator = new RaceProg.RaceTrophy[] { RaceProg.RaceTrophy.GOLD0, RaceProg.RaceTrophy.SILVER0, RaceProg.RaceTrophy.BRONZE0 };
+            var trophiesIterator = new RaceProg.RaceTrophy[] { RaceProg.RaceTrophy.Gold, RaceProg.RaceTrophy.Silver, RaceProg.RaceTrophy.Bronze };
             var entriesIterator = new ObjectiveItem[] { _objective1, _objective2, _objective3 };
             foreach (var trophy in trophiesIterator)
             {
@@ -893,9 +884,9 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _chapter = chapter;
             _race = race;
 
-            bool isChapterTrial = chapter.Type == ChapterType.TRIAL;
+            bool isChapterTrial = chapter.Type == ChapterType.Trials;
 
-            if (trophies.HasFlag(RaceProg.RaceTrophy.GOLD0))
+            if (trophies.HasFlag(RaceProg.RaceTrophy.Gold))
             {
                 // A trophy counts in the total only if it is new, unless the chapter is a trial or
                 // there is no progress record, where every earned trophy counts.
@@ -915,7 +906,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                     }
                 }
             }
-            if (trophies.HasFlag(RaceProg.RaceTrophy.SILVER0))
+            if (trophies.HasFlag(RaceProg.RaceTrophy.Silver))
             {
                 if (isChapterTrial || raceProgress == null || raceProgress.HasSilver == false)                {
                     _numberOfTrophy++;                    
@@ -930,7 +921,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                     }
                 }
             }
-            if (trophies.HasFlag(RaceProg.RaceTrophy.BRONZE0))
+            if (trophies.HasFlag(RaceProg.RaceTrophy.Bronze))
             {
                 if (isChapterTrial || raceProgress == null || raceProgress.HasBronze == false)                {
                     _numberOfTrophy++;
@@ -945,12 +936,12 @@ namespace UserInterface.Popups.NewRaceEndPopup
                     }
                 }
             }
-            // The total starts with the bonus (GIFT) rewards. Objective rewards are added later as
+            // The total starts with the bonus (Completition) rewards. Objective rewards are added later as
             // each row animates.
             if (chapter.TrophiesList.Any())
             {
                 var racingProgression = GameExt.GetRacingProgression(GameApplication.Instance.World);
-                AddToTotalRewards(chapter.TrophiesList[race.Index].GetRewards(chapter, race, RaceProg.RaceTrophy.GIFT, _chapter.Type == ChapterType.TRIAL ? racingProgression.__CurrentRacingConfig : null));
+                AddToTotalRewards(chapter.TrophiesList[race.Index].GetRewards(chapter, race, RaceProg.RaceTrophy.Completition, _chapter.Type == ChapterType.Trials ? racingProgression.__CurrentRacingConfig : null));
                 SetTotalRewards();
             }
         }
@@ -1113,7 +1104,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             tokenContainer.AnchorBounds = new Rectangle(0, 0, 105, _bonusRewardsContainer.AnchorBounds.Height);
 
             //icon
-            if (entry.Token.Type == Token.EType.BLUEPRINT)
+            if (entry.Token.Type == Token.EType.Blueprint)
             {
                 var blueprint = new MediumBlueprint();
                 tokenContainer.AddChild(blueprint);

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Rest.SectionsResources.TrackData;
 using Game.Utils;
-using Ixtarex.Aspects.Post;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
@@ -15,7 +13,6 @@ using UserInterface.Components;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Fonts;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
 
@@ -72,11 +69,11 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 FontSize = 25,
                 Width = AnchorBounds.Width * 0.3f,
                 Height = _timeBg.Height,
-                AntiSpillType = AntiSpillType.Advanced,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xd9e9f6,
                 Align = TextFormatAlign.Left,
-                VAlign = TextFormatVAlign.Middle,
+                VAlign = TextFormatVAlign.Center,
                 MouseEnabled = false,
                 Text = "menu.YOUR_TIME".LocString().ToLocalUpper(),
                 Multiline = false
@@ -91,12 +88,12 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 FontSize = 85,
                 Width = AnchorBounds.Width * 0.65f,
                 Height = _timeBg.Height,
-                AntiSpillType = AntiSpillType.Advanced,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xd9e9f6,
                 Filters = TextColors.LightBlueShadow,
                 Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Middle,
+                VAlign = TextFormatVAlign.Center,
                 MouseEnabled = false,
                 Text = "00:00:00",
                 Multiline = false
@@ -113,7 +110,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 FontSize = 50,
                 Width = AnchorBounds.Width,
                 Height = AnchorBounds.Height / 2,
-                AntiSpillType = AntiSpillType.Advanced,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xfbfc84,
                 Filters = new Filter[] {new GlowFilter(Color32.FromARGB(0xFFA1794C), 10, 10, 1)},

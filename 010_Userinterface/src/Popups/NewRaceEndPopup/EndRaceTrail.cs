@@ -1,14 +1,13 @@
 using System;
 using Ixtarex.Engine;
-using Ixtarex.Aspects.Post;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.VFX;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
 using Game.Utils;
+using Ixtarex.Engine.UI.VFX;
 
 namespace UserInterface.Popups.NewRaceEndPopup
 {
@@ -49,7 +48,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			AddChild(_trailContainer);
 		}
 
-		public void SetContent(Destination destination, Vector2 position, Action<Destination> action, int delay, bool doReverse)
+		public void SetContent(Destination destination, Vector2 position, Action<Destination> action = null, int delay = 0, bool doReverse = false)
 		{
 			_action = action;
 			_destination = destination;

@@ -3,8 +3,6 @@ using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
-using Game.Data.Races;
-using Game.Networks;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
@@ -15,26 +13,20 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Logs;
 using Ixtarex.Sequences;
-using UserInterface.Components.Abstractions;
 using UserInterface.Components.Generic;
-using UserInterface.Components.LiveEvents.Station;
-using UserInterface.Components.LiveEvents.Station.Races;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Popups.Specializations;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
-using Button = UserInterface.Widgets.Button;
 
-using Asset = UserInterface.Assets.UIAssets;
 using Color32 = Ixtarex.Engine.Color32;
-using GameAssets = Game.Assets;
 
 
 
 namespace UserInterface.Popups.PRWarning
 {
+    using Race = Game.Data.Race;
     public class PopupPrWarning : PopupBase
 	{
 
@@ -77,7 +69,7 @@ namespace UserInterface.Popups.PRWarning
 
 		#endregion
 
-		public override void Show(Game.Data.PopupData data)
+		public override void Show(PopupData data)
 		{
 			base.Show(data);
 
@@ -126,7 +118,7 @@ namespace UserInterface.Popups.PRWarning
 			_window = new TopBarWindow (1265, 835, "menu.WARNING".LocString ());
 			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Middle;
+			_window.VAnchor = VerticalAnchor.Center;
 			windowContainer.AddChild (_window);
 
 			CreateHeader ();
@@ -193,7 +185,7 @@ namespace UserInterface.Popups.PRWarning
 			_headerLabel.TextColor = 0xFD254D;
 			_headerLabel.Filters = UserInterface.Config.TextColors.LightRedShadow;
 			_headerLabel.Align = TextFormatAlign.Left;
-			_headerLabel.VAlign = TextFormatVAlign.Middle;
+			_headerLabel.VAlign = TextFormatVAlign.Center;
 			_headerLabel.Text = "menu.PR_TOO_LOW".LocString();
 			_header.AddChild(_headerLabel);
 			_headerLabel.X = _headerLabelMargin;
@@ -217,7 +209,7 @@ namespace UserInterface.Popups.PRWarning
 			_explanationLabel.FontName = "rajdhani_semibold";
 			_explanationLabel.TextColor = 0xC3EBFE;
 			_explanationLabel.Align = TextFormatAlign.Left;
-			_explanationLabel.VAlign = TextFormatVAlign.Middle;
+			_explanationLabel.VAlign = TextFormatVAlign.Center;
 			_explanationLabel.Multiline = true;
 			_explanationLabel.HtmlText = "menu.PR_WARINING_HINT".LocString() ;
 			_explanationLabel.X = _middleLabelHMargin;
@@ -259,7 +251,7 @@ namespace UserInterface.Popups.PRWarning
 			_carPrLabel.FontName = "rajdhani_semibold";
 			_carPrLabel.TextColor = 0xFD254D;
 			_carPrLabel.Align = TextFormatAlign.Right;
-			_carPrLabel.VAlign = TextFormatVAlign.Middle;
+			_carPrLabel.VAlign = TextFormatVAlign.Center;
 			// Placeholder text; Show overwrites it with the car's rating.
 			_carPrLabel.Text = "5000 PR";
 			_carPrLabel.Multiline = true;
@@ -299,7 +291,7 @@ namespace UserInterface.Popups.PRWarning
 
 			var hLayout = new HorizontalLayout();
 			hLayout.HAnchor = HorizontalAnchor.Center;
-			hLayout.VAnchor = VerticalAnchor.Middle;
+			hLayout.VAnchor = VerticalAnchor.Center;
 			hLayout.HSpacing = 35;
 			hLayout.Container = _buttonContainer;
 			// Lays out the two buttons centred with 35 spacing; run after both are added, since

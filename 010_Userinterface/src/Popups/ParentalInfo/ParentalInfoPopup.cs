@@ -84,7 +84,7 @@ namespace UserInterface.Popups.ParentalInfo
 			int _token;
 			// Names not declared here are resolved by the base class one level up. Tokens found
 			// here carry the level in the top byte, so token 3 at level 2 becomes 3 | (2 << 24).
-			if( !__FastAccessMap.TryGetValue(fastTokenKey, out _token) ) _token=PopupBase.acv(fastTokenKey,level+1);
+			if( !__FastAccessMap.TryGetValue(fastTokenKey, out _token) ) _token=PopupBase.GetPopupBaseFastToken(fastTokenKey,level+1);
 			else _token|=level<<24;
 			return _token;
 		}
@@ -110,14 +110,14 @@ namespace UserInterface.Popups.ParentalInfo
 			// The container is reduced in height by the top bar, and its top padding of the same
 			// size keeps the window centred below the bar.
 			mainContainer.AnchorBounds = new Rectangle(0, 0, bounds.Width, bounds.Height - HUD.topBarHeight);
-			mainContainer.AnchorReference = AnchorReference.CONTAINER;
+			mainContainer.AnchorReference = AnchorReference.Parent;
 			mainContainer.HAnchor = HorizontalAnchor.CENTER;
 			mainContainer.VAnchor = VerticalAnchor.CENTER;
 			mainContainer.Padding = new Borders(HUD.topBarHeight, 0, 0, 0);
 			AddChild(mainContainer);
 
 			_window = new TopBarWindow(LocStringExtensions.LocString("menu.PARENTAL_INFO_LABEL", false), TopBarWindow.Style.LargeMenu, 0);
-			_window.AnchorReference = AnchorReference.CONTAINER;
+			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.CENTER;
 			_window.VAnchor = VerticalAnchor.CENTER;
 			mainContainer.AddChild(_window);
@@ -132,7 +132,7 @@ namespace UserInterface.Popups.ParentalInfo
 				FontName = "rajdhani_semibold",
 				TextColor = 0xB8F1FF,
 				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
-				AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.NONE,
+				AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None,
 				FontSize = 40,
 				Multiline = true,
 				X = _hMargin,
@@ -209,15 +209,15 @@ namespace UserInterface.Popups.ParentalInfo
 			Game.Components.Legal.LegalManagerComponent legal = Stage.World.GetGlobalComponent<Game.Components.Legal.LegalManagerComponent>();
 			if(legal != null && legal.IsDisPlayIAPLimitation())
 			{
-				if(GameApplication.Instance.PlatformId == PlatformId.WINDOWS)
+				if(GameApplication.Instance.PlatformId == PlatformId.Win32)
 				{
 					tempLocStr = LocStringExtensions.LocString("menu.PARENT_INFO_COMMON_WITH_IAP_LIMIT_WINDOWS", false);
 				}
-				else if (GameApplication.Instance.PlatformId == PlatformId.ANDROID)
+				else if (GameApplication.Instance.PlatformId == PlatformId.Android)
 				{
 					tempLocStr = LocStringExtensions.LocString("menu.PARENT_INFO_COMMON_WITH_IAP_LIMIT_ANDROID", false);
 				}
-				else if (GameApplication.Instance.PlatformId == PlatformId.IOS)
+				else if (GameApplication.Instance.PlatformId == PlatformId.iOS)
 				{
 					tempLocStr = LocStringExtensions.LocString("menu.PARENT_INFO_COMMON_WITH_IAP_LIMIT_IOS", false);
 				}
@@ -228,15 +228,15 @@ namespace UserInterface.Popups.ParentalInfo
 			}
 			else
 			{
-				if(GameApplication.Instance.PlatformId == PlatformId.WINDOWS)
+				if(GameApplication.Instance.PlatformId == PlatformId.Win32)
 				{
 					tempLocStr = LocStringExtensions.LocString("menu.PARENT_INFO_COMMON_WINDOWS", false);
 				}
-				else if (GameApplication.Instance.PlatformId == PlatformId.IOS)
+				else if (GameApplication.Instance.PlatformId == PlatformId.iOS)
 				{
 					tempLocStr = LocStringExtensions.LocString("menu.PARENT_INFO_COMMON_IOS", false);
 				}
-				else if (GameApplication.Instance.PlatformId == PlatformId.ANDROID)
+				else if (GameApplication.Instance.PlatformId == PlatformId.Android)
 				{
 					tempLocStr = LocStringExtensions.LocString("menu.PARENT_INFO_COMMON_ANDROID", false);
 				}

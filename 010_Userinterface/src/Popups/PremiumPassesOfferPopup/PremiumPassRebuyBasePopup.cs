@@ -154,7 +154,7 @@ namespace UserInterface.Popups.PremiumPassesOfferPopup
 
                                 // Assumes every premium bundle holds a reward calendar item;
                                 // FirstOrDefault returning null would throw here.
-                                var token = gameBundleItemData.Items.Where(c => c.Token.Type == Token.EType.RewardCalendar).FirstOrDefault().Token;
+                                var token = gameBundleItemData.Items.Where(c => c.Token.Type == Token.EType.Calendar).FirstOrDefault().Token;
                                 
                                 //We want to show calendar if it's not purchased or if it's the CRM's calendar which ended
                                 if (!gameRwdCal.IsAlreadyPurchased(token.ID) || token.ID == _data.CalendarToken.ID)

@@ -10,6 +10,7 @@ using Game.Data;
 using Game.Utils.TokenTables;
 using UserInterface.Assets;
 using Ixtarex.Aspects;
+using UserInterface.Utilities;
 
 namespace UserInterface.Popups.RPPreviewComponent
 {

@@ -3,7 +3,6 @@ using Game.Components.Gameplay.MiniGames.racing;
 using Game.Utils;
 using Ixtarex.Engine.UI.Data;
 using UserInterface.Widgets;
-using UserInterface.Global;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface.Bridges;

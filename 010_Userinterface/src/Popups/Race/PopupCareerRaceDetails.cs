@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Components.PlayerProfile;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
-using Game.RaceType;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Aspects;
@@ -138,9 +137,9 @@ namespace UserInterface.Popups.Race
       _prBox.SetBgColor(0x9edf00);
       _prBox.SetLabelColor(0);
 
-      _position1.SetContent(_data.chapter, _data.race, RaceProg.RaceTrophy.FIRST);
-      _position2.SetContent(_data.chapter, _data.race, RaceProg.RaceTrophy.SECOND);
-      _position3.SetContent(_data.chapter, _data.race, RaceProg.RaceTrophy.THIRD);
+      _position1.SetContent(_data.chapter, _data.race, RaceProg.RaceTrophy.Gold);
+      _position2.SetContent(_data.chapter, _data.race, RaceProg.RaceTrophy.Silver);
+      _position3.SetContent(_data.chapter, _data.race, RaceProg.RaceTrophy.Bronze);
 
       var chap = _data.racingProgress.GetRaceProgression(_data.chapter);
       var raceProg=chap?.GetRaceProgress(_data.race.Index);
@@ -198,9 +197,9 @@ namespace UserInterface.Popups.Race
       AddChild(container);
 
       _window = new TopBarWindow("RACE NAME", TopBarWindow.Style.MediumMenu, 0);
-      _window.AnchorReference = AnchorReference.PARENT;
-      _window.HAnchor = HorizontalAnchor.CENTER;
-      _window.VAnchor = VerticalAnchor.MIDDLE;
+      _window.AnchorReference = AnchorReference.Parent;
+      _window.HAnchor = HorizontalAnchor.Center;
+      _window.VAnchor = VerticalAnchor.Center;
       container.AddChild(_window);
 
 
@@ -240,11 +239,11 @@ namespace UserInterface.Popups.Race
           FontSize = 40,
           Width = bgBpPogressRect.Width * 0.8f,
           Height = bgBpPogressRect.Height,
-          AntiSpillType = AntiSpillType.NONE,
+          AntiSpillType = AntiSpillType.None,
           FontName = "rajdhani_semibold",
           TextColor = 0xd9e9f6,
-          Align = TextFormatAlign.CENTER,
-          VAlign = TextFormatVAlign.MIDDLE,
+          Align = TextFormatAlign.Center,
+          VAlign = TextFormatVAlign.Center,
           Filters = TextColors.LightBlueShadow,
           MouseEnabled = false,
           Text = "3 LEFT TO COLLECT".LocString(),
@@ -264,11 +263,11 @@ namespace UserInterface.Popups.Race
           FontSize = 30,
           Width = bgBpPogressRect.Width * 0.8f,
           Height = bgBpPogressRect.Height,
-          AntiSpillType = AntiSpillType.NONE,
+          AntiSpillType = AntiSpillType.None,
           FontName = "rajdhani_semibold",
           TextColor = 0xd9e9f6,
-          Align = TextFormatAlign.CENTER,
-          VAlign = TextFormatVAlign.MIDDLE,
+          Align = TextFormatAlign.Center,
+          VAlign = TextFormatVAlign.Center,
           MouseEnabled = false,
           Text = "OBJECTIVES & REWARDS".LocString(),
           Multiline = true
@@ -369,11 +368,11 @@ namespace UserInterface.Popups.Race
         FontSize = 30,
         Width = eventChapterBonustRect.Width * 0.4f,
         Height = eventChapterBonustRect.Height * 0.9f,
-        AntiSpillType = AntiSpillType.NONE,
+        AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xd9e9f6,
-        Align = TextFormatAlign.CENTER,
-        VAlign = TextFormatVAlign.MIDDLE,
+        Align = TextFormatAlign.Center,
+        VAlign = TextFormatVAlign.Center,
         MouseEnabled = false,
         Text = "CHAPTER X EVENT BONUS".LocString(),
         Multiline = true
@@ -404,12 +403,12 @@ namespace UserInterface.Popups.Race
         FontSize = 50,
         Width = eventChapterBonustRect.Width * 0.35f,
         Height = eventChapterBonustRect.Height * 0.9f,
-        AntiSpillType = AntiSpillType.ALL,
+        AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xb8f1ff,
         Filters = TextColors.LightBlueShadow,
-        Align = TextFormatAlign.CENTER,
-        VAlign = TextFormatVAlign.MIDDLE,
+        Align = TextFormatAlign.Center,
+        VAlign = TextFormatVAlign.Center,
         MouseEnabled = false,
         Text = "000",
         Multiline = false
@@ -475,11 +474,11 @@ namespace UserInterface.Popups.Race
         FontSize = 20,
         Width = 150,
         Height = 40,
-        AntiSpillType = AntiSpillType.NONE,
+        AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xfbfc84,
-        Align = TextFormatAlign.CENTER,
-        VAlign = TextFormatVAlign.MIDDLE,
+        Align = TextFormatAlign.Center,
+        VAlign = TextFormatVAlign.Center,
         Filters = TextColors.YellowShadow,
         MouseEnabled = false,
         Text = "menu.ALL_TIME_BEST".LocString().ToLocalUpper(),
@@ -495,11 +494,11 @@ namespace UserInterface.Popups.Race
         FontSize = 40,
         Width = 150,
         Height = 40,
-        AntiSpillType = AntiSpillType.NONE,
+        AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xd9e9f6,
-        Align = TextFormatAlign.CENTER,
-        VAlign = TextFormatVAlign.MIDDLE,
+        Align = TextFormatAlign.Center,
+        VAlign = TextFormatVAlign.Center,
         MouseEnabled = false,
         Text = "00:00:00",
         Multiline = false
@@ -516,8 +515,8 @@ namespace UserInterface.Popups.Race
       _leftPanelContainer.AddChild(raceTypeLabelContainer);
       _raceTypeLabel = new TextWithIcon(raceTypeLabelContainer.Width, raceTypeLabelContainer.Height,
         "rajdhani_semibold", 32,
-        racing.icn_tickingclock, raceTypeLabelContainer.Height*0.6f, 10, TextFormatAlign.CENTER,
-        TextFormatVAlign.MIDDLE);
+        racing.icn_tickingclock, raceTypeLabelContainer.Height*0.6f, 10, TextFormatAlign.Center,
+        TextFormatVAlign.Center);
       _raceTypeLabel.Name = "raceTypeLabel";
       _raceTypeLabel.MouseEnabled = false;
       _raceTypeLabel.SetText("TICKING CLOCK");
@@ -537,11 +536,11 @@ namespace UserInterface.Popups.Race
         FontSize = 35,
         Width = raceName.Width - 10,
         Height = raceName.Height,
-        AntiSpillType = AntiSpillType.ALL,
+        AntiSpillType = AntiSpillType.None,
         FontName = "Raleway_SemiBoldItalic",
         TextColor = 0x000000,
-        Align = TextFormatAlign.CENTER,
-        VAlign = TextFormatVAlign.MIDDLE,
+        Align = TextFormatAlign.Center,
+        VAlign = TextFormatVAlign.Center,
         MouseEnabled = false,
         Text = "KAVTRA AUTODROME",
         Multiline = false

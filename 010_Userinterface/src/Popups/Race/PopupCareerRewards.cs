@@ -11,8 +11,6 @@ using UserInterface.Menus.HUD;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Game.Utils;
-using Ixtarex.Engine.UI.Text;
-using Ixtarex.Engine.UI.Managers;
 using Game.Utils.Extensions;
 using UserInterface.Widgets.FlatGrey;
 
@@ -60,9 +58,9 @@ namespace UserInterface.Popups.Race
             AddChild(canvas);
 
             _window = new TopBarWindow("menu.TROPHIES_REWARD_POPUP_TITLE".LocString(), TopBarWindow.Style.MediumMenu);
-            _window.AnchorReference = AnchorReference.Screen;
-            _window.HAnchor = HorizontalAnchor.CENTER;
-			_window.VAnchor = VerticalAnchor.CENTER;
+            _window.AnchorReference = AnchorReference.Viewport;
+            _window.HAnchor = HorizontalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Center;
             canvas.AddChild(_window);
 
 			// Row width is a static shared by every row view and must be set before the list
@@ -70,8 +68,8 @@ namespace UserInterface.Popups.Race
 			PopupCareerRewardComp.CareerRewardsView.width = _window.AnchorBounds.Width;
             VerticalLayout listLayout = new VerticalLayout();
             listLayout.VSpacing = _itemsVSpacing;
-            listLayout.HAnchor = HorizontalAnchor.CENTER;
-            listLayout.VAnchor = VerticalAnchor.TOP;
+            listLayout.HAnchor = HorizontalAnchor.Center;
+            listLayout.VAnchor = VerticalAnchor.Top;
 
             // Both bounds are the content area minus the margin, so with 40 margin a 400 high
             // content area leaves 360 for rows.
@@ -144,7 +142,7 @@ namespace UserInterface.Popups.Race
 
             // The current milestone is the first in-progress one: either the first row, or one
             // whose predecessor is claimed or ready to claim.
-            if (_milestonesList[e.ItemIndex].State == RacingProgression.MilestoneData.MilestoneState.IN_PROGRESS)
+            if (_milestonesList[e.ItemIndex].State == RacingProgression.MilestoneData.MilestoneState.Locked)
             {
                 if ((e.ItemIndex - 1) < 0)
                 {
@@ -152,8 +150,8 @@ namespace UserInterface.Popups.Race
                 }
                 else
                 {
-                    if ((_milestonesList[e.ItemIndex - 1].State == RacingProgression.MilestoneData.MilestoneState.CLAIMED)
-                        || (_milestonesList[e.ItemIndex - 1].State == RacingProgression.MilestoneData.MilestoneState.GET_REWARD))
+                    if ((_milestonesList[e.ItemIndex - 1].State == RacingProgression.MilestoneData.MilestoneState.Claimed)
+                        || (_milestonesList[e.ItemIndex - 1].State == RacingProgression.MilestoneData.MilestoneState.Available))
                     {
                         itemView.SetAsCurrentMilestone(true);
                     }

@@ -7,8 +7,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using UserInterface.Menus.HUD;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.UI.Text;
-using Ixtarex.Engine.UI.Managers;
 using Game.Data;
 using Game.Utils;
 using UserInterface.Widgets.FlatGrey;
@@ -51,9 +49,9 @@ namespace UserInterface.Popups.Race
             AddChild(canvas);
 
             _window = new TopBarWindow("menu.TRIALS_REWARD_POPUP_TITLE".LocString(), TopBarWindow.Style.MediumMenu);
-            _window.AnchorReference = AnchorReference.Screen;
-            _window.HAnchor = HorizontalAnchor.CENTER;
-            _window.VAnchor = VerticalAnchor.CENTER;
+            _window.AnchorReference = AnchorReference.Viewport;
+            _window.HAnchor = HorizontalAnchor.Center;
+            _window.VAnchor = VerticalAnchor.Center;
             canvas.AddChild(_window);
 
             // Static width shared by all rows; it must be set before the list builds its row
@@ -61,8 +59,8 @@ namespace UserInterface.Popups.Race
             PopupTrialsRewardComp.TrialsRewardsView.width = _window.AnchorBounds.Width;
             VerticalLayout listLayout = new VerticalLayout();
             listLayout.VSpacing = _itemsVSpacing;
-            listLayout.HAnchor = HorizontalAnchor.CENTER;
-            listLayout.VAnchor = VerticalAnchor.TOP;
+            listLayout.HAnchor = HorizontalAnchor.Center;
+            listLayout.VAnchor = VerticalAnchor.Top;
 
             // Inner and outer bounds are equal, so the list scrolls only when rows exceed the
             // content height minus the margin.

@@ -20,6 +20,7 @@ using UserInterface.Popups;
 using UserInterface.Widgets;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Popups.Race;
+using CheckBox = UserInterface.Components.Generic.CheckBox;
 
 namespace UserInterface.Popups.Race
 {
@@ -85,7 +86,7 @@ namespace UserInterface.Popups.Race
             // The panel is laid out in a fixed 1600x750 space, centered in the viewport. All
             // offsets below assume these bounds.
             _mainContainer.AnchorBounds = new Rectangle(0, 0, 1600, 750);
-            _mainContainer.VAnchor = VerticalAnchor.Middle;
+            _mainContainer.VAnchor = VerticalAnchor.Center;
             _mainContainer.HAnchor = HorizontalAnchor.Center;
             AddChild(_mainContainer);
 
@@ -381,7 +382,7 @@ namespace UserInterface.Popups.Race
 
         void OnPlaybackChangedEvent(object sender, VideoPlaybackEventArgs args)
         {
-            if (args.Code == VideoPlaybackEventArgs.StatusCode.PlaybackEnded)
+            if (args.Code == VideoPlaybackEventArgs.StatusCode.Stop)
             {
 				// When playback ends, the video rewinds to the start and resumes, so it loops.
 				_video.Seek(0);

@@ -10,17 +10,19 @@ using UserInterface.Widgets;
 using Color = Ixtarex.Engine.Color32;
 using Game.Online;
 using EngineOnline;
+using EngineOnline.Engine;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.Graphics.MenuRoom;
 using Game.Components.Gameplay.MiniGames.Events;
 using Game.Data;
 using static Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg;
-using Game.Components.Gameplay.MiniGames.racing.Ghost;
 using Game.Utils;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.RaceEndPopup
 {
+    using Race = Game.Data.Race;
     /// <summary>
     /// End-of-race popup: a "TRACK COMPLETE" banner slides in and out, then the title, score box
     /// and continue button appear; closing it hides the menu room and reloads the player's tycoon.
@@ -72,7 +74,7 @@ namespace UserInterface.Popups.RaceEndPopup
                 case RacingProgression.RacingMode.RISING_TYCOON_WEEK_CHAMPIONSHIP:
                     result = win ? "Win!" : "Lost!";
                     break;
-                case RacingProgression.RacingMode.FACE_OFF:
+                case RacingProgression.RacingMode.Faceoff:
                     result = win ? "1st Place!" : "2nd Place!";
                     break;
                 case RacingProgression.RacingMode.RUSH_HOUR:

@@ -63,7 +63,7 @@ namespace UserInterface.Popups.RaceEndPopup
             _entryName.Name = "_entryName";
             _entryName.FontSize = 75;
             _entryName.Width = AnchorBounds.Width;
-            _entryName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.SimpleMixed;
+            _entryName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _entryName.TextColor = 0xF3AD15;
             _entryName.Align = default(TextFormatAlign);
             _entryName.MouseEnabled = false;
@@ -74,7 +74,7 @@ namespace UserInterface.Popups.RaceEndPopup
             _time.Name = "_time";
             _time.FontSize = 65;
             _time.Width = AnchorBounds.Width;
-            _time.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.SimpleMixed;
+            _time.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _time.TextColor = 0xF3AD15;
             _time.Align = default(TextFormatAlign);
             _time.MouseEnabled = false;

@@ -10,6 +10,8 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Controls;
 using UserInterface.Utilities;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.RaceEndPopup
 {
@@ -125,11 +127,11 @@ namespace UserInterface.Popups.RaceEndPopup
             _data = data;
 
             // Each trophy flag set in data.trophies adds one, so the count is 0 to 3. For example,
-            // Silver and Platinum set with Gold clear gives 2.
+            // Bronze and Gold set with Silver clear gives 2.
             _trophyCount = 0;
-            _trophyCount += ((int)data.trophies & (int)RaceEndPopupArgs.Trophies.Silver) == (int)RaceEndPopupArgs.Trophies.Silver ? 1 : 0;
-            _trophyCount += ((int)data.trophies & (int)RaceEndPopupArgs.Trophies.Gold) == (int)RaceEndPopupArgs.Trophies.Gold ? 1 : 0;
-            _trophyCount += ((int)data.trophies & (int)RaceEndPopupArgs.Trophies.Platinum) == (int)RaceEndPopupArgs.Trophies.Platinum ? 1 : 0;
+            _trophyCount += ((int)data.trophies & (int)RaceTrophy.Bronze) == (int)RaceTrophy.Bronze ? 1 : 0;
+            _trophyCount += ((int)data.trophies & (int)RaceTrophy.Silver) == (int)RaceTrophy.Silver ? 1 : 0;
+            _trophyCount += ((int)data.trophies & (int)RaceTrophy.Gold) == (int)RaceTrophy.Gold ? 1 : 0;
             _trophyAmount.Text = "0";
             _trophies = 0;
 

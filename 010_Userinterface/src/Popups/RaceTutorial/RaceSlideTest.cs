@@ -1,5 +1,4 @@
 using System;
-using Flash.Anim.Interpolators;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
@@ -10,6 +9,7 @@ using UserInterface.Components;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Popups;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Popups.RaceTutorial
 {

@@ -4,7 +4,6 @@ using Game.Data;
 using Game.Data.Generic;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
@@ -25,6 +24,7 @@ using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using Ixtarex.VSS;
+using CheckBox = UserInterface.Components.Generic.CheckBox;
 
 namespace UserInterface.Popups.RaceTutorial
 {
@@ -83,8 +83,8 @@ namespace UserInterface.Popups.RaceTutorial
 			RectangleSprite v = new RectangleSprite(localViewport, Color32.FromARGB(4279578179u), Color32.FromARGB(4279578179u), 1f, -1f, -1f)
 			{
 				Alpha = 0.8f,
-				VAnchor = VerticalAnchor.STRETCH,
-				HAnchor = HorizontalAnchor.STRETCH
+				VAnchor = VerticalAnchor.Stretch,
+				HAnchor = HorizontalAnchor.Stretch
 			};
 			
 			AddChild(v);
@@ -94,9 +94,9 @@ namespace UserInterface.Popups.RaceTutorial
 
             //window
             _window = new TopBarWindow(1266f, 753f, "menu.BASIC_CONTROL".LocString(), TopBarWindow.Style.LargeMenu, 0f, false, true, "");
-			_window.AnchorReference = AnchorReference.ANCHOR_BOUNDS;
-			_window.HAnchor = HorizontalAnchor.HCENTER;
-			_window.VAnchor = VerticalAnchor.VCENTER;
+			_window.AnchorReference = AnchorReference.Parent;
+			_window.HAnchor = HorizontalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Center;
 			_window.closeButton.Visible = false;
 			AddChild(_window);
 
@@ -153,7 +153,7 @@ namespace UserInterface.Popups.RaceTutorial
             _pagination.FontName = "rajdhani_semibold";
             _pagination.TextColor = 16777215u;
             _pagination.Align = TextFormatAlign.RIGHT;
-            _pagination.VAlign = TextFormatVAlign.MIDDLE;
+            _pagination.VAlign = TextFormatVAlign.Center;
             _pagination.Height = _window.topBar.AnchorBounds.Height;
             _pagination.FontSize = 48;
 			_pagination.Width = 80;
@@ -162,9 +162,9 @@ namespace UserInterface.Popups.RaceTutorial
 			
 			_startRaceButton = MenuUtils.CreateNineSliceButton(424f, 64f, "Menus/assets/png/" + common.btn_generique_green, "menu.CONTINUE".LocString(), 40, 3814706u, TextFormatAlign.RIGHT, null, 0f, 0f, 20, false, true, "", "rajdhani_semibold", 0);
             containerControl.AddChild(_startRaceButton);
-			_startRaceButton.AnchorReference = AnchorReference.ANCHOR_BOUNDS;
-			_startRaceButton.HAnchor = HorizontalAnchor.RIGHT;
-			_startRaceButton.VAnchor = VerticalAnchor.VCENTER;
+			_startRaceButton.AnchorReference = AnchorReference.Parent;
+			_startRaceButton.HAnchor = HorizontalAnchor.Right;
+			_startRaceButton.VAnchor = VerticalAnchor.Center;
 			_startRaceButton.Padding = new Borders(0f, 64f, 0f, 0f);
 			_startRaceButton.onClick += OnStartRaceClick;
 
@@ -194,8 +194,8 @@ namespace UserInterface.Popups.RaceTutorial
             _checkboxLabel.FontSize = 32;
             _checkboxLabel.Width = 400;
             _checkboxLabel.Height = _checkboxTutorial.CheckedAsset.Height;
-            _checkboxLabel.Align = TextFormatAlign.LEFT;
-            _checkboxLabel.VAlign = TextFormatVAlign.MIDDLE;
+            _checkboxLabel.Align = TextFormatAlign.Left;
+            _checkboxLabel.VAlign = TextFormatVAlign.Center;
             _checkboxLabel.TextColor = 16777215u;
             _checkboxLabel.Text = "event.DO_NOT_SHOW_AGAIN".LocString();
             containerControl.AddChild(_checkboxLabel);
@@ -411,7 +411,7 @@ namespace UserInterface.Popups.RaceTutorial
         {
             if (level != 0)
             {
-                __SetFastValue(token, level - 1, value);
+                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
                 return;
             }
             switch (token)
@@ -475,7 +475,7 @@ namespace UserInterface.Popups.RaceTutorial
         {
             if (level != 0)
             {
-                return __GetFastValue(token, level - 1);
+                return __n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
             switch (token)
             {
@@ -544,7 +544,7 @@ namespace UserInterface.Popups.RaceTutorial
             // with level + 1. That way the base resolves its own fields and the result carries how
             // many class levels up the field lives.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int ret))
-                return PopupBase.acv(fastTokenKey, level + 1);
+                return PopupBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             // Packs the hierarchy depth into the top byte and the field token into the low bits:
             // token 5 at level 0 stays 5, and at level 1 it becomes 5 | (1 << 24) = 16777221.
             // SetFastValue and GetFastValue receive the level separately and pass any non-zero

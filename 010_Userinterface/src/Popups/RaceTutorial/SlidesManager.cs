@@ -1,4 +1,3 @@
-using Flash.Anim.Interpolators;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;

@@ -6,13 +6,8 @@ using UserInterface.Controls;
 using Ixtarex.Aspects;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using Game.Utils;
-using Game.Components.Platform;
-using Game.Components.Settings.General;
-using UserInterface.ApplicationShared;
-using Game.GameDll;
-using Game.Utils.Localization;
+using static Game.GameDll;
 using Game.Components.Legal;
-using UserInterface.Platform;
 
 namespace UserInterface.Popups.RateGamePopup
 {    
@@ -21,7 +16,7 @@ namespace UserInterface.Popups.RateGamePopup
     /// </summary>
     [FastTokenSupport]
 	[UIAsset("Menus/UITemplates/popup/rate_game_popup/bad_container.ui")]
-	[UIDesigner(Layout = "bad_container", Source = @"D:\projects\grease\local_game\UserInterface\Popups\RateGamePopup\BadContainer.cs", Line = 14)]
+	[UIDesigner(@"D:\projects\grease\local_game\UserInterface\Popups\RateGamePopup\BadContainer.cs", "bad_container", 14)]
 	public class BadContainer : ContainerControl
 	{
 		[FastToken]

@@ -11,7 +11,6 @@ using UserInterface.Controls;
 using UserInterface.Assets;
 using UserInterface.Components.Info;
 using UserInterface.Config;
-using UserInterface.Popups.InventoryAndShop;
 
 namespace UserInterface.Popups.Resolver
 {
@@ -100,7 +99,7 @@ namespace UserInterface.Popups.Resolver
 			_amount.FontSize = 60;
 			_amount.TextColor = 0xB8F1FF;
 			_amount.FontName = "rajdhani_semibold";
-			_amount.AntiSpillType = AntiSpillType.ALL;
+			_amount.AntiSpillType = AntiSpillType.None;
 			_amount.Align = TextFormatAlign.CENTER;
 			_amount.VAlign = TextFormatVAlign.CENTER;
 			_amount.Filters=TextColors.BlueShadow;

@@ -1,8 +1,7 @@
 using Game;
 using Game.Components;
-using Game.Components.PlayerProfile.InventoryComponent;
+using static Game.Components.PlayerProfile.InventoryComponent;
 using Game.Data;
-using Game.Sequences;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
@@ -92,7 +91,7 @@ namespace UserInterface.Popups.Resolver
 			EResolveState state = default(EResolveState);
 			if (resolver.HasAlternateToken(index))
 			{
-				Token alternate = resolver.GetAlternateToken(index, ref alternateAmount, ref alternateExpiration, ref state);
+				Token alternate = resolver.GetAlternateToken(index, out alternateAmount, out alternateExpiration, out state);
 
 				TooltipData = new TokenToolTipData(originalToken);
 				TooltipData.ShowDesc = true;

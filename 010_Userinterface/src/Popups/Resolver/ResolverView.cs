@@ -3,19 +3,12 @@ using System.Threading.Tasks;
 using Ixtarex.Aspects;
 using System.Collections.Generic;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.Math.Geom;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Data;
-using Game.Components.PlayerProfile.InventoryComponent;
-using Game.Utils.Localization;
-using Game.GameDll;
-using Counter = Game.Utils.Counter;
-using Stopwatch = Game.Utils.Stopwatch;
-using Subtexture = Ixtarex.Engine.UI.Flash.Display.Subtexture;
-using UserInterface.Utils;
-using Game.Components.GlobalShopComponent;
+using static Game.Components.PlayerProfile.InventoryComponent;
+using static Game.GameDll;
 
 namespace UserInterface.Popups.Resolver
 {   
@@ -188,15 +181,15 @@ namespace UserInterface.Popups.Resolver
 
             switch (menuType)
             {
-                case EResolveMenu.FULL_CONTENT:
+                case EResolveMenu.Full:
                     ShowFullContent();
                     break;
 
-                case EResolveMenu.MISSING_CONTENT:
+                case EResolveMenu.MissingOnly:
                     ShowMissingOnly();
                     break;
 
-                case EResolveMenu.REPAIR:
+                case EResolveMenu.Repair:
                     ShowRepairCost();
                     break;
             }

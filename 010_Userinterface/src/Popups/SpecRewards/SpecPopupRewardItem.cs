@@ -12,6 +12,8 @@ using Ixtarex.Util;
 using UserInterface.Components.Info;
 using UserInterface.Controls;
 using UserInterface.Widgets;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using UserInterface.Utilities;
 
 namespace UserInterface.Popups.SpecRewards
 {

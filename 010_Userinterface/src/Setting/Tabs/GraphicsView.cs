@@ -2,23 +2,21 @@ namespace UserInterface.Setting.Tabs
 {
 	using System.Text;
 	using atlas;
-	using Bridges.Setting;
+	using UserInterface.Controls;
 	using Game.Utils;
 	using Ixtarex.Aspects;
 	using Ixtarex.Engine;
 	using Ixtarex.Engine.UI.Flash.Display;
 	using Ixtarex.Engine.UI.Flash.Text;
 	using Ixtarex.Engine.UI.Layout;
-	using Ixtarex.VSSFramework.Debug;
-	using Managers;
-	using Popups;
-	using Popups.Params;
-	using Components.Generic;
-	using Controls;
-	using UI.Flash.Text;
-	using Widgets;
-	using Widgets.FlatGrey;
-	using Utilities;
+	using UserInterface.Components.Generic;
+	using UserInterface.Widgets;
+	using UserInterface.Popups;
+	using UserInterface.Popups.Params;
+	using UserInterface.Bridges.Setting;
+	using UserInterface.Utilities;
+	using UserInterface.Managers;
+	using UserInterface.Widgets.FlatGrey;
 
 	/// <summary>
 	/// Graphics tab of the settings menu: a quality slider, an anti-aliasing checkbox and a reset
@@ -181,7 +179,7 @@ namespace UserInterface.Setting.Tabs
 			// Reset button
 			_resetButton = MenuUtils.CreateNineSliceButton
 			(350f, 100f, "Menus/assets/png/" + Assets.common.btn_generique_green, null, 40, 0x3A3532, TextFormatAlign.CENTER);
-			_resetButton.AnchorReference = AnchorReference.PARENT;
+			_resetButton.AnchorReference = AnchorReference.Parent;
 			_resetButton.HAnchor = HorizontalAnchor.RIGHT;
 			_resetButton.Y = 650;
 			_resetButton.onClick += ResetButtonOnClick;
@@ -190,11 +188,11 @@ namespace UserInterface.Setting.Tabs
 			_resetButtonLabel = new TextBase()
 			{
 				StringID = "settings.GRAPHICS_RESET",
-				FontName = FontsName.RAJDHANI_SEMIBOLD,
+				FontName = Config.Constants.RAJDHANI_SEMIBOLD,
 				TextColor = 0x34424E,
 				Align = TextFormatAlign.CENTER,
 				VAlign = TextFormatVAlign.CENTER,
-				AntiSpillType = AntiSpillType.ADVANCED,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 40,
 				Width = _resetButton.AnchorBounds.Width,
 				Height = _resetButton.AnchorBounds.Height
@@ -213,11 +211,11 @@ namespace UserInterface.Setting.Tabs
 				X = X,
 				Y = Y,
 				Height = 86,
-				FontName = FontsName.RAJDHANI_SEMIBOLD,
+				FontName = Config.Constants.RAJDHANI_SEMIBOLD,
 				TextColor = 0x89E3F3,
 				Align = TextFormatAlign.CENTER,
 				VAlign = TextFormatVAlign.CENTER,
-				AntiSpillType = AntiSpillType.ADVANCED,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = FontSize
 			};
 			AddChild(txt);
@@ -336,7 +334,7 @@ namespace UserInterface.Setting.Tabs
 			if (level != 0)
 			{
 				//Force call on to next MenuBase
-				this.NotifySetFastValue(token, level - 1, value);
+				this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 				return;
 			}
 
@@ -424,7 +422,7 @@ namespace UserInterface.Setting.Tabs
 		{
 			// Same level routing as SetFastValue.
 			if (level != 0)
-				return this.NotifyGetFastValue(token, level - 1);
+				return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 
 			switch (token)
 			{
@@ -482,7 +480,7 @@ namespace UserInterface.Setting.Tabs
 		}
 
 		private static System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap = null;
-		protected override int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
+		protected int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built once on first use and shared by all instances; each key pairs the
 			// assembly-qualified type name with a field name, and tokens 1 to 24 must match the
@@ -517,7 +515,7 @@ namespace UserInterface.Setting.Tabs
 
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = base.GetFastAccessToken(fastTokenKey, level + 1);
+				token = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 

@@ -1,4 +1,3 @@
-using Ixtarex.Engine.Color;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -13,6 +12,7 @@ using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Generic.Cells;
 using Game.Online;
+using Game.Utils;
 using Game.Utils.Extensions;
 using UserInterface.Controls;
 using UserInterface.Menus.Showroom;
@@ -261,7 +261,7 @@ namespace UserInterface.Menus
                     showRoom.nextCar();
                     // The label is refreshed after every move. When there is no current car, null
                     // is passed to GetLocalizedString.
-                    txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).GetLocalizedString();
+                    txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).LocString();
                 }
             }
             else if (e.Direction == GestureEventArgs.SwipeDirection.Right)
@@ -269,7 +269,7 @@ namespace UserInterface.Menus
                 if (showRoom != null)
                 {
                     showRoom.previousCar();
-                    txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).GetLocalizedString();
+                    txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).LocString();
                 }
             }
         }
@@ -311,7 +311,7 @@ namespace UserInterface.Menus
             if (showRoom != null)
             {
                 showRoom.nextCar();
-                txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).GetLocalizedString();
+                txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).LocString();
             }
         }
 
@@ -363,16 +363,10 @@ namespace UserInterface.Menus
             var rectView = new Rectangle(5, 0, 510, localbounds.Height);
             var settings = new ListSettings(new Ixtarex.Engine.UI.Controls.List.TopAlignedList()
                                                     , typeof(ShowRoomItemThumbnail)
-                                                    , viewport: rectView
-                                                    , visibilityMargin: 1
-                                                    , numCols: 2
-                                                    , itemSpacingX: _itemsSpacing
-                                                    , itemSpacingY: _itemsSpacing
-                                                    , dynamicScroll: false
-                                                    , scrollAcceleration: 0.1f
-                                                    , motionTime: 1f
-                                                    , motionFinishRatio: 0.75f
-                                                    , motionMinVelocity: 20);
+                                                    , listBounds: rectView
+                                                    , indexIncrement: 2
+                                                    , rowSpacing: _itemsSpacing
+                                                    , columnSpacing: _itemsSpacing);
 
             _thumbnailView = new ScrollableListView(settings);
             // Only one thumbnail can be selected at a time.
@@ -445,7 +439,7 @@ namespace UserInterface.Menus
             if (showRoom != null)
             {
                 showRoom.previousCar();
-                txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).GetLocalizedString();
+                txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).LocString();
             }
         }
 
@@ -455,7 +449,7 @@ namespace UserInterface.Menus
         /// </summary>
         protected void OnCarFirstLoaded(object sender, EventArgs e)
         {
-            txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).GetLocalizedString();
+            txt_CarName.Text = (showRoom.GetCurrentCar()?.Name).LocString();
             if(showRoom.GetCurrentCar() == null)
             {
                 PromptData _data = new PromptData();
@@ -497,7 +491,7 @@ namespace UserInterface.Menus
         
         protected void OnGoToTycoon(object sender, TouchEventArgs touchEvent)
         {
-            Stage.World.GetGlobalComponent<GameClientComponent>().LoadLevelFromProfile(Stage.World.GetAuthentication_Atlas().FedId);
+            Stage.World.GetGlobalComponent<GameClientComponent>().LoadTycoon(Stage.World.GetAuthentication_Atlas().FedId);
             // Unsubscribing after the first tap stops repeated taps from requesting the level load
             // again. The handler is not re-added unless the listeners are registered again.
             btn_GoToTycoon.TouchTap -= OnGoToTycoon;

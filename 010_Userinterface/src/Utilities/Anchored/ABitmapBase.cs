@@ -214,7 +214,7 @@ namespace UserInterface.Utilities.Anchored
       // 1 is 0x1000003; unknown names go to the base lookup one level deeper.
       int num;
       if (!ABitmapBase.__FastAccessMap.TryGetValue(fastTokenKey, out num))
-        num = BitmapBase.cxa(fastTokenKey, level + 1);
+        num = BitmapBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
       else
         num |= level << 24;
       return num;

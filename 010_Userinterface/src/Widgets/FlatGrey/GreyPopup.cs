@@ -125,7 +125,7 @@ namespace UserInterface.Widgets.FlatGrey
             title.Align = TextFormatAlign.LEFT;
             title.TextColor = 0xEAECF6;
             title.FontSize = 45;
-            title.AntiSpillType = AntiSpillType.STRONG;
+            title.AntiSpillType = AntiSpillType.None;
             title.Text = titleText;
             title.MouseEnabled = false;
             topBar.AddChild(title);

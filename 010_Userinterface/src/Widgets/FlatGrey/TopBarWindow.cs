@@ -592,7 +592,7 @@ namespace UserInterface.Widgets.FlatGrey
 				this._title.Align = TextFormatAlign.LEFT;
 			}
 			this._title.VAlign = TextFormatVAlign.MIDDLE;
-			this._title.AntiSpillType = AntiSpillType.AntiSpillAll;
+			this._title.AntiSpillType = AntiSpillType.None;
 			this._title.TextColor = 3424846u;
 			this._title.FontSize = 35;
 			this._title.Text = title.ToLocalUpper();

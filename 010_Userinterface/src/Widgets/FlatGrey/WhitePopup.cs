@@ -133,7 +133,7 @@ namespace UserInterface.Widgets.FlatGrey
 			_title.Align = TextFormatAlign.Left;
 			_title.TextColor = 1846886u;
 			_title.FontSize = 40;
-			_title.AntiSpillType = AntiSpillType.MAX;
+			_title.AntiSpillType = AntiSpillType.None;
 			_title.Multiline = true;
 			_title.Leading = -5;
 			_title.Text = title;
@@ -157,14 +157,14 @@ namespace UserInterface.Widgets.FlatGrey
 			_desc.Height = _title.Height;
 			_desc.Align = TextFormatAlign.Left;
 			_desc.VAlign = TextFormatVAlign.Middle;
-			_desc.AntiSpillType = AntiSpillType.MAX;
+			_desc.AntiSpillType = AntiSpillType.None;
 			_desc.FontSize = 24;
 			_desc.Text = "";
 			_desc.Multiline = true;
 			_desc.MouseEnabled = false;
 			topBar.AddChild(_desc);
-			BitmapBase bitmapBase = new BitmapBase("Menus/assets/png/" + Assets.common.btn_close, highres: false, 50f, 50f);
-			BitmapBase bitmapBase2 = new BitmapBase("Menus/assets/png/" + Assets.common.btn_close, highres: false, 50f, 50f);
+			BitmapBase bitmapBase = new BitmapBase("Menus/assets/png/" + Assets.common.btn_close, async: false, 50f, 50f);
+			BitmapBase bitmapBase2 = new BitmapBase("Menus/assets/png/" + Assets.common.btn_close, async: false, 50f, 50f);
 			// The second bitmap is tinted and used for both of the button's other states, and the
 			// first bitmap stays plain.
 			Colorize.Tint(bitmapBase2, 12525120u, 50);
@@ -180,7 +180,7 @@ namespace UserInterface.Widgets.FlatGrey
 			// lowered by one and the call goes to the base class.
 			if (level != 0)
 			{
-				base.SetFastValue(token, level - 1, value);
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -226,7 +226,7 @@ namespace UserInterface.Widgets.FlatGrey
 			object result;
 			if (level != 0)
 			{
-				result = base.GetFastValue(token, level - 1);
+				result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 			}
 			else
 			{
@@ -334,7 +334,7 @@ namespace UserInterface.Widgets.FlatGrey
 			{
 				// Names not declared here are passed to the base class with level + 1, so the
 				// token it returns is tagged for one level further up.
-				result = Control.xw(fastTokenKey, level + 1);
+				result = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 				return result;
 			}
 			// Packs the nesting depth into the top byte and the local token into the low bits.

@@ -3,18 +3,14 @@ namespace UserInterface.Widgets.FullWidthMenu
 	using System;
 	using System.Linq;
 	using System.Resources;
-	using Game.UI.Menus.NewMenuSystem;
+	using Easing = Ixtarex.Engine.UI.Animation.Easing;
 	using Ixtarex.Aspects;
 	using Ixtarex.Engine;
-	using Ixtarex.Engine.Events;
 	using Ixtarex.Engine.UI.Animation;
 	using Ixtarex.Engine.UI.Animation.Easing;
-	using Ixtarex.Engine.UI.Animation.Utils;
 	using Ixtarex.Engine.UI.Controls;
 	using Ixtarex.Engine.UI.Flash.Display;
 	using Ixtarex.Engine.UI.Flash.Geom;
-	using Ixtarex.Engine.UI.Flash.Utils;
-	using Ixtarex.Engine.UI.Localization;
 	using Ixtarex.Engine.UI.Sprites;
 	using PlatformInfo = Ixtarex.Engine.PlatformInfo;
 

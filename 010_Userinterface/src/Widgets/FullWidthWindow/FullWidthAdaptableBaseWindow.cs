@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Util;
 using UserInterface.Controls;
 using UserInterface.Popups.IAPBundlePopup.Component;
-using UserInterface.Sounds;
 using System.ComponentModel;
 
 namespace UserInterface.Widgets.FullWidthWindow

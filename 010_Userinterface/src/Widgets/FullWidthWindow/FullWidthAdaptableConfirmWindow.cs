@@ -2,7 +2,6 @@ using System;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Util;
 using System.ComponentModel;
 

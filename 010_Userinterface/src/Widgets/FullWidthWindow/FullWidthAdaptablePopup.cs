@@ -3,7 +3,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Popups;
-using UserInterface.Settings;
 using UserInterface.Utilities;
 
 namespace UserInterface.Widgets.FullWidthWindow

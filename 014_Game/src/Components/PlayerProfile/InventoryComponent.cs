@@ -34,7 +34,10 @@ namespace Game.Components.PlayerProfile
 
             Confirm,
 
-            RideModificationPackage
+            RideModificationPackage,
+
+            // Named by the UI (010) when it answers a withdrawal prompt; no resolver of the game asks for them yet.
+            MAX_EXCHANGE_RATE, RACE_REFUEL
         }
 
         public enum EResolveState
@@ -947,6 +950,8 @@ namespace Game.Components.PlayerProfile
                 Cleaning,
                 CRM,
                 CRM_MERCHANDISING,
+                // Named by the UI (010) when it shows a deposit; no deposit of the game gives them yet.
+                PlayerRewards, ClaimMission, MissionReward, MissionContractRefreshReward, UpgradeCrateReward,
             }
             
 

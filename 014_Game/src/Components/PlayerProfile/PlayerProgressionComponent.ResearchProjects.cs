@@ -7,6 +7,7 @@ using Game.Data.Economy;
 using Game.Data.Generic;
 using Game.Data.Generic.Extensions;
 using Game.Data.Progression;
+using Game.Online;
 using Game.Progression;
 using Game.Utils;
 using Ixtarex.Engine;
@@ -186,6 +187,7 @@ namespace Game.Components.PlayerProfile
             public string dataId;
             public List<TaskInfo> tasks = new List<TaskInfo>();
             public bool seen;
+            public bool claimed;
 
             private Todo _data;
             private PlayerProgressionComponent _owner;
@@ -297,9 +299,61 @@ namespace Game.Components.PlayerProfile
             return todo;
         }
 
+        public event Action OnTodosChanged;
+
+        /// <summary>
+        /// Every todo of the table, bound to the player, in table order.
+        /// </summary>
+        public IEnumerable<ITodo> TodoList => Todos.Table.GetKeys().Select(TryGetTodoInfo).Where(t => t != null);
+
+        public void ClearNew(ITodo todo)
+        {
+            if (todo is TodoInfo info && !info.seen)
+            {
+                info.seen = true;
+                _RaiseTodoChanged(info);
+            }
+        }
+
+        /// <summary>
+        /// Deposits the rewards of a completed task of the todo; the task is claimed once the deposit succeeds.
+        /// </summary>
+        public RequestResponse CollectTodoTaskRewards(ITodo todo, int taskIndex)
+        {
+            if (!(todo is TodoInfo info) || taskIndex < 0 || taskIndex >= info.tasks.Count) return RespondError();
+            var taskInfo = info.tasks[taskIndex];
+            if (!taskInfo.IsCompleted || taskInfo.IsClaimed || Inventory == null) return RespondError();
+            Inventory.Deposit(new InventoryComponent.OperationContext(taskInfo.Data.Rewards
+                , InventoryComponent.OperationContext.EReason.Achievement, InventoryComponent.OperationContext.EInteraction.OnlyIfError
+                , origin: GameObject
+                , callback: (success) => { if (success) taskInfo.Claim(); }));
+            return new RequestResponse();
+        }
+
+        /// <summary>
+        /// Deposits the reward table of a completed todo, once.
+        /// </summary>
+        public RequestResponse CollectTodoRewards(ITodo todo)
+        {
+            if (!(todo is TodoInfo info) || info.State != ETodoState.Completed || info.claimed || Inventory == null) return RespondError();
+            Inventory.Deposit(new InventoryComponent.OperationContext(info.Data.RewardTable
+                , InventoryComponent.OperationContext.EReason.Achievement, InventoryComponent.OperationContext.EInteraction.OnlyIfError
+                , origin: GameObject
+                , callback: (success) =>
+                {
+                    if (success)
+                    {
+                        info.claimed = true;
+                        _RaiseTodoChanged(info);
+                    }
+                }));
+            return new RequestResponse();
+        }
+
         private void _RaiseTodoChanged(TodoInfo todo)
         {
             OnTodoChanged?.Invoke(todo);
+            OnTodosChanged?.Invoke();
             var project = FindResearchProjectWithTodo(todo.dataId);
             if (project != null)
                 _RaiseResearchProjectChanged(project);

@@ -29,8 +29,8 @@ namespace Game.Data.SemEvents
         public string FlagTemplate { get; set; } = string.Empty;
         public string TycoonCarTemplate { get; set; } = string.Empty;
 
-        public enum SponsorTextureId { BillboardIcon, Logo, Banner, Flag }
-        public enum SponsorTemplateId { FlagTemplate, TycoonCarTemplate }
+        public enum SponsorTextureId { BillboardIcon, Logo, Banner, Flag, None }
+        public enum SponsorTemplateId { FlagTemplate, TycoonCarTemplate, None, CarExhaustTraffic }
 
         public string GetTexturePath(SponsorTextureId type) 
         {

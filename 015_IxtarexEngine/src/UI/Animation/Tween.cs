@@ -809,13 +809,13 @@ namespace Ixtarex.Engine.UI.Animation
 
 			if (setFrom == true)
 			{
-				Dictionary<string, object> fromFields = new Dictionary<string, object>();
+				Dictionary<string, object> fromFields = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 				from[target] = fromFields;
 			}
 
 			if (setTo == true)
 			{
-				Dictionary<string, object> toFields = new Dictionary<string, object>();
+				Dictionary<string, object> toFields = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 				to[target] = toFields;
 			}
 
@@ -854,7 +854,8 @@ namespace Ixtarex.Engine.UI.Animation
 				}
 				else
 				{
-					toField = MoreReflection.GetFieldOrProperty(target.GetType(), field.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+					toField = MoreReflection.GetFieldOrProperty(target.GetType(), field.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+						?? MoreReflection.GetFieldsOrProperties(target.GetType(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).FirstOrDefault(p => string.Equals(p.Name, field.Name, StringComparison.OrdinalIgnoreCase));
 
 					if (setFrom == true || from[target].ContainsKey(field.Name) == false)
 					{

@@ -41,6 +41,8 @@ namespace Ixtarex.Engine.UI.Controls
 		private bool dragging;
 		private int dragTouchID;
 		private Vector2 lastStagePos;
+		private int valueTarget;
+		private bool toValue;
 		private Vector2 lastDelta;
 
 		private Vector2 throwDistance;
@@ -49,6 +51,49 @@ namespace Ixtarex.Engine.UI.Controls
 		private bool toNearest;
 		private float lastRest = float.MaxValue;
 		private bool ticking;
+
+		/// <summary>
+		/// Raised when a drag of the list ends.
+		/// </summary>
+		public event EventHandler StopDrag;
+
+		/// <summary>
+		/// While set, a touch on the list starts no drag.
+		/// </summary>
+		public bool IsLocked { get; set; }
+
+		public Flash.Geom.Rectangle ViewBounds => Setting.ViewBounds;
+
+		/// <summary>
+		/// Stage position of the last drag step.
+		/// </summary>
+		protected Vector2 lastPos => lastStagePos;
+
+		protected bool isMoving => dragging;
+
+		protected bool isThrowing => throwUpdates > 0;
+
+		/// <summary>
+		/// The data index on the main position; setting it scrolls there, a ValueToValueMultiplier
+		/// share of the way on each tick.
+		/// </summary>
+		public int Value
+		{
+			get { return DataIndex(mainIndex); }
+			set
+			{
+				StopThrowEffect();
+				StopToNearest();
+				valueTarget = value;
+				toValue = true;
+				lastRest = float.MaxValue;
+				UpdateTicking();
+			}
+		}
+
+		public ScrollableListView() : this(new ListSettings(CreateStrategy(ListStrategies.LeftAligned), null, new Flash.Geom.Rectangle()))
+		{
+		}
 
 		public ScrollableListView(ListSettings setting) : base(setting.ItemType)
 		{
@@ -83,6 +128,11 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 		}
 
+		protected int ConvertToDataIndex(int index)
+		{
+			return DataIndex(index);
+		}
+
 		protected int DataIndex(int index)
 		{
 			if (!Setting.Looped || ItemCount <= 0)
@@ -109,9 +159,10 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			StopThrowEffect();
 			StopToNearest();
+			StopAnimateToValue();
 			while (items.Count > 0)
 			{
-				RemoveItem(items[items.Count - 1], DataIndex(firstVisibleIndex + items.Count - 1));
+				RemoveDisplayItem(items.Count - 1);
 			}
 
 			Strategy.SetItemsHolder(holder);
@@ -220,12 +271,12 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			while (items.Count > 1 && Strategy.CanRemoveItemsFromFront())
 			{
-				RemoveItem(items[0], DataIndex(firstVisibleIndex));
+				RemoveDisplayItem(0);
 				firstVisibleIndex++;
 			}
 			while (items.Count > 1 && Strategy.CanRemoveItemsFromBack())
 			{
-				RemoveItem(items[items.Count - 1], DataIndex(firstVisibleIndex + items.Count - 1));
+				RemoveDisplayItem(items.Count - 1);
 			}
 
 			while (Strategy.CanAddItemsToBack() && HasIndex(firstVisibleIndex + items.Count))
@@ -273,30 +324,48 @@ namespace Ixtarex.Engine.UI.Controls
 			return item;
 		}
 
-		private bool AddBack(int index)
+		/// <summary>
+		/// Shows the item of the given list index at the back (addToEnd) or the front of the
+		/// displayed items.
+		/// </summary>
+		protected virtual DisplayObject AddDisplayItem(int index, bool addToEnd)
 		{
 			DisplayObject item = CreateItem(DataIndex(index));
 			if (item == null)
 			{
-				return false;
+				return null;
 			}
-			holder.SetChildIndex(item, holder.NumChildren - 1);
-			AddItem(item, items.Count);
-			Strategy.PlaceItemBack(item, index);
-			return item.LocalBounds.Width > 0 || item.LocalBounds.Height > 0;
+			holder.SetChildIndex(item, addToEnd ? holder.NumChildren - 1 : 0);
+			AddItem(item, addToEnd ? items.Count : 0);
+			if (addToEnd)
+			{
+				Strategy.PlaceItemBack(item, index);
+			}
+			else
+			{
+				Strategy.PlaceItemFront(item, index);
+			}
+			return item;
+		}
+
+		/// <summary>
+		/// Frees the displayed item at the given position among the displayed items.
+		/// </summary>
+		protected virtual void RemoveDisplayItem(int index)
+		{
+			RemoveItem(items[index], DataIndex(firstVisibleIndex + index));
+		}
+
+		private bool AddBack(int index)
+		{
+			DisplayObject item = AddDisplayItem(index, true);
+			return item != null && (item.LocalBounds.Width > 0 || item.LocalBounds.Height > 0);
 		}
 
 		private bool AddFront(int index)
 		{
-			DisplayObject item = CreateItem(DataIndex(index));
-			if (item == null)
-			{
-				return false;
-			}
-			holder.SetChildIndex(item, 0);
-			AddItem(item, 0);
-			Strategy.PlaceItemFront(item, index);
-			return item.LocalBounds.Width > 0 || item.LocalBounds.Height > 0;
+			DisplayObject item = AddDisplayItem(index, false);
+			return item != null && (item.LocalBounds.Width > 0 || item.LocalBounds.Height > 0);
 		}
 
 		#endregion
@@ -305,7 +374,7 @@ namespace Ixtarex.Engine.UI.Controls
 
 		private void OnTouchBegin(object sender, TouchEventArgs touchEvent)
 		{
-			if (dragging || Stage == null)
+			if (dragging || IsLocked || Stage == null)
 			{
 				return;
 			}
@@ -315,6 +384,7 @@ namespace Ixtarex.Engine.UI.Controls
 			lastDelta = Vector2.Zero;
 			StopThrowEffect();
 			StopToNearest();
+			StopAnimateToValue();
 			// Followed on the stage, so the drag goes on when the finger leaves the list.
 			Stage.CaptureTouchMove += OnStageTouchMove;
 			Stage.CaptureTouchEnd += OnStageTouchEnd;
@@ -359,6 +429,7 @@ namespace Ixtarex.Engine.UI.Controls
 			dragging = false;
 			Stage.CaptureTouchMove -= OnStageTouchMove;
 			Stage.CaptureTouchEnd -= OnStageTouchEnd;
+			StopDrag?.Invoke(this, EventArgs.Empty);
 		}
 
 		private void OnRemovedFromStage(object sender, EventArgs e)
@@ -366,6 +437,7 @@ namespace Ixtarex.Engine.UI.Controls
 			EndDrag();
 			StopThrowEffect();
 			StopToNearest();
+			StopAnimateToValue();
 		}
 
 		/// <summary>
@@ -412,9 +484,25 @@ namespace Ixtarex.Engine.UI.Controls
 			UpdateTicking();
 		}
 
+		/// <summary>
+		/// Settles the list with the nearest item on the main position.
+		/// </summary>
+		public void StartToNearest()
+		{
+			toNearest = true;
+			lastRest = float.MaxValue;
+			UpdateTicking();
+		}
+
+		public void StopAnimateToValue()
+		{
+			toValue = false;
+			UpdateTicking();
+		}
+
 		private void UpdateTicking()
 		{
-			bool needed = throwUpdates > 0 || toNearest;
+			bool needed = throwUpdates > 0 || toNearest || toValue;
 			if (needed && !ticking)
 			{
 				Ticker.Instance.Tick += OnTick;
@@ -440,6 +528,22 @@ namespace Ixtarex.Engine.UI.Controls
 				if (throwStep >= throwUpdates || Strategy.OutOfBoundsAtFront() || Strategy.OutOfBoundsAtBack())
 				{
 					throwUpdates = 0;
+				}
+			}
+			else if (toValue)
+			{
+				// Ends like settling: under half a pixel left, or the rest stops shrinking.
+				Vector2 rest = Strategy.GetValueToValuePos(valueTarget);
+				if (rest.Length < 0.5f || Setting.ValueToValueMultiplier <= 0f || Setting.ValueToValueMultiplier >= 1f || rest.Length >= lastRest)
+				{
+					MoveItemsBy(rest);
+					toValue = false;
+					lastRest = float.MaxValue;
+				}
+				else
+				{
+					MoveItemsBy(rest * Setting.ValueToValueMultiplier);
+					lastRest = rest.Length;
 				}
 			}
 			else if (toNearest)

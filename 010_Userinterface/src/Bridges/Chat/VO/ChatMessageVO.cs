@@ -55,7 +55,7 @@ namespace UserInterface.Bridges.Chat.VO
 			// null text yields None. If None is the first enum value it is also the fallback when
 			// nothing matches.
 			var type = GetTypes().FirstOrDefault(t => message?.StartsWith("[" + t.ToString() + "]") ?? false);
-			if (type != ChatMessageType.None)
+			if (type != ChatMessageType.Invalid)
 			{
 				// Only the bracketed prefix is stripped, so "[Gift]hello" displays as "hello" with
 				// Type Gift.

@@ -1,7 +1,6 @@
 using System;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Log;
 using Ixtarex.UILib.UIMath;
 using static Ixtarex.Engine.UI.Flash.Display.TouchEventArgs;
 
@@ -233,7 +232,7 @@ namespace Ixtarex.UILib.Input
 
                 if (currentTouchTarget != null)
                 {
-                    currentTouchTarget.DispatchTouchOut(new TouchEventArgs(TouchEventArgs.TouchType.TOUCH_OUT,
+                    currentTouchTarget.DispatchTouchOut(new TouchEventArgs(TouchEventArgs.TouchType.OUT,
                                                                                                 true, true,
                                                                                                 touchEvent.TouchID,
                                                                                                 touchEvent.PrimaryTouch,
@@ -304,7 +303,7 @@ namespace Ixtarex.UILib.Input
 
                 if (currentTouchTarget != null)
                 {
-                    currentTouchTarget.DispatchTouchOut(new TouchEventArgs(TouchEventArgs.TouchType.TOUCH_OUT,
+                    currentTouchTarget.DispatchTouchOut(new TouchEventArgs(TouchEventArgs.TouchType.OUT,
                                                                                                 true, true,
                                                                                                 touchEvent.TouchID,
                                                                                                 touchEvent.PrimaryTouch,
@@ -414,7 +413,7 @@ namespace Ixtarex.UILib.Input
             float elapsedTime = currentTime - startTime;
             // A null event means the call came from the ticker. Only a TOUCH_END evaluates swipe
             // and tap.
-            bool isTouchup = touchEvent != null && touchEvent.Type == TouchType.TOUCH_END;
+            bool isTouchup = touchEvent != null && touchEvent.Type == TouchType.END;
             bool dispatchedEvents = false;
 
             bool targetEventCaptured = false;

@@ -1,6 +1,5 @@
 using System;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Log;
 
 
 namespace Ixtarex.UILib.Input

@@ -132,7 +132,7 @@ namespace Ixtarex.UILib.Input
             StopTrackingInput(sender, touchEvent);
 
             if (touchEvent == null)
-                touchEvent = new TouchEventArgs(TouchEventArgs.TouchType.TOUCH_END, true, true, ID, false, Vector2.Zero, position);
+                touchEvent = new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, ID, false, Vector2.Zero, position);
 
             if (Up != null)
                 Up(this, touchEvent);
@@ -167,7 +167,7 @@ namespace Ixtarex.UILib.Input
 
             //	Special case as StartTrackingInput resets values. So call it manually before transferring the others.
             if (touch.isTrackingInput == true && touch.isTrackingInput != isTrackingInput)
-                StartTrackingInput(touch, new TouchEventArgs(TouchEventArgs.TouchType.TOUCH_DOWN, true, true, touch.ID, false, Vector2.Zero, touch.position));
+                StartTrackingInput(touch, new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, true, true, touch.ID, false, Vector2.Zero, touch.position));
             else
                 if (touch.isUpdating == true)
                 StartTickUpdate();
@@ -259,7 +259,7 @@ namespace Ixtarex.UILib.Input
             // This paragraph had to be moved before the test on velocity, or else we would have to wait for
             // at least two frames to have the actual current position
             if (Move != null)
-                Move(this, new TouchEventArgs(TouchEventArgs.TouchType.TOUCH_MOVE, true, true, ID, false, Vector2.Zero, position));
+                Move(this, new TouchEventArgs(TouchEventArgs.TouchType.MOVE, true, true, ID, false, Vector2.Zero, position));
 
             if (isTrackingInput == false)
             {
@@ -285,7 +285,7 @@ namespace Ixtarex.UILib.Input
             StopTickUpdate();
 
             if (End != null)
-                End(this, new TouchEventArgs(TouchEventArgs.TouchType.TOUCH_END, true, true, ID, false, Vector2.Zero, position));
+                End(this, new TouchEventArgs(TouchEventArgs.TouchType.END, true, true, ID, false, Vector2.Zero, position));
         }
 
         private void StartTickUpdate()

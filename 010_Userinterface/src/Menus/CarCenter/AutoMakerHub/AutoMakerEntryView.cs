@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using Game.Data.Cars;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Game.Data.PlayerProfile;
 using Game.Utils;
 using Game.Utils.Extensions;
 using UserInterface.Utilities;

@@ -1,30 +1,15 @@
 using System.Collections.Generic;
-using Game.Logic;
-using GameLogic;
-using DeltaDNA;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Sound;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Tweens;
-using Ixtarex.Engine.UI.Transitions;
-using Ixtarex.VSSFramework;
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.ControlEffects;
-using UserInterface.Helpers;
-using UserInterface.Languages;
-using UserInterface.Menus.Common;
-using UserInterface.ModalHandling;
-using UserInterface.Sessions;
-using UserInterface.Transitions;
 
 namespace UserInterface.Menus.CarCenter.AutoMakerHub
 {

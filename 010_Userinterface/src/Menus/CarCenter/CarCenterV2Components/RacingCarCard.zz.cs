@@ -3,25 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using Game;
 using Game.Components.PlayerProfile;
-using Game.Components.Gameplay.Quests;
-using Game.Components.Gameplay.Buildings.Shop.Car;
-using Game.Components.Generic;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
 using Game.Data.Misc;
-using Game.Data.Quests;
-using Game.Events.Event;
-using Game.Events.EventPayload;
-using Game.GameCore.UI;
+using UserInterface.Utilities;
 using Game.UI;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
 using UserInterface.Menus.EventMenu;
 using UserInterface.Menus.Racing;
-using UserInterface.Menus.Collector.CollectorCenter;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Game;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -31,7 +24,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.Util;
 using UserInterface.Components.Generic;
 using UserInterface.Controls;
 using UserInterface.Widgets;
@@ -106,7 +98,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
         private PlayerProgressionComponent.ICarInfo _projectData = null;
         private Car _carData = null;
 
-        private PlayerProgressionComponent.ECarInfoTierCostState _currentState = PlayerProgressionComponent.ECarInfoTierCostState.CANNOT_UPGRADE;
+        private PlayerProgressionComponent.ECarInfoTierCostState _currentState = PlayerProgressionComponent.ECarInfoTierCostState.Insufficient;
         private bool _hasBlueprints = false;
         private bool _carAfford = false;
         private bool _levelLocked = false;
@@ -150,7 +142,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
 
             // Every state other than Unlocked and InGarageAndUnlocked counts as locked here. That
             // includes cars the player could unlock right now; the block below handles those.
-            IsLocked = project.State != PlayerProgressionComponent.ECarInfoState.Unlocked && project.State != PlayerProgressionComponent.ECarInfoState.InGarageAndUnlocked;
+            IsLocked = project.State != PlayerProgressionComponent.ECarInfoState.Unlocked && project.State != PlayerProgressionComponent.ECarInfoState.Completed;
             _levelLocked = false;
 
             bool hasRankToBuy = false;
@@ -159,7 +151,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             for (int n = 0; n < _projectData.NextTierCostTable.Count; n++)
             {
                 PlayerProgressionComponent.ECarInfoTierCostState costState = _projectData.GetNextTierCostState(n);
-                if (costState == PlayerProgressionComponent.ECarInfoTierCostState.CAN_UPGRADE)
+                if (costState == PlayerProgressionComponent.ECarInfoTierCostState.Fulfillable)
                 {
                     hasRankToBuy = true;
                 }
@@ -592,7 +584,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             _lockText.Filters = Config.TextColors.BlueShadow;
             _lockText.Width = _lockedContainer.AnchorBounds.Width - _lockIco.Width - 10;
             _lockText.Height = _lockedContainer.AnchorBounds.Height;
-            _lockText.AntiSpillType = AntiSpillType.Off;
+            _lockText.AntiSpillType = AntiSpillType.None;
             _lockText.Text = "_lockText";
             _lockedContainer.AddChild(_lockText);
         }
@@ -621,7 +613,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             text.TextColor = 0xEE5A68;
             text.Width = _missingContainer.AnchorBounds.Width - _lockIco.Width - 10;
             text.Height = _missingContainer.AnchorBounds.Height;
-            text.AntiSpillType = AntiSpillType.Off;
+            text.AntiSpillType = AntiSpillType.None;
             text.Text = "menu.MISSING".LocString();
             _missingContainer.AddChild(text);
 
@@ -681,7 +673,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             _noBlueprintQuantity.TextColor = 0xEE5A68;
             _noBlueprintQuantity.Width = 90;
             _noBlueprintQuantity.Height = _noBlueprintQuantityContainer.AnchorBounds.Height;
-            _noBlueprintQuantity.AntiSpillType = AntiSpillType.Off;
+            _noBlueprintQuantity.AntiSpillType = AntiSpillType.None;
             _noBlueprintQuantity.Text = "0/30";
             _noBlueprintQuantity.X = 60;
             _noBlueprintQuantityContainer.AddChild(_noBlueprintQuantity);
@@ -801,7 +793,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             _makeName.TextColor = 0x10213B;
             _makeName.Width = _bgMake.Width - _iconNotifMargin;
             _makeName.Height = _bgMake.Height;
-            _makeName.AntiSpillType = AntiSpillType.Off;
+            _makeName.AntiSpillType = AntiSpillType.None;
             _makeName.Text = "_makeName";
             _footer.AddChild(_makeName);
             _makeName.X = 35;
@@ -819,7 +811,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             _carName.FontSize = 35;
             _carName.Width = _bgCarName.Width - 40;
             _carName.Height = _bgCarName.Height;
-            _carName.AntiSpillType = AntiSpillType.Off;
+            _carName.AntiSpillType = AntiSpillType.None;
             _carName.Text = "_carName";
             _footer.AddChild(_carName);
             _carName.X = 20;
@@ -842,7 +834,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             _prValue.Filters = Config.TextColors.BlueShadow;
             _prValue.Width = _bgPr.Width;
             _prValue.Height = _bgPr.Height;
-            _prValue.AntiSpillType = AntiSpillType.Off;
+            _prValue.AntiSpillType = AntiSpillType.None;
             _prValue.Text = "_prValue";
             _footer.AddChild(_prValue);
         }

@@ -6,27 +6,20 @@ using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Util;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Extensions;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Flash.Filters;
 using UserInterface.Utilities;
 
-using Game.Parts.Physics.Logic.Environment.Conditions.VehicleState;
-using Game.Parts.Entity.Logic.Collisions.RayCast.Strategy;
-using UserInterface.Menus.Utils;
+using Game.Data.Cars.Extensions;
 using Game.Components.PlayerProfile;
 using Game.Utils.TokenTables;
 using UserInterface.Controls;
 using UserInterface.Assets;
-using Game.Components.PlayerProfile.TokenTables.Revamped;
-using UserInterface.Utilities.SFXExtensions;
-using Game.Gameplay;
 using UserInterface.Widgets;
 
 using Ixtarex.Engine.UI.Animation;
 using UserInterface.Config;
 
-using Game.Components.PlayerProfile.Inventory.TokenExtensions;
-using UserInterface.SFXLogic;
 using Game.Utils;
 using Ixtarex.Engine.UI.VFX;
 using Game.Components.Utils;
@@ -243,7 +236,7 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
             // Shown only when the owned count covers the required amount, and never once the step
             // is already installed. Alpha is reset because the completion tween fades this icon to
             // zero.
-            _icoUpgrade.Visible = cost >= _data.Amount && state != PlayerProgressionComponent.ECarInfoTierCostState.Installed;
+            _icoUpgrade.Visible = cost >= _data.Amount && state != PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled;
             _icoUpgrade.Alpha = 1;
 
             _tokenIco.Img = _data.Token.ProductionWheelIcon;
@@ -304,7 +297,7 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
                     Colorize.Desaturate(_tokenIco);
                     break;
 
-                case PlayerProgressionComponent.ECarInfoTierCostState.Installed:
+                case PlayerProgressionComponent.ECarInfoTierCostState.Fulfilled:
                     _tokenIco.Alpha = 0.5f;
                     _prAmount.Visible = false;
                     _icoComplete.Visible = true;
@@ -312,7 +305,7 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
                     _installedLabel.Visible = true;
                     break;
 
-                case PlayerProgressionComponent.ECarInfoTierCostState.MissingAsset:
+                case PlayerProgressionComponent.ECarInfoTierCostState.Insufficient:
                     _tokenAmount.Filters = TextColors.RedShadow;
                     _tokenAmount.TextColor = 0xfc5775;
                     break;

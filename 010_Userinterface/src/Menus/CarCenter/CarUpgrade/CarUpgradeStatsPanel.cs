@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using UserInterface.Menus.CarCenter.Factories;
 
 namespace UserInterface.Menus.CarCenter.CarUpgrade
 {

@@ -2,13 +2,11 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Media;
 using Ixtarex.Engine.UI.VFX;
 using System;
 using System.Collections.Generic;
 using UserInterface.Controls;
 using UserInterface.Widgets;
-using Game.Utils.StatsModifier;
 using Game.Utils.TokenTables;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
@@ -16,35 +14,16 @@ using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.Engine.UI.Shapes;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.IO;
-using Ixtarex.LoadTimeProfiler;
 using UserInterface.Utilities;
 using Game.Components.PlayerProfile;
-using Game.Core;
-using Game.GameLogic.Components.Matches;
-using Game.GameLogic.Gameplay.Entities.Components;
-using Game.Utils.Parameters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Util;
 using UserInterface.Assets;
-using UserInterface.Controls.AttachBoneWidget;
-using UserInterface.Widgets.complexMaskedProgressBar;
 using List = System.Collections.Generic.List<object>;
 using Dictionary = System.Collections.Generic.Dictionary<string, object>;
-using Microsoft.Practices.mda9f5f97d93c0dfcd7d232a73;
 using UserInterface.Config;
-using UserInterface.Utilities.TooltipDataProviders;
-using Game.Comand.Commands.GenericCommand;
-using Game.Components.Commands;
-using Game.Components.InputKey;
-using Game.Components.Occupation;
-using Game.Components.Progression;
-using Ixtarex.Engine.Math;
-using Ixtarex.VSSFramework;
-using TooltipData = UserInterface.Components.Info.TooltipData;
 #endregion
 namespace UserInterface.Menus.CarCenter.CarUpgrade
 {
@@ -204,7 +183,7 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
                 _delayedCall = Tween.DelayedCall(delay + 580f, KillTheThang);
 
                 _progressBarTween = Tween.To(_progressBar, delay,
-                    new TweenProperties(new al<int, int>(value, value + addedValue), 0, Quartic.EaseOut)
+                    new TweenProperties(new { CurrentValue = value, DeltaValue = value + addedValue }, 0, Quartic.EaseOut)
                 );
             }
             else
@@ -318,7 +297,7 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
                 _progressBar.Fill.Tint(16754201, 100);
             }
             // Tints the delta part of the bar, the segment for the added amount.
-            Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(_progressBar.Delta, 12451584);
+            UserInterface.Utilities.Colorize.Tint(_progressBar.Delta, 12451584);
 
             // Sample fill values, overwritten by SetContent.
             _progressBar.CurrentValue = 0.5f;

@@ -1,6 +1,5 @@
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Media;
 using System.Collections.Generic;
 using UserInterface.Controls;
 using Game.Utils.TokenTables;
@@ -13,33 +12,14 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Shapes;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.IO;
-using Ixtarex.LoadTimeProfiler;
 using UserInterface.Utilities;
 using Game.Components.PlayerProfile;
-using Game.Core;
-using Game.GameLogic.Components.Matches;
-using Game.GameLogic.Gameplay.Entities.Components;
-using Game.Utils.Parameters;
 using Ixtarex.Util;
 using UserInterface.Assets;
-using UserInterface.Controls.AttachBoneWidget;
-using UserInterface.Widgets.complexMaskedProgressBar;
 using List = System.Collections.Generic.List<object>;
 using Dictionary = System.Collections.Generic.Dictionary<string, object>;
-using Microsoft.Practices.mda9f5f97d93c0dfcd7d232a73;
 using UserInterface.Config;
-using UserInterface.Utilities.TooltipDataProviders;
-using Game.Comand.Commands.GenericCommand;
-using Game.Components.Commands;
-using Game.Components.InputKey;
-using Game.Components.Occupation;
-using Game.Components.Progression;
-using Ixtarex.Engine.Math;
-using Ixtarex.VSSFramework;
-using TooltipData = UserInterface.Components.Info.TooltipData;
 
 namespace UserInterface.Menus.CarCenter.CarUpgrade
 {
@@ -92,7 +72,7 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
             _icoToken.Img = "";
             _icoToken.Img = data.Token.ProductionWheelIcon;
 
-            InventoryProfile profile = Game.GameDll.World.GetInventoryProfile();
+            InventoryComponent profile = Game.GameDll.World.GetInventoryProfile();
             int tokenQuantity = profile.GetToken(data.Token.ID);
 
             string style = "";

@@ -8,7 +8,7 @@ using UserInterface.Menus.CarCenter.Customization.SubViews;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine;
-using Game.Components.PlayerProfile.CustomizationComponent;
+using static Game.Components.PlayerProfile.CustomizationComponent;
 using Game.Utils;
 using Ixtarex.Util;
 using Ixtarex.Aspects;

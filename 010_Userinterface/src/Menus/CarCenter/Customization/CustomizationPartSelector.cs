@@ -7,7 +7,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Aspects;
-using Game.Managers;
 using Ixtarex.Engine.UI.Flash.Events;
 
 namespace UserInterface.Menus.CarCenter.Customization

@@ -325,7 +325,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
             // With the sizes above, the footer is 360 - 70 = 290 high and sits at the bottom of
             // the panel.
             _footer.AnchorBounds = new Rectangle(0, 0, AnchorBounds.Width, AnchorBounds.Height - _header.AnchorBounds.Height);
-            _footer.AnchorReference = AnchorReference.Stage;
+            _footer.AnchorReference = AnchorReference.Parent;
             _footer.HAnchor = HorizontalAnchor.Left;
             _footer.VAnchor = VerticalAnchor.Bottom;
             AddChild(_footer);

@@ -20,10 +20,8 @@ using Ixtarex.Engine;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.VSSFramework.Server;
+using BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode;
 using Ixtarex.Util;
-using Ixtarex.VSSFramework.Entities.Premium;
-using Ixtarex.VSSFramework.Entities.SpecialOffers;
 using System.Linq.Expressions;
 using UserInterface.Widgets;
 using ICarInfo = Game.Components.PlayerProfile.PlayerProgressionComponent.ICarInfo;
@@ -165,9 +163,9 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 		// Locked cards get a flat dark tint. Other cards get the car's MenuColor, which must be a
 		// hex string without the leading '#'.
 		if (IsLocked) {
-				Colorize.Tint(_tintScreenColor,Color32.ParseHex("#1f1f1f"));
+				Colorize.Tint(_tintScreenColor,Color32.ParseHex("#1f1f1f").ToARGB());
 			} else {
-				Colorize.Tint(_tintScreenColor,Color32.ParseHex("#" + _carData.MenuColor));
+				Colorize.Tint(_tintScreenColor,Color32.ParseHex("#" + _carData.MenuColor).ToARGB());
 			}
 
 			// carMake is used below without a null check, so the car's make id must exist in
@@ -354,7 +352,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 			_carContainer.AddChild(_tintScreenColor);
 			// The additive blend brightens the grey tinted_part by the tint colour. _tintScreen
 			// draws under it, unblended.
-			_tintScreenColor.BlendMode = BlendMode.ADD;
+			_tintScreenColor.BlendMode = BlendMode.Add;
 
 			_bgImageBlueprint = new BitmapBase();
 			_bgImageBlueprint.Img = collection.bg_blueprint;
@@ -487,7 +485,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 			_footerCarName.TextColor = 0xd9e9f6;
 			_footerCarName.Align = TextFormatAlign.Left;
 			_footerCarName.VAlign = TextFormatVAlign.Center;
-			_footerCarName.AntiSpillType = AntiSpillType.ADVANCED;
+			_footerCarName.AntiSpillType = AntiSpillType.None;
 			_footerCarName.Text = "FERRARI ITALIA";
 			_footerCarName.MouseEnabled = false;
 			_footerCarName.X = _carImageOffset;

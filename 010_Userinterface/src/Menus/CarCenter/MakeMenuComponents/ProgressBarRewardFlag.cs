@@ -10,6 +10,7 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 /// <summary>
@@ -142,7 +143,7 @@ public class ProgressBarRewardFlag : ContainerControl
     _quantityRequired.Multiline = false;
     _quantityRequired.MouseEnabled = false;
     _quantityRequired.Text = "1";
-    _quantityRequired.AntiSpillType = AntiSpillType.Scale;
+    _quantityRequired.AntiSpillType = AntiSpillType.ReduceFont;
     _quantityRequired.Y = AnchorBounds.Height - _quantityRequired.TextHeight + 20f;
     AddChild(_quantityRequired);
     _rewardIco = new BitmapBase();

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
+using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
@@ -9,17 +9,12 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.VSSFramework;
 
 using Game.Data;
 using Game.Data.Cars;
-using Game.Data.Exceptions;
-using Game.Data.ResearchProjects;
-using Game.EngineExtensions;
 using Game.Utils;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Extensions;
 using UserInterface.Menus.Racing;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -127,12 +122,12 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             _stageName.FontName = "Raleway_SemiBoldItalic";
             _stageName.TextColor = 0xD9E9F6;
             _stageName.Align = TextFormatAlign.LEFT;
-            _stageName.VAlign = TextFormatVAlign.BASELINE;
+            _stageName.VAlign = TextFormatVAlign.Baseline;
             _stageName.Multiline = true;
             _stageName.X = 320;
             _stageName.Y = 75;
             _stageName.MouseEnabled = false;
-            _stageName.AntiSpillType = AntiSpillType.ALWAYS;
+            _stageName.AntiSpillType = AntiSpillType.None;
             _stageName.Text = "menu.INITAL_DESIGN_STAGE".LocString();
 
             AddChild(_stageName);
@@ -146,10 +141,10 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             _requirementsLabel.FontName = "rajdhani_semibold";
             _requirementsLabel.TextColor = 0xD9E9F6;
             _requirementsLabel.Align = TextFormatAlign.LEFT;
-            _requirementsLabel.VAlign = TextFormatVAlign.BASELINE;
+            _requirementsLabel.VAlign = TextFormatVAlign.Baseline;
             _requirementsLabel.MouseEnabled = false;
             _requirementsLabel.Text = global::Game.Utils.LocStringExtensions.LocString("menu.GARAGE_REQUIREMENTS");
-            _requirementsLabel.AntiSpillType = AntiSpillType.ALWAYS;
+            _requirementsLabel.AntiSpillType = AntiSpillType.None;
             _requirementsLabel.X = 185;
             _requirementsLabel.Y = 230;
             AddChild(_requirementsLabel);
@@ -161,10 +156,10 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             _timeLeft.FontName = "rajdhani_semibold";
             _timeLeft.TextColor = 0xD9E9F6;
             _timeLeft.Align = TextFormatAlign.CENTER;
-            _timeLeft.VAlign = TextFormatVAlign.BASELINE;
+            _timeLeft.VAlign = TextFormatVAlign.Baseline;
             _timeLeft.MouseEnabled = false;
             _timeLeft.Text = "BADADADADA ITS THE ONE AND ONLY DRE";
-            _timeLeft.AntiSpillType = AntiSpillType.ALWAYS;
+            _timeLeft.AntiSpillType = AntiSpillType.None;
 
             // Hidden by default; its text is only a placeholder until a timer value is written.
             _timeLeft.Visible = false;
@@ -210,7 +205,7 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             // Padding of 300 on one side and 120 on another shrinks the 500 x 400 area the grid
             // can use.
             _recipeContainer.AnchorBounds = new Rectangle(0, 0, 500, 400);
-            _recipeContainer.AnchorReference = AnchorReference.PARENT;
+            _recipeContainer.AnchorReference = AnchorReference.Parent;
             _recipeContainer.VAnchor = VerticalAnchor.BOTTOM;
             _recipeContainer.HAnchor = HorizontalAnchor.RIGHT;
             _recipeContainer.Padding = new Borders(300,0,0,120);
@@ -270,14 +265,14 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             t1.TextColor = 0x3A3532;
             t1.Name = "buttonText";
             t1.Align = TextFormatAlign.LEFT;
-            t1.VAlign = TextFormatVAlign.BASELINE;
+            t1.VAlign = TextFormatVAlign.Baseline;
 
             t1.FontSize = 40;
             // Both texts share the button width minus 20 and shrink to fit; one is left-aligned at
             // X 30, the other right-aligned at X -20, so they occupy opposite ends.
             t1.Width = ret.AnchorBounds.Width - 20;
             t1.Height = ret.AnchorBounds.Height;
-            t1.AntiSpillType = AntiSpillType.SHRINK;
+            t1.AntiSpillType = AntiSpillType.Squeeze;
             t1.HtmlText = "menu.UPGRADE_CAPS".LocString();
             t1.X = 30;
             ret.additionalContent.AddChild(t1);
@@ -287,11 +282,11 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             _buttonTime.TextColor = 0x3A3532;
             _buttonTime.Name = "_buttonTime";
             _buttonTime.Align = TextFormatAlign.RIGHT;
-            _buttonTime.VAlign = TextFormatVAlign.BASELINE;
+            _buttonTime.VAlign = TextFormatVAlign.Baseline;
             _buttonTime.FontSize = 40;
             _buttonTime.Width = ret.AnchorBounds.Width - 20;
             _buttonTime.Height = ret.AnchorBounds.Height;
-            _buttonTime.AntiSpillType = AntiSpillType.SHRINK;
+            _buttonTime.AntiSpillType = AntiSpillType.Squeeze;
             _buttonTime.HtmlText = "4h20m";
             _buttonTime.X = -20;
             ret.additionalContent.AddChild(_buttonTime);

@@ -122,7 +122,7 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
             this._quantity.MouseEnabled = false;
             this._quantity.Text = "2/2";
             this._quantity.StyleSheet = UserInterface.Config.TextColors.GetRequirementsStyleSheet();
-            this._quantity.AntiSpillType = AntiSpillType.Margin;
+            this._quantity.AntiSpillType = AntiSpillType.None;
             this.AddChild(this._quantity);
             // Uses the recipe layout by default; SetContent repositions the text once it knows the
             // mode.

@@ -7,6 +7,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Filters;
 using UserInterface.Assets;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.CareerMenu.Components
 {

@@ -3,16 +3,12 @@ using Game.Social;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using System;
 using System.Linq;
 using UserInterface.Bridges.Chat.VO;
-using UserInterface.Bridges.Language;
-using UserInterface.Bridges.UserData;
 using UserInterface.Controls;
 using UserInterface.Menus.Chat;
 using UserInterface.Utilities;
-using UserInterface.Utilities.Prompts;
 
 namespace UserInterface.Menus.Chat.Controls
 {
@@ -82,7 +78,7 @@ namespace UserInterface.Menus.Chat.Controls
 			tf_chatText.Width = 1640;
 			tf_chatText.Align = TextFormatAlign.Left;
 			tf_chatText.Multiline = true;
-			tf_chatText.AntiSpillType = AntiSpillType.Fade;
+			tf_chatText.AntiSpillType = AntiSpillType.None;
 			tf_chatText.Multiline = true;
 			AddChild(tf_chatText);
 		}
@@ -139,7 +135,7 @@ namespace UserInterface.Menus.Chat.Controls
 
 				switch ((ChatMessageType)ItemVO.Type)
 				{
-					case ChatMessageType.message:
+					case ChatMessageType.RegularChat:
 						tf_chatTime.Text = dif;
 
 						// Text starts 15 px right of whichever is wider, the time line or the name
@@ -155,7 +151,7 @@ namespace UserInterface.Menus.Chat.Controls
 						tf_chatTime.Visible = true;
 						tf_chatText.Visible = true;
 						break;
-					case ChatMessageType.notification:
+					case ChatMessageType.SocialNotice:
 						// Notifications show the elapsed time in the name field and hide the time
 						// line.
 						tf_userName.Text = dif;
@@ -172,7 +168,7 @@ namespace UserInterface.Menus.Chat.Controls
 						break;
 					// Sudo messages leave the previous texts and visibility untouched; only
 					// heights and hit area are refreshed below.
-					case ChatMessageType.sudo:
+					case ChatMessageType.SystemNotice:
 						break;
 					default:
 						// This writes into the network message, so each developer refresh adds

@@ -1,16 +1,12 @@
-using Game.Managers;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Controls.List;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
-using NetworkManagement.Models;
-using NetworkManagement.Utils;
 using System;
 using System.Linq;
 using Ixtarex.Util;
-using UnityEngine;
 using UserInterface.Controls;
 using Ixtarex.Engine.UI.Flash.Text;
 

@@ -1,5 +1,5 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Utils;
@@ -8,12 +8,10 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Util.Extensions;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using UserInterface.Controls;
-using UserInterface.FlashPort.Core;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Widgets;
 

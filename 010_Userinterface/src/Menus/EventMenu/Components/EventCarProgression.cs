@@ -7,14 +7,10 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using at.models.iface;
-using QuickStart.Model.Data;
-using QuickStart.Model.Managers;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Menus;
 using UserInterface.Controls;
 using UserInterface.Menus.CarCenter.CarUpgrade;
-using Ixtarex.UI.Flash.GLSM;
 using Ixtarex.Aspects;
 
 namespace UserInterface.Menus.EventMenu.Components
@@ -116,7 +112,7 @@ namespace UserInterface.Menus.EventMenu.Components
             _cancellationToken = new TweenCancellationToken();
             // Tweens the bar's ratio from its current value to _ratio over _animDuration with
             // quartic easing.
-            Tween.To(CarProgressBar, _animDuration, new TweenProperties(new at<float>(_ratio), 100f, Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseInOut), _cancellationToken);
+            Tween.To(CarProgressBar, _animDuration, new TweenProperties(new { Ratio = _ratio }, 100f, Ixtarex.Engine.UI.Animation.Easing.Quartic.EaseInOut), _cancellationToken);
         }
     }
 

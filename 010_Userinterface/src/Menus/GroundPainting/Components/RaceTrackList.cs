@@ -140,7 +140,7 @@ namespace UserInterface.Menus.GroundPainting.Components
 
             if (inventory != null)
             {
-                var buildingList = Buildings.Paths.ToList();
+                var buildingList = Game.Data.Buildings.Paths.ToList();
                 for (int i = 0; i < buildingList.Count; i++)
                 {
                     ShopItemReport item = ShopUtils.GetInventoryItemReport(buildingList[i],Stage, inventory);

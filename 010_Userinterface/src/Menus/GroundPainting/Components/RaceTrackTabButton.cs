@@ -1,5 +1,4 @@
 using System;
-using Game.Menus.GroundPainting;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
@@ -10,7 +9,7 @@ using UserInterface.Controls;
 
 namespace UserInterface.Menus.GroundPainting.Components
 {
-    [UIDesigner("", 0xf)]
+    [UIDesigner("", line: 0xf)]
     [UIAsset("Menus/UITemplates/edit_mode/track_tab.ui")]
     [FastAccess]
     public class RaceTrackTabButton : ContainerControl
@@ -99,8 +98,8 @@ namespace UserInterface.Menus.GroundPainting.Components
             set
             {
                 _text = value;
-                label.AntiSpillType = AntiSpillType.TextfieldColor
-                    | AntiSpillType.StageColor;
+                label.AntiSpillType = AntiSpillType.None
+                    | AntiSpillType.None;
                 label.Align = TextFormatAlign.Left;
                 // Throws if value is null, after _text has already been stored.
                 label.Text = _text.ToLocalUpper();

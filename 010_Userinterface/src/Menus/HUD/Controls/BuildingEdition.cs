@@ -1,12 +1,8 @@
 using Game;
 using Game.Engine;
-using Game.Enums;
 using Game.UI;
-using Game.UI.Controls;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Bridge;
-using Ixtarex.Engine.UI.Commands;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -18,7 +14,6 @@ using UserInterface.Controls.CommonMisc;
 using UserInterface.Managers;
 using UserInterface.Utilities;
 using UserInterface.Assets;
-using UserInterface.Bridges.Social;
 using UserInterface.Bridges.Gameplay;
 using Ixtarex.Aspects;
 

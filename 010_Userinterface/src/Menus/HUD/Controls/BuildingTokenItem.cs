@@ -95,7 +95,7 @@ namespace UserInterface.Menus.HUD.Controls
             // lower part of the circle.
             this.txt_recipeName.X = -this.txt_recipeName.Width * 0.5f;
             this.txt_recipeName.Y = this.mc_background.Height * 0.5f - 60;
-            this.txt_recipeName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Advanced;
+            this.txt_recipeName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             this.txt_recipeName.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
             this.txt_recipeName.Filters = UserInterface.Config.TextColors.BasicShadow;
             this.txt_recipeName.Multiline = true;
@@ -248,7 +248,7 @@ namespace UserInterface.Menus.HUD.Controls
             int token;
             // Names not declared here go to the base class one level up. A local hit keeps the
             // level in bits 24 and above, e.g. token 3 at level 1 gives 3 | (1 << 24) = 16777219.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ButtonBase.cxh(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ButtonBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
         }

@@ -1,11 +1,7 @@
 using Game.Components.CRM;
-using Game.GameEvent.PopupQueueManager;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Controls.States;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Utils;
-using UserInterface.Constants;
 using UserInterface.Managers;
 using UserInterface.Menus.Store;
 using UserInterface.Popups.IAPBundlePopup;
@@ -24,6 +20,7 @@ namespace UserInterface.Menus.HUD.Controls
       public delegate void TimerExpired();
 
       public TimerExpired OnTimerExpired;
+      protected GameBundleItemData aht { get { return _data; } set { _data = value; } }
 
       private static System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;
 
@@ -115,7 +112,7 @@ namespace UserInterface.Menus.HUD.Controls
          int result;
          // Fallback to IAPPopupContentBase follows the same level-plus-one rule as the derived
          // classes.
-         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = IAPPopupContentBase.ahu(fastTokenKey, level + 1); else result |= level << 24;
+         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = IAPPopupContentBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else result |= level << 24;
          return result;
       }
       #endregion

@@ -232,7 +232,7 @@ namespace UserInterface.Menus.HUD.Controls
             // A key found here gets its level packed into bits 24 and up, for example level 1 with
             // token 5 gives 0x01000005. A key not found here is looked up on the base class with
             // the level raised by one.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result=BundleNotifBase.bsr (fastTokenKey, level + 1); else result |= (level << 24);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result=BundleNotifBase.GetBundleNotifBaseFastToken(fastTokenKey, level + 1); else result |= (level << 24);
             return result;
         }
     }

@@ -13,10 +13,10 @@ using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Menus.Common;
 using UserInterface.Utilities;
 using System;
 using System.ComponentModel;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.HUD.Controls
 {
@@ -199,7 +199,7 @@ namespace UserInterface.Menus.HUD.Controls
                 txt_count.Align = TextFormatAlign.Left;
             }
 
-            txt_count.AntiSpillType = AntiSpillType.HANDLE_SPILL;
+            txt_count.AntiSpillType = AntiSpillType.None;
             // Vertical centering uses TextHeight, so it depends on the text settings applied so
             // far.
             AlignText();

@@ -9,7 +9,6 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Util;
 using Game;
 using Game.Components.CRM;
-using Game.Data.CRM;
 using UserInterface.Managers;
 using UserInterface.Menus.Store;
 using UserInterface.Popups.IAPBundlePopup.Component;
@@ -160,7 +159,7 @@ namespace UserInterface.Menus.HUD.Controls
         {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(2) {{new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.GenericHUDNotif", "Button"), 1}, {new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.GenericHUDNotif", "TimeBox"), 2}};
             int result;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = BundleNotifBase.bsr(fastTokenKey, level + 1); else result |= (level << 24);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = BundleNotifBase.GetBundleNotifBaseFastToken(fastTokenKey, level + 1); else result |= (level << 24);
             return result;
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using Game;
-using Game.UI.Controls;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
@@ -15,8 +14,8 @@ using UserInterface.Managers;
 using UserInterface.Controls.CommonMisc;
 using UserInterface.Controls;
 using UserInterface.Utilities;
-using UserInterface.Bridges.Social;
 using UserInterface.Assets;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.HUD.Controls
 {

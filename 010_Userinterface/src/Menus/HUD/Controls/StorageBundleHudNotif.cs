@@ -2,28 +2,18 @@ using Game.Components.CRM;
 using System;
 using System.Linq;
 using Ixtarex.Engine;
-using Ixtarex.Engine.AssetLoading;
-using Ixtarex.Engine.CommandSystem;
-using Ixtarex.Engine.ECS;
-using Ixtarex.Engine.EntitySystem;
-using Ixtarex.Engine.ECS.Facets;
 using Ixtarex.Engine.Input;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Platform;
-using Ixtarex.VSSFramework;
 using System.Collections.Generic;
 using UserInterface;
 using UserInterface.Controls;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Popups;
-using Game.Components.CommandSystem;
-using Game.FGRLike;
 using Game;
 
 namespace UserInterface.Menus.HUD.Controls
@@ -36,6 +26,7 @@ namespace UserInterface.Menus.HUD.Controls
         #region Variables Declaration
 
         private string _charImagepath;
+        private GameBundleItemData bundle { get { return _data; } set { _data = value; } }
         public string CharImagepath
         {
             get

@@ -12,22 +12,15 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Controls;
 using Game.Utils;
-using Game.Managers;
-using Game.UI.Controls;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using UserInterface.Menus.Shop;
 using Game.Data;
-using Game.DataAccessors.ClientData;
 using Game.Utils.TokenTables;
-using UserInterface.Menus.OfferWall;
 using Game.Utils.Extensions;
 using Game.Components.Gameplay;
 using UserInterface.Managers;
-using Game.UI.PopupDialogs;
 using UserInterface.Components.Info;
-using Game.Utils.ResourceLoader;
-using Game.Data.PlayerProfileData;
 using Game.Components.PlayerProfile;
 
 namespace UserInterface.Menus.HUD.Controls
@@ -180,7 +173,7 @@ namespace UserInterface.Menus.HUD.Controls
 
 					_tokenContainer.Visible = false;
                     break;
-                case Game.Data.Emote.EType.Claim:
+                case Game.Data.Emote.EType.Rewards:
                     _ico.Visible = false;
                     _sidePanelTitle.StringID = "menu.REWARDS_BUTTON";
 
@@ -499,7 +492,7 @@ namespace UserInterface.Menus.HUD.Controls
 			
 			// Only Trade and Claim show the token container. For Task and Find it is hidden in
 			// SetContent.
-			if(tempType == Game.Data.Emote.EType.Trade || tempType == Game.Data.Emote.EType.Claim)
+			if(tempType == Game.Data.Emote.EType.Trade || tempType == Game.Data.Emote.EType.Rewards)
 			{
 				_tokenContainer.Alpha = 0f;
 				_openAnimationSequence.Add(new Tween(_tokenContainer, dur, new TweenProperties(new { alpha = 1f }, dur*5)));
@@ -520,7 +513,7 @@ namespace UserInterface.Menus.HUD.Controls
 		private void SetOpenContainerVisibility(object sender)
 		{
 			_openedContainer.Visible = false;
-            if (_bubbleData.Emote.Data.Type == Game.Data.Emote.EType.Claim)
+            if (_bubbleData.Emote.Data.Type == Game.Data.Emote.EType.Rewards)
             {
                 TouchTap += OnAccept;
             }
@@ -619,7 +612,7 @@ namespace UserInterface.Menus.HUD.Controls
                 Width = button.AnchorBounds.Width * 4,
                 Height = button.AnchorBounds.Height,
                 Multiline = false,
-                AntiSpillType = AntiSpillType.Resilient,
+                AntiSpillType = AntiSpillType.None,
                 X = button.AnchorBounds.Width,
                 Text = text.ToLocalUpper()
             };

@@ -1,21 +1,15 @@
 #region Using Statements
 
-using EngineOnline.Quests;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Actions;
-using Ixtarex.Engine.UI.Assets;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Events;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.States;
 using Newtonsoft.Json.Linq;
 using UserInterface;
 using UserInterface.Animations;
 using UserInterface.Controls;
 using UserInterface.Managers;
-using UserInterface.Tools;
 
 #endregion
 

@@ -7,14 +7,12 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.VFX;
 using UserInterface.Animations;
-using UserInterface.Bridges.Hatchery;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Bridges.PlayerProfile.VO;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Utilities;
 using Game.Online;
-using UserInterface.GestureControllers;
 using System.ComponentModel;
 
 namespace UserInterface.Menus.HUD.Controls
@@ -85,7 +83,7 @@ namespace UserInterface.Menus.HUD.Controls
 			txt_level = new TextBase();
 			txt_level.FontName = "rajdhani_semibold";
 			txt_level.Width = 90;
-			txt_level.AntiSpillType = AntiSpillType.Chromakey;
+			txt_level.AntiSpillType = AntiSpillType.None;
 			txt_level.Align = TextFormatAlign.Center;
 			txt_level.VAlign = TextFormatVAlign.Middle;
 			txt_level.FontSize = 70;
@@ -202,7 +200,7 @@ namespace UserInterface.Menus.HUD.Controls
 
 			_blinkVfx = this.LoadVFX("3d/VFX/ui/UI_collect_reachblast_00.tx");
 			_blinkVfx.AnimatorComponent.TimeScale = 1.0f;
-			_blinkVfx.Time = 0.0f;
+			_blinkVfx.AnimatorComponent.Time = 0.0f;
 			_blinkVfx.X = txt_level.X + 10;
 			_blinkVfx.Y = txt_level.Y + 5;
 			_blinkVfx.AnimatorComponent.EventHandlers += OnEventVfx;

@@ -25,6 +25,8 @@ using Game.Components.Legal;
 using DisplayObject = Ixtarex.Engine.UI.Flash.Display.DisplayObject;
 using DisplayObjectContainer = Ixtarex.Engine.UI.Flash.Display.DisplayObjectContainer;
 using Game.Data.Extensions;
+using Ixtarex.Aspects;
+using Aspects = Ixtarex.Aspects;
 
 namespace UserInterface.Menus.Inbox.Components
 {
@@ -147,10 +149,10 @@ namespace UserInterface.Menus.Inbox.Components
                 {
                     switch (data.GiftMessage.MessageSource)
                     {
-                    case EMessageSource.Hacker_Redeem:
+                    case EMessageSource.HackerRedeem:
                         id = "menu.SOURCE_HACKER_REDEEM";
                         break;
-                    case EMessageSource.Customer_Care:
+                    case EMessageSource.CustomerCare:
                         id = "menu.SOURCE_CUSTOMER_CARE";
                         break;
                     case EMessageSource.CRM:
@@ -317,7 +319,7 @@ namespace UserInterface.Menus.Inbox.Components
             _title.Multiline = false;
             _title.MouseEnabled = false;
             _title.Y = 25;
-            _title.AntiSpillType = AntiSpillType.Fast;
+            _title.AntiSpillType = AntiSpillType.None;
             AddChild(_title);
 
             _timeLabel = new TextBase();
@@ -329,7 +331,7 @@ namespace UserInterface.Menus.Inbox.Components
             _timeLabel.VAlign = TextFormatVAlign.Middle;
             _timeLabel.TextColor = 0x94969A;
             _timeLabel.FontSize = 26;
-            _timeLabel.AntiSpillType = AntiSpillType.Fast;
+            _timeLabel.AntiSpillType = AntiSpillType.None;
             _timeLabel.Multiline = false;
             _timeLabel.MouseEnabled = false;
             _timeLabel.Text = "EXPIRES: 30 DAYS";
@@ -360,11 +362,11 @@ namespace UserInterface.Menus.Inbox.Components
             _desc.VAlign = TextFormatVAlign.Top;
             _desc.TextColor = 0xFFFFFF;
             _desc.FontSize = 30;
-            _desc.AntiSpillType = AntiSpillType.Basic;
+            _desc.AntiSpillType = AntiSpillType.None;
             _desc.Multiline = true;
             _desc.MouseEnabled = false;
             _desc.X = 25;
-            _desc.StyleSheet = TextColors.GetInboxStyleSheet();
+            _desc.StyleSheet = TextColors.GetInboxStyleSheet(35, 40, 42);
 
             _scrollPaneContent.AddChild(_desc);
             _scrollPane.ScrollHorizontally = false;
@@ -387,7 +389,7 @@ namespace UserInterface.Menus.Inbox.Components
             rewardLabel.VAlign = TextFormatVAlign.Middle;
             rewardLabel.TextColor = 0x9FFEA3;
             rewardLabel.FontSize = 30;
-            rewardLabel.AntiSpillType = AntiSpillType.Fast;
+            rewardLabel.AntiSpillType = AntiSpillType.None;
             rewardLabel.Multiline = false;
             rewardLabel.MouseEnabled = false;
             rewardLabel.Text = "menu.YOUR_REWARDS".LocString();
@@ -408,7 +410,7 @@ namespace UserInterface.Menus.Inbox.Components
             }
 
             _rewardLayout = new HorizontalLayout();
-            _rewardLayout.HAnchor = HorizontalAnchor.Mid;
+            _rewardLayout.HAnchor = HorizontalAnchor.Center;
             _rewardLayout.VAnchor = VerticalAnchor.Middle;
             _rewardLayout.HSpacing = -15;
             _rewardLayout.Container = rewardContainer;

@@ -8,16 +8,11 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Networking;
-using Ixtarex.UI.Utilities;
 using Game;
 using Game.Utils;
-using UserInterface.BitmapDatabase;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Menus.Popups;
 using UserInterface.Utilities;
-using UserInterface.LuaObjects;
 using UserInterface.Widgets;
 
 namespace UserInterface.Menus.Inbox.Components
@@ -107,13 +102,13 @@ namespace UserInterface.Menus.Inbox.Components
             {
                 switch (data.GiftMessage.MessageSource)
                 {
-                    case EMessageSource.UNKNOWN:
+                    case EMessageSource.Unknown:
                         title = "menu.SOURCE_UNKNOWN";
                         break;
-                    case EMessageSource.HACKER_REDEEM:
+                    case EMessageSource.HackerRedeem:
                         title = "menu.SOURCE_HACKER_REDEEM";
                         break;
-                    case EMessageSource.IXTAREX_TEAM:
+                    case EMessageSource.CustomerCare:
                         title = "menu.SOURCE_CUSTOMER_CARE";
                         break;
                     case EMessageSource.CRM:
@@ -190,12 +185,12 @@ namespace UserInterface.Menus.Inbox.Components
             _date.Width = (this.AnchorBounds.Width - 52);
             _date.X = _textMargin;
             _date.Height = 35;
-            _date.FontName = Assets.fonts.rajdhani_semibold;
+            _date.FontName = Config.Constants.RAJDHANI_SEMIBOLD;
             _date.Align = TextFormatAlign.Left;
             _date.VAlign = TextFormatVAlign.Center;
             _date.TextColor = _notSelectedDataColor;
             _date.FontSize = 30;
-            _date.AntiSpillType = AntiSpillType.Horizontal;
+            _date.AntiSpillType = AntiSpillType.None;
             _date.Multiline = false;
             _date.MouseEnabled = false;
             _date.Y = 10;
@@ -206,12 +201,12 @@ namespace UserInterface.Menus.Inbox.Components
             _message.Width = (this.AnchorBounds.Width - 52);
             _message.X = _textMargin;
             _message.Height = 35;
-            _message.FontName = Assets.fonts.rajdhani_semibold;
+            _message.FontName = Config.Constants.RAJDHANI_SEMIBOLD;
             _message.Align = TextFormatAlign.Left;
             _message.VAlign = TextFormatVAlign.Center;
             _message.TextColor = 0xFFFFFF;
             _message.FontSize = 30;
-            _message.AntiSpillType = AntiSpillType.Horizontal;
+            _message.AntiSpillType = AntiSpillType.None;
             _message.Multiline = false;
             _message.MouseEnabled = false;
             // Overlaps the date by 5: 10 + 35 - 5 = 40.

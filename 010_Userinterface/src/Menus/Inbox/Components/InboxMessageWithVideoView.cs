@@ -162,7 +162,7 @@ namespace UserInterface.Menus.Inbox.Components
                 Multiline = false,
                 MouseEnabled = false,
                 Y = 15,
-                AntiSpillType = AntiSpillType.Text,        
+                AntiSpillType = AntiSpillType.None,        
         };
         
             AddChild(_title);
@@ -183,7 +183,7 @@ namespace UserInterface.Menus.Inbox.Components
                 VAlign = TextFormatVAlign.Top,
                 TextColor = 0xFFFFFF,
                 FontSize = 30,
-                AntiSpillType = AntiSpillType.Scale,
+                AntiSpillType = AntiSpillType.ReduceFont,
                 Multiline = true, 
                 MouseEnabled = false,
                 X = 25,
@@ -206,7 +206,7 @@ namespace UserInterface.Menus.Inbox.Components
                 VAlign = TextFormatVAlign.Bottom,
                 TextColor = 0x94969A,
                 FontSize = 26,
-                AntiSpillType = AntiSpillType.Text,
+                AntiSpillType = AntiSpillType.None,
                 Multiline = false,
                 MouseEnabled = false,
                 Text = "EXPIRES: 30 DAYS"

@@ -77,7 +77,7 @@ namespace UserInterface.Menus.Inbox.Components
                 VAlign = TextFormatVAlign.Bottom,
                 TextColor = 0xFFFFFF,
                 FontSize = 30,
-                AntiSpillType = AntiSpillType.Text,
+                AntiSpillType = AntiSpillType.None,
                 Multiline = false,
                 MouseEnabled = false,
                 Text = "2",

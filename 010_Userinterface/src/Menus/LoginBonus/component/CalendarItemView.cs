@@ -11,11 +11,10 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Animation;
-using UserInterface.Audio;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Aspects;
 using Game.Data;
 using Game.Utils;
-using vertical;
 
 namespace UserInterface.Menus.LoginBonus.component
 {
@@ -90,7 +89,7 @@ namespace UserInterface.Menus.LoginBonus.component
 
 			_tokenValue.Text = "x" + TextUtilities.FormatNumber (_data.TokenQuantity, 4, 2, 1);
 
-			if (_data.TokenData.Type == Token.EType.BLUEPRINT)
+			if (_data.TokenData.Type == Token.EType.Blueprint)
 			{
 				_bluePrint.SetContent(_data.TokenData.ToCarBP());
 				_bluePrint.Visible = true;
@@ -161,7 +160,7 @@ namespace UserInterface.Menus.LoginBonus.component
 				_bg.Visible = false;
 				_title.TextColor = 0x34424E;
 				_tokenValue.TextColor = 0x34424E;
-				_title.Text = "menu.TODAY".LocString(UpperCaseString: false);
+				_title.Text = "menu.TODAY".LocString();
 
 				_buttonPulseAnim = new Tween(this, 1200f, new TweenProperties(new TweenScaleXY<float, float>(1.1f, 1.1f), 0f, Easing.Sine.EaseInOut), null);
 				_buttonGlowAnim = new Tween(_selectedBgAnimLayer, 1200f, new TweenProperties(new TweenAlpha<int>(1), 0f, Easing.Sine.EaseInOut), null);

@@ -1,5 +1,4 @@
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Constants;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
@@ -7,12 +6,9 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Controls;
 using UserInterface.Widgets;
-using CinemaMode.Characters.Tools;
 using UserInterface.Utilities;
 using UserInterface.Assets;
-using UserInterface.Controls.Enums;
-using Sequences.Stars;
-using Game.Managers;
+using Game.Utils;
 
 namespace UserInterface.Menus.Market.MarketSlotViewsStates
 {
@@ -65,7 +61,7 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _facebookLabel.FontName = "rajdhani_semibold";
             // Shrink keeps long localized strings inside the fixed 300 width instead of spilling
             // past it.
-            _facebookLabel.AntiSpillType = AntiSpillType.Shrink;
+            _facebookLabel.AntiSpillType = AntiSpillType.Squeeze;
             _facebookLabel.Align = TextFormatAlign.Left;
             _facebookLabel.TextColor = 0xFFFFFF;
             _facebookLabel.Multiline = true;

@@ -6,12 +6,9 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Controls;
 using UserInterface.Widgets;
-using CinemaMode.Characters.Tools;
 using UserInterface.Utilities;
 using UserInterface.Assets;
-using UserInterface.Controls.Enums;
-using Sequences.Stars;
-using Game.Managers;
+using Game.Utils;
 
 namespace UserInterface.Menus.Market.MarketSlotViewsStates
 {

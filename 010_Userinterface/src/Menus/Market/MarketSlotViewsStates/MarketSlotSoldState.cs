@@ -95,7 +95,7 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
 
             _soldPrice.Visible = true;
             _soldPrice.SetText(data.offer.Price.ToString(), 2000);
-            _soldPrice.SetIcon(Assets.ASSETS_PATH + Assets.generic.icon_coin);
+            _soldPrice.SetIcon(Paths.ASSETS + Assets.currencies.icon_coin);
             _soldPrice.Icon.Y = 5;
 
             if (isVisiting == false)
@@ -121,7 +121,7 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
                 {                  
                     _soldPriceLocked.Visible = true;
                     // Darkens the goods image when the visiting player is below the unlock level.
-                    Colorize.Tint(_tokenImageSold, TextColors.DARK_BLACK, 75);
+                    Colorize.Tint(_tokenImageSold, TextColors.BasicBlack, 75);
                     _soldPriceLocked.SetText("menu.MARKET_UNLOCKS_AT".LocString(data.offer.UnlockLevel), 2000);
                     _soldPriceLocked.SetIcon(Assets.common.icon_lock);
                     Colorize.Tint(_soldPriceLocked.Icon, 0x4D5053, 100);
@@ -177,9 +177,9 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _soldLabel.FontSize = 40;
             // Tilts the sold label diagonally across the slot.
             _soldLabel.RotationZ = -47;
-            _soldLabel.FontName = FontNames.RALEWAY_SEMIBOLD_ITALIC;
-            _soldLabel.TextColor = TextColors.CREAM;
-            _soldLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.BASIC_AUTO;
+            _soldLabel.FontName = Constants.RALEWAY_SEMIBOLD;
+            _soldLabel.TextColor = TextColors.BasicBeige;
+            _soldLabel.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _soldLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
             _soldLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER;
             _soldLabel.Text = "menu.SOLD".LocString();
@@ -188,10 +188,10 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _soldTokenName = new TextBase();
             _soldTokenName.X = 10;
             _soldTokenName.Width = this.AnchorBounds.Width - 30;
-            _soldTokenName.TextColor = TextColors.DARK_BLUE;
+            _soldTokenName.TextColor = TextColors.MenuNavy;
             _soldTokenName.FontSize = 35;
-            _soldTokenName.FontName = FontNames.RALEWAY_SEMIBOLD_ITALIC;
-            _soldTokenName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.BASIC_AUTO;
+            _soldTokenName.FontName = Constants.RALEWAY_SEMIBOLD;
+            _soldTokenName.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _soldTokenName.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT;
             _soldTokenName.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER;
             // Placeholder text so that TextHeight below has a line to measure before SetContent
@@ -199,14 +199,14 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _soldTokenName.Text = "brun";
             AddChild(_soldTokenName);
 
-            _soldPrice = new TextWithIcon(this.AnchorBounds.Width, 60, FontNames.RAJDHANI_SEMIBOLD, 60, Assets.ASSETS_PATH + Assets.generic.icon_coin, 50, 0, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER, Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER, true);
-            _soldPrice.SetTextColor(TextColors.CHARCOAL_GREY);
+            _soldPrice = new TextWithIcon(this.AnchorBounds.Width, 60, Constants.RAJDHANI_SEMIBOLD, 60, Paths.ASSETS + Assets.currencies.icon_coin, 50, 0, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER, Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER, true);
+            _soldPrice.SetTextColor(TextColors.MenuGrey);
             AddChild(_soldPrice);
             _soldPrice.X = 0;
             _soldPrice.Y = this.AnchorBounds.Height - _soldPrice.Height - 25;
                         
-            _soldPriceLocked = new TextWithIcon(this.AnchorBounds.Width, 50, FontNames.RAJDHANI_SEMIBOLD, 40, Assets.ASSETS_PATH + Assets.generic.icon_coin, 30, 10, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT, Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER, true);
-            _soldPriceLocked.SetTextColor(TextColors.BG_DARKBLUE);
+            _soldPriceLocked = new TextWithIcon(this.AnchorBounds.Width, 50, Constants.RAJDHANI_SEMIBOLD, 40, Paths.ASSETS + Assets.currencies.icon_coin, 30, 10, Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT, Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER, true);
+            _soldPriceLocked.SetTextColor(TextColors.MenuNavy);
             AddChild(_soldPriceLocked);
             _soldPriceLocked.X = 25;
             _soldPriceLocked.Y = this.AnchorBounds.Height - _soldPriceLocked.Height - 15;

@@ -37,7 +37,7 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
         void Init()
         {
             AnchorBounds = new Rectangle(0, 0, _width, _height);
-            _bgCreate = new NineSliceSprite(Assets.ASSETS_PATH + Assets.market.bg_slot_create, this.AnchorBounds.Width, this.AnchorBounds.Height, 0, 0, 0, 0);
+            _bgCreate = new NineSliceSprite(Paths.ASSETS + Assets.market.bg_slot_create, this.AnchorBounds.Width, this.AnchorBounds.Height, 0, 0, 0, 0);
             AddChild(_bgCreate);
 
             BitmapBase _createOfferIcon = new BitmapBase();
@@ -50,11 +50,11 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
 
             TextBase _createOfferText = new TextBase();
             _createOfferText.Width = this.AnchorBounds.Width;
-            _createOfferText.FontName = FontNames.RAJDHANI_SEMIBOLD;
-            _createOfferText.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.BASIC_AUTO;
+            _createOfferText.FontName = Constants.RAJDHANI_SEMIBOLD;
+            _createOfferText.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _createOfferText.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
             _createOfferText.FontSize = 40;
-            _createOfferText.TextColor = TextColors.DARK_BLUE;
+            _createOfferText.TextColor = TextColors.MenuNavy;
             _createOfferText.Text = "menu.CREATE_A_DEAL".LocString();
             // The caption starts right where the icon ends.
             _createOfferText.Y = _createOfferIcon.Y + _createOfferIcon.Height;

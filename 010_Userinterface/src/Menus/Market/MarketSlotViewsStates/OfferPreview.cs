@@ -46,9 +46,9 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             #endregion
 
             #region Token Amount 
-            _tokenAmountBG = new NineSliceSprite(Assets.ASSETS_PATH + Assets.common.img_skewed, 123, 65, 0, 12, 0, 12);
+            _tokenAmountBG = new NineSliceSprite(Paths.ASSETS + Assets.common.img_skewed, 123, 65, 0, 12, 0, 12);
             AddChild(_tokenAmountBG);
-            Colorize.Tint(_tokenAmountBG, TextColors.CHARCOAL_BLUE, 100);
+            Colorize.Tint(_tokenAmountBG, TextColors.MenuDarkGrey, 100);
             _tokenAmountBG.Alpha = 0.5f;
 
             // Pins the 123 by 65 tag to the bottom right corner, which puts it at 97, 155.
@@ -59,9 +59,9 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _tokenAmount = new Controls.TextBase();
             _tokenAmount.Width = 83;
             _tokenAmount.FontSize = 50;
-            _tokenAmount.FontName = FontNames.RAJDHANI_SEMIBOLD;
+            _tokenAmount.FontName = Constants.RAJDHANI_SEMIBOLD;
             _tokenAmount.TextColor = 0xB8F1FF;
-            _tokenAmount.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.BASIC_AUTO;
+            _tokenAmount.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _tokenAmount.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
             _tokenAmount.Text = "x" + data.offer.Quantity.ToString();
             _tokenAmount.Filters = TextColors.BlueShadow;

@@ -4,24 +4,16 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using System;
 using Game;
-using UserInterface.Data;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
 using UserInterface.Config;
-using UserInterface.InputManagement;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Controls;
 using Game.Data;
-using Game.Net.Services.Social.Packets;
-using Ixtarex.Engine.UI.TextAnimations;
 using Ixtarex.Util;
-using UserInterface.Components.MetaMessages;
-using UserInterface.Configs;
-using UserInterface.Framework;
-using UserInterface.Measurables;
-using UserInterface.Web;
+using Game.Utils;
 
 namespace UserInterface.Menus.Market.MarketSlotViewsStates
 {
@@ -171,8 +163,8 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _tokenName.FontSize = 35;
             _tokenName.FontName = "Raleway_SemiBoldItalic";
             _tokenName.TextColor = 0x2E4765;
-            _tokenName.AntiSpillType = AntiSpillType.Soft;
-            _tokenName.Align = TextFormatAlign.FormatAlignLeft;
+            _tokenName.AntiSpillType = AntiSpillType.None;
+            _tokenName.Align = TextFormatAlign.Left;
             _tokenName.Text = "Token Name";
             AddChild(_tokenName);
 
@@ -201,8 +193,8 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             _tokenAmount.FontSize = 50;
             _tokenAmount.FontName = "rajdhani_semibold";
             _tokenAmount.TextColor = 0xB8F1FF;
-            _tokenAmount.AntiSpillType = AntiSpillType.Soft;
-            _tokenAmount.Align = TextFormatAlign.FormatAlignRight;
+            _tokenAmount.AntiSpillType = AntiSpillType.None;
+            _tokenAmount.Align = TextFormatAlign.Right;
             _tokenAmount.Text = "x00";
             _tokenAmount.Filters = TextColors.BlueShadow;
             AddChild(_tokenAmount);
@@ -215,9 +207,9 @@ namespace UserInterface.Menus.Market.MarketSlotViewsStates
             AddChild(_advertisingIcon);
 
             _price = new TextWithIcon(AnchorBounds.Width, 50, "rajdhani_semibold", 40, "Menus/assets/png/newUIAssets/icons/coin_icon_32.png", 30, 10,
-                TextFormatAlign.FormatAlignLeft, TextFormatVAlign.VAlignBottomAscent, true);
+                TextFormatAlign.Left, TextFormatVAlign.Bottom, true);
             _price.SetTextColor(0x050E1A);
-            _price.Icon.AnchorReference = AnchorReference.Size;
+            _price.Icon.AnchorReference = AnchorReference.Parent;
             _price.Icon.VAnchor = VerticalAnchor.Middle;
             AddChild(_price);
             _price.X = 25f;

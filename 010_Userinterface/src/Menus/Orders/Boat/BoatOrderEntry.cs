@@ -14,7 +14,6 @@ using UserInterface.Components.Info;
 using UserInterface.Controls;
 
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Extensions;
 
 namespace UserInterface.Menus.Orders.Boat
 {
@@ -168,7 +167,7 @@ namespace UserInterface.Menus.Orders.Boat
                 _checkmark.Visible = false;
                 _tokenAmount.Visible = false;
             }
-            else if (entry.State == OrderComponent.EEntryState.Done)
+            else if (entry.State == OrderComponent.EEntryState.Fulfilled)
             {
                 _checkmark.Visible = true;
                 _tokenAmount.Visible = false;

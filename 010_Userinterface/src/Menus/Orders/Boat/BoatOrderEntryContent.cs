@@ -11,7 +11,7 @@ using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using Ixtarex.Engine.UI.Layout;
 using Game.Utils;
-using Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 using Game.Data.Extensions;
 
 namespace UserInterface.Menus.Orders.Boat
@@ -137,7 +137,7 @@ namespace UserInterface.Menus.Orders.Boat
             _tokenName.FontName = "Raleway_SemiBoldItalic";
 
             _tokenName.TextColor = 0xEAECF6;
-            _tokenName.AntiSpillType = AntiSpillType.SPILL_ADVANCED;
+            _tokenName.AntiSpillType = AntiSpillType.None;
             _tokenName.Align = TextFormatAlign.CENTER;
             _tokenName.VAlign = TextFormatVAlign.TOP;
             _tokenName.Text = "menu.REWARDS".LocString();
@@ -226,7 +226,7 @@ namespace UserInterface.Menus.Orders.Boat
             _toolTipHitZone.X = _icon.X;
             _toolTipHitZone.Y = _icon.Y;
 
-            if (entry.State == EEntryState.Delivered)
+            if (entry.State == EEntryState.Fulfilled)
             {
                 _tokenAmount.Visible = false;
             }

@@ -1,6 +1,6 @@
 #pragma warning disable 1591,1573,0105,0436
 using System;
-using Ixtarex.Engine.Math;
+using Ixtarex.Engine.UI.Controls;
 
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Flash;
@@ -15,8 +15,7 @@ using UserInterface.Bridges;
 using UserInterface.Controls;
 using UserInterface.Components.Generic;
 using Ixtarex.Cinematic.Player;
-using UserInterface.Cutscenes;
-using Ixtarex.Deprecated;
+using Ixtarex.Engine.UI.Sprites;
 
 using System;
 using System.Collections.Generic;
@@ -32,10 +31,7 @@ using Game.Utils.Extensions;
 using UserInterface.Bridges.Inventory;
 using Game.Components.Gameplay.Buildings.Orders;
 using Game.Engine;
-using Game.Engine.VSS;
-using Game.Serialization;
 using Game.Tutorial;
-using Game.Utils.JSON;
 using UserInterface.Utilities;
 using UserInterface.Popups;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -46,9 +42,6 @@ using Game.Utils.TokenTables;
 using UserInterface.Config;
 using UserInterface.Assets;
 using UserInterface.Widgets;
-using UserInterface.Menus.Stash;
-using UserInterface.PlayerProfile;
-using static Game.Systems.Scripting.Scripting;
 using System.Linq;
 using UserInterface.Managers;
 using UserInterface.Components.Info;
@@ -172,7 +165,7 @@ namespace UserInterface.Menus.Orders.Boat
 			// Create a window for the menu
 			Vector2 menuSize = MenuUtils.GetMenuSize(maxBounds, 0, 0);
 			_window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.EXPORT".LocString(), global::UserInterface.Widgets.FlatGrey.TopBarWindow.Style.LargeMenu, 0, false, true);
-			_window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Top;
+			_window.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
 			_window.VAnchor = VerticalAnchor.Center;
 			container.AddChild(_window);
@@ -200,10 +193,10 @@ namespace UserInterface.Menus.Orders.Boat
 			_selectAnItemText.Multiline = false;
 			_selectAnItemText.Height = 60;
 			_selectAnItemText.FontSize = 50;
-			_selectAnItemText.FontName = TextFont.NameRajdhaniSemi;
+			_selectAnItemText.FontName = Constants.RAJDHANI_SEMIBOLD;
 			_selectAnItemText.TextColor = 0xB8F1FF;
 			_selectAnItemText.Filters = global::UserInterface.Config.TextColors.LightBlueShadow;
-			_selectAnItemText.AntiSpillType = AntiSpillType.Shadow;
+			_selectAnItemText.AntiSpillType = AntiSpillType.None;
 			_selectAnItemText.Align = TextFormatAlign.Center;
 			_selectAnItemText.VAlign = TextFormatVAlign.Center;
 			_selectAnItemText.Text = "menu.SELECT_TO_FILL".LocString();
@@ -506,7 +499,7 @@ namespace UserInterface.Menus.Orders.Boat
 				_endTime = order.EndTime;
 			}
 
-			if (order != null && order.State == OrderComponent.EOrderState.COMPLETED)
+			if (order != null && order.State == OrderComponent.EOrderState.Completed)
 			{
 				_entries = order.Entries.ToList();
 				_deliverBox.Visible = true;
@@ -565,7 +558,7 @@ namespace UserInterface.Menus.Orders.Boat
 					_keysDeliver.SetText($"{blueprintAmount}");
 				}
 			}
-			else if (order != null && order.Entries != null && order.State == OrderComponent.EOrderState.PRODUCING)
+			else if (order != null && order.Entries != null && order.State == OrderComponent.EOrderState.Ready)
 			{
 				_leftPanelTitleText.Text = "menu.GARAGE_REQUIREMENTS".LocString();
 				_selectAnItemText.Visible = true;
@@ -651,7 +644,7 @@ namespace UserInterface.Menus.Orders.Boat
 		{
 			UpdateTime();
 
-			if( _exportOrders != null && _exportOrders.State == OrderComponent.EOrderState.COOLDOWN)
+			if( _exportOrders != null && _exportOrders.State == OrderComponent.EOrderState.Waiting)
 			{
 				UpdateSkipCost();
 			}
@@ -671,13 +664,13 @@ namespace UserInterface.Menus.Orders.Boat
 
 			// A fillable or completed order shows "departs in" in the time box. Any other state
 			// writes the next-ship countdown instead.
-			if (_exportOrders != null && (_exportOrders.CanFulfill() || _exportOrders.State == OrderComponent.EOrderState.COMPLETED))
+			if (_exportOrders != null && (_exportOrders.CanFulfill() || _exportOrders.State == OrderComponent.EOrderState.Completed))
 			{
-				_time.Text = "menu.BOAT_DEPARTS_IN".LocString(remainingTime.LocalizedFormatTime());
+				_time.Text = "menu.BOAT_DEPARTS_IN".LocString(TextUtilities.LocalizedFormatTime(remainingTime));
 			}
 			else
 			{
-				_nextShipTime.Text = remainingTime.LocalizedFormatTime();
+				_nextShipTime.Text = TextUtilities.LocalizedFormatTime(remainingTime);
 			}
 		}
 
@@ -731,9 +724,9 @@ namespace UserInterface.Menus.Orders.Boat
 			title.Multiline = false;
 			title.Height = 50;
 			title.FontSize = 40;
-			title.FontName = TextFont.NameRajdhaniSemi;
+			title.FontName = Constants.RAJDHANI_SEMIBOLD;
 			title.TextColor = 0xEAECF6;
-			title.AntiSpillType = AntiSpillType.Shadow;
+			title.AntiSpillType = AntiSpillType.None;
 			title.Align = TextFormatAlign.Center;
 			title.VAlign = TextFormatVAlign.Center;
 			title.Text = "menu.SHIPMENT_COMPLETED".LocString();
@@ -756,7 +749,7 @@ namespace UserInterface.Menus.Orders.Boat
 			// layout at the end places them centred.
 			_expDeliver = new TextWithIcon(currencyContainer.AnchorBounds.Width / 3,
 												currencyContainer.AnchorBounds.Height, 
-												TextFont.NameRajdhaniSemi,
+												Constants.RAJDHANI_SEMIBOLD,
 												55, 
 												"Menus/assets/png/newUIAssets/icons/xp_icon_64.png", 
 												currencyContainer.AnchorBounds.Height - 5, 
@@ -774,7 +767,7 @@ namespace UserInterface.Menus.Orders.Boat
 
 			_anchorsDeliver = new TextWithIcon(currencyContainer.AnchorBounds.Width / 3,
 												currencyContainer.AnchorBounds.Height, 
-												TextFont.NameRajdhaniSemi, 
+												Constants.RAJDHANI_SEMIBOLD, 
 												55, 
 												global::UserInterface.Assets.currencies.boat_points, 
 												currencyContainer.AnchorBounds.Height - 25, 
@@ -790,9 +783,9 @@ namespace UserInterface.Menus.Orders.Boat
 			bonusTitle.Multiline = false;
 			bonusTitle.Height = 40;
 			bonusTitle.FontSize = 34;
-			bonusTitle.FontName = TextFont.NameRajdhaniSemi;
+			bonusTitle.FontName = Constants.RAJDHANI_SEMIBOLD;
 			bonusTitle.TextColor = 0xB8F1FF;
-			bonusTitle.AntiSpillType = AntiSpillType.Shadow;
+			bonusTitle.AntiSpillType = AntiSpillType.None;
 			bonusTitle.Align = TextFormatAlign.Center;
 			bonusTitle.VAlign = TextFormatVAlign.Center;
 			bonusTitle.Text = "menu.TIME_BONUS".LocString();
@@ -802,7 +795,7 @@ namespace UserInterface.Menus.Orders.Boat
 			
 			_anchorsDeliverBonus = new TextWithIcon(currencyContainer.AnchorBounds.Width / 3,
 												currencyContainer.AnchorBounds.Height, 
-												TextFont.NameRajdhaniSemi, 
+												Constants.RAJDHANI_SEMIBOLD, 
 												55, 
 												global::UserInterface.Assets.currencies.boat_points, 
 												currencyContainer.AnchorBounds.Height - 25, 
@@ -824,7 +817,7 @@ namespace UserInterface.Menus.Orders.Boat
 			
 			_keysDeliver = new TextWithIcon(currencyContainer.AnchorBounds.Width / 3,
 												currencyContainer.AnchorBounds.Height, 
-												TextFont.NameRajdhaniSemi, 
+												Constants.RAJDHANI_SEMIBOLD, 
 												55, 
 												global::UserInterface.Assets.tokens.token_currency_keys, 
 												currencyContainer.AnchorBounds.Height - 25, 
@@ -847,7 +840,7 @@ namespace UserInterface.Menus.Orders.Boat
 			layout.VAnchor = VerticalAnchor.Center;
 			layout.UpdateLayout();
 
-			_deliverButton = MenuUtils.CreateNineSliceButton(550, 75, "Menus/assets/png/" + global::UserInterface.Assets.common.btn_generique_green, "menu.SEND_AWAY".LocString(), 40, 0x3A3532, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", TextFont.NameRajdhaniSemi);
+			_deliverButton = MenuUtils.CreateNineSliceButton(550, 75, "Menus/assets/png/" + global::UserInterface.Assets.common.btn_generique_green, "menu.SEND_AWAY".LocString(), 40, 0x3A3532, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", Constants.RAJDHANI_SEMIBOLD);
 			_deliverButton.X = _deliverBox.AnchorBounds.Width * 0.5f - _deliverButton.AnchorBounds.Width * 0.5f;
 			_deliverButton.Y = _deliverBox.AnchorBounds.Height - _deliverButton.AnchorBounds.Height - _rewardHeight;
 			_deliverButton.onClick += OnDeliver;
@@ -887,9 +880,9 @@ namespace UserInterface.Menus.Orders.Boat
 			title.Multiline = false;
 			title.Height = 50;
 			title.FontSize = 40;
-			title.FontName = TextFont.NameRajdhaniSemi;
+			title.FontName = Constants.RAJDHANI_SEMIBOLD;
 			title.TextColor = 0xEAECF6;
-			title.AntiSpillType = AntiSpillType.Shadow;
+			title.AntiSpillType = AntiSpillType.None;
 			title.Align = TextFormatAlign.Center;
 			title.VAlign = TextFormatVAlign.Center;
 			title.Text = "menu.NEXT_SHIP_IN".LocString();
@@ -901,9 +894,9 @@ namespace UserInterface.Menus.Orders.Boat
 			_nextShipTime.Multiline = false;
 			_nextShipTime.Height = 50;
 			_nextShipTime.FontSize = 40;
-			_nextShipTime.FontName = TextFont.NameRajdhaniSemi;
+			_nextShipTime.FontName = Constants.RAJDHANI_SEMIBOLD;
 			_nextShipTime.TextColor = 0xEAECF6;
-			_nextShipTime.AntiSpillType = AntiSpillType.Shadow;
+			_nextShipTime.AntiSpillType = AntiSpillType.None;
 			_nextShipTime.Align = TextFormatAlign.Center;
 			_nextShipTime.VAlign = TextFormatVAlign.Center;
 			_nextShipTime.Text = "menu.NEXT_SHIP_IN".LocString();
@@ -940,7 +933,7 @@ namespace UserInterface.Menus.Orders.Boat
 		{
 			// A missing ad component counts as no ad and level 0. The debug toggle can force the
 			// button on even with no ad or too low a level.
-			bool available = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.SkipBoatRewardTimer) ?? false;
+			bool available = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.ReduceTimerBoatOrder) ?? false;
 			bool isLevelOk = (GameDll.World.GetPlayerProfile()?.Level ?? 0) >= (_gameAdsComponent?.WatchAdsLevel ?? 0);
 
 			_watchAdsButton.Visible = visible && (available && isLevelOk || MenuUtils.s_dbgToggleShowAdsButton);
@@ -959,7 +952,7 @@ namespace UserInterface.Menus.Orders.Boat
 				{
 					_gameAdsComponent.BoatOrderBuilding = _building;
 					_gameAdsComponent.BoatOrderTimerReduction += ReduceOrderTimer;
-					_gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.SkipBoatRewardTimer);
+					_gameAdsComponent.IncentiveAdPlay(GameAdsComponent.AdUse.ReduceTimerBoatOrder);
 				}
 			}
 
@@ -1040,9 +1033,9 @@ namespace UserInterface.Menus.Orders.Boat
 			label.Multiline = false;
 			label.Height = 50;
 			label.FontSize = (int)(fontSize);
-			label.FontName = TextFont.NameRajdhaniSemi;
+			label.FontName = Constants.RAJDHANI_SEMIBOLD;
 			label.TextColor = 0xEAECF6;
-			label.AntiSpillType = AntiSpillType.Shadow;
+			label.AntiSpillType = AntiSpillType.None;
 			label.Align = TextFormatAlign.Left;
 			label.VAlign = TextFormatVAlign.Center;
 			label.Text = "menu.BOAT_REWARD_LABEL".LocString();
@@ -1063,7 +1056,7 @@ namespace UserInterface.Menus.Orders.Boat
 
 			_exp = new TextWithIcon(currencies.AnchorBounds.Width / 3, 
 												currencies.AnchorBounds.Height, 
-												TextFont.NameRajdhaniSemi,
+												Constants.RAJDHANI_SEMIBOLD,
 												55,
 												"Menus/assets/png/newUIAssets/icons/xp_icon_64.png", 
 												currencies.AnchorBounds.Height - 5,
@@ -1080,7 +1073,7 @@ namespace UserInterface.Menus.Orders.Boat
 			_exp.AddChild(zone);
 
 			_anchors = new TextWithIcon(currencies.AnchorBounds.Width / 3, currencies.AnchorBounds.Height, 
-				TextFont.NameRajdhaniSemi, 55, 
+				Constants.RAJDHANI_SEMIBOLD, 55, 
 				global::UserInterface.Assets.currencies.boat_points, 
 				currencies.AnchorBounds.Height - 25, 5, TextFormatAlign.Left, TextFormatVAlign.Bottom, true);
 			_anchors.Label.Width = 100;
@@ -1093,7 +1086,7 @@ namespace UserInterface.Menus.Orders.Boat
 			
 			_keys = new TextWithIcon(currencies.AnchorBounds.Width / 3, 
 				currencies.AnchorBounds.Height, 
-				TextFont.NameRajdhaniSemi, 
+				Constants.RAJDHANI_SEMIBOLD, 
 				55, 
 				global::UserInterface.Assets.tokens.token_currency_keys, 
 				currencies.AnchorBounds.Height - 25,
@@ -1120,7 +1113,7 @@ namespace UserInterface.Menus.Orders.Boat
 			_leaderboardButton.onClick += ShowLeaderboard;
 
 			// New ship button
-			_shipButton = MenuUtils.CreateNineSliceButton(290, 90, "Menus/assets/png/" + global::UserInterface.Assets.common.btn_generique_green, "menu.SEND_AWAY".LocString(), 40, 0x3A3532, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", TextFont.NameRajdhaniSemi);
+			_shipButton = MenuUtils.CreateNineSliceButton(290, 90, "Menus/assets/png/" + global::UserInterface.Assets.common.btn_generique_green, "menu.SEND_AWAY".LocString(), 40, 0x3A3532, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", Constants.RAJDHANI_SEMIBOLD);
 			subFooterSizer.AddChild(_shipButton);
 			_shipButton.X = _leaderboardButton.X - _shipButton.AnchorBounds.Width - 5;
 			_shipButton.Y = _itemHSpacing;
@@ -1151,9 +1144,9 @@ namespace UserInterface.Menus.Orders.Boat
 			_time.Width = _timeBox.AnchorBounds.Width;
 			_time.Height = _timeBox.AnchorBounds.Height;
 			_time.FontSize = 40;
-			_time.FontName = TextFont.NameRajdhaniSemi;
+			_time.FontName = Constants.RAJDHANI_SEMIBOLD;
 			_time.TextColor = 0xEAECF6;
-			_time.AntiSpillType = AntiSpillType.Shadow;
+			_time.AntiSpillType = AntiSpillType.None;
 			_time.Align = TextFormatAlign.Center;
 			_time.VAlign = TextFormatVAlign.Bottom;
 			_time.Text = "00:00:00";

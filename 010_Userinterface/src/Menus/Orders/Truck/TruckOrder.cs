@@ -1,7 +1,7 @@
 using Game.Utils.TokenTables;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Game.Data.Token;
+using static Game.Data.Token;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
@@ -126,9 +126,9 @@ namespace UserInterface.Menus.Orders.Truck
             _time.FontSize = 35;
             _time.FontName = "rajdhani_semibold";
             _time.TextColor = 0xFFFFFF;
-            _time.AntiSpillType = AntiSpillType.Partial;
-            _time.Align = TextFormatAlign.center;
-            _time.VAlign = TextFormatVAlign.top;
+            _time.AntiSpillType = AntiSpillType.None;
+            _time.Align = TextFormatAlign.Center;
+            _time.VAlign = TextFormatVAlign.Top;
             _time.Text = "00:00:00";
 
             _timeContainer.AddChild(_time);
@@ -168,9 +168,9 @@ namespace UserInterface.Menus.Orders.Truck
             _lockLabel.FontSize = 35;
             _lockLabel.FontName = "rajdhani_semibold";
             _lockLabel.TextColor = 0x4D5053;
-            _lockLabel.AntiSpillType = AntiSpillType.Partial;
-            _lockLabel.Align = TextFormatAlign.center;
-            _lockLabel.VAlign = TextFormatVAlign.top;
+            _lockLabel.AntiSpillType = AntiSpillType.None;
+            _lockLabel.Align = TextFormatAlign.Center;
+            _lockLabel.VAlign = TextFormatVAlign.Top;
             _lockLabel.Text = "00:00:00";
             
             _card.AddChild(_lockLabel);
@@ -199,9 +199,9 @@ namespace UserInterface.Menus.Orders.Truck
             _number.FontSize = 55;
             _number.FontName = "rajdhani_semibold";
             _number.TextColor = 0xEAECF6;
-            _number.AntiSpillType = AntiSpillType.Partial;
-            _number.Align = TextFormatAlign.left;
-            _number.VAlign = TextFormatVAlign.center;
+            _number.AntiSpillType = AntiSpillType.None;
+            _number.Align = TextFormatAlign.Left;
+            _number.VAlign = TextFormatVAlign.Center;
 
             _content.AddChild(_number);
 
@@ -235,7 +235,7 @@ namespace UserInterface.Menus.Orders.Truck
             VerticalLayout layout = new VerticalLayout();
             layout.Container = items;
             layout.VSpacing = 10;
-            layout.VAnchor = VerticalAnchor.bottom;
+            layout.VAnchor = VerticalAnchor.Bottom;
             layout.UpdateLayout();
 
             RemovedFromStage += OnRemoved;
@@ -452,7 +452,7 @@ namespace UserInterface.Menus.Orders.Truck
             float s = timerTotalTimeSpan.TotalMilliseconds > 0 ? (float)(loadingTimeSpan.TotalMilliseconds / timerTotalTimeSpan.TotalMilliseconds) : 1;
             _progressMask.ShapeWidth = _maskWidth * s;
 
-            _time.Text = remainingTimeSpan.LocalizedFormatTime();
+            _time.Text = TextUtilities.LocalizedFormatTime(remainingTimeSpan);
         }
     }
 }

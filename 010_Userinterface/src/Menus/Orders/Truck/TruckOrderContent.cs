@@ -8,10 +8,12 @@ using Ixtarex.Engine.UI.Flash.Text;
 using System;
 using UserInterface.Assets;
 using UserInterface.Bridges.Inventory;
+using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using ProgressBar = UserInterface.Widgets.ProgressBar;
 
 namespace UserInterface.Menus.Orders.Truck
 {
@@ -96,7 +98,7 @@ namespace UserInterface.Menus.Orders.Truck
             _footerContainer.AddChild(_locationMarker);
 
             _taskName = new Textfield();
-            _taskName.FontName = UserInterface.Assets.fonts.rajdhani_semibold;
+            _taskName.FontName = Constants.RAJDHANI_SEMIBOLD;
             _taskName.TextColor = 0xEAECF6;
             _taskName.Align = TextFormatAlign.CENTER;
             _taskName.VAlign = TextFormatVAlign.MIDDLE;
@@ -155,7 +157,7 @@ namespace UserInterface.Menus.Orders.Truck
             bar.value = 0.5f;
 
             Textfield sendOut = new Textfield();
-            sendOut.FontName = UserInterface.Assets.fonts.rajdhani_semibold;
+            sendOut.FontName = Constants.RAJDHANI_SEMIBOLD;
             sendOut.TextColor = 0x000000;
             sendOut.Align = TextFormatAlign.CENTER;
             sendOut.VAlign = TextFormatVAlign.MIDDLE;
@@ -177,7 +179,7 @@ namespace UserInterface.Menus.Orders.Truck
             trashcanDown.Width = _itemHeight;
             trashcanDown.Height = _itemHeight;
             Colorize.Tint(trashcanDown, 0x000000, 20);
-            return new FancyButton(trashcan.Width, trashcan.Height, trashcan, trashcanDown, trashcanDown, shift: -50);
+            return new FancyButton(trashcan.Width, trashcan.Height, trashcan, trashcanDown, trashcanDown);
         }
 
         private FancyButton CreateFullfillButton()
@@ -188,7 +190,7 @@ namespace UserInterface.Menus.Orders.Truck
 
             FancyButton fullfillButton = new FancyButton(fillOrderUp.Width, fillOrderUp.Height, fillOrderUp, fillOrderDown, fillOrderDown);
             Textfield sendOut = new Textfield();
-            sendOut.FontName = UserInterface.Assets.fonts.rajdhani_semibold;
+            sendOut.FontName = Constants.RAJDHANI_SEMIBOLD;
             sendOut.TextColor = 0x3A3532;
             sendOut.Align = TextFormatAlign.CENTER;
             sendOut.VAlign = TextFormatVAlign.MIDDLE;

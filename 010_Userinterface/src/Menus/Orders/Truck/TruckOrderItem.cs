@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 
 using UserInterface.Assets;
-using UserInterface.Components.Gameplay.Orders;
 using UserInterface.Components.Info;
 using UserInterface.Controls;
 using UserInterface.Managers;

@@ -4,40 +4,31 @@ using System.Linq;
 using Game;
 using Game.Components.PlayerProfile;
 using Game.Components.Utils;
-using Game.GameAdsComponent;
-using Game.GameAdsComponent.Legacy;
-using Game.GameAdsComponent.NewData;
-using Game.GameAdsComponent.OwlHub;
-using Game.GameAdsComponent.RewardedVideo;
+using static Game.GameAdsComponent;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Game.Utils.TokenTables;
-using GameAdds;
+using UserInterface.Bridges;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Filters.NativeShaders;
+using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Filters.NativeShaders;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Net;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Ui;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface;
 using UserInterface.Bridges.Inventory;
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Components.Info;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Events;
 using UserInterface.Menus.Garage;
-using UserInterface.Menus.GarageAdService;
 using UserInterface.Menus.HUD;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
@@ -129,16 +120,16 @@ namespace UserInterface.Menus.Orders.Truck
             _blocker.Alpha = 0.00001f;
 
             var contentContainer = new ContainerControl();
-            contentContainer.AnchorBounds = new Rectangle(0, 0, localViewport.Width, localViewport.Height - HUD.topBarHeight);
+            contentContainer.AnchorBounds = new Rectangle(0, 0, localViewport.Width, localViewport.Height - HUD.HUD.topBarHeight);
             contentContainer.X = localViewport.X;
-            contentContainer.Y = localViewport.Y + HUD.topBarHeight;
+            contentContainer.Y = localViewport.Y + HUD.HUD.topBarHeight;
             contentContainer.MouseEnabled = false;
             AddChild(contentContainer);
 
             var windowSize = Utilities.MenuUtils.GetMenuSize(localViewport, 0, 0);
             _window = new TopBarWindow(windowSize.X, windowSize.Y, "menu.TRUCK_ORDERS".LocString(), TopBarWindow.Style.LargeMenu, 0, false, true);
-            _window.AnchorReference = AnchorReference.Layout;
-            _window.HAnchor = HorizontalAnchor.Middle;
+            _window.AnchorReference = AnchorReference.Parent;
+            _window.HAnchor = HorizontalAnchor.Center;
             _window.VAnchor = VerticalAnchor.Middle;
             contentContainer.AddChild(_window);
 
@@ -237,7 +228,7 @@ namespace UserInterface.Menus.Orders.Truck
             confirmCancelPopupText.FontName = "rajdhani_semibold";
             confirmCancelPopupText.Align = TextFormatAlign.Center;
             confirmCancelPopupText.VAlign = TextFormatVAlign.Middle;
-            confirmCancelPopupText.AntiSpillType = AntiSpillType.MULTI_LINE;
+            confirmCancelPopupText.AntiSpillType = AntiSpillType.None;
             confirmCancelPopupText.TextColor = 0x34424Eu;
             confirmCancelPopupText.FontSize = 40;
             confirmCancelPopupText.Text = "menu.CANCEL_ORDER_DESC".LocString();
@@ -747,7 +738,7 @@ namespace UserInterface.Menus.Orders.Truck
                     _orders[i].SetContent(orders[i], canFullfill);
                     // Only orders that are neither on cooldown nor canceled get a map marker; they
                     // still fill their grid slot.
-                    if (!orders[i].IsOnCooldown && orders[i].State != Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Canceled)
+                    if (!orders[i].IsOnCooldown && orders[i].State != Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Cancelled)
                     {
                         AddMarkerOnMap(orders[i], canFullfill);
                     }
@@ -885,7 +876,7 @@ namespace UserInterface.Menus.Orders.Truck
 			int token;
 			// Unknown names pass to the base with level + 1. Known tokens carry the level in the
 			// bits above 24.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = MenuBase.cxy(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
 		}

@@ -1,5 +1,5 @@
 using Game.Components.Gameplay.Buildings.Orders;
-using Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
+using static Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent;
 using Game.Utils;
 using Ixtarex.Aspects;
 using Ixtarex.Engine.UI.Controls;
@@ -64,7 +64,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 55,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x3A3532,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "menu.ORDER_CANCELLED".LocString()
@@ -79,7 +79,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 55,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x405F6A,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "menu.NEXT_ORDER_WILL".LocString()
@@ -94,7 +94,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 55,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x405F6A,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Right,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "menu.APPEAR_IN".LocString()
@@ -109,7 +109,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 55,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x3A3532,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "00:00:00"
@@ -140,7 +140,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 60,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xEAECF6,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Right,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "menu.WAIT".LocString()
@@ -154,7 +154,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 50,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xEAECF6,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "menu.OR".LocString()
@@ -168,7 +168,7 @@ namespace UserInterface.Menus.Orders.Truck
                 FontSize = 60,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x00FF7E,
-                AntiSpillType = AntiSpillType.Soft,
+                AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.Left,
                 VAlign = TextFormatVAlign.Middle,
                 Text = "menu.SPEED_UP".LocString()

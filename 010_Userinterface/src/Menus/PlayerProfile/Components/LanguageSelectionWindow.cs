@@ -1,7 +1,6 @@
 using System;
 using Game;
 using Game.Utils;
-using Ixtarex.Platform;
 using UserInterface.Assets;
 using UserInterface.Controls;
 using UserInterface.Utilities;
@@ -13,17 +12,11 @@ using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.PlayerIO;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Player;
-using Ixtarex.Social;
-using Ixtarex.Util.DataFlow;
 using Ixtarex.Util;
 using UserInterface.Widgets;
-using Ixtarex.Engine.IO;
 using UserInterface.Menus.HUD;
 using Ixtarex.Engine;
-using Ixtarex.Util.PlayerIO;
 using System.Collections.Generic;
 
 namespace UserInterface.Menus.PlayerProfile.Components
@@ -110,7 +103,7 @@ namespace UserInterface.Menus.PlayerProfile.Components
             _mainContainer.AnchorBounds = new Rectangle(0, 0, 1265, 760);
             // Centred on the stage rather than on the tab, so the top bar offset does not shift
             // the popup.
-            _mainContainer.AnchorReference = AnchorReference.STAGE;
+            _mainContainer.AnchorReference = AnchorReference.Parent;
             _mainContainer.HAnchor = HorizontalAnchor.CENTER;
             _mainContainer.VAnchor = VerticalAnchor.MIDDLE;
             tab.AddChild(_mainContainer);

@@ -8,11 +8,11 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Menus;
 using Ixtarex.Engine.UI.Controls;
 using Game.Utils;
 using UserInterface.Controls;
 using System;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Racing.Components
 {
@@ -327,9 +327,9 @@ namespace UserInterface.Menus.Racing.Components
             _labelIcoContainer = new ContainerControl();
             _labelIcoContainer.AnchorBounds = new Rectangle(0,0,290,230);
             _fadableContent.AddChild(_labelIcoContainer);
-            _labelIcoContainer.AnchorReference = AnchorReference.PARENT;
-            _labelIcoContainer.HAnchor = HorizontalAnchor.CENTER;
-            _labelIcoContainer.VAnchor = VerticalAnchor.BOTTOM;
+            _labelIcoContainer.AnchorReference = AnchorReference.Parent;
+            _labelIcoContainer.HAnchor = HorizontalAnchor.Center;
+            _labelIcoContainer.VAnchor = VerticalAnchor.Bottom;
 
             _assetPedal = new BitmapBase();
             _assetPedal.Img = "Menus/assets/png/" + Assets.racing.gas_pedalA;
@@ -352,7 +352,7 @@ namespace UserInterface.Menus.Racing.Components
             // Places the 56 px label at the bottom of the 230 px container, at Y = 174.
             _label.Y = _labelIcoContainer.AnchorBounds.Height - _label.Height;
             _label.Filters = Config.TextColors.BlackShadowRace;
-            _label.AntiSpillType = AntiSpillType.WITH_LEFT_2;
+            _label.AntiSpillType = AntiSpillType.None;
             _labelIcoContainer.AddChild(_label);
 
             // Idle pulsing starts on stage entry because IsUp starts true.

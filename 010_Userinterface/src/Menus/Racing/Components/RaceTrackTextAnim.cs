@@ -12,6 +12,7 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.VSS;
 using UserInterface.Config;
 using UserInterface.Controls;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.Racing.Components
 {
@@ -152,11 +153,11 @@ namespace UserInterface.Menus.Racing.Components
                 FontSize = 144,
                 Width = AnchorBounds.Width,
                 Height = height,
-                AntiSpillType = AntiSpillType.ANTISPILL_TEXT,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "SairaExtraCondensed-BoldItalic",
                 TextColor = 0xB8F1FF, // fallback
-                Align = TextFormatAlign.CENTER,
-                VAlign = TextFormatVAlign.MIDDLE,
+                Align = TextFormatAlign.Center,
+                VAlign = TextFormatVAlign.Center,
                 Filters = TextColors.BlueShadow,
                 MouseEnabled = false,
                 Text = "event.PERFECT".LocString(),

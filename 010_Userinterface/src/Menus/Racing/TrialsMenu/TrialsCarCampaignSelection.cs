@@ -130,8 +130,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			textBase.Height = 45f;
 			textBase.FontName = "rajdhani_semibold";
 			textBase.TextColor = 16777215u;
-			textBase.Align = TextFormatAlign.LEFT_ALIGN;
-			textBase.VAlign = TextFormatVAlign.BOTTOM_VALIGN;
+			textBase.Align = TextFormatAlign.Left;
+			textBase.VAlign = TextFormatVAlign.Bottom;
 			textBase.MouseEnabled = false;
 			textBase.Text = "menu.TRIALS_COMPLETED".LocString();
 			_trialsBox.AddChild(textBase);
@@ -149,8 +149,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_trialsQuantity.Height = containerControl.AnchorBounds.Height;
 			_trialsQuantity.FontName = "rajdhani_semibold";
 			_trialsQuantity.TextColor = 16777215u;
-			_trialsQuantity.Align = TextFormatAlign.LEFT_ALIGN;
-			_trialsQuantity.VAlign = TextFormatVAlign.BOTTOM_VALIGN;
+			_trialsQuantity.Align = TextFormatAlign.Left;
+			_trialsQuantity.VAlign = TextFormatVAlign.Bottom;
 			_trialsQuantity.MouseEnabled = false;
 			_trialsQuantity.Text = "4/20";
 			_trialsQuantity.Filters = TextColors.BlueShadow;
@@ -211,8 +211,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_trophyQuantity.Filters = TextColors.BlueShadow;
 			_trophyQuantity.TextColor = 16777215u;
 			_trophyQuantity.StyleSheet = styleSheet;
-			_trophyQuantity.Align = TextFormatAlign.LEFT_ALIGN;
-			_trophyQuantity.VAlign = TextFormatVAlign.BOTTOM_VALIGN;
+			_trophyQuantity.Align = TextFormatAlign.Left;
+			_trophyQuantity.VAlign = TextFormatVAlign.Bottom;
 			_trophyQuantity.MouseEnabled = false;
 			containerControl.AddChild(_trophyQuantity);
 			_rewardButton = MenuUtils.CreateBitmapButton(110f, 92f, "Menus/assets/png/" + Assets.common.btn_reward, "", "");
@@ -271,11 +271,11 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			// A finished campaign whose reward is already claimed ignores taps. A finished,
 			// claimable one opens the claim window instead of race selection. Only unfinished
 			// campaigns reach race selection.
-			if (trialsCampaignEntry.IsComplete && trialsCampaignEntry.RewardsState == RacingProgression.MilestoneData.MilestoneState.CLAIMED)
+			if (trialsCampaignEntry.IsComplete && trialsCampaignEntry.RewardsState == RacingProgression.MilestoneData.MilestoneState.Claimed)
 			{
 				return;
 			}
-			if (trialsCampaignEntry.IsComplete && trialsCampaignEntry.RewardsState == RacingProgression.MilestoneData.MilestoneState.CLAIMABLE)
+			if (trialsCampaignEntry.IsComplete && trialsCampaignEntry.RewardsState == RacingProgression.MilestoneData.MilestoneState.Available)
 			{
 				// The claim window works on the campaign's first chapter, the same one the
 				// completion count uses.
@@ -347,8 +347,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_trialsQuantity.Text = num + "/" + _campaignsList.Count;
 			// The tutorial list helper is bound here, once the list has its count, and cleared
 			// again in OnPop.
-			_tutoListHelper.Init(Interactions, _trialsCampaignList, MenusTypes.ListCarTrialsCampaign);
-			Interactions.StateChanged(MenusTypes.TrialsSeasonCampaign, MenuInteractions.MenuStates.Shown);
+			_tutoListHelper.Init(Interactions, _trialsCampaignList, MenusTypes.TrialsCarCampaignView);
+			Interactions.StateChanged(MenusTypes.TrialsCarCampaignSelection, MenuInteractions.MenuStates.Shown);
 			// A non-empty ClaimableChapterId opens the claim window right away for the campaign
 			// whose first chapter has that Id. This runs after the list is built, since the lookup
 			// searches _campaignsList.
@@ -406,7 +406,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 		{
 			base.OnPop(sender, e);
 			// The hidden state mirrors the shown state reported in OnPush for the same menu type.
-			Interactions.StateChanged(MenusTypes.TrialsSeasonCampaign, MenuInteractions.MenuStates.Hidden);
+			Interactions.StateChanged(MenusTypes.TrialsCarCampaignSelection, MenuInteractions.MenuStates.Hidden);
 			_tutoListHelper.Clear();
 		}
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
+using Game;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.PlayerProfile;
@@ -9,7 +10,6 @@ using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Cars.Extensions;
 using Game.Data.Extensions;
-using Game.GameListeners;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
@@ -25,9 +25,8 @@ using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.VSS;
 using UserInterface.Assets;
 using UserInterface.Bridges;
-using UserInterface.Bridges.MenuInteractions;
+using static UserInterface.Bridges.MenuInteractions;
 using UserInterface.Bridges.PlayerProfile;
-using UserInterface.Bridges.Racing;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
@@ -42,8 +41,6 @@ using UserInterface.Popups.PRWarning;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
-using UserInterface.Widgets.Icon;
-using UserInterface.Widgets.Pictos;
 using Game.Utils.TokenTables;
 using Newtonsoft.Json;
 
@@ -198,7 +195,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
                 _window.SetTitle("menu.RACE_SELECTION_WINDOW_NAME".LocString(_carInfo.Data.ShortName.LocString().ToLocalUpper()));
             }
             
-            Interactions.StateChanged(MenusTypes.CarCenter, MenuStates.Shown);
+            Interactions.StateChanged(MenusTypes.TrialsRaceSelection, MenuStates.Shown);
         }
 
         private void RefreshCarInfo()
@@ -248,7 +245,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
         public override void OnPop(ViewsStackActionArgs<Menu> actionArgs)
         {
             base.OnPop(actionArgs);
-            Interactions.StateChanged(MenusTypes.CarCenter, MenuStates.Hidden);
+            Interactions.StateChanged(MenusTypes.TrialsRaceSelection, MenuStates.Hidden);
         }
         
         private void CreateRaces(int preselectedRaceIndex)
@@ -299,7 +296,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
                 // other than power rating. The race right after the first unlocked one
                 // (currentChapterIndex) is never blanked, so the player can see one race ahead.
                 if (currentChapterIndex != i && currentChapterIndex != -1 &&
-                    validateRace != Race.EInvalidRaceReason.PerformanceRatingTooLow &&
+                    validateRace != Race.EInvalidRaceReason.InsuffisantPP &&
                     validateRace != Race.EInvalidRaceReason.None && item.IsEnoughPP)
                 {
                     item.SetEmpty();
@@ -333,8 +330,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             GridLayout gridLayout = new GridLayout();
             gridLayout.CellHeight = 1.0f / itemRow;
             gridLayout.CellWidth = 1.0f / itemCol;
-            gridLayout.HAnchor = HorizontalAnchor.HCenter;
-            gridLayout.VAnchor = VerticalAnchor.VCenter;
+            gridLayout.HAnchor = HorizontalAnchor.Center;
+            gridLayout.VAnchor = VerticalAnchor.Center;
             gridLayout.Container = _raceContainer;
         }
         
@@ -368,7 +365,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
                 }
                 
                 if (currentChapterIndex != i && currentChapterIndex != -1 &&
-                    validateRace != Race.EInvalidRaceReason.PerformanceRatingTooLow &&
+                    validateRace != Race.EInvalidRaceReason.InsuffisantPP &&
                     validateRace != Race.EInvalidRaceReason.None && _raceItemList[i].IsEnoughPP)
                 {
                     _raceItemList[i].SetEmpty();
@@ -427,8 +424,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 
             _window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.CAR_CENTER".LocString(), TopBarWindow.Style.LargeMenu, 0, true, false);
             _window.AnchorReference = AnchorReference.Parent;
-            _window.HAnchor = HorizontalAnchor.HLeft;
-            _window.VAnchor = VerticalAnchor.VTop;
+            _window.HAnchor = HorizontalAnchor.Left;
+            _window.VAnchor = VerticalAnchor.Top;
             _window.closeButton.TouchTap += OnClose;
             _window.backButton.TouchTap += OnBackButton;
             container.AddChild(_window);
@@ -551,8 +548,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _leftPanel = new ContainerControl();
             _leftPanel.AnchorBounds = new Rectangle(0, 0, _leftPanelWidth, _window.content.AnchorBounds.Height - _bottomOffset);
             _leftPanel.AnchorReference = AnchorReference.Parent;
-            _leftPanel.VAnchor = VerticalAnchor.VCenter;
-            _leftPanel.HAnchor = HorizontalAnchor.HCenter;
+            _leftPanel.VAnchor = VerticalAnchor.Center;
+            _leftPanel.HAnchor = HorizontalAnchor.Center;
             _window.content.AddChild(_leftPanel);
 
             CreateStarContainer();
@@ -587,12 +584,12 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _prValue.Name = "_prValue";
             _prValue.FontName = "rajdhani_semibold";
             _prValue.Align = TextFormatAlign.Center;
-            _prValue.VAlign = TextFormatVAlign.Middle;
+            _prValue.VAlign = TextFormatVAlign.Center;
             _prValue.FontSize = 45;
             _prValue.TextColor = 0xffffff;
             _prValue.Width = prContainer.AnchorBounds.Width;
             _prValue.Height = prContainer.AnchorBounds.Height;
-            _prValue.AntiSpillType = AntiSpillType.Soft;
+            _prValue.AntiSpillType = AntiSpillType.None;
             _prValue.Filters = TextColors.BlueShadow;
             // This is placeholder text until RefreshCarInfo writes the real value.
             _prValue.Text = "12/30";
@@ -610,7 +607,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _leftPanel.AddChild(_upgradeButton);
             _upgradeButton.Y = _leftPanel.AnchorBounds.Height - _upgradeButton.AnchorBounds.Height - 32;
 
-            _customizationButton = MenuUtils.CreateBitmapButton(130, 92,"Menus/assets/png/" + Assets.collection.btn_customization);
+            _customizationButton = MenuUtils.CreateBitmapButton(130, 92,"Menus/assets/png/" + Assets.collection.btn_customization, null, null);
             _customizationButton.Name = "_customizationButton";
             _customizationButton.TouchTap += OnCustomizationButton;
             _leftPanel.AddChild(_customizationButton);
@@ -700,8 +697,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             GridLayout gridLayout = new GridLayout();
             gridLayout.CellHeight = 1.0f / itemRow;
             gridLayout.CellWidth = 1.0f / itemCol;
-            gridLayout.HAnchor = HorizontalAnchor.HCenter;
-            gridLayout.VAnchor = VerticalAnchor.VCenter;
+            gridLayout.HAnchor = HorizontalAnchor.Center;
+            gridLayout.VAnchor = VerticalAnchor.Center;
             gridLayout.Container = _maskContainer;
         }
 
@@ -724,12 +721,12 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             trophyLabel.Name = "trophyLabel";
             trophyLabel.FontName = "Raleway_SemiBoldItalic";
             trophyLabel.Align = TextFormatAlign.Left;
-            trophyLabel.VAlign = TextFormatVAlign.Middle;
+            trophyLabel.VAlign = TextFormatVAlign.Center;
             trophyLabel.FontSize = 30;
             trophyLabel.TextColor = 0xffffff;
             trophyLabel.Width = trophyContainer.AnchorBounds.Width;
             trophyLabel.Height = 40;
-            trophyLabel.AntiSpillType = AntiSpillType.Soft;
+            trophyLabel.AntiSpillType = AntiSpillType.None;
             trophyLabel.Text = "menu.TROPHY_PROGRESS".LocString();
             trophyLabel.X = trophyIconBmp.X + trophyIconBmp.Width + _bottomOffset;
             trophyLabel.Y = trophyIconBmp.Y;
@@ -768,13 +765,13 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _rewardQuantity.Name = "_rewardQuantity";
             _rewardQuantity.FontName = "rajdhani_semibold";
             _rewardQuantity.Align = TextFormatAlign.Right;
-            _rewardQuantity.VAlign = TextFormatVAlign.Middle;
+            _rewardQuantity.VAlign = TextFormatVAlign.Center;
             _rewardQuantity.FontSize = 40;
             _rewardQuantity.TextColor = 0xB8F1FF;
             _rewardQuantity.Filters = TextColors.BlueShadow;
             _rewardQuantity.Width = _rewardBox.AnchorBounds.Width;
             _rewardQuantity.Height = _rewardBox.AnchorBounds.Height;
-            _rewardQuantity.AntiSpillType = AntiSpillType.Soft;
+            _rewardQuantity.AntiSpillType = AntiSpillType.None;
             _rewardQuantity.Text = "menu.TROPHY_PROGRESS".LocString();
             _rewardQuantity.Y = _rewardBox.AnchorBounds.Height - _rewardQuantity.Height;
             _rewardBox.AddChild(_rewardQuantity);
@@ -788,8 +785,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _rightPanel = new ContainerControl();
             _rightPanel.AnchorBounds = new Rectangle(0, 0, _rightPanelWidth, _window.content.AnchorBounds.Height - _bottomOffset);
             _rightPanel.AnchorReference = AnchorReference.Parent;
-            _rightPanel.VAnchor = VerticalAnchor.VCenter;
-            _rightPanel.HAnchor = HorizontalAnchor.HRight;
+            _rightPanel.VAnchor = VerticalAnchor.Center;
+            _rightPanel.HAnchor = HorizontalAnchor.Right;
             _window.content.AddChild(_rightPanel);
             
             _rightDetailsPanel = new RaceDetailsPanel(_rightPanelWidth, _window.content.AnchorBounds.Height - _bottomOffset, false);
@@ -846,7 +843,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
         {
             if (e.type == typeof(PopupPrWarning))
             {
-                Root popupManagerBridge = Stage.GetRoot();
+                UserInterface.Managers.RootManager popupManagerBridge = Stage.GetRoot();
                 popupManagerBridge.PopupManager.CurrentPopupClose -= OnCurrentPopupClose;
                 PopupPrWaringClosingArgs closingArgs = e.data as PopupPrWaringClosingArgs;
                 if (closingArgs.RaceAnyway)
@@ -903,8 +900,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _racingProgression.Inventory.PurchaseIfNeeded(
             cost.Select(c => c.Token.ID).ToList(),
             cost.Select(c => c.Amount).ToList(),
-            InventoryComponent.OperationContext.EReason.RaceEntryFee,
-            RaceCostValidate,context:"raceTrials");
+            InventoryComponent.OperationContext.EReason.Racing,
+            RaceCostValidate,trackLocation:"raceTrials");
             
         }
         
@@ -943,8 +940,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _leftPanel.AddChild(_starContainer);
 
             HorizontalLayout horizontalLayout = new HorizontalLayout();
-            horizontalLayout.HAnchor = HorizontalAnchor.HCenter;
-            horizontalLayout.VAnchor = VerticalAnchor.VTop;
+            horizontalLayout.HAnchor = HorizontalAnchor.Center;
+            horizontalLayout.VAnchor = VerticalAnchor.Top;
             horizontalLayout.HSpacing = 4;
             horizontalLayout.Container = _starContainer;
             

@@ -1,5 +1,5 @@
 using Game.Components.PlayerProfile;
-using Game.Components.PlayerProfile.PlayerProgressionComponent;
+using static Game.Components.PlayerProfile.PlayerProgressionComponent;
 using Game.Data;
 
 namespace UserInterface.Menus.Racing.TrialsMenu {

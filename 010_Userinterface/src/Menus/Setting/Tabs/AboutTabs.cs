@@ -169,7 +169,7 @@ namespace UserInterface.Menus.Setting.Tabs {
 				TextColor = 0x89e3f3,
 				Align = TextFormatAlign.Left,
 				VAlign = TextFormatVAlign.Center,
-				AntiSpillType = AntiSpillType.Inline,
+				AntiSpillType = AntiSpillType.None,
 				FontSize = 50
 			};
 			container.AddChild(title);
@@ -207,14 +207,14 @@ namespace UserInterface.Menus.Setting.Tabs {
 			// it by the anchors below.
 			textAndbtn.AnchorBounds = new Rectangle(0, 0, container.AnchorBounds.Width - 50f, container.AnchorBounds.Height - 350f);
 			textAndbtn.AnchorReference = AnchorReference.Parent;
-			textAndbtn.HAnchor = HorizontalAnchor.CenterLeftRightMargins;
-			textAndbtn.VAnchor = VerticalAnchor.CenterTopBottomMargins;
+			textAndbtn.HAnchor = HorizontalAnchor.Center;
+			textAndbtn.VAnchor = VerticalAnchor.Center;
 			container.AddChild(textAndbtn);
 
 			textAndbtn.Layout = new VerticalLayout
 			{
 				VSpacing = _subLayoutDistance,
-				HAnchor = HorizontalAnchor.CenterLeftRightMargins,
+				HAnchor = HorizontalAnchor.Center,
 				VAnchor = VerticalAnchor.Top
 			};
 			for (int i = 0; i < list.Count; i++)
@@ -246,7 +246,7 @@ namespace UserInterface.Menus.Setting.Tabs {
 			_ixtarexId.VAlign = TextFormatVAlign.Center;
 			_ixtarexId.TextColor = 0x94969a;
 			_ixtarexId.FontSize = 32;
-			_ixtarexId.AntiSpillType = AntiSpillType.Shrink;
+			_ixtarexId.AntiSpillType = AntiSpillType.Squeeze;
 			_ixtarexId.Multiline = false;
 			_ixtarexId.MouseEnabled = false;
 			_ixtarexId.Text = "#";

@@ -6,9 +6,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Globalization;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Game;
 using Game.Utils;
 using Game.Components.PlayerProfile;
@@ -127,7 +125,7 @@ namespace UserInterface.Menus.Setting.Tabs
 			// A name not found here is looked up in the base class one level deeper; a local hit
 			// carries the level in the top byte, so token 3 found at level 0 stays 3 and at level
 			// 1 becomes 3 | 1 << 24.
-			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out inputToken) ) inputToken = MenuBase.cxy( fastTokenKey, level + 1); else inputToken |= level << 24;
+			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out inputToken) ) inputToken = MenuBase.__ne3d4c169e652bd281002979e( fastTokenKey, level + 1); else inputToken |= level << 24;
 			return inputToken;
 		}
 	}

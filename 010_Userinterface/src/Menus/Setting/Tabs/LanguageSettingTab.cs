@@ -6,10 +6,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Flash.Globalization;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
-using Ixtarex.Engine.UI.Graphics;
 using Ixtarex.Engine.UI.Layout;
 using Game;
 using Game.Utils;
@@ -140,7 +137,7 @@ namespace UserInterface.Menus.Setting.Tabs
 			title.TextColor = 0x89E3F3;
 			title.Align = TextFormatAlign.Center;
 			title.VAlign = TextFormatVAlign.Bottom;
-			title.AntiSpillType = AntiSpillType.Cell;
+			title.AntiSpillType = AntiSpillType.None;
 			title.FontSize = 50;
 			container.AddChild(title);
 			
@@ -170,7 +167,7 @@ namespace UserInterface.Menus.Setting.Tabs
 			var layout = new ContainerControl();
 			layout.Name = name;
 			layout.AnchorBounds = new Rectangle(0f, 0, container.AnchorBounds.Width - 50, container.AnchorBounds.Height - 350);
-			layout.AnchorReference = AnchorReference.InitialReference;
+			layout.AnchorReference = AnchorReference.Parent;
 			layout.HAnchor = HorizontalAnchor.Center;
 			layout.VAnchor = VerticalAnchor.Middle;
 			container.AddChild(layout);
@@ -259,7 +256,7 @@ namespace UserInterface.Menus.Setting.Tabs
 		{
 			GameDll.World.GetLocalization().SetLanguage(code, false);
 			// The profile may be absent, in which case only the language changes.
-			GameDll.World.GetPlayerProfile()?.ForceRefreshCRM(LocalizedUpdateType.SETTING_CHANGED);
+			GameDll.World.GetPlayerProfile()?.ForceRefreshCRM();
 		}
 	}
 }

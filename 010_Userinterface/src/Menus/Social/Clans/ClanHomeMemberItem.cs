@@ -35,6 +35,7 @@ namespace UserInterface.Menus.Social.Clans
 	using UserInterface.Menus.HUD;
 
 	using Assets = UserInterface.Assets;
+	using FullWidthWindow = UserInterface.Widgets.FullWidthWindow;
 
 	#endregion
 

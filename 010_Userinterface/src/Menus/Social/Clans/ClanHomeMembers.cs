@@ -8,7 +8,7 @@ namespace UserInterface.Menus.Social.Clans
     using Ixtarex.Engine.UI.Flash.Display;
     using Ixtarex.Engine.UI.Layout;
     using Game.Social;
-    using Game.Social.GameSocialComponent;
+    using static Game.Social.GameSocialComponent;
     using Game.Utils;
     using UserInterface.Utilities;
     using UserInterface.Widgets;

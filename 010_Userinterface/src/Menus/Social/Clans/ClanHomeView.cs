@@ -6,7 +6,7 @@ namespace UserInterface.Menus.Social.Clans
     using Ixtarex.Aspects;
     using Ixtarex.Engine.UI.Controls;
     using Ixtarex.Engine.UI.Flash.Display;
-    using Game.Social.GameSocialComponent;
+    using static Game.Social.GameSocialComponent;
     using Game.Utils;
     using UserInterface.Menus.HUD;
     using UserInterface.Popups;

@@ -10,7 +10,7 @@ namespace UserInterface.Menus.Social.Clans
     using Ixtarex.Engine.UI.Flash.Display;
     using Game.Components;
     using Game.Social;
-    using Game.Social.GameSocialComponent;
+    using static Game.Social.GameSocialComponent;
     using Game.Utils;
     using UserInterface.Controls;
     using UserInterface.Utilities;

@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Controls;
 using UserInterface.Components.Generic;
 using Game.Social;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Font.SystemFont;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;

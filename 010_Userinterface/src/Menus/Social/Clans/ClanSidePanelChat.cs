@@ -10,7 +10,6 @@ using UserInterface.Components.Generic;
 using UserInterface.Bridges.Inventory;
 using Game.Social;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Font.SystemFont;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
@@ -198,7 +197,7 @@ namespace UserInterface.Menus.Social.Clans
 			// that field so typing goes there.
 			_fullWidthInput.TextField.Text = Input.Text == _inputPlaceholderText ? "" : Input.Text;
 			_fullWidthInput.Visible = true;
-			_fullWidthInput.TextField.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.Tap, true, true, 0, false, default(Vector2), default(Vector2)));
+			_fullWidthInput.TextField.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, true, true, 0, false, default(Vector2), default(Vector2)));
 		}
 
 		private void OnRequestClicked()

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using EngineOnline.Engine;
-using Game.ClanService;
 using UserInterface.Controls;
 using Game.Social;
 using Game.Utils;

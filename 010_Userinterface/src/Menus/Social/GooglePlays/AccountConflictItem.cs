@@ -55,7 +55,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;
 
-		public AccountConflictItem(string txtBtn, string txtHint, bool isHintDisplay)
+		public AccountConflictItem(string txtBtn, string txtHint, bool isHintDisplay = true)
 		{
 			base.AnchorBounds = new Rectangle(0f, 0f, 500f, 550f);
 			_txtHint = txtHint;
@@ -73,7 +73,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_accountName.FontSize = 40;
 			_accountName.FontName = "rajdhani_semibold";
 			_accountName.TextColor = 16777215u;
-			_accountName.AntiSpillType = AntiSpillType.Fast;
+			_accountName.AntiSpillType = AntiSpillType.None;
 			_accountName.Align = TextFormatAlign.Right;
 			_accountName.VAlign = TextFormatVAlign.BOTTOM;
 			_accountName.MouseEnabled = false;
@@ -91,7 +91,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_level.FontSize = 40;
 			_level.FontName = "rajdhani_semibold";
 			_level.TextColor = 16777215u;
-			_level.AntiSpillType = AntiSpillType.Fast;
+			_level.AntiSpillType = AntiSpillType.None;
 			_level.Align = TextFormatAlign.Right;
 			_level.VAlign = TextFormatVAlign.BOTTOM;
 			_level.MouseEnabled = false;
@@ -110,7 +110,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_coin.FontSize = 40;
 			_coin.FontName = "rajdhani_semibold";
 			_coin.TextColor = 16777215u;
-			_coin.AntiSpillType = AntiSpillType.Fast;
+			_coin.AntiSpillType = AntiSpillType.None;
 			_coin.Align = TextFormatAlign.Left;
 			_coin.VAlign = TextFormatVAlign.BOTTOM;
 			_coin.MouseEnabled = false;
@@ -129,7 +129,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_gem.FontSize = 40;
 			_gem.FontName = "rajdhani_semibold";
 			_gem.TextColor = 16777215u;
-			_gem.AntiSpillType = AntiSpillType.Fast;
+			_gem.AntiSpillType = AntiSpillType.None;
 			_gem.Align = TextFormatAlign.Left;
 			_gem.VAlign = TextFormatVAlign.BOTTOM;
 			_gem.MouseEnabled = false;
@@ -148,7 +148,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_key.FontSize = 40;
 			_key.FontName = "rajdhani_semibold";
 			_key.TextColor = 16777215u;
-			_key.AntiSpillType = AntiSpillType.Fast;
+			_key.AntiSpillType = AntiSpillType.None;
 			_key.Align = TextFormatAlign.Left;
 			_key.VAlign = TextFormatVAlign.BOTTOM;
 			_key.MouseEnabled = false;
@@ -167,7 +167,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_blueprint.FontSize = 40;
 			_blueprint.FontName = "rajdhani_semibold";
 			_blueprint.TextColor = 16777215u;
-			_blueprint.AntiSpillType = AntiSpillType.Fast;
+			_blueprint.AntiSpillType = AntiSpillType.None;
 			_blueprint.Align = TextFormatAlign.Left;
 			_blueprint.VAlign = TextFormatVAlign.BOTTOM;
 			_blueprint.MouseEnabled = false;
@@ -177,7 +177,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			Borders borders = new Borders(0f, 30f, 5f, 30f);
 			_actionBtn = MenuUtils.CreateCustomNineSliceButton(350f, 75f, "Menus/assets/png/" + Assets.common.btn_generique_green, borders, txtBtn, "Raleway_SemiBoldItalic", 30, 3814706u, TextFormatAlign.Right);
 			_actionBtn.Y = _blueprint.Y + _blueprint.Height + 13f;
-			_actionBtn.AnchorReference = AnchorReference.UseAnchorSize;
+			_actionBtn.AnchorReference = AnchorReference.Parent;
 			_actionBtn.HAnchor = HorizontalAnchor.Left;
 			base.AddChild(_actionBtn);
 			CreateHint();

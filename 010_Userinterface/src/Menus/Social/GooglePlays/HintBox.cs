@@ -34,7 +34,7 @@ namespace UserInterface.Menus.Social.GooglePlays
             _decription.FontSize = 30;
             _decription.FontName = "rajdhani_semibold";
             _decription.TextColor = 0xFFFFFF;
-            _decription.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.FULL;
+            _decription.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _decription.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
             _decription.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
             // The text does not take pointer input, so clicks reach whatever lies behind the

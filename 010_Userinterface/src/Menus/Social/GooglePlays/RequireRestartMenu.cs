@@ -58,7 +58,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_requireDesc.X = 60f;
 			_requireDesc.Align = TextFormatAlign.CENTER;
 			_requireDesc.VAlign = TextFormatVAlign.MIDDLE;
-			_requireDesc.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.FULL;
+			_requireDesc.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
 			_requireDesc.FontSize = 45;
 			_requireDesc.Multiline = true;
 

@@ -14,23 +14,21 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Popups.Params;
 using UserInterface.Popups;
-using Game.GameDll;
+using static Game.GameDll;
 using EngineOnline.Engine;
 using UserInterface.Assets;
-using EngineOnline.Utils.Debug;
 using Ixtarex.Aspects;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Newtonsoft.Json;
-using Ixtarex.VSSFramework;
 using Game.Online;
 using Game.Components.PlayerProfile;
 using UserInterface.Menus.HUD;
 using UserInterface.Animations;
-using UserInterface.Controls.FlatGrey;
 using UserInterface.Widgets.FlatGrey;
 using System.Runtime.CompilerServices;
 using Ixtarex.Engine.UI.Animation.Easing;
+using Game;
 
 namespace UserInterface.Menus.Social.GooglePlays
 {
@@ -109,10 +107,10 @@ namespace UserInterface.Menus.Social.GooglePlays
             };
             base.AddChild(contentview);
 
-            _window = new TopBarWindow(_menuWidth, _menuHeight, "", "Menus/assets/png/" + common.bg_popup_big, "Menus/assets/png/" + common.img_title_band)
+            _window = new TopBarWindow(_menuWidth, _menuHeight, "", "Menus/assets/png/" + common.bg_popup_big, "Menus/assets/png/" + common.img_title_band, 0f, 0f, 0f)
             {
                 closeButton = { Visible = false },
-                AnchorReference = AnchorReference.CONTAINER,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.CENTER,
                 VAnchor = VerticalAnchor.CENTER
             };
@@ -166,7 +164,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 
             Borders m_borders = new Borders(0f, 30f, 5f, 30f);
             _mergeAccountBtn = MenuUtils.CreateCustomNineSliceButton(600, 80, "Menus/assets/png/" + common.btn_generique_green, m_borders, "menu.SNS_LINK_ACCOUNT".LocString(), "Raleway_SemiBoldItalic", 30, 0x3A3532u, TextFormatAlign.CENTER, null);
-            _mergeAccountBtn.AnchorReference = AnchorReference.CONTAINER;
+            _mergeAccountBtn.AnchorReference = AnchorReference.Parent;
             _mergeAccountBtn.HAnchor = HorizontalAnchor.CENTER;
             _mergeAccountBtn.Visible = false;
             _mergeAccountBtn.onClick += DisplayMergeAccountInfo;
@@ -175,7 +173,7 @@ namespace UserInterface.Menus.Social.GooglePlays
             _darkBlock.AddChild(_mergeAccountBtn);
 
             _cancelLoginBtn = MenuUtils.CreateCustomNineSliceButton(600, 80, "Menus/assets/png/" + common.btn_generique_blue, m_borders, "menu.SNS_CANCEL_LOGIN_CALLBACK_BUTTON".LocString(), "Raleway_SemiBoldItalic", 30, 0x3A3532u, TextFormatAlign.CENTER, null);
-            _cancelLoginBtn.AnchorReference = AnchorReference.CONTAINER;
+            _cancelLoginBtn.AnchorReference = AnchorReference.Parent;
             _cancelLoginBtn.HAnchor = HorizontalAnchor.CENTER;
             _cancelLoginBtn.Y = (_darkBlock.Height - _cancelLoginBtn.Height) / 2;
             _cancelLoginBtn.Visible = false;
@@ -247,7 +245,7 @@ namespace UserInterface.Menus.Social.GooglePlays
         {
             // Back is blocked on every platform. WP8 and Android only get a message explaining
             // why, and other platforms ignore the key.
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.WP8)
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.UWP)
             {
                 MenuManager.ShowCannotGoBack();
             }
@@ -506,15 +504,15 @@ namespace UserInterface.Menus.Social.GooglePlays
         {
             // Device icon is the fallback for any credential type not listed.
             string iconId = "Menus/assets/png/" + friends.icon_device;
-            if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.Facebook)
+            if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.facebook)
                 iconId = "Menus/assets/png/" + friends.icon_facebook;
-            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.Google)
+            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.googleplaygames)
                 iconId = "Menus/assets/png/" + friends.icon_google;
-            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.Apple)
+            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.apple)
                 iconId = "Menus/assets/png/" + friends.icon_apple;
-            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.MSGraph)
+            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.microsoftgraph)
                 iconId = "Menus/assets/png/" + friends.icon_msgraph;
-            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.GameCenter)
+            else if (accountInfo.CredType == EngineOnline.OnlinePlatform.CredentialType.gamecenter)
                 iconId = "Menus/assets/png/" + friends.icon_gamecenter;
             return iconId;
         }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Game.Data.Racing;
-using Game.Managers;
 using Game.Data;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Localization;
 using Ixtarex.Engine.UI;
 using Ixtarex.Aspects;
 using UserInterface.Managers;

@@ -5,14 +5,10 @@ using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Animation;
 using Ixtarex.Sequences;
 using Ixtarex.VSS;
-using Ixtarex.VSSFramework;
 using Ixtarex.Logs;
 using Ixtarex.Engine.Input;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.Threading;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -20,19 +16,16 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.VSSFramework.Components;
-using Sounds;
 using UserInterface.Animations;
 using UserInterface.Assets;
 using UserInterface.Components.Generic;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Layouts;
 using UserInterface.Menus.Racing;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Newtonsoft.Json.Linq;
-using TextureAtlas = Ixtarex.Atlas.v2.TextureAtlas;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
@@ -42,8 +35,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             _footer = new ContainerControl();
             _footer.AnchorBounds = new Rectangle(0, 0, 1040, 200);
-            _footer.AnchorReference = AnchorReference.Screen;
-            _footer.HAnchor = HorizontalAnchor.Fill;
+            _footer.AnchorReference = AnchorReference.Viewport;
+            _footer.HAnchor = HorizontalAnchor.Stretch;
             _footer.VAnchor = VerticalAnchor.Bottom;
             if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
                 _footer.Padding = new Borders(0, 0, 14, 0);
@@ -64,8 +57,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             ContainerControl footerContainer = new ContainerControl();
             footerContainer.AnchorBounds = new Rectangle(0, 0, 1032, 80);
             footerContainer.Padding = new Borders(0, 0, 24, 0);
-            footerContainer.AnchorReference = AnchorReference.Screen;
-            footerContainer.HAnchor = HorizontalAnchor.Fill;
+            footerContainer.AnchorReference = AnchorReference.Viewport;
+            footerContainer.HAnchor = HorizontalAnchor.Stretch;
             footerContainer.VAnchor = VerticalAnchor.Bottom;
             _footer.AddChild(footerContainer);
 
@@ -84,7 +77,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _positionlabel.TextColor = 0xEAECF6u;
             _positionlabel.Align = TextFormatAlign.Left;
             _positionlabel.VAlign = TextFormatVAlign.Top;
-            _positionlabel.AntiSpillType = AntiSpillType.AutoCrop;
+            _positionlabel.AntiSpillType = AntiSpillType.Squeeze;
             _positionlabel.MouseEnabled = false;
             _positionlabel.Multiline = false;
             _positionlabel.Text = "menu.AUTO".LocString();
@@ -172,8 +165,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             _timeBox = new ContainerControl();
             _timeBox.AnchorBounds = new Rectangle(0, 0, 400, 112);
-            _timeBox.AnchorReference = AnchorReference.Screen;
-            _timeBox.HAnchor = HorizontalAnchor.Fill;
+            _timeBox.AnchorReference = AnchorReference.Viewport;
+            _timeBox.HAnchor = HorizontalAnchor.Stretch;
             _timeBox.VAnchor = VerticalAnchor.Top;
             _timeBox.Padding = new Borders();
             _timeBox.MouseEnabled = _timeBox.MouseChildren = false;
@@ -209,7 +202,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _timeBoxLabel.FontSize = 72;
 
             _timeBoxLabel.X = 15;
-            _timeBoxLabel.AntiSpillType = AntiSpillType.AutoCrop;
+            _timeBoxLabel.AntiSpillType = AntiSpillType.Squeeze;
             _timeBoxLabel.Filters = TextColors.BlackShadowRace;
             _labelContainer.AddChild(_timeBoxLabel);
         }
@@ -239,7 +232,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             // in its own layer apart from the footer and time box.
             Root.LayerPopUps.AddChild(_autoplayBox);
             _autoplayBox.Visible = false;
-            _autoplayBox.AnchorReference = AnchorReference.BackScreen;
+            _autoplayBox.AnchorReference = AnchorReference.Viewport;
             _autoplayBox.HAnchor = HorizontalAnchor.Right;
             _autoplayBox.VAnchor = VerticalAnchor.Top;
             _autoplayBox.Padding = new Borders(48, 48, 0, 0);
@@ -264,9 +257,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _autoModeSpeedButton.onValueChanged += OnAutoPlaySpeedToggle;
             _autoplayBox.AddChild(_autoModeSpeedButton);
 
-            _autoModeSpeedButton.AnchorReference = AnchorReference.Screen;
+            _autoModeSpeedButton.AnchorReference = AnchorReference.Viewport;
             _autoModeSpeedButton.HAnchor = HorizontalAnchor.Right;
-            _autoModeSpeedButton.VAnchor = VerticalAnchor.Fill;
+            _autoModeSpeedButton.VAnchor = VerticalAnchor.Stretch;
             _autoModeSpeedButton.Visible = _canSpeedUp;
 
             _autoModeSpeedButtonAnim = new ButtonInAnim(_autoModeSpeedButton);
@@ -290,9 +283,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _autoplayBox.AddChild(_autoModeButton);
             _autoModeButton.onValueChanged += OnAutoPlayToggle;
 
-            _autoModeButton.AnchorReference = AnchorReference.Screen;
+            _autoModeButton.AnchorReference = AnchorReference.Viewport;
             _autoModeButton.HAnchor = HorizontalAnchor.Right;
-            _autoModeButton.VAnchor = VerticalAnchor.Fill;
+            _autoModeButton.VAnchor = VerticalAnchor.Stretch;
             // The auto button's right padding leaves room for the speed button plus a 32 gap, so
             // the two right-anchored toggles sit side by side.
             _autoModeButton.Padding = new Borders(0, 32 + _autoModeSpeedButton.AnchorBounds.Width, 0, 0);
@@ -379,7 +372,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             }
 
             // The start tap is handled only while the race waits for a tap to start.
-            if (_raceManager != null && (_raceManager.CurrentPhase == RaceManager.RacingPhase.TapToStart))
+            if (_raceManager != null && (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingTapToStart))
             {
                 if (isOn)
                 {

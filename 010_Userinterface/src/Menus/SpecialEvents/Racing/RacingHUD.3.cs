@@ -1,52 +1,23 @@
-using Game.Aspects.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Advertising;
-using Ixtarex.Engine.Client;
-using Ixtarex.Engine.Aspects;
-using Ixtarex.Engine.Components;
-using Game.Components.Framework;
 using Game.Components.Graphics;
 using Game.Components.Graphics.MenuRoom;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Text;
-using Ixtarex.Engine.UI.Text.Layout;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Gameplay.Animations;
-using Ixtarex.Engine.Animations;
-using Ixtarex.Engine.Animations.Behaviors;
-using Ixtarex.Engine.Animations.Live2D;
-using Ixtarex.Engine.Animations.Live3D;
-using Ixtarex.Engine.Animations.Primitives;
-using Ixtarex.Engine.Assets;
-using Ixtarex.Engine.Client.GPSDK;
-using Ixtarex.Engine.GameConfiguration;
 using Ixtarex.Engine.Graphics;
-using Ixtarex.Engine.Localization;
-using Ixtarex.Engine.Network;
-using Ixtarex.Engine.Resources;
-using Ixtarex.Engine.Security;
-using Ixtarex.Engine.Sound;
+using static Ixtarex.Engine.Localization;
 using Ixtarex.Engine.UI.Flash.Media;
-using Ixtarex.VSSFramework;
-using Ixtarex.VSSFramework.Native;
-using Ixtarex.VSSFramework.Native.Bridges;
-using Ixtarex.VSSFramework.Native.Bridges.PublicAPI;
-using Ixtarex.VSSFramework.Native.Bridges.PublicAPI.Vss30;
 
 using Game;
 using Game.Data;
 using Game.Data.Racing;
-using Game.Network.GPServices;
-using Game.Gameplay;
-using Game.Snapshot;
 using Game.UI;
-using Game.Framework;
 using Game.Components;
 using Game.Components.Gameplay;
 using Game.Utils;
@@ -59,17 +30,10 @@ using UserInterface.Menus.Racing;
 using UserInterface.Popups;
 using UserInterface.Popups.RaceTutorial;
 using UserInterface.Popups.NewRaceEndPopup;
-using UserInterface.Popups.Racing;
 using UserInterface.Utilities;
 using Newtonsoft.Json.Linq;
-using UserInterface.Popups.EventEndRace;
 using UserInterface.Menus.EventMenu;
 using System.Threading.Tasks;
-using UserInterface.Popups.Collections;
-using UserInterface.Menus.Collections;
-using UserInterface.Menus.Collections.Components.Blocks;
-using UserInterface.Popups.DailyChallenge;
-using Game.Components.Crews;
 using Ixtarex.Engine.UI.Flash.Geom;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
@@ -118,14 +82,14 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             // Once a dialog line shows during the racer send-off, the intro race data panel is
             // hidden so the two do not overlap.
-            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.SendingRacers)
+            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingDialog)
             {
                 _introRaceDataDisplayer.Visible = false;
             }
 
             // The autoplay box is revealed on the second line (index 1) of the boss dialog, not
             // when the chapter starts.
-            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.BOSS_MODE && lastIndexShown == 1)
+            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceStartAutoMode && lastIndexShown == 1)
             {
                 if (_autoplayBox != null)
                 {
@@ -136,7 +100,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
             // The tap tutorial dialog highlights both pedals to point the player at them; the
             // highlight is cleared in OnCountdownDone.
-            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TAP_QTE)
+            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceStart)
             {
                 _pedalAssetLeft.SetAnimHighLigth(true);
                 _pedalAssetRight.SetAnimHighLigth(true);
@@ -149,28 +113,28 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         /// </summary>
         private void OnDialogFinished(DialogChapter dialogChapter)
         {
-            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.SendingRacers)
+            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingDialog)
             {
                 // The send-off dialog holds the race in its phase, so closing it is what advances
                 // to the next phase.
                 _raceManager.GoToNextPhase();
             }
 
-            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TAP_QTE)
+            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceStart)
             {
                 // The tap tutorial dialog pauses the race; it must be unpaused before the phase
                 // moves on, or the next phase starts paused.
                 _raceManager.RaceInPause = false;
                 _raceManager.GoToNextPhase();
             }
-            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.BAD_ACCELERATION || dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.GOOD_ACCELERATION)
+            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceSlowDown || dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceBrake)
             {
                 _slowDownVisual.Hide(2000f);
                 _raceManager.RaceInPause = false;
             }
-            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.CAUGHT_UP || dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.TOO_SLOW)
+            if (dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.EndRaceWin || dialogChapter.MomentTriggerID == DialogChapter.momentTriggerID.EndRaceLose)
             {
-                // Catch-up and too-slow dialogs end the race, so the prepared end-race popup is
+                // The end-race win and lose dialogs come after the race, so the prepared end-race popup is
                 // shown right after them.
                 Root.PopupManager.ShowPopup(_popupDatEndRace);
             }
@@ -205,9 +169,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             List<CarControllerBase> opponents = _raceManager.GetAICarsController();
             
-            bool modeIs_2vs1 = _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_1v1 || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_1v2 || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_2v1;
-            bool modeIs_CatchUp = _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.CHASE;
-            if (modeIs_2vs1 || modeIs_CatchUp || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DRAG_RACING)
+            bool modeIs_2vs1 = _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.Faceoff || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_1v2 || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_2v1;
+            bool modeIs_CatchUp = _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.CatchUp;
+            if (modeIs_2vs1 || modeIs_CatchUp || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DragRace)
             {
                 _menuRoomIntro = Stage?.World.Root.FindComponent("/raceRelated/MenuRacingRoom:RaceIntro2Room") as MenuRoomComponent;
             }
@@ -288,7 +252,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     _menuRoomIntro.ClipAnimationCamera = "race_intro";
                 }
             }
-            else if (opponents.Count > 0 && (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_1v1 || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_1v2 || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_2v1))
+            else if (opponents.Count > 0 && (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.Faceoff || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_1v2 || _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.FACE_OFF_2v1))
             {
                 dicAlloader.Add(VisualLoaderDefinitions.AnimatedCarLoader, _raceManager.currentConfig.cars.Data.ModelPath);
 
@@ -331,7 +295,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 // clip, e.g. "play_race_intro_faceoff_2opponents".
                 _audioGlobalActorComponent?.StartAction("play_race_intro_faceoff_" + GameMath.Min(3, opponents.Count) + "opponent" + (opponents.Count > 1 ? "s" : ""));
             }
-            else if (opponents.Count > 0 && _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.CHASE)
+            else if (opponents.Count > 0 && _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.CatchUp)
             {
                 dicAlloader.Add(VisualLoaderDefinitions.AnimatedCarLoader, _raceManager.currentConfig.cars.Data.ModelPath);
 
@@ -344,7 +308,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 _menuRoomIntro.ClipAnimationCamera = "race_intro_catch_up_main";
                 SetLoaderAnimCallback(_menuRoomIntro, 0, "race_intro_catch_up_main", _raceManager.GetPlayerCarController().ColorPreset, _raceManager.GetPlayerCarController()?.CarInfo?.Data?.CarID);
             }
-            else if (opponents.Count > 0 && _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DRAG_RACING)
+            else if (opponents.Count > 0 && _raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DragRace)
             {
                 dicAlloader.Add(VisualLoaderDefinitions.AnimatedCarLoader, _raceManager.currentConfig.cars.Data.ModelPath);
 
@@ -468,7 +432,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             // While the start of the race is held back, any popup other than the race-start popup
             // blocks the start screen; during the send-off this is not tracked.
-            if (_raceManager.CurrentPhase != RaceManager.RacingPhase.SendingRacers)
+            if (_raceManager.CurrentPhase != RaceManager.RacingPhase.RacingDialog)
             {
                 _preventStartRace = (data.Type != typeof(PopupRaceStart));
             }
@@ -476,7 +440,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
         private void PopupPostShown(PopupData data)
         {
-            if (_raceManager.CurrentPhase != RaceManager.RacingPhase.SendingRacers)
+            if (_raceManager.CurrentPhase != RaceManager.RacingPhase.RacingDialog)
             {
                 // End popups are only known once shown, so replay and quit handlers are attached
                 // here, and the end popup is kept for later use.
@@ -497,7 +461,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
         private void OnPopupClosed(PopupEventArgs e)
         {
-            if (_raceManager.CurrentPhase != RaceManager.RacingPhase.SendingRacers)
+            if (_raceManager.CurrentPhase != RaceManager.RacingPhase.RacingDialog)
             {
                 // The start is released only when this is the last popup left in the queue; then
                 // both listeners are detached and any start screen that was put off is shown.
@@ -686,7 +650,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 {
                 	// Without slides, the tap tutorial dialog for this race plays if there is one;
                 	// its close handler advances the phase, otherwise the phase advances here.
-                	DialogChapter dialogChapter = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.TAP_QTE).FirstOrDefault();
+                	DialogChapter dialogChapter = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceStart).FirstOrDefault();
 
                     if (dialogChapter != null)
                     {

@@ -8,52 +8,33 @@ using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.VSS;
-using RSG;
 using UserInterface.Bridges;
 using UserInterface.Menus.Racing;
 using UserInterface.Popups;
 using UserInterface.Tutorial;
-using Vector2 = Ixtarex.Engine.UI.Flash.Geom.Vector2;
-using Game.Scripts.Logs;
-using UserInterface.Utils.SafeArea;
-using UserInterface.Menus.Dialog;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.MiniGames.racing.racePanel;
 using Ixtarex.DeltaDNA;
 using Game.Components.Gameplay.Animations;
 using Game.Components.Graphics.MenuRoom;
-using Game.Components.Gameplay.Equipment;
-using Game.Components.Quests;
 using Game.Components.Utils;
 using Game.Data;
 using Game.Components;
-using Game.Components.Core;
 using Game.Components.PlayerProfile;
 using Game.Components.Settings;
 using Game.Data.Racing;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Input = Game.Components.Inputs.Input;
 using Rect = Ixtarex.Engine.UI.Flash.Geom.Rectangle;
 using Vector3 = Ixtarex.Engine.Vector3;
-using Ixtarex.Engine.Animation;
-using Game.Components.Gameplay.MiniGames.racing.AI;
-using Game.Components.Sound;
-using Game.Utils.Extension;
-using UserInterface.Menus.Racing.Components.Tooltips;
-using UserInterface.Themes;
 using UserInterface.Components.Racing;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using UserInterface.Widgets;
 using UserInterface.Menus.EventMenu;
-using Game.Components.Utils.Extensions;
-using Sequence = Ixtarex.Engine.UI.Animation.Sequence;
 using Tween = Ixtarex.Engine.UI.Animation.Tween;
-using UserInterface.Menus.EventMenu.RacingPants;
-using UserInterface.Menus.SpecialEvents.CarEvent;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.IO;
+using RaceEndPopup = UserInterface.Popups.RaceEndPopup;
+using NewRaceEndPopup = UserInterface.Popups.NewRaceEndPopup;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
@@ -121,7 +102,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             
             switch (e.NewPhase)
             {
-                case RaceManager.RacingPhase.CAMERA_RACE_INTRODUCTION:
+                case RaceManager.RacingPhase.RacingStartCutScene:
                     // With autopilot the intro cinematic is skipped and the phase advances at
                     // once. Otherwise the cinematic callbacks are hooked before the intro starts
                     // so a stop or failed start is not missed.
@@ -140,15 +121,15 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     }
                     break;
 
-                case RaceManager.RacingPhase.RACE_INTRODUCTION:
-                    // Car customization is applied here and again at START_GAME. The second call
+                case RaceManager.RacingPhase.RacingDialog:
+                    // Car customization is applied here and again at RacingPostCutScene. The second call
                     // covers runs that skip the intro phases.
                     SetUpRaceCarCustomization();
                     _audioGlobalActorComponent.StartAction("stop_race_intro_all");
-                    // Picks the first dialog for this race tagged as a pre-race intro, on or off
-                    // camera. With no dialog table or no match, the phase advances immediately.
+                    // Picks the first dialog for this race tagged BeginRace, the pre-race intro
+                    // dialog. With no dialog table or no match, the phase advances immediately.
                     var preRaceDialog = _raceManager.RaceInformations.Item1.DialogTablecRef?
-                        .Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && (d.MomentTriggerID == DialogChapter.momentTriggerID.Pre_Race_Intro || d.MomentTriggerID == DialogChapter.momentTriggerID.Pre_Race_Intro_Off_Camera))
+                        .Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.BeginRace)
                         .FirstOrDefault();
                     if (preRaceDialog != null)
                     {
@@ -160,7 +141,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     }
                     break;
 
-                case RaceManager.RacingPhase.START_GAME:
+                case RaceManager.RacingPhase.RacingPostCutScene:
                     _raceManager.RacingCamera.Main = true;
                     SetUpRaceCarCustomization();
                     _introRaceDataDisplayer.Visible = false;
@@ -170,9 +151,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                         _raceManager.GoToNextPhase();
                     break;
 
-                case RaceManager.RacingPhase.MOVE_CAMERA_TO_ICA:
+                case RaceManager.RacingPhase.RacingPreGameplay:
                     if(hudCommand != null)
-                        hudCommand.HideFadeScreen();
+                        hudCommand.HideFadeScreen(hudCommand.FadingTimeDefault);
                     // The gas button's existence marks a drag race, since setupDragRaceHud only
                     // creates it in that mode. The speedometer is therefore only shown here in
                     // drag races.
@@ -190,7 +171,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     }
                     break;
 
-                case RaceManager.RacingPhase.CAMERA_IN_TIGHT:
+                case RaceManager.RacingPhase.RacingTapToStart:
                     _tapMe.Visible = true;
                     if (_autoplayBox != null && !_autoplayBox.Visible)
                     {
@@ -239,21 +220,21 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     }
                     break;
 
-                // The fade screen is hidden again here as well as at MOVE_CAMERA_TO_ICA, in case
+                // The fade screen is hidden again here as well as at RacingPreGameplay, in case
                 // that phase was not reached.
-                case RaceManager.RacingPhase.RACE_BEGIN:
+                case RaceManager.RacingPhase.RacingGameplay:
                     if (hudCommand != null)
-                        hudCommand.HideFadeScreen();
+                        hudCommand.HideFadeScreen(hudCommand.FadingTimeDefault);
                     LaunchCountDown();
                     break;
 
-                case RaceManager.RacingPhase.RACE_END:
+                case RaceManager.RacingPhase.RacingEndCutScene:
                     _menuRoomEnd.ApplyConfiguration();
                     
                     var racingProgression = GameApplication.Instance.World.GetRacingProgression();
-                    // The cutscene clip depends on whether the trophies include RaceWin. A missing
+                    // The cutscene clip depends on whether the trophies include Gold (first place). A missing
                     // progression or config counts as a loss.
-                    string raceResultClip = (racingProgression?.__CurrentRacingConfig != null && racingProgression.__CurrentRacingConfig.raceTrophies.HasFlag(RacingProgression.RaceProg.RaceTrophy.RaceWin)) ? "race_finish" : "race_finish_lose";
+                    string raceResultClip = (racingProgression?.__CurrentRacingConfig != null && racingProgression.__CurrentRacingConfig.raceTrophies.HasFlag(RacingProgression.RaceProg.RaceTrophy.Gold)) ? "race_finish" : "race_finish_lose";
                     
                     _menuRoomEnd.ClipAnimationCamera = raceResultClip;
                     SetLoaderAnimCallback(_menuRoomEnd, 0, raceResultClip, _raceManager.GetPlayerCarController().ColorPreset, _raceManager.GetPlayerCarController()?.CarInfo?.Data?.CarID);
@@ -302,13 +283,13 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         
         /// <summary>
         /// Picks the post-race dialog by trigger id: 2 when the trophies are nonzero and not just
-        /// RaceFinished, otherwise 3. If a dialog is found the popup is built but not shown here,
+        /// Completition, otherwise 3. If a dialog is found the popup is built but not shown here,
         /// so the dialog flow must show _popupDatEndRace.
         /// </summary>
         private void OnCinematicFinished(object sender, EventArgs e)
         {
             var result = _raceManager.RaceInformations.Item1.DialogTablecRef?
-                .Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && (int)d.MomentTriggerID == ((int)_raceManager.Trophies != 0 && _raceManager.Trophies != RacingProgression.RaceProg.RaceTrophy.RaceFinished ? 2 : 3))
+                .Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && (int)d.MomentTriggerID == ((int)_raceManager.Trophies != 0 && _raceManager.Trophies != RacingProgression.RaceProg.RaceTrophy.Completition ? 2 : 3))
                 .FirstOrDefault();
             if (result != null)
             {
@@ -343,21 +324,21 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         /// </summary>
         public void RaceReady()
         {
-            Ixtarex.Engine.PlatformInfo.SafeAreaInsets s = Ixtarex.Engine.PlatformInfo.GetSafeAreaInsets();
+            Ixtarex.Engine.PlatformInfo.SafeAreaInsets s = Ixtarex.Engine.PlatformInfo.SafeArea;
 
             _introRaceDataDisplayer = new IntroRaceDataDisplayer(_raceManager.RaceInformations.Item1, _raceManager.RaceInformations.Item3, _raceManager);
             AddChild(_introRaceDataDisplayer);
             _introRaceDataDisplayer.AnchorBounds = new Rect(0, 0, _introRaceDataDisplayer.Width, _introRaceDataDisplayer.Height);
-            _introRaceDataDisplayer.AnchorReference = AnchorReference.SafeZone;
+            _introRaceDataDisplayer.AnchorReference = AnchorReference.SafeArea;
             _introRaceDataDisplayer.HAnchor = HorizontalAnchor.Center;
-            _introRaceDataDisplayer.VAnchor = VerticalAnchor.Bottom_;
+            _introRaceDataDisplayer.VAnchor = VerticalAnchor.Bottom;
             // Bottom padding of 40 plus the left safe-area inset keeps the panel clear of screen
             // notches.
             _introRaceDataDisplayer.Padding = new Borders(0, 0, 40, s.Left);
             _introRaceDataDisplayer.MouseChildren = _introRaceDataDisplayer.Visible = false;
 
             _tapMe = new RaceTapToStart(_raceManager.RaceInformations.Item3);
-            // Tap-to-start is created non-interactive and hidden. It is shown at CAMERA_IN_TIGHT.
+            // Tap-to-start is created non-interactive and hidden. It is shown at RacingTapToStart.
             _tapMe.MouseEnabled = _tapMe.MouseChildren = false;
             AddChild(_tapMe);
             _tapMe.Visible = false;
@@ -392,7 +373,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 _racingMiniMap.MouseEnabled = _racingMiniMap.MouseChildren = false;
             }            
 
-            Interactions.StateChanged(MenusTypes.HUD_racing, MenuInteractions.MenuStates.Shown);
+            Interactions.StateChanged(MenusTypes.RacingHUD, MenuInteractions.MenuStates.Shown);
 
             setupDragRaceHud();
             // Laps are shown 1-based, so CurrentLap 0 of 3 reads "1/3".

@@ -2,28 +2,18 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.DeltaDNA;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Keyboard;
-using Ixtarex.Engine.Network;
+using static Ixtarex.Engine.Keyboard;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Filters;
-using Ixtarex.Engine.Math;
 using Ixtarex.Util;
 using Game;
-using Game.Components.Gameplay.Drift;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.Replay;
-using Game.Components.Graphics.Cinemachine;
-using Game.Components.Graphics.Lighting.LightTags;
 using Game.Components.Graphics.MenuRoom;
 using Game.Components.Graphics.VFX;
-using Game.Components.Missions;
-using Game.Components.Network;
-using Game.Components.Network.Assets;
 using Game.Components.PlayerProfile;
 using Game.Components.Scene;
 using Game.Components.Settings;
@@ -31,69 +21,30 @@ using Game.Data;
 using Game.Data.Cars;
 using Game.Data.Generic;
 using Game.Data.Generic.Cells;
-using Game.Data.Racing.EnergyMeter;
 using Game.Extensions;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.Flash.Events;
 using Newtonsoft.Json;
 using UserInterface.Components;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Controls.FTUE;
 using UserInterface.Components.Racing;
 using UserInterface.Components.Generic;
-using UserInterface.Events;
-using UserInterface.Extensions.FlashToUnity;
-using UserInterface.Layers;
 using UserInterface.Managers;
-using UserInterface.Menus.GarageGift;
 using UserInterface.Menus.Racing;
 using UserInterface.Menus.Racing.Components;
 using UserInterface.Popups;
 using UserInterface.Popups.NewRaceEndPopup;
 using UserInterface.Prompts;
-using UserInterface.Resources;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Ixtarex.Aspects;
 using Ixtarex.Cinematic.Player;
-using Sequences;
 using System;
 using Ixtarex.Logs;
-using Game.Components.BlueprintShop.Tables;
-using Game.Components.Gameplay.Cinematic;
 using Game.Components.Graphics;
-using Game.Components.Graphics.MenuRoom.SpecialEvents;
-using Game.Data.Cars.Tables;
-using Game.Data.Drift;
-using Game.Data.Racing.Events;
-using Game.Managers;
-using Ixtarex.Engine.Audio;
-using UserInterface.Analytics;
-using UserInterface.AppStrings;
-using UserInterface.Events.Base;
-using UserInterface.Events.ShopEventGifts;
-using UserInterface.Events.Touch;
-using UserInterface.Layers.HUD;
-using UserInterface.Menus.AAA.Intro.TutorialCar;
 using UserInterface.Menus.Garage;
-using UserInterface.Menus.Racing.Camera;
-using UserInterface.Menus.Racing.MissionIDEntryPopup;
-using UserInterface.Menus.SpecialEvents.CinematicSplash;
-using UserInterface.Menus.SpecialEvents.CrewRadio;
-using UserInterface.Menus.SpecialEvents.Racing.RaceOrderTab;
-using UserInterface.Menus.SpecialEvents.RacingSpecialEvent;
-using UserInterface.Popups.NewRaceEndPopup.Model;
-using UserInterface.Menus.SpecialEvents.RacingSpecialEvent.Custom;
-using UserInterface.Menu.SpecialEvents.Racing.BetReward;
-using UserInterface.Menu.SpecialEvents.Racing.LeaderBoardMenu.MissionTab;
-using UserInterface.Menu.SpecialEvents.Racing.Settings;
-using UserInterface.Menu.SpecialEvents.Racing.SuggestionBox;
-using UserInterface.Menus.SpecialEvents.Racing.BossEvent;
-using UserInterface.Menus.SpecialEvents.Racing.EventRewards;
-using UserInterface.Menus.SpecialEvents.RacingAAA;
-using UserInterface.Widgets.RacingSpecialEvent.Model;
+using Game.Data.Cars.Extensions;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
@@ -272,7 +223,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
         private void OnKeyPressed(Key key)
         {
-            if (key == Key.KEY_BACK)
+            if (key == Key.Back)
             {
                 // Back key priority: open prompt first, then popup, then the top menu, and
                 // otherwise a warning that back is disabled.
@@ -378,7 +329,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
             _lastPos = touchEvent.LocalPos;
 
-            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RACING)
+            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingGameplay)
             {
                 // Touching the screen while autopilot drives gives shake feedback instead of
                 // steering.
@@ -388,9 +339,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 }
             }
 
-            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.READY)
+            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingTapToStart)
             {
-                // Tapping during READY skips the pending automatic tap-to-continue so it cannot
+                // Tapping during RacingTapToStart skips the pending automatic tap-to-continue so it cannot
                 // fire a second time.
                 if (_tapMe.Visible)
                 {
@@ -582,7 +533,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 int lastRaceUnlocked = racingProgression.GetLastRaceIndexUnlocked(racingProgression.__CurrentRacingConfig.chapterId);
                 // End
 
-                racingProgression.__CurrentRacingConfig.raceState = RacingProgression.RacingConfig.RaceState.Lost;
+                racingProgression.__CurrentRacingConfig.raceState = RacingProgression.RacingConfig.RaceState.Quit;
                 // A quit counts as a loss: reward is collected with zero and no extra data before
                 // the result is tracked.
                 racingProgression.CollectRaceReward(0, null);
@@ -596,9 +547,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
         private void TrackingRacingResult(Game.Utils.TokenTables.BaseTokenTable costToUnlockRace, RacingProgression racingProgression, int lastRaceUnlocked)
         {
-            // Analytics are only recorded for DAILY and EVENT access modes; any other mode sends
+            // Analytics are only recorded for permanent and special-event access modes; any other mode sends
             // nothing.
-            if (_raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.DAILY || _raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.EVENT)
+            if (_raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.Permanent || _raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.SpecialEvent)
             {
                 var ddnaComp = DDNA.Instance as GameDDNAComponent;
                 int? blueprintBalance = (GameDll.World)?.GetInventoryProfile()?.GetToken(Constants.BLUEPRINT_CURRENCY);
@@ -630,7 +581,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     .AddParam("autoDriveTime", car.CurrentTotalProgress > 0 ? car.TotalProgressWithAutoPilotActived / car.CurrentTotalProgress : 0f);
                 // Event races also carry the event currency balances; these params may be null
                 // when the inventory profile is missing.
-                if (_raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.EVENT)
+                if (_raceManager.RacingModeRules.racingAccess == RacingProgression.RacingAccess.SpecialEvent)
                 {
                     var inventory = (GameDll.World)?.GetInventoryProfile();
                     int? energyBalance = inventory?.GetToken(Constants.CURRENCYID_FUEL);

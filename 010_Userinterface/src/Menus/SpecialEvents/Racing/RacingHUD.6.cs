@@ -6,10 +6,7 @@ using System.Collections.Concurrent;
 
 using Ixtarex.Atlas;
 using Ixtarex.VSS;
-using Ixtarex.VSSFramework;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.Task;
 
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -28,19 +25,15 @@ using Game.Components.Graphics._3D;
 using Game.Data.Racing;
 using Game.Components.PlayerProfile;
 using Ixtarex.Sequences;
-using Game.Components.AI;
 using Game.Components.Utils;
 using UserInterface.Controls;
 using System.Collections;
 using Ixtarex.Aspects;
 using EngineOnline;
 using EngineOnline.Engine;
-using UserInterface.Helpers;
 using Ixtarex.Util;
 using System.IO.Pipes;
 using UserInterface.Popups.NewRaceEndPopup;
-using ixtarex.inject.user;
-using Tasks;
 using static Game.Components.Gameplay.MiniGames.racing.RaceManager;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
@@ -209,7 +202,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _buttonPause.Visible = true;
             _footer.Visible = true;
             // Drag races have no autoplay, so the box stays hidden there.
-            if (_autoplayBox != null && _raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRAG_RACE)
+            if (_autoplayBox != null && _raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DragRace)
             {
                 _autoplayBox.Visible = true;
             }
@@ -220,7 +213,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             {
                 if (_gameSettings.SavedSettings.IsPedalRight)
                 {
-                    _pedalAssetRight.Visible = (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRAG_RACE) && (!_autopilotActivated || (_raceManager.RaceInformations.Item3 != null && !_raceManager.RaceInformations.Item3.AutoDriveEnabled));
+                    _pedalAssetRight.Visible = (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DragRace) && (!_autopilotActivated || (_raceManager.RaceInformations.Item3 != null && !_raceManager.RaceInformations.Item3.AutoDriveEnabled));
                     if (_pedalAssetRight.Visible)
                         _pedalAssetRight.AnimateIn();
                     _pedalAssetLeft.Visible = false;
@@ -228,7 +221,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 else
                 {
                     _pedalAssetRight.Visible = false;
-                    _pedalAssetLeft.Visible = (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRAG_RACE) && (!_autopilotActivated || (_raceManager.RaceInformations.Item3 != null && !_raceManager.RaceInformations.Item3.AutoDriveEnabled));
+                    _pedalAssetLeft.Visible = (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DragRace) && (!_autopilotActivated || (_raceManager.RaceInformations.Item3 != null && !_raceManager.RaceInformations.Item3.AutoDriveEnabled));
                     if (_pedalAssetLeft.Visible)
                         _pedalAssetLeft.AnimateIn();
                 }
@@ -288,19 +281,19 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             }
             // In a drag race the start is graded by the last gear state: great is green, good is
             // light green, and any other state counts as a missed start in red, shown for 2000 ms.
-            if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DRAG_RACE)
+            if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DragRace)
             {
                 Game.Components.Gameplay.MiniGames.racing.CarControllerBase ply = _raceManager.GetPlayerCarController();
                 Color32 shiftColor = ply.CarRMPEngine.LastGearStateChanged switch
                 {
-                    CarEngineV2.GearState.GREAT_SHIFT => Color32.FromARGB(0xFF00FF00),
-                    CarEngineV2.GearState.GOOD_SHIFT => Color32.FromARGB(0xFF88F7B2),
+                    CarEngineV2.GearState.GreatShiftUpZone => Color32.FromARGB(0xFF00FF00),
+                    CarEngineV2.GearState.GoodShiftUpZone => Color32.FromARGB(0xFF88F7B2),
                     _ => Color32.FromARGB(0xFFFF0000)
                 };
                 string shiftText = ply.CarRMPEngine.LastGearStateChanged switch
                 {
-                    CarEngineV2.GearState.GREAT_SHIFT => LocStringExtensions.LocString("race.GreatStart"),
-                    CarEngineV2.GearState.GOOD_SHIFT => LocStringExtensions.LocString("race.GoodStart"),
+                    CarEngineV2.GearState.GreatShiftUpZone => LocStringExtensions.LocString("race.GreatStart"),
+                    CarEngineV2.GearState.GoodShiftUpZone => LocStringExtensions.LocString("race.GoodStart"),
                     _ => LocStringExtensions.LocString("race.MissStart")
                 };
 
@@ -322,25 +315,25 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         void OnActionNeeded(object sender, CarControllerBase.ActionNeededEventArgs e)
         {
             // Driving hints are skipped in drag races and while the HUD is hidden by autopilot.
-            if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRAG_RACE && _hudVisible)
+            if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DragRace && _hudVisible)
             {
                 switch (e.action)
                 {
-                    case CarControllerBase.ActionNeededEventArgs.Action.NONE:
+                    case CarControllerBase.ActionNeededEventArgs.Action.Nothing:
                         _brakeVisual.Hide(350f);
                         _slowDownVisual.Hide(350f);
                         _accelerateVisual.Hide(350f);
                         _pedalAssetLeft.SetAnimHighLigth(false);
                         _pedalAssetRight.SetAnimHighLigth(false);
                         break;
-                    case CarControllerBase.ActionNeededEventArgs.Action.ACCELERATE:
+                    case CarControllerBase.ActionNeededEventArgs.Action.Accelerate:
                         _slowDownVisual.Hide(350f);
                         _brakeVisual.Hide(350f);
                         _accelerateVisual.Show();
                         _pedalAssetLeft.SetAnimHighLigth(true);
                         _pedalAssetRight.SetAnimHighLigth(true);
                         break;
-                    case CarControllerBase.ActionNeededEventArgs.Action.SLOW_DOWN:
+                    case CarControllerBase.ActionNeededEventArgs.Action.SlowDown:
                         // Each tutorial dialog plays once per HUD instance. The race is paused
                         // only when a matching dialog is found for this race and moment; otherwise
                         // the flag is still set, so no lookup happens again.
@@ -348,7 +341,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                         {
                             _tutoRaceSlowDownShown = true;
 
-                            DialogChapter chap = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.PLAYER_SLOWDOWN).FirstOrDefault();
+                            DialogChapter chap = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceSlowDown).FirstOrDefault();
                             if (chap != null)
                             {
                                 _dialogManager.LoadNewChapterDialog(Root, chap);
@@ -360,14 +353,14 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                             }
                         }
                         break;
-                    case CarControllerBase.ActionNeededEventArgs.Action.BRAKE:
+                    case CarControllerBase.ActionNeededEventArgs.Action.Brake:
                         // Unlike slow-down, the brake hint is shown even when the tutorial dialog
                         // opens.
                         if (!_tutoRaceBrakeShown)
                         {
                             _tutoRaceBrakeShown = true;
 
-                            DialogChapter chap = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.PLAYER_BRAKE).FirstOrDefault();
+                            DialogChapter chap = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceBrake).FirstOrDefault();
                             if (chap != null)
                             {
                                 _dialogManager.LoadNewChapterDialog(Root, chap);
@@ -389,9 +382,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             // Turn and time feedback is muted only when autopilot is both activated and allowed.
             if (_autopilotActivated && _canAutopilot) return;
 
-            if (e.State == CarControllerBase.PerfectTurnEventArgs.perfectTurn.PERFECT)
+            if (e.State == CarControllerBase.PerfectTurnEventArgs.perfectTurn.perfect)
                 _raceTrackTextAnim.StartAnim("PerfectTurn");
-            else if (e.State == CarControllerBase.PerfectTurnEventArgs.perfectTurn.GOOD)
+            else if (e.State == CarControllerBase.PerfectTurnEventArgs.perfectTurn.good)
                 _raceTrackTextAnim.StartAnim("GoodTurn");
         }
 
@@ -426,19 +419,19 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             // Shift grading text appears only on upshifts in drag races. The gear sound plays on
             // every shift, but only between the race start and its finish.
-            if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DRAG_RACE)
+            if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DragRace)
             {
                 if (e.upShift)
                 {
                     switch (e.gearState)
                     {
-                        case CarEngineV2.GearState.GOOD_SHIFT:
+                        case CarEngineV2.GearState.GoodShiftUpZone:
                             _raceTrackTextAnim.StartAnim(LocStringExtensions.LocString("race.GoodShift"), false, Color32.FromARGB(0xFF00FF00));
                             break;
-                        case CarEngineV2.GearState.GREAT_SHIFT:
+                        case CarEngineV2.GearState.GreatShiftUpZone:
                             _raceTrackTextAnim.StartAnim(LocStringExtensions.LocString("race.GreatShift"), false, Color32.FromARGB(0xFF88F7B2));
                             break;
-                        case CarEngineV2.GearState.BAD_SHIFT:
+                        case CarEngineV2.GearState.BadShiftZone:
                             _raceTrackTextAnim.StartAnim(LocStringExtensions.LocString("race.BadShift"), false, Color32.FromARGB(0xFFFF0000));
                             break;
                     }
@@ -539,7 +532,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 _gearUpImg.Visible = false;
             }
 
-            if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DRAG_RACE)
+            if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DragRace)
             {
                 if (_speedometer != null)
                 {
@@ -554,7 +547,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 {
                     _raceManager.SetupDragRaceOpponent(playerCtrl.currentRaceIdx);
                     playerCtrl.ReInit();
-                    _raceManager.ResetToPhase(RacingPhase.DRAG_RACE);
+                    _raceManager.ResetToPhase(RacingPhase.RacingPreGameplay);
                     RaceReady();
                     return;
                 }
@@ -586,7 +579,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     ?.GetChildByName("CarModel", false);
             // The fade is lifted and player LOD batching added only after customization finishes,
             // so the car is not seen before it has been painted.
-            carObj?.SetupCarCustomization(_raceManager.GetPlayerCarController().CarId, true, new Action(() =>
+            if (carObj != null) Stage.World.GetCustomizationProfile()?.ApplyAllCustomization(_raceManager.GetPlayerCarController().CarId, carObj, true, new Action(() =>
             {
                 Stage.World.GetGlobalComponent<HUDCommandComponent>()?.HideFadeScreen(0f);
                 carObj.GetOrAddComponent<VehicleLod3UnitBatchingComponent>();
@@ -621,7 +614,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 }
 
                 //Lod & Ghost 
-                if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRAG_RACE && _raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRIFT_RACE)
+                if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DragRace && _raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.DRIFT_RACE)
                 {
                     GameObject carObjAi = item.GameObject.GetChildByName("CarRot", false)
                         ?.GetChildByName("CarModel", false);

@@ -2,30 +2,17 @@ using Game;
 using Game.Components;
 using Game.Components.Gameplay.Animations;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Generics;
 using Game.Components.Graphics.MenuRoom;
-using Game.Components.Popup;
 using Game.Components.Settings;
-using Game.Consts;
-using Game.Consts.DialogConsts;
-using Game.Consts.GameModes;
 using Game.Data;
 using Game.Data.Generic.Cells;
 using Game.Data.Racing;
-using Game.Defines;
-using Game.Engines.Events;
-using Game.Network;
 using Game.Utils;
 using Game.Utils.Extensions;
+using Game.Components.PlayerProfile;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Geometry;
-using Ixtarex.Engine.InputSystem;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.Mesh;
-using Ixtarex.Engine.Render;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Animation;
-using Ixtarex.Engine.UI.Animation.Ease;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Diagnostics;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -34,30 +21,24 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.VSS;
-using Ixtarex.VSS.CDH;
-using NLog.Targets;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using UI.Controls.Racing;
 using UserInterface.Animations;
 using UserInterface.Components;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Racing;
-using UserInterface.Consts;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using UserInterface.Menus;
-using UserInterface.Menus.GameMenus;
 using UserInterface.Menus.Racing.Components;
 using UserInterface.Popups;
 using UserInterface.Popups.NewRaceEndPopup;
-using UserInterface.Situationnal.Racing;
-using UserInterface.Situationnal.Racing.CustomWidgets;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using static Game.Components.Gameplay.MiniGames.racing.CarEngineV2;
+using UserInterface.Menus.Racing;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
@@ -74,7 +55,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             // then the field is cleared.
             if (_setMenuRoomCustomization != null)
             {
-                _setMenuRoomCustomization.SetupCarCustomization(_raceManager.currentConfig.cars.Data.Id);
+                Stage.World.GetCustomizationProfile()?.ApplyAllCustomization(_raceManager.currentConfig.cars.Data.Id, _setMenuRoomCustomization);
                 _setMenuRoomCustomization = null;
             }
 
@@ -85,7 +66,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 _startScreenTask = null;
                 //search for a start race screen dialog chapter
 
-                DialogChapter c = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.START_RACE_SCREEN).FirstOrDefault();
+                DialogChapter c = _raceManager.RaceInformations.Item1.DialogTablecRef?.Where(d => d.RaceID == _raceManager.RaceInformations.Item3.RaceID && d.MomentTriggerID == DialogChapter.momentTriggerID.TutorialRaceStart).FirstOrDefault();
                 // When no start-screen dialog chapter matches this race, the phase is advanced
                 // directly. Without that step, the race would wait on a dialog that never opens.
                 if (c != null)
@@ -136,7 +117,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.CarZone)
                     {
                         _timeObject = Time.FromMilliseconds(time);
-                        _timeBoxLabel.Text = _timeObject.GetMachineTimer(TextUtilities.TimeType.Minutes);
+                        _timeBoxLabel.Text = TextUtilities.GetMachineTimer(_timeObject, TextUtilities.TimeType.Minutes);
                     }
                     else
                     {
@@ -188,11 +169,11 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     // above guard it with ?. and fall back to 0.
                     GearState g = engine.GetGearState();
                     // _lastGearState2 only drives the shift-zone display. It is updated only
-                    // during the Race or DragRaceGo phases, so a change seen in another phase is
-                    // applied again once one of those phases begins.
+                    // during the RacingGameplay phase, so a change seen in another phase is
+                    // applied again once that phase begins.
                     if (_lastGearState2 != g)
                     {
-                        if ((_raceManager.CurrentPhase == RaceManager.RacingPhase.Race || _raceManager.CurrentPhase == RaceManager.RacingPhase.DragRaceGo))
+                        if ((_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingGameplay))
                         {
                             // change zone display and update color LEDs
                             if (engine.RangeRPMToShiftTonextGear.Count >= 3)
@@ -213,7 +194,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 // Update DragRace informations
                 if (_raceManager.RacingModeRules.racingMode == RacingProgression.RacingMode.DragRace && engine != null && !_raceManager.RaceFinished)
                 {
-                    if (_raceManager.CurrentPhase == RaceManager.RacingPhase.DragRaceGo && _raceManager.RaceStarted)
+                    if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingGameplay && _raceManager.RaceStarted)
                     {
                         // Once the player's race time passes 4000 ms, the floating name labels are
                         // removed. The Count check makes this run once, because both lists are
@@ -255,17 +236,17 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                             if (_gearUpImg != null)
                             {
                                 // GearState is tested as bit flags. The order sets priority:
-                                // over_max or good_shift gives green, which outranks mistake,
-                                // which outranks too_late.
-                                if ((currentState & CarEngineV2.GearState.over_max) != 0 || (currentState & CarEngineV2.GearState.good_shift) != 0)
+                                // a great or good shift zone gives green, which outranks a bad shift zone,
+                                // which outranks over speed (too late to shift up).
+                                if ((currentState & CarEngineV2.GearState.GreatShiftUpZone) != 0 || (currentState & CarEngineV2.GearState.GoodShiftUpZone) != 0)
                                 {
                                     _gearUpImg.Tint(0xFF00, 75); // green
                                 }
-                                else if ((currentState & CarEngineV2.GearState.mistake) != 0) // a bit dark green for mistake
+                                else if ((currentState & CarEngineV2.GearState.BadShiftZone) != 0) // a bit dark green for mistake
                                 {
                                     _gearUpImg.Tint(0x88F7B2, 75); // dark green
                                 }
-                                else if ((currentState & CarEngineV2.GearState.too_late) != 0) // red
+                                else if ((currentState & CarEngineV2.GearState.OverSpeedNeedGearUp) != 0) // red
                                 {
                                     _gearUpImg.Tint(0xFF0000, 75);
                                 }
@@ -277,7 +258,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
                             if (_gearDownImg != null)
                             {
-                                if ((currentState & CarEngineV2.GearState.too_early) != 0)
+                                if ((currentState & CarEngineV2.GearState.UnderSpeedNeedGearDown) != 0)
                                 {
                                     _gearDownImg.Tint(0xFF00, 75); // green
                                 }
@@ -420,9 +401,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     TextColor = 0xFFFFFF,
                     Multiline = true,
                     WordWrap = false,
-                    Align = TextFormatAlign.CENTER,
-                    VAlign = TextFormatVAlign.CENTER,
-                    AntiSpillType = AntiSpillType.NONE,
+                    Align = TextFormatAlign.Center,
+                    VAlign = TextFormatVAlign.Center,
+                    AntiSpillType = AntiSpillType.None,
                     Width = 200,
                     Height = 200,
                     Filters = UserInterface.Config.TextColors.BlackShadowRace,
@@ -437,7 +418,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     //Insert a space to attempt to fix mirroring 
                     text.Text = text.Text.Insert(7, " ");
                 }
-                text.BlendMode = BlendMode.NORMAL;
+                text.BlendMode = Ixtarex.Engine.UI.Flash.Display.BlendMode.Normal;
                 container.AddChild(text);
 
                 // The bitmap is 250x250 while the text container is 200x200, so the text is drawn
@@ -464,8 +445,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
                         // Billboard
                         BillboardComponent tempBillboardComponent = billboard.AddComponent<BillboardComponent>();
-                        tempBillboardComponent.Type = BillboardComponent.TypeEnum.CYLINDRICAL;
-                        tempBillboardComponent.Orientation = BillboardOrientation.FRONT;
+                        tempBillboardComponent.Type = BillboardComponent.TypeEnum.UpOnly;
+                        tempBillboardComponent.Orientation = BillboardOrientation.TowardCamera;
                         // A cylindrical billboard turns only around the vertical axis, so the
                         // label stays upright while it faces the camera.
                         tempBillboardComponent.Front = new Vector3(-1, 0, -1);
@@ -495,7 +476,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             // A nonzero level passes the value one indirection level down, instead of assigning a
             // field here.
-            if (level != 0) new Ixtarex.Aspects.IndirectionFastAccess().SetFastValue(this, token, level - 1, value);
+            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             else switch (token)
                 {
                     case 86:

@@ -1,34 +1,13 @@
-using Game.Cinematics;
-using Game.Customizations;
 using Game.Data;
 using Ixtarex.Cinematic;
-using Ixtarex.Common;
 using Ixtarex.DeltaDNA;
-using Ixtarex.Engine.Animations.Tweening;
-using Ixtarex.Engine.Animations.Tweening.Easing;
-using Ixtarex.Engine.GlobalActors;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.UI.Assets.Unity;
 using Ixtarex.Engine.UI.Flash.Display;
-using Ixtarex.Engine.UI.Flash.Display.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI;
-using Ixtarex.Engine.UI.Assets;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
-using Impl.X2JScore;
-using Polenter.Serialization.Advanced;
-using UnityEngine;
 using UserInterface.Assets;
 using UserInterface.Controls;
-using UserInterface.Effects.GenericPopupAssistor;
-using UserInterface.Effects.GenericTooltipAssistor.Customizations;
-using UserInterface.Generic;
-using UserInterface.Generic.GenericPopup;
-using UserInterface.Menus.SpecialEvents.Common;
-using UserInterface.Tweening.Displays;
-using UserInterface.VirtualCurrencies;
-using Display = Game.Events.Event.Display;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {

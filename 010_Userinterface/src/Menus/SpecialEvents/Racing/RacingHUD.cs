@@ -4,53 +4,32 @@ using System.Linq;
 using System.Resources;
 using System.Threading.Tasks;
 
-using Ixtarex.Attributes;
-using Ixtarex.Browser.Social;
 using Ixtarex.Cinematic.Player;
-using Ixtarex.Data;
-using Ixtarex.Data.ABManager;
-using Ixtarex.Data.Racing;
-using Ixtarex.Debugging;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Math;
-using Ixtarex.Engine.Rendering;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.EventSystems;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Image;
 using Ixtarex.Engine.UI.Layout;
-using Ixtarex.Engine.UI.Shaders.Controls;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.Utilities;
-using Ixtarex.I18N;
-using Ixtarex.Tencent;
 using Ixtarex.Util;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Ixtarex.VSS;
 using Newtonsoft.Json;
-using UserInterface.Events;
-using EngineOnline.Data;
 using UserInterface.Controls;
-using UserInterface.Data.MiniGameEvents;
-using UserInterface.Menus.HeadQuarters;
 using UserInterface.Menus.Racing.Components;
 using UserInterface.Menus.SpecialEvents.Racing;
-using UserInterface.Menus.SpecialEvents.Racing.CustomizationMatch;
 using UserInterface.Managers;
 using UserInterface.Popups;
 using UserInterface.Utilities;
 using Game.Data.MiniGameEvents;
 using Game.Utils.Extensions;
-using Game.Data.Racing.Protobuf;
 using Game.Data;
 
 using MiniGameComponent = Game.Components.Gameplay.MiniGames.MiniGameComponent;
 using CinematicManager = Game.Components.Gameplay.Animations.CinematicManager;
 
-using Game.Components.Analytics;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.Settings;
 using Game;
@@ -59,22 +38,12 @@ using UserInterface.Widgets;
 using UserInterface.Menus.Racing;
 using UserInterface.Components.Generic;
 using Ixtarex.Firebase.DynamicLinks;
-using UserInterface.Components.FirebaseDL;
 using Game.Data.MiniGameEvents.Extensions;
-using Game.Data.MiniGameEvents.FaceOff.Protobuf;
 using Game.Components.Gameplay.MiniGames.Events;
-using Ixtarex.Engine.Utils.Rendering;
 using Game.Components.Graphics.MenuRoom;
-using Game.Data.MiniGameEvents.Racing.Memory.Protobuf;
 using Ixtarex.Aspects;
-using Ixtarex.Data.Customization;
-using Game.Components.Customization;
-using Ixtarex.Data.MiniGameEvents.Racing.Memory;
 using UserInterface.Animations;
-using Game.Data.MiniGameEvents.Racing.Protobuf;
 using UserInterface.Popups.NewRaceEndPopup;
-using Ixtarex.VSS.Music.Ext;
-using UserInterface.Managers.AnimationManager;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
@@ -93,7 +62,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             {
                 _timeLabelTint = value;
 
-                Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(_labelContainer, 0x79F970, _timeLabelTint);
+                UserInterface.Utilities.Colorize.Tint(_labelContainer, 0x79F970, _timeLabelTint);
             }
         }
 
@@ -159,8 +128,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
         #region race logic
 
-        private CarEngineV2.GearState _lastGearState = CarEngineV2.GearState.Null;
-        private CarEngineV2.GearState _lastGearState2 = CarEngineV2.GearState.Null;
+        private CarEngineV2.GearState _lastGearState = CarEngineV2.GearState.Invalid;
+        private CarEngineV2.GearState _lastGearState2 = CarEngineV2.GearState.Invalid;
         private int _lastStateAccBoost = -1;
 
         private LoaderData[] _carRootLoaderData = new LoaderData[4];
@@ -410,7 +379,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             // This dereferences _menuRoomEnd without a null check even though the lookup above
             // uses null-conditional access, so Init needs the RaceEndRoom object to exist in the
             // scene.
-            _cinematicManager = ((Component)_menuRoomEnd).GameObject.Parent.FindComponent<CinematicManager>(Game.Utils.Extensions.GameExt.FindDirection.Sibling);
+            _cinematicManager = ((Component)_menuRoomEnd).GameObject.Parent.FindComponent<CinematicManager>(Game.Utils.Extensions.GameExt.FindDirection.Down);
 
             _audioGlobalActorComponent = Stage.World.GetGlobalComponent<AudioGlobalActorComponent>();
 
@@ -431,7 +400,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _buttonPause = MenuUtils.CreatePauseButton(184f);
             Root.LayerPopUps.AddChild(_buttonPause);
             _buttonPause.TouchTap += OnPause;
-            _buttonPause.AnchorReference = AnchorReference.WindowReferenceRoot;
+            _buttonPause.AnchorReference = AnchorReference.Parent;
             _buttonPause.HAnchor = HorizontalAnchor.Left;
             _buttonPause.VAnchor = VerticalAnchor.Top;
             _buttonPause.Visible = false;
@@ -576,8 +545,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             Root.UITouchManager.CallOnTouchBegin(new Ixtarex.Engine.Vector2());
 
             // This reads _raceManager before the null check below, and _tapMe must already exist
-            // whenever the phase is WaitingToContinue.
-            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.WaitingToContinue)
+            // whenever the phase is RacingTapToStart.
+            if (_raceManager.CurrentPhase == RaceManager.RacingPhase.RacingTapToStart)
             {
                 _tapMe.OnTapToContinue();
             }

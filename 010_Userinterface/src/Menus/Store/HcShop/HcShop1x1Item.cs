@@ -1,5 +1,4 @@
 using Game.Components.CRM;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Flash.Display;
 
 namespace UserInterface.Menus.Store.HcShop

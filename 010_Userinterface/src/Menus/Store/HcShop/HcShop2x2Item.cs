@@ -1,6 +1,5 @@
 using System;
 using Game.Components.CRM;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Flash.Display;
 
 namespace UserInterface.Menus.Store.HcShop

@@ -2,27 +2,21 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Game.Components.CRM;
-using Game.Components.InGameStore;
-using Game.GameDll;
+using static Game.GameDll;
 using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
-using Ixtarex.Engine.UI.Layouts;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.VSSFramework.Logger;
 using UserInterface.Controls;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using UserInterface.Utilities;
-using UserInterface.Menus.Store.StarterPackModal;
-using Game.Services;
-using Grease;
-using Grease.Services;
-
+using Ixtarex.Aspects;
 using Game.Data.Extensions;
+using Game;
 
 namespace UserInterface.Menus.Store.HcShop
 {
@@ -215,7 +209,7 @@ namespace UserInterface.Menus.Store.HcShop
 
             if (_data.HasPromo())
             {
-                if (_data.HasQuantityPromo() && _data.HasPricePromo())
+                if (_data.HasQuantityPromo(0) && _data.HasPricePromo())
                 {
                     // Combined promo: the old price is spread over the old quantity, then scaled
                     // to the new quantity, and the current price is compared against that. For
@@ -234,7 +228,7 @@ namespace UserInterface.Menus.Store.HcShop
                     // percentage. For example, -0.25 shows as 25.
                     _promoLabel.Text = "menu.PERCENT_OFF".LocString(Math.Round(-_data.Pricing.Variation.Value * 100));
                 }
-                else if (_data.HasQuantityPromo())
+                else if (_data.HasQuantityPromo(0))
                 {
                     // The bonus is a share of the new quantity, not of the old one. For example,
                     // going from 100 to 125 shows 20% more, not 25%.

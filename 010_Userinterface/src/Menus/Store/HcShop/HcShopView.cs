@@ -10,15 +10,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Math = System.Math;
-using UserInterface.Menus.HUD.CurrencyTray;
 using UserInterface.Menus.Store;
 using static Game.Components.PlayerProfile.PlayerProfileComponent;
 using static UserInterface.Menus.Store.HcShop.HcShopBaseItem;
 
 namespace UserInterface.Menus.Store.HcShop
 {
-    [UIAsset(LayoutPath = "Menus/UITemplates/hc_shop/hc_shop_view_template.ui")]
-    [UIDesigner(UIDesignerAttribute.UIType.SubElement)]
+    [UIAsset("Menus/UITemplates/hc_shop/hc_shop_view_template.ui")]
+    [UIDesigner]
     class HcShopView : BaseBundle
     {
         /// <summary>

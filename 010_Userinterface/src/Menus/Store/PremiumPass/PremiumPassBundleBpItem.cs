@@ -2,17 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixtarex.Aspects;
-using Ixtarex.Engine.ResourceHandling;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 
 using Game;
 using Game.Components.CRM;
-using Game.Components.PlayerProfile.GameRewardCalendarComponent;
+using static Game.Components.PlayerProfile.GameRewardCalendarComponent;
 using Game.Data.Extensions;
 using Game.Utils;
-using Game.Utils.Timers;
 
 using UserInterface.Controls;
 

@@ -7,7 +7,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 
 using Game.Components.CRM;
-using Game.Components.PlayerProfile.GameRewardCalendarComponent;
+using static Game.Components.PlayerProfile.GameRewardCalendarComponent;
 using Game.Data.Extensions;
 using Game.Utils;
 

@@ -2,12 +2,10 @@ using Game;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Utils;
-using Game.Utils.Timers;
 
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Controls;
-using UserInterface.Models;
 
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;

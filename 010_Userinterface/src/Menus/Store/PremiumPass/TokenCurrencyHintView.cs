@@ -1,17 +1,14 @@
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Log;
-using Ixtarex.Platform;
+using static Ixtarex.Log;
 using Ixtarex.Util;
-using Ixtarex.Vssf.Client.Scene;
 using Game.Data;
 using Game.Utils;
 
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Controls;
-using UserInterface.Menus.Loader;
 
 namespace UserInterface.Menus.Store.PremiumPass
 {
@@ -47,13 +44,13 @@ namespace UserInterface.Menus.Store.PremiumPass
             // Token types not listed here leave the bitmap showing whatever image it held before.
             switch (token.HardcodeType)
             {
-                case Token.EHardcodeType.EH_COIN:
+                case Token.EHardcodeType.SoftCurrency:
                     _currencyBitmap.Img = "Menus/assets/png/" + Assets.currencies.icon_coin;
                     break;
-                case Token.EHardcodeType.EH_CASH:
+                case Token.EHardcodeType.HardCurrency:
                     _currencyBitmap.Img = "Menus/assets/png/" + Assets.currencies.icon_gem;
                     break;
-                case Token.EHardcodeType.EH_BATTLE_PASS_POINTS:
+                case Token.EHardcodeType.BPCurrency:
                     _currencyBitmap.Img = "Menus/assets/png/" + Assets.tokens.token_currency_bpcurrency;
                     break;
                 case Token.EHardcodeType.EH_RACE_TOKEN:

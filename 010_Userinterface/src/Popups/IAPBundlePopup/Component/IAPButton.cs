@@ -523,7 +523,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 // The badge is anchored to the bottom-right of the button's own size.
                 // NotificationPadding, which defaults to (-15, -10, 0, 0), then offsets it from
                 // that corner.
-                notification.AnchorReference = AnchorReference.ParentSize;
+                notification.AnchorReference = AnchorReference.Parent;
                 notification.VAnchor = VerticalAnchor.Bottom;
                 notification.HAnchor = HorizontalAnchor.Right;
                 notification.Visible = false;

@@ -2,7 +2,6 @@ using System;
 
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Managers.IAP;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -10,7 +9,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 
-using UserInterface.Popups.IAPBundlePopup.Content;
 
 
 namespace UserInterface.Popups.IAPBundlePopup.Component
@@ -84,7 +82,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			Content.AnchorBounds = AnchorBounds;
 
 			_rowLayout = new VerticalLayout();
-			_rowLayout.HAnchor = HorizontalAnchor.MIDDLE;
+			_rowLayout.HAnchor = HorizontalAnchor.Center;
 			_rowLayout.VAnchor = VerticalAnchor.MIDDLE;
 			_rowLayout.Container = Content;
 			

@@ -10,8 +10,6 @@ using Game.Utils;
 using Events = Ixtarex.Engine.UI.Flash.Events;
 using UserInterface.Controls;
 using Ixtarex.Engine.UI.Controls;
-using UserInterface.Core.Components;
-using UserInterface.Components.Misc;
 
 namespace UserInterface.Popups.IAPBundlePopup.Component
 {
@@ -147,7 +145,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             _tokenData = tokenData;
 
             // Only one of the icon or the blueprint card is visible at a time.
-            if (_tokenData.Type == Token.EType.BLUEPRINT)
+            if (_tokenData.Type == Token.EType.Blueprint)
             {
                 _tokenIco.Visible = false;
                 _blueprintAsset.Visible = true;
@@ -158,7 +156,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 _tokenIco.Visible = true;
                 _blueprintAsset.Visible = false;
 
-                if (_tokenData.Type == Token.EType.BUILDING)
+                if (_tokenData.Type == Token.EType.Buildings)
                 {
                     var building = _tokenData.ToBuilding();
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Game.Data;
-using Game.Session;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
@@ -12,7 +11,6 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Logs;
-using Settings;
 using UserInterface.Managers;
 using UserInterface.Utilities;
 namespace UserInterface.Popups.IAPBundlePopup.Component
@@ -203,8 +201,8 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 
             // setup layouts
             _itemLayout = new HorizontalLayout();
-            _itemLayout.HAnchor = HorizontalAnchor.AnchorCenter;
-            _itemLayout.VAnchor = VerticalAnchor.AnchorMiddle;
+            _itemLayout.HAnchor = HorizontalAnchor.Center;
+            _itemLayout.VAnchor = VerticalAnchor.Center;
             // The layout must be attached to the content before FakeItems is set, because the
             // sample items are added to that container.
             _itemLayout.Container = Content;
@@ -259,7 +257,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
         {
             if (level != 0)
             {
-                base.SetFastValue(token, level - 1, value);
+                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             }
             else switch (token)
                 {
@@ -286,7 +284,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.GetFastValue(token, level - 1);
+                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             switch (token)
             {
                 case 1: return OnWeightChange;

@@ -5,10 +5,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Util;
-using Ixtarex.Engine.Managers;
-using Game.State.Components.Proxy;
-using UserInterface.Core.Interface.Items;
-using Game.State;
 using System.Linq;
 using Game.Data.SemEvents;
 
@@ -71,7 +67,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 }
                 // When align is false the row keeps its current positions.
                 if(align)
-                    ((layouts[i] as Control).UpdateLayout());
+                    (layouts[i] as Control).UpdateLayout();
             }
         }
 
@@ -115,7 +111,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                         v = ((layouts[i] as IAPTokenHorizontalLayout)?.Children[j] as IAPTokenView);
                 }
 
-                ((layouts[i] as Control).UpdateLayout());
+                (layouts[i] as Control).UpdateLayout();
             }
         }
 

@@ -1,5 +1,4 @@
 using Ixtarex.Aspects;
-using Ixtarex.Engine.Math;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Game;
 using Game.Data;
@@ -13,7 +12,6 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Game.Components.PlayerProfile;
 using UserInterface.Utilities;
-using UserInterface.Components.FTUE;
 using UserInterface.Controls;
 
 namespace UserInterface.Popups.IAPBundlePopup.Component
@@ -201,7 +199,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                     // production icon.
                     icoPath= bui.DraggableShopImagePath;
                 }
-                if (_fancyDisplay && token.Type == Token.EType.Hard)
+                if (_fancyDisplay && token.Type == Token.EType.Currency)
                 {
                     // Hard currency gets an image chosen by amount. This overrides the building
                     // image as well.
@@ -224,9 +222,9 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             }
 
             if (HasX == true)
-                label.Text = "X" + quantity.FormatNumber(10, 2, 1);
+                label.Text = "X" + TextUtilities.FormatNumber(quantity, 10, 2, 1);
             else
-                label.Text = quantity.FormatNumber(10, 2, 1);
+                label.Text = TextUtilities.FormatNumber(quantity, 10, 2, 1);
             AlignText();
             StartAnimation();
         }

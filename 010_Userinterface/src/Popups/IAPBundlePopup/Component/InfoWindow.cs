@@ -2,22 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Game.Callbacks;
 using Game.Components;
 using Game.Components.CRM;
 using Game.Components.PlayerProfile;
-using Game.Components.ServerStatus;
-using Game.Controller;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Data.Generic;
 using Game.Data.Misc;
-using Game.Prototype;
-using Game.Struct;
 using Game.Utils;
 using Ixtarex.Engine;
-using Ixtarex.Engine.ClassExtension;
-using Ixtarex.Engine.UI.Additional.Platform;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -25,13 +18,9 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Util.Analytics;
-using Ixtarex.Util.Analytics.Analytics;
 using UserInterface.Assets;
-using UserInterface.Categories;
 using UserInterface.Components;
 using UserInterface.Components.Generic;
-using UserInterface.Components.HUD;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD;
 using UserInterface.Utilities;
@@ -104,9 +93,9 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			_mainContainer = new ContainerControl();
 			_mainContainer.AnchorBounds = new Rectangle(0, 0, 1220, 870);
 			fullscreenContainer.AddChild(_mainContainer);
-			_mainContainer.AnchorReference = AnchorReference.ScreenSize;
-			_mainContainer.HAnchor = HorizontalAnchor.AlignCenter;
-			_mainContainer.VAnchor = VerticalAnchor.AlignCenter;
+			_mainContainer.AnchorReference = AnchorReference.Viewport;
+			_mainContainer.HAnchor = HorizontalAnchor.Center;
+			_mainContainer.VAnchor = VerticalAnchor.Center;
 
 			_bg = new NineSliceSprite(
 				"Menus/assets/png/" + common.panel_bg_round,
@@ -120,7 +109,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			_title.FontSize = 48;
 			_title.FontName = "rajdhani_semibold";
 			_title.TextColor = 0x3C3C3C;
-			_title.AntiSpillType = AntiSpillType.CR;
+			_title.AntiSpillType = AntiSpillType.None;
 			_title.Align = TextFormatAlign.Center;
 			_title.VAlign = TextFormatVAlign.BOTTOM;
 			_title.Multiline = false;
@@ -132,8 +121,8 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			GridLayout tokenLayout = new GridLayout();
 			tokenLayout.CellWidth = 0.5f;
 			tokenLayout.CellHeight = 0.25f;
-			tokenLayout.HAnchor = HorizontalAnchor.AlignCenter;
-			tokenLayout.VAnchor = VerticalAnchor.AlignMiddle;
+			tokenLayout.HAnchor = HorizontalAnchor.Center;
+			tokenLayout.VAnchor = VerticalAnchor.Center;
 			_tokenContainer.Layout = tokenLayout;
 
 			InitForPremiumPass();
@@ -202,8 +191,8 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			_premiumPassContainer.AddChild(scrollPaneMask);
 			_premiumPassContainer.Mask = scrollPaneMask;
 			VerticalLayout layout = new VerticalLayout();
-			layout.HAnchor = HorizontalAnchor.AlignCenter;
-			layout.VAnchor = VerticalAnchor.AlignMiddle;
+			layout.HAnchor = HorizontalAnchor.Center;
+			layout.VAnchor = VerticalAnchor.Center;
 			_scrollPaneContent.Layout = layout;
 			_onPurchaseContainer = DisplayObject.CreateFromFile("Menus/UITemplates/iap/premium_pass_bundles/components/TitleUnderlinedAndBlockView.ui") as ContainerControl;
 			_perDayContainer = DisplayObject.CreateFromFile("Menus/UITemplates/iap/premium_pass_bundles/components/TitleUnderlinedAndBlockView.ui") as ContainerControl;
@@ -226,12 +215,12 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			title = headerContainer.GetChildByName("TitleLabel") as TextBase;
 			title.Text = "menu.CONNECT_EVERY_DAY_TO_EARN".LocString();
 			VerticalLayout onPurchaseLayout = new VerticalLayout();
-			onPurchaseLayout.HAnchor = HorizontalAnchor.AlignLeft;
-			onPurchaseLayout.VAnchor = VerticalAnchor.AlignMiddle;
+			onPurchaseLayout.HAnchor = HorizontalAnchor.Left;
+			onPurchaseLayout.VAnchor = VerticalAnchor.Center;
 			_onPurchaseTokenContainer.Layout = onPurchaseLayout;
 			VerticalLayout perDayLayout = new VerticalLayout();
-			perDayLayout.HAnchor = HorizontalAnchor.AlignLeft;
-			perDayLayout.VAnchor = VerticalAnchor.AlignMiddle;
+			perDayLayout.HAnchor = HorizontalAnchor.Left;
+			perDayLayout.VAnchor = VerticalAnchor.Center;
 			_perDayTokenContainer.Layout = perDayLayout;
 
 			_premiumHintContainer = new ContainerControl();
@@ -252,7 +241,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			text.FontSize = 30;
 			text.FontName = "rajdhani_semibold";
 			text.TextColor = 0x3A3532;
-			text.AntiSpillType = AntiSpillType.CR;
+			text.AntiSpillType = AntiSpillType.None;
 			text.Align = TextFormatAlign.Center;
 			text.VAlign = TextFormatVAlign.BOTTOM;
 			text.Multiline = true;
@@ -284,7 +273,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 
 			// tokens is filtered to currency items, but only nonTokens (every bundle item) is
 			// rendered below, so currencies appear in the grid alongside everything else.
-			List<BundleItem> tokens = _data.Items.Where(bi => bi.Token.Type == Token.EType.CURRENCY).ToList();
+			List<BundleItem> tokens = _data.Items.Where(bi => bi.Token.Type == Token.EType.Currency).ToList();
 			IReadOnlyList<BundleItem> nonTokens = _data.Items;
 
 			int i = 0;
@@ -382,7 +371,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 				iconPath = building.ShopImagePath;
 			}
 
-			if (token.Type == Token.EType.BLUEPRINT)
+			if (token.Type == Token.EType.Blueprint)
 			{
 				MediumBlueprint blueprint = new MediumBlueprint();
 				pictoContainer.AddChild(blueprint);
@@ -414,7 +403,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			textAmount.FontSize = 35;
 			textAmount.FontName = "Raleway_SemiBoldItalic";
 			textAmount.TextColor = 0x3C3C3C;
-			textAmount.AntiSpillType = AntiSpillType.CR;
+			textAmount.AntiSpillType = AntiSpillType.None;
 			textAmount.Align = TextFormatAlign.Left;
 			textAmount.VAlign = TextFormatVAlign.BOTTOM;
 			textAmount.Multiline = false;
@@ -427,7 +416,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			tokenDesc.FontSize = 26;
 			tokenDesc.FontName = "rajdhani_semibold";
 			tokenDesc.TextColor = 0x3C3C3C;
-			tokenDesc.AntiSpillType = AntiSpillType.CR;
+			tokenDesc.AntiSpillType = AntiSpillType.None;
 			tokenDesc.Align = TextFormatAlign.Left;
 			tokenDesc.VAlign = TextFormatVAlign.MIDDLE;
 			tokenDesc.Multiline = true;
@@ -473,14 +462,14 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 			text.FontSize = 37;
 			text.FontName = "Raleway_SemiBoldItalic";
 			text.TextColor = 0x3C3C3C;
-			text.AntiSpillType = AntiSpillType.CR;
+			text.AntiSpillType = AntiSpillType.None;
 			text.Align = TextFormatAlign.Left;
 			text.VAlign = TextFormatVAlign.BOTTOM;
 			text.Multiline = false;
 			pictoContainer.AddChild(text);
 			text.Text = TextUtilities.FormatNumber(amount, 10, 2, 1);
 
-			if (token.Type == Token.EType.BLUEPRINT)
+			if (token.Type == Token.EType.Blueprint)
 			{
 				MediumBlueprint blueprint = new MediumBlueprint();
 				blueprint.SetContent(token, false);

@@ -10,7 +10,6 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Media;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.VFX;
 using Ixtarex.VSS;
 using UserInterface.Assets;
@@ -261,7 +260,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 FontSize = 56,
                 Width = AnchorBounds.Width,
                 Height = 60,
-                AntiSpillType = AntiSpillType.ON_WHITE,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0x74b3d4,
                 Align = TextFormatAlign.CENTER,
@@ -280,7 +279,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 FontSize = 72,
                 Width = AnchorBounds.Width,
                 Height = 80,
-                AntiSpillType = AntiSpillType.ON_WHITE,
+                AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xb8f3ff,
                 Filters = TextColors.LightBlueShadow,

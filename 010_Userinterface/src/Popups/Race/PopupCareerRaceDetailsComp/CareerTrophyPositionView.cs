@@ -1,6 +1,6 @@
 using Game;
 using Game.Components.Gameplay;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Data;
 using Game.Data.Generic;
 using Game.Utils;
@@ -60,8 +60,8 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       this._positionLabel.FontName = "rajdhani_semibold";
       this._positionLabel.TextColor = 12120575U;
       this._positionLabel.Filters = TextColors.LightBlueShadow;
-      this._positionLabel.Align = TextFormatAlign.CENTER;
-      this._positionLabel.VAlign = TextFormatVAlign.MIDDLE;
+      this._positionLabel.Align = TextFormatAlign.Center;
+      this._positionLabel.VAlign = TextFormatVAlign.Center;
       this._positionLabel.Multiline = false;
       this._positionLabel.MouseEnabled = false;
       // Placeholder text until SetContent overwrites it.
@@ -95,19 +95,19 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
         // the checkmark.
         switch (trophy)
         {
-          case RaceProg.RaceTrophy.RT_BRONZE:
+          case RaceProg.RaceTrophy.Bronze:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Bronze), TextUtilities.TimeType.Days, false));
             // This overwrites the formatted time that SetText just wrote, so the label ends as the
             // fixed finish-position text.
             this._positionLabel.Text = "FINISH 3RD";
             flag = raceProgress?.HasBronze ?? false;
             break;
-          case RaceProg.RaceTrophy.RT_SILVER:
+          case RaceProg.RaceTrophy.Silver:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Silver), TextUtilities.TimeType.Days, false));
             this._positionLabel.Text = "FINISH 2ND";
             flag = raceProgress?.HasSilver ?? false;
             break;
-          case RaceProg.RaceTrophy.RT_GOLD:
+          case RaceProg.RaceTrophy.Gold:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Gold), TextUtilities.TimeType.Days, false));
             this._positionLabel.Text = "FINISH 1ST";
             flag = raceProgress?.HasGold ?? false;
@@ -137,43 +137,43 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
         case RacingMode.RM_ClassicRace:
           switch (trophy)
           {
-            case RaceProg.RaceTrophy.RT_BRONZE:
+            case RaceProg.RaceTrophy.Bronze:
               this._prefix = "menu.CLASSIC_VICTORYCONDITION_BRONZE";
               break;
-            case RaceProg.RaceTrophy.RT_SILVER:
+            case RaceProg.RaceTrophy.Silver:
               this._prefix = "menu.CLASSIC_VICTORYCONDITION_SILVER";
               break;
-            case RaceProg.RaceTrophy.RT_GOLD:
+            case RaceProg.RaceTrophy.Gold:
               this._prefix = "menu.CLASSIC_VICTORYCONDITION_GOLD";
               break;
           }
           break;
         case RacingMode.RM_Displacement:
           break;
-        case RacingMode.RM_TickingClockRace:
+        case RacingMode.TickingClock:
           switch (trophy)
           {
-            case RaceProg.RaceTrophy.RT_BRONZE:
+            case RaceProg.RaceTrophy.Bronze:
               this._prefix = "menu.TICKINGCLOCK_VICTORYCONDITION_BRONZE";
               break;
-            case RaceProg.RaceTrophy.RT_SILVER:
+            case RaceProg.RaceTrophy.Silver:
               this._prefix = "menu.TICKINGCLOCK_VICTORYCONDITION_SILVER";
               break;
-            case RaceProg.RaceTrophy.RT_GOLD:
+            case RaceProg.RaceTrophy.Gold:
               this._prefix = "menu.TICKINGCLOCK_VICTORYCONDITION_GOLD";
               break;
           }
           break;
-        case RacingMode.RM_CatchuUpRace:
+        case RacingMode.CatchUp:
           switch (trophy)
           {
-            case RaceProg.RaceTrophy.RT_BRONZE:
+            case RaceProg.RaceTrophy.Bronze:
               this._prefix = "menu.CATCHUP_VICTORYCONDITION_BRONZE";
               break;
-            case RaceProg.RaceTrophy.RT_SILVER:
+            case RaceProg.RaceTrophy.Silver:
               this._prefix = "menu.CATCHUP_VICTORYCONDITION_SILVER";
               break;
-            case RaceProg.RaceTrophy.RT_GOLD:
+            case RaceProg.RaceTrophy.Gold:
               this._prefix = "menu.CATCHUP_VICTORYCONDITION_GOLD";
               break;
           }
@@ -182,16 +182,16 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
           break;
         case RacingMode.RM_Duel:
           break;
-        case RacingMode.RM_DragRace:
+        case RacingMode.DragRace:
           switch (trophy)
           {
-            case RaceProg.RaceTrophy.RT_BRONZE:
+            case RaceProg.RaceTrophy.Bronze:
               this._prefix = "menu.DRAGRACE_VICTORYCONDITION_BRONZE";
               break;
-            case RaceProg.RaceTrophy.RT_SILVER:
+            case RaceProg.RaceTrophy.Silver:
               this._prefix = "menu.DRAGRACE_VICTORYCONDITION_SILVER";
               break;
-            case RaceProg.RaceTrophy.RT_GOLD:
+            case RaceProg.RaceTrophy.Gold:
               this._prefix = "menu.DRAGRACE_VICTORYCONDITION_GOLD";
               break;
           }

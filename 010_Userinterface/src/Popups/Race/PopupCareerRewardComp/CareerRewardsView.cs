@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using UserInterface.Controls;
 using UserInterface.Config;
 using UserInterface.Assets;
-using Foundation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Ixtarex.Engine.UI.Layout;
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
-using GameEngine.Graphics;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Utils;
 
 namespace UserInterface.Popups.Race.PopupCareerRewardComp
@@ -92,7 +90,7 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             _amountTrophyLabel.TextColor = 0xD9E9F6u;
             _amountTrophyLabel.Filters  = TextColors.LightBlueShadow;
             _amountTrophyLabel.Align    = TextFormatAlign.Left;
-            _amountTrophyLabel.VAlign = TextFormatVAlign.Middle;
+            _amountTrophyLabel.VAlign = TextFormatVAlign.Center;
             _amountTrophyLabel.Multiline = false;
             _amountTrophyLabel.MouseEnabled = false;
             // Placeholder text shown until SetContent replaces it with the real trophy count.
@@ -111,7 +109,7 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             _rewardGoalStatus.TextColor = 0xD9E9F6u;
             _rewardGoalStatus.Filters   = TextColors.LightBlueShadow;
             _rewardGoalStatus.Align     = TextFormatAlign.Left;
-            _rewardGoalStatus.VAlign = TextFormatVAlign.Middle;
+            _rewardGoalStatus.VAlign = TextFormatVAlign.Center;
             _rewardGoalStatus.Multiline = false;
             _rewardGoalStatus.MouseEnabled = false;
             _rewardGoalStatus.Text      = "menu.EARN_MORE_TROPHIES".LocString();
@@ -146,15 +144,15 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             // The rewards take the right 45% of the row, anchored right and centred vertically to
             // the parent.
             _rewardsContainer.AnchorBounds = new Rectangle(0, 0, AnchorBounds.Width * 0.45f, AnchorBounds.Height);
-            _rewardsContainer.AnchorReference = AnchorReference.PARENT;
-            _rewardsContainer.VAnchor   = VerticalAnchor.MIDDLE;
-            _rewardsContainer.HAnchor   = HorizontalAnchor.RIGHT;
+            _rewardsContainer.AnchorReference = AnchorReference.Parent;
+            _rewardsContainer.VAnchor   = VerticalAnchor.Center;
+            _rewardsContainer.HAnchor   = HorizontalAnchor.Right;
             _rewardsContainer.Padding   = new Borders(0, 5, 0, 0);
             AddChild(_rewardsContainer);
 
             _rewardsLayout              = new HorizontalLayout();
-            _rewardsLayout.HAnchor      = HorizontalAnchor.RIGHT;
-            _rewardsLayout.VAnchor      = VerticalAnchor.MIDDLE;
+            _rewardsLayout.HAnchor      = HorizontalAnchor.Right;
+            _rewardsLayout.VAnchor      = VerticalAnchor.Center;
             _rewardsLayout.Container    = _rewardsContainer;
         }
 
@@ -195,13 +193,13 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
 
             switch (data.State)
             {
-                case MilestoneData.MilestoneState.UNCOMPLETED:
+                case MilestoneData.MilestoneState.Locked:
                     // The number passed in is the remaining trophies, for example 500 required
                     // with 320 owned shows 180. It goes negative if the player owns more than
                     // required.
                     _rewardGoalStatus.Text = "menu.EARN_MORE_TROPHIES".LocString(data.TrophiesRequired - ownedTrophiesNb);
                     break;
-                case MilestoneData.MilestoneState.COMPLETED:
+                case MilestoneData.MilestoneState.Available:
                     _bgClaimable.Visible            = true;
                     _rewardGoalStatus.Text          = "menu.CLAIM".LocString();
                     // Dark text without a shadow so it reads on the claimable background.
@@ -209,7 +207,7 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
                     _rewardGoalStatus.Filters = TextColors.None;
                     _isClaimable                    = true;
                     break;
-                case MilestoneData.MilestoneState.CLAIMED:
+                case MilestoneData.MilestoneState.Claimed:
                     SetClaimed();
                     break;
             }
@@ -240,7 +238,7 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
         /// </summary>
         public void SetAsCurrentMilestone(bool isCurrentMilestone)
         {
-            if (_data.State == MilestoneData.MilestoneState.UNCOMPLETED)
+            if (_data.State == MilestoneData.MilestoneState.Locked)
             {
                 _bgSelected.Visible = isCurrentMilestone;
             }

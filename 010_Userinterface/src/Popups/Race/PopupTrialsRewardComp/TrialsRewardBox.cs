@@ -11,28 +11,19 @@ using UserInterface.Controls;
 using UserInterface.Config;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
-using UserInterface.Components.Tutorial;
 using UserInterface.Popups;
-using UserInterface.Utils;
-using UserInterface.Utils.BrowseFilters;
-using Game.Utils.BitFlags;
 using Game.Utils.Extensions;
 using Game.Data;
 using Game.Data.Generic.Cells;
-using Game.Data.Inventory;
-using Game.Data.Store;
 using Game.Data.Cars;
-using Game.Engine.Utils;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.Race.AI;
 using Game.Utils.TokenTables;
-using Game.Utils.BitFlags;
-using Ixtarex.Engine.Filter.LFX;
 using UserInterface.Components.Generic;
 using Ixtarex.Aspects;
 
 
 using Ixtarex.Engine;
+using UserInterface.Utilities;
 
 namespace UserInterface.Popups.Race.PopupTrialsRewardComp
 {

@@ -6,32 +6,20 @@ using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Data;
-using Game.Data.Inventory;
-using Game.Data.Store;
-using Game.Components.Gameplay.Marketplace;
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.Race;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.TokenTables.Inventory;
-using Game.Utils.Translation;
 using Game.Data;
 using Game.Data.Generic.Cells;
-using Game.Data.Inventory;
-using Game.Data.Store;
 using Game.Data.Cars;
-using Ixtarex.Engine.Filter.LFX;
 using UserInterface.Assets;
 using UserInterface.Components.Generic;
 using UserInterface.Components.Info;
 using UserInterface.Config;
-using Game.Engine.Utils;
 using UserInterface.Controls;
-using UserInterface.Components.Store;
 using Ixtarex.Engine.UI.Layout;
 using System.Linq;
 using Ixtarex.Aspects;
-using UserInterface.Scripts.Actions;
 
 namespace UserInterface.Popups.Race.PopupTrialsRewardComp
 {

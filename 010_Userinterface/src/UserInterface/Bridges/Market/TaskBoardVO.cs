@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixtarex.Marmalade;
 
 namespace UserInterface.Bridges.Market
 {
@@ -9,10 +8,7 @@ namespace UserInterface.Bridges.Market
     using Game.Data;
     using Game.Utils;
 
-    using UserInterface.Bridges.Club;
-    using UserInterface.Bridges.Tutorial;
 
-    using UserInterface.Helpers;
 
     /// <summary>
     /// Read-only view over one task; time values are read against ServerTime on every access, so

@@ -4,7 +4,7 @@ namespace UserInterface.Menus.CrewCompetition
     using System.Runtime.CompilerServices;
     using Ixtarex.Aspects;
     using Ixtarex.Engine.UI.Controls;
-    using Widgets.FlatGrey;
+    using UserInterface.Widgets.FlatGrey;
     using TextBase = Controls.TextBase;
 
     public partial class CrewCompetitionMenu : IFastAccess
@@ -139,11 +139,11 @@ namespace UserInterface.Menus.CrewCompetition
                     [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.CrewCompetition.CrewCompetitionMenu", "DirtTrackBridge")] = 12
                 };
 
-            // A key unknown here is looked up by cim one level further up. A known one gets its
+            // A key unknown here is looked up by the base one level further up. A known one gets its
             // depth in bits 24 and up, so token 5 found at level 2 gives 5 | (2 << 24) = 33554437;
             // tokens must stay below 2^24.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out e))
-                e = cim(fastTokenKey, level + 1);
+                e = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
                 e |= level << 24;
             return e;

@@ -3,7 +3,7 @@ namespace UserInterface.Menus.CrewCompetition
     using System;
     using System.Linq;
     using System.Runtime.CompilerServices;
-    using Bridges;
+    using UserInterface.Utilities;
     using Game.Components;
     using Game.Components.Social;
     using Game.Utils;
@@ -16,8 +16,8 @@ namespace UserInterface.Menus.CrewCompetition
     using Ixtarex.Engine.UI.Layout;
     using UserInterface.Menus.Leaderboards;
     using UserInterface.Widgets;
-    using Widgets.FlatGrey;
-    using Utilities;
+    using UserInterface.Bridges;
+    using UserInterface.Widgets.FlatGrey;
     using Common = Assets.common;
     using TextBase = Controls.TextBase;
     using Time = Ixtarex.Engine.Time;
@@ -67,7 +67,7 @@ namespace UserInterface.Menus.CrewCompetition
             )
             {
                 Name = "content_window",
-                HAnchor = HorizontalAnchor.Middle,
+                HAnchor = HorizontalAnchor.Center,
                 VAnchor = VerticalAnchor.Middle,
                 VPadding = 50
             };
@@ -81,7 +81,7 @@ namespace UserInterface.Menus.CrewCompetition
                 FontSize = 45,
                 TextColor = 9869556,
                 Width = 500,
-                Align = TextFormatAlign.Middle,
+                Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Bottom,
                 Text = "I HAS TEXT",
             };
@@ -104,7 +104,7 @@ namespace UserInterface.Menus.CrewCompetition
                 FontSize = 50,
                 TextColor = 0xc0c0c0,
                 Width = _window.content.AnchorBounds.Width,
-                Align = TextFormatAlign.Middle,
+                Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Bottom,
                 Text = "AVAILABLE TASKS 3/8",
             };
@@ -466,7 +466,7 @@ namespace UserInterface.Menus.CrewCompetition
             {
                 FontName = "rajdhani_semibold",
                 TextColor = 0x3A3A3A,
-                Align = TextFormatAlign.Middle,
+                Align = TextFormatAlign.Center,
                 VAlign = TextFormatVAlign.Middle,
                 FontSize = 40,
                 Width = button.AnchorBounds.Width,

@@ -6,11 +6,8 @@ using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Game.Utils;
-using Game.Logic.GameDataManager;
 using Game.Engine;
 using UserInterface.Menus.HUD;
-using Game.RemoteFeaturesManager;
-using UserInterface.Common;
 
 namespace UserInterface.Menus.CrewCompetition
 {
@@ -160,7 +157,7 @@ namespace UserInterface.Menus.CrewCompetition
 			
 			// Reset the tint to the base grey first, so a tint from a previous task does not stick
 			// when this task is neither active nor an avatar.
-			Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(bounds, (uint)0x838383, 1f);
+			UserInterface.Utilities.Colorize.Tint(bounds, (uint)0x838383, 1f);
 			tf_quantity.Text = "X"+_data.Quantity;
 			tf_points.Text = string.Format("{0} points",_data.Points);
 			tf_locked.Text =string.Format("UNLOCK LVL {0}",_data.UnlockLevel);
@@ -178,14 +175,14 @@ namespace UserInterface.Menus.CrewCompetition
 			mc_task_Image.Visible = true;
 			if(_data.IsMyActiveTask)
 			{
-				Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(bounds, (uint)0x48974F, 1f);
+				UserInterface.Utilities.Colorize.Tint(bounds, (uint)0x48974F, 1f);
 			} 
 			// An avatar overrides every other state, but only while SlotIndex is -1, so a button
 			// placed in a slot always shows the task image, lock or countdown. The avatar tint
 			// also replaces the active-task tint set above.
 			if(_data.Avatar != null && _data.Avatar != "" && SlotIndex == -1 ) 
 			{
-				Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(bounds, (uint)0xA0C3FF, 1f);
+				UserInterface.Utilities.Colorize.Tint(bounds, (uint)0xA0C3FF, 1f);
 				mc_task_Image.Img = _data.Avatar;
 			}
 			else if(!_data.IsAvailable)

@@ -5,11 +5,8 @@ using UserInterface.Utilities;
 using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Flash.Display;
 using Game.Utils;
-using Game.Logic.GameDataManager;
 using Game.Engine;
 using UserInterface.Menus.HUD;
-using Game.RemoteFeaturesManager;
-using UserInterface.Common;
 
 namespace UserInterface.Menus.CrewCompetition
 {
@@ -75,7 +72,7 @@ namespace UserInterface.Menus.CrewCompetition
 		public void StartAmim()
 		{
 			tf_label.Text = _isSuccess ?"SUCCESS":"FAIL";
-			tf_label.TextColor = _isSuccess ?0x00FF7E:0xFF0000;
+			tf_label.TextColor = (uint)(_isSuccess ?0x00FF7E:0xFF0000);
 
 
 			

@@ -1,14 +1,10 @@
 namespace UserInterface.Menus.HUD
 {
     using Ixtarex.Engine.UI.Flash.Display;
-    using Ixtarex.VSSFramework.Base;
-    using UserInterface.Menus.Elements;
     using UserInterface.Controls;
     using Game;
     using Ixtarex.Engine.UI.Flash.Geom;
     using UserInterface.Components;
-    using Game.UserInterface.Utils;
-    using Game.UserInterface.Panel3D;
     using Ixtarex.Engine.UI.Flash.Events;
     using UserInterface.Assets;
     using Ixtarex.Engine.UI.Flash.Text;

@@ -75,7 +75,7 @@ namespace UserInterface.Menus.Showroom
             _carName.FontSize = 35;
             _carName.FontName = "rajdhani_semibold";
             _carName.TextColor = 0xEAECF6;
-            _carName.AntiSpillType = AntiSpillType.Type03;
+            _carName.AntiSpillType = AntiSpillType.None;
             _carName.Align = TextFormatAlign.Center;
             _carName.VAlign = TextFormatVAlign.Bottom;
             _carName.Leading = -10;

@@ -44,7 +44,7 @@ namespace UserInterface.Menus.Specializations
             _progress.Width = bounds.Width;
             _progress.FontName = "rajdhani_semibold";
             _progress.TextColor = 0x000000;
-            _progress.Align = TextFormatAlign.ALIGN_CENTER;
+            _progress.Align = TextFormatAlign.Center;
             _progress.Text = "0/10";
             _progress.FontSize = 35;
             AddChild(_progress);
@@ -54,7 +54,7 @@ namespace UserInterface.Menus.Specializations
             _label.Width = bounds.Width;
             _label.TextColor = 0x000000;
             _label.FontName = "rajdhani_semibold";
-            _label.Align = TextFormatAlign.ALIGN_CENTER;
+            _label.Align = TextFormatAlign.Center;
             _label.Text = "COMPLETED";
             _label.FontSize = 20;
             AddChild(_label);

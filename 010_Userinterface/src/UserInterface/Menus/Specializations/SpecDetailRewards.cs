@@ -3,6 +3,7 @@ using Game.Data;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Text;
 using UserInterface.Controls;
+using Game.Utils.TokenTables;
 
 namespace UserInterface.Menus.Specializations
 {

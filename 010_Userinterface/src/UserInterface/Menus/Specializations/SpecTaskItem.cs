@@ -1,4 +1,4 @@
-using DeltaDNA;
+using UserInterface.Utilities;
 using Game;
 using Game.Data;
 using Game.Progression;
@@ -8,16 +8,13 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Text;
 using Ixtarex.Logs;
 using System;
 using UserInterface;
 using UserInterface.Assets;
 using UserInterface.Controls;
 using UserInterface.Widgets;
-using ADBS = Game.ADBSettings;
 
 namespace UserInterface.Menus.Specializations
 {
@@ -82,7 +79,7 @@ namespace UserInterface.Menus.Specializations
                 Width = 550,
                 FontName = "rajdhani_semibold",
                 Align = TextFormatAlign.LEFT,
-                AntiSpillType = AntiSpillType.AUTO,
+                AntiSpillType = AntiSpillType.None,
                 Text = "BRUH",
                 FontSize = 50,
                 TextColor = 0xecf0f3
@@ -297,7 +294,7 @@ namespace UserInterface.Menus.Specializations
             // next to it.
             _buttonText.Width = _button.AnchorBounds.Width - 5 - icoBitmap2.Width;
             _buttonText.Height = _button.AnchorBounds.Height;
-            _buttonText.AntiSpillType = AntiSpillType.AUTO;
+            _buttonText.AntiSpillType = AntiSpillType.None;
             _buttonText.X = icoBitmap2.Width + 5;
             _buttonText.Text = text;
             _button.AddChild(_buttonText);

@@ -103,7 +103,7 @@ namespace UserInterface.Menus.Specializations
             _rewardsLabel.FontName = "roboto_regular";
             _rewardsLabel.Align = TextFormatAlign.Left;
             _rewardsLabel.FontSize = 35;
-            _rewardsLabel.AntiSpillType = AntiSpillType.Bold;
+            _rewardsLabel.AntiSpillType = AntiSpillType.None;
             _rewardsLabel.Height = _footerHeight;
 
 
@@ -181,14 +181,14 @@ namespace UserInterface.Menus.Specializations
 
             switch (data.State)
             {
-                case ETodoState.COMPLETED:
+                case ETodoState.Completed:
                     SetupTaskItem();
                     break;
-                case ETodoState.SELECTED:
-                case ETodoState.NOT_SELECTED:
+                case ETodoState.Started: case ETodoState.ProgressUpdated:
+                case ETodoState.NotStarted: case ETodoState.New:
                     SetupTaskItem();
                     break;
-                case ETodoState.LOCKED:
+                case ETodoState.Locked:
                     SetupTaskItem();
                     break;
             }
@@ -328,11 +328,9 @@ namespace UserInterface.Menus.Specializations
                 }
                 else if (taskItem.Data.AltHint != null)
                 {
-                    // The shop is taken from the HUD before the pop, then opened at the hinted
-                    // menu type and item.
-                    var shopMenu = ((_root.MenuStack.GetMenuByType(typeof(Menus.HUD.HUD)) as Menus.HUD.HUD).shop);
+                    // Back to the HUD, then the shop menu opens at the hinted menu type and item.
                     (_root.MenuStack).PopAllAbove(typeof(UserInterface.Menus.HUD.HUD));
-                    shopMenu.OpenAt(taskItem.Data.AltHint.MenuTypeID, taskItem.Data.AltHint.Id);
+                    _root.MenuStack.Push(typeof(UserInterface.Menus.Shop.ShopMenu), new UserInterface.Menus.Shop.ShopMenuArg { tabID = taskItem.Data.AltHint.MenuTypeID, buildingID = taskItem.Data.AltHint.Id });
                 }
             }
         }

@@ -1,11 +1,7 @@
-using Game.Assets;
 using Game.Components.PlayerProfile;
-using Game.Fte;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Text;
-using Game.UI.Components.Flash;
-using Game.UI.Menus.Flash;
 using Ixtarex.Engine.UI.Flash.Events;
 using UserInterface.Animations;
 using UserInterface.Controls;

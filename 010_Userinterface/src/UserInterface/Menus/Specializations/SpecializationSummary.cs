@@ -7,14 +7,10 @@ using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Components.PlayerProfile;
 using Game.Data.Generic;
-using Game.Graphics;
 using Game.Progression;
 using System.Linq;
 using Game.Utils;
 using UserInterface.Controls;
-using UserInterface.Menus.Decks;
-using UserInterface.Menus.Missions;
-using UserInterface.Menus.Stats;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 
@@ -138,7 +134,7 @@ namespace UserInterface.Menus.Specializations
             _title.Text = "brun";
             _title.Align = TextFormatAlign.LEFT;
             _title.VAlign = TextFormatVAlign.CENTER;
-            _title.AntiSpillType = AntiSpillType.DROP_SHADOW;
+            _title.AntiSpillType = AntiSpillType.None;
             _title.FontSize = 40;
             AddChild(_title);
 
@@ -158,7 +154,7 @@ namespace UserInterface.Menus.Specializations
             _description.Width = width - 40;
             _description.Align = TextFormatAlign.LEFT;
             _description.VAlign = TextFormatVAlign.BOTTOM;
-            _description.AntiSpillType = AntiSpillType.SHADOW;
+            _description.AntiSpillType = AntiSpillType.None;
             _description.Multiline = true;
             _description.FontSize = 30;
             AddChild(_description);
@@ -201,7 +197,7 @@ namespace UserInterface.Menus.Specializations
             _required.FontName = "rajdhani_semibold";
             _required.TextColor = 0xEAECF6;
             _required.Align = TextFormatAlign.CENTER;
-            _required.AntiSpillType = AntiSpillType.SHADOW;
+            _required.AntiSpillType = AntiSpillType.None;
             _required.TextColor = 0x74FFFA;
             _required.FontSize = 45;
             _required.Text = "REQUIRES LIFE BOIIIIIIIIIIIIIIIIIII";
@@ -276,7 +272,7 @@ namespace UserInterface.Menus.Specializations
         {
             data = pData;
             _currentState = data.State;
-            _notification.SetValue(_currentState == PlayerProgressionComponent.ETodoState.UNLOCKED);
+            _notification.SetValue(_currentState == PlayerProgressionComponent.ETodoState.New);
             if (data.Progress != null && data.Progress.Tasks != null && data.Progress.Tasks.Count() != 0)
             {
                 for (int i = 0; i < data.Progress.Tasks.Count(); i++)
@@ -313,12 +309,12 @@ namespace UserInterface.Menus.Specializations
 
             _locked.Visible = false;
 
-            // The rewards button shows only for TRACKED, UNTRACKED and UNLOCKED. It stays hidden
-            // for COMPLETED and every other state.
-            _viewRewardsButton.Visible = (data.State == PlayerProgressionComponent.ETodoState.TRACKED || data.State == PlayerProgressionComponent.ETodoState.UNTRACKED || data.State == PlayerProgressionComponent.ETodoState.UNLOCKED);
+            // The rewards button shows only while the goal is open and not completed. It stays hidden
+            // for Completed and Locked.
+            _viewRewardsButton.Visible = (data.State == PlayerProgressionComponent.ETodoState.Started || data.State == PlayerProgressionComponent.ETodoState.ProgressUpdated || data.State == PlayerProgressionComponent.ETodoState.NotStarted || data.State == PlayerProgressionComponent.ETodoState.New);
 
             // The completion checkmark depends only on the state read at the top of this method.
-            _checkmarkComplete.Visible = _currentState == PlayerProgressionComponent.ETodoState.COMPLETED;
+            _checkmarkComplete.Visible = _currentState == PlayerProgressionComponent.ETodoState.Completed;
         }
 
         private void AddCheckmarks()
@@ -329,7 +325,7 @@ namespace UserInterface.Menus.Specializations
             {
                 return;
             }
-            if (data.State == PlayerProgressionComponent.ETodoState.UNTRACKED || data.State == PlayerProgressionComponent.ETodoState.UNLOCKED)
+            if (data.State == PlayerProgressionComponent.ETodoState.NotStarted || data.State == PlayerProgressionComponent.ETodoState.New)
             {
                 if (data.Progress != null && data.Progress.Tasks != null)
                 {
@@ -340,7 +336,7 @@ namespace UserInterface.Menus.Specializations
                     }
                 }
             }
-            else if ((data.State == PlayerProgressionComponent.ETodoState.COMPLETED || data.State == PlayerProgressionComponent.ETodoState.TRACKED)
+            else if ((data.State == PlayerProgressionComponent.ETodoState.Completed || data.State == PlayerProgressionComponent.ETodoState.Started)
                 && data.Progress == null)
             {
                 for (int i = 0; i < 3; i++)

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Game.Balance;
-using Game.Components.Inventory;
-using Game.Components.Missions;
 using Game.Components.PlayerProfile;
-using Game.DataComponents;
 using Game.Tutorial;
 using Game.Utils;
 using Ixtarex.Aspects;
@@ -14,8 +10,6 @@ using UserInterface.Bridges;
 using UserInterface.Bridges.Inventory;
 using UserInterface.Controls;
 using UserInterface.Managers;
-using UserInterface.Menus.AsyncButtons;
-using UserInterface.Menus.Missions;
 using UserInterface.Popups;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
@@ -27,7 +21,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Text;
 using FlatGray = UserInterface.Widgets.FlatGrey;
 
 namespace UserInterface.Menus.Specializations

@@ -32,13 +32,13 @@ namespace UserInterface.Menus.Specializations
             _text.Name = "_text";
             _text.Width = bounds.Width;
             _text.FontName = "rajdhani_semibold";
-            _text.Align = TextFormatAlign.ALIGN_LEFT;
+            _text.Align = TextFormatAlign.Left;
             _text.Text = "BRUH";
             _text.FontSize = 70;
             AddChild(_text);
         }
 
-        public void SetContent(Game.Data.ITokenTableEntry token)
+        public void SetContent(Game.Utils.TokenTables.ITokenTableEntry token)
         {
             _image.Img = token.Token.ProductionWheelIcon;
             // Leaves 10 px of the 96 px width, so the icon is 86 px wide and scaled uniformly to

@@ -111,7 +111,7 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         /// <summary>
         /// A black shadow at the given distance and angle (radians), one blur pass of 4 pixels.
         /// </summary>
-        public DropShadowFilter(float distance, float angle, float strength, bool inner)
+        public DropShadowFilter(float distance, float angle, float strength = 1, bool inner = false)
             : base(new FilterData { id = (int)FilterID.DropShadow })
         {
             data.drop_shadow.drop_shadow_color = new Color32(0, 0, 0, 255);
@@ -121,6 +121,15 @@ namespace Ixtarex.Engine.UI.Flash.Filters
             data.drop_shadow.inner_shadow = inner;
             data.blur = new FilterData.BlurParams { blur_x = 4, blur_y = 4, passes = 1 };
         }
+
+        /// <summary>
+        /// The same shadow in the given colour.
+        /// </summary>
+        public DropShadowFilter(Color32 color, float distance, float angle, float strength, bool inner)
+            : this(distance, angle, strength, inner)
+        {
+            data.drop_shadow.drop_shadow_color = color;
+        }
     }
 
     public class GlowFilter : BlurFilter
@@ -129,7 +138,7 @@ namespace Ixtarex.Engine.UI.Flash.Filters
         {
         }
 
-        public GlowFilter(Color32 color, float blurX, float blurY, float strength, bool inner = false)
+        public GlowFilter(Color32 color, float blurX, float blurY, float strength = 2f, bool inner = false)
             : base(new FilterData { id = (int)FilterID.Glow })
         {
             data.glow.glow_color = color;

@@ -5,6 +5,7 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace Game.Components.Gameplay.Buildings
 {

@@ -6,6 +6,7 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Text;
 using Ixtarex.Engine.UI.Animation;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
 namespace UserInterface.Menus.CarCenter.Customization.Components
 {
@@ -75,10 +76,10 @@ namespace UserInterface.Menus.CarCenter.Customization.Components
             _footerLabel.Height = 60;
             _footerLabel.FontName = "Raleway_SemiBoldItalic";
             _footerLabel.TextColor = 0xD9E9F6;
-            _footerLabel.Align = TextFormatAlign.ALIGN_LEFT;
+            _footerLabel.Align = TextFormatAlign.Left;
             _footerLabel.VAlign = TextFormatVAlign.MIDDLE;
             _footerLabel.FontSize = 50;
-            _footerLabel.AntiSpillType = AntiSpillType.CUSTOM_BLEND;
+            _footerLabel.AntiSpillType = AntiSpillType.None;
             _footerLabel.Text = "OFFICIAL";
             _footerLabel.X = 38;
             _footerLabel.Y = 222;

@@ -321,9 +321,9 @@ namespace UserInterface.Menus.CarCenter.Customization.Components
             Ixtarex.Engine.UI.Flash.Text.Textfield tf = new Ixtarex.Engine.UI.Flash.Text.Textfield();
             tf.FontName = "rajdhani_semibold";
             tf.TextColor = textColor;
-            tf.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.ALIGN_CENTER;
+            tf.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
             tf.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
-            tf.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.CUSTOM_BLEND;
+            tf.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             tf.FontSize = 35;
             tf.Width = width;
             tf.Height = height;

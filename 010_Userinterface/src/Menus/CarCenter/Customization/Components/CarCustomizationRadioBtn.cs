@@ -10,8 +10,9 @@ namespace UserInterface.Menus.CarCenter.Customization.Components
     using System;
     using Ixtarex.Engine.UI.Animation;
     using Ixtarex.Engine;
-    using Colorize = Ixtarex.Engine.UI.Flash.Filters.Colorize;
+    using Colorize = UserInterface.Utilities.Colorize;
     using HorizontalAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign;
+    using Easing = Ixtarex.Engine.UI.Animation.Easing;
 
     /// <summary>
     /// Labelled button with a check box; selection state is set from outside through Selected.
@@ -85,7 +86,7 @@ namespace UserInterface.Menus.CarCenter.Customization.Components
             _label.Align = HorizontalAlign.Left;
             _label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Middle;
             _label.FontSize = 45;
-            _label.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Quality_Low;
+            _label.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _label.Text = "STANDARD";
             _label.X = _bg.Width * 0.05f;
             _label.Y = _bg.Y;

@@ -1,5 +1,4 @@
 using Game.Components.Util;
-using Game.Constants;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Events;

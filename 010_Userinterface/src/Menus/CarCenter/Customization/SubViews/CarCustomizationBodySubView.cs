@@ -10,8 +10,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Layout;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UI.Text;
-using Ixtarex.Engine.Math;
 using UserInterface.Assets;
 using UserInterface.Menus.CarCenter.Customization.Components;
 using UserInterface.Menus.CarCenter.Utils;

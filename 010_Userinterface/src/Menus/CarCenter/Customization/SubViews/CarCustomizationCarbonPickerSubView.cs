@@ -44,7 +44,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
 
             // Only these four parts can be switched to carbon; for any other type, including Rims,
             // the view pops itself before building anything.
-            var carbonParts = SpecialCustomization.Hood | SpecialCustomization.Trunk | SpecialCustomization.BumperFront | SpecialCustomization.BumperBack;
+            var carbonParts = SpecialCustomization.Hood | SpecialCustomization.Trunk | SpecialCustomization.FrontBumper | SpecialCustomization.BackBumper;
             // HasFlag is true for a zero value, so a type equal to the enum default also passes
             // this check.
             if (!carbonParts.HasFlag(_type))
@@ -101,11 +101,11 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
                     name = "menu.HOOD";
                     isCarbon = _carCustomization.HasCarbonFiberHood;
                     break;
-                case SpecialCustomization.BumperFront:
+                case SpecialCustomization.FrontBumper:
                     name = "menu.FRONT_BUMPER";
                     isCarbon = _carCustomization.HasCarbonFiberFrontBumper;
                     break;
-                case SpecialCustomization.BumperBack:
+                case SpecialCustomization.BackBumper:
                     name = "menu.BACK_BUMPER";
                     isCarbon = _carCustomization.HasCarbonFiberBackBumper;
                     break;

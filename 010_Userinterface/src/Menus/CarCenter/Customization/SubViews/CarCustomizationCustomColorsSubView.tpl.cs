@@ -8,7 +8,6 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using System;
 using Game.Data.Cars;
-using Ixtarex.Util.TemplatePreprocessor;
 using UserInterface.Menus.CarCenter.Customization.Components;
 using UserInterface.Menus.CarCenter.Utils;
 using UserInterface.Widgets;
@@ -16,7 +15,7 @@ using UserInterface.Widgets.FlatGrey;
 
 namespace UserInterface.Menus.CarCenter.Customization.SubViews
 {
-    [FastAcess]
+    [FastAccess]
     internal class CarCustomizationCustomColorsSubView : CarCustomizationSubView
     {
         #region Fields

@@ -12,7 +12,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
 {
     using System.Collections.Generic;
 
-    using Data.Cars;
+    using Game.Data.Cars;
 
     using Ixtarex.Engine;
     using Ixtarex.Engine.UI.Controls;
@@ -89,10 +89,10 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
 
             this.AddChild(_window);
 
-            this._colorPickerComponent = new CarCustomizationColorPicker(_window.content.AnchorBounds.Width, _window.content.AnchorBounds.Height, showBtnBack: false);
+            this._colorPickerComponent = new CarCustomizationColorPicker(_window.content.AnchorBounds.Width, _window.content.AnchorBounds.Height, hasFinishes: false);
             _window.content.AddChild(_colorPickerComponent);
 
-            this._colorPickerComponent.SetContent(starting_color: staringColor);
+            this._colorPickerComponent.SetContent(currentColor: staringColor);
 
             this._colorPickerComponent.onColorChanged += UpdateColor;
         }

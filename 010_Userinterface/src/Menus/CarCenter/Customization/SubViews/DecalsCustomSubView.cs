@@ -19,6 +19,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
     using System.Collections.ObjectModel;
     using UserInterface.Controls;
     using UserInterface.Menus.CarCenter.Customization.Components;
+    using UserInterface.Menus.CarCenter.Utils;
     using UserInterface.Prompts;
     using UserInterface.Utilities;
     using UserInterface.Widgets;
@@ -85,7 +86,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
         public override void OnFocusIn(ViewsStackActionArgs<CarCustomizationSubView> actionArgs) {
             base.OnFocusIn(actionArgs);
             NeedsAdvance = true;
-            _projector.StartProjector(DecalProjector.ProjectorMode.RenderToCar, DecalProjector.Resolution.Medium);
+            _projector.StartProjector(DecalProjector.ProjectorMode.Edit, DecalProjector.Resolution.R512);
             // The collider is added on focus and removed on focus out or removal, so raycasts work
             // only while this view is focused.
             _carCollider = _carColliderObj?.GetComponent<LegacyMeshColliderComponent>();
@@ -128,7 +129,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             // On leaving, the projector goes back to rendering onto the model with the saved set;
             // this is skipped if it has already been disposed.
             if(_projector != null && !_projector.GameObject.IsDisposed()) {
-                _projector?.StartProjector(DecalProjector.ProjectorMode.RenderToModel, DecalProjector.Resolution.Medium);
+                _projector?.StartProjector(DecalProjector.ProjectorMode.RenderOnly, DecalProjector.Resolution.R512);
                 _projector?.DrawAll(_currentCustomLiveries);
             }
             OnToggleHomeButton?.Invoke(true);
@@ -170,7 +171,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             AddChild(_orbitCameraController);
             _outOfMeshSprite = new ImageSprite {
                 ImageBounds = new Rectangle(0,0, _outOfMeshSize, _outOfMeshSize),
-                ScaleMode = ScaleMode.ScaleToFit,
+                ScaleMode = ScaleMode.ShowAll,
                 Visible = false
             };
             _outOfMeshSprite.MouseEnabled = _outOfMeshSprite.MouseChildren = false;
@@ -181,7 +182,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             btn.MouseChildren = false;
             btn.Name = "LiveriesColorRightButton";
             _liveriesPanel = new TogglePanel(_liveryLibWidth, AnchorBounds.Height - _windowTopBarHeight - _topMargin, btn, TogglePanel.Direction.Left){
-                AnchorReference = AnchorReference.Self,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.Right,
                 VAnchor = VerticalAnchor.Bottom,
                 Padding = new Borders(_topMargin, safeAreaInsets.Right, 0, 0),
@@ -189,7 +190,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             // The masks cover the tab button plus the panel width, with the same anchors and
             // padding as their panels.
             _liveriesPanelMask = new RectangleSprite(new Rectangle(0,0, (btn.AnchorBounds.Width + _liveriesPanel.AnchorBounds.Width), _liveriesPanel.AnchorBounds.Height)) {
-                AnchorReference = AnchorReference.Self,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.Right,
                 VAnchor = VerticalAnchor.Bottom,
                 Padding = new Borders(_topMargin, safeAreaInsets.Right, 0, 0),
@@ -215,7 +216,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             btnL.MouseChildren = false;
             btnL.Name = "LiveriesColorLeftButton";
             _layersPanel = new TogglePanel(175, AnchorBounds.Height - _topMargin, btnL, TogglePanel.Direction.Right) {
-                AnchorReference = AnchorReference.Self,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.Left,
                 VAnchor = VerticalAnchor.Bottom,
                 Padding = new Borders(_topMargin, 0, 0, safeAreaInsets.Left)
@@ -224,7 +225,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             AddChild(_layersPanel);
 
             _layersPanelMask = new RectangleSprite(new Rectangle(0,0, (btnL.AnchorBounds.Width + _layersPanel.AnchorBounds.Width), _layersPanel.AnchorBounds.Height)) {
-                AnchorReference = AnchorReference.Self,
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.Left,
                 VAnchor = VerticalAnchor.Bottom,
                 Padding = new Borders(_topMargin, 0, 0, safeAreaInsets.Left),
@@ -258,8 +259,8 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             _footerPanel.Visible = false;
             AddChild(_footerPanel);
 
-            _footerWindow = new TopBarWindow(AnchorBounds.Width, 355, "menu.CUSTOM".LocString(), TopBarWindow.Style.Footer, overshoot: 60, hasFooter: true){
-                AnchorReference = AnchorReference.Self,
+            _footerWindow = new TopBarWindow(AnchorBounds.Width, 355, "menu.CUSTOM".LocString(), TopBarWindow.Style.Footer){
+                AnchorReference = AnchorReference.Parent,
                 HAnchor = HorizontalAnchor.Center,
                 VAnchor = VerticalAnchor.Top,
             };
@@ -380,7 +381,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             _carColliderObj = _data.colliderObj;
             _projector = _data.projector;
             if(_projector != null) {
-                _projector.StartProjector(DecalProjector.ProjectorMode.RenderToModel, DecalProjector.Resolution.Medium);
+                _projector.StartProjector(DecalProjector.ProjectorMode.RenderOnly, DecalProjector.Resolution.R512);
                 _projector.SetCar(_data.rootObj, _car.CarID);
                 _projector.DrawAll(_currentCustomLiveries);
             }
@@ -627,9 +628,9 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
             _orbitCamera.TransitionTo(
                 _orbitCamera.GameObject.WorldPosition,
                 _orbitCamera.InitialTarget, 
-                isRelative:false,
+                ignoreStandardOffset:false,
                 duration: TimeSpan.FromSeconds(0.3),
-                pivot: Vector3.Zero
+                lookAtOffset: Vector3.Zero
             );
         }
 
@@ -677,9 +678,9 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
                     _orbitCamera.TransitionTo(
                         _orbitCamera.GameObject.WorldPosition,
                         _orbitCamera.InitialTarget, 
-                        isRelative:true,
+                        ignoreStandardOffset:true,
                         duration: TimeSpan.FromSeconds(0.3),
-                        pivot: _lastHit.CollisionPoint - _orbitCamera.InitialTarget
+                        lookAtOffset: _lastHit.CollisionPoint - _orbitCamera.InitialTarget
                     );
                     _gizmo.Visible = true;
                     _footerPanel.Visible = true;
@@ -835,7 +836,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
                 txt.TextColor = 0xEAECF6;
                 txt.Align = TextFormatAlign.Center;
                 txt.VAlign = TextFormatVAlign.Middle;
-                txt.AntiSpillType = AntiSpillType.Thin;
+                txt.AntiSpillType = AntiSpillType.None;
                 txt.FontSize = 40;
                 txt.Width = width;
                 txt.Height = height;

@@ -1,9 +1,7 @@
-using Game.Components.Gameplay.MiniGames.racing.SetupHub;
 using Game.Utils.Extensions;
 
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Ads;
 using Ixtarex.Engine.UI;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -11,9 +9,8 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.LoadingScreens;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.World;
+using static Ixtarex.Engine.World;
 
 using System;
 using System.Collections.Generic;
@@ -23,12 +20,9 @@ using Touch = Ixtarex.Engine.UI.Input.Touch;
 using Text = System.Text;
 
 using UserInterface.Controls;
-using UserInterface.Core;
-using UserInterface.Menus.CarCenter.TradeDealership;
 using UserInterface.Menus.CarCenter.Utils;
 using UserInterface.Utilities;
 
-using Util;
 
 namespace UserInterface.Menus.CarCenter.Customization.SubViews
 {
@@ -112,7 +106,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
             // found, the level is packed into bits 24 and above of the token, so level 1 with
             // token 3 gives 0x01000003.
             if (!__FastAccessMap.TryGetValue( fastTokenKey, out num ))
-                num = cpt( fastTokenKey, level + 1 );
+                num = GetFastToken( fastTokenKey, level + 1 );
             else
                 num |= level << 24;
             return num;

@@ -6,7 +6,6 @@ using Ixtarex.Engine.UI.Flash.Events;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
 using Ixtarex.Engine.UI.Sprites;
 using Game;
 using Game.Components.Gameplay.MiniGames.racing;
@@ -17,7 +16,8 @@ using Game.Utils.Extensions;
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
-using FilterNs = Ixtarex.Engine.UI.Flash.Filters;
+using FilterNs = UserInterface.Utilities;
+using UserInterface.Utilities;
 
 namespace UserInterface.Menus.Racing.TrialsMenu.Component {
     /// <summary>
@@ -72,7 +72,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             var invalidReason = chapterRace.ValidateRequirement(chapter, _racingProgression);
             // A chapter with enough trophies still locks when its first race depends on another
             // chapter.
-            if (invalidReason == Race.EInvalidRaceReason.DEPENDS_ON_ANOTHER_CHAPTER) {
+            if (invalidReason == Race.EInvalidRaceReason.NeedFinishPreviousMap) {
                 _isLocked = true;
             }
 
@@ -110,7 +110,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             } else {
                 // An empty array clears the blue shadow left over from an earlier completed
                 // chapter.
-                _pcentCompletion.Filters = new FilterNs.Filter[]{ };
+                _pcentCompletion.Filters = new Ixtarex.Engine.UI.Flash.Filters.Filter[]{ };
             }
 
             // Propagate
@@ -127,7 +127,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             }
 
             _lockedLabel.Text = LocStringExtensions.LocString("menu.LOCKED", false);
-            if (invalidReason == Race.EInvalidRaceReason.NOT_ENOUGH_TROPHIES) {
+            if (invalidReason == Race.EInvalidRaceReason.MissingTrophies) {
                 // This can be zero or negative when the lock came from a chapter dependency. The
                 // branch only runs for the trophy reason, though.
                 var nTrophies = chapterRace.TrophyRequired
@@ -171,7 +171,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _pcentCompletion.FontName = "rajdhani_semibold";
             _pcentCompletion.TextColor = 0xFFFFFF;
             _pcentCompletion.Align = TextFormatAlign.Center;
-            _pcentCompletion.VAlign = TextFormatVAlign.MIDDLE;
+            _pcentCompletion.VAlign = TextFormatVAlign.Center;
             _pcentCompletion.MouseEnabled = false;
             _pcentCompletion.Text = "33%";
             AddChild(_pcentCompletion);
@@ -210,7 +210,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _lockedLabel.FontName = "rajdhani_semibold";
             _lockedLabel.TextColor = 0xFFFFFF;
             _lockedLabel.Align = TextFormatAlign.Center;
-            _lockedLabel.VAlign = TextFormatVAlign.MIDDLE;
+            _lockedLabel.VAlign = TextFormatVAlign.Center;
             _lockedLabel.MouseEnabled = false;
             _lockedLabel.Text = "33%";
             _lockedLabel.Filters = TextColors.BlueShadow;
@@ -236,7 +236,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _lockedReasonLabel.FontName = "rajdhani_semibold";
             _lockedReasonLabel.TextColor = 0xFFFFFF;
             _lockedReasonLabel.Align = TextFormatAlign.Center;
-            _lockedReasonLabel.VAlign = TextFormatVAlign.MIDDLE;
+            _lockedReasonLabel.VAlign = TextFormatVAlign.Center;
             _lockedReasonLabel.MouseEnabled = false;
             _lockedReasonLabel.Text = "Complete previous chapter";
             _lockedContainer.AddChild(_lockedReasonLabel);
@@ -275,7 +275,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _trophiesQuantity.FontName = "rajdhani_semibold";
             _trophiesQuantity.TextColor = 0xFFFFFF;
             _trophiesQuantity.Align = TextFormatAlign.Center;
-            _trophiesQuantity.VAlign = TextFormatVAlign.MIDDLE;
+            _trophiesQuantity.VAlign = TextFormatVAlign.Center;
             _trophiesQuantity.MouseEnabled = false;
             _trophiesQuantity.Text = LocStringExtensions.LocString("menu.CLASS_SELECTION_MENU_TROPHY_LABEL", false);
             _trophiesQuantity.Filters = TextColors.BlueShadow;

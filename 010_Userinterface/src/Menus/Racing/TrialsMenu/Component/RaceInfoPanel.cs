@@ -1,6 +1,5 @@
 using Game.Data;
 
-using Ixtarex.Engine.UI.Flash.Container;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -9,7 +8,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
 
 using UserInterface.Controls;
-using UserInterface.Menus.Utilities;
 using UserInterface.Utilities;
 
 using UserInterface.Assets;
@@ -73,13 +71,13 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
             _raceNumber = new TextBase();
             _raceNumber.Name = "_raceNumber";
             _raceNumber.FontName = "rajdhani_semibold";
-            _raceNumber.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT;
-            _raceNumber.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.BOTTOM;
+            _raceNumber.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
+            _raceNumber.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
             _raceNumber.FontSize = 30;
             _raceNumber.Height = 40;
             _raceNumber.TextColor = 0xFFFFFFu;
             _raceNumber.Width = AnchorBounds.Width;
-            _raceNumber.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.RADIUS_X2;
+            _raceNumber.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _raceNumber.Text = "";
             _raceNumber.Y = 10;
             AddChild(_raceNumber);
@@ -87,13 +85,13 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
             _raceRequirement = new TextBase();
             _raceRequirement.Name = "_raceRequirement";
             _raceRequirement.FontName = "rajdhani_semibold";
-            _raceRequirement.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT;
-            _raceRequirement.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.BOTTOM;
+            _raceRequirement.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
+            _raceRequirement.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
             _raceRequirement.FontSize = 30;
             _raceRequirement.Height = 40;
             _raceRequirement.TextColor = 0xFFFFFFu;
             _raceRequirement.Width = AnchorBounds.Width;
-            _raceRequirement.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.RADIUS_X2;
+            _raceRequirement.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _raceRequirement.Text = "";
             // Each block stacks under the one above. Number at 10 with height 40 puts the
             // requirement at 50 and the image at 90.

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 
-using Game.Components.Gameplay.MiniGames.racing.RacingProgression;
+using static Game.Components.Gameplay.MiniGames.racing.RacingProgression;
 using Game.Data;
 
-using Ixtarex.Engine.UI.Flash.Container;
 using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
@@ -12,7 +11,6 @@ using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Layout;
 
 using UserInterface.Controls;
-using UserInterface.Menus.Utilities;
 using UserInterface.Utilities;
 
 using UserInterface.Assets;
@@ -158,8 +156,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 
             HorizontalLayout layout = new HorizontalLayout();
             layout.HSpacing = 10;
-            layout.HAnchor = HorizontalAnchor.H_CENTER;
-            layout.VAnchor = VerticalAnchor.V_CENTER;
+            layout.HAnchor = HorizontalAnchor.Center;
+            layout.VAnchor = VerticalAnchor.Center;
 
             _trophyList = new List<BitmapBase>();
 

@@ -17,6 +17,8 @@ using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
 using UserInterface.Menus.Racing.TrialsMenu.Component;
+using UserInterface.Utilities;
+using Game.Utils;
 
 namespace UserInterface.Menus.Racing.TrialsMenu.Component
 {
@@ -152,7 +154,7 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 		_rewardsState = racingProgression.IsCompletitionRewardReadyToCLaim(_raceCampaign.ChaptersList[0]);
 
-		Game.Utils.TokenTables.BaseTokenTable rewards = _raceCampaign.ChaptersList[0].CompletitionRewardVal.GetRewards(overrideXpBoost: true);
+		Game.Utils.TokenTables.BaseTokenTable rewards = _raceCampaign.ChaptersList[0].CompletitionRewardVal.GetRewards();
 
 		// Only the first reward token of the completion reward is shown, with its icon and amount.
 		_rewardIco.Img = rewards[0].Token.ProductionWheelIcon;
@@ -167,7 +169,7 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 		// The claim banner appears only when the milestone state is Ready. It is hidden in every
 		// other state.
-		_rewardsAvailableContainer.Visible = _rewardsState == Game.Components.Gameplay.MiniGames.racing.RacingProgression.MilestoneData.MilestoneState.Ready;
+		_rewardsAvailableContainer.Visible = _rewardsState == Game.Components.Gameplay.MiniGames.racing.RacingProgression.MilestoneData.MilestoneState.Available;
 
 		// The badge is considered only for an unlocked, incomplete car. It shows if any race in
 		// any chapter has fewer than 3 trophies and passes its requirements.
@@ -179,7 +181,7 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 				bool raceComplete = racingProgression.GetRaceProgression(chapter).GetRaceProgress(race.Index).trophiesCnt == 3;
 				Race.EInvalidRaceReason raceReason = chapter.RaceList[race.Index].ValidateRequirement(chapter, racingProgression);
 
-				return !raceComplete && raceReason == Race.EInvalidRaceReason.VALID;
+				return !raceComplete && raceReason == Race.EInvalidRaceReason.None;
 			}));
 
 			if (hasTrackToPlay)
@@ -212,7 +214,7 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 	{
 		AnchorBounds = new Rectangle(0, 0, 420, 405);
 
-		_carImage = new BitmapBase(string.Empty, imgCentered: false, 50, 50);
+		_carImage = new BitmapBase(string.Empty, false, 50, 50);
 		AddChild(_carImage);
 
 		_checkmark = new BitmapBase();
@@ -343,8 +345,8 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 		GridLayout layout = new GridLayout
 		{
-			HAnchor = HorizontalAnchor.CENTER,
-			VAnchor = VerticalAnchor.MIDDLE,
+			HAnchor = HorizontalAnchor.Center,
+			VAnchor = VerticalAnchor.Center,
 			CellHeight = cellHeight,
 			CellWidth = cellWidth,
 			Container = _darkImageMask
@@ -367,8 +369,8 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 		GridLayout layout = new GridLayout
 		{
-			HAnchor = HorizontalAnchor.CENTER,
-			VAnchor = VerticalAnchor.MIDDLE,
+			HAnchor = HorizontalAnchor.Center,
+			VAnchor = VerticalAnchor.Center,
 			CellHeight = cellHeight,
 			CellWidth = cellWidth,
 			Container = _blackenedContainer
@@ -399,7 +401,7 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 			// The first race blocked by a car or trophy requirement gets the lock icon. Every
 			// square from that one onwards is emptied by the check below.
-			if (blueStateIndex == -1 && (reason == Race.EInvalidRaceReason.Car || reason == Race.EInvalidRaceReason.Trophy))
+			if (blueStateIndex == -1 && (reason == Race.EInvalidRaceReason.MissingCar || reason == Race.EInvalidRaceReason.MissingTrophies))
 			{
 				blueStateIndex = i;
 				squareControl.SetEmpty();
@@ -478,7 +480,7 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 			Height = _lockedContainer.Height,
 			FontName = "rajdhani_semibold",
 			TextColor = 0xb8f1ff,
-			AntiSpillType = AntiSpillType.Settings,
+			AntiSpillType = AntiSpillType.None,
 			Align = TextFormatAlign.Left,
 			VAlign = TextFormatVAlign.Bottom,
 			Filters = TextColors.BlueShadow,

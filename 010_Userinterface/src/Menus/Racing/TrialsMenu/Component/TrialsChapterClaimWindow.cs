@@ -10,20 +10,17 @@ using Ixtarex.Engine.UI.Animation;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Flash.Utils;
-using Ixtarex.Engine.UI.Registry;
 using Ixtarex.Engine.UI.Sprites;
 using Game.Utils.Extensions;
 using UserInterface.Config;
 using UserInterface.Controls;
-using Utility.Cameras.Materials;
-using UserInterface.Menus.Common;
 using UserInterface.Menus.CarCenter.MakeMenuComponents;
-using UserInterface.Menus.Generic;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Menus.Racing;
+using Easing = Ixtarex.Engine.UI.Animation.Easing;
+using Game.Data.Cars.Extensions;
 
 
 namespace UserInterface.Menus.Racing.TrialsMenu.Component
@@ -204,8 +201,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
                 Height = 70,
                 FontName = "Raleway_SemiBoldItalic",
                 TextColor =0xB8F2FF,
-                Align =TextFormatAlign.CENTER,
-                VAlign=TextFormatVAlign.BOTTOM,
+                Align =TextFormatAlign.Center,
+                VAlign=TextFormatVAlign.Bottom,
                 Filters =TextColors.BlueShadow,
                 MouseEnabled =false,
                 Text ="menu.CAR_REQUIRED".LocString(),
@@ -222,8 +219,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
                 Height = 50,
                 FontName = "rajdhani_semibold",
                 TextColor =0xB8F2FF,
-                Align =TextFormatAlign.CENTER,
-                VAlign=TextFormatVAlign.BOTTOM,
+                Align =TextFormatAlign.Center,
+                VAlign=TextFormatVAlign.Bottom,
                 Filters =TextColors.BlueShadow,
                 MouseEnabled =false,
                 Text ="menu.TRIALS_COMPLETE".LocString(),
@@ -233,7 +230,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
             
             _claimButton = MenuUtils.CreateNineSliceButton(435, 
                 73, "Menus/assets/png/" + Assets.common.btn_generique_green,
-                "menu.CLAIM_REWARD".LocString(), 30, 0x3A3532u, TextFormatAlign.CENTER, null, 0, 0, 20, false, true, "", "rajdhani_semibold", 0);
+                "menu.CLAIM_REWARD".LocString(), 30, 0x3A3532u, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", "rajdhani_semibold", 0);
             _mainContainer.AddChild(_claimButton);
             _claimButton.X=_mainContainer.AnchorBounds.Width *.5f-_claimButton.AnchorBounds.Width *.5f;
             // Keeps the button 25 units above the panel's bottom edge, horizontally centred.

@@ -5,15 +5,12 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Filters;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
-using Ixtarex.Engine.UI.Light;
 using Ixtarex.Engine.UI.Sprites;
-using Ixtarex.Engine.UIAssets;
 using Game.Data;
 using Game.Utils;
 using UserInterface.Assets;
 using UserInterface.Config;
 using UserInterface.Controls;
-using UserInterface.Menus.Racing.TrialsMenu.Data;
 using UserInterface.Utilities;
 using Ixtarex.Aspects;
 
@@ -123,10 +120,10 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 				// The gold-trophy reward table is read only to decide whether a blueprint badge is
 				// shown; every entry is scanned and any blueprint token turns it on.
 				var race = racingProgression.GetRaceInformations( raceChapter.Id, data.Index );
-				Game.Utils.TokenTables.BaseTokenTable rewards = racingProgression.GetRaceReward( ref race, Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg.RaceTrophy.TROPHY_GOLD, null );
+				Game.Utils.TokenTables.BaseTokenTable rewards = racingProgression.GetRaceReward( ref race, Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg.RaceTrophy.Gold, null );
 				for ( int i = 0; i < rewards.Count; i++ )
 				{
-					if ( rewards[i].Token.Type == Game.Data.Token.EType.BLUEPRINT )
+					if ( rewards[i].Token.Type == Game.Data.Token.EType.Blueprint )
 					{
 						_blueprintIco.Visible = true;
 					}
@@ -194,22 +191,22 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 						break;
 					// Unlike the other reasons, a missing car class leaves the mode icon and
 					// trophies showing and adds no lock.
-					case Game.Data.Race.EInvalidRaceReason.NO_CAR_FOR_CLASS:
+					case Game.Data.Race.EInvalidRaceReason.MissingCar:
 						ReasonText = "No car for class " + data.CarClassRequired;
 						break;
-					case Game.Data.Race.EInvalidRaceReason.NOT_ENOUGH_TROPHY:
+					case Game.Data.Race.EInvalidRaceReason.MissingTrophies:
 						_lockedIco.Visible = true;
 						_raceModeIco.Visible = false;
 						_trophyContainer.Visible = false;
 						ReasonText = "missing trophy " + racingProgression.GetNbTrophies() + " / " + data.TrophyRequired;
 						break;
-					case Game.Data.Race.EInvalidRaceReason.PREVIOUS_MISSION_NEED:
+					case Game.Data.Race.EInvalidRaceReason.NeedFinishPreviousMap:
 						_lockedIco.Visible = true;
 						_raceModeIco.Visible = false;
 						_trophyContainer.Visible = false;
 						ReasonText = "need to finish previous mission";
 						break;
-					case Game.Data.Race.EInvalidRaceReason.NOT_ENOUGH_PP:
+					case Game.Data.Race.EInvalidRaceReason.InsuffisantPP:
 						_lockedIco.Visible = true;
 						_raceModeIco.Visible = false;
 						_trophyContainer.Visible = false;
@@ -264,8 +261,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 			_raceNumber.Width = base.AnchorBounds.Width;
 			_raceNumber.FontName = "rajdhani_semibold";
 			_raceNumber.TextColor = 0xFFFFFF;
-			_raceNumber.Align = TextFormatAlign.LEFT;
-			_raceNumber.VAlign = TextFormatVAlign.MIDDLE;
+			_raceNumber.Align = TextFormatAlign.Left;
+			_raceNumber.VAlign = TextFormatVAlign.Center;
 			_raceNumber.MouseEnabled = false;
 			_raceNumber.Text = "1";
 			_raceNumber.X = 10f;
@@ -303,7 +300,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 			_lockedLabel.FontName = "rajdhani_semibold";
 			_lockedLabel.TextColor = 0xD5475F;
 			_lockedLabel.Align = TextFormatAlign.RIGHT;
-			_lockedLabel.VAlign = TextFormatVAlign.BOTTOM;
+			_lockedLabel.VAlign = TextFormatVAlign.Bottom;
 			_lockedLabel.Filters = TextColors.LightRedShadow;
 			_lockedLabel.MouseEnabled = false;
 			_lockedLabel.Text = "8 000 PR";
@@ -321,8 +318,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 			{
 				var HLayout = new Ixtarex.Engine.UI.Layout.HorizontalLayout();
 				HLayout.HSpacing = 28f;
-				HLayout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER;
-				HLayout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
+				HLayout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
+				HLayout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
 
 				_trophyList = new List<BitmapBase>();
 				// Three slots are built in a fixed order: index 0 is bronze, 1 is silver, 2 is

@@ -169,7 +169,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             // Places the icon near the panel's top right corner, 20 units past its right edge.
             icon.X = bg.Width - icon.Width + 20;
             icon.Y = 5;
-            Ixtarex.Engine.UI.Flash.Filters.Colorize.Tint(icon, 0xFFFFFF, 1f);
+            UserInterface.Utilities.Colorize.Tint(icon, 0xFFFFFF, 1f);
 
             var helmet = new BitmapBase(purchase.ReceivedToken.ProductionWheelIcon);
             // The helmet height is derived from the item width (320 - 160 = 160), and the width
@@ -189,7 +189,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             label.FontSize = 45;
             label.FontName = "rajdhani_semibold";
             label.TextColor = 0xFFFFFF;
-            label.AntiSpillType = AntiSpillType.Normal;
+            label.AntiSpillType = AntiSpillType.None;
             label.Align = TextFormatAlign.Center;
             label.VAlign = TextFormatVAlign.Bottom;
             label.Text = "x" + purchase.receivedQuantity;

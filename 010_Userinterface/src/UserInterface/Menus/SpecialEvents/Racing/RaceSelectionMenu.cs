@@ -4,7 +4,6 @@ using Game.Motion;
 using Game.Tutorial;
 using Ixtarex.Aspects;
 using Ixtarex.Engine;
-using Ixtarex.Engine.Component;
 using Ixtarex.Engine.UI.Animation.Easing;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Flash.Display;
@@ -23,6 +22,7 @@ using UserInterface.Popups;
 using UserInterface.Utilities;
 using UserInterface.Widgets;
 using ICup = Game.Components.Gameplay.MiniGames.Events.SpeedControlEventComponent.ICup;
+using static Ixtarex.Engine.Component;
 
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
@@ -279,7 +279,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             CloseWindow();
         }
 
-        private void OnTokenChanged(Game.Data.Token token, int oldQuantity, int newQuantity)
+        private void OnTokenChanged(Game.Data.Token token, int oldQuantity, int newQuantity, Game.Components.PlayerProfile.InventoryComponent.OperationContext.EReason reason)
         {
             // Coin changes do not affect what the race views show, so only other token types
             // trigger a refresh.
@@ -389,7 +389,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             // If the event stops running, the menu closes on any refresh, including ones raised by
             // cup or token events.
-            if (_cup.Owner.State != EventComponent.EEventState.Running)
+            if (_cup.Owner.State != EventComponent.EEventState.InProgress)
             {
                 CloseWindow();
                 return;

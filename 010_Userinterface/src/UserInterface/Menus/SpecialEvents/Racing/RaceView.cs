@@ -28,6 +28,7 @@ using gColor32 = Ixtarex.Engine.Color32;
 namespace UserInterface.Menus.SpecialEvents.Racing
 {
     using SpeedControlCarData = SpeedControlCar;
+    using Game.Utils.TokenTables;
 
     /// <summary>
     /// Racing-event screen for one cup. It shows trophies, event tokens and driver cards, or a
@@ -163,7 +164,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _trophies.FontName = "rajdhani_semibold";
             _trophies.TextColor = 0xffffff;
             _trophies.Multiline = false;
-            _trophies.AntiSpillType = AntiSpillType.CENTER;
+            _trophies.AntiSpillType = AntiSpillType.None;
             _trophies.Align = TextFormatAlign.LEFT;
             _trophies.VAlign = TextFormatVAlign.CENTER;
             _driversPanel.AddChild(_trophies);
@@ -189,7 +190,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             info.FontSize = 40;
             info.FontName = "rajdhani_semibold";
             info.TextColor = 0xffffff;
-            info.AntiSpillType = AntiSpillType.CENTER;
+            info.AntiSpillType = AntiSpillType.None;
             info.Align = TextFormatAlign.LEFT;
             info.VAlign = TextFormatVAlign.CENTER;
             info.Text = Game.Utils.LocStringExtensions.LocString("menu.RACE_TO_GET_TROPHIES");
@@ -230,7 +231,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             newRacesIn.FontSize = 65;
             newRacesIn.FontName = "Raleway_SemiBoldItalic";
             newRacesIn.TextColor = 0xb0fffc;
-            newRacesIn.AntiSpillType = AntiSpillType.CENTER;
+            newRacesIn.AntiSpillType = AntiSpillType.None;
             newRacesIn.Align = TextFormatAlign.CENTER;
             newRacesIn.VAlign = TextFormatVAlign.CENTER;
             newRacesIn.Text = Game.Utils.LocStringExtensions.LocString("menu.ALL_RACES_COMPLETED");
@@ -248,7 +249,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             haveToWait.FontSize = 40;
             haveToWait.FontName = "rajdhani_semibold";
             haveToWait.TextColor = 0xffffff;
-            haveToWait.AntiSpillType = AntiSpillType.CENTER;
+            haveToWait.AntiSpillType = AntiSpillType.None;
             haveToWait.Align = TextFormatAlign.CENTER;
             haveToWait.VAlign = TextFormatVAlign.BOTTOM;
             haveToWait.Text = Game.Utils.LocStringExtensions.LocString("menu.NEW_RACES_IN");
@@ -261,7 +262,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             _time.FontSize = 60;
             _time.FontName = "rajdhani_semibold";
             _time.TextColor = 0xffffff;
-            _time.AntiSpillType = AntiSpillType.CENTER;
+            _time.AntiSpillType = AntiSpillType.None;
             _time.Align = TextFormatAlign.CENTER;
             _time.VAlign = TextFormatVAlign.CENTER;
             _cooldownPanel.AddChild(_time);
@@ -464,15 +465,15 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             // Categories other than the three listed keep the blue defaults set above.
             switch (driver.Category)
             {
-                case ESpeedControlCategory.BLUE:
+                case ESpeedControlCategory.Street:
                     bg = Assets.tle.bg_race_blue;
                     trophyIcon = Assets.tle.icon_laurel_blue;
                     break;
-                case ESpeedControlCategory.RED:
+                case ESpeedControlCategory.Sport:
                     bg = Assets.tle.bg_race_red;
                     trophyIcon = Assets.tle.icon_laurel_red;
                     break;
-                case ESpeedControlCategory.YELLOW:
+                case ESpeedControlCategory.Super:
                     bg = Assets.tle.bg_race_yellow;
                     trophyIcon = Assets.tle.icon_laurel_yellow;
                     break;
@@ -532,7 +533,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             titleTf.FontSize = 40;
             titleTf.FontName = "Raleway_SemiBoldItalic";
             titleTf.TextColor = 0xffffff;
-            titleTf.AntiSpillType = AntiSpillType.CENTER;
+            titleTf.AntiSpillType = AntiSpillType.None;
             titleTf.Align = TextFormatAlign.CENTER;
             titleTf.VAlign = TextFormatVAlign.CENTER;
             titleTf.Text = title;

@@ -1,5 +1,4 @@
 using Game.Components.Gameplay.MiniGames.racing;
-using Game.Components.Gameplay.MiniGames.racing.SetupHub;
 using Game.Data.Cars;
 using Game.Utils;
 using Game.Utils.Extensions;

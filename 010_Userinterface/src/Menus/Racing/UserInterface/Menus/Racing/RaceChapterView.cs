@@ -6,7 +6,7 @@ using Ixtarex.Engine.UI.Flash.Display;
 using Ixtarex.Engine.UI.Flash.Geom;
 using Ixtarex.Engine.UI.Flash.Text;
 
-namespace UserInterface.Menus.Racing.UserInterface.Menus.Racing;
+namespace UserInterface.Menus.Racing;
 
 public class RaceChapterView : ContainerControl
 {
@@ -51,7 +51,7 @@ public class RaceChapterView : ContainerControl
 		((DisplayObject)_chapterName).Width = base.AnchorBounds.Width;
 		((Textfield)_chapterName).FontSize = 65;
 		((DisplayObject)_chapterName).Height = 75f;
-		((Textfield)_chapterName).AntiSpillType = AntiSpillType.Both;
+		((Textfield)_chapterName).AntiSpillType = AntiSpillType.None;
 		// The text is set before the placement below reads TextHeight, so the name's vertical
 		// position comes from this text, not from the chapter's name.
 		_chapterName.HtmlText = "X300";
