@@ -14,11 +14,12 @@ namespace Ixtarex.Engine
         private static FlashEngine instance;
         /// <summary>
         /// Lazy creation with no lock: two threads reaching it first at the same moment could each
-        /// build an engine.
+        /// build an engine. The menu system disposes the engine when its application ends; the next
+        /// application gets a new one.
         /// </summary>
         public static FlashEngine Instance
         {
-            get  { if (instance == null)
+            get  { if (instance == null || instance.disposed)
                 {
                     instance = new FlashEngine();                                       
                 } return instance;

@@ -5,7 +5,9 @@ namespace Ixtarex.Engine
 {
 	/// <summary>
 	/// A set enumerated in the order of its comparer. Membership is by identity (the default
-	/// equality), so an item whose sort key changed after it was added can still be removed.
+	/// equality), so an item whose sort key changed after it was added can still be removed. It is
+	/// enumerated over a copy, so items may be added or removed while it is walked (the stage's
+	/// advance list changes while its objects advance).
 	/// </summary>
 	public class OrderedSet<T> : IEnumerable<T>
 	{
@@ -52,9 +54,9 @@ namespace Ixtarex.Engine
 			return true;
 		}
 
-		public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+		public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)items.ToArray()).GetEnumerator();
 
-		IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
 	/// <summary>

@@ -116,6 +116,7 @@ namespace Ixtarex.Engine
         /// Provides the safe area display on the device.
         /// The number can be possitive or negative depending on the orientation and device configuration.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         public class SafeAreaInsets
         {
             /// <summary>

@@ -136,7 +136,6 @@ namespace UserInterface.Widgets
                 new TweenProperties(
                     new
                     {
-                        delay = 0f,
                         scaleX = scaleX,
                         scaleY = BorderFocusSmallScale
                     },
@@ -258,7 +257,6 @@ namespace UserInterface.Widgets
                         {
                             scaleX = scaleX,
                             scaleY = BorderTapScale,
-                            delay = 0f,
                         },
                         0,
                         Linear.EaseNone

@@ -1,0 +1,69 @@
+/* Stand-in for the native engine's text fields (libnativeengine): the native side of
+ * 015_IxtarexEngine/src/NativeTextfield.2.cs. A text field is a fresh zeroed handle that keeps the
+ * data and focus it is given; the stand-in lays out no glyph, so its metrics stay zero. */
+#include "stub.h"
+
+static void *content_changed;
+static void *embedded_movie_clip;
+
+STUB_EXPORT void NativeTextfield_SetContentChangedDelegate(void *cb) { content_changed = cb; }
+STUB_EXPORT void NativeTextfield_SetEmbeddedMovieClipCallback(void *cb) { embedded_movie_clip = cb; }
+
+STUB_EXPORT void *NativeTextfield_Construct(void) { return stub_new(); }
+STUB_EXPORT void NativeTextfield_Destruct(void *self) { stub_free(self); }
+STUB_EXPORT void NativeTextfield_Init(void *self) { }
+
+STUB_EXPORT void NativeTextfield_SetData(void *self, void *data)
+{
+    stub_set(self, "NativeTextfield.Data", &data, sizeof data);
+}
+
+/* TextfieldMetrics: the laid-out text, its size and its line count; no text is laid out. */
+typedef struct {
+    const uint16_t *text;
+    int32_t width;
+    int32_t height;
+    int32_t lineCount;
+} TextfieldMetrics;
+
+STUB_EXPORT void NativeTextfield_GetMetrics(void *self, TextfieldMetrics *metrics)
+{
+    metrics->text = NULL;
+    metrics->width = 0;
+    metrics->height = 0;
+    metrics->lineCount = 0;
+}
+
+STUB_EXPORT void NativeTextfield_SetStyleSheet(void *self, const char *css)
+{
+    stub_set_str(self, "NativeTextfield.StyleSheet", css);
+}
+
+/* No line and no character is laid out: the callers take all-zero metrics and bounds. */
+STUB_EXPORT bool NativeTextfield_GetLineMetrics(void *self, int32_t line, void *lineMetrics) { return false; }
+STUB_EXPORT bool NativeTextfield_GetCharBoundaries(void *self, int32_t charIndex, void *bound) { return false; }
+
+/* The filters (shadows, glows) drawn with the text: the stand-in only counts them. */
+STUB_EXPORT void NativeTextfield_AddFilter(void *self, void *fParams, void *bParams, int32_t id)
+{
+    int32_t count;
+    stub_get(self, "NativeTextfield.FilterCount", &count, sizeof count);
+    count++;
+    stub_set(self, "NativeTextfield.FilterCount", &count, sizeof count);
+}
+
+STUB_EXPORT void NativeTextfield_RemoveFilters(void *self)
+{
+    int32_t count = 0;
+    stub_set(self, "NativeTextfield.FilterCount", &count, sizeof count);
+}
+
+/* The soft keyboard an editable field asks for; the stand-in has no soft keyboard to show. */
+STUB_PROPERTY(int32_t, NativeTextfield, KeyboardType)
+
+STUB_EXPORT void NativeTextfield_SetFocus(void *self, bool hasFocus)
+{
+    stub_set(self, "NativeTextfield.Focus", &hasFocus, sizeof hasFocus);
+}
+
+STUB_EXPORT bool NativeTextfield_IsKeyboardVisible(void *self) { return false; }

@@ -1,0 +1,167 @@
+/* Stand-in for the native engine and renderer: the entry points the menus' stage calls (the Flash
+ * engine, the SWF and UI root components, their scene nodes, drawings, bitmaps, the profiler). The
+ * stand-in draws nothing; a setter keeps its value where its getter reads it back, a _Construct or
+ * Create hands back a fresh handle, other calls return zero. */
+#include "stub.h"
+
+STUB_EXPORT void *FlashEngine_CreateCommandList(const char *a0)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void *FlashEngine_CreateDisplayContext(void *a0)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void FlashEngine_DestroyCommandList(void *a0)
+{
+    stub_free(a0);
+}
+
+STUB_EXPORT void FlashEngine_ReleaseDisplayContext(void *a0, void *a1)
+{
+}
+
+STUB_EXPORT void FlashEngine_SetBitmapTextureCacheSize(void *a0, void *a1)
+{
+}
+
+STUB_EXPORT void FlashEngine_SetFontMaxScale(void *a0, float a1)
+{
+    stub_set(a0, "FlashEngine.FontMaxScale", &a1, sizeof a1);
+}
+
+STUB_EXPORT void FlashEngine_SetFontScale(void *a0, float a1)
+{
+    stub_set(a0, "FlashEngine.FontScale", &a1, sizeof a1);
+}
+
+STUB_EXPORT void InputManager_UpdateGamepadState(void *a0)
+{
+}
+
+STUB_EXPORT void NativeBitmapData_Clear(void *a0)
+{
+}
+
+STUB_EXPORT void *NativeBitmapData_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void NativeBitmapData_Destruct(void *a0)
+{
+    stub_free(a0);
+}
+
+STUB_EXPORT void NativeBitmapData_Init(void *a0, int32_t a1, int32_t a2, int32_t a3)
+{
+}
+
+STUB_EXPORT int32_t NativeBitmapData_InitFromFile(void *a0, const char *a1)
+{
+    return 0;
+}
+
+STUB_EXPORT void *NativeGraphics_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void NativeGraphics_Destruct(void *a0)
+{
+    stub_free(a0);
+}
+
+STUB_EXPORT void NativeGraphics_beginFill(void *a0, void *a1)
+{
+}
+
+STUB_EXPORT void NativeGraphics_clear(void *a0)
+{
+}
+
+STUB_EXPORT void NativeGraphics_endFill(void *a0)
+{
+}
+
+STUB_EXPORT void NativeGraphics_lineStyle(void *a0, void *a1, float a2)
+{
+}
+
+STUB_EXPORT void NativeGraphics_lineTo(void *a0, float a1, float a2)
+{
+}
+
+STUB_EXPORT void NativeGraphics_moveTo(void *a0, float a1, float a2)
+{
+}
+
+STUB_EXPORT void NativeWorldDisplay_Advance(void *a0, uint32_t a1)
+{
+}
+
+STUB_EXPORT void *NativeWorldDisplay_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void NativeWorldDisplay_Destruct(void *a0)
+{
+    stub_free(a0);
+}
+
+STUB_EXPORT int32_t PlatformInfo_GetSafeAreaInsets_private(void *a0)
+{
+    int32_t v;
+    stub_get(a0, "PlatformInfo.SafeAreaInsets_private", &v, sizeof v);
+    return v;
+}
+
+STUB_EXPORT void *Profiler_CreateEventType(const char *a0, int32_t a1)
+{
+    return stub_new();
+}
+
+STUB_EXPORT int32_t Profiler_GetEventTypeDefaultMode_private(void)
+{
+    int32_t v;
+    stub_get(NULL, "Profiler.EventTypeDefaultMode_private", &v, sizeof v);
+    return v;
+}
+
+STUB_EXPORT void SceneNodeComponent_BindToExistingSceneNode_private(void *a0, void *a1)
+{
+    /* The component takes the node and its user data; it frees them with itself. */
+    void *userData;
+    if (!stub_get(a1, "SceneNode.UserData", &userData, sizeof userData))
+    {
+        userData = stub_new();
+        stub_set(a1, "SceneNode.UserData", &userData, sizeof userData);
+    }
+    stub_set(a0, "SceneNodeComponent.SceneNode", &a1, sizeof a1);
+    stub_set(a0, "SceneNodeComponent.UserData", &userData, sizeof userData);
+}
+
+STUB_EXPORT void SceneNodeUserData_SetCullMode(void *a0, int32_t a1)
+{
+    stub_set(a0, "SceneNodeUserData.CullMode", &a1, sizeof a1);
+}
+
+STUB_EXPORT void UIRootComponent_BindSceneNode(void *a0, void *a1)
+{
+}
+
+STUB_EXPORT void *UIRootComponent_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void *UIRootComponent_CreateSceneNode_private(void)
+{
+    /* The root's scene node, with its user data, is made before the component. */
+    void *node = stub_new(), *userData = stub_new();
+    stub_set(node, "SceneNode.UserData", &userData, sizeof userData);
+    return node;
+}
