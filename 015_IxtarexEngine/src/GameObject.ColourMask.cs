@@ -1,24 +1,20 @@
-// Stand-in for the native renderer's colour mask of a game object: the engine multiplies the colours
-// of the object's meshes by a colour and adds an offset (the UI's building highlight). Without the
-// native renderer the mask is kept on the object, where a renderer reads it.
+using System;
+using System.Runtime.InteropServices;
+
 namespace Ixtarex.Engine
 {
     public partial class GameObject
     {
-        /// <summary>
-        /// The multiply colour of the mask; white leaves the meshes as they are.
-        /// </summary>
-        public Color ColourMaskMultiply { get; private set; } = Color.White;
+        [DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void GameObject_ApplyColourMask_private(IntPtr self, IntPtr multiply, IntPtr offset);
 
         /// <summary>
-        /// The offset added after the multiply, per channel 0 to 255.
+        /// The renderer multiplies the colours of the object's meshes by the multiply colour (white leaves
+        /// them as they are), then adds the offset, per channel 0 to 255.
         /// </summary>
-        public Color32 ColourMaskOffset { get; private set; }
-
-        public void ApplyColourMask(Color multiply, Color32 offset)
+        public unsafe void ApplyColourMask(Color multiply, Color32 offset)
         {
-            ColourMaskMultiply = multiply;
-            ColourMaskOffset = offset;
+            GameObject_ApplyColourMask_private(((INativeReference)this).Self, (IntPtr)(&multiply), (IntPtr)(&offset));
         }
     }
 }

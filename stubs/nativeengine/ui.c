@@ -165,3 +165,14 @@ STUB_EXPORT void *UIRootComponent_CreateSceneNode_private(void)
     stub_set(node, "SceneNode.UserData", &userData, sizeof userData);
     return node;
 }
+
+/* The colour mask the renderer puts on a game object's meshes (the UI's building highlight), kept on
+ * the object: a multiply colour of four floats and an offset of four bytes. */
+typedef struct { float r, g, b, a; } UiColor;
+typedef struct { unsigned char r, g, b, a; } UiColor32;
+
+STUB_EXPORT void GameObject_ApplyColourMask_private(void *self, const UiColor *multiply, const UiColor32 *offset)
+{
+    stub_set(self, "GameObject.ColourMaskMultiply", multiply, sizeof *multiply);
+    stub_set(self, "GameObject.ColourMaskOffset", offset, sizeof *offset);
+}
