@@ -658,7 +658,19 @@ STUB_EXPORT void DeviceLogger_Log(const char *log)
 {
 }
 
-/* ---- DrawDebug ---- */
+/* ---- DrawDebug: the stand-in's renderer draws nothing, so the debug shapes are not kept ---- */
+
+STUB_EXPORT void DrawDebug_DrawAABB(const void *minEdge, const void *maxEdge, unsigned int color)
+{
+}
+
+STUB_EXPORT void DrawDebug_DrawCircle(const void *center, float radius, unsigned int color, int duration)
+{
+}
+
+STUB_EXPORT void DrawDebug_DrawPoint(const void *position, unsigned int color, int duration)
+{
+}
 
 STUB_EXPORT void DrawDebug_SwapAndClear(void)
 {

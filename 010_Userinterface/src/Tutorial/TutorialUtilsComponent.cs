@@ -831,7 +831,7 @@ namespace UserInterface.Tutorial
 								RaceDragRaceStart?.Invoke(this, EventArgs.Empty);
 								break;
 							case RacingMode.Faceoff:
-							case RacingMode.FaceOffBoss:
+							case RacingMode.DIRT_TRACK:
 								RaceFaceoffStart?.Invoke(this, EventArgs.Empty);
 								break;
 						}

@@ -89,7 +89,7 @@ namespace UserInterface.Utilities
             var lockState = building.LockState(inventory, stage.World.GetPlayerProgression());
 
             // Both lock states map to LevelLocked here; ProjectLocked is never set by this method.
-            if (lockState == ELockState.LockedByLevel || lockState == ELockState.LOCKED)
+            if (lockState == ELockState.LockedByLevel || lockState == ELockState.LockedByProgression)
             {
                 result.state = ShopItemReport.State.LevelLocked;
             }

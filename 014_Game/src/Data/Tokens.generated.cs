@@ -49,7 +49,6 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 	public static Token GameDiggerOneToken => GetHardcodeToken(EHardcodeType.GameDiggerOne);
 	public static Token GameDiggerRowToken => GetHardcodeToken(EHardcodeType.GameDiggerRow);
 	public static Token GameDiggerAoEToken => GetHardcodeToken(EHardcodeType.GameDiggerAoE);
-	public static Token EventPitStopTicketToken => GetHardcodeToken(EHardcodeType.EventPitStopTicket);
 	public string Id => ID;
 	/// <summary>
 	/// Equals compares by Id, so any token whose ID is empty also counts as Empty here.
@@ -367,7 +366,6 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		GameDiggerOne,
 		GameDiggerRow,
 		GameDiggerAoE,
-		EventPitStopTicket,
 		/// <summary>
 		/// COUNT sizes the hardcoded-token array, so new hardcoded types must go before it. The
 		/// alias names share values with the primary ones.

@@ -398,7 +398,7 @@ namespace Game.Online
         {
             TaskCompletionSource<bool> eveStatusTaskSource = new TaskCompletionSource<bool>();
 
-            // Defaults to Passed, so an unrecognised status lets startup continue.
+            // Defaults to None, so an unrecognised status lets startup continue.
             ConfigStatus status = ConfigStatus.None;
             try
             {

@@ -196,8 +196,8 @@ namespace Game.Social
 		private void FbResponseCallback(SnsResult result)
 		{
 			this.OnFbConnectionResponse?.Invoke(ConnectedToFacebook());
-			// Zero, SignedIn and ProfileNotCompleted all count as non-errors. Login and Logout
-			// return the Error value when the account is already in, or already out of, the
+			// Only Ok (zero) counts as a non-error. Login and Logout
+			// return Failed when the account is already in, or already out of, the
 			// requested state, so those cases raise a game error too.
 			if (result != 0 && result != SnsResult.Ok && result != SnsResult.Ok)
 			{
@@ -286,8 +286,7 @@ namespace Game.Social
 		{
 			bool isLoggedIn = this.IsLoggedInMs();
 			this.OnMSGraphConnectionResponse?.Invoke(isLoggedIn);
-			// ProfileNotCompleted is not excused here, unlike the other networks, so it shows the
-			// unexpected-error message.
+			// Any result but Ok shows the unexpected-error message.
 			if (result != 0 && result != SnsResult.Ok)
 			{
 				this.OnError?.Invoke("menu.ERROR_UNEXPECTED");

@@ -187,7 +187,7 @@ namespace Game.Utils
 				// The loop condition already needs date <= now, so this branch is never reached.
 				if (next.date > now) {
 					var log = "Skipped '" + next.handler.Method?.Name + "' for " + (next.date.Value - now).ToDebug() + ".";
-					next.context.GetCarWasherAT()?.Report((Portal.Common.ATPlatformType)(int)Ixtarex.Engine.PlatformInfo.CurrentPlatform, Portal.Common.ATEventType.SchedulerTimeJump, ServerTime.Now.ToUniversalTime(), 100.0f, 1, log);
+					next.context.GetCarWasherAT()?.Report(Portal.Common.ATPlatformType.ClientEvent, Portal.Common.ATEventType.SchedulerTimeJump, ServerTime.Now.ToUniversalTime(), 100.0f, 1, log);
 					return;
 				}
 

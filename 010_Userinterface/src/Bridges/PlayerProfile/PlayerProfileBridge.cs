@@ -107,7 +107,7 @@ namespace UserInterface.Bridges.PlayerProfile
             // Buildings not of type Market
             featuresList.AddRange(buildings.Where(b => b.IsNew && b.Data.Type != Game.Data.Building.EType.Market));
             // Tokens not of type Gem
-            featuresList.AddRange(tokens.Where(t => t.IsNew && t.Data.Type != Game.Data.Token.EType.Hard));
+            featuresList.AddRange(tokens.Where(t => t.IsNew && t.Data.HardcodeType != Game.Data.Token.EHardcodeType.HardCurrency));
             // Buildings of type Market
             featuresList.AddRange(buildings.Where(b => b.IsNew && b.Data.Type == Game.Data.Building.EType.Market));
 

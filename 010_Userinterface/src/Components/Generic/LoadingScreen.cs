@@ -92,8 +92,8 @@ namespace UserInterface.Components.Generic
             }
 
             _loaderContainer.AnchorReference = AnchorReference.Parent;
-            _loaderContainer.HAnchor = HorizontalAnchor.Center;
-            _loaderContainer.VAnchor = VerticalAnchor.Center;
+            _loaderContainer.HAnchor = HorizontalAnchor.Right;
+            _loaderContainer.VAnchor = VerticalAnchor.Bottom;
             // Keeps the loader 64 away from the parent edges it is anchored to.
             _loaderContainer.Padding = new Borders(0, 64, 64, 0);
         }

@@ -239,7 +239,7 @@ namespace UserInterface.Menus.Buildings
                 _particleTrail.Loop = false;
                 _particleTrail.AnimatorComponent.CurrentClipName = "start";
                 _particleTrail.AnimatorComponent.TimeScale = 1.0f;
-                _particleTrail.AnimatorComponent.Time = 0.0f;
+                _particleTrail.Time = 0.0f;
             }
         }
         

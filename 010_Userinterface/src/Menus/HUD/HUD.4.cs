@@ -109,7 +109,7 @@ namespace UserInterface.Menus.HUD {
 
                         TrialsCarSelectionsMenuArg menuArg = new TrialsCarSelectionsMenuArg();
 
-                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Claimed)  {
+                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Available)  {
                             menuArg.ClaimableChapterId = chapter.Id;
                         }
 
@@ -126,7 +126,7 @@ namespace UserInterface.Menus.HUD {
                             MenuStack.Push(typeof(TrialsRaceSelection), raceArgs);
                         }
                     }
-                    else if (chapter.Type == ChapterType.Racing) {
+                    else if (chapter.Type == ChapterType.Series) {
 
                         RacingProgression.MilestoneData.MilestoneState milestoneState = racingProgression.IsCompletitionRewardReadyToCLaim(chapter);
 
@@ -135,7 +135,7 @@ namespace UserInterface.Menus.HUD {
 
                         r_args.RaceCampaign = chapter.campaign;
 
-                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Claimed) {
+                        if (milestoneState == RacingProgression.MilestoneData.MilestoneState.Available) {
                             r_args.ChapterRewardClaimable = true;
                             r_args.Chapters.Add(chapter);
 

@@ -42,29 +42,6 @@ namespace Game.Components.CRM
             base.OnStop();
         }
         public static readonly SafeLoader<GameTleDataComponent> SafeLoader = new SafeLoader<GameTleDataComponent>();
-
-        /// <summary>
-        /// What an event hands to the level it loads and the level hands back (a race's setup,
-        /// then its results).
-        /// </summary>
-        [System.Serializable]
-        public abstract class BaseUserData
-        {
-        }
-
-        /// <summary>
-        /// Kept by this component, which outlives the level loads.
-        /// </summary>
-        public BaseUserData UserData { get; set; }
-
-        /// <summary>
-        /// Sets the data and marks it for the next synchronization, so the other side gets it.
-        /// </summary>
-        public void SetUserDataSync(BaseUserData data)
-        {
-            UserData = data;
-            SetSyncDirty(nameof(UserData));
-        }
         /// <summary>
         /// Levels above 0 are passed to the base class with one less level. This class has no
         /// fields of its own for level 0.

@@ -538,30 +538,6 @@ namespace Game.Components.PlayerProfile
             });
         }
 
-        public enum EnsureProfileCreatedResult
-        {
-            ProfileReady,
-            ProfileError,
-        }
-
-        /// <summary>
-        /// Loads the player's standard profile section, which the storage creates when the player
-        /// has none yet. A failed request gives ProfileError.
-        /// </summary>
-        public async Task<EnsureProfileCreatedResult> EnsureProfileCreated(Session session, CancellationToken ct)
-        {
-            var standard = session.GetService<StorageService>().GetProfile().GetProfileSection<StandardProfile>("standard");
-            try
-            {
-                await standard.Load(ct);
-            }
-            catch (OnlineRequestFailedException)
-            {
-                return EnsureProfileCreatedResult.ProfileError;
-            }
-            return standard.IsLoaded ? EnsureProfileCreatedResult.ProfileReady : EnsureProfileCreatedResult.ProfileError;
-        }
-
         public void UnloadAllSharedPlayerProfiles(Credential localPlayerCredential)
         {
             // Uses ManagerRoot rather than the MetaGame root that the load methods use for the

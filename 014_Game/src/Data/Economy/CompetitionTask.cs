@@ -33,8 +33,6 @@ namespace Game.Data.Economy
 
 		public Task.EType TaskType { get; set; } = Task.EType.UNKNOWN;
 
-		public ECompetitionTaskType Type { get; set; }
-
 		/// <summary>
 		/// UNKNOWN marks a task whose concrete type is chosen at random.
 		/// </summary>

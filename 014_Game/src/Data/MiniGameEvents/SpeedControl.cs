@@ -199,11 +199,6 @@ namespace Game.Data.MiniGameEvents
 		public TrackCell TrackID { get; set; }
 		public Track Track => TrackID?.Data;
 
-		/// <summary>
-		/// The level the race is run in: its track's.
-		/// </summary>
-		public string Level => Track?.LevelPath;
-
 		public RacingProgression.RacingMode RacingMode { get; set; }
 	}
 

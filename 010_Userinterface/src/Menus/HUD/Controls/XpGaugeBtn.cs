@@ -200,7 +200,7 @@ namespace UserInterface.Menus.HUD.Controls
 
 			_blinkVfx = this.LoadVFX("3d/VFX/ui/UI_collect_reachblast_00.tx");
 			_blinkVfx.AnimatorComponent.TimeScale = 1.0f;
-			_blinkVfx.AnimatorComponent.Time = 0.0f;
+			_blinkVfx.Time = 0.0f;
 			_blinkVfx.X = txt_level.X + 10;
 			_blinkVfx.Y = txt_level.Y + 5;
 			_blinkVfx.AnimatorComponent.EventHandlers += OnEventVfx;

@@ -47,7 +47,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             MAIN_RACE, SOLO_RUN, FACE_OFF_1v2, FACE_OFF_2v1, PINPOINT, SCARDesert, Overtake, Showdown,
             CaptureTheFlag, Evolution, COSMOLEAGUE_CUP, RISING_TYCOON_GP, RISING_TYCOON_WEEK_CHAMPIONSHIP,
             RUSH_HOUR, GP_FLASH_EVENT, SOCIAL_GRID, TIME_TASK, RM_ClassicRace, RM_Displacement,
-            RM_1v1_1m_Sprint, RM_Duel, RM_TimeAttack, PracticeRace
+            RM_1v1_1m_Sprint, RM_Duel, RM_TimeAttack, PracticeRace, DIRT_TRACK
         }
 
         /// <summary>
