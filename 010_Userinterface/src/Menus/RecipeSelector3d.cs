@@ -733,7 +733,7 @@ namespace UserInterface.Menus
                 clockIconAndValueContainer.AnchorBounds = new Rectangle(40, 0, clockIcon.Width + 10 + timerTextfield.TextWidth, clockIcon.Height);
                 capacityAndStorageContainer.AnchorBounds = new Rectangle(-40, 0, capacityIcon.Width + 10 + quantityTxtfield.TextWidth, capacityIcon.Height);
             }
-            else if (lockState == ELockState.LockedByProgression)
+            else if (lockState == ELockState.LockedByLevel)
             {
                 timeAndCapacityContainer.Visible = false;
                 skewedMaggie.Tint(0xCC3F4B, 50);
@@ -741,7 +741,7 @@ namespace UserInterface.Menus
                 requiresBlueprints.HtmlText = "menu.CAR_UPGRADE_LOCKED_HINT_HAVE_BLUEPRINTS".LocString(recipe.Level);
                 carNameTextfield.Filters = TextColors.None;
             }
-            else if (lockState == ELockState.LOCKED)
+            else if (lockState == ELockState.LockedByProgression)
             {
                 noBlueprint.Visible = true;
                 lockClickableIcon.Visible = false;

@@ -10,7 +10,7 @@ namespace Game.Data
         Trials,
         SpecialEvent,
         // Named by the UI (010); no chapter of the tables has these types.
-        BasicEvents, CarEvents, Daily, Boss, Story, Racing, TOURNAMENT
+        BasicEvents, CarEvents, Daily, Boss, Story, TOURNAMENT
     }
 
 }

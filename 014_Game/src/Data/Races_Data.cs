@@ -74,7 +74,7 @@ namespace Game.Data
             MissingToken = 6,
             // Named by the UI (010); ValidateRequirement does not return them.
             CarBroken, AllLivesSpent, RequiredSkillLevel, Other, Completed, CarAlreadyUnlocked,
-            CAR_IMPOSSIBLE, INDEX, HAS_BEEN_WON, NotBestCarForRace, PPNotEnough
+            INDEX, HAS_BEEN_WON, NotBestCarForRace, PPNotEnough
         };
 
         public string Id => RaceID; // impl GenericElement<K> = string

@@ -313,7 +313,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 		// Kinds the UI names that no token of this data has (comparisons with them stay false).
 		Worker, Bonus, TimeInstant_Quest, Static, Multiplier, ENERGY_LIGHT, Statue, PREMIUM_PASS, PACK_STORAGE, BOOST, BUNDLE, Avatar, Calendar, Tournament,
 		REQ, PLEDGE, Consumable_BuildingUpgradeRepair, PirateBooster, TOKEN_SPECIAL_PC, MIRACLE, Premium, Material, Part,
-		SPECIAL, Hard, PRODUCTION_WHEEL, WEEKLY_REWARD,
+		SPECIAL, PRODUCTION_WHEEL, WEEKLY_REWARD,
 		HQ_AD_BIG_POSTER, ScratchDaily,
 		Tower, special_event, Scrap, FlashSaleGift, VIP_POINTS, FIRST_TIME_CAR, CashToken,
 		COIN,

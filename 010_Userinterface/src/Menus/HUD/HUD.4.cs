@@ -161,7 +161,7 @@ namespace UserInterface.Menus.HUD {
                             MenuStack.Push(typeof(RaceCareerChapterMenu), rCareer_args);
                         }
                     }
-                    else if (chapter.Type == ChapterType.Boss) {
+                    else if (chapter.Type == ChapterType.SpecialEvent) {
 
                         MoreAsync.FireAndForgetTask(GameDll.World.GetPlayerProfile().TrySaveToPortalAsync(GameDll.World.LevelCancellationToken));
                         // Keeps the fade screen up and holds back the menu queue until the

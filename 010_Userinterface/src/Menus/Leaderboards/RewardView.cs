@@ -217,7 +217,7 @@ namespace UserInterface.Menus.Leaderboards
                 {
                     var token = reward.token;
                     // Hard tokens get a smaller icon, 55 against 75.
-                    int iconSize = token.Type == Token.EType.Hard ? 55 : 75;
+                    int iconSize = token.HardcodeType == Token.EHardcodeType.HardCurrency ? 55 : 75;
                     var v = new RewardView(160, _rewardsHeight, iconSize, token, reward.Quantity);
                     _rewardsSubContainer.AddChild(v);
                 }

@@ -189,8 +189,8 @@ namespace UserInterface.Popups.RaceEndPopup
 
 
                     break;
-                case Game.Components.Gameplay.MiniGames.racing.RacingProgression.RacingMode.Combo:
-                    // In Combo the TotalTimeInMilliseconds field holds a ratio rather than a time,
+                case Game.Components.Gameplay.MiniGames.racing.RacingProgression.RacingMode.StayInZone:
+                    // In StayInZone the TotalTimeInMilliseconds field holds a ratio rather than a time,
                     // and it is scaled by 100 as a percentage. For example, 0.75 against a minimum
                     // of 0.6 shows "75 /60 %".
                     _yourTimeValue.Text = String.Format(@"Stay in zone : {0} /{1} %", _data.PathCompletedsArg.TotalTimeInMilliseconds * 100, _data.PathCompletedsArg.racingModeRules.minScoreToReach * 100);

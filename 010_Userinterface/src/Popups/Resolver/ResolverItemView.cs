@@ -113,9 +113,9 @@ namespace UserInterface.Popups.Resolver
 				}
 
 				// The pay button shows only while originalAmount exceeds originalExpiration and
-				// the state is not PARTIAL_ALMOST_THERE. The checkmark always takes the opposite
+				// the state is not AgreedOn. The checkmark always takes the opposite
 				// visibility, so exactly one of the two is shown.
-				_payButton.Visible = originalExpiration < originalAmount && state != EResolveState.PARTIAL_ALMOST_THERE;
+				_payButton.Visible = originalExpiration < originalAmount && state != EResolveState.AgreedOn;
 				_checkmark.Visible = !_payButton.Visible;
 
 				_payAmount.SetText(alternateAmount.LocNumber(), 2000f);

@@ -55,8 +55,7 @@ namespace Game.Components.PlayerProfile
             /// <summary>
             /// Token is sufficient or token replacement fulfilled.
             /// </summary>
-            AgreedOn,
-            PARTIAL_ALMOST_THERE
+            AgreedOn
         }
 
         #region --- Fields & Properties ---

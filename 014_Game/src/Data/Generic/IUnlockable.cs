@@ -7,8 +7,7 @@ namespace Game.Data.Generic
     {
         Unlocked,
         LockedByLevel,
-        LockedByProgression,
-        LOCKED
+        LockedByProgression
     }
 }
 namespace Game.Data.Generic

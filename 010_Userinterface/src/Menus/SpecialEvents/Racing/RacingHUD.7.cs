@@ -114,7 +114,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
 
                     // Update time
                     float time = _raceManager.GetPlayerCarController().GetTimeToShow();
-                    if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.CarZone)
+                    if (_raceManager.RacingModeRules.racingMode != RacingProgression.RacingMode.StayInZone)
                     {
                         _timeObject = Time.FromMilliseconds(time);
                         _timeBoxLabel.Text = TextUtilities.GetMachineTimer(_timeObject, TextUtilities.TimeType.Minutes);

@@ -182,11 +182,11 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
         }
 
         /// <summary>
-        /// The class is locked unless some unlocked car of this class is the player car of a Racing
+        /// The class is locked unless some unlocked car of this class is the player car of a Trials
         /// campaign that has at least one chapter. A missing progression or car list also counts as
         /// locked.
         /// </summary>
-        private bool NoCarUnlocked() => !GameDll.World.GetPlayerProgression()?.CarInfos?.Any(cp => cp.Data?.CarClass?.Id == _carClass.Id && cp.IsUnlocked && RaceCampaigns.Table.Any(rc => rc.Type == ChapterType.Racing && rc.ChaptersList?.Count > 0 && rc.PlayerCarID == cp.Data.CarID)) ?? true;
+        private bool NoCarUnlocked() => !GameDll.World.GetPlayerProgression()?.CarInfos?.Any(cp => cp.Data?.CarClass?.Id == _carClass.Id && cp.IsUnlocked && RaceCampaigns.Table.Any(rc => rc.Type == ChapterType.Trials && rc.ChaptersList?.Count > 0 && rc.PlayerCarID == cp.Data.CarID)) ?? true;
 
         private void Init()
         {

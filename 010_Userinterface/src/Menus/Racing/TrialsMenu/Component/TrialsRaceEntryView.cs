@@ -181,7 +181,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 
 				switch ( reason )
 				{
-					case Game.Data.Race.EInvalidRaceReason.CAR_IMPOSSIBLE:
+					case Game.Data.Race.EInvalidRaceReason.MissingCar:
 						_lockedIco.Visible = true;
 						_raceModeIco.Visible = false;
 						_trophyContainer.Visible = false;
@@ -191,7 +191,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 						break;
 					// Unlike the other reasons, a missing car class leaves the mode icon and
 					// trophies showing and adds no lock.
-					case Game.Data.Race.EInvalidRaceReason.MissingCar:
+					case Game.Data.Race.EInvalidRaceReason.InvalidCarClass:
 						ReasonText = "No car for class " + data.CarClassRequired;
 						break;
 					case Game.Data.Race.EInvalidRaceReason.MissingTrophies:

@@ -43,7 +43,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             EmergencyStop = 8,
             // Named by the UI (010); no race of the tables has these modes and RacingModeRules
             // sets up none of them.
-            Race, Drift, DRIFT_RACE, Drop, Endurance, DontSlow, Combo, ScoreToReach, TouchTile, CarZone,
+            Race, Drift, DRIFT_RACE, Drop, Endurance, DontSlow, ScoreToReach, TouchTile,
             MAIN_RACE, SOLO_RUN, FACE_OFF_1v2, FACE_OFF_2v1, PINPOINT, SCARDesert, Overtake, Showdown,
             CaptureTheFlag, Evolution, COSMOLEAGUE_CUP, RISING_TYCOON_GP, RISING_TYCOON_WEEK_CHAMPIONSHIP,
             RUSH_HOUR, GP_FLASH_EVENT, SOCIAL_GRID, TIME_TASK, RM_ClassicRace, RM_Displacement,
