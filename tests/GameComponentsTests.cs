@@ -1,24 +1,18 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
-using EngineOnline;
-using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Game.Components.CRM;
 using Game.Components.Legal;
 using Game.Components.Market;
 using Game.Components.PlayerProfile;
-using Game.Components.Scene;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Utils.TokenTables;
-using Ixtarex.Engine;
 using Newtonsoft.Json.Linq;
-using Stubs;
 using Xunit;
+using static Tests.GameSetUp;
 using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
 
 namespace Tests
@@ -32,60 +26,6 @@ namespace Tests
     [Collection("GameApplication")]
     public class GameComponentsTests
     {
-        /// <summary>
-        /// Loads the design workbooks as GameDataComponent loads them (once per process), read from the
-        /// repository's Data folder in place of the engine's asset reader.
-        /// </summary>
-        private static void LoadGameData()
-        {
-            var folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
-                folder = Path.GetDirectoryName(folder);
-            var data = Path.Combine(folder, "Data");
-
-            Func<string, Stream> previous = Database.FileOpenRead;
-            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
-            Database.FileOpenRead = design;
-            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
-        }
-
-        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
-
-        private static void OnGameThread(Func<Task> test)
-        {
-            Task run = test();
-            GameSynchronizationContext.Join(run);
-            run.GetAwaiter().GetResult();
-        }
-
-        /// <summary>
-        /// The application's world with a logged-in player and the profile object of that player.
-        /// </summary>
-        private static async Task<GameObject> StartProfile(OnlinePlatformServer server, string user)
-        {
-            GameApplication.Destroy();
-            GameApplication.Create(new GameApplication.Arguments
-            {
-                Headless = true,
-                ClientId = server.ClientId,
-                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
-                Credential = new Credential(CredentialType.anonymous, user).ToString(),
-                Password = "secret",
-                DeviceId = "device-1",
-            });
-            LoadGameData();
-            var world = GameApplication.Instance.World;
-            var auth = world.GetAuthentication();
-            Assert.True(await auth.OpenAnonymousSession(Timeout));
-            return world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
-        }
-
-        private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
-
-        private static async Task Give(InventoryComponent inventory, Token token, int amount)
-            => Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.BUG_FIX))).IsSuccess);
-
         private static Task<InventoryComponent.OperationResult> Spend(InventoryComponent inventory, Token token, int amount)
             => inventory.WithdrawAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.Shop));
 

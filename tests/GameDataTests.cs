@@ -24,10 +24,7 @@ namespace Tests
         {
             // The workbooks GameDataComponent loads that the repository's Data folder holds, as it
             // loads them (once per process), read from there in place of the engine's asset reader.
-            var folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
-                folder = Path.GetDirectoryName(folder);
-            var data = Path.Combine(folder, "Data");
+            var data = GameSetUp.DataFolder();
 
             var files = (string[])typeof(GameDataComponent).GetField("DATABASE_FILES", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (GameDatabase.NumDBs == 0)

@@ -1,27 +1,21 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using EngineOnline.Engine;
-using EngineOnline.OnlinePlatform;
 using Game.Components.Gameplay.Buildings.Orders;
 using Game.Components.Gameplay.Buildings.Orders.Generic;
 using Game.Components.Gameplay.Buildings.Productions;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Map;
 using Game.Components.PlayerProfile;
-using Game.Components.Scene;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Utils;
 using Game.Utils.Extensions;
-using Game.Utils.TokenTables;
 using Ixtarex.Engine;
 using Stubs;
 using Xunit;
-using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
+using static Tests.GameSetUp;
 
 namespace Tests
 {
@@ -35,77 +29,18 @@ namespace Tests
     [Collection("GameApplication")]
     public class GameEconomyTests
     {
-        private static void LoadGameData()
-        {
-            var folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
-                folder = Path.GetDirectoryName(folder);
-            var data = Path.Combine(folder, "Data");
-
-            Func<string, Stream> previous = Database.FileOpenRead;
-            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
-            Database.FileOpenRead = design;
-            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
-        }
-
-        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
-
-        /// <summary>
-        /// Runs the test on the game's context; the application and the timers its buildings left
-        /// queued end with it.
-        /// </summary>
-        private static void OnGameThread(Func<Task> test)
-        {
-            Task run = RunAndStop(test);
-            GameSynchronizationContext.Join(run);
-            run.GetAwaiter().GetResult();
-        }
-
-        private static async Task RunAndStop(Func<Task> test)
-        {
-            try
-            {
-                await test();
-            }
-            finally
-            {
-                GameApplication.Destroy();
-                Scheduler.ClearQueuedUpdates();
-            }
-        }
-
-        private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
-
         /// <summary>
         /// The application's world with a logged-in player, the profile object of that player with its
         /// inventory, and the given goods in it.
         /// </summary>
         private static async Task<InventoryComponent> StartPlayer(OnlinePlatformServer server, string user, params (string token, int amount)[] goods)
         {
-            GameApplication.Destroy();
-            GameApplication.Create(new GameApplication.Arguments
-            {
-                Headless = true,
-                ClientId = server.ClientId,
-                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
-                Credential = new Credential(CredentialType.anonymous, user).ToString(),
-                Password = "secret",
-                DeviceId = "device-1",
-            });
-            LoadGameData();
-            var world = GameApplication.Instance.World;
-            var auth = world.GetAuthentication();
-            Assert.True(await auth.OpenAnonymousSession(Timeout));
-            var profile = world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+            var profile = await StartProfile(server, user);
             var inventory = profile.AddComponent<InventoryComponent>();
             foreach (var (token, amount) in goods)
-                await Give(inventory, token, amount);
+                await Give(inventory, token.ToToken(), amount);
             return inventory;
         }
-
-        private static async Task Give(InventoryComponent inventory, string token, int amount)
-            => Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(token.ToToken(), amount), OperationContext.EReason.BUG_FIX))).IsSuccess);
 
         /// <summary>
         /// A building of the design tables on the city's map, which places it when its id is set.
@@ -177,7 +112,7 @@ namespace Tests
                 Assert.Equal(ProductionComponent.EWorkState.Idle, sawmill.WorkState);
 
                 // Paid, it works for the recipe's five minutes; collecting before that gives nothing.
-                await Give(inventory, "wood", 4);
+                await Give(inventory, wood, 4);
                 await sawmill.StartTokenAsync(plank);
                 Assert.Equal((3, 5), (inventory.GetToken(wood), inventory.GetToken(Token.SCToken)));
                 Assert.InRange(sawmill.WorkTimeLeft, TimeSpan.FromMinutes(4), TimeSpan.FromMinutes(5));
@@ -215,7 +150,7 @@ namespace Tests
                 Assert.Equal(OrderComponent.EOrderState.Ready, order.State & OrderComponent.EOrderState.Ready);
 
                 // With them it is paid, completed and its rewards deposited at once.
-                await Give(inventory, "wood", 5);
+                await Give(inventory, wood, 5);
                 board.FulfillOrder(order);
                 Assert.Equal(4, inventory.GetToken(wood));
                 Assert.Equal(rewards["sc"], inventory.GetToken(Token.SCToken));

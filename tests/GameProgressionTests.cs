@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using Game.Components.Scene;
 using Game.Tutorial;
 using Game.Utils;
 using Game.Utils.Calculator;
 using Ixtarex.Engine;
 using Xunit;
+using static Tests.GameSetUp;
 using Flags = Game.Tutorial.TutorialComponent.TutoFlags;
 
 namespace Tests
@@ -23,22 +21,12 @@ namespace Tests
     {
         static GameProgressionTests()
         {
-            // The game loads its workbooks through GameDataComponent; the engine's asset reader is
-            // replaced for the design folder while they load.
-            var folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
-                folder = Path.GetDirectoryName(folder);
-            var data = Path.Combine(folder, "Data");
-
-            // The engine's streams stand over a running application.
+            // The game loads its workbooks through GameDataComponent; the engine's streams stand over a
+            // running application.
             bool made = GameApplication.Instance == null;
             if (made)
                 GameApplication.Create(new GameApplication.Arguments { Headless = true });
-            Func<string, Stream> previous = Database.FileOpenRead;
-            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
-            Database.FileOpenRead = design;
-            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
+            LoadGameData();
             if (made)
                 GameApplication.Destroy();
         }

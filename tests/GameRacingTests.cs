@@ -1,23 +1,17 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using EngineOnline;
 using EngineOnline.Engine;
-using EngineOnline.OnlinePlatform;
 using Game.Components.CRM;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.PlayerProfile;
-using Game.Components.Scene;
 using Game.Data;
-using Game.Utils.TokenTables;
 using Ixtarex.Engine;
 using Stubs;
 using Xunit;
-using OperationContext = Game.Components.PlayerProfile.InventoryComponent.OperationContext;
+using static Tests.GameSetUp;
 using RacingConfig = Game.Components.Gameplay.MiniGames.racing.RacingProgression.RacingConfig;
 using StartRaceResult = Game.Components.Gameplay.MiniGames.racing.RacingProgression.StartRaceResult;
 using RaceTrophy = Game.Components.Gameplay.MiniGames.racing.RacingProgression.RaceProg.RaceTrophy;
@@ -33,75 +27,21 @@ namespace Tests
     [Collection("GameApplication")]
     public class GameRacingTests
     {
-        private static string DataFolder()
-        {
-            var folder = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Data", "Grease.game")))
-                folder = Path.GetDirectoryName(folder);
-            return Path.Combine(folder, "Data");
-        }
-
-        /// <summary>
-        /// Loads the design workbooks as GameDataComponent loads them (once per process), read from the
-        /// repository's Data folder in place of the engine's asset reader.
-        /// </summary>
-        private static void LoadGameData()
-        {
-            var data = DataFolder();
-            Func<string, Stream> previous = Database.FileOpenRead;
-            Func<string, Stream> design = name => name.StartsWith("Design/") ? File.OpenRead(Path.Combine(data, name)) : previous(name);
-            Database.FileOpenRead = design;
-            typeof(GameDataComponent).GetMethod("LoadAll", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            Interlocked.CompareExchange(ref Database.FileOpenRead, previous, design);
-        }
-
-        private static CancellationToken Timeout => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
-
-        private static void OnGameThread(Func<Task> test)
-        {
-            var previous = SynchronizationContext.Current;
-            try
-            {
-                Task run = test();
-                GameSynchronizationContext.Join(run);
-                run.GetAwaiter().GetResult();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
-        }
-
-        private static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
-
         /// <summary>
         /// A logged-in player whose profile holds an inventory, the starter car and the racing
         /// progression, as the profile manager restores them.
         /// </summary>
         private static async Task<RacingProgression> StartRacer(OnlinePlatformServer server, string user)
         {
-            GameApplication.Destroy();
             // A headless world keeps no RaceManager ([KeepInHeadlessMode(false)]): the race runs in a
             // rendering world, over the renderer's stand-in.
-            GameApplication.Create(new GameApplication.Arguments
-            {
-                Headless = false,
-                ClientId = server.ClientId,
-                EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
-                Credential = new Credential(CredentialType.anonymous, user).ToString(),
-                Password = "secret",
-                DeviceId = "device-1",
-            });
+            var world = StartApplication(server, user, headless: false);
             // The game's code resumes on the game's thread, between the world's frames.
             SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
-            LoadGameData();
-            var world = GameApplication.Instance.World;
             // The components the game definition gives the world and its settings, where they are not loaded.
             T Add<T>(GameObject to) where T : Component => to.GetComponent<T>() ?? to.AddComponent<T>();
             Add<OnlinePlatformComponent>(world.WorldComponents);
-            var auth = Add<AuthenticationComponent>(world.WorldComponents);
-            Assert.True(await auth.OpenAnonymousSession(Timeout));
-            var profile = world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+            var profile = await OpenProfile(world, Add<AuthenticationComponent>(world.WorldComponents));
             if (GameApplication.Instance.Settings.GetComponent<Game.Components.Settings.GreaseSettingsComponent>() == null)
             {
                 GameApplication.Instance.Settings.AddComponent("Game.Components.Util.GameDebugAppPreferenceComponent");
@@ -121,9 +61,6 @@ namespace Tests
             };
             return profile.AddComponent<RacingProgression>();
         }
-
-        private static async Task Give(InventoryComponent inventory, Token token, int amount)
-            => Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.BUG_FIX))).IsSuccess);
 
         private static RacingConfig Career(int raceIndex) => new RacingConfig
         {

@@ -404,6 +404,7 @@ namespace Ixtarex.Engine
             }
 
             AppPreferences.LoadPreferences();
+            loadingThreadPool?.Dispose();
             loadingThreadPool = new ThreadPool(ThreadPoolSize);
             GetSystem<TemplateSystem>().SetThreadPool(loadingThreadPool);
             sLoadingTracker.PopScope("GameApplication");

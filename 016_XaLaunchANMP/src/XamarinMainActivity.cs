@@ -12,6 +12,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Content.PM;
+using Activity = Android.App.Activity;
 
 using Ixtarex.Engine;
 using Com.Ixtarex.Android;
@@ -171,7 +172,7 @@ namespace XaLaunchANMP
                         // from the first layout onward are reported.
                         Window.DecorView.ViewTreeObserver.AddOnGlobalLayoutListener(new KeyboardListener(this));
 
-                        MainLoop.Start(MainLoop.ModeType.VIRTUAL_MULTITHREADED, phantomArgs, false);
+                        MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, phantomArgs, false);
 
                         // The base class gets a fresh empty Bundle, not the saved state passed in,
                         // so it never sees restored instance state. It runs last, after the engine

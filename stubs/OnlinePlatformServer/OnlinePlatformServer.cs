@@ -70,7 +70,9 @@ namespace Stubs
 			Datacenter = datacenter;
 			foreach (var service in new[] { "eve", "pandora", "auth", "storage", "asset", "social" })
 			{
-				int port = FreePort();
+				// Each service its own port: a port the system hands out again is drawn anew.
+				int port;
+				do port = FreePort(); while (services.ContainsKey(port));
 				services[port] = service;
 				listener.Prefixes.Add($"http://127.0.0.1:{port}/");
 			}

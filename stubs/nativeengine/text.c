@@ -67,3 +67,9 @@ STUB_EXPORT void NativeTextfield_SetFocus(void *self, bool hasFocus)
 }
 
 STUB_EXPORT bool NativeTextfield_IsKeyboardVisible(void *self) { return false; }
+
+/* No glyph is laid out, so none is left to load: the field is ready to draw. Drawing keeps nothing. */
+STUB_EXPORT bool NativeTextfield_PreloadGlyphs(void *self) { return true; }
+STUB_EXPORT void NativeTextfield_SetGlyphTransforms(void *self, void *list) { }
+/* The render data (passed by value) is not read. */
+STUB_EXPORT void NativeTextfield_Render(void *self, void *renderHandler) { }

@@ -27,6 +27,12 @@ STUB_EXPORT void FlashEngine_SetBitmapTextureCacheSize(void *a0, void *a1)
 {
 }
 
+/* The display context the stage draws into until it is set back to none. */
+STUB_EXPORT void FlashEngine_SetDisplayContext(void *self, void *dc)
+{
+    stub_set(self, "FlashEngine.DisplayContext", &dc, sizeof dc);
+}
+
 STUB_EXPORT void FlashEngine_SetFontMaxScale(void *a0, float a1)
 {
     stub_set(a0, "FlashEngine.FontMaxScale", &a1, sizeof a1);
@@ -175,4 +181,144 @@ STUB_EXPORT void GameObject_ApplyColourMask_private(void *self, const UiColor *m
 {
     stub_set(self, "GameObject.ColourMaskMultiply", multiply, sizeof *multiply);
     stub_set(self, "GameObject.ColourMaskOffset", offset, sizeof *offset);
+}
+
+/* ---- The stage's rendering: the stand-in draws nothing, so a frame's render calls keep nothing ---- */
+
+STUB_EXPORT void *FlashEngine_GetMainRenderHandler(void)
+{
+    return NULL;
+}
+
+STUB_EXPORT void FlashEngine_ExecuteTargetDisplayLists(void *self, void *dc)
+{
+}
+
+STUB_EXPORT void FlashEngine_ExecuteDisplayLists(void *self, void *dc)
+{
+}
+
+STUB_EXPORT void FlashEngine_SetCommandList(void *cmdListHandle)
+{
+}
+
+STUB_EXPORT void FlashEngine_ExecuteCommandList(void *cmdListHandle)
+{
+}
+
+STUB_EXPORT void FlashEngine_RecycleCommandList(void *cmdListHandle)
+{
+}
+
+STUB_EXPORT void FlashEngine_SetBlendMode(void *self, void *renderHandler, int blendMode)
+{
+}
+
+STUB_EXPORT void FlashEngine_BeginSubmitMask(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void FlashEngine_EndSubmitMask(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void FlashEngine_DisableMask(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void FlashEngine_AddFilter(void *self, void *renderHandler, void *fParams, void *bParams, int id)
+{
+}
+
+STUB_EXPORT void FlashEngine_BeginFilter(void *self, void *renderHandler, float x, float y, float width, float height)
+{
+}
+
+STUB_EXPORT void FlashEngine_EndFilter(void *self, void *renderHandler, float x, float y, float width, float height)
+{
+}
+
+STUB_EXPORT void SWFFile_BeginRender(void *self, void *viewport)
+{
+}
+
+STUB_EXPORT void SWFFile_EndRender(void *self)
+{
+}
+
+STUB_EXPORT void SWFFile_BeginPreRender(void *self)
+{
+}
+
+STUB_EXPORT void SWFFile_EndPreRender(void *self)
+{
+}
+
+/* The shape's data (passed by value) is not read. */
+STUB_EXPORT void SWFFile_RenderShape(void *self, void *renderHandler)
+{
+}
+
+/* The display objects' drawing (their render data, passed by value, is not read). */
+STUB_EXPORT void NativeGraphics_Render(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeBitmapData_Render(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeBitmapData_RenderAlphaMask(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeBitmapData_RenderList(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeBitmapData_BeginBufferedRender(void *self)
+{
+}
+
+STUB_EXPORT void NativeBitmapData_EndBufferedRender(void *self)
+{
+}
+
+STUB_EXPORT void *NativeBitmapData_GetRenderHandlerBuffered(void *self)
+{
+    return NULL;
+}
+
+STUB_EXPORT void NativeBitmapData_SetDisplaySize(void *self, int32_t width, int32_t height)
+{
+    stub_set(self, "NativeBitmapData.DisplayWidth", &width, sizeof width);
+    stub_set(self, "NativeBitmapData.DisplayHeight", &height, sizeof height);
+}
+
+STUB_EXPORT void NativeVideo_Render(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeVideo_SetDisplaySize(void *self, int32_t width, int32_t height)
+{
+    stub_set(self, "NativeVideo.DisplayWidth", &width, sizeof width);
+    stub_set(self, "NativeVideo.DisplayHeight", &height, sizeof height);
+}
+
+STUB_EXPORT void NativeVideo2_Render(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeVideo2_SetDisplaySize(void *self, int32_t width, int32_t height)
+{
+    stub_set(self, "NativeVideo2.DisplayWidth", &width, sizeof width);
+    stub_set(self, "NativeVideo2.DisplayHeight", &height, sizeof height);
+}
+
+STUB_EXPORT void NativeWorldDisplay_Render(void *self, void *renderHandler)
+{
+}
+
+STUB_EXPORT void NativeWorldObject_Render(void *self, void *renderHandler)
+{
 }

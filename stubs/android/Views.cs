@@ -1,0 +1,77 @@
+// Stand-in for the Android host's window and views (Android.Views, Android.Graphics, Android.Widget,
+// Android.OS.Bundle). There is no screen here: the activity's decor view is never laid out, so its
+// size stays 0 and no layout pass calls the global layout listeners it keeps.
+using System.Collections.Generic;
+
+namespace Android.OS
+{
+	/// <summary>
+	/// An activity's saved state.
+	/// </summary>
+	public class Bundle
+	{
+	}
+}
+
+namespace Android.Graphics
+{
+	public class Rect
+	{
+		public int Left;
+		public int Top;
+		public int Right;
+		public int Bottom;
+
+		public int Height()
+		{
+			return Bottom - Top;
+		}
+	}
+}
+
+namespace Android.Views
+{
+	public class Window
+	{
+		public View DecorView { get; } = new View();
+	}
+
+	public class View
+	{
+		public int Width { get; }
+		public int Height { get; }
+
+		public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+
+		/// <summary>
+		/// The part of the window that is visible: with nothing over it, the whole view.
+		/// </summary>
+		public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect)
+		{
+			outRect.Left = 0;
+			outRect.Top = 0;
+			outRect.Right = Width;
+			outRect.Bottom = Height;
+		}
+	}
+
+	public class ViewTreeObserver
+	{
+		public interface IOnGlobalLayoutListener
+		{
+			void OnGlobalLayout();
+		}
+
+		private readonly List<IOnGlobalLayoutListener> globalLayoutListeners = new List<IOnGlobalLayoutListener>();
+
+		public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener)
+		{
+			globalLayoutListeners.Add(listener);
+		}
+	}
+}
+
+// The launcher names this namespace in a using and uses none of its types.
+namespace Android.Widget
+{
+}
