@@ -1,10 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Game.Components;
 using Game.Components.Scene;
 using Game.Components.Settings;
+using Game.Utils;
+using Game.Utils.Extensions;
 using Ixtarex.Engine;
+using UserInterface;
 using Xunit;
 
 namespace Tests
@@ -13,7 +17,7 @@ namespace Tests
     /// The engine's boot as the program runs it: MainLoop.Start hands the arguments to the native engine,
     /// which calls back OnStarted (GameApplication.Create), runs the frames until the loop ends, then
     /// OnEnded (GameApplication.Destroy). The game data is the repository's Data folder: the game's settings
-    /// (Grease.game), its world components (WorldComponents.tx) and the first level's settings (New.level).
+    /// (Grease.game), its world components (WorldComponents.tx) and the first level's settings and menus (New.level).
     /// </summary>
     [Collection("GameApplication")]
     public class BootTests
@@ -22,13 +26,18 @@ namespace Tests
         public void TheEngineBootsTheGameRunsItsFramesAndDestroysItWhenTheLoopEnds()
         {
             var testContext = SynchronizationContext.Current;
-            // An application another test left behind would be taken for the booted one.
+            // An application another test left behind would be taken for the booted one, and the debug hooks
+            // that every root shows (one display object for the process) would still stand on its stage.
             GameApplication.Destroy();
+            typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Debug.DebugDisplayUtils").GetField("hooks").SetValue(null, null);
             GameApplication booted = null;
             string path = null, game = null, level = null;
             int frames = 0;
             GreaseSettingsComponent settings = null;
             World[] gameWorlds = null;
+            RootLoading root = null;
+            object prompts = null, firstMenu = null;
+            string prompt = null, retry = null;
             // The host's side: once the frames run, a work item on the game's own context waits there for
             // the first level to play and for the game's data to load, then reads the application and ends the loop.
             var host = new Thread(() =>
@@ -41,9 +50,15 @@ namespace Tests
                 booted = GameApplication.Instance;
                 void EndOnceTheLevelPlays()
                 {
+                    var ui = booted.World.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault();
                     if (level == null && booted.World.PlayMode == PlayMode.Playing && booted.World.CurrentLevelPath != null
-                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null)
+                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && ui?.PromptManager?.CurrentPrompt != null)
                     {
+                        root = ui;
+                        firstMenu = ui.MenuStack.Top;
+                        prompts = booted.World.GetGameClient().PromptHandler;
+                        prompt = ui.PromptManager.CurrentPrompt.data.title;
+                        retry = "menu.ERROR_UNEXPECTED_TITLE".LocString();
                         settings = booted.Settings.GetComponent<GreaseSettingsComponent>();
                         gameWorlds = new[]
                         {
@@ -76,7 +91,8 @@ namespace Tests
             int result;
             try
             {
-                result = MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable });
+                // The online platform's switcher is set to this machine, where none answers.
+                result = MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", "http://localhost:1/" });
             }
             finally
             {
@@ -95,6 +111,12 @@ namespace Tests
             // its world components, among them the client and the game data, which has loaded the workbooks.
             Assert.NotNull(settings);
             Assert.All(gameWorlds, world => Assert.Same(gameWorlds[0], world));
+            // The first level's menus: its SWF component creates the loading root, which shows the loading
+            // screen first and is the game's client's prompt handler: the client's first step, which finds no
+            // server, asks there to retry.
+            Assert.IsType<UserInterface.Menus.Main.Main>(firstMenu);
+            Assert.Same(root, prompts);
+            Assert.Equal(retry, prompt);
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

@@ -101,6 +101,13 @@ STUB_EXPORT void MainLoop_Stop(void)
     atomic_store(&ending, true);
 }
 
+/* The game asks to quit: the loop ends, and the host with it (a restart is the host's to make, and there
+ * is no host here to make it). */
+STUB_EXPORT void DeviceEventDispatcherComponent_ExitApplication_private(void *self, bool restart)
+{
+    atomic_store(&ending, true);
+}
+
 STUB_EXPORT bool MainLoop_IsStarted(void)
 {
     return atomic_load(&started);

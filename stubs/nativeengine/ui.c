@@ -23,8 +23,25 @@ STUB_EXPORT void FlashEngine_ReleaseDisplayContext(void *a0, void *a1)
 {
 }
 
-STUB_EXPORT void FlashEngine_SetBitmapTextureCacheSize(void *a0, void *a1)
+/* The texture caches' sizes (a Vector2, passed and returned through a pointer). */
+STUB_EXPORT void FlashEngine_SetBitmapTextureCacheSize(void *self, const float *size)
 {
+    stub_set(self, "FlashEngine.BitmapTextureCacheSize", size, 2 * sizeof(float));
+}
+
+STUB_EXPORT void FlashEngine_GetBitmapTextureCacheSize(void *self, float *ret)
+{
+    stub_get(self, "FlashEngine.BitmapTextureCacheSize", ret, 2 * sizeof(float));
+}
+
+STUB_EXPORT void FlashEngine_SetGlyphTextureCacheSize(void *self, const float *size)
+{
+    stub_set(self, "FlashEngine.GlyphTextureCacheSize", size, 2 * sizeof(float));
+}
+
+STUB_EXPORT void FlashEngine_GetGlyphTextureCacheSize(void *self, float *ret)
+{
+    stub_get(self, "FlashEngine.GlyphTextureCacheSize", ret, 2 * sizeof(float));
 }
 
 /* The display context the stage draws into until it is set back to none. */
@@ -36,6 +53,13 @@ STUB_EXPORT void FlashEngine_SetDisplayContext(void *self, void *dc)
 STUB_EXPORT void FlashEngine_SetFontMaxScale(void *a0, float a1)
 {
     stub_set(a0, "FlashEngine.FontMaxScale", &a1, sizeof a1);
+}
+
+STUB_EXPORT float FlashEngine_GetFontMaxScale(void *self)
+{
+    float v;
+    stub_get(self, "FlashEngine.FontMaxScale", &v, sizeof v);
+    return v;
 }
 
 STUB_EXPORT void FlashEngine_SetFontScale(void *a0, float a1)
@@ -136,6 +160,9 @@ STUB_EXPORT int32_t Profiler_GetEventTypeDefaultMode_private(void)
     stub_get(NULL, "Profiler.EventTypeDefaultMode_private", &v, sizeof v);
     return v;
 }
+
+/* The layer a scene node renders in. */
+STUB_PROPERTY(int32_t, SceneNodeComponent, RenderingLayer)
 
 STUB_EXPORT void SceneNodeComponent_BindToExistingSceneNode_private(void *a0, void *a1)
 {
