@@ -26,10 +26,8 @@ namespace Tests
         public void TheEngineBootsTheGameRunsItsFramesAndDestroysItWhenTheLoopEnds()
         {
             var testContext = SynchronizationContext.Current;
-            // An application another test left behind would be taken for the booted one, and the debug hooks
-            // that every root shows (one display object for the process) would still stand on its stage.
+            // An application another test left behind would be taken for the booted one.
             GameApplication.Destroy();
-            typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Debug.DebugDisplayUtils").GetField("hooks").SetValue(null, null);
             GameApplication booted = null;
             string path = null, game = null, level = null;
             int frames = 0;

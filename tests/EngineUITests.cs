@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
+using System.Threading;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using Ixtarex.Engine.UI.Display;
@@ -13,40 +12,25 @@ using Xunit;
 
 namespace Tests
 {
-	// In the application's collection: the stand-in engine below must not be seen by an application
-	// that another test creates meanwhile.
 	[Collection("GameApplication")]
 	public class EngineUITests : IDisposable
 	{
-		private static readonly FieldInfo engineField = typeof(FlashEngine).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-		private readonly bool installed;
+		private readonly SynchronizationContext previous = SynchronizationContext.Current;
 
 		/// <summary>
-		/// Display objects report their creation to the Flash engine. An engine object that was
-		/// never built natively takes those reports, so the display list runs without the native
-		/// engine; it is taken away again after each test.
+		/// Display objects report their creation to the menus' engine, which the application's menu
+		/// manager makes and disposes: each test runs in an application of its own (headless).
 		/// </summary>
 		public EngineUITests()
 		{
-			if (engineField.GetValue(null) == null)
-			{
-				object engine = RuntimeHelpers.GetUninitializedObject(typeof(FlashEngine));
-				GC.SuppressFinalize(engine);
-				// Sprites look their definition up among the loaded files; this engine has none.
-				var files = typeof(FlashEngine).GetField("swfFiles", BindingFlags.NonPublic | BindingFlags.Instance);
-				files.SetValue(engine, Activator.CreateInstance(files.FieldType));
-				// The tweens' ticker registers its timer with the engine.
-				var timers = typeof(FlashEngine).GetField("activeTimers", BindingFlags.NonPublic | BindingFlags.Instance);
-				timers.SetValue(engine, Activator.CreateInstance(timers.FieldType));
-				engineField.SetValue(null, engine);
-				installed = true;
-			}
+			GameApplication.Destroy();
+			GameSynchronizationContext.Join(UserInterfaceSetUp.LevelPlaying(GameApplication.Create(new GameApplication.Arguments { Headless = true }).World));
 		}
 
 		public void Dispose()
 		{
-			if (installed)
-				engineField.SetValue(null, null);
+			GameApplication.Destroy();
+			SynchronizationContext.SetSynchronizationContext(previous);
 		}
 
 		/// <summary>

@@ -1,13 +1,12 @@
 using System;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
-using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface;
 using UserInterface.Controls;
 using UserInterface.Managers;
 using Xunit;
+using static Tests.GameSetUp;
+using static Tests.UserInterfaceSetUp;
 
 namespace Tests
 {
@@ -19,26 +18,12 @@ namespace Tests
     [Collection("GameApplication")]
     public class UserInterfaceMenuTests
     {
-        /// <summary>
-        /// The stage the SWF component makes for its root, in the application's world; the component
-        /// was never built natively.
-        /// </summary>
-        private static Stage NewStage()
-        {
-            object component = RuntimeHelpers.GetUninitializedObject(typeof(SWFComponent));
-            GC.SuppressFinalize(component);
-            typeof(Component).GetProperty("GameObject").SetValue(component, GameApplication.Instance.World.WorldComponents.AddGameObject(name: "UI"));
-            return (Stage)Activator.CreateInstance(typeof(Stage), BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { component }, null);
-        }
-
         [Fact]
-        public void AMenuOpensOnItsLayerAndLeavesTheStageWhenClosed()
+        public void AMenuOpensOnItsLayerAndLeavesTheStageWhenClosed() => OnGameThread(async () =>
         {
             GameApplication.Destroy();
-            GameApplication.Create(new GameApplication.Arguments { Headless = true });
-            Stage stage = NewStage();
-            var root = new RootMeta();
-            stage.AddChild(root);
+            var world = await LevelPlaying(GameApplication.Create(new GameApplication.Arguments()).World);
+            var root = await OpenRoot<RootMeta>(world);
             Assert.True(root.HasBeenInitialized);
 
             // The loading root opens the age gate first, on the menus layer.
@@ -47,7 +32,7 @@ namespace Tests
             Assert.IsType(ageGate, menu);
             Assert.Same(menu, root.MenuStack.Top);
             Assert.Same(root.LayerMenus, menu.Parent);
-            Assert.Same(stage, menu.Stage);
+            Assert.Same(root.Stage, menu.Stage);
             Assert.Same(root, ((MenuBase)menu).Root);
             Assert.True(menu.Visible);
 
@@ -57,7 +42,6 @@ namespace Tests
             Assert.Null(menu.Parent);
             Assert.Null(menu.Stage);
             Assert.Null(((MenuBase)menu).Root);
-            GameApplication.Destroy();
-        }
+        });
     }
 }
