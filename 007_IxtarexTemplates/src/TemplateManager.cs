@@ -144,7 +144,7 @@ namespace Ixtarex.Templates
                 }
 
             }
-            catch (Exception ex) when (ExceptionUtil.CanHandleException(ex))
+            catch (Exception ex) when (ex.CanHandleException())
             {
                 // Exceptions that CanHandleException accepts are turned into a new TObject passed
                 // to the error handler. The caller, and any cache entry, gets that object instead

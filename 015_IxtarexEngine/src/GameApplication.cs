@@ -531,7 +531,7 @@ namespace Ixtarex.Engine
                 success = UpdateWorldsUnhandled(frameTime, dt);
             }
             catch (Exception e)
-            when (ExceptionUtil.CanHandleException(e))
+            when (e.CanHandleException())
             {
             }
 #else
@@ -630,7 +630,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
             }
             catch (Exception ex)
-            when (ExceptionUtil.CanHandleException(ex))
+            when (ex.CanHandleException())
             {
             }
 #endif
@@ -1041,7 +1041,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
             }
             catch (Exception e)
-            when (ExceptionUtil.CanHandleException(e))
+            when (e.CanHandleException())
             {
             }
 #endif
@@ -1082,7 +1082,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                         }
                         catch (Exception e)
-                        when (ExceptionUtil.CanHandleException(e))
+                        when (e.CanHandleException())
                         {
                             sortedCreateOnceTypes.Remove(systemType);
                         }
@@ -1125,7 +1125,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                         }
                         catch (Exception e)
-                        when (ExceptionUtil.CanHandleException(e))
+                        when (e.CanHandleException())
                         {
                         }
 #endif
@@ -1173,7 +1173,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                 }
                 catch (Exception e)
-                when (ExceptionUtil.CanHandleException(e))
+                when (e.CanHandleException())
                 {
                 }
 #endif
@@ -1198,7 +1198,7 @@ namespace Ixtarex.Engine
 #if !TALROLIN_DBG && !TALROLIN_QA
                 }
                 catch (Exception e)
-                when (ExceptionUtil.CanHandleException(e))
+                when (e.CanHandleException())
                 {
                 }
 #endif

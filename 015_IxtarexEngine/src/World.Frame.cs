@@ -1356,7 +1356,7 @@ namespace Ixtarex.Engine
 					worldComponents.FinishCreate(null);
 				}
 			}
-			catch( Exception e) when (ExceptionUtil.CanHandleException(e))
+			catch( Exception e) when (e.CanHandleException())
 			{
 			}
 

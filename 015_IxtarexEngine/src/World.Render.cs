@@ -164,7 +164,7 @@ namespace Ixtarex.Engine
 					{
 						renderer.Render(renderInfo, target, filter, techniqueMap, root);
 					}
-					catch ( Exception e ) when ( ExceptionUtil.CanHandleException(e) )
+					catch ( Exception e ) when ( e.CanHandleException() )
 					{
 					}
 				}
@@ -654,7 +654,7 @@ namespace Ixtarex.Engine
 					{
 						( (EventHandler< PlayModeChangedEventArgs >) callback )( this, args );
 					}
-					catch ( Exception e ) when( ExceptionUtil.CanHandleException(e) )
+					catch ( Exception e ) when( e.CanHandleException() )
 					{
 					}
 				}

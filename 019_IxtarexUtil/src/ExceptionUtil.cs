@@ -9,7 +9,7 @@ namespace Ixtarex.Util
         /// False for failures the process cannot recover from, which must never be swallowed by a
         /// catch filter; true for any other exception.
         /// </summary>
-        public static bool CanHandleException(Exception exception)
+        public static bool CanHandleException(this Exception exception)
         {
             return !(exception is OutOfMemoryException
                 || exception is StackOverflowException

@@ -379,7 +379,7 @@ namespace EngineOnline.Engine
 				// DeviceIdTimeOut milliseconds.
 				using (CancellationTokenSource lcts = CancellationTokenSource.CreateLinkedTokenSource(ct))
 				{
-					lcts.CancelAfter(this.DeviceIdTimeOut);
+					lcts.CancelAfter(new AsyncTimeout(this.DeviceIdTimeOut));
 					deviceId = await this.DeviceId.WithCancellation(lcts.Token);
 					if (lcts.IsCancellationRequested)
 					{

@@ -46,7 +46,7 @@ namespace EngineOnline.Engine
 
         #endregion
 
-        public enum ClientMode {Undefined, Offline, Embedded, Remote, Connectionless, Online, Replay, DEV_SERVER, STATIC_LOBBY_SERVER, NONE_LOBBY_SERVER, MATCH_LOBBY_SERVER, LOBBY_CREATE_ROOM, LOBBY_JOIN_ROOM, UTILS_COMMANDS}
+        public enum ClientMode {Undefined, Offline, Embedded, Remote, Connectionless, Online, DEV_SERVER, STATIC_LOBBY_SERVER, NONE_LOBBY_SERVER, MATCH_LOBBY_SERVER, LOBBY_CREATE_ROOM, LOBBY_JOIN_ROOM, UTILS_COMMANDS}
 
         #region autoconnect
 
