@@ -981,14 +981,20 @@ namespace Ixtarex.Engine
         {
             TObject obj = TemplateManager.Default.LoadTemplate(stream, sourceName);
 
-            GameObject go = obj.ToObject<GameObject>();
+            TemplateContext tc = world.CreateTemplateContext();
+            tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
+            GameObject go = obj.ToObject<GameObject>(tc);
 
             if (go == null)
             {
                 go = new GameObject(world);
             }
 
-            InitGameObject(go, parent, name, position, rotation, options);
+            InitGameObject(go, parent, name, position, rotation, options | CreateOptions.SuspendCreate);
+            if (!options.HasFlag(CreateOptions.SuspendCreate))
+            {
+                go.FinishCreate();
+            }
 
             return go;
         }
@@ -1031,16 +1037,20 @@ namespace Ixtarex.Engine
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            // No template context is passed here, unlike the file path, which passes the world's
-            // context.
-            GameObject go = obj.ToObject<GameObject>();
+            TemplateContext tc = world.CreateTemplateContext();
+            tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
+            GameObject go = obj.ToObject<GameObject>(tc);
 
             if (go == null)
             {
                 go = new GameObject(world);
             }
 
-            InitGameObject(go, parent, name, position, rotation, options);
+            InitGameObject(go, parent, name, position, rotation, options | CreateOptions.SuspendCreate);
+            if (!options.HasFlag(CreateOptions.SuspendCreate))
+            {
+                go.FinishCreate();
+            }
 
             return go;
         }

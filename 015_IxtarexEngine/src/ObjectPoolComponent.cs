@@ -11,7 +11,7 @@ namespace Ixtarex.Engine
     /// Takes the world's GameObjectPool for the template named by TemplateName, parents it under
     /// this GameObject, marks it mandatory and applies the size limits.
     /// </summary>
-    [Component("Object Pool", false)]
+    [Component("Object Pool", enabled: false)]
     public class ObjectPoolComponent : Component, IDisposable
     {
         private GameObjectPool pool;

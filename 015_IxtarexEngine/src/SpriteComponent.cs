@@ -344,7 +344,7 @@ namespace Ixtarex.Engine
 
             try
             {
-                texture = Texture.FromFile(textureName, UseSRGB ? Texture.CreateOptions.Default | Texture.CreateOptions.SRGB : Texture.CreateOptions.Default);
+                texture = Texture.FromFile(textureName, UseSRGB ? Texture.CreateOptions.DEFAULT : Texture.CreateOptions.FORCE_NO_SRGB);
                 // Clamp keeps edge texels from bleeding in from the opposite side when UVRegion
                 // touches 0 or 1.
                 texture.WrapMode = TextureWrap.Clamp;

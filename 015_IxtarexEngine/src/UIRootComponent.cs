@@ -228,7 +228,7 @@ public abstract class UIRootComponent : SceneNodeComponent
     static extern void UIRootComponent_BindSceneNode(IntPtr self, IntPtr gameObject);
     public void BindSceneNode(IntPtr gameObject)
     {
-        UIRootComponent_BindSceneNode(((INativeReference)this).Self, gameObject);
+        UIRootComponent_BindSceneNode(Self, gameObject);
     }
 }
 }

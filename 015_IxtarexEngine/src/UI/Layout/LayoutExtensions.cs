@@ -125,7 +125,7 @@ namespace Ixtarex.Engine.UI.Layout
                     // The safe area is the viewport shrunk by the platform insets; for example, a
                     // width of 1000 with insets of 40 on the left and 30 on the right gives X +=
                     // 40 and a width of 930.
-                    PlatformInfo.SafeAreaInsets safeArea = PlatformInfo.SafeArea;
+                    PlatformInfo.SafeAreaInsets safeArea = PlatformInfo.GetSafeAreaInsets();
                     if (targetCoordinateSpace.Stage != null)
                     {
                         parentBounds = targetCoordinateSpace.LocalViewport;
