@@ -10,6 +10,7 @@ using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using UserInterface;
 using Xunit;
+using static Tests.GameSetUp;
 
 namespace Tests
 {
@@ -18,6 +19,7 @@ namespace Tests
     /// which calls back OnStarted (GameApplication.Create), runs the frames until the loop ends, then
     /// OnEnded (GameApplication.Destroy). The game data is the repository's Data folder: the game's settings
     /// (Grease.game), its world components (WorldComponents.tx) and the first level's settings and menus (New.level).
+    /// The online platform is the server stand-in.
     /// </summary>
     [Collection("GameApplication")]
     public class BootTests
@@ -28,16 +30,19 @@ namespace Tests
             var testContext = SynchronizationContext.Current;
             // An application another test left behind would be taken for the booted one.
             GameApplication.Destroy();
+            using var server = NewServer();
             GameApplication booted = null;
             string path = null, game = null, level = null;
             int frames = 0;
             GreaseSettingsComponent settings = null;
             World[] gameWorlds = null;
             RootLoading root = null;
-            object prompts = null, firstMenu = null;
-            string prompt = null, retry = null;
+            object prompts = null, loadingScreen = null, prompt = null;
+            Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu"), top = null;
+            bool profileAnswered = false;
             // The host's side: once the frames run, a work item on the game's own context waits there for
-            // the first level to play and for the game's data to load, then reads the application and ends the loop.
+            // the first level to play, for the game's data to load and for the client to ask the player's age, then
+            // reads the application and ends the loop.
             var host = new Thread(() =>
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -50,13 +55,14 @@ namespace Tests
                 {
                     var ui = booted.World.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault();
                     if (level == null && booted.World.PlayMode == PlayMode.Playing && booted.World.CurrentLevelPath != null
-                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && ui?.PromptManager?.CurrentPrompt != null)
+                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && (ui?.MenuStack?.Top?.GetType() == gate || ui?.PromptManager?.CurrentPrompt != null))
                     {
                         root = ui;
-                        firstMenu = ui.MenuStack.Top;
+                        top = ui.MenuStack.Top?.GetType();
+                        loadingScreen = ui.MenuStack.GetMenuByType<UserInterface.Menus.Main.Main>();
                         prompts = booted.World.GetGameClient().PromptHandler;
-                        prompt = ui.PromptManager.CurrentPrompt.data.title;
-                        retry = "menu.ERROR_UNEXPECTED_TITLE".LocString();
+                        prompt = ui.PromptManager.CurrentPrompt?.data.title;
+                        profileAnswered = EngineOnline.EngineOnlineDll.UserProFileInitialized;
                         settings = booted.Settings.GetComponent<GreaseSettingsComponent>();
                         gameWorlds = new[]
                         {
@@ -89,8 +95,8 @@ namespace Tests
             int result;
             try
             {
-                // The online platform's switcher is set to this machine, where none answers.
-                result = MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", "http://localhost:1/" });
+                // The online platform's switcher is the server stand-in's, on this machine.
+                result = MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl, "-ClientId", server.ClientId });
             }
             finally
             {
@@ -110,11 +116,14 @@ namespace Tests
             Assert.NotNull(settings);
             Assert.All(gameWorlds, world => Assert.Same(gameWorlds[0], world));
             // The first level's menus: its SWF component creates the loading root, which shows the loading
-            // screen first and is the game's client's prompt handler: the client's first step, which finds no
-            // server, asks there to retry.
-            Assert.IsType<UserInterface.Menus.Main.Main>(firstMenu);
+            // screen and is the game's client's prompt handler. The client's steps pass over the server
+            // (no prompt) up to the age gate: once the online libraries call back that the user profile is
+            // ready, a profile without birthdate on a first launch has the gate shown over the loading screen.
+            Assert.NotNull(loadingScreen);
             Assert.Same(root, prompts);
-            Assert.Equal(retry, prompt);
+            Assert.Null(prompt);
+            Assert.True(profileAnswered);
+            Assert.Equal(gate, top);
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

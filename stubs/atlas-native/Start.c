@@ -1,20 +1,18 @@
 /* Stand-in for the online libraries (libNativeAtlas): the native side of what the game's start calls
- * as it brings them up (008_EngineOnline EngineOnlineDll.Init): the loggers, the paths, the callbacks
- * the libraries would raise and the bridge's initialization. No library is here to raise a callback
- * or to finish initializing, so the callbacks are taken and never called. */
+ * as it brings them up (008_EngineOnline EngineOnlineDll.Init): the loggers, the paths and the callbacks
+ * the libraries would raise. No library is here to raise these callbacks, so they are taken and never
+ * called; the bridge's initialization and the user profile's callback are in Bridge.c. */
 #include "stub.h"
 
 /* ---- Bridge ---- */
 STUB_EXPORT int32_t ATLAS_EnableFileLogger(void) { return 0; }
 STUB_EXPORT void ATLAS_EnableCustomLogger(void *cb) { }
 STUB_EXPORT void ATLAS_SetApplicationSavePath(const char *sb) { }
-STUB_EXPORT int32_t ATLAS_InitializeBridge(void *cb) { return 0; }
 
 /* ---- IAPManager, CRM, UserProfile, GLSocialManager, IGP ---- */
 STUB_EXPORT int32_t ATLAS_SetIAPFakeDataPath(const char *sb) { return 0; }
 STUB_EXPORT int32_t ATLAS_RegisterConfigRefreshedCallback(void *cb) { return 0; }
 STUB_EXPORT int32_t ATLAS_RegisterTriggerPointcutCallback(void *cb) { return 0; }
-STUB_EXPORT int32_t ATLAS_RegisterUserProfileInitCallback(void *cb) { return 0; }
 STUB_EXPORT int32_t ATLAS_RegisterAutoLoginCompletedCallback(void *cb) { return 0; }
 STUB_EXPORT int32_t ATLAS_RegisterIGPFreeGamesStatusChanged(void *cb) { return 0; }
 

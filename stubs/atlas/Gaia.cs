@@ -45,6 +45,8 @@ namespace atlas
         static bool started;
         static Gaia_InitCallback initCallback;
         static Session session;
+        // Gaia is part of the libraries the bridge tears down: created again, it starts again once given a datacenter.
+        static Gaia() => Bridge.Atlas_DestroyedCallback += () => { started = false; datacenter = ""; };
 
         public static string GetAnonymous()
         {
