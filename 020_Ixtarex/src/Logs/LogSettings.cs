@@ -25,7 +25,9 @@ namespace Ixtarex.Logs {
         /// </summary>
         public void AddLogger(ILogger logger) {
             if (!loggers.Contains(logger)) {
-                loggers.Add(logger);
+                // A new list replaces the old, never changed in place: other threads may be
+                // handing an entry to the loggers of the old one.
+                loggers = new List<ILogger>(loggers) { logger };
             }
         }
 
@@ -37,7 +39,7 @@ namespace Ixtarex.Logs {
                     // prevent removing eventLogger
                 }
                 else {
-                    loggers.Remove(logger);
+                    loggers = loggers.FindAll(x => x != logger);
                 }
             }
         }
