@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Game.Components;
+using Game.Components.PlayerProfile;
 using Game.Components.Scene;
 using Game.Components.Settings;
 using Game.Utils;
@@ -31,6 +32,7 @@ namespace Tests
             // An application another test left behind would be taken for the booted one.
             GameApplication.Destroy();
             using var server = NewServer();
+            using var portal = new Stubs.PortalServer();
             GameApplication booted = null;
             string path = null, game = null, level = null;
             int frames = 0;
@@ -39,10 +41,17 @@ namespace Tests
             RootLoading root = null;
             object prompts = null, loadingScreen = null, prompt = null;
             Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu"), top = null;
-            bool profileAnswered = false;
+            Type hud = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.HUD.HUD");
+            bool profileAnswered = false, gateShown = false;
+            int savedAge = 0;
+            PlayerProfileComponent profile = null;
+            // A first launch: no age and no local profile (of the server's datacenter) saved by an earlier boot
+            // (the engine stand-in saves in $TMPDIR/nativeengine/Save).
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "Profile_" + server.Datacenter));
             // The host's side: once the frames run, a work item on the game's own context waits there for
-            // the first level to play, for the game's data to load and for the client to ask the player's age, then
-            // reads the application and ends the loop.
+            // the client to ask the player's age, answers it, waits for the player's base level to play with
+            // its HUD on top, then reads the application and ends the loop.
             var host = new Thread(() =>
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -53,17 +62,31 @@ namespace Tests
                 booted = GameApplication.Instance;
                 void EndOnceTheLevelPlays()
                 {
-                    var ui = booted.World.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault();
-                    if (level == null && booted.World.PlayMode == PlayMode.Playing && booted.World.CurrentLevelPath != null
-                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && (ui?.MenuStack?.Top?.GetType() == gate || ui?.PromptManager?.CurrentPrompt != null))
+                    var stage = booted.World.LevelComponents?.GetComponent<SWFComponent>()?.Stage;
+                    var ui = stage?.Children.OfType<RootLoading>().FirstOrDefault();
+                    // On the gate, the player types an age and touches its accept button.
+                    if (!gateShown && ui?.MenuStack?.Top?.GetType() == gate)
                     {
+                        gateShown = true;
                         root = ui;
-                        top = ui.MenuStack.Top?.GetType();
                         loadingScreen = ui.MenuStack.GetMenuByType<UserInterface.Menus.Main.Main>();
                         prompts = booted.World.GetGameClient().PromptHandler;
                         prompt = ui.PromptManager.CurrentPrompt?.data.title;
                         profileAnswered = EngineOnline.EngineOnlineDll.UserProFileInitialized;
+                        // The game portal is the portal server stand-in's, on this machine.
+                        booted.World.WorldComponents.GetComponent<Game.Online.PortalClientComponent>().Endpoint = portal.Endpoint;
+                        ui.MenuStack.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>().First(field => field.Name == "userAge").Text = "25";
+                        ui.MenuStack.Top.EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(button => button.Label?.Text == "menu.ACCEPT_BUTTON".LocString())
+                            .DispatchTouchEnd(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.END));
+                    }
+                    var action = stage?.Children.OfType<RootAction>().FirstOrDefault();
+                    if (level == null && gateShown && booted.World.PlayMode == PlayMode.Playing && action?.MenuStack?.Top?.GetType() == hud
+                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null)
+                    {
+                        top = action.MenuStack.Top.GetType();
                         settings = booted.Settings.GetComponent<GreaseSettingsComponent>();
+                        savedAge = settings.SavedSettings.UserAge;
+                        profile = booted.World.GetPlayerProfile();
                         gameWorlds = new[]
                         {
                             booted.World,
@@ -109,7 +132,7 @@ namespace Tests
             Assert.NotNull(booted);
             Assert.Equal(MainLoop.Executable, path);
             Assert.Equal("Grease", game);
-            Assert.Equal("Levels/New.level", level);
+            Assert.Equal("Scenes/templates/actionphase_tycoon.level", level);
             Assert.True(frames >= 1);
             // The game's parts the start creates: its settings, the level's settings component (GameDll) and
             // its world components, among them the client and the game data, which has loaded the workbooks.
@@ -123,7 +146,12 @@ namespace Tests
             Assert.Same(root, prompts);
             Assert.Null(prompt);
             Assert.True(profileAnswered);
-            Assert.Equal(gate, top);
+            // The age typed and accepted is saved; the client opens the session and loads the new player's
+            // profile from the portal, whose level section names the player's base level; that level loads,
+            // and its menus' root (RootAction) pushes the HUD.
+            Assert.Equal(25, savedAge);
+            Assert.True(profile.LevelProfileSection.IsValid());
+            Assert.Equal(hud, top);
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

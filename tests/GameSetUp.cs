@@ -112,7 +112,7 @@ namespace Tests
         public static async Task<GameObject> OpenProfile(World world, AuthenticationComponent auth)
         {
             Assert.True(await auth.OpenAnonymousSession(Timeout));
-            return world.WorldComponents.AddGameObject(name: "Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
+            return world.WorldComponents.GetChildByName("Meta").AddGameObject(name: "Profiles").AddGameObject(name: auth.FedId);
         }
 
         /// <summary>

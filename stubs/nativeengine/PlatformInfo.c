@@ -25,3 +25,13 @@ STUB_EXPORT float PlatformInfo_GetScreenInchHeight(void) { return 0; }
 STUB_EXPORT int32_t PlatformInfo_GetDensityDpi(void) { return 160; }
 STUB_EXPORT float PlatformInfo_GetDensity(void) { return 1; }
 STUB_EXPORT float PlatformInfo_GetScreenScale(void) { return 1; }
+
+#include <time.h>
+
+/* A steady clock in milliseconds (the elapsed time between two readings is what callers use). */
+STUB_EXPORT int64_t PlatformInfo_GetTimeMS(void)
+{
+    struct timespec now;
+    clock_gettime(CLOCK_MONOTONIC, &now);
+    return (int64_t)now.tv_sec * 1000 + now.tv_nsec / 1000000;
+}

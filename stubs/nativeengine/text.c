@@ -1,6 +1,7 @@
 /* Stand-in for the native engine's text fields (libnativeengine): the native side of
  * 015_IxtarexEngine/src/NativeTextfield.2.cs. A text field is a fresh zeroed handle that keeps the
- * data and focus it is given; the stand-in lays out no glyph, so its metrics stay zero. */
+ * text and focus it is given; the stand-in lays out no glyph, so its metrics hand back the text with
+ * zero size. */
 #include "stub.h"
 
 static void *content_changed;
@@ -13,12 +14,20 @@ STUB_EXPORT void *NativeTextfield_Construct(void) { return stub_new(); }
 STUB_EXPORT void NativeTextfield_Destruct(void *self) { stub_free(self); }
 STUB_EXPORT void NativeTextfield_Init(void *self) { }
 
+/* The definition data (EditTextDefinitionData) begins with the field's text, UTF-16 and null-terminated:
+ * the field keeps a copy of it. */
 STUB_EXPORT void NativeTextfield_SetData(void *self, void *data)
 {
-    stub_set(self, "NativeTextfield.Data", &data, sizeof data);
+    const uint16_t *text = data ? *(const uint16_t *const *)data : NULL;
+    size_t length = 0;
+    while (text && text[length])
+        length++;
+    static const uint16_t none = 0;
+    stub_set(self, "NativeTextfield.Text", text ? text : &none, (length + 1) * sizeof(uint16_t));
 }
 
-/* TextfieldMetrics: the laid-out text, its size and its line count; no text is laid out. */
+/* TextfieldMetrics: the laid-out text, its size and its line count; the text is the kept copy, laid
+ * out at no size. */
 typedef struct {
     const uint16_t *text;
     int32_t width;
@@ -28,7 +37,7 @@ typedef struct {
 
 STUB_EXPORT void NativeTextfield_GetMetrics(void *self, TextfieldMetrics *metrics)
 {
-    metrics->text = NULL;
+    metrics->text = (const uint16_t *)stub_get_str(self, "NativeTextfield.Text");
     metrics->width = 0;
     metrics->height = 0;
     metrics->lineCount = 0;

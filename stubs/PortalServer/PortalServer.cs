@@ -1,0 +1,151 @@
+// Stand-in for the game portal's server, which is not here: the Profile service that the portal RPC
+// client (012_PortalCommon's ProfileClient over 018's HttpTransport) calls. Each call comes as one
+// POST carrying a length-delimited WrappedRequest (method "Portal.Common.Profile.<Name>") with the
+// player's access token in its header, and is answered with a WrappedResponse. A player is known by
+// that token. A new player's profile is made on its first GetProfile: the account's game section is an
+// empty template and its level a template over the tycoon base level (Scenes/templates/actionphase_tycoon.level);
+// a SetProfile whose etag matches the kept one is kept with a new etag, one that does not match is
+// refused (EtagMismatch). A plain HttpListener on 127.0.0.1 with a free port; the client finds it
+// through the portal client's Endpoint setting.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Google.Protobuf;
+using Google.Protobuf.WellKnownTypes;
+using Ixtarex.Rpc.Core;
+using Ixtarex.Rpc.Transport.Http.Client;
+using Newtonsoft.Json.Linq;
+using Portal.Common;
+
+namespace Stubs
+{
+	public sealed class PortalServer : IDisposable
+	{
+		private const string Service = "Portal.Common.Profile.";
+
+		private readonly object sync = new object();
+		private readonly HttpListener listener = new HttpListener();
+		private readonly Dictionary<string, OnlineProfile> profiles = new Dictionary<string, OnlineProfile>();
+		private int etags;
+
+		public string Endpoint { get; }
+
+		public PortalServer()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Endpoint = $"http://127.0.0.1:{port}/portal/";
+			listener.Prefixes.Add(Endpoint);
+			listener.Start();
+			Task.Run(ServeAsync);
+		}
+
+		public void Dispose()
+		{
+			listener.Close();
+		}
+
+		private async Task ServeAsync()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = await listener.GetContextAsync();
+				}
+				catch (Exception) when (!listener.IsListening)
+				{
+					return;
+				}
+				catch (HttpListenerException)
+				{
+					return;
+				}
+				_ = Task.Run(() => Answer(context));
+			}
+		}
+
+		private void Answer(HttpListenerContext context)
+		{
+			var request = WrappedRequest.Parser.ParseDelimitedFrom(context.Request.InputStream);
+			var player = context.Request.Headers[HttpTransport.AuthenticationTokenKey];
+			var response = new WrappedResponse();
+			if (string.IsNullOrEmpty(player))
+			{
+				response.Status = StatusCode.Unauthenticated;
+				response.StatusDetail = "no access token";
+			}
+			else
+			{
+				switch (request.Method)
+				{
+					case Service + "GetProfile":
+						response.Payload = GetProfile(player).ToByteString();
+						break;
+					case Service + "SetProfile":
+						response.Payload = SetProfile(player, SetProfileRequest.Parser.ParseFrom(request.Payload)).ToByteString();
+						break;
+					default:
+						response.Status = StatusCode.Internal;
+						response.StatusDetail = "no such method: " + request.Method;
+						break;
+				}
+			}
+			var body = response.ToByteArray();
+			context.Response.StatusCode = 200;
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}
+
+		private GetProfileResponse GetProfile(string player)
+		{
+			lock (sync)
+			{
+				if (!profiles.TryGetValue(player, out var profile))
+				{
+					var data = new JObject
+					{
+						["Profile"] = new JObject { ["@version"] = "0.1", ["$default"] = new JObject() },
+						["Level"] = new JObject { ["@version"] = "0.1", ["$default"] = new JObject { ["@base"] = "Scenes/templates/actionphase_tycoon.level" } },
+					};
+					profile = new OnlineProfile { Data = ByteString.CopyFrom(CompressionUtils.Compress(data.ToString())), Etag = NewEtag() };
+					profiles[player] = profile;
+				}
+				return new GetProfileResponse { OnlineProfile = new OnlineProfile(profile), ServerTime = Timestamp.FromDateTime(DateTime.UtcNow) };
+			}
+		}
+
+		private SetProfileResponse SetProfile(string player, SetProfileRequest request)
+		{
+			lock (sync)
+			{
+				var sent = request.LocalProfile?.OnlineProfile;
+				var response = new SetProfileResponse { ServerTime = Timestamp.FromDateTime(DateTime.UtcNow) };
+				if (sent == null)
+				{
+					response.Result = SetProfileResult.ReloadRequired;
+				}
+				else if (profiles.TryGetValue(player, out var kept) && kept.Etag != sent.Etag)
+				{
+					response.Result = SetProfileResult.EtagMismatch;
+				}
+				else
+				{
+					var profile = new OnlineProfile(sent) { Etag = NewEtag() };
+					profiles[player] = profile;
+					response.Result = SetProfileResult.Valid;
+					response.Etag = profile.Etag;
+				}
+				return response;
+			}
+		}
+
+		private string NewEtag() => "\"" + Interlocked.Increment(ref etags) + "\"";
+	}
+}
