@@ -39,7 +39,7 @@ namespace Tests
             GreaseSettingsComponent settings = null;
             World[] gameWorlds = null;
             RootLoading root = null;
-            object prompts = null, loadingScreen = null, prompt = null;
+            object prompts = null, loadingScreen = null, prompt = null, hudPrompt = null;
             Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu"), top = null;
             Type hud = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.HUD.HUD");
             bool profileAnswered = false, gateShown = false;
@@ -81,9 +81,10 @@ namespace Tests
                     }
                     var action = stage?.Children.OfType<RootAction>().FirstOrDefault();
                     if (level == null && gateShown && booted.World.PlayMode == PlayMode.Playing && action?.MenuStack?.Top?.GetType() == hud
-                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null)
+                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && booted.World.GetGameClient().IsPlayerLevelLoaded)
                     {
                         top = action.MenuStack.Top.GetType();
+                        hudPrompt = root.PromptManager.CurrentPrompt?.data.title;
                         settings = booted.Settings.GetComponent<GreaseSettingsComponent>();
                         savedAge = settings.SavedSettings.UserAge;
                         profile = booted.World.GetPlayerProfile();
@@ -148,10 +149,12 @@ namespace Tests
             Assert.True(profileAnswered);
             // The age typed and accepted is saved; the client opens the session and loads the new player's
             // profile from the portal, whose level section names the player's base level; that level loads,
-            // and its menus' root (RootAction) pushes the HUD.
+            // and its menus' root (RootAction) pushes the HUD; once the client reports the level loaded, the HUD
+            // has found the level's main camera and no prompt is up.
             Assert.Equal(25, savedAge);
             Assert.True(profile.LevelProfileSection.IsValid());
             Assert.Equal(hud, top);
+            Assert.Null(hudPrompt);
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

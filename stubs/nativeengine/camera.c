@@ -1,0 +1,121 @@
+/* Stand-in for the native engine and renderer (libnativeengine): the native side of the camera
+ * component (015_IxtarexEngine/src/CameraComponent.cs; its _Construct is in racing.c). A setter keeps
+ * its value where its getter reads it back; the matrices, vectors and projections the renderer would
+ * work out are zero, as are the other calls. Nothing is drawn. */
+#include "stub.h"
+
+#include <string.h>
+
+typedef struct { float x, y; } CameraVector2;
+typedef struct { float x, y, z; } CameraVector3;
+typedef struct { float r, g, b, a; } CameraColor;
+typedef struct { float m[16]; } CameraMatrix4;
+
+/* CameraComponent.FOVModeType and CameraTransformBit cross by value as int. */
+STUB_PROPERTY(float, CameraComponent, Near_private)
+STUB_PROPERTY(float, CameraComponent, Far_private)
+STUB_PROPERTY(float, CameraComponent, AspectRatio)
+STUB_PROPERTY(int32_t, CameraComponent, FOVMode)
+STUB_PROPERTY(float, CameraComponent, FOV_private)
+STUB_PROPERTY(bool, CameraComponent, IsOrthogonal)
+STUB_PROPERTY(float, CameraComponent, Magnification_private)
+
+/* Struct values cross by pointer: the setter reads from value, the getter writes to ret. */
+#define CAMERA_STRUCT_PROPERTY(T, Name) \
+    STUB_EXPORT void CameraComponent_Set##Name(void *self, const T *value) { stub_set(self, "CameraComponent." #Name, value, sizeof *value); } \
+    STUB_EXPORT void CameraComponent_Get##Name(void *self, T *ret) { stub_get(self, "CameraComponent." #Name, ret, sizeof *ret); }
+
+CAMERA_STRUCT_PROPERTY(CameraColor, ClearColor)
+CAMERA_STRUCT_PROPERTY(CameraVector2, ProjectionOffset_private)
+
+/* The renderer's camera is the component's own scene node. */
+STUB_EXPORT void *CameraComponent_GetRenderCameraSceneNode_private(void *self)
+{
+    void *node;
+    stub_get(self, "SceneNodeComponent.SceneNode", &node, sizeof node);
+    return node;
+}
+
+STUB_EXPORT void CameraComponent_OnBeforeRender_private(void *self)
+{
+}
+
+STUB_EXPORT void CameraComponent_RecalculateMatrices(void *self)
+{
+}
+
+STUB_EXPORT void CameraComponent_ApplyTransform(void *self, int32_t transformBits)
+{
+}
+
+STUB_EXPORT void CameraComponent_ApplyTransform_private(void *self, int32_t transformBits, void *state)
+{
+}
+
+/* ---- What the renderer works out: zero ---- */
+
+#define CAMERA_ZERO(T, Name) \
+    STUB_EXPORT void CameraComponent_Get##Name(void *self, T *ret) { memset(ret, 0, sizeof *ret); }
+
+CAMERA_ZERO(CameraMatrix4, Projection)
+CAMERA_ZERO(CameraMatrix4, View)
+CAMERA_ZERO(CameraMatrix4, ViewProjection)
+CAMERA_ZERO(CameraMatrix4, ViewProjectionInverse)
+CAMERA_ZERO(CameraMatrix4, ProjectionInverse)
+CAMERA_ZERO(CameraVector3, RightVector)
+CAMERA_ZERO(CameraVector3, UpVector)
+CAMERA_ZERO(CameraVector3, FrontVector)
+
+STUB_EXPORT void CameraComponent_WorldToScreen(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenSize, CameraVector2 *ret)
+{
+    memset(ret, 0, sizeof *ret);
+}
+
+STUB_EXPORT void CameraComponent_WorldToScreenRatio(void *self, const CameraVector3 *worldPosition, CameraVector2 *ret)
+{
+    memset(ret, 0, sizeof *ret);
+}
+
+STUB_EXPORT void CameraComponent_WorldToView(void *self, const CameraVector3 *worldPosition, CameraVector3 *ret)
+{
+    memset(ret, 0, sizeof *ret);
+}
+
+STUB_EXPORT void CameraComponent_ViewToWorld(void *self, const CameraVector3 *viewPosition, CameraVector3 *ret)
+{
+    memset(ret, 0, sizeof *ret);
+}
+
+/* The caller's buffer is left as it is: no point is on screen. */
+STUB_EXPORT bool CameraComponent_WorldToScreen0(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenSize, void *screenPos)
+{
+    return false;
+}
+
+STUB_EXPORT bool CameraComponent_WorldToScreenRatio0(void *self, const CameraVector3 *worldPosition, CameraVector3 *screenPos)
+{
+    memset(screenPos, 0, sizeof *screenPos);
+    return false;
+}
+
+STUB_EXPORT void CameraComponent_WorldToScreenRatio1(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenDisplacement, CameraVector2 *ret)
+{
+    memset(ret, 0, sizeof *ret);
+}
+
+STUB_EXPORT float CameraComponent_GetFrustumWidth(void *self, const CameraVector3 *pos)
+{
+    return 0;
+}
+
+STUB_EXPORT bool CameraComponent_IsInFrustumCone(void *self, const CameraVector3 *point)
+{
+    return false;
+}
+
+/* The frustum's eight corners, read by the caller as eight Vector3 values: all at zero. */
+STUB_EXPORT const CameraVector3 *CameraComponent_GetFrustumCoord_private(void *self)
+{
+    static const CameraVector3 corners[8];
+    return corners;
+}
