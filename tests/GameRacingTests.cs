@@ -76,6 +76,8 @@ namespace Tests
             using (var server = NewServer())
             {
                 var racing = await StartRacer(server, "player-racer");
+                // The test too goes on on the game's thread: the context StartRacer set ends with it.
+                SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
                 var world = racing.World;
                 await Give(racing.Inventory, Token.KeyToken, 2);
                 // The player lets the car drive itself, as the race menu's auto-drive switch does.

@@ -1150,9 +1150,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // Simulated races use the stored stats; others recalculate them from the car info.
             CarStats stats = IsPlayerSimulation ? carInfo.Stats : carInfo.RecalcCarStats();
 
-            // The model is loaded on a worker task, and its handle is set under the ID for this
-            // start slot; two cars in the same slot would share the ID and only the first would be
-            // released.
+            // The model is loaded on a worker task, which sets the handle registered for it.
+            WaitingEvent loadEvent = null;
             var carLoadAwaiter = new Task<GameObject>(() =>
             {
                 UpdateCarStatsForRacingMode(ref carController, ref stats, ref carInfo, AITargetTime, startProgress, indexCarStartPos, applyStatsAIModifier: true, isPlayer, false, CarControllerBase.TravelMode.Loop);
@@ -1184,8 +1183,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                     carModel = CarGoRot.AddGameObjectFromFileAsync("3d/Cars/Ford_Fiesta_ST/Ford_Fiesta_ST.tx", "CarModel").Result;
                 }
                 // end load
-                var task = _loadingEvent.Where(t => t.ID == $"LoadCar{indexCarStartPos}").FirstOrDefault();
-                task.manualResetEvent.Set();
+                loadEvent.manualResetEvent.Set();
                 return CarGo;
             });
             // This runs later on the main thread, after every load, because it needs the generated
@@ -1229,10 +1227,10 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 }
 
             };
-            // The task starts before its event is registered, so a very fast load could look up
-            // its event before it exists and fail.
-            carLoadAwaiter.Start();
+            // The handle is registered before the task starts, so even a very fast load finds it.
             addTaskToDoInRacingManager($"LoadCar{indexCarStartPos}", carLoadAwaiter, actionOnComplete);
+            loadEvent = _loadingEvent[_loadingEvent.Count - 1];
+            carLoadAwaiter.Start();
         }
 
         private void addTaskToDoInRacingManager(string name, Task<GameObject> task, Action actionOnComplete)
@@ -1261,6 +1259,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // The spline is loaded next to this object; the continuation below builds the spline,
             // the start line, the camera and the reference simulation.
             Task<GameObject> loadingSpline = GameObject.Parent.AddGameObjectFromFileAsync(pathOfTheSpline, "SplineRelatedElements");
+            // The handle is registered first: a load already done runs the continuation at once.
+            addTaskToDoInRacingManager($"splineLoad", loadingSpline, null);
+            var splineEvent = _loadingEvent[_loadingEvent.Count - 1];
             loadingSpline.ContinueWith(t =>
             {
                 Diagnostic.LogOnSecondarythread();
@@ -1340,10 +1341,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
                 // The handle is set even when spline generation failed, so the wait in SetupConfig
                 // still ends.
-                var task = _loadingEvent.Where(ta => ta.ID == "splineLoad").FirstOrDefault();
-                task.manualResetEvent.Set();
+                splineEvent.manualResetEvent.Set();
             }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Current);
-            addTaskToDoInRacingManager($"splineLoad", loadingSpline, null);
         }
 
         #endregion
