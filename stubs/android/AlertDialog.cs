@@ -15,12 +15,10 @@ namespace Android.App
 
 		private EventHandler<DialogClickEventArgs> buttonHandler;
 
-		private AlertDialog(Context context)
+		private AlertDialog()
 		{
-			Context = context;
 		}
 
-		public Context Context { get; }
 		public string Title { get; private set; }
 		public string Message { get; private set; }
 		public bool Cancelable { get; private set; } = true;
@@ -73,16 +71,13 @@ namespace Android.App
 
 		public class Builder
 		{
-			private readonly Context context;
-
 			public Builder(Context context)
 			{
-				this.context = context;
 			}
 
 			public AlertDialog Create()
 			{
-				return new AlertDialog(context);
+				return new AlertDialog();
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 // Stand-in for the Android host's window and views (Android.Views, Android.Graphics, Android.Widget,
 // Android.OS.Bundle). There is no screen here: the activity's decor view is never laid out, so its
-// size stays 0 and no layout pass calls the global layout listeners it keeps.
-using System.Collections.Generic;
+// size stays 0 and no layout pass calls a global layout listener.
 
 namespace Android.OS
 {
@@ -62,11 +61,11 @@ namespace Android.Views
 			void OnGlobalLayout();
 		}
 
-		private readonly List<IOnGlobalLayoutListener> globalLayoutListeners = new List<IOnGlobalLayoutListener>();
-
+		/// <summary>
+		/// The window is never laid out here, so no listener is ever called.
+		/// </summary>
 		public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener)
 		{
-			globalLayoutListeners.Add(listener);
 		}
 	}
 }
