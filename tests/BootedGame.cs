@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Ixtarex.Engine;
+using Ixtarex.Engine.UI.Controls;
+using UserInterface;
+using Xunit;
+using static Tests.GameSetUp;
+
+namespace Tests
+{
+    /// <summary>
+    /// The game as a player meets it, for the jobs' tests: booted by MainLoop.Start over the online
+    /// platform's and the portal's server stand-ins, the age gate answered, the player's base level playing
+    /// with the HUD on top of its root (RootAction). The job runs on the game's context while the loop runs
+    /// its frames; the loop ends when the job ends, and what the job threw is thrown to the test.
+    /// </summary>
+    internal sealed class BootedGame
+    {
+        public GameApplication Application { get; private set; }
+        public World World => Application.World;
+        public Stubs.OnlinePlatformServer Server { get; private set; }
+        public Stubs.PortalServer Portal { get; private set; }
+        /// <summary>The loading root: the age gate, the prompts of the game's client.</summary>
+        public RootLoading Loading { get; private set; }
+        /// <summary>The base level's root, whose menu stack holds the HUD first.</summary>
+        public RootAction Root { get; private set; }
+        public MenuStack Menus => Root.MenuStack;
+
+        /// <summary>
+        /// Boots the game for a new player and runs the job once the HUD is up. The engine stand-in's saves
+        /// of an earlier boot are removed first: every boot is a first launch.
+        /// </summary>
+        public static void Play(Func<BootedGame, Task> job)
+        {
+            var testContext = SynchronizationContext.Current;
+            GameApplication.Destroy();
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
+            var game = new BootedGame();
+            using var server = game.Server = NewServer();
+            using var portal = game.Portal = new Stubs.PortalServer();
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "Profile_" + server.Datacenter));
+            Exception failure = null;
+            bool done = false;
+            var host = new Thread(() =>
+            {
+                var deadline = DateTime.UtcNow.AddSeconds(60);
+                while ((GameApplication.Instance?.FrameCounter ?? 0) < 1 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(10);
+                game.Application = GameApplication.Instance;
+                game.Application?.Context.Post(async _ =>
+                {
+                    try
+                    {
+                        await game.ToTheHud();
+                        await job(game);
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                    }
+                    done = true;
+                    MainLoop.End();
+                }, null);
+                while (!done && DateTime.UtcNow < deadline.AddSeconds(60))
+                    Thread.Sleep(10);
+                if (!done)
+                    failure = new TimeoutException("the job did not end");
+                MainLoop.End();
+            });
+            host.Start();
+            try
+            {
+                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl, "-ClientId", server.ClientId });
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(testContext);
+                host.Join();
+                GameApplication.Destroy();
+            }
+            if (failure != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+
+        /// <summary>
+        /// Lets the game run its frames until the condition holds (checked on the game's context), or fails
+        /// the job after the given number of seconds.
+        /// </summary>
+        public async Task Until(Func<bool> condition, double seconds = 20, string what = null)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException("waited for " + (what ?? "a condition"));
+                await Task.Delay(10);
+            }
+        }
+
+        /// <summary>Lets the game run its frames for the given time.</summary>
+        public Task Frames(double seconds) => Task.Delay(TimeSpan.FromSeconds(seconds));
+
+        /// <summary>The menu on top of the base level's root once it is of the type, after the frames it takes.</summary>
+        public async Task<T> Top<T>(double seconds = 20) where T : class
+        {
+            T top = null;
+            await Until(() => (top = Menus.Top as T) != null, seconds, typeof(T).Name + " on top, not " + Menus.Top?.GetType().Name);
+            return top;
+        }
+
+        private async Task ToTheHud()
+        {
+            Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu");
+            Type hud = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.HUD.HUD");
+            SWFComponent Swf() => World.LevelComponents?.GetComponent<SWFComponent>();
+            await Until(() => (Loading = Swf()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault())?.MenuStack?.Top?.GetType() == gate, 30, "the age gate");
+            World.WorldComponents.GetComponent<Game.Online.PortalClientComponent>().Endpoint = Portal.Endpoint;
+            Loading.MenuStack.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>().First(field => field.Name == "userAge").Text = "25";
+            Loading.MenuStack.Top.EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(button => button.Label?.Text == "menu.ACCEPT_BUTTON".LocString())
+                .DispatchTouchEnd(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.END));
+            await Until(() => World.PlayMode == PlayMode.Playing && World.GetGameClient().IsPlayerLevelLoaded
+                && (Root = Swf()?.Stage?.Children.OfType<RootAction>().FirstOrDefault())?.MenuStack?.Top?.GetType() == hud, 30, "the HUD");
+        }
+    }
+}
