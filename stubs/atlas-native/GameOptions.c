@@ -30,3 +30,11 @@ STUB_EXPORT int32_t ATLAS_GetStringEffectsSize(int32_t *size)
     *size = 0;
     return 0;
 }
+
+/* No performance profile is loaded: the output is left empty. */
+STUB_EXPORT bool ATLAS_GetLoadedProfileName(char *output, const char *profileType)
+{
+    if (output)
+        output[0] = 0;
+    return false;
+}

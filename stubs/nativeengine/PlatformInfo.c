@@ -2,6 +2,8 @@
 #include "stub.h"
 
 STUB_EXPORT void *PlatformInfo_GetDeviceRegion(void) { return NULL; }
+/* The stand-in phone has no advertising id: no native string. */
+STUB_EXPORT void *PlatformInfo_GetIdfa_private(void) { return NULL; }
 
 #include <stdint.h>
 #include <sys/statvfs.h>

@@ -773,6 +773,11 @@ STUB_EXPORT void GlueSystem_Update_private(void *self, float dt)
 {
 }
 
+/* The CRM configuration handed to the native side (its ads and banners); nothing reads it back. */
+STUB_EXPORT void GlueSystem_SetCRMConfig_internal(void *self, const char *config, bool hasAds, bool hasBanners)
+{
+}
+
 /* ---- GraphicsSystem ---- */
 
 STUB_EXPORT void GraphicsSystem_CommitRenderWarmup(void *self)

@@ -171,7 +171,7 @@ namespace Game.Components.PlayerProfile
             var existingProfile = profile.GetChildByName(credential);
             if (existingProfile == null)
             {
-                existingProfile = profile.AddGameObject(null, credential, null, null, Ixtarex.Engine.CreateOptions.Local);
+                existingProfile = profile.AddGameObject(null, credential, null, null, Ixtarex.Engine.CreateOptions.Local | Ixtarex.Engine.CreateOptions.SuspendCreate);
             }
             profile = existingProfile;                  
             
@@ -508,7 +508,7 @@ namespace Game.Components.PlayerProfile
                 var existingPlayer = profiles.GetChildByName(credential);
                 if (existingPlayer == null)
                 {
-                    existingPlayer = profiles.AddGameObject(null, credential, null, null, Ixtarex.Engine.CreateOptions.Local);
+                    existingPlayer = profiles.AddGameObject(null, credential, null, null, Ixtarex.Engine.CreateOptions.Local | Ixtarex.Engine.CreateOptions.SuspendCreate);
 
                     TemplateContext context = new TemplateContext(true);
                     context["World"] = existingPlayer.World;
