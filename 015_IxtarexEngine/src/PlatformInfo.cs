@@ -144,6 +144,11 @@ namespace Ixtarex.Engine
             public int Bottom  { get; set; }
 
             /// <summary>
+            /// The instance Marshal.PtrToStructure creates before it reads the native insets into it.
+            /// </summary>
+            public SafeAreaInsets() { }
+
+            /// <summary>
             /// Initializes a new instance of the <see cref="Ixtarex.Engine.PlatformInfo+SafeAreaInsets"/> class.
             /// </summary>
             /// <param name="left">Left.</param>
