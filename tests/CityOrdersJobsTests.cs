@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Game.Components.Gameplay.Buildings.Generic;
+using Game.Components.PlayerProfile;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Ixtarex.Engine.UI.Flash.Display;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The city's order and menu jobs as a player does them, in the booted game from the HUD's own handlers:
+    /// a tap on a building of the base level (its interaction, which raises the menu id of its design row to
+    /// the HUD) or a HUD button. The order board, garage and boat orders, the fuel depot, the blueprint shop,
+    /// the market, the newspaper, daily quests, achievements, the login bonus, the empire's name and logo.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class CityOrdersJobsTests
+    {
+        private static void Tap(InteractiveObject target) =>
+            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+
+        private static T Child<T>(DisplayObject root, string name) where T : DisplayObject =>
+            ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
+
+        /// <summary>The base level's building of the design row, tapped: what the layout's menu mode does.</summary>
+        private static T TapBuilding<T>(BootedGame game, string id) where T : BuildingComponent
+        {
+            var building = game.World.GetMap().GetBuildings().OfType<T>().First(b => b.BuildingID == id);
+            building.Interact();
+            return building;
+        }
+
+        /// <summary>The menu on top once it is of the named type (the city's menus are internal to the game).</summary>
+        private static async Task<Ixtarex.Engine.UI.Controls.Menu> Top(BootedGame game, string type, double seconds = 20)
+        {
+            await game.Until(() => game.Menus.Top?.GetType().Name == type, seconds, type + " on top, not " + game.Menus.Top?.GetType().Name);
+            return game.Menus.Top;
+        }
+
+        /// <summary>The texts floated over the base level's root since the job began.</summary>
+        private static string[] FloatingTexts(BootedGame game) =>
+            game.Root.FloatingText.EnumerateAllChildren<UserInterface.Components.Info.AnimatedFloatingText>().Select(t => t.TF_Label.Text).ToArray();
+
+        private static InventoryComponent Inventory(BootedGame game) => game.World.GetInventory();
+
+        /// <summary>
+        /// Plays the job in the booted game; whatever it leaves open above the HUD is closed before the game
+        /// ends, as a player leaves the screens before quitting.
+        /// </summary>
+        private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
+        {
+            try
+            {
+                await job(game);
+            }
+            finally
+            {
+                game.Menus.PopAllAbove(game.Menus.Top?.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
+                await game.Frames(0.2);
+            }
+        });
+
+        private const Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState Ready =
+            Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Ready;
+
+        /// <summary>The goods of a recipe put in the player's inventory, as the productions would.</summary>
+        private static void Stock(BootedGame game, Game.Utils.TokenTables.ITokenTable recipe)
+        {
+            foreach (var entry in recipe)
+                Inventory(game).SimpleDeposit(entry.Token.ID, entry.Amount, InventoryComponent.OperationContext.EReason.Production);
+        }
+
+        /// <summary>The missing-resources popup over the screen, closed without buying.</summary>
+        private static async Task DeclineMissingResources(BootedGame game)
+        {
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", 5, "the missing-resources popup");
+            Tap(Child<UserInterface.Widgets.FancyButton>(game.Root.PopupManager.CurrentOverlayPopup, "CloseButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, 5, "the popup closed");
+        }
+
+        [Fact]
+        public void TheOrderBoardSendsOutTruckOrders() => Play(async game =>
+        {
+            var board = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.AtomicComponent>().First(b => b.BuildingID == "order_board");
+            await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
+            for (int sent = 0; sent < 2; sent++)
+            {
+                TapBuilding<BuildingComponent>(game, "order_board");
+                var menu = await Top(game, "TruckOrderMenu");
+                var order = board.Orders.First(o => o.State == Ready);
+                Tap(((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == "TruckOrder").ElementAt(board.Orders.ToList().IndexOf(order)));
+                var send = Child<InteractiveObject>(menu, "buttonRepair");
+                // Sent out without the goods: the missing goods are offered, declined, and the order stays.
+                Tap(send);
+                await DeclineMissingResources(game);
+                Assert.Equal(Ready, order.State);
+                var goods = order.Recipe.Select(r => r.Token).ToList();
+                Stock(game, order.Recipe);
+                int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount;
+                Tap(send);
+                await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the order sent and its menu closed");
+                Assert.Equal(coins + pay, Inventory(game).GetToken("sc"));
+                Assert.All(goods, token => Assert.Equal(0, Inventory(game).GetToken(token)));
+            }
+        });
+    }
+}
