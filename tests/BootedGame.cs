@@ -42,7 +42,7 @@ namespace Tests
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
             var game = new BootedGame();
             using var server = game.Server = NewServer();
-            using var portal = game.Portal = new Stubs.PortalServer();
+            using var portal = game.Portal = new Stubs.PortalServer(server);
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "Profile_" + server.Datacenter));
             Exception failure = null;
             bool done = false;

@@ -1,10 +1,15 @@
 // Stand-in for the game's online servers, which are not here: the environment switcher ("eve",
-// datacenters and service urls), the discovery service ("pandora", locate), authentication
-// (authorize, account info), storage (profiles and raw data), assets and the social service's clans
-// (create, show, members, join: an open clan takes the player at once, another one queues a request). A plain HttpListener on
-// 127.0.0.1, one free port per service, keeping accounts, tokens and stored values in memory for
-// as long as it runs. The client finds it through its own setting: the environment switcher url
-// given to Federation.
+// datacenters and service urls, with the outside stores' addresses the store locates), the discovery
+// service ("pandora", locate), authentication (authorize, account info, the game's friend-code
+// aliases), storage (profiles, a batch of profiles' fields, raw data), assets (an asset, its url),
+// and, in the files beside this one, the social service (social profiles, friend connections and
+// their requests, clans: OnlinePlatformServer.Social.cs), messages and alerts
+// (OnlinePlatformServer.Messages.cs), leaderboards (OnlinePlatformServer.Leaderboards.cs) and group
+// chat with its word filter (OnlinePlatformServer.Chat.cs). A plain HttpListener on 127.0.0.1, one
+// free port per service, keeping accounts, tokens and stored values in memory for as long as it
+// runs; an alert or chat listener is answered with a stream of lines kept open until the client
+// goes. The client finds it through its own setting: the environment switcher url given to
+// Federation.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -13,6 +18,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Channels;
 using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
@@ -20,7 +27,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Stubs
 {
-	public sealed class OnlinePlatformServer : IDisposable
+	public sealed partial class OnlinePlatformServer : IDisposable
 	{
 		private class Account
 		{
@@ -31,6 +38,31 @@ namespace Stubs
 			public bool ProfileCreated;
 			public Dictionary<string, byte[]> Data = new Dictionary<string, byte[]>();
 			public JObject Ban;
+			/// <summary>The game's friend code, made on the account's first ask.</summary>
+			public string Alias;
+			/// <summary>The social profile's name, language and country, and its status line.</summary>
+			public string Name, Language, Country, StatusLine;
+			public DateTime LastSeen = DateTime.UtcNow;
+			/// <summary>The accounts connected to this one, by connection type ("friend"...).</summary>
+			public Dictionary<string, List<Account>> Connections = new Dictionary<string, List<Account>>();
+			/// <summary>The messages waiting for the account, by transport ("inbox"...).</summary>
+			public Dictionary<string, List<JObject>> Messages = new Dictionary<string, List<JObject>>();
+			/// <summary>The alert streams the account listens on, with the alert types each asked for.</summary>
+			public Dictionary<Feed, HashSet<string>> Alerts = new Dictionary<Feed, HashSet<string>>();
+			public string Credential => Credentials[0];
+			public string FedCredential => "fed_id:" + FedId;
+		}
+
+		/// <summary>
+		/// The lines of an open streaming answer (alerts, a chat room): each line written is sent at
+		/// once; Closed runs (under the lock) once the client has gone or the server ends.
+		/// </summary>
+		private sealed class Feed
+		{
+			public readonly Channel<string> Lines = Channel.CreateUnbounded<string>();
+			public string ContentType;
+			public Action Closed;
+			public void Send(string line) => Lines.Writer.TryWrite(line);
 		}
 
 		private class Token
@@ -44,21 +76,7 @@ namespace Stubs
 		private readonly Dictionary<string, Token> tokens = new Dictionary<string, Token>();
 		private readonly Dictionary<string, byte[]> assets = new Dictionary<string, byte[]>();
 		private readonly Dictionary<int, string> services = new Dictionary<int, string>();
-		private readonly Dictionary<string, ClanRecord> clans = new Dictionary<string, ClanRecord>();
-
-		private class ClanRecord
-		{
-			public string Id;
-			public string Name;
-			public string Category;
-			public string Description;
-			public string Avatar;
-			public string Membership;
-			public int MemberLimit;
-			public Account Owner;
-			public List<Account> Members = new List<Account>();
-			public List<Account> Requests = new List<Account>();
-		}
+		private readonly HashSet<Feed> feeds = new HashSet<Feed>();
 		private readonly HttpListener listener = new HttpListener();
 
 		public string ClientId { get; }
@@ -68,7 +86,7 @@ namespace Stubs
 		{
 			ClientId = clientId;
 			Datacenter = datacenter;
-			foreach (var service in new[] { "eve", "pandora", "auth", "storage", "asset", "social" })
+			foreach (var service in new[] { "eve", "pandora", "auth", "storage", "asset", "social", "alert", "message", "leaderboard", "groupchat", "ecomm" })
 			{
 				// Each service its own port: a port the system hands out again is drawn anew.
 				int port;
@@ -120,6 +138,11 @@ namespace Stubs
 
 		public void Dispose()
 		{
+			lock (sync)
+			{
+				foreach (var feed in feeds)
+					feed.Lines.Writer.TryComplete();
+			}
 			listener.Close();
 		}
 
@@ -151,7 +174,7 @@ namespace Stubs
 			}
 		}
 
-		private void Serve(HttpListenerContext context)
+		private async Task Serve(HttpListenerContext context)
 		{
 			int status;
 			string contentType = "application/json";
@@ -172,15 +195,30 @@ namespace Stubs
 				object result;
 				lock (sync)
 				{
+					var token = FindToken(parameters);
+					if (token != null)
+						token.Account.LastSeen = DateTime.UtcNow;
 					switch (services[request.LocalEndPoint.Port])
 					{
 						case "eve": status = Eve(path, out result); break;
 						case "pandora": status = Pandora(path, parameters, out result); break;
-						case "auth": status = Auth(path, parameters, out result); break;
+						case "auth": status = Auth(request.HttpMethod, path, parameters, out result); break;
 						case "storage": status = Storage(request.HttpMethod, path, parameters, request.Headers["If-Match"], response, out result); break;
 						case "social": status = Social(request.HttpMethod, path, parameters, out result); break;
-						default: status = Asset(path, out result); break;
+						case "alert": status = Alert(request.HttpMethod, path, parameters, out result); break;
+						case "message": status = Message(request.HttpMethod, path, parameters, out result); break;
+						case "leaderboard": status = Leaderboards(request.HttpMethod, path, parameters, out result); break;
+						case "groupchat": status = Chat(request.HttpMethod, path, parameters, out result); break;
+						case "asset": status = Asset(path, out result); break;
+						default: status = 404; result = Error("not found"); break;
 					}
+					if (result is Feed opened)
+						feeds.Add(opened);
+				}
+				if (result is Feed feed)
+				{
+					await Stream(response, feed);
+					return;
 				}
 				if (result is byte[] bytes)
 				{
@@ -209,6 +247,61 @@ namespace Stubs
 			response.Close();
 		}
 
+		/// <summary>
+		/// Sends the feed's lines as they come, and an empty line (which the readers skip) every few
+		/// seconds, until the client has gone or the server ends.
+		/// </summary>
+		private async Task Stream(HttpListenerResponse response, Feed feed)
+		{
+			try
+			{
+				response.StatusCode = 200;
+				response.ContentType = feed.ContentType;
+				response.SendChunked = true;
+				while (true)
+				{
+					string line;
+					using (var wait = new CancellationTokenSource(TimeSpan.FromSeconds(5)))
+					{
+						try
+						{
+							line = await feed.Lines.Reader.ReadAsync(wait.Token);
+						}
+						catch (OperationCanceledException)
+						{
+							line = "";
+						}
+						catch (ChannelClosedException)
+						{
+							break;
+						}
+					}
+					var bytes = Encoding.UTF8.GetBytes(line + "\n");
+					await response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
+					await response.OutputStream.FlushAsync();
+				}
+			}
+			catch (Exception)
+			{
+				// The client went away.
+			}
+			finally
+			{
+				lock (sync)
+				{
+					feeds.Remove(feed);
+					feed.Closed?.Invoke();
+				}
+				try
+				{
+					response.Close();
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}
+
 		private static object Error(string message) => new JObject { ["error"] = message };
 
 		// config/{clientId}/datacenters and config/{clientId}/datacenters/{dc}/urls
@@ -229,7 +322,9 @@ namespace Stubs
 			}
 			if (path.Length == 5 && path[4] == "urls" && path[3] == Datacenter)
 			{
-				result = new JObject { ["pandora"] = UrlOf("pandora") };
+				// The stores' services (the store's and its CRM's) are outside ones the client locates
+				// by these names; nothing of theirs is answered here.
+				result = new JObject { ["pandora"] = UrlOf("pandora"), ["ecomm_api_root"] = UrlOf("ecomm"), ["crm_iap"] = UrlOf("ecomm") };
 				return 200;
 			}
 			return 404;
@@ -244,7 +339,7 @@ namespace Stubs
 				result = Error("unknown client id");
 				return 403;
 			}
-			if (path.Length == 2 && path[0] == "locate" && services.ContainsValue(path[1]) && path[1] != "eve" && path[1] != "pandora")
+			if (path.Length == 2 && path[0] == "locate" && services.ContainsValue(path[1]) && path[1] != "eve" && path[1] != "pandora" && path[1] != "ecomm")
 			{
 				result = UrlOf(path[1]);
 				return 200;
@@ -267,8 +362,9 @@ namespace Stubs
 
 		private Account Resolve(Token token, string credential) => credential == "me" ? token.Account : FindAccount(credential);
 
-		// authorize, users/{credential}
-		private int Auth(string[] path, NameValueCollection parameters, out object result)
+		// authorize, users/{credential}, games/{game}/alias (the caller's friend code, made once),
+		// games/{game}/alias/{alias} (whose code it is)
+		private int Auth(string method, string[] path, NameValueCollection parameters, out object result)
 		{
 			if (path.Length == 1 && path[0] == "authorize")
 			{
@@ -289,6 +385,29 @@ namespace Stubs
 					return 404;
 				}
 				result = new JObject { ["account"] = account.FedId, ["credentials"] = new JArray(account.Credentials) };
+				return 200;
+			}
+			if (path.Length == 3 && path[0] == "games" && path[2] == "alias" && method == "POST")
+			{
+				var account = token.Account;
+				if (account.Alias == null)
+				{
+					const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+					do account.Alias = new string(Enumerable.Range(0, 6).Select(_ => letters[Random.Shared.Next(letters.Length)]).ToArray());
+					while (accounts.Values.Count(x => x.Alias == account.Alias) > 1);
+				}
+				result = new JObject { ["alias"] = account.Alias };
+				return 200;
+			}
+			if (path.Length == 4 && path[0] == "games" && path[2] == "alias")
+			{
+				var account = accounts.Values.FirstOrDefault(x => x.Alias != null && string.Equals(x.Alias, path[3], StringComparison.OrdinalIgnoreCase));
+				if (account == null)
+				{
+					result = Error("no such alias");
+					return 404;
+				}
+				result = new JObject { ["credential"] = account.FedCredential };
 				return 200;
 			}
 			result = Error("not found");
@@ -348,6 +467,8 @@ namespace Stubs
 				return 401;
 			}
 			result = Error("not found");
+			if (path.Length == 1 && path[0] == "profiles" && method == "GET")
+				return BatchProfiles(parameters["credentials"], parameters["include_fields"], out result);
 			if (path.Length < 2)
 				return 404;
 			var account = Resolve(token, path[1]);
@@ -444,6 +565,27 @@ namespace Stubs
 			return 200;
 		}
 
+		/// <summary>
+		/// The asked fields of the profiles of the accounts named (comma-separated credentials), each
+		/// with the account's fed id; an account with no profile, or not known, is left out.
+		/// </summary>
+		private int BatchProfiles(string credentials, string includeFields, out object result)
+		{
+			var found = new JArray();
+			foreach (var credential in (credentials ?? "").Trim('[', ']').Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+			{
+				var account = FindAccount(credential.Trim('"'));
+				if (account == null || !account.ProfileCreated)
+					continue;
+				ReadProfile(account, "", includeFields, out var picked);
+				var entry = (JObject)((JToken)picked).DeepClone();
+				entry["fed_id"] = account.FedId;
+				found.Add(entry);
+			}
+			result = found;
+			return 200;
+		}
+
 		private static void Put(JObject target, string selector, JToken value)
 		{
 			var steps = Steps(selector);
@@ -500,119 +642,22 @@ namespace Stubs
 			return 200;
 		}
 
-		/// <summary>
-		/// The members of a clan as the client reads them: credential and fed id.
-		/// </summary>
-		private static JArray MembersOf(ClanRecord clan) => new JArray(clan.Members.Select(m => new JObject
-		{
-			["credential"] = m.Credentials[0],
-			["fed_id"] = "fed_id:" + m.FedId,
-			["name"] = m.Credentials[0],
-		}));
-
-		private static JObject ClanJson(ClanRecord clan) => new JObject
-		{
-			["id"] = clan.Id,
-			["name"] = clan.Name,
-			["category"] = clan.Category,
-			["description"] = clan.Description,
-			["avatar"] = clan.Avatar,
-			["membership"] = clan.Membership,
-			["member_count"] = clan.Members.Count,
-			["member_limit"] = clan.MemberLimit,
-			["owner"] = new JObject { ["credential"] = clan.Owner.Credentials[0], ["fed_id"] = "fed_id:" + clan.Owner.FedId },
-		};
-
-		// groups (create), groups/{id} (show), groups/{id}/members (list, add: "me" joins)
-		private int Social(string method, string[] path, NameValueCollection parameters, out object result)
-		{
-			var token = FindToken(parameters);
-			if (token == null)
-			{
-				result = Error("invalid or expired access token");
-				return 401;
-			}
-			result = Error("not found");
-			if (path.Length == 0 || path[0] != "groups")
-				return 404;
-			if (path.Length == 1 && method == "POST")
-			{
-				var clan = new ClanRecord
-				{
-					Id = Guid.NewGuid().ToString("N"),
-					Name = parameters["name"],
-					Category = parameters["category"],
-					Description = parameters["description"],
-					Avatar = parameters["avatar"],
-					Membership = parameters["membership"] ?? "owner_approved",
-					MemberLimit = int.TryParse(parameters["member_limit"], out var limit) ? limit : 50,
-					Owner = token.Account,
-				};
-				if (clans.Values.Any(c => c.Members.Contains(token.Account)))
-				{
-					result = Error("already in a clan");
-					return 409;
-				}
-				clan.Members.Add(token.Account);
-				clans[clan.Id] = clan;
-				result = ClanJson(clan);
-				return 200;
-			}
-			if (path.Length < 2 || !clans.TryGetValue(path[1], out var found))
-				return 404;
-			if (path.Length == 2 && method == "GET")
-			{
-				result = ClanJson(found);
-				return 200;
-			}
-			if (path.Length == 3 && path[2] == "members")
-			{
-				if (method == "GET")
-				{
-					result = MembersOf(found);
-					return 200;
-				}
-				var credential = parameters["credential"];
-				var account = credential == null || credential == "me" ? token.Account : FindAccount(credential);
-				if (account == null)
-				{
-					result = Error("no such user");
-					return 404;
-				}
-				if (found.Members.Contains(account) || clans.Values.Any(c => c.Members.Contains(account)))
-				{
-					result = Error("already in a clan");
-					return 409;
-				}
-				if (found.Members.Count >= found.MemberLimit)
-				{
-					result = Error("clan is full");
-					return 409;
-				}
-				// A player joins an open clan at once; any other join, and every invitation, waits
-				// for an answer.
-				if (account == token.Account && found.Membership == "open")
-				{
-					found.Members.Add(account);
-					result = new JObject { ["group"] = ClanJson(found) };
-					return 200;
-				}
-				if (!found.Requests.Contains(account))
-					found.Requests.Add(account);
-				result = new JObject { ["group"] = ClanJson(found) };
-				return 202;
-			}
-			return 404;
-		}
-
-		// assets/{clientId}/{name}
+		// assets/{clientId}/{name}, assets/{clientId}/{name}/url (where the asset is fetched, as text)
 		private int Asset(string[] path, out object result)
 		{
 			result = Error("not found");
-			if (path.Length == 3 && path[0] == "assets" && path[1] == ClientId && assets.TryGetValue(path[2], out var bytes))
+			if (path.Length >= 3 && path[0] == "assets" && path[1] == ClientId && assets.TryGetValue(path[2], out var bytes))
 			{
-				result = bytes;
-				return 200;
+				if (path.Length == 3)
+				{
+					result = bytes;
+					return 200;
+				}
+				if (path.Length == 4 && path[3] == "url")
+				{
+					result = $"{UrlOf("asset")}/assets/{ClientId}/{Uri.EscapeDataString(path[2])}";
+					return 200;
+				}
 			}
 			return 404;
 		}

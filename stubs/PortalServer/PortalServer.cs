@@ -5,8 +5,12 @@
 // that token. A new player's profile is made on its first GetProfile: the account's game section is an
 // empty template and its level a template over the tycoon base level (Scenes/templates/actionphase_tycoon.level);
 // a SetProfile whose etag matches the kept one is kept with a new etag, one that does not match is
-// refused (EtagMismatch). A plain HttpListener on 127.0.0.1 with a free port; the client finds it
-// through the portal client's Endpoint setting.
+// refused (EtagMismatch). And the Clans service (Portal.Common.Clans.*), which works on the online
+// platform's clans as the real portal does: a clan created for the player, a clan's name,
+// description, openness and properties changed by its owner, one of its fields read or written
+// over the tag it was read with; each on the online platform's server stand-in it is given, the
+// player known there by the access token (without one, every clan call fails). A plain HttpListener
+// on 127.0.0.1 with a free port; the client finds it through the portal client's Endpoint setting.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -25,16 +29,19 @@ namespace Stubs
 	public sealed class PortalServer : IDisposable
 	{
 		private const string Service = "Portal.Common.Profile.";
+		private const string ClansService = "Portal.Common.Clans.";
 
 		private readonly object sync = new object();
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Dictionary<string, OnlineProfile> profiles = new Dictionary<string, OnlineProfile>();
+		private readonly OnlinePlatformServer platform;
 		private int etags;
 
 		public string Endpoint { get; }
 
-		public PortalServer()
+		public PortalServer(OnlinePlatformServer platform = null)
 		{
+			this.platform = platform;
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -90,6 +97,40 @@ namespace Stubs
 						break;
 					case Service + "SetProfile":
 						response.Payload = SetProfile(player, SetProfileRequest.Parser.ParseFrom(request.Payload)).ToByteString();
+						break;
+					case ClansService + "CreateClan" when platform != null:
+						var create = CreateClanRequest.Parser.ParseFrom(request.Payload);
+						response.Payload = new CreateClanResponse { Success = platform.PortalCreateClan(player, create.Name, create.Icon, create.Category, create.MemberLimit) }.ToByteString();
+						break;
+					case ClansService + "UpdateClan" when platform != null:
+						var update = UpdateClanRequest.Parser.ParseFrom(request.Payload);
+						bool? open = update.Public == UpdateClanRequest.Types.EPublic.DontOperate ? null : update.Public == UpdateClanRequest.Types.EPublic.True;
+						response.Payload = new UpdateClanResponse
+						{
+							Success = platform.PortalUpdateClan(player, update.Id, open, update.NameIsNull ? null : update.Name, update.DescriptionIsNull ? null : update.Description, update.Properties),
+						}.ToByteString();
+						break;
+					case ClansService + "GetClanCustomField" when platform != null:
+						var get = GetClanCustomFieldRequest.Parser.ParseFrom(request.Payload);
+						var read = platform.PortalClanField(player, get.Id, get.Key);
+						if (read == null)
+						{
+							response.Status = StatusCode.Internal;
+							response.StatusDetail = "not a member of the clan";
+							break;
+						}
+						response.Payload = new GetClanCustomFieldResponse { Value = read.Value.value ?? "", ValueIsNull = read.Value.value == null, Etag = read.Value.etag }.ToByteString();
+						break;
+					case ClansService + "UpdateClanCustomField" when platform != null:
+						var set = UpdateClanCustomFieldRequest.Parser.ParseFrom(request.Payload);
+						var written = platform.PortalClanField(player, set.Id, set.Key, set.Value, set.Etag);
+						if (written == null)
+						{
+							response.Status = StatusCode.Internal;
+							response.StatusDetail = "not a member of the clan";
+							break;
+						}
+						response.Payload = new UpdateClanCustomFieldResponse { Value = written.Value.value ?? "", ValueIsNull = written.Value.value == null, Etag = written.Value.etag }.ToByteString();
 						break;
 					default:
 						response.Status = StatusCode.Internal;
