@@ -653,6 +653,18 @@ namespace Stubs
 			=> accessToken != null && tokens.TryGetValue(accessToken, out var token) ? token.Account : null;
 
 		/// <summary>
+		/// The fed id credential of the account the token was given to (null for a token not given
+		/// here), by which the game portal knows its player.
+		/// </summary>
+		internal string FedCredentialOf(string accessToken)
+		{
+			lock (sync)
+			{
+				return AccountOfToken(accessToken)?.FedCredential;
+			}
+		}
+
+		/// <summary>
 		/// The portal's clan calls, made on the player's behalf (the player known by the access token
 		/// the portal was given): a new clan owned by the player, a clan's name, description,
 		/// openness and fields changed by one of its owners, and one field read or written with its

@@ -2,10 +2,12 @@
 // client (012_PortalCommon's ProfileClient over 018's HttpTransport) calls. Each call comes as one
 // POST carrying a length-delimited WrappedRequest (method "Portal.Common.Profile.<Name>") with the
 // player's access token in its header, and is answered with a WrappedResponse. A player is known by
-// that token. A new player's profile is made on its first GetProfile: the account's game section is an
-// empty template and its level a template over the tycoon base level (Scenes/templates/actionphase_tycoon.level);
-// a SetProfile whose etag matches the kept one is kept with a new etag, one that does not match is
-// refused (EtagMismatch). And the Clans service (Portal.Common.Clans.*), which works on the online
+// that token, or, with the online platform's stand-in given, by the account the token was given to
+// (its fed id credential). A new player's profile is made on its first GetProfile: the account's game
+// section is an empty template and its level a template over the tycoon base level
+// (Scenes/templates/actionphase_tycoon.level); a SetProfile whose etag matches the kept one is kept
+// with a new etag, one that does not match is refused (EtagMismatch); VisitProfile answers the kept
+// profile of the account asked for (Invalid when there is none). And the Clans service (Portal.Common.Clans.*), which works on the online
 // platform's clans as the real portal does: a clan created for the player, a clan's name,
 // description, openness and properties changed by its owner, one of its fields read or written
 // over the tag it was read with; each on the online platform's server stand-in it is given, the
@@ -81,9 +83,10 @@ namespace Stubs
 		private void Answer(HttpListenerContext context)
 		{
 			var request = WrappedRequest.Parser.ParseDelimitedFrom(context.Request.InputStream);
-			var player = context.Request.Headers[HttpTransport.AuthenticationTokenKey];
+			var token = context.Request.Headers[HttpTransport.AuthenticationTokenKey];
+			var player = platform?.FedCredentialOf(token) ?? token;
 			var response = new WrappedResponse();
-			if (string.IsNullOrEmpty(player))
+			if (string.IsNullOrEmpty(token))
 			{
 				response.Status = StatusCode.Unauthenticated;
 				response.StatusDetail = "no access token";
@@ -98,21 +101,24 @@ namespace Stubs
 					case Service + "SetProfile":
 						response.Payload = SetProfile(player, SetProfileRequest.Parser.ParseFrom(request.Payload)).ToByteString();
 						break;
+					case Service + "VisitProfile":
+						response.Payload = VisitProfile(VisitProfileRequest.Parser.ParseFrom(request.Payload)).ToByteString();
+						break;
 					case ClansService + "CreateClan" when platform != null:
 						var create = CreateClanRequest.Parser.ParseFrom(request.Payload);
-						response.Payload = new CreateClanResponse { Success = platform.PortalCreateClan(player, create.Name, create.Icon, create.Category, create.MemberLimit) }.ToByteString();
+						response.Payload = new CreateClanResponse { Success = platform.PortalCreateClan(token, create.Name, create.Icon, create.Category, create.MemberLimit) }.ToByteString();
 						break;
 					case ClansService + "UpdateClan" when platform != null:
 						var update = UpdateClanRequest.Parser.ParseFrom(request.Payload);
 						bool? open = update.Public == UpdateClanRequest.Types.EPublic.DontOperate ? null : update.Public == UpdateClanRequest.Types.EPublic.True;
 						response.Payload = new UpdateClanResponse
 						{
-							Success = platform.PortalUpdateClan(player, update.Id, open, update.NameIsNull ? null : update.Name, update.DescriptionIsNull ? null : update.Description, update.Properties),
+							Success = platform.PortalUpdateClan(token, update.Id, open, update.NameIsNull ? null : update.Name, update.DescriptionIsNull ? null : update.Description, update.Properties),
 						}.ToByteString();
 						break;
 					case ClansService + "GetClanCustomField" when platform != null:
 						var get = GetClanCustomFieldRequest.Parser.ParseFrom(request.Payload);
-						var read = platform.PortalClanField(player, get.Id, get.Key);
+						var read = platform.PortalClanField(token, get.Id, get.Key);
 						if (read == null)
 						{
 							response.Status = StatusCode.Internal;
@@ -123,7 +129,7 @@ namespace Stubs
 						break;
 					case ClansService + "UpdateClanCustomField" when platform != null:
 						var set = UpdateClanCustomFieldRequest.Parser.ParseFrom(request.Payload);
-						var written = platform.PortalClanField(player, set.Id, set.Key, set.Value, set.Etag);
+						var written = platform.PortalClanField(token, set.Id, set.Key, set.Value, set.Etag);
 						if (written == null)
 						{
 							response.Status = StatusCode.Internal;
@@ -184,6 +190,16 @@ namespace Stubs
 					response.Etag = profile.Etag;
 				}
 				return response;
+			}
+		}
+
+		private VisitProfileResponse VisitProfile(VisitProfileRequest request)
+		{
+			lock (sync)
+			{
+				if (!profiles.TryGetValue(request.AccountId, out var profile))
+					return new VisitProfileResponse { Result = VisitProfileResult.Invalid };
+				return new VisitProfileResponse { Result = VisitProfileResult.Valid, Data = profile.Data };
 			}
 		}
 
