@@ -50,6 +50,14 @@ public class AlertsComponent : MessagingBaseComponent
         base.OnStop();
     }
 
+    public override void OnStart()
+    {
+        base.OnStart();
+        // A level load stops the world's components and starts them again: listening resumes.
+        if (this.IsInitialized && this.Enabled && this.alertListener == null)
+            this.StartListening(this.Targets);
+    }
+
     public void Reload()
     {
         // Stop before start so the old listener is detached and never raises alerts next to the

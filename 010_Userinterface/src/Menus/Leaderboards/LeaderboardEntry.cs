@@ -17,7 +17,7 @@ using Ixtarex.Engine.UI.Flash.Events;
 
 namespace UserInterface.Menus.Leaderboards
 {
-	[UIDesigner("Menus/UITemplates/tle/leaderboard_slot.ui")]
+	[UIAsset("Menus/UITemplates/tle/leaderboard_slot.ui")]
 	public class LeaderboardEntry : Control
 	{
 		public Player data { get; private set; }

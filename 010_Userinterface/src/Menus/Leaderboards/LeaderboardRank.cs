@@ -13,7 +13,7 @@ using Game.Components.PlayerProfile;
 
 namespace UserInterface.Menus.Leaderboards
 {
-	[UIDesigner("Menus/UITemplates/tle/leaderboard_rank.ui")]
+	[UIAsset("Menus/UITemplates/tle/leaderboard_rank.ui")]
 	public class LeaderboardRank : Control
 	{
 		private BitmapBase _goldBadge;

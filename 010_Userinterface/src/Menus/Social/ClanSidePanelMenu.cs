@@ -134,7 +134,7 @@ namespace UserInterface.Menus.Social
 
         /// <summary>
         /// Slides the panel in by easing its left border from Padding.Left + 24 down to
-        /// Padding.Left over 500 ms, while d goes from 0 to 1. With a padding of 10, the border
+        /// Padding.Left over 500 ms, while it fades in. With a padding of 10, the border
         /// goes 34 -&gt; 10.
         /// </summary>
         public void AnimateIn() 
@@ -144,8 +144,8 @@ namespace UserInterface.Menus.Social
             _panelAnim?.Stop();
             _panelAnim = Tween.FromTo(_panel, 500,
                 new TweenProperties(null) { Ease = Easing.Quartic.EaseOut },
-                new { d = 0f, p = startBorderHide },
-                new { d = 1f, p = endBorder });
+                new { Alpha = 0f, Padding = startBorderHide },
+                new { Alpha = 1f, Padding = endBorder });
             // The slide-in has no completion action. Only the slide-out pops the menu.
             _panelAnim.OnComplete = null;
         }
@@ -165,8 +165,8 @@ namespace UserInterface.Menus.Social
 
             _panelAnim = Tween.FromTo(_panel, 500,
                 new TweenProperties(null) { Ease = Easing.Quartic.EaseOut },
-                new { d = 1f, p = startBorder },
-                new { d = 0f, p = endBorderHide });
+                new { Alpha = 1f, Padding = startBorder },
+                new { Alpha = 0f, Padding = endBorderHide });
             // The menu is popped only after the slide-out finishes.
             _panelAnim.OnComplete = _ => MenuStack.Pop();
             // The HUD button is re-enabled as soon as closing starts, before the slide ends. OnPop
