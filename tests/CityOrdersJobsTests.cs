@@ -47,8 +47,8 @@ namespace Tests
         private static InventoryComponent Inventory(BootedGame game) => game.World.GetInventory();
 
         /// <summary>
-        /// Plays the job in the booted game; whatever it leaves open above the HUD is closed before the game
-        /// ends, as a player leaves the screens before quitting.
+        /// Plays the job in the booted game; whatever it leaves open above the HUD is closed and the gains' flights
+        /// land before the game ends, as a player leaves the screens before quitting.
         /// </summary>
         private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
         {
@@ -59,7 +59,9 @@ namespace Tests
             finally
             {
                 game.Menus.PopAllAbove(game.Menus.Top?.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
-                await game.Frames(0.2);
+                // The gains' flights to the top bar land first.
+                var flights = (System.Collections.IList)typeof(UserInterface.Components.Info.DepositWidthdrawDisplayer).GetField("_depositStack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game.Root.DepositWidthdrawDisplayer);
+                await game.Until(() => flights.Count == 0, 15, "the gains landed");
             }
         });
 
@@ -80,6 +82,19 @@ namespace Tests
             Tap(Child<UserInterface.Widgets.FancyButton>(game.Root.PopupManager.CurrentOverlayPopup, "CloseButton"));
             await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, 5, "the popup closed");
         }
+
+        /// <summary>The button of the screen that reads the localised label.</summary>
+        private static UserInterface.Widgets.FancyButton Button(DisplayObject root, string label) =>
+            ((DisplayObjectContainer)root).EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(b => b.Label?.Text == label.LocString());
+
+        /// <summary>Types into the screen's text input field (the game's own input control).</summary>
+        private static void Type(DisplayObject root, string text)
+        {
+            var field = ((DisplayObjectContainer)root).EnumerateAllChildren<DisplayObject>().First(c => c.GetType().Name == "TextInputField");
+            field.GetType().GetProperty("text").SetValue(field, text);
+        }
+
+        private static PlayerProfileComponent Profile(BootedGame game) => game.World.GetPlayerProfile();
 
         [Fact]
         public void TheOrderBoardSendsOutTruckOrders() => Play(async game =>
@@ -104,6 +119,73 @@ namespace Tests
                 await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the order sent and its menu closed");
                 Assert.Equal(coins + pay, Inventory(game).GetToken("sc"));
                 Assert.All(goods, token => Assert.Equal(0, Inventory(game).GetToken(token)));
+            }
+        });
+
+        [Fact]
+        public void TheEmpireIsNamedAndAnEmptyNameRefused() => Play(async game =>
+        {
+            foreach (var name in new[] { "Speedtown", "Gearville" })
+            {
+                TapBuilding<BuildingComponent>(game, "tycoon_name");
+                var menu = await Top(game, "NameYourEmpireMenu");
+                // An empty name is refused before it is checked.
+                Type(menu, "");
+                Tap(Button(menu, "menu.CONFIRM"));
+                await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 5, "the refusal");
+                Assert.Equal("menu.ERROR_EMPIRE_NAME_EMPTY_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
+                Assert.NotEqual(name, Profile(game).EmpireName);
+                game.Root.PromptManager.ClosePrompt();
+                Type(menu, name);
+                Tap(Button(menu, "menu.CONFIRM"));
+                await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the name checked and set");
+                Assert.Equal(name, Profile(game).EmpireName);
+            }
+        });
+
+        [Fact]
+        public void TheEmpireLogoIsComposedAndSet() => Play(async game =>
+        {
+            TapBuilding<BuildingComponent>(game, "tycoon_brand_logo");
+            var menu = await Top(game, "CreateEmpireLogoMenu");
+            var before = Profile(game).EmpireLogo;
+            var arrows = ((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "ImageSelectorRightButton").ToList();
+            // The next background, then the next two icons.
+            Tap(arrows[0]);
+            Tap(arrows[1]);
+            Tap(arrows[1]);
+            // A random logo never paints its icon in the background's colour.
+            var preview = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.EmpireBrand.EmpireLogo>().First();
+            for (int i = 0; i < 10; i++)
+            {
+                Tap(Button(menu, "menu.Random"));
+                Assert.NotEqual(preview.LogoData.ColorIdBG, preview.LogoData.ColorIdIcon);
+            }
+            var chosen = new PlayerProfileComponent.EmpireLogoData(preview.LogoData);
+            Tap(Button(menu, "menu.CONFIRM"));
+            await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the logo set");
+            Assert.True(chosen == Profile(game).EmpireLogo);
+        });
+
+        [Fact]
+        public void AchievementsAreClaimedOnceCompleted() => Play(async game =>
+        {
+            TapBuilding<BuildingComponent>(game, "achievements_hall");
+            var menu = await Top(game, "AchievementsMenu");
+            UserInterface.Menus.Achievements.AchievementView Wood() => ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.Achievements.AchievementView>().First(v => v.Data?.Data.ID == "ach_wood");
+            await game.Until(() => ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.Achievements.AchievementView>().Count(v => v.Data != null) == 2, 5, "the two achievements");
+            int coins = Inventory(game).GetToken("sc");
+            // Not yet completed: the tap claims nothing.
+            Tap(Wood());
+            Assert.Equal(coins, Inventory(game).GetToken("sc"));
+            foreach (var (wood, pay) in new[] { (10, 100), (50, 250) })
+            {
+                Inventory(game).SimpleDeposit("wood", wood, InventoryComponent.OperationContext.EReason.Production);
+                await game.Until(() => Wood().CurrentTask.IsCompleted, 5, "the wood task completed");
+                coins = Inventory(game).GetToken("sc");
+                Tap(Wood());
+                await game.Until(() => Inventory(game).GetToken("sc") == coins + pay, 5, "the reward claimed");
+                await game.Until(() => menu.MouseEnabled, 5, "the claim's animation over");
             }
         });
     }
