@@ -188,5 +188,67 @@ namespace Tests
                 await game.Until(() => menu.MouseEnabled, 5, "the claim's animation over");
             }
         });
+
+        [Fact]
+        public void DailyQuestsAreClaimedFromTheHud() => Play(async game =>
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton"));
+            var menu = await Top(game, "DailyQuestMenu");
+            UserInterface.Menus.DailyQuest.Component.DailyQuestEntry Quest(string id) =>
+                ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.DailyQuest.Component.DailyQuestEntry>().First(q => q.Data?.Data.ID == id);
+            await game.Until(() => ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.DailyQuest.Component.DailyQuestEntry>().Count(q => q.Visible && q.Data != null) == 3, 5, "the three quests");
+            // The day's login is done; the orders are not: tapping them claims nothing.
+            int coins = Inventory(game).GetToken("sc"), gems = Inventory(game).GetToken("hc");
+            Tap(Quest("dq_orders").Button);
+            Assert.Equal(gems, Inventory(game).GetToken("hc"));
+            Assert.False(Quest("dq_orders").Data.Task.IsClaimed);
+            // The coins paid are scaled to the player's progression.
+            int Scaled(string id) => Quest(id).Data.GetTokenAmountScaled(Quest(id).Data.Data.RewardTable1[0].Token, Quest(id).Data.Data.RewardTable1[0].Amount);
+            int login = Scaled("dq_login"), wood = Scaled("dq_collect_wood");
+            Tap(Quest("dq_login").Button);
+            await game.Until(() => Inventory(game).GetToken("sc") == coins + login, 5, "the login quest's reward");
+            Inventory(game).SimpleDeposit("wood", 5, InventoryComponent.OperationContext.EReason.Production);
+            await game.Until(() => Quest("dq_collect_wood").Data.Task.IsCompleted, 5, "the wood quest completed");
+            Tap(Quest("dq_collect_wood").Button);
+            await game.Until(() => Inventory(game).GetToken("sc") == coins + login + wood, 5, "the wood quest's reward");
+            Assert.True(Quest("dq_login").Data.Task.IsClaimed && Quest("dq_collect_wood").Data.Task.IsClaimed);
+        });
+
+        [Fact]
+        public void TheLoginBonusIsClaimedOnEachCalendar() => Play(async game =>
+        {
+            // Before its level the building is locked, and says so.
+            TapBuilding<BuildingComponent>(game, "menu_login_bonus");
+            Assert.Contains("menu.BUILDING_LOCKED_TITLE".LocString().ToLocalUpper(), FloatingTexts(game));
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            // The player's next level (its XP), the level-up's unlocks shown and closed.
+            Inventory(game).SimpleDeposit("xp", 100, InventoryComponent.OperationContext.EReason.Production);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
+            var levelUp = game.Root.PopupManager.CurrentPopup;
+            object unlocks = null;
+            await game.Until(() => (unlocks = levelUp.GetType().GetField("_levelUpUnlockBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(levelUp)) != null, 10, "the level-up's unlocks");
+            Tap((InteractiveObject)unlocks.GetType().GetProperty("ContinueButton").GetValue(unlocks));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the level-up closed");
+
+            TapBuilding<BuildingComponent>(game, "menu_login_bonus");
+            var menu = await Top(game, "LoginBonusMenu");
+            var calendars = Profile(game).GetComponent<GameRewardCalendarComponent>();
+            Assert.Equal(new[] { "calendar_login", "calendar_builder" }, calendars.PlayerCalendars.Select(c => c.CalendarID));
+            InteractiveObject Day(int day) => ((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().First(d =>
+                d.GetType().Name == "CalendarItemView" && d.GetType().GetField("_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(d) is object data
+                && (int)data.GetType().GetField("DayNumber").GetValue(data) == day);
+            var claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton");
+            // Tomorrow's reward is not today's: its tap claims nothing.
+            int coins = Inventory(game).GetToken("sc"), wood = Inventory(game).GetToken("wood");
+            Tap(Day(1));
+            Assert.Equal(0, calendars.PlayerCalendars[0].Day);
+            // Today's reward on the first calendar, then on the second, which the menu turns to.
+            Tap(claim);
+            await game.Until(() => calendars.PlayerCalendars[0].Day == 1 && Inventory(game).GetToken("sc") > coins, 5, "the first calendar's day claimed");
+            claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton");
+            await game.Until(() => (claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton")).interactable, 10, "the second calendar shown");
+            Tap(claim);
+            await game.Until(() => calendars.PlayerCalendars[1].Day == 1 && Inventory(game).GetToken("wood") == wood + 5, 5, "the second calendar's day claimed");
+        });
     }
 }

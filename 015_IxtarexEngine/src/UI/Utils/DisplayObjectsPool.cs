@@ -12,7 +12,8 @@ namespace Ixtarex.Engine.UI.Utils
         private Dictionary<Type, Stack<T>> freeObjects = new Dictionary<Type, Stack<T>>();
 
         /// <summary>
-        /// A pooled object of the type is reused as it is; only a new one gets the arguments.
+        /// A pooled object of the type is reused as it is; only a new one gets the arguments (or its
+        /// layout file, for a view that names one).
         /// </summary>
         public T GetObject(Type type, params object[] args)
         {
@@ -21,7 +22,10 @@ namespace Ixtarex.Engine.UI.Utils
             {
                 return stack.Pop();
             }
-            return (T)Ixtarex.Util.SuperActivator.CreateInstance(type, args);
+            // A container is made as the engine makes views: from its layout file when it names one.
+            return typeof(DisplayObjectContainer).IsAssignableFrom(type)
+                ? (T)(DisplayObject)DisplayObject.Create(type, args)
+                : (T)Ixtarex.Util.SuperActivator.CreateInstance(type, args);
         }
 
         public void FreeObject(T obj)

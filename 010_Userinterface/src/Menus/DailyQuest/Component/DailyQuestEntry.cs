@@ -185,6 +185,7 @@ namespace UserInterface.Menus.DailyQuest.Component {
 
 		private void BumpAnim() {
 			this._claimAnimationPlaying = true;
+			this._claimSequenceCancellationToken = new TweenCancellationToken();
 			TweenProperties tweenProperties = new TweenProperties() {
 				Ease = Easing.Quartic.EaseInOut
 			};
