@@ -250,5 +250,59 @@ namespace Tests
             Tap(claim);
             await game.Until(() => calendars.PlayerCalendars[1].Day == 1 && Inventory(game).GetToken("wood") == wood + 5, 5, "the second calendar's day claimed");
         });
+
+        [Fact]
+        public void TheFuelDepotMakesFuelFromItsRecipes() => Play(async game =>
+        {
+            var depot = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.FuelDepotComponent>().First();
+            await game.Until(() => depot.Orders.Count(o => o.State == Ready) == 3, 10, "the depot's three recipes");
+            TapBuilding<BuildingComponent>(game, "fuel_depot");
+            var menu = await Top(game, "FuelDepotMenu");
+            var boxes = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.FuelDepot.FuelRecipeBox>().ToList();
+            Assert.Equal(3, boxes.Count);
+            const string fuel = "currencies_event_faceoff_fuel";
+            for (int made = 0; made < 2; made++)
+            {
+                var order = depot.Orders.First(o => o.State == Ready);
+                var start = Child<UserInterface.Widgets.FancyButton>(boxes[depot.Orders.ToList().IndexOf(order)], "StartButton");
+                // Started without the goods: the missing goods are offered, declined, and the recipe waits.
+                Tap(start);
+                await DeclineMissingResources(game);
+                Assert.Equal(Ready, order.State);
+                int tank = Inventory(game).GetToken(fuel), gain = order.Rewards.First(r => r.Token.ID == fuel).Amount;
+                Stock(game, order.Recipe);
+                Tap(start);
+                await game.Until(() => Inventory(game).GetToken(fuel) == tank + gain, 10, "the fuel made");
+            }
+        });
+
+        [Fact]
+        public void TheBlueprintShopSellsBlueprints() => Play(async game =>
+        {
+            TapBuilding<BuildingComponent>(game, "blueprint_shop");
+            var menu = await Top(game, "BlueprintShopMenu");
+            var offers = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.BlueprintShop.BlueprintOffer>().ToList();
+            Assert.Equal(new[] { "bp_car_starter", "bp_car_tuner" }, offers.Take(2).Select(o => o.Data?.Token?.ID).OrderBy(t => t));
+            Assert.Equal(Game.Components.Gameplay.Buildings.ShopComponent.EItemState.Locked, offers[2].Data.State);
+            var buy = Child<InteractiveObject>(menu, "_buyButton");
+            DisplayObject window = buy;
+            while (window.GetType().Name != "BlueprintBuyWindow") window = window.Parent;
+            // The starter car's blueprints are no use (it has no rank to go): its offer opens nothing.
+            Tap(offers.First(o => o.Data.Token.ID == "bp_car_starter"));
+            Assert.False(window.Visible);
+            // The tuner's, bought twice with the blueprint currency the orders pay.
+            var tuner = offers.First(o => o.Data.Token.ID == "bp_car_tuner");
+            Inventory(game).SimpleDeposit("bpc", 40, InventoryComponent.OperationContext.EReason.Order);
+            for (int bought = 1; bought <= 2; bought++)
+            {
+                int stock = tuner.Data.Amount, dust = Inventory(game).GetToken("bpc");
+                Tap(tuner);
+                Assert.True(window.Visible);
+                Tap(buy);
+                await game.Until(() => Inventory(game).GetToken("bp_car_tuner") == bought, 5, "the blueprint bought");
+                Assert.Equal((stock - 1, dust - 10), (tuner.Data.Amount, Inventory(game).GetToken("bpc")));
+                await game.Frames(0.5);
+            }
+        });
     }
 }
