@@ -719,7 +719,7 @@ namespace UserInterface.Menus.Garage
                 // Only the idle clipboard clip (clip 0) is shown while the garage is free or its
                 // serviced order is already filled. Otherwise the three-man servicing clips 1 to 3
                 // play, but only when the servicing order is in this slot.
-                if (_currentSlotState == OrderComponent.EOrderState.Fulfilled && (_garageAnimationComponent.OrderInServicing == null || _garageAnimationComponent.OrderInServicing.IsFilled))
+                if (_currentSlotState == OrderComponent.EOrderState.Ready && (_garageAnimationComponent.OrderInServicing == null || _garageAnimationComponent.OrderInServicing.IsFilled))
                 {
                     ResetWorkerPositions();
                     if (!HideMechanics)
@@ -839,7 +839,7 @@ namespace UserInterface.Menus.Garage
 
             for (var i = 0; i < _orderData.Count(); ++i)
             {
-                if (_orderData.ElementAt(i).State == OrderComponent.EOrderState.Fulfilled)
+                if (_orderData.ElementAt(i).State == OrderComponent.EOrderState.Ready)
                     return i;
             }
 
@@ -1150,7 +1150,7 @@ namespace UserInterface.Menus.Garage
             _currentIndexSlot = index;
             _currentOrder = item.Data;
 
-            if (_currentSlotState == OrderComponent.EOrderState.Fulfilled)
+            if (_currentSlotState == OrderComponent.EOrderState.Ready)
             {
                 if (_currentOrder != null && !_currentOrder.IsFulfillable)
                 {
