@@ -5,8 +5,11 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
+using EngineOnline.Engine;
+using Game.Online;
 using Ixtarex.Engine;
 using Ixtarex.Util;
+using Stubs;
 using XaLaunchANMP;
 
 namespace Start
@@ -15,11 +18,33 @@ namespace Start
     /// Does what Android does to start the game: creates the launcher activity with its intent and its
     /// packaged game data, and calls OnCreate, which starts the engine's loop; the loop runs until the game
     /// ends or the program is stopped (Ctrl-C, SIGTERM). The command-line arguments are handed on as the
-    /// intent's "phantomArgs" extra (joined with ':'), which the activity passes to the engine.
+    /// intent's "phantomArgs" extra (joined with ':'), which the activity passes to the engine. The game's
+    /// servers that the started game reaches run as their stand-ins on 127.0.0.1 for as long as it runs.
     /// </summary>
     public static class Program
     {
+        /// <summary>
+        /// The client id the online platform's stand-in serves and the game is handed: the game definition
+        /// names none.
+        /// </summary>
+        private const string ClientId = "1234:56789:1.0.0:android:googleplay";
+
         public static int Main(string[] args)
+        {
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop))
+            {
+                new Thread(ShowDialog) { IsBackground = true }.Start();
+                Run(args);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Starts the server stand-ins the game reaches (the online platform's and the portal's), creates the
+        /// launcher activity and calls its OnCreate, which runs the game until its loop ends; then stops them.
+        /// </summary>
+        public static void Run(string[] args)
         {
             var intent = new Intent();
             if (args.Length > 0)
@@ -33,13 +58,47 @@ namespace Start
                 Assets = new AssetManager(MorePath.SearchedGameRootPathString),
             };
 
-            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop))
-            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop))
+            using (var server = new OnlinePlatformServer(ClientId))
+            using (var portal = new PortalServer())
+            using (var ended = new CancellationTokenSource())
             {
-                new Thread(ShowDialog) { IsBackground = true }.Start();
-                activity.OnCreate(new Bundle());
+                var handOn = new Thread(() => HandOn(server, portal, ended.Token));
+                handOn.Start();
+                try
+                {
+                    activity.OnCreate(new Bundle());
+                }
+                finally
+                {
+                    ended.Cancel();
+                    handOn.Join();
+                }
             }
-            return 0;
+        }
+
+        /// <summary>
+        /// Hands the servers to the game once its application is created. The activity splits its extra on
+        /// ':', which cuts a url or a client id, so they are set on the application's arguments, and on the
+        /// online platform's federation, which the world's components built from those arguments when the
+        /// application was created; this runs on the game's context at its next frame, before its client
+        /// asks anything (it waits for the loading screen of the first level).
+        /// </summary>
+        private static void HandOn(OnlinePlatformServer server, PortalServer portal, CancellationToken ended)
+        {
+            GameApplication application;
+            while ((application = GameApplication.Instance) == null && !ended.IsCancellationRequested)
+            {
+                Thread.Sleep(1);
+            }
+            application?.Context.Post(_ =>
+            {
+                application.Args.EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl;
+                application.Args.ClientId = server.ClientId;
+                var federation = application.World.GetOnlinePlatform().Federation;
+                federation.EnvironmentSwitcher = server.EnvironmentSwitcherUrl;
+                federation.ClientId = server.ClientId;
+                application.World.WorldComponents.GetComponent<PortalClientComponent>().Endpoint = portal.Endpoint;
+            }, null);
         }
 
         /// <summary>
