@@ -1,6 +1,8 @@
+extern alias start;
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using Android.App;
@@ -9,6 +11,7 @@ using Android.Content.Res;
 using Android.OS;
 using Ixtarex.Engine;
 using Ixtarex.Util;
+using UserInterface;
 using XaLaunchANMP;
 using Xunit;
 
@@ -17,55 +20,51 @@ namespace Tests
     /// <summary>
     /// The start as Android does it: the launcher activity is created with its intent and its packaged game
     /// data, and its OnCreate initializes the parts and starts the engine's loop, which runs until it is ended.
+    /// The start (start/Program.cs) runs it over the stand-ins of the servers the game reaches.
     /// </summary>
     [Collection("GameApplication")]
     public class StartTests
     {
         [Fact]
-        public void OnCreateInitializesThePartsAndTheGamePlaysItsFirstLevel()
+        public void TheStartRunsTheGameOverItsServerStandInsToTheAgeGate()
         {
             var testContext = SynchronizationContext.Current;
             GameApplication.Destroy();
-            var activity = new XamarinMainActivity
-            {
-                Intent = new Intent().PutExtra("phantomArgs", "-level:Levels/New.level"),
-                Assets = new AssetManager(MorePath.SearchedGameRootPathString),
-            };
+            // A first launch: no age saved by an earlier boot.
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
+            Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu");
             GameApplication booted = null;
-            string level = null;
-            int playingFrame = 0, frames = 0;
-            // The host's side: once the first level plays, thirty more frames, then the loop ends.
+            string switcher = null;
+            object prompt = null;
+            bool gateShown = false;
+            // The host's side: once the age gate is on top of the loading root, the loop ends.
             var host = new Thread(() =>
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60);
-                while ((GameApplication.Instance?.FrameCounter ?? 0) < 1 && DateTime.UtcNow < deadline)
+                while ((booted = GameApplication.Instance) == null && DateTime.UtcNow < deadline)
                 {
                     Thread.Sleep(10);
                 }
-                booted = GameApplication.Instance;
-                while (booted != null && level == null && DateTime.UtcNow < deadline)
+                while (booted != null && !gateShown && DateTime.UtcNow < deadline)
                 {
                     booted.Context.Post(_ =>
                     {
-                        if (level == null && booted.World.PlayMode == PlayMode.Playing && booted.World.CurrentLevelPath != null)
+                        var ui = booted.World.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault();
+                        if (!gateShown && ui?.MenuStack?.Top?.GetType() == gate)
                         {
-                            playingFrame = booted.FrameCounter;
-                            level = booted.World.CurrentLevelPath;
+                            prompt = ui.PromptManager.CurrentPrompt?.data.title;
+                            switcher = booted.Args.EnvironmentSwitcherUrl;
+                            gateShown = true;
                         }
                     }, null);
                     Thread.Sleep(10);
                 }
-                while (booted != null && level != null && booted.FrameCounter < playingFrame + 30 && DateTime.UtcNow < deadline)
-                {
-                    Thread.Sleep(10);
-                }
-                frames = booted?.FrameCounter ?? 0;
                 MainLoop.End();
             });
             host.Start();
             try
             {
-                activity.OnCreate(new Bundle());
+                start::Start.Program.Run(new[] { "-level", "Levels/New.level" });
             }
             finally
             {
@@ -81,13 +80,17 @@ namespace Tests
                 var instance = typeof(GameApplication).Assembly.GetType(name).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 Assert.True((bool)instance.GetType().GetProperty("IsValueCreated").GetValue(instance), name);
             });
-            // The engine got the path two levels above the program, then the intent's extra split on ':'.
+            // The engine got the path two levels above the program, then the arguments joined into the
+            // intent's extra and split on ':'.
             Assert.NotNull(booted);
             Assert.Equal(new[] { Path.Combine(MainLoop.Executable, "..", ".."), "-level", "Levels/New.level" }, booted.Args.Args);
-            Assert.Equal("Levels/New.level", level);
-            Assert.True(frames >= playingFrame + 30, $"{frames} frames, the level played from frame {playingFrame}");
+            // The client's steps passed over the stand-ins (no prompt) up to the age gate of a first launch.
+            Assert.True(gateShown);
+            Assert.Null(prompt);
+            // The game ended, and the start stopped its servers.
             Assert.Null(GameApplication.Instance);
             Assert.False(MainLoop.IsStarted());
+            Assert.ThrowsAny<HttpRequestException>(() => new HttpClient().GetAsync(switcher).GetAwaiter().GetResult());
         }
 
         [Fact]
