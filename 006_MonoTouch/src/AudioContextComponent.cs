@@ -20,9 +20,18 @@ namespace Ixtarex.VSS
         [TemplateIgnore(true)]
         public ulong GlobalActorId { get; private set; } = VoxSoundSystemFramework.invalidComponentId;
 
+        /// <summary>
+        /// The bank file whose labels (actions, state sets) the game's sounds are started by, read when the
+        /// context is made; without it every label is unknown and starts nothing.
+        /// </summary>
+        public string SetupBank { get; set; }
+
         protected override void OnCreate()
         {
             base.OnCreate();
+
+            if (SetupBank != null)
+                VoxSoundSystemFramework.LoadEditorSetupInfo(SetupBank);
 
             ulong contextId, globalActorId;
             VoxSoundSystemFramework.CreateContext(out contextId, out globalActorId);
