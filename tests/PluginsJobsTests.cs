@@ -58,7 +58,7 @@ namespace Tests
         {
             BootedGame.Play(async game =>
             {
-                await game.Until(() => game.World.GetGameCRM()?.AnalyticsStated == true, 20, "analytics started");
+                await game.Until(() => game.World.EnumerateActiveComponents<GameCrmComponent>().SingleOrDefault()?.AnalyticsStated == true, 20, "analytics started");
 
                 Assert.NotNull(FirebaseAppManager.Instance.AppInstance);
             });
@@ -69,7 +69,9 @@ namespace Tests
         {
             BootedGame.Play(async game =>
             {
-                await game.Until(() => PlayerProgressionComponent.SafeLoader.Client != null && FirebaseDynamicLinksManager.Instance.DynamicLinksInstance != null, 20, "dynamic links started");
+                // The HUD's step once the player's progression is loaded checks the login calendar, then starts dynamic links.
+                await game.Until(() => game.World.GetPlayerProfile()?.GetComponent<GameRewardCalendarComponent>()?.IsInit() == true, 20, "the HUD's profiles-loaded step");
+                Assert.NotNull(FirebaseDynamicLinksManager.Instance.DynamicLinksInstance);
 
                 Assert.True(FirebaseDynamicLinksManager.Instance.OpenURL(new Uri("https://game.page.link/?link=" + Uri.EscapeDataString("https://game.example/open?menu=shop"))));
 
@@ -100,10 +102,9 @@ namespace Tests
         {
             BootedGame.Play(async game =>
             {
-                await game.Until(() => GameAdsComponent.SafeLoader.Client != null, 20, "the ads component");
-                var ads = game.World.GetGameAdsComponent();
-                // Set as the component registers its listener with the ads library.
-                Assert.True(ads.isInit);
+                // isInit is set as the component registers its listener with the ads library.
+                GameAdsComponent ads = null;
+                await game.Until(() => (ads = game.World.EnumerateActiveComponents<GameAdsComponent>().SingleOrDefault())?.isInit == true, 20, "the ads component's listener");
 
                 Assert.Equal(atlas.AdsManager.AvailabilityStatus.NotAvailable, ads.AvailabilityStatus(ads.incentivized_location));
                 Assert.All(Enum.GetValues<GameAdsComponent.AdUse>(), use => Assert.False(ads.AdAvailable(use)));
