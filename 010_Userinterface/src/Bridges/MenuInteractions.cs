@@ -57,35 +57,35 @@ namespace UserInterface.Bridges
         [Scriptable]
         public void ToggleNameYourEmpireMenu()
         {
-            Open[MenusTypes.MENU_NAME_YOUR_EMPIRE]?.Invoke(this, null);
+            Open[MenusTypes.NameYourEmpire]?.Invoke(this, null);
         }
 
         [Scriptable]
         [Verb]
         public void ToggleCreateEmpireLogoMenu()
         {
-            Open[MenusTypes.MENU_LOGO_MENU]?.Invoke(this, null);
+            Open[MenusTypes.CreateEmpireLogo]?.Invoke(this, null);
         }
 
         [Verb]
         [Scriptable]
         public void ToggleCompetitionMenu()
         {
-            Open[MenusTypes.MENU_RANKING]?.Invoke(this, null);
+            Open[MenusTypes.CompetitionMenu]?.Invoke(this, null);
         }
 
         [Verb]
         [Scriptable]
         public void ToggleEventMenu()
         {
-            Open[MenusTypes.MENU_EVENT]?.Invoke(this, null);
+            Open[MenusTypes.EventMenu]?.Invoke(this, null);
         }
 
         [Verb]
         [Scriptable]
         public void ToggleShop()
         {
-            Open[MenusTypes.MENU_SHOP]?.Invoke(this, null);
+            Open[MenusTypes.Shop]?.Invoke(this, null);
         }
 
         [Scriptable]

@@ -315,9 +315,9 @@ namespace UserInterface.Menus.HUD
             _coinButton.TouchTap += OnCurrencyTapped;
             _gemsButton.TouchTap += OnCurrencyTapped;
 
-            Interactions.Open[MenusTypes.ATM] += OnOpenEventMenu;
-            Interactions.Open[MenusTypes.Shop_BUILDING] += OnOpenShopMenu;
-            Interactions.Open[MenusTypes.Ranking] += OnOpenCompetitonMenu;
+            Interactions.Open[MenusTypes.EventMenu] += OnOpenEventMenu;
+            Interactions.Open[MenusTypes.Shop] += OnOpenShopMenu;
+            Interactions.Open[MenusTypes.CompetitionMenu] += OnOpenCompetitonMenu;
             Interactions.Open[MenusTypes.NameYourEmpire] += OnOpenNameYourEmpireMenu;
             Interactions.Open[MenusTypes.CreateEmpireLogo] += OnOpenCreateEmpireLogoMenu;
 

@@ -364,11 +364,11 @@ namespace UserInterface.Menus.HUD
             _dailyQuestButton.onClick -= OnButtonDailyQuest;
             if (Interactions != default(MenuInteractions))
             {
-                Interactions.Open[MenusTypes.HotEventMenu] -= OnOpenEventMenu;
+                Interactions.Open[MenusTypes.EventMenu] -= OnOpenEventMenu;
                 Interactions.Open[MenusTypes.Shop] -= OnOpenShopMenu;
                 Interactions.Open[MenusTypes.CompetitionMenu] -= OnOpenCompetitonMenu;
                 Interactions.Open[MenusTypes.NameYourEmpire] -= OnOpenNameYourEmpireMenu;
-                Interactions.Open[MenusTypes.CreateYourEmpireLogo] -= OnOpenCreateEmpireLogoMenu;
+                Interactions.Open[MenusTypes.CreateEmpireLogo] -= OnOpenCreateEmpireLogoMenu;
             }
 
             var _playerProgression = GameDll.World.GetPlayerProgression();
