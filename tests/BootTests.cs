@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using EngineOnline.Engine;
 using Game.Components;
 using Game.Components.PlayerProfile;
 using Game.Components.Scene;
@@ -42,11 +43,13 @@ namespace Tests
             object prompts = null, loadingScreen = null, prompt = null, hudPrompt = null;
             Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu"), top = null;
             Type hud = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.HUD.HUD");
-            bool profileAnswered = false, gateShown = false;
+            bool profileAnswered = false, gateShown = false, progressionReady = false;
             int savedAge = 0;
             PlayerProfileComponent profile = null;
+            string[] missing = null, buildings = null;
             // A first launch: no age and no local profile (of the server's datacenter) saved by an earlier boot
             // (the engine stand-in saves in $TMPDIR/nativeengine/Save).
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "Profile_" + server.Datacenter));
             // The host's side: once the frames run, a work item on the game's own context waits there for
@@ -88,6 +91,37 @@ namespace Tests
                         settings = booted.Settings.GetComponent<GreaseSettingsComponent>();
                         savedAge = settings.SavedSettings.UserAge;
                         profile = booted.World.GetPlayerProfile();
+                        var world = booted.World;
+                        var player = world.GetProfileGameObject();
+                        var progression = player.GetComponent<PlayerProgressionComponent>();
+                        progressionReady = progression != null && PlayerProgressionComponent.SafeLoader.Client == progression;
+                        // What the screens read, each where the code looks for it: the online managers' user
+                        // objects, world and level components, named level objects and the player's profile.
+                        missing = new (string, object)[]
+                        {
+                            ("social", world.GetSocial().GetUserComponent<Game.Social.GameSocialComponent>()),
+                            ("social requests", world.GetSocial().GetUserComponent<EngineOnline.Engine.SocialRequestComponent>()),
+                            ("CRM", world.GetCRM().GetUserComponent<Game.GameCrmComponent>()),
+                            ("store", world.GetCRM().GetUserComponent<Game.GameCrmComponent>()?.GameObject.GetComponent<Game.GameIapStoreComponent>()),
+                            ("ads", Game.GameAdsComponent.SafeLoader.Client),
+                            ("messaging", world.GetGlobalComponent<Game.GameMessagingManager>()),
+                            ("notifications", world.GetMessaging().GetUserComponent<Game.GameNotificationRegistrarComponent>()),
+                            ("analytics", Ixtarex.DeltaDNA.Singleton<Ixtarex.DeltaDNA.DDNA>.Instance as Game.GameDDNAComponent),
+                            ("newspaper", world.GetGlobalComponent<Game.Components.Market.NewspaperManager>()),
+                            ("tutorial", world.GetGlobalComponent<Game.Tutorial.TutorialComponent>()),
+                            ("tutorial utils", world.Root.FindComponent(Game.Tutorial.TutorialComponent.UtilsPath)),
+                            ("cinematics", world.EnumerateActiveComponents<Game.Components.Gameplay.Animations.CinematicManager>().FirstOrDefault()),
+                            ("event manager", Game.Components.Gameplay.Buildings.Events.EventManagerComponent.SafeLoader.Client),
+                            ("layout", world.GetLayoutManagement()),
+                            ("map", world.GetMap()),
+                            ("racing", player.GetComponent<Game.Components.Gameplay.MiniGames.racing.RacingProgression>()),
+                            ("inbox", player.GetComponent<InboxComponent>()),
+                            ("tutorial profile", player.GetComponent<Game.Tutorial.SyncTutorialComponent>()),
+                            ("clan competition", player.GetComponent<Game.Components.Social.ClanCompetitionComponent>()),
+                            ("calendar", player.GetComponent<GameRewardCalendarComponent>()),
+                            ("market", player.GetComponent<Game.Components.Market.MarketComponent>()),
+                        }.Where(c => c.Item2 == null).Select(c => c.Item1).ToArray();
+                        buildings = world.GetMap()?.GetBuildings().Select(b => b.BuildingID).ToArray();
                         gameWorlds = new[]
                         {
                             booted.World,
@@ -155,6 +189,11 @@ namespace Tests
             Assert.True(profile.LevelProfileSection.IsValid());
             Assert.Equal(hud, top);
             Assert.Null(hudPrompt);
+            // The game data makes what the screens read; the player's progression is ready once the map
+            // has loaded, and the base level's buildings stand on the map.
+            Assert.True(progressionReady);
+            Assert.Empty(missing);
+            Assert.Equal(new[] { "sawmill", "event_manager" }, buildings);
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

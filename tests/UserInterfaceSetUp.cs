@@ -2,21 +2,17 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using EngineOnline.Engine;
-using Game.Components.PlayerProfile;
-using Game.Components.Scene;
 using Ixtarex.Engine;
 using UserInterface.Managers;
 using Xunit;
-using static Tests.GameSetUp;
 
 namespace Tests
 {
     /// <summary>
-    /// The set-up the user interface's tests share, over the game tests' (GameSetUp), as the game
-    /// builds its menus: the application's first level playing, the player's profile, and the root
-    /// the world's SWF component creates on its stage. The application ends with the test
-    /// (GameSetUp.OnGameThread), and with it the root and the menus' engine its menu manager made.
+    /// The set-up of the user interface's tests that run without the boot's servers, as the game
+    /// builds its menus: the application's first level playing and the root the level's SWF component
+    /// creates on its stage. The application ends with the test (GameSetUp.OnGameThread), and with it
+    /// the root and the menus' engine its menu manager made. (The jobs' tests boot the game: BootedGame.)
     /// </summary>
     internal static class UserInterfaceSetUp
     {
@@ -42,28 +38,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// The player logged in, with the profile components and settings the HUD reads.
-        /// </summary>
-        public static async Task<InventoryComponent> StartPlayer(World world)
-        {
-            T Add<T>(GameObject to) where T : Component => to.GetComponent<T>() ?? to.AddComponent<T>();
-            Add<OnlinePlatformComponent>(world.WorldComponents);
-            var auth = Add<AuthenticationComponent>(world.WorldComponents);
-            var profile = await OpenProfile(world, auth);
-            var inventory = profile.AddComponent<InventoryComponent>();
-            profile.AddComponent<PlayerProfileComponent>();
-            profile.AddComponent<PlayerProgressionComponent>();
-            return inventory;
-        }
-
-        /// <summary>
-        /// The root of the world's menus: the SWF component (the level's, else a new one) creates it on
-        /// its stage in its next frame, and the root builds its layers and flow once on the stage.
+        /// The root of the world's menus: the level's SWF component creates it on its stage in its next
+        /// frame, and the root builds its layers and flow once on the stage.
         /// </summary>
         public static async Task<T> OpenRoot<T>(World world) where T : RootManager
         {
-            var swf = world.EnumerateActiveComponents<SWFComponent>().FirstOrDefault()
-                ?? world.Root.AddGameObject(name: "Menus").AddComponent<SWFComponent>();
+            var swf = world.LevelComponents.GetComponent<SWFComponent>();
             swf.RootClassName = typeof(T).FullName;
             T root = null;
             await Frames(world, () => (root = swf.Stage?.Children.OfType<T>().FirstOrDefault())?.MenuStack != null);
