@@ -126,7 +126,7 @@ namespace EngineOnline.Engine
             {
                 // Only entries completed with this exact instance are removed; pending waiters
                 // stay for the next registration.
-                var tcs = components.Where(x => x.Value.Task.IsCompleted && x.Value.Task.Result == component).ToList();
+                var tcs = components.Where(x => x.Value.Task.IsCompletedSuccessfully && x.Value.Task.Result == component).ToList();
                 tcs.ForEach(x => components.Remove(x.Key));
             }
         }
