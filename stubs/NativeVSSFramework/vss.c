@@ -1,7 +1,7 @@
 /* Stand-in for the sound framework's native library (libNativeVSSFramework, the sound device), which is not
  * here: only the entry points that 006's VoxSoundSystemFramework calls in the running game. It plays
- * nothing. It keeps the callbacks it is handed, the contexts it creates (each with its global actor), the
- * actors created in a live context with their positions, and, in order in one record, what it is handed:
+ * nothing. It takes the callbacks it is handed and calls none; it keeps the contexts it creates (each with its
+ * global actor), the actors created in a live context, and, in order in one record, what it is handed:
  * contexts and actors made and destroyed, actions started on a live actor (each gets an event id) and
  * variables set on one. An unknown context or actor gets no actor and no event (the all-ones id).
  * VSSStandIn_GetRecord is the stand-in's own: it hands a copy of the record to the tests, since the program
@@ -46,22 +46,18 @@ static void append(const char *format, ...)
     record_length += (size_t)n;
 }
 
-/* ---- the callbacks into the program: kept, never called (nothing is logged, read or listened to) ---- */
+/* ---- the callbacks into the program: taken, never called (nothing is logged, read or listened to) ---- */
 
 typedef void (*callback_t)(void);
-static callback_t log_callback, file_callbacks[7], tcp_callbacks[8];
 
 EXPORT bool VoxSoundSystemFramework_RegisterLogCallbacks(callback_t log)
 {
-    log_callback = log;
     return true;
 }
 
 EXPORT bool VoxSoundSystemFramework_RegisterFileSystemCallbacks(callback_t open, callback_t close, callback_t read,
     callback_t write, callback_t seek, callback_t tell, callback_t size)
 {
-    callback_t handed[] = { open, close, read, write, seek, tell, size };
-    memcpy(file_callbacks, handed, sizeof handed);
     return true;
 }
 
@@ -69,9 +65,6 @@ EXPORT bool VoxSoundSystemFramework_RegisterTcpSocketCallbacks(callback_t listen
     callback_t listener_listen, callback_t listener_accept, callback_t client_close, callback_t client_is_connected,
     callback_t client_read, callback_t client_write)
 {
-    callback_t handed[] = { listener_create, listener_destroy, listener_listen, listener_accept, client_close,
-                            client_is_connected, client_read, client_write };
-    memcpy(tcp_callbacks, handed, sizeof handed);
     return true;
 }
 
@@ -79,7 +72,6 @@ EXPORT bool VoxSoundSystemFramework_RegisterTcpSocketCallbacks(callback_t listen
 
 typedef struct {
     uint64_t id, context; /* context is 0 for a context itself */
-    float x, y, z;
 } object_t;
 
 static object_t *objects;
@@ -160,16 +152,9 @@ EXPORT void VoxSoundSystemFramework_DestroyActor(uint64_t actor)
     pthread_mutex_unlock(&lock);
 }
 
+/* Nothing plays, so a position is kept nowhere. */
 EXPORT void VoxSoundSystemFramework_SetActorPosition(uint64_t actor, float x, float y, float z)
 {
-    pthread_mutex_lock(&lock);
-    object_t *object = find(actor, false);
-    if (object) {
-        object->x = x;
-        object->y = y;
-        object->z = z;
-    }
-    pthread_mutex_unlock(&lock);
 }
 
 /* ---- events: actions started and variables set on a live actor ---- */

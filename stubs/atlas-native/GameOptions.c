@@ -34,7 +34,6 @@ STUB_EXPORT int32_t ATLAS_GetStringEffectsSize(int32_t *size)
 /* No performance profile is loaded: the output is left empty. */
 STUB_EXPORT bool ATLAS_GetLoadedProfileName(char *output, const char *profileType)
 {
-    if (output)
-        output[0] = 0;
+    output[0] = 0;
     return false;
 }
