@@ -31,6 +31,7 @@ namespace Tests
             var testContext = SynchronizationContext.Current;
             GameApplication.Destroy();
             // A first launch: no age saved by an earlier boot.
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
             Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu");
             GameApplication booted = null;
