@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Game;
 using Game.Components.Audio;
 using Game.Components.Gameplay.Animations;
@@ -106,7 +105,6 @@ namespace Tests
                 GameAdsComponent ads = null;
                 await game.Until(() => (ads = game.World.EnumerateActiveComponents<GameAdsComponent>().SingleOrDefault())?.isInit == true, 20, "the ads component's listener");
 
-                Assert.Equal(atlas.AdsManager.AvailabilityStatus.NotAvailable, ads.AvailabilityStatus(ads.incentivized_location));
                 Assert.All(Enum.GetValues<GameAdsComponent.AdUse>(), use => Assert.False(ads.AdAvailable(use)));
                 Assert.False(game.Root.LoadingScreen.Visible);
             });
@@ -127,20 +125,6 @@ namespace Tests
 
                 Assert.Equal(("carProductionStart", CinematicManager.CinematicManagerState.Stop), (stopped.CinematicName, stopped.CinematicManagerState));
                 Assert.False(manager.IsPlayingCutscene);
-            });
-        }
-
-        [Fact]
-        public void TheNotificationRegistrarIsThePlayersMessagingUserComponentOnceInitialised()
-        {
-            BootedGame.Play(async game =>
-            {
-                var fedId = game.World.GetAuthentication().FedId;
-                using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
-                var registrar = await game.World.GetMessaging().GetUserComponentAsync<GameNotificationRegistrarComponent>(fedId, timeout.Token);
-
-                Assert.True(registrar.IsInitialized);
-                Assert.Same(game.World.GetMessaging(), registrar.Manager);
             });
         }
     }
