@@ -824,7 +824,8 @@ STUB_EXPORT void InputManager_Initialize_private(void *self)
 
 STUB_EXPORT bool InputManager_IsDeviceConnected(void *self, int32_t device)
 {
-    return 0;
+    /* The keyboard (InputManager.InputDevice.Keyboard), whose keys are the phone's (Keyboard.c). */
+    return device == 1;
 }
 
 STUB_EXPORT bool InputManager_IsGamepadConnected(void *self, int32_t gamepadIndex)
