@@ -9,8 +9,7 @@ STUB_EXPORT int32_t ATLAS_EnableFileLogger(void) { return 0; }
 STUB_EXPORT void ATLAS_EnableCustomLogger(void *cb) { }
 STUB_EXPORT void ATLAS_SetApplicationSavePath(const char *sb) { }
 
-/* ---- IAPManager, CRM, UserProfile, GLSocialManager, IGP ---- */
-STUB_EXPORT int32_t ATLAS_SetIAPFakeDataPath(const char *sb) { return 0; }
+/* ---- CRM, UserProfile, GLSocialManager, IGP (the IAP store's data path is in IAPManager.c) ---- */
 STUB_EXPORT int32_t ATLAS_RegisterConfigRefreshedCallback(void *cb) { return 0; }
 STUB_EXPORT int32_t ATLAS_RegisterTriggerPointcutCallback(void *cb) { return 0; }
 STUB_EXPORT int32_t ATLAS_RegisterAutoLoginCompletedCallback(void *cb) { return 0; }

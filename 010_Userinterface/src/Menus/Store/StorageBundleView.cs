@@ -143,10 +143,9 @@ namespace UserInterface.Menus.Store
 
       SetPriceOnButton();
 
-      // This assumes _tokenList is not empty. A bundle whose items are all raw tokens, with fewer
-      // than three of them, leaves the list empty when currencies are kept out of the token box,
-      // and indexing it throws.
-      GlobalQuantity.Text = "X" + _tokenList[0].Quantity;
+      // A bundle of currencies alone (fewer than three) leaves the token list empty: no token
+      // quantity is shown then.
+      GlobalQuantity.Text = _tokenList.Count > 0 ? "X" + _tokenList[0].Quantity : string.Empty;
       GlobalQuantity.Visible = !DisplayQuantityOnToken;
 
       SetCurrencies();

@@ -876,8 +876,8 @@ namespace UserInterface.Menus.Store
 
             LoadingScreen loadingScreen = (Root as RootAction).LoadingScreen;
 
-            // Offline items are HC shop slot purchases. No loading screen is shown, and the slot
-            // is recorded on completion.
+            // Offline items are paid in the game's currencies. No loading screen is shown, and an
+            // HC shop item's slot is recorded on completion.
             bool isOffline = itemData.IsOffline;
 
             if (!isOffline)
@@ -890,13 +890,11 @@ namespace UserInterface.Menus.Store
                 loadingScreen.Show();
             }
 
-            if (isOffline)
+            if (isOffline && itemData.IsHCShop())
             {
                 // A one-shot handler that unsubscribes itself on the next completion event.
                 _store.OnStorePurchaseCompleted += OnHcShopItemPurchasedCompleted;
 
-                // int.Parse throws when the slot tag is missing or not numeric. This happens
-                // before the try, so the exception leaves this async void method.
                 int hcShopSlotNumber = int.Parse(itemData.CRMData.GetTagData(GameItemData.TAG_SLOT));
                 string itemID = itemData.Items.FirstOrDefault().Token.ID;
                 int itemQuantity = itemData.Items.FirstOrDefault().Quantity;

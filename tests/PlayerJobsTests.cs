@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+using Game.Components.PlayerProfile;
+using Game.Data;
+using Game.Data.Extensions;
+using Game.Utils.Extensions;
+using Ixtarex.Engine;
+using UserInterface.Menus.Store;
+using UserInterface.Popups.IAPBundlePopup.Component;
+using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface.Controls;
+using UserInterface.Menus.HUD.Controls;
+using UserInterface.Widgets;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The player's own screens, each opened in the booted game (BootedGame) from the HUD's own handler: a button
+    /// of its top bar, the phone's back key, or a tap on a building of the base level.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class PlayerJobsTests
+    {
+        // The phone's keys as the native engine reports them (the engine stand-in's host side).
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
+
+        private static async Task BackKey(BootedGame game)
+        {
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
+            await game.Frames(0.1);
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, false);
+            await game.Frames(0.1);
+        }
+
+        /// <summary>A finger put on the control and lifted: its touch begins, ends and taps.</summary>
+        private static void Press(InteractiveObject target)
+        {
+            target.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true));
+            target.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true));
+            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, primaryTouch: true));
+        }
+
+        /// <summary>The menu on top once it is the named one (most of the screens are internal to the UI).</summary>
+        private static async Task<Ixtarex.Engine.UI.Controls.Menu> TopIs(BootedGame game, string menu)
+        {
+            await game.Until(() => game.Menus.Top?.GetType().Name == menu, what: menu + " on top, not " + game.Menus.Top?.GetType().Name);
+            return game.Menus.Top;
+        }
+
+        private static FancyButton PurchaseButton(StorageBundleView bundle) => ((IAPButton)bundle.GetChildByName("purchaseButton")).Button;
+
+        private static TopBar TopBar(BootedGame game) => game.Root.LayerFreemiumBar.Children.OfType<TopBar>().Single();
+
+        private static FancyButton Button(DisplayObjectContainer within, string label) =>
+            within.EnumerateAllChildren<FancyButton>().First(button => button.EnumerateAllChildren<TextBase>().Any(text => text.Text == label));
+
+        [Fact]
+        public void TheStoreListsItsBundlesAndSellsThemForGems() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetPlayerProfile().GetComponent<InventoryComponent>();
+            var wood = "wood".ToToken();
+            Press(TopBar(game).CashBox);
+            await TopIs(game, "StoreMenu");
+
+            // The gem-paid bundles of the CRM's offline store and the phone store's real-money one.
+            List<StorageBundleView> bundles = null;
+            await game.Until(() => (bundles = game.Root.EnumerateAllChildren<StorageBundleView>().ToList()).Count == 3, what: "three bundles");
+            Assert.Equal(new[] { "USD 4.99", "10", "25" }, bundles.Select(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text));
+
+            // 300 coins for 10 of the new player's 20 gems, once the spend is confirmed.
+            Press(PurchaseButton(bundles[1]));
+            var confirm = game.Root.PopupManager.CurrentOverlayPopup;
+            Assert.Equal("InsufficientResourcesPopup", confirm?.GetType().Name);
+            Press(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
+            await game.Until(() => inventory.GetToken(Token.HCToken) == 10 && game.Root.PopupManager.CurrentOverlayPopup == null, what: "the gems paid");
+            Assert.Equal(800, inventory.GetToken(Token.SCToken));
+
+            // 25 gems with 10 left: closing the popup refuses the bundle, nothing is taken or given.
+            Press(PurchaseButton(bundles[2]));
+            var missing = game.Root.PopupManager.CurrentOverlayPopup;
+            Assert.NotSame(confirm, missing);
+            Press(missing.EnumerateAllChildren<IAPButton>().Single(button => button.Name == "closeButton").Button);
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
+            await game.Frames(0.5);
+            Assert.Equal((10, 800, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken(wood)));
+        });
+    }
+}
