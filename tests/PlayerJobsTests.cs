@@ -89,5 +89,26 @@ namespace Tests
             await game.Frames(0.5);
             Assert.Equal((10, 800, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken(wood)));
         });
+
+        [Fact]
+        public void ARealMoneyPurchaseComesBackUnpaid() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetPlayerProfile().GetComponent<InventoryComponent>();
+            var store = game.World.EnumerateActiveComponents<Game.GameIapStoreComponent>().Single();
+            var results = new List<EngineOnline.Engine.IapStoreComponent.PurchaseResult>();
+            store.OnError += result => results.Add(result);
+            Press(TopBar(game).CashBox);
+            await TopIs(game, "StoreMenu");
+            StorageBundleView chest = null;
+            await game.Until(() => (chest = game.Root.EnumerateAllChildren<StorageBundleView>().FirstOrDefault(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text == "USD 4.99")) != null, what: "the real-money bundle");
+
+            // The phone's store answers unpaid: nothing is given, and the store can be tried again.
+            Press(PurchaseButton(chest));
+            await game.Until(() => results.Count == 1, what: "the purchase's answer");
+            Press(PurchaseButton(chest));
+            await game.Until(() => results.Count == 2, what: "the second purchase's answer");
+            Assert.All(results, result => Assert.Equal(EngineOnline.Engine.IapStoreComponent.PurchaseResult.Unavailable, result));
+            Assert.Equal((20, 500, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken("wood".ToToken())));
+        });
     }
 }
