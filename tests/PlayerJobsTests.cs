@@ -7,6 +7,7 @@ using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Data.Extensions;
 using Game.Utils.Extensions;
+using EngineOnline.Engine;
 using Ixtarex.Engine;
 using UserInterface.Menus.Store;
 using UserInterface.Popups.IAPBundlePopup.Component;
@@ -109,6 +110,42 @@ namespace Tests
             await game.Until(() => results.Count == 2, what: "the second purchase's answer");
             Assert.All(results, result => Assert.Equal(EngineOnline.Engine.IapStoreComponent.PurchaseResult.Unavailable, result));
             Assert.Equal((20, 500, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken("wood".ToToken())));
+        });
+        [Fact]
+        public void TheXpBarOpensThePlayersProfile() => BootedGame.Play(async game =>
+        {
+            Press(TopBar(game).XpBar);
+            var profile = await TopIs(game, "PlayerProfileMenu");
+            var texts = profile.EnumerateAllChildren<TextBase>().Select(text => text.Text).ToList();
+            // The player's level on its gauge, the friend code the social service gave, and what the next levels unlock.
+            var social = game.World.GetSocial().GetUserComponent<Game.Social.GameSocialComponent>(game.World.GetAuthentication().FedId);
+            Assert.Contains("01", texts);
+            Assert.Contains("#" + social.CachedAlias, texts);
+            Assert.True(profile.EnumerateAllChildren<UserInterface.Menus.PlayerProfile.LevelunlockItem>().Count() >= 2);
+
+            // The bar tapped again while the profile is up opens nothing more.
+            int menus = game.Menus.Count;
+            Press(TopBar(game).XpBar);
+            await game.Frames(0.2);
+            Assert.Equal((menus, profile), (game.Menus.Count, game.Menus.Top));
+        });
+
+        private static void Dump(DisplayObject o, string indent = "")
+        {
+            if (o is Ixtarex.Engine.UI.Flash.Display.Bitmap || o.Name == "ImageBoundsSprite" || o.Name == "bitmap") return;
+            Console.WriteLine(indent + o.GetType().Name + " '" + o.Name + "'" + (o is TextBase t ? " \"" + t.Text + "\"" : "") + (o.Visible ? "" : " (hidden)"));
+            if (o is DisplayObjectContainer c && indent.Length < 60)
+                foreach (var child in c.Children) Dump(child, indent + " ");
+        }
+
+
+        [Fact]
+        public void Probe() => BootedGame.Play(async game =>
+        {
+            Press(TopBar(game).XpBar);
+            await game.Frames(1);
+            Console.WriteLine("TOP " + game.Menus.Top?.GetType());
+            Dump(game.Menus.Top);
         });
     }
 }
