@@ -57,8 +57,8 @@ namespace Tests
 
         private static TopBar TopBar(BootedGame game) => game.Root.LayerFreemiumBar.Children.OfType<TopBar>().Single();
 
-        private static FancyButton Button(DisplayObjectContainer within, string label) =>
-            within.EnumerateAllChildren<FancyButton>().First(button => button.EnumerateAllChildren<TextBase>().Any(text => text.Text == label));
+        private static FancyButton Button(DisplayObjectContainer within, string name) =>
+            within.EnumerateAllChildren<FancyButton>().Single(button => button.Name == name);
 
         [Fact]
         public void TheStoreListsItsBundlesAndSellsThemForGems() => BootedGame.Play(async game =>
@@ -128,6 +128,37 @@ namespace Tests
             Press(TopBar(game).XpBar);
             await game.Frames(0.2);
             Assert.Equal((menus, profile), (game.Menus.Count, game.Menus.Top));
+        });
+
+        [Fact]
+        public void TheSettingsButtonOpensTheSettingsWithTheirTabsAndCredits() => BootedGame.Play(async game =>
+        {
+            var saved = GameApplication.Instance.Settings.GetComponent<Game.Components.Settings.GreaseSettingsComponent>().SavedSettings;
+            Press(TopBar(game).SettingsButton);
+            var settings = await TopIs(game, "Settings");
+
+            // The general tab: sound effects and music turned off, each from its slider.
+            var sliders = settings.EnumerateAllChildren<ToggleSlider>().ToList();
+            Assert.Equal((true, true), (saved.IsSFXEnabled, saved.IsMusicEnabled));
+            Press(sliders[0]);
+            Press(sliders[1]);
+            Assert.Equal((false, false), (saved.IsSFXEnabled, saved.IsMusicEnabled));
+
+            // The settings button again while they are open opens nothing more.
+            int menus = game.Menus.Count;
+            Press(TopBar(game).SettingsButton);
+            await game.Frames(0.2);
+            Assert.Equal((menus, settings), (game.Menus.Count, game.Menus.Top));
+
+            // The about tab and its credits: the Credits_Entries lines, the first with the game's version.
+            var about = settings.EnumerateAllChildren<DisplayObjectContainer>().Single(tab => tab.Name == "AboutTabs");
+            Press(settings.EnumerateAllChildren<Toggle>().Single(tab => tab.EnumerateAllChildren<TextBase>().Any(text => text.StringID == "settings.OPTION_ABOUT")));
+            Assert.True(about.Visible);
+            Press(Button(about, "settings.ABOUT_CREDIT"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "CreditsPopup", what: "the credits");
+            var credits = game.Root.PopupManager.CurrentPopup;
+            Assert.Equal(new[] { "Version " + GameApplication.Instance.Version, "Game design", "Programming", "Art", "Sound" },
+                credits.EnumerateAllChildren<UserInterface.Popups.Credits.CreditsEntry>().Select(entry => entry.EnumerateAllChildren<TextBase>().Single().Text));
         });
 
         private static void Dump(DisplayObject o, string indent = "")
