@@ -161,6 +161,33 @@ namespace Tests
                 credits.EnumerateAllChildren<UserInterface.Popups.Credits.CreditsEntry>().Select(entry => entry.EnumerateAllChildren<TextBase>().Single().Text));
         });
 
+        // The legal pages the phone's in-game browser was asked to show (the online libraries' stand-in's record).
+        [DllImport("NativeAtlas")]
+        private static extern IntPtr NativeAtlasStandIn_ShownPages();
+
+        [Fact]
+        public void TheAboutTabOpensTheLegalScreens() => BootedGame.Play(async game =>
+        {
+            Press(TopBar(game).SettingsButton);
+            var settings = await TopIs(game, "Settings");
+            Press(settings.EnumerateAllChildren<Toggle>().Single(tab => tab.EnumerateAllChildren<TextBase>().Any(text => text.StringID == "settings.OPTION_ABOUT")));
+            var about = settings.EnumerateAllChildren<DisplayObjectContainer>().Single(tab => tab.Name == "AboutTabs");
+
+            // The privacy policy, the terms of use and the licence agreement open in the phone's browser.
+            string before = Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages());
+            foreach (var page in new[] { "settings.ABOUT_PRIVACY_POLICY", "settings.ABOUT_TERM_OF_USER", "settings.ABOUT_EULA" })
+                Press(Button(about, page));
+            await game.Until(() => Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages()).Length > before.Length + 20, what: "the three pages");
+            Assert.EndsWith("privacy_policy terms_of_use eula", Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages()));
+
+            // The parental information is the game's own popup.
+            Press(Button(about, "settings.ABOUT_PARENTAL_INFO"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "ParentalInfoPopup", what: "the parental information");
+            Press(Button(game.Root.PopupManager.CurrentPopup, "CloseButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the parental information closed");
+            Assert.Same(settings, game.Menus.Top);
+        });
+
         private static void Dump(DisplayObject o, string indent = "")
         {
             if (o is Ixtarex.Engine.UI.Flash.Display.Bitmap || o.Name == "ImageBoundsSprite" || o.Name == "bitmap") return;

@@ -112,3 +112,6 @@ STUB_EXPORT int32_t ATLAS_IAPBuy(const char *id, const char *userJson)
         transactionCompleted("{}", TRANSACTION_UNAVAILABLE, "unpaid", transaction, userJson ? userJson : "{}");
     return 0;
 }
+
+/* No spending limitation is set on the phone's store. */
+STUB_EXPORT bool ATLAS_CheckIfLimitationsActive(void) { return false; }
