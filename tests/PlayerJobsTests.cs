@@ -188,6 +188,22 @@ namespace Tests
             Assert.Same(settings, game.Menus.Top);
         });
 
+        [Fact]
+        public void TheAdsBuildingOpensTheAdsMenu() => BootedGame.Play(async game =>
+        {
+            var building = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.MenuComponent>().Single(b => b.BuildingID == "video_ads");
+            for (int visit = 0; visit < 2; visit++)
+            {
+                building.Interact();
+                var menu = (DisplayObjectContainer)await TopIs(game, "AdsMenu");
+                // The ads library has no ad to show: the menu says so instead of offering one.
+                Assert.False(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "HasAdsContainer").Visible);
+                Assert.True(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "NoMoreAdsContainer").Visible);
+                Press(Button(menu, "CloseButton"));
+                await TopIs(game, "HUD");
+            }
+        });
+
         private static void Dump(DisplayObject o, string indent = "")
         {
             if (o is Ixtarex.Engine.UI.Flash.Display.Bitmap || o.Name == "ImageBoundsSprite" || o.Name == "bitmap") return;
