@@ -38,12 +38,14 @@ namespace Tests
             await game.Frames(0.1);
         }
 
-        /// <summary>A finger put on the control and lifted: its touch begins, ends and taps.</summary>
+        private static void Tap(InteractiveObject target) =>
+            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, primaryTouch: true));
+
+        /// <summary>A finger put on the control and lifted (what a toggle answers to).</summary>
         private static void Press(InteractiveObject target)
         {
             target.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true));
             target.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true));
-            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, primaryTouch: true));
         }
 
         /// <summary>The menu on top once it is the named one (most of the screens are internal to the UI).</summary>
@@ -65,7 +67,7 @@ namespace Tests
         {
             var inventory = game.World.GetPlayerProfile().GetComponent<InventoryComponent>();
             var wood = "wood".ToToken();
-            Press(TopBar(game).CashBox);
+            Tap(TopBar(game).CashBox);
             await TopIs(game, "StoreMenu");
 
             // The gem-paid bundles of the CRM's offline store and the phone store's real-money one.
@@ -74,18 +76,18 @@ namespace Tests
             Assert.Equal(new[] { "USD 4.99", "10", "25" }, bundles.Select(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text));
 
             // 300 coins for 10 of the new player's 20 gems, once the spend is confirmed.
-            Press(PurchaseButton(bundles[1]));
+            Tap(PurchaseButton(bundles[1]));
             var confirm = game.Root.PopupManager.CurrentOverlayPopup;
             Assert.Equal("InsufficientResourcesPopup", confirm?.GetType().Name);
-            Press(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
+            Tap(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
             await game.Until(() => inventory.GetToken(Token.HCToken) == 10 && game.Root.PopupManager.CurrentOverlayPopup == null, what: "the gems paid");
             Assert.Equal(800, inventory.GetToken(Token.SCToken));
 
             // 25 gems with 10 left: closing the popup refuses the bundle, nothing is taken or given.
-            Press(PurchaseButton(bundles[2]));
+            Tap(PurchaseButton(bundles[2]));
             var missing = game.Root.PopupManager.CurrentOverlayPopup;
             Assert.NotSame(confirm, missing);
-            Press(missing.EnumerateAllChildren<IAPButton>().Single(button => button.Name == "closeButton").Button);
+            Tap(missing.EnumerateAllChildren<IAPButton>().Single(button => button.Name == "closeButton").Button);
             await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
             await game.Frames(0.5);
             Assert.Equal((10, 800, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken(wood)));
@@ -98,15 +100,15 @@ namespace Tests
             var store = game.World.EnumerateActiveComponents<Game.GameIapStoreComponent>().Single();
             var results = new List<EngineOnline.Engine.IapStoreComponent.PurchaseResult>();
             store.OnError += result => results.Add(result);
-            Press(TopBar(game).CashBox);
+            Tap(TopBar(game).CashBox);
             await TopIs(game, "StoreMenu");
             StorageBundleView chest = null;
             await game.Until(() => (chest = game.Root.EnumerateAllChildren<StorageBundleView>().FirstOrDefault(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text == "USD 4.99")) != null, what: "the real-money bundle");
 
             // The phone's store answers unpaid: nothing is given, and the store can be tried again.
-            Press(PurchaseButton(chest));
+            Tap(PurchaseButton(chest));
             await game.Until(() => results.Count == 1, what: "the purchase's answer");
-            Press(PurchaseButton(chest));
+            Tap(PurchaseButton(chest));
             await game.Until(() => results.Count == 2, what: "the second purchase's answer");
             Assert.All(results, result => Assert.Equal(EngineOnline.Engine.IapStoreComponent.PurchaseResult.Unavailable, result));
             Assert.Equal((20, 500, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken("wood".ToToken())));
@@ -114,7 +116,7 @@ namespace Tests
         [Fact]
         public void TheXpBarOpensThePlayersProfile() => BootedGame.Play(async game =>
         {
-            Press(TopBar(game).XpBar);
+            Tap(TopBar(game).XpBar);
             var profile = await TopIs(game, "PlayerProfileMenu");
             var texts = profile.EnumerateAllChildren<TextBase>().Select(text => text.Text).ToList();
             // The player's level on its gauge, the friend code the social service gave, and what the next levels unlock.
@@ -125,7 +127,7 @@ namespace Tests
 
             // The bar tapped again while the profile is up opens nothing more.
             int menus = game.Menus.Count;
-            Press(TopBar(game).XpBar);
+            Tap(TopBar(game).XpBar);
             await game.Frames(0.2);
             Assert.Equal((menus, profile), (game.Menus.Count, game.Menus.Top));
         });
@@ -134,19 +136,19 @@ namespace Tests
         public void TheSettingsButtonOpensTheSettingsWithTheirTabsAndCredits() => BootedGame.Play(async game =>
         {
             var saved = GameApplication.Instance.Settings.GetComponent<Game.Components.Settings.GreaseSettingsComponent>().SavedSettings;
-            Press(TopBar(game).SettingsButton);
+            Tap(TopBar(game).SettingsButton);
             var settings = await TopIs(game, "Settings");
 
             // The general tab: sound effects and music turned off, each from its slider.
             var sliders = settings.EnumerateAllChildren<ToggleSlider>().ToList();
             Assert.Equal((true, true), (saved.IsSFXEnabled, saved.IsMusicEnabled));
-            Press(sliders[0]);
-            Press(sliders[1]);
+            Tap(sliders[0]);
+            Tap(sliders[1]);
             Assert.Equal((false, false), (saved.IsSFXEnabled, saved.IsMusicEnabled));
 
             // The settings button again while they are open opens nothing more.
             int menus = game.Menus.Count;
-            Press(TopBar(game).SettingsButton);
+            Tap(TopBar(game).SettingsButton);
             await game.Frames(0.2);
             Assert.Equal((menus, settings), (game.Menus.Count, game.Menus.Top));
 
@@ -154,7 +156,7 @@ namespace Tests
             var about = settings.EnumerateAllChildren<DisplayObjectContainer>().Single(tab => tab.Name == "AboutTabs");
             Press(settings.EnumerateAllChildren<Toggle>().Single(tab => tab.EnumerateAllChildren<TextBase>().Any(text => text.StringID == "settings.OPTION_ABOUT")));
             Assert.True(about.Visible);
-            Press(Button(about, "settings.ABOUT_CREDIT"));
+            Tap(Button(about, "settings.ABOUT_CREDIT"));
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "CreditsPopup", what: "the credits");
             var credits = game.Root.PopupManager.CurrentPopup;
             Assert.Equal(new[] { "Version " + GameApplication.Instance.Version, "Game design", "Programming", "Art", "Sound" },
@@ -168,7 +170,7 @@ namespace Tests
         [Fact]
         public void TheAboutTabOpensTheLegalScreens() => BootedGame.Play(async game =>
         {
-            Press(TopBar(game).SettingsButton);
+            Tap(TopBar(game).SettingsButton);
             var settings = await TopIs(game, "Settings");
             Press(settings.EnumerateAllChildren<Toggle>().Single(tab => tab.EnumerateAllChildren<TextBase>().Any(text => text.StringID == "settings.OPTION_ABOUT")));
             var about = settings.EnumerateAllChildren<DisplayObjectContainer>().Single(tab => tab.Name == "AboutTabs");
@@ -176,14 +178,14 @@ namespace Tests
             // The privacy policy, the terms of use and the licence agreement open in the phone's browser.
             string before = Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages());
             foreach (var page in new[] { "settings.ABOUT_PRIVACY_POLICY", "settings.ABOUT_TERM_OF_USER", "settings.ABOUT_EULA" })
-                Press(Button(about, page));
+                Tap(Button(about, page));
             await game.Until(() => Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages()).Length > before.Length + 20, what: "the three pages");
             Assert.EndsWith("privacy_policy terms_of_use eula", Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages()));
 
             // The parental information is the game's own popup.
-            Press(Button(about, "settings.ABOUT_PARENTAL_INFO"));
+            Tap(Button(about, "settings.ABOUT_PARENTAL_INFO"));
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "ParentalInfoPopup", what: "the parental information");
-            Press(Button(game.Root.PopupManager.CurrentPopup, "CloseButton"));
+            Tap(Button(game.Root.PopupManager.CurrentPopup, "CloseButton"));
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the parental information closed");
             Assert.Same(settings, game.Menus.Top);
         });
@@ -199,9 +201,89 @@ namespace Tests
                 // The ads library has no ad to show: the menu says so instead of offering one.
                 Assert.False(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "HasAdsContainer").Visible);
                 Assert.True(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "NoMoreAdsContainer").Visible);
-                Press(Button(menu, "CloseButton"));
+                Tap(Button(menu, "CloseButton"));
                 await TopIs(game, "HUD");
             }
+        });
+
+        // A development build of the engine (the engine stand-in's host side): its player is a developer.
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_SetDevelopment([MarshalAs(UnmanagedType.U1)] bool development);
+
+        /// <summary>
+        /// The debug menu from the root's debug button, its category picked and its list dragged until the entry
+        /// shows, and the entry tapped.
+        /// </summary>
+        private static async Task DebugEntry(BootedGame game, string category, string entry)
+        {
+            Tap(game.Root.LayerDebug.Children.OfType<InteractiveObject>().Single(c => c.GetType().Name == "DebugMenuButton"));
+            var debug = (DisplayObjectContainer)await TopIs(game, "DebugMenu");
+            Tap(debug.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Button>().Single(b => b.Label == category));
+            var list = debug.Children.OfType<Ixtarex.Engine.UI.Controls.ScrollableListView>().ElementAt(1);
+            Ixtarex.Engine.UI.Controls.Button button = null;
+            for (int drags = 0; (button = list.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Button>().SingleOrDefault(b => b.Name == entry)) == null; drags++)
+            {
+                Assert.True(drags < 100, entry + " in the debug menu");
+                if (drags < 5) Console.WriteLine("VIS " + string.Join(",", list.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Button>().Select(b => b.Name)));
+                list.MoveItemsBy(new Vector2(0, -50));
+            }
+            Tap(button);
+        }
+
+        /// <summary>The job played on a development build of the engine, whose player is a developer.</summary>
+        private static void PlayAsDeveloper(Func<BootedGame, Task> job)
+        {
+            NativeEngineStandIn_SetDevelopment(true);
+            try
+            {
+                BootedGame.Play(job);
+            }
+            finally
+            {
+                NativeEngineStandIn_SetDevelopment(false);
+            }
+        }
+
+        [Fact]
+        public void TheDebugMenuOpensTheKitchenSink() => PlayAsDeveloper(async game =>
+        {
+            await DebugEntry(game, "Menus", "ShowKitchenSink");
+            var sink = (DisplayObjectContainer)await TopIs(game, "KitchenSink");
+
+            // Each button of its box turns off when tapped.
+            var buttons = sink.EnumerateAllChildren<IAPButton>().Where(button => button.Name.StartsWith("Button")).Select(button => button.Button).ToList();
+            Assert.Equal(2, buttons.Count);
+            foreach (var button in buttons)
+                Tap(button);
+            Assert.All(buttons, button => Assert.False(button.interactable));
+
+            // Its close button goes back to the debug menu.
+            Tap(sink.EnumerateAllChildren<FancyButton>().Single(button => button.EnumerateAllChildren<TextBase>().Any(text => text.Text == "close")));
+            await TopIs(game, "DebugMenu");
+        });
+
+        [Fact]
+        public void TheRateTheGamePopupTakesTheRating() => PlayAsDeveloper(async game =>
+        {
+            // The CRM's rate-the-game trigger, from the debug menu.
+            await DebugEntry(game, "CRM", "TriggerGameRating");
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "RateGamePopup", what: "the rate-the-game popup");
+            var popup = game.Root.PopupManager.CurrentPopup;
+            var stars = popup.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "Stars");
+            var rate = popup.EnumerateAllChildren<IAPButton>().Single(button => button.Name == "RateButton").Button;
+
+            // No star picked: the rate button does nothing.
+            Assert.False(rate.interactable);
+            Tap(rate);
+            Assert.Same(popup, game.Root.PopupManager.CurrentPopup);
+
+            // Two stars lit, then five: five is the player's rating.
+            Tap((InteractiveObject)stars.Children[1]);
+            Tap((InteractiveObject)stars.Children[4]);
+            Assert.Equal(5, stars.Children.Count(star => ((DisplayObjectContainer)star).GetChildByName("On").Visible));
+            Tap(rate);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed");
+            Assert.Equal(5, game.World.GetPlayerProfile().GameRating);
         });
 
         private static void Dump(DisplayObject o, string indent = "")
@@ -213,13 +295,5 @@ namespace Tests
         }
 
 
-        [Fact]
-        public void Probe() => BootedGame.Play(async game =>
-        {
-            Press(TopBar(game).XpBar);
-            await game.Frames(1);
-            Console.WriteLine("TOP " + game.Menus.Top?.GetType());
-            Dump(game.Menus.Top);
-        });
     }
 }

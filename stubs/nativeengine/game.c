@@ -89,8 +89,22 @@ STUB_EXPORT void AppPreferences_SetPreference2(const char *key, const char *valu
 
 /* ---- PlatformInfo ---- */
 
-/* The engine stand-in is no development build of the engine. */
+/* The engine stand-in is no development build of the engine, unless the host runs it as one
+ * (NativeEngineStandIn_SetDevelopment: a developer's build, with its debug menu). */
+static bool development;
+
+STUB_EXPORT void NativeEngineStandIn_SetDevelopment(bool value)
+{
+    development = value;
+}
+
 STUB_EXPORT bool PlatformInfo_IsDevelopment(void)
+{
+    return development;
+}
+
+/* The phone's own review prompt is not here: a review goes through the store's review page. */
+STUB_EXPORT bool GameApplication_CanShowNativeReviewPrompt(void)
 {
     return false;
 }

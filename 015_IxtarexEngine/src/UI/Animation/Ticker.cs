@@ -14,6 +14,7 @@ namespace Ixtarex.Engine.UI.Animation
 		public event TickEventHandler Tick;
 
 		private Timer timer;
+		private readonly FlashEngine engine = FlashEngine.Instance;
 		private double fps;
 
 		/// <summary>
@@ -30,7 +31,9 @@ namespace Ixtarex.Engine.UI.Animation
 			// This lazy creation is not locked, so the first access should come from a single
 			// thread.
 			get { 
-				if (instance == null)
+				// An application ended disposes its flash engine, and the ticker's timer with it: the next
+				// application's engine gets a ticker of its own.
+				if (instance == null || instance.engine != FlashEngine.Instance)
 				{
 					instance = new Ticker();
 				}

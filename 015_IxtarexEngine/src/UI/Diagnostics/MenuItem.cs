@@ -206,7 +206,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             Ixtarex.Engine.UI.Animation.Tween.To(
                 c, 500,
                 new Ixtarex.Engine.UI.Animation.TweenProperties(
-                    1f, 0f, Back.EaseOut), null);
+                    new { Alpha = 1f }, 0f, Back.EaseOut), null);
 
             dataChangedDelegate?.Invoke();
             }
