@@ -63,6 +63,25 @@ namespace Tests
             within.EnumerateAllChildren<FancyButton>().Single(button => button.Name == name);
 
         [Fact]
+        public void TheBackKeyOnTheHudAsksWhetherToQuit() => BootedGame.Play(async game =>
+        {
+            // The quit question; the back key again answers it (no), and so does its cancel button.
+            for (int answer = 0; answer < 2; answer++)
+            {
+                await BackKey(game);
+                var popup = game.Root.PopupManager.CurrentPopup;
+                Assert.Equal("GenericPopup", popup?.GetType().Name);
+                Assert.Single(popup.EnumerateAllChildren<FancyButton>(), button => button.Name == "WarningQuitGamePopupQuitBtn");
+                if (answer == 0)
+                    await BackKey(game);
+                else
+                    Tap(Button(popup, "WarningQuitGamePopupCancelBtn"));
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the question answered");
+                Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            }
+        });
+
+        [Fact]
         public void TheStoreListsItsBundlesAndSellsThemForGems() => BootedGame.Play(async game =>
         {
             var inventory = game.World.GetPlayerProfile().GetComponent<InventoryComponent>();

@@ -129,6 +129,8 @@ namespace UserInterface
             GameClientComponent.OnMaintenance -= ShowMaintenancePopup;
 
             Stage.World.GetGlobalComponent<GameInputManagerComponent>().KeyPressedEvent -= this.OnKeyPressed;
+            // The loading screen goes with this root (its level unloaded), so the HUD's back key no longer waits on it.
+            HUD.LoadingScreenIsShowing = false;
 
             base.Destroy(sender, e);
         }
