@@ -305,6 +305,18 @@ namespace Tests
             Assert.Equal(5, game.World.GetPlayerProfile().GameRating);
         });
 
+        [Fact]
+        public void TheTutorialRunsItsFirstStepOnTheBaseLevel() => BootedGame.Play(async game =>
+        {
+            // The base level's tutorial sequence, started by the player's tutorial component once the level
+            // plays: its first step ends and earns its achievement.
+            var tutorial = game.World.GetPlayerProfile().GetComponent<Game.Tutorial.SyncTutorialComponent>();
+            await game.Until(() => tutorial.IsStepFinished("TUT_CARCENTER_UNLOCK_1"), what: "the first step's end");
+            Assert.Equal(new[] { "ACH_CARCENTER" }, tutorial.Requirements);
+            // The steps of the race map and of a friend's map do not start on the player's own map.
+            Assert.Equal(new[] { "TUT_CARCENTER_UNLOCK_1" }, tutorial.Steps.Keys);
+        });
+
         private static void Dump(DisplayObject o, string indent = "")
         {
             if (o is Ixtarex.Engine.UI.Flash.Display.Bitmap || o.Name == "ImageBoundsSprite" || o.Name == "bitmap") return;
