@@ -243,7 +243,6 @@ namespace Tests
             for (int drags = 0; (button = list.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Button>().SingleOrDefault(b => b.Name == entry)) == null; drags++)
             {
                 Assert.True(drags < 100, entry + " in the debug menu");
-                if (drags < 5) Console.WriteLine("VIS " + string.Join(",", list.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Button>().Select(b => b.Name)));
                 list.MoveItemsBy(new Vector2(0, -50));
             }
             Tap(button);
@@ -316,15 +315,5 @@ namespace Tests
             // The steps of the race map and of a friend's map do not start on the player's own map.
             Assert.Equal(new[] { "TUT_CARCENTER_UNLOCK_1" }, tutorial.Steps.Keys);
         });
-
-        private static void Dump(DisplayObject o, string indent = "")
-        {
-            if (o is Ixtarex.Engine.UI.Flash.Display.Bitmap || o.Name == "ImageBoundsSprite" || o.Name == "bitmap") return;
-            Console.WriteLine(indent + o.GetType().Name + " '" + o.Name + "'" + (o is TextBase t ? " \"" + t.Text + "\"" : "") + (o.Visible ? "" : " (hidden)"));
-            if (o is DisplayObjectContainer c && indent.Length < 60)
-                foreach (var child in c.Children) Dump(child, indent + " ");
-        }
-
-
     }
 }
