@@ -829,7 +829,8 @@ STUB_EXPORT void InputManager_Initialize_private(void *self)
 
 STUB_EXPORT bool InputManager_IsDeviceConnected(void *self, int32_t device)
 {
-    return 0;
+    /* The keyboard (InputManager.InputDevice.Keyboard), whose keys are the phone's (Keyboard.c). */
+    return device == 1;
 }
 
 STUB_EXPORT bool InputManager_IsGamepadConnected(void *self, int32_t gamepadIndex)
@@ -942,14 +943,15 @@ STUB_EXPORT void RenderTarget_Destruct(void *self)
     stub_free(self);
 }
 
+/* A render target is the size of the phone's screen, landscape full HD: the UI's stage takes it. */
 STUB_EXPORT int32_t RenderTarget_GetHeight_private(void *self)
 {
-    return 0;
+    return 1080;
 }
 
 STUB_EXPORT int32_t RenderTarget_GetWidth_private(void *self)
 {
-    return 0;
+    return 1920;
 }
 
 /* ---- SWFFile ---- */
