@@ -39,6 +39,7 @@ namespace Tests
         {
             var testContext = SynchronizationContext.Current;
             GameApplication.Destroy();
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
             var game = new BootedGame();
             using var server = game.Server = NewServer();

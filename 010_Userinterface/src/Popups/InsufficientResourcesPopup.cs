@@ -483,8 +483,11 @@ namespace UserInterface.Popups
                 // icon appears on the pay button.
                 while (abc < resolver.Count)
                 {
-                    token = resolver.GetAlternateToken(abc, out requiredQuantity, out ownedQuantity, out state);
-                    totalHC += requiredQuantity;
+                    if (resolver.HasAlternateToken(abc))
+                    {
+                        token = resolver.GetAlternateToken(abc, out requiredQuantity, out ownedQuantity, out state);
+                        totalHC += requiredQuantity;
+                    }
                     ++abc;
                 }
             }

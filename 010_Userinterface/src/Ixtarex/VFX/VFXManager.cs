@@ -43,12 +43,12 @@ namespace Ixtarex.Engine.UI.VFX
         }
 
         /// <summary>
-        /// A pooled instance of the effect file, or a newly loaded one; null when the file gives
-        /// no game object.
+        /// A pooled instance of the effect file, or a newly loaded one; null when there is no such
+        /// file or it gives no game object.
         /// </summary>
         public VFX GetInstance(string path, ReleaseMode releaseMode = default(ReleaseMode))
         {
-            if (string.IsNullOrEmpty(path) || world == null)
+            if (string.IsNullOrEmpty(path) || world == null || !Ixtarex.Templates.TemplateReader.FileExists(path))
                 return null;
             Stack<VFX> free;
             while (pool.TryGetValue(path, out free) && free.Count > 0)

@@ -804,7 +804,7 @@ namespace Game.Components.PlayerProfile
         {
             if (token != null)
             {
-                return Map.GetBuildings(true).OfType<StorageComponent>().FirstOrDefault(s => s.Data == token.StorageBuilding);
+                return Map?.GetBuildings(true).OfType<StorageComponent>().FirstOrDefault(s => s.Data == token.StorageBuilding);
             }
 
             return null;

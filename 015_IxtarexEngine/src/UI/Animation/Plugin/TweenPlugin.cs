@@ -35,6 +35,12 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
         public abstract void SetFromTo(object target, Tween tween, object fromValue, object toValue, out object from, out object to);
 
         public abstract void SetValue(object target, Tween tween, object from, object to, double currentTimeValue, double timeRatio);
+
+        static TweenPlugin()
+        {
+            Register(DisplayObjectScalePlugin.ScaleX, new DisplayObjectScalePlugin(DisplayObjectScalePlugin.ScaleX));
+            Register(DisplayObjectScalePlugin.ScaleY, new DisplayObjectScalePlugin(DisplayObjectScalePlugin.ScaleY));
+        }
     }
 
     public static class TweenValuesExtensions
