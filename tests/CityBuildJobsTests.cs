@@ -3,18 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Game.Data.Extensions;
 using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Flash.Display;
+using Game.Components.Gameplay.Buildings;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.Buildings.Productions.Generic;
 using Game.Components.Gameplay.Utils;
 using Game.Components.PlayerProfile;
 using Ixtarex.Engine;
 using UserInterface.Components.Info;
+using UserInterface.Controls;
 using UserInterface.Menus.Buildings;
+using UserInterface.Widgets;
 using UserInterface.Menus.Shop;
+using UserInterface.Utilities;
 using Xunit;
+using static Tests.GameSetUp;
 
 namespace Tests
 {
@@ -33,10 +39,45 @@ namespace Tests
             ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
 
         [Fact]
-        public void TheBuildShopOpensOnItsTabs() => BootedGame.Play(async game =>
+        public void TheBuildShopListsItsTabsAndPlacesABuilding() => BootedGame.Play(async game =>
         {
+            var inventory = game.World.GetInventoryProfile();
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
             var shop = await game.Top<ShopMenu>();
+            var tabs = Field<List<ShopTabButton>>(shop, "_tabsButtonList");
+            Assert.Equal(new[] { "production_units", "assembly_units", "storage_units" }, tabs.Select(t => t.Data.FriendlyMenuType));
+            // The storages: one of each stands on the map already, so their cards take no purchase.
+            Tap(tabs[2]);
+            await game.Frames(0.2);
+            var storages = shop.EnumerateAllChildren<ShopBigItem>().Where(i => i.Visible && i.DataReport.building != null).ToList();
+            Assert.Equal(new[] { "storage_rawmaterial_storage", "storage_products_storage" }, storages.Select(i => i.DataReport.building.Id));
+            Assert.All(storages, i => Assert.Equal(ShopUtils.ShopItemReport.State.MaxReached, i.DataReport.state));
+            Tap(storages[0]);
+            await game.Frames(0.2);
+            Assert.Same(shop, game.Menus.Top);
+            // A second sawmill is for sale: its card places it on the map, and the edit bar's confirm pays for it.
+            Tap(tabs[0]);
+            await game.Frames(0.2);
+            var sawmill = shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "sawmill");
+            Assert.Equal(ShopUtils.ShopItemReport.State.CanBuy, sawmill.DataReport.state);
+            Tap(sawmill);
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            var edit = game.Menus.Top;
+            var preview = game.World.GetLayoutManagement().SelectedObject;
+            var free = preview.WorldPosition;
+            // Dragged onto the first sawmill, the new one cannot be confirmed there.
+            preview.WorldPosition = Building(game, "sawmill").GameObject.WorldPosition;
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Frames(0.2);
+            Assert.Same(edit, game.Menus.Top);
+            Assert.Equal(500, inventory.GetToken("sc"));
+            // Back on its free spot it is confirmed, paid for and stands on the map.
+            preview.WorldPosition = free;
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Count(b => b.Data.Id == "sawmill") == 2, what: "the second sawmill placed");
+            Assert.Equal(400, inventory.GetToken("sc"));
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            await Landed(game);
         });
 
         private static BuildingComponent Building(BootedGame game, string id) =>
@@ -50,16 +91,20 @@ namespace Tests
         private static InteractiveObject Recipe(DisplayObject selector, string token) =>
             Recipes(selector).First(c => ((InteractableComponent.IAction)c.GetType().GetProperty("data").GetValue(c)).Id == token);
 
-        /// <summary>A control a screen keeps to itself, as a finger finds it on the screen.</summary>
+        /// <summary>A control a screen keeps to itself (a field or property), as a finger finds it on the screen.</summary>
         private static T Field<T>(object screen, string name) where T : class
         {
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
             for (var type = screen.GetType(); type != null; type = type.BaseType)
             {
-                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                var field = type.GetField(name, flags);
                 if (field != null)
                     return (T)field.GetValue(screen);
+                var property = type.GetProperty(name, flags);
+                if (property != null)
+                    return (T)property.GetValue(screen);
             }
-            throw new MissingFieldException(screen.GetType().Name, name);
+            throw new MissingMemberException(screen.GetType().Name, name);
         }
 
         /// <summary>A finger dragging the item to the given global position and lifting there.</summary>
@@ -97,6 +142,7 @@ namespace Tests
             {
                 Drag(Recipe(selector, "sawdust"), Wheel(selector));
                 await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", what: "the missing resources popup");
+                await game.Frames(0.5);
                 Tap(Field<InteractiveObject>(game.Root.PopupManager.CurrentOverlayPopup, "_confirmButton"));
                 await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
                 await game.Until(() => sawmill.WorkQueueCount + sawmill.PickupQueue.Count() == started, what: "sawdust " + started + " started");
@@ -104,18 +150,55 @@ namespace Tests
             Assert.Equal(hc - 2 * 10, inventory.GetToken("hc"));
             Assert.Equal(0, inventory.GetToken("wood"));
             // Each sawdust takes a second. A tap beside the wheel closes it, and a tap on the sawmill
-            // collects what it made, two sawdust each, which fly to their storage.
-            await game.Until(() => sawmill.PickupQueue.Count() == 2, what: "the sawdust made");
+            // collects what it has made, two sawdust each, which fly to their storage.
             Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the selector closed");
-            sawmill.Interact();
-            sawmill.Interact();
-            await game.Until(() => inventory.GetToken("sawdust") == 4, what: "the sawdust collected");
+            for (int collected = 1; collected <= 2; collected++)
+            {
+                await game.Until(() => sawmill.PickupQueue.Any(), what: "sawdust " + collected + " made");
+                sawmill.Interact();
+                await game.Until(() => inventory.GetToken("sawdust") == 2 * collected, what: "sawdust " + collected + " collected");
+            }
             await Landed(game);
         });
 
         /// <summary>Waits for the goods the player won or spent to fly to the top bar or their storage.</summary>
         private static Task Landed(BootedGame game) =>
             game.Until(() => !game.Root.DepositWidthdrawDisplayer.Children.OfType<TokenDisplayerAnimated>().Any(), what: "the goods landed");
+
+        [Fact]
+        public void AStorageListsItsGoodsAndIsUpgradedOnceTheyAreThere() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            await Give(inventory, "wood".ToToken(), 5);
+            await Give(inventory, "plank".ToToken(), 3);
+            await Give(inventory, "sawdust".ToToken(), 4);
+            await Landed(game);
+            var storage = (StorageComponent)Building(game, "storage_products_storage");
+            storage.Interact();
+            var menu = await game.Top<MenuBase>();
+            Assert.Equal("InventoryMenu", menu.GetType().Name);
+            // The products storage holds the plank and the sawdust, not the wood.
+            Assert.Equal(new[] { ("plank", 3), ("sawdust", 4) }, storage.StoredTokens.Select(t => (t.Token.Id, t.Amount)));
+            Assert.Equal(50, storage.TokenCapacity);
+            // Its upgrade takes five planks: with three the upgrade panel shows what is missing and offers no confirm.
+            var upgrade = Child<FancyButton>(menu, "upgradeButton");
+            Tap(upgrade);
+            var panel = Field<DisplayObject>(menu, "_upgradeStoragePanel");
+            var confirm = Field<FancyButton>(panel, "confirmUpgradeButton");
+            await game.Until(() => panel.Visible, what: "the upgrade panel");
+            Assert.False(confirm.interactable);
+            Tap(Field<UserInterface.Widgets.FlatGrey.TopBarWindow>(panel, "window").closeButton);
+            await game.Until(() => !panel.Visible && upgrade.interactable, what: "the upgrade cancelled");
+            Assert.Equal(0, storage.StageIndex);
+            // With two more planks it goes through: the storage holds a hundred.
+            await Give(inventory, "plank".ToToken(), 2);
+            Tap(upgrade);
+            await game.Until(() => panel.Visible && confirm.interactable, what: "the upgrade's confirm");
+            Tap(confirm);
+            await game.Until(() => storage.TokenCapacity == 100, what: "the storage upgraded");
+            Assert.Equal(0, inventory.GetToken("plank"));
+            await Landed(game);
+        });
     }
 }

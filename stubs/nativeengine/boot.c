@@ -942,14 +942,15 @@ STUB_EXPORT void RenderTarget_Destruct(void *self)
     stub_free(self);
 }
 
+/* A render target is the size of the phone's screen, landscape full HD: the UI's stage takes it. */
 STUB_EXPORT int32_t RenderTarget_GetHeight_private(void *self)
 {
-    return 0;
+    return 1080;
 }
 
 STUB_EXPORT int32_t RenderTarget_GetWidth_private(void *self)
 {
-    return 0;
+    return 1920;
 }
 
 /* ---- SWFFile ---- */

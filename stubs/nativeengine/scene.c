@@ -26,3 +26,11 @@ STUB_EXPORT void GameObject_RotateObjectToWorld(void *self, const SceneVector3 *
     ret->y = v.y + t.y * q.w + ut.y;
     ret->z = v.z + t.z * q.w + ut.z;
 }
+
+/* A world point in an object's space, where an object placed under a parent gets its local position
+ * from: the stand-in's nodes are not nested, so an object's local position is its world one and the
+ * point is unchanged. */
+STUB_EXPORT void GameObject_WorldToObject(void *self, const SceneVector3 *vector3, SceneVector3 *ret)
+{
+    *ret = *vector3;
+}

@@ -228,7 +228,7 @@ namespace UserInterface.Menus.Inventory
         {
             // The panel opens only for withdrawal prompts caused by storage over capacity. Other
             // reasons and null resolvers are ignored.
-            if (resolver?.Context?.Reason == InventoryComponent.OperationContext.EReason.StorageOverCapacity)
+            if (resolver?.Context?.Reason == InventoryComponent.OperationContext.EReason.Building)
             {
                 _upgradeStoragePanelBlocker.Visible = true;
                 _upgradeStoragePanel.Visible = true;
