@@ -17,7 +17,11 @@ using UserInterface.Components.Info;
 using UserInterface.Controls;
 using UserInterface.Menus.Buildings;
 using UserInterface.Widgets;
+using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
+using UserInterface.Widgets.FlatGrey;
+using Game.Data;
+using Game.Components.PlayerProfile;
 using UserInterface.Utilities;
 using Xunit;
 using static Tests.GameSetUp;
@@ -200,5 +204,44 @@ namespace Tests
             Assert.Equal(0, inventory.GetToken("plank"));
             await Landed(game);
         });
+
+        [Fact]
+        public void TheProductionCoordinatorListsWhatThePlayerCanMake() => BootedGame.Play(async game =>
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "prodButton"));
+            var menu = await game.Top<ProductionCoordinatorMenu>();
+            // Of the goods, a new player makes wood and sawdust; the plank waits for level 2.
+            var listed = Field<List<Token>>(menu, "_tokenListData").Select(t => t.Id).ToList();
+            Assert.Contains("wood", listed);
+            Assert.Contains("sawdust", listed);
+            Assert.DoesNotContain("plank", listed);
+            var tabs = Field<List<ShopTabButton>>(menu, "_tabButtonList");
+            Tap(tabs[1]);
+            Assert.True(tabs[1].Selected);
+            Tap(Field<TopBarWindow>(menu, "_footerWindow").closeButton);
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the coordinator closed");
+        });
+
+        [Fact]
+        public void ALevelUpShowsItsPopup() => BootedGame.Play(async game =>
+        {
+            var profile = game.World.GetPlayerProfile();
+            Assert.Equal(1, profile.Level);
+            // Short of level 2's threshold the player stays at level 1, with no popup; past it, short of
+            // level 3's, the player reaches level 2.
+            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 50);
+            await game.Frames(0.5);
+            Assert.Equal(1, profile.Level);
+            Assert.Null(game.Root.PopupManager.CurrentPopup);
+            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 100);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
+            Assert.Equal(2, profile.Level);
+            var popup = game.Root.PopupManager.CurrentPopup;
+            await game.Frames(1);
+            Tap(Field<InteractiveObject>(Field<object>(popup, "_levelUpUnlockBox"), "ContinueButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            await Landed(game);
+        });
+
     }
 }

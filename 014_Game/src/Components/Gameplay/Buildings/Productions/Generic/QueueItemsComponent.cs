@@ -202,6 +202,9 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
             if (!opResult.IsSuccess)
                 return base.RespondError();
 
+            // The head may have been completed while the withdrawal waited on the player, which
+            // frees an earlier slot than the one found above.
+            item = WorkItems.FirstOrDefault(i => i.IsEmpty) ?? item;
             // A slot past the head only stores the token here, because StartItem runs the timer
             // only for index 0.
             item.Assign(tokenId);
