@@ -17,6 +17,7 @@ using UserInterface.Components.Info;
 using UserInterface.Controls;
 using UserInterface.Menus.Buildings;
 using UserInterface.Widgets;
+using UserInterface.Menus.GroundPainting;
 using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
 using UserInterface.Widgets.FlatGrey;
@@ -243,5 +244,35 @@ namespace Tests
             await Landed(game);
         });
 
+
+        [Fact]
+        public void GroundPaintingPicksTheGroundsAndRoadsToPaint() => BootedGame.Play(async game =>
+        {
+            var layout = game.World.GetLayoutManagement();
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "editButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "GroundPaintingMenu", what: "the ground painting menu");
+            var menu = game.Menus.Top;
+            // The grounds, the roads and the tracks.
+            var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
+            Assert.Equal(3, layers.Count);
+            // The grounds: grass is picked first, sand when its button is tapped, and the painting is confirmed.
+            Tap(layers[0]);
+            var tiles = Field<object>(menu, "_tiles");
+            var buttons = Field<List<PaintButton>>(tiles, "_buttons");
+            Assert.Equal(2, buttons.Count);
+            Assert.Equal("ground_grass", layout.SelectedPaint.ID);
+            Tap(buttons[1]);
+            Assert.Equal("ground_sand", layout.SelectedPaint.ID);
+            Tap(Field<InteractiveObject>(tiles, "_okButton"));
+            Assert.Null(layout.SelectedPaint);
+            // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
+            Tap(layers[1]);
+            Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
+            Tap(Field<InteractiveObject>(tiles, "_container"));
+            Assert.Null(layout.SelectedPaint);
+            Assert.Equal(1, layout.RemoveLayerId);
+            Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
+            Assert.Equal(-1, layout.RemoveLayerId);
+        });
     }
 }
