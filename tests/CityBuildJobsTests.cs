@@ -51,26 +51,30 @@ namespace Tests
             var shop = await game.Top<ShopMenu>();
             var tabs = Field<List<ShopTabButton>>(shop, "_tabsButtonList");
             Assert.Equal(new[] { "production_units", "assembly_units", "storage_units" }, tabs.Select(t => t.Data.FriendlyMenuType));
-            // The storages: one of each stands on the map already, so their cards take no purchase.
-            Tap(tabs[2]);
-            await game.Frames(0.2);
-            var storages = shop.EnumerateAllChildren<ShopBigItem>().Where(i => i.Visible && i.DataReport.building != null).ToList();
-            Assert.Equal(new[] { "storage_rawmaterial_storage", "storage_products_storage" }, storages.Select(i => i.DataReport.building.Id));
-            Assert.All(storages, i => Assert.Equal(ShopUtils.ShopItemReport.State.MaxReached, i.DataReport.state));
-            Tap(storages[0]);
+            // The production units: the sawmill already stands on the map, and one is all there may be,
+            // so its card takes no purchase; the woodcutter is for sale.
+            var cards = shop.EnumerateAllChildren<ShopBigItem>().Where(i => i.Visible && i.DataReport.building != null).ToList();
+            Assert.Equal(new[] { "sawmill", "woodcutter" }, cards.Select(i => i.DataReport.building.Id));
+            Assert.Equal(ShopUtils.ShopItemReport.State.MaxReached, cards[0].DataReport.state);
+            Tap(cards[0]);
             await game.Frames(0.2);
             Assert.Same(shop, game.Menus.Top);
-            // A second sawmill is for sale: its card places it on the map, and the edit bar's confirm pays for it.
+            // The storages' tab lists the two storages.
+            Tap(tabs[2]);
+            await game.Frames(0.2);
+            Assert.Equal(new[] { "storage_rawmaterial_storage", "storage_products_storage" },
+                shop.EnumerateAllChildren<ShopBigItem>().Where(i => i.Visible && i.DataReport.building != null).Select(i => i.DataReport.building.Id));
+            // The woodcutter's card places it on the map, and the edit bar confirms it and pays for it.
             Tap(tabs[0]);
             await game.Frames(0.2);
-            var sawmill = shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "sawmill");
-            Assert.Equal(ShopUtils.ShopItemReport.State.CanBuy, sawmill.DataReport.state);
-            Tap(sawmill);
+            var woodcutter = shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter");
+            Assert.Equal(ShopUtils.ShopItemReport.State.CanBuy, woodcutter.DataReport.state);
+            Tap(woodcutter);
             await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
             var edit = game.Menus.Top;
             var preview = game.World.GetLayoutManagement().SelectedObject;
             var free = preview.WorldPosition;
-            // Dragged onto the first sawmill, the new one cannot be confirmed there.
+            // Dragged onto the sawmill, the woodcutter cannot be confirmed there.
             preview.WorldPosition = Building(game, "sawmill").GameObject.WorldPosition;
             Tap(Field<InteractiveObject>(edit, "_okButton"));
             await game.Frames(0.2);
@@ -79,7 +83,7 @@ namespace Tests
             // Back on its free spot it is confirmed, paid for and stands on the map.
             preview.WorldPosition = free;
             Tap(Field<InteractiveObject>(edit, "_okButton"));
-            await game.Until(() => game.World.GetMap().GetBuildings().Count(b => b.Data.Id == "sawmill") == 2, what: "the second sawmill placed");
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
             Assert.Equal(400, inventory.GetToken("sc"));
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
             await Landed(game);
