@@ -56,7 +56,6 @@ namespace Tests
             {
                 await job(game);
             }
-            catch (Exception e) { Console.WriteLine("DBG job threw " + e); throw; }
             finally
             {
                 game.Menus.PopAllAbove(game.Menus.Top?.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
@@ -307,8 +306,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheGarageServicesItsClientsCars() { var logger = new Ixtarex.Logs.ConsoleLogger(); Ixtarex.Log.Settings.AddLogger(logger); Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Error); try { TheGarageServicesItsClientsCars2(); } finally { Ixtarex.Log.Settings.RemoveLogger(logger); } }
-        void TheGarageServicesItsClientsCars2() => Play(async game =>
+        public void TheGarageServicesItsClientsCars() => Play(async game =>
         {
             var garage = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.GarageComponent>().First();
             await game.Until(() => garage.Orders.Count(o => o.State == Ready) == 2, 10, "the garage's two clients");
@@ -327,12 +325,8 @@ namespace Tests
                 Stock(game, order.Recipe);
                 int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount;
                 Tap(service);
-                for (int k = 0; k < 4; k++) { Console.WriteLine("DBG after service state=" + order.State + " sc=" + Inventory(game).GetToken("sc") + "/" + (coins + pay) + " parts=" + string.Join(",", parts.Select(t => Inventory(game).GetToken(t))) + " top=" + game.Menus.Top?.GetType().Name + " overlay=" + game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name + " texts=" + string.Join("|", FloatingTexts(game))); await game.Frames(0.5); }
                 await game.Until(() => Inventory(game).GetToken("sc") == coins + pay, 10, "the service paid");
                 Assert.All(parts, token => Assert.Equal(0, Inventory(game).GetToken(token)));
-                Console.WriteLine("DBG top=" + game.Menus.Top?.GetType().Name + " state=" + order.State);
-                game.Menus.PopAllAbove(game.Menus.Top.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
-                await game.Frames(0.5);
             }
         });
     }

@@ -15,6 +15,8 @@ namespace Game.Components.Graphics.MenuRoom
     public class VisualLoaderComponent : Component, IFastAccess
     {
         public string LastObjectPathRequested = string.Empty;
+        // The object last loaded lives outside the saved level: it is not saved with the loader.
+        [Ixtarex.Templates.TemplateIgnore]
         public GameObject LastObjectLoaded = null;
 
         public GameObject VisualContainer { get; set; } = null;
