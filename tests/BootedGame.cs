@@ -25,7 +25,7 @@ namespace Tests
         public World World => Application.World;
         public Stubs.OnlinePlatformServer Server { get; private set; }
         public Stubs.PortalServer Portal { get; private set; }
-        /// <summary>The loading root: the age gate, the prompts of the game's client.</summary>
+        /// <summary>The loading root: the age gate, the prompts of the game's client (on a boot that asks the age).</summary>
         public RootLoading Loading { get; private set; }
         /// <summary>The base level's root, whose menu stack holds the HUD first.</summary>
         public RootAction Root { get; private set; }
@@ -35,16 +35,31 @@ namespace Tests
         /// Boots the game for a new player and runs the job once the HUD is up. The engine stand-in's saves
         /// of an earlier boot are removed first: every boot is a first launch.
         /// </summary>
-        public static void Play(Func<BootedGame, Task> job)
+        public static void Play(Func<BootedGame, Task> job) => Play(job, null);
+
+        /// <summary>
+        /// Boots the game for a new player and runs the job once the HUD is up; then, when a next job is given,
+        /// boots the game again for the same player (the same device and servers, the saves of the first boot
+        /// kept, as a player who comes back to the game) and runs the next job once the HUD is up.
+        /// </summary>
+        public static void Play(Func<BootedGame, Task> job, Func<BootedGame, Task> next)
         {
-            var testContext = SynchronizationContext.Current;
             GameApplication.Destroy();
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
-            var game = new BootedGame();
-            using var server = game.Server = NewServer();
-            using var portal = game.Portal = new Stubs.PortalServer(server);
+            using var server = NewServer();
+            using var portal = new Stubs.PortalServer(server);
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "Profile_" + server.Datacenter));
+            Boot(server, portal, job);
+            if (next != null)
+                Boot(server, portal, next);
+        }
+
+        private static void Boot(Stubs.OnlinePlatformServer server, Stubs.PortalServer portal, Func<BootedGame, Task> job)
+        {
+            var testContext = SynchronizationContext.Current;
+            GameApplication.Destroy();
+            var game = new BootedGame { Server = server, Portal = portal };
             Exception failure = null;
             bool done = false;
             var host = new Thread(() =>
@@ -119,11 +134,15 @@ namespace Tests
             Type gate = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.Legal.AgeGateMenu");
             Type hud = typeof(RootLoading).Assembly.GetType("UserInterface.Menus.HUD.HUD");
             SWFComponent Swf() => World.LevelComponents?.GetComponent<SWFComponent>();
-            await Until(() => (Loading = Swf()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault())?.MenuStack?.Top?.GetType() == gate, 30, "the age gate");
             World.WorldComponents.GetComponent<Game.Online.PortalClientComponent>().Endpoint = Portal.Endpoint;
-            Loading.MenuStack.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>().First(field => field.Name == "userAge").Text = "25";
-            Loading.MenuStack.Top.EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(button => button.Label?.Text == "menu.ACCEPT_BUTTON".LocString())
-                .DispatchTouchEnd(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.END));
+            // A player who has answered the age gate on an earlier boot is not asked again.
+            if (Application.Settings.GetComponent<Game.Components.Settings.GreaseSettingsComponent>().SavedSettings.UserAge == 0)
+            {
+                await Until(() => (Loading = Swf()?.Stage?.Children.OfType<RootLoading>().FirstOrDefault())?.MenuStack?.Top?.GetType() == gate, 30, "the age gate");
+                Loading.MenuStack.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>().First(field => field.Name == "userAge").Text = "25";
+                Loading.MenuStack.Top.EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(button => button.Label?.Text == "menu.ACCEPT_BUTTON".LocString())
+                    .DispatchTouchEnd(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.END));
+            }
             await Until(() => World.PlayMode == PlayMode.Playing && World.GetGameClient().IsPlayerLevelLoaded
                 && (Root = Swf()?.Stage?.Children.OfType<RootAction>().FirstOrDefault())?.MenuStack?.Top?.GetType() == hud, 30, "the HUD");
         }

@@ -302,6 +302,8 @@ namespace Tests
             Tap(rate);
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed");
             Assert.Equal(5, game.World.GetPlayerProfile().GameRating);
+            // The rating saved, the store's review page opens in the phone's browser.
+            Assert.EndsWith("game_review", Marshal.PtrToStringUTF8(NativeAtlasStandIn_ShownPages()));
         });
 
         [Fact]

@@ -70,7 +70,7 @@ namespace Portal.Common {
 
     /// <summary>Field number for the "market_operations" field.</summary>
     public const int MarketOperationsFieldNumber = 3;
-    private global::Portal.Common.ProcessMarketRequest marketOperations_;
+    private global::Portal.Common.ProcessMarketRequest marketOperations_ = new global::Portal.Common.ProcessMarketRequest();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     public global::Portal.Common.ProcessMarketRequest MarketOperations {
       get { return marketOperations_; }

@@ -3,7 +3,8 @@
  * loop is ended; the application object that the managed GameApplication wraps; and the native side of
  * what the boot calls on its way: the systems the application creates, the world and its objects, the
  * file system the game data is read through (data paths, the save and cache folders) and the menus'
- * movies. Nothing is drawn. */
+ * movies. Nothing is drawn. The host can take the focus from the application, as the phone does when another
+ * app or its notification shade comes over the game (NativeEngineStandIn_FocusLost). */
 #define _POSIX_C_SOURCE 200809L
 
 #include "stub.h"
@@ -32,6 +33,7 @@ static OnEndedFunction onEnded;
 /* The one application the loop updates: set by GameApplication_Construct, cleared when it is destroyed. */
 static void *application;
 static UpdateWorldsFunction update;
+static AppEventFunction appFocusLost;
 static atomic_int frameCounter;
 
 static double now_seconds(void)
@@ -141,7 +143,15 @@ STUB_EXPORT void *GameApplication_Construct(UpdateWorldsFunction updateFunction,
 {
     application = stub_new();
     update = updateFunction;
+    appFocusLost = focusLost;
     return application;
+}
+
+/* The host's side: the application loses the focus, told on the calling thread. */
+STUB_EXPORT void NativeEngineStandIn_FocusLost(void)
+{
+    if (application && appFocusLost)
+        appFocusLost();
 }
 
 /* The application stops being updated once it is destroyed. */
@@ -730,6 +740,14 @@ STUB_EXPORT void GameApplication_RemoveUnusedGlitchResources_private(void *self,
 {
 }
 
+/* No native task is ever queued here: the time slice given passes with none run. */
+STUB_EXPORT bool GameApplication_ConsumeNativeTasks(void *self, double time)
+{
+    struct timespec slice = { (time_t)time, (long)((time - (time_t)time) * 1e9) };
+    nanosleep(&slice, NULL);
+    return false;
+}
+
 STUB_EXPORT void GameApplication_SetRenderThreadEnabled(bool value)
 {
     stub_set(NULL, "GameApplication.RenderThreadEnabled", &value, sizeof value);
@@ -1047,6 +1065,15 @@ STUB_EXPORT void TrackingManager_Initialize_private(void *self)
 }
 
 STUB_EXPORT void TrackingManager_Update_private(void *self, float dt)
+{
+}
+
+/* Nothing is tracked, so there is nothing to hold while the application is out of focus. */
+STUB_EXPORT void TrackingManager_Suspend_private(void *self)
+{
+}
+
+STUB_EXPORT void TrackingManager_Resume_private(void *self)
 {
 }
 
