@@ -329,5 +329,39 @@ namespace Tests
                 Assert.All(parts, token => Assert.Equal(0, Inventory(game).GetToken(token)));
             }
         });
+
+        [Fact]
+        public void TheHarbourLoadsABoatBoxByBox() => Play(async game =>
+        {
+            var harbour = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.TimedModularComponent>().First(b => b.BuildingID == "harbour");
+            await game.Until(() => harbour.Orders.FirstOrDefault()?.State == Ready, 10, "the boat in");
+            var order = harbour.Orders.First();
+            Assert.True(order.Entries.Count() >= 2);
+            TapBuilding<BuildingComponent>(game, "harbour");
+            var menu = await Top(game, "BoatOrderMenu");
+            // Each box tapped in the boat's list, then filled from the box's card.
+            InteractiveObject Box(Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.IOrderEntry entry) =>
+                ((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().First(c => c.GetType().Name == "BoatOrderEntry" && c.GetType().GetProperty("entry").GetValue(c) == entry);
+            var fill = Button(menu, "menu.FILL_BOX");
+            var first = order.Entries.First();
+            // A box filled without its goods: the missing goods are offered, declined, and the box stays empty.
+            Tap(Box(first));
+            Tap(fill);
+            await DeclineMissingResources(game);
+            Assert.NotEqual(Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EEntryState.Fulfilled, first.State);
+            foreach (var entry in order.Entries.ToList())
+            {
+                Inventory(game).SimpleDeposit(entry.Token.ID, entry.Amount, InventoryComponent.OperationContext.EReason.Production);
+                int coins = Inventory(game).GetToken("sc"), pay = entry.Rewards.Where(r => r.Token.ID == "sc").Sum(r => r.Amount);
+                Tap(Box(entry));
+                Tap(fill);
+                await game.Until(() => entry.State == Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EEntryState.Fulfilled, 5, "the box filled");
+                await game.Until(() => Inventory(game).GetToken("sc") == coins + pay, 5, "the box paid");
+                Assert.Equal(0, Inventory(game).GetToken(entry.Token.ID));
+            }
+            // The boat full waits for its departure: the screen counts down to the next ship.
+            Assert.Equal(Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Fulfilled, order.State);
+            Assert.Contains(((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Text.Textfield>(), t => t.Text == "menu.NEXT_SHIP_IN".LocString() && t.Parent.Visible);
+        });
     }
 }
