@@ -363,5 +363,35 @@ namespace Tests
             Assert.Equal(Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Fulfilled, order.State);
             Assert.Contains(((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Text.Textfield>(), t => t.Text == "menu.NEXT_SHIP_IN".LocString() && t.Parent.Visible);
         });
+
+        [Fact]
+        public void TheMarketPutsGoodsOnSale() => Play(async game =>
+        {
+            TapBuilding<BuildingComponent>(game, "market");
+            var menu = await Top(game, "MarketMenu");
+            var slots = ((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
+            UserInterface.Menus.Market.MarketSlot Slot(int index) => (UserInterface.Menus.Market.MarketSlot)slots.GetItemByDataIndex(index).GetType().GetProperty("data").GetValue(slots.GetItemByDataIndex(index));
+            // A stall opened with nothing to sell in the product storage: the deal screen says the storage is empty, and is left.
+            Tap((InteractiveObject)slots.GetItemByDataIndex(0));
+            var empty = await Top(game, "OfferMenu");
+            Assert.True(Child<DisplayObject>(empty, "_label").Parent.Visible);
+            Tap(Child<UserInterface.Widgets.FancyButton>(empty, "CloseButton"));
+            await Top(game, "MarketMenu");
+            Assert.Null(Slot(0).offer);
+            Inventory(game).SimpleDeposit("sawdust", 6, InventoryComponent.OperationContext.EReason.Production);
+            // Each empty stall opens the deal screen on the product storage; the goods picked are put on sale there.
+            for (int stall = 0; stall < 2; stall++)
+            {
+                int owned = Inventory(game).GetToken("sawdust");
+                Tap((InteractiveObject)slots.GetItemByDataIndex(stall));
+                var deal = await Top(game, "OfferMenu");
+                Tap(((DisplayObjectContainer)deal).EnumerateAllChildren<UserInterface.Menus.Offer.OfferTokenThumbnail>().First(t => t.Data.token.ID == "sawdust"));
+                Tap(Child<UserInterface.Widgets.FancyButton>(deal, "CreateOfferButton"));
+                await Top(game, "MarketMenu");
+                await game.Until(() => Slot(stall).offer != null, 5, "the offer in its stall");
+                var offer = Slot(stall).offer;
+                Assert.Equal(("sawdust", owned - offer.Quantity, false), (offer.TokenId, Inventory(game).GetToken("sawdust"), offer.Sold));
+            }
+        });
     }
 }
