@@ -87,11 +87,20 @@ STUB_EXPORT void NativeBitmapData_Destruct(void *a0)
 
 STUB_EXPORT void NativeBitmapData_Init(void *a0, int32_t a1, int32_t a2, int32_t a3)
 {
+    stub_set(a0, "NativeBitmapData.Width", &a1, sizeof a1);
+    stub_set(a0, "NativeBitmapData.Height", &a2, sizeof a2);
 }
 
+/* The size a bitmap was made with; one loaded from a file reads 0 (its pixels are not read). */
+STUB_EXPORT int32_t NativeBitmapData_GetWidth(void *self) { int32_t v; stub_get(self, "NativeBitmapData.Width", &v, sizeof v); return v; }
+STUB_EXPORT int32_t NativeBitmapData_GetHeight(void *self) { int32_t v; stub_get(self, "NativeBitmapData.Height", &v, sizeof v); return v; }
+
+bool TalrolinStream_private_Exists(const char *path);
+
+/* A bitmap loads from a file the game data holds (its pixels are not read: nothing is drawn). */
 STUB_EXPORT int32_t NativeBitmapData_InitFromFile(void *a0, const char *a1)
 {
-    return 0;
+    return TalrolinStream_private_Exists(a1);
 }
 
 STUB_EXPORT void *NativeGraphics_Construct(void)
@@ -106,6 +115,16 @@ STUB_EXPORT void NativeGraphics_Destruct(void *a0)
 
 STUB_EXPORT void NativeGraphics_beginFill(void *a0, void *a1)
 {
+}
+
+/* A fill with a bitmap, drawn by nothing; the bitmap is known by its own handle. */
+STUB_EXPORT void NativeGraphics_beginBitmapFill(void *self, void *bitmapInfo, void *matrix4, bool repeat)
+{
+}
+
+STUB_EXPORT void *NativeBitmapData_GetBitmapInfoHandle(void *self)
+{
+    return self;
 }
 
 STUB_EXPORT void NativeGraphics_clear(void *a0)
