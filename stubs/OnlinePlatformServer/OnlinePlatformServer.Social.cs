@@ -115,8 +115,9 @@ namespace Stubs
 				json["recipient"] = ConnectionJson(request.Recipient);
 			if (request.ConnectionType != null)
 			{
+				// The account the requester is to be connected to.
 				json["connection_type"] = request.ConnectionType;
-				json["connector"] = ConnectionJson(request.Requester);
+				json["connector"] = ConnectionJson(request.Recipient);
 			}
 			if (request.Clan != null)
 				json["group"] = ClanJson(request.Clan);
@@ -368,7 +369,7 @@ namespace Stubs
 						crossing.Status = "accepted";
 					Connect(me, target, type);
 					SendAlert(target, new JObject { ["type"] = "connection", ["connection_type"] = type, ["credential"] = me.FedCredential });
-					result = crossing != null ? RequestJson(crossing) : new JObject { ["connection_type"] = type, ["connector"] = ConnectionJson(me), ["recipient"] = ConnectionJson(target) };
+					result = crossing != null ? RequestJson(crossing) : new JObject { ["connection_type"] = type, ["connector"] = ConnectionJson(target), ["recipient"] = ConnectionJson(target) };
 					return 200;
 				}
 				var request = requests.FirstOrDefault(r => r.Status == "pending" && r.Type == "connection_approval" && r.ConnectionType == type && r.Requester == me && r.Recipient == target)
@@ -661,6 +662,21 @@ namespace Stubs
 			lock (sync)
 			{
 				return AccountOfToken(accessToken)?.FedCredential;
+			}
+		}
+
+		/// <summary>
+		/// The player's matchers the game portal keeps in the player's storage profile (_matchers).
+		/// </summary>
+		internal void PortalKeepMatchers(string fedCredential, JObject matchers)
+		{
+			lock (sync)
+			{
+				var account = FindAccount(fedCredential);
+				if (account == null)
+					return;
+				account.Profile["_matchers"] = matchers;
+				account.ProfileCreated = true;
 			}
 		}
 

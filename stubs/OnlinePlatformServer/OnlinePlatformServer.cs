@@ -618,8 +618,13 @@ namespace Stubs
 				case "delete":
 					if (operation == "delete")
 						parsed = null;
-					if (selector == "")
-						account.Profile = parsed as JObject ?? new JObject();
+					// A set at the profile's root sets the fields it carries and keeps the others (the
+					// portal's matchers...); a delete there empties it.
+					if (selector == "" && operation == "delete")
+						account.Profile = new JObject();
+					else if (selector == "")
+						foreach (var field in (parsed as JObject ?? new JObject()).Properties())
+							account.Profile[field.Name] = field.Value;
 					else
 						Put(account.Profile, selector, parsed);
 					break;

@@ -7,7 +7,9 @@
 // section is an empty template and its level a template over the tycoon base level
 // (Scenes/templates/actionphase_tycoon.level); a SetProfile whose etag matches the kept one is kept
 // with a new etag, one that does not match is refused (EtagMismatch); VisitProfile answers the kept
-// profile of the account asked for (Invalid when there is none). And the Clans service (Portal.Common.Clans.*), which works on the online
+// profile of the account asked for (Invalid when there is none). With the online platform's
+// stand-in given, each profile made or kept also puts the player's matchers (MatcherSection, from
+// the profile's game section) in its storage profile (_matchers), where other players read them. And the Clans service (Portal.Common.Clans.*), which works on the online
 // platform's clans as the real portal does: a clan created for the player, a clan's name,
 // description, openness and properties changed by its owner, one of its fields read or written
 // over the tag it was read with; each on the online platform's server stand-in it is given, the
@@ -25,6 +27,7 @@ using Ixtarex.Rpc.Core;
 using Ixtarex.Rpc.Transport.Http.Client;
 using Newtonsoft.Json.Linq;
 using Portal.Common;
+using Portal.Common.Matcher;
 
 namespace Stubs
 {
@@ -163,6 +166,7 @@ namespace Stubs
 					};
 					profile = new OnlineProfile { Data = ByteString.CopyFrom(CompressionUtils.Compress(data.ToString())), Etag = NewEtag() };
 					profiles[player] = profile;
+					KeepMatchers(player, profile);
 				}
 				return new GetProfileResponse { OnlineProfile = new OnlineProfile(profile), ServerTime = Timestamp.FromDateTime(DateTime.UtcNow) };
 			}
@@ -186,11 +190,21 @@ namespace Stubs
 				{
 					var profile = new OnlineProfile(sent) { Etag = NewEtag() };
 					profiles[player] = profile;
+					KeepMatchers(player, profile);
 					response.Result = SetProfileResult.Valid;
 					response.Etag = profile.Etag;
 				}
 				return response;
 			}
+		}
+
+		private void KeepMatchers(string player, OnlineProfile profile)
+		{
+			if (platform == null)
+				return;
+			var data = JObject.Parse(CompressionUtils.Decompress(profile.Data.ToByteArray()));
+			MatcherSection.GenerateMatchers(data["Profile"] as JObject ?? new JObject(), 0, out var matchers);
+			platform.PortalKeepMatchers(player, matchers);
 		}
 
 		private VisitProfileResponse VisitProfile(VisitProfileRequest request)

@@ -12,7 +12,8 @@ namespace Ixtarex.Engine.UI.Utils
         private Dictionary<Type, Stack<T>> freeObjects = new Dictionary<Type, Stack<T>>();
 
         /// <summary>
-        /// A pooled object of the type is reused as it is; only a new one gets the arguments.
+        /// A pooled object of the type is reused as it is; only a new one gets the arguments. A new
+        /// one of a type with a UI asset is made from its file, as DisplayObject.Create makes it.
         /// </summary>
         public T GetObject(Type type, params object[] args)
         {
@@ -21,6 +22,8 @@ namespace Ixtarex.Engine.UI.Utils
             {
                 return stack.Pop();
             }
+            if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute(type, typeof(UIAssetAttribute)) != null)
+                return (T)(object)DisplayObject.Create(type, args);
             return (T)Ixtarex.Util.SuperActivator.CreateInstance(type, args);
         }
 
