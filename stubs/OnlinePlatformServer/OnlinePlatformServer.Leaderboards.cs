@@ -55,6 +55,7 @@ namespace Stubs
 				["score"] = entry.Value.Score,
 				["display_name"] = entry.Value.DisplayName,
 				["credential"] = entry.Key.Credential,
+				["id"] = entry.Key.FedId,
 				["_fed_id"] = entry.Key.FedId,
 			};
 			json.Merge(entry.Value.Fields);

@@ -1,0 +1,174 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using EngineOnline.Engine;
+using EngineOnline.OnlinePlatform;
+using Game.Components.PlayerProfile;
+using Game.Social;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Ixtarex.Engine.UI.Flash.Display;
+using Ixtarex.Rpc.Core;
+using Ixtarex.Rpc.Core.Client;
+using Ixtarex.Rpc.Transport.Http.Client;
+using Newtonsoft.Json.Linq;
+using GetProfileRequest = Portal.Common.GetProfileRequest;
+using UserInterface.Controls;
+using UserInterface.Menus.Social;
+using UserInterface.Menus.Social.Clans;
+using UserInterface.Widgets;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The social jobs as a player does them, in the booted game from the HUD's own handlers (its
+    /// buttons, the base level's race crew and trophy leaderboard buildings): friends, clans and
+    /// their chat, the trophy leaderboard and the inbox. The other players are client sessions of
+    /// the online platform's stand-in, with their portal profiles; what their games would tell the
+    /// player (a notification message) they post themselves.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class SocialJobsTests
+    {
+        private static CancellationToken T => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
+
+        private static void Tap(InteractiveObject button) =>
+            button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+
+        /// <summary>A toggle (a tab button) flips on a touch that begins and ends on it.</summary>
+        private static void Press(InteractiveObject toggle)
+        {
+            toggle.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN));
+            toggle.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END));
+        }
+
+        private static T Named<T>(DisplayObject root, string name) where T : DisplayObject =>
+            ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
+
+        private static System.Collections.Generic.IEnumerable<DisplayObjectContainer> Shown(DisplayObject root, string typeName) =>
+            ((DisplayObjectContainer)root).EnumerateAllChildren<DisplayObjectContainer>().Where(c => c.GetType().Name == typeName && c.Visible && c.Stage != null);
+
+        /// <summary>A member of a screen's part that the tests cannot name (internal or private).</summary>
+        private static object Get(object o, string member)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            return o.GetType().GetProperty(member, flags)?.GetValue(o) ?? o.GetType().GetField(member, flags)?.GetValue(o);
+        }
+
+        private static GameSocialComponent Social(BootedGame game) =>
+            game.World.GetSocial().GetUserComponent<GameSocialComponent>(game.World.GetAuthentication().FedId);
+
+        private static Credential Me(BootedGame game) => game.World.GetAuthentication().FedId;
+
+        private static async Task<DisplayObjectContainer> Top(BootedGame game, string menu)
+        {
+            await game.Until(() => game.Menus.Top?.GetType().Name == menu, 20, menu + " on top");
+            return (DisplayObjectContainer)game.Menus.Top;
+        }
+
+        private static Task Open(BootedGame game, string buildingId)
+        {
+            game.World.GetMap().GetBuildings().First(b => b.BuildingID == buildingId).Interact();
+            return game.Frames(0.5);
+        }
+
+        private sealed class PortalToken : IClientAuthentication
+        {
+            public Session Session;
+            public Task<string> GenerateToken(CancellationToken ct) => Session.GetAccessToken(new[] { "auth_ro" }, false, null, ct);
+        }
+
+        /// <summary>
+        /// Another player: signed in on the online platform, with a portal profile and the name and
+        /// level other players see (its matchers).
+        /// </summary>
+        private static async Task<Session> Player(BootedGame game, string user, string name, int level = 5)
+        {
+            var session = await new Federation(game.Server.ClientId, game.Server.EnvironmentSwitcherUrl)
+                .OpenSession(new Credential(CredentialType.anonymous, user), "secret", "device-" + user, ct: T);
+            using (var portal = new HostBuilder().AddService<Portal.Common.Profile.ProfileClient>()
+                .RegisterType<Transport>(_ => new HttpTransport(new Uri(game.Portal.Endpoint), new PortalToken { Session = session })).Build())
+            {
+                await portal.GetService<Portal.Common.Profile.ProfileClient>().GetProfileAsync(new GetProfileRequest(), T);
+            }
+            await session.GetService<StorageService>().SetProfileField("_matchers", new JObject { ["EmpireName"] = name, ["PlayerLevel"] = level }.ToString(), T);
+            return session;
+        }
+
+        [Fact]
+        public void TheFriendsListTakesTwoPlayersRequests() => BootedGame.Play(async game =>
+        {
+            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
+            foreach (var other in others)
+            {
+                await other.GetService<SocialService>().GetAddConnectionRequest(Me(game), ct: T);
+                await new Messaging(other).PostMessage(Me(game), "NewFriendRequest;" + (string)other.FedId, ct: T);
+            }
+            Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            var menu = await Top(game, "FriendsMenu");
+            var social = Social(game);
+            await game.Until(() => social.Friends.receivedRequests.Count() == 2, 20, "the two requests");
+
+            var tabs = menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "TabButton").ToList();
+            Press(tabs[1]);
+            for (int accepted = 1; accepted <= 2; accepted++)
+            {
+                await game.Frames(0.3);
+                var request = Shown(menu, "FriendView").First(v => Get(v, "request") != null);
+                Tap((InteractiveObject)Get(request, "_acceptButton"));
+                await game.Until(() => social.Friends.validProfileFriends.Count() == accepted, 20, "friend " + accepted);
+            }
+            Press(tabs[0]);
+            await game.Frames(0.5);
+            var cards = Shown(menu, "FriendView").Where(v => Get(v, "friend") != null).ToList();
+            Assert.Equal(new[] { "Alpha", "Bravo", "menu.AI_FRIEND" }, cards.Select(v => ((PlayerInfo)Get(Get(v, "friend"), "info")).DisplayName).Distinct().OrderBy(n => n));
+            foreach (var other in others)
+                Assert.Equal(new[] { (string)Me(game) }, (await other.GetService<SocialService>().ListConnections(ct: T)).Select(c => c.FedId));
+
+            // A friend's card offers to remove the friend; the helper friend's only to visit it.
+            Tap(cards.First(v => ((PlayerInfo)Get(Get(v, "friend"), "info")).DisplayName == "Alpha"));
+            await game.Frames(0.3);
+            Assert.Contains(((DisplayObjectContainer)game.Root).EnumerateAllChildren<DisplayObject>(), c => c.Name == "RemoveButton" && c.Stage != null);
+            Tap(cards.First(v => (bool)Get(v, "isAi")));
+            await game.Frames(0.3);
+            var shownMenu = ((DisplayObjectContainer)game.Root).EnumerateAllChildren<DisplayObject>().Where(c => c.Stage != null).ToList();
+            Assert.Contains(shownMenu, c => c.Name == "VisitButton");
+            Assert.DoesNotContain(shownMenu, c => c.Name == "RemoveButton");
+        });
+
+        [Fact]
+        public void AFriendIsFoundByCode() => BootedGame.Play(async game =>
+        {
+            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
+            Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            var menu = await Top(game, "FriendsMenu");
+            var social = Social(game);
+            Press(menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "TabButton").ElementAt(2));
+            var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
+            var field = Get(find, "_findFriendField");
+            var search = Named<InteractiveObject>(find, "SearchFriendButton");
+
+            // An empty code is not looked up.
+            field.GetType().GetProperty("text").SetValue(field, "");
+            Tap(search);
+            await game.Frames(0.5);
+            Assert.Empty(Shown(game.Root, "FriendPopup"));
+
+            foreach (var other in others)
+            {
+                field.GetType().GetProperty("text").SetValue(field, await other.CreateAlias(T));
+                Tap(search);
+                await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
+                var popup = Shown(game.Root, "FriendPopup").Single();
+                Tap(((DisplayObjectContainer)Get(Get(popup, "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
+                await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
+            }
+            Assert.Equal(new[] { "Alpha", "Bravo" }, social.Friends.sentRequests.Select(r => r.info.DisplayName).OrderBy(n => n));
+            foreach (var other in others)
+                Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
+        });
+    }
+}
