@@ -170,5 +170,146 @@ namespace Tests
             foreach (var other in others)
                 Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
         });
+
+        [Fact]
+        public void TheClansMenuSearchesJoinsLeavesAndCreatesClans() => BootedGame.Play(async game =>
+        {
+            var alpha = await Player(game, "alpha", "Alpha");
+            await alpha.GetService<ClanService>().CreateClan(T, "Alpha Racers", "Clan", clanMaxSize: 20, clanMembership: ClanMembership.Open);
+            await (await Player(game, "bravo", "Bravo")).GetService<ClanService>().CreateClan(T, "Bravo Speedsters", "Clan", clanMaxSize: 20);
+            await Open(game, "race_crew");
+            var menu = await game.Top<ClansMenu>();
+            var social = menu.Social;
+            var search = menu.EnumerateAllChildren<SearchClansView>().Single();
+            ClanItem[] Listed() => search.EnumerateAllChildren<ClanItem>().Where(i => i.Visible && i.Stage != null).ToArray();
+            foreach (var (words, found) in new[] { ("", new[] { "Alpha Racers", "Bravo Speedsters" }), ("alpha", new[] { "Alpha Racers" }) })
+            {
+                search.SearchClansField.Text = words;
+                Tap(search.SearchButton);
+                await game.Until(() => Listed().Length == found.Length, 20, "the clans found");
+                Assert.Equal(found, Listed().Select(i => i.ClanName.Text).OrderBy(n => n));
+            }
+
+            Tap(Listed().Single().JoinButton);
+            await game.Until(() => social.PlayerClan?.Members.Count == 2, 20, "the clan joined");
+            var home = menu.EnumerateAllChildren<ClanHomeView>().Single();
+            Assert.Equal("Alpha Racers", home.ClanDetails.ClanName.Text);
+            Assert.Equal(new[] { "menu.MEMBER", "menu.PRESIDENT" }, home.EnumerateAllChildren<ClanHomeMemberItem>().Where(i => i.Stage != null).Select(i => i.PlayerTitle.Text).OrderBy(t => t));
+
+            Tap(home.ClanDetails.LeaveClanButton);
+            await game.Until(() => Shown(game.Root, "FullWidthAdaptableConfirmWindow").Any(), 20, "the confirmation");
+            Tap((InteractiveObject)Get(Shown(game.Root, "FullWidthAdaptableConfirmWindow").Single(), "OkButton"));
+            await game.Until(() => social.PlayerClan == null, 20, "the clan left");
+
+            Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());
+            var name = ((UserInterface.Widgets.TextFieldContainer)Get(menu.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "CreateClanView"), "NameTextInput")).InputTextfield;
+            var create = menu.EnumerateAllChildren<CreateClanDetails>().Single().ConfirmButton;
+            // A clan with no name is not created.
+            name.Text = "";
+            Tap(create);
+            await game.Frames(1);
+            Assert.Null(social.PlayerClan);
+            Assert.Equal(2, (await alpha.GetService<ClanService>().SearchClan("Clan", ct: T)).Count);
+
+            name.Text = "Charlie Crew";
+            Tap(create);
+            await game.Until(() => social.PlayerClan != null, 20, "the clan created");
+            Assert.Equal("Charlie Crew", social.PlayerClan.DisplayName);
+            Assert.True(social.PlayerMemberInfo.IsLeader);
+        });
+
+        /// <summary>The player's own clan, made in the clans menu, whose home shows it.</summary>
+        private static async Task<ClansMenu> CreateClan(BootedGame game, string name)
+        {
+            await Open(game, "race_crew");
+            var menu = await game.Top<ClansMenu>();
+            Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());
+            ((UserInterface.Widgets.TextFieldContainer)Get(menu.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "CreateClanView"), "NameTextInput")).InputTextfield.Text = name;
+            Tap(menu.EnumerateAllChildren<CreateClanDetails>().Single().ConfirmButton);
+            await game.Until(() => menu.Social.PlayerClan != null, 20, "the clan created");
+            return menu;
+        }
+
+        [Fact]
+        public void TheClanSidePanelAnswersJoinRequests() => BootedGame.Play(async game =>
+        {
+            // Without a clan the panel has no chat.
+            Tap(Named<InteractiveObject>(game.Menus.Top, "clansButton"));
+            var panelMenu = await game.Top<ClanSidePanelMenu>();
+            var panel = panelMenu.EnumerateAllChildren<ClanSidePanel>().Single();
+            Assert.True(panel.NoClanContainer.Visible);
+            Assert.False(panel.ClanInfoContainer.Visible);
+            Assert.DoesNotContain(panel.TabChatButton, panel.TabsContainerControl.Children);
+            panelMenu.OnBackKeyPress();
+            await game.Until(() => game.Menus.Count == 1, 5, "the panel closed");
+
+            var menu = await CreateClan(game, "Charlie Crew");
+            var social = menu.Social;
+            var askers = new[] { await Player(game, "bravo", "Bravo"), await Player(game, "delta", "Delta") };
+            foreach (var asker in askers)
+            {
+                Assert.Equal(System.Net.HttpStatusCode.Accepted, (await asker.GetService<ClanService>().JoinClan(T, social.PlayerClan.Id)).StatusCode);
+                await new Messaging(asker).PostMessage(Me(game), "NewClanRequest;" + (string)asker.FedId, ct: T);
+            }
+
+            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
+            panel = (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanel>().Single();
+            Assert.Equal("CHARLIE CREW", panel.ClanName.Text);
+            Tap(panel.TabRequestsButton);
+            ClanSidePanelRequestItem[] Requests() => panel.EnumerateAllChildren<ClanSidePanelRequestItem>().Where(i => i.Visible && i.Stage != null).ToArray();
+            await game.Until(() => Requests().Length == 2, 20, "the two requests");
+            Assert.Equal(new[] { "Bravo", "Delta" }, Requests().Select(r => r.NameLabel.Text).OrderBy(n => n));
+
+            Tap(Requests().Single(r => r.NameLabel.Text == "Bravo").AcceptButton);
+            await game.Until(() => Requests().Length == 1, 20, "Bravo accepted");
+            Tap(Requests().Single().DeclineButton);
+            await game.Until(() => Requests().Length == 0 && panel.TabRequestsContainer.NoRequestContainer.Visible, 20, "Delta declined");
+            Assert.NotNull((await askers[0].GetService<ClanService>().GetClan(T, social.PlayerClan.Id)).Me);
+            Assert.Null((await askers[1].GetService<ClanService>().GetClan(T, social.PlayerClan.Id)).Me);
+        });
+
+        [Fact]
+        public void TheClanChatSendsAndShowsMessages() => BootedGame.Play(async game =>
+        {
+            var alpha = await Player(game, "alpha", "Alpha");
+            var clan = await alpha.GetService<ClanService>().CreateClan(T, "Alpha Racers", "Clan", clanMaxSize: 20, clanMembership: ClanMembership.Open);
+            var room = await alpha.GetService<ChatService>().SubscribeToRoom("clan_" + clan.Id, null, null, T);
+            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            room.ChatMessageReceived += (_, message) => heard.Enqueue(message.Message);
+            var listening = room.StartListening(T);
+
+            await Open(game, "race_crew");
+            var menu = await game.Top<ClansMenu>();
+            var search = menu.EnumerateAllChildren<SearchClansView>().Single();
+            Tap(search.SearchButton);
+            await game.Until(() => search.EnumerateAllChildren<ClanItem>().Any(i => i.Visible && i.Stage != null), 20, "the clan listed");
+            Tap(search.EnumerateAllChildren<ClanItem>().First(i => i.Visible && i.Stage != null).JoinButton);
+            await game.Until(() => menu.Social.PlayerClanChat != null, 20, "the clan's chat");
+            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
+            var chat = (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanelChat>().Single();
+            Assert.True(chat.Visible);
+
+            var props = new CustomProperties();
+            GameSocialComponent.ChatMessageMetaData.SaveTo(GameSocialComponent.ChatMessageMetaData.EType.Message, props);
+            await room.SendMessage(new ChatUser { Nickname = "Alpha" }, "Welcome to the crew", props, T);
+            // Nothing typed: the placeholder is not sent.
+            var placeholder = chat.Input.Text;
+            Tap(chat.SendButton);
+            foreach (var text in new[] { "Hello crew", "Ready to race" })
+            {
+                chat.Input.Text = text;
+                Tap(chat.SendButton);
+                await game.Until(() => chat.Input.Text == placeholder, 20, "the message sent");
+            }
+            ClanSidePanelChatItem[] Items() => chat.EnumerateAllChildren<ClanSidePanelChatItem>().Where(i => i.Visible && i.Stage != null).ToArray();
+            await game.Until(() => Items().Length == 3, 20, "the three messages");
+            Assert.Equal(new[] { "Welcome to the crew", "Hello crew", "Ready to race" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
+            var senders = Items().OrderBy(i => i.Y).Select(i => i.PlayerName.HtmlText).ToArray();
+            Assert.Contains("ALPHA", senders[0]);
+            Assert.Equal(new[] { "menu.YOU", "menu.YOU" }, senders.Skip(1));
+            await game.Until(() => heard.Count == 3, 20, "the player's messages heard by the clan");
+            Assert.Equal(new[] { "Welcome to the crew", "Hello crew", "Ready to race" }, heard);
+            room.StopListening();
+        });
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the online servers' group chat service (part of OnlinePlatformServer): rooms and
 // channels a player subscribes to, getting the addresses to listen on (a stream of JSON lines: the
 // room's info, the last messages, then each new one) and to send to; a message sent is stamped
-// with its sender's credential and time and goes to every listener of the room. And the chat's word
+// with its sender's credential (the one the sender signed in with) and time and goes to every
+// listener of the room. And the chat's word
 // filter: the words kept as bad (for a language, or "all" for every one) are found in a text and
 // masked; a client with the admin scope adds or removes words.
 using System;
@@ -125,7 +126,7 @@ namespace Stubs
 						result = Error("user is not an object");
 						return 400;
 					}
-					sender["credential"] = token.Account.FedCredential;
+					sender["credential"] = token.Account.Credential;
 					// Each message its own time: two messages are never stamped alike.
 					var sent = DateTimeOffset.UtcNow;
 					if (sent <= lastChatStamp)

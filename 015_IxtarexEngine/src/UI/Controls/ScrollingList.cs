@@ -1261,7 +1261,7 @@ namespace Ixtarex.Engine.UI.Controls
                               durationMsec,
                               new TweenProperties {
                                   Ease = ease ?? ScrollEase,
-                                ToValues = boundsTracker.ToRelativePosition(position),
+                                ToValues = new { Position = boundsTracker.ToRelativePosition(position) },
                                 OnComplete = SnapBackToEdges
                               }
                       );
