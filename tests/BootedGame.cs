@@ -41,6 +41,7 @@ namespace Tests
             GameApplication.Destroy();
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "clans"));
             var game = new BootedGame();
             using var server = game.Server = NewServer();
             using var portal = game.Portal = new Stubs.PortalServer(server);

@@ -19,6 +19,7 @@ using UserInterface.Controls;
 using UserInterface.Menus.Social;
 using UserInterface.Menus.Social.Clans;
 using UserInterface.Widgets;
+using UserInterface.Widgets.FlatGrey;
 using Xunit;
 
 namespace Tests
@@ -303,6 +304,8 @@ namespace Tests
             }
             ClanSidePanelChatItem[] Items() => chat.EnumerateAllChildren<ClanSidePanelChatItem>().Where(i => i.Visible && i.Stage != null).ToArray();
             await game.Until(() => Items().Length == 3, 20, "the three messages");
+            // The list stays where it scrolled: the messages stay in view.
+            await game.Frames(1);
             Assert.Equal(new[] { "Welcome to the crew", "Hello crew", "Ready to race" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
             var senders = Items().OrderBy(i => i.Y).Select(i => i.PlayerName.HtmlText).ToArray();
             Assert.Contains("ALPHA", senders[0]);
@@ -310,6 +313,69 @@ namespace Tests
             await game.Until(() => heard.Count == 3, 20, "the player's messages heard by the clan");
             Assert.Equal(new[] { "Welcome to the crew", "Hello crew", "Ready to race" }, heard);
             room.StopListening();
+        });
+
+        [Fact]
+        public void TheTrophyLeaderboardRanksThePlayers() => BootedGame.Play(async game =>
+        {
+            var board = game.World.GetPlayerProfile().TROPHY_LEADERBOARD_ID;
+            foreach (var (user, name, trophies) in new[] { ("alpha", "Alpha", 120), ("bravo", "Bravo", 340) })
+                await (await Player(game, user, name)).GetService<LeaderboardService>().GetLeaderboard(board, Leaderboard.LeaderboardSort.Descending).PostScore(trophies, name, ct: T);
+            await Social(game).Session.GetService<LeaderboardService>().GetLeaderboard(board, Leaderboard.LeaderboardSort.Descending).PostScore(200, "Me", ct: T);
+
+            await Open(game, "trophy_leaderboard");
+            var menu = await Top(game, "LeaderboardMenu");
+            UserInterface.Menus.Leaderboards.LeaderboardEntry[] Rows() => menu.EnumerateAllChildren<UserInterface.Menus.Leaderboards.LeaderboardEntry>().Where(e => e.Visible && e.Stage != null).ToArray();
+            await game.Until(() => Rows().Length == 3, 20, "the three players");
+            Assert.Equal(new[] { (1, 340, "Bravo"), (2, 200, "Me"), (3, 120, "Alpha") }, Rows().Select(r => (r.data.leaderboardRank, r.data.leaderboardScore, r.data.info.DisplayName)).OrderBy(r => r.leaderboardRank));
+            Assert.True(Rows().Single(r => r.data.leaderboardRank == 2).data.isMe);
+
+            // Another player's row offers a visit; the player's own row offers nothing.
+            var contextual = (DisplayObjectContainer)Get(menu.EnumerateAllChildren<DisplayObject>().First(c => c.GetType().Name == "LeaderboardView" && c.Visible), "_contextualMenu");
+            Tap(Rows().Single(r => r.data.leaderboardRank == 3));
+            await game.Frames(0.3);
+            Assert.NotEmpty(contextual.Children);
+            contextual.RemoveAllChildren();
+            Tap(Rows().Single(r => r.data.isMe));
+            await game.Frames(0.3);
+            Assert.Empty(contextual.Children);
+        });
+
+        [Fact]
+        public void TheInboxShowsMessagesAndTheirGiftsAreClaimed() => BootedGame.Play(async game =>
+        {
+            // Customer care sends the player two gifts.
+            var care = new Messaging(await Player(game, "care", "Care"), "secured");
+            foreach (var (text, token, amount) in new[] { ("Sorry for the wait", "hc", 5), ("Some planks for you", "plank", 3) })
+                await care.PostMessage(Me(game), new JObject { ["message"] = text, ["gifts"] = new JArray(new JObject { ["name"] = token, ["value"] = amount.ToString() }) }.ToString(), isGift: true, ct: T);
+            var inbox = game.World.GetInboxProfile();
+            var inventory = game.World.GetInventory();
+            await game.Until(() => inbox.Messages.Count == 2, 20, "the two messages");
+            int hc = inventory.GetToken("hc"), planks = inventory.GetToken("plank");
+
+            Tap(Named<InteractiveObject>(game.Root, "NewsButton"));
+            var menu = await game.Top<UserInterface.Menus.Inbox.InboxMenu>();
+            var rows = menu.EnumerateAllChildren<UserInterface.Menus.Inbox.Components.InboxMessageView>().Where(r => r.Visible).ToArray();
+            Assert.Equal(new[] { "Some planks for you", "Sorry for the wait" }, rows.Select(r => r.Data.Text).OrderBy(t => t));
+            var detail = menu.EnumerateAllChildren<DisplayObject>().Single(c => c.GetType().Name == "InboxMessageDetailView");
+            var claim = (FancyButton)Get(detail, "_claimButton");
+            foreach (var row in rows)
+            {
+                Tap(row);
+                await game.Frames(0.2);
+                Assert.True(row.Selected);
+                Tap(claim);
+                await game.Until(() => row.Data.IsClaimed, 20, "the gift claimed");
+                // A claimed gift is not claimed again.
+                Tap(claim);
+                await game.Frames(0.2);
+            }
+            Assert.Equal((hc + 5, planks + 3), (inventory.GetToken("hc"), inventory.GetToken("plank")));
+            Tap(((TopBarWindow)Get(menu, "_window")).closeButton);
+            await game.Until(() => game.Menus.Count == 1, 5, "the inbox closed");
+            // The gifts fly to their counters.
+            var flying = (System.Collections.IList)Get(game.Root.DepositWidthdrawDisplayer, "_depositStack");
+            await game.Until(() => flying.Count == 0, 10, "the gifts at their counters");
         });
     }
 }

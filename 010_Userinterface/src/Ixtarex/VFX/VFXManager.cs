@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ixtarex.Templates;
 
 namespace Ixtarex.Engine.UI.VFX
 {
@@ -43,12 +44,12 @@ namespace Ixtarex.Engine.UI.VFX
         }
 
         /// <summary>
-        /// A pooled instance of the effect file, or a newly loaded one; null when the file gives
-        /// no game object.
+        /// A pooled instance of the effect file, or a newly loaded one; null when there is no such
+        /// file (a missing template would give an empty game object).
         /// </summary>
         public VFX GetInstance(string path, ReleaseMode releaseMode = default(ReleaseMode))
         {
-            if (string.IsNullOrEmpty(path) || world == null)
+            if (string.IsNullOrEmpty(path) || world == null || !TemplateReader.FileExists(path))
                 return null;
             Stack<VFX> free;
             while (pool.TryGetValue(path, out free) && free.Count > 0)

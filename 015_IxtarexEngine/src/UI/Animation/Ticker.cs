@@ -14,6 +14,7 @@ namespace Ixtarex.Engine.UI.Animation
 		public event TickEventHandler Tick;
 
 		private Timer timer;
+		private FlashEngine engine = FlashEngine.Instance;
 		private double fps;
 
 		/// <summary>
@@ -28,9 +29,10 @@ namespace Ixtarex.Engine.UI.Animation
 		public static Ticker Instance
 		{ 
 			// This lazy creation is not locked, so the first access should come from a single
-			// thread.
+			// thread. Its timer is updated by the engine it was made under: an application made
+			// after the last one ended has a new engine, and a new ticker.
 			get { 
-				if (instance == null)
+				if (instance == null || instance.engine != FlashEngine.Instance)
 				{
 					instance = new Ticker();
 				}

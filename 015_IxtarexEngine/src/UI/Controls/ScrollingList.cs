@@ -978,7 +978,8 @@ namespace Ixtarex.Engine.UI.Controls
                                                      : VerticalAnchor.None,
                                             horizontal: orientation == Orientation.Horizontal
                                                      ? layout?.HAnchor ?? HorizontalAnchor.Center
-                                                     : HorizontalAnchor.None);
+                                                     : HorizontalAnchor.None,
+                                            verticallyIn: true, horizontallyIn: true);
                 }
 				// Going backward, transforms are stored from the last item to the first, the same
 				// order the items were created.
@@ -1034,7 +1035,8 @@ namespace Ixtarex.Engine.UI.Controls
                 else
                     obj.PositionRelativeTo(bounds,
                                            vertical: layout?.VAnchor ?? VerticalAnchor.Center,
-                                           horizontal: layout?.HAnchor ?? HorizontalAnchor.Center);
+                                           horizontal: layout?.HAnchor ?? HorizontalAnchor.Center,
+                                           verticallyIn: true, horizontallyIn: true);
 
                 StoreItemTransform(obj);
                 // Same gap correction for single items. It runs only when this call first stored
@@ -1302,7 +1304,7 @@ namespace Ixtarex.Engine.UI.Controls
                             new TweenProperties
                             {
                                 Ease = ScrollEase,
-                                ToValues = boundsTracker.ToRelativePosition(content),
+                                ToValues = new { Position = boundsTracker.ToRelativePosition(content) },
                                 OnComplete = OnSnapBackComplete
                             }
                         );
@@ -1385,10 +1387,7 @@ namespace Ixtarex.Engine.UI.Controls
                     {
                         // Unites the stored bounds of the block's items. If any item has no stored
                         // bounds, the whole block is Invalid.
-                        blockBounds.Left = Math.Min(bounds.Left, blockBounds.Left);
-                        blockBounds.Top = Math.Min(bounds.Top, blockBounds.Top);
-                        blockBounds.Right = Math.Max(bounds.Right, blockBounds.Right);
-                        blockBounds.Bottom = Math.Max(bounds.Bottom, blockBounds.Bottom);
+                        blockBounds.Expand(bounds);
                     }
                     else
                     {
