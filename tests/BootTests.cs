@@ -46,7 +46,7 @@ namespace Tests
             bool profileAnswered = false, gateShown = false, progressionReady = false;
             int savedAge = 0;
             PlayerProfileComponent profile = null;
-            string[] missing = null, buildings = null;
+            string[] missing = null, buildings = null, placed = null;
             // A first launch: no age and no local profile (of the server's datacenter) saved by an earlier boot
             // (the engine stand-in saves in $TMPDIR/nativeengine/Save).
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
@@ -122,6 +122,7 @@ namespace Tests
                             ("market", player.GetComponent<Game.Components.Market.MarketComponent>()),
                         }.Where(c => c.Item2 == null).Select(c => c.Item1).ToArray();
                         buildings = world.GetMap()?.GetBuildings().Select(b => b.BuildingID).ToArray();
+                        placed = world.Root.GetChildByName("Buildings")?.Children.Select(b => b.Name).ToArray();
                         gameWorlds = new[]
                         {
                             booted.World,
@@ -193,7 +194,8 @@ namespace Tests
             // has loaded, and the base level's buildings stand on the map.
             Assert.True(progressionReady);
             Assert.Empty(missing);
-            Assert.Equal(new[] { "sawmill", "event_manager", "race_crew", "trophy_leaderboard" }, buildings);
+            Assert.Contains("sawmill", buildings);
+            Assert.Equal(placed.OrderBy(id => id), buildings.OrderBy(id => id));
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ixtarex.Templates;
 
 namespace Ixtarex.Engine.UI.VFX
 {
@@ -45,11 +44,11 @@ namespace Ixtarex.Engine.UI.VFX
 
         /// <summary>
         /// A pooled instance of the effect file, or a newly loaded one; null when there is no such
-        /// file (a missing template would give an empty game object).
+        /// file or it gives no game object.
         /// </summary>
         public VFX GetInstance(string path, ReleaseMode releaseMode = default(ReleaseMode))
         {
-            if (string.IsNullOrEmpty(path) || world == null || !TemplateReader.FileExists(path))
+            if (string.IsNullOrEmpty(path) || world == null || !Ixtarex.Templates.TemplateReader.FileExists(path))
                 return null;
             Stack<VFX> free;
             while (pool.TryGetValue(path, out free) && free.Count > 0)

@@ -14,7 +14,7 @@ namespace Ixtarex.Engine.UI.Animation
 		public event TickEventHandler Tick;
 
 		private Timer timer;
-		private FlashEngine engine = FlashEngine.Instance;
+		private readonly FlashEngine engine = FlashEngine.Instance;
 		private double fps;
 
 		/// <summary>
@@ -29,9 +29,10 @@ namespace Ixtarex.Engine.UI.Animation
 		public static Ticker Instance
 		{ 
 			// This lazy creation is not locked, so the first access should come from a single
-			// thread. Its timer is updated by the engine it was made under: an application made
-			// after the last one ended has a new engine, and a new ticker.
+			// thread.
 			get { 
+				// An application ended disposes its flash engine, and the ticker's timer with it: the next
+				// application's engine gets a ticker of its own.
 				if (instance == null || instance.engine != FlashEngine.Instance)
 				{
 					instance = new Ticker();
