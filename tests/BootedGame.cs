@@ -47,6 +47,7 @@ namespace Tests
             GameApplication.Destroy();
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "nativeengine", "Save"));
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "game_settings.json"));
+            File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "clans"));
             using var server = NewServer();
             using var portal = new Stubs.PortalServer(server);
             File.Delete(Path.Combine(Path.GetTempPath(), "nativeengine", "Save", "Profile_" + server.Datacenter));

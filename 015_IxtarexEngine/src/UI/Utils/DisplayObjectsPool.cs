@@ -12,8 +12,8 @@ namespace Ixtarex.Engine.UI.Utils
         private Dictionary<Type, Stack<T>> freeObjects = new Dictionary<Type, Stack<T>>();
 
         /// <summary>
-        /// A pooled object of the type is reused as it is; only a new one gets the arguments (or its
-        /// layout file, for a view that names one).
+        /// A pooled object of the type is reused as it is; only a new one gets the arguments. A new
+        /// one of a type with a UI asset is made from its file, as DisplayObject.Create makes it.
         /// </summary>
         public T GetObject(Type type, params object[] args)
         {
@@ -22,10 +22,9 @@ namespace Ixtarex.Engine.UI.Utils
             {
                 return stack.Pop();
             }
-            // A container is made as the engine makes views: from its layout file when it names one.
-            return typeof(DisplayObjectContainer).IsAssignableFrom(type)
-                ? (T)(DisplayObject)DisplayObject.Create(type, args)
-                : (T)Ixtarex.Util.SuperActivator.CreateInstance(type, args);
+            if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute(type, typeof(UIAssetAttribute)) != null)
+                return (T)(object)DisplayObject.Create(type, args);
+            return (T)Ixtarex.Util.SuperActivator.CreateInstance(type, args);
         }
 
         public void FreeObject(T obj)
