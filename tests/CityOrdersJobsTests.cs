@@ -393,5 +393,31 @@ namespace Tests
                 Assert.Equal(("sawdust", owned - offer.Quantity, false), (offer.TokenId, Inventory(game).GetToken("sawdust"), offer.Sold));
             }
         });
+
+        [Fact]
+        public void TheNewspaperShowsTheDaysOffers() => Play(async game =>
+        {
+            var paper = game.World.GetGlobalComponent<Game.Components.Market.NewspaperManager>();
+            bool Shown(DisplayObject view) { for (; view != null; view = view.Parent) if (!view.Visible) return false; return true; }
+            // The offers on the magazine's open pages, each with its seller.
+            string[] Ads(DisplayObject menu) => ((DisplayObjectContainer)menu).EnumerateAllChildren<DisplayObject>()
+                .Where(c => c.GetType().Name == "NewspaperAdView" && Shown(c))
+                .Select(c => c.GetType().GetProperty("data").GetValue(c) as UserInterface.Bridges.Market.AdVO)
+                .Where(ad => ad != null).Select(ad => ad.TokenId + "@" + ad.FedId).ToArray();
+            TapBuilding<BuildingComponent>(game, "newspaper");
+            var menu = await Top(game, "NewspaperMenu");
+            await game.Until(() => Ads(menu).Length >= 2, 10, "the day's offers on the open pages");
+            // The computer players' market fills the edition (no other empire advertises on the stand-in's storage).
+            Assert.Equal(paper.Newspaper.Select(ad => ad["tokenId"] + "@" + ad["fed_id"]).Take(Ads(menu).Length).OrderBy(a => a), Ads(menu).OrderBy(a => a));
+            Assert.All(Ads(menu), ad => Assert.EndsWith("@none:AI_FRIEND", ad));
+            var edition = paper.LastFreeNewspaperTimestamp;
+            // Opened again before its next edition: the edition kept shows again and no new one is drawn.
+            Tap(((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Widgets.FancyButton>().Single(Shown));
+            await Top(game, "HUD");
+            TapBuilding<BuildingComponent>(game, "newspaper");
+            menu = await Top(game, "NewspaperMenu");
+            await game.Until(() => Ads(menu).Length >= 2, 10, "the kept edition's offers");
+            Assert.Equal(edition, paper.LastFreeNewspaperTimestamp);
+        });
     }
 }

@@ -5,7 +5,8 @@
 // and, in the files beside this one, the social service (social profiles, friend connections and
 // their requests, clans: OnlinePlatformServer.Social.cs), messages and alerts
 // (OnlinePlatformServer.Messages.cs), leaderboards (OnlinePlatformServer.Leaderboards.cs) and group
-// chat with its word filter (OnlinePlatformServer.Chat.cs). A plain HttpListener on 127.0.0.1, one
+// chat with its word filter (OnlinePlatformServer.Chat.cs), and the storage's search of the data put
+// under a category (OnlinePlatformServer.Search.cs). A plain HttpListener on 127.0.0.1, one
 // free port per service, keeping accounts, tokens and stored values in memory for as long as it
 // runs; an alert or chat listener is answered with a stream of lines kept open until the client
 // goes. The client finds it through its own setting: the environment switcher url given to
@@ -457,7 +458,7 @@ namespace Stubs
 			return 200;
 		}
 
-		// profiles/{credential}/myprofile[/{selector}][/delete], data/{credential}/{key}[/delete]
+		// profiles/{credential}/myprofile[/{selector}][/delete], data/{credential}/{key}[/delete], data (a search)
 		private int Storage(string method, string[] path, NameValueCollection parameters, string ifMatch, HttpListenerResponse response, out object result)
 		{
 			var token = FindToken(parameters);
@@ -469,6 +470,8 @@ namespace Stubs
 			result = Error("not found");
 			if (path.Length == 1 && path[0] == "profiles" && method == "GET")
 				return BatchProfiles(parameters["credentials"], parameters["include_fields"], out result);
+			if (path.Length == 1 && path[0] == "data" && method == "GET")
+				return SearchData(parameters, out result);
 			if (path.Length < 2)
 				return 404;
 			var account = Resolve(token, path[1]);
@@ -505,6 +508,7 @@ namespace Stubs
 				if (write)
 				{
 					account.Data[key] = Encoding.UTF8.GetBytes(parameters["data"] ?? "");
+					KeepDataFields(account, key, parameters);
 					result = new JObject();
 					return 200;
 				}
