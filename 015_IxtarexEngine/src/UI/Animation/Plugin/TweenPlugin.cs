@@ -10,7 +10,11 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
     /// </summary>
     public abstract class TweenPlugin
     {
-        private static readonly Dictionary<string, TweenPlugin> plugins = new Dictionary<string, TweenPlugin>();
+        private static readonly Dictionary<string, TweenPlugin> plugins = new Dictionary<string, TweenPlugin>
+        {
+            [DisplayObjectSizePlugin.Scale] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Scale),
+            [DisplayObjectSizePlugin.Width] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Width),
+        };
 
         public static void Register(string propertyName, TweenPlugin plugin)
         {

@@ -1,0 +1,46 @@
+using System;
+using Ixtarex.Engine.UI.Flash.Display;
+
+namespace Ixtarex.Engine.UI.Animation.Plugin
+{
+    /// <summary>
+    /// The size pseudo-properties every tween knows: "_scale" moves a display object's ScaleX and
+    /// ScaleY together to one value, "_width" its Width.
+    /// </summary>
+    public class DisplayObjectSizePlugin : TweenPlugin
+    {
+        public const string Scale = "_scale";
+        public const string Width = "_width";
+
+        private readonly string _property;
+
+        internal DisplayObjectSizePlugin(string property)
+        {
+            _property = property;
+        }
+
+        private float Get(DisplayObject target) => _property == Scale ? target.ScaleX : target.Width;
+
+        public override void SetFromTo(object target, Tween tween, object fromValue, object toValue, out object from, out object to)
+        {
+            float current = Get((DisplayObject)target);
+            from = fromValue != null ? Convert.ToSingle(fromValue) : current;
+            to = toValue != null ? Convert.ToSingle(toValue) : current;
+        }
+
+        public override void SetValue(object target, Tween tween, object from, object to, double currentTimeValue, double timeRatio)
+        {
+            float a = (float)from, b = (float)to;
+            float value = a + (b - a) * (float)currentTimeValue;
+            var displayObject = (DisplayObject)target;
+            if (_property == Scale)
+            {
+                displayObject.ScaleX = displayObject.ScaleY = value;
+            }
+            else
+            {
+                displayObject.Width = value;
+            }
+        }
+    }
+}
