@@ -142,6 +142,12 @@ STUB_EXPORT void NativeWorldDisplay_Destruct(void *a0)
     stub_free(a0);
 }
 
+/* The game object tree the display renders next; kept, nothing is drawn. */
+STUB_EXPORT void NativeWorldDisplay_SetRoot(void *self, void *gameObject)
+{
+    stub_set(self, "NativeWorldDisplay.Root", &gameObject, sizeof gameObject);
+}
+
 STUB_EXPORT int32_t PlatformInfo_GetSafeAreaInsets_private(void *a0)
 {
     int32_t v;

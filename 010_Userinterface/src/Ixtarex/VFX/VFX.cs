@@ -17,7 +17,7 @@ namespace Ixtarex.Engine.UI.VFX
             Path = path;
             GameObject = gameObject;
             ReleaseMode = releaseMode;
-            AnimatorComponent = gameObject?.AllComponents?.OfType<EmbeddedAnimatorComponent>().FirstOrDefault();
+            AnimatorComponent = gameObject?.AllComponents?.OfType<EmbeddedAnimatorComponent>().FirstOrDefault() ?? gameObject?.AddComponent<EmbeddedAnimatorComponent>(IntPtr.Zero);
         }
 
         /// <summary>
@@ -28,7 +28,8 @@ namespace Ixtarex.Engine.UI.VFX
         public GameObject GameObject { get; private set; }
 
         /// <summary>
-        /// The animator of the effect; null for an effect without animation.
+        /// The animator of the effect; an effect file without one (a missing file gives an empty
+        /// object) gets one with nothing to play, as every caller drives it.
         /// </summary>
         public EmbeddedAnimatorComponent AnimatorComponent { get; }
 

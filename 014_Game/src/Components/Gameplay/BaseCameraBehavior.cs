@@ -268,7 +268,9 @@ namespace Game.Components.Gameplay
 			}
 		}
 
-		void IFastAccess.SetFastValue(int token, int level, object value)
+		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+
+		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
 		{
 			if (level == 0)
 				switch (token)
@@ -393,14 +395,16 @@ namespace Game.Components.Gameplay
 						throw new FastAccessException(token);
 				}
 			else
-				__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
 		}
 
 		/// <summary>
 		/// Read side of the fast-access table. Its case numbers must stay in step with SetFastValue
 		/// and with the map in hjc, or a token reads a different member than it writes.
 		/// </summary>
-		object IFastAccess.GetFastValue(int token, int level)
+		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+
+		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
 		{
 			if (level == 0)
 				switch (token)
@@ -485,7 +489,7 @@ namespace Game.Components.Gameplay
 						throw new FastAccessException(token);
 				}
 			else
-				return __n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 		}
 
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;

@@ -1,0 +1,178 @@
+/* Stand-in for the native engine (libnativeengine): the native side of the animators
+ * (015_IxtarexEngine/src/BaseAnimatorComponent.cs, AnimationBinderComponent.cs), which the menu rooms'
+ * camera animation reaches. An animator is a fresh zeroed handle that keeps its uid, time, time scale,
+ * loop and current clip where their getters read them back. The stand-in loads no animation file, so
+ * an animator has no clip: none is found by name, and clip lengths read zero. */
+#include "stub.h"
+
+typedef void (*AnimatorCallback)(void);
+
+STUB_EXPORT void *BaseAnimatorComponent_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void BaseAnimatorComponent_Destruct(void *self)
+{
+    stub_free(self);
+}
+
+STUB_PROPERTY(int32_t, BaseAnimatorComponent, Uid)
+
+/* The engine calls these back when an animator's uid is released or an animation event fires; the
+ * stand-in plays no animation, so it keeps them and never calls them. */
+STUB_EXPORT void BaseAnimatorComponent_SetCallbacks(AnimatorCallback unregisterUid, AnimatorCallback dispatchEvent)
+{
+    stub_set(NULL, "BaseAnimatorComponent.UnregisterUid", &unregisterUid, sizeof unregisterUid);
+    stub_set(NULL, "BaseAnimatorComponent.DispatchEvent", &dispatchEvent, sizeof dispatchEvent);
+}
+
+STUB_EXPORT void *AnimationBinderComponent_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_PROPERTY(float, AnimationBinderComponent, Time)
+STUB_PROPERTY(float, AnimationBinderComponent, TimeMS)
+STUB_PROPERTY(float, AnimationBinderComponent, TimeScale)
+
+STUB_EXPORT void AnimationBinderComponent_SetLoop_private(void *self, bool loop)
+{
+    stub_set(self, "AnimationBinderComponent.Loop", &loop, sizeof loop);
+}
+
+STUB_EXPORT bool AnimationBinderComponent_GetLoop_private(void *self)
+{
+    bool loop;
+    stub_get(self, "AnimationBinderComponent.Loop", &loop, sizeof loop);
+    return loop;
+}
+
+STUB_EXPORT void AnimationBinderComponent_SetCurrentClip_private(void *self, int32_t clip)
+{
+    stub_set(self, "AnimationBinderComponent.CurrentClip", &clip, sizeof clip);
+}
+
+STUB_EXPORT int32_t AnimationBinderComponent_GetCurrentClip_private(void *self)
+{
+    int32_t clip;
+    stub_get(self, "AnimationBinderComponent.CurrentClip", &clip, sizeof clip);
+    return clip;
+}
+
+STUB_EXPORT int32_t AnimationBinderComponent_GetClipCount(void *self)
+{
+    return 0;
+}
+
+STUB_EXPORT int32_t AnimationBinderComponent_GetClipIndex(void *self, const char *name)
+{
+    return -1;
+}
+
+STUB_EXPORT float AnimationBinderComponent_GetCurrentClipLength(void *self)
+{
+    return 0;
+}
+
+/* Activation binds the loaded animations to the scene nodes; there are none. */
+STUB_EXPORT void AnimationBinderComponent_Activate_private(void *self)
+{
+}
+
+STUB_EXPORT void AnimationBinderComponent_Deactivate_private(void *self)
+{
+}
+
+/* An embedded animator (the animator of an effect or a model) keeps the same settings; with no
+ * animation loaded it has no clip either. */
+STUB_EXPORT void *EmbeddedAnimatorComponent_Construct(void)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void EmbeddedAnimatorComponent_BindTo_private(void *self, void *gameObject, void *animatorSet)
+{
+}
+
+STUB_PROPERTY(float, EmbeddedAnimatorComponent, Time)
+STUB_PROPERTY(float, EmbeddedAnimatorComponent, TimeMS)
+STUB_PROPERTY(float, EmbeddedAnimatorComponent, TimeScale)
+STUB_PROPERTY(bool, EmbeddedAnimatorComponent, Loop)
+STUB_PROPERTY(int32_t, EmbeddedAnimatorComponent, InterpolationMode)
+
+STUB_EXPORT void EmbeddedAnimatorComponent_SetCurrentClip_private(void *self, int32_t clip)
+{
+    stub_set(self, "EmbeddedAnimatorComponent.CurrentClip", &clip, sizeof clip);
+}
+
+STUB_EXPORT int32_t EmbeddedAnimatorComponent_GetCurrentClip_private(void *self)
+{
+    int32_t clip;
+    stub_get(self, "EmbeddedAnimatorComponent.CurrentClip", &clip, sizeof clip);
+    return clip;
+}
+
+STUB_EXPORT int32_t EmbeddedAnimatorComponent_GetClipCount(void *self)
+{
+    return 0;
+}
+
+STUB_EXPORT int32_t EmbeddedAnimatorComponent_GetClipIndex(void *self, const char *name)
+{
+    return -1;
+}
+
+STUB_EXPORT const char *EmbeddedAnimatorComponent_GetClipName(void *self, int32_t idx)
+{
+    return NULL;
+}
+
+STUB_EXPORT float EmbeddedAnimatorComponent_GetCurrentClipLength(void *self)
+{
+    return 0;
+}
+
+STUB_EXPORT float EmbeddedAnimatorComponent_GetClipLength(void *self, int32_t clip)
+{
+    return 0;
+}
+
+STUB_EXPORT void EmbeddedAnimatorComponent_Activate_private(void *self)
+{
+}
+
+STUB_EXPORT void EmbeddedAnimatorComponent_Deactivate_private(void *self)
+{
+}
+
+STUB_PROPERTY(float, EmbeddedAnimatorComponent, TransitionLength)
+
+/* With no clip there is nothing to advance or blend. */
+STUB_EXPORT void EmbeddedAnimatorComponent_FakeUpdate(void *self, float deltaTime)
+{
+}
+
+STUB_EXPORT void EmbeddedAnimatorComponent_UpdateBlending(void *self, float deltaTimeMs)
+{
+}
+
+STUB_EXPORT bool EmbeddedAnimatorComponent_HasAnimationTrackOfType(void *self, int32_t type)
+{
+    return false;
+}
+
+STUB_EXPORT float EmbeddedAnimatorComponent_GetClipStartTime(void *self, int32_t idx)
+{
+    return 0;
+}
+
+STUB_EXPORT float EmbeddedAnimatorComponent_GetClipEndTime(void *self, int32_t idx)
+{
+    return 0;
+}
+
+STUB_EXPORT float EmbeddedAnimatorComponent_GetTimeMSMin(void *self)
+{
+    return 0;
+}
