@@ -268,7 +268,10 @@ namespace Game.Components.Gameplay
 			}
 		}
 
+		// The table is reached through the protected accessors below, so a subclass's own table hands its
+		// base levels to this one, not to Component's.
 		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
 
 		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
 		{
@@ -402,8 +405,6 @@ namespace Game.Components.Gameplay
 		/// Read side of the fast-access table. Its case numbers must stay in step with SetFastValue
 		/// and with the map in hjc, or a token reads a different member than it writes.
 		/// </summary>
-		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
-
 		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
 		{
 			if (level == 0)
