@@ -193,7 +193,7 @@ namespace Tests
             // has loaded, and the base level's buildings stand on the map.
             Assert.True(progressionReady);
             Assert.Empty(missing);
-            Assert.Equal(new[] { "sawmill", "event_manager" }, buildings);
+            Assert.Equal(new[] { "sawmill", "racing_career", "event_manager" }, buildings);
             // Ended and destroyed, the game's components let go of what they held.
             Assert.Null(GameDllComponent.SafeLoader.Client);
             Assert.Null(GameDataComponent.SafeLoader.Client);

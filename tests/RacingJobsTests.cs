@@ -1,87 +1,127 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
-using EngineOnline;
-using EngineOnline.Engine;
-using Game.Components.CRM;
+using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.MiniGames.racing;
 using Game.Components.PlayerProfile;
 using Game.Data;
+using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine;
-using UserInterface;
-using Xunit;
-using Game.Utils;
 using Ixtarex.Engine.UI.Controls;
+using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface;
+using UserInterface.Widgets;
+using Xunit;
 using static Tests.GameSetUp;
 
 namespace Tests
 {
+    /// <summary>
+    /// Racing and the cars from the HUD (issue 17), each job in the booted game from the HUD's own handler:
+    /// a tap on the base level's building whose design row names the menu the HUD opens.
+    /// </summary>
     [Collection("GameApplication")]
     public class RacingJobsTests
     {
         [Fact]
-        public void Scratch()
+        public void TheCareerRunsARaceFromItsBuildingAndComesBackToItsMap() => BootedGame.Play(async game =>
         {
-            var logger = new Ixtarex.Logs.ConsoleLogger();
-            Ixtarex.Log.Settings.AddLogger(logger);
-            Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Error);
-            Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Warning);
-            Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Fatal);
-            try { OnGameThread(async () =>
-            { try {
-                using var server = NewServer();
-                var world = StartApplication(server, "p1", headless: false);
-                SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
-                T Add<T>(GameObject to) where T : Component => to.GetComponent<T>() ?? to.AddComponent<T>();
-                Add<OnlinePlatformComponent>(world.WorldComponents);
-                var profile = await OpenProfile(world, Add<AuthenticationComponent>(world.WorldComponents));
-                if (GameApplication.Instance.Settings.GetComponent<Game.Components.Settings.GreaseSettingsComponent>() == null)
-                {
-                    GameApplication.Instance.Settings.AddComponent("Game.Components.Util.GameDebugAppPreferenceComponent");
-                    GameApplication.Instance.Settings.AddComponent<Game.Components.Settings.GreaseSettingsComponent>();
-                    GameApplication.Instance.Settings.AddComponent<GameSettingsComponent>();
-                }
-                Add<LocalizationComponent>(world.WorldComponents);
-                Add<MessagingManager>(world.WorldComponents);
-                Add<Game.Online.GameClientComponent>(world.WorldComponents);
-                Add<GameTleDataComponent>(world.WorldComponents);
-                Add<Game.Components.Graphics._3D.OfflineStaticBatchingManager>(world.WorldComponents);
-                profile.AddComponent<InventoryComponent>();
-                profile.AddComponent<PlayerProfileComponent>();
-                var cars = profile.AddComponent<PlayerProgressionComponent>();
-                cars.__CarInfos = new Dictionary<string, PlayerProgressionComponent.CarInfo> { ["car_starter"] = new PlayerProgressionComponent.CarInfo { dataId = "car_starter", rank = 1 } };
-                var racing = profile.AddComponent<RacingProgression>();
-                SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
-                await Give(racing.Inventory, Token.KeyToken, 2);
-                var config = new RacingProgression.RacingConfig { chapterId = "Chapter_Series1", raceIndex = 0, carId = "car_starter", racingMode = RacingProgression.RacingMode.Faceoff };
-                Console.WriteLine("launch " + await racing.LaunchRaceAsync(config));
-                RootRace root = null;
-                for (int i = 0; i < 2000 && root?.MenuStack?.Top == null; i++)
-                {
-                    await Task.Delay(5); world.Update(0.02);
-                    root = world.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.OfType<RootRace>().FirstOrDefault();
-                }
-                Console.WriteLine("top " + root?.MenuStack?.Top + " level " + world.CurrentLevelPath + " swf " + world.LevelComponents?.GetComponent<SWFComponent>()?.RootClassName + " stage " + string.Join(",", world.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.Select(c => c.GetType().Name) ?? new string[0]));
-                object last = null;
-                for (int i = 0; i < 6000; i++)
-                {
-                    await Task.Delay(1); world.Update(0.02);
-                    var popup = root?.PopupManager?.CurrentPopup;
-                    var rm = world.EnumerateActiveComponents<RaceManager>().FirstOrDefault();
-                    string now = popup?.GetType().Name + " phase " + rm?.CurrentPhase + " level " + world.CurrentLevelPath;
-                    if (now != (string)last) { Console.WriteLine("at " + i + ": " + now); last = now; }
-                    if (popup is UserInterface.Popups.RaceTutorial.RaceSlidesPopup)
-                        popup.EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(b => b.Label?.Text == "menu.CONTINUE".LocString()).DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.END));
-                }
-                Console.WriteLine("state " + config.raceState + " finished " + world.EnumerateActiveComponents<RaceManager>().FirstOrDefault()?.RaceFinished);
-            } catch (Exception e) { Console.WriteLine("EXC " + e); throw; } }); }
-            finally
+            var inventory = game.World.GetInventoryProfile();
+            var (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
+            Assert.Equal(0, inventory.GetToken(Token.KeyToken));
+            Building(game, "racing_career").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map");
+            await game.Frames(0.3);
+            var races = game.Menus.Top.EnumerateAllChildren<ContainerControl>().Where(c => c.GetType().Name == "CareerRaceButtonV3").ToList();
+            Assert.Equal(2, races.Count);
+
+            // Without a key the race is refused: its details offer no car to race with.
+            Tap(races[0]);
+            var details = await Details(game);
+            Assert.DoesNotContain(details.EnumerateAllChildren<ContainerControl>(), c => c.Name == "SelectCarButton" && Shown(c));
+            details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
+
+            // With one, the first race's car is chosen and the race starts.
+            await Give(inventory, Token.KeyToken, 1);
+            Tap(races[0]);
+            details = await Details(game);
+            var select = (UserInterface.Popups.IAPBundlePopup.Component.IAPButton)details.EnumerateAllChildren<ContainerControl>().First(c => c.Name == "SelectCarButton" && Shown(c));
+            select.Button.InvokeClick();
+            await game.Frames(0.5);
+            game.Root.LayerPopUps.EnumerateAllChildren<FancyButton>().First(b => b.Name == "_startRaceBtn" && Shown(b)).InvokeClick();
+            var back = await RunRace(game);
+
+            // Back in the city the HUD shows the race's result on the career map: the key is spent, the
+            // first race won its trophies and paid its coins and experience.
+            Assert.Equal("RaceCareerChapterMenu", back.MenuStack.Top.GetType().Name);
+            Assert.Equal(0, inventory.GetToken(Token.KeyToken));
+            Assert.True(inventory.GetToken(Token.SCToken) > coins && inventory.GetToken(Token.PrimaryXPToken) > xp);
+            var chapter = RaceChapters.Table.Single(c => c.Id == "Chapter_Series1");
+            Assert.True(RacingProgression.SafeLoader.Client.GetRaceProgression(chapter).GetRaceProgress(0).HasBronze);
+            await game.Frames(1);
+        });
+
+        private static BuildingComponent Building(BootedGame game, string id)
+            => game.World.Root.FindComponents<BuildingComponent>(GameExt.FindDirection.Leaf).Single(b => b.BuildingID == id);
+
+        private static async Task<Menu> Details(BootedGame game)
+        {
+            await game.Until(() => game.Menus.Top?.GetType().Name == "CareerRaceDetailsMenu", 10, "the race's details");
+            await game.Frames(0.5);
+            return game.Menus.Top;
+        }
+
+        /// <summary>
+        /// Runs the race the game is loading as its player would: through its tutorial slide, with the
+        /// auto driver at triple speed, to its end popup's continue button; returns the base level's root
+        /// once the HUD has shown the race's result over it.
+        /// </summary>
+        private static async Task<RootAction> RunRace(BootedGame game)
+        {
+            bool raced = false, started = false;
+            for (var deadline = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < deadline; await game.Frames(0.02))
             {
-                Ixtarex.Log.Settings.RemoveLogger(logger);
+                var root = game.World.LevelComponents?.GetComponent<SWFComponent>()?.Stage?.Children.OfType<UserInterface.Managers.RootManager>().FirstOrDefault();
+                var race = game.World.EnumerateActiveComponents<RaceManager>().FirstOrDefault();
+                raced |= race != null;
+                if (raced && root is RootAction city && city.MenuStack?.Top != null && city.MenuStack.Top.GetType().Name != "HUD")
+                    return city;
+                var popup = root?.PopupManager?.CurrentPopup;
+                if (popup?.GetType().Name == "RaceSlidesPopup")
+                    popup.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.CONTINUE".LocString()).InvokeClick();
+                if (popup?.GetType().Name == "EndRacePopup")
+                    popup.EnumerateAllChildren<FancyButton>().FirstOrDefault(b => b.Label?.Text == "menu.CONTINUE".LocString().ToLocalUpper() && Shown(b))?.InvokeClick();
+                if (race?.CurrentPhase == RaceManager.RacingPhase.RacingTapToStart && !started)
+                {
+                    // The auto driver's toggle first, then triple speed.
+                    var toggles = root.LayerPopUps.EnumerateAllChildren<Toggle>().Where(Shown).ToList();
+                    if (toggles.Count > 1)
+                    {
+                        Tap(toggles[1]);
+                        Tap(toggles[0]);
+                        started = true;
+                    }
+                }
             }
+            throw new TimeoutException("the race did not come back to the city");
+        }
+
+        private static void Tap(InteractiveObject o)
+        {
+            var touch = new TouchEventArgs(TouchEventArgs.TouchType.END);
+            o.DispatchBeginTouch(touch);
+            o.DispatchTouchEnd(touch);
+            o.DispatchTouchTap(touch);
+        }
+
+        private static bool Shown(DisplayObject o)
+        {
+            for (; o != null; o = o.Parent)
+                if (!o.Visible)
+                    return false;
+            return true;
         }
     }
 }

@@ -32,7 +32,8 @@ namespace Ixtarex.Templates
 		HandleExceptions = 256,
 		/// <summary>Children of the instance that the template does not declare are kept (otherwise removed).</summary>
 		DisableClear = 512,
-		Default = All,
+		/// <summary>A level's load: the root takes the level's template, and its loader then goes on from that template's base.</summary>
+		Default = All | Inherit,
 		DefaultIgnoreExtended = Default | IgnoreExtended,
 		DefaultHandleExceptions = Default | HandleExceptions,
 	}
@@ -117,13 +118,18 @@ namespace Ixtarex.Templates
 		}
 
 		/// <summary>
-		/// The whole instance as a template, with references inside it written relative to it.
+		/// The whole instance as a template, with references inside it written relative to it. It is based on
+		/// the instance's own template, if it has one: what the instance leaves out of its templates comes back
+		/// from that template when the result is loaded.
 		/// </summary>
 		public static TObject CreateTemplateFromRoot(this ITemplatable root, TemplateContext context = null)
 		{
 			context = context ?? new TemplateContext();
 			context["TemplateRoot"] = root;
-			return (TObject)TemplateActivator.CreateTemplate(root, context);
+			var result = (TObject)TemplateActivator.CreateTemplate(root, context);
+			if (result != null && root.Template != null)
+				result.DeclaredBase = root.Template;
+			return result;
 		}
 
 		/// <summary>

@@ -70,7 +70,8 @@ namespace Portal.Common {
 
     /// <summary>Field number for the "market_operations" field.</summary>
     public const int MarketOperationsFieldNumber = 3;
-    private global::Portal.Common.ProcessMarketRequest marketOperations_;
+    // A local profile starts with an empty market request, which the market fills before a save.
+    private global::Portal.Common.ProcessMarketRequest marketOperations_ = new global::Portal.Common.ProcessMarketRequest();
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     public global::Portal.Common.ProcessMarketRequest MarketOperations {
       get { return marketOperations_; }

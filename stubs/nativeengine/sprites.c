@@ -67,3 +67,9 @@ STUB_EXPORT int32_t Texture_GetWrapMode_private(void *texture)
     stub_get(texture, "Texture.WrapMode", &packed, sizeof packed);
     return packed;
 }
+
+/* The stand-in makes 2D textures only (Texture_CreateGlitchTexture_private): glitch.video's ETT_2D. */
+STUB_EXPORT int32_t Texture_GetTextureType_private(void *texture)
+{
+    return 0;
+}

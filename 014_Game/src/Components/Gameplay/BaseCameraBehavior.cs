@@ -37,6 +37,8 @@ namespace Game.Components.Gameplay
 	[Component("Camera/", true), Scriptable, KeepInHeadlessMode(false)]
 	public class BaseCameraBehavior : GameInputComponent, IFastAccess
 	{
+		// The HUD's handler on it is no part of the level: a saved level keeps none.
+		[Ixtarex.Templates.TemplateIgnore]
 		public OnChangedHandler OnFocusChanged;
 
 		[Scriptable]
