@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Game.Data.Extensions;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Ixtarex.Engine.UI.Flash.Display;
+using Game.Components.Gameplay.Buildings;
+using Game.Components.Gameplay.Buildings.Generic;
+using Game.Components.Gameplay.Buildings.Productions.Generic;
+using Game.Components.Gameplay.Utils;
+using Game.Components.PlayerProfile;
+using Ixtarex.Engine;
+using UserInterface.Components.Info;
+using UserInterface.Controls;
+using UserInterface.Menus.Buildings;
+using UserInterface.Widgets;
+using UserInterface.Menus.GroundPainting;
+using UserInterface.Menus.ProductionCoodinator;
+using UserInterface.Menus.Shop;
+using UserInterface.Widgets.FlatGrey;
+using Game.Data;
+using Game.Components.PlayerProfile;
+using UserInterface.Utilities;
+using Xunit;
+using static Tests.GameSetUp;
+
+namespace Tests
+{
+    /// <summary>
+    /// The city's build and production jobs as a player does them, in the booted game from the HUD's own
+    /// handlers: the build shop, placing a building, its progress and upgrade, ground painting,
+    /// productions, the production coordinator, the level-up and the storage.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class CityBuildJobsTests
+    {
+        private static void Tap(InteractiveObject button) =>
+            button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+
+        private static T Child<T>(DisplayObject root, string name) where T : DisplayObject =>
+            ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
+
+        [Fact]
+        public void TheBuildShopListsItsTabsAndPlacesABuilding() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
+            var shop = await game.Top<ShopMenu>();
+            var tabs = Field<List<ShopTabButton>>(shop, "_tabsButtonList");
+            Assert.Equal(new[] { "production_units", "assembly_units", "storage_units" }, tabs.Select(t => t.Data.FriendlyMenuType));
+            // The production units: the sawmill already stands on the map, and one is all there may be,
+            // so its card takes no purchase; the woodcutter is for sale.
+            var cards = shop.EnumerateAllChildren<ShopBigItem>().Where(i => i.Visible && i.DataReport.building != null).ToList();
+            Assert.Equal(new[] { "sawmill", "woodcutter" }, cards.Select(i => i.DataReport.building.Id));
+            Assert.Equal(ShopUtils.ShopItemReport.State.MaxReached, cards[0].DataReport.state);
+            Tap(cards[0]);
+            await game.Frames(0.2);
+            Assert.Same(shop, game.Menus.Top);
+            // The storages' tab lists the two storages.
+            Tap(tabs[2]);
+            await game.Frames(0.2);
+            Assert.Equal(new[] { "storage_rawmaterial_storage", "storage_products_storage" },
+                shop.EnumerateAllChildren<ShopBigItem>().Where(i => i.Visible && i.DataReport.building != null).Select(i => i.DataReport.building.Id));
+            // The woodcutter's card places it on the map, and the edit bar confirms it and pays for it.
+            Tap(tabs[0]);
+            await game.Frames(0.2);
+            var woodcutter = shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter");
+            Assert.Equal(ShopUtils.ShopItemReport.State.CanBuy, woodcutter.DataReport.state);
+            Tap(woodcutter);
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            var edit = game.Menus.Top;
+            var preview = game.World.GetLayoutManagement().SelectedObject;
+            var free = preview.WorldPosition;
+            // Dragged onto the sawmill, the woodcutter cannot be confirmed there.
+            preview.WorldPosition = Building(game, "sawmill").GameObject.WorldPosition;
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Frames(0.2);
+            Assert.Same(edit, game.Menus.Top);
+            Assert.Equal(500, inventory.GetToken("sc"));
+            // Back on its free spot it is confirmed, paid for and stands on the map.
+            preview.WorldPosition = free;
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
+            Assert.Equal(400, inventory.GetToken("sc"));
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            await Landed(game);
+        });
+
+        private static BuildingComponent Building(BootedGame game, string id) =>
+            game.World.GetMap().GetBuildings().First(b => b.Data.Id == id);
+
+        /// <summary>The recipes on the selector's wheel.</summary>
+        private static IEnumerable<InteractiveObject> Recipes(DisplayObject selector) =>
+            ((DisplayObjectContainer)selector).EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == "Recipe");
+
+        /// <summary>The recipe of the given token on the selector's wheel.</summary>
+        private static InteractiveObject Recipe(DisplayObject selector, string token) =>
+            Recipes(selector).First(c => ((InteractableComponent.IAction)c.GetType().GetProperty("data").GetValue(c)).Id == token);
+
+        /// <summary>A control a screen keeps to itself (a field or property), as a finger finds it on the screen.</summary>
+        private static T Field<T>(object screen, string name) where T : class
+        {
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+            for (var type = screen.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, flags);
+                if (field != null)
+                    return (T)field.GetValue(screen);
+                var property = type.GetProperty(name, flags);
+                if (property != null)
+                    return (T)property.GetValue(screen);
+            }
+            throw new MissingMemberException(screen.GetType().Name, name);
+        }
+
+        /// <summary>A finger dragging the item to the given global position and lifting there.</summary>
+        private static void Drag(InteractiveObject item, Vector2 to)
+        {
+            var stage = item.Stage;
+            Vector2 from = stage.GlobalToLocal(item.LocalToGlobal(new Vector2(item.Width / 2, item.Height / 2)));
+            Vector2 end = stage.GlobalToLocal(to);
+            item.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: from));
+            // A finger moves by steps: the first takes the item up, the next carry it.
+            for (int step = 1; step <= 4; step++)
+                item.DispatchTouchMove(new TouchEventArgs(TouchEventArgs.TouchType.MOVE, primaryTouch: true, stagePos: from + (end - from) * (step / 4f)));
+            item.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: end));
+        }
+
+        /// <summary>The middle of the selector's recipe wheel, where a recipe is dropped to start it.</summary>
+        private static Vector2 Wheel(DisplayObject selector)
+        {
+            var wheel = ((DisplayObjectContainer)selector).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.Control>().First(c => c.GetType().Name == "RecipeWheel");
+            return wheel.LocalToGlobal(new Vector2(wheel.AnchorBounds.Width / 2, wheel.AnchorBounds.Height / 2));
+        }
+
+        [Fact]
+        public void ProductionsStartWithTheMissingGoodsBoughtAndAreCollected() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            var sawmill = (ProductionComponent)Building(game, "sawmill");
+            sawmill.Interact();
+            var selector = await game.Top<RecipeSelector>();
+            Assert.Equal(3, Recipes(selector).Count());
+            int hc = inventory.GetToken("hc");
+            // Sawdust is made of wood, which a new player has none of: each start shows the missing
+            // resources popup, whose pay button buys the wood with hard currency and starts the sawdust.
+            for (int started = 1; started <= 2; started++)
+            {
+                Drag(Recipe(selector, "sawdust"), Wheel(selector));
+                await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", what: "the missing resources popup");
+                await game.Frames(0.5);
+                Tap(Field<InteractiveObject>(game.Root.PopupManager.CurrentOverlayPopup, "_confirmButton"));
+                await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
+                await game.Until(() => sawmill.WorkQueueCount + sawmill.PickupQueue.Count() == started, what: "sawdust " + started + " started");
+            }
+            Assert.Equal(hc - 2 * 10, inventory.GetToken("hc"));
+            Assert.Equal(0, inventory.GetToken("wood"));
+            // Each sawdust takes a second. A tap beside the wheel closes it, and a tap on the sawmill
+            // collects what it has made, two sawdust each, which fly to their storage.
+            Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the selector closed");
+            for (int collected = 1; collected <= 2; collected++)
+            {
+                await game.Until(() => sawmill.PickupQueue.Any(), what: "sawdust " + collected + " made");
+                sawmill.Interact();
+                await game.Until(() => inventory.GetToken("sawdust") == 2 * collected, what: "sawdust " + collected + " collected");
+            }
+            await Landed(game);
+        });
+
+        /// <summary>Waits for the goods the player won or spent to fly to the top bar or their storage.</summary>
+        private static Task Landed(BootedGame game) =>
+            game.Until(() => !game.Root.DepositWidthdrawDisplayer.Children.OfType<TokenDisplayerAnimated>().Any(), what: "the goods landed");
+
+        [Fact]
+        public void AStorageListsItsGoodsAndIsUpgradedOnceTheyAreThere() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            await Give(inventory, "wood".ToToken(), 5);
+            await Give(inventory, "plank".ToToken(), 3);
+            await Give(inventory, "sawdust".ToToken(), 4);
+            await Landed(game);
+            var storage = (StorageComponent)Building(game, "storage_products_storage");
+            storage.Interact();
+            var menu = await game.Top<MenuBase>();
+            Assert.Equal("InventoryMenu", menu.GetType().Name);
+            // The products storage holds the plank and the sawdust, not the wood.
+            Assert.Equal(new[] { ("plank", 3), ("sawdust", 4) }, storage.StoredTokens.Select(t => (t.Token.Id, t.Amount)));
+            Assert.Equal(50, storage.TokenCapacity);
+            // Its upgrade takes five planks: with three the upgrade panel shows what is missing and offers no confirm.
+            var upgrade = Child<FancyButton>(menu, "upgradeButton");
+            Tap(upgrade);
+            var panel = Field<DisplayObject>(menu, "_upgradeStoragePanel");
+            var confirm = Field<FancyButton>(panel, "confirmUpgradeButton");
+            await game.Until(() => panel.Visible, what: "the upgrade panel");
+            Assert.False(confirm.interactable);
+            Tap(Field<UserInterface.Widgets.FlatGrey.TopBarWindow>(panel, "window").closeButton);
+            await game.Until(() => !panel.Visible && upgrade.interactable, what: "the upgrade cancelled");
+            Assert.Equal(0, storage.StageIndex);
+            // With two more planks it goes through: the storage holds a hundred.
+            await Give(inventory, "plank".ToToken(), 2);
+            Tap(upgrade);
+            await game.Until(() => panel.Visible && confirm.interactable, what: "the upgrade's confirm");
+            Tap(confirm);
+            await game.Until(() => storage.TokenCapacity == 100, what: "the storage upgraded");
+            Assert.Equal(0, inventory.GetToken("plank"));
+            await Landed(game);
+        });
+
+        [Fact]
+        public void TheProductionCoordinatorListsWhatThePlayerCanMake() => BootedGame.Play(async game =>
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "prodButton"));
+            var menu = await game.Top<ProductionCoordinatorMenu>();
+            // Of the goods, a new player makes wood and sawdust; the plank waits for level 2.
+            var listed = Field<List<Token>>(menu, "_tokenListData").Select(t => t.Id).ToList();
+            Assert.Contains("wood", listed);
+            Assert.Contains("sawdust", listed);
+            Assert.DoesNotContain("plank", listed);
+            var tabs = Field<List<ShopTabButton>>(menu, "_tabButtonList");
+            Tap(tabs[1]);
+            Assert.True(tabs[1].Selected);
+            Tap(Field<TopBarWindow>(menu, "_footerWindow").closeButton);
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the coordinator closed");
+        });
+
+        [Fact]
+        public void ALevelUpShowsItsPopup() => BootedGame.Play(async game =>
+        {
+            var profile = game.World.GetPlayerProfile();
+            Assert.Equal(1, profile.Level);
+            // Short of level 2's threshold the player stays at level 1, with no popup; past it, short of
+            // level 3's, the player reaches level 2.
+            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 50);
+            await game.Frames(0.5);
+            Assert.Equal(1, profile.Level);
+            Assert.Null(game.Root.PopupManager.CurrentPopup);
+            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 100);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
+            Assert.Equal(2, profile.Level);
+            var popup = game.Root.PopupManager.CurrentPopup;
+            await game.Frames(1);
+            Tap(Field<InteractiveObject>(Field<object>(popup, "_levelUpUnlockBox"), "ContinueButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            await Landed(game);
+        });
+
+
+        [Fact]
+        public void GroundPaintingPicksTheGroundsAndRoadsToPaint() => BootedGame.Play(async game =>
+        {
+            var layout = game.World.GetLayoutManagement();
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "editButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "GroundPaintingMenu", what: "the ground painting menu");
+            var menu = game.Menus.Top;
+            // The grounds, the roads and the tracks.
+            var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
+            Assert.Equal(3, layers.Count);
+            // The grounds: grass is picked first, sand when its button is tapped, and the painting is confirmed.
+            Tap(layers[0]);
+            var tiles = Field<object>(menu, "_tiles");
+            var buttons = Field<List<PaintButton>>(tiles, "_buttons");
+            Assert.Equal(2, buttons.Count);
+            Assert.Equal("ground_grass", layout.SelectedPaint.ID);
+            Tap(buttons[1]);
+            Assert.Equal("ground_sand", layout.SelectedPaint.ID);
+            Tap(Field<InteractiveObject>(tiles, "_okButton"));
+            Assert.Null(layout.SelectedPaint);
+            // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
+            Tap(layers[1]);
+            Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
+            Tap(Field<InteractiveObject>(tiles, "_container"));
+            Assert.Null(layout.SelectedPaint);
+            Assert.Equal(1, layout.RemoveLayerId);
+            Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
+            Assert.Equal(-1, layout.RemoveLayerId);
+        });
+    }
+}
