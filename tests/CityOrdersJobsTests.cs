@@ -287,20 +287,20 @@ namespace Tests
             var buy = Child<InteractiveObject>(menu, "_buyButton");
             DisplayObject window = buy;
             while (window.GetType().Name != "BlueprintBuyWindow") window = window.Parent;
-            // The starter car's blueprints are no use (it has no rank to go): its offer opens nothing.
-            Tap(offers.First(o => o.Data.Token.ID == "bp_car_starter"));
+            // The third slot is locked until its level: its tap opens nothing.
+            Tap(offers[2]);
             Assert.False(window.Visible);
-            // The tuner's, bought twice with the blueprint currency the orders pay.
-            var tuner = offers.First(o => o.Data.Token.ID == "bp_car_tuner");
+            // The starter car's blueprints (its next rank) and the tuner's (its unlock), bought with the blueprint currency the orders pay.
             Inventory(game).SimpleDeposit("bpc", 40, InventoryComponent.OperationContext.EReason.Order);
-            for (int bought = 1; bought <= 2; bought++)
+            foreach (var id in new[] { "bp_car_starter", "bp_car_tuner" })
             {
-                int stock = tuner.Data.Amount, dust = Inventory(game).GetToken("bpc");
-                Tap(tuner);
+                var offer = offers.First(o => o.Data.Token.ID == id);
+                int stock = offer.Data.Amount, dust = Inventory(game).GetToken("bpc");
+                Tap(offer);
                 Assert.True(window.Visible);
                 Tap(buy);
-                await game.Until(() => Inventory(game).GetToken("bp_car_tuner") == bought, 5, "the blueprint bought");
-                Assert.Equal((stock - 1, dust - 10), (tuner.Data.Amount, Inventory(game).GetToken("bpc")));
+                await game.Until(() => Inventory(game).GetToken(id) == 1, 5, "the blueprint bought");
+                Assert.Equal((stock - 1, dust - 10), (offer.Data.Amount, Inventory(game).GetToken("bpc")));
                 await game.Frames(0.5);
             }
         });
@@ -392,6 +392,14 @@ namespace Tests
                 var offer = Slot(stall).offer;
                 Assert.Equal(("sawdust", owned - offer.Quantity, false), (offer.TokenId, Inventory(game).GetToken("sawdust"), offer.Sold));
             }
+            // Closed, the market sends its stalls' operations to the portal with a save; confirmed there, they leave
+            // its queue, and the market read again from the player's shared profile holds both offers.
+            var market = Profile(game).GetComponent<Game.Components.Market.MarketComponent>();
+            Tap((InteractiveObject)menu.GetType().GetField("closeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
+            await Top(game, "HUD");
+            await game.Until(() => market.OperationQueue.Count == 0, 10, "the operations confirmed");
+            await Profile(game).SharedProfileSection.ReloadSharedProfileSection(game.World.CancellationToken);
+            Assert.Equal(new[] { "sawdust", "sawdust" }, new[] { "0", "1" }.Select(slot => market.Market[slot]?["tokenId"]?.ToString()));
         });
 
         [Fact]

@@ -681,6 +681,26 @@ namespace Stubs
 		}
 
 		/// <summary>
+		/// The player's market the game portal keeps in the player's shared storage profile (_shared.market),
+		/// changed under the server's lock (made empty the first time); nothing when the account is unknown.
+		/// </summary>
+		internal void PortalChangeMarket(string fedCredential, Action<JObject> change)
+		{
+			lock (sync)
+			{
+				var account = FindAccount(fedCredential);
+				if (account == null)
+					return;
+				if (!(account.Profile["_shared"] is JObject shared))
+					account.Profile["_shared"] = shared = new JObject();
+				if (!(shared["market"] is JObject market))
+					shared["market"] = market = new JObject();
+				change(market);
+				account.ProfileCreated = true;
+			}
+		}
+
+		/// <summary>
 		/// The portal's clan calls, made on the player's behalf (the player known by the access token
 		/// the portal was given): a new clan owned by the player, a clan's name, description,
 		/// openness and fields changed by one of its owners, and one field read or written with its

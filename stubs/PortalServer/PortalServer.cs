@@ -6,7 +6,8 @@
 // (its fed id credential). A new player's profile is made on its first GetProfile: the account's game
 // section is an empty template and its level a template over the tycoon base level
 // (Scenes/templates/actionphase_tycoon.level); a SetProfile whose etag matches the kept one is kept
-// with a new etag, one that does not match is refused (EtagMismatch); VisitProfile answers the kept
+// with a new etag, one that does not match is refused (EtagMismatch), and the market operations a kept
+// one carries are applied to the player's market (below); VisitProfile answers the kept
 // profile of the account asked for (Invalid when there is none). With the online platform's
 // stand-in given, each profile made or kept also puts the player's matchers (MatcherSection, from
 // the profile's game section) in its storage profile (_matchers), where other players read them. And the Clans service (Portal.Common.Clans.*), which works on the online
@@ -31,7 +32,7 @@ using Portal.Common.Matcher;
 
 namespace Stubs
 {
-	public sealed class PortalServer : IDisposable
+	public sealed class PortalServer : IDisposable, Portal.Common.SharedProfile.IMarketOperationValidator
 	{
 		private const string Service = "Portal.Common.Profile.";
 		private const string ClansService = "Portal.Common.Clans.";
@@ -40,6 +41,10 @@ namespace Stubs
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Dictionary<string, OnlineProfile> profiles = new Dictionary<string, OnlineProfile>();
 		private readonly OnlinePlatformServer platform;
+		private readonly Dictionary<string, JObject> markets = new Dictionary<string, JObject>();
+
+		/// <summary>How long an offer put on sale advertised stays in the newspaper (the game's MarketConfig AdvertiseDuration).</summary>
+		public TimeSpan AdvertiseDuration { get; set; } = TimeSpan.FromDays(1);
 		private int etags;
 
 		public string Endpoint { get; }
@@ -193,10 +198,61 @@ namespace Stubs
 					KeepMatchers(player, profile);
 					response.Result = SetProfileResult.Valid;
 					response.Etag = profile.Etag;
+					response.MarketResponse = ProcessMarket(player, request.LocalProfile.MarketOperations);
 				}
 				return response;
 			}
 		}
+
+		/// <summary>
+		/// The market operations sent with a kept save, applied in their order to the player's market by the
+		/// game's own MarketOperations (those of an id already applied skipped, as each save sends the
+		/// operations not yet confirmed again): the market is the player's shared storage profile's with the
+		/// online platform's stand-in given, else one kept here. The market keeps the last id applied
+		/// (last_operation_id), which the answer gives back; an operation the market refuses is counted as
+		/// applied and its result answered.
+		/// </summary>
+		private ProcessMarketResponse ProcessMarket(string player, ProcessMarketRequest request)
+		{
+			var response = new ProcessMarketResponse();
+			var operations = new Portal.Common.SharedProfile.MarketOperations(this, AdvertiseDuration);
+			void Apply(JObject market)
+			{
+				int last = market[Portal.Common.SharedProfile.MarketOperations.LastOperationIdKey]?.Value<int>() ?? 0;
+				foreach (var operation in request?.Operations ?? new Google.Protobuf.Collections.RepeatedField<MarketOperation>())
+				{
+					if (operation.Id <= last)
+						continue;
+					try
+					{
+						bool done = operation.Type switch
+						{
+							MarketOperationType.AddOffer => operations.AddOffer(market, operation, out _),
+							MarketOperationType.AdvertiseOffer => operations.AdvertiseOffer(market, operation, out _),
+							MarketOperationType.RemoveOffer => operations.RemoveOffer(market, operation, out _),
+							MarketOperationType.CollectOffer => operations.CollectOffer(market, operation, out _),
+							_ => false,
+						};
+						if (!done)
+							response.Result = MarketResult.InvalidOperation;
+					}
+					catch (Portal.Common.SharedProfile.InvalidMarketOperationException e)
+					{
+						response.Result = e.Result;
+					}
+					last = operation.Id;
+				}
+				market[Portal.Common.SharedProfile.MarketOperations.LastOperationIdKey] = last;
+				response.LastOperationId = last;
+			}
+			if (platform != null)
+				platform.PortalChangeMarket(player, Apply);
+			else
+				Apply(markets.TryGetValue(player, out var kept) ? kept : markets[player] = new JObject());
+			return response;
+		}
+
+		bool Portal.Common.SharedProfile.IMarketOperationValidator.IsValid(MarketOperation operation) => true;
 
 		private void KeepMatchers(string player, OnlineProfile profile)
 		{
