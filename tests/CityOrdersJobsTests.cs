@@ -400,6 +400,17 @@ namespace Tests
             await game.Until(() => market.OperationQueue.Count == 0, 10, "the operations confirmed");
             await Profile(game).SharedProfileSection.ReloadSharedProfileSection(game.World.CancellationToken);
             Assert.Equal(new[] { "sawdust", "sawdust" }, new[] { "0", "1" }.Select(slot => market.Market[slot]?["tokenId"]?.ToString()));
+            // On sale long enough (the game's cheat ages the offers), one is bought by a computer player through the
+            // portal; collected from its stall, it pays its price.
+            market.CHEAT_NPCBuyOffer();
+            await game.Until(() => new[] { "0", "1" }.Any(slot => (bool?)market.Market[slot]?["sold"] == true), 10, "an offer sold");
+            int sold = new[] { 0, 1 }.First(slot => (bool)market.Market[slot.ToString()]["sold"]), price = (int)market.Market[sold.ToString()]["price"], coins = Inventory(game).GetToken("sc");
+            TapBuilding<BuildingComponent>(game, "market");
+            menu = await Top(game, "MarketMenu");
+            slots = ((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
+            Tap((InteractiveObject)slots.GetItemByDataIndex(sold));
+            await game.Until(() => Inventory(game).GetToken("sc") == coins + price, 5, "the sale collected");
+            Assert.Null(Slot(sold).offer);
         });
 
         [Fact]

@@ -8,7 +8,9 @@
 // (Scenes/templates/actionphase_tycoon.level); a SetProfile whose etag matches the kept one is kept
 // with a new etag, one that does not match is refused (EtagMismatch), and the market operations a kept
 // one carries are applied to the player's market (below); VisitProfile answers the kept
-// profile of the account asked for (Invalid when there is none). With the online platform's
+// profile of the account asked for (Invalid when there is none). The Market service's BuyOffer
+// (Portal.Common.Market.BuyOffer) marks an offer sold, to a computer player on the player's own market
+// or to the player on another's. With the online platform's
 // stand-in given, each profile made or kept also puts the player's matchers (MatcherSection, from
 // the profile's game section) in its storage profile (_matchers), where other players read them. And the Clans service (Portal.Common.Clans.*), which works on the online
 // platform's clans as the real portal does: a clan created for the player, a clan's name,
@@ -36,6 +38,7 @@ namespace Stubs
 	{
 		private const string Service = "Portal.Common.Profile.";
 		private const string ClansService = "Portal.Common.Clans.";
+		private const string MarketService = "Portal.Common.Market.";
 
 		private readonly object sync = new object();
 		private readonly HttpListener listener = new HttpListener();
@@ -111,6 +114,9 @@ namespace Stubs
 						break;
 					case Service + "VisitProfile":
 						response.Payload = VisitProfile(VisitProfileRequest.Parser.ParseFrom(request.Payload)).ToByteString();
+						break;
+					case MarketService + "BuyOffer":
+						response.Payload = BuyOffer(player, ProcessMarketRequest.Parser.ParseFrom(request.Payload)).ToByteString();
 						break;
 					case ClansService + "CreateClan" when platform != null:
 						var create = CreateClanRequest.Parser.ParseFrom(request.Payload);
@@ -245,11 +251,43 @@ namespace Stubs
 				market[Portal.Common.SharedProfile.MarketOperations.LastOperationIdKey] = last;
 				response.LastOperationId = last;
 			}
-			if (platform != null)
-				platform.PortalChangeMarket(player, Apply);
-			else
-				Apply(markets.TryGetValue(player, out var kept) ? kept : markets[player] = new JObject());
+			ChangeMarket(player, Apply);
 			return response;
+		}
+
+		/// <summary>
+		/// A buy of one offer (the request's buy operation) on a market: a computer player's (NpcBuy) on the
+		/// player's own market, else the player's on the market of the account the request names; the offer
+		/// is marked sold to its buyer there by the game's MarketOperations. Answered Ok, AlreadySold for an
+		/// offer sold before, else InvalidOperation (no such offer).
+		/// </summary>
+		private ProcessMarketResponse BuyOffer(string player, ProcessMarketRequest request)
+		{
+			var response = new ProcessMarketResponse { Result = MarketResult.InvalidOperation };
+			var operation = System.Linq.Enumerable.FirstOrDefault(request.Operations, o => o.Type == MarketOperationType.BuyOffer);
+			if (operation == null)
+				return response;
+			bool npc = operation.BuyOffer?.NpcBuy == true;
+			var buyer = new PlayerInfo { Credential = npc ? "none:AI_FRIEND" : player, Avatar = "" };
+			var operations = new Portal.Common.SharedProfile.MarketOperations(this, AdvertiseDuration);
+			ChangeMarket(npc ? player : request.Credential, market =>
+			{
+				if (market[$"{operation.SlotIndex}"]?["sold"]?.Value<bool>() == true)
+					response.Result = MarketResult.AlreadySold;
+				else if (operations.BuyOffer(market, operation, buyer, out _))
+					response.Result = MarketResult.Ok;
+			});
+			return response;
+		}
+
+		/// <summary>The account's market changed: the shared storage profile's on the online platform's stand-in, else one kept here.</summary>
+		private void ChangeMarket(string account, Action<JObject> change)
+		{
+			if (platform != null)
+				platform.PortalChangeMarket(account, change);
+			else
+				lock (sync)
+					change(markets.TryGetValue(account, out var kept) ? kept : markets[account] = new JObject());
 		}
 
 		bool Portal.Common.SharedProfile.IMarketOperationValidator.IsValid(MarketOperation operation) => true;
