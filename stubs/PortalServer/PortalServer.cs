@@ -47,7 +47,7 @@ namespace Stubs
 		private readonly Dictionary<string, JObject> markets = new Dictionary<string, JObject>();
 
 		/// <summary>How long an offer put on sale advertised stays in the newspaper (the game's MarketConfig AdvertiseDuration).</summary>
-		public TimeSpan AdvertiseDuration { get; set; } = TimeSpan.FromDays(1);
+		private static readonly TimeSpan AdvertiseDuration = TimeSpan.FromDays(1);
 		private int etags;
 
 		public string Endpoint { get; }
