@@ -99,6 +99,22 @@ namespace Tests
             return session;
         }
 
+        /// <summary>
+        /// Another player who has played: the portal keeps a base of theirs, saved as the player's own is.
+        /// </summary>
+        private static async Task HasPlayed(BootedGame game, Session other)
+        {
+            static Host Portal(BootedGame game, Session session) => new HostBuilder().AddService<Portal.Common.Profile.ProfileClient>()
+                .RegisterType<Transport>(_ => new HttpTransport(new Uri(game.Portal.Endpoint), new PortalToken { Session = session })).Build();
+            await game.World.GetPlayerProfile().SaveToPortalAsync(T);
+            using var mine = Portal(game, Social(game).Session);
+            var saved = (await mine.GetService<Portal.Common.Profile.ProfileClient>().GetProfileAsync(new GetProfileRequest(), T)).OnlineProfile;
+            using var theirs = Portal(game, other);
+            var client = theirs.GetService<Portal.Common.Profile.ProfileClient>();
+            var kept = (await client.GetProfileAsync(new GetProfileRequest(), T)).OnlineProfile;
+            await client.SetProfileAsync(new Portal.Common.SetProfileRequest { LocalProfile = new Portal.Common.LocalProfile { OnlineProfile = new Portal.Common.OnlineProfile { Data = saved.Data, Etag = kept.Etag } } }, T);
+        }
+
         [Fact]
         public void TheFriendsListTakesTwoPlayersRequests() => BootedGame.Play(async game =>
         {
@@ -138,6 +154,55 @@ namespace Tests
             var shownMenu = ((DisplayObjectContainer)game.Root).EnumerateAllChildren<DisplayObject>().Where(c => c.Stage != null).ToList();
             Assert.Contains(shownMenu, c => c.Name == "VisitButton");
             Assert.DoesNotContain(shownMenu, c => c.Name == "RemoveButton");
+        });
+
+        [Fact]
+        public void AFriendIsRemovedAndAnotherVisited() => BootedGame.Play(async game =>
+        {
+            var social = Social(game);
+            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
+            // Two players took the player's friend requests.
+            foreach (var other in others)
+            {
+                await social.Session.GetService<SocialService>().GetAddConnectionRequest(other.FedId, ct: T);
+                var request = (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single();
+                await other.GetService<SocialService>().MakeChoiceOnPendingRequest(SocialApi.RequestOperation.accept, request.Id, T);
+                await new Messaging(other).PostMessage(Me(game), "FriendRequestAccepted;" + (string)other.FedId, ct: T);
+            }
+            Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            var menu = await Top(game, "FriendsMenu");
+            await game.Until(() => social.Friends.validProfileFriends.Count() == 2, 20, "the two friends");
+            await game.Frames(0.5);
+            // A friend's card in the list on show (the hint tile a card was before keeps its friend).
+            bool Seen(DisplayObject d) => d == null || d.Visible && Seen(d.Parent);
+            DisplayObjectContainer Card(string name) => Shown(menu, "FriendView").FirstOrDefault(v => Seen(v) && !(bool)Get(v, "isHint") && Get(v, "friend") != null && ((PlayerInfo)Get(Get(v, "friend"), "info")).DisplayName == name);
+
+            Tap(Card("Alpha"));
+            await game.Frames(0.3);
+            Tap(Named<InteractiveObject>(game.Root, "RemoveButton"));
+            await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 5, "the question");
+            Tap(((DisplayObjectContainer)Get(Get(Shown(game.Root, "FriendPopup").Single(), "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
+            await game.Until(() => social.Friends.validProfileFriends.Count() == 1, 20, "the friend removed");
+            Assert.Empty(await others[0].GetService<SocialService>().ListConnections(ct: T));
+            await game.Until(() => Card("Alpha") == null, 5, "the friend's card gone");
+            await game.Frames(0.3);
+
+            await HasPlayed(game, others[1]);
+            Tap(Card("Bravo"));
+            await game.Frames(0.3);
+            Tap(Named<InteractiveObject>(game.Root, "VisitButton"));
+            // The friend's base loads with its own HUD, whose home button brings the player back.
+            var client = game.World.GetGlobalComponent<Game.Online.GameClientComponent>();
+            UserInterface.RootAction Root() => game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault();
+            UserInterface.RootAction visited = null;
+            await game.Until(() => client.IsPlayerLevelLoaded && client.VisitedPlayer && (visited = Root()) != null && visited != game.Root
+                && visited.MenuStack.Top?.GetType().Name == "HUD", 30, "the friend's base");
+            Assert.Equal((string)others[1].FedId, (string)client.CurrentPlayerFedId);
+            var home = Named<InteractiveObject>(visited, "btn_home");
+            Assert.True(home.Visible);
+            Tap(home);
+            await game.Until(() => client.IsPlayerLevelLoaded && !client.VisitedPlayer && Root() is var root && root != null && root != visited
+                && root.MenuStack.Top?.GetType().Name == "HUD", 30, "the player's own base");
         });
 
         [Fact]
