@@ -335,6 +335,44 @@ namespace Tests
         });
 
         [Fact]
+        public void TheClanLeaderKicksAMemberAndBefriendsAnother()
+        {
+            Session[] others = null;
+            // The player's clan took two players' requests; the player comes back to the game.
+            BootedGame.Play(async game =>
+            {
+                var social = (await CreateClan(game, "Charlie Crew")).Social;
+                others = new[] { await Player(game, "bravo", "Bravo"), await Player(game, "delta", "Delta") };
+                foreach (var other in others)
+                    await other.GetService<ClanService>().JoinClan(T, social.PlayerClan.Id);
+                await game.Until(() => social.PlayerMemberInfo?.Data?.Rank != null, 20, "the player's rank");
+                foreach (var request in (await social.GetClanRequestsAsync()).Result)
+                    Assert.True(await social.AnswerClanRequestAsync(request, SocialApi.RequestOperation.accept));
+            }, async game =>
+            {
+                await Open(game, "race_crew");
+                var menu = await game.Top<ClansMenu>();
+                var social = menu.Social;
+                ClanHomeMemberItem[] Members() => menu.EnumerateAllChildren<ClanHomeMemberItem>().Where(i => i.Visible && i.Stage != null).ToArray();
+                ClanHomeMemberItem Member(string name) => Members().Single(i => i.PlayerName.HtmlText.Contains(name));
+                await game.Until(() => Members().Length == 3, 20, "the three members");
+                // The player's own row offers nothing; the others' a kick, a visit and a friend request.
+                Assert.False(Members().Single(i => i.PlayerTitle.Text == "menu.PRESIDENT").ActionsContainer.Visible);
+                Assert.All(new[] { "Bravo", "Delta" }, name => Assert.True(Member(name).ActionsContainer.Visible && Member(name).KickButton.Visible));
+
+                Tap(Member("Delta").KickButton);
+                await game.Until(() => Shown(game.Root, "FullWidthAdaptableConfirmWindow").Any(), 20, "the confirmation");
+                Tap((InteractiveObject)Get(Shown(game.Root, "FullWidthAdaptableConfirmWindow").Single(), "OkButton"));
+                await game.Until(() => Members().Length == 2, 20, "Delta kicked");
+                Assert.Null((await others[1].GetService<ClanService>().GetClan(T, social.PlayerClan.Id)).Me);
+
+                Tap(Member("Bravo").AddFriendButton);
+                await game.Until(() => social.Friends.sentRequests.Any(), 20, "the friend request");
+                Assert.Equal((string)Me(game), (await others[0].GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
+            });
+        }
+
+        [Fact]
         public void TheClanChatSendsAndShowsMessages() => BootedGame.Play(async game =>
         {
             var alpha = await Player(game, "alpha", "Alpha");
