@@ -296,6 +296,19 @@ namespace Tests
             return menu;
         }
 
+        /// <summary>
+        /// The player's clan read anew (on a request's message, on opening): a member's rank is back once
+        /// it is read, and an answer or a kick asks the player's rank. Steady for half a second.
+        /// </summary>
+        private static async Task ClanRead(BootedGame game, GameSocialComponent social)
+        {
+            for (int seen = 0; seen < 2; seen++)
+            {
+                await game.Until(() => social.PlayerClan?.Members.All(m => m.Data != null) == true, 20, "the clan read");
+                await game.Frames(0.5);
+            }
+        }
+
         [Fact]
         public void TheClanSidePanelAnswersJoinRequests() => BootedGame.Play(async game =>
         {
@@ -324,6 +337,7 @@ namespace Tests
             Tap(panel.TabRequestsButton);
             ClanSidePanelRequestItem[] Requests() => panel.EnumerateAllChildren<ClanSidePanelRequestItem>().Where(i => i.Visible && i.Stage != null).ToArray();
             await game.Until(() => Requests().Length == 2, 20, "the two requests");
+            await ClanRead(game, social);
             Assert.Equal(new[] { "Bravo", "Delta" }, Requests().Select(r => r.NameLabel.Text).OrderBy(n => n));
 
             Tap(Requests().Single(r => r.NameLabel.Text == "Bravo").AcceptButton);
@@ -345,9 +359,9 @@ namespace Tests
                 others = new[] { await Player(game, "bravo", "Bravo"), await Player(game, "delta", "Delta") };
                 foreach (var other in others)
                     await other.GetService<ClanService>().JoinClan(T, social.PlayerClan.Id);
-                await game.Until(() => social.PlayerMemberInfo?.Data?.Rank != null, 20, "the player's rank");
-                foreach (var request in (await social.GetClanRequestsAsync()).Result)
-                    Assert.True(await social.AnswerClanRequestAsync(request, SocialApi.RequestOperation.accept));
+                var clan = await social.Session.GetService<ClanService>().GetClan(T, social.PlayerClan.Id);
+                foreach (var request in await clan.GetPendingRequests(social.Session, T))
+                    await clan.AcceptPendingRequest(T, social.Session, request.Id);
             }, async game =>
             {
                 await Open(game, "race_crew");
@@ -356,6 +370,7 @@ namespace Tests
                 ClanHomeMemberItem[] Members() => menu.EnumerateAllChildren<ClanHomeMemberItem>().Where(i => i.Visible && i.Stage != null).ToArray();
                 ClanHomeMemberItem Member(string name) => Members().Single(i => i.PlayerName.HtmlText.Contains(name));
                 await game.Until(() => Members().Length == 3, 20, "the three members");
+                await ClanRead(game, social);
                 // The player's own row offers nothing; the others' a kick, a visit and a friend request.
                 Assert.False(Members().Single(i => i.PlayerTitle.Text == "menu.PRESIDENT").ActionsContainer.Visible);
                 Assert.All(new[] { "Bravo", "Delta" }, name => Assert.True(Member(name).ActionsContainer.Visible && Member(name).KickButton.Visible));
