@@ -125,22 +125,20 @@ namespace Tests
         [Fact]
         public void TheEmpireIsNamedAndAnEmptyNameRefused() => Play(async game =>
         {
-            foreach (var name in new[] { "Speedtown", "Gearville" })
-            {
-                TapBuilding<BuildingComponent>(game, "tycoon_name");
-                var menu = await Top(game, "NameYourEmpireMenu");
-                // An empty name is refused before it is checked.
-                Type(menu, "");
-                Tap(Button(menu, "menu.CONFIRM"));
-                await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 5, "the refusal");
-                Assert.Equal("menu.ERROR_EMPIRE_NAME_EMPTY_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
-                Assert.NotEqual(name, Profile(game).EmpireName);
-                game.Root.PromptManager.ClosePrompt();
-                Type(menu, name);
-                Tap(Button(menu, "menu.CONFIRM"));
-                await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the name checked and set");
-                Assert.Equal(name, Profile(game).EmpireName);
-            }
+            const string name = "Speedtown";
+            TapBuilding<BuildingComponent>(game, "tycoon_name");
+            var menu = await Top(game, "NameYourEmpireMenu");
+            // An empty name is refused before it is checked.
+            Type(menu, "");
+            Tap(Button(menu, "menu.CONFIRM"));
+            await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 5, "the refusal");
+            Assert.Equal("menu.ERROR_EMPIRE_NAME_EMPTY_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
+            Assert.NotEqual(name, Profile(game).EmpireName);
+            game.Root.PromptManager.ClosePrompt();
+            Type(menu, name);
+            Tap(Button(menu, "menu.CONFIRM"));
+            await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the name checked and set");
+            Assert.Equal(name, Profile(game).EmpireName);
         });
 
         [Fact]

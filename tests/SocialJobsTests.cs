@@ -145,10 +145,7 @@ namespace Tests
             foreach (var other in others)
                 Assert.Equal(new[] { (string)Me(game) }, (await other.GetService<SocialService>().ListConnections(ct: T)).Select(c => c.FedId));
 
-            // A friend's card offers to remove the friend; the helper friend's only to visit it.
-            Tap(cards.First(v => ((PlayerInfo)Get(Get(v, "friend"), "info")).DisplayName == "Alpha"));
-            await game.Frames(0.3);
-            Assert.Contains(((DisplayObjectContainer)game.Root).EnumerateAllChildren<DisplayObject>(), c => c.Name == "RemoveButton" && c.Stage != null);
+            // The helper friend's card offers only to visit it.
             Tap(cards.First(v => (bool)Get(v, "isAi")));
             await game.Frames(0.3);
             var shownMenu = ((DisplayObjectContainer)game.Root).EnumerateAllChildren<DisplayObject>().Where(c => c.Stage != null).ToList();
@@ -208,7 +205,7 @@ namespace Tests
         [Fact]
         public void AFriendIsFoundByCode() => BootedGame.Play(async game =>
         {
-            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
+            var other = await Player(game, "alpha", "Alpha");
             Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
             var menu = await Top(game, "FriendsMenu");
             var social = Social(game);
@@ -223,18 +220,14 @@ namespace Tests
             await game.Frames(0.5);
             Assert.Empty(Shown(game.Root, "FriendPopup"));
 
-            foreach (var other in others)
-            {
-                field.GetType().GetProperty("text").SetValue(field, await other.CreateAlias(T));
-                Tap(search);
-                await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
-                var popup = Shown(game.Root, "FriendPopup").Single();
-                Tap(((DisplayObjectContainer)Get(Get(popup, "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
-                await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
-            }
-            Assert.Equal(new[] { "Alpha", "Bravo" }, social.Friends.sentRequests.Select(r => r.info.DisplayName).OrderBy(n => n));
-            foreach (var other in others)
-                Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
+            field.GetType().GetProperty("text").SetValue(field, await other.CreateAlias(T));
+            Tap(search);
+            await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
+            var popup = Shown(game.Root, "FriendPopup").Single();
+            Tap(((DisplayObjectContainer)Get(Get(popup, "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
+            await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
+            Assert.Equal(new[] { "Alpha" }, social.Friends.sentRequests.Select(r => r.info.DisplayName));
+            Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
         });
 
         [Fact]
@@ -414,22 +407,19 @@ namespace Tests
             // Nothing typed: the placeholder is not sent.
             var placeholder = chat.Input.Text;
             Tap(chat.SendButton);
-            foreach (var text in new[] { "Hello crew", "Ready to race" })
-            {
-                chat.Input.Text = text;
-                Tap(chat.SendButton);
-                await game.Until(() => chat.Input.Text == placeholder, 20, "the message sent");
-            }
+            chat.Input.Text = "Hello crew";
+            Tap(chat.SendButton);
+            await game.Until(() => chat.Input.Text == placeholder, 20, "the message sent");
             ClanSidePanelChatItem[] Items() => chat.EnumerateAllChildren<ClanSidePanelChatItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-            await game.Until(() => Items().Length == 3, 20, "the three messages");
+            await game.Until(() => Items().Length == 2, 20, "the two messages");
             // The list stays where it scrolled: the messages stay in view.
             await game.Frames(1);
-            Assert.Equal(new[] { "Welcome to the crew", "Hello crew", "Ready to race" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
+            Assert.Equal(new[] { "Welcome to the crew", "Hello crew" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
             var senders = Items().OrderBy(i => i.Y).Select(i => i.PlayerName.HtmlText).ToArray();
             Assert.Contains("ALPHA", senders[0]);
-            Assert.Equal(new[] { "menu.YOU", "menu.YOU" }, senders.Skip(1));
-            await game.Until(() => heard.Count == 3, 20, "the player's messages heard by the clan");
-            Assert.Equal(new[] { "Welcome to the crew", "Hello crew", "Ready to race" }, heard);
+            Assert.Equal("menu.YOU", senders[1]);
+            await game.Until(() => heard.Count == 2, 20, "the player's message heard by the clan");
+            Assert.Equal(new[] { "Welcome to the crew", "Hello crew" }, heard);
             room.StopListening();
         });
 

@@ -31,17 +31,6 @@ namespace Stubs
 			public HashSet<Account> Members = new HashSet<Account>();
 		}
 
-		/// <summary>
-		/// Keeps a word as bad in a language ("all": every language), as the filter's admin does.
-		/// </summary>
-		public void AddBadWord(string language, string word)
-		{
-			lock (sync)
-			{
-				WordsOf(language).Add(word.ToLowerInvariant());
-			}
-		}
-
 		private HashSet<string> WordsOf(string language)
 		{
 			if (!badWords.TryGetValue(language, out var words))
