@@ -438,15 +438,14 @@ namespace Tests
             Assert.Equal(new[] { (1, 340, "Bravo"), (2, 200, "Me"), (3, 120, "Alpha") }, Rows().Select(r => (r.data.leaderboardRank, r.data.leaderboardScore, r.data.info.DisplayName)).OrderBy(r => r.leaderboardRank));
             Assert.True(Rows().Single(r => r.data.leaderboardRank == 2).data.isMe);
 
-            // Another player's row offers a visit; the player's own row offers nothing.
+            // The player's own row offers nothing; another player's row offers a visit.
             var contextual = (DisplayObjectContainer)Get(menu.EnumerateAllChildren<DisplayObject>().First(c => c.GetType().Name == "LeaderboardView" && c.Visible), "_contextualMenu");
-            Tap(Rows().Single(r => r.data.leaderboardRank == 3));
-            await game.Frames(0.3);
-            Assert.NotEmpty(contextual.Children);
-            contextual.RemoveAllChildren();
             Tap(Rows().Single(r => r.data.isMe));
             await game.Frames(0.3);
             Assert.Empty(contextual.Children);
+            Tap(Rows().Single(r => r.data.leaderboardRank == 3));
+            await game.Frames(0.3);
+            Assert.NotEmpty(contextual.Children);
         });
 
         [Fact]
