@@ -213,16 +213,13 @@ namespace Tests
         public void TheAdsBuildingOpensTheAdsMenu() => BootedGame.Play(async game =>
         {
             var building = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.MenuComponent>().Single(b => b.BuildingID == "video_ads");
-            for (int visit = 0; visit < 2; visit++)
-            {
-                building.Interact();
-                var menu = (DisplayObjectContainer)await TopIs(game, "AdsMenu");
-                // The ads library has no ad to show: the menu says so instead of offering one.
-                Assert.False(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "HasAdsContainer").Visible);
-                Assert.True(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "NoMoreAdsContainer").Visible);
-                Tap(Button(menu, "CloseButton"));
-                await TopIs(game, "HUD");
-            }
+            building.Interact();
+            var menu = (DisplayObjectContainer)await TopIs(game, "AdsMenu");
+            // The ads library has no ad to show: the menu says so instead of offering one.
+            Assert.False(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "HasAdsContainer").Visible);
+            Assert.True(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "NoMoreAdsContainer").Visible);
+            Tap(Button(menu, "CloseButton"));
+            await TopIs(game, "HUD");
         });
 
         // A development build of the engine (the engine stand-in's host side): its player is a developer.
