@@ -270,6 +270,8 @@ namespace Stubs
 				return Accounts(method, token.Account, path, parameters, out result);
 			if (path.Length >= 1 && path[0] == "groups")
 				return Groups(method, token.Account, path, parameters, out result);
+			if (path.Length >= 1 && path[0] == "events")
+				return Events(method, path, parameters, out result);
 			return 404;
 		}
 

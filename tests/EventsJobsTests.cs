@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Game.Components.CRM;
+using Game.Components.Gameplay.Buildings.Events;
+using Game.Components.Gameplay.MiniGames.Events;
+using Game.Components.Social;
+using Game.Social;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Ixtarex.Engine.UI.Flash.Display;
+using Newtonsoft.Json.Linq;
+using UserInterface.Menus.Social;
+using UserInterface.Menus.Social.Clans;
+using UserInterface.Widgets;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The special events and the clan competition from the HUD (issue 17), in the booted game: the event
+    /// the online platform schedules (the CRM configuration names the events the player takes part in),
+    /// shown in the calendar, its menu and its progressive rewards; the clan competition of the player's clan.
+    /// </summary>
+    [Collection("GameApplication")]
+    public class EventsJobsTests
+    {
+        private static void Tap(InteractiveObject target) =>
+            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+
+        private static void Interact(BootedGame game, string id) =>
+            game.World.GetMap().GetBuildings().First(b => b.BuildingID == id).Interact();
+
+        private static async Task<DisplayObjectContainer> Top(BootedGame game, string type, double seconds = 20)
+        {
+            await game.Until(() => game.Menus.Top?.GetType().Name == type, seconds, type + " on top, not " + game.Menus.Top?.GetType().Name);
+            return (DisplayObjectContainer)game.Menus.Top;
+        }
+
+        private static EventManagerComponent Manager => EventManagerComponent.SafeLoader.Client;
+
+        /// <summary>
+        /// The racing event of the CRM configuration, scheduled on the online platform from the start to the
+        /// end given (UTC), with its SEM template: the event's class and design row, its sponsor, and the
+        /// rewards of its milestones; the player's events are then fetched again, as on a level-up.
+        /// </summary>
+        private static async Task Schedule(BootedGame game, DateTime start, DateTime end)
+        {
+            JObject Param(JToken value) => new JObject { ["private"] = "true", ["value"] = value };
+            var template = new JObject
+            {
+                ["event_tuning"] = new JObject
+                {
+                    ["event_type"] = Param("Game.Data.SemEvents.RacingEvent"),
+                    ["param_EventId"] = Param("racing_event"),
+                    ["param_SponsorId"] = Param("Default"),
+                    ["param_milestone_rewards"] = Param(JArray.Parse(@"[
+                        { ""Score"": 100, ""reward"": [ { ""item"": ""sc"", ""quantity"": 500 } ] },
+                        { ""Score"": 300, ""reward"": [ { ""item"": ""hc"", ""quantity"": 5 } ] } ]")),
+                },
+            };
+            game.Server.ScheduleEvent("racing_event", "Racing event", start, end,
+                new JObject { ["_template"] = template.ToString(Newtonsoft.Json.Formatting.None), ["_priority"] = "1" });
+            await game.Until(() => GameTleComponent.SafeLoader.Client != null, 10, "the player's events");
+            await GameTleComponent.SafeLoader.Client.ForceRefresh();
+        }
+
+        [Fact]
+        public void TheCalendarShowsTheScheduledEvent() => BootedGame.Play(async game =>
+        {
+            // Nothing scheduled: the calendar asks to come back soon.
+            Interact(game, "event_calendar");
+            var calendar = await Top(game, "CalendarMenu");
+            await game.Frames(0.3);
+            Assert.DoesNotContain(calendar.EnumerateAllChildren<UserInterface.Menus.SpecialEvents.CalendarItem>(), i => i.Stage != null);
+            game.Menus.Pop();
+
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
+            Interact(game, "event_calendar");
+            calendar = await Top(game, "CalendarMenu");
+            await game.Until(() => calendar.EnumerateAllChildren<UserInterface.Menus.SpecialEvents.CalendarItem>().Any(i => i.Data?.Id == "racing_event"), 5, "the event listed");
+            var item = calendar.EnumerateAllChildren<UserInterface.Menus.SpecialEvents.CalendarItem>().Single(i => i.Data?.Id == "racing_event");
+            Assert.False(item.IsComingSoon);
+            Assert.True(item.current_event_container().Visible);
+            // After the event, a blank item for more events to come.
+            Assert.Contains(calendar.EnumerateAllChildren<UserInterface.Menus.SpecialEvents.CalendarItem>(), i => i.IsComingSoon);
+        });
+
+        [Fact]
+        public void TheEventMenuOpensFromTheHudWithItsProgressiveRewards() => BootedGame.Play(async game =>
+        {
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
+            // While the event runs, its hub building opens nothing (HUD.6.cs: only a pending or ended event's).
+            Interact(game, "event_hub");
+            await game.Frames(0.3);
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+
+            // The HUD's toggle of the event menu (the sequences' verb) opens it, a second toggle closes it.
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            var menu = await Top(game, "EventMenu");
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            await Top(game, "HUD");
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            menu = await Top(game, "EventMenu");
+            var ui = menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+            Assert.Same(Manager.ActiveEvent, ui.CurrentEvent);
+
+            // Its rewards: the milestones of the event's template, none reached yet.
+            ui.RewardsButton.Button.InvokeClick();
+            var rewards = await Top(game, "TLEProgressiveRewardsMenu");
+            await game.Frames(0.3);
+            var slots = rewards.EnumerateAllChildren<UserInterface.Menus.TLEProgressiveRewards.TLEProgRewardView>().Where(v => v.Stage != null).ToList();
+            Assert.Equal(new[] { 100, 300 }, slots.Select(v => v.MileStoneScore));
+            Assert.All(slots, v => Assert.Equal(0, v.Score));
+        });
+
+        private static async Task<ClansMenu> CreateClan(BootedGame game, string name)
+        {
+            Interact(game, "race_crew");
+            var menu = await game.Top<ClansMenu>();
+            Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());
+            var view = menu.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "CreateClanView");
+            var field = (TextFieldContainer)view.GetType().GetProperty("NameTextInput", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(view)
+                ?? (TextFieldContainer)view.GetType().GetField("NameTextInput", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(view);
+            field.InputTextfield.Text = name;
+            Tap(menu.EnumerateAllChildren<CreateClanDetails>().Single().ConfirmButton);
+            await game.Until(() => menu.Social.PlayerClan != null, 20, "the clan created");
+            return menu;
+        }
+
+        [Fact]
+        public void TheClanCompetitionOpensForThePlayersClan() => BootedGame.Play(async game =>
+        {
+            FancyButton Competition() => ((DisplayObjectContainer)game.Menus.Top).EnumerateAllChildren<FancyButton>().First(b => b.Name == "competitionButton");
+            // Without a clan, the competition is under maintenance.
+            Competition().InvokeClick();
+            await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 5, "the maintenance prompt");
+            Assert.Equal("menu.ERROR_UNDER_MAINTENANCE_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
+            game.Root.PromptManager.ClosePrompt();
+
+            // The player's clan takes part: the clan's competition is made, its board filled from the league's tasks.
+            await CreateClan(game, "Delta Drivers");
+            game.Menus.PopAllAbove(game.Menus.Top.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
+            await game.Until(() => ClanCompetitionComponent.SafeLoader.Client != null, 20, "the clan's competition");
+            var competition = ClanCompetitionComponent.SafeLoader.Client;
+            Assert.Equal(3, competition.Tasks.Count(t => t.Task != null));
+            Competition().InvokeClick();
+            await Top(game, "ClanCompetitionMenu");
+            Assert.Null(game.Root.PromptManager.CurrentPrompt);
+        });
+    }
+
+    internal static class CalendarItemExtensions
+    {
+        public static DisplayObjectContainer current_event_container(this UserInterface.Menus.SpecialEvents.CalendarItem item) =>
+            (DisplayObjectContainer)typeof(UserInterface.Menus.SpecialEvents.CalendarItem).GetField("current_event_container", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(item);
+    }
+}
