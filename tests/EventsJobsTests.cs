@@ -40,6 +40,19 @@ namespace Tests
 
         private static EventManagerComponent Manager => EventManagerComponent.SafeLoader.Client;
 
+        /// <summary>Plays the job in the booted game; what it leaves open above the HUD is closed before the game ends.</summary>
+        private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
+        {
+            try
+            {
+                await job(game);
+            }
+            finally
+            {
+                game.Menus.PopAllAbove(game.Menus.Top?.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
+            }
+        });
+
         /// <summary>
         /// The racing event of the CRM configuration, scheduled on the online platform from the start to the
         /// end given (UTC), with its SEM template: the event's class and design row, its sponsor, and the
@@ -67,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheCalendarShowsTheScheduledEvent() => BootedGame.Play(async game =>
+        public void TheCalendarShowsTheScheduledEvent() => Play(async game =>
         {
             // Nothing scheduled: the calendar asks to come back soon.
             Interact(game, "event_calendar");
@@ -89,7 +102,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheEventMenuOpensFromTheHudWithItsProgressiveRewards() => BootedGame.Play(async game =>
+        public void TheEventMenuOpensFromTheHudWithItsProgressiveRewards() => Play(async game =>
         {
             await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
@@ -132,7 +145,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheClanCompetitionOpensForThePlayersClan() => BootedGame.Play(async game =>
+        public void TheClanCompetitionOpensForThePlayersClan() => Play(async game =>
         {
             FancyButton Competition() => ((DisplayObjectContainer)game.Menus.Top).EnumerateAllChildren<FancyButton>().First(b => b.Name == "competitionButton");
             // Without a clan, the competition is under maintenance.
@@ -146,7 +159,7 @@ namespace Tests
             game.Menus.PopAllAbove(game.Menus.Top.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
             await game.Until(() => ClanCompetitionComponent.SafeLoader.Client != null, 20, "the clan's competition");
             var competition = ClanCompetitionComponent.SafeLoader.Client;
-            Assert.Equal(3, competition.Tasks.Count(t => t.Task != null));
+            await game.Until(() => competition.Tasks.Count(t => t.Task != null) == 3, 10, "the board's three tasks");
             Competition().InvokeClick();
             await Top(game, "ClanCompetitionMenu");
             Assert.Null(game.Root.PromptManager.CurrentPrompt);
