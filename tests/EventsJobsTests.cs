@@ -130,10 +130,21 @@ namespace Tests
             Assert.All(slots, v => Assert.Equal(0, v.Score));
         });
 
+        [Fact]
+        public void TheEventHubOpensTheEventMenuBeforeTheEventStarts() => Play(async game =>
+        {
+            await Schedule(game, DateTime.UtcNow.AddHours(1), DateTime.UtcNow.AddDays(2));
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.Pending, 10, "the event coming");
+            Interact(game, "event_hub");
+            var menu = await Top(game, "EventMenu");
+            Assert.False(menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().CurrentEvent.IsInProgress);
+        });
+
         private static async Task<ClansMenu> CreateClan(BootedGame game, string name)
         {
             Interact(game, "race_crew");
             var menu = await game.Top<ClansMenu>();
+            await game.Frames(0.5);
             Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());
             var view = menu.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "CreateClanView");
             var field = (TextFieldContainer)view.GetType().GetProperty("NameTextInput", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(view)
