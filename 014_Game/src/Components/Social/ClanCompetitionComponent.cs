@@ -785,8 +785,12 @@ namespace Game.Components.Social
         }
         private async Task _LoadInfo()
         {
-            _infoField = await Social.GetClanFieldAsync<ClanInfo>(CLAN_FIELD_NAME) ?? new Game.Social.GameSocialComponent.ClanField<ClanInfo>();
-            _SetInfo(_infoField.value);
+            var field = await Social.GetClanFieldAsync<ClanInfo>(CLAN_FIELD_NAME) ?? new Game.Social.GameSocialComponent.ClanField<ClanInfo>();
+            // The info held so far is the one _SetInfo disposes as the loaded one replaces it.
+            var info = field.value;
+            field.value = _Info;
+            _infoField = field;
+            _SetInfo(info);
         }
         /// <summary>
         /// A failed save reloads the clan field before returning false, so callers retrying a
