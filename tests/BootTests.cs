@@ -84,7 +84,9 @@ namespace Tests
                     }
                     var action = stage?.Children.OfType<RootAction>().FirstOrDefault();
                     if (level == null && gateShown && booted.World.PlayMode == PlayMode.Playing && action?.MenuStack?.Top?.GetType() == hud
-                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && booted.World.GetGameClient().IsPlayerLevelLoaded)
+                        && GameDataComponent.SafeLoader.GetInst(booted.World) != null && booted.World.GetGameClient().IsPlayerLevelLoaded
+                        // The player's time-limited events, asked of the online platform once the session is open, have come.
+                        && Game.Components.CRM.GameTleComponent.SafeLoader.Client != null)
                     {
                         top = action.MenuStack.Top.GetType();
                         hudPrompt = root.PromptManager.CurrentPrompt?.data.title;

@@ -128,6 +128,17 @@ namespace Tests
             var slots = rewards.EnumerateAllChildren<UserInterface.Menus.TLEProgressiveRewards.TLEProgRewardView>().Where(v => v.Stage != null).ToList();
             Assert.Equal(new[] { 100, 300 }, slots.Select(v => v.MileStoneScore));
             Assert.All(slots, v => Assert.Equal(0, v.Score));
+
+            // The same rewards from the event's competition, which has no leaderboard to enter.
+            game.Menus.Pop();
+            await Top(game, "EventMenu");
+            ui.CompetitionButton.Button.InvokeClick();
+            var competition = await Top(game, "CompetitionMenu");
+            var noEntry = (DisplayObjectContainer)competition.GetType().GetField("_noEntryContainer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(competition);
+            Assert.True(noEntry.Visible);
+            noEntry.EnumerateAllChildren<FancyButton>().Single().InvokeClick();
+            rewards = await Top(game, "TLEProgressiveRewardsMenu");
+            Assert.Equal(2, rewards.EnumerateAllChildren<UserInterface.Menus.TLEProgressiveRewards.TLEProgRewardView>().Count(v => v.Stage != null));
         });
 
         [Fact]

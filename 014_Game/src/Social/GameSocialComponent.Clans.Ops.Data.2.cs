@@ -399,8 +399,6 @@ namespace Game.Social
 		private async Task<ClanField<T>> _GetClanFieldTask<T>(System.Threading.CancellationToken ct, Clan clan, string fieldName) 
 			where T : class, new()
 		{
-			if (fieldName[0] != '_')
-				fieldName = "_" + fieldName;
 			try
 			{
 				// Two backends: portal custom fields with explicit etag strings, or the clan
