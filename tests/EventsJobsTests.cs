@@ -142,6 +142,23 @@ namespace Tests
         });
 
         [Fact]
+        public void TheEventMenuOffersTheEventsThreeTracks() => Play(async game =>
+        {
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            var menu = await Top(game, "EventMenu");
+            menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
+            var tracks = await Top(game, "TrackSelectionMenu");
+            // The event's chapter, one race from each of its batches: easy, medium and hard, each at its entry cost.
+            var ui = tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single();
+            Assert.Equal(new[] { "event_easy", "event_medium", "event_hard" }, new[] { ui.TrackItemEasy, ui.TrackItemMedium, ui.TrackItemHard }.Select(t => t.Data.Id));
+            Assert.Equal(new[] { 1, 2, 3 }, new[] { ui.TrackItemEasy, ui.TrackItemMedium, ui.TrackItemHard }.Select(t => t.Data.EntryCost));
+            // Its races need no score yet: the first can be started.
+            Assert.True(ui.TrackItemEasy.StartRaceButton.Visible);
+        });
+
+        [Fact]
         public void TheEventHubOpensTheEventMenuBeforeTheEventStarts() => Play(async game =>
         {
             await Schedule(game, DateTime.UtcNow.AddHours(1), DateTime.UtcNow.AddDays(2));
