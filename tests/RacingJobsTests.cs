@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Game.Components.Gameplay.Buildings.Generic;
@@ -63,8 +64,47 @@ namespace Tests
             await game.Frames(1);
         });
 
+        [Fact]
+        public void ATrialRunsFromItsBuildingAndComesBackToItsRaces() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            await Give(inventory, Token.KeyToken, 1);
+            Building(game, "racing_trials").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
+            await game.Frames(0.3);
+            Tap(Items(game.Menus.Top, "CarClassView").Single());
+
+            // The class's two campaigns, one per car; the player's starter car has its two races.
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsCarCampaignSelection", 10, "the class's campaigns");
+            await game.Frames(0.3);
+            var campaigns = Items(game.Menus.Top, "TrialsCampaignEntry");
+            Assert.Equal(2, campaigns.Count);
+            Tap(campaigns[0]);
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsRaceSelection", 10, "the campaign's races");
+            await game.Frames(0.3);
+            Assert.Equal(2, Items(game.Menus.Top, "TrialsRaceEntryView").Count);
+            Tap(game.Menus.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "_startRaceBtn"));
+            var city = await RunRace(game);
+
+            // Back in the city the HUD opens the trial's races again: the key is spent and the first race
+            // won; tapped again, the finished race is refused with a floating word and the next stays chosen.
+            Assert.Equal(new[] { "HUD", "TrialsClassSelection", "TrialsCarCampaignSelection", "TrialsRaceSelection" }, city.MenuStack.Select(m => m.GetType().Name));
+            Assert.Equal(0, inventory.GetToken(Token.KeyToken));
+            await game.Frames(0.5);
+            var races = Items(city.MenuStack.Top, "TrialsRaceEntryView").Cast<dynamic>().ToList();
+            Assert.True(races[0].IsCompleted && races[1].Selected);
+            Tap(races[0]);
+            Assert.True(races[1].Selected && !races[0].Selected);
+            Assert.Contains(city.FloatingText.Children.OfType<UserInterface.Components.Info.AnimatedFloatingText>(), t => t.TF_Label.Text == "menu.RACE_IS_COMPLETE".LocString().ToLocalUpper());
+            city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
+            await game.Frames(1);
+        });
+
         private static BuildingComponent Building(BootedGame game, string id)
             => game.World.Root.FindComponents<BuildingComponent>(GameExt.FindDirection.Leaf).Single(b => b.BuildingID == id);
+
+        private static List<InteractiveObject> Items(DisplayObjectContainer menu, string type)
+            => menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == type).ToList();
 
         private static async Task<Menu> Details(BootedGame game)
         {

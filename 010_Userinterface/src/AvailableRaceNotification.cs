@@ -35,8 +35,9 @@ public class AvailableRaceNotification : ContainerControl
         // The current scale is used as the resting size, so calling Show during a pulse could take
         // an enlarged scale as the base.
         var currentScale = _img.ScaleX;
-        var normalScale = new Tuple<float, float>(currentScale, currentScale);
-        var overScale = new Tuple<float, float>(currentScale + 0.4f, currentScale + 0.4f);
+        // The tweens read the image's members by these names (a pair's Item1 and Item2 name none).
+        var normalScale = new { ScaleX = currentScale, ScaleY = currentScale };
+        var overScale = new { ScaleX = currentScale + 0.4f, ScaleY = currentScale + 0.4f };
 
         // Holding at normal scale for 1000 ms produces the pause before the pulses.
         var tween1 = Tween.FromTo(_img, 1000, new TweenProperties(), normalScale, normalScale);

@@ -9,6 +9,7 @@
 
 #include "stub.h"
 
+#include <math.h>
 #include <stdatomic.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -986,6 +987,13 @@ STUB_EXPORT void SWFFile_Destruct(void *self)
 
 STUB_EXPORT void SWFFile_Unload(void *self)
 {
+}
+
+/* The movie's camera looks at the stage plane from where the plane fills the screen's width (the render
+   target's 1920) at Flash's default 55-degree field of view. */
+STUB_EXPORT float SWFFile_GetCameraDistance(void *self)
+{
+    return (float)(1920 / 2 / tan(55.0 / 2 * 3.14159265358979 / 180));
 }
 
 STUB_EXPORT void SWFFile_getCharacterIds(void *self, void *ids)

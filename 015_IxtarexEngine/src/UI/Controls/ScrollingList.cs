@@ -1261,7 +1261,8 @@ namespace Ixtarex.Engine.UI.Controls
                               durationMsec,
                               new TweenProperties {
                                   Ease = ease ?? ScrollEase,
-                                ToValues = boundsTracker.ToRelativePosition(position),
+                                // The tween sets the list's members by name: the position scrolled to.
+                                ToValues = new { Position = boundsTracker.ToRelativePosition(position) },
                                 OnComplete = SnapBackToEdges
                               }
                       );
@@ -1302,7 +1303,7 @@ namespace Ixtarex.Engine.UI.Controls
                             new TweenProperties
                             {
                                 Ease = ScrollEase,
-                                ToValues = boundsTracker.ToRelativePosition(content),
+                                ToValues = new { Position = boundsTracker.ToRelativePosition(content) },
                                 OnComplete = OnSnapBackComplete
                             }
                         );
