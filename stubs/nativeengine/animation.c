@@ -176,3 +176,46 @@ STUB_EXPORT float EmbeddedAnimatorComponent_GetTimeMSMin(void *self)
 {
     return 0;
 }
+
+/* An animation binder turns a plain object into a collada root by binding it to the scene of the
+ * dummy model (AnimationBinderComponent.ConvertToColladaRootNode). The stand-in loads no model file:
+ * a scene is one empty node. An object bound to it takes the node and its user data in place of its
+ * own (freeing them with itself); a scene released unbound is freed. */
+STUB_EXPORT void *ColladaDatabase_ConstructScene_private(const char *fileName, void *world, void *factory)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void ColladaDatabase_ReleaseScene_private(void *scene)
+{
+    bool bound = false;
+    stub_get(scene, "SceneNode.Bound", &bound, sizeof bound);
+    if (!bound)
+        stub_free(scene);
+}
+
+STUB_EXPORT void GameObject_BindToExistingSceneNode_private(void *self, void *sceneNode, bool keepChildren)
+{
+    void *node = NULL, *userData = NULL;
+    bool bound = true;
+    stub_get(self, "GameObject.SceneNode", &node, sizeof node);
+    stub_get(self, "GameObject.OwnSceneNodeUserData", &userData, sizeof userData);
+    stub_free(userData);
+    stub_free(node);
+    userData = stub_new();
+    stub_set(sceneNode, "SceneNode.Bound", &bound, sizeof bound);
+    stub_set(self, "GameObject.SceneNode", &sceneNode, sizeof sceneNode);
+    stub_set(self, "GameObject.SceneNodeUserData", &userData, sizeof userData);
+    stub_set(self, "GameObject.OwnSceneNodeUserData", &userData, sizeof userData);
+}
+
+/* The id an animation addresses an object's node by (the binder sets each one from its name). */
+STUB_EXPORT void GameObject_SetNodeId_private(void *self, const char *uid)
+{
+    stub_set_str(self, "GameObject.NodeId", uid);
+}
+
+STUB_EXPORT const char *GameObject_GetNodeId_private(void *self)
+{
+    return stub_get_str(self, "GameObject.NodeId");
+}
