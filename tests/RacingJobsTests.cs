@@ -100,6 +100,71 @@ namespace Tests
             await game.Frames(1);
         });
 
+        [Fact]
+        public void TheCarCenterUpgradesAndPaintsACarFromItsCard() => Play(async game =>
+        {
+            var progression = game.World.GetPlayerProgression();
+            var starter = progression.CarInfos.Single(c => c.Data.Id == "car_starter");
+            Assert.Equal((1, 0), (starter.Rank, starter.Tier));
+            Building(game, "car_center").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
+            await game.Frames(0.3);
+            Tap(Items(game.Menus.Top, "RacingCarCard")[0]);
+            await game.Frames(1);
+
+            // The starter's upgrade view: no blueprints to rank it up, its tier goes up from its button.
+            Assert.DoesNotContain(Buttons(game), b => b.Name == "RankUpButton");
+            Tap(Buttons(game).Single(b => b.Name == "TierUpButton"));
+            await game.Until(() => starter.Tier == 1, 5, "the tier up");
+
+            // Its customisation opens on the body's paints.
+            Tap(Buttons(game).Single(b => b.Name == "CustomizationButton"));
+            await game.Frames(1);
+            Assert.Contains(game.Root.LayerPopUps.EnumerateAllChildren<InteractiveObject>(), c => c.Name == "OfficialColorButton" && Shown(c));
+        });
+
+        [Fact]
+        public void TheBodyShopOpensAPlayersCarOnItsPaint() => Play(async game =>
+        {
+            Building(game, "body_shop").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "BodyShopMenu", 10, "the body shop");
+            await game.Frames(0.3);
+            // Only the player's car is listed; tapped, its customisation opens.
+            var cards = Items(game.Menus.Top, "RacingCarCard");
+            Assert.Single(cards);
+            Tap(cards[0]);
+            await game.Frames(1);
+            Assert.Contains(game.Root.LayerPopUps.EnumerateAllChildren<InteractiveObject>(), c => c.Name == "OfficialColorButton" && Shown(c));
+        });
+
+        [Fact]
+        public void TheAutoMakerHubListsTheMakesAndTheirCars() => Play(async game =>
+        {
+            Building(game, "auto_maker_hub").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "AutoMakerHubMenu", 10, "the auto-maker hub");
+            await game.Frames(0.3);
+            Assert.Single(Items(game.Menus.Top, "AutoMakerEntryView"));
+            Tap(game.Menus.Top.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton);
+            await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 5, "the HUD again");
+        });
+
+        /// <summary>
+        /// Plays the job and leaves its screens for the HUD whatever the outcome: a menu still open when
+        /// the game ends reads the player's progression after it has gone.
+        /// </summary>
+        private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
+        {
+            try { await job(game); }
+            finally
+            {
+                game.Menus.PopAllAbove(game.Menus[0].GetType());
+                await game.Frames(0.2);
+            }
+        });
+
+        private static List<FancyButton> Buttons(BootedGame game)
+            => game.Root.EnumerateAllChildren<FancyButton>().Where(Shown).ToList();
+
         private static BuildingComponent Building(BootedGame game, string id)
             => game.World.Root.FindComponents<BuildingComponent>(GameExt.FindDirection.Leaf).Single(b => b.BuildingID == id);
 
