@@ -485,11 +485,12 @@ namespace UserInterface.Menus.Buildings
 
         /// <summary>
         /// Returns the first recipe entry whose token id matches, or null when the order's recipe
-        /// has none. Only ids are compared; amounts are ignored.
+        /// has none (an order not yet filled, or cleared, has no recipe). Only ids are compared;
+        /// amounts are ignored.
         /// </summary>
         private T.ITokenTableEntry OrderEntry(C.Gameplay.Buildings.Orders.Generic.OrderComponent.IOrder order, Game.Data.Token token)
         {
-            foreach (T.ITokenTableEntry recipe in (IEnumerable<T.ITokenTableEntry>)order.Recipe)
+            foreach (T.ITokenTableEntry recipe in (IEnumerable<T.ITokenTableEntry>)order.Recipe ?? Enumerable.Empty<T.ITokenTableEntry>())
             {
                 if (recipe.Token.Id == token.Id)
                 {
