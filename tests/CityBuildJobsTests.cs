@@ -25,6 +25,9 @@ using Game.Data;
 using Game.Components.PlayerProfile;
 using UserInterface.Utilities;
 using Xunit;
+using System.Runtime.InteropServices;
+using Game.Components.Graphics.MenuRoom;
+using UserInterface.Menus;
 using static Tests.GameSetUp;
 
 namespace Tests
@@ -277,6 +280,43 @@ namespace Tests
             Assert.Equal(1, layout.RemoveLayerId);
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Equal(-1, layout.RemoveLayerId);
+        });
+
+        // The phone's keys as the native engine reports them (the engine stand-in's host side).
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
+
+        [Fact]
+        public void TheAssemblyPlantBuildsACarInItsProductionRoom() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            var plant = (ProductionComponent)Building(game, "assembly_plant");
+            int cars = inventory.GetToken("car_starter");
+            // A tap on the assembly plant opens its recipes over its production room.
+            plant.Interact();
+            var selector = await game.Top<RecipeSelector3d>();
+            var room = (MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:CarProductionRoom");
+            await game.Until(() => room.Isvisible, what: "the production room");
+            Assert.Equal(new[] { "car_starter" }, Recipes(selector).Select(r => ((InteractableComponent.IAction)r.GetType().GetProperty("data").GetValue(r)).Id));
+            // A tap beside the wheel hides the car's pad and leaves the recipes open.
+            Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+            await game.Frames(0.2);
+            Assert.Same(selector, game.Menus.Top);
+            // The starter car is built for 50 coins.
+            Drag(Recipe(selector, "car_starter"), Wheel(selector));
+            await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 1, what: "the car started");
+            Assert.Equal(450, inventory.GetToken("sc"));
+            // The phone's back key closes the recipes and the room.
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
+            await game.Frames(0.1);
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, false);
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the recipes closed");
+            Assert.False(room.Isvisible);
+            // A tap on the plant collects the car it has built.
+            await game.Until(() => plant.PickupQueue.Any(), what: "the car built");
+            plant.Interact();
+            await game.Until(() => inventory.GetToken("car_starter") == cars + 1, what: "the car collected");
+            await Landed(game);
         });
     }
 }

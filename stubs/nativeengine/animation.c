@@ -70,6 +70,11 @@ STUB_EXPORT int32_t AnimationBinderComponent_GetClipIndex(void *self, const char
     return -1;
 }
 
+STUB_EXPORT const char *AnimationBinderComponent_GetClipName(void *self, int32_t idx)
+{
+    return NULL;
+}
+
 STUB_EXPORT float AnimationBinderComponent_GetCurrentClipLength(void *self)
 {
     return 0;
