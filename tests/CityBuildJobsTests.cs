@@ -318,5 +318,33 @@ namespace Tests
             await game.Until(() => inventory.GetToken("car_starter") == cars + 1, what: "the car collected");
             await Landed(game);
         });
+
+        [Fact]
+        public void ALongPressTakesABuildingIntoEditModeWhereItIsMoved() => BootedGame.Play(async game =>
+        {
+            var layout = game.World.GetLayoutManagement();
+            var sawmill = Building(game, "sawmill");
+            var stage = game.Root.Stage;
+            var finger = new Vector2(960, 540);
+            // A finger held on the sawmill: the layout picks what lies under the finger by a raycast
+            // against the buildings' colliders, which the engine stand-in never hits, so the sawmill
+            // is put where the raycast puts what it hits.
+            stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
+            layout.SelectedObject = sawmill.GameObject;
+            // Held for half a second, it takes the sawmill into edit mode, with its edit bar.
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
+            await game.Until(() => !layout.Touch.IsPressed, what: "the finger lifted");
+            var edit = game.Menus.Top;
+            // Dragged to a free spot and confirmed, the sawmill stands there.
+            var spot = new Vector3(0, 0, 24);
+            sawmill.GameObject.WorldPosition = spot;
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the edit bar closed");
+            await game.Until(() => layout.EditorCurrentState == Game.Components.Gameplay.LayoutManagement.EditorState.NOTHING, what: "the edit mode left");
+            Assert.Equal(spot, sawmill.Position);
+            await game.Frames(0.3);
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+        });
     }
 }
