@@ -346,5 +346,31 @@ namespace Tests
             await game.Frames(0.3);
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
         });
+
+        [Fact]
+        public void ASawmillsQueueIsUpgradedOnceItsCostIsThere() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            var sawmill = (ProductionComponent)Building(game, "sawmill");
+            Assert.Equal(2, sawmill.WorkQueueCapacity);
+            sawmill.Interact();
+            var selector = await game.Top<RecipeSelector>();
+            // The queue's last slot is locked, with the price of one more slot: three planks.
+            InteractiveObject Lock() => ((DisplayObjectContainer)selector).EnumerateAllChildren<InteractiveObject>()
+                .First(c => c.GetType().Name == "QueuedSlot" && ((UserInterface.Widgets.FancyButton)c).interactable);
+            // Without the planks the missing goods are offered, declined, and the queue stays.
+            Tap(Lock());
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", what: "the missing goods");
+            await game.Frames(0.5);
+            Tap(Child<UserInterface.Widgets.FancyButton>(game.Root.PopupManager.CurrentOverlayPopup, "CloseButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
+            Assert.Equal(2, sawmill.WorkQueueCapacity);
+            // With them the slot is bought, for the planks.
+            await Give(inventory, "plank".ToToken(), 3);
+            await Landed(game);
+            Tap(Lock());
+            await game.Until(() => sawmill.WorkQueueCapacity == 3, what: "the queue upgraded");
+            Assert.Equal(0, inventory.GetToken("plank"));
+        });
     }
 }
