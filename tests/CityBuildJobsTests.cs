@@ -18,6 +18,7 @@ using UserInterface.Controls;
 using UserInterface.Menus.Buildings;
 using UserInterface.Widgets;
 using UserInterface.Menus.GroundPainting;
+using UserInterface.Menus.GroundPainting.Components;
 using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
 using UserInterface.Widgets.FlatGrey;
@@ -371,6 +372,37 @@ namespace Tests
             Tap(Lock());
             await game.Until(() => sawmill.WorkQueueCapacity == 3, what: "the queue upgraded");
             Assert.Equal(0, inventory.GetToken("plank"));
+        });
+
+        [Fact]
+        public void GroundPaintingsTracksTabListsTheTrackPieces() => BootedGame.Play(async game =>
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "editButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "GroundPaintingMenu", what: "the ground painting menu");
+            var menu = game.Menus.Top;
+            var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
+            // The tracks: their tab lists the road pieces, each with its price.
+            Tap(layers[2]);
+            var tracks = Field<DisplayObject>(menu, "_raceTracks");
+            var list = Field<DisplayObject>(tracks, "_trackList");
+            var tabs = Field<List<RaceTrackTabButton>>(list, "_buttonList");
+            Assert.Equal(new[] { "track_roads" }, tabs.Select(t => t.Filter));
+            Assert.True(tabs[0].Selected);
+            await game.Frames(0.2);
+            var pieces = ((DisplayObjectContainer)list).EnumerateAllChildren<RaceTrackPieceView>().Where(p => p.Data.building != null).ToList();
+            Assert.Equal(new[] { "track_road_straight" }, pieces.Select(p => p.Data.building.Id));
+            Assert.Equal(10, pieces[0].Data.cost.Amount);
+            // A piece pulled up out of the list is placed on the map through the edit bar, and paid for.
+            var inventory = game.World.GetInventoryProfile();
+            Drag(pieces[0], pieces[0].LocalToGlobal(new Vector2(0, -300)));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            var edit = game.Menus.Top;
+            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 24);
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "track_road_straight"), what: "the track piece placed");
+            Assert.Equal(490, inventory.GetToken("sc"));
+            Assert.Same(menu, game.Menus.Top);
+            await Landed(game);
         });
     }
 }

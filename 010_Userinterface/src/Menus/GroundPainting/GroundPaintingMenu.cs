@@ -71,8 +71,7 @@ namespace UserInterface.Menus.GroundPainting
         private void onPreviewRaceTrack(RaceTrackPieceView item, Vector2 pos)
         {
             RootManager root = Stage.GetRoot();
-            // The stack listener is added on every preview and is never removed in this class.
-            // Repeated previews therefore add the handler more than once.
+            // The stack listener is added on every preview and removed once the preview is over.
             root.MenuStack.StackChanged += OnMenuStackChanged;
             Vector2 globalPos = root.LocalToGlobal(pos);
             GameplayBridge bridgeGameplay = root.GetBridge<GameplayBridge>();
@@ -91,6 +90,7 @@ namespace UserInterface.Menus.GroundPainting
         {
             if (MenuStack.Top == this)
             {
+                MenuStack.StackChanged -= OnMenuStackChanged;
                 if (_tiles != null)
                     _tiles.Visible = true;
                 _container.Visible = true;
