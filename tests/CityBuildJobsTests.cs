@@ -404,5 +404,43 @@ namespace Tests
             Assert.Same(menu, game.Menus.Top);
             await Landed(game);
         });
+
+        [Fact]
+        public void ABuildingUnderConstructionIsFinishedForItsSkipCost() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            // A woodcutter bought from the build shop takes a minute to build.
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
+            var shop = await game.Top<ShopMenu>();
+            Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 24);
+            Tap(Field<InteractiveObject>(game.Menus.Top, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
+            var woodcutter = Building(game, "woodcutter");
+            Assert.False(woodcutter.IsOperational);
+            // A tap on it asks to finish it for gems, about thirty for the minute left; with twenty,
+            // the payment is refused and the woodcutter goes on building.
+            Assert.Equal(20, inventory.GetToken("hc"));
+            async Task PayTheSkip()
+            {
+                woodcutter.Interact();
+                await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", what: "the skip's price");
+                await game.Frames(0.5);
+                Tap(Field<InteractiveObject>(game.Root.PopupManager.CurrentOverlayPopup, "_confirmButton"));
+                await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the skip's price closed");
+            }
+            await PayTheSkip();
+            await game.Frames(0.5);
+            Assert.False(woodcutter.IsOperational);
+            Assert.Equal(20, inventory.GetToken("hc"));
+            // With twenty more it is paid and the woodcutter works.
+            await Give(inventory, "hc".ToToken(), 20);
+            await Landed(game);
+            await PayTheSkip();
+            await game.Until(() => woodcutter.IsOperational, what: "the woodcutter built");
+            Assert.InRange(inventory.GetToken("hc"), 10, 20);
+            await Landed(game);
+        });
     }
 }
