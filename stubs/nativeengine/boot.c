@@ -631,12 +631,6 @@ STUB_EXPORT int32_t SWFFile_GetFPS(void *self)
     return fps;
 }
 
-/* An empty movie sets no camera: the UI's picking ray starts on the screen's plane. */
-STUB_EXPORT float SWFFile_GetCameraDistance(void *self)
-{
-    return 0;
-}
-
 /* ---- GraphicsSystem: a render pass state is a handle of its own ---- */
 
 STUB_EXPORT void *GraphicsSystem_CreateRenderPassState_private(void)
