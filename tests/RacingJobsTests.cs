@@ -117,10 +117,17 @@ namespace Tests
             Tap(Buttons(game).Single(b => b.Name == "TierUpButton"));
             await game.Until(() => starter.Tier == 1, 5, "the tier up");
 
-            // Its customisation opens on the body's paints.
+            // Painted in the first official colour of its table (after the stock paint), kept once the colours are left.
             Tap(Buttons(game).Single(b => b.Name == "CustomizationButton"));
             await game.Frames(1);
-            Assert.Contains(game.Root.LayerPopUps.EnumerateAllChildren<InteractiveObject>(), c => c.Name == "OfficialColorButton" && Shown(c));
+            Tap(game.Root.LayerPopUps.EnumerateAllChildren<InteractiveObject>().Single(c => c.Name == "OfficialColorButton" && Shown(c)));
+            await game.Frames(1);
+            var colours = Items(game.Root.LayerPopUps, "CarCustomizationOfficialColorItem").Where(Shown).ToList();
+            Assert.Equal(3, colours.Count);
+            Tap(colours[1]);
+            Tap(Buttons(game).Single(b => b.Name == "OfficialColorBackButton"));
+            await game.Frames(0.5);
+            Assert.Equal("static:ixa_red", CustomizationComponent.SafeLoader.Client.CarCustomizations["car_starter"].MaterialPreset);
         });
 
         [Fact]

@@ -109,7 +109,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
 			_cameraController = new OrbitCameraController(AnchorBounds.Width, AnchorBounds.Height, GameOptionComponent.OrbitCameraFriction, GameOptionComponent.OrbitCameraSmoothing, GameOptionComponent.MouseWheelFudgeFactor);
 			AddChild(_cameraController);
 
-			_window = new TopBarWindow(AnchorBounds.Width, 355f, LocStringExtensions.LocString("menu.OFFICIAL_COLORS", false), TopBarWindow.Style.Footer);
+			_window = new TopBarWindow(AnchorBounds.Width, 355f, LocStringExtensions.LocString("menu.OFFICIAL_COLORS", false), TopBarWindow.Style.Footer, 0f, true);
 			_window.Y = AnchorBounds.Height - _window.AnchorBounds.Height;
 			_window.backButton.TouchTap += OnBackButton;
 			_window.closeButton.TouchTap += OnBackButton;
