@@ -18,6 +18,7 @@ using UserInterface.Controls;
 using UserInterface.Menus.Buildings;
 using UserInterface.Widgets;
 using UserInterface.Menus.GroundPainting;
+using UserInterface.Menus.GroundPainting.Components;
 using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
 using UserInterface.Widgets.FlatGrey;
@@ -25,6 +26,9 @@ using Game.Data;
 using Game.Components.PlayerProfile;
 using UserInterface.Utilities;
 using Xunit;
+using System.Runtime.InteropServices;
+using Game.Components.Graphics.MenuRoom;
+using UserInterface.Menus;
 using static Tests.GameSetUp;
 
 namespace Tests
@@ -277,6 +281,166 @@ namespace Tests
             Assert.Equal(1, layout.RemoveLayerId);
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Equal(-1, layout.RemoveLayerId);
+        });
+
+        // The phone's keys as the native engine reports them (the engine stand-in's host side).
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
+
+        [Fact]
+        public void TheAssemblyPlantBuildsACarInItsProductionRoom() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            var plant = (ProductionComponent)Building(game, "assembly_plant");
+            int cars = inventory.GetToken("car_starter");
+            // A tap on the assembly plant opens its recipes over its production room.
+            plant.Interact();
+            var selector = await game.Top<RecipeSelector3d>();
+            var room = (MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:CarProductionRoom");
+            await game.Until(() => room.Isvisible, what: "the production room");
+            Assert.Equal(new[] { "car_starter" }, Recipes(selector).Select(r => ((InteractableComponent.IAction)r.GetType().GetProperty("data").GetValue(r)).Id));
+            // A tap beside the wheel hides the car's pad and leaves the recipes open.
+            Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+            await game.Frames(0.2);
+            Assert.Same(selector, game.Menus.Top);
+            // The starter car is built for 50 coins.
+            Drag(Recipe(selector, "car_starter"), Wheel(selector));
+            await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 1, what: "the car started");
+            Assert.Equal(450, inventory.GetToken("sc"));
+            // The phone's back key closes the recipes and the room.
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
+            await game.Frames(0.1);
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, false);
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the recipes closed");
+            Assert.False(room.Isvisible);
+            // A tap on the plant collects the car it has built.
+            await game.Until(() => plant.PickupQueue.Any(), what: "the car built");
+            plant.Interact();
+            await game.Until(() => inventory.GetToken("car_starter") == cars + 1, what: "the car collected");
+            await Landed(game);
+        });
+
+        [Fact]
+        public void ALongPressTakesABuildingIntoEditModeWhereItIsMoved() => BootedGame.Play(async game =>
+        {
+            var layout = game.World.GetLayoutManagement();
+            var sawmill = Building(game, "sawmill");
+            var stage = game.Root.Stage;
+            var finger = new Vector2(960, 540);
+            // A finger held on the sawmill: the layout picks what lies under the finger by a raycast
+            // against the buildings' colliders, which the engine stand-in never hits, so the sawmill
+            // is put where the raycast puts what it hits.
+            stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
+            layout.SelectedObject = sawmill.GameObject;
+            // Held for half a second, it takes the sawmill into edit mode, with its edit bar.
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
+            await game.Until(() => !layout.Touch.IsPressed, what: "the finger lifted");
+            var edit = game.Menus.Top;
+            // Dragged to a free spot and confirmed, the sawmill stands there.
+            var spot = new Vector3(0, 0, 24);
+            sawmill.GameObject.WorldPosition = spot;
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the edit bar closed");
+            await game.Until(() => layout.EditorCurrentState == Game.Components.Gameplay.LayoutManagement.EditorState.NOTHING, what: "the edit mode left");
+            Assert.Equal(spot, sawmill.Position);
+            await game.Frames(0.3);
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+        });
+
+        [Fact]
+        public void ASawmillsQueueIsUpgradedOnceItsCostIsThere() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            var sawmill = (ProductionComponent)Building(game, "sawmill");
+            Assert.Equal(2, sawmill.WorkQueueCapacity);
+            sawmill.Interact();
+            var selector = await game.Top<RecipeSelector>();
+            // The queue's last slot is locked, with the price of one more slot: three planks.
+            InteractiveObject Lock() => ((DisplayObjectContainer)selector).EnumerateAllChildren<InteractiveObject>()
+                .First(c => c.GetType().Name == "QueuedSlot" && ((UserInterface.Widgets.FancyButton)c).interactable);
+            // Without the planks the missing goods are offered, declined, and the queue stays.
+            Tap(Lock());
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", what: "the missing goods");
+            await game.Frames(0.5);
+            Tap(Child<UserInterface.Widgets.FancyButton>(game.Root.PopupManager.CurrentOverlayPopup, "CloseButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
+            Assert.Equal(2, sawmill.WorkQueueCapacity);
+            // With them the slot is bought, for the planks.
+            await Give(inventory, "plank".ToToken(), 3);
+            await Landed(game);
+            Tap(Lock());
+            await game.Until(() => sawmill.WorkQueueCapacity == 3, what: "the queue upgraded");
+            Assert.Equal(0, inventory.GetToken("plank"));
+        });
+
+        [Fact]
+        public void GroundPaintingsTracksTabListsTheTrackPieces() => BootedGame.Play(async game =>
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "editButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "GroundPaintingMenu", what: "the ground painting menu");
+            var menu = game.Menus.Top;
+            var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
+            // The tracks: their tab lists the road pieces, each with its price.
+            Tap(layers[2]);
+            var tracks = Field<DisplayObject>(menu, "_raceTracks");
+            var list = Field<DisplayObject>(tracks, "_trackList");
+            var tabs = Field<List<RaceTrackTabButton>>(list, "_buttonList");
+            Assert.Equal(new[] { "track_roads" }, tabs.Select(t => t.Filter));
+            Assert.True(tabs[0].Selected);
+            await game.Frames(0.2);
+            var pieces = ((DisplayObjectContainer)list).EnumerateAllChildren<RaceTrackPieceView>().Where(p => p.Data.building != null).ToList();
+            Assert.Equal(new[] { "track_road_straight" }, pieces.Select(p => p.Data.building.Id));
+            Assert.Equal(10, pieces[0].Data.cost.Amount);
+            // A piece pulled up out of the list is placed on the map through the edit bar, and paid for.
+            var inventory = game.World.GetInventoryProfile();
+            Drag(pieces[0], pieces[0].LocalToGlobal(new Vector2(0, -300)));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            var edit = game.Menus.Top;
+            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 24);
+            Tap(Field<InteractiveObject>(edit, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "track_road_straight"), what: "the track piece placed");
+            Assert.Equal(490, inventory.GetToken("sc"));
+            Assert.Same(menu, game.Menus.Top);
+            await Landed(game);
+        });
+
+        [Fact]
+        public void ABuildingUnderConstructionIsFinishedForItsSkipCost() => BootedGame.Play(async game =>
+        {
+            var inventory = game.World.GetInventoryProfile();
+            // A woodcutter bought from the build shop takes a minute to build.
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
+            var shop = await game.Top<ShopMenu>();
+            Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 24);
+            Tap(Field<InteractiveObject>(game.Menus.Top, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
+            var woodcutter = Building(game, "woodcutter");
+            Assert.False(woodcutter.IsOperational);
+            // A tap on it asks to finish it for gems, about thirty for the minute left; with twenty,
+            // the payment is refused and the woodcutter goes on building.
+            Assert.Equal(20, inventory.GetToken("hc"));
+            async Task PayTheSkip()
+            {
+                woodcutter.Interact();
+                await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup?.GetType().Name == "InsufficientResourcesPopup", what: "the skip's price");
+                await game.Frames(0.5);
+                Tap(Field<InteractiveObject>(game.Root.PopupManager.CurrentOverlayPopup, "_confirmButton"));
+                await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the skip's price closed");
+            }
+            await PayTheSkip();
+            await game.Frames(0.5);
+            Assert.False(woodcutter.IsOperational);
+            Assert.Equal(20, inventory.GetToken("hc"));
+            // With twenty more it is paid and the woodcutter works.
+            await Give(inventory, "hc".ToToken(), 20);
+            await Landed(game);
+            await PayTheSkip();
+            await game.Until(() => woodcutter.IsOperational, what: "the woodcutter built");
+            Assert.InRange(inventory.GetToken("hc"), 10, 20);
+            await Landed(game);
         });
     }
 }
