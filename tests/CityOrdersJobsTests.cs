@@ -101,22 +101,25 @@ namespace Tests
         {
             var board = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.AtomicComponent>().First(b => b.BuildingID == "order_board");
             await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
-            TapBuilding<BuildingComponent>(game, "order_board");
-            var menu = await Top(game, "TruckOrderMenu");
-            var order = board.Orders.First(o => o.State == Ready);
-            Tap(((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == "TruckOrder").ElementAt(board.Orders.ToList().IndexOf(order)));
-            var send = Child<InteractiveObject>(menu, "buttonRepair");
-            // Sent out without the goods: the missing goods are offered, declined, and the order stays.
-            Tap(send);
-            await DeclineMissingResources(game);
-            Assert.Equal(Ready, order.State);
-            var goods = order.Recipe.Select(r => r.Token).ToList();
-            Stock(game, order.Recipe);
-            int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount;
-            Tap(send);
-            await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the order sent and its menu closed");
-            Assert.Equal(coins + pay, Inventory(game).GetToken("sc"));
-            Assert.All(goods, token => Assert.Equal(0, Inventory(game).GetToken(token)));
+            for (int sent = 0; sent < 2; sent++)
+            {
+                TapBuilding<BuildingComponent>(game, "order_board");
+                var menu = await Top(game, "TruckOrderMenu");
+                var order = board.Orders.First(o => o.State == Ready);
+                Tap(((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == "TruckOrder").ElementAt(board.Orders.ToList().IndexOf(order)));
+                var send = Child<InteractiveObject>(menu, "buttonRepair");
+                // Sent out without the goods: the missing goods are offered, declined, and the order stays.
+                Tap(send);
+                await DeclineMissingResources(game);
+                Assert.Equal(Ready, order.State);
+                var goods = order.Recipe.Select(r => r.Token).ToList();
+                Stock(game, order.Recipe);
+                int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount;
+                Tap(send);
+                await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the order sent and its menu closed");
+                Assert.Equal(coins + pay, Inventory(game).GetToken("sc"));
+                Assert.All(goods, token => Assert.Equal(0, Inventory(game).GetToken(token)));
+            }
         });
 
         [Fact]
@@ -256,16 +259,19 @@ namespace Tests
             var boxes = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.FuelDepot.FuelRecipeBox>().ToList();
             Assert.Equal(3, boxes.Count);
             const string fuel = "currencies_event_faceoff_fuel";
-            var order = depot.Orders.First(o => o.State == Ready);
-            var start = Child<UserInterface.Widgets.FancyButton>(boxes[depot.Orders.ToList().IndexOf(order)], "StartButton");
-            // Started without the goods: the missing goods are offered, declined, and the recipe waits.
-            Tap(start);
-            await DeclineMissingResources(game);
-            Assert.Equal(Ready, order.State);
-            int tank = Inventory(game).GetToken(fuel), gain = order.Rewards.First(r => r.Token.ID == fuel).Amount;
-            Stock(game, order.Recipe);
-            Tap(start);
-            await game.Until(() => Inventory(game).GetToken(fuel) == tank + gain, 10, "the fuel made");
+            for (int made = 0; made < 2; made++)
+            {
+                var order = depot.Orders.First(o => o.State == Ready);
+                var start = Child<UserInterface.Widgets.FancyButton>(boxes[depot.Orders.ToList().IndexOf(order)], "StartButton");
+                // Started without the goods: the missing goods are offered, declined, and the recipe waits.
+                Tap(start);
+                await DeclineMissingResources(game);
+                Assert.Equal(Ready, order.State);
+                int tank = Inventory(game).GetToken(fuel), gain = order.Rewards.First(r => r.Token.ID == fuel).Amount;
+                Stock(game, order.Recipe);
+                Tap(start);
+                await game.Until(() => Inventory(game).GetToken(fuel) == tank + gain, 10, "the fuel made");
+            }
         });
 
         [Fact]
