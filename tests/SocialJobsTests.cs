@@ -205,7 +205,7 @@ namespace Tests
         [Fact]
         public void AFriendIsFoundByCode() => BootedGame.Play(async game =>
         {
-            var other = await Player(game, "alpha", "Alpha");
+            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
             Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
             var menu = await Top(game, "FriendsMenu");
             var social = Social(game);
@@ -220,14 +220,18 @@ namespace Tests
             await game.Frames(0.5);
             Assert.Empty(Shown(game.Root, "FriendPopup"));
 
-            field.GetType().GetProperty("text").SetValue(field, await other.CreateAlias(T));
-            Tap(search);
-            await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
-            var popup = Shown(game.Root, "FriendPopup").Single();
-            Tap(((DisplayObjectContainer)Get(Get(popup, "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
-            await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
-            Assert.Equal(new[] { "Alpha" }, social.Friends.sentRequests.Select(r => r.info.DisplayName));
-            Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
+            foreach (var other in others)
+            {
+                field.GetType().GetProperty("text").SetValue(field, await other.CreateAlias(T));
+                Tap(search);
+                await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
+                var popup = Shown(game.Root, "FriendPopup").Single();
+                Tap(((DisplayObjectContainer)Get(Get(popup, "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
+                await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
+            }
+            Assert.Equal(new[] { "Alpha", "Bravo" }, social.Friends.sentRequests.Select(r => r.info.DisplayName).OrderBy(n => n));
+            foreach (var other in others)
+                Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
         });
 
         [Fact]
