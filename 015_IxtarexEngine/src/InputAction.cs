@@ -3,8 +3,7 @@ using System;
 namespace Ixtarex.Engine
 {
     /// <summary>
-    /// A custom input action used to communicate the gameplay input with the UI. Its state lives for the
-    /// run only: a saved level keeps none of it (the owner's named actions are made by its constructor).
+    /// A custom input action used to communicate the gameplay input with the UI.
     /// </summary>
     [Ixtarex.Templates.TemplateIgnore]
     public class InputAction

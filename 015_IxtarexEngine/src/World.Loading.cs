@@ -640,9 +640,7 @@ namespace Ixtarex.Engine
 		public TObject SaveToTemplate()
 		{
 			var context = new TemplateContext( true );
-			// A reference to an object the save leaves out (a loader's last loaded visual, which is never
-			// saved) is dropped with a warning, as it could not be found again on load.
-			context.ExternalReferenceMode = TemplateContext.ExternalReferenceModeType.Ignore;
+			context.ExternalReferenceMode = TemplateContext.ExternalReferenceModeType.AbsolutePath;
 			return Root.CreateTemplateFromRoot( context);
 		}
 

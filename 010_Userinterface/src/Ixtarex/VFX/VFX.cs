@@ -28,8 +28,8 @@ namespace Ixtarex.Engine.UI.VFX
         public GameObject GameObject { get; private set; }
 
         /// <summary>
-        /// The animator of the effect; an effect file without one (a missing file gives an empty
-        /// object) gets one with nothing to play, as every caller drives it.
+        /// The animator of the effect; an effect file without one gets one with nothing to play, as
+        /// every caller drives it.
         /// </summary>
         public EmbeddedAnimatorComponent AnimatorComponent { get; }
 
