@@ -640,7 +640,7 @@ namespace Ixtarex.Engine
 		public TObject SaveToTemplate()
 		{
 			var context = new TemplateContext( true );
-			context.ExternalReferenceMode = TemplateContext.ExternalReferenceModeType.AbsolutePath;
+			context.ExternalReferenceMode = TemplateContext.ExternalReferenceModeType.NotAllowed;
 			return Root.CreateTemplateFromRoot( context);
 		}
 
