@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Game.Components.CRM;
 using Game.Components.Gameplay.Buildings.Events;
 using Game.Components.Gameplay.MiniGames.Events;
+using Game.Components.PlayerProfile;
 using Game.Components.Social;
 using Game.Social;
 using Game.Utils;
@@ -154,8 +155,16 @@ namespace Tests
             var ui = tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single();
             Assert.Equal(new[] { "event_easy", "event_medium", "event_hard" }, new[] { ui.TrackItemEasy, ui.TrackItemMedium, ui.TrackItemHard }.Select(t => t.Data.Id));
             Assert.Equal(new[] { 1, 2, 3 }, new[] { ui.TrackItemEasy, ui.TrackItemMedium, ui.TrackItemHard }.Select(t => t.Data.EntryCost));
-            // Its races need no score yet: the first can be started.
+            // Its races need no score yet: the first can be started, but not without its fuel: a prompt
+            // tells what is missing and the track selection stays.
             Assert.True(ui.TrackItemEasy.StartRaceButton.Visible);
+            var fuel = Game.Data.Tokens.Table.Single(t => t.ID == "currencies_event_faceoff_fuel");
+            Assert.Equal(0, game.World.GetInventoryProfile().GetToken(fuel));
+            ui.TrackItemEasy.StartRaceButton.Button.InvokeClick();
+            await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 10, "the missing fuel's prompt");
+            Assert.Equal("menu.NOT_ENOUGH_TOKEN".LocString(fuel.Name), game.Root.PromptManager.CurrentPrompt.data.title);
+            game.Root.PromptManager.ClosePrompt();
+            Assert.Same(tracks, game.Menus.Top);
         });
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for the game's online servers, which are not here: the environment switcher ("eve",
-// datacenters and service urls, with the outside stores' addresses the store locates), the discovery
+// its root answering that it runs, datacenters and service urls, with the outside stores' addresses the store locates), the discovery
 // service ("pandora", locate), authentication (authorize, account info, the game's friend-code
 // aliases), storage (profiles, a batch of profiles' fields, raw data), assets (an asset, its url),
 // and, in the files beside this one, the social service (social profiles, friend connections and
@@ -305,10 +305,16 @@ namespace Stubs
 
 		private static object Error(string message) => new JObject { ["error"] = message };
 
-		// config/{clientId}/datacenters and config/{clientId}/datacenters/{dc}/urls
+		// config/{clientId}/datacenters and config/{clientId}/datacenters/{dc}/urls; its root answers
+		// that it runs (the game's connectivity probe GETs it and reads only that it answers)
 		private int Eve(string[] path, out object result)
 		{
 			result = Error("not found");
+			if (path.Length == 1 && path[0] == "")
+			{
+				result = new JObject { ["status"] = "running" };
+				return 200;
+			}
 			if (path.Length < 3 || path[0] != "config" || path[2] != "datacenters")
 				return 404;
 			if (path[1] != ClientId)
