@@ -50,7 +50,7 @@ namespace Tests
             }
             finally
             {
-                game.Menus.PopAllAbove(game.Menus.Top?.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
+                game.Menus?.PopAllAbove(game.Menus.Top?.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
             }
         });
 
@@ -166,6 +166,81 @@ namespace Tests
             game.Root.PromptManager.ClosePrompt();
             Assert.Same(tracks, game.Menus.Top);
         });
+
+        [Fact]
+        public void TheEventsEasyRaceRunsToItsEndAndScores() => Play(async game =>
+        {
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
+            var inventory = game.World.GetInventoryProfile();
+            var fuel = Game.Data.Tokens.Table.Single(t => t.ID == "currencies_event_faceoff_fuel");
+            var coins = inventory.GetToken(Game.Data.Token.SCToken);
+            await GameSetUp.Give(inventory, fuel, 1);
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            var menu = await Top(game, "EventMenu");
+            menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
+            var tracks = await Top(game, "TrackSelectionMenu");
+            tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemEasy.StartRaceButton.Button.InvokeClick();
+            var city = await RunEventRace(game);
+
+            // Back in the city: the fuel is spent, the race's score (its base score at least) counts for
+            // the event; the event menu, opened again, claims the first milestone reached, which pays its coins
+            // (as the milestone's reward scales them).
+            Assert.Equal(0, inventory.GetToken(fuel));
+            var racing = (Game.Components.Gameplay.MiniGames.Events.FaceOff.RacingEventComponent)Manager.ActiveEvent;
+            Assert.InRange(racing.Score, 100, 200);
+            Assert.Equal(0, racing.RacingSaved.MilestoneClaimed);
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 10, "the HUD, not " + city.MenuStack.Top?.GetType().Name);
+            city.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "EventMenu", 10, "the event menu");
+            var (claimed, paid) = (racing.RacingSaved.MilestoneClaimed, inventory.GetToken(Game.Data.Token.SCToken) - coins);
+            city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
+            await game.Frames(0.5);
+            Assert.Equal((1, racing.Event.MilestoneRewards.GetMilestoneReward(0).Single().Quantity), (claimed, paid));
+        });
+
+        /// <summary>
+        /// Runs the event's race the game is loading as its player would (as RacingJobsTests' career race):
+        /// through its tutorial slide, with the auto driver at triple speed, to its end popup's continue
+        /// button, until the city is back; returns the city's root.
+        /// </summary>
+        private static async Task<UserInterface.RootAction> RunEventRace(BootedGame game)
+        {
+            bool raced = false, started = false;
+            for (var deadline = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < deadline; await game.Frames(0.02))
+            {
+                var root = game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.Managers.RootManager>().FirstOrDefault();
+                var race = game.World.EnumerateActiveComponents<Game.Components.Gameplay.MiniGames.racing.RaceManager>().FirstOrDefault();
+                raced |= race != null;
+                if (raced && race == null && root is UserInterface.RootAction city && city.MenuStack?.Top != null && city.PopupManager?.CurrentPopup == null)
+                    return city;
+                var popup = root?.PopupManager?.CurrentPopup;
+                if (popup?.GetType().Name == "RaceSlidesPopup")
+                    popup.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.CONTINUE".LocString()).InvokeClick();
+                if (popup is UserInterface.Menus.EventMenu.EventEndRacePopup)
+                    popup.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventEndRacePopupUI>().FirstOrDefault()?.ContinueButton.Button.InvokeClick();
+                if (race?.CurrentPhase == Game.Components.Gameplay.MiniGames.racing.RaceManager.RacingPhase.RacingTapToStart && !started)
+                {
+                    // The auto driver's toggle first, then triple speed.
+                    var toggles = root.LayerPopUps.EnumerateAllChildren<UserInterface.Widgets.Toggle>().Where(t => t.Stage != null && t.Visible).ToList();
+                    if (toggles.Count > 1)
+                    {
+                        Press(toggles[1]);
+                        Press(toggles[0]);
+                        started = true;
+                    }
+                }
+            }
+            throw new TimeoutException("the event's race did not come back to the city");
+        }
+
+        private static void Press(InteractiveObject target)
+        {
+            var touch = new TouchEventArgs(TouchEventArgs.TouchType.END);
+            target.DispatchBeginTouch(touch);
+            target.DispatchTouchEnd(touch);
+            target.DispatchTouchTap(touch);
+        }
 
         [Fact]
         public void TheEventHubOpensTheEventMenuBeforeTheEventStarts() => Play(async game =>

@@ -892,6 +892,10 @@ namespace Ixtarex.Engine
                 gameObject.Enabled = true;
             }
 
+            // An object made not to be serialized is left out of the saves.
+            if (options.HasFlag(CreateOptions.NotSerialized))
+                gameObject.CanSave = false;
+
             if (options.HasFlag(CreateOptions.EditorOnly))
             {
                 // The EditorOnly setter also rewrites KeepOnLoad and CanSave, so resetting it to
