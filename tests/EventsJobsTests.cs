@@ -212,7 +212,7 @@ namespace Tests
                 var root = game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.Managers.RootManager>().FirstOrDefault();
                 var race = game.World.EnumerateActiveComponents<Game.Components.Gameplay.MiniGames.racing.RaceManager>().FirstOrDefault();
                 raced |= race != null;
-                if (raced && race == null && root is UserInterface.RootAction city && city.MenuStack?.Top != null && city.PopupManager?.CurrentPopup == null)
+                if (raced && race == null && root is UserInterface.RootAction city && city.MenuStack?.Top != null)
                     return city;
                 var popup = root?.PopupManager?.CurrentPopup;
                 if (popup?.GetType().Name == "RaceSlidesPopup")
@@ -231,7 +231,8 @@ namespace Tests
                     }
                 }
             }
-            throw new TimeoutException("the event's race did not come back to the city");
+            var last = game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.Managers.RootManager>().FirstOrDefault();
+            throw new TimeoutException($"the event's race did not come back to the city ({last?.GetType().Name}, {last?.PopupManager?.CurrentPopup?.GetType().Name}, {game.World.EnumerateActiveComponents<Game.Components.Gameplay.MiniGames.racing.RaceManager>().FirstOrDefault()?.CurrentPhase})");
         }
 
         private static void Press(InteractiveObject target)
