@@ -585,6 +585,7 @@ namespace Game.Components.Gameplay.Buildings.Events
             BubbleManager.SetBubble( this, null );
 
             _StopEvent();
+            ServerTime.OnServerTimeSet -= OnServerTimeValidated;
             SafeLoader.ClearInstance( this );
 
             base.OnStop();
