@@ -5,11 +5,13 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
 {
     /// <summary>
     /// The size pseudo-properties every tween knows: "_scale" moves a display object's ScaleX and
-    /// ScaleY together to one value, "_width" its Width.
+    /// ScaleY together to one value, "_ScaleX" and "_ScaleY" one axis each, "_width" its Width.
     /// </summary>
     public class DisplayObjectSizePlugin : TweenPlugin
     {
         public const string Scale = "_scale";
+        public const string ScaleX = "_ScaleX";
+        public const string ScaleY = "_ScaleY";
         public const string Width = "_width";
 
         private readonly string _property;
@@ -19,7 +21,8 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
             _property = property;
         }
 
-        private float Get(DisplayObject target) => _property == Scale ? target.ScaleX : target.Width;
+        private float Get(DisplayObject target) =>
+            _property == Width ? target.Width : _property == ScaleY ? target.ScaleY : target.ScaleX;
 
         public override void SetFromTo(object target, Tween tween, object fromValue, object toValue, out object from, out object to)
         {
@@ -33,14 +36,12 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
             float a = (float)from, b = (float)to;
             float value = a + (b - a) * (float)currentTimeValue;
             var displayObject = (DisplayObject)target;
-            if (_property == Scale)
-            {
-                displayObject.ScaleX = displayObject.ScaleY = value;
-            }
-            else
-            {
+            if (_property == Width)
                 displayObject.Width = value;
-            }
+            if (_property == Scale || _property == ScaleX)
+                displayObject.ScaleX = value;
+            if (_property == Scale || _property == ScaleY)
+                displayObject.ScaleY = value;
         }
     }
 }

@@ -13,6 +13,8 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
         private static readonly Dictionary<string, TweenPlugin> plugins = new Dictionary<string, TweenPlugin>
         {
             [DisplayObjectSizePlugin.Scale] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Scale),
+            [DisplayObjectSizePlugin.ScaleX] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleX),
+            [DisplayObjectSizePlugin.ScaleY] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleY),
             [DisplayObjectSizePlugin.Width] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Width),
         };
 
@@ -39,12 +41,6 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
         public abstract void SetFromTo(object target, Tween tween, object fromValue, object toValue, out object from, out object to);
 
         public abstract void SetValue(object target, Tween tween, object from, object to, double currentTimeValue, double timeRatio);
-
-        static TweenPlugin()
-        {
-            Register(DisplayObjectScalePlugin.ScaleX, new DisplayObjectScalePlugin(DisplayObjectScalePlugin.ScaleX));
-            Register(DisplayObjectScalePlugin.ScaleY, new DisplayObjectScalePlugin(DisplayObjectScalePlugin.ScaleY));
-        }
     }
 
     public static class TweenValuesExtensions
