@@ -167,7 +167,7 @@ namespace Tests
             Assert.Same(tracks, game.Menus.Top);
         });
 
-        [Fact(Skip = "passes alone and after GameRacingTests; in the whole suite the race level still hangs in its loading (RacingLoading), cause not found yet")]
+        [Fact]
         public void TheEventsEasyRaceRunsToItsEndAndScores() => Play(async game =>
         {
             await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));

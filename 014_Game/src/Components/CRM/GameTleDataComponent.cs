@@ -38,6 +38,7 @@ namespace Game.Components.CRM
         /// </summary>
         public override void OnStop()
         {
+            PlayerProfileComponent.SafeLoader.CancelOnLoad(this);
             SafeLoader.ClearInstance(this);
             base.OnStop();
         }
