@@ -10,6 +10,7 @@ namespace Ixtarex.Engine
 	{
 		public static void RegisterAll()
 		{
+
 			// An application created again after GameApplication.Destroy finds them registered.
 			if (HashSum.GetGenerator(typeof(Quaternion)) != null) return;
 			HashSum.RegisterGenerator(typeof(Quaternion), (o) => ComputeHash((Quaternion)o));
