@@ -110,6 +110,11 @@ namespace Ixtarex.Engine
             /// Android on Amazon's devices and store.
             /// </summary>
             AmazonAndroid,
+
+            /// <summary>
+            /// Sony's PlayStation 3, whose crash reporter the main loop installs (Ixtarex.Firebase.Crashlytics).
+            /// </summary>
+            PS3,
         }
 
         /// <summary>

@@ -71,7 +71,12 @@ namespace Ixtarex.Firebase.Crashlytics
 				// instead of subscribing the handler twice.
 				IsWaitingForAPI = true;
 				Fabric.Instance.OnInitialized += Fabric_OnInitialized_Native;
-				Start_Native();
+				// On PS3 the native start is handed to the main loop as its crash reporter
+				// callback instead of being called directly.
+				if( PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.PS3 )
+					MainLoop.InstallCrashReporter( delegate() { Start_Native(); } );
+				else
+					Start_Native();
 			}
 		}
 
