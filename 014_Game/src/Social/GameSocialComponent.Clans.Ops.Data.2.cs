@@ -399,6 +399,8 @@ namespace Game.Social
 		private async Task<ClanField<T>> _GetClanFieldTask<T>(System.Threading.CancellationToken ct, Clan clan, string fieldName) 
 			where T : class, new()
 		{
+			if (fieldName[0] != '_')
+				fieldName = "_" + fieldName;
 			try
 			{
 				// Two backends: portal custom fields with explicit etag strings, or the clan
@@ -439,7 +441,7 @@ namespace Game.Social
 		/// <summary>
 		/// Returns null only when the write lost an etag race, so the caller can re-read and retry.
 		/// Every other failure maps to a concrete status. Field names are forced to start with an
-		/// underscore on write, e.g. "clan" becomes "_clan". Reads take the name as given.
+		/// underscore on write, e.g. "clan" becomes "_clan", as on read.
 		/// </summary>
 		private async Task<SocialRequestStatus?> _SetClanFieldTask<T>(System.Threading.CancellationToken ct, 
 			Clan clan, string fieldName, ClanField<T> field) 

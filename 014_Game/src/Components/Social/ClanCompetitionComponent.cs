@@ -785,8 +785,7 @@ namespace Game.Components.Social
         }
         private async Task _LoadInfo()
         {
-            // Read under the name the save writes it: the clan field's write prefixes '_', its read does not.
-            var field = await Social.GetClanFieldAsync<ClanInfo>("_" + CLAN_FIELD_NAME) ?? new Game.Social.GameSocialComponent.ClanField<ClanInfo>();
+            var field = await Social.GetClanFieldAsync<ClanInfo>(CLAN_FIELD_NAME) ?? new Game.Social.GameSocialComponent.ClanField<ClanInfo>();
             // The info held so far is the one _SetInfo disposes as the loaded one replaces it.
             var info = field.value;
             field.value = _Info;
