@@ -20,7 +20,8 @@ namespace Tests
 {
     /// <summary>
     /// Racing and the cars from the HUD (issue 17), each job in the booted game from the HUD's own handler:
-    /// a tap on the base level's building whose design row names the menu the HUD opens.
+    /// a tap on the base level's building whose design row names the menu the HUD opens. A job that ends
+    /// on its menu leaves it open: the game closes over it.
     /// </summary>
     [Collection("GameApplication")]
     public class RacingJobsTests
@@ -96,12 +97,10 @@ namespace Tests
             Tap(races[0]);
             Assert.True(races[1].Selected && !races[0].Selected);
             Assert.Contains(city.FloatingText.Children.OfType<UserInterface.Components.Info.AnimatedFloatingText>(), t => t.TF_Label.Text == "menu.RACE_IS_COMPLETE".LocString().ToLocalUpper());
-            city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
-            await game.Frames(1);
         });
 
         [Fact]
-        public void TheCarCenterUpgradesAndPaintsACarFromItsCard() => Play(async game =>
+        public void TheCarCenterUpgradesAndPaintsACarFromItsCard() => BootedGame.Play(async game =>
         {
             var progression = game.World.GetPlayerProgression();
             var starter = progression.CarInfos.Single(c => c.Data.Id == "car_starter");
@@ -131,7 +130,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheBodyShopOpensAPlayersCarOnItsPaint() => Play(async game =>
+        public void TheBodyShopOpensAPlayersCarOnItsPaint() => BootedGame.Play(async game =>
         {
             Building(game, "body_shop").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "BodyShopMenu", 10, "the body shop");
@@ -145,7 +144,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheAutoMakerHubListsTheMakesAndTheirCars() => Play(async game =>
+        public void TheAutoMakerHubListsTheMakesAndTheirCars() => BootedGame.Play(async game =>
         {
             Building(game, "auto_maker_hub").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "AutoMakerHubMenu", 10, "the auto-maker hub");
@@ -153,20 +152,6 @@ namespace Tests
             Assert.Single(Items(game.Menus.Top, "AutoMakerEntryView"));
             Tap(game.Menus.Top.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton);
             await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 5, "the HUD again");
-        });
-
-        /// <summary>
-        /// Plays the job and leaves its screens for the HUD whatever the outcome: a menu still open when
-        /// the game ends reads the player's progression after it has gone.
-        /// </summary>
-        private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
-        {
-            try { await job(game); }
-            finally
-            {
-                game.Menus.PopAllAbove(game.Menus[0].GetType());
-                await game.Frames(0.2);
-            }
         });
 
         private static List<FancyButton> Buttons(BootedGame game)

@@ -192,7 +192,7 @@ namespace UserInterface.Menus.BodyShop
             {
                 _window.backButton.TouchTap -= OnTapBack;
             }
-            GameDll.World.GetPlayerProgression().OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            GameDll.World.GetPlayerProgression()?.OnCarInfoStateChanged -= OnCarInfoStateChanged;
         }
 
         private void OnTapBack(object sender, TouchEventArgs touchEvent)
@@ -261,9 +261,9 @@ namespace UserInterface.Menus.BodyShop
             // The tutorial is told the details are hidden. The layers hidden in ShowCarDetails are
             // restored here.
             Interactions?.StateChanged(MenusTypes.CarProjectDetailsView, MenuInteractions.MenuStates.Hidden);
-            Root.LayerFreemiumBar.Visible = true;
-            Root.LayerMenus.Visible = true;
-            Root.LayerBackground.Visible = true;
+            Root?.LayerFreemiumBar.Visible = true;
+            Root?.LayerMenus.Visible = true;
+            Root?.LayerBackground.Visible = true;
         }
 
         private void SelectNext()
@@ -354,7 +354,7 @@ namespace UserInterface.Menus.BodyShop
 
             // Removes the details view from the shared pop-up layer so it does not outlive this
             // menu.
-            Root.LayerPopUps.RemoveChild(_carDetails);
+            Root?.LayerPopUps.RemoveChild(_carDetails);
             Interactions?.StateChanged(MenusTypes.BodyShopMenu, MenuInteractions.MenuStates.Hidden);
             _tutoListHelper.Clear();
         }

@@ -238,7 +238,7 @@ namespace UserInterface.Menus.CarCenter
             {
                 _window.backButton.TouchTap -= OnTapBack;
             }
-            GameDll.World.GetPlayerProgression().OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            GameDll.World.GetPlayerProgression()?.OnCarInfoStateChanged -= OnCarInfoStateChanged;
         }
 
         private void OnCloseMenu(object sender, TouchEventArgs e)
@@ -343,9 +343,9 @@ namespace UserInterface.Menus.CarCenter
 
             // The freemium bar stays hidden while the career chapter menu is on the stack, because
             // that menu keeps it hidden there too.
-            Root.LayerFreemiumBar.Visible = !MenuStack.Contains(typeof(RaceCareerChapterMenu));
-            Root.LayerMenus.Visible = true;
-            Root.LayerBackground.Visible = true;
+            Root?.LayerFreemiumBar.Visible = !MenuStack.Contains(typeof(RaceCareerChapterMenu));
+            Root?.LayerMenus.Visible = true;
+            Root?.LayerBackground.Visible = true;
         }
 
         private void SelectNext()
@@ -453,7 +453,7 @@ namespace UserInterface.Menus.CarCenter
 
             // The details view is removed from the popup layer on every pop, but it is added only
             // in Init.
-            Root.LayerPopUps.RemoveChild(_carDetails);
+            Root?.LayerPopUps.RemoveChild(_carDetails);
 
             Interactions?.StateChanged(MenusTypes.CarCenter, MenuInteractions.MenuStates.Hidden);
             _tutoListHelper.Clear();

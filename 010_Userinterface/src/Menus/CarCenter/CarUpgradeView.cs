@@ -442,7 +442,7 @@ namespace UserInterface.Menus.CarCenter
             _interactions.ClearRegisteredControl(MenusTypes.Customization);
             _interactions.ClearRegisteredControl(MenusTypes.CarUpgradeRecipeItem);
 
-            GameExt.GetPlayerProgression(Game.GameDll.World).OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            GameExt.GetPlayerProgression(Game.GameDll.World)?.OnCarInfoStateChanged -= OnCarInfoStateChanged;
             _carUpgradeAnimManager.KillAnim();
 
             if (_prAnim != null)

@@ -486,7 +486,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
                 _carDetails.closeButton.TouchTap -= CloseAll;
                 _carDetails.OnReady -= OnCarDetailReady;
             }
-            GameExt.GetPlayerProgression(GameDll.World).OnCarInfoStateChanged -= OnCarRefreshed;
+            GameExt.GetPlayerProgression(GameDll.World)?.OnCarInfoStateChanged -= OnCarRefreshed;
         }
 
         private void CloseAll(object sender, TouchEventArgs touchEvent)
@@ -505,7 +505,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             {
                 CloseDetails();
             }
-            Root.LayerPopUps.RemoveChild(_carDetails);
+            Root?.LayerPopUps.RemoveChild(_carDetails);
         }
 
         void ShowCarDetails(bool isUpgrade = false)
