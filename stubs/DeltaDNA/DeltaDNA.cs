@@ -23,7 +23,6 @@ namespace Ixtarex.DeltaDNA
 
 	public class DDNASettings
 	{
-		public bool OnInitSendNewPlayerEvent = true;
 		public bool OnInitSendGameStartedEvent = true;
 		public bool OnInitSendClientDeviceEvent = true;
 		public bool OnFirstRunSendNewPlayerEvent = true;
@@ -62,8 +61,6 @@ namespace Ixtarex.DeltaDNA
 			return this;
 		}
 
-		public object GetParam(string key) => parameters.TryGetValue(key, out var value) ? value : null;
-
 		public Dictionary<string, object> AsDictionary() => new Dictionary<string, object>(parameters);
 	}
 
@@ -92,12 +89,11 @@ namespace Ixtarex.DeltaDNA
 	}
 
 	/// <summary>
-	/// What a transaction gives or takes: real currency, virtual currencies and items.
+	/// What a transaction gives or takes: real currency and items.
 	/// </summary>
 	public class Product
 	{
 		private Dictionary<string, object> realCurrency;
-		private readonly List<Dictionary<string, object>> virtualCurrencies = new List<Dictionary<string, object>>();
 		private readonly List<Dictionary<string, object>> items = new List<Dictionary<string, object>>();
 
 		// ISO 4217 currencies whose minor unit is not the hundredth.
@@ -125,15 +121,6 @@ namespace Ixtarex.DeltaDNA
 			return this;
 		}
 
-		public Product AddVirtualCurrency(string name, string type, int amount)
-		{
-			virtualCurrencies.Add(new Dictionary<string, object>
-			{
-				["virtualCurrency"] = new Dictionary<string, object> { ["virtualCurrencyName"] = name, ["virtualCurrencyType"] = type, ["virtualCurrencyAmount"] = amount },
-			});
-			return this;
-		}
-
 		public Product AddItem(string name, string type, int amount = 1)
 		{
 			items.Add(new Dictionary<string, object>
@@ -148,8 +135,6 @@ namespace Ixtarex.DeltaDNA
 			var result = new Dictionary<string, object>();
 			if (realCurrency != null)
 				result["realCurrency"] = new Dictionary<string, object>(realCurrency);
-			if (virtualCurrencies.Count > 0)
-				result["virtualCurrencies"] = virtualCurrencies.ToList();
 			if (items.Count > 0)
 				result["items"] = items.ToList();
 			return result;
@@ -193,8 +178,6 @@ namespace Ixtarex.DeltaDNA
 
 		public bool IsReady { get; private set; }
 
-		public bool IsShowing { get; private set; }
-
 		public static ImageMessage Create(Dictionary<string, object> response)
 		{
 			return response != null && response.TryGetValue("image", out var image) && image is Dictionary<string, object> content
@@ -208,10 +191,11 @@ namespace Ixtarex.DeltaDNA
 			OnDidReceiveResources?.Invoke();
 		}
 
+		/// <summary>
+		/// There is no screen here to show it on.
+		/// </summary>
 		public void Show()
 		{
-			if (IsReady)
-				IsShowing = true;
 		}
 	}
 

@@ -4,7 +4,7 @@
 // with its sender's credential (the one the sender signed in with) and time and goes to every
 // listener of the room. And the chat's word
 // filter: the words kept as bad (for a language, or "all" for every one) are found in a text and
-// masked; a client with the admin scope adds or removes words.
+// masked (the game adds none, so a text comes back as it was).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -48,7 +48,7 @@ namespace Stubs
 		};
 
 		// chat/{rooms|channels}/{name}/subscribe, chat/{rooms|channels}/{name}/{listen|cmd}/{key},
-		// chat/words[/{language}]/filter, chat/words (list), chat/words/{language}/{word}[/delete]
+		// chat/words[/{language}]/filter
 		private int Chat(string method, string[] path, NameValueCollection parameters, out object result)
 		{
 			var token = FindToken(parameters);
@@ -161,34 +161,6 @@ namespace Stubs
 					text = masked;
 				}
 				result = new JObject { ["matches"] = matches, ["result"] = text };
-				return 200;
-			}
-			if (!token.Scopes.Contains("chat_admin"))
-			{
-				result = Error("the word list needs the chat admin scope");
-				return 403;
-			}
-			if (rest.Length == 0 && method == "GET")
-			{
-				var list = new JObject();
-				foreach (var language in badWords)
-					list[language.Key] = new JObject { ["blacklisted"] = new JArray(language.Value.OrderBy(w => w)), ["whitelisted"] = new JArray() };
-				result = list;
-				return 200;
-			}
-			if (rest.Length == 2 && method == "POST")
-			{
-				if (parameters["bad"] == "False")
-					WordsOf(rest[0]).Remove(rest[1].ToLowerInvariant());
-				else
-					WordsOf(rest[0]).Add(rest[1].ToLowerInvariant());
-				result = new JObject();
-				return 200;
-			}
-			if (rest.Length == 3 && rest[2] == "delete" && method == "POST")
-			{
-				WordsOf(rest[0]).Remove(rest[1].ToLowerInvariant());
-				result = new JObject();
 				return 200;
 			}
 			return 404;

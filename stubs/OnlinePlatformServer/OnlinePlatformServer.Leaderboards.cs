@@ -1,8 +1,7 @@
 // Stand-in for the online servers' leaderboard service (part of OnlinePlatformServer): named boards,
 // sorted high to low ("desc") or low to high ("asc"), each holding one entry an account (its score,
 // display name and own fields); read from the top, around the player, among the player's friends
-// or a clan's members, each entry with its rank; a board's settings (league, group size). Kept in
-// memory.
+// or a clan's members, each entry with its rank. Kept in memory.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -18,7 +17,6 @@ namespace Stubs
 
 		private class Board
 		{
-			public JObject Settings = new JObject { ["container_type"] = "simple", ["group_size"] = 0 };
 			public Dictionary<Account, BoardEntry> Entries = new Dictionary<Account, BoardEntry>();
 		}
 
@@ -76,8 +74,8 @@ namespace Stubs
 			return json;
 		}
 
-		// leaderboards/{sort}/{name} (top), .../me (post a score, around the player), .../me/delete,
-		// .../me/location, .../me/friends, .../me/clans/{clan id}, .../settings
+		// leaderboards/{sort}/{name} (top), .../me (post a score, around the player),
+		// .../me/location, .../me/friends, .../me/clans/{clan id}
 		private int Leaderboards(string method, string[] path, NameValueCollection parameters, out object result)
 		{
 			var token = FindToken(parameters);
@@ -98,22 +96,6 @@ namespace Stubs
 			if (rest.Length == 0 && method == "GET")
 			{
 				result = Slice(Ranked(board, sort), offset, limit, me);
-				return 200;
-			}
-			if (rest.Length == 1 && rest[0] == "settings")
-			{
-				if (method == "POST")
-				{
-					if (board.Settings.Value<string>("container_type") == parameters["type"])
-					{
-						result = Error("already exists");
-						return 400;
-					}
-					board.Settings["container_type"] = parameters["type"] ?? "simple";
-					board.Settings["group_size"] = int.TryParse(parameters["group_size"], out var size) ? size : 0;
-					board.Settings["expiration_duration"] = int.TryParse(parameters["expiration_duration"], out var expiration) ? expiration : 0;
-				}
-				result = board.Settings.DeepClone();
 				return 200;
 			}
 			if (rest.Length == 0 || rest[0] != "me")
@@ -138,12 +120,6 @@ namespace Stubs
 				}
 				entry.DisplayName = parameters["display_name"] ?? entry.DisplayName;
 				MergeCustomFields(entry.Fields, parameters);
-				result = new JObject();
-				return 200;
-			}
-			if (rest.Length == 2 && rest[1] == "delete" && method == "POST")
-			{
-				board.Entries.Remove(me);
 				result = new JObject();
 				return 200;
 			}

@@ -3,7 +3,7 @@
 // kept until their reader deletes them (a delayed one shows once its delay has passed, a labelled
 // one may replace the sender's earlier one of that label); and alerts, sent to the streams an
 // account listens on ("data:" lines of an event stream) for the alert types each asked for: a new
-// message, a connection or clan request, or one posted by a client.
+// message, a connection or clan request.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -26,7 +26,7 @@ namespace Stubs
 				listener.Key.Send("data:" + alert.ToString(Formatting.None));
 		}
 
-		// alerts/me and alerts/targets (listen: an event stream), alerts/{credential} (post one)
+		// alerts/me and alerts/targets (listen: an event stream)
 		private int Alert(string method, string[] path, NameValueCollection parameters, out object result)
 		{
 			var token = FindToken(parameters);
@@ -48,29 +48,6 @@ namespace Stubs
 				// A comment line, which readers skip, opens the stream.
 				feed.Send(":listening");
 				result = feed;
-				return 200;
-			}
-			if (method == "POST")
-			{
-				var receiver = Resolve(token, path[1]);
-				if (receiver == null)
-				{
-					result = Error("no such user");
-					return 404;
-				}
-				JObject alert;
-				try
-				{
-					alert = JObject.Parse(parameters["alert"] ?? "");
-				}
-				catch (JsonException)
-				{
-					result = Error("alert is not an object");
-					return 400;
-				}
-				alert["credential"] = token.Account.FedCredential;
-				SendAlert(receiver, alert);
-				result = new JObject();
 				return 200;
 			}
 			return 404;

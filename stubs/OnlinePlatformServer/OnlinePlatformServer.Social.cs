@@ -276,7 +276,7 @@ namespace Stubs
 		}
 
 		// accounts/{credential} (social profile), accounts/me (update), accounts/me/status_line,
-		// accounts/me/connections/{type}[/count|/{credential}/delete], accounts/me/requests[/sent],
+		// accounts/me/connections/{type}[/{credential}/delete], accounts/me/requests[/sent],
 		// accounts/me/requests/sent/{id}/cancel, accounts/me/requests/{id}/{accept|reject|ignore}
 		private int Accounts(string method, Account me, string[] path, NameValueCollection parameters, out object result)
 		{
@@ -338,11 +338,6 @@ namespace Stubs
 				if (int.TryParse(parameters["limit"], out var limit))
 					list = list.Take(limit);
 				result = new JArray(list.Select(ConnectionJson));
-				return 200;
-			}
-			if (rest.Length == 1 && rest[0] == "count" && method == "GET")
-			{
-				result = new JObject { ["count"] = ConnectionsOf(me, type).Count };
 				return 200;
 			}
 			if (rest.Length == 0 && method == "POST")

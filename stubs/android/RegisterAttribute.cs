@@ -1,6 +1,6 @@
 // Stand-in for the Android host's Android.Runtime.RegisterAttribute, which ties a bound type or
-// method to its Java name and JNI signature. The Java runtime is not here, so it only keeps what it
-// is given; the AppsFlyer listener interfaces (001) carry it.
+// method to its Java name and JNI signature. The Java runtime is not here, so nothing reads what it
+// is given and it keeps none of it; the AppsFlyer listener interfaces (001) carry it.
 using System;
 
 namespace Android.Runtime
@@ -10,13 +10,6 @@ namespace Android.Runtime
 	{
 		public RegisterAttribute(string name, string signature, string connector)
 		{
-			Name = name;
-			Signature = signature;
-			Connector = connector;
 		}
-
-		public string Name { get; }
-		public string Signature { get; }
-		public string Connector { get; }
 	}
 }

@@ -16,9 +16,7 @@ namespace Android.Graphics
 {
 	public class Rect
 	{
-		public int Left;
 		public int Top;
-		public int Right;
 		public int Bottom;
 
 		public int Height()
@@ -47,9 +45,7 @@ namespace Android.Views
 		/// </summary>
 		public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect)
 		{
-			outRect.Left = 0;
 			outRect.Top = 0;
-			outRect.Right = Width;
 			outRect.Bottom = Height;
 		}
 	}

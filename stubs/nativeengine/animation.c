@@ -1,8 +1,9 @@
 /* Stand-in for the native engine (libnativeengine): the native side of the animators
  * (015_IxtarexEngine/src/BaseAnimatorComponent.cs, AnimationBinderComponent.cs), which the menu rooms'
- * camera animation reaches. An animator is a fresh zeroed handle that keeps its uid, time, time scale,
- * loop and current clip where their getters read them back. The stand-in loads no animation file, so
- * an animator has no clip: none is found by name, and clip lengths read zero. */
+ * camera animation reaches. An animator is a fresh zeroed handle that takes its uid (it calls nothing
+ * back) and keeps its time, time scale, loop and current clip where their getters read them back.
+ * The stand-in loads no animation file, so an animator has no clip: none is found by name, and clip
+ * lengths read zero. */
 #include "stub.h"
 
 typedef void (*AnimatorCallback)(void);
@@ -17,7 +18,9 @@ STUB_EXPORT void BaseAnimatorComponent_Destruct(void *self)
     stub_free(self);
 }
 
-STUB_PROPERTY(int32_t, BaseAnimatorComponent, Uid)
+STUB_EXPORT void BaseAnimatorComponent_SetUid(void *self, int32_t uid)
+{
+}
 
 /* The engine calls these back when an animator's uid is released or an animation event fires; the
  * stand-in plays no animation, so it keeps them and never calls them. */

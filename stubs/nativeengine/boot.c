@@ -600,11 +600,6 @@ STUB_EXPORT void *GameObject_GetSceneNodeUserData_private(void *self)
     return userData;
 }
 
-STUB_EXPORT void GameObject_SetSceneNodeUserData(void *self, void *userData)
-{
-    stub_set(self, "GameObject.SceneNodeUserData", &userData, sizeof userData);
-}
-
 /* The transform getters write to ret, the setters read from value. */
 #define GAMEOBJECT_TRANSFORM(T, Name) \
     STUB_EXPORT void GameObject_Set##Name##_private(void *self, const T *value) { stub_set(self, "GameObject." #Name, value, sizeof *value); } \

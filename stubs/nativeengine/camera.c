@@ -40,10 +40,6 @@ STUB_EXPORT void CameraComponent_OnBeforeRender_private(void *self)
 {
 }
 
-STUB_EXPORT void CameraComponent_RecalculateMatrices(void *self)
-{
-}
-
 STUB_EXPORT void CameraComponent_ApplyTransform(void *self, int32_t transformBits)
 {
 }
@@ -81,11 +77,6 @@ STUB_EXPORT void CameraComponent_WorldToView(void *self, const CameraVector3 *wo
     memset(ret, 0, sizeof *ret);
 }
 
-STUB_EXPORT void CameraComponent_ViewToWorld(void *self, const CameraVector3 *viewPosition, CameraVector3 *ret)
-{
-    memset(ret, 0, sizeof *ret);
-}
-
 /* The caller's buffer is left as it is: no point is on screen. */
 STUB_EXPORT bool CameraComponent_WorldToScreen0(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenSize, void *screenPos)
 {
@@ -101,16 +92,6 @@ STUB_EXPORT bool CameraComponent_WorldToScreenRatio0(void *self, const CameraVec
 STUB_EXPORT void CameraComponent_WorldToScreenRatio1(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenDisplacement, CameraVector2 *ret)
 {
     memset(ret, 0, sizeof *ret);
-}
-
-STUB_EXPORT float CameraComponent_GetFrustumWidth(void *self, const CameraVector3 *pos)
-{
-    return 0;
-}
-
-STUB_EXPORT bool CameraComponent_IsInFrustumCone(void *self, const CameraVector3 *point)
-{
-    return false;
 }
 
 /* The frustum's eight corners, read by the caller as eight Vector3 values: all at zero. */

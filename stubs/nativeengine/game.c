@@ -30,11 +30,6 @@ STUB_EXPORT void AppPreferences_Destruct(void *self)
     stub_free(self);
 }
 
-STUB_EXPORT bool AppPreferences_PreferenceExists(const char *key)
-{
-    return preference(key) != NULL;
-}
-
 /* The caller copies the text and frees nothing: it stays in this thread's buffer until its next call. */
 STUB_EXPORT const char *AppPreferences_GetPreferenceAsString(const char *key, const char *defaultValue)
 {

@@ -24,15 +24,6 @@ STUB_EXPORT void NativeVideo_Seek(void *self, float time)
     stub_set(self, "NativeVideo.Time", &time, sizeof time);
 }
 
-STUB_EXPORT bool NativeVideo_HasNextEvent(void *self)
-{
-    return false;
-}
-
-STUB_EXPORT void NativeVideo_GetNextEvent(void *self, void *data)
-{
-}
-
 STUB_EXPORT void NativeVideo_Pause(void *self)
 {
     bool paused = true;
