@@ -1,7 +1,7 @@
 // Stand-in for the online servers' message and alert services (part of OnlinePlatformServer):
-// messages posted to an account's transport ("inbox", "secured"...), one account or many at once,
-// kept until their reader deletes them (a delayed one shows once its delay has passed, a labelled
-// one may replace the sender's earlier one of that label); and alerts, sent to the streams an
+// messages posted to an account's transport ("inbox", "secured"...), kept until their reader deletes
+// them (a delayed one shows once its delay has passed, a labelled one may replace the sender's earlier
+// one of that label); and alerts, sent to the streams an
 // account listens on ("data:" lines of an event stream) for the alert types each asked for: a new
 // message, a connection or clan request.
 using System;
@@ -86,7 +86,7 @@ namespace Stubs
 		}
 
 		// messages/{transport}/me (read [and delete], delete by ids), messages/{transport}/{credential}
-		// and messages/{transport}/multicast (post), transports/{transport}/endpoints/{endpoint|delete}
+		// (post), transports/{transport}/endpoints/{endpoint|delete}
 		private int Message(string method, string[] path, NameValueCollection parameters, out object result)
 		{
 			var token = FindToken(parameters);
@@ -124,22 +124,13 @@ namespace Stubs
 			}
 			if (method != "POST")
 				return 404;
-			List<Account> receivers;
-			if (path[2] == "multicast")
-			{
-				receivers = JArray.Parse(parameters["credentials"] ?? "[]").Select(c => FindAccount((string)c)).ToList();
-			}
-			else
-			{
-				receivers = new List<Account> { Resolve(token, path[2]) };
-			}
-			if (receivers.Count == 0 || receivers.Contains(null))
+			var receiver = Resolve(token, path[2]);
+			if (receiver == null)
 			{
 				result = Error("no such user");
 				return 404;
 			}
-			foreach (var receiver in receivers)
-				Deliver(token.Account, receiver, transport, parameters);
+			Deliver(token.Account, receiver, transport, parameters);
 			result = new JObject();
 			return 200;
 		}

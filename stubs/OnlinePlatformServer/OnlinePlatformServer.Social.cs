@@ -1,5 +1,5 @@
 // Stand-in for the online servers' social service (part of OnlinePlatformServer): social profiles
-// (accounts/{credential}: name and clans), connections between accounts (friends) and the requests
+// (accounts/{credential}: its clan), connections between accounts (friends) and the requests
 // that make them, and clans (groups): create, list, keyword search, show, update, fields, members,
 // join (an open clan takes the player at once, another one queues a request its owners answer),
 // leave. Kept in memory with the accounts; an answered or new request alerts the accounts it
@@ -35,8 +35,6 @@ namespace Stubs
 			/// <summary>The clan's own fields (names starting with '_'), and each field's tag.</summary>
 			public JObject Fields = new JObject();
 			public Dictionary<string, int> FieldVersions = new Dictionary<string, int>();
-			/// <summary>Each member's own fields (names starting with '_': rank, score...).</summary>
-			public Dictionary<Account, JObject> MemberFields = new Dictionary<Account, JObject>();
 		}
 
 		/// <summary>
@@ -61,10 +59,7 @@ namespace Stubs
 		{
 			["credential"] = account.Credential,
 			["fed_id"] = account.FedId,
-			["name"] = account.Name,
 			["online"] = IsOnline(account),
-			["status_line"] = account.StatusLine,
-			["game"] = "mygame",
 			["credentials"] = new JArray(account.Credentials),
 			["seconds_since_last_status_change"] = (int)(DateTime.UtcNow - account.LastSeen).TotalSeconds,
 		};
@@ -73,8 +68,6 @@ namespace Stubs
 		{
 			var json = ConnectionJson(member);
 			json.Remove("credentials");
-			if (clan.MemberFields.TryGetValue(member, out var fields))
-				json.Merge(fields);
 			return json;
 		}
 
@@ -204,7 +197,6 @@ namespace Stubs
 		{
 			clan.Members.Remove(account);
 			clan.Owners.Remove(account);
-			clan.MemberFields.Remove(account);
 			if (clan.Members.Count == 0)
 			{
 				// The last one out closes the clan.
@@ -275,7 +267,7 @@ namespace Stubs
 			return 404;
 		}
 
-		// accounts/{credential} (social profile), accounts/me (update), accounts/me/status_line,
+		// accounts/{credential} (social profile),
 		// accounts/me/connections/{type}[/{credential}/delete], accounts/me/requests[/sent],
 		// accounts/me/requests/sent/{id}/cancel, accounts/me/requests/{id}/{accept|reject|ignore}
 		private int Accounts(string method, Account me, string[] path, NameValueCollection parameters, out object result)
@@ -289,20 +281,11 @@ namespace Stubs
 			}
 			if (path.Length == 2)
 			{
-				if (method == "POST" && account == me)
-				{
-					me.Name = parameters["name"] ?? me.Name;
-					me.Language = parameters["language"] ?? me.Language;
-					me.Country = parameters["country"] ?? me.Country;
-				}
 				var clan = ClanOf(account);
 				result = new JObject
 				{
 					["credential"] = account.Credential,
 					["fed_id"] = account.FedId,
-					["name"] = account.Name,
-					["language"] = account.Language,
-					["country"] = account.Country,
 					["groups"] = clan == null ? new JArray() : new JArray(clan.Id),
 				};
 				return 200;
@@ -311,12 +294,6 @@ namespace Stubs
 			{
 				result = Error("not allowed");
 				return 403;
-			}
-			if (path.Length == 3 && path[2] == "status_line" && method == "POST")
-			{
-				me.StatusLine = parameters["status_line"];
-				result = new JObject { ["status_line"] = me.StatusLine };
-				return 200;
 			}
 			if (path.Length >= 4 && path[2] == "connections")
 				return Connections(method, me, path[3], path.Skip(4).ToArray(), parameters, out result);
@@ -456,8 +433,8 @@ namespace Stubs
 		}
 
 		// groups (create, list), groups/categories/{category}/find/keyword, groups/{id} (show, update),
-		// groups/{id}/delete, groups/{id}/fields/{field}, groups/{id}/members (list, add: "me" joins),
-		// groups/{id}/members/{credential} (show, update its fields), groups/{id}/members/{credential}/delete
+		// groups/{id}/fields/{field}, groups/{id}/members (list, add: "me" joins),
+		// groups/{id}/members/{credential}/delete
 		private int Groups(string method, Account me, string[] path, NameValueCollection parameters, out object result)
 		{
 			result = Error("not found");
@@ -511,18 +488,6 @@ namespace Stubs
 				result = ClanJson(group);
 				return 200;
 			}
-			if (path.Length == 3 && path[2] == "delete" && method == "POST")
-			{
-				if (!owner)
-				{
-					result = Error("only an owner deletes the clan");
-					return 403;
-				}
-				foreach (var member in group.Members.ToList())
-					RemoveMember(group, member);
-				result = new JObject();
-				return 200;
-			}
 			if (path.Length == 4 && path[2] == "fields")
 			{
 				var field = path[3];
@@ -533,11 +498,7 @@ namespace Stubs
 						result = Error("not a member");
 						return 403;
 					}
-					int delta = parameters["operation"] == "inc" ? 1 : parameters["operation"] == "dec" ? -1 : 0;
-					if (delta != 0)
-						group.Fields[field] = (group.Fields.Value<long?>(field) ?? 0) + delta * long.Parse(parameters["object"] ?? "1");
-					else
-						group.Fields[field] = FieldValue(parameters["object"]);
+					group.Fields[field] = FieldValue(parameters["object"]);
 					group.FieldVersions[field] = group.FieldVersions.TryGetValue(field, out var version) ? version + 1 : 1;
 					result = ClanJson(group);
 					return 200;
@@ -622,22 +583,6 @@ namespace Stubs
 					}
 					RemoveMember(group, account);
 					result = ClanJson(group);
-					return 200;
-				}
-				if (path.Length == 4 && method == "POST")
-				{
-					if (account != me && !owner)
-					{
-						result = Error("only an owner changes another member");
-						return 403;
-					}
-					if (!group.MemberFields.TryGetValue(account, out var fields))
-						group.MemberFields[account] = fields = new JObject();
-					MergeCustomFields(fields, parameters);
-				}
-				if (path.Length == 4)
-				{
-					result = MemberJson(group, account);
 					return 200;
 				}
 			}

@@ -41,8 +41,6 @@ namespace Stubs
 			public JObject Ban;
 			/// <summary>The game's friend code, made on the account's first ask.</summary>
 			public string Alias;
-			/// <summary>The social profile's name, language and country, and its status line.</summary>
-			public string Name, Language, Country, StatusLine;
 			public DateTime LastSeen = DateTime.UtcNow;
 			/// <summary>The accounts connected to this one, by connection type ("friend"...).</summary>
 			public Dictionary<string, List<Account>> Connections = new Dictionary<string, List<Account>>();
@@ -464,7 +462,7 @@ namespace Stubs
 			return 200;
 		}
 
-		// profiles/{credential}/myprofile[/{selector}][/delete], data/{credential}/{key}[/delete], data (a search)
+		// profiles/{credential}/myprofile[/{selector}], data/{credential}/{key}, data (a search)
 		private int Storage(string method, string[] path, NameValueCollection parameters, string ifMatch, HttpListenerResponse response, out object result)
 		{
 			var token = FindToken(parameters);
@@ -491,12 +489,8 @@ namespace Stubs
 			}
 			if (path[0] == "profiles" && path.Length >= 3 && path[2] == "myprofile")
 			{
-				var rest = path.Skip(3).ToList();
-				bool delete = write && rest.Count > 0 && rest[rest.Count - 1] == "delete";
-				if (delete)
-					rest.RemoveAt(rest.Count - 1);
-				var selector = string.Join("/", rest);
-				int status = write ? WriteProfile(account, selector, delete ? "delete" : parameters["operation"] ?? "set", parameters["object"], ifMatch, out result)
+				var selector = string.Join("/", path.Skip(3));
+				int status = write ? WriteProfile(account, selector, parameters["operation"] ?? "set", parameters["object"], ifMatch, out result)
 					: ReadProfile(account, selector, parameters["include_fields"], out result);
 				response.AddHeader("ETag", Etag(account, selector));
 				return status;
@@ -504,13 +498,6 @@ namespace Stubs
 			if (path[0] == "data" && path.Length >= 3)
 			{
 				var key = path[2];
-				if (write && path.Length == 4 && path[3] == "delete")
-				{
-					if (!account.Data.Remove(key))
-						return 404;
-					result = new JObject();
-					return 200;
-				}
 				if (write)
 				{
 					account.Data[key] = Encoding.UTF8.GetBytes(parameters["data"] ?? "");
