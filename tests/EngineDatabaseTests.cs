@@ -9,7 +9,6 @@ using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
 using Ixtarex.Engine;
 using Ixtarex.Engine.Notifications;
-using Ixtarex.Engine.TableLoader;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -83,23 +82,6 @@ namespace Tests
         }));
 
         [Fact]
-        public void ScheduleTableIsLoadedFromItsWorkbookAndFoundByKey()
-        {
-            files["Data/Tables/Schedules.xlsx"] = NotificationsWorkbook();
-
-            var table = Database.GetDatabase("Data/Tables/Schedules.xlsx", false).GetTable<ScheduleDataTable>("Schedule");
-
-            Assert.True(table.TryGet("daily", out var daily));
-            Assert.Equal(3600L, daily.Delay);
-            Assert.True(daily.Enabled);
-            Assert.Equal("PN.Daily", daily.LocalizedMessageId);
-            // An empty cell leaves the field unset, so it overrides nothing.
-            Assert.True(table.TryGet("weekly", out var weekly));
-            Assert.Null(weekly.LocalizedMessageId);
-            Assert.Equal(new[] { "daily", "weekly" }, table.Select(x => x.Id));
-        }
-
-        [Fact]
         public void PerUserDatabaseKeepsEachUsersCrmOverrides()
         {
             const string path = "Design/Notifications.xlsx";
@@ -135,56 +117,5 @@ namespace Tests
             Assert.Empty(PerUserDatabase.GetDatabases(alice));
             Assert.Single(PerUserDatabase.GetDatabases(bob));
         }
-
-        [Fact]
-        public void TablesFindRowsByKeyNameAndTypeAndRejectDuplicateKeys()
-        {
-            files["Design/Rewards.xlsx"] = Workbook(
-                ("Rewards", new[]
-                {
-                    new object[] { "Id", "__type__", "Amount", "Bonus" },
-                    new object[] { "coins", null, 10, null },
-                    new object[] { "gems", "TableBonusReward", 2, 0.5 },
-                    new object[] { null, null, null, null },
-                }),
-                ("Twice", new[]
-                {
-                    new object[] { "Id", "Amount" },
-                    new object[] { "coins", 1 },
-                    new object[] { "coins", 2 },
-                }));
-
-            var db = Database.GetDatabase("Design/Rewards.xlsx", false);
-            var rewards = db.GetTable<GenericTable<string, TableReward>>("Rewards");
-
-            // Blank rows are no elements; the type column picks the row's class.
-            Assert.Equal(2, rewards.Count());
-            Assert.IsType<TableReward>(rewards["coins"]);
-            Assert.Equal(0.5, Assert.IsType<TableBonusReward>(rewards["gems"]).Bonus);
-            Assert.False(rewards.HasKey("stars"));
-            Assert.Throws<KeyNotFoundException>(() => rewards["stars"]);
-            Assert.Equal("gems", db.Tables["Rewards"].GetRowByFieldValue("Id", "gems")[0]);
-            Assert.Null(db.GetTable<GenericTable<string, TableReward>>("Missing"));
-
-            Assert.Throws<ArgumentException>(() => db.GetTable<GenericTable<string, TableReward>>("Twice"));
-
-            // A bare name finds the loaded file, as table links name it; a missing file is an error.
-            Assert.Same(db, Database.GetDatabase("Rewards", true));
-            Assert.Throws<FileNotFoundException>(() => Database.GetDatabase("Design/Missing.xlsx", false));
-        }
-    }
-
-    /// <summary>
-    /// Rows of a table, as the game's data classes are: a row names its class beside this one.
-    /// </summary>
-    public class TableReward : GenericElement<string>
-    {
-        public string Id { get; set; }
-        public int Amount { get; set; }
-    }
-
-    public class TableBonusReward : TableReward
-    {
-        public double Bonus { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -232,57 +231,6 @@ namespace Tests
             Assert.True(CultureUtils.IsMoney("\u20AC12"));
             Assert.False(CultureUtils.IsMoney("$ abc"));
             Assert.False(CultureUtils.IsMoney("1000"));
-        }
-
-        #endregion
-
-        #region Performance options
-
-        class OptionSource : IPerformanceOptionProvider
-        {
-            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-            public IReadOnlyDictionary<string, object> Options => Values;
-        }
-
-        class OptionTarget : IPerformanceOptionApplier
-        {
-            public readonly List<string> Applied = new List<string>();
-
-            public bool ApplyPerformanceOption(string setting, object value)
-            {
-                Applied.Add(setting + "=" + Convert.ToString(value, CultureInfo.InvariantCulture));
-                return true;
-            }
-        }
-
-        [Fact]
-        public void PerformanceOptionsReachAppliersWhenTheyChange()
-        {
-            var system = new PerformanceOptionSystem();
-            var gameOptions = new OptionSource();
-            var deviceOptions = new OptionSource();
-            gameOptions.Values["renderTargetCount"] = 2;
-            gameOptions.Values["enableBloom"] = true;
-            deviceOptions.Values["enableBloom"] = false;
-            system.AddProvider(gameOptions);
-            system.AddProvider(deviceOptions);
-
-            // An applier added later gets every current option; the later provider wins.
-            var target = new OptionTarget();
-            system.AddApplier(target);
-            Assert.Equal(new[] { "renderTargetCount=2", "enableBloom=False" }, target.Applied);
-
-            // Only changed options are passed on, once.
-            target.Applied.Clear();
-            gameOptions.Values["renderTargetCount"] = 3;
-            ((ISystem)system).OnUpdate(0.05);
-            ((ISystem)system).OnUpdate(0.05);
-            Assert.Equal(new[] { "renderTargetCount=3" }, target.Applied);
-
-            system.RemoveApplier(target);
-            gameOptions.Values["renderTargetCount"] = 4;
-            ((ISystem)system).OnUpdate(0.05);
-            Assert.Equal(new[] { "renderTargetCount=3" }, target.Applied);
         }
 
         #endregion

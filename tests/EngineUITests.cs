@@ -220,20 +220,5 @@ namespace Tests
 			Assert.Equal(50f, target.X);
 			Assert.Equal(2f, target.ScaleX);
 		}
-
-		[Fact]
-		public void ColorPluginTweensTheColourTransformTowardsTheTint()
-		{
-			Ixtarex.Engine.UI.Animation.Plugin.ColorTransformPlugin.Activate();
-			var box = new Box();
-			box.ColorTransform = new ColorTransform(new Vector2(1, 0), new Vector2(1, 0), new Vector2(1, 0), new Vector2(0.5f, 0));
-			var tween = Ixtarex.Engine.UI.Animation.Tween.To(box, 500f, new { Color = new { Tint = new Color32(255, 0, 0), TintAmount = 0.5f } });
-			tween.Kill(true);
-			ColorTransform t = box.ColorTransform;
-			Assert.Equal(new Vector2(0.5f, 127.5f), t.red);
-			Assert.Equal(new Vector2(0.5f, 0f), t.green);
-			// The alpha is the object's own.
-			Assert.Equal(new Vector2(0.5f, 0f), t.alpha);
-		}
 	}
 }

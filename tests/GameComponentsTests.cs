@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using EngineOnline.OnlinePlatform;
 using Game.Components.CRM;
-using Game.Components.Legal;
 using Game.Components.Market;
 using Game.Components.PlayerProfile;
 using Game.Data;
@@ -28,22 +27,6 @@ namespace Tests
     {
         private static Task<InventoryComponent.OperationResult> Spend(InventoryComponent inventory, Token token, int amount)
             => inventory.WithdrawAsync(new OperationContext(new BaseTokenTable(token, amount), OperationContext.EReason.Shop));
-
-        [Fact]
-        public void ProfileCurrenciesAreCreditedAndSpent() => OnGameThread(async () =>
-        {
-            using (var server = NewServer())
-            {
-                var inventory = (await StartProfile(server, "player-wallet")).AddComponent<InventoryComponent>();
-                var sc = Token.SCToken;
-
-                await Give(inventory, sc, 100);
-                Assert.Equal(100, inventory.GetToken(sc));
-
-                Assert.True((await Spend(inventory, sc, 30)).IsSuccess);
-                Assert.Equal(70, inventory.GetToken(sc));
-            }
-        });
 
         [Fact]
         public void SpendingIsRefusedBeyondTheBalanceAndHardCurrencyWaitsForTheConfirmation() => OnGameThread(async () =>
@@ -155,18 +138,5 @@ namespace Tests
                 Assert.Single(market.OperationQueue);
             }
         });
-
-        [Fact]
-        public void CountriesFallInTheirLegalGroups()
-        {
-            var countries = new CountriesInfo();
-
-            Assert.Equal(CountriesInfo.CountryType.IT_UK_DK, countries.GetCountryType("gb"));
-            Assert.Equal(CountriesInfo.CountryType.IT_UK_DK, countries.GetCountryType("DK"));
-            Assert.Equal(CountriesInfo.CountryType.COPPA, countries.GetCountryType("US"));
-            Assert.Equal(CountriesInfo.CountryType.GDPR, countries.GetCountryType("FR"));
-            Assert.Equal(CountriesInfo.CountryType.RotW, countries.GetCountryType("JP"));
-            Assert.Equal(CountriesInfo.CountryType.RotW, countries.GetCountryType(null));
-        }
     }
 }

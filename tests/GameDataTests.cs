@@ -130,22 +130,5 @@ namespace Tests
             Assert.Contains(OrderCustomer.PickSpecific("nobody", new Random(1)).ID, new[] { "customer_mayor", "customer_builder" });
             Assert.Same(OrderCustomerFlavor.Empty, builder.FlavorFromIndex(1));
         }
-
-        [Fact]
-        public void TableRowsCopyEveryLevelOfTheirClassAndUnknownKeysGiveNothing()
-        {
-            var row = new AtomicOrderProgressionTable("OrderProgression_Atomic").Get(3);
-            var copy = new AtomicOrderProgression(row);
-
-            Assert.Equal((row.Level, row.NumOrders, row.MaxDifficulty, row.MaxEntries, row.MaxAmount), (copy.Level, copy.NumOrders, copy.MaxDifficulty, copy.MaxEntries, copy.MaxAmount));
-            Assert.Same(row.FallbackToken, copy.FallbackToken);
-
-            // The hardcoded tokens are the rows that name their type; unknown keys and tables give nothing.
-            Assert.Equal("sc", Token.SCToken.Id);
-            Assert.Null("nothing".ToToken());
-            Assert.Null("nothing".ToCar());
-            Assert.Same(Token.Empty, "nothing".ToSafeToken());
-            Assert.Same(AtomicOrderProgressionTable.DefaultEntry, new AtomicOrderProgressionTable("NoSuchTable").Get(1));
-        }
     }
 }

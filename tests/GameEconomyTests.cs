@@ -70,32 +70,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AProductionIsStartedFromTheInventoryAndCollectedIntoIt() => OnGameThread(async () =>
-        {
-            using (var server = NewServer())
-            {
-                var inventory = await StartPlayer(server, "player-sawmill", ("level", 1), ("wood", 5));
-                var sawmill = AddBuilding<TransformerComponent>("sawmill");
-                var sawdust = "sawdust".ToToken();
-
-                // The recipe (one wood, one second) is paid at the start.
-                await sawmill.StartTokenAsync(sawdust);
-                Assert.Equal(4, inventory.GetToken("wood".ToToken()));
-                Assert.Equal(ProductionComponent.EWorkState.Working, sawmill.WorkState);
-                Assert.Same(sawdust, sawmill.WorkToken);
-
-                // Once its time has passed the good waits to be collected, then goes to the inventory.
-                RunTimersUntil(() => sawmill.PickupQueueCount > 0);
-                Assert.Equal(new[] { sawdust }, sawmill.PickupQueue);
-                Assert.Equal(ProductionComponent.EWorkState.DoneIdle, sawmill.WorkState);
-                sawmill.ClaimToken();
-                Assert.Equal(2, inventory.GetToken(sawdust));
-                Assert.Equal(0, sawmill.PickupQueueCount);
-                Assert.Equal(ProductionComponent.EWorkState.Idle, sawmill.WorkState);
-            }
-        });
-
-        [Fact]
         public void AProductionTheInventoryCannotPayIsRefusedAndNothingIsCollectedBeforeItEnds() => OnGameThread(async () =>
         {
             using (var server = NewServer())

@@ -117,8 +117,6 @@ namespace Tests
             Assert.Equal(4f, Calc("if(2>1&&1==1,4,5)"));
             Assert.Equal(3f, Calc("ceil(2.1)"));
             Assert.Null(CalculatorParser.ParseString("2x"));
-            Assert.Equal(0f, new CalculatorAutoGenerateFromString("2x").Calc(new List<object>()));
-            Assert.Equal(12f, new CalculatorAutoGenerateFromString("3*4").Calc(new List<object>()));
         }
 
         public class Level

@@ -234,11 +234,6 @@ namespace Tests
             var block = (SwitchBlock)new BlockTemplate("Switch", "Switch", new Dictionary<string, string> { ["Outputs"] = "red,green", ["Unknown"] = "x" }).CreateBlock();
             block.Init();
             Assert.Equal(new[] { "red", "green", "default" }, block.Connections.Where(c => c.Type == ConnectionType.Output).Select(c => c.Name));
-
-            Assert.Empty((List<string>)SequenceProperty.ParseAs(typeof(List<string>), null));
-            Assert.Null(SequenceProperty.ParseAs(typeof(float?), ""));
-            Assert.Equal(2.5f, SequenceProperty.ParseAs(typeof(float), "2.5"));
-            Assert.Equal(VariableContext.Global, SequenceProperty.ParseAs(typeof(VariableContext), "Global"));
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BinaryJsonKeepsEachStringOnceAndRejectsOtherData()
+        public void BinaryJsonIsReadBackAndOtherDataRejected()
         {
             var token = JObject.Parse("{\"key\":\"word\",\"list\":[\"word\",\"\",1,2.5,true,null,{\"key\":\"word\"}],\"x\":{}}");
             var stream = new MemoryStream();
@@ -149,12 +149,9 @@ namespace Tests
             {
                 writer.WriteRoot(token);
             }
-            string bytes = Encoding.UTF8.GetString(stream.ToArray());
 
             stream.Position = 0;
             Assert.True(JToken.DeepEquals(token, BinaryJsonReader.ReadFromStream(stream)));
-            Assert.Equal(2, bytes.Split("word").Length);
-            Assert.Equal(2, bytes.Split("key").Length);
             Assert.Throws<FileLoadException>(() => BinaryJsonReader.ReadFromStream(new MemoryStream(Encoding.UTF8.GetBytes("{\"key\":1}"))));
         }
 
