@@ -245,20 +245,20 @@ namespace UserInterface.Popups
 				_bluePrintContainer.AddChild(_mc_vfxHolder);
 
 				_mc_vfx = this.LoadVFX("3d/VFX/ui/UI_race_blueprint_feedback_00.tx", VFXManager.ReleaseMode.ClipToIdle);
-				_mc_vfx?.GameObject.Enabled = false;
-				_mc_vfx?.AnimatorComponent.TimeScale = 0f;
-				_mc_vfx?.AnimatorComponent.CurrentClipName = "start";
-				_mc_vfx?.Loop = false;
-				if (_mc_vfx != null) _mc_vfxHolder.AddChild(_mc_vfx);
+				_mc_vfx.GameObject.Enabled = false;
+				_mc_vfx.AnimatorComponent.TimeScale = 0f;
+				_mc_vfx.AnimatorComponent.CurrentClipName = "start";
+				_mc_vfx.Loop = false;
+				_mc_vfxHolder.AddChild(_mc_vfx);
 
 				_amountBluePrintLabel.Text = "x" + item.Amount.ToString();
 
 				_blueprint1.Visible = _blueprint2.Visible = _blueprint3.Visible = false;
 
-				_mc_vfx?.ScaleX = 1.1f;
-				_mc_vfx?.ScaleY = 1.1f;
-				_mc_vfx?.X = 354;
-				_mc_vfx?.Y = 325;
+				_mc_vfx.ScaleX = 1.1f;
+				_mc_vfx.ScaleY = 1.1f;
+				_mc_vfx.X = 354;
+				_mc_vfx.Y = 325;
 				if (item.Amount == 1)
 				{
 					_blueprint1.Visible = true;

@@ -129,8 +129,6 @@ namespace UserInterface.Components.Info
 
             // vfx
             _blinkVfx = this.LoadVFX("3d/VFX/ui/UI_collect_reachblast_01.tx");
-            // Without the burst's art there is nothing to play.
-            if (_blinkVfx == null) return;
             _blinkVfx.AnimatorComponent.TimeScale = 1;
             // The burst restarts from time 0 and plays once at 1.8 times its size.
             _blinkVfx.Time = 0;

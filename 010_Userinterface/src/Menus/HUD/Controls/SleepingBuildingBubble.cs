@@ -56,8 +56,6 @@ namespace UserInterface.Menus.HUD.Controls
         // ************************************
         public void  ToggleVFX (bool visible)
         {
-            // There is no effect to toggle when its art did not load.
-            if (_icoVFX == null) return;
             if(visible)
             {
                 if (!_icoVFX.GameObject.Enabled)
@@ -108,8 +106,6 @@ namespace UserInterface.Menus.HUD.Controls
                 // Loaded with the Unload release mode, so Destroy must hand it back through
                 // UnloadVFX rather than only dropping the reference.
                 _icoVFX = this.LoadVFX("3d/VFX/buildings/fx_building_sleep_00.tx", VFXManager.ReleaseMode.Unload);
-                // The effect is placed only when its art loads.
-                if (_icoVFX == null) return;
                 // Starts disabled, paused at time 0 with looping off, so nothing plays until
                 // ToggleVFX(true) is called.
                 _icoVFX.GameObject.Enabled = false;
