@@ -59,7 +59,7 @@ namespace Start
             };
 
             using (var server = new OnlinePlatformServer(ClientId))
-            using (var portal = new PortalServer())
+            using (var portal = new PortalServer(server))
             using (var ended = new CancellationTokenSource())
             {
                 var handOn = new Thread(() => HandOn(server, portal, ended.Token));

@@ -33,7 +33,7 @@ namespace Tests
             // An application another test left behind would be taken for the booted one.
             GameApplication.Destroy();
             using var server = NewServer();
-            using var portal = new Stubs.PortalServer();
+            using var portal = new Stubs.PortalServer(server);
             GameApplication booted = null;
             string path = null, game = null, level = null;
             int frames = 0;

@@ -2,16 +2,15 @@
 // client (012_PortalCommon's ProfileClient over 018's HttpTransport) calls. Each call comes as one
 // POST carrying a length-delimited WrappedRequest (method "Portal.Common.Profile.<Name>") with the
 // player's access token in its header, and is answered with a WrappedResponse. A player is known by
-// that token, or, with the online platform's stand-in given, by the account the token was given to
-// (its fed id credential). A new player's profile is made on its first GetProfile: the account's game
+// the account the token was given to on the online platform's stand-in (its fed id credential), else by
+// the token. A new player's profile is made on its first GetProfile: the account's game
 // section is an empty template and its level a template over the tycoon base level
 // (Scenes/templates/actionphase_tycoon.level); a SetProfile whose etag matches the kept one is kept
 // with a new etag, one that does not match is refused (EtagMismatch), and the market operations a kept
 // one carries are applied to the player's market (below); VisitProfile answers the kept
 // profile of the account asked for (Invalid when there is none). The Market service's BuyOffer
 // (Portal.Common.Market.BuyOffer) marks an offer sold, to a computer player on the player's own market
-// or to the player on another's. With the online platform's
-// stand-in given, each profile made or kept also puts the player's matchers (MatcherSection, from
+// or to the player on another's. Each profile made or kept also puts the player's matchers (MatcherSection, from
 // the profile's game section) in its storage profile (_matchers), where other players read them. And the Clans service (Portal.Common.Clans.*), which works on the online
 // platform's clans as the real portal does: a clan created for the player, a clan's name,
 // description, openness and properties changed by its owner, one of its fields read or written
@@ -44,7 +43,6 @@ namespace Stubs
 		private readonly HttpListener listener = new HttpListener();
 		private readonly Dictionary<string, OnlineProfile> profiles = new Dictionary<string, OnlineProfile>();
 		private readonly OnlinePlatformServer platform;
-		private readonly Dictionary<string, JObject> markets = new Dictionary<string, JObject>();
 
 		/// <summary>How long an offer put on sale advertised stays in the newspaper (the game's MarketConfig AdvertiseDuration).</summary>
 		private static readonly TimeSpan AdvertiseDuration = TimeSpan.FromDays(1);
@@ -52,7 +50,7 @@ namespace Stubs
 
 		public string Endpoint { get; }
 
-		public PortalServer(OnlinePlatformServer platform = null)
+		public PortalServer(OnlinePlatformServer platform)
 		{
 			this.platform = platform;
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -95,7 +93,7 @@ namespace Stubs
 		{
 			var request = WrappedRequest.Parser.ParseDelimitedFrom(context.Request.InputStream);
 			var token = context.Request.Headers[HttpTransport.AuthenticationTokenKey];
-			var player = platform?.FedCredentialOf(token) ?? token;
+			var player = platform.FedCredentialOf(token) ?? token;
 			var response = new WrappedResponse();
 			if (string.IsNullOrEmpty(token))
 			{
@@ -118,11 +116,11 @@ namespace Stubs
 					case MarketService + "BuyOffer":
 						response.Payload = BuyOffer(player, ProcessMarketRequest.Parser.ParseFrom(request.Payload)).ToByteString();
 						break;
-					case ClansService + "CreateClan" when platform != null:
+					case ClansService + "CreateClan":
 						var create = CreateClanRequest.Parser.ParseFrom(request.Payload);
 						response.Payload = new CreateClanResponse { Success = platform.PortalCreateClan(token, create.Name, create.Icon, create.Category, create.MemberLimit) }.ToByteString();
 						break;
-					case ClansService + "UpdateClan" when platform != null:
+					case ClansService + "UpdateClan":
 						var update = UpdateClanRequest.Parser.ParseFrom(request.Payload);
 						bool? open = update.Public == UpdateClanRequest.Types.EPublic.DontOperate ? null : update.Public == UpdateClanRequest.Types.EPublic.True;
 						response.Payload = new UpdateClanResponse
@@ -130,7 +128,7 @@ namespace Stubs
 							Success = platform.PortalUpdateClan(token, update.Id, open, update.NameIsNull ? null : update.Name, update.DescriptionIsNull ? null : update.Description, update.Properties),
 						}.ToByteString();
 						break;
-					case ClansService + "GetClanCustomField" when platform != null:
+					case ClansService + "GetClanCustomField":
 						var get = GetClanCustomFieldRequest.Parser.ParseFrom(request.Payload);
 						var read = platform.PortalClanField(token, get.Id, get.Key);
 						if (read == null)
@@ -141,7 +139,7 @@ namespace Stubs
 						}
 						response.Payload = new GetClanCustomFieldResponse { Value = read.Value.value ?? "", ValueIsNull = read.Value.value == null, Etag = read.Value.etag }.ToByteString();
 						break;
-					case ClansService + "UpdateClanCustomField" when platform != null:
+					case ClansService + "UpdateClanCustomField":
 						var set = UpdateClanCustomFieldRequest.Parser.ParseFrom(request.Payload);
 						var written = platform.PortalClanField(token, set.Id, set.Key, set.Value, set.Etag);
 						if (written == null)
@@ -213,8 +211,8 @@ namespace Stubs
 		/// <summary>
 		/// The market operations sent with a kept save, applied in their order to the player's market by the
 		/// game's own MarketOperations (those of an id already applied skipped, as each save sends the
-		/// operations not yet confirmed again): the market is the player's shared storage profile's with the
-		/// online platform's stand-in given, else one kept here. The market keeps the last id applied
+		/// operations not yet confirmed again): the market is the player's shared storage profile's on the
+		/// online platform's stand-in. The market keeps the last id applied
 		/// (last_operation_id), which the answer gives back; an operation the market refuses is counted as
 		/// applied and its result answered.
 		/// </summary>
@@ -280,22 +278,13 @@ namespace Stubs
 			return response;
 		}
 
-		/// <summary>The account's market changed: the shared storage profile's on the online platform's stand-in, else one kept here.</summary>
-		private void ChangeMarket(string account, Action<JObject> change)
-		{
-			if (platform != null)
-				platform.PortalChangeMarket(account, change);
-			else
-				lock (sync)
-					change(markets.TryGetValue(account, out var kept) ? kept : markets[account] = new JObject());
-		}
+		/// <summary>The account's market changed: the shared storage profile's on the online platform's stand-in.</summary>
+		private void ChangeMarket(string account, Action<JObject> change) => platform.PortalChangeMarket(account, change);
 
 		bool Portal.Common.SharedProfile.IMarketOperationValidator.IsValid(MarketOperation operation) => true;
 
 		private void KeepMatchers(string player, OnlineProfile profile)
 		{
-			if (platform == null)
-				return;
 			var data = JObject.Parse(CompressionUtils.Decompress(profile.Data.ToByteArray()));
 			MatcherSection.GenerateMatchers(data["Profile"] as JObject ?? new JObject(), 0, out var matchers);
 			platform.PortalKeepMatchers(player, matchers);
