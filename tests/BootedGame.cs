@@ -37,6 +37,14 @@ namespace Tests
         /// </summary>
         public static void Play(Func<BootedGame, Task> job) => Play(job, null);
 
+        /// <summary>A tap on the control.</summary>
+        public static void Tap(Ixtarex.Engine.UI.Flash.Display.InteractiveObject target) =>
+            target.DispatchTouchTap(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.TAP));
+
+        /// <summary>The child of that type and name, at any depth under the root.</summary>
+        public static T Child<T>(Ixtarex.Engine.UI.Flash.Display.DisplayObject root, string name) where T : Ixtarex.Engine.UI.Flash.Display.DisplayObject =>
+            ((Ixtarex.Engine.UI.Flash.Display.DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
+
         /// <summary>
         /// Boots the game for a new player and runs the job once the HUD is up; then, when a next job is given,
         /// boots the game again for the same player (the same device and servers, the saves of the first boot

@@ -30,6 +30,7 @@ using System.Runtime.InteropServices;
 using Game.Components.Graphics.MenuRoom;
 using UserInterface.Menus;
 using static Tests.GameSetUp;
+using static Tests.BootedGame;
 
 namespace Tests
 {
@@ -41,11 +42,7 @@ namespace Tests
     [Collection("GameApplication")]
     public class CityBuildJobsTests
     {
-        private static void Tap(InteractiveObject button) =>
-            button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
 
-        private static T Child<T>(DisplayObject root, string name) where T : DisplayObject =>
-            ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
 
         [Fact]
         public void TheBuildShopListsItsTabsAndPlacesABuilding() => BootedGame.Play(async game =>

@@ -7,6 +7,7 @@ using Game.Utils;
 using Game.Utils.Extensions;
 using Ixtarex.Engine.UI.Flash.Display;
 using Xunit;
+using static Tests.BootedGame;
 
 namespace Tests
 {
@@ -19,11 +20,7 @@ namespace Tests
     [Collection("GameApplication")]
     public class CityOrdersJobsTests
     {
-        private static void Tap(InteractiveObject target) =>
-            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
 
-        private static T Child<T>(DisplayObject root, string name) where T : DisplayObject =>
-            ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
 
         /// <summary>The base level's building of the design row, tapped: what the layout's menu mode does.</summary>
         private static T TapBuilding<T>(BootedGame game, string id) where T : BuildingComponent

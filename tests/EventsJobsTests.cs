@@ -16,6 +16,7 @@ using UserInterface.Menus.Social;
 using UserInterface.Menus.Social.Clans;
 using UserInterface.Widgets;
 using Xunit;
+using static Tests.BootedGame;
 
 namespace Tests
 {
@@ -27,8 +28,6 @@ namespace Tests
     [Collection("GameApplication")]
     public class EventsJobsTests
     {
-        private static void Tap(InteractiveObject target) =>
-            target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
 
         private static void Interact(BootedGame game, string id) =>
             game.World.GetMap().GetBuildings().First(b => b.BuildingID == id).Interact();

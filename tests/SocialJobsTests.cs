@@ -21,6 +21,7 @@ using UserInterface.Menus.Social.Clans;
 using UserInterface.Widgets;
 using UserInterface.Widgets.FlatGrey;
 using Xunit;
+using static Tests.BootedGame;
 
 namespace Tests
 {
@@ -36,8 +37,6 @@ namespace Tests
     {
         private static CancellationToken T => new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
 
-        private static void Tap(InteractiveObject button) =>
-            button.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
 
         /// <summary>A toggle (a tab button) flips on a touch that begins and ends on it.</summary>
         private static void Press(InteractiveObject toggle)
@@ -46,8 +45,6 @@ namespace Tests
             toggle.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END));
         }
 
-        private static T Named<T>(DisplayObject root, string name) where T : DisplayObject =>
-            ((DisplayObjectContainer)root).EnumerateAllChildren<T>().First(c => c.Name == name);
 
         private static System.Collections.Generic.IEnumerable<DisplayObjectContainer> Shown(DisplayObject root, string typeName) =>
             ((DisplayObjectContainer)root).EnumerateAllChildren<DisplayObjectContainer>().Where(c => c.GetType().Name == typeName && c.Visible && c.Stage != null);
@@ -124,7 +121,7 @@ namespace Tests
                 await other.GetService<SocialService>().GetAddConnectionRequest(Me(game), ct: T);
                 await new Messaging(other).PostMessage(Me(game), "NewFriendRequest;" + (string)other.FedId, ct: T);
             }
-            Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            Tap(Child<InteractiveObject>(game.Menus.Top, "friendsButton"));
             var menu = await Top(game, "FriendsMenu");
             var social = Social(game);
             await game.Until(() => social.Friends.receivedRequests.Count() == 2, 20, "the two requests");
@@ -166,7 +163,7 @@ namespace Tests
                 await other.GetService<SocialService>().MakeChoiceOnPendingRequest(SocialApi.RequestOperation.accept, request.Id, T);
                 await new Messaging(other).PostMessage(Me(game), "FriendRequestAccepted;" + (string)other.FedId, ct: T);
             }
-            Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            Tap(Child<InteractiveObject>(game.Menus.Top, "friendsButton"));
             var menu = await Top(game, "FriendsMenu");
             await game.Until(() => social.Friends.validProfileFriends.Count() == 2, 20, "the two friends");
             await game.Frames(0.5);
@@ -176,7 +173,7 @@ namespace Tests
 
             Tap(Card("Alpha"));
             await game.Frames(0.3);
-            Tap(Named<InteractiveObject>(game.Root, "RemoveButton"));
+            Tap(Child<InteractiveObject>(game.Root, "RemoveButton"));
             await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 5, "the question");
             Tap(((DisplayObjectContainer)Get(Get(Shown(game.Root, "FriendPopup").Single(), "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
             await game.Until(() => social.Friends.validProfileFriends.Count() == 1, 20, "the friend removed");
@@ -187,7 +184,7 @@ namespace Tests
             await HasPlayed(game, others[1]);
             Tap(Card("Bravo"));
             await game.Frames(0.3);
-            Tap(Named<InteractiveObject>(game.Root, "VisitButton"));
+            Tap(Child<InteractiveObject>(game.Root, "VisitButton"));
             // The friend's base loads with its own HUD, whose home button brings the player back.
             var client = game.World.GetGlobalComponent<Game.Online.GameClientComponent>();
             UserInterface.RootAction Root() => game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault();
@@ -195,7 +192,7 @@ namespace Tests
             await game.Until(() => client.IsPlayerLevelLoaded && client.VisitedPlayer && (visited = Root()) != null && visited != game.Root
                 && visited.MenuStack.Top?.GetType().Name == "HUD", 30, "the friend's base");
             Assert.Equal((string)others[1].FedId, (string)client.CurrentPlayerFedId);
-            var home = Named<InteractiveObject>(visited, "btn_home");
+            var home = Child<InteractiveObject>(visited, "btn_home");
             Assert.True(home.Visible);
             Tap(home);
             await game.Until(() => client.IsPlayerLevelLoaded && !client.VisitedPlayer && Root() is var root && root != null && root != visited
@@ -206,13 +203,13 @@ namespace Tests
         public void AFriendIsFoundByCode() => BootedGame.Play(async game =>
         {
             var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
-            Tap(Named<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            Tap(Child<InteractiveObject>(game.Menus.Top, "friendsButton"));
             var menu = await Top(game, "FriendsMenu");
             var social = Social(game);
             Press(menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "TabButton").ElementAt(2));
             var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
             var field = Get(find, "_findFriendField");
-            var search = Named<InteractiveObject>(find, "SearchFriendButton");
+            var search = Child<InteractiveObject>(find, "SearchFriendButton");
 
             // An empty code is not looked up.
             field.GetType().GetProperty("text").SetValue(field, "");
@@ -310,7 +307,7 @@ namespace Tests
         public void TheClanSidePanelAnswersJoinRequests() => BootedGame.Play(async game =>
         {
             // Without a clan the panel has no chat.
-            Tap(Named<InteractiveObject>(game.Menus.Top, "clansButton"));
+            Tap(Child<InteractiveObject>(game.Menus.Top, "clansButton"));
             var panelMenu = await game.Top<ClanSidePanelMenu>();
             var panel = panelMenu.EnumerateAllChildren<ClanSidePanel>().Single();
             Assert.True(panel.NoClanContainer.Visible);
@@ -464,7 +461,7 @@ namespace Tests
             await game.Until(() => inbox.Messages.Count == 2, 20, "the two messages");
             int hc = inventory.GetToken("hc"), planks = inventory.GetToken("plank");
 
-            Tap(Named<InteractiveObject>(game.Root, "NewsButton"));
+            Tap(Child<InteractiveObject>(game.Root, "NewsButton"));
             var menu = await game.Top<UserInterface.Menus.Inbox.InboxMenu>();
             var rows = menu.EnumerateAllChildren<UserInterface.Menus.Inbox.Components.InboxMessageView>().Where(r => r.Visible).ToArray();
             Assert.Equal(new[] { "Some planks for you", "Sorry for the wait" }, rows.Select(r => r.Data.Text).OrderBy(t => t));
