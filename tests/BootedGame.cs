@@ -64,7 +64,38 @@ namespace Tests
                 Boot(server, portal, next);
         }
 
-        private static void Boot(Stubs.OnlinePlatformServer server, Stubs.PortalServer portal, Func<BootedGame, Task> job)
+        /// <summary>
+        /// Players who play together, in turns: the i-th job is played by players[i], on a boot of the game
+        /// on that player's own device (the account and device id its launch arguments give, and its own
+        /// saves) against the same server stand-ins, once the HUD is up. A player's first turn is a first
+        /// launch; a later one comes back with the saves of that player's last turn.
+        /// </summary>
+        public static void Together(int[] players, params Func<BootedGame, Task>[] jobs)
+        {
+            GameApplication.Destroy();
+            string saves = Path.Combine(Path.GetTempPath(), "nativeengine", "Save");
+            string Device(int player) => saves + ".player" + player;
+            foreach (var folder in players.Select(Device).Append(saves).Where(Directory.Exists))
+                Directory.Delete(folder, true);
+            using var server = NewServer();
+            using var portal = new Stubs.PortalServer(server);
+            foreach (var (player, job) in players.Zip(jobs))
+            {
+                if (Directory.Exists(Device(player)))
+                    Directory.Move(Device(player), saves);
+                Directory.CreateDirectory(saves);
+                try
+                {
+                    Boot(server, portal, job, "-Credential", "anonymous:player" + player, "-Password", "player" + player, "-DeviceId", "device" + player);
+                }
+                finally
+                {
+                    Directory.Move(saves, Device(player));
+                }
+            }
+        }
+
+        private static void Boot(Stubs.OnlinePlatformServer server, Stubs.PortalServer portal, Func<BootedGame, Task> job, params string[] device)
         {
             var testContext = SynchronizationContext.Current;
             GameApplication.Destroy();
@@ -100,7 +131,7 @@ namespace Tests
             host.Start();
             try
             {
-                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl, "-ClientId", server.ClientId });
+                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl, "-ClientId", server.ClientId }.Concat(device).ToArray());
             }
             finally
             {
