@@ -24,8 +24,8 @@ namespace Start
     public static class Program
     {
         /// <summary>
-        /// The client id the online platform's stand-in serves and the game is handed: the game definition
-        /// names none.
+        /// The client id the online platform's stand-in serves: the game definition's (the clientID of
+        /// Data/Config/Glue.json, which it reads).
         /// </summary>
         private const string ClientId = "1234:56789:1.0.0:android:googleplay";
 
@@ -78,7 +78,7 @@ namespace Start
 
         /// <summary>
         /// Hands the servers to the game once its application is created. The activity splits its extra on
-        /// ':', which cuts a url or a client id, so they are set on the application's arguments, and on the
+        /// ':', which cuts a url, so the switcher is set on the application's arguments, and on the
         /// online platform's federation, which the world's components built from those arguments when the
         /// application was created; this runs on the game's context at its next frame, before its client
         /// asks anything (it waits for the loading screen of the first level).
@@ -93,10 +93,8 @@ namespace Start
             application?.Context.Post(_ =>
             {
                 application.Args.EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl;
-                application.Args.ClientId = server.ClientId;
                 var federation = application.World.GetOnlinePlatform().Federation;
                 federation.EnvironmentSwitcher = server.EnvironmentSwitcherUrl;
-                federation.ClientId = server.ClientId;
                 application.World.WorldComponents.GetComponent<PortalClientComponent>().Endpoint = portal.Endpoint;
             }, null);
         }

@@ -100,7 +100,7 @@ namespace Tests
             host.Start();
             try
             {
-                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl, "-ClientId", server.ClientId });
+                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl });
             }
             finally
             {

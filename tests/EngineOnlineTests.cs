@@ -53,7 +53,6 @@ namespace Tests
             GameApplication.Destroy();
             GameApplication.Create(new GameApplication.Arguments
             {
-                ClientId = server.ClientId,
                 EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
                 Credential = new Credential(CredentialType.anonymous, user).ToString(),
                 Password = "secret",

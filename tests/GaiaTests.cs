@@ -39,7 +39,6 @@ namespace Tests
                 GameApplication.Destroy();
                 GameApplication.Create(new GameApplication.Arguments
                 {
-                    ClientId = server.ClientId,
                     EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
                     Credential = new Credential(CredentialType.anonymous, "player-gaia").ToString(),
                     Password = "secret",

@@ -85,6 +85,7 @@ namespace Tests
             }
         }
 
+        /// <summary>The online platform's stand-in, serving the game definition's client id (Data/Config/Glue.json).</summary>
         public static OnlinePlatformServer NewServer() => new OnlinePlatformServer("1234:56789:1.0.0:android:googleplay");
 
         /// <summary>
@@ -96,7 +97,6 @@ namespace Tests
             GameApplication.Create(new GameApplication.Arguments
             {
                 Headless = headless,
-                ClientId = server.ClientId,
                 EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
                 Credential = new Credential(CredentialType.anonymous, user).ToString(),
                 Password = "secret",

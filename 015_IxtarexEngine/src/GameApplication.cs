@@ -793,7 +793,7 @@ namespace Ixtarex.Engine
         public string AndroidUDID => PlatformInfo.GetAndroidID();
         public string AndroidUID => PlatformInfo.GetSerial();
         public string BundleId => Defs?.BundleId ?? "";
-        public string ClientId => Args?.ClientId ?? Defs?.ClientID ?? "";
+        public string ClientId => Defs?.ClientID ?? "";
         public string DlcSlot => Defs?.DlcSlot ?? "";
         public Culture Culture => World.GetLocalization()?.Culture ?? World.GetLocalizationFormatter().DefaultCulture;
         public string Device => PlatformInfo.DeviceModel;
