@@ -400,10 +400,8 @@ namespace Ixtarex.Engine
 		{
 			var args = GameApplication.Instance.Args;
 			// Falls back to DefaultLocalPort when no port argument is given. The return value
-			// becomes Port; zero or below means the start failed. A subclass that already started
-			// the native server (Port set) only gets the rest of the start here.
-			if (Port <= 0)
-				Port = StartServer_private(args.UnixDomainSocketPath, OnAnubidMessageReceivedDelegate, OnConnectionClosedDelegate, args.Port ?? DefaultLocalPort, args.Tunneling);
+			// becomes Port; zero or below means the start failed.
+			Port = StartServer_private(args.UnixDomainSocketPath, OnAnubidMessageReceivedDelegate, OnConnectionClosedDelegate, args.Port ?? DefaultLocalPort, args.Tunneling);
 
 			Type type = Type.GetType("Mono.Runtime");
 			if (type != null)
@@ -438,7 +436,6 @@ namespace Ixtarex.Engine
 			slotInfos.Clear();
 			roomInfos.Clear();
 			Shutdown_private();
-			Port = 0;
 
 			ServerStopped?.Invoke(null, null);
 
