@@ -18,8 +18,9 @@ STUB_EXPORT void PlatformInfo_GetDiskSpaceInfo_private(uint64_t *total, uint64_t
     *available = (uint64_t)fs.f_bavail * fs.f_frsize;
 }
 
-/* The screen: the stand-in renders to no display (its screen target is 0 by 0), so it has no size
- * in pixels or inches; it draws at the baseline density (160 dpi, a scale of 1) and is not scaled. */
+/* The screen: the stand-in renders to no display, so it reports no size in pixels or inches (its
+ * render targets, which the UI's stage takes, are 1920 by 1080: boot.c); it draws at the baseline
+ * density (160 dpi, a scale of 1) and is not scaled. */
 STUB_EXPORT int32_t PlatformInfo_GetScreenPixelWidth(void) { return 0; }
 STUB_EXPORT int32_t PlatformInfo_GetScreenPixelHeight(void) { return 0; }
 STUB_EXPORT float PlatformInfo_GetScreenInchWidth(void) { return 0; }
