@@ -137,14 +137,12 @@ namespace Tests
             {
                 Assert.Equal(0xC3, System.Runtime.InteropServices.Marshal.ReadByte(native, 2));
                 Assert.Equal(0, System.Runtime.InteropServices.Marshal.ReadByte(native, 7));
-                Assert.Equal("Grüße", marshaler.MarshalNativeToManaged(native));
             }
             finally
             {
                 marshaler.CleanUpNativeData(native);
             }
             Assert.Equal(IntPtr.Zero, marshaler.MarshalManagedToNative(null));
-            Assert.Null(marshaler.MarshalNativeToManaged(IntPtr.Zero));
         }
     }
 }

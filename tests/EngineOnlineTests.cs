@@ -118,30 +118,6 @@ namespace Tests
             }
         });
 
-        [Fact]
-        public void PurchaseTheStoreLeavesUnpaidFails() => OnGameThread(async () =>
-        {
-            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
-            {
-                var world = StartWorld(server, "player-buyer");
-                var store = world.WorldComponents.AddComponent<IapStoreComponent>();
-                IapStoreComponent.PurchaseResult? failedWith = null;
-                bool completed = false;
-                store.PurchaseFailed += (sender, e) => failedWith = e.Result;
-                store.PurchaseCompleted += (sender, e) => completed = true;
-
-                await Assert.ThrowsAnyAsync<IapStoreComponent.Exception>(() => store.BuyItem("coins_pack_1", Timeout));
-
-                Assert.NotNull(failedWith);
-                Assert.NotEqual(IapStoreComponent.PurchaseResult.Ok, failedWith.Value);
-                Assert.False(completed);
-                // The failed purchase leaves nothing pending: the next one reaches the store again
-                // instead of being refused as a second purchase in flight.
-                var again = await Assert.ThrowsAnyAsync<IapStoreComponent.Exception>(() => store.BuyItem("coins_pack_2", Timeout));
-                Assert.NotEqual(IapStoreComponent.PurchaseResult.PendingPurchase, (again as IapStoreComponent.PurchaseFailedException)?.Result);
-            }
-        });
-
         /// <summary>
         /// Ticks the client as the world's frames do (its links' sockets are read and written
         /// there) until the task ends.

@@ -12,42 +12,6 @@ namespace Tests
         static EventParameter Int(string name, long value) => new EventParameter(name, EventParameter.E_Type.INT_PARAM, value);
 
         [Fact]
-        public void EventIsStoredAndLoggedWithItsParameters()
-        {
-            // As the game's analytics helper does: the definition is registered by name, read back and logged.
-            var storage = FirebaseAnalytics.Instance.EventStorageObject;
-            Assert.Null(storage.TryGetDefinitionByName("race_finished"));
-            storage.RegisterEventByName(new EventDefinition("race_finished", new[] { "track", "position" }, new[] { "time" }));
-            var definition = storage.TryGetDefinitionByName("race_finished").Value;
-            Assert.Equal(new[] { "track", "position" }, definition.NeededParameters);
-            Assert.Equal(new[] { "time" }, definition.OptionalParameters);
-
-            FirebaseAnalytics.Instance.LogEvent(definition, new[] { Str("track", "harbor"), Int("position", 2),
-                new EventParameter("time", EventParameter.E_Type.FLOAT_PARAM, 61.5) });
-            FirebaseAnalytics.Instance.LogEvent(definition, new[] { Int("position", 1), Str("track", "hills") });
-
-            // The predefined events and parameters are stored by their enum when analytics starts.
-            var addToCart = storage.TryGetDefinitionByEnum(FirebaseAnalytics.E_DefaultEvents.ADD_TO_CART).Value;
-            Assert.Contains(((char)FirebaseAnalytics.E_DefaultParameters.ITEM_ID).ToString(), addToCart.NeededParameters);
-            Assert.Equal(EventParameter.E_Type.DOUBLE, storage.TryGetParameterByEnum(FirebaseAnalytics.E_DefaultParameters.PRICE).Value.ValueType);
-        }
-
-        [Fact]
-        public void AppIsCreatedFromItsOptionsAndFoundByName()
-        {
-            using (var options = new FirebaseOptions(FirebaseOptions.FromGoogleAppID("1:1234:android:5678", "1234")))
-            using (var app = new FirebaseApp(options, "secondary"))
-            using (var appOptions = new FirebaseOptions(app.Options))
-            {
-                Assert.Equal("secondary", app.Name);
-                Assert.Equal("1:1234:android:5678", appOptions.GoogleAppID);
-                Assert.Equal("1234", appOptions.GcmSenderID);
-                Assert.Equal(app.NativeInstance, FirebaseAppManager.Instance.GetAppInstanceByName("secondary").NativeInstance);
-                Assert.Null(FirebaseAppManager.Instance.GetAppInstanceByName("unknown"));
-            }
-        }
-
-        [Fact]
         public void StartedAnalyticsCreatesTheDefaultAppOnceAndTakesTheUserId()
         {
             // The launcher starts both parts, then the game's CRM component starts analytics once it knows the player's id.

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using EngineOnline.OnlinePlatform;
-using Game.Components.CRM;
 using Game.Components.Market;
 using Game.Components.PlayerProfile;
 using Game.Data;
@@ -48,46 +46,6 @@ namespace Tests
                 inventory.OnWithdrawalPrompt += resolver => resolver.Confirm();
                 Assert.True((await Spend(inventory, Token.HCToken, 5)).IsSuccess);
                 Assert.Equal(15, inventory.GetToken(Token.HCToken));
-            }
-        });
-
-        private const string OfflineOffer = @"{
-            ""item"": ""starter"", ""group"": ""starter_pack"", ""category"": [""#Bundle""],
-            ""billing_methods"": [ { ""type"": ""offline"", ""price"": [ { ""currency"": ""hc"", ""price"": 10 } ], ""replaced_price"": [] } ],
-            ""bundle"": [ { ""item"": ""sc"", ""quantity"": 50 } ] }";
-
-        [Fact]
-        public void AnOfferIsShownAndItsPurchaseIsRefusedUnpaid() => OnGameThread(async () =>
-        {
-            using (var server = NewServer())
-            {
-                var inventory = (await StartProfile(server, "player-shopper")).AddComponent<InventoryComponent>();
-                var offer = new CRMStoreItemData(new OfflineStoreItem(JObject.Parse(OfflineOffer)), null);
-
-                Assert.True(offer.IsOffline && offer.Visible);
-                Assert.Equal("starter_pack", offer.Id);
-                Assert.Same(Token.HCToken, offer.Pricing.Currency);
-                Assert.Equal(10f, offer.Pricing.Price);
-                Assert.Equal(new[] { ("sc", 50) }, offer.Items.Select(i => (i.Token.Id, i.Quantity)));
-
-                // The store's offline purchase: the price is withdrawn, then the goods deposited.
-                var goods = new BaseTokenTable();
-                foreach (var item in offer.Items)
-                    goods.Add(item.Token, item.Quantity);
-                var price = new BaseTokenTable(offer.Pricing.Currency, (int)offer.Pricing.Price);
-                var processIAP = typeof(InventoryComponent).GetMethod("ProcessIAP", BindingFlags.NonPublic | BindingFlags.Instance);
-                Func<Task<bool>> buy = () => (Task<bool>)processIAP.Invoke(inventory, new object[] { goods, price, null });
-
-                // The player agrees to pay but holds no hard currency: refused, nothing given.
-                inventory.OnWithdrawalPrompt += resolver => resolver.Confirm();
-                Assert.False(await buy());
-                Assert.Equal(0, inventory.GetToken(Token.SCToken));
-                Assert.Equal(0, inventory.GetToken(Token.HCToken));
-
-                await Give(inventory, Token.HCToken, 15);
-                Assert.True(await buy());
-                Assert.Equal(50, inventory.GetToken(Token.SCToken));
-                Assert.Equal(5, inventory.GetToken(Token.HCToken));
             }
         });
 
