@@ -192,7 +192,11 @@ namespace UserInterface.Menus.BodyShop
             {
                 _window.backButton.TouchTap -= OnTapBack;
             }
-            GameDll.World.GetPlayerProgression()?.OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            var progression = GameDll.World.GetPlayerProgression();
+            if (progression != null)
+            {
+                progression.OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            }
         }
 
         private void OnTapBack(object sender, TouchEventArgs touchEvent)
@@ -261,9 +265,10 @@ namespace UserInterface.Menus.BodyShop
             // The tutorial is told the details are hidden. The layers hidden in ShowCarDetails are
             // restored here.
             Interactions?.StateChanged(MenusTypes.CarProjectDetailsView, MenuInteractions.MenuStates.Hidden);
-            Root?.LayerFreemiumBar.Visible = true;
-            Root?.LayerMenus.Visible = true;
-            Root?.LayerBackground.Visible = true;
+            if (Root == null) return;
+            Root.LayerFreemiumBar.Visible = true;
+            Root.LayerMenus.Visible = true;
+            Root.LayerBackground.Visible = true;
         }
 
         private void SelectNext()

@@ -238,7 +238,11 @@ namespace UserInterface.Menus.CarCenter
             {
                 _window.backButton.TouchTap -= OnTapBack;
             }
-            GameDll.World.GetPlayerProgression()?.OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            var progression = GameDll.World.GetPlayerProgression();
+            if (progression != null)
+            {
+                progression.OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            }
         }
 
         private void OnCloseMenu(object sender, TouchEventArgs e)
@@ -343,9 +347,10 @@ namespace UserInterface.Menus.CarCenter
 
             // The freemium bar stays hidden while the career chapter menu is on the stack, because
             // that menu keeps it hidden there too.
-            Root?.LayerFreemiumBar.Visible = !MenuStack.Contains(typeof(RaceCareerChapterMenu));
-            Root?.LayerMenus.Visible = true;
-            Root?.LayerBackground.Visible = true;
+            if (Root == null) return;
+            Root.LayerFreemiumBar.Visible = !MenuStack.Contains(typeof(RaceCareerChapterMenu));
+            Root.LayerMenus.Visible = true;
+            Root.LayerBackground.Visible = true;
         }
 
         private void SelectNext()

@@ -442,7 +442,11 @@ namespace UserInterface.Menus.CarCenter
             _interactions.ClearRegisteredControl(MenusTypes.Customization);
             _interactions.ClearRegisteredControl(MenusTypes.CarUpgradeRecipeItem);
 
-            GameExt.GetPlayerProgression(Game.GameDll.World)?.OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            var progression = GameExt.GetPlayerProgression(Game.GameDll.World);
+            if (progression != null)
+            {
+                progression.OnCarInfoStateChanged -= OnCarInfoStateChanged;
+            }
             _carUpgradeAnimManager.KillAnim();
 
             if (_prAnim != null)

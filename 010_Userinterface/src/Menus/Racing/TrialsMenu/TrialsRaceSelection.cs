@@ -486,7 +486,11 @@ namespace UserInterface.Menus.Racing.TrialsMenu
                 _carDetails.closeButton.TouchTap -= CloseAll;
                 _carDetails.OnReady -= OnCarDetailReady;
             }
-            GameExt.GetPlayerProgression(GameDll.World)?.OnCarInfoStateChanged -= OnCarRefreshed;
+            var progression = GameExt.GetPlayerProgression(GameDll.World);
+            if (progression != null)
+            {
+                progression.OnCarInfoStateChanged -= OnCarRefreshed;
+            }
         }
 
         private void CloseAll(object sender, TouchEventArgs touchEvent)
