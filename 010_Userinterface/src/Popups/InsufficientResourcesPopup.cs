@@ -483,11 +483,9 @@ namespace UserInterface.Popups
                 // icon appears on the pay button.
                 while (abc < resolver.Count)
                 {
-                    if (resolver.HasAlternateToken(abc))
-                    {
-                        token = resolver.GetAlternateToken(abc, out requiredQuantity, out ownedQuantity, out state);
-                        totalHC += requiredQuantity;
-                    }
+                    if (!resolver.HasAlternateToken(abc)) { ++abc; continue; }
+                    token = resolver.GetAlternateToken(abc, out requiredQuantity, out ownedQuantity, out state);
+                    totalHC += requiredQuantity;
                     ++abc;
                 }
             }
