@@ -127,7 +127,7 @@ namespace UserInterface.Menus
 
             Ixtarex.Engine.Vector2 size = MenuUtils.GetMenuSize(viewPort, 0f, 0f);
             _window = new TopBarWindow(size.X, size.Y, "menu.CAREER".LocString(), TopBarWindow.Style.LargeMenu)
-            { AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport, HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center, VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center };
+            { AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport, HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER, VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER };
             _window.closeButton.TouchTap += OnClose;
             centeringContainer.AddChild(_window);
 
@@ -172,8 +172,8 @@ namespace UserInterface.Menus
             _levelUpUnlockBox = new LevelUpUnlockBox(LevelUpUnlockBox.RecapBoxMode.levelUp);
             _window.Parent.AddChild(_levelUpUnlockBox);
             _levelUpUnlockBox.AnchorReference = Ixtarex.Engine.UI.Layout.AnchorReference.Viewport;
-            _levelUpUnlockBox.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
-            _levelUpUnlockBox.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
+            _levelUpUnlockBox.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER;
+            _levelUpUnlockBox.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
             _levelUpUnlockBox.Visible = false;
             _levelUpUnlockBox.CloseButton.Visible = false;
         }
@@ -396,8 +396,8 @@ namespace UserInterface.Menus
             //Set layout
             HorizontalLayout layout = new HorizontalLayout();
             layout.HSpacing = 5;
-            layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Right;
-            layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
+            layout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.RIGHT;
+            layout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
             layout.Container = tabContainer;
             layout.UpdateLayout();
 
@@ -473,7 +473,7 @@ namespace UserInterface.Menus
             _pcentCompletionLabel.FontName = "rajdhani_semibold";
             _pcentCompletionLabel.TextColor = 0xd9e8f2;
             _pcentCompletionLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.RIGHT;
-            _pcentCompletionLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
+            _pcentCompletionLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
             _pcentCompletionLabel.MouseEnabled = false;
             _pcentCompletionLabel.Text = "menu.CAREER_PROGRESS".LocString();
             _pcentCompletionLabel.Multiline = true;
@@ -488,7 +488,7 @@ namespace UserInterface.Menus
             _pcentCompletionValue.FontName = "rajdhani_semibold";
             _pcentCompletionValue.TextColor = 0xd9e8f2;
             _pcentCompletionValue.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.RIGHT;
-            _pcentCompletionValue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
+            _pcentCompletionValue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
             _pcentCompletionValue.MouseEnabled = false;
             // Overwritten with the real percentage in OnPush.
             _pcentCompletionValue.Text = "99%";
@@ -504,8 +504,8 @@ namespace UserInterface.Menus
         {
             HorizontalLayout layoutCenter = new HorizontalLayout()
             {
-                HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Right,
-                VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Top
+                HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.RIGHT,
+                VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.TOP
             };
 
             Rectangle centerListBoundaries = new Rectangle(

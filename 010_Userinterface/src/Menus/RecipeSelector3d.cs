@@ -502,8 +502,8 @@ namespace UserInterface.Menus
                 TextColor = 0xFFFFFF,
                 Multiline = true,
                 WordWrap = false,
-                Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Bottom,
+                Align = TextFormatAlign.CENTER,
+                VAlign = TextFormatVAlign.BOTTOM,
                 AntiSpillType = AntiSpillType.None,
                 Width = padContainer.Width - skewedMaggie.Width - 30f,
                 Height = skewedMaggie.Height,
@@ -564,8 +564,8 @@ namespace UserInterface.Menus
             timerTextfield.FontName = "rajdhani_semibold";
             timerTextfield.TextColor = 0xB4EEF9;
             timerTextfield.AntiSpillType = AntiSpillType.None;
-            timerTextfield.Align = TextFormatAlign.Left;
-            timerTextfield.VAlign = TextFormatVAlign.Bottom;
+            timerTextfield.Align = TextFormatAlign.LEFT;
+            timerTextfield.VAlign = TextFormatVAlign.BOTTOM;
             timerTextfield.Multiline = false;
             timerTextfield.Text = "00:00";
             clockIconAndValueContainer.AddChild(timerTextfield);
@@ -587,8 +587,8 @@ namespace UserInterface.Menus
             quantityTxtfield.FontName = "rajdhani_semibold";
             quantityTxtfield.TextColor = 0xB4EEF9;
             quantityTxtfield.AntiSpillType = AntiSpillType.None;
-            quantityTxtfield.Align = TextFormatAlign.Left;
-            quantityTxtfield.VAlign = TextFormatVAlign.Bottom;
+            quantityTxtfield.Align = TextFormatAlign.LEFT;
+            quantityTxtfield.VAlign = TextFormatVAlign.BOTTOM;
             quantityTxtfield.Multiline = false;
             capacityAndStorageContainer.AddChild(quantityTxtfield);
 
@@ -596,8 +596,8 @@ namespace UserInterface.Menus
             quantityTxtfield.X = capacityIcon.X + capacityIcon.Width + 10;
 
             HorizontalLayout horizontalLayout = new HorizontalLayout();
-            horizontalLayout.HAnchor = HorizontalAnchor.Center;
-            horizontalLayout.VAnchor = VerticalAnchor.Center;
+            horizontalLayout.HAnchor = HorizontalAnchor.CENTER;
+            horizontalLayout.VAnchor = VerticalAnchor.CENTER;
             horizontalLayout.Container = timeAndCapacityContainer;
 
             // The layout centres the timer and storage groups inside their shared container before
@@ -623,8 +623,8 @@ namespace UserInterface.Menus
                 FontName = "rajdhani_semibold",
                 TextColor = 0xFFFFFF,
                 AntiSpillType = AntiSpillType.None,
-                Align = TextFormatAlign.Left,
-                VAlign = TextFormatVAlign.Top,
+                Align = TextFormatAlign.LEFT,
+                VAlign = TextFormatVAlign.TOP,
                 StyleSheet = styleSheet,
                 Multiline = true,
                 Text = @"Lorem ipsum dolor sit amet, consectetur adipiscing elit, sed do eiusmod tempor incididunt ut labore et dolore magna aliqua. Ut enim ad minim veniam, quis nostrud exercitation ullamco laboris nisi ut aliquip ex ea commodo consequat. Duis aute irure dolor in reprehenderit in voluptate velit esse cillum dolore eu fugiat nulla pariatur. Excepteur sint occaecat cupidatat non proident, sunt in culpa qui officia deserunt mollit anim id est laborum."
@@ -680,8 +680,8 @@ namespace UserInterface.Menus
             noBlueprint.TextColor = 0xFC5775;
             noBlueprint.Filters = TextColors.LightRedShadow;
             noBlueprint.AntiSpillType = AntiSpillType.None;
-            noBlueprint.Align = TextFormatAlign.Center;
-            noBlueprint.VAlign = TextFormatVAlign.Top;
+            noBlueprint.Align = TextFormatAlign.CENTER;
+            noBlueprint.VAlign = TextFormatVAlign.TOP;
             noBlueprint.Text = "menu.NOT_ENOUGH_BLUEPRINTS".LocString();
             noBlueprint.Visible = false;
             buyDetailsContainer.AddChild(noBlueprint);
@@ -695,8 +695,8 @@ namespace UserInterface.Menus
             requiresBlueprints.TextColor = 0xB8F1FF;
             requiresBlueprints.Filters = TextColors.LightBlueShadow;
             requiresBlueprints.AntiSpillType = AntiSpillType.None;
-            requiresBlueprints.Align = TextFormatAlign.Center;
-            requiresBlueprints.VAlign = TextFormatVAlign.Top;
+            requiresBlueprints.Align = TextFormatAlign.CENTER;
+            requiresBlueprints.VAlign = TextFormatVAlign.TOP;
             buyDetailsContainer.AddChild(requiresBlueprints);
             // Unlocked: shows build time, current quantity and a storage icon, and hides the lock
             // block.

@@ -43,8 +43,8 @@ namespace UserInterface.Popups {
             _tapToContinue.FontName = "Raleway_SemiBoldItalic";
             _tapToContinue.TextColor = 0x89E3F3;
             _tapToContinue.Filters = TextColors.LightBlueShadow;
-            _tapToContinue.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
-            _tapToContinue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
+            _tapToContinue.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
+            _tapToContinue.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.BOTTOM;
             // Lets taps pass through the text to the blocker underneath, so tapping the label also
             // closes the popup.
             _tapToContinue.MouseEnabled = false;

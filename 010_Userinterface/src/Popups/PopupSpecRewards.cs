@@ -399,7 +399,7 @@ namespace UserInterface.Popups
             TextBase okText = new TextBase() { FontName = "rajdhani_semibold", TextColor = 0x3A3532 };
             okText.Name = "buttonText";
             okText.Align = TextFormatAlign.Center;
-            okText.VAlign = TextFormatVAlign.Center;
+            okText.VAlign = TextFormatVAlign.Middle;
             okText.FontSize = fontSize;
             okText.Width = fancyButton.AnchorBounds.Width;
             okText.Height = fancyButton.AnchorBounds.Height;

@@ -85,7 +85,7 @@ namespace UserInterface.Popups
 			_newRewardsLabel.FontName = "rajdhani_semibold";
 			_newRewardsLabel.TextColor = 16748304;
 			_newRewardsLabel.Align = TextFormatAlign.Center;
-			_newRewardsLabel.VAlign = TextFormatVAlign.Center;
+			_newRewardsLabel.VAlign = TextFormatVAlign.Middle;
 			_newRewardsLabel.MouseEnabled = false;
 			_newRewardsLabel.AntiSpillType = AntiSpillType.None;
 			AddChild(_newRewardsLabel);

@@ -163,7 +163,7 @@ namespace UserInterface.Menus.CareerMenu
             _prValue.Name = "_prValue";
             _prValue.FontName = "rajdhani_semibold";
             _prValue.Align = TextFormatAlign.RIGHT;
-            _prValue.VAlign = TextFormatVAlign.Center;
+            _prValue.VAlign = TextFormatVAlign.MIDDLE;
             _prValue.FontSize = 30;
             _prValue.TextColor = 0xFFFFFF;
             _prValue.Filters = TextColors.BlueShadow;

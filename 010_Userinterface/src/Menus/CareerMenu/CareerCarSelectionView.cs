@@ -825,7 +825,7 @@ namespace UserInterface.Menus.CareerMenu
             // A negative spacing makes adjacent car cards overlap by 30 units.
             layout.HSpacing = -30;
             layout.HAnchor = HorizontalAnchor.Left;
-            layout.VAnchor = VerticalAnchor.Center;
+            layout.VAnchor = VerticalAnchor.Middle;
             //Create the listArea
             var listArea = new Rectangle(_listContainer.AnchorBounds.X, _listContainer.AnchorBounds.Y, _listContainer.AnchorBounds.Width - 255f, _listContainer.AnchorBounds.Height);
             var outer = _listContainer.AnchorBounds;

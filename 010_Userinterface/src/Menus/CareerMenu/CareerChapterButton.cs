@@ -103,8 +103,8 @@ namespace UserInterface.Menus.CareerMenu
             _lockStateChapterLabel.AntiSpillType = AntiSpillType.None;
             _lockStateChapterLabel.FontName = "rajdhani_semibold";
             _lockStateChapterLabel.TextColor = 0xd9e8f2;
-            _lockStateChapterLabel.Align = TextFormatAlign.Center;
-            _lockStateChapterLabel.VAlign = TextFormatVAlign.Center;
+            _lockStateChapterLabel.Align = TextFormatAlign.CENTER;
+            _lockStateChapterLabel.VAlign = TextFormatVAlign.CENTER;
 
             _lockStateChapterLabel.MouseEnabled = false;
 
@@ -121,7 +121,7 @@ namespace UserInterface.Menus.CareerMenu
                 "Menus/assets/png/" + Assets.tle.img_trophy_gold,
                 _bg.Width * 0.12f,
                 2,
-                TextFormatAlign.Center,
+                TextFormatAlign.CENTER,
                 TextFormatVAlign.Center,
                 true);
 

@@ -51,8 +51,8 @@ namespace UserInterface.Menus.CareerMenu
 			// Anchor the window to the viewport centre before laying it out, so its width is known
 			// when OnPush computes the slide target.
 			_window.AnchorReference = AnchorReference.Viewport;
-			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Center;
+			_window.HAnchor = HorizontalAnchor.CENTER;
+			_window.VAnchor = VerticalAnchor.CENTER;
 			_window.UpdateLayout();
 			_window.SetTitle("menu.COMING_SOON".LocString().ToLocalUpper());
 #pragma warning disable 169

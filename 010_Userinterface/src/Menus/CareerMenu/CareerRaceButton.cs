@@ -176,7 +176,7 @@ namespace UserInterface.Menus.CareerMenu
             FontName = "rajdhani_semibold",
             TextColor = 14281206,
             Align = Flash::Text.TextFormatAlign.RIGHT,
-            VAlign = Flash::Text.TextFormatVAlign.Bottom
+            VAlign = Flash::Text.TextFormatVAlign.BOTTOM
         };
         _blueprintAmountLabel.AntiSpillType = Flash::Text.AntiSpillType.None;
         _blueprintAmountLabel.MouseEnabled = false;
@@ -223,7 +223,7 @@ namespace UserInterface.Menus.CareerMenu
     FontName = "rajdhani_semibold",
     TextColor = 14280946,
     Align = Flash::Text.TextFormatAlign.RIGHT,
-    VAlign = Flash::Text.TextFormatVAlign.Top,
+    VAlign = Flash::Text.TextFormatVAlign.TOP,
     MouseEnabled = false,
     Text = "2/3"
    };
@@ -240,7 +240,7 @@ namespace UserInterface.Menus.CareerMenu
                 FontName = "rajdhani_semibold",
                 TextColor = 651541,
                 Align = Flash::Text.TextFormatAlign.RIGHT,
-                VAlign = Flash::Text.TextFormatVAlign.Bottom,
+                VAlign = Flash::Text.TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
                 Multiline = false,
                 Text = "menu.FREE_PRACTICE".LocString(),
@@ -269,8 +269,8 @@ namespace UserInterface.Menus.CareerMenu
     Height = _lockedConditionContainer.AnchorBounds.Height,
     FontName = "rajdhani_semibold",
     TextColor = 16537461,
-    Align = Flash::Text.TextFormatAlign.Left,
-    VAlign = Flash::Text.TextFormatVAlign.Bottom,
+    Align = Flash::Text.TextFormatAlign.LEFT,
+    VAlign = Flash::Text.TextFormatVAlign.BOTTOM,
     Multiline = true,
     MouseEnabled = false,
     Text = "90 000 PR"

@@ -209,8 +209,8 @@ namespace UserInterface.Menus.CareerMenu
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FFu,
                 Filters = TextColors.LightBlueShadow,
-                Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Bottom,
+                Align = TextFormatAlign.CENTER,
+                VAlign = TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
                 Text = "7"
             };
@@ -313,8 +313,8 @@ namespace UserInterface.Menus.CareerMenu
                 Height = _lockedConditionContainer.AnchorBounds.Height,
                 FontName = "rajdhani_semibold",
                 TextColor = (uint)0xFC5775,
-                Align = TextFormatAlign.Left,
-                VAlign = TextFormatVAlign.Bottom,
+                Align = TextFormatAlign.LEFT,
+                VAlign = TextFormatVAlign.BOTTOM,
                 Multiline = true,
                 MouseEnabled = false,
                 Text = "90 000 PR"

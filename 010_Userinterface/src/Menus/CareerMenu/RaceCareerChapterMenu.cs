@@ -606,7 +606,7 @@ internal class RaceCareerChapterMenu : MenuBase
             Width = 100f,
             Height = 50f,
             Align = TextFormatAlign.Center,
-            VAlign = TextFormatVAlign.Center,
+            VAlign = TextFormatVAlign.Middle,
             TextColor = 16777215u,
             AntiSpillType = AntiSpillType.None,
             Text = "menu.COMING_SOON".LocString()
@@ -879,8 +879,8 @@ internal class RaceCareerChapterMenu : MenuBase
         _levelUpUnlockBox = new LevelUpUnlockBox(RecapBoxMode.levelUp);
         AddChild(_levelUpUnlockBox);
         _levelUpUnlockBox.AnchorReference = AnchorReference.Parent;
-        _levelUpUnlockBox.HAnchor = HorizontalAnchor.Center;
-        _levelUpUnlockBox.VAnchor = VerticalAnchor.Center;
+        _levelUpUnlockBox.HAnchor = HorizontalAnchor.CENTER;
+        _levelUpUnlockBox.VAnchor = VerticalAnchor.MIDDLE;
         _levelUpUnlockBox.Visible = false;
         _levelUpUnlockBox.CloseButton.Visible = false;
     }
@@ -890,7 +890,7 @@ internal class RaceCareerChapterMenu : MenuBase
         _header = new ContainerControl
         {
             AnchorBounds = new Rectangle(0f, 0f, _stageBounds.Width, 140f),
-            VAnchor = VerticalAnchor.Top,
+            VAnchor = VerticalAnchor.TOP,
             HAnchor = HorizontalAnchor.Center
         };
         AddChild(_header);
@@ -927,7 +927,7 @@ internal class RaceCareerChapterMenu : MenuBase
         _footer = new ContainerControl
         {
             AnchorBounds = new Rectangle(0f, 0f, _stageBounds.Width, 140f),
-            VAnchor = VerticalAnchor.Bottom,
+            VAnchor = VerticalAnchor.BOTTOM,
             HAnchor = HorizontalAnchor.Center
         };
         AddChild(_footer);
@@ -943,7 +943,7 @@ internal class RaceCareerChapterMenu : MenuBase
         _chapterLabel.FontName = "rajdhani_semibold";
         _chapterLabel.TextColor = 16777215u;
         _chapterLabel.Align = TextFormatAlign.Right;
-        _chapterLabel.VAlign = TextFormatVAlign.Center;
+        _chapterLabel.VAlign = TextFormatVAlign.Middle;
         _chapterLabel.MouseEnabled = false;
         _chapterLabel.Text = "menu.CHAPTER".LocString() + 1;
         _chapterLabel.Multiline = false;
@@ -962,7 +962,7 @@ internal class RaceCareerChapterMenu : MenuBase
             FontName = "Raleway_SemiBoldItalic",
             TextColor = 16777215u,
             Align = TextFormatAlign.Right,
-            VAlign = TextFormatVAlign.Center,
+            VAlign = TextFormatVAlign.Middle,
             MouseEnabled = false,
             Text = "HOMETOWN SHOWDOWN",
             Multiline = false

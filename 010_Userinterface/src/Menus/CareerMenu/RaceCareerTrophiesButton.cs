@@ -98,8 +98,8 @@ namespace UserInterface.Menus.CareerMenu
             _amountTrophyLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _amountTrophyLabel.TextColor = TextColors.MenuLightBlue;
             _amountTrophyLabel.Filters = TextColors.LightBlueShadow;
-            _amountTrophyLabel.Align = TextFormatAlign.Center;
-            _amountTrophyLabel.VAlign = TextFormatVAlign.Center;
+            _amountTrophyLabel.Align = TextFormatAlign.CENTER;
+            _amountTrophyLabel.VAlign = TextFormatVAlign.CENTER;
             _amountTrophyLabel.Multiline = false;
             _amountTrophyLabel.MouseEnabled = false;
             // Placeholder text shown until TrophyAmount is first set.

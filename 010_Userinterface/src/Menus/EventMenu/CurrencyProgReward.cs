@@ -81,7 +81,7 @@ namespace UserInterface.Menus.EventMenu
 			_amount.FontName = "Raleway_SemiBoldItalic";
 			_amount.TextColor = 0xD7DBE6;
 			_amount.Align = TextFormatAlign.Left;
-			_amount.VAlign = TextFormatVAlign.Center;
+			_amount.VAlign = TextFormatVAlign.Middle;
 			_amount.MouseEnabled = false;
 			// Placeholder text that SetContent replaces.
 			_amount.Text = "BRUH";

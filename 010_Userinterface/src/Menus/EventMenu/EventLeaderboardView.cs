@@ -69,8 +69,8 @@ namespace UserInterface.Menus.EventMenu
 
             var stackLayout = new VerticalLayout();
             stackLayout.VSpacing = _entrySpacing;
-            stackLayout.HAnchor = HorizontalAnchor.Center;
-            stackLayout.VAnchor = VerticalAnchor.Top;
+            stackLayout.HAnchor = HorizontalAnchor.CENTER;
+            stackLayout.VAnchor = VerticalAnchor.TOP;
 
             var viewRect = new Rectangle(0, 0, AnchorBounds.Width - 2 * _hMargins, AnchorBounds.Height - 2 * _vMargins);
             var totalRect = new Rectangle(0, 0, AnchorBounds.Width, AnchorBounds.Height);

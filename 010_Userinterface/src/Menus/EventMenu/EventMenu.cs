@@ -120,10 +120,10 @@ namespace UserInterface.Menus.EventMenu
                 _menuUI.onClaimToolbox += StartToolboxAnimation;
             }
 
-            _backButton = MenuUtils.CreateCustomNineSliceButton(130, 93, "Menus/assets/png/" + Assets.common.btn_back, default(Borders), " ", "rajdhani_semibold", 40, 0x3A3532, TextFormatAlign.Center);
+            _backButton = MenuUtils.CreateCustomNineSliceButton(130, 93, "Menus/assets/png/" + Assets.common.btn_back, default(Borders), " ", "rajdhani_semibold", 40, 0x3A3532, TextFormatAlign.CENTER);
             _backButton.Padding = new Borders(58,0,0,0);
-            _backButton.VAnchor = VerticalAnchor.Bottom;
-            _backButton.HAnchor = HorizontalAnchor.Left;
+            _backButton.VAnchor = VerticalAnchor.BOTTOM;
+            _backButton.HAnchor = HorizontalAnchor.LEFT;
             _backButton.Visible = false;
             
             AddChild(_backButton);

@@ -32,7 +32,7 @@ namespace UserInterface.Menus.EventMenu
             AddChild(_rewardsBox);
 
             _rewardsBox.Window.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
-            _rewardsBox.Window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
+            _rewardsBox.Window.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Middle;
 
             // Rewards are only filled and animated when the payload is milestone data; other
             // payloads show an empty box.

@@ -99,7 +99,7 @@ namespace UserInterface.Menus.EventMenu
         AddChild(_row1);
 
         _layourRow1 = new HorizontalLayout();
-        _layourRow1.HAnchor = HorizontalAnchor.Center;
+        _layourRow1.HAnchor = HorizontalAnchor.CENTER;
         _layourRow1.Container = _row1;
 
         _row2 = new ContainerControl();
@@ -110,7 +110,7 @@ namespace UserInterface.Menus.EventMenu
         _row2.Y = _row1.AnchorBounds.Height + 25;
 
         _layourRow2 = new HorizontalLayout();
-        _layourRow2.HAnchor = HorizontalAnchor.Center;
+        _layourRow2.HAnchor = HorizontalAnchor.CENTER;
         _layourRow2.Container = _row2;
 
         _solo = new ContainerControl();
@@ -118,8 +118,8 @@ namespace UserInterface.Menus.EventMenu
         AddChild(_solo);
 
         _layourSolo = new HorizontalLayout();
-        _layourSolo.HAnchor = HorizontalAnchor.Center;
-        _layourSolo.VAnchor = VerticalAnchor.Center;
+        _layourSolo.HAnchor = HorizontalAnchor.CENTER;
+        _layourSolo.VAnchor = VerticalAnchor.CENTER;
         _layourSolo.Container = _solo;
     }
   }

@@ -273,7 +273,7 @@ namespace UserInterface.Menus.EventMenu
             if (originalLabel != null)
             {
                 originalLabel.Text = "menu.start_race".LocString();
-                originalLabel.Align = TextFormatAlign.Left;
+                originalLabel.Align = TextFormatAlign.LEFT;
                 originalLabel.AntiSpillType = AntiSpillType.Squeeze;
                 originalLabel.X = 60;
 
@@ -288,7 +288,7 @@ namespace UserInterface.Menus.EventMenu
                     raceCostLabel.FontName = originalLabel.FontName;
                     raceCostLabel.Width = originalLabel.Width;
                     raceCostLabel.Height = originalLabel.Height;
-                    raceCostLabel.VAlign = TextFormatVAlign.Center;
+                    raceCostLabel.VAlign = TextFormatVAlign.CENTER;
                     raceCostLabel.Align = TextFormatAlign.RIGHT;
                     raceCostLabel.FontSize = 33;
                     // Right-aligned with an offset so the cost sits at the far end of the button,

@@ -110,8 +110,8 @@ namespace UserInterface.Menus.EventMenu
             _progValue.Width = AnchorBounds.Width;
             _progValue.TextColor = 0xFFFFFF;
             _progValue.FontName = "rajdhani_semibold";
-            _progValue.Align = TextFormatAlign.Left;
-            _progValue.VAlign = TextFormatVAlign.Center;
+            _progValue.Align = TextFormatAlign.LEFT;
+            _progValue.VAlign = TextFormatVAlign.MIDDLE;
             _progValue.MouseEnabled = false;
             // Placeholder text, replaced on the first refresh.
             _progValue.Text = "872/999";

@@ -99,7 +99,7 @@ namespace UserInterface.Menus.Leaderboards
 			_window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.LEADERBOARD".LocString(), TopBarWindow.Style.LargeMenu);
 			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Middle;
 			container.AddChild(_window);
 			
 			_contextualMenuAnchor = new ContainerControl();

@@ -630,7 +630,7 @@ namespace UserInterface.Menus.Leaderboards
             title.Height = _menuButtonHeight;
             title.Y = empty.Y + empty.Height;
             title.Align = TextFormatAlign.Center;
-            title.VAlign = TextFormatVAlign.Center;
+            title.VAlign = TextFormatVAlign.Middle;
             title.FontSize = 50;
             title.FontName = "rajdhani_semibold";
             title.TextColor = 0xF0A73A;
@@ -644,7 +644,7 @@ namespace UserInterface.Menus.Leaderboards
             text.Height = 130;
             text.Y = title.Y + title.Height;
             text.Align = TextFormatAlign.Center;
-            text.VAlign = TextFormatVAlign.Center;
+            text.VAlign = TextFormatVAlign.Middle;
             text.FontSize = 40;
             text.FontName = "rajdhani_semibold";
             text.TextColor = 0xFFFFFF;
@@ -703,7 +703,7 @@ namespace UserInterface.Menus.Leaderboards
             txt.FontName = "rajdhani_semibold";
             txt.TextColor = 0xEAECF6;
             txt.Align = TextFormatAlign.Center;
-            txt.VAlign = TextFormatVAlign.Center;
+            txt.VAlign = TextFormatVAlign.Middle;
             txt.FontSize = 45;
             // The left _menuButtonHeight pixels are reserved for the icon, which is centred in
             // that slot.

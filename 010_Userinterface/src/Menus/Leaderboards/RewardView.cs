@@ -133,16 +133,16 @@ namespace UserInterface.Menus.Leaderboards
             _playerContainer.AddChild(_rank);
 
             _mainLayout = new VerticalLayout();
-            _mainLayout.VAnchor = VerticalAnchor.Top;
-            _mainLayout.HAnchor = HorizontalAnchor.Center;
+            _mainLayout.VAnchor = VerticalAnchor.TOP;
+            _mainLayout.HAnchor = HorizontalAnchor.CENTER;
             // Stacks the rewards header above the player entry; when the header is hidden only the
             // player entry takes space.
             _mainLayout.Container = rowContainer;
             _mainLayout.UpdateLayout();
 
             _rewardsLayout = new HorizontalLayout();
-            _rewardsLayout.HAnchor = HorizontalAnchor.Center;
-            _rewardsLayout.VAnchor = VerticalAnchor.Center;
+            _rewardsLayout.HAnchor = HorizontalAnchor.CENTER;
+            _rewardsLayout.VAnchor = VerticalAnchor.CENTER;
             _rewardsLayout.HSpacing = _leftMargin;
             _rewardsLayout.Container = _rewardsSubContainer;
         }

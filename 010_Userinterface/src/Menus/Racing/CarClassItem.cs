@@ -90,7 +90,7 @@ namespace UserInterface.Menus.Racing
 			_label.FontName = "rajdhani_semibold";
 			_label.TextColor = 16768374u;
 			_label.Name = "_label";
-			_label.VAlign = TextFormatVAlign.Center;
+			_label.VAlign = TextFormatVAlign.CENTER;
 			_label.Align = TextFormatAlign.RIGHT;
 			_label.Width = base.AnchorBounds.Width;
 			_label.Height = base.AnchorBounds.Height;

@@ -129,8 +129,8 @@ namespace UserInterface.Menus.Racing
 
 			var hlayout = new HorizontalLayout();
 			hlayout.HSpacing = _tabSpacing;
-			hlayout.HAnchor = HorizontalAnchor.Center;
-			hlayout.VAnchor = VerticalAnchor.Center;
+			hlayout.HAnchor = HorizontalAnchor.CENTER;
+			hlayout.VAnchor = VerticalAnchor.CENTER;
 			hlayout.Container = this;
 			hlayout.UpdateLayout();
 

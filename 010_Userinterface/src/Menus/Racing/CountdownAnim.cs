@@ -67,7 +67,7 @@ namespace UserInterface.Menus.Racing
 					AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Squeeze,
 					FontName = "SairaExtraCondensed-BoldItalic",
 					TextColor = 0xffffff,
-					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center,
+					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
 					VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 					MouseEnabled = false,
 					Text = "3",
@@ -92,7 +92,7 @@ namespace UserInterface.Menus.Racing
 					AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.Squeeze,
 					FontName = "SairaExtraCondensed-BoldItalic",
 					TextColor = 0xffffff,
-					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center,
+					Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
 					VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 					MouseEnabled = false,
 					Text = "3",
@@ -107,7 +107,7 @@ namespace UserInterface.Menus.Racing
 
 			_pausedLabel = new TextBase
 			{
-				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center,
+				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER,
 				VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 				FontName = "SairaExtraCondensed-BoldItalic",
 				FontSize = 64,

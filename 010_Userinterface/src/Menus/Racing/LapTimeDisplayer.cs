@@ -90,7 +90,7 @@ namespace UserInterface.Menus.Racing
 				FontName = "rajdhani_semibold",
 				TextColor = 0xb8f1ff,
 				Filters = TextColors.BlueShadow,
-				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left,
+				Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT,
 				VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center,
 				MouseEnabled = false
 			};

@@ -32,7 +32,7 @@ internal partial class RaceDetailsPanel : ContainerControl, IFastAccess
             textBase.TextColor = textColor;
             textBase.Align = textAlign;
             textBase.Name = "Label";
-            textBase.VAlign = TextFormatVAlign.Center;
+            textBase.VAlign = TextFormatVAlign.CENTER;
             textBase.FontSize = fontSize;
             textBase.X = textMargins;
             textBase.Width = instance.AnchorBounds.Width - textMargins * 2;
@@ -65,7 +65,7 @@ internal partial class RaceDetailsPanel : ContainerControl, IFastAccess
 
         // Created on every call, whether or not an icon is given; its X is only moved next to the
         // icon when one exists.
-        _keyQuantity = new TextBase() { FontName = "rajdhani_semibold", TextColor = textColor, Name = "Label", Align = TextFormatAlign.Center, VAlign = TextFormatVAlign.Center, FontSize = fontSize, Width = 100, Height = instance.AnchorBounds.Height, Multiline = false, AntiSpillType = AntiSpillType.Squeeze };
+        _keyQuantity = new TextBase() { FontName = "rajdhani_semibold", TextColor = textColor, Name = "Label", Align = TextFormatAlign.CENTER, VAlign = TextFormatVAlign.CENTER, FontSize = fontSize, Width = 100, Height = instance.AnchorBounds.Height, Multiline = false, AntiSpillType = AntiSpillType.Squeeze };
         _keyQuantity.HtmlText = "5";
         // Checks the field rather than the icon argument, so an icon left from an earlier call
         // still positions the label.

@@ -71,7 +71,7 @@ namespace UserInterface.Menus.Racing
                FontName = "rajdhani_semibold",
                TextColor = 9036787,           
                Align = TextFormatAlign.Left,
-               VAlign = TextFormatVAlign.Center,
+               VAlign = TextFormatVAlign.Middle,
                MouseEnabled = false,
                Text = "00:00:00",
                X = 10
@@ -96,7 +96,7 @@ namespace UserInterface.Menus.Racing
             _rewardslayout = new HorizontalLayout
             {
                HAnchor = HorizontalAnchor.Right,
-               VAnchor = VerticalAnchor.Center,
+               VAnchor = VerticalAnchor.Middle,
                HSpacing = 10,
                Container = _rewardsContainer
             };

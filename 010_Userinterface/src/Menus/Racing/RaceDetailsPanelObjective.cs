@@ -145,8 +145,8 @@ namespace UserInterface.Menus.Racing
                 label.Height = controlEntry.AnchorBounds.Height;
                 label.FontName = "rajdhani_semibold";
                 label.TextColor = 0xffffff;
-                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
-                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
+                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
+                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
                 label.MouseEnabled = false;
                 label.Text = amount.ToString();
                 label.Filters = TextColors.LightBlueShadow;
@@ -208,8 +208,8 @@ namespace UserInterface.Menus.Racing
                 label.Height = controlEntry.AnchorBounds.Height;
                 label.FontName = "rajdhani_semibold";
                 label.TextColor = 0xffffff;
-                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
-                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
+                label.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
+                label.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.MIDDLE;
                 label.MouseEnabled = false;
                 label.Text = entry.Amount.ToString();
                 label.Filters = TextColors.LightBlueShadow;

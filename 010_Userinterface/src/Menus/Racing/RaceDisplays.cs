@@ -209,7 +209,7 @@ namespace UserInterface.Menus.Racing
 
             textSprite.Text = text;
             textSprite.Align = TextFormatAlign.Left;
-            textSprite.VAlign = TextFormatVAlign.Center;
+            textSprite.VAlign = TextFormatVAlign.Middle;
             textSprite.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             textSprite.MouseEnabled = false;
             return textSprite;
@@ -328,7 +328,7 @@ namespace UserInterface.Menus.Racing
             _classLetter.FontName = "Raleway_SemiBoldItalic";
             _classLetter.TextColor = 0xffffff;
             _classLetter.Align = TextFormatAlign.Center;
-            _classLetter.VAlign = TextFormatVAlign.Center;
+            _classLetter.VAlign = TextFormatVAlign.Middle;
             _classLetter.AntiSpillType = Ixtarex.Engine.UI.Flash.Text.AntiSpillType.None;
             _classLetter.MouseEnabled = false;
             // The letter is raised slightly above the centre of the background.

@@ -137,8 +137,8 @@ namespace UserInterface.Menus.Racing
 			_footer.Name = "footer";
 			_footer.AnchorBounds = new Rectangle(0, 0, AnchorBounds.Width, _footerHeight);
 			_footer.AnchorReference = AnchorReference.Parent;
-			_footer.HAnchor = HorizontalAnchor.Center;
-			_footer.VAnchor = VerticalAnchor.Bottom;
+			_footer.HAnchor = HorizontalAnchor.CENTER;
+			_footer.VAnchor = VerticalAnchor.BOTTOM;
 			AddChild(_footer);
 
 			_footerBg = new RectangleSprite(_footer.AnchorBounds, Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black);
@@ -153,8 +153,8 @@ namespace UserInterface.Menus.Racing
 			_footerTitle.Width = _footer.AnchorBounds.Width - _footerTitleMargin;
 			_footerTitle.FontName = "Raleway_SemiBoldItalic";
 			_footerTitle.TextColor = 0xD9E8F2;
-			_footerTitle.Align = TextFormatAlign.Left;
-			_footerTitle.VAlign = TextFormatVAlign.Center;
+			_footerTitle.Align = TextFormatAlign.LEFT;
+			_footerTitle.VAlign = TextFormatVAlign.CENTER;
 			_footerTitle.MouseEnabled = false;
 			_footerTitle.Y = 55;
 			_footerTitle.X = _footerTitleMargin;

@@ -55,8 +55,8 @@ namespace UserInterface.Menus.Racing
 
 			_window = new TopBarWindow(windowSize.X, windowSize.Y, "menu.RACING_CAMPAIGN".LocString (), TopBarWindow.Style.LargeMenu);
 			_window.AnchorReference = AnchorReference.Parent;
-			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Center;
+			_window.HAnchor = HorizontalAnchor.CENTER;
+			_window.VAnchor = VerticalAnchor.MIDDLE;
 			_window.Name = "window";
 			centerContainer.AddChild (_window);
 			_window.content.Name = "WindowContent";
@@ -105,8 +105,8 @@ namespace UserInterface.Menus.Racing
 			_footer = new ContainerControl ();
 			_footer.AnchorBounds = new Rectangle (0, 0, _window.content.AnchorBounds.Width, _footerHeight);
 			_footer.AnchorReference = AnchorReference.Parent;
-			_footer.HAnchor = HorizontalAnchor.Center;
-			_footer.VAnchor = VerticalAnchor.Bottom;
+			_footer.HAnchor = HorizontalAnchor.CENTER;
+			_footer.VAnchor = VerticalAnchor.BOTTOM;
 			_footer.Padding = new Borders(0.0f, 0.0f, 20.0f, 0.0f);
 			_window.content.AddChild (_footer);
 

@@ -147,8 +147,8 @@ namespace UserInterface.Menus.Racing
             _lockedClassLetter.FontName           = "Raleway_SemiBoldItalic";
             _lockedClassLetter.TextColor          = 0x6c7c90;
             _lockedClassLetter.AntiSpillType      = AntiSpillType.None;
-            _lockedClassLetter.Align              = TextFormatAlign.Center;
-            _lockedClassLetter.VAlign             = TextFormatVAlign.Center;
+            _lockedClassLetter.Align              = TextFormatAlign.CENTER;
+            _lockedClassLetter.VAlign             = TextFormatVAlign.MIDDLE;
             _lockedClassLetter.MouseEnabled       = false;
 			_lockedContainer.AddChild(_lockedClassLetter);
             
@@ -178,8 +178,8 @@ namespace UserInterface.Menus.Racing
             _classLetter.FontName           = "Raleway_SemiBoldItalic";
             _classLetter.TextColor          = 0xffffff;
             _classLetter.AntiSpillType      = AntiSpillType.None;
-            _classLetter.Align              = TextFormatAlign.Center;
-            _classLetter.VAlign             = TextFormatVAlign.Center;
+            _classLetter.Align              = TextFormatAlign.CENTER;
+            _classLetter.VAlign             = TextFormatVAlign.MIDDLE;
             _classLetter.MouseEnabled       = false;
             _selectedContainer.AddChild(_classLetter);
 

@@ -137,7 +137,7 @@ namespace UserInterface.Menus.Racing
         private void CreateLeftPanel()
         {
             _leftContainer = new ContainerControl();
-            _leftContainer.HAnchor = HorizontalAnchor.Left;
+            _leftContainer.HAnchor = HorizontalAnchor.LEFT;
             // The left panel is one third of the content width, e.g. 1800 / 3 = 600, and the
             // footer height is kept free below it.
             _leftContainer.AnchorBounds = new Rectangle(0, 0, _window.content.AnchorBounds.Width / 3, _window.content.AnchorBounds.Height - _footerHeigt);
@@ -146,7 +146,7 @@ namespace UserInterface.Menus.Racing
             _leftContainerLayout = new VerticalLayout();
             _leftContainerLayout.VSpacing = 5.0f;
             _leftContainerLayout.HAnchor = HorizontalAnchor.Center;
-            _leftContainerLayout.VAnchor = VerticalAnchor.Top;
+            _leftContainerLayout.VAnchor = VerticalAnchor.TOP;
             _leftContainerLayout.Container = _leftContainer;
 
             // Modes Button
@@ -215,8 +215,8 @@ namespace UserInterface.Menus.Racing
 
             VerticalLayout layout = new VerticalLayout();
             layout.VSpacing = 10.0f;
-            layout.HAnchor = HorizontalAnchor.Left;
-            layout.VAnchor = VerticalAnchor.Top;
+            layout.HAnchor = HorizontalAnchor.LEFT;
+            layout.VAnchor = VerticalAnchor.TOP;
 
             Rectangle showRect = new Rectangle(0, 0, _raceListContainer.AnchorBounds.Width, _raceListContainer.AnchorBounds.Height);
             Rectangle dragRect = new Rectangle(0, 0, _raceListContainer.AnchorBounds.Width, _raceListContainer.AnchorBounds.Height);
@@ -258,8 +258,8 @@ namespace UserInterface.Menus.Racing
 
             VerticalLayout layout = new VerticalLayout();
             layout.VSpacing = 10.0f;
-            layout.HAnchor = HorizontalAnchor.Right;
-            layout.VAnchor = VerticalAnchor.Top;
+            layout.HAnchor = HorizontalAnchor.RIGHT;
+            layout.VAnchor = VerticalAnchor.TOP;
 
             Rectangle showRect = new Rectangle(0, 0, _carListContainer.AnchorBounds.Width, _carListContainer.AnchorBounds.Height);
             Rectangle dragRect = new Rectangle(0, 0, _carListContainer.AnchorBounds.Width, _carListContainer.AnchorBounds.Height);
@@ -295,8 +295,8 @@ namespace UserInterface.Menus.Racing
 
             VerticalLayout layout = new VerticalLayout();
             layout.VSpacing = 10.0f;
-            layout.HAnchor = HorizontalAnchor.Right;
-            layout.VAnchor = VerticalAnchor.Top;
+            layout.HAnchor = HorizontalAnchor.RIGHT;
+            layout.VAnchor = VerticalAnchor.TOP;
 
             Rectangle showRect = new Rectangle(0, 0, _chapterTrialsListContainer.AnchorBounds.Width, _chapterTrialsListContainer.AnchorBounds.Height);
             Rectangle dragRect = new Rectangle(0, 0, _chapterTrialsListContainer.AnchorBounds.Width, _chapterTrialsListContainer.AnchorBounds.Height);
@@ -417,7 +417,7 @@ namespace UserInterface.Menus.Racing
         {
             _footerContainer = new ContainerControl();
             _footerContainer.AnchorBounds = new Rectangle(0, 0, _window.AnchorBounds.Width, _footerHeigt);
-            _footerContainer.VAnchor = VerticalAnchor.Bottom;
+            _footerContainer.VAnchor = VerticalAnchor.BOTTOM;
             // The footer is added to the menu itself, not to the window content, and is anchored
             // to the bottom.
             AddChild(_footerContainer);

@@ -140,8 +140,8 @@ namespace UserInterface.Menus.Racing
                 AntiSpillType = AntiSpillType.None,
                 FontName = "Raleway_SemiBoldItalic",
                 TextColor = 0xD9E8F2,
-                Align = TextFormatAlign.Left,
-                VAlign = TextFormatVAlign.Bottom,
+                Align = TextFormatAlign.LEFT,
+                VAlign = TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
 
                 X = 20,
@@ -158,7 +158,7 @@ namespace UserInterface.Menus.Racing
                 FontName = "rajdhani_semibold",
                 TextColor = 0xD9E8F2,
                 Align = TextFormatAlign.RIGHT,
-                VAlign = TextFormatVAlign.Bottom,
+                VAlign = TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
 
                 Text = "TICKING CLOCK",
@@ -190,8 +190,8 @@ namespace UserInterface.Menus.Racing
                 AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FF,
-                Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Bottom,
+                Align = TextFormatAlign.CENTER,
+                VAlign = TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
 
                 Text = "menu.RECOMMENDED".LocString(),
@@ -209,8 +209,8 @@ namespace UserInterface.Menus.Racing
                 AntiSpillType = AntiSpillType.None,
                 FontName = "rajdhani_semibold",
                 TextColor = 0xB8F1FF,
-                Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Bottom,
+                Align = TextFormatAlign.CENTER,
+                VAlign = TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
 
                 Text = " PR",
@@ -219,7 +219,7 @@ namespace UserInterface.Menus.Racing
             // Positioned from the label's rendered TextHeight so it follows the localized text.
             _prValue.Y = _recommendedLabel.Y + _recommendedLabel.TextHeight + 10;
 
-            _raceButton = MenuUtils.CreateNineSliceButton(365, 75, "Menus/assets/png/" + UserInterface.Assets.common.btn_generique_green, "menu.BTN_RACE".LocString(), 40, 3814706, TextFormatAlign.Center);
+            _raceButton = MenuUtils.CreateNineSliceButton(365, 75, "Menus/assets/png/" + UserInterface.Assets.common.btn_generique_green, "menu.BTN_RACE".LocString(), 40, 3814706, TextFormatAlign.CENTER);
             _centerContainer.AddChild(_raceButton);
         }
 
@@ -248,8 +248,8 @@ namespace UserInterface.Menus.Racing
                  AntiSpillType = AntiSpillType.None,
                  FontName = "rajdhani_semibold",
                  TextColor = 0xD9E8F2,
-                 Align = TextFormatAlign.Left,
-                 VAlign = TextFormatVAlign.Bottom,
+                 Align = TextFormatAlign.LEFT,
+                 VAlign = TextFormatVAlign.BOTTOM,
                  MouseEnabled = false,
                  Height = _currencyRewardContainer.AnchorBounds.Height,
 
@@ -276,7 +276,7 @@ namespace UserInterface.Menus.Racing
                 TextColor = 0xD9E8F2,
                 AntiSpillType = AntiSpillType.None,
                 Align = TextFormatAlign.RIGHT,
-                VAlign = TextFormatVAlign.Bottom,
+                VAlign = TextFormatVAlign.BOTTOM,
                 MouseEnabled = false,
                 Multiline = false,
 

@@ -210,7 +210,7 @@ namespace UserInterface.Menus.Racing
             _upgradeButton.TouchTap += OnTapUpgrade;
 
             _findButton =  MenuUtils.CreateNineSliceButton(120,100,
-                "Menus/assets/png/" + Assets.common.btn_generique_blue, null, 40, 0x3A3532, TextFormatAlign.Center,"",0f,0f,20,false,true);
+                "Menus/assets/png/" + Assets.common.btn_generique_blue, null, 40, 0x3A3532, TextFormatAlign.CENTER,"",0f,0f,20,false,true);
             _findButton.TouchTap += OnFindTap;
             AddChild(_findButton);
             _findButton.Visible = false;
@@ -256,8 +256,8 @@ namespace UserInterface.Menus.Racing
             _prRecommendedLabel.Height = _prBox.AnchorBounds.Height * 0.5f;
             _prRecommendedLabel.FontName = "rajdhani_semibold";
             _prRecommendedLabel.TextColor = 0xB8F1FF;
-            _prRecommendedLabel.Align = TextFormatAlign.Center;
-            _prRecommendedLabel.VAlign = TextFormatVAlign.Center;
+            _prRecommendedLabel.Align = TextFormatAlign.CENTER;
+            _prRecommendedLabel.VAlign = TextFormatVAlign.CENTER;
             _prRecommendedLabel.MouseEnabled = false;
             _prRecommendedLabel.Text = "menu.CURRENT_PR".LocString();
             _prRecommendedLabel.Y = 5;
@@ -270,8 +270,8 @@ namespace UserInterface.Menus.Racing
             _prValue.Height = _prBox.AnchorBounds.Height * 0.5f;
             _prValue.FontName = "rajdhani_semibold";
             _prValue.TextColor = 0xCFFEAE;
-            _prValue.Align = TextFormatAlign.Center;
-            _prValue.VAlign = TextFormatVAlign.Center;
+            _prValue.Align = TextFormatAlign.CENTER;
+            _prValue.VAlign = TextFormatVAlign.CENTER;
             _prValue.MouseEnabled = false;
             _prValue.Text = "30 000 PR";
             _prValue.Y = _prRecommendedLabel.Height - 5;
@@ -310,8 +310,8 @@ namespace UserInterface.Menus.Racing
             _carMake.Width = AnchorBounds.Width - _footerHeight;
             _carMake.FontName = "Raleway_SemiBoldItalic";
             _carMake.TextColor = 0xD9E9F6;
-            _carMake.Align = TextFormatAlign.Left;
-            _carMake.VAlign = TextFormatVAlign.Center;
+            _carMake.Align = TextFormatAlign.LEFT;
+            _carMake.VAlign = TextFormatVAlign.CENTER;
             _carMake.AntiSpillType = AntiSpillType.None;
             _carMake.Text = "FERRARI";
             _carMake.MouseEnabled = false;
@@ -326,8 +326,8 @@ namespace UserInterface.Menus.Racing
             _carName.FontName = "Raleway_SemiBoldItalic";
             _carName.AntiSpillType = AntiSpillType.None;
             _carName.TextColor = 0xD9E9F6;
-            _carName.Align = TextFormatAlign.Left;
-            _carName.VAlign = TextFormatVAlign.Center;
+            _carName.Align = TextFormatAlign.LEFT;
+            _carName.VAlign = TextFormatVAlign.CENTER;
             _carName.Text = "ITALIA";
             _carName.MouseEnabled = false;
             _carName.X = 30;

@@ -64,8 +64,8 @@ namespace UserInterface.Menus.Racing
             _rewardQuantity.FontName = "rajdhani_semibold";
             _rewardQuantity.TextColor = 3814706u;
             _rewardQuantity.Name = "_rewardQuantity";
-            _rewardQuantity.VAlign = TextFormatVAlign.Bottom;
-            _rewardQuantity.Align = TextFormatAlign.Center;
+            _rewardQuantity.VAlign = TextFormatVAlign.BOTTOM;
+            _rewardQuantity.Align = TextFormatAlign.CENTER;
             _rewardQuantity.Width = base.AnchorBounds.Width;
             _rewardQuantity.FontSize = 65;
             _rewardQuantity.Height = 75.0f;
@@ -80,8 +80,8 @@ namespace UserInterface.Menus.Racing
             _recommandedPR.FontName = "rajdhani_semibold";
             _recommandedPR.TextColor = 3814706u;
             _recommandedPR.Name = "_recommandedPR";
-            _recommandedPR.VAlign = TextFormatVAlign.Bottom;
-            _recommandedPR.Align = TextFormatAlign.Center;
+            _recommandedPR.VAlign = TextFormatVAlign.BOTTOM;
+            _recommandedPR.Align = TextFormatAlign.CENTER;
             _recommandedPR.Width = base.AnchorBounds.Width;
             _recommandedPR.FontSize = 30;
             _recommandedPR.Height = 75.0f;

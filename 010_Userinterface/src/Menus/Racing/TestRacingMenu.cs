@@ -159,7 +159,7 @@ namespace UserInterface.Menus.Racing
             // inside the state's bounds.
             label.X = 68;
             label.Align = TextFormatAlign.Center;
-            label.VAlign = TextFormatVAlign.Center;
+            label.VAlign = TextFormatVAlign.Middle;
             label.AntiSpillType = AntiSpillType.None;
             label.FontSize = 35;
             label.Width = width - 68;

@@ -478,7 +478,7 @@ namespace UserInterface.Menus.Racing
             HorizontalLayout hLayout = new HorizontalLayout();
             hLayout.HSpacing = _itemsSpacing;
             hLayout.HAnchor = HorizontalAnchor.Right;
-            hLayout.VAnchor = VerticalAnchor.Center;
+            hLayout.VAnchor = VerticalAnchor.Middle;
 
             var innerBounds = new Rectangle(0, 0, _raceContainer.AnchorBounds.Width - 250, _raceContainer.AnchorBounds.Height);
             var outerBounds = new Rectangle(-100, 0, _raceContainer.AnchorBounds.Width - 100, _raceContainer.AnchorBounds.Height);
@@ -610,7 +610,7 @@ namespace UserInterface.Menus.Racing
             _prRecommendedLabel.FontName = "rajdhani_semibold";
             _prRecommendedLabel.TextColor = 0xB8F1FF;
             _prRecommendedLabel.Align = TextFormatAlign.Center;
-            _prRecommendedLabel.VAlign = TextFormatVAlign.Center;
+            _prRecommendedLabel.VAlign = TextFormatVAlign.Middle;
             _prRecommendedLabel.MouseEnabled = false;
             _prRecommendedLabel.Text = "menu.CURRENT_PR".LocString();
             _prRecommendedLabel.Y = 5;
@@ -624,7 +624,7 @@ namespace UserInterface.Menus.Racing
             _prValue.FontName = "rajdhani_semibold";
             _prValue.TextColor = 0xCFFEAE;
             _prValue.Align = TextFormatAlign.Center;
-            _prValue.VAlign = TextFormatVAlign.Center;
+            _prValue.VAlign = TextFormatVAlign.Middle;
             _prValue.MouseEnabled = false;
             _prValue.Text = "30 000 PR";
             _prValue.Y = _prRecommendedLabel.Height - 5;
@@ -652,7 +652,7 @@ namespace UserInterface.Menus.Racing
             _footerLabel.FontName = "Raleway_SemiBoldItalic";
             _footerLabel.TextColor = 0xD9E9F6;
             _footerLabel.Align = TextFormatAlign.Left;
-            _footerLabel.VAlign = TextFormatVAlign.Center;
+            _footerLabel.VAlign = TextFormatVAlign.Middle;
             _footerLabel.MouseEnabled = false;
             _footerLabel.Text = "TRIALS";
             _footerLabel.X = 80;
@@ -666,7 +666,7 @@ namespace UserInterface.Menus.Racing
             _footerCarName.FontName = "Raleway_SemiBoldItalic";
             _footerCarName.TextColor = 0xD9E9F6;
             _footerCarName.Align = TextFormatAlign.Left;
-            _footerCarName.VAlign = TextFormatVAlign.Center;
+            _footerCarName.VAlign = TextFormatVAlign.Middle;
             _footerCarName.Text = "FERRARI ITALIA";
             _footerCarName.MouseEnabled = false;
             _footerCarName.X = 70;
@@ -764,7 +764,7 @@ namespace UserInterface.Menus.Racing
             _lockedText.TextColor = 0x4D5154;
             _lockedText.AntiSpillType = AntiSpillType.None;
             _lockedText.Align = TextFormatAlign.Left;
-            _lockedText.VAlign = TextFormatVAlign.Center;
+            _lockedText.VAlign = TextFormatVAlign.Middle;
             _lockedText.Text = "FERRARI ITALIA";
             _lockedText.MouseEnabled = false;
             _lockedContainer.AddChild(_lockedText);
@@ -806,7 +806,7 @@ namespace UserInterface.Menus.Racing
                 textField.FontName = "rajdhani_semibold";
                 textField.TextColor = 0x2A3747;
                 textField.Align = TextFormatAlign.Left;
-                textField.VAlign = TextFormatVAlign.Center;
+                textField.VAlign = TextFormatVAlign.Middle;
                 textField.Name = "Label";
                 textField.FontSize = 40;
                 textField.X = 30.0f;
@@ -821,7 +821,7 @@ namespace UserInterface.Menus.Racing
             cost.FontName = "rajdhani_semibold";
             cost.TextColor = 0x2A3747;
             cost.Align = TextFormatAlign.Right;
-            cost.VAlign = TextFormatVAlign.Center;
+            cost.VAlign = TextFormatVAlign.Middle;
             cost.Name = "Label";
             cost.FontSize = 40;
             cost.Width = button.AnchorBounds.Width - _carImageOffset;

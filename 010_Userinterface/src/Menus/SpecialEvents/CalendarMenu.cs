@@ -130,7 +130,7 @@ namespace UserInterface.Menus.SpecialEvents
             _comeBackSoonField.AntiSpillType = AntiSpillType.None;
             _comeBackSoonField.TextColor = 0xBFEFFB;
             _comeBackSoonField.Align = TextFormatAlign.Center;
-            _comeBackSoonField.VAlign = TextFormatVAlign.Center;
+            _comeBackSoonField.VAlign = TextFormatVAlign.Middle;
             _comeBackSoonField.FontSize = 95;
             _comeBackSoonField.Width = _window.content.AnchorBounds.Width;
             // The text is centred vertically from its measured height; this measure is taken

@@ -142,11 +142,11 @@ namespace UserInterface.Menus.SpecialEvents
             txt.TextColor = 0xffffff;
             txt.AntiSpillType = AntiSpillType.None;
             txt.Align = TextFormatAlign.Right;
-            txt.VAlign = TextFormatVAlign.Center;
+            txt.VAlign = TextFormatVAlign.Middle;
             txt.Text = "event.EVENT_TOKENS_CONVERSION".LocString();
             _window.content.AddChild(txt);
 
-            _coins = new TextWithIcon(_window.content.AnchorBounds.Width / 2 - 20, 100, "rajdhani_semibold", 51, "Menus/assets/png/newUIAssets/icons/coin_icon_64.png", 60, 5, TextFormatAlign.Left, TextFormatVAlign.Center);
+            _coins = new TextWithIcon(_window.content.AnchorBounds.Width / 2 - 20, 100, "rajdhani_semibold", 51, "Menus/assets/png/newUIAssets/icons/coin_icon_64.png", 60, 5, TextFormatAlign.Left, TextFormatVAlign.Middle);
             _coins.X = txt.X + txt.Width + 20;
             _coins.Y = listArea.Y + listArea.AnchorBounds.Height;
             _window.content.AddChild(_coins);

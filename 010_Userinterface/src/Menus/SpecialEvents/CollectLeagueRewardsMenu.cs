@@ -97,7 +97,7 @@ namespace UserInterface.Menus.SpecialEvents
 			_window.AnchorBounds = new Rectangle(0, 0, size.X, size.Y);
 			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Middle;
 			menuCont.AddChild(_window);
 
 			popupBg.X = _window.X;
@@ -205,7 +205,7 @@ namespace UserInterface.Menus.SpecialEvents
 			menuCont.AddChild(_levelUpUnlockBox);
 			_levelUpUnlockBox.AnchorReference = AnchorReference.Parent;
 			_levelUpUnlockBox.HAnchor = HorizontalAnchor.Center;
-			_levelUpUnlockBox.VAnchor = VerticalAnchor.Center;
+			_levelUpUnlockBox.VAnchor = VerticalAnchor.Middle;
 			_levelUpUnlockBox.ContinueButton.TouchTap += OnClaimRewards;
 			_levelUpUnlockBox.CloseButton.TouchTap += OnClaimRewards;
 

@@ -88,8 +88,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
             AnchorBounds = new Rectangle(0, 0, _width, _height);
             var bg = new RectangleSprite(_width, _height, Color32.FromARGB(0xFF0A1C33), Color32.FromARGB(0xFF0A1C33), 1f, -1, -1);
 
-            bg.VAnchor = VerticalAnchor.Center;
-            bg.HAnchor = HorizontalAnchor.Center;
+            bg.VAnchor = VerticalAnchor.CENTER;
+            bg.HAnchor = HorizontalAnchor.CENTER;
             bg.Alpha = 0.8f;
             AddChild(bg);
 
@@ -425,8 +425,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _amountBluePrintLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _amountBluePrintLabel.TextColor = 0xFFFFFF;
             _amountBluePrintLabel.Filters = TextColors.LightBlueShadow;
-            _amountBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
-            _amountBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
+            _amountBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
+            _amountBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER;
             _amountBluePrintLabel.MouseEnabled = false;
             _amountBluePrintLabel.Text = "xXX";
             _amountBluePrintLabel.Multiline = false;
@@ -448,8 +448,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _requiredBluePrintLabel.FontName = Constants.RAJDHANI_SEMIBOLD;
             _requiredBluePrintLabel.TextColor = 0xFFFFFF;
             _requiredBluePrintLabel.Filters = TextColors.LightBlueShadow;
-            _requiredBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Center;
-            _requiredBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Center;
+            _requiredBluePrintLabel.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.CENTER;
+            _requiredBluePrintLabel.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.CENTER;
             _requiredBluePrintLabel.MouseEnabled = false;
             _requiredBluePrintLabel.Text = "menu.X_MORE_REQUIRED_TO_RANK_UP".LocString().ToLocalUpper();
             _requiredBluePrintLabel.Multiline = false;

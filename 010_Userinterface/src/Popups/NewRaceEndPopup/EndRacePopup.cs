@@ -202,8 +202,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _data = data.Data as RaceEndPopup.RaceEndPopupArgs;
             _race = _data.config.Race;
             _replayButton = CreateKeyCurrencyButton(400, 70, $"Menus/assets/png/{common.btn_generique}", "menu.REPLAY".LocString().ToLocalUpper(), 35, 0x0F2844u, TextFormatAlign.Left, tokens.token_currency_keys, 0, 0, darkenStrength: 50, desaturate: false);
-            _replayButton.HAnchor = HorizontalAnchor.Right;
-            _replayButton.VAnchor = VerticalAnchor.Bottom;
+            _replayButton.HAnchor = HorizontalAnchor.RIGHT;
+            _replayButton.VAnchor = VerticalAnchor.BOTTOM;
             // The right padding offsets the replay button by the continue button's width plus 10,
             // so ElementsSetup must already have created _continueButton.
             _replayButton.Padding = new Borders(0,_continueButton.AnchorBounds.Width + 10, 64, 0);
@@ -520,24 +520,24 @@ namespace UserInterface.Popups.NewRaceEndPopup
             // the popup.
             _blocker.Alpha = 0.00001f;
             _blocker.VAnchor = VerticalAnchor.Stretch;
-            _blocker.HAnchor = HorizontalAnchor.Stretch;
+            _blocker.HAnchor = HorizontalAnchor.STRETCH;
             AddChild(_blocker);
 
             _resultBox = new EndRaceResultBox();
             _resultBox.AnchorReference = AnchorReference.Parent;
-            _resultBox.HAnchor = HorizontalAnchor.Left;
-            _resultBox.VAnchor = VerticalAnchor.Top;
+            _resultBox.HAnchor = HorizontalAnchor.LEFT;
+            _resultBox.VAnchor = VerticalAnchor.TOP;
             AddChild(_resultBox);
 
             _timeBox = new EndRaceTimeBox();
-            _timeBox.HAnchor = HorizontalAnchor.Right;
-            _timeBox.VAnchor = VerticalAnchor.Top;
+            _timeBox.HAnchor = HorizontalAnchor.RIGHT;
+            _timeBox.VAnchor = VerticalAnchor.TOP;
             AddChild(_timeBox);
 
             _rewardsBox = new EndRaceRewardsBox();
             _rewardsBox.AnchorReference = AnchorReference.Parent;
-            _rewardsBox.HAnchor = HorizontalAnchor.Right;
-            _rewardsBox.VAnchor = VerticalAnchor.Top;
+            _rewardsBox.HAnchor = HorizontalAnchor.RIGHT;
+            _rewardsBox.VAnchor = VerticalAnchor.TOP;
             // Pushes the rewards box below the time box with a gap of 8% of the stage height.
             _rewardsBox.Padding = new Borders(_timeBox.AnchorBounds.Height + _stageBounds.Height * 0.08f);
             AddChild(_rewardsBox);
@@ -547,29 +547,29 @@ namespace UserInterface.Popups.NewRaceEndPopup
             // Both counters start at 0 so the later SetText calls count up from zero.
             _trophyAmount.SetText(0);
             _trophyAmount.AnchorReference = AnchorReference.Parent;
-            _trophyAmount.HAnchor = HorizontalAnchor.Left;
-            _trophyAmount.VAnchor = VerticalAnchor.Bottom;
+            _trophyAmount.HAnchor = HorizontalAnchor.LEFT;
+            _trophyAmount.VAnchor = VerticalAnchor.BOTTOM;
             _trophyAmount.Padding = new Borders(0, 0, 64, 90);
             AddChild(_trophyAmount);
 
             _raceCoinsAmount = new CurrencyDisplayerView(250, 52, $"Menus/assets/png/{tokens.token_currency_bpcurrency}");
             _raceCoinsAmount.SetText(0);
             _raceCoinsAmount.AnchorReference = AnchorReference.Parent;
-            _raceCoinsAmount.HAnchor = HorizontalAnchor.Left;
-            _raceCoinsAmount.VAnchor = VerticalAnchor.Bottom;
+            _raceCoinsAmount.HAnchor = HorizontalAnchor.LEFT;
+            _raceCoinsAmount.VAnchor = VerticalAnchor.BOTTOM;
             _raceCoinsAmount.Padding = new Borders(0, 0, 64, 420);
             AddChild(_raceCoinsAmount);
 
             _continueButton = MenuUtils.CreateNineSliceButton(400.0f, 70.0f, $"Menus/assets/png/{common.btn_generique_green}", "menu.CONTINUE".LocString().ToLocalUpper(), 40, 0);
-            _continueButton.HAnchor = HorizontalAnchor.Right;
-            _continueButton.VAnchor = VerticalAnchor.Bottom;
+            _continueButton.HAnchor = HorizontalAnchor.RIGHT;
+            _continueButton.VAnchor = VerticalAnchor.BOTTOM;
             _continueButton.Padding = new Borders(0, 0, 64);
             _continueButton.onClick += OnClick;
             AddChild(_continueButton);
 
             _bluePrintReward = new EndRaceBluePrintRewardView(_stageBounds.Width, _stageBounds.Height);
-            _bluePrintReward.HAnchor = HorizontalAnchor.Left;
-            _bluePrintReward.VAnchor = VerticalAnchor.Top;
+            _bluePrintReward.HAnchor = HorizontalAnchor.LEFT;
+            _bluePrintReward.VAnchor = VerticalAnchor.TOP;
             _bluePrintReward.Visible = false;
             AddChild(_bluePrintReward);
         }

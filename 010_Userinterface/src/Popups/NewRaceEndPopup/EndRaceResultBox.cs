@@ -68,7 +68,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			AddChild(_raceTypeBg);
 			// Label is half the type strip wide with the icon sized to 60% of the strip height;
 			// the ticking clock icon and text are placeholders that SetContent replaces.
-			_raceTypeLabel = new TextWithIcon(_raceTypeBg.Width * 0.5f, _raceTypeBg.Height, "rajdhani_semibold", 32, racing.icn_tickingclock, _raceTypeBg.Height * 0.6f, 10f, TextFormatAlign.Left, TextFormatVAlign.Center, true);
+			_raceTypeLabel = new TextWithIcon(_raceTypeBg.Width * 0.5f, _raceTypeBg.Height, "rajdhani_semibold", 32, racing.icn_tickingclock, _raceTypeBg.Height * 0.6f, 10f, TextFormatAlign.Left, TextFormatVAlign.CENTER, true);
 			_raceTypeLabel.Name = "raceTypeLabel";
 			_raceTypeLabel.MouseEnabled = false;
 			_raceTypeLabel.SetText("TICKING CLOCK", 2000f);
@@ -92,7 +92,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			_raceResultLabel.FontName = "rajdhani_semibold";
 			_raceResultLabel.TextColor = 14281206u;
 			_raceResultLabel.Align = TextFormatAlign.Center;
-			_raceResultLabel.VAlign = TextFormatVAlign.Center;
+			_raceResultLabel.VAlign = TextFormatVAlign.CENTER;
 			_raceResultLabel.MouseEnabled = false;
 			_raceResultLabel.Text = "menu.EVENT_COMPLETE".LocString().ToLocalUpper();
 			_raceResultLabel.Multiline = false;
@@ -114,7 +114,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			_raceRankLabel.FontName = "Raleway_SemiBoldItalic";
 			_raceRankLabel.TextColor = 993348u;
 			_raceRankLabel.Align = TextFormatAlign.Center;
-			_raceRankLabel.VAlign = TextFormatVAlign.Center;
+			_raceRankLabel.VAlign = TextFormatVAlign.CENTER;
 			_raceRankLabel.MouseEnabled = false;
 			_raceRankLabel.Text = 2.ToString();
 			_raceRankLabel.Multiline = false;
@@ -140,7 +140,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
 			_raceRankDescLabel.FontName = "rajdhani_semibold";
 			_raceRankDescLabel.TextColor = 15396086u;
 			_raceRankDescLabel.Align = TextFormatAlign.Right;
-			_raceRankDescLabel.VAlign = TextFormatVAlign.Center;
+			_raceRankDescLabel.VAlign = TextFormatVAlign.CENTER;
 			_raceRankDescLabel.MouseEnabled = false;
 			_raceRankDescLabel.Text = "menu.YOU_PLACED".LocString().ToLocalUpper();
 			_raceRankDescLabel.Filters = TextColors.BasicShadow;

@@ -437,8 +437,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
 
             //layout
             _bonusRewardslayout = new HorizontalLayout();
-            _bonusRewardslayout.HAnchor = HorizontalAnchor.Right;
-            _bonusRewardslayout.VAnchor = VerticalAnchor.Center;
+            _bonusRewardslayout.HAnchor = HorizontalAnchor.RIGHT;
+            _bonusRewardslayout.VAnchor = VerticalAnchor.CENTER;
             _bonusRewardslayout.HSpacing = 10;
             _bonusRewardslayout.Container = _bonusRewardsContainer;
             #endregion
@@ -481,8 +481,8 @@ namespace UserInterface.Popups.NewRaceEndPopup
 
             //layout
             _totalRewardslayout = new HorizontalLayout();
-            _totalRewardslayout.HAnchor = HorizontalAnchor.Right;
-            _totalRewardslayout.VAnchor = VerticalAnchor.Center;
+            _totalRewardslayout.HAnchor = HorizontalAnchor.RIGHT;
+            _totalRewardslayout.VAnchor = VerticalAnchor.CENTER;
             _totalRewardslayout.HSpacing = 10;
             _totalRewardslayout.Container = _totalRewardsContainer;
 

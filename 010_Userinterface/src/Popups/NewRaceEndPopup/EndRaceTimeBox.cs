@@ -73,7 +73,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 FontName = "rajdhani_semibold",
                 TextColor = 0xd9e9f6,
                 Align = TextFormatAlign.Left,
-                VAlign = TextFormatVAlign.Center,
+                VAlign = TextFormatVAlign.Middle,
                 MouseEnabled = false,
                 Text = "menu.YOUR_TIME".LocString().ToLocalUpper(),
                 Multiline = false
@@ -93,7 +93,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
                 TextColor = 0xd9e9f6,
                 Filters = TextColors.LightBlueShadow,
                 Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Center,
+                VAlign = TextFormatVAlign.Middle,
                 MouseEnabled = false,
                 Text = "00:00:00",
                 Multiline = false

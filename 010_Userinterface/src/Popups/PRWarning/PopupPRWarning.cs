@@ -118,7 +118,7 @@ namespace UserInterface.Popups.PRWarning
 			_window = new TopBarWindow (1265, 835, "menu.WARNING".LocString ());
 			_window.AnchorReference = AnchorReference.Parent;
 			_window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Center;
+			_window.VAnchor = VerticalAnchor.Middle;
 			windowContainer.AddChild (_window);
 
 			CreateHeader ();
@@ -185,7 +185,7 @@ namespace UserInterface.Popups.PRWarning
 			_headerLabel.TextColor = 0xFD254D;
 			_headerLabel.Filters = UserInterface.Config.TextColors.LightRedShadow;
 			_headerLabel.Align = TextFormatAlign.Left;
-			_headerLabel.VAlign = TextFormatVAlign.Center;
+			_headerLabel.VAlign = TextFormatVAlign.Middle;
 			_headerLabel.Text = "menu.PR_TOO_LOW".LocString();
 			_header.AddChild(_headerLabel);
 			_headerLabel.X = _headerLabelMargin;
@@ -209,7 +209,7 @@ namespace UserInterface.Popups.PRWarning
 			_explanationLabel.FontName = "rajdhani_semibold";
 			_explanationLabel.TextColor = 0xC3EBFE;
 			_explanationLabel.Align = TextFormatAlign.Left;
-			_explanationLabel.VAlign = TextFormatVAlign.Center;
+			_explanationLabel.VAlign = TextFormatVAlign.Middle;
 			_explanationLabel.Multiline = true;
 			_explanationLabel.HtmlText = "menu.PR_WARINING_HINT".LocString() ;
 			_explanationLabel.X = _middleLabelHMargin;
@@ -251,7 +251,7 @@ namespace UserInterface.Popups.PRWarning
 			_carPrLabel.FontName = "rajdhani_semibold";
 			_carPrLabel.TextColor = 0xFD254D;
 			_carPrLabel.Align = TextFormatAlign.Right;
-			_carPrLabel.VAlign = TextFormatVAlign.Center;
+			_carPrLabel.VAlign = TextFormatVAlign.Middle;
 			// Placeholder text; Show overwrites it with the car's rating.
 			_carPrLabel.Text = "5000 PR";
 			_carPrLabel.Multiline = true;
@@ -291,7 +291,7 @@ namespace UserInterface.Popups.PRWarning
 
 			var hLayout = new HorizontalLayout();
 			hLayout.HAnchor = HorizontalAnchor.Center;
-			hLayout.VAnchor = VerticalAnchor.Center;
+			hLayout.VAnchor = VerticalAnchor.Middle;
 			hLayout.HSpacing = 35;
 			hLayout.Container = _buttonContainer;
 			// Lays out the two buttons centred with 35 spacing; run after both are added, since

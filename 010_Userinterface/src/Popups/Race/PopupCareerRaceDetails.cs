@@ -198,8 +198,8 @@ namespace UserInterface.Popups.Race
 
       _window = new TopBarWindow("RACE NAME", TopBarWindow.Style.MediumMenu, 0);
       _window.AnchorReference = AnchorReference.Parent;
-      _window.HAnchor = HorizontalAnchor.Center;
-      _window.VAnchor = VerticalAnchor.Center;
+      _window.HAnchor = HorizontalAnchor.CENTER;
+      _window.VAnchor = VerticalAnchor.MIDDLE;
       container.AddChild(_window);
 
 
@@ -242,8 +242,8 @@ namespace UserInterface.Popups.Race
           AntiSpillType = AntiSpillType.None,
           FontName = "rajdhani_semibold",
           TextColor = 0xd9e9f6,
-          Align = TextFormatAlign.Center,
-          VAlign = TextFormatVAlign.Center,
+          Align = TextFormatAlign.CENTER,
+          VAlign = TextFormatVAlign.MIDDLE,
           Filters = TextColors.LightBlueShadow,
           MouseEnabled = false,
           Text = "3 LEFT TO COLLECT".LocString(),
@@ -266,8 +266,8 @@ namespace UserInterface.Popups.Race
           AntiSpillType = AntiSpillType.None,
           FontName = "rajdhani_semibold",
           TextColor = 0xd9e9f6,
-          Align = TextFormatAlign.Center,
-          VAlign = TextFormatVAlign.Center,
+          Align = TextFormatAlign.CENTER,
+          VAlign = TextFormatVAlign.MIDDLE,
           MouseEnabled = false,
           Text = "OBJECTIVES & REWARDS".LocString(),
           Multiline = true
@@ -371,8 +371,8 @@ namespace UserInterface.Popups.Race
         AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xd9e9f6,
-        Align = TextFormatAlign.Center,
-        VAlign = TextFormatVAlign.Center,
+        Align = TextFormatAlign.CENTER,
+        VAlign = TextFormatVAlign.MIDDLE,
         MouseEnabled = false,
         Text = "CHAPTER X EVENT BONUS".LocString(),
         Multiline = true
@@ -407,8 +407,8 @@ namespace UserInterface.Popups.Race
         FontName = "rajdhani_semibold",
         TextColor = 0xb8f1ff,
         Filters = TextColors.LightBlueShadow,
-        Align = TextFormatAlign.Center,
-        VAlign = TextFormatVAlign.Center,
+        Align = TextFormatAlign.CENTER,
+        VAlign = TextFormatVAlign.MIDDLE,
         MouseEnabled = false,
         Text = "000",
         Multiline = false
@@ -477,8 +477,8 @@ namespace UserInterface.Popups.Race
         AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xfbfc84,
-        Align = TextFormatAlign.Center,
-        VAlign = TextFormatVAlign.Center,
+        Align = TextFormatAlign.CENTER,
+        VAlign = TextFormatVAlign.MIDDLE,
         Filters = TextColors.YellowShadow,
         MouseEnabled = false,
         Text = "menu.ALL_TIME_BEST".LocString().ToLocalUpper(),
@@ -497,8 +497,8 @@ namespace UserInterface.Popups.Race
         AntiSpillType = AntiSpillType.None,
         FontName = "rajdhani_semibold",
         TextColor = 0xd9e9f6,
-        Align = TextFormatAlign.Center,
-        VAlign = TextFormatVAlign.Center,
+        Align = TextFormatAlign.CENTER,
+        VAlign = TextFormatVAlign.MIDDLE,
         MouseEnabled = false,
         Text = "00:00:00",
         Multiline = false
@@ -515,8 +515,8 @@ namespace UserInterface.Popups.Race
       _leftPanelContainer.AddChild(raceTypeLabelContainer);
       _raceTypeLabel = new TextWithIcon(raceTypeLabelContainer.Width, raceTypeLabelContainer.Height,
         "rajdhani_semibold", 32,
-        racing.icn_tickingclock, raceTypeLabelContainer.Height*0.6f, 10, TextFormatAlign.Center,
-        TextFormatVAlign.Center);
+        racing.icn_tickingclock, raceTypeLabelContainer.Height*0.6f, 10, TextFormatAlign.CENTER,
+        TextFormatVAlign.MIDDLE);
       _raceTypeLabel.Name = "raceTypeLabel";
       _raceTypeLabel.MouseEnabled = false;
       _raceTypeLabel.SetText("TICKING CLOCK");
@@ -539,8 +539,8 @@ namespace UserInterface.Popups.Race
         AntiSpillType = AntiSpillType.None,
         FontName = "Raleway_SemiBoldItalic",
         TextColor = 0x000000,
-        Align = TextFormatAlign.Center,
-        VAlign = TextFormatVAlign.Center,
+        Align = TextFormatAlign.CENTER,
+        VAlign = TextFormatVAlign.MIDDLE,
         MouseEnabled = false,
         Text = "KAVTRA AUTODROME",
         Multiline = false

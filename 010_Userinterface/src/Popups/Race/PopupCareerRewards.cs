@@ -59,8 +59,8 @@ namespace UserInterface.Popups.Race
 
             _window = new TopBarWindow("menu.TROPHIES_REWARD_POPUP_TITLE".LocString(), TopBarWindow.Style.MediumMenu);
             _window.AnchorReference = AnchorReference.Viewport;
-            _window.HAnchor = HorizontalAnchor.Center;
-			_window.VAnchor = VerticalAnchor.Center;
+            _window.HAnchor = HorizontalAnchor.CENTER;
+			_window.VAnchor = VerticalAnchor.CENTER;
             canvas.AddChild(_window);
 
 			// Row width is a static shared by every row view and must be set before the list
@@ -68,8 +68,8 @@ namespace UserInterface.Popups.Race
 			PopupCareerRewardComp.CareerRewardsView.width = _window.AnchorBounds.Width;
             VerticalLayout listLayout = new VerticalLayout();
             listLayout.VSpacing = _itemsVSpacing;
-            listLayout.HAnchor = HorizontalAnchor.Center;
-            listLayout.VAnchor = VerticalAnchor.Top;
+            listLayout.HAnchor = HorizontalAnchor.CENTER;
+            listLayout.VAnchor = VerticalAnchor.TOP;
 
             // Both bounds are the content area minus the margin, so with 40 margin a 400 high
             // content area leaves 360 for rows.

@@ -50,8 +50,8 @@ namespace UserInterface.Popups.Race
 
             _window = new TopBarWindow("menu.TRIALS_REWARD_POPUP_TITLE".LocString(), TopBarWindow.Style.MediumMenu);
             _window.AnchorReference = AnchorReference.Viewport;
-            _window.HAnchor = HorizontalAnchor.Center;
-            _window.VAnchor = VerticalAnchor.Center;
+            _window.HAnchor = HorizontalAnchor.CENTER;
+            _window.VAnchor = VerticalAnchor.CENTER;
             canvas.AddChild(_window);
 
             // Static width shared by all rows; it must be set before the list builds its row
@@ -59,8 +59,8 @@ namespace UserInterface.Popups.Race
             PopupTrialsRewardComp.TrialsRewardsView.width = _window.AnchorBounds.Width;
             VerticalLayout listLayout = new VerticalLayout();
             listLayout.VSpacing = _itemsVSpacing;
-            listLayout.HAnchor = HorizontalAnchor.Center;
-            listLayout.VAnchor = VerticalAnchor.Top;
+            listLayout.HAnchor = HorizontalAnchor.CENTER;
+            listLayout.VAnchor = VerticalAnchor.TOP;
 
             // Inner and outer bounds are equal, so the list scrolls only when rows exceed the
             // content height minus the margin.

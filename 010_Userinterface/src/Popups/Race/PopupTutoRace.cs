@@ -86,7 +86,7 @@ namespace UserInterface.Popups.Race
             // The panel is laid out in a fixed 1600x750 space, centered in the viewport. All
             // offsets below assume these bounds.
             _mainContainer.AnchorBounds = new Rectangle(0, 0, 1600, 750);
-            _mainContainer.VAnchor = VerticalAnchor.Center;
+            _mainContainer.VAnchor = VerticalAnchor.Middle;
             _mainContainer.HAnchor = HorizontalAnchor.Center;
             AddChild(_mainContainer);
 

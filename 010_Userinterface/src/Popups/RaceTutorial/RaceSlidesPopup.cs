@@ -84,7 +84,7 @@ namespace UserInterface.Popups.RaceTutorial
 			{
 				Alpha = 0.8f,
 				VAnchor = VerticalAnchor.Stretch,
-				HAnchor = HorizontalAnchor.Stretch
+				HAnchor = HorizontalAnchor.STRETCH
 			};
 			
 			AddChild(v);
@@ -153,7 +153,7 @@ namespace UserInterface.Popups.RaceTutorial
             _pagination.FontName = "rajdhani_semibold";
             _pagination.TextColor = 16777215u;
             _pagination.Align = TextFormatAlign.RIGHT;
-            _pagination.VAlign = TextFormatVAlign.Center;
+            _pagination.VAlign = TextFormatVAlign.MIDDLE;
             _pagination.Height = _window.topBar.AnchorBounds.Height;
             _pagination.FontSize = 48;
 			_pagination.Width = 80;
@@ -163,7 +163,7 @@ namespace UserInterface.Popups.RaceTutorial
 			_startRaceButton = MenuUtils.CreateNineSliceButton(424f, 64f, "Menus/assets/png/" + common.btn_generique_green, "menu.CONTINUE".LocString(), 40, 3814706u, TextFormatAlign.RIGHT, null, 0f, 0f, 20, false, true, "", "rajdhani_semibold", 0);
             containerControl.AddChild(_startRaceButton);
 			_startRaceButton.AnchorReference = AnchorReference.Parent;
-			_startRaceButton.HAnchor = HorizontalAnchor.Right;
+			_startRaceButton.HAnchor = HorizontalAnchor.RIGHT;
 			_startRaceButton.VAnchor = VerticalAnchor.Center;
 			_startRaceButton.Padding = new Borders(0f, 64f, 0f, 0f);
 			_startRaceButton.onClick += OnStartRaceClick;
@@ -194,8 +194,8 @@ namespace UserInterface.Popups.RaceTutorial
             _checkboxLabel.FontSize = 32;
             _checkboxLabel.Width = 400;
             _checkboxLabel.Height = _checkboxTutorial.CheckedAsset.Height;
-            _checkboxLabel.Align = TextFormatAlign.Left;
-            _checkboxLabel.VAlign = TextFormatVAlign.Center;
+            _checkboxLabel.Align = TextFormatAlign.LEFT;
+            _checkboxLabel.VAlign = TextFormatVAlign.MIDDLE;
             _checkboxLabel.TextColor = 16777215u;
             _checkboxLabel.Text = "event.DO_NOT_SHOW_AGAIN".LocString();
             containerControl.AddChild(_checkboxLabel);

@@ -154,8 +154,8 @@ namespace UserInterface.Menus.Racing.Components {
             label.AntiSpillType = AntiSpillType.None;
             label.FontName = "rajdhani_semibold";
             label.TextColor = 0xFFFFFF;
-            label.Align = TextFormatAlign.Center;
-            label.VAlign = TextFormatVAlign.Center;
+            label.Align = TextFormatAlign.CENTER;
+            label.VAlign = TextFormatVAlign.MIDDLE;
             label.MouseEnabled = false;
             label.Text = "menu.REWARDS".LocString(false);
             label.Multiline = false;
@@ -168,8 +168,8 @@ namespace UserInterface.Menus.Racing.Components {
             _objectiveItemLabel.Height = 40;
             _objectiveItemLabel.FontName = "rajdhani_semibold";
             _objectiveItemLabel.TextColor = 0x89E3F3;
-            _objectiveItemLabel.Align = TextFormatAlign.Left;
-            _objectiveItemLabel.VAlign = TextFormatVAlign.Center;
+            _objectiveItemLabel.Align = TextFormatAlign.LEFT;
+            _objectiveItemLabel.VAlign = TextFormatVAlign.MIDDLE;
             _objectiveItemLabel.MouseEnabled = false;
             _objectiveItemLabel.Text = "00:00:00";
             _objectiveItemLabel.X = 10;
@@ -186,8 +186,8 @@ namespace UserInterface.Menus.Racing.Components {
             AddChild(_rewardsContainer);
 
             _rewardslayout = new Ixtarex.Engine.UI.Layout.HorizontalLayout();
-            _rewardslayout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
-            _rewardslayout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Bottom;
+            _rewardslayout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER;
+            _rewardslayout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.BOTTOM;
             _rewardslayout.HSpacing = 10;
             _rewardslayout.Container = _rewardsContainer;
         }
@@ -219,7 +219,7 @@ namespace UserInterface.Menus.Racing.Components {
             count.FontName = "rajdhani_semibold";
             count.TextColor = 0xFFFFFF;
             count.Align = TextFormatAlign.RIGHT;
-            count.VAlign = TextFormatVAlign.Center;
+            count.VAlign = TextFormatVAlign.MIDDLE;
             count.MouseEnabled = false;
             count.Text = "1";
             count.Filters = TextColors.LightBlueShadow;
@@ -272,7 +272,7 @@ namespace UserInterface.Menus.Racing.Components {
             count.FontName = "rajdhani_semibold";
             count.TextColor = 0xFFFFFF;
             count.Align = TextFormatAlign.RIGHT;
-            count.VAlign = TextFormatVAlign.Center;
+            count.VAlign = TextFormatVAlign.MIDDLE;
             count.MouseEnabled = false;
             count.Text = entry.Amount.ToString();
             count.Filters = TextColors.LightBlueShadow;

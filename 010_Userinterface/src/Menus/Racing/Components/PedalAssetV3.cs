@@ -328,8 +328,8 @@ namespace UserInterface.Menus.Racing.Components
             _labelIcoContainer.AnchorBounds = new Rectangle(0,0,290,230);
             _fadableContent.AddChild(_labelIcoContainer);
             _labelIcoContainer.AnchorReference = AnchorReference.Parent;
-            _labelIcoContainer.HAnchor = HorizontalAnchor.Center;
-            _labelIcoContainer.VAnchor = VerticalAnchor.Bottom;
+            _labelIcoContainer.HAnchor = HorizontalAnchor.CENTER;
+            _labelIcoContainer.VAnchor = VerticalAnchor.BOTTOM;
 
             _assetPedal = new BitmapBase();
             _assetPedal.Img = "Menus/assets/png/" + Assets.racing.gas_pedalA;

@@ -156,8 +156,8 @@ namespace UserInterface.Menus.Racing.Components
                 AntiSpillType = AntiSpillType.None,
                 FontName = "SairaExtraCondensed-BoldItalic",
                 TextColor = 0xB8F1FF, // fallback
-                Align = TextFormatAlign.Center,
-                VAlign = TextFormatVAlign.Center,
+                Align = TextFormatAlign.CENTER,
+                VAlign = TextFormatVAlign.MIDDLE,
                 Filters = TextColors.BlueShadow,
                 MouseEnabled = false,
                 Text = "event.PERFECT".LocString(),

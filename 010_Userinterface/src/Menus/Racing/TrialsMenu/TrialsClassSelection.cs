@@ -80,7 +80,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _window = new Widgets.FlatGrey.TopBarWindow(menuSize.X, menuSize.Y, LocStringExtensions.LocString("menu.CLASS_SELECTION_MENU_TITLE", false), Widgets.FlatGrey.TopBarWindow.Style.LargeMenu, 0f, false, true, "");
             _window.AnchorReference = AnchorReference.Parent;
             _window.HAnchor = HorizontalAnchor.Center;
-            _window.VAnchor = VerticalAnchor.Center;
+            _window.VAnchor = VerticalAnchor.Middle;
             container.AddChild(_window);
 
             CreateHeader();
@@ -101,7 +101,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _headerLabel.FontName = "rajdhani_semibold";
             _headerLabel.TextColor = 0xFFFFFFu;
             _headerLabel.Align = TextFormatAlign.Left;
-            _headerLabel.VAlign = TextFormatVAlign.Center;
+            _headerLabel.VAlign = TextFormatVAlign.Middle;
             _headerLabel.MouseEnabled = false;
             _headerLabel.Text = LocStringExtensions.LocString("menu.CLASS_SELECTION_MENU_HEADER", false);
             _headerLabel.X = 20f;
@@ -116,7 +116,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _trophyBox.AnchorBounds = new Rectangle(0f, 0f, 245f, 60f);
             _trophyBox.AnchorReference = AnchorReference.Parent;
             _trophyBox.HAnchor = HorizontalAnchor.Right;
-            _trophyBox.VAnchor = VerticalAnchor.Center;
+            _trophyBox.VAnchor = VerticalAnchor.Middle;
             _header.AddChild(_trophyBox);
 
             SkewedMask background = new SkewedMask(_trophyBox.AnchorBounds.Width, _trophyBox.AnchorBounds.Height, 13f, false, 0xFFFFFFu, false, 1, 0u);
@@ -145,7 +145,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _trophyQuantity.FontName = "rajdhani_semibold";
             _trophyQuantity.TextColor = 0xFFFFFFu;
             _trophyQuantity.Align = TextFormatAlign.Right;
-            _trophyQuantity.VAlign = TextFormatVAlign.Center;
+            _trophyQuantity.VAlign = TextFormatVAlign.Middle;
             _trophyQuantity.Filters = TextColors.BlueShadow;
             _trophyQuantity.MouseEnabled = false;
             // The count is read once when the box is built, so it is not refreshed on later

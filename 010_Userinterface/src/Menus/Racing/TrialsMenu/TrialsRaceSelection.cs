@@ -588,7 +588,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _prValue.Name = "_prValue";
             _prValue.FontName = "rajdhani_semibold";
             _prValue.Align = TextFormatAlign.Center;
-            _prValue.VAlign = TextFormatVAlign.Center;
+            _prValue.VAlign = TextFormatVAlign.Middle;
             _prValue.FontSize = 45;
             _prValue.TextColor = 0xffffff;
             _prValue.Width = prContainer.AnchorBounds.Width;
@@ -725,7 +725,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             trophyLabel.Name = "trophyLabel";
             trophyLabel.FontName = "Raleway_SemiBoldItalic";
             trophyLabel.Align = TextFormatAlign.Left;
-            trophyLabel.VAlign = TextFormatVAlign.Center;
+            trophyLabel.VAlign = TextFormatVAlign.Middle;
             trophyLabel.FontSize = 30;
             trophyLabel.TextColor = 0xffffff;
             trophyLabel.Width = trophyContainer.AnchorBounds.Width;
@@ -769,7 +769,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _rewardQuantity.Name = "_rewardQuantity";
             _rewardQuantity.FontName = "rajdhani_semibold";
             _rewardQuantity.Align = TextFormatAlign.Right;
-            _rewardQuantity.VAlign = TextFormatVAlign.Center;
+            _rewardQuantity.VAlign = TextFormatVAlign.Middle;
             _rewardQuantity.FontSize = 40;
             _rewardQuantity.TextColor = 0xB8F1FF;
             _rewardQuantity.Filters = TextColors.BlueShadow;

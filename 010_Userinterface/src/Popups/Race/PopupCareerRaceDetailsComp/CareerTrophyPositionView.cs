@@ -60,8 +60,8 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       this._positionLabel.FontName = "rajdhani_semibold";
       this._positionLabel.TextColor = 12120575U;
       this._positionLabel.Filters = TextColors.LightBlueShadow;
-      this._positionLabel.Align = TextFormatAlign.Center;
-      this._positionLabel.VAlign = TextFormatVAlign.Center;
+      this._positionLabel.Align = TextFormatAlign.CENTER;
+      this._positionLabel.VAlign = TextFormatVAlign.MIDDLE;
       this._positionLabel.Multiline = false;
       this._positionLabel.MouseEnabled = false;
       // Placeholder text until SetContent overwrites it.

@@ -85,8 +85,8 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             _label.FontName = "rajdhani_semibold";
             _label.TextColor = 0xB8F1FF;
             _label.Filters = UserInterface.Config.TextColors.LightBlueShadow;
-            _label.Align = TextFormatAlign.Center;
-            _label.VAlign = TextFormatVAlign.Center;
+            _label.Align = TextFormatAlign.CENTER;
+            _label.VAlign = TextFormatVAlign.MIDDLE;
             _label.MouseEnabled = false;
             _label.Text = "99";
             AddChild(_label);

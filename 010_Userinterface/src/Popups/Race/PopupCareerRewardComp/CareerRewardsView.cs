@@ -90,7 +90,7 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             _amountTrophyLabel.TextColor = 0xD9E9F6u;
             _amountTrophyLabel.Filters  = TextColors.LightBlueShadow;
             _amountTrophyLabel.Align    = TextFormatAlign.Left;
-            _amountTrophyLabel.VAlign = TextFormatVAlign.Center;
+            _amountTrophyLabel.VAlign = TextFormatVAlign.Middle;
             _amountTrophyLabel.Multiline = false;
             _amountTrophyLabel.MouseEnabled = false;
             // Placeholder text shown until SetContent replaces it with the real trophy count.
@@ -109,7 +109,7 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             _rewardGoalStatus.TextColor = 0xD9E9F6u;
             _rewardGoalStatus.Filters   = TextColors.LightBlueShadow;
             _rewardGoalStatus.Align     = TextFormatAlign.Left;
-            _rewardGoalStatus.VAlign = TextFormatVAlign.Center;
+            _rewardGoalStatus.VAlign = TextFormatVAlign.Middle;
             _rewardGoalStatus.Multiline = false;
             _rewardGoalStatus.MouseEnabled = false;
             _rewardGoalStatus.Text      = "menu.EARN_MORE_TROPHIES".LocString();
@@ -145,14 +145,14 @@ namespace UserInterface.Popups.Race.PopupCareerRewardComp
             // the parent.
             _rewardsContainer.AnchorBounds = new Rectangle(0, 0, AnchorBounds.Width * 0.45f, AnchorBounds.Height);
             _rewardsContainer.AnchorReference = AnchorReference.Parent;
-            _rewardsContainer.VAnchor   = VerticalAnchor.Center;
-            _rewardsContainer.HAnchor   = HorizontalAnchor.Right;
+            _rewardsContainer.VAnchor   = VerticalAnchor.MIDDLE;
+            _rewardsContainer.HAnchor   = HorizontalAnchor.RIGHT;
             _rewardsContainer.Padding   = new Borders(0, 5, 0, 0);
             AddChild(_rewardsContainer);
 
             _rewardsLayout              = new HorizontalLayout();
-            _rewardsLayout.HAnchor      = HorizontalAnchor.Right;
-            _rewardsLayout.VAnchor      = VerticalAnchor.Center;
+            _rewardsLayout.HAnchor      = HorizontalAnchor.RIGHT;
+            _rewardsLayout.VAnchor      = VerticalAnchor.MIDDLE;
             _rewardsLayout.Container    = _rewardsContainer;
         }
 

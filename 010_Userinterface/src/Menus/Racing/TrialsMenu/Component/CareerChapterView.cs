@@ -171,7 +171,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _pcentCompletion.FontName = "rajdhani_semibold";
             _pcentCompletion.TextColor = 0xFFFFFF;
             _pcentCompletion.Align = TextFormatAlign.Center;
-            _pcentCompletion.VAlign = TextFormatVAlign.Center;
+            _pcentCompletion.VAlign = TextFormatVAlign.MIDDLE;
             _pcentCompletion.MouseEnabled = false;
             _pcentCompletion.Text = "33%";
             AddChild(_pcentCompletion);
@@ -210,7 +210,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _lockedLabel.FontName = "rajdhani_semibold";
             _lockedLabel.TextColor = 0xFFFFFF;
             _lockedLabel.Align = TextFormatAlign.Center;
-            _lockedLabel.VAlign = TextFormatVAlign.Center;
+            _lockedLabel.VAlign = TextFormatVAlign.MIDDLE;
             _lockedLabel.MouseEnabled = false;
             _lockedLabel.Text = "33%";
             _lockedLabel.Filters = TextColors.BlueShadow;
@@ -236,7 +236,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _lockedReasonLabel.FontName = "rajdhani_semibold";
             _lockedReasonLabel.TextColor = 0xFFFFFF;
             _lockedReasonLabel.Align = TextFormatAlign.Center;
-            _lockedReasonLabel.VAlign = TextFormatVAlign.Center;
+            _lockedReasonLabel.VAlign = TextFormatVAlign.MIDDLE;
             _lockedReasonLabel.MouseEnabled = false;
             _lockedReasonLabel.Text = "Complete previous chapter";
             _lockedContainer.AddChild(_lockedReasonLabel);
@@ -275,7 +275,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
             _trophiesQuantity.FontName = "rajdhani_semibold";
             _trophiesQuantity.TextColor = 0xFFFFFF;
             _trophiesQuantity.Align = TextFormatAlign.Center;
-            _trophiesQuantity.VAlign = TextFormatVAlign.Center;
+            _trophiesQuantity.VAlign = TextFormatVAlign.MIDDLE;
             _trophiesQuantity.MouseEnabled = false;
             _trophiesQuantity.Text = LocStringExtensions.LocString("menu.CLASS_SELECTION_MENU_TROPHY_LABEL", false);
             _trophiesQuantity.Filters = TextColors.BlueShadow;

@@ -71,8 +71,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
             _raceNumber = new TextBase();
             _raceNumber.Name = "_raceNumber";
             _raceNumber.FontName = "rajdhani_semibold";
-            _raceNumber.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
-            _raceNumber.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
+            _raceNumber.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT;
+            _raceNumber.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.BOTTOM;
             _raceNumber.FontSize = 30;
             _raceNumber.Height = 40;
             _raceNumber.TextColor = 0xFFFFFFu;
@@ -85,8 +85,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
             _raceRequirement = new TextBase();
             _raceRequirement.Name = "_raceRequirement";
             _raceRequirement.FontName = "rajdhani_semibold";
-            _raceRequirement.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.Left;
-            _raceRequirement.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.Bottom;
+            _raceRequirement.Align = Ixtarex.Engine.UI.Flash.Text.TextFormatAlign.LEFT;
+            _raceRequirement.VAlign = Ixtarex.Engine.UI.Flash.Text.TextFormatVAlign.BOTTOM;
             _raceRequirement.FontSize = 30;
             _raceRequirement.Height = 40;
             _raceRequirement.TextColor = 0xFFFFFFu;

@@ -345,8 +345,8 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 		GridLayout layout = new GridLayout
 		{
-			HAnchor = HorizontalAnchor.Center,
-			VAnchor = VerticalAnchor.Center,
+			HAnchor = HorizontalAnchor.CENTER,
+			VAnchor = VerticalAnchor.MIDDLE,
 			CellHeight = cellHeight,
 			CellWidth = cellWidth,
 			Container = _darkImageMask
@@ -369,8 +369,8 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 
 		GridLayout layout = new GridLayout
 		{
-			HAnchor = HorizontalAnchor.Center,
-			VAnchor = VerticalAnchor.Center,
+			HAnchor = HorizontalAnchor.CENTER,
+			VAnchor = VerticalAnchor.MIDDLE,
 			CellHeight = cellHeight,
 			CellWidth = cellWidth,
 			Container = _blackenedContainer

@@ -201,8 +201,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
                 Height = 70,
                 FontName = "Raleway_SemiBoldItalic",
                 TextColor =0xB8F2FF,
-                Align =TextFormatAlign.Center,
-                VAlign=TextFormatVAlign.Bottom,
+                Align =TextFormatAlign.CENTER,
+                VAlign=TextFormatVAlign.BOTTOM,
                 Filters =TextColors.BlueShadow,
                 MouseEnabled =false,
                 Text ="menu.CAR_REQUIRED".LocString(),
@@ -219,8 +219,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
                 Height = 50,
                 FontName = "rajdhani_semibold",
                 TextColor =0xB8F2FF,
-                Align =TextFormatAlign.Center,
-                VAlign=TextFormatVAlign.Bottom,
+                Align =TextFormatAlign.CENTER,
+                VAlign=TextFormatVAlign.BOTTOM,
                 Filters =TextColors.BlueShadow,
                 MouseEnabled =false,
                 Text ="menu.TRIALS_COMPLETE".LocString(),
@@ -230,7 +230,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
             
             _claimButton = MenuUtils.CreateNineSliceButton(435, 
                 73, "Menus/assets/png/" + Assets.common.btn_generique_green,
-                "menu.CLAIM_REWARD".LocString(), 30, 0x3A3532u, TextFormatAlign.Center, null, 0, 0, 20, false, true, "", "rajdhani_semibold", 0);
+                "menu.CLAIM_REWARD".LocString(), 30, 0x3A3532u, TextFormatAlign.CENTER, null, 0, 0, 20, false, true, "", "rajdhani_semibold", 0);
             _mainContainer.AddChild(_claimButton);
             _claimButton.X=_mainContainer.AnchorBounds.Width *.5f-_claimButton.AnchorBounds.Width *.5f;
             // Keeps the button 25 units above the panel's bottom edge, horizontally centred.

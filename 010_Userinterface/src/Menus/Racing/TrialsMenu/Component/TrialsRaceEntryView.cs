@@ -261,8 +261,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 			_raceNumber.Width = base.AnchorBounds.Width;
 			_raceNumber.FontName = "rajdhani_semibold";
 			_raceNumber.TextColor = 0xFFFFFF;
-			_raceNumber.Align = TextFormatAlign.Left;
-			_raceNumber.VAlign = TextFormatVAlign.Center;
+			_raceNumber.Align = TextFormatAlign.LEFT;
+			_raceNumber.VAlign = TextFormatVAlign.MIDDLE;
 			_raceNumber.MouseEnabled = false;
 			_raceNumber.Text = "1";
 			_raceNumber.X = 10f;
@@ -300,7 +300,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 			_lockedLabel.FontName = "rajdhani_semibold";
 			_lockedLabel.TextColor = 0xD5475F;
 			_lockedLabel.Align = TextFormatAlign.RIGHT;
-			_lockedLabel.VAlign = TextFormatVAlign.Bottom;
+			_lockedLabel.VAlign = TextFormatVAlign.BOTTOM;
 			_lockedLabel.Filters = TextColors.LightRedShadow;
 			_lockedLabel.MouseEnabled = false;
 			_lockedLabel.Text = "8 000 PR";
@@ -318,8 +318,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 			{
 				var HLayout = new Ixtarex.Engine.UI.Layout.HorizontalLayout();
 				HLayout.HSpacing = 28f;
-				HLayout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.Center;
-				HLayout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.Center;
+				HLayout.HAnchor = Ixtarex.Engine.UI.Layout.HorizontalAnchor.CENTER;
+				HLayout.VAnchor = Ixtarex.Engine.UI.Layout.VerticalAnchor.CENTER;
 
 				_trophyList = new List<BitmapBase>();
 				// Three slots are built in a fixed order: index 0 is bronze, 1 is silver, 2 is
