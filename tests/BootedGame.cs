@@ -131,7 +131,7 @@ namespace Tests
             host.Start();
             try
             {
-                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl, "-ClientId", server.ClientId }.Concat(device).ToArray());
+                MainLoop.Start(MainLoop.ModeType.NativeHostsDotNet, new[] { MainLoop.Executable, "-EnvironmentSwitcherUrl", server.EnvironmentSwitcherUrl }.Concat(device).ToArray());
             }
             finally
             {
