@@ -287,6 +287,53 @@ namespace Tests
             await Top(game, "ClanCompetitionMenu");
             Assert.Null(game.Root.PromptManager.CurrentPrompt);
         });
+
+        [Fact]
+        public void TheEndedEventsRankedRewardsArePaidOnce() => Play(async game =>
+        {
+            // The event's tournament ranks its players on its board (the player's level bracket, 0) and rewards
+            // rank 1 and ranks 2 to 5; at the event's end its server posts their scores: a rival's, then the player's.
+            await new EngineOnline.OnlinePlatform.Federation(game.Server.ClientId, game.Server.EnvironmentSwitcherUrl)
+                .OpenSession(new EngineOnline.OnlinePlatform.Credential(EngineOnline.OnlinePlatform.CredentialType.anonymous, "rival"), "secret", "device-rival");
+            game.Server.PostScore("desc", "racing_event_lb_0", "anonymous:rival", 500, "Rival");
+            game.Server.PostScore("desc", "racing_event_lb_0", (string)EngineOnline.Engine.AuthenticationExtensions.GetAuthentication(game.World).FedId, 300, "Me");
+            JObject Param(JToken value) => new JObject { ["private"] = "true", ["value"] = value };
+            var template = new JObject { ["event_tuning"] = new JObject { ["event_type"] = Param("Game.Data.SemEvents.RacingEvent"),
+                ["param_EventId"] = Param("racing_event"), ["param_SponsorId"] = Param("Default"), ["param_results_duration"] = Param(1), ["param_rank_computing"] = Param(0.2) } };
+            var tournament = JObject.Parse(@"{ ""type"": ""award_by_rank"", ""leaderboard"": { ""name"": ""racing_event_lb"", ""order"": ""desc"", ""requirement"": { ""min_score"": 0 } },
+                ""awards"": [ { ""rank_interval"": [1, 1], ""gifts"": [ { ""name"": ""hc"", ""value"": 20 } ] },
+                              { ""rank_interval"": [2, 5], ""gifts"": [ { ""name"": ""sc"", ""value"": 300 }, { ""name"": ""hc"", ""value"": 3 } ] } ] }");
+            game.Server.ScheduleEvent("racing_event", "Racing event", DateTime.UtcNow.AddDays(-2), DateTime.UtcNow.AddSeconds(-2),
+                new JObject { ["_template"] = template.ToString(Newtonsoft.Json.Formatting.None), ["_priority"] = "1" }, tournament: tournament);
+            await game.Until(() => GameTleComponent.SafeLoader.Client != null, 10, "the player's events");
+            await GameTleComponent.SafeLoader.Client.ForceRefresh();
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.CoolOff, 5, "the event ended");
+
+            // Tapped while the ranks are computed (12 s after the end), the event manager opens nothing; then the
+            // HUD opens the ranked rewards itself, which read the player's rank: 2nd, after the rival.
+            var inventory = game.World.GetInventoryProfile();
+            (int, int) Wallet() => (inventory.GetToken(Game.Data.Token.SCToken), inventory.GetToken(Game.Data.Token.HCToken));
+            var (coins, gems) = Wallet();
+            Interact(game, "event_manager");
+            await game.Frames(0.3);
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            var menu = await Top(game, "CollectLeagueRewardsMenu", 20);
+            T Field<T>(string name) => (T)menu.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+            await game.Until(() => Field<Ixtarex.Engine.UI.Flash.Text.Textfield>("_rank").Text == "2", 10, "the player's rank");
+            Field<FancyButton>("_continueButton").InvokeClick();
+            Assert.Equal(new[] { (1, false), (2, true) }, menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.LeaderboardItem>()
+                .Where(i => i.Stage != null && i.Data != null).Select(i => (i.Data.leaderboardRank, i.Data.isMe)).Distinct().OrderBy(r => r));
+
+            // Its rewards, those of ranks 2 to 5, are paid once: the menu closes, and a second tap opens nothing.
+            Field<FancyButton>("_continueButton").InvokeClick();
+            Tap(Field<UserInterface.Popups.LevelUp.LevelUpUnlockBox>("_levelUpUnlockBox").ContinueButton);
+            await Top(game, "HUD");
+            var paid = (Manager.ActiveEvent.Data.RankedRewards[1].Rewards.Single(r => r.token == Game.Data.Token.SCToken).Quantity, 3);
+            Assert.Equal((coins + paid.Item1, gems + paid.Item2), Wallet());
+            Interact(game, "event_manager");
+            await game.Frames(0.3);
+            Assert.Equal(("HUD", (coins + paid.Item1, gems + paid.Item2)), (game.Menus.Top.GetType().Name, Wallet()));
+        });
     }
 
     internal static class CalendarItemExtensions

@@ -1,7 +1,8 @@
 // Stand-in for the online servers' leaderboard service (part of OnlinePlatformServer): named boards,
 // sorted high to low ("desc") or low to high ("asc"), each holding one entry an account (its score,
 // display name and own fields); read from the top, around the player, among the player's friends
-// or a clan's members, each entry with its rank. Kept in memory.
+// or a clan's members, each entry with its rank; a server of the game (an event's tournament) posts
+// players' entries too. Kept in memory.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -74,6 +75,25 @@ namespace Stubs
 			return json;
 		}
 
+		/// <summary>
+		/// Posts a player's entry as a server of the game does (the tournament of an event, which ranks its
+		/// players on the event's board): the score of the account behind the credential, under its display
+		/// name, on the board of that sort ("desc" or "asc") and name.
+		/// </summary>
+		public void PostScore(string sort, string name, string credential, long score, string displayName)
+		{
+			lock (sync)
+			{
+				var account = FindAccount(credential) ?? throw new ArgumentException("No account for " + credential);
+				var board = BoardOf(sort, name);
+				if (!board.Entries.TryGetValue(account, out var entry))
+					board.Entries[account] = entry = new BoardEntry();
+				entry.Score = score;
+				entry.Stamp = ++scoreStamps;
+				entry.DisplayName = displayName;
+			}
+		}
+
 		// leaderboards/{sort}/{name} (top), .../me (post a score, around the player),
 		// .../me/location, .../me/friends, .../me/clans/{clan id}
 		private int Leaderboards(string method, string[] path, NameValueCollection parameters, out object result)
@@ -127,16 +147,16 @@ namespace Stubs
 				return 404;
 			if (rest.Length == 1 || (rest.Length == 2 && rest[1] == "location"))
 			{
-				// Around the player: the window starts at the player's own row, moved by the offset;
-				// a player with no entry has none around it. Location is not kept, so the board is
-				// the whole world's.
+				// Around the player: the window of limit rows is centred on the player's own row (one
+				// row is the player's own), moved by the offset; a player with no entry has none
+				// around it. Location is not kept, so the board is the whole world's.
 				var ranked = Ranked(board, sort);
 				int mine = ranked.FindIndex(e => e.Key == me);
 				bool around = rest.Length == 1 || parameters["around_me"] != null;
 				if (around && mine < 0)
 					result = Slice(ranked, 0, 0, me);
 				else
-					result = Slice(ranked, around ? mine + offset : offset, limit, me);
+					result = Slice(ranked, around ? mine - limit / 2 + offset : offset, limit, me);
 				return 200;
 			}
 			if (rest.Length == 2 && rest[1] == "friends")

@@ -1148,7 +1148,7 @@ namespace Game.Components.PlayerProfile
 				try
 				{
 					// A failed request returns null, as does a blank id.
-					return await LeaderboardSvc.GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.Ascending).AroundMe();
+					return await LeaderboardSvc.GetLeaderboard(leaderboardId, EngineOnline.OnlinePlatform.Leaderboard.LeaderboardSort.Descending).AroundMe();
 				}
 				catch (OnlineRequestFailedException)
 				{ }
