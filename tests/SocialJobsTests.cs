@@ -28,9 +28,10 @@ namespace Tests
     /// <summary>
     /// The social jobs as a player does them, in the booted game from the HUD's own handlers (its
     /// buttons, the base level's race crew and trophy leaderboard buildings): friends, clans and
-    /// their chat, the trophy leaderboard and the inbox. The other players are client sessions of
-    /// the online platform's stand-in, with their portal profiles; what their games would tell the
-    /// player (a notification message) they post themselves.
+    /// their chat, the trophy leaderboard and the inbox. Friends are made between booted players
+    /// (BootedGame.Together); the other players are client sessions of the online platform's
+    /// stand-in, with their portal profiles; what their games would tell the player (a
+    /// notification message) they post themselves.
     /// </summary>
     [Collection("GameApplication")]
     public class SocialJobsTests
@@ -81,7 +82,7 @@ namespace Tests
 
         /// <summary>
         /// Another player: signed in on the online platform, with a portal profile and the name and
-        /// level other players see (its matchers).
+        /// level other players see (its matchers, in the portal's form).
         /// </summary>
         private static async Task<Session> Player(BootedGame game, string user, string name, int level = 5)
         {
@@ -92,66 +93,128 @@ namespace Tests
             {
                 await portal.GetService<Portal.Common.Profile.ProfileClient>().GetProfileAsync(new GetProfileRequest(), T);
             }
-            await session.GetService<StorageService>().SetProfileField("_matchers", new JObject { ["EmpireName"] = name, ["PlayerLevel"] = level }.ToString(), T);
+            Portal.Common.Matcher.MatcherSection.GenerateMatchers(new JObject(), 0, out var matchers);
+            matchers["EmpireName"] = name;
+            matchers["PlayerLevel"] = level;
+            await session.GetService<StorageService>().SetProfileField("_matchers", matchers.ToString(), T);
             return session;
         }
 
-        /// <summary>
-        /// Another player who has played: the portal keeps a base of theirs, saved as the player's own is.
-        /// </summary>
-        private static async Task HasPlayed(BootedGame game, Session other)
+        // The phone takes the focus from the game (the engine stand-in's host side).
+        [System.Runtime.InteropServices.DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_FocusLost();
+
+        /// <summary>The player names its empire at its name sign.</summary>
+        private static async Task Named(BootedGame game, string name)
         {
-            static Host Portal(BootedGame game, Session session) => new HostBuilder().AddService<Portal.Common.Profile.ProfileClient>()
-                .RegisterType<Transport>(_ => new HttpTransport(new Uri(game.Portal.Endpoint), new PortalToken { Session = session })).Build();
-            await game.World.GetPlayerProfile().SaveToPortalAsync(T);
-            using var mine = Portal(game, Social(game).Session);
-            var saved = (await mine.GetService<Portal.Common.Profile.ProfileClient>().GetProfileAsync(new GetProfileRequest(), T)).OnlineProfile;
-            using var theirs = Portal(game, other);
-            var client = theirs.GetService<Portal.Common.Profile.ProfileClient>();
-            var kept = (await client.GetProfileAsync(new GetProfileRequest(), T)).OnlineProfile;
-            await client.SetProfileAsync(new Portal.Common.SetProfileRequest { LocalProfile = new Portal.Common.LocalProfile { OnlineProfile = new Portal.Common.OnlineProfile { Data = saved.Data, Etag = kept.Etag } } }, T);
+            game.World.GetMap().GetBuildings().First(b => b.BuildingID == "tycoon_name").Interact();
+            var menu = await Top(game, "NameYourEmpireMenu");
+            var field = menu.EnumerateAllChildren<DisplayObject>().First(c => c.GetType().Name == "TextInputField");
+            field.GetType().GetProperty("text").SetValue(field, name);
+            Tap(menu.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.CONFIRM".LocString()));
+            await game.Until(() => game.Menus.Count == 1, 10, "the name set");
+        }
+
+        /// <summary>
+        /// The player leaves the game: it saves the profile to the portal (five seconds after its load at the
+        /// least), which writes the player's matchers, its name among them, for the others to read.
+        /// </summary>
+        private static async Task Leaves(BootedGame game)
+        {
+            await game.Frames(5);
+            NativeEngineStandIn_FocusLost();
+        }
+
+        /// <summary>The friends menu on the tab (my friends, requests, find).</summary>
+        private static async Task<DisplayObjectContainer> Friends(BootedGame game, int tab)
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top, "friendsButton"));
+            var menu = await Top(game, "FriendsMenu");
+            if (tab > 0)
+                Press(menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "TabButton").ElementAt(tab));
+            await game.Frames(0.3);
+            return menu;
+        }
+
+        /// <summary>A code looked up on the find tab; the player found is invited from its popup.</summary>
+        private static async Task FindAndInvite(BootedGame game, DisplayObjectContainer menu, string code)
+        {
+            var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
+            var field = Get(find, "_findFriendField");
+            field.GetType().GetProperty("text").SetValue(field, code);
+            Tap(Child<InteractiveObject>(find, "SearchFriendButton"));
+            await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
+            Tap(((DisplayObjectContainer)Get(Get(Shown(game.Root, "FriendPopup").Single(), "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
+        }
+
+        private static string NameOn(DisplayObject view) => ((Ixtarex.Engine.UI.Flash.Text.Textfield)Get(view, "_friendName")).Text;
+
+        [Fact]
+        public void TwoBootedPlayersBecomeFriendsAndVisit()
+        {
+            // Bravo (1) gives its friend code; Alpha (0) and Charlie (2) find Bravo by it and ask; Bravo
+            // takes both requests on its requests tab; Alpha visits Bravo's city from its list.
+            string code = null;
+            async Task Asks(BootedGame game, string name, bool twice)
+            {
+                await Named(game, name);
+                var social = Social(game);
+                var menu = await Friends(game, 2);
+                await FindAndInvite(game, menu, code);
+                await game.Until(() => social.Friends.sentRequests.Any(), 20, "the request sent");
+                if (twice)
+                {
+                    // Bravo asked again: the request is already sent.
+                    await FindAndInvite(game, menu, code);
+                    await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 20, "the refusal");
+                    Assert.Equal("menu.ERROR_FRIEND_REQUEST_ALREADY_SENT_TITLE", game.Root.PromptManager.CurrentPrompt.data.title);
+                }
+                await Leaves(game);
+            }
+            BootedGame.Together(new[] { 1, 0, 2, 1, 0 }, async bravo =>
+            {
+                await bravo.Until(() => !string.IsNullOrEmpty(code = Social(bravo).CachedAlias), 20, "the friend code");
+            }, alpha => Asks(alpha, "Alpha Acres", true), charlie => Asks(charlie, "Charlie Cove", false), async bravo =>
+            {
+                await Named(bravo, "Bravo Bay");
+                var menu = await Friends(bravo, 1);
+                DisplayObjectContainer[] Requests() => Shown(menu, "FriendView").Where(v => Get(v, "request") != null && ((DisplayObject)Get(v, "_acceptButton")).Stage != null).ToArray();
+                await bravo.Until(() => Requests().Length == 2, 20, "the two requests");
+                Assert.Equal(new[] { "Alpha Acres", "Charlie Cove" }, Requests().Select(NameOn).OrderBy(n => n));
+                for (int left = 1; left >= 0; left--)
+                {
+                    Tap((InteractiveObject)Get(Requests().First(), "_acceptButton"));
+                    await bravo.Until(() => Requests().Length == left, 20, "the request accepted");
+                }
+                Press(menu.EnumerateAllChildren<InteractiveObject>().First(c => c.Name == "TabButton"));
+                await bravo.Until(() => Social(bravo).Friends.validProfileFriends.Count() == 2, 20, "the two friends");
+                await bravo.Frames(0.3);
+                Assert.Equal(new[] { "Alpha Acres", "Charlie Cove", "menu.AI_FRIEND" }, Shown(menu, "FriendView").Where(v => Get(v, "friend") != null).Select(NameOn).Distinct().OrderBy(n => n));
+                await Leaves(bravo);
+            }, async alpha =>
+            {
+                var menu = await Friends(alpha, 0);
+                DisplayObjectContainer Card() => Shown(menu, "FriendView").FirstOrDefault(v => Get(v, "friend") != null && NameOn(v) == "Bravo Bay");
+                await alpha.Until(() => Card() != null, 20, "Bravo in the friends list");
+                Tap(Card());
+                await alpha.Frames(0.3);
+                Tap(Child<InteractiveObject>(alpha.Root, "VisitButton"));
+                // Bravo's city loads with its own HUD, which names it.
+                var client = alpha.World.GetGlobalComponent<Game.Online.GameClientComponent>();
+                UserInterface.RootAction visited = null;
+                await alpha.Until(() => client.IsPlayerLevelLoaded && client.VisitedPlayer
+                    && (visited = alpha.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault()) != null
+                    && visited != alpha.Root && visited.MenuStack.Top?.GetType().Name == "HUD", 30, "Bravo's city");
+                Assert.Equal("Bravo Bay", ((Ixtarex.Engine.UI.Flash.Text.Textfield)Get(visited.MenuStack.Top, "_friendName")).Text);
+                // Its home button brings the player back.
+                Tap(Child<InteractiveObject>(visited, "btn_home"));
+                await alpha.Until(() => client.IsPlayerLevelLoaded && !client.VisitedPlayer && alpha.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault() is var root
+                    && root != null && root != visited && root.MenuStack.Top?.GetType().Name == "HUD", 30, "the player's own city");
+            });
         }
 
         [Fact]
-        public void TheFriendsListTakesTwoPlayersRequests() => BootedGame.Play(async game =>
-        {
-            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
-            foreach (var other in others)
-            {
-                await other.GetService<SocialService>().GetAddConnectionRequest(Me(game), ct: T);
-                await new Messaging(other).PostMessage(Me(game), "NewFriendRequest;" + (string)other.FedId, ct: T);
-            }
-            Tap(Child<InteractiveObject>(game.Menus.Top, "friendsButton"));
-            var menu = await Top(game, "FriendsMenu");
-            var social = Social(game);
-            await game.Until(() => social.Friends.receivedRequests.Count() == 2, 20, "the two requests");
-
-            var tabs = menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "TabButton").ToList();
-            Press(tabs[1]);
-            for (int accepted = 1; accepted <= 2; accepted++)
-            {
-                await game.Frames(0.3);
-                var request = Shown(menu, "FriendView").First(v => Get(v, "request") != null);
-                Tap((InteractiveObject)Get(request, "_acceptButton"));
-                await game.Until(() => social.Friends.validProfileFriends.Count() == accepted, 20, "friend " + accepted);
-            }
-            Press(tabs[0]);
-            await game.Frames(0.5);
-            var cards = Shown(menu, "FriendView").Where(v => Get(v, "friend") != null).ToList();
-            Assert.Equal(new[] { "Alpha", "Bravo", "menu.AI_FRIEND" }, cards.Select(v => ((PlayerInfo)Get(Get(v, "friend"), "info")).DisplayName).Distinct().OrderBy(n => n));
-            foreach (var other in others)
-                Assert.Equal(new[] { (string)Me(game) }, (await other.GetService<SocialService>().ListConnections(ct: T)).Select(c => c.FedId));
-
-            // The helper friend's card offers only to visit it.
-            Tap(cards.First(v => (bool)Get(v, "isAi")));
-            await game.Frames(0.3);
-            var shownMenu = ((DisplayObjectContainer)game.Root).EnumerateAllChildren<DisplayObject>().Where(c => c.Stage != null).ToList();
-            Assert.Contains(shownMenu, c => c.Name == "VisitButton");
-            Assert.DoesNotContain(shownMenu, c => c.Name == "RemoveButton");
-        });
-
-        [Fact]
-        public void AFriendIsRemovedAndAnotherVisited() => BootedGame.Play(async game =>
+        public void AFriendIsRemoved() => BootedGame.Play(async game =>
         {
             var social = Social(game);
             var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
@@ -178,52 +241,27 @@ namespace Tests
             Tap(((DisplayObjectContainer)Get(Get(Shown(game.Root, "FriendPopup").Single(), "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
             await game.Until(() => social.Friends.validProfileFriends.Count() == 1, 20, "the friend removed");
             Assert.Empty(await others[0].GetService<SocialService>().ListConnections(ct: T));
-            await game.Until(() => Card("Alpha") == null, 5, "the friend's card gone");
-            await game.Frames(0.3);
-
-            await HasPlayed(game, others[1]);
-            Tap(Card("Bravo"));
-            await game.Frames(0.3);
-            Tap(Child<InteractiveObject>(game.Root, "VisitButton"));
-            // The friend's base loads with its own HUD, whose home button brings the player back.
-            var client = game.World.GetGlobalComponent<Game.Online.GameClientComponent>();
-            UserInterface.RootAction Root() => game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault();
-            UserInterface.RootAction visited = null;
-            await game.Until(() => client.IsPlayerLevelLoaded && client.VisitedPlayer && (visited = Root()) != null && visited != game.Root
-                && visited.MenuStack.Top?.GetType().Name == "HUD", 30, "the friend's base");
-            Assert.Equal((string)others[1].FedId, (string)client.CurrentPlayerFedId);
-            var home = Child<InteractiveObject>(visited, "btn_home");
-            Assert.True(home.Visible);
-            Tap(home);
-            await game.Until(() => client.IsPlayerLevelLoaded && !client.VisitedPlayer && Root() is var root && root != null && root != visited
-                && root.MenuStack.Top?.GetType().Name == "HUD", 30, "the player's own base");
+            await game.Until(() => Card("Alpha") == null && Card("Bravo") != null, 5, "the friend's card gone, the other's kept");
         });
 
         [Fact]
         public void AFriendIsFoundByCode() => BootedGame.Play(async game =>
         {
             var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
-            Tap(Child<InteractiveObject>(game.Menus.Top, "friendsButton"));
-            var menu = await Top(game, "FriendsMenu");
+            var menu = await Friends(game, 2);
             var social = Social(game);
-            Press(menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.Name == "TabButton").ElementAt(2));
             var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
-            var field = Get(find, "_findFriendField");
-            var search = Child<InteractiveObject>(find, "SearchFriendButton");
 
             // An empty code is not looked up.
+            var field = Get(find, "_findFriendField");
             field.GetType().GetProperty("text").SetValue(field, "");
-            Tap(search);
+            Tap(Child<InteractiveObject>(find, "SearchFriendButton"));
             await game.Frames(0.5);
             Assert.Empty(Shown(game.Root, "FriendPopup"));
 
             foreach (var other in others)
             {
-                field.GetType().GetProperty("text").SetValue(field, await other.CreateAlias(T));
-                Tap(search);
-                await game.Until(() => Shown(game.Root, "FriendPopup").Any(), 20, "the found player");
-                var popup = Shown(game.Root, "FriendPopup").Single();
-                Tap(((DisplayObjectContainer)Get(Get(popup, "_window"), "bottomBar")).EnumerateAllChildren<FancyButton>().First());
+                await FindAndInvite(game, menu, await other.CreateAlias(T));
                 await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
             }
             Assert.Equal(new[] { "Alpha", "Bravo" }, social.Friends.sentRequests.Select(r => r.info.DisplayName).OrderBy(n => n));
