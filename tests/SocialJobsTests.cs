@@ -422,43 +422,42 @@ namespace Tests
         [Fact]
         public void TheClanChatSendsAndShowsMessages() => BootedGame.Play(async game =>
         {
-            var alpha = await Player(game, "alpha", "Alpha");
-            var clan = await alpha.GetService<ClanService>().CreateClan(T, "Alpha Racers", "Clan", clanMaxSize: 20, clanMembership: ClanMembership.Open);
-            var room = await alpha.GetService<ChatService>().SubscribeToRoom("clan_" + clan.Id, null, null, T);
+            // The player's clan, its chat opened as soon as the clan is made, before the chat is joined.
+            var menu = await CreateClan(game, "Charlie Crew");
+            var clan = menu.Social.PlayerClan;
+            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
+            var chat = (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanelChat>().Single();
+            Assert.True(chat.Visible);
+            // Alpha, in the clan's chat room.
+            var room = await (await Player(game, "alpha", "Alpha")).GetService<ChatService>().SubscribeToRoom(clan.ChatId, null, null, T);
             var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
             room.ChatMessageReceived += (_, message) => heard.Enqueue(message.Message);
             var listening = room.StartListening(T);
 
-            await Open(game, "race_crew");
-            var menu = await game.Top<ClansMenu>();
-            var search = menu.EnumerateAllChildren<SearchClansView>().Single();
-            Tap(search.SearchButton);
-            await game.Until(() => search.EnumerateAllChildren<ClanItem>().Any(i => i.Visible && i.Stage != null), 20, "the clan listed");
-            Tap(search.EnumerateAllChildren<ClanItem>().First(i => i.Visible && i.Stage != null).JoinButton);
-            await game.Until(() => menu.Social.PlayerClanChat != null, 20, "the clan's chat");
-            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
-            var chat = (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanelChat>().Single();
-            Assert.True(chat.Visible);
-
             var props = new CustomProperties();
             GameSocialComponent.ChatMessageMetaData.SaveTo(GameSocialComponent.ChatMessageMetaData.EType.Message, props);
             await room.SendMessage(new ChatUser { Nickname = "Alpha" }, "Welcome to the crew", props, T);
-            // Nothing typed: the placeholder is not sent.
+            // An empty line: the input taken (its placeholder cleared), nothing typed, the send button
+            // tapped (which takes the focus): nothing is sent.
             var placeholder = chat.Input.Text;
+            chat.Input.DispatchFocusIn(new FocusEventArgs());
+            chat.Input.DispatchFocusOut(new FocusEventArgs());
             Tap(chat.SendButton);
-            chat.Input.Text = "Hello crew";
-            Tap(chat.SendButton);
-            await game.Until(() => chat.Input.Text == placeholder, 20, "the message sent");
             ClanSidePanelChatItem[] Items() => chat.EnumerateAllChildren<ClanSidePanelChatItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-            await game.Until(() => Items().Length == 2, 20, "the two messages");
+            foreach (var line in new[] { "Gear up", "Bring spare tyres" })
+            {
+                chat.Input.Text = line;
+                Tap(chat.SendButton);
+                await game.Until(() => chat.Input.Text == placeholder && Items().Any(i => i.Message.PlainText == line), 20, "the line sent and shown");
+            }
             // The list stays where it scrolled: the messages stay in view.
             await game.Frames(1);
-            Assert.Equal(new[] { "Welcome to the crew", "Hello crew" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
+            Assert.Equal(new[] { "Welcome to the crew", "Gear up", "Bring spare tyres" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
             var senders = Items().OrderBy(i => i.Y).Select(i => i.PlayerName.HtmlText).ToArray();
             Assert.Contains("ALPHA", senders[0]);
-            Assert.Equal("menu.YOU", senders[1]);
-            await game.Until(() => heard.Count == 2, 20, "the player's message heard by the clan");
-            Assert.Equal(new[] { "Welcome to the crew", "Hello crew" }, heard);
+            Assert.Equal(new[] { "menu.YOU", "menu.YOU" }, senders.Skip(1));
+            await game.Until(() => heard.Count == 3, 20, "the player's lines heard by the clan");
+            Assert.Equal(new[] { "Welcome to the crew", "Gear up", "Bring spare tyres" }, heard);
             room.StopListening();
         });
 

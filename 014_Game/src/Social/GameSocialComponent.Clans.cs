@@ -65,6 +65,9 @@ namespace Game.Social
             {
                 if (PlayerClan != null)
                     PlayerClanChat = await _JoinChatRoomTask(World.CancellationToken, PlayerClan.ChatId, false);
+                // The clan's screens take the chat on a refresh: the one that made the clan came before its chat.
+                if (PlayerClanChat != null)
+                    OnClansRefreshed?.Invoke();
             }
             else
             {
