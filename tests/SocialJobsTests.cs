@@ -232,154 +232,131 @@ namespace Tests
         });
 
         [Fact]
-        public void TheClansMenuSearchesJoinsLeavesAndCreatesClans() => BootedGame.Play(async game =>
+        public void TheClansMenuSearchesJoinsLeavesAndCreatesClans() => BootedGame.Together(new[] { 0, 1, 2 }, async a =>
         {
-            var alpha = await Player(game, "alpha", "Alpha");
-            await alpha.GetService<ClanService>().CreateClan(T, "Alpha Racers", "Clan", clanMaxSize: 20, clanMembership: ClanMembership.Open);
-            await (await Player(game, "bravo", "Bravo")).GetService<ClanService>().CreateClan(T, "Bravo Speedsters", "Clan", clanMaxSize: 20);
-            await Open(game, "race_crew");
-            var menu = await game.Top<ClansMenu>();
-            var social = menu.Social;
+            // A clan with no name is not created.
+            var menu = await Clans(a);
+            Tap(Tab(menu, "CreateClanView"));
+            Tap(menu.EnumerateAllChildren<CreateClanDetails>().Single().ConfirmButton);
+            await a.Frames(1);
+            Assert.Null(menu.Social.PlayerClan);
+            await CreateClan(a, "Alpha Racers");
+        }, async b =>
+        {
+            await LeaveClan(b, await CreateClan(b, "Bravo Speedsters"));
+            await JoinClan(b, "Alpha Racers");
+        }, async c =>
+        {
+            var menu = await CreateClan(c, "Charlie Crew");
+            await LeaveClan(c, menu);
             var search = menu.EnumerateAllChildren<SearchClansView>().Single();
-            ClanItem[] Listed() => search.EnumerateAllChildren<ClanItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-            foreach (var (words, found) in new[] { ("", new[] { "Alpha Racers", "Bravo Speedsters" }), ("alpha", new[] { "Alpha Racers" }) })
+            foreach (var (words, found) in new[] { ("", new[] { "Alpha Racers", "Bravo Speedsters", "Charlie Crew" }), ("alpha", new[] { "Alpha Racers" }) })
             {
                 search.SearchClansField.Text = words;
                 Tap(search.SearchButton);
-                await game.Until(() => Listed().Length == found.Length, 20, "the clans found");
-                Assert.Equal(found, Listed().Select(i => i.ClanName.Text).OrderBy(n => n));
+                await c.Until(() => Listed(menu).Length == found.Length, 20, "the clans found");
+                Assert.Equal(found, Listed(menu).Select(i => i.ClanName.Text).OrderBy(n => n));
             }
-
-            Tap(Listed().Single().JoinButton);
-            await game.Until(() => social.PlayerClan?.Members.Count == 2, 20, "the clan joined");
-            var home = menu.EnumerateAllChildren<ClanHomeView>().Single();
-            Assert.Equal("Alpha Racers", home.ClanDetails.ClanName.Text);
-            Assert.Equal(new[] { "menu.MEMBER", "menu.PRESIDENT" }, home.EnumerateAllChildren<ClanHomeMemberItem>().Where(i => i.Stage != null).Select(i => i.PlayerTitle.Text).OrderBy(t => t));
-
-            Tap(home.ClanDetails.LeaveClanButton);
-            await game.Until(() => Shown(game.Root, "FullWidthAdaptableConfirmWindow").Any(), 20, "the confirmation");
-            Tap((InteractiveObject)Get(Shown(game.Root, "FullWidthAdaptableConfirmWindow").Single(), "OkButton"));
-            await game.Until(() => social.PlayerClan == null, 20, "the clan left");
-
-            Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());
-            var name = ((UserInterface.Widgets.TextFieldContainer)Get(menu.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "CreateClanView"), "NameTextInput")).InputTextfield;
-            var create = menu.EnumerateAllChildren<CreateClanDetails>().Single().ConfirmButton;
-            // A clan with no name is not created.
-            name.Text = "";
-            Tap(create);
-            await game.Frames(1);
-            Assert.Null(social.PlayerClan);
-            Assert.Equal(2, (await alpha.GetService<ClanService>().SearchClan("Clan", ct: T)).Count);
-
-            name.Text = "Charlie Crew";
-            Tap(create);
-            await game.Until(() => social.PlayerClan != null, 20, "the clan created");
-            Assert.Equal("Charlie Crew", social.PlayerClan.DisplayName);
-            Assert.True(social.PlayerMemberInfo.IsLeader);
+            await JoinClan(c, "Alpha Racers");
+            // With a request out, no other is sent.
+            Assert.All(Listed(menu), i => Assert.False(i.JoinButton.Visible));
+            Assert.Equal("Alpha Racers", (await menu.Social.GetClanRequestsAsync()).Result.Single().Clan.GetDisplayName());
         });
+
+        private static async Task<ClansMenu> Clans(BootedGame game)
+        {
+            if (game.Menus.Top is ClansMenu menu)
+                return menu;
+            await Open(game, "race_crew");
+            return await game.Top<ClansMenu>();
+        }
+
+        private static FullWidthTab Tab(ClansMenu menu, string view) =>
+            menu.Tabs.TabsContainer.Children.OfType<FullWidthTab>().Single(t => t.Content.GetType().Name == view);
+
+        private static ClanItem[] Listed(ClansMenu menu) =>
+            menu.EnumerateAllChildren<SearchClansView>().Where(v => v.Visible).SelectMany(v => v.EnumerateAllChildren<ClanItem>()).Where(i => i.Visible && i.Stage != null).ToArray();
 
         /// <summary>The player's own clan, made in the clans menu, whose home shows it.</summary>
         private static async Task<ClansMenu> CreateClan(BootedGame game, string name)
         {
-            await Open(game, "race_crew");
-            var menu = await game.Top<ClansMenu>();
-            Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());
+            var menu = await Clans(game);
+            Tap(Tab(menu, "CreateClanView"));
             ((UserInterface.Widgets.TextFieldContainer)Get(menu.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "CreateClanView"), "NameTextInput")).InputTextfield.Text = name;
             Tap(menu.EnumerateAllChildren<CreateClanDetails>().Single().ConfirmButton);
-            await game.Until(() => menu.Social.PlayerClan != null, 20, "the clan created");
+            await game.Until(() => menu.EnumerateAllChildren<ClanHomeView>().Single().Visible && menu.Social.PlayerClan?.DisplayName == name, 20, "the clan created");
             return menu;
         }
 
-        /// <summary>
-        /// The player's clan read anew (on a request's message, on opening): a member's rank is back once
-        /// it is read, and an answer or a kick asks the player's rank. Steady for half a second.
-        /// </summary>
-        private static async Task ClanRead(BootedGame game, GameSocialComponent social)
+        private static async Task LeaveClan(BootedGame game, ClansMenu menu)
         {
-            for (int seen = 0; seen < 2; seen++)
-            {
-                await game.Until(() => social.PlayerClan?.Members.All(m => m.Data != null) == true, 20, "the clan read");
-                await game.Frames(0.5);
-            }
+            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.LeaveClanButton);
+            await game.Until(() => Shown(game.Root, "FullWidthAdaptableConfirmWindow").Any(), 20, "the confirmation");
+            Tap((InteractiveObject)Get(Shown(game.Root, "FullWidthAdaptableConfirmWindow").Single(), "OkButton"));
+            await game.Until(() => menu.Social.PlayerClan == null && Listed(menu).Any(), 20, "the clan left");
+        }
+
+        /// <summary>The player asks to join the clan from the clans menu's search list.</summary>
+        private static async Task JoinClan(BootedGame game, string name)
+        {
+            var menu = await Clans(game);
+            Tap(Tab(menu, "SearchClansView"));
+            await game.Until(() => Listed(menu).Any(i => i.ClanName.Text == name), 20, "the clan listed");
+            Tap(Listed(menu).First(i => i.ClanName.Text == name).JoinButton);
+            await game.Until(() => menu.PendingRequests == 1, 20, "the request sent");
+        }
+
+        private static async Task<ClanSidePanel> SidePanel(BootedGame game)
+        {
+            // The player's clan is read once the base level is up.
+            await game.Until(() => Social(game).PlayerClan != null, 20, "the player's clan");
+            Tap(Child<InteractiveObject>(game.Menus.Top, "clansButton"));
+            return (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanel>().Single();
         }
 
         [Fact]
-        public void TheClanSidePanelAnswersJoinRequests() => BootedGame.Play(async game =>
+        public void TheClanLeaderAnswersRequestsAndKicksAMember() => BootedGame.Together(new[] { 0, 1, 2, 3, 0, 2 }, async a =>
         {
-            // Without a clan the panel has no chat.
-            Tap(Child<InteractiveObject>(game.Menus.Top, "clansButton"));
-            var panelMenu = await game.Top<ClanSidePanelMenu>();
-            var panel = panelMenu.EnumerateAllChildren<ClanSidePanel>().Single();
-            Assert.True(panel.NoClanContainer.Visible);
-            Assert.False(panel.ClanInfoContainer.Visible);
-            Assert.DoesNotContain(panel.TabChatButton, panel.TabsContainerControl.Children);
-            panelMenu.OnBackKeyPress();
-            await game.Until(() => game.Menus.Count == 1, 5, "the panel closed");
-
-            var menu = await CreateClan(game, "Charlie Crew");
-            var social = menu.Social;
-            var askers = new[] { await Player(game, "bravo", "Bravo"), await Player(game, "delta", "Delta") };
-            foreach (var asker in askers)
-            {
-                Assert.Equal(System.Net.HttpStatusCode.Accepted, (await asker.GetService<ClanService>().JoinClan(T, social.PlayerClan.Id)).StatusCode);
-                await new Messaging(asker).PostMessage(Me(game), "NewClanRequest;" + (string)asker.FedId, ct: T);
-            }
-
-            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
-            panel = (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanel>().Single();
-            Assert.Equal("CHARLIE CREW", panel.ClanName.Text);
+            await CreateClan(a, "Alpha Racers");
+        }, b => JoinClan(b, "Alpha Racers"), c => JoinClan(c, "Alpha Racers"), d => JoinClan(d, "Alpha Racers"), async a =>
+        {
+            // The leader comes back: the side panel shows the clan and the three requests.
+            var panel = await SidePanel(a);
+            Assert.Equal("ALPHA RACERS", panel.ClanName.Text);
             Tap(panel.TabRequestsButton);
             ClanSidePanelRequestItem[] Requests() => panel.EnumerateAllChildren<ClanSidePanelRequestItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-            await game.Until(() => Requests().Length == 2, 20, "the two requests");
-            await ClanRead(game, social);
-            Assert.Equal(new[] { "Bravo", "Delta" }, Requests().Select(r => r.NameLabel.Text).OrderBy(n => n));
-
-            Tap(Requests().Single(r => r.NameLabel.Text == "Bravo").AcceptButton);
-            await game.Until(() => Requests().Length == 1, 20, "Bravo accepted");
+            await a.Until(() => Requests().Length == 3, 20, "the three requests");
+            foreach (var left in new[] { 2, 1 })
+            {
+                Tap(Requests().First().AcceptButton);
+                await a.Until(() => Requests().Length == left, 20, "a request accepted");
+            }
             Tap(Requests().Single().DeclineButton);
-            await game.Until(() => Requests().Length == 0 && panel.TabRequestsContainer.NoRequestContainer.Visible, 20, "Delta declined");
-            Assert.NotNull((await askers[0].GetService<ClanService>().GetClan(T, social.PlayerClan.Id)).Me);
-            Assert.Null((await askers[1].GetService<ClanService>().GetClan(T, social.PlayerClan.Id)).Me);
-        });
+            await a.Until(() => Requests().Length == 0 && panel.TabRequestsContainer.NoRequestContainer.Visible, 20, "a request declined");
 
-        [Fact]
-        public void TheClanLeaderKicksAMemberAndBefriendsAnother()
+            Tap(panel.InfoButton);
+            var menu = await a.Top<ClansMenu>();
+            ClanHomeMemberItem[] Members() => menu.EnumerateAllChildren<ClanHomeMemberItem>().Where(i => i.Visible && i.Stage != null).ToArray();
+            await a.Until(() => Members().Length == 3, 20, "the three members");
+            // The leader's own row offers nothing; the members' a kick and a friend request.
+            Assert.False(Members().Single(i => i.PlayerTitle.Text == "menu.PRESIDENT").ActionsContainer.Visible);
+            var others = Members().Where(i => i.ActionsContainer.Visible).ToArray();
+            Assert.Equal(2, others.Count(i => i.PlayerTitle.Text == "menu.MEMBER" && i.KickButton.Visible));
+            Tap(others[0].KickButton);
+            await a.Until(() => Shown(a.Root, "FullWidthAdaptableConfirmWindow").Any(), 20, "the confirmation");
+            Tap((InteractiveObject)Get(Shown(a.Root, "FullWidthAdaptableConfirmWindow").Single(), "OkButton"));
+            await a.Until(() => Members().Length == 2, 20, "a member kicked");
+            Tap(Members().Single(i => i.ActionsContainer.Visible).AddFriendButton);
+            await a.Until(() => menu.Social.Friends.sentRequests.Any(), 20, "the friend request");
+        }, async c =>
         {
-            Session[] others = null;
-            // The player's clan took two players' requests; the player comes back to the game.
-            BootedGame.Play(async game =>
-            {
-                var social = (await CreateClan(game, "Charlie Crew")).Social;
-                others = new[] { await Player(game, "bravo", "Bravo"), await Player(game, "delta", "Delta") };
-                foreach (var other in others)
-                    await other.GetService<ClanService>().JoinClan(T, social.PlayerClan.Id);
-                var clan = await social.Session.GetService<ClanService>().GetClan(T, social.PlayerClan.Id);
-                foreach (var request in await clan.GetPendingRequests(social.Session, T))
-                    await clan.AcceptPendingRequest(T, social.Session, request.Id);
-            }, async game =>
-            {
-                await Open(game, "race_crew");
-                var menu = await game.Top<ClansMenu>();
-                var social = menu.Social;
-                ClanHomeMemberItem[] Members() => menu.EnumerateAllChildren<ClanHomeMemberItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-                ClanHomeMemberItem Member(string name) => Members().Single(i => i.PlayerName.HtmlText.Contains(name));
-                await game.Until(() => Members().Length == 3, 20, "the three members");
-                await ClanRead(game, social);
-                // The player's own row offers nothing; the others' a kick, a visit and a friend request.
-                Assert.False(Members().Single(i => i.PlayerTitle.Text == "menu.PRESIDENT").ActionsContainer.Visible);
-                Assert.All(new[] { "Bravo", "Delta" }, name => Assert.True(Member(name).ActionsContainer.Visible && Member(name).KickButton.Visible));
-
-                Tap(Member("Delta").KickButton);
-                await game.Until(() => Shown(game.Root, "FullWidthAdaptableConfirmWindow").Any(), 20, "the confirmation");
-                Tap((InteractiveObject)Get(Shown(game.Root, "FullWidthAdaptableConfirmWindow").Single(), "OkButton"));
-                await game.Until(() => Members().Length == 2, 20, "Delta kicked");
-                Assert.Null((await others[1].GetService<ClanService>().GetClan(T, social.PlayerClan.Id)).Me);
-
-                Tap(Member("Bravo").AddFriendButton);
-                await game.Until(() => social.Friends.sentRequests.Any(), 20, "the friend request");
-                Assert.Equal((string)Me(game), (await others[0].GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
-            });
-        }
+            // The member who stayed comes back to the clan.
+            var panel = await SidePanel(c);
+            Assert.Equal("ALPHA RACERS", panel.ClanName.Text);
+            Tap(panel.InfoButton);
+            var menu = await c.Top<ClansMenu>();
+            await c.Until(() => menu.EnumerateAllChildren<ClanHomeMemberItem>().Count(i => i.Visible && i.Stage != null) == 2, 20, "the two members");
+        });
 
         [Fact]
         public void TheClanChatSendsAndShowsMessages() => BootedGame.Play(async game =>

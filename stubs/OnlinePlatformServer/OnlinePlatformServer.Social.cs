@@ -197,17 +197,9 @@ namespace Stubs
 		{
 			clan.Members.Remove(account);
 			clan.Owners.Remove(account);
-			if (clan.Members.Count == 0)
-			{
-				// The last one out closes the clan.
-				clans.Remove(clan.Id);
-				foreach (var request in requests.Where(r => r.Status == "pending" && r.Clan == clan))
-					request.Status = "cancelled";
-			}
-			else if (clan.Owners.Count == 0)
-			{
+			// The last one out leaves the clan empty, not gone: the game lists its members after leaving.
+			if (clan.Members.Count > 0 && clan.Owners.Count == 0)
 				clan.Owners.Add(clan.Members[0]);
-			}
 		}
 
 		private ClanRecord CreateClan(Account owner, string name, string category, string description, string avatar, string membership, int limit)
@@ -683,7 +675,8 @@ namespace Stubs
 			lock (sync)
 			{
 				var account = AccountOfToken(accessToken);
-				if (account == null || !clans.TryGetValue(clanId ?? "", out var clan) || !clan.Members.Contains(account))
+				// Any player reads a clan's field (the game reads the clan's data before it asks to join); a member writes it.
+				if (account == null || !clans.TryGetValue(clanId ?? "", out var clan) || (newValue != null && !clan.Members.Contains(account)))
 					return null;
 				string Tag() => clan.FieldVersions.TryGetValue(key, out var version) ? $"\"{version}\"" : "";
 				// A write is kept only over the version it was read at; a stale one gets the kept value.

@@ -134,7 +134,7 @@ namespace Stubs
 						if (read == null)
 						{
 							response.Status = StatusCode.Internal;
-							response.StatusDetail = "not a member of the clan";
+							response.StatusDetail = "no such clan";
 							break;
 						}
 						response.Payload = new GetClanCustomFieldResponse { Value = read.Value.value ?? "", ValueIsNull = read.Value.value == null, Etag = read.Value.etag }.ToByteString();

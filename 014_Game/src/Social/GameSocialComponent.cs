@@ -392,6 +392,9 @@ namespace Game.Social
             }
 
             await _GetClanRequests(World.CancellationToken, true);
+            // An accepted player is a member now: the clan's members are read again.
+            if (accept)
+                await playerClan.Refresh(World.CancellationToken, this, true);
             _AnswerClanRequestCallback(ClanOpResult.Success, request.Requester.FedId, playerClan.Id, accept);
 
             return ClanOpResult.Success;
