@@ -267,12 +267,15 @@ namespace Tests
             return menu;
         }
 
+        private static FancyButton Competition(BootedGame game) =>
+            ((DisplayObjectContainer)game.Menus.Top).EnumerateAllChildren<FancyButton>().First(b => b.Name == "competitionButton");
+
         [Fact]
-        public void TheClanCompetitionOpensForThePlayersClan() => Play(async game =>
+        public void TheClanCompetitionOpensForThePlayersClan() => BootedGame.Play(async game =>
         {
-            FancyButton Competition() => ((DisplayObjectContainer)game.Menus.Top).EnumerateAllChildren<FancyButton>().First(b => b.Name == "competitionButton");
-            // Without a clan, the competition is under maintenance.
-            Competition().InvokeClick();
+            // Without a clan, the competition's button is hidden and the competition under maintenance.
+            Assert.False(Competition(game).Visible);
+            Competition(game).InvokeClick();
             await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 5, "the maintenance prompt");
             Assert.Equal("menu.ERROR_UNDER_MAINTENANCE_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
             game.Root.PromptManager.ClosePrompt();
@@ -283,9 +286,16 @@ namespace Tests
             await game.Until(() => ClanCompetitionComponent.SafeLoader.Client != null, 20, "the clan's competition");
             var competition = ClanCompetitionComponent.SafeLoader.Client;
             await game.Until(() => competition.Tasks.Count(t => t.Task != null) == 3, 10, "the board's three tasks");
-            Competition().InvokeClick();
+            Assert.True(Competition(game).Visible);
+        }, async game =>
+        {
+            // The player comes back in the clan: its competition is made again and opens from the HUD.
+            await game.Until(() => ClanCompetitionComponent.SafeLoader.Client?.Tasks.Count(t => t.Task != null) == 3, 20, "the clan's competition");
+            Assert.True(Competition(game).Visible);
+            Competition(game).InvokeClick();
             await Top(game, "ClanCompetitionMenu");
             Assert.Null(game.Root.PromptManager.CurrentPrompt);
+            game.Menus.PopAllAbove(game.Menus.Top.GetType().Assembly.GetType("UserInterface.Menus.HUD.HUD"));
         });
     }
 

@@ -331,6 +331,13 @@ namespace UserInterface.Menus.HUD
                 inv.OnTokenListChanged += InventoryComponent_OnTokenListChanged;
             });
 
+            // The clan's competition is made once the player is in a clan, after the HUD is laid out.
+            Game.Components.Social.ClanCompetitionComponent.SafeLoader.OnClientLoad(competition =>
+            {
+                _competitionButton.Visible = !visitPlayer;
+                _bottomRightContainer.UpdateLayout();
+            });
+
             PlayerProgressionComponent.SafeLoader.OnClientLoad(playerProg =>
             {
                 playerProg.OnDailyQuestsChanged += OnDailyQuestChange;

@@ -644,7 +644,7 @@ namespace Game.Components.Social
         }
 
         #region Service Variables
-        private Game.Social.GameSocialComponent.ClanField<ClanInfo> _infoField = new Game.Social.GameSocialComponent.ClanField<ClanInfo>();
+        private Game.Social.GameSocialComponent.ClanField<ClanInfo> _infoField = new Game.Social.GameSocialComponent.ClanField<ClanInfo>() { value = null };
         private List<TaskHandle> _boardHandles = new List<TaskHandle>();
         private List<TaskHandle> _activeHandles = new List<TaskHandle>();
         private List<TaskHandle> _loggedHandles = new List<TaskHandle>();
