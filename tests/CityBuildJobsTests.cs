@@ -28,6 +28,7 @@ using UserInterface.Utilities;
 using Xunit;
 using System.Runtime.InteropServices;
 using Game.Components.Graphics.MenuRoom;
+using Game.Components.Gameplay.Animations;
 using UserInterface.Menus;
 using static Tests.GameSetUp;
 using static Tests.BootedGame;
@@ -300,10 +301,18 @@ namespace Tests
             Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
             await game.Frames(0.2);
             Assert.Same(selector, game.Menus.Top);
-            // The starter car is built for 50 coins.
+            var cutscenes = new List<string>();
+            game.World.EnumerateActiveComponents<CinematicManager>().First().CinematicStart += (s, e) => cutscenes.Add(e.CinematicName);
+            // The starter car is built for 50 coins, twice.
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 1, what: "the car started");
             Assert.Equal(450, inventory.GetToken("sc"));
+            Drag(Recipe(selector, "car_starter"), Wheel(selector));
+            await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 2, what: "the second car queued");
+            Assert.Equal(400, inventory.GetToken("sc"));
+            // Once the first car stands on its lift, the room plays its production from the start.
+            await game.Until(() => cutscenes.Any(), what: "the production cutscenes");
+            Assert.Equal("carProductionStart", cutscenes[0]);
             // The phone's back key closes the recipes and the room.
             NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
             await game.Frames(0.1);
