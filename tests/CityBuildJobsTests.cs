@@ -89,7 +89,19 @@ namespace Tests
             Assert.Equal(400, inventory.GetToken("sc"));
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
             await Landed(game);
+            // The phone takes the focus from the game, which saves (five seconds after its last save).
+            await game.Frames(5);
+            NativeEngineStandIn_FocusLost();
+        }, async game =>
+        {
+            // The player's next boot: the woodcutter stands on the map again, and is not paid for again.
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter loaded");
+            await game.Frames(0.5);
+            Assert.Equal(400, game.World.GetInventoryProfile().GetToken("sc"));
         });
+
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_FocusLost();
 
         private static BuildingComponent Building(BootedGame game, string id) =>
             game.World.GetMap().GetBuildings().First(b => b.Data.Id == id);

@@ -272,7 +272,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                 _IncrementActiveCount(false);
                 if (!IsSlave)
                 {
-                    if (Map?.AddBuilding(this, GameObject.WorldPosition, checkPlayableArea: checkPlayableArea) ?? false)
+                    if (Map?.AddBuilding(this, GameObject.WorldPosition, freeOperation: true, checkPlayableArea: checkPlayableArea) ?? false)
                     {
                         _map = Map;
                         GameObject.WorldPosition = Position;
