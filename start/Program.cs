@@ -102,13 +102,28 @@ namespace Start
         }
 
         /// <summary>
-        /// The system stops the program: the engine's loop ends, and the game with it.
+        /// The system stops the program: as a phone's host ends an app, the game first loses the focus (it
+        /// saves what was played), then the engine's loop ends, and the game with it.
         /// </summary>
         private static void Stop(PosixSignalContext context)
         {
             context.Cancel = true;
-            MainLoop.Stop();
+            GameApplication application = GameApplication.Instance;
+            if (application == null)
+            {
+                MainLoop.Stop();
+                return;
+            }
+            application.Context.Post(_ =>
+            {
+                NativeEngineStandIn_FocusLost();
+                MainLoop.Stop();
+            }, null);
         }
+
+        // The host takes the focus from the game (the engine stand-in's host side).
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_FocusLost();
 
         /// <summary>
         /// Displays the dialog the activity shows and presses its button when the user answers.

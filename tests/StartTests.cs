@@ -4,11 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
+using Game.Components.PlayerProfile;
+using Game.Utils;
 using Ixtarex.Engine;
 using Ixtarex.Util;
 using UserInterface;
@@ -37,8 +40,10 @@ namespace Tests
             GameApplication booted = null;
             string switcher = null;
             object prompt = null;
-            bool gateShown = false;
-            // The host's side: once the age gate is on top of the loading root, the loop ends.
+            bool gateShown = false, saved = false;
+            PlayerProfileComponent profile = null;
+            // The host's side: once the age gate is on top of the loading root, the player answers it; once the
+            // player's profile has loaded, the start is stopped as Ctrl-C stops it.
             var host = new Thread(() =>
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -56,11 +61,31 @@ namespace Tests
                             prompt = ui.PromptManager.CurrentPrompt?.data.title;
                             switcher = booted.Args.EnvironmentSwitcherUrl;
                             gateShown = true;
+                            ui.MenuStack.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>().First(field => field.Name == "userAge").Text = "31";
+                            ui.MenuStack.Top.EnumerateAllChildren<UserInterface.Widgets.FancyButton>().First(button => button.Label?.Text == "menu.ACCEPT_BUTTON".LocString())
+                                .DispatchTouchEnd(new Ixtarex.Engine.UI.Flash.Display.TouchEventArgs(Ixtarex.Engine.UI.Flash.Display.TouchEventArgs.TouchType.END));
                         }
                     }, null);
                     Thread.Sleep(10);
                 }
-                MainLoop.End();
+                while (booted != null && profile == null && DateTime.UtcNow < deadline)
+                {
+                    booted.Context.Post(_ =>
+                    {
+                        if (profile == null && booted.World.GetPlayerProfile()?.CanSaveProfile == true)
+                        {
+                            profile = booted.World.GetPlayerProfile();
+                            profile.ProfileSaved += (sender, e) => saved = true;
+                        }
+                    }, null);
+                    Thread.Sleep(10);
+                }
+                // The game saves on the focus loss five seconds after its last save to the portal (its load).
+                Thread.Sleep(5000);
+                if (profile != null)
+                    typeof(start::Start.Program).GetMethod("Stop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new PosixSignalContext(PosixSignal.SIGTERM) });
+                else
+                    MainLoop.End();
             });
             host.Start();
             try
@@ -88,6 +113,8 @@ namespace Tests
             // The client's steps passed over the stand-ins (no prompt) up to the age gate of a first launch.
             Assert.True(gateShown);
             Assert.Null(prompt);
+            // The stop took the focus from the game, which saved the player's profile before it ended.
+            Assert.True(saved);
             // The game ended, and the start stopped its servers.
             Assert.Null(GameApplication.Instance);
             Assert.False(MainLoop.IsStarted());
