@@ -45,7 +45,8 @@ namespace Tests
 
         /// <summary>
         /// Plays the job in the booted game; whatever it leaves open above the HUD is closed and the gains' flights
-        /// land before the game ends, as a player leaves the screens before quitting.
+        /// land before the game ends, as a player leaves the screens before quitting. The garage's, the harbour's
+        /// and daily quests' jobs play with BootedGame.Play: the game closes over their screens and their flights.
         /// </summary>
         private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
         {
@@ -185,7 +186,7 @@ namespace Tests
         });
 
         [Fact]
-        public void DailyQuestsAreClaimedFromTheHud() => Play(async game =>
+        public void DailyQuestsAreClaimedFromTheHud() => BootedGame.Play(async game =>
         {
             Tap(Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton"));
             var menu = await Top(game, "DailyQuestMenu");
@@ -301,7 +302,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheGarageServicesItsClientsCars() => Play(async game =>
+        public void TheGarageServicesItsClientsCars() => BootedGame.Play(async game =>
         {
             var garage = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.GarageComponent>().First();
             await game.Until(() => garage.Orders.Count(o => o.State == Ready) == 2, 10, "the garage's two clients");
@@ -326,7 +327,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheHarbourLoadsABoatBoxByBox() => Play(async game =>
+        public void TheHarbourLoadsABoatBoxByBox() => BootedGame.Play(async game =>
         {
             var harbour = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.TimedModularComponent>().First(b => b.BuildingID == "harbour");
             await game.Until(() => harbour.Orders.FirstOrDefault()?.State == Ready, 10, "the boat in");

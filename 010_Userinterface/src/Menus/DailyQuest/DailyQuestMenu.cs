@@ -108,7 +108,12 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 
 	private void ResetButton()
 	{
-		HUD.HUD menuByType = (this.Root as RootAction).MenuStack.GetMenuByType(typeof(HUD.HUD)) as HUD.HUD;
+		RootAction root = this.Root as RootAction;
+		if (root == null)
+		{
+			return;
+		}
+		HUD.HUD menuByType = root.MenuStack.GetMenuByType(typeof(HUD.HUD)) as HUD.HUD;
 		// Only a button that exists and is disabled gets touched, so calling this twice in a row
 		// does nothing extra.
 		if (menuByType != null && menuByType.DailyQuestButton != null && !menuByType.DailyQuestButton.interactable)

@@ -816,8 +816,12 @@ namespace UserInterface.Menus.Garage
             _bgRight.UnloadBitmap();
             base.OnPop(sender, e);
 
-            Root.LayerFreemiumBar.Visible = true;
-            Root.LayerBackground.Visible = true;
+            RootManager root = Root;
+            if (root != null)
+            {
+                root.LayerFreemiumBar.Visible = true;
+                root.LayerBackground.Visible = true;
+            }
         }
 
         private int GetFirstReadySlot()

@@ -164,6 +164,12 @@ namespace UserInterface.Menus.HUD.Controls
 
 		public void Bump(int Amount)
 		{
+			// A gain that lands while the UI is removed (the game closing) has no root to show it on.
+			RootManager root = Stage.GetRoot();
+			if (root == null)
+			{
+				return;
+			}
 			if (_root == null)
 			{
 				_root = Stage.GetRoot();

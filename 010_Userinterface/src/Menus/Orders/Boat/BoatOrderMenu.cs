@@ -276,7 +276,11 @@ namespace UserInterface.Menus.Orders.Boat
 		{
 			base.OnPop(sender, e);
 
-			Root.PopupManager.CurrentPopupClose -= OnPopupClose;
+			RootManager root = Root;
+			if (root != null)
+			{
+				root.PopupManager.CurrentPopupClose -= OnPopupClose;
+			}
 			
 			Interactions.StateChanged(MenusTypes.ExportMenu, MenuInteractions.MenuStates.Hidden);
 			// The ad reduction handler may still be attached if an ad was started and the menu is
