@@ -205,8 +205,6 @@ namespace UserInterface.Menus.HUD.Controls
 			}
 
 			_blinkVfx = this.LoadVFX("3d/VFX/ui/UI_collect_reachblast_00.tx");
-			// Without the flash's art there is nothing to play.
-			if (_blinkVfx == null) return;
 			_blinkVfx.AnimatorComponent.TimeScale = 1.0f;
 			_blinkVfx.Time = 0.0f;
 			_blinkVfx.X = txt_level.X + 10;
