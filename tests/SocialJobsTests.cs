@@ -28,10 +28,10 @@ namespace Tests
     /// <summary>
     /// The social jobs as a player does them, in the booted game from the HUD's own handlers (its
     /// buttons, the base level's race crew and trophy leaderboard buildings): friends, clans and
-    /// their chat, the trophy leaderboard and the inbox. Friends are made between booted players
-    /// (BootedGame.Together); the other players are client sessions of the online platform's
-    /// stand-in, with their portal profiles; what their games would tell the player (a
-    /// notification message) they post themselves.
+    /// their chat, the trophy leaderboard and the inbox. Friends, clans and the clan's chat are
+    /// played between booted players (BootedGame.Together); the other players are client sessions
+    /// of the online platform's stand-in, with their portal profiles; what their games would tell
+    /// the player (a notification message) they post themselves.
     /// </summary>
     [Collection("GameApplication")]
     public class SocialJobsTests
@@ -352,6 +352,24 @@ namespace Tests
             return (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanel>().Single();
         }
 
+        private static ClanSidePanelRequestItem[] Requests(ClanSidePanel panel) =>
+            panel.EnumerateAllChildren<ClanSidePanelRequestItem>().Where(i => i.Visible && i.Stage != null).ToArray();
+
+        /// <summary>The side panel's requests tab, with the requests to join the leader's clan.</summary>
+        private static async Task Requested(BootedGame game, ClanSidePanel panel, int count)
+        {
+            Tap(panel.TabRequestsButton);
+            await game.Until(() => Requests(panel).Length == count, 20, "the requests");
+        }
+
+        /// <summary>The leader takes the first request into the clan.</summary>
+        private static async Task Accept(BootedGame game, ClanSidePanel panel)
+        {
+            int left = Requests(panel).Length - 1;
+            Tap(Requests(panel).First().AcceptButton);
+            await game.Until(() => Requests(panel).Length == left, 20, "a request accepted");
+        }
+
         [Fact]
         public void TheClanLeaderAnswersRequestsAndKicksAMember() => BootedGame.Together(new[] { 0, 1, 2, 3, 0, 2 }, async a =>
         {
@@ -361,16 +379,11 @@ namespace Tests
             // The leader comes back: the side panel shows the clan and the three requests.
             var panel = await SidePanel(a);
             Assert.Equal("ALPHA RACERS", panel.ClanName.Text);
-            Tap(panel.TabRequestsButton);
-            ClanSidePanelRequestItem[] Requests() => panel.EnumerateAllChildren<ClanSidePanelRequestItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-            await a.Until(() => Requests().Length == 3, 20, "the three requests");
-            foreach (var left in new[] { 2, 1 })
-            {
-                Tap(Requests().First().AcceptButton);
-                await a.Until(() => Requests().Length == left, 20, "a request accepted");
-            }
-            Tap(Requests().Single().DeclineButton);
-            await a.Until(() => Requests().Length == 0 && panel.TabRequestsContainer.NoRequestContainer.Visible, 20, "a request declined");
+            await Requested(a, panel, 3);
+            await Accept(a, panel);
+            await Accept(a, panel);
+            Tap(Requests(panel).Single().DeclineButton);
+            await a.Until(() => Requests(panel).Length == 0 && panel.TabRequestsContainer.NoRequestContainer.Visible, 20, "a request declined");
 
             Tap(panel.InfoButton);
             var menu = await a.Top<ClansMenu>();
@@ -396,46 +409,58 @@ namespace Tests
             await c.Until(() => menu.EnumerateAllChildren<ClanHomeMemberItem>().Count(i => i.Visible && i.Stage != null) == 2, 20, "the two members");
         });
 
-        [Fact]
-        public void TheClanChatSendsAndShowsMessages() => BootedGame.Play(async game =>
-        {
-            // The player's clan, its chat opened as soon as the clan is made, before the chat is joined.
-            var menu = await CreateClan(game, "Charlie Crew");
-            var clan = menu.Social.PlayerClan;
-            Tap(menu.EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
-            var chat = (await game.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanelChat>().Single();
-            Assert.True(chat.Visible);
-            // Alpha, in the clan's chat room.
-            var room = await (await Player(game, "alpha", "Alpha")).GetService<ChatService>().SubscribeToRoom(clan.ChatId, null, null, T);
-            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
-            room.ChatMessageReceived += (_, message) => heard.Enqueue(message.Message);
-            var listening = room.StartListening(T);
+        /// <summary>The lines of the clan's chat on show, top to bottom: the text, who sent it and the sender's title.</summary>
+        private static (string text, string sender, string title)[] Lines(ClanSidePanelChat chat) =>
+            chat.EnumerateAllChildren<ClanSidePanelChatItem>().Where(i => i.Visible && i.Stage != null).OrderBy(i => i.Y)
+                .Select(i => (i.Message.PlainText, i.PlayerName.HtmlText == "menu.YOU" ? "me" : "other", i.PlayerTitle.Text)).ToArray();
 
-            var props = new CustomProperties();
-            GameSocialComponent.ChatMessageMetaData.SaveTo(GameSocialComponent.ChatMessageMetaData.EType.Message, props);
-            await room.SendMessage(new ChatUser { Nickname = "Alpha" }, "Welcome to the crew", props, T);
+        /// <summary>A line typed in the clan's chat and sent: shown, and the input cleared.</summary>
+        private static async Task Say(BootedGame game, ClanSidePanelChat chat, string line)
+        {
+            var placeholder = "menu.CHAT_MESSAGE_PLACEHOLDER".LocString();
+            chat.Input.Text = line;
+            Tap(chat.SendButton);
+            await game.Until(() => chat.Input.Text == placeholder && Lines(chat).Any(l => l.text == line), 20, "the line sent and shown");
+        }
+
+        [Fact]
+        public void TheClanChatSendsAndShowsMessages() => BootedGame.Together(new[] { 0, 1, 0, 1, 0 }, async a =>
+        {
+            // The leader's clan, its chat opened as soon as the clan is made, before the clan's chat is joined.
+            Tap((await CreateClan(a, "Alpha Racers")).EnumerateAllChildren<ClanHomeView>().Single().ClanDetails.ChatButton);
+            var chat = (await a.Top<ClanSidePanelMenu>()).EnumerateAllChildren<ClanSidePanelChat>().Single();
+            await a.Until(() => Get(chat, "_chat") != null, 20, "the clan's chat");
+        }, b => JoinClan(b, "Alpha Racers"), async a =>
+        {
+            // The leader takes Bravo into the clan and writes in the clan's chat.
+            var panel = await SidePanel(a);
+            await Requested(a, panel, 1);
+            await Accept(a, panel);
+            Tap(panel.TabChatButton);
+            var chat = panel.TabChatContainer;
+            await a.Until(() => Get(chat, "_chat") != null, 20, "the clan's chat");
             // An empty line: the input taken (its placeholder cleared), nothing typed, the send button
             // tapped (which takes the focus): nothing is sent.
-            var placeholder = chat.Input.Text;
             chat.Input.DispatchFocusIn(new FocusEventArgs());
             chat.Input.DispatchFocusOut(new FocusEventArgs());
             Tap(chat.SendButton);
-            ClanSidePanelChatItem[] Items() => chat.EnumerateAllChildren<ClanSidePanelChatItem>().Where(i => i.Visible && i.Stage != null).ToArray();
-            foreach (var line in new[] { "Gear up", "Bring spare tyres" })
-            {
-                chat.Input.Text = line;
-                Tap(chat.SendButton);
-                await game.Until(() => chat.Input.Text == placeholder && Items().Any(i => i.Message.PlainText == line), 20, "the line sent and shown");
-            }
-            // The list stays where it scrolled: the messages stay in view.
-            await game.Frames(1);
-            Assert.Equal(new[] { "Welcome to the crew", "Gear up", "Bring spare tyres" }, Items().OrderBy(i => i.Y).Select(i => i.Message.PlainText));
-            var senders = Items().OrderBy(i => i.Y).Select(i => i.PlayerName.HtmlText).ToArray();
-            Assert.Contains("ALPHA", senders[0]);
-            Assert.Equal(new[] { "menu.YOU", "menu.YOU" }, senders.Skip(1));
-            await game.Until(() => heard.Count == 3, 20, "the player's lines heard by the clan");
-            Assert.Equal(new[] { "Welcome to the crew", "Gear up", "Bring spare tyres" }, heard);
-            room.StopListening();
+            await Say(a, chat, "Gear up");
+            await Say(a, chat, "Bring spare tyres");
+            await a.Frames(1);
+            Assert.Equal(new[] { ("Gear up", "me", "menu.PRESIDENT"), ("Bring spare tyres", "me", "menu.PRESIDENT") }, Lines(chat));
+        }, async b =>
+        {
+            // Bravo, now a member, finds the leader's lines in the clan's chat and answers.
+            var chat = (await SidePanel(b)).TabChatContainer;
+            await b.Until(() => Lines(chat).Length == 2, 20, "the leader's lines");
+            Assert.Equal(new[] { ("Gear up", "other", "menu.PRESIDENT"), ("Bring spare tyres", "other", "menu.PRESIDENT") }, Lines(chat));
+            await Say(b, chat, "On my way");
+        }, async a =>
+        {
+            // The leader comes back to Bravo's answer.
+            var chat = (await SidePanel(a)).TabChatContainer;
+            await a.Until(() => Lines(chat).Length == 3, 20, "the clan's three lines");
+            Assert.Equal(new[] { ("Gear up", "me", "menu.PRESIDENT"), ("Bring spare tyres", "me", "menu.PRESIDENT"), ("On my way", "other", "menu.MEMBER") }, Lines(chat));
         });
 
         [Fact]
