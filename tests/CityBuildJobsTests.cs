@@ -260,7 +260,10 @@ namespace Tests
             // The grounds, the roads and the tracks.
             var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
             Assert.Equal(3, layers.Count);
-            // The grounds: grass is picked first, sand when its button is tapped, and the painting is confirmed.
+            // The grounds: grass is picked first, sand when its button is tapped; a finger on the ground paints
+            // the tile under it, and the painting is confirmed. Then grass, on another tile.
+            var canvas = game.World.GetGround().CurrentProfile.Canvasses.Single();
+            int Painted(string id) => canvas.CachedTiles.Count(t => t.Layer0.ID == id);
             Tap(layers[0]);
             var tiles = Field<object>(menu, "_tiles");
             var buttons = Field<List<PaintButton>>(tiles, "_buttons");
@@ -268,8 +271,18 @@ namespace Tests
             Assert.Equal("ground_grass", layout.SelectedPaint.ID);
             Tap(buttons[1]);
             Assert.Equal("ground_sand", layout.SelectedPaint.ID);
-            Tap(Field<InteractiveObject>(tiles, "_okButton"));
-            Assert.Null(layout.SelectedPaint);
+            foreach (var (ground, finger) in new[] { ("ground_sand", new Vector2(700, 300)), ("ground_grass", new Vector2(1200, 300)) })
+            {
+                if (ground == "ground_grass")
+                    Tap(layers[0]);
+                game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
+                await game.Until(() => Painted(ground) == 1, 5, ground + " painted");
+                game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
+                await game.Until(() => !layout.Touch.IsPressed, 5, "the finger lifted");
+                Tap(Field<InteractiveObject>(tiles, "_okButton"));
+                Assert.Null(layout.SelectedPaint);
+            }
+            Assert.Equal((1, 1), (Painted("ground_sand"), Painted("ground_grass")));
             // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
             Tap(layers[1]);
             Assert.Equal("road_asphalt", layout.SelectedPaint.ID);

@@ -57,6 +57,70 @@ STUB_EXPORT int32_t Material_GetGlobalParameterId_private(const char *name)
     return -1;
 }
 
+/* A material's parameters are the ones its shader declares; the stand-in loads no shader, so it
+ * declares none. */
+STUB_EXPORT int32_t Material_GetParameterCount_private(void *material)
+{
+    return 0;
+}
+
+STUB_EXPORT int32_t Material_GetParameterId_private(void *material, const char *name)
+{
+    return -1;
+}
+
+/* A material's render states (the enums cross as int). */
+STUB_PROPERTY(bool, Material, BlendEnabled_private)
+STUB_PROPERTY(int32_t, Material, SourceBlend_private)
+STUB_PROPERTY(int32_t, Material, DestBlend_private)
+STUB_PROPERTY(int32_t, Material, BlendFunction_private)
+STUB_PROPERTY(int32_t, Material, CullMode_private)
+STUB_PROPERTY(bool, Material, DepthTestEnabled_private)
+STUB_PROPERTY(bool, Material, DepthWriteEnabled_private)
+STUB_PROPERTY(int32_t, Material, DepthFunction_private)
+STUB_PROPERTY(int32_t, Material, PolygonMode_private)
+STUB_PROPERTY(bool, Material, StencilTestEnabled_private)
+STUB_PROPERTY(int32_t, Material, StencilFunc_private)
+STUB_PROPERTY(int32_t, Material, StencilFuncRef_private)
+STUB_PROPERTY(int32_t, Material, StencilFuncMask_private)
+STUB_PROPERTY(int32_t, Material, StencilOpFail_private)
+STUB_PROPERTY(int32_t, Material, StencilOpZFail_private)
+STUB_PROPERTY(int32_t, Material, StencilOpZPass_private)
+STUB_PROPERTY(int32_t, Material, StencilMask_private)
+
+/* A global parameter code adds (the lights' arrays): numbered in the order added. */
+STUB_EXPORT int32_t Material_AddGlobalParameter_private(const char *name, int32_t type, int32_t count)
+{
+    int32_t id;
+    stub_get(NULL, "Material.GlobalParameterCount", &id, sizeof id);
+    int32_t next = id + 1;
+    stub_set(NULL, "Material.GlobalParameterCount", &next, sizeof next);
+    return id;
+}
+
+/* A parameter's value, kept under its material (none for a global) and id, as many bytes as given. */
+static void set_value(void *material, int32_t id, const void *value, size_t size)
+{
+    char name[48];
+    snprintf(name, sizeof name, "Material.Value%d", (int)id);
+    stub_set(material, name, value, size);
+}
+
+STUB_EXPORT void Material_SetValueFloatArray_private(void *material, int32_t id, const float *value, int32_t count)
+{
+    set_value(material, id, value, sizeof *value * (size_t)count);
+}
+
+STUB_EXPORT void Material_SetValueVector2Array_private(void *material, int32_t id, const float *value, int32_t count)
+{
+    set_value(material, id, value, sizeof *value * 2 * (size_t)count);
+}
+
+STUB_EXPORT void Material_SetValueVector3Array_private(void *material, int32_t id, const float *value, int32_t count)
+{
+    set_value(material, id, value, sizeof *value * 3 * (size_t)count);
+}
+
 /* ---- GameApplication ---- */
 
 STUB_EXPORT bool GameApplication_IsNullDriver(void *self)

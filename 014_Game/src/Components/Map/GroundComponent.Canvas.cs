@@ -350,7 +350,12 @@ namespace Game.Components.Map
                 if (Owner?.GameObject == null || Owner.World == null || Owner.World.Headless || Area == null || layerInfo2 == null)
                     return;
                 if (Mesh == null)
-                    Mesh = Owner.GameObject.AddGameObject(null, $"Canvas_{areaId:X8}").AddComponent<GroundMeshComponent>();
+                {
+                    // Drawn anew from the tiles, which the layout keeps: the drawing is not saved.
+                    var node = Owner.GameObject.AddGameObject(null, $"Canvas_{areaId:X8}");
+                    node.CanSave = false;
+                    Mesh = node.AddComponent<GroundMeshComponent>();
+                }
                 Mesh.Build(this);
             }
 

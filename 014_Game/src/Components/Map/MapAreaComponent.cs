@@ -154,6 +154,14 @@ namespace Game.Components.Map {
 			SetActive(Active);
 		}
 
+		// The map is known from its own post start, after every start of the level: an area
+		// that starts with the level registers here.
+		public override void OnPostStart()
+		{
+			base.OnPostStart();
+			SetActive(Active);
+		}
+
 		// The game object will be removed from the world
 		public override void OnStop()
 		{
