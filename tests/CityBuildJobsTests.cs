@@ -413,6 +413,19 @@ namespace Tests
             Assert.Equal(490, inventory.GetToken("sc"));
             Assert.Same(menu, game.Menus.Top);
             await Landed(game);
+            // One piece is all there may be: another one pulled up is refused, and the tracks' panel stays.
+            await game.Until(() => Field<DisplayObject>(menu, "_container").Visible, what: "the panel back");
+            var again = ((DisplayObjectContainer)list).EnumerateAllChildren<RaceTrackPieceView>().First(p => p.Data.building?.Id == "track_road_straight");
+            Assert.Equal(ShopUtils.ShopItemReport.State.MaxReached, again.Data.state);
+            Drag(again, again.LocalToGlobal(new Vector2(0, -300)));
+            await game.Frames(0.3);
+            Assert.Same(menu, game.Menus.Top);
+            Assert.True(Field<DisplayObject>(menu, "_container").Visible);
+            Assert.Equal((1, 490), (game.World.GetMap().GetBuildings().Count(b => b.Data.Id == "track_road_straight"), inventory.GetToken("sc")));
+            // Backed out of the tracks and the layers, the menu closes.
+            Tap(Field<InteractiveObject>(tracks, "_backButton"));
+            Tap(Field<InteractiveObject>(Field<object>(menu, "_layers"), "_backButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the menu closed");
         });
 
         [Fact]

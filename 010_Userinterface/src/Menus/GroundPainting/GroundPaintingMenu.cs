@@ -70,6 +70,9 @@ namespace UserInterface.Menus.GroundPainting
 
         private void onPreviewRaceTrack(RaceTrackPieceView item, Vector2 pos)
         {
+            // As the build shop's cards: only a piece that can be bought or is stored is placed.
+            if (item.Data.state != UserInterface.Utilities.ShopUtils.ShopItemReport.State.CanBuy && item.Data.state != UserInterface.Utilities.ShopUtils.ShopItemReport.State.Storage)
+                return;
             RootManager root = Stage.GetRoot();
             // The stack listener is added on every preview and removed once the preview is over.
             root.MenuStack.StackChanged += OnMenuStackChanged;
