@@ -216,14 +216,21 @@ namespace Tests
         {
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "prodButton"));
             var menu = await game.Top<ProductionCoordinatorMenu>();
-            // Of the goods, a new player makes wood and sawdust; the plank waits for level 2.
-            var listed = Field<List<Token>>(menu, "_tokenListData").Select(t => t.Id).ToList();
-            Assert.Contains("wood", listed);
-            Assert.Contains("sawdust", listed);
-            Assert.DoesNotContain("plank", listed);
+            List<string> Listed() => Field<List<Token>>(menu, "_tokenListData").Select(t => t.Id).ToList();
+            // Of the goods, a new player makes wood and sawdust; the plank waits for level 2. The currencies,
+            // levels and scores are no goods.
+            Assert.Contains("wood", Listed());
+            Assert.Contains("sawdust", Listed());
+            Assert.DoesNotContain("plank", Listed());
+            Assert.Empty(Listed().Intersect(new[] { "level", "xp", "ceo_level", "ceo_xp", "ceo_score", "sc", "hc", "bpc", "key", "currencies_event_faceoff_fuel", "event_racing_score", "competition_score" }));
+            // The materials, the parts and the tools.
             var tabs = Field<List<ShopTabButton>>(menu, "_tabButtonList");
-            Tap(tabs[1]);
-            Assert.True(tabs[1].Selected);
+            foreach (var (tab, goods) in new[] { (1, new[] { "wood" }), (2, new[] { "sawdust" }), (3, new string[0]) })
+            {
+                Tap(tabs[tab]);
+                Assert.True(tabs[tab].Selected);
+                Assert.Equal(goods, Listed());
+            }
             Tap(Field<TopBarWindow>(menu, "_footerWindow").closeButton);
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the coordinator closed");
         });

@@ -184,10 +184,27 @@ namespace Tests
             }
         });
 
+        /// <summary>The player's next level (its XP), the level-up's unlocks shown and closed.</summary>
+        private static async Task LevelUp(BootedGame game)
+        {
+            Inventory(game).SimpleDeposit("xp", 100, InventoryComponent.OperationContext.EReason.Production);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
+            var levelUp = game.Root.PopupManager.CurrentPopup;
+            object unlocks = null;
+            await game.Until(() => (unlocks = levelUp.GetType().GetField("_levelUpUnlockBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(levelUp)) != null, 10, "the level-up's unlocks");
+            Tap((InteractiveObject)unlocks.GetType().GetProperty("ContinueButton").GetValue(unlocks));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the level-up closed");
+        }
+
         [Fact]
         public void DailyQuestsAreClaimedFromTheHud() => Play(async game =>
         {
-            Tap(Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton"));
+            // The daily quests open at level 2: the HUD shows their button from then on.
+            var button = Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton");
+            Assert.False(button.Visible);
+            await LevelUp(game);
+            Assert.True(button.Visible);
+            Tap(button);
             var menu = await Top(game, "DailyQuestMenu");
             UserInterface.Menus.DailyQuest.Component.DailyQuestEntry Quest(string id) =>
                 ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.DailyQuest.Component.DailyQuestEntry>().First(q => q.Data?.Data.ID == id);
@@ -197,9 +214,8 @@ namespace Tests
             Tap(Quest("dq_orders").Button);
             Assert.Equal(gems, Inventory(game).GetToken("hc"));
             Assert.False(Quest("dq_orders").Data.Task.IsClaimed);
-            // The coins paid are scaled to the player's progression.
-            int Scaled(string id) => Quest(id).Data.GetTokenAmountScaled(Quest(id).Data.Data.RewardTable1[0].Token, Quest(id).Data.Data.RewardTable1[0].Amount);
-            int login = Scaled("dq_login"), wood = Scaled("dq_collect_wood");
+            // The coins of their rows: 50 for the login, 100 for the wood.
+            const int login = 50, wood = 100;
             Tap(Quest("dq_login").Button);
             await game.Until(() => Inventory(game).GetToken("sc") == coins + login, 5, "the login quest's reward");
             Inventory(game).SimpleDeposit("wood", 5, InventoryComponent.OperationContext.EReason.Production);
@@ -216,14 +232,7 @@ namespace Tests
             TapBuilding<BuildingComponent>(game, "menu_login_bonus");
             Assert.Contains("menu.BUILDING_LOCKED_TITLE".LocString().ToLocalUpper(), FloatingTexts(game));
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
-            // The player's next level (its XP), the level-up's unlocks shown and closed.
-            Inventory(game).SimpleDeposit("xp", 100, InventoryComponent.OperationContext.EReason.Production);
-            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
-            var levelUp = game.Root.PopupManager.CurrentPopup;
-            object unlocks = null;
-            await game.Until(() => (unlocks = levelUp.GetType().GetField("_levelUpUnlockBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(levelUp)) != null, 10, "the level-up's unlocks");
-            Tap((InteractiveObject)unlocks.GetType().GetProperty("ContinueButton").GetValue(unlocks));
-            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the level-up closed");
+            await LevelUp(game);
 
             TapBuilding<BuildingComponent>(game, "menu_login_bonus");
             var menu = await Top(game, "LoginBonusMenu");
@@ -237,9 +246,11 @@ namespace Tests
             int coins = Inventory(game).GetToken("sc"), wood = Inventory(game).GetToken("wood");
             Tap(Day(1));
             Assert.Equal(0, calendars.PlayerCalendars[0].Day);
-            // Today's reward on the first calendar, then on the second, which the menu turns to.
+            // Today's reward on the first calendar (its row's 100 coins), then on the second, which the menu turns to.
             Tap(claim);
-            await game.Until(() => calendars.PlayerCalendars[0].Day == 1 && Inventory(game).GetToken("sc") > coins, 5, "the first calendar's day claimed");
+            await game.Until(() => calendars.PlayerCalendars[0].Day == 1, 5, "the first calendar's day claimed");
+            await game.Until(() => Inventory(game).GetToken("sc") != coins, 5, "the coins paid");
+            Assert.Equal(coins + 100, Inventory(game).GetToken("sc"));
             claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton");
             await game.Until(() => (claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton")).interactable, 10, "the second calendar shown");
             Tap(claim);

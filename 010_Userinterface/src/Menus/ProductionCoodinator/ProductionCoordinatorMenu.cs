@@ -309,15 +309,15 @@ namespace UserInterface.Menus.ProductionCoodinator {
 					for(int i = 0; i < currentTokens.Count(); i++) {
 						Token token = currentTokens.ElementAt(i);
 
-						// In the All tab, inactive tokens, currency-like tokens and event tokens
-						// are skipped. The exception is a token of the current event that is not
-						// Hoot, Money, Premium or Alien.
+						// In the All tab, inactive tokens, currency-like tokens, the special ones
+						// (levels, xp, scores) and event tokens are skipped. The exception is a
+						// token of the current event that is not Hoot, Money, Premium or Alien.
 						if((!token.IsDataScopeActive
 						   || token.FilterType == Token.EFilterType.Money
 						   || token.Type == Token.EType.Premium || token.FilterType == Token.EFilterType.Gems || token.FilterType == Token.EFilterType.Hoot
-						   || token.FilterType == Token.EFilterType.Alien
+						   || token.FilterType == Token.EFilterType.Alien || token.FilterType == Token.EFilterType.Special
 						   || token.EventType != MiniGameEvents.EEventType.UNKNOWN)
-						   && !(token.EventType == eventType
+						   && !(token.EventType != MiniGameEvents.EEventType.UNKNOWN && token.EventType == eventType
 						       && !(token.FilterType == Token.EFilterType.Hoot 
 						           || token.FilterType == Token.EFilterType.Money
 						           || token.Type == Token.EType.Premium 
@@ -351,7 +351,7 @@ namespace UserInterface.Menus.ProductionCoodinator {
 				case TokenTabs.Materials:
 					_tokenListData = currentTokens.Where(t => t.UnlockLevel <= _playerLevel
 					                                    && t.IsDataScopeActive
-					                                    && t.Type == Token.EType.Material 
+					                                    && t.Type == Token.EType.Consumable 
 					                                    && t.FilterType != Token.EFilterType.Real).ToList();
 					_tokenListData = _tokenListData.OrderBy(t => t.UnlockLevel).ToList();
 					
@@ -361,10 +361,10 @@ namespace UserInterface.Menus.ProductionCoodinator {
 					// are listed regardless of level or scope, unless they are Money, Premium or
 					// Hoot.
 					_tokenListData = currentTokens.Where(t =>
-						 (t.UnlockLevel <= _playerLevel && t.IsDataScopeActive && t.Type == Token.EType.Part 
+						 (t.UnlockLevel <= _playerLevel && t.IsDataScopeActive && t.Type == Token.EType.Transformed 
 						  && t.EventType == MiniGameEvents.EEventType.UNKNOWN)
-						  || (t.EventType == eventType
-						      && ((t.Type == Token.EType.Part
+						  || (t.EventType != MiniGameEvents.EEventType.UNKNOWN && t.EventType == eventType
+						      && ((t.Type == Token.EType.Transformed
 						        && t.FilterType != Token.EFilterType.Money
 						            && t.Type != Token.EType.Premium))
 						            && t.FilterType != Token.EFilterType.Hoot)
