@@ -420,7 +420,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheNewspaperShowsTheDaysOffers() => Play(async game =>
+        public void TheNewspaperShowsTheDaysOffers() => BootedGame.Play(async game =>
         {
             var paper = game.World.GetGlobalComponent<Game.Components.Market.NewspaperManager>();
             bool Shown(DisplayObject view) { for (; view != null; view = view.Parent) if (!view.Visible) return false; return true; }
@@ -443,6 +443,26 @@ namespace Tests
             menu = await Top(game, "NewspaperMenu");
             await game.Until(() => Ads(menu).Length >= 2, 10, "the kept edition's offers");
             Assert.Equal(edition, paper.LastFreeNewspaperTimestamp);
+            // An offer tapped visits its seller, the computer player, whose city opens on its market. The offer bought
+            // there costs its price and brings its goods; the home button brings the player back.
+            var adView = ((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().First(c => c.GetType().Name == "NewspaperAdView" && Shown(c) && c.GetType().GetProperty("data").GetValue(c) != null);
+            var ad = (UserInterface.Bridges.Market.AdVO)adView.GetType().GetProperty("data").GetValue(adView);
+            var client = game.World.GetGlobalComponent<Game.Online.GameClientComponent>();
+            var inventory = Inventory(game);
+            int coins = inventory.GetToken("sc"), goods = inventory.GetToken(ad.TokenId);
+            UserInterface.RootAction Root() => game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault();
+            UserInterface.RootAction visited = null;
+            await game.Until(() => menu.GetType().GetField("_pageFlip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu) == null, 5, "the magazine open");
+            Tap(adView);
+            await game.Until(() => client.IsPlayerLevelLoaded && client.VisitAI && (visited = Root()) != null && visited != game.Root && visited.MenuStack.Top?.GetType().Name == "MarketMenu", 30, "the computer player's market");
+            var slots = ((DisplayObjectContainer)visited.MenuStack.Top).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
+            var slot = slots.GetDisplayedItems().First(i => ((UserInterface.Menus.Market.MarketSlot)i.GetType().GetProperty("data").GetValue(i)).offer?.TokenId == ad.TokenId);
+            var offer = ((UserInterface.Menus.Market.MarketSlot)slot.GetType().GetProperty("data").GetValue(slot)).offer;
+            Tap((InteractiveObject)slot);
+            await game.Until(() => inventory.GetToken(ad.TokenId) == goods + offer.Quantity, 10, "the offer bought");
+            Assert.Equal(coins - offer.Price, inventory.GetToken("sc"));
+            Tap(Child<InteractiveObject>(visited, "btn_home"));
+            await game.Until(() => client.IsPlayerLevelLoaded && !client.VisitedPlayer && Root() is var root && root != null && root != visited && root.MenuStack.Top?.GetType().Name == "HUD", 30, "the player's own city");
         });
     }
 }
