@@ -229,14 +229,21 @@ namespace Tests
         {
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "prodButton"));
             var menu = await game.Top<ProductionCoordinatorMenu>();
-            // Of the goods, a new player makes wood and sawdust; the plank waits for level 2.
-            var listed = Field<List<Token>>(menu, "_tokenListData").Select(t => t.Id).ToList();
-            Assert.Contains("wood", listed);
-            Assert.Contains("sawdust", listed);
-            Assert.DoesNotContain("plank", listed);
+            List<string> Listed() => Field<List<Token>>(menu, "_tokenListData").Select(t => t.Id).ToList();
+            // Of the goods, a new player makes wood and sawdust; the plank waits for level 2. The currencies,
+            // levels and scores are no goods.
+            Assert.Contains("wood", Listed());
+            Assert.Contains("sawdust", Listed());
+            Assert.DoesNotContain("plank", Listed());
+            Assert.Empty(Listed().Intersect(new[] { "level", "xp", "ceo_level", "ceo_xp", "ceo_score", "sc", "hc", "bpc", "key", "currencies_event_faceoff_fuel", "event_racing_score", "competition_score" }));
+            // The materials, the parts and the tools.
             var tabs = Field<List<ShopTabButton>>(menu, "_tabButtonList");
-            Tap(tabs[1]);
-            Assert.True(tabs[1].Selected);
+            foreach (var (tab, goods) in new[] { (1, new[] { "wood" }), (2, new[] { "sawdust" }), (3, new string[0]) })
+            {
+                Tap(tabs[tab]);
+                Assert.True(tabs[tab].Selected);
+                Assert.Equal(goods, Listed());
+            }
             Tap(Field<TopBarWindow>(menu, "_footerWindow").closeButton);
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the coordinator closed");
         });
@@ -273,7 +280,10 @@ namespace Tests
             // The grounds, the roads and the tracks.
             var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
             Assert.Equal(3, layers.Count);
-            // The grounds: grass is picked first, sand when its button is tapped, and the painting is confirmed.
+            // The grounds: grass is picked first, sand when its button is tapped; a finger on the ground paints
+            // the tile under it, and the painting is confirmed. Then grass, on another tile.
+            var canvas = game.World.GetGround().CurrentProfile.Canvasses.Single();
+            int Painted(string id) => canvas.CachedTiles.Count(t => t.Layer0.ID == id);
             Tap(layers[0]);
             var tiles = Field<object>(menu, "_tiles");
             var buttons = Field<List<PaintButton>>(tiles, "_buttons");
@@ -281,8 +291,18 @@ namespace Tests
             Assert.Equal("ground_grass", layout.SelectedPaint.ID);
             Tap(buttons[1]);
             Assert.Equal("ground_sand", layout.SelectedPaint.ID);
-            Tap(Field<InteractiveObject>(tiles, "_okButton"));
-            Assert.Null(layout.SelectedPaint);
+            foreach (var (ground, finger) in new[] { ("ground_sand", new Vector2(700, 300)), ("ground_grass", new Vector2(1200, 300)) })
+            {
+                if (ground == "ground_grass")
+                    Tap(layers[0]);
+                game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
+                await game.Until(() => Painted(ground) == 1, 5, ground + " painted");
+                game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
+                await game.Until(() => !layout.Touch.IsPressed, 5, "the finger lifted");
+                Tap(Field<InteractiveObject>(tiles, "_okButton"));
+                Assert.Null(layout.SelectedPaint);
+            }
+            Assert.Equal((1, 1), (Painted("ground_sand"), Painted("ground_grass")));
             // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
             Tap(layers[1]);
             Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
@@ -421,6 +441,19 @@ namespace Tests
             Assert.Equal(490, inventory.GetToken("sc"));
             Assert.Same(menu, game.Menus.Top);
             await Landed(game);
+            // One piece is all there may be: another one pulled up is refused, and the tracks' panel stays.
+            await game.Until(() => Field<DisplayObject>(menu, "_container").Visible, what: "the panel back");
+            var again = ((DisplayObjectContainer)list).EnumerateAllChildren<RaceTrackPieceView>().First(p => p.Data.building?.Id == "track_road_straight");
+            Assert.Equal(ShopUtils.ShopItemReport.State.MaxReached, again.Data.state);
+            Drag(again, again.LocalToGlobal(new Vector2(0, -300)));
+            await game.Frames(0.3);
+            Assert.Same(menu, game.Menus.Top);
+            Assert.True(Field<DisplayObject>(menu, "_container").Visible);
+            Assert.Equal((1, 490), (game.World.GetMap().GetBuildings().Count(b => b.Data.Id == "track_road_straight"), inventory.GetToken("sc")));
+            // Backed out of the tracks and the layers, the menu closes.
+            Tap(Field<InteractiveObject>(tracks, "_backButton"));
+            Tap(Field<InteractiveObject>(Field<object>(menu, "_layers"), "_backButton"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the menu closed");
         });
 
         [Fact]

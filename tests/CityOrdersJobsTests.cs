@@ -185,10 +185,27 @@ namespace Tests
             }
         });
 
+        /// <summary>The player's next level (its XP), the level-up's unlocks shown and closed.</summary>
+        private static async Task LevelUp(BootedGame game)
+        {
+            Inventory(game).SimpleDeposit("xp", 100, InventoryComponent.OperationContext.EReason.Production);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
+            var levelUp = game.Root.PopupManager.CurrentPopup;
+            object unlocks = null;
+            await game.Until(() => (unlocks = levelUp.GetType().GetField("_levelUpUnlockBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(levelUp)) != null, 10, "the level-up's unlocks");
+            Tap((InteractiveObject)unlocks.GetType().GetProperty("ContinueButton").GetValue(unlocks));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the level-up closed");
+        }
+
         [Fact]
         public void DailyQuestsAreClaimedFromTheHud() => BootedGame.Play(async game =>
         {
-            Tap(Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton"));
+            // The daily quests open at level 2: the HUD shows their button from then on.
+            var button = Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton");
+            Assert.False(button.Visible);
+            await LevelUp(game);
+            Assert.True(button.Visible);
+            Tap(button);
             var menu = await Top(game, "DailyQuestMenu");
             UserInterface.Menus.DailyQuest.Component.DailyQuestEntry Quest(string id) =>
                 ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.DailyQuest.Component.DailyQuestEntry>().First(q => q.Data?.Data.ID == id);
@@ -198,9 +215,8 @@ namespace Tests
             Tap(Quest("dq_orders").Button);
             Assert.Equal(gems, Inventory(game).GetToken("hc"));
             Assert.False(Quest("dq_orders").Data.Task.IsClaimed);
-            // The coins paid are scaled to the player's progression.
-            int Scaled(string id) => Quest(id).Data.GetTokenAmountScaled(Quest(id).Data.Data.RewardTable1[0].Token, Quest(id).Data.Data.RewardTable1[0].Amount);
-            int login = Scaled("dq_login"), wood = Scaled("dq_collect_wood");
+            // The coins of their rows: 50 for the login, 100 for the wood.
+            const int login = 50, wood = 100;
             Tap(Quest("dq_login").Button);
             await game.Until(() => Inventory(game).GetToken("sc") == coins + login, 5, "the login quest's reward");
             Inventory(game).SimpleDeposit("wood", 5, InventoryComponent.OperationContext.EReason.Production);
@@ -217,14 +233,7 @@ namespace Tests
             TapBuilding<BuildingComponent>(game, "menu_login_bonus");
             Assert.Contains("menu.BUILDING_LOCKED_TITLE".LocString().ToLocalUpper(), FloatingTexts(game));
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
-            // The player's next level (its XP), the level-up's unlocks shown and closed.
-            Inventory(game).SimpleDeposit("xp", 100, InventoryComponent.OperationContext.EReason.Production);
-            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
-            var levelUp = game.Root.PopupManager.CurrentPopup;
-            object unlocks = null;
-            await game.Until(() => (unlocks = levelUp.GetType().GetField("_levelUpUnlockBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(levelUp)) != null, 10, "the level-up's unlocks");
-            Tap((InteractiveObject)unlocks.GetType().GetProperty("ContinueButton").GetValue(unlocks));
-            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the level-up closed");
+            await LevelUp(game);
 
             TapBuilding<BuildingComponent>(game, "menu_login_bonus");
             var menu = await Top(game, "LoginBonusMenu");
@@ -238,9 +247,11 @@ namespace Tests
             int coins = Inventory(game).GetToken("sc"), wood = Inventory(game).GetToken("wood");
             Tap(Day(1));
             Assert.Equal(0, calendars.PlayerCalendars[0].Day);
-            // Today's reward on the first calendar, then on the second, which the menu turns to.
+            // Today's reward on the first calendar (its row's 100 coins), then on the second, which the menu turns to.
             Tap(claim);
-            await game.Until(() => calendars.PlayerCalendars[0].Day == 1 && Inventory(game).GetToken("sc") > coins, 5, "the first calendar's day claimed");
+            await game.Until(() => calendars.PlayerCalendars[0].Day == 1, 5, "the first calendar's day claimed");
+            await game.Until(() => Inventory(game).GetToken("sc") != coins, 5, "the coins paid");
+            Assert.Equal(coins + 100, Inventory(game).GetToken("sc"));
             claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton");
             await game.Until(() => (claim = Child<UserInterface.Widgets.FancyButton>(Child<DisplayObject>(menu, "LeftPanel"), "ClaimButton")).interactable, 10, "the second calendar shown");
             Tap(claim);
@@ -410,7 +421,7 @@ namespace Tests
         });
 
         [Fact]
-        public void TheNewspaperShowsTheDaysOffers() => Play(async game =>
+        public void TheNewspaperShowsTheDaysOffers() => BootedGame.Play(async game =>
         {
             var paper = game.World.GetGlobalComponent<Game.Components.Market.NewspaperManager>();
             bool Shown(DisplayObject view) { for (; view != null; view = view.Parent) if (!view.Visible) return false; return true; }
@@ -433,6 +444,26 @@ namespace Tests
             menu = await Top(game, "NewspaperMenu");
             await game.Until(() => Ads(menu).Length >= 2, 10, "the kept edition's offers");
             Assert.Equal(edition, paper.LastFreeNewspaperTimestamp);
+            // An offer tapped visits its seller, the computer player, whose city opens on its market. The offer bought
+            // there costs its price and brings its goods; the home button brings the player back.
+            var adView = ((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().First(c => c.GetType().Name == "NewspaperAdView" && Shown(c) && c.GetType().GetProperty("data").GetValue(c) != null);
+            var ad = (UserInterface.Bridges.Market.AdVO)adView.GetType().GetProperty("data").GetValue(adView);
+            var client = game.World.GetGlobalComponent<Game.Online.GameClientComponent>();
+            var inventory = Inventory(game);
+            int coins = inventory.GetToken("sc"), goods = inventory.GetToken(ad.TokenId);
+            UserInterface.RootAction Root() => game.World.LevelComponents?.GetComponent<Ixtarex.Engine.SWFComponent>()?.Stage?.Children.OfType<UserInterface.RootAction>().FirstOrDefault();
+            UserInterface.RootAction visited = null;
+            await game.Until(() => menu.GetType().GetField("_pageFlip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu) == null, 5, "the magazine open");
+            Tap(adView);
+            await game.Until(() => client.IsPlayerLevelLoaded && client.VisitAI && (visited = Root()) != null && visited != game.Root && visited.MenuStack.Top?.GetType().Name == "MarketMenu", 30, "the computer player's market");
+            var slots = ((DisplayObjectContainer)visited.MenuStack.Top).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
+            var slot = slots.GetDisplayedItems().First(i => ((UserInterface.Menus.Market.MarketSlot)i.GetType().GetProperty("data").GetValue(i)).offer?.TokenId == ad.TokenId);
+            var offer = ((UserInterface.Menus.Market.MarketSlot)slot.GetType().GetProperty("data").GetValue(slot)).offer;
+            Tap((InteractiveObject)slot);
+            await game.Until(() => inventory.GetToken(ad.TokenId) == goods + offer.Quantity, 10, "the offer bought");
+            Assert.Equal(coins - offer.Price, inventory.GetToken("sc"));
+            Tap(Child<InteractiveObject>(visited, "btn_home"));
+            await game.Until(() => client.IsPlayerLevelLoaded && !client.VisitedPlayer && Root() is var root && root != null && root != visited && root.MenuStack.Top?.GetType().Name == "HUD", 30, "the player's own city");
         });
     }
 }
