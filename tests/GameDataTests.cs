@@ -74,8 +74,9 @@ namespace Tests
             Assert.Equal("D", car.CarClass.Id);
             Assert.Same(car, car.Token.ToCar());
 
-            // Rank 3 adds the rank-up rows of ranks 2 and 3 to the base stats.
-            var ranked = car.CalcStats(3, 0);
+            // Rank 3 adds the rank-up rows of ranks 2 and 3 to the base stats (at tier 0: CalcStats takes
+            // the tier less one, as the car's info hands it).
+            var ranked = car.CalcStats(3, -1);
             Assert.Equal(12f, ranked.Acceleration, 3);
             Assert.Equal(8.8f, ranked.Braking, 3);
             Assert.Equal(165f, ranked.TopSpeed, 3);
@@ -85,10 +86,10 @@ namespace Tests
             Assert.Equal(("sc", 250), (rankCost[0].Token.Id, rankCost[0].Amount));
 
             // Tier 1 counts both parts of tier 1; below it, only the parts flagged as bought count.
-            var tiered = car.CalcStats(1, 1);
+            var tiered = car.CalcStats(1, 0);
             Assert.Equal(7.2f, tiered.Grip, 3);
             Assert.Equal(4.8f, tiered.MaxForceDrift, 3);
-            var partial = car.CalcStats(1, 0, tierCostState: 0b10);
+            var partial = car.CalcStats(1, -1, tierCostState: 0b10);
             Assert.Equal(6f, partial.Grip, 3);
             Assert.Equal(4.8f, partial.MaxForceDrift, 3);
         }

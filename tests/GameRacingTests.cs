@@ -125,17 +125,19 @@ namespace Tests
         });
 
         [Fact]
-        public void ARaceIsRefusedWithoutAnEntryKeyOrToACarOfAnotherClass() => OnGameThread(async () =>
+        public void ARaceIsRefusedWithoutAnEntryKeyOrToACarThePlayerHasNot() => OnGameThread(async () =>
         {
             using (var server = NewServer())
             {
                 var racing = await StartRacer(server, "player-refused");
 
-                // The entry key is checked first, then the car: the starter car is of class D and
-                // the chapter's second race takes class C cars; there is no third race.
+                // The entry key is checked first, then the car: the player has no tuner; there is no
+                // third race.
                 Assert.Equal(StartRaceResult.MissingEnergy, await racing.LaunchRaceAsync(Career(0)));
                 await Give(racing.Inventory, Token.KeyToken, 1);
-                Assert.Equal(StartRaceResult.InvalidRace, await racing.LaunchRaceAsync(Career(1)));
+                var tuner = Career(1);
+                tuner.carId = "car_tuner";
+                Assert.Equal(StartRaceResult.InvalidRace, await racing.LaunchRaceAsync(tuner));
                 Assert.Equal(StartRaceResult.InvalidRace, await racing.LaunchRaceAsync(Career(2)));
 
                 // Nothing is started and nothing is charged.

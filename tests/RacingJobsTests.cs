@@ -103,16 +103,37 @@ namespace Tests
         public void TheCarCenterUpgradesAndPaintsACarFromItsCard() => BootedGame.Play(async game =>
         {
             var progression = game.World.GetPlayerProgression();
+            var inventory = game.World.GetInventoryProfile();
             var starter = progression.CarInfos.Single(c => c.Data.Id == "car_starter");
             Assert.Equal((1, 0), (starter.Rank, starter.Tier));
+            // The planks a tier up takes are unlocked at level 2, which the player reaches first.
+            await Give(inventory, Token.PrimaryLevelToken, 1);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
+            game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
             Building(game, "car_center").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "RacingCarCard")[0]);
             await game.Frames(1);
 
-            // The starter's upgrade view: no blueprints to rank it up, its tier goes up from its button.
-            Assert.DoesNotContain(Buttons(game), b => b.Name == "RankUpButton");
+            // The starter's upgrade view: no blueprints to rank it up; its tier up takes its two parts, each
+            // installed from its popup, planks first: refused without planks, then paid, and the coins.
+            Assert.DoesNotContain(Buttons(game), b => b.Name == "RankUpButton" || b.Name == "TierUpButton");
+            var (plank, coins) = (Tokens.Table.Single(t => t.ID == "plank"), inventory.GetToken(Token.SCToken));
+            async Task Install(int part)
+            {
+                Tap(Items(game.Root, "CarUpgradeRecipeItem").Where(Shown).ElementAt(part));
+                await game.Frames(0.5);
+                Buttons(game).Single(b => b.Name == "CarUpgradePopupUpgradeButton").InvokeClick();
+                await game.Frames(0.5);
+            }
+            await Install(0);
+            Assert.Equal((0, coins), (inventory.GetToken(plank), inventory.GetToken(Token.SCToken)));
+            Assert.DoesNotContain(Buttons(game), b => b.Name == "TierUpButton");
+            await Give(inventory, plank, 2);
+            await Install(0);
+            await Install(1);
+            Assert.Equal((0, coins - 150), (inventory.GetToken(plank), inventory.GetToken(Token.SCToken)));
             Tap(Buttons(game).Single(b => b.Name == "TierUpButton"));
             await game.Until(() => starter.Tier == 1, 5, "the tier up");
 
