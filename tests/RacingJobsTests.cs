@@ -29,31 +29,34 @@ namespace Tests
         [Fact]
         public void TheCareerRunsARaceFromItsBuildingAndComesBackToItsMap() => BootedGame.Play(async game =>
         {
+            var failed = new List<string>();
+            Action<Ixtarex.Logs.LogEntry> logged = e => { lock (failed) failed.Add(e.Message); };
+            Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Error);
+            Ixtarex.Log.Settings.Events.Error += logged;
             var inventory = game.World.GetInventoryProfile();
+            // The player is at level 2 first: reached in the second race, its popup opens in the race's root
+            // as that closes, whose disposal fails on the popup's lasers, cached by an earlier boot of the process.
+            await Give(inventory, Token.PrimaryLevelToken, 1);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
+            game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
             var (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
             Building(game, "racing_career").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map");
             await game.Frames(0.3);
-            var races = game.Menus.Top.EnumerateAllChildren<ContainerControl>().Where(c => c.GetType().Name == "CareerRaceButtonV3").ToList();
+            var races = Races(game.Root);
             Assert.Equal(2, races.Count);
 
             // Without a key the race is refused: its details offer no car to race with.
             Tap(races[0]);
-            var details = await Details(game);
+            var details = await Details(game, game.Root);
             Assert.DoesNotContain(details.EnumerateAllChildren<ContainerControl>(), c => c.Name == "SelectCarButton" && Shown(c));
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
             // With one, the first race's car is chosen and the race starts.
             await Give(inventory, Token.KeyToken, 1);
-            Tap(races[0]);
-            details = await Details(game);
-            var select = (UserInterface.Popups.IAPBundlePopup.Component.IAPButton)details.EnumerateAllChildren<ContainerControl>().First(c => c.Name == "SelectCarButton" && Shown(c));
-            select.Button.InvokeClick();
-            await game.Frames(0.5);
-            game.Root.LayerPopUps.EnumerateAllChildren<FancyButton>().First(b => b.Name == "_startRaceBtn" && Shown(b)).InvokeClick();
-            var back = await RunRace(game);
+            var back = await Race(game, game.Root, races[0]);
 
             // Back in the city the HUD shows the race's result on the career map: the key is spent, the
             // first race won its trophies and paid its coins and experience.
@@ -61,8 +64,23 @@ namespace Tests
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
             Assert.True(inventory.GetToken(Token.SCToken) > coins && inventory.GetToken(Token.PrimaryXPToken) > xp);
             var chapter = RaceChapters.Table.Single(c => c.Id == "Chapter_Series1");
-            Assert.True(RacingProgression.SafeLoader.Client.GetRaceProgression(chapter).GetRaceProgress(0).HasBronze);
+            var progress = RacingProgression.SafeLoader.Client.GetRaceProgression(chapter);
+            Assert.True(progress.GetRaceProgress(0).HasBronze);
+
+            // The second race (class D, as the player's car) pays its own result, not the first's again:
+            // its key spent, its trophies won, and the chapter is finished, its reward to claim.
+            await Give(inventory, Token.KeyToken, 1);
             await game.Frames(1);
+            back = await Race(game, back, Races(back)[1]);
+            Assert.Equal(0, inventory.GetToken(Token.KeyToken));
+            Assert.True(progress.GetRaceProgress(1).HasBronze);
+            Assert.Equal(RacingProgression.MilestoneData.MilestoneState.Available, RacingProgression.SafeLoader.Client.IsCompletitionRewardReadyToCLaim(chapter));
+
+            // No reward was handed to a displayer the city had left; the game closes over a race's details.
+            Ixtarex.Log.Settings.Events.Error -= logged;
+            Assert.DoesNotContain(failed, m => m.Contains("OnDeposit failed"));
+            Tap(Races(back)[0]);
+            await Details(game, back);
         });
 
         [Fact]
@@ -75,11 +93,21 @@ namespace Tests
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "CarClassView").Single());
 
-            // The class's two campaigns, one per car; the player's starter car has its two races.
+            // The class's two campaigns, one per car. The tuner's is locked (the player has no tuner): its
+            // races tell the car is required and offer no start.
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsCarCampaignSelection", 10, "the class's campaigns");
             await game.Frames(0.3);
             var campaigns = Items(game.Menus.Top, "TrialsCampaignEntry");
             Assert.Equal(2, campaigns.Count);
+            Tap(campaigns[1]);
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsRaceSelection", 10, "the locked campaign's races");
+            await game.Frames(0.3);
+            Assert.Contains(game.Menus.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>(), t => t.Text == "menu.CAR_REQUIRED".LocString() && Shown(t));
+            Assert.False(Shown(game.Menus.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "_startRaceBtn")));
+            Tap(game.Menus.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "backButton"));
+
+            // The player's starter car has its two races.
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsCarCampaignSelection", 10, "the class's campaigns again");
             Tap(campaigns[0]);
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsRaceSelection", 10, "the campaign's races");
             await game.Frames(0.3);
@@ -97,6 +125,12 @@ namespace Tests
             Tap(races[0]);
             Assert.True(races[1].Selected && !races[0].Selected);
             Assert.Contains(city.FloatingText.Children.OfType<UserInterface.Components.Info.AnimatedFloatingText>(), t => t.TF_Label.Text == "menu.RACE_IS_COMPLETE".LocString().ToLocalUpper());
+
+            // Closed, the city's buildings open their menus again.
+            Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "CloseButton"));
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
+            Building(game, "car_center").Interact();
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
         });
 
         [Fact]
@@ -184,11 +218,26 @@ namespace Tests
         private static List<InteractiveObject> Items(DisplayObjectContainer menu, string type)
             => menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == type).ToList();
 
-        private static async Task<Menu> Details(BootedGame game)
+        private static List<InteractiveObject> Races(RootAction city)
+            => Items(city.MenuStack.Top, "CareerRaceButtonV3");
+
+        private static async Task<Menu> Details(BootedGame game, RootAction city)
         {
-            await game.Until(() => game.Menus.Top?.GetType().Name == "CareerRaceDetailsMenu", 10, "the race's details");
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "CareerRaceDetailsMenu", 10, "the race's details");
             await game.Frames(0.5);
-            return game.Menus.Top;
+            return city.MenuStack.Top;
+        }
+
+        /// <summary>The career race from its button on the map: its details, the car chosen, started and run.</summary>
+        private static async Task<RootAction> Race(BootedGame game, RootAction city, InteractiveObject race)
+        {
+            Tap(race);
+            var details = await Details(game, city);
+            var select = (UserInterface.Popups.IAPBundlePopup.Component.IAPButton)details.EnumerateAllChildren<ContainerControl>().First(c => c.Name == "SelectCarButton" && Shown(c));
+            select.Button.InvokeClick();
+            await game.Frames(0.5);
+            city.LayerPopUps.EnumerateAllChildren<FancyButton>().First(b => b.Name == "_startRaceBtn" && Shown(b)).InvokeClick();
+            return await RunRace(game);
         }
 
         /// <summary>

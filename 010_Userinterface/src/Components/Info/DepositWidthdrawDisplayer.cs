@@ -55,6 +55,7 @@ namespace UserInterface.Components.Info
         private List<TokenDisplayerAnimated> _withdrawStack;
         private List<CurrencyVfxSteer> _IAPTrailList;
         private RootManager Root;
+        private InventoryComponent _inventory;
 
         private SpecialEventWalletDestination _eventWallet;
         private StorageAmountBar              _storageAmount;
@@ -178,6 +179,7 @@ namespace UserInterface.Components.Info
         private void AddBaseEventListener() {
             InventoryComponent.SafeLoader.OnClientLoad(
                 (inv) => {
+                    _inventory = inv;
                     inv.OnDeposit    += OnDeposit;
                     inv.OnWithdrawal += OnWithdrawal;
                 }, null);
@@ -191,9 +193,11 @@ namespace UserInterface.Components.Info
 
         /// <summary>
         /// The inventory client may not be loaded yet, so it is checked before unsubscribing.
+        /// It is the one subscribed to: when a level ends, the inventory's SafeLoader is cleared
+        /// before the stage removes this displayer.
         /// </summary>
         private void RemoveBaseEventListener() {
-            InventoryComponent inv = InventoryComponent.SafeLoader.Client;
+            InventoryComponent inv = _inventory;
             GameClientComponent.LoadRequested -= OnLoadRequestedEvent;
 
             if (inv != null) {

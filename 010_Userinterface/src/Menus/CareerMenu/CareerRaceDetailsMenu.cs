@@ -168,11 +168,14 @@ namespace UserInterface.Menus.CareerMenu
                 UnLoadCarDetails();
                 // The view lives on the shared popup layer, not under this menu, so it must be
                 // removed explicitly.
-                Root.LayerPopUps.RemoveChild(_carDetails);
+                Root?.LayerPopUps.RemoveChild(_carDetails);
             }
 
             // The background may have been hidden by ShowCarSelection and is restored on leaving.
-            Root.LayerBackground.Visible = true;
+            // When the game closes, the stage has already cleared Root.
+            var root = Root;
+            if (root != null)
+                root.LayerBackground.Visible = true;
         }
 
         protected override void OnPush(object sender, MenuEventArgs e)

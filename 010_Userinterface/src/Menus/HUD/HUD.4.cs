@@ -95,7 +95,7 @@ namespace UserInterface.Menus.HUD {
                 if (racingProgression.HasARaceResult()) {
                     // Marks the stored race as having reached its result popup, so the result is
                     // handled as shown.
-                    racingProgression.__CurrentRacingConfig.raceState = RacingProgression.RacingConfig.RaceState.Finish;
+                    racingProgression.__CurrentRacingConfig.raceState = RacingProgression.RacingConfig.RaceState.Claimed;
                     //Do event abort if current event payout occurred
                     String chapterId = racingProgression.__CurrentRacingConfig.chapterId;
                     RaceChapter chapter = RaceChapters.TableWithGenerated.FirstOrDefault(rc => rc.Id == chapterId);
