@@ -371,7 +371,7 @@ namespace UserInterface.Menus.HUD
                 Interactions.Open[MenusTypes.CreateEmpireLogo] -= OnOpenCreateEmpireLogoMenu;
             }
 
-            var _playerProgression = GameDll.World.GetPlayerProgression();
+            var _playerProgression = ProfileComponentsExtension.GetPlayerProgressionProfile((Game.GameDll.World));
             if (_playerProgression != default(Game.Components.PlayerProfile.PlayerProgressionComponent))
             {
                 _playerProgression.OnDailyQuestsChanged -= OnDailyQuestChange;
