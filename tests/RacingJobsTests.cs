@@ -76,6 +76,20 @@ namespace Tests
             Assert.True(progress.GetRaceProgress(1).HasBronze);
             Assert.Equal(RacingProgression.MilestoneData.MilestoneState.Available, RacingProgression.SafeLoader.Client.IsCompletitionRewardReadyToCLaim(chapter));
 
+            // The map's car reaches its place and the chapter's reward box shows: claimed, it pays
+            // 500 coins and 5 gems once, and the map opened again offers it no more.
+            (coins, var gems) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.HCToken));
+            var box = back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single();
+            await game.Until(() => Shown(box), 10, "the chapter's reward box");
+            box.ContinueButton.InvokeClick();
+            back.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "btn_close").InvokeClick();
+            await game.Until(() => back.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
+            Building(game, "racing_career").Interact();
+            var map = game.World.Root.GetChildByName("MenuCareer").GetComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>();
+            await game.Until(() => back.MenuStack.Top?.GetType().Name == "RaceCareerChapterMenu" && map.IsPlayerCarOnPosition, 20, "the map's car again");
+            Assert.False(Shown(back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single()));
+            Assert.Equal((coins + 500, gems + 5), (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.HCToken)));
+
             // No reward was handed to a displayer the city had left; the game closes over a race's details.
             Ixtarex.Log.Settings.Events.Error -= logged;
             Assert.DoesNotContain(failed, m => m.Contains("OnDeposit failed"));
