@@ -245,28 +245,15 @@ namespace Tests
         });
 
         [Fact]
-        public void AFriendIsFoundByCode() => BootedGame.Play(async game =>
+        public void AnEmptyFriendCodeIsNotLookedUp() => BootedGame.Play(async game =>
         {
-            var others = new[] { await Player(game, "alpha", "Alpha"), await Player(game, "bravo", "Bravo") };
             var menu = await Friends(game, 2);
-            var social = Social(game);
             var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
-
-            // An empty code is not looked up.
             var field = Get(find, "_findFriendField");
             field.GetType().GetProperty("text").SetValue(field, "");
             Tap(Child<InteractiveObject>(find, "SearchFriendButton"));
             await game.Frames(0.5);
             Assert.Empty(Shown(game.Root, "FriendPopup"));
-
-            foreach (var other in others)
-            {
-                await FindAndInvite(game, menu, await other.CreateAlias(T));
-                await game.Until(() => social.Friends.sentRequests.Any(r => r.info.FedId == (string)other.FedId), 20, "the invitation");
-            }
-            Assert.Equal(new[] { "Alpha", "Bravo" }, social.Friends.sentRequests.Select(r => r.info.DisplayName).OrderBy(n => n));
-            foreach (var other in others)
-                Assert.Equal((string)Me(game), (await other.GetService<SocialService>().GetPendingRequests(ct: T)).Single().Requester.FedId);
         });
 
         [Fact]

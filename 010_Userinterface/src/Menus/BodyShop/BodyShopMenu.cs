@@ -20,6 +20,7 @@ using Ixtarex.Engine.UI.Sprites;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
+using UserInterface.Managers;
 using UserInterface.Menus.CarCenter;
 using UserInterface.Menus.CarCenter.CarCenterV2Components;
 using UserInterface.Menus.HUD;
@@ -265,10 +266,13 @@ namespace UserInterface.Menus.BodyShop
             // The tutorial is told the details are hidden. The layers hidden in ShowCarDetails are
             // restored here.
             Interactions?.StateChanged(MenusTypes.CarProjectDetailsView, MenuInteractions.MenuStates.Hidden);
-            if (Root == null) return;
-            Root.LayerFreemiumBar.Visible = true;
-            Root.LayerMenus.Visible = true;
-            Root.LayerBackground.Visible = true;
+            RootManager root = Root;
+            if (root != null)
+            {
+                root.LayerFreemiumBar.Visible = true;
+                root.LayerMenus.Visible = true;
+                root.LayerBackground.Visible = true;
+            }
         }
 
         private void SelectNext()

@@ -21,6 +21,7 @@ using System.Linq;
 using UserInterface.Bridges;
 using UserInterface.Bridges.PlayerProfile;
 using UserInterface.Controls;
+using UserInterface.Managers;
 using UserInterface.Menus;
 using UserInterface.Menus.CareerMenu;
 using UserInterface.Menus.CarCenter.CarCenterV2Components;
@@ -345,12 +346,15 @@ namespace UserInterface.Menus.CarCenter
             _carDetails.Hide();
             Interactions?.StateChanged(MenusTypes.UPGRADE_CATALOG, MenuInteractions.MenuStates.Hidden);
 
-            // The freemium bar stays hidden while the career chapter menu is on the stack, because
-            // that menu keeps it hidden there too.
-            if (Root == null) return;
-            Root.LayerFreemiumBar.Visible = !MenuStack.Contains(typeof(RaceCareerChapterMenu));
-            Root.LayerMenus.Visible = true;
-            Root.LayerBackground.Visible = true;
+            RootManager root = Root;
+            if (root != null)
+            {
+                // The freemium bar stays hidden while the career chapter menu is on the stack, because
+                // that menu keeps it hidden there too.
+                root.LayerFreemiumBar.Visible = !MenuStack.Contains(typeof(RaceCareerChapterMenu));
+                root.LayerMenus.Visible = true;
+                root.LayerBackground.Visible = true;
+            }
         }
 
         private void SelectNext()

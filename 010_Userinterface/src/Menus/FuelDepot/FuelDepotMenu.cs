@@ -210,17 +210,15 @@ namespace UserInterface.Menus.FuelDepot
             // Scales the VFX to the container height against a 1080 reference. For example, a
             // 540-high container gives a scale of 0.5.
             float vfxScale = _model3DContainer.AnchorBounds.Height / 1080f;
-            // The layout's model container names no model, so it may hold no effect.
-            var vfx = _model3DContainer.Vfx;
-            if (vfx != null) vfx.ScaleX = vfx.ScaleY = vfxScale;
-            if (vfx != null) vfx.Y = _model3DContainer.AnchorBounds.Height;
+            _model3DContainer.Vfx.ScaleX = _model3DContainer.Vfx.ScaleY = vfxScale;
+            _model3DContainer.Vfx.Y = _model3DContainer.AnchorBounds.Height;
             // Centres the VFX within the wider of the model width and the start-button offset,
             // never going below 0. For example, a width of 400 and a pos of 600 give X = 300 − 200
             // = 100.
-            if (vfx != null) vfx.X = Math.Max(0, vfxDefaultWidth * 0.5f - _model3DContainer.AnchorBounds.Width * 0.5f);
+            _model3DContainer.Vfx.X = Math.Max(0, vfxDefaultWidth * 0.5f - _model3DContainer.AnchorBounds.Width * 0.5f);
 
             // Also accumulates, so repeated pushes move the VFX further right.
-            if (vfx != null) vfx.X += _safeAreaInsets.Left;
+            _model3DContainer.Vfx.X += _safeAreaInsets.Left;
             Interactions?.RegisterControl(MenusTypes.BUY_FUEL_BAR_BUTTON, startButton, null);
             Interactions?.StateChanged(MenusTypes.FUEL_DEPOT, MenuStates.Shown);
         }
