@@ -54,6 +54,16 @@ namespace Tests
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
+            // The second race is locked until the first is won: its details show the car whose
+            // blueprints it gives, and close.
+            Tap(races[1]);
+            details = await Details(game, game.Root);
+            var locked = details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "PreviousEventLockedContainer");
+            Assert.True(Shown(locked));
+            Assert.Equal("car_tuner", locked.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().First().CarInfo.Data.Id);
+            details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
+
             // With one, the first race's car is chosen and the race starts.
             await Give(inventory, Token.KeyToken, 1);
             var back = await Race(game, game.Root, races[0]);
