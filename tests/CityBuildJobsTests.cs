@@ -246,6 +246,16 @@ namespace Tests
             }
             Tap(Field<TopBarWindow>(menu, "_footerWindow").closeButton);
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the coordinator closed");
+            // At level 2 the plank is listed; the daily quests' unlock, a level's token, is no good.
+            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 100);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
+            await game.Frames(1);
+            Tap(Field<InteractiveObject>(Field<object>(game.Root.PopupManager.CurrentPopup, "_levelUpUnlockBox"), "ContinueButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "prodButton"));
+            menu = await game.Top<ProductionCoordinatorMenu>();
+            Assert.Contains("plank", Listed());
+            Assert.DoesNotContain("unlock_dailyquest_feature_01", Listed());
         });
 
         [Fact]

@@ -99,11 +99,15 @@ namespace Tests
         {
             var board = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.AtomicComponent>().First(b => b.BuildingID == "order_board");
             await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
+            // At level 2 the first order sent, of level 1, is followed by one of level 2, which is sent next.
+            await LevelUp(game);
             for (int sent = 0; sent < 2; sent++)
             {
+                await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
                 TapBuilding<BuildingComponent>(game, "order_board");
                 var menu = await Top(game, "TruckOrderMenu");
                 var order = board.Orders.First(o => o.State == Ready);
+                Assert.Equal(sent + 1, ((Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.Order)order).Level);
                 Tap(((DisplayObjectContainer)menu).EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == "TruckOrder").ElementAt(board.Orders.ToList().IndexOf(order)));
                 var send = Child<InteractiveObject>(menu, "buttonRepair");
                 // Sent out without the goods: the missing goods are offered, declined, and the order stays.
@@ -118,6 +122,13 @@ namespace Tests
                 Assert.Equal(coins + pay, Inventory(game).GetToken("sc"));
                 Assert.All(goods, token => Assert.Equal(0, Inventory(game).GetToken(token)));
             }
+            // The orders sent complete the day's order quest, claimed from the HUD for its row's 2 gems.
+            Tap(Child<InteractiveObject>(game.Menus.Top, "dailyQuestButton"));
+            var quests = await Top(game, "DailyQuestMenu");
+            var quest = ((DisplayObjectContainer)quests).EnumerateAllChildren<UserInterface.Menus.DailyQuest.Component.DailyQuestEntry>().First(q => q.Data?.Data.ID == "dq_orders");
+            int gems = Inventory(game).GetToken("hc");
+            Tap(quest.Button);
+            await game.Until(() => Inventory(game).GetToken("hc") == gems + 2, 5, "the order quest's reward");
         });
 
         [Fact]
