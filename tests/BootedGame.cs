@@ -17,7 +17,8 @@ namespace Tests
     /// The game as a player meets it, for the jobs' tests: booted by MainLoop.Start over the online
     /// platform's and the portal's server stand-ins, the age gate answered, the player's base level playing
     /// with the HUD on top of its root (RootAction). The job runs on the game's context while the loop runs
-    /// its frames; the loop ends when the job ends, and what the job threw is thrown to the test.
+    /// its frames; the loop ends when the job ends (a job that ends the loop itself, as the game's quit does,
+    /// ends off the game's context), and what the job threw is thrown to the test.
     /// </summary>
     internal sealed class BootedGame
     {
@@ -113,7 +114,7 @@ namespace Tests
                     try
                     {
                         await game.ToTheHud();
-                        await job(game);
+                        await job(game).ConfigureAwait(false);
                     }
                     catch (Exception e)
                     {

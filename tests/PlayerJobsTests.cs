@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Game.Components.PlayerProfile;
@@ -79,6 +80,11 @@ namespace Tests
                 await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the question answered");
                 Assert.Equal("HUD", game.Menus.Top.GetType().Name);
             }
+
+            // Its quit button ends the game's loop (waited for off the game's context, whose frames end with it).
+            await BackKey(game);
+            Tap(Button(game.Root.PopupManager.CurrentPopup, "WarningQuitGamePopupQuitBtn"));
+            Assert.True(await Task.Run(() => SpinWait.SpinUntil(() => !MainLoop.IsStarted(), 20000)).ConfigureAwait(false));
         });
 
         [Fact]
@@ -180,6 +186,20 @@ namespace Tests
             var credits = game.Root.PopupManager.CurrentPopup;
             Assert.Equal(new[] { "Version " + GameApplication.Instance.Version, "Game design", "Programming", "Art", "Sound" },
                 credits.EnumerateAllChildren<UserInterface.Popups.Credits.CreditsEntry>().Select(entry => entry.EnumerateAllChildren<TextBase>().Single().Text));
+
+            // They scroll to their end on their own and close by their button; opened again, by the back key; then
+            // the parental information opens.
+            var pane = credits.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollPane>().Single();
+            await game.Until(() => pane.PositionRatioY > 0.99f, what: "the credits scrolled");
+            Tap(Button(credits, "CloseButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the credits closed by their button");
+            Tap(Button(about, "settings.ABOUT_CREDIT"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "CreditsPopup", what: "the credits again");
+            await BackKey(game);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the credits closed by the back key");
+            Tap(Button(about, "settings.ABOUT_PARENTAL_INFO"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "ParentalInfoPopup", what: "the parental information");
+            Assert.Same(settings, game.Menus.Top);
         });
 
         // The legal pages the phone's in-game browser was asked to show (the online libraries' stand-in's record).

@@ -104,6 +104,16 @@ STUB_EXPORT void MainLoop_Stop(void)
     atomic_store(&ending, true);
 }
 
+STUB_EXPORT void *DeviceEventDispatcherComponent_Construct(void *showTextAlertCallback)
+{
+    return stub_new();
+}
+
+STUB_EXPORT void DeviceEventDispatcherComponent_Destruct(void *self)
+{
+    stub_free(self);
+}
+
 /* The game asks to quit: the loop ends, and the host with it (a restart is the host's to make, and there
  * is no host here to make it). */
 STUB_EXPORT void DeviceEventDispatcherComponent_ExitApplication_private(void *self, bool restart)

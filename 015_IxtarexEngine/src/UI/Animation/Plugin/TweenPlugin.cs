@@ -16,6 +16,7 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
             [DisplayObjectSizePlugin.ScaleX] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleX),
             [DisplayObjectSizePlugin.ScaleY] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleY),
             [DisplayObjectSizePlugin.Width] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Width),
+            [ScrollPanePositionPlugin.Value] = new ScrollPanePositionPlugin(),
         };
 
         public static void Register(string propertyName, TweenPlugin plugin)
