@@ -737,7 +737,7 @@ namespace Game.Components.Gameplay
             World.GetLayout()?.CancelPainting();
             RemoveLayerId = -1;
             SelectedPaint = null;
-            forceNothing = true;
+            forceNothing = editorState == EditorState.PAINTING_MODE;
             CleanupEditMode();
             OnExitEditMode?.Invoke(MoveResult.SUCCESS, null);
         }
