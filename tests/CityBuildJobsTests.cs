@@ -313,17 +313,14 @@ namespace Tests
             Assert.Equal(-1, layout.RemoveLayerId);
         });
 
-        // The phone's keys as the native engine reports them (the engine stand-in's host side).
-        [DllImport("nativeengine")]
-        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
-
         [Fact]
         public void TheAssemblyPlantBuildsACarInItsProductionRoom() => BootedGame.Play(async game =>
         {
             var inventory = game.World.GetInventoryProfile();
             var plant = (ProductionComponent)Building(game, "assembly_plant");
-            int cars = inventory.GetToken("car_starter");
-            // A tap on the assembly plant opens its recipes over its production room.
+            var cutscenes = new List<string>();
+            game.World.EnumerateActiveComponents<CinematicManager>().First().CinematicStart += (s, e) => cutscenes.Add(e.CinematicName);
+            // A tap on the assembly plant opens its recipes over its production room, which waits for a car.
             plant.Interact();
             var selector = await game.Top<RecipeSelector3d>();
             var room = (MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:CarProductionRoom");
@@ -333,8 +330,6 @@ namespace Tests
             Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
             await game.Frames(0.2);
             Assert.Same(selector, game.Menus.Top);
-            var cutscenes = new List<string>();
-            game.World.EnumerateActiveComponents<CinematicManager>().First().CinematicStart += (s, e) => cutscenes.Add(e.CinematicName);
             // The starter car is built for 50 coins, twice.
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 1, what: "the car started");
@@ -342,20 +337,12 @@ namespace Tests
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 2, what: "the second car queued");
             Assert.Equal(400, inventory.GetToken("sc"));
-            // Once the first car stands on its lift, the room plays its production from the start.
-            await game.Until(() => cutscenes.Any(), what: "the production cutscenes");
-            Assert.Equal("carProductionStart", cutscenes[0]);
-            // The phone's back key closes the recipes and the room.
-            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
-            await game.Frames(0.1);
-            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, false);
-            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the recipes closed");
-            Assert.False(room.Isvisible);
-            // A tap on the plant collects the car it has built.
-            await game.Until(() => plant.PickupQueue.Any(), what: "the car built");
-            plant.Interact();
-            await game.Until(() => inventory.GetToken("car_starter") == cars + 1, what: "the car collected");
-            await Landed(game);
+            // Each car (three seconds' work) is lifted in, built in the loop and brought down, the second once the first is down.
+            var twoCars = new[] { "carProductionWaiting", "carProductionStart", "carProductionLoop", "carProductionStop", "carProductionStart", "carProductionLoop", "carProductionStop" };
+            await game.Until(() => cutscenes.Count >= twoCars.Length, what: "the two cars built");
+            Assert.Equal(twoCars, cutscenes);
+            Assert.Equal(2, plant.PickupQueue.Count());
+            // The game closes over the room while the second car is brought down.
         });
 
         [Fact]

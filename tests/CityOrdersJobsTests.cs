@@ -164,7 +164,7 @@ namespace Tests
         });
 
         [Fact]
-        public void AchievementsAreClaimedOnceCompleted() => Play(async game =>
+        public void AchievementsAreClaimedOnceCompleted() => BootedGame.Play(async game =>
         {
             TapBuilding<BuildingComponent>(game, "achievements_hall");
             var menu = await Top(game, "AchievementsMenu");

@@ -1022,7 +1022,7 @@ namespace UserInterface.Menus
         {
             // "carProductionStart" ended by itself (not by a forced stop), so the head car moves
             // to the loop stage and the second car is brought onto the free lift.
-            if (e.CinematicManagerState != CinematicManager.CinematicManagerState.Stop && _cinematicManager.CurrentCinematicPlaying == "carProductionStart")
+            if (e.CinematicManagerState != CinematicManager.CinematicManagerState.Skipped && _cinematicManager.CurrentCinematicPlaying == "carProductionStart")
             {
                 _productionState = ProductionStateEnum.LoopProduction;
                 _carsInProduction.First().ProductionStateEnum = ProductionStateEnum.LoopProduction;

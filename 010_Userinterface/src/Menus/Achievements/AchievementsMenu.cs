@@ -229,8 +229,12 @@ namespace UserInterface.Menus.Achievements
     protected override void UnregisterBaseListeners()
     {
       base.UnregisterBaseListeners();
-      Root.PopupManager.OnPopupQueueChange -= OnPopupQueueChange;
-      Root.PopupManager.OnPopupPostShown -= OnPopupShown;
+      UserInterface.Managers.RootManager root = Root;
+      if (root != null)
+      {
+        root.PopupManager.OnPopupQueueChange -= OnPopupQueueChange;
+        root.PopupManager.OnPopupPostShown -= OnPopupShown;
+      }
       _blocker.TouchTap -= CloseWindow;
     }
 
