@@ -45,8 +45,8 @@ namespace Tests
 
         /// <summary>
         /// Plays the job in the booted game; whatever it leaves open above the HUD is closed and the gains' flights
-        /// land before the game ends, as a player leaves the screens before quitting. The garage's, the harbour's
-        /// and daily quests' jobs play with BootedGame.Play: the game closes over their screens and their flights.
+        /// land before the game ends, as a player leaves the screens before quitting. The garage's, the harbour's,
+        /// daily quests' and achievements' jobs play with BootedGame.Play: the game closes over their screens and their flights.
         /// </summary>
         private static void Play(Func<BootedGame, Task> job) => BootedGame.Play(async game =>
         {
