@@ -23,7 +23,6 @@ using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
 using UserInterface.Widgets.FlatGrey;
 using Game.Data;
-using Game.Components.PlayerProfile;
 using UserInterface.Utilities;
 using Xunit;
 using System.Runtime.InteropServices;
