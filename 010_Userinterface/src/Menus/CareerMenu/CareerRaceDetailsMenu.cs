@@ -171,11 +171,12 @@ namespace UserInterface.Menus.CareerMenu
                 Root?.LayerPopUps.RemoveChild(_carDetails);
             }
 
-            // The background may have been hidden by ShowCarSelection and is restored on leaving.
-            // When the game closes, the stage has already cleared Root.
-            var root = Root;
+            RootManager root = Root;
             if (root != null)
+            {
+                // The background may have been hidden by ShowCarSelection and is restored on leaving.
                 root.LayerBackground.Visible = true;
+            }
         }
 
         protected override void OnPush(object sender, MenuEventArgs e)
