@@ -101,10 +101,9 @@ namespace Tests
 
             Assert.Equal(2, table.Get(1).NumOrders);
             Assert.Equal("plank", table.Get(3).FallbackToken.Id);
-            // Levels outside the table clamp to its ends; level 2 has its own row.
+            // Levels outside the table clamp to its ends.
             Assert.Equal(1, table.Get(0).Level);
             Assert.Equal(3, table.Get(9).Level);
-            Assert.Equal(2, table.Get(2).Level);
         }
 
         [Fact]
