@@ -100,8 +100,9 @@ namespace Start
         }
 
         /// <summary>
-        /// The system stops the program: as a phone's host ends an app, the game first loses the focus (it
-        /// saves what was played), then the engine's loop ends, and the game with it.
+        /// The system stops the program as a phone's host ends an app: the game goes to the background (it
+        /// loses the focus and is minimised, and saves what was played), then the engine's loop ends, and the
+        /// game with it.
         /// </summary>
         private static void Stop(PosixSignalContext context)
         {
@@ -112,16 +113,12 @@ namespace Start
                 MainLoop.Stop();
                 return;
             }
-            application.Context.Post(_ =>
-            {
-                NativeEngineStandIn_FocusLost();
-                MainLoop.Stop();
-            }, null);
+            application.Context.Post(_ => NativeEngineStandIn_End(), null);
         }
 
-        // The host takes the focus from the game (the engine stand-in's host side).
+        // The host ends the game (the engine stand-in's host side).
         [DllImport("nativeengine")]
-        private static extern void NativeEngineStandIn_FocusLost();
+        private static extern void NativeEngineStandIn_End();
 
         /// <summary>
         /// Displays the dialog the activity shows and presses its button when the user answers.

@@ -88,9 +88,12 @@ namespace Tests
             Assert.Equal(400, inventory.GetToken("sc"));
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
             await Landed(game);
-            // The phone takes the focus from the game, which saves (five seconds after its last save).
+            // The player quits from the HUD's quit question: the phone's host sends the game to the background,
+            // where it saves (five seconds after its last save), then ends it.
             await game.Frames(5);
-            NativeEngineStandIn_FocusLost();
+            await PlayerJobsTests.BackKey(game);
+            Tap(Child<FancyButton>(game.Root.PopupManager.CurrentPopup, "WarningQuitGamePopupQuitBtn"));
+            Assert.True(await Task.Run(() => System.Threading.SpinWait.SpinUntil(() => !MainLoop.IsStarted(), 20000)).ConfigureAwait(false));
         }, async game =>
         {
             // The player's next boot: the woodcutter stands on the map again, and is not paid for again.
@@ -98,9 +101,6 @@ namespace Tests
             await game.Frames(0.5);
             Assert.Equal(400, game.World.GetInventoryProfile().GetToken("sc"));
         });
-
-        [DllImport("nativeengine")]
-        private static extern void NativeEngineStandIn_FocusLost();
 
         private static BuildingComponent Building(BootedGame game, string id) =>
             game.World.GetMap().GetBuildings().First(b => b.Data.Id == id);

@@ -31,7 +31,7 @@ namespace Tests
         [DllImport("nativeengine")]
         private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
 
-        private static async Task BackKey(BootedGame game)
+        internal static async Task BackKey(BootedGame game)
         {
             NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
             await game.Frames(0.1);

@@ -113,7 +113,7 @@ namespace Tests
             // The client's steps passed over the stand-ins (no prompt) up to the age gate of a first launch.
             Assert.True(gateShown);
             Assert.Null(prompt);
-            // The stop took the focus from the game, which saved the player's profile before it ended.
+            // The stop sent the game to the background, where it saved the player's profile, before it ended.
             Assert.True(saved);
             // The game ended, and the start stopped its servers.
             Assert.Null(GameApplication.Instance);

@@ -62,3 +62,7 @@ STUB_EXPORT void ATLAS_Update(uint32_t dt)
             userProfileInit(PROFILE_READY);
     }
 }
+
+/* The app goes to the background and comes back: the library has no work of its own to hold. */
+STUB_EXPORT int32_t ATLAS_Pause(void) { return RESPONSE_SUCCESS; }
+STUB_EXPORT int32_t ATLAS_Resume(void) { return RESPONSE_SUCCESS; }

@@ -4,7 +4,10 @@
  * what the boot calls on its way: the systems the application creates, the world and its objects, the
  * file system the game data is read through (data paths, the save and cache folders) and the menus'
  * movies. Nothing is drawn. The host can take the focus from the application, as the phone does when another
- * app or its notification shade comes over the game (NativeEngineStandIn_FocusLost). */
+ * app or its notification shade comes over the game (NativeEngineStandIn_FocusLost), send it to the background
+ * and bring it back (NativeEngineStandIn_Background, NativeEngineStandIn_Foreground), and end it as a phone's
+ * host ends an app, which it first sends to the background (NativeEngineStandIn_End: the game's quit, and the
+ * start's stop). */
 #define _POSIX_C_SOURCE 200809L
 
 #include "stub.h"
@@ -34,7 +37,10 @@ static OnEndedFunction onEnded;
 /* The one application the loop updates: set by GameApplication_Construct, cleared when it is destroyed. */
 static void *application;
 static UpdateWorldsFunction update;
+static AppEventFunction appMinimized;
+static AppEventFunction appResumed;
 static AppEventFunction appFocusLost;
+static AppEventFunction appFocusGained;
 static atomic_int frameCounter;
 
 static double now_seconds(void)
@@ -114,11 +120,13 @@ STUB_EXPORT void DeviceEventDispatcherComponent_Destruct(void *self)
     stub_free(self);
 }
 
-/* The game asks to quit: the loop ends, and the host with it (a restart is the host's to make, and there
- * is no host here to make it). */
+STUB_EXPORT void NativeEngineStandIn_End(void);
+
+/* The game asks to quit: the host ends it (a restart is the host's to make, and there is no host here to
+ * make it). */
 STUB_EXPORT void DeviceEventDispatcherComponent_ExitApplication_private(void *self, bool restart)
 {
-    atomic_store(&ending, true);
+    NativeEngineStandIn_End();
 }
 
 STUB_EXPORT bool MainLoop_IsStarted(void)
@@ -154,15 +162,42 @@ STUB_EXPORT void *GameApplication_Construct(UpdateWorldsFunction updateFunction,
 {
     application = stub_new();
     update = updateFunction;
+    appMinimized = minimized;
+    appResumed = resumed;
     appFocusLost = focusLost;
+    appFocusGained = focusGained;
     return application;
 }
 
-/* The host's side: the application loses the focus, told on the calling thread. */
+/* The host's side, told on the calling thread: the application loses the focus. */
 STUB_EXPORT void NativeEngineStandIn_FocusLost(void)
 {
     if (application && appFocusLost)
         appFocusLost();
+}
+
+/* The application goes to the background: it loses the focus, then it is minimised. */
+STUB_EXPORT void NativeEngineStandIn_Background(void)
+{
+    NativeEngineStandIn_FocusLost();
+    if (application && appMinimized)
+        appMinimized();
+}
+
+/* The application comes back: it is resumed, then it gains the focus. */
+STUB_EXPORT void NativeEngineStandIn_Foreground(void)
+{
+    if (application && appResumed)
+        appResumed();
+    if (application && appFocusGained)
+        appFocusGained();
+}
+
+/* The host ends the application: it goes to the background, then the loop ends. */
+STUB_EXPORT void NativeEngineStandIn_End(void)
+{
+    NativeEngineStandIn_Background();
+    atomic_store(&ending, true);
 }
 
 /* The application stops being updated once it is destroyed. */
