@@ -102,6 +102,22 @@ namespace Tests
             Assert.Equal(400, game.World.GetInventoryProfile().GetToken("sc"));
         });
 
+        // The phone's host sends the game to the background and brings it back; the notifications the game has
+        // scheduled with the phone, one line each: "type due message" (the engine stand-in's host side).
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_Background();
+
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_Foreground();
+
+        [DllImport("nativeengine")]
+        private static extern IntPtr NativeEngineStandIn_ScheduledNotifications();
+
+        /// <summary>The notifications scheduled with the phone, by their type and the time they are due.</summary>
+        private static List<(string Type, DateTimeOffset Due)> Scheduled() =>
+            Marshal.PtrToStringUTF8(NativeEngineStandIn_ScheduledNotifications()).Split('\n', StringSplitOptions.RemoveEmptyEntries)
+                .Select(line => line.Split(' ')).Select(f => (f[0], DateTimeOffset.FromUnixTimeSeconds(long.Parse(f[1])))).OrderBy(n => n.Item2).ToList();
+
         private static BuildingComponent Building(BootedGame game, string id) =>
             game.World.GetMap().GetBuildings().First(b => b.Data.Id == id);
 
@@ -352,6 +368,41 @@ namespace Tests
             Assert.Equal(twoCars, cutscenes);
             Assert.Equal(2, plant.PickupQueue.Count());
             // The game closes over the room while the second car is brought down.
+        });
+
+        [Fact]
+        public void ProductionsRunningWhenTheGameGoesToTheBackgroundAreNotifiedAtTheirEnds() => BootedGame.Play(async game =>
+        {
+            // With nothing running, the game goes to the background and schedules nothing.
+            NativeEngineStandIn_Background();
+            Assert.Empty(Scheduled());
+            NativeEngineStandIn_Foreground();
+            // Wood at the sawmill (a minute's work), then a car at the assembly plant (three seconds').
+            var sawmill = (ProductionComponent)Building(game, "sawmill");
+            sawmill.Interact();
+            var selector = await game.Top<RecipeSelector>();
+            Drag(Recipe(selector, "wood"), Wheel(selector));
+            await game.Until(() => sawmill.WorkQueueCount == 1, what: "the wood started");
+            Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the selector closed");
+            var plant = (ProductionComponent)Building(game, "assembly_plant");
+            plant.Interact();
+            selector = await game.Top<RecipeSelector3d>();
+            var room = (MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:CarProductionRoom");
+            await game.Until(() => room.Isvisible, what: "the production room");
+            Drag(Recipe(selector, "car_starter"), Wheel(selector));
+            await game.Until(() => plant.WorkQueueCount == 1, what: "the car started");
+            await PlayerJobsTests.BackKey(game);
+            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the recipes closed");
+            // In the background, the phone is to tell the player when the first ends and when both have.
+            var ends = new[] { plant, sawmill }.Select(building => DateTimeOffset.UtcNow + building.GetTotalWorkTimeLeft()).ToList();
+            NativeEngineStandIn_Background();
+            var scheduled = Scheduled();
+            Assert.Equal(new[] { "production_complete", "all_production_complete" }, scheduled.Select(n => n.Type));
+            Assert.All(scheduled.Zip(ends), n => Assert.InRange((n.First.Due - n.Second).TotalSeconds, -2, 1));
+            // Back in the game, they are cancelled.
+            NativeEngineStandIn_Foreground();
+            Assert.Empty(Scheduled());
         });
 
         [Fact]
