@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Game.Utils;
@@ -157,6 +158,19 @@ namespace Tests
                     throw new TimeoutException("waited for " + (what ?? "a condition"));
                 await Task.Delay(10);
             }
+        }
+
+        // The phone's keys as the native engine reports them (the engine stand-in's host side).
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
+
+        /// <summary>The phone's back key, pressed and released.</summary>
+        public async Task BackKey()
+        {
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
+            await Frames(0.1);
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, false);
+            await Frames(0.1);
         }
 
         /// <summary>Lets the game run its frames for the given time.</summary>

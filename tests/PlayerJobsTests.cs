@@ -27,18 +27,6 @@ namespace Tests
     [Collection("GameApplication")]
     public class PlayerJobsTests
     {
-        // The phone's keys as the native engine reports them (the engine stand-in's host side).
-        [DllImport("nativeengine")]
-        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
-
-        private static async Task BackKey(BootedGame game)
-        {
-            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, true);
-            await game.Frames(0.1);
-            NativeEngineStandIn_KeyEvent(Keyboard.Key.Back, false);
-            await game.Frames(0.1);
-        }
-
         private static void Tap(InteractiveObject target) =>
             target.DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP, primaryTouch: true));
 
@@ -69,12 +57,12 @@ namespace Tests
             // The quit question; the back key again answers it (no), and so does its cancel button.
             for (int answer = 0; answer < 2; answer++)
             {
-                await BackKey(game);
+                await game.BackKey();
                 var popup = game.Root.PopupManager.CurrentPopup;
                 Assert.Equal("GenericPopup", popup?.GetType().Name);
                 Assert.Single(popup.EnumerateAllChildren<FancyButton>(), button => button.Name == "WarningQuitGamePopupQuitBtn");
                 if (answer == 0)
-                    await BackKey(game);
+                    await game.BackKey();
                 else
                     Tap(Button(popup, "WarningQuitGamePopupCancelBtn"));
                 await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the question answered");
@@ -82,7 +70,7 @@ namespace Tests
             }
 
             // Its quit button ends the game's loop (waited for off the game's context, whose frames end with it).
-            await BackKey(game);
+            await game.BackKey();
             Tap(Button(game.Root.PopupManager.CurrentPopup, "WarningQuitGamePopupQuitBtn"));
             Assert.True(await Task.Run(() => SpinWait.SpinUntil(() => !MainLoop.IsStarted(), 20000)).ConfigureAwait(false));
         });
@@ -195,7 +183,7 @@ namespace Tests
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the credits closed by their button");
             Tap(Button(about, "settings.ABOUT_CREDIT"));
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "CreditsPopup", what: "the credits again");
-            await BackKey(game);
+            await game.BackKey();
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the credits closed by the back key");
             Tap(Button(about, "settings.ABOUT_PARENTAL_INFO"));
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "ParentalInfoPopup", what: "the parental information");
