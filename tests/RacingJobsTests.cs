@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Game.Components.Gameplay.Buildings.Generic;
 using Game.Components.Gameplay.MiniGames.racing;
@@ -47,6 +48,16 @@ namespace Tests
             var races = Races(game.Root);
             Assert.Equal(2, races.Count);
 
+            // The map's trophy button lists the trophies' milestones, a race's three and the races' 18, none
+            // reached: a locked one tapped pays nothing; the back key closes the list.
+            Tap(Items(game.Menus.Top, "RaceCareerTrophiesButton").Single());
+            var milestones = await Milestones(game, game.Root);
+            Assert.Equal(new[] { "3", "18" }, milestones.Select(m => BootedGame.Child<UserInterface.Controls.TextBase>(m, "_amountTrophyLabel").Text));
+            Tap(milestones[0]);
+            await game.BackKey();
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the milestones closed");
+            Assert.Equal(coins, inventory.GetToken(Token.SCToken));
+
             // Without a key the race is refused: its details offer no car to race with.
             Tap(races[0]);
             var details = await Details(game, game.Root);
@@ -54,13 +65,14 @@ namespace Tests
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
-            // The second race is locked until the first is won: its details show the car whose
-            // blueprints it gives, and close.
+            // The second race is locked until the first is won: its details show the card of the car whose
+            // blueprints it gives, rare, and close.
             Tap(races[1]);
             details = await Details(game, game.Root);
             var locked = details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "PreviousEventLockedContainer");
             Assert.True(Shown(locked));
-            Assert.Equal("car_tuner", locked.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().First().CarInfo.Data.Id);
+            var card = locked.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().First();
+            Assert.Equal(("car_tuner", "menu.RARITY_RARE".LocString()), (card.CarInfo.Data.Id, BootedGame.Child<UserInterface.Controls.TextBase>(card, "_headerLabel").Text));
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
@@ -100,6 +112,21 @@ namespace Tests
             Assert.False(Shown(back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single()));
             Assert.Equal((coins + 500, gems + 5), (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.HCToken)));
 
+            // Its six trophies reach the first milestone: claimed from the trophy button, it pays its reward once,
+            // a second tap pays nothing.
+            Tap(Items(back.MenuStack.Top, "RaceCareerTrophiesButton").Single());
+            milestones = await Milestones(game, back);
+            Assert.Equal("menu.CLAIM".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(milestones[0], "_rewardGoalStatus").Text);
+            (coins, var reward) = (inventory.GetToken(Token.SCToken), RacingProgression.SafeLoader.Client.GetMilestones()[0].Rewards.Single());
+            Assert.Equal(Token.SCToken, reward.Token);
+            Tap(milestones[0]);
+            await game.Until(() => inventory.GetToken(Token.SCToken) == coins + reward.Amount, 5, "the milestone's reward");
+            Tap(milestones[0]);
+            await game.Frames(0.5);
+            Assert.Equal(coins + reward.Amount, inventory.GetToken(Token.SCToken));
+            Tap(BootedGame.Child<FancyButton>(back.PopupManager.CurrentPopup, "CloseButton"));
+            await game.Until(() => back.PopupManager.CurrentPopup == null, 5, "the milestones closed");
+
             // No reward was handed to a displayer the city had left; the game closes over a race's details.
             Ixtarex.Log.Settings.Events.Error -= logged;
             Assert.DoesNotContain(failed, m => m.Contains("OnDeposit failed"));
@@ -121,6 +148,13 @@ namespace Tests
             // races tell the car is required and offer no start.
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsCarCampaignSelection", 10, "the class's campaigns");
             await game.Frames(0.3);
+
+            // Their trophy rewards: the milestones of the races' trophies, as on the career's map, closed by their button.
+            Tap((InteractiveObject)game.Menus.Top.GetType().GetField("_rewardButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Menus.Top));
+            Assert.Equal(2, (await Milestones(game, game.Root)).Count);
+            Tap(BootedGame.Child<FancyButton>(game.Root.PopupManager.CurrentPopup, "CloseButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the trophy rewards closed");
+
             var campaigns = Items(game.Menus.Top, "TrialsCampaignEntry");
             Assert.Equal(2, campaigns.Count);
             Tap(campaigns[1]);
@@ -173,6 +207,25 @@ namespace Tests
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "RacingCarCard")[0]);
             await game.Frames(1);
+
+            // The starter's blueprint card reads its rarity, common; its finder opens on it, with its one source
+            // (the research center), and closes by its button, then by the back key.
+            var blueprint = game.Root.LayerPopUps.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(Shown);
+            Assert.Equal("menu.RARITY_COMMON".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(blueprint, "_headerLabel").Text);
+            for (int close = 0; close < 2; close++)
+            {
+                Tap(Buttons(game).Single(b => b.Name == "FindBlueprintButton"));
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "BlueprintFinderPopup", 5, "the blueprint finder");
+                await game.Frames(0.5);
+                var finder = game.Root.PopupManager.CurrentPopup;
+                Assert.Equal("menu.RARITY_COMMON".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(finder.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(), "_headerLabel").Text);
+                Assert.Single(Items(finder, "BlueprintFinderView").Where(Shown));
+                if (close == 0)
+                    Tap(BootedGame.Child<FancyButton>(finder, "BlueprintFinderCloseButton"));
+                else
+                    await game.BackKey();
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the finder closed");
+            }
 
             // The starter's upgrade view: no blueprints to rank it up; its tier up takes its two parts, each
             // installed from its popup, planks first: refused without planks, then paid, and the coins.
@@ -241,6 +294,14 @@ namespace Tests
 
         private static List<InteractiveObject> Items(DisplayObjectContainer menu, string type)
             => menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == type).ToList();
+
+        /// <summary>The trophies' milestones, each a row of the popup that lists them, once it shows over the city.</summary>
+        private static async Task<List<InteractiveObject>> Milestones(BootedGame game, RootAction city)
+        {
+            await game.Until(() => city.PopupManager.CurrentPopup?.GetType().Name == "PopupCareerRewards", 5, "the trophies' milestones");
+            await game.Frames(0.3);
+            return Items(city.PopupManager.CurrentPopup, "CareerRewardsView").Where(Shown).ToList();
+        }
 
         private static List<InteractiveObject> Races(RootAction city)
             => Items(city.MenuStack.Top, "CareerRaceButtonV3");
