@@ -121,6 +121,37 @@ namespace Tests
             var ui = menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
             Assert.Same(Manager.ActiveEvent, ui.CurrentEvent);
 
+            // HOW TO PLAY: its popup over the menu, closed by its event hub button (the menu under it), by its close
+            // button and by the back key. It shows the event car's blueprint card, common; its competition button is
+            // greyed, the player in no ranking yet: a tap on it opens nothing.
+            for (int close = 0; close < 3; close++)
+            {
+                ui.HowToPlayButton.Button.InvokeClick();
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "HowToPlayPopup", 5, "how to play");
+                var how = game.Root.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Menus.EventMenu.HowToPlayPopupUI>().Single();
+                if (close == 0)
+                {
+                    Assert.Equal("menu.RARITY_COMMON".LocString(), Child<UserInterface.Controls.TextBase>(how.Blueprint, "_headerLabel").Text);
+                    Tap(how.ShowButton.Button);
+                    await game.Frames(0.3);
+                    Assert.Same(how, game.Root.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Menus.EventMenu.HowToPlayPopupUI>().Single());
+                    Tap(how.EventHubButtonButton.Button);
+                }
+                else if (close == 1)
+                    Tap(how.Window.closeButton);
+                else
+                    await game.BackKey();
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "how to play closed");
+                Assert.Same(menu, game.Menus.Top);
+            }
+
+            // UPGRADE: the event car's upgrade screen, the two parts of its tier up, closed by its DONE.
+            ui.UpgradeButton.Button.InvokeClick();
+            var upgrade = (await Top(game, "EventCarUpgradeMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventCarUpgradeMenuUI>().Single();
+            Assert.Equal(new[] { true, true, false, false }, new[] { upgrade.RecipeItem1, upgrade.RecipeItem2, upgrade.RecipeItem3, upgrade.RecipeItem4 }.Select(r => r.Visible));
+            upgrade.DoneButton.Button.InvokeClick();
+            await Top(game, "EventMenu");
+
             // Its rewards: the milestones of the event's template, none reached yet.
             ui.RewardsButton.Button.InvokeClick();
             var rewards = await Top(game, "TLEProgressiveRewardsMenu");
@@ -164,12 +195,18 @@ namespace Tests
             Assert.Equal("menu.NOT_ENOUGH_TOKEN".LocString(fuel.Name), game.Root.PromptManager.CurrentPrompt.data.title);
             game.Root.PromptManager.ClosePrompt();
             Assert.Same(tracks, game.Menus.Top);
+
+            // Its UPGRADE: the event car's upgrade screen, closed by the back key.
+            ui.UpgradeButton.Button.InvokeClick();
+            await Top(game, "EventCarUpgradeMenu");
+            await game.BackKey();
+            await Top(game, "TrackSelectionMenu");
         });
 
         [Fact]
         public void TheEventsEasyRaceRunsToItsEndAndScores() => Play(async game =>
         {
-            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddMinutes(4));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
             var inventory = game.World.GetInventoryProfile();
             var fuel = Game.Data.Tokens.Table.Single(t => t.ID == "currencies_event_faceoff_fuel");
@@ -179,7 +216,21 @@ namespace Tests
             var menu = await Top(game, "EventMenu");
             menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
             var tracks = await Top(game, "TrackSelectionMenu");
-            tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemEasy.StartRaceButton.Button.InvokeClick();
+            // Four minutes before the event's end, its race asks first: closed, the ending-soon popup starts no race
+            // and keeps the fuel; asked again, RACE ANYWAY races.
+            var start = tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemEasy.StartRaceButton.Button;
+            async Task<UserInterface.Menus.EventMenu.EventEndingSoonPopupUI> EndingSoon()
+            {
+                start.InvokeClick();
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "EventEndingSoonPopup", 10, "the ending-soon popup");
+                return game.Root.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventEndingSoonPopupUI>().Single();
+            }
+            Tap((await EndingSoon()).Window.closeButton);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the ending-soon popup closed");
+            await game.Frames(0.5);
+            Assert.Equal(1, inventory.GetToken(fuel));
+            Assert.Same(tracks, game.Menus.Top);
+            (await EndingSoon()).RaceAnywayButton.Button.InvokeClick();
             var city = await RunEventRace(game);
 
             // Back in the city: the fuel is spent, the race's score (its base score at least) counts for

@@ -58,6 +58,23 @@ namespace Tests
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the milestones closed");
             Assert.Equal(coins, inventory.GetToken(Token.SCToken));
 
+            // Chapter 1 is the last: its next-chapter zone opens the coming-soon screen, which closes by its button,
+            // then by the back key; a second tap on the zone under it opens no other.
+            var next = (InteractiveObject)game.Menus.Top.GetType().GetField("_nextChapterBtn", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Menus.Top);
+            for (int close = 0; close < 2; close++)
+            {
+                Tap(next);
+                await game.Until(() => game.Menus.Top?.GetType().Name == "CareerComingSoonMenu", 5, "the coming-soon screen");
+                Tap(next);
+                await game.Frames(0.3);
+                Assert.Single(game.Menus, m => m.GetType().Name == "CareerComingSoonMenu");
+                if (close == 0)
+                    Tap(BootedGame.Child<FancyButton>(game.Menus.Top, "CloseButton"));
+                else
+                    await game.BackKey();
+                await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
+            }
+
             // Without a key the race is refused: its details offer no car to race with.
             Tap(races[0]);
             var details = await Details(game, game.Root);
