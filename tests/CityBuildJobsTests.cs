@@ -91,7 +91,7 @@ namespace Tests
             // The player quits from the HUD's quit question: the phone's host sends the game to the background,
             // where it saves (five seconds after its last save), then ends it.
             await game.Frames(5);
-            await PlayerJobsTests.BackKey(game);
+            await game.BackKey();
             Tap(Child<FancyButton>(game.Root.PopupManager.CurrentPopup, "WarningQuitGamePopupQuitBtn"));
             Assert.True(await Task.Run(() => System.Threading.SpinWait.SpinUntil(() => !MainLoop.IsStarted(), 20000)).ConfigureAwait(false));
         }, async game =>
@@ -392,7 +392,7 @@ namespace Tests
             await game.Until(() => room.Isvisible, what: "the production room");
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount == 1, what: "the car started");
-            await PlayerJobsTests.BackKey(game);
+            await game.BackKey();
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the recipes closed");
             // In the background, the phone is to tell the player when the first ends and when both have.
             var ends = new[] { plant, sawmill }.Select(building => DateTimeOffset.UtcNow + building.GetTotalWorkTimeLeft()).ToList();
