@@ -153,9 +153,9 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 
         public void AnimateSetText(int value, int delay = 0)
         {
-            // Tweens the private field from its current value to the target over one second. The
-            // label text is not touched here.
-            Tween.FromTo(this, 1000f, new TweenProperties() { Ease = Cubic.EaseOut, Delay = delay }, new { _quantity }, new { _quantity = value });
+            // Tweens the amount, and so its label, from the current quantity to the target over one
+            // second.
+            Tween.FromTo(this, 1000f, new TweenProperties() { Ease = Cubic.EaseOut, Delay = delay }, new { Amount = _quantity }, new { Amount = value });
         }
     }
 }

@@ -4,8 +4,8 @@ using Ixtarex.Engine.UI.Flash.Display;
 namespace Ixtarex.Engine.UI.Animation.Plugin
 {
     /// <summary>
-    /// The size pseudo-properties every tween knows: "_scale" moves a display object's ScaleX and
-    /// ScaleY together to one value, "_ScaleX" and "_ScaleY" one axis each, "_width" its Width.
+    /// The size pseudo-properties every tween knows: "_scale" (and "updateScale") moves a display object's
+    /// ScaleX and ScaleY together to one value, "_ScaleX" and "_ScaleY" one axis each, "_width" its Width.
     /// </summary>
     public class DisplayObjectSizePlugin : TweenPlugin
     {
@@ -13,6 +13,7 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
         public const string ScaleX = "_ScaleX";
         public const string ScaleY = "_ScaleY";
         public const string Width = "_width";
+        public const string UpdateScale = "updateScale";
 
         private readonly string _property;
 

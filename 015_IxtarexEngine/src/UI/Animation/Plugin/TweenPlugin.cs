@@ -16,6 +16,9 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
             [DisplayObjectSizePlugin.ScaleX] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleX),
             [DisplayObjectSizePlugin.ScaleY] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleY),
             [DisplayObjectSizePlugin.Width] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Width),
+            [DisplayObjectSizePlugin.UpdateScale] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Scale),
+            [DisplayObjectValuePlugin.UpdateAlpha] = new DisplayObjectValuePlugin(o => o.Alpha, (o, v) => o.Alpha = v),
+            [DisplayObjectValuePlugin.Angle] = new DisplayObjectValuePlugin(o => o.RotationZ, (o, v) => o.RotationZ = v),
             [ScrollPanePositionPlugin.Value] = new ScrollPanePositionPlugin(),
         };
 
