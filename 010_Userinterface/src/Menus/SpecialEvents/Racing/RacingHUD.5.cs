@@ -139,6 +139,9 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 _dialogManager.OnDialogIndexShown -= OnDialogIndexShown;
             }
 
+            // A replay's wait for the next scene (OnPopupReplay) ends with this HUD: the replayed race has its own.
+            Stage.World.LoadedScene -= OnLevelLoaded;
+
             _autoShakeDelay?.Stop();
             _autoShake?.StopAnimation();
 
