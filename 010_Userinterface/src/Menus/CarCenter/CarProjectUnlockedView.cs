@@ -338,6 +338,7 @@ namespace UserInterface.Menus.CarCenter
             args.interactions = _interactions;
             args.customizationArg = _customizationArg;
 
+            _carSelectIsStartingPoint = true;
             _carDetailViewStack.Push(typeof(Menus.CareerMenu.CareerCarSelectionView), args);
 
             // As with upgrades, car selection turns orbiting off for the current paint mesh.
