@@ -613,7 +613,7 @@ namespace UserInterface.Menus.CarCenter
                 root.MenuStack.PopAllAbove(typeof(HUD.HUD));
                 data.carData = _carInfo.Data;
                 data.Interactions = _interactions;
-                DisplayObjectUtilities.GetRoot(Stage).PopupManager.ShowPopup(new PopupData(typeof(CarUnlockPopup), data));
+                root.PopupManager.ShowPopup(new PopupData(typeof(CarUnlockPopup), data));
             }
         }
 
