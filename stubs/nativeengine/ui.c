@@ -1,8 +1,11 @@
 /* Stand-in for the native engine and renderer: the entry points the menus' stage calls (the Flash
  * engine, the SWF and UI root components, their scene nodes, drawings, bitmaps, the profiler). The
  * stand-in draws nothing; a setter keeps its value where its getter reads it back, a _Construct or
- * Create hands back a fresh handle, other calls return zero. */
+ * Create hands back a fresh handle, a drawing keeps the outlines of its fills for its hit test, other
+ * calls return zero. */
 #include "stub.h"
+
+#include <stdlib.h>
 
 STUB_EXPORT void *FlashEngine_CreateCommandList(const char *a0)
 {
@@ -113,13 +116,87 @@ STUB_EXPORT void NativeGraphics_Destruct(void *a0)
     stub_free(a0);
 }
 
-STUB_EXPORT void NativeGraphics_beginFill(void *a0, void *a1)
+/* A drawing keeps the edges of its fills' outlines, in twentieths of a pixel as moveTo and lineTo give
+ * them; an outline closes back to its start at the next moveTo, fill or endFill. Lines drawn with no fill
+ * open are strokes, which take no touch. */
+typedef struct {
+    bool filling;
+    float pen[2];
+    float start[2];
+    int32_t edges;
+} Pen;
+
+typedef struct {
+    float x0, y0, x1, y1;
+} Edge;
+
+static Pen pen_of(void *self)
 {
+    Pen pen;
+    stub_get(self, "NativeGraphics.Pen", &pen, sizeof pen);
+    return pen;
+}
+
+static void add_edge(void *self, Pen *pen, float x, float y)
+{
+    Edge *edges = malloc((pen->edges + 1) * sizeof *edges);
+    stub_get(self, "NativeGraphics.Edges", edges, pen->edges * sizeof *edges);
+    edges[pen->edges++] = (Edge){ pen->pen[0], pen->pen[1], x, y };
+    stub_set(self, "NativeGraphics.Edges", edges, pen->edges * sizeof *edges);
+    free(edges);
+}
+
+static void close_outline(void *self, Pen *pen)
+{
+    if (!pen->filling)
+        return;
+    if (pen->pen[0] != pen->start[0] || pen->pen[1] != pen->start[1])
+        add_edge(self, pen, pen->start[0], pen->start[1]);
+    pen->pen[0] = pen->start[0];
+    pen->pen[1] = pen->start[1];
+}
+
+/* A fill starts its outline where the pen stands. */
+static void begin_fill(void *self)
+{
+    Pen pen = pen_of(self);
+    close_outline(self, &pen);
+    pen.filling = true;
+    pen.start[0] = pen.pen[0];
+    pen.start[1] = pen.pen[1];
+    stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
+}
+
+STUB_EXPORT void NativeGraphics_beginFill(void *self, void *color)
+{
+    begin_fill(self);
 }
 
 /* A fill with a bitmap, drawn by nothing; the bitmap is known by its own handle. */
 STUB_EXPORT void NativeGraphics_beginBitmapFill(void *self, void *bitmapInfo, void *matrix4, bool repeat)
 {
+    begin_fill(self);
+}
+
+/* Whether the point (in pixels) lies in one of the fills, by the even-odd rule Flash fills with: a ray from
+ * the point crosses their outlines an odd number of times. */
+STUB_EXPORT bool NativeGraphics_hitTest(void *self, float x, float y)
+{
+    Pen pen = pen_of(self);
+    Edge *edges = malloc((pen.edges + 1) * sizeof *edges);
+    stub_get(self, "NativeGraphics.Edges", edges, pen.edges * sizeof *edges);
+    int32_t count = pen.edges;
+    if (pen.filling)
+        edges[count++] = (Edge){ pen.pen[0], pen.pen[1], pen.start[0], pen.start[1] };
+    float px = x * 20, py = y * 20;
+    bool inside = false;
+    for (int32_t i = 0; i < count; i++) {
+        Edge e = edges[i];
+        if ((e.y0 > py) != (e.y1 > py) && px < e.x0 + (py - e.y0) * (e.x1 - e.x0) / (e.y1 - e.y0))
+            inside = !inside;
+    }
+    free(edges);
+    return inside;
 }
 
 STUB_EXPORT void *NativeBitmapData_GetBitmapInfoHandle(void *self)
@@ -127,24 +204,42 @@ STUB_EXPORT void *NativeBitmapData_GetBitmapInfoHandle(void *self)
     return self;
 }
 
-STUB_EXPORT void NativeGraphics_clear(void *a0)
+STUB_EXPORT void NativeGraphics_clear(void *self)
 {
+    Pen pen = { 0 };
+    stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
+    stub_set(self, "NativeGraphics.Edges", "", 0);
 }
 
-STUB_EXPORT void NativeGraphics_endFill(void *a0)
+STUB_EXPORT void NativeGraphics_endFill(void *self)
 {
+    Pen pen = pen_of(self);
+    close_outline(self, &pen);
+    pen.filling = false;
+    stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
 }
 
 STUB_EXPORT void NativeGraphics_lineStyle(void *a0, void *a1, float a2)
 {
 }
 
-STUB_EXPORT void NativeGraphics_lineTo(void *a0, float a1, float a2)
+STUB_EXPORT void NativeGraphics_lineTo(void *self, float x, float y)
 {
+    Pen pen = pen_of(self);
+    if (pen.filling)
+        add_edge(self, &pen, x, y);
+    pen.pen[0] = x;
+    pen.pen[1] = y;
+    stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
 }
 
-STUB_EXPORT void NativeGraphics_moveTo(void *a0, float a1, float a2)
+STUB_EXPORT void NativeGraphics_moveTo(void *self, float x, float y)
 {
+    Pen pen = pen_of(self);
+    close_outline(self, &pen);
+    pen.pen[0] = pen.start[0] = x;
+    pen.pen[1] = pen.start[1] = y;
+    stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
 }
 
 STUB_EXPORT void NativeWorldDisplay_Advance(void *a0, uint32_t a1)
