@@ -354,7 +354,7 @@ namespace UserInterface.Menus.EventMenu
 
         protected override void OnPop(object sender, EventArgs e)
         {
-            AudioGlobalActorComponent audioManager = Stage.World.GetGlobalComponent<AudioGlobalActorComponent>();
+            AudioGlobalActorComponent audioManager = Stage?.World?.GetGlobalComponent<AudioGlobalActorComponent>();
             if (audioManager != null)
             {
                 audioManager.SetState("AE_ST_GameMode", "ST_GameMode_Tycoon");
