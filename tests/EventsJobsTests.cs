@@ -294,8 +294,9 @@ namespace Tests
         }
 
         [Fact]
-        public void TheEventHubOpensTheEventMenuBeforeTheEventStarts() => Play(async game =>
+        public void TheEventHubOpensTheEventMenuBeforeTheEventStarts() => BootedGame.Play(async game =>
         {
+            // The game closes over the event menu.
             await Schedule(game, DateTime.UtcNow.AddHours(1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.Pending, 10, "the event coming");
             Interact(game, "event_hub");

@@ -93,9 +93,18 @@ namespace Tests
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
-            // With one, the first race's car is chosen and the race starts.
+            // With one, the first race's details open its car panel, whose back button brings the details
+            // back over the map; from them the car is chosen and the race starts.
             await Give(inventory, Token.KeyToken, 1);
-            var back = await Race(game, game.Root, races[0]);
+            Tap(races[0]);
+            details = await Details(game, game.Root);
+            CarPanel(details).Button.InvokeClick();
+            await game.Frames(0.5);
+            Tap(game.Root.LayerPopUps.EnumerateAllChildren<FancyButton>().First(b => b.Name == "_backButton" && Shown(b)));
+            var map = game.World.Root.GetChildByName("MenuCareer").GetComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>();
+            await game.Until(() => Shown(details) && game.Root.LayerBackground.Visible && map.IsPlayerCarOnPosition, 10, "the details again over the map");
+            Assert.DoesNotContain(game.Root.LayerPopUps.EnumerateAllChildren<UserInterface.Menus.CarCenter.CarProjectDetailsView>(), Shown);
+            var back = await Start(game, game.Root, details);
 
             // Back in the city the HUD shows the race's result on the career map: the key is spent, the
             // first race won its trophies and paid its coins and experience.
@@ -106,11 +115,12 @@ namespace Tests
             var progress = RacingProgression.SafeLoader.Client.GetRaceProgression(chapter);
             Assert.True(progress.GetRaceProgress(0).HasBronze);
 
-            // The second race (class D, as the player's car) pays its own result, not the first's again:
-            // its key spent, its trophies won, and the chapter is finished, its reward to claim.
-            await Give(inventory, Token.KeyToken, 1);
+            // The second race (class D, as the player's car) pays its own result, not the first's again;
+            // its end popup, read while its blueprints show, replays it: both keys spent, its trophies won,
+            // and the chapter is finished, its reward to claim.
+            await Give(inventory, Token.KeyToken, 2);
             await game.Frames(1);
-            back = await Race(game, back, Races(back)[1]);
+            back = await Race(game, back, Races(back)[1], read: 5, replay: true);
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
             Assert.True(progress.GetRaceProgress(1).HasBronze);
             Assert.Equal(RacingProgression.MilestoneData.MilestoneState.Available, RacingProgression.SafeLoader.Client.IsCompletitionRewardReadyToCLaim(chapter));
@@ -124,7 +134,6 @@ namespace Tests
             back.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "btn_close").InvokeClick();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
             Building(game, "racing_career").Interact();
-            var map = game.World.Root.GetChildByName("MenuCareer").GetComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "RaceCareerChapterMenu" && map.IsPlayerCarOnPosition, 20, "the map's car again");
             Assert.False(Shown(back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single()));
             Assert.Equal((coins + 500, gems + 5), (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.HCToken)));
@@ -206,6 +215,38 @@ namespace Tests
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
             Building(game, "car_center").Interact();
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
+
+            // With the tuner's five blueprints its card's RANK UP unlocks it: the unlock popup shows the car
+            // in its room; the back key is refused there (a prompt tells so), its continue button closes it
+            // onto the car center showing the tuner.
+            await Give(inventory, Tokens.Table.Single(t => t.ID == "bp_car_tuner"), 5);
+            await game.Frames(0.3);
+            Tap(Items(city.MenuStack.Top, "RacingCarCard")[1]);
+            await game.Frames(1);
+            Tap(city.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "RankUpButton" && Shown(b)));
+            await game.Until(() => city.PopupManager.CurrentPopup?.GetType().Name == "CarUnlockPopup", 5, "the unlock popup");
+            var tuner = game.World.GetPlayerProgression().CarInfos.Single(c => c.Data.Id == "car_tuner");
+            Assert.True(tuner.IsUnlocked);
+            await game.BackKey();
+            Assert.Equal("menu.WARNING_BACK_BUTTON_DISABLED_TITLE".LocString(), city.PromptManager.CurrentPrompt?.data.title);
+            city.PromptManager.ClosePrompt();
+            var unlocked = city.PopupManager.CurrentPopup;
+            await game.Until(() => unlocked.EnumerateAllChildren<FancyButton>().Any(b => b.Name == "CarUnlockPopupContinueButton" && Shown(b)), 10, "the unlock popup's continue");
+            Tap(unlocked.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "CarUnlockPopupContinueButton"));
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "CarCenterV2" && city.PopupManager.CurrentPopup == null, 5, "the car center again");
+            await game.Frames(1);
+            Assert.Equal("car_tuner", city.LayerPopUps.EnumerateAllChildren<UserInterface.Menus.CarCenter.CarProjectDetailsView>().Single(Shown).CarInfo.Data.Id);
+
+            // The tuner's trials campaign opens on its races.
+            city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
+            Building(game, "racing_trials").Interact();
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
+            await game.Frames(0.3);
+            Tap(Items(city.MenuStack.Top, "CarClassView").Single());
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrialsCarCampaignSelection", 10, "the class's campaigns");
+            await game.Frames(0.3);
+            Tap(Items(city.MenuStack.Top, "TrialsCampaignEntry")[1]);
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrialsRaceSelection", 10, "the tuner's races");
         });
 
         [Fact]
@@ -330,24 +371,35 @@ namespace Tests
             return city.MenuStack.Top;
         }
 
-        /// <summary>The career race from its button on the map: its details, the car chosen, started and run.</summary>
-        private static async Task<RootAction> Race(BootedGame game, RootAction city, InteractiveObject race)
+        /// <summary>
+        /// The career race from its button on the map: its details, the car chosen, started and run (its end
+        /// popup read and replayed as RunRace does).
+        /// </summary>
+        private static async Task<RootAction> Race(BootedGame game, RootAction city, InteractiveObject race, double read = 0, bool replay = false)
         {
             Tap(race);
-            var details = await Details(game, city);
-            var select = (UserInterface.Popups.IAPBundlePopup.Component.IAPButton)details.EnumerateAllChildren<ContainerControl>().First(c => c.Name == "SelectCarButton" && Shown(c));
-            select.Button.InvokeClick();
+            return await Start(game, city, await Details(game, city), read, replay);
+        }
+
+        /// <summary>The car panel opened from the race's details: its car started, the race run.</summary>
+        private static async Task<RootAction> Start(BootedGame game, RootAction city, Menu details, double read = 0, bool replay = false)
+        {
+            CarPanel(details).Button.InvokeClick();
             await game.Frames(0.5);
             city.LayerPopUps.EnumerateAllChildren<FancyButton>().First(b => b.Name == "_startRaceBtn" && Shown(b)).InvokeClick();
-            return await RunRace(game);
+            return await RunRace(game, read, replay);
         }
+
+        private static UserInterface.Popups.IAPBundlePopup.Component.IAPButton CarPanel(Menu details)
+            => (UserInterface.Popups.IAPBundlePopup.Component.IAPButton)details.EnumerateAllChildren<ContainerControl>().First(c => c.Name == "SelectCarButton" && Shown(c));
 
         /// <summary>
         /// Runs the race the game is loading as its player would: through its tutorial slide, with the
-        /// auto driver at triple speed, to its end popup's continue button; returns the base level's root
-        /// once the HUD has shown the race's result over it.
+        /// auto driver at triple speed, to its end popup's continue button, once its player has read it for
+        /// the given seconds, or through its replay button to the race run again; returns the base level's
+        /// root once the HUD has shown the race's result over it.
         /// </summary>
-        private static async Task<RootAction> RunRace(BootedGame game)
+        private static async Task<RootAction> RunRace(BootedGame game, double read = 0, bool replay = false)
         {
             bool raced = false, started = false;
             for (var deadline = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < deadline; await game.Frames(0.02))
@@ -360,8 +412,19 @@ namespace Tests
                 var popup = root?.PopupManager?.CurrentPopup;
                 if (popup?.GetType().Name == "RaceSlidesPopup")
                     popup.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.CONTINUE".LocString()).InvokeClick();
-                if (popup?.GetType().Name == "EndRacePopup")
-                    popup.EnumerateAllChildren<FancyButton>().FirstOrDefault(b => b.Label?.Text == "menu.CONTINUE".LocString().ToLocalUpper() && Shown(b))?.InvokeClick();
+                var next = popup?.GetType().Name == "EndRacePopup" ? popup.EnumerateAllChildren<FancyButton>().FirstOrDefault(b => b.Label?.Text == "menu.CONTINUE".LocString().ToLocalUpper() && Shown(b)) : null;
+                if (next != null && read > 0)
+                {
+                    await game.Frames(read);
+                    read = 0;
+                }
+                if (next != null && replay)
+                {
+                    ((FancyButton)popup.GetType().GetField("_replayButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup)).InvokeClick();
+                    (replay, started, deadline) = (false, false, DateTime.UtcNow.AddSeconds(60));
+                }
+                else
+                    next?.InvokeClick();
                 if (race?.CurrentPhase == RaceManager.RacingPhase.RacingTapToStart && !started)
                 {
                     // The auto driver's toggle first, then triple speed.
