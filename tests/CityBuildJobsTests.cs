@@ -289,8 +289,9 @@ namespace Tests
             // The grounds, the roads and the tracks.
             var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
             Assert.Equal(3, layers.Count);
-            // The grounds: grass is picked first, sand when its button is tapped; a finger on the ground paints
-            // the tile under it, and the painting is confirmed. Then grass, on another tile.
+            // The grounds: grass is picked first, sand when its button is tapped; a finger pressed on the ground
+            // and moved over it paints each tile it passes, and the painting is confirmed. Then grass over
+            // them, cancelled: the sand is back.
             var canvas = game.World.GetGround().CurrentProfile.Canvasses.Single();
             int Painted(string id) => canvas.CachedTiles.Count(t => t.Layer0.ID == id);
             Tap(layers[0]);
@@ -300,18 +301,15 @@ namespace Tests
             Assert.Equal("ground_grass", layout.SelectedPaint.ID);
             Tap(buttons[1]);
             Assert.Equal("ground_sand", layout.SelectedPaint.ID);
-            foreach (var (ground, finger) in new[] { ("ground_sand", new Vector2(700, 300)), ("ground_grass", new Vector2(1200, 300)) })
-            {
-                if (ground == "ground_grass")
-                    Tap(layers[0]);
-                game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
-                await game.Until(() => Painted(ground) == 1, 5, ground + " painted");
-                game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
-                await game.Until(() => !layout.Touch.IsPressed, 5, "the finger lifted");
-                Tap(Field<InteractiveObject>(tiles, "_okButton"));
-                Assert.Null(layout.SelectedPaint);
-            }
-            Assert.Equal((1, 1), (Painted("ground_sand"), Painted("ground_grass")));
+            await Stroke(game, () => Painted("ground_sand"));
+            Tap(Field<InteractiveObject>(tiles, "_okButton"));
+            Assert.Null(layout.SelectedPaint);
+            int sand = Painted("ground_sand");
+            Tap(layers[0]);
+            await Stroke(game, () => Painted("ground_grass"));
+            Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
+            Assert.Null(layout.SelectedPaint);
+            Assert.Equal((sand, 0), (Painted("ground_sand"), Painted("ground_grass")));
             // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
             Tap(layers[1]);
             Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
@@ -321,6 +319,25 @@ namespace Tests
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Equal(-1, layout.RemoveLayerId);
         });
+
+        /// <summary>
+        /// A finger pressed on the city, moved across it by steps over frames and lifted, as the stage hands
+        /// touches to the game: each step onto another tile paints one more.
+        /// </summary>
+        private static async Task Stroke(BootedGame game, Func<int> painted)
+        {
+            var (from, to) = (new Vector2(500, 300), new Vector2(1300, 300));
+            game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: from));
+            await game.Until(() => painted() > 0, 5, "the tile under the finger painted");
+            for (int step = 1; step <= 8; step++)
+            {
+                int before = painted();
+                game.Root.Stage.DispatchTouchMove(new TouchEventArgs(TouchEventArgs.TouchType.MOVE, primaryTouch: true, stagePos: from + (to - from) * (step / 8f)));
+                await game.Until(() => painted() > before, 5, "the next tile painted");
+            }
+            game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: to));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the finger lifted");
+        }
 
         [Fact]
         public void TheAssemblyPlantBuildsACarInItsProductionRoom() => BootedGame.Play(async game =>
@@ -450,7 +467,8 @@ namespace Tests
             Tap(Field<InteractiveObject>(tracks, "_backButton"));
             Tap(Field<InteractiveObject>(Field<object>(menu, "_layers"), "_backButton"));
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the menu closed");
-            // Back on the HUD, the build shop's woodcutter is still placed through its edit bar.
+            // Back on the HUD, a moment later, the build shop's woodcutter is still placed through its edit bar.
+            await game.Frames(0.3);
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
             var shop = await game.Top<ShopMenu>();
             Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));

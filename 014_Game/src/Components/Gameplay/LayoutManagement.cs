@@ -737,7 +737,7 @@ namespace Game.Components.Gameplay
             World.GetLayout()?.CancelPainting();
             RemoveLayerId = -1;
             SelectedPaint = null;
-            forceNothing = editorState == EditorState.PAINTING_MODE;
+            forceNothing = true;
             CleanupEditMode();
             OnExitEditMode?.Invoke(MoveResult.SUCCESS, null);
         }
@@ -849,12 +849,11 @@ namespace Game.Components.Gameplay
                         // Skipping OnEnter when the state is already current keeps modes such as
                         // EditModeActive from re-running their setup every frame while their
                         // conditions keep holding.
-                        if (editorState == mode.Key)
+                        if (editorState != mode.Key)
                         {
-                            continue;
+                            mode.Value.OnEnter();
+                            mode.Value.Entered = true;
                         }
-                        mode.Value.OnEnter();
-                        mode.Value.Entered = true;
                     }
                     else if (mode.Value.Entered)
                     {
