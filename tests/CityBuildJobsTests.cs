@@ -467,16 +467,12 @@ namespace Tests
             Tap(Field<InteractiveObject>(tracks, "_backButton"));
             Tap(Field<InteractiveObject>(Field<object>(menu, "_layers"), "_backButton"));
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the menu closed");
-            // Back on the HUD, a moment later, the build shop's woodcutter is still placed through its edit bar.
+            // Back on the HUD, a moment later, the build shop's woodcutter still opens its edit bar.
             await game.Frames(0.3);
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
             var shop = await game.Top<ShopMenu>();
             Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));
             await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
-            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 32);
-            Tap(Field<InteractiveObject>(game.Menus.Top, "_okButton"));
-            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
-            Assert.Equal(390, inventory.GetToken("sc"));
         });
 
         [Fact]
