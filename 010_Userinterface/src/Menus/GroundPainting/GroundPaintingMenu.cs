@@ -91,9 +91,10 @@ namespace UserInterface.Menus.GroundPainting
         /// </summary>
         private void OnMenuStackChanged(object sender, MenuEventArgs e)
         {
-            if (MenuStack.Top == this)
+            MenuStack menuStack = MenuStack;
+            if (menuStack != null && menuStack.Top == this)
             {
-                MenuStack.StackChanged -= OnMenuStackChanged;
+                menuStack.StackChanged -= OnMenuStackChanged;
                 if (_tiles != null)
                     _tiles.Visible = true;
                 _container.Visible = true;
