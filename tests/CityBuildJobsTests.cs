@@ -29,6 +29,8 @@ using System.Runtime.InteropServices;
 using Game.Components.Graphics.MenuRoom;
 using Game.Components.Gameplay.Animations;
 using UserInterface.Menus;
+using UserInterface.Menus.PlayerProfile;
+using UserInterface.Popups.LevelUp;
 using static Tests.GameSetUp;
 using static Tests.BootedGame;
 
@@ -262,19 +264,25 @@ namespace Tests
         {
             var profile = game.World.GetPlayerProfile();
             Assert.Equal(1, profile.Level);
-            // Short of level 2's threshold the player stays at level 1, with no popup; past it, short of
-            // level 3's, the player reaches level 2.
+            // Short of level 2's threshold the player stays at level 1, with no popup.
             await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 50);
             await game.Frames(0.5);
             Assert.Equal(1, profile.Level);
             Assert.Null(game.Root.PopupManager.CurrentPopup);
-            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 100);
-            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
-            Assert.Equal(2, profile.Level);
-            var popup = game.Root.PopupManager.CurrentPopup;
-            await game.Frames(1);
-            Tap(Field<InteractiveObject>(Field<object>(popup, "_levelUpUnlockBox"), "ContinueButton"));
-            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            // Past level 2's threshold, then level 3's, the player reaches each level; its popup shows the
+            // level's unlocks once its animation is over, and closes by its Continue, then by its X.
+            bool Shown(DisplayObject view) { for (; view != null; view = view.Parent) if (!view.Visible) return false; return true; }
+            foreach (var (xp, level, unlocks, close) in new[] { (100, 2, new[] { "menu_login_bonus", "plank", "unlock_dailyquest_feature_01", "hc", "sc" }, "ContinueButton"), (200, 3, new[] { "hc" }, "CloseButton") })
+            {
+                await Give(game.World.GetInventoryProfile(), "xp".ToToken(), xp);
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
+                Assert.Equal(level, profile.Level);
+                var box = Field<LevelUpUnlockBox>(game.Root.PopupManager.CurrentPopup, "_levelUpUnlockBox");
+                await game.Until(() => Shown(box) && box.MouseChildren, 10, "the unlocks");
+                Assert.Equal(unlocks, box.EnumerateAllChildren<LevelunlockItem>().Where(Shown).Select(i => Field<PlayerProfileComponent.ILevelUpInfo>(i, "_data").ID));
+                Tap(Field<InteractiveObject>(box, close));
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            }
             await Landed(game);
         });
 
