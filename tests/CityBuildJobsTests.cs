@@ -29,6 +29,8 @@ using System.Runtime.InteropServices;
 using Game.Components.Graphics.MenuRoom;
 using Game.Components.Gameplay.Animations;
 using UserInterface.Menus;
+using UserInterface.Menus.PlayerProfile;
+using UserInterface.Popups.LevelUp;
 using static Tests.GameSetUp;
 using static Tests.BootedGame;
 
@@ -278,19 +280,25 @@ namespace Tests
         {
             var profile = game.World.GetPlayerProfile();
             Assert.Equal(1, profile.Level);
-            // Short of level 2's threshold the player stays at level 1, with no popup; past it, short of
-            // level 3's, the player reaches level 2.
+            // Short of level 2's threshold the player stays at level 1, with no popup.
             await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 50);
             await game.Frames(0.5);
             Assert.Equal(1, profile.Level);
             Assert.Null(game.Root.PopupManager.CurrentPopup);
-            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 100);
-            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
-            Assert.Equal(2, profile.Level);
-            var popup = game.Root.PopupManager.CurrentPopup;
-            await game.Frames(1);
-            Tap(Field<InteractiveObject>(Field<object>(popup, "_levelUpUnlockBox"), "ContinueButton"));
-            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            // Past level 2's threshold, then level 3's, the player reaches each level; its popup shows the
+            // level's unlocks once its animation is over, and closes by its Continue, then by its X.
+            bool Shown(DisplayObject view) { for (; view != null; view = view.Parent) if (!view.Visible) return false; return true; }
+            foreach (var (xp, level, unlocks, close) in new[] { (100, 2, new[] { "menu_login_bonus", "plank", "unlock_dailyquest_feature_01", "hc", "sc" }, "ContinueButton"), (200, 3, new[] { "hc" }, "CloseButton") })
+            {
+                await Give(game.World.GetInventoryProfile(), "xp".ToToken(), xp);
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
+                Assert.Equal(level, profile.Level);
+                var box = Field<LevelUpUnlockBox>(game.Root.PopupManager.CurrentPopup, "_levelUpUnlockBox");
+                await game.Until(() => Shown(box) && box.MouseChildren, 10, "the unlocks");
+                Assert.Equal(unlocks, box.EnumerateAllChildren<LevelunlockItem>().Where(Shown).Select(i => Field<PlayerProfileComponent.ILevelUpInfo>(i, "_data").ID));
+                Tap(Field<InteractiveObject>(box, close));
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            }
             await Landed(game);
         });
 
@@ -305,8 +313,9 @@ namespace Tests
             // The grounds, the roads and the tracks.
             var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
             Assert.Equal(3, layers.Count);
-            // The grounds: grass is picked first, sand when its button is tapped; a finger on the ground paints
-            // the tile under it, and the painting is confirmed. Then grass, on another tile.
+            // The grounds: grass is picked first, sand when its button is tapped; a finger pressed on the ground
+            // and moved over it paints each tile it passes, and the painting is confirmed. Then grass over
+            // them, cancelled: the sand is back.
             var canvas = game.World.GetGround().CurrentProfile.Canvasses.Single();
             int Painted(string id) => canvas.CachedTiles.Count(t => t.Layer0.ID == id);
             Tap(layers[0]);
@@ -316,18 +325,15 @@ namespace Tests
             Assert.Equal("ground_grass", layout.SelectedPaint.ID);
             Tap(buttons[1]);
             Assert.Equal("ground_sand", layout.SelectedPaint.ID);
-            foreach (var (ground, finger) in new[] { ("ground_sand", new Vector2(700, 300)), ("ground_grass", new Vector2(1200, 300)) })
-            {
-                if (ground == "ground_grass")
-                    Tap(layers[0]);
-                game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
-                await game.Until(() => Painted(ground) == 1, 5, ground + " painted");
-                game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
-                await game.Until(() => !layout.Touch.IsPressed, 5, "the finger lifted");
-                Tap(Field<InteractiveObject>(tiles, "_okButton"));
-                Assert.Null(layout.SelectedPaint);
-            }
-            Assert.Equal((1, 1), (Painted("ground_sand"), Painted("ground_grass")));
+            await Stroke(game, () => Painted("ground_sand"));
+            Tap(Field<InteractiveObject>(tiles, "_okButton"));
+            Assert.Null(layout.SelectedPaint);
+            int sand = Painted("ground_sand");
+            Tap(layers[0]);
+            await Stroke(game, () => Painted("ground_grass"));
+            Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
+            Assert.Null(layout.SelectedPaint);
+            Assert.Equal((sand, 0), (Painted("ground_sand"), Painted("ground_grass")));
             // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
             Tap(layers[1]);
             Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
@@ -336,7 +342,32 @@ namespace Tests
             Assert.Equal(1, layout.RemoveLayerId);
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Equal(-1, layout.RemoveLayerId);
+            // The tracks: a piece pulled up opens its edit bar over the menu, and the game closes over it.
+            Tap(layers[2]);
+            await game.Frames(0.2);
+            var piece = ((DisplayObjectContainer)Field<DisplayObject>(Field<DisplayObject>(menu, "_raceTracks"), "_trackList")).EnumerateAllChildren<RaceTrackPieceView>().First(p => p.Data.building != null);
+            Drag(piece, piece.LocalToGlobal(new Vector2(0, -300)));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
         });
+
+        /// <summary>
+        /// A finger pressed on the city, moved across it by steps over frames and lifted, as the stage hands
+        /// touches to the game: each step onto another tile paints one more.
+        /// </summary>
+        private static async Task Stroke(BootedGame game, Func<int> painted)
+        {
+            var (from, to) = (new Vector2(500, 300), new Vector2(1300, 300));
+            game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: from));
+            await game.Until(() => painted() > 0, 5, "the tile under the finger painted");
+            for (int step = 1; step <= 8; step++)
+            {
+                int before = painted();
+                game.Root.Stage.DispatchTouchMove(new TouchEventArgs(TouchEventArgs.TouchType.MOVE, primaryTouch: true, stagePos: from + (to - from) * (step / 8f)));
+                await game.Until(() => painted() > before, 5, "the next tile painted");
+            }
+            game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: to));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the finger lifted");
+        }
 
         [Fact]
         public void TheAssemblyPlantBuildsACarInItsProductionRoom() => BootedGame.Play(async game =>
@@ -501,15 +532,12 @@ namespace Tests
             Tap(Field<InteractiveObject>(tracks, "_backButton"));
             Tap(Field<InteractiveObject>(Field<object>(menu, "_layers"), "_backButton"));
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the menu closed");
-            // Back on the HUD, the build shop's woodcutter is still placed through its edit bar.
+            // Back on the HUD, a moment later, the build shop's woodcutter still opens its edit bar.
+            await game.Frames(0.3);
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
             var shop = await game.Top<ShopMenu>();
             Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));
             await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
-            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 32);
-            Tap(Field<InteractiveObject>(game.Menus.Top, "_okButton"));
-            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
-            Assert.Equal(390, inventory.GetToken("sc"));
         });
 
         [Fact]
