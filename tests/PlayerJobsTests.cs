@@ -11,6 +11,7 @@ using Game.Utils.Extensions;
 using EngineOnline.Engine;
 using Ixtarex.Engine;
 using UserInterface.Menus.Store;
+using UserInterface.Popups.IAPBundlePopup;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Controls;
@@ -100,22 +101,43 @@ namespace Tests
             await game.Until(() => (bundles = game.Root.EnumerateAllChildren<StorageBundleView>().ToList()).Count == 3, what: "three bundles");
             Assert.Equal(new[] { "USD 4.99", "10", "25" }, bundles.Select(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text));
 
-            // 300 coins for 10 of the new player's 20 gems, once the spend is confirmed.
-            Tap(PurchaseButton(bundles[1]));
-            var confirm = game.Root.PopupManager.CurrentOverlayPopup;
-            Assert.Equal("InsufficientResourcesPopup", confirm?.GetType().Name);
-            Tap(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
-            await game.Until(() => inventory.GetToken(Token.HCToken) == 10 && game.Root.PopupManager.CurrentOverlayPopup == null, what: "the gems paid");
+            // 300 coins for 10 gems, once the spend is confirmed; the thank-you popup for them.
+            async Task<IAPPurchaseRecapPopup> Buy(int gemsLeft)
+            {
+                Tap(PurchaseButton(bundles[1]));
+                var confirm = game.Root.PopupManager.CurrentOverlayPopup;
+                Assert.Equal("InsufficientResourcesPopup", confirm?.GetType().Name);
+                Tap(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
+                await game.Until(() => inventory.GetToken(Token.HCToken) == gemsLeft && game.Root.PopupManager.CurrentOverlayPopup == null, what: "the gems paid");
+                IAPPurchaseRecapPopup thanks = null;
+                await game.Until(() => (thanks = game.Root.PopupManager.CurrentPopup as IAPPurchaseRecapPopup) != null, what: "the thank-you popup");
+                return thanks;
+            }
+
+            // With 10 of the new player's 20 gems; the thank-you popup closes by its CONTINUE.
+            var box = (await Buy(10)).EnumerateAllChildren<SingleTokenRecapBox>().Single();
+            await game.Until(() => box.ContinueButton.Alpha == 1, what: "its CONTINUE shown");
+            Tap(box.ContinueButton);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by CONTINUE");
             Assert.Equal(800, inventory.GetToken(Token.SCToken));
 
             // 25 gems with 10 left: closing the popup refuses the bundle, nothing is taken or given.
             Tap(PurchaseButton(bundles[2]));
             var missing = game.Root.PopupManager.CurrentOverlayPopup;
-            Assert.NotSame(confirm, missing);
+            Assert.NotNull(missing);
             Tap(missing.EnumerateAllChildren<IAPButton>().Single(button => button.Name == "closeButton").Button);
             await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
             await game.Frames(0.5);
             Assert.Equal((10, 800, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken(wood)));
+
+            // With the other 10; the back key closes the store under the thank-you popup first (the store takes it
+            // before any popup), then the popup.
+            await Buy(0);
+            await BackKey(game);
+            await TopIs(game, "HUD");
+            await BackKey(game);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by the back key");
+            Assert.Equal(1100, inventory.GetToken(Token.SCToken));
         });
 
         [Fact]

@@ -193,7 +193,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             // Completing at 2157 ms hides the icon and quantity at the same moment AnimationDone
             // is raised.
             _tokenIcoAnim = Tween.To(_tokenIco, time - 50, new TweenProperties(new {Color = new {Tint = Color32.White, TintAmount = 0.85f}}, 0f, Back.EaseOut){OnComplete = HideUi});
-            _tokenShakeAnim = Tween.To(_currencyShake, time, new TweenProperties(new {ShakeX = 10, ShakeY = 10}, 0f, Quartic.EaseOut));
+            _tokenShakeAnim = Tween.To(_currencyShake, time, new TweenProperties(new {XVariation = 10, YVariation = 10}, 0f, Quartic.EaseOut));
             _delay = Tween.DelayedCall(time - 200, Explosion);
         }
 
