@@ -193,6 +193,14 @@ namespace Tests
             Tap(sliders[1]);
             Assert.Equal((false, false), (saved.IsSFXEnabled, saved.IsMusicEnabled));
 
+            // Two check boxes turned over from their labels: the daily quests shown at the start, the notifications.
+            var boxes = settings.EnumerateAllChildren<UserInterface.Components.Generic.CheckBox>().Take(2).ToList();
+            var (quests, notifications) = (saved.DailyQuestShow, saved.EnableNotification);
+            foreach (var label in new[] { "settings.DAILY_QUEST_SHOW_ON_BOOT", "settings.GENERAL_ENABLE_NOTIFICATION" })
+                Tap(settings.EnumerateAllChildren<TextBase>().Single(text => text.StringID == label));
+            Assert.Equal((!quests, !notifications), (saved.DailyQuestShow, saved.EnableNotification));
+            Assert.Equal((!quests, !notifications), (boxes[0].Checked, boxes[1].Checked));
+
             // The settings button again while they are open opens nothing more.
             int menus = game.Menus.Count;
             Tap(TopBar(game).SettingsButton);

@@ -1,7 +1,7 @@
 /* Stand-in for the native engine's text fields (libnativeengine): the native side of
  * 015_IxtarexEngine/src/NativeTextfield.2.cs. A text field is a fresh zeroed handle that keeps the
  * text and focus it is given; the stand-in lays out no glyph, so its metrics hand back the text with
- * zero size. */
+ * zero size, and a link its text holds lies under each of its points. */
 #include "stub.h"
 
 static void *content_changed;
@@ -82,3 +82,27 @@ STUB_EXPORT bool NativeTextfield_PreloadGlyphs(void *self) { return true; }
 STUB_EXPORT void NativeTextfield_SetGlyphTransforms(void *self, void *list) { }
 /* The render data (passed by value) is not read. */
 STUB_EXPORT void NativeTextfield_Render(void *self, void *renderHandler) { }
+
+/* The link under a point of the field: no glyph is laid out, so a field whose kept text holds a link (an
+ * anchor's href="...", ASCII as addresses are) has it at any point; a plain label has none (NULL). The
+ * field keeps the link it hands back. */
+STUB_EXPORT const char *NativeTextfield_GetHyperlink(void *self, float x, float y)
+{
+    static const char href[] = "href=\"";
+    const uint16_t *text = (const uint16_t *)stub_get_str(self, "NativeTextfield.Text");
+    for (size_t i = 0; text && text[i]; i++) {
+        size_t k = 0;
+        while (href[k] && text[i + k] == (uint16_t)href[k])
+            k++;
+        if (href[k])
+            continue;
+        char link[512];
+        size_t n = 0;
+        for (i += k; text[i] && text[i] != '"' && text[i] < 0x80 && n < sizeof link - 1; i++)
+            link[n++] = (char)text[i];
+        link[n] = 0;
+        stub_set_str(self, "NativeTextfield.Hyperlink", link);
+        return stub_get_str(self, "NativeTextfield.Hyperlink");
+    }
+    return NULL;
+}
