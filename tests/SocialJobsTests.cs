@@ -244,11 +244,22 @@ namespace Tests
             await game.Until(() => Card("Alpha") == null && Card("Bravo") != null, 5, "the friend's card gone, the other's kept");
         });
 
+        // What the phone's clipboard holds (the engine stand-in's host side).
+        [System.Runtime.InteropServices.DllImport("nativeengine")]
+        private static extern IntPtr NativeEngineStandIn_Clipboard();
+
         [Fact]
-        public void AnEmptyFriendCodeIsNotLookedUp() => BootedGame.Play(async game =>
+        public void TheFindTabCopiesThePlayersCodeAndLooksUpNoEmptyOne() => BootedGame.Play(async game =>
         {
             var menu = await Friends(game, 2);
             var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
+            // The player's own code, from its button, goes to the phone's clipboard, and the game says so.
+            Tap(Child<InteractiveObject>(find, "AliasButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "GenericPopup", 5, "the code copied");
+            Assert.Equal("#" + Social(game).CachedAlias, System.Runtime.InteropServices.Marshal.PtrToStringUTF8(NativeEngineStandIn_Clipboard()));
+            Tap(game.Root.PopupManager.CurrentPopup.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.OK".LocString()));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the popup closed");
+            // An empty code is not looked up.
             var field = Get(find, "_findFriendField");
             field.GetType().GetProperty("text").SetValue(field, "");
             Tap(Child<InteractiveObject>(find, "SearchFriendButton"));

@@ -38,3 +38,15 @@ STUB_EXPORT int64_t PlatformInfo_GetTimeMS(void)
     clock_gettime(CLOCK_MONOTONIC, &now);
     return (int64_t)now.tv_sec * 1000 + now.tv_nsec / 1000000;
 }
+
+/* The phone's clipboard: it keeps the last text copied, which the host reads back
+ * (NativeEngineStandIn_Clipboard; NULL while nothing is copied). */
+STUB_EXPORT void PlatformInfo_CopyTextToClipBoard(const char *text)
+{
+    stub_set_str(NULL, "PlatformInfo.Clipboard", text);
+}
+
+STUB_EXPORT const char *NativeEngineStandIn_Clipboard(void)
+{
+    return stub_get_str(NULL, "PlatformInfo.Clipboard");
+}
