@@ -235,9 +235,9 @@ namespace Tests
             Assert.Contains("sawdust", Listed());
             Assert.DoesNotContain("plank", Listed());
             Assert.Empty(Listed().Intersect(new[] { "level", "xp", "ceo_level", "ceo_xp", "ceo_score", "sc", "hc", "bpc", "key", "currencies_event_faceoff_fuel", "event_racing_score", "competition_score" }));
-            // The materials, the parts and the tools.
+            // The materials, the parts and the tools (a storage tool).
             var tabs = Field<List<ShopTabButton>>(menu, "_tabButtonList");
-            foreach (var (tab, goods) in new[] { (1, new[] { "wood" }), (2, new[] { "sawdust" }), (3, new string[0]) })
+            foreach (var (tab, goods) in new[] { (1, new[] { "wood" }), (2, new[] { "sawdust" }), (3, new[] { "tool_storage_1c" }) })
             {
                 Tap(tabs[tab]);
                 Assert.True(tabs[tab].Selected);
