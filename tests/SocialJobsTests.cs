@@ -268,6 +268,35 @@ namespace Tests
         });
 
         [Fact]
+        public void ASocialSignInIsRefusedWithItsPrompt() => BootedGame.Play(async game =>
+        {
+            var results = new System.Collections.Generic.List<SnsResult>();
+            Social(game).LoginEvent += (_, e) => results.Add(e.Result);
+            // The phone's sign-in refuses; the game tells so, and the prompt's button closes it.
+            async Task Refused(int times)
+            {
+                await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 10, "the refusal");
+                Assert.Equal("menu.ERROR_CONNECTION_FAILED_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
+                Assert.Equal(Enumerable.Repeat(new[] { SnsResult.Connecting, SnsResult.Failed }, times).SelectMany(r => r), results);
+                Tap(game.Root.PromptManager.CurrentPrompt.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.OK".LocString()));
+                await game.Until(() => game.Root.PromptManager.CurrentPrompt == null, 5, "the prompt closed");
+            }
+
+            // The friends list's tile that connects to Facebook.
+            var menu = await Friends(game, 0);
+            Tap(Shown(menu, "FriendView").First(v => (bool)Get(v, "isHint")));
+            await Refused(1);
+            Tap(menu.EnumerateAllChildren<TopBarWindow>().First().closeButton);
+            await Top(game, "HUD");
+
+            // The settings' Facebook button, the first of their social ones.
+            Tap(game.Root.LayerFreemiumBar.Children.OfType<UserInterface.Menus.HUD.Controls.TopBar>().Single().SettingsButton);
+            var settings = await Top(game, "Settings");
+            Tap(Child<DisplayObjectContainer>(settings, "SocialLayout").Children.OfType<FancyButton>().First());
+            await Refused(2);
+        });
+
+        [Fact]
         public void TheClansMenuSearchesJoinsLeavesAndCreatesClans() => BootedGame.Together(new[] { 0, 1, 2 }, async a =>
         {
             // A clan with no name is not created.
