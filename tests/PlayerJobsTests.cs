@@ -11,6 +11,7 @@ using Game.Utils.Extensions;
 using EngineOnline.Engine;
 using Ixtarex.Engine;
 using UserInterface.Menus.Store;
+using UserInterface.Popups.IAPBundlePopup;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using Ixtarex.Engine.UI.Flash.Display;
 using UserInterface.Controls;
@@ -88,22 +89,43 @@ namespace Tests
             await game.Until(() => (bundles = game.Root.EnumerateAllChildren<StorageBundleView>().ToList()).Count == 3, what: "three bundles");
             Assert.Equal(new[] { "USD 4.99", "10", "25" }, bundles.Select(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text));
 
-            // 300 coins for 10 of the new player's 20 gems, once the spend is confirmed.
-            Tap(PurchaseButton(bundles[1]));
-            var confirm = game.Root.PopupManager.CurrentOverlayPopup;
-            Assert.Equal("InsufficientResourcesPopup", confirm?.GetType().Name);
-            Tap(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
-            await game.Until(() => inventory.GetToken(Token.HCToken) == 10 && game.Root.PopupManager.CurrentOverlayPopup == null, what: "the gems paid");
+            // 300 coins for 10 gems, once the spend is confirmed; the thank-you popup for them.
+            async Task<IAPPurchaseRecapPopup> Buy(int gemsLeft)
+            {
+                Tap(PurchaseButton(bundles[1]));
+                var confirm = game.Root.PopupManager.CurrentOverlayPopup;
+                Assert.Equal("InsufficientResourcesPopup", confirm?.GetType().Name);
+                Tap(confirm.EnumerateAllChildren<FancyButton>().Single(button => button.Name == "PayButton"));
+                await game.Until(() => inventory.GetToken(Token.HCToken) == gemsLeft && game.Root.PopupManager.CurrentOverlayPopup == null, what: "the gems paid");
+                IAPPurchaseRecapPopup thanks = null;
+                await game.Until(() => (thanks = game.Root.PopupManager.CurrentPopup as IAPPurchaseRecapPopup) != null, what: "the thank-you popup");
+                return thanks;
+            }
+
+            // With 10 of the new player's 20 gems; the thank-you popup closes by its CONTINUE.
+            var box = (await Buy(10)).EnumerateAllChildren<SingleTokenRecapBox>().Single();
+            await game.Until(() => box.ContinueButton.Alpha == 1, what: "its CONTINUE shown");
+            Tap(box.ContinueButton);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by CONTINUE");
             Assert.Equal(800, inventory.GetToken(Token.SCToken));
 
             // 25 gems with 10 left: closing the popup refuses the bundle, nothing is taken or given.
             Tap(PurchaseButton(bundles[2]));
             var missing = game.Root.PopupManager.CurrentOverlayPopup;
-            Assert.NotSame(confirm, missing);
+            Assert.NotNull(missing);
             Tap(missing.EnumerateAllChildren<IAPButton>().Single(button => button.Name == "closeButton").Button);
             await game.Until(() => game.Root.PopupManager.CurrentOverlayPopup == null, what: "the popup closed");
             await game.Frames(0.5);
             Assert.Equal((10, 800, 0), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), inventory.GetToken(wood)));
+
+            // With the other 10; the back key closes the store under the thank-you popup first (the store takes it
+            // before any popup), then the popup.
+            await Buy(0);
+            await BackKey(game);
+            await TopIs(game, "HUD");
+            await BackKey(game);
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by the back key");
+            Assert.Equal(1100, inventory.GetToken(Token.SCToken));
         });
 
         [Fact]
@@ -158,6 +180,14 @@ namespace Tests
             Tap(sliders[0]);
             Tap(sliders[1]);
             Assert.Equal((false, false), (saved.IsSFXEnabled, saved.IsMusicEnabled));
+
+            // Two check boxes turned over from their labels: the daily quests shown at the start, the notifications.
+            var boxes = settings.EnumerateAllChildren<UserInterface.Components.Generic.CheckBox>().Take(2).ToList();
+            var (quests, notifications) = (saved.DailyQuestShow, saved.EnableNotification);
+            foreach (var label in new[] { "settings.DAILY_QUEST_SHOW_ON_BOOT", "settings.GENERAL_ENABLE_NOTIFICATION" })
+                Tap(settings.EnumerateAllChildren<TextBase>().Single(text => text.StringID == label));
+            Assert.Equal((!quests, !notifications), (saved.DailyQuestShow, saved.EnableNotification));
+            Assert.Equal((!quests, !notifications), (boxes[0].Checked, boxes[1].Checked));
 
             // The settings button again while they are open opens nothing more.
             int menus = game.Menus.Count;
@@ -226,6 +256,16 @@ namespace Tests
             // The ads library has no ad to show: the menu says so instead of offering one.
             Assert.False(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "HasAdsContainer").Visible);
             Assert.True(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "NoMoreAdsContainer").Visible);
+            // The key's tooltip names its token, the gems' theirs; a tap while one shows closes it.
+            var tooltip = game.Root.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "TokenTooltip");
+            foreach (var (zone, token) in new[] { ("KeyToolTip", "tool_storage_1c"), ("HcToolTip", "hc") })
+            {
+                Tap(BootedGame.Child<InteractiveObject>(menu, zone));
+                Assert.True(tooltip.Visible);
+                Assert.Contains(Game.Utils.LocStringExtensions.ToLocalUpper(token.ToToken().Name), tooltip.EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Text.Textfield>().Select(text => text.Text));
+                Tap(BootedGame.Child<InteractiveObject>(menu, zone));
+                Assert.False(tooltip.Visible);
+            }
             Tap(Button(menu, "CloseButton"));
             await TopIs(game, "HUD");
         });

@@ -244,16 +244,56 @@ namespace Tests
             await game.Until(() => Card("Alpha") == null && Card("Bravo") != null, 5, "the friend's card gone, the other's kept");
         });
 
+        // What the phone's clipboard holds (the engine stand-in's host side).
+        [System.Runtime.InteropServices.DllImport("nativeengine")]
+        private static extern IntPtr NativeEngineStandIn_Clipboard();
+
         [Fact]
-        public void AnEmptyFriendCodeIsNotLookedUp() => BootedGame.Play(async game =>
+        public void TheFindTabCopiesThePlayersCodeAndLooksUpNoEmptyOne() => BootedGame.Play(async game =>
         {
             var menu = await Friends(game, 2);
             var find = menu.EnumerateAllChildren<DisplayObjectContainer>().First(c => c.GetType().Name == "FindFriendsView");
+            // The player's own code, from its button, goes to the phone's clipboard, and the game says so.
+            Tap(Child<InteractiveObject>(find, "AliasButton"));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "GenericPopup", 5, "the code copied");
+            Assert.Equal("#" + Social(game).CachedAlias, System.Runtime.InteropServices.Marshal.PtrToStringUTF8(NativeEngineStandIn_Clipboard()));
+            Tap(game.Root.PopupManager.CurrentPopup.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.OK".LocString()));
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the popup closed");
+            // An empty code is not looked up.
             var field = Get(find, "_findFriendField");
             field.GetType().GetProperty("text").SetValue(field, "");
             Tap(Child<InteractiveObject>(find, "SearchFriendButton"));
             await game.Frames(0.5);
             Assert.Empty(Shown(game.Root, "FriendPopup"));
+        });
+
+        [Fact]
+        public void ASocialSignInIsRefusedWithItsPrompt() => BootedGame.Play(async game =>
+        {
+            var results = new System.Collections.Generic.List<SnsResult>();
+            Social(game).LoginEvent += (_, e) => results.Add(e.Result);
+            // The phone's sign-in refuses; the game tells so, and the prompt's button closes it.
+            async Task Refused(int times)
+            {
+                await game.Until(() => game.Root.PromptManager.CurrentPrompt != null, 10, "the refusal");
+                Assert.Equal("menu.ERROR_CONNECTION_FAILED_TITLE".LocString(), game.Root.PromptManager.CurrentPrompt.data.title);
+                Assert.Equal(Enumerable.Repeat(new[] { SnsResult.Connecting, SnsResult.Failed }, times).SelectMany(r => r), results);
+                Tap(game.Root.PromptManager.CurrentPrompt.EnumerateAllChildren<FancyButton>().First(b => b.Label?.Text == "menu.OK".LocString()));
+                await game.Until(() => game.Root.PromptManager.CurrentPrompt == null, 5, "the prompt closed");
+            }
+
+            // The friends list's tile that connects to Facebook.
+            var menu = await Friends(game, 0);
+            Tap(Shown(menu, "FriendView").First(v => (bool)Get(v, "isHint")));
+            await Refused(1);
+            Tap(menu.EnumerateAllChildren<TopBarWindow>().First().closeButton);
+            await Top(game, "HUD");
+
+            // The settings' Facebook button, the first of their social ones.
+            Tap(game.Root.LayerFreemiumBar.Children.OfType<UserInterface.Menus.HUD.Controls.TopBar>().Single().SettingsButton);
+            var settings = await Top(game, "Settings");
+            Tap(Child<DisplayObjectContainer>(settings, "SocialLayout").Children.OfType<FancyButton>().First());
+            await Refused(2);
         });
 
         [Fact]
