@@ -121,9 +121,9 @@ namespace Tests
             // With the other 10; the back key closes the store under the thank-you popup first (the store takes it
             // before any popup), then the popup.
             await Buy(0);
-            await BackKey(game);
+            await game.BackKey();
             await TopIs(game, "HUD");
-            await BackKey(game);
+            await game.BackKey();
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by the back key");
             Assert.Equal(1100, inventory.GetToken(Token.SCToken));
         });
