@@ -1,9 +1,12 @@
 /* Stand-in for the native engine and renderer (libnativeengine): the native side of the camera
  * component (015_IxtarexEngine/src/CameraComponent.cs; its _Construct is in racing.c). A setter keeps
- * its value where its getter reads it back; the matrices, vectors and projections the renderer would
- * work out are zero, as are the other calls. Nothing is drawn. */
+ * its value where its getter reads it back; a world point is projected to the screen as the component's
+ * own ScreenRatioToWorld casts a screen point back (orthogonal or perspective, from the camera object's
+ * position and rotation: as in scene.c, the stand-in's scene nodes are not nested); the matrices and
+ * vectors the renderer would work out are zero, as are the other calls. Nothing is drawn. */
 #include "stub.h"
 
+#include <math.h>
 #include <string.h>
 
 typedef struct { float x, y; } CameraVector2;
@@ -62,14 +65,48 @@ CAMERA_ZERO(CameraVector3, RightVector)
 CAMERA_ZERO(CameraVector3, UpVector)
 CAMERA_ZERO(CameraVector3, FrontVector)
 
-STUB_EXPORT void CameraComponent_WorldToScreen(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenSize, CameraVector2 *ret)
+/* The point in the camera's space: moved by the camera object's position and turned back by its
+ * rotation (the conjugate's: v + 2w(u x v) + u x 2(u x v) with u negated). */
+static CameraVector3 camera_space(void *self, const CameraVector3 *p)
 {
-    memset(ret, 0, sizeof *ret);
+    void *owner;
+    CameraVector3 position;
+    float q[4];
+    stub_get(self, "SceneNodeComponent.Owner", &owner, sizeof owner);
+    stub_get(owner, "GameObject.LocalPosition", &position, sizeof position);
+    stub_get(owner, "GameObject.LocalRotation", q, sizeof q);
+    float ux = -q[0], uy = -q[1], uz = -q[2], w = q[3];
+    float vx = p->x - position.x, vy = p->y - position.y, vz = p->z - position.z;
+    float tx = 2 * (uy * vz - uz * vy), ty = 2 * (uz * vx - ux * vz), tz = 2 * (ux * vy - uy * vx);
+    CameraVector3 v = { vx + w * tx + (uy * tz - uz * ty), vy + w * ty + (uz * tx - ux * tz), vz + w * tz + (ux * ty - uy * tx) };
+    return v;
 }
 
+/* The point's ratio of the screen, (0, 0) its top left and (1, 1) its bottom right: an orthogonal
+ * camera sees Magnification units above and below its centre and AspectRatio times that to each side;
+ * a perspective one sees the tangent of half its field of view (FOV, of the axis FOVMode names) per
+ * unit of depth, along its front (-Z). */
 STUB_EXPORT void CameraComponent_WorldToScreenRatio(void *self, const CameraVector3 *worldPosition, CameraVector2 *ret)
 {
-    memset(ret, 0, sizeof *ret);
+    CameraVector3 v = camera_space(self, worldPosition);
+    float aspect = CameraComponent_GetAspectRatio(self);
+    if (CameraComponent_GetIsOrthogonal(self)) {
+        float magnification = CameraComponent_GetMagnification_private(self);
+        ret->x = v.x / (2 * aspect * magnification) + 0.5f;
+        ret->y = 0.5f - v.y / (2 * magnification);
+    } else {
+        float t = tanf(CameraComponent_GetFOV_private(self) / 2);
+        float tanX = CameraComponent_GetFOVMode(self) == 0 ? t : t * aspect, tanY = tanX / aspect;
+        ret->x = (v.x / -v.z / tanX + 1) / 2;
+        ret->y = (1 - v.y / -v.z / tanY) / 2;
+    }
+}
+
+STUB_EXPORT void CameraComponent_WorldToScreen(void *self, const CameraVector3 *worldPosition, const CameraVector2 *screenSize, CameraVector2 *ret)
+{
+    CameraComponent_WorldToScreenRatio(self, worldPosition, ret);
+    ret->x *= screenSize->x;
+    ret->y *= screenSize->y;
 }
 
 STUB_EXPORT void CameraComponent_WorldToView(void *self, const CameraVector3 *worldPosition, CameraVector3 *ret)
