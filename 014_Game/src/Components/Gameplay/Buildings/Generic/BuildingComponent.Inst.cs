@@ -1060,7 +1060,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
         {
             if (IsPreview)
             {
-                _area?.MoveTo(v);
+                _area?.MoveTo(v, MapComponent.Area.EOrigin.PosXPosZ);
                 if (!definitive)
                 {
                     _RaiseMoved();
