@@ -23,6 +23,7 @@ using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
 using UserInterface.Widgets.FlatGrey;
 using Game.Data;
+using Game.Extensions;
 using UserInterface.Utilities;
 using Xunit;
 using System.Runtime.InteropServices;
@@ -142,6 +143,40 @@ namespace Tests
             item.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: end));
         }
 
+        /// <summary>Where the ground point is on the screen, as the city's camera shows it.</summary>
+        private static Vector2 OnScreen(BootedGame game, Vector3 ground) =>
+            game.World.MainCamera.WorldToScreen(ground, new Vector2(RenderTarget.ScreenRenderTarget.Width, RenderTarget.ScreenRenderTarget.Height));
+
+        /// <summary>Where the building stands on the screen: the middle of its ground.</summary>
+        private static Vector2 OnScreen(BootedGame game, BuildingComponent building) => OnScreen(game, building.MapArea.GetCenteredPositionVec());
+
+        /// <summary>A finger laid on the city at the screen point and lifted there a moment later.</summary>
+        private static async Task Press(BootedGame game, Vector2 finger)
+        {
+            game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
+            await game.Frames(0.1);
+            game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the finger lifted");
+        }
+
+        /// <summary>Fingers laid on the city together, moved by steps from where they lie to where they are lifted.</summary>
+        private static async Task Fingers(BootedGame game, params (Vector2 From, Vector2 To)[] fingers)
+        {
+            var stage = game.Root.Stage;
+            for (int i = 0; i < fingers.Length; i++)
+                stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, touchID: i, primaryTouch: i == 0, stagePos: fingers[i].From));
+            await game.Frames(0.1);
+            for (int step = 1; step <= 4; step++)
+            {
+                for (int i = 0; i < fingers.Length; i++)
+                    stage.DispatchTouchMove(new TouchEventArgs(TouchEventArgs.TouchType.MOVE, touchID: i, primaryTouch: i == 0, stagePos: fingers[i].From + (fingers[i].To - fingers[i].From) * (step / 4f)));
+                await game.Frames(0.05);
+            }
+            for (int i = fingers.Length - 1; i >= 0; i--)
+                stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, touchID: i, primaryTouch: i == 0, stagePos: fingers[i].To));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the fingers lifted");
+        }
+
         /// <summary>The middle of the selector's recipe wheel, where a recipe is dropped to start it.</summary>
         private static Vector2 Wheel(DisplayObject selector)
         {
@@ -154,7 +189,8 @@ namespace Tests
         {
             var inventory = game.World.GetInventoryProfile();
             var sawmill = (ProductionComponent)Building(game, "sawmill");
-            sawmill.Interact();
+            // A tap where the sawmill stands in the city opens its recipes.
+            await Press(game, OnScreen(game, sawmill));
             var selector = await game.Top<RecipeSelector>();
             Assert.Equal(3, Recipes(selector).Count());
             int hc = inventory.GetToken("hc");
@@ -197,7 +233,8 @@ namespace Tests
             await Give(inventory, "sawdust".ToToken(), 4);
             await Landed(game);
             var storage = (StorageComponent)Building(game, "storage_products_storage");
-            storage.Interact();
+            // A tap where the storage stands in the city opens its goods.
+            await Press(game, OnScreen(game, storage));
             var menu = await game.Top<MenuBase>();
             Assert.Equal("InventoryMenu", menu.GetType().Name);
             // The products storage holds the plank and the sawdust, not the wood.
@@ -355,19 +392,50 @@ namespace Tests
         });
 
         [Fact]
+        public void ADragPansTheCityAndAPinchZoomsIt() => BootedGame.Play(async game =>
+        {
+            var camera = game.World.MainCamera;
+            // A finger dragged over the ground carries the city with it: the ground it was laid on stays
+            // under it; lifted, the city stays still.
+            var finger = new Vector2(1400, 540);
+            var ground = finger.ToIsometricPos();
+            await Fingers(game, (finger, finger + new Vector2(-200, -100)));
+            Assert.True((ground - (finger + new Vector2(-200, -100)).ToIsometricPos()).Length < 0.01f);
+            var still = camera.GameObject.WorldPosition;
+            await game.Frames(0.3);
+            Assert.Equal(still, camera.GameObject.WorldPosition);
+            // A drag far past the city's east edge stops there: the screen's right edge shows the city's last ground.
+            await Fingers(game, (new Vector2(1800, 700), new Vector2(100, 700)));
+            Assert.Equal(40, new Vector2(RenderTarget.ScreenRenderTarget.Width, 700).ToIsometricPos().X, 3);
+            // Two fingers spread three times as far apart bring the city three times as near, and it stays so.
+            Assert.Equal(10f, camera.Magnification);
+            await Fingers(game, (new Vector2(1300, 540), new Vector2(1100, 540)), (new Vector2(1500, 540), new Vector2(1700, 540)));
+            Assert.Equal(10 / 3f, camera.Magnification, 3);
+            (still, var magnification) = (camera.GameObject.WorldPosition, camera.Magnification);
+            await game.Frames(0.3);
+            Assert.Equal((still, magnification), (camera.GameObject.WorldPosition, camera.Magnification));
+            // A tap on empty ground opens nothing.
+            await Press(game, OnScreen(game, new Vector3(30, 0, 0)));
+            await game.Frames(0.5);
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            Assert.Null(game.World.GetLayoutManagement().SelectedObject);
+        });
+
+        [Fact]
         public void ALongPressTakesABuildingIntoEditModeWhereItIsMoved() => BootedGame.Play(async game =>
         {
             var layout = game.World.GetLayoutManagement();
             var sawmill = Building(game, "sawmill");
             var stage = game.Root.Stage;
-            var finger = new Vector2(960, 540);
-            // A finger held on the sawmill: the layout picks what lies under the finger by a raycast
-            // against the buildings' colliders, which the engine stand-in never hits, so the sawmill
-            // is put where the raycast puts what it hits.
+            var finger = OnScreen(game, sawmill);
+            var stands = sawmill.GameObject.WorldPosition;
+            // A finger held where the sawmill stands: held for half a second, it takes the sawmill into
+            // edit mode, with its edit bar; the sawmill stays under the finger.
             stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
-            layout.SelectedObject = sawmill.GameObject;
-            // Held for half a second, it takes the sawmill into edit mode, with its edit bar.
             await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            Assert.Same(sawmill.GameObject, layout.SelectedObject);
+            await game.Frames(0.2);
+            Assert.Equal(stands, sawmill.GameObject.WorldPosition);
             stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
             await game.Until(() => !layout.Touch.IsPressed, what: "the finger lifted");
             var edit = game.Menus.Top;
