@@ -1,11 +1,13 @@
 /* Stand-in for the native engine's renderer (libnativeengine): the native side of what the render
- * path calls on a frame (the post processes' materials and textures, the render targets). A material
- * or texture is a fresh zeroed handle, counted: made with one reference and freed when the last one
- * is released. A setter keeps its value where its getter reads it back, other calls return zero.
- * Nothing is drawn. */
+ * path calls on a frame (the post processes' materials and textures, the render targets) and of the
+ * materials loaded from the game data's effect files. A material or texture is a fresh zeroed handle,
+ * counted: made with one reference and freed when the last one is released. A setter keeps its value
+ * where its getter reads it back, other calls return zero. Nothing is drawn. */
 #include "stub.h"
 
 #include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
 
 /* The references beyond the first one that a counted handle holds; the handle is freed when it is
  * released with none left. */
@@ -33,11 +35,55 @@ static void release(void *self)
 
 /* ---- Material ---- */
 
+void *TalrolinStream_private_Construct(const char *relativePath, int location, int mode);
+void TalrolinStream_private_Destruct(void *self);
+int TalrolinStream_private_GetLength(void *self);
+int TalrolinStream_private_Read(void *self, void *buffer, int offset, int count);
+
+/* The value types of glitch.video.E_SHADER_PARAMETER_VALUE_TYPE that come first, in the enum's order,
+ * by their names in a shader. */
+static const char *const valueTypes[] = { "int", "float", "vec2", "vec3", "vec4", "mat4" };
+
+static void parameter_key(char *key, size_t size, const char *what, int32_t id)
+{
+    snprintf(key, size, "Material.Parameter%s%d", what, (int)id);
+}
+
+/* A material declares the parameters its effect file in the game data lists, one a line as a shader
+ * declares them (`vec4 MainColor`), numbered in the file's order; a file the data lacks declares none. */
 STUB_EXPORT void *Material_CreateMaterialFromFile_private(const char *fileName)
 {
     void *material = stub_new();
+    void *stream = TalrolinStream_private_Construct(fileName, 0, 0);
+    int length = TalrolinStream_private_GetLength(stream);
+    char *text = calloc(1, (size_t)length + 1), *rest;
+    char type[16], name[128], key[48];
+    int32_t count = 0;
+    TalrolinStream_private_Read(stream, text, 0, length);
+    TalrolinStream_private_Destruct(stream);
+    for (char *line = strtok_r(text, "\r\n", &rest); line; line = strtok_r(NULL, "\r\n", &rest)) {
+        if (sscanf(line, "%15s %127s", type, name) != 2)
+            continue;
+        for (int32_t t = 0; t < (int32_t)(sizeof valueTypes / sizeof *valueTypes); t++) {
+            if (strcmp(type, valueTypes[t]) == 0) {
+                parameter_key(key, sizeof key, "Name", count);
+                stub_set_str(material, key, name);
+                parameter_key(key, sizeof key, "Type", count);
+                stub_set(material, key, &t, sizeof t);
+                count++;
+            }
+        }
+    }
+    free(text);
     stub_set_str(material, "Material.FileName", fileName);
+    stub_set(material, "Material.ParameterCount", &count, sizeof count);
     return material;
+}
+
+/* No model names a material made here. */
+STUB_EXPORT const char *Material_GetName_private(void *material)
+{
+    return NULL;
 }
 
 STUB_EXPORT void Material_AddRef(void *material)
@@ -57,16 +103,38 @@ STUB_EXPORT int32_t Material_GetGlobalParameterId_private(const char *name)
     return -1;
 }
 
-/* A material's parameters are the ones its shader declares; the stand-in loads no shader, so it
- * declares none. */
+/* A material's parameters are the ones its effect file declares (none for a material made otherwise). */
 STUB_EXPORT int32_t Material_GetParameterCount_private(void *material)
 {
-    return 0;
+    int32_t count;
+    stub_get(material, "Material.ParameterCount", &count, sizeof count);
+    return count;
 }
 
 STUB_EXPORT int32_t Material_GetParameterId_private(void *material, const char *name)
 {
+    char key[48];
+    for (int32_t id = 0; id < Material_GetParameterCount_private(material); id++) {
+        parameter_key(key, sizeof key, "Name", id);
+        if (strcmp(stub_get_str(material, key), name) == 0)
+            return id;
+    }
     return -1;
+}
+
+STUB_EXPORT int32_t Material_GetValueType_private(void *material, int32_t id)
+{
+    char key[48];
+    int32_t type;
+    parameter_key(key, sizeof key, "Type", id);
+    stub_get(material, key, &type, sizeof type);
+    return type;
+}
+
+/* A declared parameter is one value, not an array. */
+STUB_EXPORT int32_t Material_GetSizeArray_private(void *material, int32_t id)
+{
+    return 1;
 }
 
 /* A material's render states (the enums cross as int). */
@@ -104,6 +172,22 @@ static void set_value(void *material, int32_t id, const void *value, size_t size
     char name[48];
     snprintf(name, sizeof name, "Material.Value%d", (int)id);
     stub_set(material, name, value, size);
+}
+
+typedef struct { float x, y, z, w; } MaterialVector4;
+
+STUB_EXPORT void Material_SetValueVector4_private(void *material, int32_t id, MaterialVector4 value)
+{
+    set_value(material, id, &value, sizeof value);
+}
+
+STUB_EXPORT MaterialVector4 Material_GetValueVector4_private(void *material, int32_t id)
+{
+    char name[48];
+    MaterialVector4 value;
+    snprintf(name, sizeof name, "Material.Value%d", (int)id);
+    stub_get(material, name, &value, sizeof value);
+    return value;
 }
 
 STUB_EXPORT void Material_SetValueFloatArray_private(void *material, int32_t id, const float *value, int32_t count)
