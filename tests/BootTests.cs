@@ -124,7 +124,7 @@ namespace Tests
                             ("market", player.GetComponent<Game.Components.Market.MarketComponent>()),
                         }.Where(c => c.Item2 == null).Select(c => c.Item1).ToArray();
                         buildings = world.GetMap()?.GetBuildings().Select(b => b.BuildingID).ToArray();
-                        placed = world.Root.GetChildByName("Buildings")?.Children.Select(b => b.Name).ToArray();
+                        placed = world.Root.GetChildByName("Buildings")?.FindComponents<Game.Components.Gameplay.Buildings.Generic.BuildingComponent>(GameExt.FindDirection.Leaf).Select(b => b.GameObject.Name).ToArray();
                         gameWorlds = new[]
                         {
                             booted.World,
@@ -193,7 +193,7 @@ namespace Tests
             Assert.Equal(hud, top);
             Assert.Null(hudPrompt);
             // The game data makes what the screens read; the player's progression is ready once the map
-            // has loaded, and the base level's buildings stand on the map.
+            // has loaded, and the base level's buildings (the event's main one under the event manager) stand on the map, each named by its id.
             Assert.True(progressionReady);
             Assert.Empty(missing);
             Assert.Contains("sawmill", buildings);

@@ -97,14 +97,14 @@ namespace Tests
         [Fact]
         public void TheOrderBoardSendsOutTruckOrders() => Play(async game =>
         {
-            var board = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.AtomicComponent>().First(b => b.BuildingID == "order_board");
+            var board = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.AtomicComponent>().First(b => b.BuildingID == "atomic_orders");
             await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
             // At level 2 the first order sent, of level 1, is followed by one of level 2, which is sent next.
             await LevelUp(game);
             for (int sent = 0; sent < 2; sent++)
             {
                 await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
-                TapBuilding<BuildingComponent>(game, "order_board");
+                TapBuilding<BuildingComponent>(game, "atomic_orders");
                 var menu = await Top(game, "TruckOrderMenu");
                 var order = board.Orders.First(o => o.State == Ready);
                 Assert.Equal(sent + 1, ((Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.Order)order).Level);
@@ -274,7 +274,7 @@ namespace Tests
         {
             var depot = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.FuelDepotComponent>().First();
             await game.Until(() => depot.Orders.Count(o => o.State == Ready) == 3, 10, "the depot's three recipes");
-            TapBuilding<BuildingComponent>(game, "fuel_depot");
+            TapBuilding<BuildingComponent>(game, "atomic_event_faceoff_shop");
             var menu = await Top(game, "FuelDepotMenu");
             var boxes = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.FuelDepot.FuelRecipeBox>().ToList();
             Assert.Equal(3, boxes.Count);
@@ -297,7 +297,7 @@ namespace Tests
         [Fact]
         public void TheBlueprintShopSellsBlueprints() => Play(async game =>
         {
-            TapBuilding<BuildingComponent>(game, "blueprint_shop");
+            TapBuilding<BuildingComponent>(game, "menu_blueprint_shop");
             var menu = await Top(game, "BlueprintShopMenu");
             var offers = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.BlueprintShop.BlueprintOffer>().ToList();
             Assert.Equal(new[] { "bp_car_starter", "bp_car_tuner" }, offers.Take(2).Select(o => o.Data?.Token?.ID).OrderBy(t => t));
@@ -330,7 +330,7 @@ namespace Tests
             await game.Until(() => garage.Orders.Count(o => o.State == Ready) == 2, 10, "the garage's two clients");
             for (int serviced = 0; serviced < 2; serviced++)
             {
-                TapBuilding<BuildingComponent>(game, "garage");
+                TapBuilding<BuildingComponent>(game, "atomic_part_orders");
                 var menu = await Top(game, "GarageMenu");
                 var order = garage.Orders.First(o => o.State == Ready);
                 Tap(Child<InteractiveObject>(menu, "item_" + garage.Orders.ToList().IndexOf(order)));
@@ -351,11 +351,11 @@ namespace Tests
         [Fact]
         public void TheHarbourLoadsABoatBoxByBox() => BootedGame.Play(async game =>
         {
-            var harbour = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.TimedModularComponent>().First(b => b.BuildingID == "harbour");
+            var harbour = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.TimedModularComponent>().First(b => b.BuildingID == "timedmodular_boat_orders");
             await game.Until(() => harbour.Orders.FirstOrDefault()?.State == Ready, 10, "the boat in");
             var order = harbour.Orders.First();
             Assert.True(order.Entries.Count() >= 2);
-            TapBuilding<BuildingComponent>(game, "harbour");
+            TapBuilding<BuildingComponent>(game, "timedmodular_boat_orders");
             var menu = await Top(game, "BoatOrderMenu");
             // Each box tapped in the boat's list, then filled from the box's card.
             InteractiveObject Box(Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.IOrderEntry entry) =>
@@ -385,7 +385,7 @@ namespace Tests
         [Fact]
         public void TheMarketPutsGoodsOnSale() => Play(async game =>
         {
-            TapBuilding<BuildingComponent>(game, "market");
+            TapBuilding<BuildingComponent>(game, "menu_trading");
             var menu = await Top(game, "MarketMenu");
             var slots = ((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
             UserInterface.Menus.Market.MarketSlot Slot(int index) => (UserInterface.Menus.Market.MarketSlot)slots.GetItemByDataIndex(index).GetType().GetProperty("data").GetValue(slots.GetItemByDataIndex(index));
@@ -423,7 +423,7 @@ namespace Tests
             market.CHEAT_NPCBuyOffer();
             await game.Until(() => new[] { "0", "1" }.Any(slot => (bool?)market.Market[slot]?["sold"] == true), 10, "an offer sold");
             int sold = new[] { 0, 1 }.First(slot => (bool)market.Market[slot.ToString()]["sold"]), price = (int)market.Market[sold.ToString()]["price"], coins = Inventory(game).GetToken("sc");
-            TapBuilding<BuildingComponent>(game, "market");
+            TapBuilding<BuildingComponent>(game, "menu_trading");
             menu = await Top(game, "MarketMenu");
             slots = ((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
             Tap((InteractiveObject)slots.GetItemByDataIndex(sold));
@@ -441,7 +441,7 @@ namespace Tests
                 .Where(c => c.GetType().Name == "NewspaperAdView" && Shown(c))
                 .Select(c => c.GetType().GetProperty("data").GetValue(c) as UserInterface.Bridges.Market.AdVO)
                 .Where(ad => ad != null).Select(ad => ad.TokenId + "@" + ad.FedId).ToArray();
-            TapBuilding<BuildingComponent>(game, "newspaper");
+            TapBuilding<BuildingComponent>(game, "menu_magazine");
             var menu = await Top(game, "NewspaperMenu");
             await game.Until(() => Ads(menu).Length >= 2, 10, "the day's offers on the open pages");
             // The computer players' market fills the edition (no other empire advertises on the stand-in's storage).
@@ -451,7 +451,7 @@ namespace Tests
             // Opened again before its next edition: the edition kept shows again and no new one is drawn.
             Tap(((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Widgets.FancyButton>().Single(Shown));
             await Top(game, "HUD");
-            TapBuilding<BuildingComponent>(game, "newspaper");
+            TapBuilding<BuildingComponent>(game, "menu_magazine");
             menu = await Top(game, "NewspaperMenu");
             await game.Until(() => Ads(menu).Length >= 2, 10, "the kept edition's offers");
             Assert.Equal(edition, paper.LastFreeNewspaperTimestamp);

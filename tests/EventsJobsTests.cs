@@ -107,7 +107,7 @@ namespace Tests
             await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
             // While the event runs, its hub building opens nothing (HUD.6.cs: only a pending or ended event's).
-            Interact(game, "event_hub");
+            Interact(game, "menu_event_faceoff_main");
             await game.Frames(0.3);
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
 
@@ -247,14 +247,14 @@ namespace Tests
         {
             await Schedule(game, DateTime.UtcNow.AddHours(1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.Pending, 10, "the event coming");
-            Interact(game, "event_hub");
+            Interact(game, "menu_event_faceoff_main");
             var menu = await Top(game, "EventMenu");
             Assert.False(menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().CurrentEvent.IsInProgress);
         });
 
         private static async Task<ClansMenu> CreateClan(BootedGame game, string name)
         {
-            Interact(game, "race_crew");
+            Interact(game, "menu_clans");
             var menu = await game.Top<ClansMenu>();
             await game.Frames(0.5);
             Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());

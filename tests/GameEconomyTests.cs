@@ -104,7 +104,7 @@ namespace Tests
             {
                 var inventory = await StartPlayer(server, "player-orders", ("level", 1));
                 inventory.GameObject.AddComponent<PlayerProfileComponent>();
-                var board = AddBuilding<AtomicComponent>("order_board");
+                var board = AddBuilding<AtomicComponent>("atomic_orders");
                 var wood = "wood".ToToken();
 
                 // The board fills the orders of the player's level (OrderProgression_Atomic): wood,

@@ -232,7 +232,7 @@ namespace Tests
         [Fact]
         public void TheAdsBuildingOpensTheAdsMenu() => BootedGame.Play(async game =>
         {
-            var building = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.MenuComponent>().Single(b => b.BuildingID == "video_ads");
+            var building = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.MenuComponent>().Single(b => b.BuildingID == "menu_video_ads");
             building.Interact();
             var menu = (DisplayObjectContainer)await TopIs(game, "AdsMenu");
             // The ads library has no ad to show: the menu says so instead of offering one.

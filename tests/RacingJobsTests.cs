@@ -41,7 +41,7 @@ namespace Tests
             game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
             var (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
-            Building(game, "racing_career").Interact();
+            Building(game, "menu_racing_career").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map");
             await game.Frames(0.3);
             var races = Races(game.Root);
@@ -94,7 +94,7 @@ namespace Tests
             box.ContinueButton.InvokeClick();
             back.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "btn_close").InvokeClick();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
-            Building(game, "racing_career").Interact();
+            Building(game, "menu_racing_career").Interact();
             var map = game.World.Root.GetChildByName("MenuCareer").GetComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "RaceCareerChapterMenu" && map.IsPlayerCarOnPosition, 20, "the map's car again");
             Assert.False(Shown(back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single()));
@@ -112,7 +112,7 @@ namespace Tests
         {
             var inventory = game.World.GetInventoryProfile();
             await Give(inventory, Token.KeyToken, 1);
-            Building(game, "racing_trials").Interact();
+            Building(game, "menu_racing_trial").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "CarClassView").Single());
@@ -153,7 +153,7 @@ namespace Tests
             // Closed, the city's buildings open their menus again.
             Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "CloseButton"));
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
-            Building(game, "car_center").Interact();
+            Building(game, "menu_car_center").Interact();
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
         });
 
@@ -168,7 +168,7 @@ namespace Tests
             await Give(inventory, Token.PrimaryLevelToken, 1);
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
             game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
-            Building(game, "car_center").Interact();
+            Building(game, "menu_car_center").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "RacingCarCard")[0]);
@@ -211,7 +211,7 @@ namespace Tests
         [Fact]
         public void TheBodyShopOpensAPlayersCarOnItsPaint() => BootedGame.Play(async game =>
         {
-            Building(game, "body_shop").Interact();
+            Building(game, "menu_bodyshop_building").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "BodyShopMenu", 10, "the body shop");
             await game.Frames(0.3);
             // Only the player's car is listed; tapped, its customisation opens.

@@ -292,7 +292,7 @@ namespace Tests
         {
             if (game.Menus.Top is ClansMenu menu)
                 return menu;
-            await Open(game, "race_crew");
+            await Open(game, "menu_clans");
             return await game.Top<ClansMenu>();
         }
 
