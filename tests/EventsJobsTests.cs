@@ -164,6 +164,23 @@ namespace Tests
             Assert.Equal("menu.NOT_ENOUGH_TOKEN".LocString(fuel.Name), game.Root.PromptManager.CurrentPrompt.data.title);
             game.Root.PromptManager.ClosePrompt();
             Assert.Same(tracks, game.Menus.Top);
+
+            // Its FUEL (+) opens the fuel shop for the fuel the race was refused, and so does the event menu's;
+            // each does again, the second time.
+            for (int i = 0; i < 2; i++)
+            {
+                ui.FuelButton.Button.InvokeClick();
+                await Top(game, "FuelDepotMenu");
+                game.Menus.Pop();
+                game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+                var eventUi = (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+                eventUi.FuelButton.Button.InvokeClick();
+                await Top(game, "FuelDepotMenu");
+                game.Menus.Pop();
+                game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+                (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
+                ui = (await Top(game, "TrackSelectionMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single();
+            }
         });
 
         [Fact]
@@ -182,20 +199,22 @@ namespace Tests
             tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemEasy.StartRaceButton.Button.InvokeClick();
             var city = await RunEventRace(game);
 
-            // Back in the city: the fuel is spent, the race's score (its base score at least) counts for
-            // the event; the event menu, opened again, claims the first milestone reached, which pays its coins
-            // (as the milestone's reward scales them).
+            // Back in the city the event menu opens again, from the event's building, with the race's score: the
+            // fuel is spent, the score (its base score at least) counts for the event and flies to the menu's bar;
+            // the first milestone reached shows its rewards, paid as they are seen (its coins, as the milestone's
+            // reward scales them).
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "EventMenu", 10, "the event menu, not " + city.MenuStack.Top?.GetType().Name);
             Assert.Equal(0, inventory.GetToken(fuel));
             var racing = (Game.Components.Gameplay.MiniGames.Events.FaceOff.RacingEventComponent)Manager.ActiveEvent;
             Assert.InRange(racing.Score, 100, 200);
-            Assert.Equal(0, racing.RacingSaved.MilestoneClaimed);
-            await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 10, "the HUD, not " + city.MenuStack.Top?.GetType().Name);
-            city.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
-            await game.Until(() => city.MenuStack.Top?.GetType().Name == "EventMenu", 10, "the event menu");
-            var (claimed, paid) = (racing.RacingSaved.MilestoneClaimed, inventory.GetToken(Game.Data.Token.SCToken) - coins);
+            var ui = ((DisplayObjectContainer)city.MenuStack.Top).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+            Assert.Equal(racing.Score, (int)ui.LastScore);
+            await game.Until(() => city.PopupManager.CurrentPopup is UserInterface.Menus.EventMenu.MilestoneRewardsPopup, 10, "the milestone reached");
+            Assert.Equal((0, racing.Score, 0), ((int)ui.LastScore, (int)ui.TicketsProgressBar.Bar.CurrentValue, racing.RacingSaved.MilestoneClaimed));
+            Tap(city.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single().ContinueButton);
+            await game.Until(() => racing.RacingSaved.MilestoneClaimed == 1, 5, "the milestone claimed");
+            Assert.Equal(coins + racing.Event.MilestoneRewards.GetMilestoneReward(0).Single().Quantity, inventory.GetToken(Game.Data.Token.SCToken));
             city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
-            await game.Frames(0.5);
-            Assert.Equal((1, racing.Event.MilestoneRewards.GetMilestoneReward(0).Single().Quantity), (claimed, paid));
         });
 
         /// <summary>
