@@ -150,6 +150,10 @@ namespace Tests
             Assert.True(races[1].Selected && !races[0].Selected);
             Assert.Contains(city.FloatingText.Children.OfType<UserInterface.Components.Info.AnimatedFloatingText>(), t => t.TF_Label.Text == "menu.RACE_IS_COMPLETE".LocString().ToLocalUpper());
 
+            // Its car's customisation opens the body shop's paint.
+            Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "_customizationButton"));
+            await game.Until(() => city.LayerPopUps.EnumerateAllChildren<InteractiveObject>().Any(c => c.Name == "OfficialColorButton" && Shown(c)), 10, "the car's paint");
+
             // Closed, the city's buildings open their menus again.
             Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "CloseButton"));
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
