@@ -54,15 +54,18 @@ namespace Tests
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
-            // The second race is locked until the first is won: its details show the car whose
-            // blueprints it gives, and close.
+            // The second race needs a trophy, which the first race or the trials win: its details send the
+            // player to the trials.
             Tap(races[1]);
             details = await Details(game, game.Root);
-            var locked = details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "PreviousEventLockedContainer");
-            Assert.True(Shown(locked));
-            Assert.Equal("car_tuner", locked.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().First().CarInfo.Data.Id);
-            details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
-            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
+            Assert.True(Shown(details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "TrophyLockedContainer")));
+            details.EnumerateAllChildren<UserInterface.Popups.IAPBundlePopup.Component.IAPButton>().Single(b => b.Name == "GoToTrialButton").Button.InvokeClick();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
+            game.Menus.Pop();
+            Building(game, "menu_racing_career").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map again");
+            await game.Frames(0.3);
+            races = Races(game.Root);
 
             // With one, the first race's car is chosen and the race starts.
             await Give(inventory, Token.KeyToken, 1);
