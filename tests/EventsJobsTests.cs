@@ -107,7 +107,7 @@ namespace Tests
             await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
             // While the event runs, its hub building opens nothing (HUD.6.cs: only a pending or ended event's).
-            Interact(game, "event_hub");
+            Interact(game, "menu_event_faceoff_main");
             await game.Frames(0.3);
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);
 
@@ -201,6 +201,23 @@ namespace Tests
             await Top(game, "EventCarUpgradeMenu");
             await game.BackKey();
             await Top(game, "TrackSelectionMenu");
+
+            // Its FUEL (+) opens the fuel shop for the fuel the race was refused, and so does the event menu's;
+            // each does again, the second time.
+            for (int i = 0; i < 2; i++)
+            {
+                ui.FuelButton.Button.InvokeClick();
+                await Top(game, "FuelDepotMenu");
+                game.Menus.Pop();
+                game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+                var eventUi = (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+                eventUi.FuelButton.Button.InvokeClick();
+                await Top(game, "FuelDepotMenu");
+                game.Menus.Pop();
+                game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+                (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
+                ui = (await Top(game, "TrackSelectionMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single();
+            }
         });
 
         [Fact]
@@ -233,20 +250,22 @@ namespace Tests
             (await EndingSoon()).RaceAnywayButton.Button.InvokeClick();
             var city = await RunEventRace(game);
 
-            // Back in the city: the fuel is spent, the race's score (its base score at least) counts for
-            // the event; the event menu, opened again, claims the first milestone reached, which pays its coins
-            // (as the milestone's reward scales them).
+            // Back in the city the event menu opens again, from the event's building, with the race's score: the
+            // fuel is spent, the score (its base score at least) counts for the event and flies to the menu's bar;
+            // the first milestone reached shows its rewards, paid as they are seen (its coins, as the milestone's
+            // reward scales them).
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "EventMenu", 10, "the event menu, not " + city.MenuStack.Top?.GetType().Name);
             Assert.Equal(0, inventory.GetToken(fuel));
             var racing = (Game.Components.Gameplay.MiniGames.Events.FaceOff.RacingEventComponent)Manager.ActiveEvent;
             Assert.InRange(racing.Score, 100, 200);
-            Assert.Equal(0, racing.RacingSaved.MilestoneClaimed);
-            await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 10, "the HUD, not " + city.MenuStack.Top?.GetType().Name);
-            city.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
-            await game.Until(() => city.MenuStack.Top?.GetType().Name == "EventMenu", 10, "the event menu");
-            var (claimed, paid) = (racing.RacingSaved.MilestoneClaimed, inventory.GetToken(Game.Data.Token.SCToken) - coins);
+            var ui = ((DisplayObjectContainer)city.MenuStack.Top).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+            Assert.Equal(racing.Score, (int)ui.LastScore);
+            await game.Until(() => city.PopupManager.CurrentPopup is UserInterface.Menus.EventMenu.MilestoneRewardsPopup, 10, "the milestone reached");
+            Assert.Equal((0, racing.Score, 0), ((int)ui.LastScore, (int)ui.TicketsProgressBar.Bar.CurrentValue, racing.RacingSaved.MilestoneClaimed));
+            Tap(city.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single().ContinueButton);
+            await game.Until(() => racing.RacingSaved.MilestoneClaimed == 1, 5, "the milestone claimed");
+            Assert.Equal(coins + racing.Event.MilestoneRewards.GetMilestoneReward(0).Single().Quantity, inventory.GetToken(Game.Data.Token.SCToken));
             city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
-            await game.Frames(0.5);
-            Assert.Equal((1, racing.Event.MilestoneRewards.GetMilestoneReward(0).Single().Quantity), (claimed, paid));
         });
 
         /// <summary>
@@ -298,14 +317,14 @@ namespace Tests
         {
             await Schedule(game, DateTime.UtcNow.AddHours(1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.Pending, 10, "the event coming");
-            Interact(game, "event_hub");
+            Interact(game, "menu_event_faceoff_main");
             var menu = await Top(game, "EventMenu");
             Assert.False(menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().CurrentEvent.IsInProgress);
         });
 
         private static async Task<ClansMenu> CreateClan(BootedGame game, string name)
         {
-            Interact(game, "race_crew");
+            Interact(game, "menu_clans");
             var menu = await game.Top<ClansMenu>();
             await game.Frames(0.5);
             Tap(menu.Tabs.TabsContainer.Children.OfType<FancyButton>().Last());

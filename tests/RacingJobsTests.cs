@@ -42,7 +42,7 @@ namespace Tests
             game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
             var (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
-            Building(game, "racing_career").Interact();
+            Building(game, "menu_racing_career").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map");
             await game.Frames(0.3);
             var races = Races(game.Root);
@@ -82,16 +82,18 @@ namespace Tests
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
-            // The second race is locked until the first is won: its details show the card of the car whose
-            // blueprints it gives, rare, and close.
+            // The second race needs a trophy, which the first race or the trials win: its details send the
+            // player to the trials.
             Tap(races[1]);
             details = await Details(game, game.Root);
-            var locked = details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "PreviousEventLockedContainer");
-            Assert.True(Shown(locked));
-            var card = locked.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().First();
-            Assert.Equal(("car_tuner", "menu.RARITY_RARE".LocString()), (card.CarInfo.Data.Id, BootedGame.Child<UserInterface.Controls.TextBase>(card, "_headerLabel").Text));
-            details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
-            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
+            Assert.True(Shown(details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "TrophyLockedContainer")));
+            details.EnumerateAllChildren<UserInterface.Popups.IAPBundlePopup.Component.IAPButton>().Single(b => b.Name == "GoToTrialButton").Button.InvokeClick();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
+            game.Menus.Pop();
+            Building(game, "menu_racing_career").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map again");
+            await game.Frames(0.3);
+            races = Races(game.Root);
 
             // With one, the first race's car is chosen and the race starts.
             await Give(inventory, Token.KeyToken, 1);
@@ -123,7 +125,7 @@ namespace Tests
             box.ContinueButton.InvokeClick();
             back.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "btn_close").InvokeClick();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
-            Building(game, "racing_career").Interact();
+            Building(game, "menu_racing_career").Interact();
             var map = game.World.Root.GetChildByName("MenuCareer").GetComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "RaceCareerChapterMenu" && map.IsPlayerCarOnPosition, 20, "the map's car again");
             Assert.False(Shown(back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single()));
@@ -156,7 +158,7 @@ namespace Tests
         {
             var inventory = game.World.GetInventoryProfile();
             await Give(inventory, Token.KeyToken, 1);
-            Building(game, "racing_trials").Interact();
+            Building(game, "menu_racing_trial").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "CarClassView").Single());
@@ -201,10 +203,14 @@ namespace Tests
             Assert.True(races[1].Selected && !races[0].Selected);
             Assert.Contains(city.FloatingText.Children.OfType<UserInterface.Components.Info.AnimatedFloatingText>(), t => t.TF_Label.Text == "menu.RACE_IS_COMPLETE".LocString().ToLocalUpper());
 
+            // Its car's customisation opens the body shop's paint.
+            Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "_customizationButton"));
+            await game.Until(() => city.LayerPopUps.EnumerateAllChildren<InteractiveObject>().Any(c => c.Name == "OfficialColorButton" && Shown(c)), 10, "the car's paint");
+
             // Closed, the city's buildings open their menus again.
             Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "CloseButton"));
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
-            Building(game, "car_center").Interact();
+            Building(game, "menu_car_center").Interact();
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
         });
 
@@ -219,7 +225,7 @@ namespace Tests
             await Give(inventory, Token.PrimaryLevelToken, 1);
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
             game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
-            Building(game, "car_center").Interact();
+            Building(game, "menu_car_center").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
             await game.Frames(0.3);
 
@@ -295,7 +301,7 @@ namespace Tests
         [Fact]
         public void TheBodyShopOpensAPlayersCarOnItsPaint() => BootedGame.Play(async game =>
         {
-            Building(game, "body_shop").Interact();
+            Building(game, "menu_bodyshop_building").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "BodyShopMenu", 10, "the body shop");
             await game.Frames(0.3);
             // Only the player's car is listed; tapped, its customisation opens.
