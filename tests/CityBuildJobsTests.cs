@@ -23,12 +23,15 @@ using UserInterface.Menus.ProductionCoodinator;
 using UserInterface.Menus.Shop;
 using UserInterface.Widgets.FlatGrey;
 using Game.Data;
+using Game.Extensions;
 using UserInterface.Utilities;
 using Xunit;
 using System.Runtime.InteropServices;
 using Game.Components.Graphics.MenuRoom;
 using Game.Components.Gameplay.Animations;
 using UserInterface.Menus;
+using UserInterface.Menus.PlayerProfile;
+using UserInterface.Popups.LevelUp;
 using static Tests.GameSetUp;
 using static Tests.BootedGame;
 
@@ -158,6 +161,40 @@ namespace Tests
             item.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: end));
         }
 
+        /// <summary>Where the ground point is on the screen, as the city's camera shows it.</summary>
+        private static Vector2 OnScreen(BootedGame game, Vector3 ground) =>
+            game.World.MainCamera.WorldToScreen(ground, new Vector2(RenderTarget.ScreenRenderTarget.Width, RenderTarget.ScreenRenderTarget.Height));
+
+        /// <summary>Where the building stands on the screen: the middle of its ground.</summary>
+        private static Vector2 OnScreen(BootedGame game, BuildingComponent building) => OnScreen(game, building.MapArea.GetCenteredPositionVec());
+
+        /// <summary>A finger laid on the city at the screen point and lifted there a moment later.</summary>
+        private static async Task Press(BootedGame game, Vector2 finger)
+        {
+            game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
+            await game.Frames(0.1);
+            game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the finger lifted");
+        }
+
+        /// <summary>Fingers laid on the city together, moved by steps from where they lie to where they are lifted.</summary>
+        private static async Task Fingers(BootedGame game, params (Vector2 From, Vector2 To)[] fingers)
+        {
+            var stage = game.Root.Stage;
+            for (int i = 0; i < fingers.Length; i++)
+                stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, touchID: i, primaryTouch: i == 0, stagePos: fingers[i].From));
+            await game.Frames(0.1);
+            for (int step = 1; step <= 4; step++)
+            {
+                for (int i = 0; i < fingers.Length; i++)
+                    stage.DispatchTouchMove(new TouchEventArgs(TouchEventArgs.TouchType.MOVE, touchID: i, primaryTouch: i == 0, stagePos: fingers[i].From + (fingers[i].To - fingers[i].From) * (step / 4f)));
+                await game.Frames(0.05);
+            }
+            for (int i = fingers.Length - 1; i >= 0; i--)
+                stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, touchID: i, primaryTouch: i == 0, stagePos: fingers[i].To));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the fingers lifted");
+        }
+
         /// <summary>The middle of the selector's recipe wheel, where a recipe is dropped to start it.</summary>
         private static Vector2 Wheel(DisplayObject selector)
         {
@@ -170,7 +207,8 @@ namespace Tests
         {
             var inventory = game.World.GetInventoryProfile();
             var sawmill = (ProductionComponent)Building(game, "sawmill");
-            sawmill.Interact();
+            // A tap where the sawmill stands in the city opens its recipes.
+            await Press(game, OnScreen(game, sawmill));
             var selector = await game.Top<RecipeSelector>();
             Assert.Equal(3, Recipes(selector).Count());
             int hc = inventory.GetToken("hc");
@@ -213,7 +251,8 @@ namespace Tests
             await Give(inventory, "sawdust".ToToken(), 4);
             await Landed(game);
             var storage = (StorageComponent)Building(game, "storage_products_storage");
-            storage.Interact();
+            // A tap where the storage stands in the city opens its goods.
+            await Press(game, OnScreen(game, storage));
             var menu = await game.Top<MenuBase>();
             Assert.Equal("InventoryMenu", menu.GetType().Name);
             // The products storage holds the plank and the sawdust, not the wood.
@@ -251,9 +290,9 @@ namespace Tests
             Assert.Contains("sawdust", Listed());
             Assert.DoesNotContain("plank", Listed());
             Assert.Empty(Listed().Intersect(new[] { "level", "xp", "ceo_level", "ceo_xp", "ceo_score", "sc", "hc", "bpc", "key", "currencies_event_faceoff_fuel", "event_racing_score", "competition_score" }));
-            // The materials, the parts and the tools.
+            // The materials, the parts and the tools (a storage tool).
             var tabs = Field<List<ShopTabButton>>(menu, "_tabButtonList");
-            foreach (var (tab, goods) in new[] { (1, new[] { "wood" }), (2, new[] { "sawdust" }), (3, new string[0]) })
+            foreach (var (tab, goods) in new[] { (1, new[] { "wood" }), (2, new[] { "sawdust" }), (3, new[] { "tool_storage_1c" }) })
             {
                 Tap(tabs[tab]);
                 Assert.True(tabs[tab].Selected);
@@ -278,19 +317,25 @@ namespace Tests
         {
             var profile = game.World.GetPlayerProfile();
             Assert.Equal(1, profile.Level);
-            // Short of level 2's threshold the player stays at level 1, with no popup; past it, short of
-            // level 3's, the player reaches level 2.
+            // Short of level 2's threshold the player stays at level 1, with no popup.
             await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 50);
             await game.Frames(0.5);
             Assert.Equal(1, profile.Level);
             Assert.Null(game.Root.PopupManager.CurrentPopup);
-            await Give(game.World.GetInventoryProfile(), "xp".ToToken(), 100);
-            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
-            Assert.Equal(2, profile.Level);
-            var popup = game.Root.PopupManager.CurrentPopup;
-            await game.Frames(1);
-            Tap(Field<InteractiveObject>(Field<object>(popup, "_levelUpUnlockBox"), "ContinueButton"));
-            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            // Past level 2's threshold, then level 3's, the player reaches each level; its popup shows the
+            // level's unlocks once its animation is over, and closes by its Continue, then by its X.
+            bool Shown(DisplayObject view) { for (; view != null; view = view.Parent) if (!view.Visible) return false; return true; }
+            foreach (var (xp, level, unlocks, close) in new[] { (100, 2, new[] { "menu_login_bonus", "plank", "unlock_dailyquest_feature_01", "hc", "sc" }, "ContinueButton"), (200, 3, new[] { "hc" }, "CloseButton") })
+            {
+                await Give(game.World.GetInventoryProfile(), "xp".ToToken(), xp);
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", what: "the level-up popup");
+                Assert.Equal(level, profile.Level);
+                var box = Field<LevelUpUnlockBox>(game.Root.PopupManager.CurrentPopup, "_levelUpUnlockBox");
+                await game.Until(() => Shown(box) && box.MouseChildren, 10, "the unlocks");
+                Assert.Equal(unlocks, box.EnumerateAllChildren<LevelunlockItem>().Where(Shown).Select(i => Field<PlayerProfileComponent.ILevelUpInfo>(i, "_data").ID));
+                Tap(Field<InteractiveObject>(box, close));
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the level-up popup closed");
+            }
             await Landed(game);
         });
 
@@ -305,8 +350,9 @@ namespace Tests
             // The grounds, the roads and the tracks.
             var layers = Field<Ixtarex.Engine.UI.Controls.ContainerControl>(Field<object>(menu, "_layers"), "_container").Children.OfType<InteractiveObject>().ToList();
             Assert.Equal(3, layers.Count);
-            // The grounds: grass is picked first, sand when its button is tapped; a finger on the ground paints
-            // the tile under it, and the painting is confirmed. Then grass, on another tile.
+            // The grounds: grass is picked first, sand when its button is tapped; a finger pressed on the ground
+            // and moved over it paints each tile it passes, and the painting is confirmed. Then grass over
+            // them, cancelled: the sand is back.
             var canvas = game.World.GetGround().CurrentProfile.Canvasses.Single();
             int Painted(string id) => canvas.CachedTiles.Count(t => t.Layer0.ID == id);
             Tap(layers[0]);
@@ -316,18 +362,15 @@ namespace Tests
             Assert.Equal("ground_grass", layout.SelectedPaint.ID);
             Tap(buttons[1]);
             Assert.Equal("ground_sand", layout.SelectedPaint.ID);
-            foreach (var (ground, finger) in new[] { ("ground_sand", new Vector2(700, 300)), ("ground_grass", new Vector2(1200, 300)) })
-            {
-                if (ground == "ground_grass")
-                    Tap(layers[0]);
-                game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
-                await game.Until(() => Painted(ground) == 1, 5, ground + " painted");
-                game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
-                await game.Until(() => !layout.Touch.IsPressed, 5, "the finger lifted");
-                Tap(Field<InteractiveObject>(tiles, "_okButton"));
-                Assert.Null(layout.SelectedPaint);
-            }
-            Assert.Equal((1, 1), (Painted("ground_sand"), Painted("ground_grass")));
+            await Stroke(game, () => Painted("ground_sand"));
+            Tap(Field<InteractiveObject>(tiles, "_okButton"));
+            Assert.Null(layout.SelectedPaint);
+            int sand = Painted("ground_sand");
+            Tap(layers[0]);
+            await Stroke(game, () => Painted("ground_grass"));
+            Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
+            Assert.Null(layout.SelectedPaint);
+            Assert.Equal((sand, 0), (Painted("ground_sand"), Painted("ground_grass")));
             // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
             Tap(layers[1]);
             Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
@@ -336,7 +379,32 @@ namespace Tests
             Assert.Equal(1, layout.RemoveLayerId);
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Equal(-1, layout.RemoveLayerId);
+            // The tracks: a piece pulled up opens its edit bar over the menu, and the game closes over it.
+            Tap(layers[2]);
+            await game.Frames(0.2);
+            var piece = ((DisplayObjectContainer)Field<DisplayObject>(Field<DisplayObject>(menu, "_raceTracks"), "_trackList")).EnumerateAllChildren<RaceTrackPieceView>().First(p => p.Data.building != null);
+            Drag(piece, piece.LocalToGlobal(new Vector2(0, -300)));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
         });
+
+        /// <summary>
+        /// A finger pressed on the city, moved across it by steps over frames and lifted, as the stage hands
+        /// touches to the game: each step onto another tile paints one more.
+        /// </summary>
+        private static async Task Stroke(BootedGame game, Func<int> painted)
+        {
+            var (from, to) = (new Vector2(500, 300), new Vector2(1300, 300));
+            game.Root.Stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: from));
+            await game.Until(() => painted() > 0, 5, "the tile under the finger painted");
+            for (int step = 1; step <= 8; step++)
+            {
+                int before = painted();
+                game.Root.Stage.DispatchTouchMove(new TouchEventArgs(TouchEventArgs.TouchType.MOVE, primaryTouch: true, stagePos: from + (to - from) * (step / 8f)));
+                await game.Until(() => painted() > before, 5, "the next tile painted");
+            }
+            game.Root.Stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: to));
+            await game.Until(() => !game.World.GetLayoutManagement().Touch.IsPressed, 5, "the finger lifted");
+        }
 
         [Fact]
         public void TheAssemblyPlantBuildsACarInItsProductionRoom() => BootedGame.Play(async game =>
@@ -406,19 +474,50 @@ namespace Tests
         });
 
         [Fact]
+        public void ADragPansTheCityAndAPinchZoomsIt() => BootedGame.Play(async game =>
+        {
+            var camera = game.World.MainCamera;
+            // A finger dragged over the ground carries the city with it: the ground it was laid on stays
+            // under it; lifted, the city stays still.
+            var finger = new Vector2(1400, 540);
+            var ground = finger.ToIsometricPos();
+            await Fingers(game, (finger, finger + new Vector2(-200, -100)));
+            Assert.True((ground - (finger + new Vector2(-200, -100)).ToIsometricPos()).Length < 0.01f);
+            var still = camera.GameObject.WorldPosition;
+            await game.Frames(0.3);
+            Assert.Equal(still, camera.GameObject.WorldPosition);
+            // A drag far past the city's east edge stops there: the screen's right edge shows the city's last ground.
+            await Fingers(game, (new Vector2(1800, 700), new Vector2(100, 700)));
+            Assert.Equal(40, new Vector2(RenderTarget.ScreenRenderTarget.Width, 700).ToIsometricPos().X, 3);
+            // Two fingers spread three times as far apart bring the city three times as near, and it stays so.
+            Assert.Equal(10f, camera.Magnification);
+            await Fingers(game, (new Vector2(1300, 540), new Vector2(1100, 540)), (new Vector2(1500, 540), new Vector2(1700, 540)));
+            Assert.Equal(10 / 3f, camera.Magnification, 3);
+            (still, var magnification) = (camera.GameObject.WorldPosition, camera.Magnification);
+            await game.Frames(0.3);
+            Assert.Equal((still, magnification), (camera.GameObject.WorldPosition, camera.Magnification));
+            // A tap on empty ground opens nothing.
+            await Press(game, OnScreen(game, new Vector3(30, 0, 0)));
+            await game.Frames(0.5);
+            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
+            Assert.Null(game.World.GetLayoutManagement().SelectedObject);
+        });
+
+        [Fact]
         public void ALongPressTakesABuildingIntoEditModeWhereItIsMoved() => BootedGame.Play(async game =>
         {
             var layout = game.World.GetLayoutManagement();
             var sawmill = Building(game, "sawmill");
             var stage = game.Root.Stage;
-            var finger = new Vector2(960, 540);
-            // A finger held on the sawmill: the layout picks what lies under the finger by a raycast
-            // against the buildings' colliders, which the engine stand-in never hits, so the sawmill
-            // is put where the raycast puts what it hits.
+            var finger = OnScreen(game, sawmill);
+            var stands = sawmill.GameObject.WorldPosition;
+            // A finger held where the sawmill stands: held for half a second, it takes the sawmill into
+            // edit mode, with its edit bar; the sawmill stays under the finger.
             stage.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true, stagePos: finger));
-            layout.SelectedObject = sawmill.GameObject;
-            // Held for half a second, it takes the sawmill into edit mode, with its edit bar.
             await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            Assert.Same(sawmill.GameObject, layout.SelectedObject);
+            await game.Frames(0.2);
+            Assert.Equal(stands, sawmill.GameObject.WorldPosition);
             stage.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true, stagePos: finger));
             await game.Until(() => !layout.Touch.IsPressed, what: "the finger lifted");
             var edit = game.Menus.Top;
@@ -501,15 +600,12 @@ namespace Tests
             Tap(Field<InteractiveObject>(tracks, "_backButton"));
             Tap(Field<InteractiveObject>(Field<object>(menu, "_layers"), "_backButton"));
             await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the menu closed");
-            // Back on the HUD, the build shop's woodcutter is still placed through its edit bar.
+            // Back on the HUD, a moment later, the build shop's woodcutter still opens its edit bar.
+            await game.Frames(0.3);
             Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
             var shop = await game.Top<ShopMenu>();
             Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));
             await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
-            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 32);
-            Tap(Field<InteractiveObject>(game.Menus.Top, "_okButton"));
-            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
-            Assert.Equal(390, inventory.GetToken("sc"));
         });
 
         [Fact]

@@ -42,7 +42,7 @@ namespace Tests
             game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
             var (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
-            Building(game, "racing_career").Interact();
+            Building(game, "menu_racing_career").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map");
             await game.Frames(0.3);
             var races = Races(game.Root);
@@ -82,16 +82,18 @@ namespace Tests
             details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
             await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
 
-            // The second race is locked until the first is won: its details show the card of the car whose
-            // blueprints it gives, rare, and close.
+            // The second race needs a trophy, which the first race or the trials win: its details send the
+            // player to the trials.
             Tap(races[1]);
             details = await Details(game, game.Root);
-            var locked = details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "PreviousEventLockedContainer");
-            Assert.True(Shown(locked));
-            var card = locked.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().First();
-            Assert.Equal(("car_tuner", "menu.RARITY_RARE".LocString()), (card.CarInfo.Data.Id, BootedGame.Child<UserInterface.Controls.TextBase>(card, "_headerLabel").Text));
-            details.EnumerateAllChildren<UserInterface.Widgets.FlatGrey.TopBarWindow>().First().closeButton.InvokeClick();
-            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
+            Assert.True(Shown(details.EnumerateAllChildren<ContainerControl>().Single(c => c.Name == "TrophyLockedContainer")));
+            details.EnumerateAllChildren<UserInterface.Popups.IAPBundlePopup.Component.IAPButton>().Single(b => b.Name == "GoToTrialButton").Button.InvokeClick();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
+            game.Menus.Pop();
+            Building(game, "menu_racing_career").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map again");
+            await game.Frames(0.3);
+            races = Races(game.Root);
 
             // With one, the first race's details open its car panel, whose back button brings the details
             // back over the map; from them the car is chosen and the race starts.
@@ -133,7 +135,7 @@ namespace Tests
             box.ContinueButton.InvokeClick();
             back.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "btn_close").InvokeClick();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
-            Building(game, "racing_career").Interact();
+            Building(game, "menu_racing_career").Interact();
             await game.Until(() => back.MenuStack.Top?.GetType().Name == "RaceCareerChapterMenu" && map.IsPlayerCarOnPosition, 20, "the map's car again");
             Assert.False(Shown(back.MenuStack.Top.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single()));
             Assert.Equal((coins + 500, gems + 5), (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.HCToken)));
@@ -165,7 +167,7 @@ namespace Tests
         {
             var inventory = game.World.GetInventoryProfile();
             await Give(inventory, Token.KeyToken, 1);
-            Building(game, "racing_trials").Interact();
+            Building(game, "menu_racing_trial").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
             await game.Frames(0.3);
             Tap(Items(game.Menus.Top, "CarClassView").Single());
@@ -210,10 +212,14 @@ namespace Tests
             Assert.True(races[1].Selected && !races[0].Selected);
             Assert.Contains(city.FloatingText.Children.OfType<UserInterface.Components.Info.AnimatedFloatingText>(), t => t.TF_Label.Text == "menu.RACE_IS_COMPLETE".LocString().ToLocalUpper());
 
+            // Its car's customisation opens the body shop's paint.
+            Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "_customizationButton"));
+            await game.Until(() => city.LayerPopUps.EnumerateAllChildren<InteractiveObject>().Any(c => c.Name == "OfficialColorButton" && Shown(c)), 10, "the car's paint");
+
             // Closed, the city's buildings open their menus again.
             Tap(city.MenuStack.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "CloseButton"));
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 5, "the HUD");
-            Building(game, "car_center").Interact();
+            Building(game, "menu_car_center").Interact();
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
 
             // With the tuner's five blueprints its card's RANK UP unlocks it: the unlock popup shows the car
@@ -239,7 +245,7 @@ namespace Tests
 
             // The tuner's trials campaign opens on its races.
             city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
-            Building(game, "racing_trials").Interact();
+            Building(game, "menu_racing_trial").Interact();
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
             await game.Frames(0.3);
             Tap(Items(city.MenuStack.Top, "CarClassView").Single());
@@ -260,29 +266,43 @@ namespace Tests
             await Give(inventory, Token.PrimaryLevelToken, 1);
             await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
             game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
-            Building(game, "car_center").Interact();
+            Building(game, "menu_car_center").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
             await game.Frames(0.3);
-            Tap(Items(game.Menus.Top, "RacingCarCard")[0]);
-            await game.Frames(1);
 
-            // The starter's blueprint card reads its rarity, common; its finder opens on it, with its one source
-            // (the research center), and closes by its button, then by the back key.
-            var blueprint = game.Root.LayerPopUps.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(Shown);
-            Assert.Equal("menu.RARITY_COMMON".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(blueprint, "_headerLabel").Text);
-            for (int close = 0; close < 2; close++)
+            // The locked tuner's card opens its view in the locked cars' room, then the starter's in the
+            // claimed cars' room. Each blueprint card reads its car's rarity; its finder opens on it, with its
+            // sources (the research center, and for the tuner the career race paying its blueprints), and
+            // closes by its button, then by the back key. The back key leaves the tuner's upgrade view for its
+            // car, then closes its view.
+            var carCenter = (UserInterface.Menus.CarCenter.CarCenterV2)game.Menus.Top;
+            foreach (var (card, room, rarity, sources) in new[] { (1, "CarCollectionLockedRoom", "menu.RARITY_RARE", 2), (0, "CarCollectionClaimedRoom", "menu.RARITY_COMMON", 1) })
             {
-                Tap(Buttons(game).Single(b => b.Name == "FindBlueprintButton"));
-                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "BlueprintFinderPopup", 5, "the blueprint finder");
-                await game.Frames(0.5);
-                var finder = game.Root.PopupManager.CurrentPopup;
-                Assert.Equal("menu.RARITY_COMMON".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(finder.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(), "_headerLabel").Text);
-                Assert.Single(Items(finder, "BlueprintFinderView").Where(Shown));
-                if (close == 0)
-                    Tap(BootedGame.Child<FancyButton>(finder, "BlueprintFinderCloseButton"));
-                else
+                Tap(Items(carCenter, "RacingCarCard")[card]);
+                await game.Frames(1);
+                Assert.True(((Game.Components.Graphics.MenuRoom.MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:" + room)).Isvisible);
+                var blueprint = game.Root.LayerPopUps.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(Shown);
+                Assert.Equal(rarity.LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(blueprint, "_headerLabel").Text);
+                for (int close = 0; close < 2; close++)
+                {
+                    Tap(Buttons(game).Single(b => b.Name == "FindBlueprintButton"));
+                    await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "BlueprintFinderPopup", 5, "the blueprint finder");
+                    await game.Frames(0.5);
+                    var finder = game.Root.PopupManager.CurrentPopup;
+                    Assert.Equal(rarity.LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(finder.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(), "_headerLabel").Text);
+                    Assert.Equal(sources, Items(finder, "BlueprintFinderView").Count(Shown));
+                    if (close == 0)
+                        Tap(BootedGame.Child<FancyButton>(finder, "BlueprintFinderCloseButton"));
+                    else
+                        await game.BackKey();
+                    await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the finder closed");
+                }
+                if (card == 1)
+                {
                     await game.BackKey();
-                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the finder closed");
+                    await game.BackKey();
+                    await game.Until(() => !carCenter.CarDetails.Visible, 5, "the tuner's view closed");
+                }
             }
 
             // The starter's upgrade view: no blueprints to rank it up; its tier up takes its two parts, each
@@ -322,7 +342,7 @@ namespace Tests
         [Fact]
         public void TheBodyShopOpensAPlayersCarOnItsPaint() => BootedGame.Play(async game =>
         {
-            Building(game, "body_shop").Interact();
+            Building(game, "menu_bodyshop_building").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "BodyShopMenu", 10, "the body shop");
             await game.Frames(0.3);
             // Only the player's car is listed; tapped, its customisation opens.
