@@ -1,12 +1,43 @@
 /* Stand-in for the native engine (libnativeengine): the native side of the animators
  * (015_IxtarexEngine/src/BaseAnimatorComponent.cs, AnimationBinderComponent.cs), which the menu rooms'
- * camera animation reaches. An animator is a fresh zeroed handle that takes its uid (it calls nothing
- * back) and keeps its time, time scale, loop and current clip where their getters read them back.
- * The stand-in loads no animation file, so an animator has no clip: none is found by name, and clip
- * lengths read zero. */
+ * camera animation reaches. An animator is a fresh zeroed handle that keeps its uid, time, time scale,
+ * loop and current clip where their getters read them back. The stand-in loads no animation file, so
+ * an animator has no clip: none is found by name, and clip lengths read zero. A clip of no length ends
+ * as soon as it plays: an active animation binder whose clip is set, played without looping at a time
+ * scale other than zero, raises its "clipEnd" at the world's next animation update, once. */
 #include "stub.h"
 
+#include <pthread.h>
+#include <stdlib.h>
+
 typedef void (*AnimatorCallback)(void);
+typedef void (*DispatchEventFunction)(int32_t uid, const char *eventName, float elapsedTime);
+
+/* The active animation binders, which the worlds' animation update advances, and the uids whose clip
+ * ended in the last update, which the flush of the animation callbacks calls back. */
+typedef struct Binder {
+    void *self;
+    struct Binder *next;
+} Binder;
+
+static Binder *activeBinders;
+static int32_t *endedUids;
+static size_t endedCount;
+static pthread_mutex_t bindersLock = PTHREAD_MUTEX_INITIALIZER;
+
+static void remove_binder(void *self)
+{
+    pthread_mutex_lock(&bindersLock);
+    Binder **at = &activeBinders;
+    while (*at && (*at)->self != self)
+        at = &(*at)->next;
+    if (*at) {
+        Binder *b = *at;
+        *at = b->next;
+        free(b);
+    }
+    pthread_mutex_unlock(&bindersLock);
+}
 
 STUB_EXPORT void *BaseAnimatorComponent_Construct(void)
 {
@@ -15,15 +46,17 @@ STUB_EXPORT void *BaseAnimatorComponent_Construct(void)
 
 STUB_EXPORT void BaseAnimatorComponent_Destruct(void *self)
 {
+    remove_binder(self);
     stub_free(self);
 }
 
 STUB_EXPORT void BaseAnimatorComponent_SetUid(void *self, int32_t uid)
 {
+    stub_set(self, "BaseAnimatorComponent.Uid", &uid, sizeof uid);
 }
 
 /* The engine calls these back when an animator's uid is released or an animation event fires; the
- * stand-in plays no animation, so it keeps them and never calls them. */
+ * stand-in calls the second when a clip ends (it never releases a uid). */
 STUB_EXPORT void BaseAnimatorComponent_SetCallbacks(AnimatorCallback unregisterUid, AnimatorCallback dispatchEvent)
 {
     stub_set(NULL, "BaseAnimatorComponent.UnregisterUid", &unregisterUid, sizeof unregisterUid);
@@ -51,9 +84,12 @@ STUB_EXPORT bool AnimationBinderComponent_GetLoop_private(void *self)
     return loop;
 }
 
+/* Setting the clip plays it from its start. */
 STUB_EXPORT void AnimationBinderComponent_SetCurrentClip_private(void *self, int32_t clip)
 {
+    bool playing = true;
     stub_set(self, "AnimationBinderComponent.CurrentClip", &clip, sizeof clip);
+    stub_set(self, "AnimationBinderComponent.Playing", &playing, sizeof playing);
 }
 
 STUB_EXPORT int32_t AnimationBinderComponent_GetCurrentClip_private(void *self)
@@ -83,13 +119,59 @@ STUB_EXPORT float AnimationBinderComponent_GetCurrentClipLength(void *self)
     return 0;
 }
 
-/* Activation binds the loaded animations to the scene nodes; there are none. */
+/* Activation binds the loaded animations to the scene nodes (there are none) and puts the binder in
+ * the worlds' animation update; deactivation takes it out. */
 STUB_EXPORT void AnimationBinderComponent_Activate_private(void *self)
 {
+    Binder *b = malloc(sizeof *b);
+    remove_binder(self);
+    b->self = self;
+    pthread_mutex_lock(&bindersLock);
+    b->next = activeBinders;
+    activeBinders = b;
+    pthread_mutex_unlock(&bindersLock);
 }
 
 STUB_EXPORT void AnimationBinderComponent_Deactivate_private(void *self)
 {
+    remove_binder(self);
+}
+
+/* A world's animation update: each active binder playing a clip without looping, at a time scale other
+ * than zero, reaches the end of its clip (of no length), which ends its play. */
+STUB_EXPORT void World_UpdateAnimations_private(void *self, double dt)
+{
+    pthread_mutex_lock(&bindersLock);
+    for (Binder *b = activeBinders; b; b = b->next) {
+        bool playing, loop;
+        float timeScale;
+        stub_get(b->self, "AnimationBinderComponent.Playing", &playing, sizeof playing);
+        stub_get(b->self, "AnimationBinderComponent.Loop", &loop, sizeof loop);
+        stub_get(b->self, "AnimationBinderComponent.TimeScale", &timeScale, sizeof timeScale);
+        if (playing && !loop && timeScale != 0) {
+            playing = false;
+            stub_set(b->self, "AnimationBinderComponent.Playing", &playing, sizeof playing);
+            endedUids = realloc(endedUids, (endedCount + 1) * sizeof *endedUids);
+            stub_get(b->self, "BaseAnimatorComponent.Uid", &endedUids[endedCount++], sizeof *endedUids);
+        }
+    }
+    pthread_mutex_unlock(&bindersLock);
+}
+
+/* The events of the update are called back after it, with the time in the clip (none). */
+STUB_EXPORT void World_FlushAnimationCallbacks_private(void *self)
+{
+    DispatchEventFunction dispatch;
+    pthread_mutex_lock(&bindersLock);
+    int32_t *uids = endedUids;
+    size_t count = endedCount;
+    endedUids = NULL;
+    endedCount = 0;
+    pthread_mutex_unlock(&bindersLock);
+    stub_get(NULL, "BaseAnimatorComponent.DispatchEvent", &dispatch, sizeof dispatch);
+    for (size_t i = 0; i < count && dispatch; i++)
+        dispatch(uids[i], "clipEnd", 0);
+    free(uids);
 }
 
 /* An embedded animator (the animator of an effect or a model) keeps the same settings; with no

@@ -1167,10 +1167,6 @@ STUB_EXPORT void World_Destruct(void *self)
     stub_free(self);
 }
 
-STUB_EXPORT void World_FlushAnimationCallbacks_private(void *self)
-{
-}
-
 STUB_EXPORT void World_FlushRenderWorkQueue_private(void *self)
 {
 }
@@ -1226,10 +1222,6 @@ STUB_EXPORT void World_SetRoot_private(void *self, void *gameObject)
 }
 
 STUB_EXPORT void World_SwapRenderWorkQueue_private(void *self)
-{
-}
-
-STUB_EXPORT void World_UpdateAnimations_private(void *self, double dt)
 {
 }
 
