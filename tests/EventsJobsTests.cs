@@ -265,6 +265,31 @@ namespace Tests
             Tap(city.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single().ContinueButton);
             await game.Until(() => racing.RacingSaved.MilestoneClaimed == 1, 5, "the milestone claimed");
             Assert.Equal(coins + racing.Event.MilestoneRewards.GetMilestoneReward(0).Single().Quantity, inventory.GetToken(Game.Data.Token.SCToken));
+
+            // The medium race's score passes the event's last milestone: back in the event menu its milestone shows,
+            // then the toolbox lands, pays nothing until a tap opens it, then the milestones it holds; the back key
+            // closes it, back to the event menu.
+            await GameSetUp.Give(inventory, fuel, 2);
+            ui.SelectTrackButton.Button.InvokeClick();
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrackSelectionMenu", 10, "the track selection");
+            ((DisplayObjectContainer)city.MenuStack.Top).EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemMedium.StartRaceButton.Button.InvokeClick();
+            await game.Until(() => city.PopupManager.CurrentPopup?.GetType().Name == "EventEndingSoonPopup", 10, "the ending-soon popup");
+            city.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventEndingSoonPopupUI>().Single().RaceAnywayButton.Button.InvokeClick();
+            city = await RunEventRace(game);
+            await game.Until(() => city.PopupManager.CurrentPopup is UserInterface.Menus.EventMenu.MilestoneRewardsPopup, 20, "the last milestone reached");
+            racing = (Game.Components.Gameplay.MiniGames.Events.FaceOff.RacingEventComponent)Manager.ActiveEvent;
+            Tap(city.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single().ContinueButton);
+            var toolbox = ((DisplayObjectContainer)city.MenuStack.Top).EnumerateAllChildren<UserInterface.Menus.EventMenu.ToolboxOpeningManager>().Single();
+            var box = toolbox.EnumerateAllChildren<UserInterface.Menus.EventMenu.ToolboxOpening>().Single();
+            await game.Until(() => toolbox.Visible && box.MouseEnabled, 10, "the toolbox landed");
+            var gems = inventory.GetToken(Game.Data.Token.HCToken);
+            Assert.Equal(1, racing.RacingSaved.MilestoneClaimed);
+            Tap(box.ContinueButton);
+            await game.Until(() => racing.RacingSaved.MilestoneClaimed > 1 && box.MouseEnabled, 10, "the toolbox opened");
+            Assert.Equal(gems + (racing.RacingSaved.MilestoneClaimed - 1) * racing.Event.MilestoneRewards.GetMilestoneReward(1).Single().Quantity, inventory.GetToken(Game.Data.Token.HCToken));
+            await game.BackKey();
+            await game.Until(() => !toolbox.Visible, 10, "the toolbox closed");
+            Assert.True(((DisplayObjectContainer)city.MenuStack.Top).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().Visible);
             city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
         });
 
@@ -290,12 +315,14 @@ namespace Tests
                     popup.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventEndRacePopupUI>().FirstOrDefault()?.ContinueButton.Button.InvokeClick();
                 if (race?.CurrentPhase == Game.Components.Gameplay.MiniGames.racing.RaceManager.RacingPhase.RacingTapToStart && !started)
                 {
-                    // The auto driver's toggle first, then triple speed.
+                    // The auto driver's toggle first, then triple speed, each if it is off (the player's last race keeps them).
                     var toggles = root.LayerPopUps.EnumerateAllChildren<UserInterface.Widgets.Toggle>().Where(t => t.Stage != null && t.Visible).ToList();
                     if (toggles.Count > 1)
                     {
-                        Press(toggles[1]);
-                        Press(toggles[0]);
+                        if (!toggles[1].isOn)
+                            Press(toggles[1]);
+                        if (!toggles[0].isOn)
+                            Press(toggles[0]);
                         started = true;
                     }
                 }
