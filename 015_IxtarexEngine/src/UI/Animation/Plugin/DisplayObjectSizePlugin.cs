@@ -5,7 +5,8 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
 {
     /// <summary>
     /// The size pseudo-properties every tween knows: "_scale" (and "updateScale") moves a display object's
-    /// ScaleX and ScaleY together to one value, "_ScaleX" and "_ScaleY" one axis each, "_width" its Width.
+    /// ScaleX and ScaleY together to one value, "_ScaleX" and "_ScaleY" one axis each, "_width" its Width;
+    /// and two of its other values: "updateAlpha" its Alpha, "angle" its RotationZ (in degrees).
     /// </summary>
     public class DisplayObjectSizePlugin : TweenPlugin
     {
@@ -14,6 +15,8 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
         public const string ScaleY = "_ScaleY";
         public const string Width = "_width";
         public const string UpdateScale = "updateScale";
+        public const string UpdateAlpha = "updateAlpha";
+        public const string Angle = "angle";
 
         private readonly string _property;
 
@@ -23,7 +26,8 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
         }
 
         private float Get(DisplayObject target) =>
-            _property == Width ? target.Width : _property == ScaleY ? target.ScaleY : target.ScaleX;
+            _property == Width ? target.Width : _property == ScaleY ? target.ScaleY : _property == UpdateAlpha ? target.Alpha
+            : _property == Angle ? target.RotationZ : target.ScaleX;
 
         public override void SetFromTo(object target, Tween tween, object fromValue, object toValue, out object from, out object to)
         {
@@ -43,6 +47,10 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
                 displayObject.ScaleX = value;
             if (_property == Scale || _property == ScaleY)
                 displayObject.ScaleY = value;
+            if (_property == UpdateAlpha)
+                displayObject.Alpha = value;
+            if (_property == Angle)
+                displayObject.RotationZ = value;
         }
     }
 }

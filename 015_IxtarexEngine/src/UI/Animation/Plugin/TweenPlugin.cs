@@ -17,8 +17,8 @@ namespace Ixtarex.Engine.UI.Animation.Plugin
             [DisplayObjectSizePlugin.ScaleY] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.ScaleY),
             [DisplayObjectSizePlugin.Width] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Width),
             [DisplayObjectSizePlugin.UpdateScale] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Scale),
-            [DisplayObjectValuePlugin.UpdateAlpha] = new DisplayObjectValuePlugin(o => o.Alpha, (o, v) => o.Alpha = v),
-            [DisplayObjectValuePlugin.Angle] = new DisplayObjectValuePlugin(o => o.RotationZ, (o, v) => o.RotationZ = v),
+            [DisplayObjectSizePlugin.UpdateAlpha] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.UpdateAlpha),
+            [DisplayObjectSizePlugin.Angle] = new DisplayObjectSizePlugin(DisplayObjectSizePlugin.Angle),
             [ScrollPanePositionPlugin.Value] = new ScrollPanePositionPlugin(),
         };
 
