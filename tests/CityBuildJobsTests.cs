@@ -430,10 +430,11 @@ namespace Tests
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 2, what: "the second car queued");
             Assert.Equal(400, inventory.GetToken("sc"));
-            // Each car (three seconds' work) is lifted in, built in the loop and brought down, the second once the first is down.
-            var twoCars = new[] { "carProductionWaiting", "carProductionStart", "carProductionLoop", "carProductionStop", "carProductionStart", "carProductionLoop", "carProductionStop" };
-            await game.Until(() => cutscenes.Count >= twoCars.Length, what: "the two cars built");
-            Assert.Equal(twoCars, cutscenes);
+            // The first car (a second's work) is lifted in, built in the loop and brought down; the second, built
+            // by then or while the first comes down, is brought down after it.
+            var firstCar = new[] { "carProductionWaiting", "carProductionStart", "carProductionLoop", "carProductionStop" };
+            await game.Until(() => cutscenes.Skip(firstCar.Length).Contains("carProductionStop"), what: "the second car brought down");
+            Assert.Equal(firstCar, cutscenes.Take(firstCar.Length));
             Assert.Equal(2, plant.PickupQueue.Count());
             // The game closes over the room while the second car is brought down.
         });
@@ -445,7 +446,7 @@ namespace Tests
             NativeEngineStandIn_Background();
             Assert.Empty(Scheduled());
             NativeEngineStandIn_Foreground();
-            // Wood at the sawmill (a minute's work), then a car at the assembly plant (three seconds').
+            // Wood at the sawmill (a minute's work), then a car at the assembly plant (a second's).
             var sawmill = (ProductionComponent)Building(game, "sawmill");
             sawmill.Interact();
             var selector = await game.Top<RecipeSelector>();
@@ -460,8 +461,6 @@ namespace Tests
             await game.Until(() => room.Isvisible, what: "the production room");
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount == 1, what: "the car started");
-            await game.BackKey();
-            await game.Until(() => game.Menus.Top.GetType().Name == "HUD", what: "the recipes closed");
             // In the background, the phone is to tell the player when the first ends and when both have.
             var ends = new[] { plant, sawmill }.Select(building => DateTimeOffset.UtcNow + building.GetTotalWorkTimeLeft()).ToList();
             NativeEngineStandIn_Background();

@@ -1054,7 +1054,10 @@ namespace UserInterface.Menus
                     }
                 }
             }
-            if (_cinematicManager.CurrentCinematicPlaying == "carProductionStop")
+            // "carProductionStop" ended by itself: the finished cars leave and the next one starts. A forced
+            // stop (the second car's own stop starting over it, or the game closing) leaves them to the
+            // cutscene that follows.
+            if (e.CinematicManagerState != CinematicManager.CinematicManagerState.Skipped && _cinematicManager.CurrentCinematicPlaying == "carProductionStop")
             {
                 if (_carsInProduction.Any())
                 {
