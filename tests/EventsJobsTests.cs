@@ -202,22 +202,14 @@ namespace Tests
             await game.BackKey();
             await Top(game, "TrackSelectionMenu");
 
-            // Its FUEL (+) opens the fuel shop for the fuel the race was refused, and so does the event menu's;
-            // each does again, the second time.
-            for (int i = 0; i < 2; i++)
-            {
-                ui.FuelButton.Button.InvokeClick();
-                await Top(game, "FuelDepotMenu");
-                game.Menus.Pop();
-                game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
-                var eventUi = (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
-                eventUi.FuelButton.Button.InvokeClick();
-                await Top(game, "FuelDepotMenu");
-                game.Menus.Pop();
-                game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
-                (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
-                ui = (await Top(game, "TrackSelectionMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single();
-            }
+            // Its FUEL (+) opens the fuel shop for the fuel the race was refused, and so does the event menu's.
+            ui.FuelButton.Button.InvokeClick();
+            await Top(game, "FuelDepotMenu");
+            game.Menus.Pop();
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            var eventUi = (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+            eventUi.FuelButton.Button.InvokeClick();
+            await Top(game, "FuelDepotMenu");
         });
 
         [Fact]

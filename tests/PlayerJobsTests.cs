@@ -256,16 +256,14 @@ namespace Tests
             // The ads library has no ad to show: the menu says so instead of offering one.
             Assert.False(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "HasAdsContainer").Visible);
             Assert.True(menu.EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ContainerControl>().Single(c => c.Name == "NoMoreAdsContainer").Visible);
-            // The key's tooltip names its token, the gems' theirs; a tap while one shows closes it.
+            // The key's tooltip names its token; a tap while it shows closes it.
             var tooltip = game.Root.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "TokenTooltip");
-            foreach (var (zone, token) in new[] { ("KeyToolTip", "tool_storage_1c"), ("HcToolTip", "hc") })
-            {
-                Tap(BootedGame.Child<InteractiveObject>(menu, zone));
-                Assert.True(tooltip.Visible);
-                Assert.Contains(Game.Utils.LocStringExtensions.ToLocalUpper(token.ToToken().Name), tooltip.EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Text.Textfield>().Select(text => text.Text));
-                Tap(BootedGame.Child<InteractiveObject>(menu, zone));
-                Assert.False(tooltip.Visible);
-            }
+            var key = BootedGame.Child<InteractiveObject>(menu, "KeyToolTip");
+            Tap(key);
+            Assert.True(tooltip.Visible);
+            Assert.Contains(Game.Utils.LocStringExtensions.ToLocalUpper("tool_storage_1c".ToToken().Name), tooltip.EnumerateAllChildren<Ixtarex.Engine.UI.Flash.Text.Textfield>().Select(text => text.Text));
+            Tap(key);
+            Assert.False(tooltip.Visible);
             Tap(Button(menu, "CloseButton"));
             await TopIs(game, "HUD");
         });

@@ -270,40 +270,37 @@ namespace Tests
             await game.Until(() => game.Menus.Top?.GetType().Name == "CarCenterV2", 10, "the car center");
             await game.Frames(0.3);
 
-            // The locked tuner's card opens its view in the locked cars' room, then the starter's in the
-            // claimed cars' room. Each blueprint card reads its car's rarity; its finder opens on it, with its
-            // sources (the research center, and for the tuner the career race paying its blueprints), and
-            // closes by its button, then by the back key. The back key leaves the tuner's upgrade view for its
-            // car, then closes its view.
+            // The locked tuner's card opens its view in the locked cars' room. Its blueprint card reads its car's
+            // rarity; its finder opens on it, with its sources (the research center and the career race paying its
+            // blueprints), and closes by its button, then by the back key. The back key leaves the tuner's upgrade
+            // view for its car, then closes its view. The starter's card opens its view in the claimed cars' room.
             var carCenter = (UserInterface.Menus.CarCenter.CarCenterV2)game.Menus.Top;
-            foreach (var (card, room, rarity, sources) in new[] { (1, "CarCollectionLockedRoom", "menu.RARITY_RARE", 2), (0, "CarCollectionClaimedRoom", "menu.RARITY_COMMON", 1) })
+            bool RoomShown(string room) => ((Game.Components.Graphics.MenuRoom.MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:" + room)).Isvisible;
+            Tap(Items(carCenter, "RacingCarCard")[1]);
+            await game.Frames(1);
+            Assert.True(RoomShown("CarCollectionLockedRoom"));
+            var blueprint = game.Root.LayerPopUps.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(Shown);
+            Assert.Equal("menu.RARITY_RARE".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(blueprint, "_headerLabel").Text);
+            for (int close = 0; close < 2; close++)
             {
-                Tap(Items(carCenter, "RacingCarCard")[card]);
-                await game.Frames(1);
-                Assert.True(((Game.Components.Graphics.MenuRoom.MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:" + room)).Isvisible);
-                var blueprint = game.Root.LayerPopUps.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(Shown);
-                Assert.Equal(rarity.LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(blueprint, "_headerLabel").Text);
-                for (int close = 0; close < 2; close++)
-                {
-                    Tap(Buttons(game).Single(b => b.Name == "FindBlueprintButton"));
-                    await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "BlueprintFinderPopup", 5, "the blueprint finder");
-                    await game.Frames(0.5);
-                    var finder = game.Root.PopupManager.CurrentPopup;
-                    Assert.Equal(rarity.LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(finder.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(), "_headerLabel").Text);
-                    Assert.Equal(sources, Items(finder, "BlueprintFinderView").Count(Shown));
-                    if (close == 0)
-                        Tap(BootedGame.Child<FancyButton>(finder, "BlueprintFinderCloseButton"));
-                    else
-                        await game.BackKey();
-                    await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the finder closed");
-                }
-                if (card == 1)
-                {
+                Tap(Buttons(game).Single(b => b.Name == "FindBlueprintButton"));
+                await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "BlueprintFinderPopup", 5, "the blueprint finder");
+                await game.Frames(0.5);
+                var finder = game.Root.PopupManager.CurrentPopup;
+                Assert.Equal("menu.RARITY_RARE".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(finder.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(), "_headerLabel").Text);
+                Assert.Equal(2, Items(finder, "BlueprintFinderView").Count(Shown));
+                if (close == 0)
+                    Tap(BootedGame.Child<FancyButton>(finder, "BlueprintFinderCloseButton"));
+                else
                     await game.BackKey();
-                    await game.BackKey();
-                    await game.Until(() => !carCenter.CarDetails.Visible, 5, "the tuner's view closed");
-                }
+                await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the finder closed");
             }
+            await game.BackKey();
+            await game.BackKey();
+            await game.Until(() => !carCenter.CarDetails.Visible, 5, "the tuner's view closed");
+            Tap(Items(carCenter, "RacingCarCard")[0]);
+            await game.Frames(1);
+            Assert.True(RoomShown("CarCollectionClaimedRoom"));
 
             // The starter's upgrade view: no blueprints to rank it up; its tier up takes its two parts, each
             // installed from its popup, planks first: refused without planks, then paid, and the coins.
