@@ -385,7 +385,7 @@ namespace Tests
         [Fact]
         public void TheMarketPutsGoodsOnSale() => Play(async game =>
         {
-            TapBuilding<BuildingComponent>(game, "menu_trading");
+            var trading = TapBuilding<BuildingComponent>(game, "menu_trading");
             var menu = await Top(game, "MarketMenu");
             var slots = ((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
             UserInterface.Menus.Market.MarketSlot Slot(int index) => (UserInterface.Menus.Market.MarketSlot)slots.GetItemByDataIndex(index).GetType().GetProperty("data").GetValue(slots.GetItemByDataIndex(index));
@@ -423,12 +423,22 @@ namespace Tests
             market.CHEAT_NPCBuyOffer();
             await game.Until(() => new[] { "0", "1" }.Any(slot => (bool?)market.Market[slot]?["sold"] == true), 10, "an offer sold");
             int sold = new[] { 0, 1 }.First(slot => (bool)market.Market[slot.ToString()]["sold"]), price = (int)market.Market[sold.ToString()]["price"], coins = Inventory(game).GetToken("sc");
+            // The sale waiting to be collected puts the soft-currency (market) bubble on the market building's bubble anchor.
+            bool Bubbled() => game.Root.LayerBackground.EnumerateAllChildren<Game.Components.Gameplay.Buildings.NotificationBubble>().Any(b => b.anchor == trading.BubbleAnchor
+                && b.GetType().GetField("bubbleType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(b).ToString() == "Market");
+            Assert.True(Bubbled());
             TapBuilding<BuildingComponent>(game, "menu_trading");
             menu = await Top(game, "MarketMenu");
             slots = ((DisplayObjectContainer)menu).EnumerateAllChildren<Ixtarex.Engine.UI.Controls.ScrollingList>().First(l => l.GetDisplayedItems().Any(i => i.GetType().Name == "MarketSlotView"));
             Tap((InteractiveObject)slots.GetItemByDataIndex(sold));
             await game.Until(() => Inventory(game).GetToken("sc") == coins + price, 5, "the sale collected");
             Assert.Null(Slot(sold).offer);
+            // Closed, the collection is confirmed; the market read again from the shared profile (as on the portal's
+            // SetProfile alert) has nothing left to collect, and the bubble is gone.
+            Tap((InteractiveObject)menu.GetType().GetField("closeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
+            await game.Until(() => market.OperationQueue.Count == 0, 10, "the collection confirmed");
+            await Profile(game).SharedProfileSection.ReloadSharedProfileSection(game.World.CancellationToken);
+            Assert.False(Bubbled());
         });
 
         [Fact]

@@ -282,7 +282,7 @@ namespace Game.Components.Market
         /// </summary>
         private void _UpdateMarketNotifications()
         {
-            var marketGo = World.Root.FindObject("/Buildings/tycoon_building_trading");
+            var marketGo = World.Root.FindObject("/Buildings/menu_trading");
             if (marketGo != null && IsPlayerMarket)
             {
                 if (!VisitedPlayer && !((World.GetClient() as GameClientComponent).VisitedPlayer)
