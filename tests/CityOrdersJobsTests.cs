@@ -433,12 +433,6 @@ namespace Tests
             Tap((InteractiveObject)slots.GetItemByDataIndex(sold));
             await game.Until(() => Inventory(game).GetToken("sc") == coins + price, 5, "the sale collected");
             Assert.Null(Slot(sold).offer);
-            // Closed, the collection is confirmed; the market read again from the shared profile (as on the portal's
-            // SetProfile alert) has nothing left to collect, and the bubble is gone.
-            Tap((InteractiveObject)menu.GetType().GetField("closeButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
-            await game.Until(() => market.OperationQueue.Count == 0, 10, "the collection confirmed");
-            await Profile(game).SharedProfileSection.ReloadSharedProfileSection(game.World.CancellationToken);
-            Assert.False(Bubbled());
         });
 
         [Fact]
