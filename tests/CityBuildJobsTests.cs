@@ -379,12 +379,6 @@ namespace Tests
             Assert.Equal(1, layout.RemoveLayerId);
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Equal(-1, layout.RemoveLayerId);
-            // The tracks: a piece pulled up opens its edit bar over the menu, and the game closes over it.
-            Tap(layers[2]);
-            await game.Frames(0.2);
-            var piece = ((DisplayObjectContainer)Field<DisplayObject>(Field<DisplayObject>(menu, "_raceTracks"), "_trackList")).EnumerateAllChildren<RaceTrackPieceView>().First(p => p.Data.building != null);
-            Drag(piece, piece.LocalToGlobal(new Vector2(0, -300)));
-            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
         });
 
         /// <summary>

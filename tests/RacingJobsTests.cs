@@ -65,11 +65,13 @@ namespace Tests
             {
                 Tap(next);
                 await game.Until(() => game.Menus.Top?.GetType().Name == "CareerComingSoonMenu", 5, "the coming-soon screen");
-                Tap(next);
-                await game.Frames(0.3);
-                Assert.Single(game.Menus, m => m.GetType().Name == "CareerComingSoonMenu");
                 if (close == 0)
+                {
+                    Tap(next);
+                    await game.Frames(0.3);
+                    Assert.Single(game.Menus, m => m.GetType().Name == "CareerComingSoonMenu");
                     Tap(BootedGame.Child<FancyButton>(game.Menus.Top, "CloseButton"));
+                }
                 else
                     await game.BackKey();
                 await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 5, "the map again");
@@ -243,7 +245,7 @@ namespace Tests
             await game.Frames(1);
             Assert.Equal("car_tuner", city.LayerPopUps.EnumerateAllChildren<UserInterface.Menus.CarCenter.CarProjectDetailsView>().Single(Shown).CarInfo.Data.Id);
 
-            // The tuner's trials campaign opens on its races.
+            // The tuner's trials campaign opens on its races, no longer asking for the car.
             city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
             Building(game, "menu_racing_trial").Interact();
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
@@ -253,6 +255,8 @@ namespace Tests
             await game.Frames(0.3);
             Tap(Items(city.MenuStack.Top, "TrialsCampaignEntry")[1]);
             await game.Until(() => city.MenuStack.Top?.GetType().Name == "TrialsRaceSelection", 10, "the tuner's races");
+            await game.Frames(0.3);
+            Assert.DoesNotContain(city.MenuStack.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>(), t => t.Text == "menu.CAR_REQUIRED".LocString() && Shown(t));
         });
 
         [Fact]

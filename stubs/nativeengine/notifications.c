@@ -1,6 +1,6 @@
 /* Stand-in for the phone's notification system (libnativeengine): the native side of 015's
  * NativeNotificationSystem (the one system of the phone) and NativeNotificationComponent. The local
- * notifications the game schedules are kept until they are cancelled (by type, or all), each with its type,
+ * notifications the game schedules are kept until they are cancelled (by type), each with its type,
  * message and the time it is due (seconds since 1970, UTC); the host reads them
  * (NativeEngineStandIn_ScheduledNotifications: one line each, "type due message"). No push service is here:
  * registering for remote notifications gets no device token, and no notification arrives or launched the
