@@ -14,6 +14,7 @@ using UserInterface.Menus.Store;
 using UserInterface.Popups.IAPBundlePopup;
 using UserInterface.Popups.IAPBundlePopup.Component;
 using Ixtarex.Engine.UI.Flash.Display;
+using UserInterface.Components.Info;
 using UserInterface.Controls;
 using UserInterface.Menus.HUD.Controls;
 using UserInterface.Widgets;
@@ -102,12 +103,20 @@ namespace Tests
                 return thanks;
             }
 
+            // Once nothing flies to the top bar, its counters show the gems and coins the inventory holds.
+            async Task CountersShow(int gems, int coins)
+            {
+                var flying = game.Root.DepositWidthdrawDisplayer;
+                await game.Until(() => !flying.EnumerateAllChildren<CurrencyVfxSteer>().Any() && !flying.EnumerateAllChildren<TokenDisplayerAnimated>().Any(), what: "the coins landed");
+                Assert.Equal((gems, coins, gems, coins), (inventory.GetToken(Token.HCToken), inventory.GetToken(Token.SCToken), TopBar(game).CashBox.CurrencyValue, TopBar(game).CoinBox.CurrencyValue));
+            }
+
             // With 10 of the new player's 20 gems; the thank-you popup closes by its CONTINUE.
             var box = (await Buy(10)).EnumerateAllChildren<SingleTokenRecapBox>().Single();
             await game.Until(() => box.ContinueButton.Alpha == 1, what: "its CONTINUE shown");
             Tap(box.ContinueButton);
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by CONTINUE");
-            Assert.Equal(800, inventory.GetToken(Token.SCToken));
+            await CountersShow(10, 800);
 
             // 25 gems with 10 left: closing the popup refuses the bundle, nothing is taken or given.
             Tap(PurchaseButton(bundles[2]));
@@ -125,7 +134,7 @@ namespace Tests
             await TopIs(game, "HUD");
             await game.BackKey();
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, what: "the popup closed by the back key");
-            Assert.Equal(1100, inventory.GetToken(Token.SCToken));
+            await CountersShow(0, 1100);
         });
 
         [Fact]

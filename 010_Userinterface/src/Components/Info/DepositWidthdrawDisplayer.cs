@@ -327,9 +327,11 @@ namespace UserInterface.Components.Info
             }
             else {
                 // When there is no origin, DailyReward and UpgradeCrateReward deposits show no
-                // animation here.
+                // animation here, nor does a deposit that lands while a purchase freezes the HUD:
+                // the purchase's recap popup shows it.
                 if (context.Reason != InventoryComponent.OperationContext.EReason.CalendarReward && 
-                    context.Reason != InventoryComponent.OperationContext.EReason.UpgradeCrateReward) {
+                    context.Reason != InventoryComponent.OperationContext.EReason.UpgradeCrateReward &&
+                    !(Root.MenuStack.GetMenuByType(typeof(HUD)) is HUD hud && hud.IsUpdateFrozen)) {
 
                     // A ClaimMission deposit with no origin whose first token is a blueprint shows
                     // nothing. Only the first token is checked.
