@@ -116,10 +116,11 @@ namespace Tests
                 Assert.Equal(Ready, order.State);
                 var goods = order.Recipe.Select(r => r.Token).ToList();
                 Stock(game, order.Recipe);
-                int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount;
+                int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount, dust = Inventory(game).GetToken("bpc");
                 Tap(send);
                 await game.Until(() => game.Menus.Top?.GetType().Name == "HUD", 10, "the order sent and its menu closed");
-                Assert.Equal(coins + pay, Inventory(game).GetToken("sc"));
+                // Its coins, and its row's 5 research points (the blueprint shop's currency).
+                Assert.Equal((coins + pay, dust + 5), (Inventory(game).GetToken("sc"), Inventory(game).GetToken("bpc")));
                 Assert.All(goods, token => Assert.Equal(0, Inventory(game).GetToken(token)));
             }
             // The orders sent complete the day's order quest, claimed from the HUD for its row's 2 gems.
@@ -308,17 +309,25 @@ namespace Tests
             // The third slot is locked until its level: its tap opens nothing.
             Tap(offers[2]);
             Assert.False(window.Visible);
-            // The starter car's blueprints (its next rank) and the tuner's (its unlock), bought with the blueprint currency the orders pay.
-            Inventory(game).SimpleDeposit("bpc", 40, InventoryComponent.OperationContext.EReason.Order);
+            // The starter car's blueprints (its next rank) and the tuner's (its unlock), each bought with the research points
+            // the order board's two orders pay, sent with their goods.
+            var board = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.Orders.AtomicComponent>().First(b => b.BuildingID == "atomic_orders");
             foreach (var id in new[] { "bp_car_starter", "bp_car_tuner" })
             {
+                await game.Until(() => board.Orders.Count(o => o.State == Ready) == 2, 10, "the board's two orders");
+                foreach (var order in board.Orders.ToList())
+                {
+                    Stock(game, order.Recipe);
+                    board.FulfillOrder(order);
+                }
+                await game.Until(() => Inventory(game).GetToken("bpc") == 10, 5, "the orders' research points");
                 var offer = offers.First(o => o.Data.Token.ID == id);
-                int stock = offer.Data.Amount, dust = Inventory(game).GetToken("bpc");
+                int stock = offer.Data.Amount;
                 Tap(offer);
                 Assert.True(window.Visible);
                 Tap(buy);
                 await game.Until(() => Inventory(game).GetToken(id) == 1, 5, "the blueprint bought");
-                Assert.Equal((stock - 1, dust - 10), (offer.Data.Amount, Inventory(game).GetToken("bpc")));
+                Assert.Equal((stock - 1, 0), (offer.Data.Amount, Inventory(game).GetToken("bpc")));
                 await game.Frames(0.5);
             }
         });
@@ -341,9 +350,11 @@ namespace Tests
                 Assert.Equal(Ready, order.State);
                 var parts = order.Recipe.Select(r => r.Token).ToList();
                 Stock(game, order.Recipe);
-                int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount;
+                int coins = Inventory(game).GetToken("sc"), pay = order.Rewards.First(r => r.Token.ID == "sc").Amount, keys = Inventory(game).GetToken("key");
                 Tap(service);
                 await game.Until(() => Inventory(game).GetToken("sc") == coins + pay, 10, "the service paid");
+                // With its row's key, the ticket of a career or trials race.
+                Assert.Equal(keys + 1, Inventory(game).GetToken("key"));
                 Assert.All(parts, token => Assert.Equal(0, Inventory(game).GetToken(token)));
             }
         });

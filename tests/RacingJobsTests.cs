@@ -95,9 +95,10 @@ namespace Tests
             await game.Frames(0.3);
             races = Races(game.Root);
 
-            // With one, the first race's details open its car panel, whose back button brings the details
-            // back over the map; from them the car is chosen and the race starts.
-            await Give(inventory, Token.KeyToken, 1);
+            // With one, earned from a garage's client, the first race's details open its car panel, whose back
+            // button brings the details back over the map; from them the car is chosen and the race starts.
+            await EarnKeys(game, 1);
+            (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
             Tap(races[0]);
             details = await Details(game, game.Root);
             CarPanel(details).Button.InvokeClick();
@@ -109,10 +110,10 @@ namespace Tests
             var back = await Start(game, game.Root, details);
 
             // Back in the city the HUD shows the race's result on the career map: the key is spent, the
-            // first race won its trophies and paid its coins and experience.
+            // first race won its trophies and paid its coins, experience and research points.
             Assert.Equal("RaceCareerChapterMenu", back.MenuStack.Top.GetType().Name);
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
-            Assert.True(inventory.GetToken(Token.SCToken) > coins && inventory.GetToken(Token.PrimaryXPToken) > xp);
+            Assert.True(inventory.GetToken(Token.SCToken) > coins && inventory.GetToken(Token.PrimaryXPToken) > xp && inventory.GetToken(Token.BPCToken) > 0);
             var chapter = RaceChapters.Table.Single(c => c.Id == "Chapter_Series1");
             var progress = RacingProgression.SafeLoader.Client.GetRaceProgression(chapter);
             Assert.True(progress.GetRaceProgress(0).HasBronze);
@@ -120,7 +121,7 @@ namespace Tests
             // The second race (class D, as the player's car) pays its own result, not the first's again;
             // its end popup, read while its blueprints show, replays it: both keys spent, its trophies won,
             // and the chapter is finished, its reward to claim.
-            await Give(inventory, Token.KeyToken, 2);
+            await EarnKeys(game, 2);
             await game.Frames(1);
             back = await Race(game, back, Races(back)[1], read: 5, replay: true);
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
@@ -166,7 +167,7 @@ namespace Tests
         public void ATrialRunsFromItsBuildingAndComesBackToItsRaces() => BootedGame.Play(async game =>
         {
             var inventory = game.World.GetInventoryProfile();
-            await Give(inventory, Token.KeyToken, 1);
+            await EarnKeys(game, 1);
             Building(game, "menu_racing_trial").Interact();
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsClassSelection", 10, "the trials' classes");
             await game.Frames(0.3);
@@ -366,6 +367,25 @@ namespace Tests
 
         private static BuildingComponent Building(BootedGame game, string id)
             => game.World.Root.FindComponents<BuildingComponent>(GameExt.FindDirection.Leaf).Single(b => b.BuildingID == id);
+
+        /// <summary>
+        /// Keys earned as a player earns them: the garage's clients serviced, their parts in stock as the
+        /// productions put them, each paying a key (CityOrdersJobsTests taps the garage's own screen).
+        /// </summary>
+        private static async Task EarnKeys(BootedGame game, int keys)
+        {
+            var inventory = game.World.GetInventoryProfile();
+            var garage = (Game.Components.Gameplay.Buildings.Orders.GarageComponent)Building(game, "atomic_part_orders");
+            for (int key = inventory.GetToken(Token.KeyToken) + 1, last = key + keys; key < last; key++)
+            {
+                Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.IOrder client = null;
+                await game.Until(() => (client = garage.Orders.FirstOrDefault(o => o.State == Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Ready)) != null, 10, "a garage client");
+                foreach (var part in client.Recipe)
+                    inventory.SimpleDeposit(part.Token.ID, part.Amount, InventoryComponent.OperationContext.EReason.Production);
+                garage.FulfillOrder(client);
+                await game.Until(() => inventory.GetToken(Token.KeyToken) == key, 10, "the client's key");
+            }
+        }
 
         private static List<InteractiveObject> Items(DisplayObjectContainer menu, string type)
             => menu.EnumerateAllChildren<InteractiveObject>().Where(c => c.GetType().Name == type).ToList();
