@@ -124,7 +124,7 @@ namespace Tests
                     done = true;
                     MainLoop.End();
                 }, null);
-                while (!done && DateTime.UtcNow < deadline.AddSeconds(60))
+                while (!done && DateTime.UtcNow < deadline.AddSeconds(120))
                     Thread.Sleep(10);
                 if (!done)
                     failure = new TimeoutException("the job did not end");

@@ -35,11 +35,6 @@ namespace Tests
             Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Error);
             Ixtarex.Log.Settings.Events.Error += logged;
             var inventory = game.World.GetInventoryProfile();
-            // The player is at level 2 first: reached in the second race, its popup opens in the race's root
-            // as that closes, whose disposal fails on the popup's lasers, cached by an earlier boot of the process.
-            await Give(inventory, Token.PrimaryLevelToken, 1);
-            await game.Until(() => game.Root.PopupManager.CurrentPopup?.GetType().Name == "PopupLevelUp", 5, "the level-up");
-            game.Root.PopupManager.ClosePopup(game.Root.PopupManager.CurrentPopup);
             var (coins, xp) = (inventory.GetToken(Token.SCToken), inventory.GetToken(Token.PrimaryXPToken));
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
             Building(game, "menu_racing_career").Interact();
@@ -117,11 +112,22 @@ namespace Tests
             var progress = RacingProgression.SafeLoader.Client.GetRaceProgression(chapter);
             Assert.True(progress.GetRaceProgress(0).HasBronze);
 
-            // The second race (class D, as the player's car) pays its own result, not the first's again;
-            // its end popup, read while its blueprints show, replays it: both keys spent, its trophies won,
-            // and the chapter is finished, its reward to claim.
-            await Give(inventory, Token.KeyToken, 2);
+            // The second race (class D, as the player's car) pays its own result, not the first's again, and
+            // takes the player to level 2: the level-up waits in the race's root behind the end popup, which,
+            // read, closes by CONTINUE onto it, and it closes with the race's screen. The race's car starts it
+            // again; its end popup, read while its blueprints show, replays it: the keys spent, its trophies
+            // won, and the chapter is finished, its reward to claim.
+            var player = game.World.GetPlayerProfile();
+            UserInterface.Managers.RootManager levelled = null;
+            PlayerProfileComponent.PlayerLevelUpHandler caught = (from, to) => levelled = UserInterface.Utilities.PlayerUtils.Root;
+            player.OnPlayerLeveledUp += caught;
+            await Give(inventory, Token.KeyToken, 3);
             await game.Frames(1);
+            back = await Race(game, back, Races(back)[1], read: 3.5);
+            player.OnPlayerLeveledUp -= caught;
+            Assert.Equal(2, player.Level);
+            Assert.IsType<RootRace>(levelled);
+            Assert.True(levelled.PopupManager.CurrentPopup is UserInterface.Popups.PopupLevelUp { Stage: null });
             back = await Race(game, back, Races(back)[1], read: 5, replay: true);
             Assert.Equal(0, inventory.GetToken(Token.KeyToken));
             Assert.True(progress.GetRaceProgress(1).HasBronze);

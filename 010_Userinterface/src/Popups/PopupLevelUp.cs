@@ -127,6 +127,14 @@ namespace UserInterface.Popups
         protected override void Destroy(object sender, EventArgs e)
         {
             base.Destroy(sender, e);
+            // A popup that leaves the stage with its root (a race's, as the race ends) has no Hide: its
+            // lasers go back to the cache and its tweens stop here, as Hide does, or they run on its disposed
+            // children.
+            FreeLasers();
+            _levelBoxGlowTween?.Stop();
+            _lensFlareFGContainerTween?.Stop();
+            _titleTween?.Stop();
+            _levelUnLockBoxTween?.Stop();
             this.UnloadVFX(ref _rewardRevealVfx);
             this.UnloadVFX(ref _bgVfx);
             _levelUpUnlockBox.OnAnimationDone -= OnAnimDone;
