@@ -440,6 +440,14 @@ namespace Tests
         });
 
         [Fact]
+        public void TheGameClosesAsTheAssemblyPlantsRecipesOpen() => BootedGame.Play(async game =>
+        {
+            // The recipes come on top before their room has loaded and played a cutscene; the game closes there.
+            ((ProductionComponent)Building(game, "assembly_plant")).Interact();
+            await game.Top<RecipeSelector3d>();
+        });
+
+        [Fact]
         public void ProductionsRunningWhenTheGameGoesToTheBackgroundAreNotifiedAtTheirEnds() => BootedGame.Play(async game =>
         {
             // With nothing running, the game goes to the background and schedules nothing.

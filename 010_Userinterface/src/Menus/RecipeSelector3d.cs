@@ -153,7 +153,7 @@ namespace UserInterface.Menus
                 CinematicManager.CutScene cutscene = _cinematicManager.GetCutScene(_cinematicManager.CurrentCinematicPlaying);
                 // The welding event handler is only attached while "carProductionLoop" plays, so
                 // it is only detached in that case.
-                if (cutscene.Cinematic != null && cutscene.CinematicName == "carProductionLoop")
+                if (cutscene?.Cinematic != null && cutscene.CinematicName == "carProductionLoop")
                 {
                     if (_vfxToTriggerOnArm1StartWelding1 != null && _vfxToTriggerOnArm1StartWelding2 != null && _vfxToTriggerOnArm2StartWelding1 != null)
                     {
