@@ -189,7 +189,7 @@ namespace EngineOnline.Engine
 
             var tcs = GetComponentTaskCompletionSource(resolvedFedId, typeof(T));
             // Does not wait: returns null until a matching component has registered.
-            T result = tcs.Task.IsCompleted ? tcs.Task.Result as T : default;
+            T result = tcs.Task.IsCompletedSuccessfully ? tcs.Task.Result as T : default;
             return result;
         }
     }
