@@ -67,7 +67,7 @@ namespace Tests
             Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Ready;
 
         /// <summary>The goods of a recipe put in the player's inventory, as the productions would.</summary>
-        private static void Stock(BootedGame game, Game.Utils.TokenTables.ITokenTable recipe)
+        internal static void Stock(BootedGame game, Game.Utils.TokenTables.ITokenTable recipe)
         {
             foreach (var entry in recipe)
                 Inventory(game).SimpleDeposit(entry.Token.ID, entry.Amount, InventoryComponent.OperationContext.EReason.Production);

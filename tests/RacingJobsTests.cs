@@ -390,8 +390,7 @@ namespace Tests
             {
                 Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.IOrder client = null;
                 await game.Until(() => (client = garage.Orders.FirstOrDefault(o => o.State == Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.EOrderState.Ready)) != null, 10, "a garage client");
-                foreach (var part in client.Recipe)
-                    inventory.SimpleDeposit(part.Token.ID, part.Amount, InventoryComponent.OperationContext.EReason.Production);
+                CityOrdersJobsTests.Stock(game, client.Recipe);
                 garage.FulfillOrder(client);
                 await game.Until(() => inventory.GetToken(Token.KeyToken) == key, 10, "the client's key");
             }
