@@ -55,10 +55,11 @@ namespace Tests
 
         /// <summary>
         /// The racing event of the CRM configuration, scheduled on the online platform from the start to the
-        /// end given (UTC), with its SEM template: the event's class and design row, its sponsor, and the
-        /// rewards of its milestones; the player's events are then fetched again, as on a level-up.
+        /// end given (UTC), with its SEM template: the event's class and design row, its sponsor, its results'
+        /// and ranks' times and the rewards of its milestones, and the tournament given; the player's events are
+        /// then fetched again, as on a level-up.
         /// </summary>
-        private static async Task Schedule(BootedGame game, DateTime start, DateTime end)
+        private static async Task Schedule(BootedGame game, DateTime start, DateTime end, JObject tournament = null)
         {
             JObject Param(JToken value) => new JObject { ["private"] = "true", ["value"] = value };
             var template = new JObject
@@ -68,13 +69,15 @@ namespace Tests
                     ["event_type"] = Param("Game.Data.SemEvents.RacingEvent"),
                     ["param_EventId"] = Param("racing_event"),
                     ["param_SponsorId"] = Param("Default"),
+                    ["param_results_duration"] = Param(1),
+                    ["param_rank_computing"] = Param(0.2),
                     ["param_milestone_rewards"] = Param(JArray.Parse(@"[
                         { ""Score"": 100, ""reward"": [ { ""item"": ""sc"", ""quantity"": 500 } ] },
                         { ""Score"": 300, ""reward"": [ { ""item"": ""hc"", ""quantity"": 5 } ] } ]")),
                 },
             };
             game.Server.ScheduleEvent("racing_event", "Racing event", start, end,
-                new JObject { ["_template"] = template.ToString(Newtonsoft.Json.Formatting.None), ["_priority"] = "1" });
+                new JObject { ["_template"] = template.ToString(Newtonsoft.Json.Formatting.None), ["_priority"] = "1" }, tournament: tournament);
             await game.Until(() => GameTleComponent.SafeLoader.Client != null, 10, "the player's events");
             await GameTleComponent.SafeLoader.Client.ForceRefresh();
         }
@@ -392,32 +395,51 @@ namespace Tests
         public void TheEndedEventsRankedRewardsArePaidOnce() => Play(async game =>
         {
             // The event's tournament ranks its players on its board (the player's level bracket, 0) and rewards
-            // rank 1 and ranks 2 to 5; at the event's end its server posts their scores: a rival's, then the player's.
-            await new EngineOnline.OnlinePlatform.Federation(game.Server.ClientId, game.Server.EnvironmentSwitcherUrl)
-                .OpenSession(new EngineOnline.OnlinePlatform.Credential(EngineOnline.OnlinePlatform.CredentialType.anonymous, "rival"), "secret", "device-rival");
-            game.Server.PostScore("desc", "racing_event_lb_0", "anonymous:rival", 500, "Rival");
-            game.Server.PostScore("desc", "racing_event_lb_0", (string)EngineOnline.Engine.AuthenticationExtensions.GetAuthentication(game.World).FedId, 300, "Me");
-            JObject Param(JToken value) => new JObject { ["private"] = "true", ["value"] = value };
-            var template = new JObject { ["event_tuning"] = new JObject { ["event_type"] = Param("Game.Data.SemEvents.RacingEvent"),
-                ["param_EventId"] = Param("racing_event"), ["param_SponsorId"] = Param("Default"), ["param_results_duration"] = Param(1), ["param_rank_computing"] = Param(0.2) } };
+            // rank 1 and ranks 2 to 5, for a score that reaches the event's first milestone.
             var tournament = JObject.Parse(@"{ ""type"": ""award_by_rank"", ""leaderboard"": { ""name"": ""racing_event_lb"", ""order"": ""desc"", ""requirement"": { ""min_score"": 0 } },
                 ""awards"": [ { ""rank_interval"": [1, 1], ""gifts"": [ { ""name"": ""hc"", ""value"": 20 } ] },
                               { ""rank_interval"": [2, 5], ""gifts"": [ { ""name"": ""sc"", ""value"": 300 }, { ""name"": ""hc"", ""value"": 3 } ] } ] }");
-            game.Server.ScheduleEvent("racing_event", "Racing event", DateTime.UtcNow.AddDays(-2), DateTime.UtcNow.AddSeconds(-2),
-                new JObject { ["_template"] = template.ToString(Newtonsoft.Json.Formatting.None), ["_priority"] = "1" }, tournament: tournament);
-            await game.Until(() => GameTleComponent.SafeLoader.Client != null, 10, "the player's events");
-            await GameTleComponent.SafeLoader.Client.ForceRefresh();
-            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.CoolOff, 5, "the event ended");
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2), tournament);
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
+
+            // The player races the easy track; back in the event menu, the first milestone's popup closes by its continue.
+            var inventory = game.World.GetInventoryProfile();
+            await GameSetUp.Give(inventory, Game.Data.Tokens.Table.Single(t => t.ID == "currencies_event_faceoff_fuel"), 1);
+            game.Root.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            (await Top(game, "EventMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
+            (await Top(game, "TrackSelectionMenu")).EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemEasy.StartRaceButton.Button.InvokeClick();
+            var city = await RunEventRace(game);
+            await game.Until(() => city.PopupManager.CurrentPopup is UserInterface.Menus.EventMenu.MilestoneRewardsPopup, 10, "the milestone reached");
+            Tap(city.PopupManager.CurrentPopup.EnumerateAllChildren<UserInterface.Popups.LevelUp.LevelUpUnlockBox>().Single().ContinueButton);
+            var racing = (Game.Components.Gameplay.MiniGames.Events.FaceOff.RacingEventComponent)Manager.ActiveEvent;
+            await game.Until(() => racing.RacingSaved.MilestoneClaimed == 1, 5, "the milestone claimed");
+
+            // The tournament's server posts a rival's score above the player's, and the player's; the event menu,
+            // opened again, shows the player's rank: 2nd.
+            await new EngineOnline.OnlinePlatform.Federation(game.Server.ClientId, game.Server.EnvironmentSwitcherUrl)
+                .OpenSession(new EngineOnline.OnlinePlatform.Credential(EngineOnline.OnlinePlatform.CredentialType.anonymous, "rival"), "secret", "device-rival");
+            game.Server.PostScore("desc", "racing_event_lb_0", "anonymous:rival", racing.Score + 500, "Rival");
+            game.Server.PostScore("desc", "racing_event_lb_0", (string)EngineOnline.Engine.AuthenticationExtensions.GetAuthentication(game.World).FedId, racing.Score, "Me");
+            city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
+            city.GetBridge<UserInterface.Bridges.MenuInteractions>().ToggleEventMenu();
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "EventMenu", 10, "the event menu");
+            var ui = ((DisplayObjectContainer)city.MenuStack.Top).EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single();
+            await game.Until(() => ui.RankLabel.Text == "2", 10, "the player's rank in the event menu, not '" + ui.RankLabel.Text + "'");
+            city.MenuStack.PopAllAbove(city.MenuStack[0].GetType());
+
+            // The event ends while the game runs (its server moves its end to now).
+            await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddSeconds(1), tournament);
+            await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.CoolOff, 10, "the event ended");
 
             // Tapped while the ranks are computed (12 s after the end), the event manager opens nothing; then the
             // HUD opens the ranked rewards itself, which read the player's rank: 2nd, after the rival.
-            var inventory = game.World.GetInventoryProfile();
             (int, int) Wallet() => (inventory.GetToken(Game.Data.Token.SCToken), inventory.GetToken(Game.Data.Token.HCToken));
             var (coins, gems) = Wallet();
             Interact(game, "event_manager");
             await game.Frames(0.3);
-            Assert.Equal("HUD", game.Menus.Top.GetType().Name);
-            var menu = await Top(game, "CollectLeagueRewardsMenu", 20);
+            Assert.Equal("HUD", city.MenuStack.Top.GetType().Name);
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "CollectLeagueRewardsMenu", 20, "the ranked rewards, not " + city.MenuStack.Top?.GetType().Name);
+            var menu = (DisplayObjectContainer)city.MenuStack.Top;
             T Field<T>(string name) => (T)menu.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
             await game.Until(() => Field<Ixtarex.Engine.UI.Flash.Text.Textfield>("_rank").Text == "2", 10, "the player's rank");
             Field<FancyButton>("_continueButton").InvokeClick();
@@ -425,14 +447,16 @@ namespace Tests
                 .Where(i => i.Stage != null && i.Data != null).Select(i => (i.Data.leaderboardRank, i.Data.isMe)).Distinct().OrderBy(r => r));
 
             // Its rewards, those of ranks 2 to 5, are paid once: the menu closes, and a second tap opens nothing.
+            // The score is gone with the event.
             Field<FancyButton>("_continueButton").InvokeClick();
             Tap(Field<UserInterface.Popups.LevelUp.LevelUpUnlockBox>("_levelUpUnlockBox").ContinueButton);
-            await Top(game, "HUD");
+            await game.Until(() => city.MenuStack.Top?.GetType().Name == "HUD", 20, "the HUD");
             var paid = (Manager.ActiveEvent.Data.RankedRewards[1].Rewards.Single(r => r.token == Game.Data.Token.SCToken).Quantity, 3);
             Assert.Equal((coins + paid.Item1, gems + paid.Item2), Wallet());
             Interact(game, "event_manager");
             await game.Frames(0.3);
-            Assert.Equal(("HUD", (coins + paid.Item1, gems + paid.Item2)), (game.Menus.Top.GetType().Name, Wallet()));
+            Assert.Equal(("HUD", (coins + paid.Item1, gems + paid.Item2)), (city.MenuStack.Top.GetType().Name, Wallet()));
+            Assert.Equal(0, inventory.GetToken(Game.Data.Tokens.Table.Single(t => t.ID == "event_racing_score")));
         });
     }
 

@@ -806,7 +806,7 @@ namespace UserInterface.Menus.EventMenu
             if (RankLabel != null) RankLabel.Text = string.Empty;
             if (_currentEvent == null || RankLabel == null) return;
             if (!_currentEvent.IsInRankingLeaderboard) return;
-            await _social.RefreshLeaderboard(_currentEvent.RankedLeaderboard, _social.maxLeaderBoardEntries, default(Game.Social.LeaderboardFilter), false, _currentEvent.Score);
+            await _social.RefreshLeaderboard(_currentEvent.RankedLeaderboard, _social.maxLeaderBoardEntries, Game.Social.LeaderboardFilter.AroundMe, false, _currentEvent.Score);
         }
         
         private void UpdateRankInfo()
