@@ -100,7 +100,7 @@ namespace Ixtarex.Firebase.Analytics
             // A struct constructor must assign every field before calling a property setter, hence
             // these explicit defaults.
             this.name = null;
-            this.ValueType = valueType;
+            this.s = valueType;
             this.valueObject = null;
             // Assigned before Name so the setter can see whether to skip validation.
             this.isDefault = isDefault;
@@ -111,7 +111,7 @@ namespace Ixtarex.Firebase.Analytics
         public EventParameter(string name, E_Type valueType, object value = null)
         {
             this.name = null;
-            this.ValueType = valueType;
+            this.s = valueType;
             this.valueObject = null;
             this.isDefault = false;
 
