@@ -21,9 +21,9 @@ namespace Ixtarex.Collections
 
         public ConcurrentHashSet(IEnumerable<T> range)
         {
-            // A duplicate item in range makes the ConcurrentDictionary constructor throw
-            // ArgumentException. TryAdd, by contrast, returns false for a duplicate.
-            dictionary = new ConcurrentDictionary<T, bool>(range.Select(r => new KeyValuePair<T, bool>(r, true)));
+            // Duplicates are removed first, since a duplicate key makes the ConcurrentDictionary
+            // constructor throw ArgumentException. TryAdd, by contrast, returns false for a duplicate.
+            dictionary = new ConcurrentDictionary<T, bool>(range.Distinct().Select(r => new KeyValuePair<T, bool>(r, true)));
         }
 
         public ConcurrentHashSet(IEqualityComparer<T> comparer)
