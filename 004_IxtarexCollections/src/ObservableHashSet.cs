@@ -263,7 +263,7 @@ namespace Ixtarex.Collections
         public bool IsProperSupersetOf(IEnumerable<T> other)
         {
             //don't need to check if set != other because this will return false in that case
-            return IsSupersetOf(other) && Count > other.Count();
+            return IsSupersetOf(other) && Count > other.Distinct().Count();
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace Ixtarex.Collections
         /// </summary>
         public bool SetEquals(IEnumerable<T> other)
         {
-            return IsSubsetOf(other) && Count == other.Count();
+            return IsSubsetOf(other) && Count == other.Distinct().Count();
         }
 
         /// <summary>
