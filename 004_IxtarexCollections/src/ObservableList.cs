@@ -259,7 +259,7 @@ namespace Ixtarex.Collections
                 list = new List<T>();
             }
 
-            if (index < list.Count)
+            if (index <= list.Count)
             {
                 OnChanging();
             }
