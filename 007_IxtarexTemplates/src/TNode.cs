@@ -72,6 +72,8 @@ namespace Ixtarex.Templates
 
             copy.nodes = null;
 
+            copy.parent = null;
+
             copy.annotations = this.annotations != null ? new Dictionary<string, object>(this.annotations) : null;
 
             // Copied event handlers would still fire for subscribers of the original, so both
