@@ -193,7 +193,7 @@ namespace Ixtarex.Templates
                 var task = templates.AddOrUpdate(fileName,
                     n => new Task<TObject>(() => TemplateReader.FromStream(stream, fileName, excludeLayers).ReadDefaultTemplate()), (n, t) =>
                     {
-                        oldTemplate = t.Result;
+                        oldTemplate = t.IsFaulted ? null : t.Result;
                         t.Dispose();
                         return new Task<TObject>(() => TemplateReader.FromStream(stream, fileName, excludeLayers).ReadDefaultTemplate());
                     });
@@ -201,6 +201,11 @@ namespace Ixtarex.Templates
                 // Starting here, rather than inside the delegate, keeps the stream read out of the
                 // dictionary update.
                 task.RunSynchronously();
+                if (task.IsFaulted)
+                {
+                    // Removes the entry only if it still holds this task.
+                    ((ICollection<KeyValuePair<string, Task<TObject>>>)templates).Remove(new KeyValuePair<string, Task<TObject>>(fileName, task));
+                }
                 result = task.Result;
             }
             else
@@ -252,7 +257,17 @@ namespace Ixtarex.Templates
 
             // oldTemplate is assigned inside the running task, so it can be checked only after the
             // await.
-            var result = await t;
+            TObject result;
+            try
+            {
+                result = await t;
+            }
+            catch when (fileName != null)
+            {
+                // Removes the entry only if it still holds this task.
+                ((ICollection<KeyValuePair<string, Task<TObject>>>)templates).Remove(new KeyValuePair<string, Task<TObject>>(fileName, t));
+                throw;
+            }
 
             if (oldTemplate != null)
             {
