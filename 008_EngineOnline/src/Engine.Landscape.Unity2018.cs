@@ -368,7 +368,7 @@ public  class EngineOnlineDll{
         [MonoTouch.MonoPInvokeCallback(typeof(atlas.Bridge.Atlas_ReadStreamingAssetCallback))]
         public static IntPtr OnReadStreamingAsset(string fileName, ref int data)
         {
-            byte[] buffer = null;
+            byte[] buffer = new byte[0];
             // Files are looked up under "Config/" first, then by the bare name given by the native
             // side.
             string FullPath = "Config/" + fileName;
@@ -387,7 +387,7 @@ public  class EngineOnlineDll{
             }
 
 
-            int size = System.Runtime.InteropServices.Marshal.SizeOf(buffer[0]) * buffer.Length;
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(byte)) * buffer.Length;
             // The copy lives in unmanaged memory so the native caller can read it after this
             // method returns; the byte count goes out through the data parameter.
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
