@@ -231,6 +231,7 @@ namespace EngineOnline.Engine
 			
 			
             var diff = new Dictionary<string, int>();
+            var currentInventory = inventory ?? new Dictionary<string, int>();
             foreach (var prop in systemInventory.JsonProfile)
             {
                 if (!prop.Key.StartsWith("ads_"))
@@ -240,9 +241,9 @@ namespace EngineOnline.Engine
                 var name = prop.Key.Substring("ads_".Length);
                 var newQuantity = (int)prop.Value;
                 
-                // Needs provider.CrmStandardData.AdsInventory to be non-null. The inventory
-                // property yields null when the provider or its data is missing.
-                if (inventory.TryGetValue(name, out int oldQuantity))
+                // When the provider or its data is missing, an empty local inventory is used, so
+                // every stored item is reported with its full quantity.
+                if (currentInventory.TryGetValue(name, out int oldQuantity))
                 {
                     if (oldQuantity != newQuantity)
                         diff[name] = newQuantity - oldQuantity;
@@ -251,7 +252,7 @@ namespace EngineOnline.Engine
                 {
                     diff[name] = newQuantity;
                 }
-                inventory[name] = newQuantity;
+                currentInventory[name] = newQuantity;
             }
             // An event is raised only when something changed. The source is Incentivized only for
             // IncentivizedReward, and every other value maps to Survey.
