@@ -131,9 +131,11 @@ namespace EngineOnline.Engine {
         }
 
         protected void OnAnubisMessageReceived(object sender, ItemEventArgs<ArraySegment<byte>> e) {
-            if (AnubisMessageQueue.TryDequeue(out TaskCompletionSource<ArraySegment<byte>> tcs)) {
-                var msg = new ArraySegment<byte>(e.Item.ToArray());
-                tcs.TrySetResult(msg);
+            var msg = new ArraySegment<byte>(e.Item.ToArray());
+            while (AnubisMessageQueue.TryDequeue(out TaskCompletionSource<ArraySegment<byte>> tcs)) {
+                if (tcs.TrySetResult(msg)) {
+                    break;
+                }
             }
         }
     }
