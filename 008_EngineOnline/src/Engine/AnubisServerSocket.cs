@@ -124,7 +124,7 @@ namespace EngineOnline.Engine {
                     break;
 
                 default:
-                    AnubisMessageReceived(this, new ItemEventArgs<ArraySegment<byte>>(data));
+                    AnubisMessageReceived?.Invoke(this, new ItemEventArgs<ArraySegment<byte>>(data));
                     break;
             }
         }
