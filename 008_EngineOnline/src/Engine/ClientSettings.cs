@@ -510,15 +510,20 @@ namespace EngineOnline.Engine
             other.MatchmakingFilters.ForEach(x => MatchmakingFilters.Add(x.Key, x.Value));
             FindRoomFilters.Clear();
             other.FindRoomFilters.ForEach(x => FindRoomFilters.Add(x.Key, x.Value));
-            FindRoomFilters = other.FindRoomFilters;
             FindRoomLimit = other.FindRoomLimit;
             FindRoomRecurringDelay = other.FindRoomRecurringDelay;
+            FindTeamRoomFilters.Clear();
+            other.FindTeamRoomFilters.ForEach(x => FindTeamRoomFilters.Add(x.Key, x.Value));
+            FindTeamRoomLimit = other.FindTeamRoomLimit;
             GetRoomInfoRecurringDelay = other.GetRoomInfoRecurringDelay;
+            GetTeamRoomInfoRecurringDelay = other.GetTeamRoomInfoRecurringDelay;
             Host = other.Host;
             InitialLevel = other.InitialLevel;
             LoadFromCurrentLevel = other.LoadFromCurrentLevel;
             LobbyHost = other.LobbyHost;
             LobbyPort = other.LobbyPort;
+            TeamLobbyHost = other.TeamLobbyHost;
+            TeamLobbyPort = other.TeamLobbyPort;
             Matcher = other.Matcher;
             MaxConnections = other.MaxConnections;
             PingMaxRetries = other.PingMaxRetries;
@@ -526,12 +531,11 @@ namespace EngineOnline.Engine
             PingSlowFrameThresholdMilliseconds = other.PingSlowFrameThresholdMilliseconds;
             RoomId = other.RoomId;           
             TeamRoomId = other.TeamRoomId;
+            TeamRoomTimeoutInSeconds = other.TeamRoomTimeoutInSeconds;
             RoomInfo.Clear();
             other.RoomInfo.ForEach(x => RoomInfo.Add(x.Key, x.Value));
-            RoomInfo = other.RoomInfo;
             TeamRoomInfo.Clear();
             other.TeamRoomInfo.ForEach(x => TeamRoomInfo.Add(x.Key, x.Value));
-            TeamRoomInfo = other.TeamRoomInfo;
             // RoomUser objects are assigned, not cloned, so both instances refer to the same
             // RoomUser.
             RoomUser = other.RoomUser;
@@ -542,6 +546,7 @@ namespace EngineOnline.Engine
             ServerPort = other.ServerPort;
             ServerType = other.ServerType;
             StartSynchronizationUponConnection = other.StartSynchronizationUponConnection;
+            StartRPCSynchronizationUponConnection = other.StartRPCSynchronizationUponConnection;
             Username = other.Username;
             AllowReconnect = other.AllowReconnect;
         }
