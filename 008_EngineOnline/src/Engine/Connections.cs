@@ -69,12 +69,12 @@ namespace EngineOnline.Engine
 
         public IEnumerator<Connection> GetEnumerator()
         {
-            return connections.GetEnumerator();
+            return ((IEnumerable<Connection>)ToArray()).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return connections.GetEnumerator();
+            return GetEnumerator();
         }
 
         public bool Empty()
