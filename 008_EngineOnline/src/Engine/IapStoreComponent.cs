@@ -425,7 +425,7 @@ namespace EngineOnline.Engine
 
                     Pricing = new PricingData(itemData);
 
-                    Categories = new List<string>(itemData.SafeGetString("category").Split(' '));
+                    Categories = new List<string>(itemData.SafeGetString("category").Split(';'));
 
                     Id = itemData.SafeGetString("id");
                     Type = itemData.SafeGetString("type");
@@ -777,6 +777,9 @@ namespace EngineOnline.Engine
                             break;
                         case "consumable":
                             ReadProperty(reader, (string)reader.Value, ref consumable);
+                            break;
+                        default:
+                            reader.Skip();
                             break;
                     }
                 }
@@ -1175,10 +1178,10 @@ namespace EngineOnline.Engine
                     PendingPurchaseCompletedArgs = new PurchaseCompletedArgs(diff, fullPackId, isInit, isRestore, additionalData);
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 // Online request failures are swallowed because the check runs fire-and-forget and
-                // is repeated on later triggers. Any other component exception is rethrown.
+                // is repeated on later triggers. Any other exception is rethrown.
                 if (!(e is EngineOnline.OnlinePlatform.IOnlineRequestException))
                     throw;
             }
@@ -1427,7 +1430,7 @@ namespace EngineOnline.Engine
                 if (item.ContainsKey("category"))
                 {
                     string category = "";
-                    // Categories are joined with ';', while ItemData splits categories on spaces.
+                    // Categories are joined with ';', the separator ItemData splits categories on.
                     foreach (var cate in item.SafeGetArray<string>("category"))
                     {
                         if (!string.IsNullOrEmpty(category))
