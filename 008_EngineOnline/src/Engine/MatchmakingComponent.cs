@@ -198,6 +198,7 @@ namespace EngineOnline.Engine
 			automatchSettings.Fill = fill;
 			automatchSettings.MidgameJoin = midgameJoin;
 			automatchSettings.Instant = instant;
+			automatchSettings.Country = country;
 			return await Task.FromResult(automatchSettings);
 		}
 		
