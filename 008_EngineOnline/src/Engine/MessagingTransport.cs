@@ -58,6 +58,7 @@ namespace EngineOnline.Engine
             if (alert != null)
             {
                 alert.NewAlert += MessagingTransport_NewAlert;
+                Manager.Destroying += _ => alert.NewAlert -= MessagingTransport_NewAlert;
             }
 
             // The first fetch picks up messages that arrived before the alert subscription.
@@ -67,11 +68,12 @@ namespace EngineOnline.Engine
             OnMessageReceiverInitialized?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// The world stops on every level load and nothing subscribes again when it starts, so the
+        /// alert handler stays here; it is released when the manager is destroyed.
+        /// </summary>
         public void Stop()
         {
-            var alert = Manager.Manager.GetComponent<AlertsComponent> ();
-            if (alert != null)
-                alert.NewAlert -= MessagingTransport_NewAlert;
         }
 
         public void RetrieveMessages()
