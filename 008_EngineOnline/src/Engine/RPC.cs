@@ -101,9 +101,12 @@ namespace EngineOnline.Engine
             {
                 if (!reliable.HasValue)
                 {
+                    var component = Component;
+                    if (component == null)
+                        return true;
                     // Set before the lookup so a reentrant read during the lookup sees a value.
                     reliable = true;
-                    var remoteAttribute = Component.World.GetSynchronization_Atlas().GetRPCAttribute(MethodId, Component.GetType());
+                    var remoteAttribute = component.World.GetSynchronization_Atlas().GetRPCAttribute(MethodId, component.GetType());
                     // Methods without a remote attribute default to reliable.
                     reliable = remoteAttribute == null || remoteAttribute.Reliable;
                 }
@@ -122,7 +125,7 @@ namespace EngineOnline.Engine
                 {
                     var rpc = SynchronizationComponent.GetRPC(MethodId, ComponentType);
                     var remoteAttribute = rpc.RemoteAttribute;
-                    garanteed = remoteAttribute.Guaranteed;
+                    garanteed = remoteAttribute != null && remoteAttribute.Guaranteed;
                 }
                 return garanteed.Value;
             }
@@ -251,9 +254,14 @@ namespace EngineOnline.Engine
             // The flag lets RemoteUtil.ShouldInvoke tell calls made from inside an RPC apart from
             // fresh ones.
             sync.IsExecutingRPC = true;
-            var result = methodInfo.Invoke(Component, args.ToArray());
-            sync.IsExecutingRPC = false;
-            return result;
+            try
+            {
+                return methodInfo.Invoke(Component, args.ToArray());
+            }
+            finally
+            {
+                sync.IsExecutingRPC = false;
+            }
         }        
     }
 
