@@ -27,9 +27,9 @@ namespace EngineOnline.Engine
                 var attribute = remoteMethodInfo.RemoteAttribute;
                 if (attribute == null)
                     throw new RemoteAttributeMissingException(remoteMethodInfo.MethodInfo.Name);
-                // Non-server worlds that act as server slaves use the Slave permission; everything
-                // else is treated as Server.
-                var currentType = !component.World.IsServer_Atlas() && synchronization.IsServerSlave ? RemoteAttribute.Permission.Slave : RemoteAttribute.Permission.Server;
+                // Non-server worlds that act as server slaves use the Slave permission; other
+                // non-server worlds use Client, and server worlds use Server.
+                var currentType = component.World.IsServer_Atlas() ? RemoteAttribute.Permission.Server : synchronization.IsServerSlave ? RemoteAttribute.Permission.Slave : RemoteAttribute.Permission.Client;
                 // When this side is the callee, the method runs here and nothing is sent.
                 if (attribute.Callee == currentType)
                     return false; // Ignore, nothing to do
