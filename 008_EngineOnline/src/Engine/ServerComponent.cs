@@ -315,8 +315,7 @@ namespace EngineOnline.Engine
             base.OnDestroy();
 
             // Loops on Count rather than enumerating, because RemoveConnection changes the
-            // collection. The actual removal happens in RemoveConnectionAsync. This loop relies on
-            // Connections.Remove running synchronously before that task's first await.
+            // collection. RemoveConnection takes the connection out of the list synchronously.
             while (Connections.Count != 0)
             {
                 RemoveConnection(Connections[0]);
@@ -500,12 +499,12 @@ namespace EngineOnline.Engine
         }
 
         /// <summary>
-        /// Handlers are detached after Close, so the Closed state change from Close still reaches
-        /// Connection_StateChanged. The list removal and the ConnectionClosed event happen
-        /// asynchronously.
+        /// The connection leaves the list before Close, so Connection_StateChanged ignores the
+        /// Closed state change from Close. The ConnectionClosed event happens asynchronously.
         /// </summary>
         protected void RemoveConnection(Connection connection)
         {
+            Connections.Remove(connection);
             connection.Close();
             connection.DataReceived -= Connection_DataReceived;
             connection.StateChanged -= Connection_StateChanged;
