@@ -160,10 +160,10 @@ namespace EngineOnline.Engine
 
                 // A known slot joins its existing world. Only the room is refreshed there, and the
                 // world is not initialized again.
-                if(slotInfos.Any(r => r.Slot.Equals(data.Slot))) // Are we trying to join an already created world?
+                if(slotInfos.Any(r => String.Equals(r.Slot, data.Slot))) // Are we trying to join an already created world?
                 {
                     // Add player to the map already created
-                    world = slotInfos.First(r => r.Slot.Equals(data.Slot)).World;
+                    world = slotInfos.First(r => String.Equals(r.Slot, data.Slot)).World;
                     await AddRoomInfo(data, world, ct);
                 }
                 else if (String.IsNullOrEmpty(data.Slot))// use the first world or make a new one
@@ -271,7 +271,7 @@ namespace EngineOnline.Engine
         {
             // Nothing is added if either the world or the slot id is already registered, so each
             // slot maps to one world.
-            if (!slotInfos.Any(x => x.World == world || x.Slot.Equals(slotId)))
+            if (!slotInfos.Any(x => x.World == world || String.Equals(x.Slot, slotId)))
             {
                 slotInfos.Add(new SlotInfo(slotId, world));
             }
