@@ -13,7 +13,10 @@ namespace EngineOnline.Engine
 
         public async Task<SocialProfile> GetSocialProfile(CancellationToken ct)
         {
-            return await Session?.GetService<SocialProfileService>()?.GetSocialProfile(ct, FedId);
+            var service = Session?.GetService<SocialProfileService>();
+            if (service == null)
+                return null;
+            return await service.GetSocialProfile(ct, FedId);
         }
 
         /// <summary>
@@ -26,7 +29,9 @@ namespace EngineOnline.Engine
 
             // When no SocialProfileService is found, nothing is awaited and the event is still
             // raised.
-            await Session.GetService<SocialProfileService>()?.UpdateSocialProfile(ct, name, language, country);
+            var service = Session.GetService<SocialProfileService>();
+            if (service != null)
+                await service.UpdateSocialProfile(ct, name, language, country);
 
             // Cancellation is checked after the update, so a cancelled call raises no event even
             // if the server already applied the change.
