@@ -26,13 +26,13 @@ namespace EngineOnline.Engine
             }
  
 
-            var requests = await Session?.GetService<SocialService>()?.GetAddConnectionRequest(
+            var requests = await (Session?.GetService<SocialService>()?.GetAddConnectionRequest(
                 targetCredential, 
                 connectionType, 
                 requesterCredential, 
                 requiredApproval, 
                 alertKairos, 
-                ct);
+                ct) ?? Task.FromResult<List<SocialRequestObject>>(null));
 
             // A null result from the service is turned into an empty list, so callers never
             // receive null from this method.
@@ -56,12 +56,12 @@ namespace EngineOnline.Engine
                 
 
             // Arguments left null are passed to the service as given.
-            var requests = await Session?.GetService<SocialService>()?.ListConnections(
+            var requests = await (Session?.GetService<SocialService>()?.ListConnections(
                 connectionType, 
                 timeSinceLastLogin, 
                 limit, 
                 online, 
-                ct);
+                ct) ?? Task.FromResult<List<EngineOnline.OnlinePlatform.SocialConnection>>(null));
             // A null result from the service becomes an empty list, matching the other listing
             // methods.
             return requests ?? new List<EngineOnline.OnlinePlatform.SocialConnection>();
@@ -89,7 +89,7 @@ namespace EngineOnline.Engine
                
 
             // Status goes in last, after the named arguments; a null status is passed through.
-            var requests = await Session?.GetService<SocialService>()?.GetPendingRequests(requestType, limit: limit, offset: offset, ct: ct, status);
+            var requests = await (Session?.GetService<SocialService>()?.GetPendingRequests(requestType, limit: limit, offset: offset, ct: ct, status) ?? Task.FromResult<List<SocialRequestObject>>(null));
             return requests ?? new List<SocialRequestObject>();
         }
 
@@ -111,7 +111,7 @@ namespace EngineOnline.Engine
             }
 
 
-            var requests = await Session?.GetService<SocialService>()?.GetSentPendingRequests(requestType, limit: limit, offset: offset, ct: ct);
+            var requests = await (Session?.GetService<SocialService>()?.GetSentPendingRequests(requestType, limit: limit, offset: offset, ct: ct) ?? Task.FromResult<List<SocialRequestObject>>(null));
             return requests ?? new List<SocialRequestObject>();
         }
 
@@ -129,7 +129,7 @@ namespace EngineOnline.Engine
             if (string.IsNullOrEmpty(requestId))
                 return;
 
-            await Session?.GetService<SocialService>()?.CancelSentPendingRequest(requestId, ct);
+            await (Session?.GetService<SocialService>()?.CancelSentPendingRequest(requestId, ct) ?? Task.CompletedTask);
 
             
         }
@@ -150,10 +150,10 @@ namespace EngineOnline.Engine
             if (string.IsNullOrEmpty(connectionType) || !targetCredential.IsValid)
                 return;
 
-             await Session?.GetService<SocialService>()?.GetDeleteConnectionRequest(
+             await (Session?.GetService<SocialService>()?.GetDeleteConnectionRequest(
                     targetCredential,
                     connectionType,
-                    ct);
+                    ct) ?? Task.CompletedTask);
         }
 
         /*
@@ -172,7 +172,7 @@ namespace EngineOnline.Engine
                 return null;
 
 
-            var request = await Session?.GetService<SocialService>()?.MakeChoiceOnPendingRequest(op, requestId, ct);
+            var request = await (Session?.GetService<SocialService>()?.MakeChoiceOnPendingRequest(op, requestId, ct) ?? Task.FromResult<SocialRequestObject>(null));
             return request;
         }
         
