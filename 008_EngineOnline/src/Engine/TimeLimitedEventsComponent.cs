@@ -160,6 +160,8 @@ namespace EngineOnline.Engine {
             if (eventsList == null)
                 return;
 
+            DateTime pendingEndingTime = nextEndingEventTime;
+
             // Only events whose StartDate equals the cached time exactly are reported. Several
             // events that share the same start instant are reported together in one call.
             if (nextStartingEventTime <= DateTime.UtcNow) {
@@ -171,10 +173,10 @@ namespace EngineOnline.Engine {
             }
 
             // WARNING: never allow OnEventsStarted to block time limited event functionality.
-            if (nextEndingEventTime <= DateTime.UtcNow) {
+            if (pendingEndingTime <= DateTime.UtcNow) {
                 // The finish check runs even when the start branch has fired in the same update,
                 // so a start handler never holds back the finish notification.
-                OnEventsFinished?.Invoke(this, eventsList.Where(x => x.EndDate == nextEndingEventTime));
+                OnEventsFinished?.Invoke(this, eventsList.Where(x => x.EndDate == pendingEndingTime));
                 RefreshNextEventTimers();
             }
         }
