@@ -119,7 +119,8 @@ namespace EngineOnline.Engine
                 case nameof(Session):
                     // Assigns the backing field, so FedId raises no change event and setting
                     // Session never starts initialization.
-                    fedId = Session.FedId;
+                    if (Session != null)
+                        fedId = Session.FedId;
                     break;
                 case nameof(FedId):
                     // Reacts only when the new id differs from the session's id.
