@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System;
 using System.Collections.Generic;
 using System.Net.Http;
 
@@ -8,6 +9,7 @@ namespace EngineOnline.OnlinePlatform
     /// Wraps an alert type name; like Scope, any string converts, so unknown types surface only at
     /// the server.
     /// </summary>
+    [JsonConverter(typeof(AlertType.AlertTypeJsonConverter))]
     public struct AlertType
     {
         public static readonly AlertType Message = "message";
@@ -68,6 +70,24 @@ namespace EngineOnline.OnlinePlatform
         public override string ToString()
         {
             return this.alertType;
+        }
+
+        private sealed class AlertTypeJsonConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return objectType == typeof(AlertType);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteValue(((AlertType)value).alertType);
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                return new AlertType(reader.Value as string);
+            }
         }
     }
 
