@@ -48,13 +48,11 @@ namespace EngineOnline.OnlinePlatform
 			get { return customProperties; }
 			// Unhooks the old bag before swapping, so a replaced bag no longer forwards its
 			// changes to this user's subscribers.
-			protected set { if (value != customProperties) { if (customProperties != null) { customProperties.PropertyChanged -= PropertyChanged; }
-                                                             // The bag's PropertyChanged is wired straight to
-                                                             // this user's handler delegate as it stands at
-                                                             // assignment, so subscribers added to the user
-                                                             // afterwards are not reached through a bag assigned
-                                                             // earlier.
-                                                             customProperties = value; if (customProperties != null) { customProperties.PropertyChanged += PropertyChanged; } } }
+			protected set { if (value != customProperties) { if (customProperties != null) { customProperties.PropertyChanged -= OnCustomPropertyChanged; }
+                                                             // The bag's PropertyChanged is forwarded through
+                                                             // this user's current handlers, so subscribers
+                                                             // added to the user later are also reached.
+                                                             customProperties = value; if (customProperties != null) { customProperties.PropertyChanged += OnCustomPropertyChanged; } } }
 		}
 
 		public ChatUser()
@@ -68,6 +66,8 @@ namespace EngineOnline.OnlinePlatform
 		/// The null-conditional invoke lets this run with no subscribers.
 		/// </summary>
 		protected void OnPropertyChanged(string propertyName) { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)); }
+
+		private void OnCustomPropertyChanged(object sender, PropertyChangedEventArgs e) { PropertyChanged?.Invoke(sender, e); }
 		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>
