@@ -66,7 +66,8 @@ namespace EngineOnline.OnlinePlatform
         public IEnumerable<ChatMessage> ChatMessages { get { return chatMessages.AsEnumerable(); } }
 
         private CancellationTokenSource listeningCancellationSource = new CancellationTokenSource();
-        protected System.Collections.Generic.SortedSet<ChatMessage> chatMessages = new System.Collections.Generic.SortedSet<ChatMessage>();
+        // Messages sent at the same instant are ordered by id, so the set keeps each of them.
+        protected System.Collections.Generic.SortedSet<ChatMessage> chatMessages = new System.Collections.Generic.SortedSet<ChatMessage>(Comparer<ChatMessage>.Create((a, b) => a.CompareTo(b) != 0 ? a.CompareTo(b) : string.CompareOrdinal(a.Id, b.Id)));
 
         internal ChatRoom() { }
 
@@ -99,7 +100,9 @@ namespace EngineOnline.OnlinePlatform
             // StopListening stops the loop even when the caller never cancels.
             using (CancellationTokenSource cancelListen = CancellationTokenSource.CreateLinkedTokenSource(ct, listeningCancellationSource.Token))
             using (HttpResponseMessage listenStream = await Listen(cancelListen.Token))
-            using (Stream stream = await listenStream?.GetBinaryStreamSocket(cancelListen.Token))
+            {
+            if (listenStream == null) return ChatRoomState.Idle;
+            using (Stream stream = await listenStream.GetBinaryStreamSocket(cancelListen.Token))
             using (StreamReader reader = new StreamReader(stream))
             {
                 ChatRoomState state = ChatRoomState.Listening;
@@ -137,6 +140,7 @@ namespace EngineOnline.OnlinePlatform
                 if (exceptionExpiredAuthToken != null) throw exceptionExpiredAuthToken;
                 if (exceptionExpiredToken != null) throw exceptionExpiredToken;
                 return state;
+            }
             }
         }
 
@@ -308,9 +312,8 @@ namespace EngineOnline.OnlinePlatform
         private void ParseMessage(JObject message)
         {
             ChatMessage chatMessage = message.ToObject<ChatMessage>();
-            // A message is dropped when its id or its exact send time matches one already held, so
-            // two different messages sent at the same instant keep only the first.
-            if (!ChatMessages.Any(x => x.Id == chatMessage.Id || x.DateSent == chatMessage.DateSent))
+            // A message is dropped when its id matches one already held.
+            if (!ChatMessages.Any(x => x.Id == chatMessage.Id))
             {
                 // Messages sent before this room connected are flagged as history replayed by the
                 // server.
