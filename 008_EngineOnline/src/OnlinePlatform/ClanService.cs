@@ -174,7 +174,7 @@ namespace EngineOnline.OnlinePlatform
                 if (ct.IsCancellationRequested)
                     return null;
 
-                clans = clansData.ToObject<List<Clan>>();
+                clans = clansData?.ToObject<List<Clan>>() ?? new List<Clan>();
                 // Only Session is attached here, not Caller, so clans from a search differ from
                 // clans from GetClan.
                 clans?.ForEach(c => c.Session = this.Session);
@@ -198,7 +198,7 @@ namespace EngineOnline.OnlinePlatform
                 if (ct.IsCancellationRequested)
                     return null;
 
-                clans = clansData.ToObject<List<Clan>>();
+                clans = clansData?.ToObject<List<Clan>>() ?? new List<Clan>();
                 clans?.ForEach(c => c.Session = this.Session);
             }
             return clans;
@@ -216,7 +216,7 @@ namespace EngineOnline.OnlinePlatform
                 if (ct.IsCancellationRequested)
                     return null;
 
-                clans = clansData.ToObject<List<Clan>>();
+                clans = clansData?.ToObject<List<Clan>>() ?? new List<Clan>();
                 clans?.ForEach(c => c.Session = this.Session);
             }
 
@@ -241,7 +241,7 @@ namespace EngineOnline.OnlinePlatform
                 if (ct.IsCancellationRequested)
                     return null;
 
-                clans = clansData.ToObject<List<Clan>>();
+                clans = clansData?.ToObject<List<Clan>>() ?? new List<Clan>();
                 clans?.ForEach(c => c.Session = this.Session);
             }
             return clans;
