@@ -16,11 +16,11 @@ namespace EngineOnline.OnlinePlatform
             }
             var request = new FedRequestMessage(OnlineService.Configuration, uri, session, "config storage_ro");
 
-            // Adds If-Match only when an entity tag is supplied, so a null tag fetches
+            // Adds If-None-Match only when an entity tag is supplied, so a null tag fetches
             // unconditionally.
             if (etag != null)
             {
-                request.Headers.IfMatch.Add(etag);
+                request.Headers.IfNoneMatch.Add(etag);
             }
             return request;
         }
