@@ -137,10 +137,12 @@ namespace EngineOnline.OnlinePlatform
                 customProperties[keyFixed];
             if (val is string)
             {
-                var method = type.GetMethodInfos(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static).FirstOrDefault(x => x.Name == "TryParse");
+                var method = type.GetMethodInfos(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static).FirstOrDefault(x => x.Name == "TryParse" && x.IsStatic
+                    && x.GetParameters().Length == 2 && x.GetParameters()[0].ParameterType == typeof(string)
+                    && x.GetParameters()[1].ParameterType == type.MakeByRefType());
                 var param = new object[2] { val.ToString(), null };
                 var res = method?.Invoke(null, param);
-                if ((bool)res)
+                if (res is bool ok && ok)
                     return (T)param[1];
                 else
                     return default;
