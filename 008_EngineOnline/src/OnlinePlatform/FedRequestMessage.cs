@@ -247,7 +247,7 @@ namespace EngineOnline.OnlinePlatform
 		{
 			get
 			{
-				return new LogContext("FedRequest", new { Url = UnencodedRequestUri, Method = Method.Method, Content = Content, Service = Service.ToString(), Parameters = Parameters.ToDictionary(x => x.Key, x => x.Value.Value), Scopes=Scopes, Protocol=Protocol.ToString(), Timeout = Timeout.TimeSpan.ToString() });
+				return new LogContext("FedRequest", new { Url = UnencodedRequestUri.Split('?')[0], Method = Method.Method, Content = Content, Service = Service.ToString(), Parameters = Parameters.Where(x => x.Key != "access_token").ToDictionary(x => x.Key, x => x.Value.Value), Scopes=Scopes, Protocol=Protocol.ToString(), Timeout = Timeout.TimeSpan.ToString() });
 			}
 		}
 
