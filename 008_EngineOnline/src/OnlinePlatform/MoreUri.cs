@@ -28,19 +28,26 @@ namespace EngineOnline.OnlinePlatform
                 var stringBuilder = new StringBuilder();
 
                 int count = dataString.Length / charsCount;
+                int start = 0;
                 // The loop runs count+1 times so the tail is included; when the length is an exact
                 // multiple, the last block is empty and adds nothing.
                 for (int idx = 0; idx <= count; ++idx)
                 {
                     if (idx < count)
                     {
-                        // A block boundary can fall between the two halves of a surrogate pair,
-                        // and each block is escaped separately.
-                        stringBuilder.Append(Uri.EscapeDataString(dataString.Substring(charsCount * idx, charsCount)));
+                        // A block boundary that would fall between the two halves of a surrogate pair
+                        // is moved back by one character, so the pair is escaped together in the next block.
+                        int end = charsCount * (idx + 1);
+                        if (char.IsSurrogatePair(dataString, end - 1))
+                        {
+                            --end;
+                        }
+                        stringBuilder.Append(Uri.EscapeDataString(dataString.Substring(start, end - start)));
+                        start = end;
                     }
                     else
                     {
-                        stringBuilder.Append(Uri.EscapeDataString(dataString.Substring(charsCount * idx)));
+                        stringBuilder.Append(Uri.EscapeDataString(dataString.Substring(start)));
                     }
                 }
 
