@@ -15,9 +15,8 @@ namespace EngineOnline.OnlinePlatform
 			language = Uri.EscapeDataString(language);
 
 			string requestString = @"chat/words/" + language + "/" + word;
-			// No service is given, so this path is treated as a full absolute URL and not resolved
-			// through GroupChat; a relative path makes new Uri throw.
-			var request = new FedRequestMessage(requestString, session, "chat_admin");
+			// The GroupChat service is given, so this relative path is resolved through it.
+			var request = new FedRequestMessage(OnlineService.GroupChat, requestString, session, "chat_admin");
 			request.Method = HttpMethod.Post; 
 			request.Parameters["bad"] = isBadWord.ToString();
 			return request;
@@ -31,7 +30,7 @@ namespace EngineOnline.OnlinePlatform
 			language = MoreUri.EscapeLongDataString(language);
 
 			string requestString = @"chat/words/" + language + "/" + word + "/delete";
-			var request = new FedRequestMessage(requestString, session, "chat_admin");
+			var request = new FedRequestMessage(OnlineService.GroupChat, requestString, session, "chat_admin");
 			request.Method = HttpMethod.Post;
 			return request;
 		}
