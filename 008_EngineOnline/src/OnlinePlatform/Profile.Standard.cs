@@ -248,9 +248,8 @@ namespace EngineOnline.OnlinePlatform
         {
             get
             {
-                // Enumerating devices assumes the "devices" field is present; a missing field
-                // leaves nothing to loop over.
-                foreach ( var token in ( JsonProfile[ "devices" ] ) )
+                // A missing "devices" field leaves nothing to loop over.
+                foreach ( var token in ( JsonProfile[ "devices" ] ?? new JArray() ) )
                 {
                     yield return new Device( token );
                 }
