@@ -48,9 +48,9 @@ namespace EngineOnline.OnlinePlatform
                 if (!AccessTokens.Any()) return silo;
                 foreach (var token in AccessTokens)
                 {
-                    // Only tokens whose authorize task has already finished are read, so this
+                    // Only tokens whose authorize task has already finished successfully are read, so this
                     // getter never blocks on a pending request.
-                    if (!token.AccessToken.IsCompleted) continue;
+                    if (token.AccessToken.Status != TaskStatus.RanToCompletion) continue;
                     if (string.IsNullOrEmpty(token.AccessToken.Result)) continue;
                     // The silo is the text after the last ',' before the first '~', up to the
                     // first '|' after it. For "a,b,eu~x|y" it gives "eu~x".
