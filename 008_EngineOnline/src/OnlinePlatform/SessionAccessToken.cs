@@ -127,9 +127,13 @@ namespace EngineOnline.OnlinePlatform
 
         private async Task ParseForbidden(OnlineRequestFailedException e, CancellationToken ct)
         {
-            // The body is read to look for ban details. When there is no Response, the await
-            // receives a null task.
-            var banContent = await e.Response?.GetMessage();
+            // The body is read to look for ban details. When there is no Response, the method
+            // returns quietly.
+            if (e.Response == null)
+            {
+                return;
+            }
+            var banContent = await e.Response.GetMessage();
             ct.ThrowIfCancellationRequested();
             BannedFrom ban = null;
             try
