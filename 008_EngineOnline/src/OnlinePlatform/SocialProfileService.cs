@@ -34,13 +34,14 @@ namespace EngineOnline.OnlinePlatform
                 HttpResponseMessage response = null;
                 try
                 {
-                    // Failures and cancellation are swallowed, so the caller gets no signal that
+                    // Failures and cancellation are passed on to the caller, so it knows when
                     // the update did not happen.
                     response = await Session.Federation.SendRequest(request, ct);
+                    response.EnsureSuccessStatusCode();
                 }
                 catch (System.Exception)
                 {
-                    return;
+                    throw;
                 }
             }
         }
@@ -53,10 +54,11 @@ namespace EngineOnline.OnlinePlatform
                 try
                 {
                     response = await Session.Federation.SendRequest(request, ct);
+                    response.EnsureSuccessStatusCode();
                 }
                 catch (System.Exception)
                 {
-                    return;
+                    throw;
                 }
             }
         }
