@@ -174,8 +174,8 @@ namespace EngineOnline.OnlinePlatform
         }
         public async Task<SocialRequestObject> MakeChoiceOnPendingRequest(RequestOperation op, string requestId, CancellationToken ct)
         {
-            // Every exception, including cancellation, is swallowed, so null means either a
-            // failure or an empty answer.
+            // Every exception, including cancellation, is passed on to the caller, so null
+            // means an empty answer.
             SocialRequestObject pendingAnswer = null;
             using (var request = SocialApi.MakeChoiceOnPendingRequest(Session, op, requestId))
             {
@@ -186,7 +186,7 @@ namespace EngineOnline.OnlinePlatform
                 }
                 catch (System.Exception)
                 {
-                    //skip error here.
+                    throw;
                 }
             }
             return pendingAnswer;
