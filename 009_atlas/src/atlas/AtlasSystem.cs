@@ -127,6 +127,7 @@ namespace Ixtarex.Atlas
     {
         public string m_creationSettings;
         private bool isCreated;
+        private bool isProviderCreated;
         private AtlasPerformanceProvider _performanceProvider = new AtlasPerformanceProvider();
         private Queue<Action> m_funcsQueue = new Queue<Action>();
 
@@ -144,6 +145,10 @@ namespace Ixtarex.Atlas
         /// </summary>
         void ISystem.OnCreate()
         {
+            GameApplication.Instance.WorldAdded -= OnWorldAdded;
+            GameApplication.Instance.WorldRemoved -= OnWorldRemoved;
+            GameApplication.Instance.AppResumed -= Resume;
+            GameApplication.Instance.AppMinimized -= Pause;
             GameApplication.Instance.WorldAdded += OnWorldAdded;
             GameApplication.Instance.WorldRemoved += OnWorldRemoved;
             GameApplication.Instance.AppResumed += Resume;
@@ -179,7 +184,11 @@ namespace Ixtarex.Atlas
             atlas.Bridge.CreateFromJson(Encoding.UTF8.GetString(settingsData));
             isCreated = true;
 
-            _performanceProvider.OnCreate();
+            if (!isProviderCreated)
+            {
+                _performanceProvider.OnCreate();
+                isProviderCreated = true;
+            }
         }
 
         private void OnWorldAdded(object sender, ItemEventArgs<World> e)
@@ -204,8 +213,8 @@ namespace Ixtarex.Atlas
             switch (e.PlayMode)
             {
                 case PlayMode.Playing:
-                    // Creating again re-subscribes the application events and registers the
-                    // performance provider again, so each re-creation adds another subscription.
+                    // Creating again replaces the application event subscriptions and keeps the
+                    // single performance provider registration.
                     if (!isCreated)
                         ((ISystem)this).OnCreate();
                     break;
@@ -236,6 +245,7 @@ namespace Ixtarex.Atlas
         {
             atlas.Bridge.Destroy();
             _performanceProvider.OnDestroy();
+            isProviderCreated = false;
         }
 
         /// <summary>
