@@ -191,9 +191,9 @@ namespace atlas
 		public static CompliancyErrors GetIdentity(Compliancy_IdentityCallback cb)
 		{
 			s_delegate_Identity = cb;
-			// A new delegate is made on each call. CompliancyGetIdentity keeps it referenced only
-			// until the next call replaces it.
-			return CompliancyGetIdentity(new Compliancy_IdentityCallback(CompliancyInternalIdentityCallback));
+			// One static delegate is passed on every call, so it stays referenced while native
+			// code holds its pointer.
+			return CompliancyGetIdentity(s_compliancyInternalIdentityCallback);
 		}
 
 		/// <summary>
@@ -202,6 +202,8 @@ namespace atlas
 		/// function pointer.
 		/// </summary>
 		private static Compliancy_RestrictionsCallback s_compliancyInternalCallback = new Compliancy_RestrictionsCallback(CompliancyInternalCallback);
+
+		private static Compliancy_IdentityCallback s_compliancyInternalIdentityCallback = new Compliancy_IdentityCallback(CompliancyInternalIdentityCallback);
 
 		internal static Compliancy_RestrictionsCallback s_delegate_Restrictions = null;
 
