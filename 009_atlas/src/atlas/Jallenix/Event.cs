@@ -39,8 +39,8 @@ namespace atlas.Jallenix
 
         /// <summary>
         /// Example: type 5 with one string parameter a = x gives {"type":5,"data":{"a":"x"}}. Keys
-        /// and string values are inserted without escaping, so quotes or backslashes in them break
-        /// the JSON.
+        /// and string values are escaped, so quotes, backslashes or control characters in them keep
+        /// the JSON valid.
         /// </summary>
         public string ToJsonString()
         {
@@ -50,10 +50,10 @@ namespace atlas.Jallenix
             // Parameter order in the output follows dictionary enumeration order.
             foreach (KeyValuePair<string, EventValue> events in eventParams)
             {
-                json += "\"" + events.Key + "\":";
+                json += "\"" + EscapeJson(events.Key) + "\":";
                 if (events.Value.GetValueType() == EventValue.ValueType.V_STR)
                 {
-                    json += "\"" + events.Value.toString() + "\",";
+                    json += "\"" + EscapeJson(events.Value.toString()) + "\",";
                 }
                 else
                 {
@@ -69,6 +69,34 @@ namespace atlas.Jallenix
             }
             json += "}}";
             return json;
+        }
+
+        private static string EscapeJson(string s)
+        {
+            if (s == null)
+            {
+                return s;
+            }
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (char c in s)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    default:
+                        if (c < 0x20)
+                        {
+                            sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            return sb.ToString();
         }
     }
 
