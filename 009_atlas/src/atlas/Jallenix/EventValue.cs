@@ -1468,7 +1468,7 @@ namespace atlas.Jallenix
             case ValueType.V_BOOL:
                 return value.bValue.ToString();
             case ValueType.V_STR:
-                return value.strValue.ToString();
+                return value.strValue ?? string.Empty;
             }
             // No constructor sets a type that falls through the switch. This fallback is reached
             // only for a type such as V_ENUM_SIZE.
