@@ -40,6 +40,7 @@ namespace atlas {
 
 
 		[Serializable]
+		[StructLayout(LayoutKind.Sequential)]
 		public class PrivacyPolicyData
 		{
 			public bool isCached;
@@ -55,7 +56,7 @@ namespace atlas {
 		/// </summary>
 		internal static OnlineFramework.OF_GetPrivacyPolicyCallback s_delegate_GetPrivacyPolicy;
 
-		public delegate void OF_GetPrivacyPolicyCallback([MarshalAs (UnmanagedType.LPStr)] int responseCode, OnlineFramework.PrivacyPolicyData responseData);
+		public delegate void OF_GetPrivacyPolicyCallback(int responseCode, OnlineFramework.PrivacyPolicyData responseData);
 
 		public delegate void OF_PrivacyPolicyCallback(int status, string privacyData);
 		
