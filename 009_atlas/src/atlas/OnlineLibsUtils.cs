@@ -84,7 +84,7 @@ namespace atlas {
         public class DeviceInfo
         {
             /// <summary>
-            /// This enum has no _LOCAL_ACCESS_CONNECTIVITY, unlike DeviceInfoBase.ConnectivityType.
+            /// This enum lists _LOCAL_ACCESS_CONNECTIVITY last, unlike DeviceInfoBase.ConnectivityType.
             /// Both agree from 0 to 7 (_ETHERNET_CONNECTIVITY), but from 8 on the same integer
             /// names different members. For example, 8 is _MOBILE_CONNECTIVITY here but
             /// _LOCAL_ACCESS_CONNECTIVITY there.
@@ -102,6 +102,7 @@ namespace atlas {
                 _MOBILE_CONNECTIVITY,
                 _WIFI_CONNECTIVITY,
                 _WIMAX_CONNECTIVITY,
+                _LOCAL_ACCESS_CONNECTIVITY,
             }
 
             public static string GetCountryCode()
@@ -118,7 +119,10 @@ namespace atlas {
 				Bridge.PrintLog("OLU: In function GetConnectivityType from OLU api.");
                 // The cast does not check range. An integer beyond the last member still converts,
                 // to a value that has no name.
-                return (ConnectivityType)OnlineLibsUtils.GetConnectivityType();
+                int raw = OnlineLibsUtils.GetConnectivityType();
+                if (raw >= (int)DeviceInfoBase.ConnectivityType._LOCAL_ACCESS_CONNECTIVITY && raw <= (int)DeviceInfoBase.ConnectivityType._WIMAX_CONNECTIVITY)
+                    return (ConnectivityType)Enum.Parse(typeof(ConnectivityType), ((DeviceInfoBase.ConnectivityType)raw).ToString());
+                return (ConnectivityType)raw;
             }
         }
 
