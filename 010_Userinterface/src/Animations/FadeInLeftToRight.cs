@@ -59,6 +59,8 @@ namespace UserInterface.Animations
         {
             // Rewinds so Play always restarts from the delay.
             _sequence.Seek(0);
+            _image.Visible = false;
+            _mask.Visible = true;
             _isPlaying = true;
             NeedsAdvance = true;
         }
