@@ -13,6 +13,7 @@ public class AvailableRaceNotification : ContainerControl
 {
     private BitmapBase _img;
     private TweenSequence _animSequence;
+    private float _restScale;
 
     public AvailableRaceNotification(float size)
     {
@@ -24,6 +25,7 @@ public class AvailableRaceNotification : ContainerControl
         _img.Width = size;
         // Setting Width changes ScaleX, so copying it to ScaleY keeps the image square-scaled.
         _img.ScaleY = _img.ScaleX;
+        _restScale = _img.ScaleX;
         // Pivot at the centre, so the pulse grows outward from the middle.
         _img.NormalizedPivot = new Ixtarex.Engine.Vector2(.5f,.5f);
         AddChild(_img);
@@ -32,9 +34,9 @@ public class AvailableRaceNotification : ContainerControl
     public void Show()
     {
         Visible = true;
-        // The current scale is used as the resting size, so calling Show during a pulse could take
-        // an enlarged scale as the base.
-        var currentScale = _img.ScaleX;
+        // The scale recorded at construction is used as the resting size, so a scale left
+        // enlarged by an interrupted pulse is not taken as the base.
+        var currentScale = _restScale;
         // The tweens read the image's members by these names (a pair's Item1 and Item2 name none).
         var normalScale = new { ScaleX = currentScale, ScaleY = currentScale };
         var overScale = new { ScaleX = currentScale + 0.4f, ScaleY = currentScale + 0.4f };
