@@ -161,6 +161,7 @@ namespace UserInterface.Bridges.Layout
                 // Only one object is remembered, so a second selection before the update replaces
                 // the first.
                 cache = b;
+                isoCamera.CameraTransitionUpdate -= NextTransitionUpdateDelay;
                 isoCamera.CameraTransitionUpdate += NextTransitionUpdateDelay;
                 return;
             }
@@ -175,7 +176,7 @@ namespace UserInterface.Bridges.Layout
         {
             var isoCamera = Stage.World.MainCamera.GameObject.GetComponent<IsoCameraBehavior>();
             isoCamera.CameraTransitionUpdate -= NextTransitionUpdateDelay;
-            cache.Interact();
+            cache?.Interact();
             cache = null;
         }
 
