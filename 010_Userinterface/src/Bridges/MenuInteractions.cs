@@ -548,7 +548,7 @@ namespace UserInterface.Bridges
             }
             if (!c.UpdateProrityAndContinue(enable, priority))
                 return;
-            Highlight(c, enable, onUpdate, building);
+            Highlight(c, enable, onUpdate, building, true);
         }
 
         void Highlight(TweenUpdateContext context, bool enable, ColorUpdate onUpdate = null, object id = null, bool isFlash = false)
@@ -587,11 +587,11 @@ namespace UserInterface.Bridges
                 }
                 else
                 {
-                    if ((context.target as DisplayObjectContainer).Name == "shopButton" ||
-                    (context.target as DisplayObjectContainer).Name == "prodButton" ||
-                    (context.target as DisplayObjectContainer).Name == "editButton" ||
-                    (context.target as DisplayObjectContainer).Name == "friendsButton" ||
-                    (context.target as DisplayObjectContainer).Name == "gasPedal" ||
+                    if ((context.target as DisplayObjectContainer)?.Name == "shopButton" ||
+                    (context.target as DisplayObjectContainer)?.Name == "prodButton" ||
+                    (context.target as DisplayObjectContainer)?.Name == "editButton" ||
+                    (context.target as DisplayObjectContainer)?.Name == "friendsButton" ||
+                    (context.target as DisplayObjectContainer)?.Name == "gasPedal" ||
                     context.target is CareerRaceButtonV3)
                     {
                         // Only targets whose name matches one of these names, or any
@@ -618,7 +618,7 @@ namespace UserInterface.Bridges
                     }
                 }
             }
-            else if (context.tag != TweenUpdateContext.INVALID_TWEEN_TAG)
+            else if (context.tag != TweenUpdateContext.INVALID_TWEEN_TAG && !enable)
             {
                 // The tint is forced to 0 and the transform cleared before the tween is killed.
                 // For buildings, onUpdate then pushes that cleared transform onto the colour mask.
