@@ -35,6 +35,7 @@ namespace UserInterface.Components.Generic
 
         private void Init(object sender, System.EventArgs e)
         {
+            AddedToStage -= Init;
             ElementsSetup();
         }
 
@@ -89,6 +90,7 @@ namespace UserInterface.Components.Generic
 
             tf_top_cornering_label = new CarStatsEntry(400, 75);
             AddChild(tf_top_cornering_label);
+            tf_top_cornering_label.tf_label.Text = "//Cornering";
 
             tf_top_grip_label = new CarStatsEntry(400, 75);
             AddChild(tf_top_grip_label);
