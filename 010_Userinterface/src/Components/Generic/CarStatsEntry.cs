@@ -60,12 +60,13 @@ namespace UserInterface.Components.Generic
         {
             _boundsWidth = boundsWidth;
             _boundsHeigth = boundsHeigth;
-            // Not unsubscribed, so a second AddedToStage builds another full set of children.
+            // Unsubscribed in Init, so children are built only on the first AddedToStage.
             AddedToStage += Init;
         }
 
         private void Init(object sender, System.EventArgs e)
         {
+            AddedToStage -= Init;
             ElementsSetup();
         }
 
