@@ -61,13 +61,16 @@ namespace UserInterface.Components.Generic
             _vfxHolder = new WorldDisplay();
             AddChild(_vfxHolder);
 
+            RemovedFromStage -= Destroy;
+            RemovedFromStage += Destroy;
+
             RefreshModel();
         }
 
         private void Destroy(object sender, System.EventArgs e)
         {
-            // Unsubscribes itself, so only the first removal from the stage releases the model and
-            // holder.
+            // Unsubscribes itself; Init subscribes it again each time the control is added to the
+            // stage, so every removal releases the model and holder.
             RemovedFromStage -= Destroy;
             UnloadModel();
 
