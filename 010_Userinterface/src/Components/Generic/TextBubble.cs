@@ -34,6 +34,7 @@ namespace UserInterface.Components.Generic
 
         private void Init(object sender, EventArgs e)
         {
+            AddedToStage -= Init;
             float width = _width;
 
             // Starts at height 200; SetContent recalculates it from the text.
