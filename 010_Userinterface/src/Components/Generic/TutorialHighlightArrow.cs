@@ -111,7 +111,7 @@ namespace UserInterface.Components.Generic
             _animation = Tween.To(this,
                 420f * _animAmplitude, new TweenProperties(new
                 {
-                    Y = (_yPos - 20) * _animAmplitude
+                    Y = _yPos - 20 * _animAmplitude
                 }, 0, Sine.EaseInOut),
                 null);
             _animation.Yoyo = true;
