@@ -163,7 +163,8 @@ namespace UserInterface.Components.Generic
 
         private void Init(object sender, EventArgs e)
         {
-            ElementsSetup();
+            if (_bg == null)
+                ElementsSetup();
             AddBaseEventListeners();
         }
 
