@@ -149,7 +149,7 @@ namespace UserInterface.Components.Info
             X = _position.X;
             Y = _position.Y;
             NeedsAdvance = true;
-            _particleTrail.ScaleX = _particleTrail.ScaleY = 0.5f;
+            if (_particleTrail != null) _particleTrail.ScaleX = _particleTrail.ScaleY = 0.5f;
 
             Stage.World.GetGlobalComponent<AudioGlobalActorComponent>()?.StartAction("play_sfx_ui_iap_swoosh");
             // Over TrailStartDelay, the speed cap eases down from 50 to CurrentMaxVelocityAtLowest
@@ -233,6 +233,8 @@ namespace UserInterface.Components.Info
 
             _vfxHolder?.Dispose();
             _speedTween?.Stop();
+            // A pending start waits off stage and goes on when the control is added again.
+            _delay?.Pause();
         }
 
         private float Distance(Vector2 a, Vector2 b)
@@ -293,6 +295,7 @@ namespace UserInterface.Components.Info
             _desired = new Vector3(0, 0, 0);
             _steering = new Vector3(0, 0, 0);
             Truncate(ref _velocity, _currentMaxVelocity);
+            _delay?.Resume();
         }
     }
 }
