@@ -69,16 +69,16 @@ namespace UserInterface.Components.Info
         }
 
         /// <summary>
-        /// Destroys the displayers when a game load is requested. The storage bar and the event
-        /// wallet are left as they are.
+        /// Destroys the displayers when a game load is requested. Each one's completion handler
+        /// takes it off its stack, so the stacks are walked from the end.
         /// </summary>
         public void Clear() {
             if (_depositStack != null) {
-                for (var i = 0; i < _depositStack.Count; i++) _depositStack[i].Destroy();
+                for (var i = _depositStack.Count - 1; i >= 0; i--) _depositStack[i].Destroy();
             }
 
             if (_withdrawStack != null) {
-                for (var i = 0; i < _withdrawStack.Count; i++) _withdrawStack[i].Destroy();
+                for (var i = _withdrawStack.Count - 1; i >= 0; i--) _withdrawStack[i].Destroy();
             }
         }
 
@@ -93,14 +93,14 @@ namespace UserInterface.Components.Info
             }
 
             if (_depositStack != null) {
-                for (var i = 0; i < _depositStack.Count; i++) {
+                for (var i = _depositStack.Count - 1; i >= 0; i--) {
                     _depositStack[i].KillAnimation();
                     _depositStack[i].onAnimComplete(null);
                 }
             }
 
             if (_withdrawStack != null) {
-                for (var i = 0; i < _withdrawStack.Count; i++) {
+                for (var i = _withdrawStack.Count - 1; i >= 0; i--) {
                     _withdrawStack[i].KillAnimation();
                     _withdrawStack[i].onAnimComplete(null);
                 }
@@ -113,13 +113,13 @@ namespace UserInterface.Components.Info
         }
 
         /// <summary>
-        /// The lists and child widgets are rebuilt on every add to the stage, and the listeners are
-        /// subscribed again.
+        /// The lists and child widgets are built on the first add to the stage, and the listeners are
+        /// subscribed again on every add.
         /// </summary>
         private void OnAdded(object sender, EventArgs e) {
             Root = Stage.GetRoot();
 
-            ElementsSetup();
+            if (_depositStack == null) ElementsSetup();
             AddBaseEventListener();
         }
 
@@ -319,13 +319,13 @@ namespace UserInterface.Components.Info
 
                 // While deposits play, the freemium bar is forced visible and ignores input. Any
                 // pending delayed hide is stopped so it cannot hide the bar mid-deposit.
-                if (Root != null && (Root.MenuStack.Top as MenuBase).ShowFreemiumBarOnDeposit && Root.LayerFreemiumBar.Visible == false) {
+                if (Root != null && (Root.MenuStack.Top as MenuBase)?.ShowFreemiumBarOnDeposit == true && Root.LayerFreemiumBar.Visible == false) {
                     _delayedHideFreemiumBar?.Stop();
                     Root.LayerFreemiumBar.MouseChildren = Root.LayerFreemiumBar.MouseEnabled = false;
                     Root.LayerFreemiumBar.Visible = true;
                 }
             }
-            else {
+            else if (context != null) {
                 // When there is no origin, DailyReward and UpgradeCrateReward deposits show no
                 // animation here, nor does a deposit that lands while a purchase freezes the HUD:
                 // the purchase's recap popup shows it.
