@@ -61,6 +61,10 @@ namespace UserInterface.Components.Info
             _point.Img = text;
             ResizeImage();
             SetPosition();
+            if (Stage == null)
+            {
+                return;
+            }
             Visible = true;
             // Requires the icon to be on stage with a main camera; this must happen after
             // AddChild.
