@@ -291,7 +291,7 @@ namespace UserInterface.Components.Info
         {
             // The engine may have disposed the trail's object, for example on unload, before the
             // rise finished.
-            if ( !_particleTrail.GameObject.IsDisposed() )
+            if ( _particleTrail != null && !_particleTrail.GameObject.IsDisposed() )
             {
                 _particleTrail.GameObject.Enabled = true;
 
@@ -414,8 +414,8 @@ namespace UserInterface.Components.Info
                 dest = 750;
             }
 
-            // Called before any target lookup. A null trail from AddParticleTrail would throw
-            // here.
+            // Called before any target lookup. A null trail from AddParticleTrail is skipped
+            // there.
             StartParticleTrail();
             // The visible viewport in parent coordinates. It gives the fixed screen-corner targets
             // (fuel fallback, shop, storage, event, default) without needing a menu.
