@@ -479,7 +479,9 @@ namespace UserInterface.Components.Info
 
 			if(_findButton != null)
 			{
-				_findButton.Visible = buildingTooltip.ShowFind;
+				_findButton.Visible = false;
+				_window.content.RemoveChild(_findButton);
+				_findButton = null;
 			}
 
 			if (_bigBluePrint != null)
@@ -520,8 +522,8 @@ namespace UserInterface.Components.Info
 			List<TokenAmount> tokens = new List<TokenAmount>();
 			_toolTipData = toolTipData;
 
-			// The token list is built only when the description is hidden. The list is not passed
-			// to UpdateTokens here, so no recipe rows are shown by this method.
+			// The token list is built only when the description is hidden. The list is then passed
+			// to UpdateTokens, which shows the recipe rows.
 			if (!toolTipData.ShowDesc)
 			{
 				ITokenTable recipe = null;
@@ -550,6 +552,7 @@ namespace UserInterface.Components.Info
 			}
 
 			_recipeLayout.CellHeight = _itemHeight;
+			UpdateTokens(tokens);
 			_window.SetTitle(toolTipData.Name);
 
 			if (toolTipData.ShowTime && toolTipData.Duration != 0)
@@ -767,6 +770,7 @@ namespace UserInterface.Components.Info
 			buildingName.FontSize = 24;
 			buildingName.Text = step.ToString() + ". " + building.Name;
 			buildingName.Multiline = true;
+			container.AddChild(buildingName);
 
 			return container;
 		}
