@@ -85,7 +85,8 @@ namespace UserInterface.Components.Info
             Root = Stage.GetRoot();
             Layout = Root?.GetBridge<LayoutBridge>();
 
-            ElementsSetup();
+            if (_mc_info == null)
+                ElementsSetup();
             AddBaseEventListeners();
         }
 
@@ -93,7 +94,7 @@ namespace UserInterface.Components.Info
         {
             // 600 is passed straight to the TokenTooltip constructor. The box starts hidden until
             // a touch opens it.
-            _mc_info = new TokenTooltip(600, Stage,Root.GetBridge<InventoryBridge>());
+            _mc_info = new TokenTooltip(600, Stage,Root?.GetBridge<InventoryBridge>());
 
             AddChild(_mc_info);
             _mc_info.Hide();
@@ -111,6 +112,7 @@ namespace UserInterface.Components.Info
             if (Stage.World.GetGameAdsComponent() != null)
                 Stage.World.GetGameAdsComponent().AdsEvent += OnAdsEvent;
 
+            Stage.CaptureTouchBegin += OnTouchBegin;
             Stage.CaptureTouchTap += OnTouchTap;
             Stage.CaptureTouchMove += OnTouchMove;
             Stage.CaptureTouchEnd += OnTouchEnd;
@@ -137,6 +139,7 @@ namespace UserInterface.Components.Info
             if (Stage.World.GetGameAdsComponent() != null)
                 Stage.World.GetGameAdsComponent().AdsEvent -= OnAdsEvent;
 
+            Stage.CaptureTouchBegin -= OnTouchBegin;
             Stage.CaptureTouchTap -= OnTouchTap;
             Stage.CaptureTouchMove -= OnTouchMove;
             Stage.CaptureTouchEnd -= OnTouchEnd;
@@ -192,6 +195,7 @@ namespace UserInterface.Components.Info
                     // directly. onPanelTimer expects _mousePos to be in global space.
                     _mousePos = Stage.LocalToGlobal(touchEvent.StagePos);
                     _selected = selected;
+                    _canHideOnTouchEnd = false;
                     onPanelTimer(null, null);
                 }
             }
