@@ -171,6 +171,7 @@ namespace UserInterface.Components.Menus
                 if (initialObj != null)
                 {
                     initialObj.Parent = ObjToSwap.Parent;
+                    initialObj.Enabled = true;
                     ObjToSwap.Parent = null;
                     ObjToSwap.Destroy();
                     ObjToSwap = initialObj;
@@ -232,9 +233,11 @@ namespace UserInterface.Components.Menus
                 make = racingChapter?.PlayerCarID?.ToCar()?.CarMake;
             }
 
-            // The wait result is ignored: after 500 ms the code continues even without the
-            // semaphore, and Release is still called.
-            mutex.Wait(500);
+            // After 500 ms the code continues even without the semaphore, and releases it only if
+            // it was taken.
+            bool entered = mutex.Wait(500);
+            try
+            {
             if (IsTexture)
             {
                 string tex = GetTexture(make, evt);
@@ -269,7 +272,11 @@ namespace UserInterface.Components.Menus
                     ApplyColorInternal(color);
                 }
             }
-            mutex.Release();
+            }
+            finally
+            {
+                if (entered) mutex.Release();
+            }
         }
 
         private void ApplytextureInternal(string texturePath)
