@@ -183,6 +183,7 @@ namespace UserInterface.Components.Menus
                     // Restoring puts the original back under the parent of the spawned copy before
                     // that copy is destroyed.
                     initialObj.Parent = ObjToSwap.Parent;
+                    initialObj.Enabled = true;
                     ObjToSwap.Parent = null;
                     ObjToSwap.Destroy();
                     ObjToSwap = initialObj;
