@@ -121,7 +121,15 @@ namespace UserInterface.Components.Menus
         public override void OnDeactivate()
         {
             base.OnDeactivate();
-            UnMapMaterial();
+            bool entered = mutex.Wait(500);
+            try
+            {
+                UnMapMaterial();
+            }
+            finally
+            {
+                if (entered) mutex.Release();
+            }
             // The manager may be gone at teardown, so unsubscribing is skipped when it is null.
             if (Game.Components.Gameplay.Buildings.Events.EventManagerComponent.SafeLoader.GetInst(this) is var mgr && mgr != null)
             {
@@ -141,7 +149,9 @@ namespace UserInterface.Components.Menus
 
         private void Applytexture(SponsorData evt = null)
         {
-            mutex.Wait(500);
+            // After 500 ms the code continues even without the semaphore, and releases it only if
+            // it was taken.
+            bool entered = mutex.Wait(500);
             // A null sponsor means the default one. The null check below only matters if the
             // default is itself null.
             evt = evt ?? SponsorData.Default;
@@ -151,14 +161,14 @@ namespace UserInterface.Components.Menus
                 {
                     // A different path for this slot means the sponsor changed. The shared texture
                     // is then disposed for every user of the slot and reloaded below.
-                    if (s_textures[sponsorTextureId].Texture.SourceFileName != evt.GetTexturePath(sponsorTextureId)) //if its the same texture, we dont need to do anything
+                    if (s_textures[sponsorTextureId].Texture.SourceFileName != evt.GetTexturePath(sponsorTextureId) && TalrolinStream.Exists(evt.GetTexturePath(sponsorTextureId))) //if its the same texture, we dont need to do anything
                     {
                         UnMapAllMaterial();
                     }
                 }
                 ApplytextureInternal(ref evt);
             }
-            mutex.Release();
+            if (entered) mutex.Release();
         }
 
 
