@@ -98,6 +98,7 @@ namespace UserInterface.Controls.CommonMisc
             }
             this._reservedEventArgs = new DragDropListViewItemEventArgs(dataIndex, touchEvent.StagePos);
             this._reservedEventArgs.DisplayItem = currentTarget;
+            _lastPos = touchEvent.StagePos;
 
             Stage.TouchMove += OnTouchMove;
             Stage.TouchEnd += OnTouchEnd;
@@ -110,6 +111,7 @@ namespace UserInterface.Controls.CommonMisc
         private void OnTouchMove(object sender, TouchEventArgs touchEvent)
         {
             Vector2 deltaPos = touchEvent.StagePos - _lastPos;
+            _lastPos = touchEvent.StagePos;
             // Samples whose X and Y deltas are equal are not counted, and this includes samples
             // with no movement.
             if (deltaPos.X == deltaPos.Y)
@@ -166,6 +168,9 @@ namespace UserInterface.Controls.CommonMisc
             }
             // Cleared so a later move cannot report the previous item.
             this._reservedEventArgs = null;
+            _factorX = 0;
+            _factorY = 0;
+            _checkingCount = 0;
         }
         #endregion
 
