@@ -181,6 +181,9 @@ namespace UserInterface.Controls.CommonMisc
             if (!IsScrollable)
                 IsScrollable = true;
             _isBlocked = false;
+            _checkingCount = 0;
+            _factorX = 0;
+            _factorY = 0;
         }
 
         /// <summary>
