@@ -350,10 +350,13 @@ namespace Userinterface.Drawing
             }
 
 
-            // The end ray is found the same way as the start ray; cosine and sine accept angles
-            // outside 0 to 360, so the end angle needs no wrapping.
-            var x1 = originX + radius*(float) (Math.Cos(calculatedDegree*(Math.PI/180)));
-            var y1 = originY - radius*(float) (Math.Sin(calculatedDegree*(Math.PI/180)));
+            // The end ray is scaled along its direction until it meets the image border; cosine and
+            // sine accept angles outside 0 to 360, so the end angle needs no wrapping.
+            var endCos = Math.Cos(calculatedDegree*(Math.PI/180));
+            var endSin = Math.Sin(calculatedDegree*(Math.PI/180));
+            var endLength = Math.Min(originX/Math.Abs(endCos), originY/Math.Abs(endSin));
+            var x1 = originX + (float) (endLength*endCos);
+            var y1 = originY - (float) (endLength*endSin);
             
             x1 = x1 > bitmapData.Width ? bitmapData.Width : (x1 < 0 ? 0 : x1);
             y1 = y1 > bitmapData.Height ? bitmapData.Height : (y1 < 0 ? 0 : y1);
