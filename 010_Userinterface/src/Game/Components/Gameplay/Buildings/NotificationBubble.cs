@@ -86,8 +86,7 @@ namespace Game.Components.Gameplay.Buildings
         }
 
         /// <summary>
-        /// Tears down traffic content and any running pop tween. The bounce tween is not killed
-        /// here.
+        /// Tears down traffic content, any running pop tween and the bounce tween.
         /// </summary>
         public void Destroy()
         {
@@ -97,6 +96,7 @@ namespace Game.Components.Gameplay.Buildings
             }
 
             tweens?.Kill(false);
+            bounceTween?.Kill(false);
         }
 
         /// <summary>
@@ -142,6 +142,8 @@ namespace Game.Components.Gameplay.Buildings
             }
             else
             {
+                CircleFrame.Visible = true;
+                Icon.Visible = true;
                 SetDisplay(type, isEvent);
             }
 
