@@ -57,7 +57,14 @@ namespace Ixtarex.UILib.Input
         /// Angle change since the last update, turned from radians to degrees. With one finger
         /// there is no angle, so it reads 0.
         /// </summary>
-        public float DRotation { get { return secondTouch.IsActive ? (transformVector.Angle - previousTransformVector.Angle) * 180f / (float)Math.PI : 0f; } }
+        public float DRotation { get { return secondTouch.IsActive ? WrapAngle(transformVector.Angle - previousTransformVector.Angle) * 180f / (float)Math.PI : 0f; } }
+
+        private static float WrapAngle(float a)
+        {
+            if (a > (float)Math.PI) a -= 2f * (float)Math.PI;
+            else if (a < -(float)Math.PI) a += 2f * (float)Math.PI;
+            return a;
+        }
         /// <summary>
         /// Relative scale step since the last update. A 100 to 110 distance gives 0.1. It reads 0
         /// when the previous distance is zero, which avoids dividing by zero.
@@ -179,7 +186,7 @@ namespace Ixtarex.UILib.Input
                 // The hit test happens only when the detector is on a stage.
                 topMostClip = GetObjectUnderPoint(ptTranslationPosition);
             }
-            TransformInputEventArgs e = new TransformInputEventArgs(eventType, true, true, GetTranslationPosition(target), GetTranslationPosition(GetStage()), topMostClip);
+            TransformInputEventArgs e = new TransformInputEventArgs(eventType, true, true, stage != null ? GetTranslationPosition(target) : ptTranslationPosition, stage != null ? GetTranslationPosition(stage) : ptTranslationPosition, topMostClip);
 
             return e;
         }
@@ -394,6 +401,7 @@ namespace Ixtarex.UILib.Input
 
         public override void Kill()
         {
+            if (isUpdating) StopUpdate();
             if (firstTouch != null)
             {
                 firstTouch.Down -= OnTouchDown;
@@ -421,7 +429,6 @@ namespace Ixtarex.UILib.Input
                 gestureTracker.Kill();
                 gestureTracker = null;
             }
-            StopUpdate();
             base.Kill();
         }
 
