@@ -507,7 +507,7 @@ namespace Ixtarex.UILib.Input
                     {
                         DispatchGesture(GestureEventArgs.EventType.SingleTap, touchEvent);
                         tapCandidate.IsValid = false;
-                        targetEventCaptured = true;
+                        targetEventCaptured = targetEventCaptured || !isTouchDown;
                     }
                 }
             }
