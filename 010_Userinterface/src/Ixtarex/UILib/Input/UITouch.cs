@@ -153,6 +153,8 @@ namespace Ixtarex.UILib.Input
             ID = touch.ID;
             IsDown = touch.IsDown;
 
+            isTrackingInput = false;
+
             if (stage != null)
             {
                 stage.CaptureTouchMove -= Stage_CaptureTouchMove;
@@ -169,8 +171,11 @@ namespace Ixtarex.UILib.Input
             if (touch.isTrackingInput == true && touch.isTrackingInput != isTrackingInput)
                 StartTrackingInput(touch, new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, true, true, touch.ID, false, Vector2.Zero, touch.position));
             else
+            {
+                previousUpdateTime = touch.previousUpdateTime;
                 if (touch.isUpdating == true)
                 StartTickUpdate();
+            }
 
             X = touch.X;
             Y = touch.Y;
