@@ -91,6 +91,9 @@ namespace UserInterface.Managers
 		private void Destroy(object sender, EventArgs e) {
 			
 			RemoveBaseEventListeners();
+			
+			// Setup runs again the next time the sprite is added to the stage.
+			AddedToStage += Init;
 		}
 		
 		private void RemoveBaseEventListeners() {
