@@ -44,7 +44,7 @@ namespace UserInterface.Managers
             while (firstOpenBracket >= 0 )
             {
                 // Leaves room for the marker character and at least one key character.
-                if(firstOpenBracket < localizedString.Length - 2)
+                if(firstOpenBracket < localizedString.Length - 2 && localizedString.IndexOf('}', firstOpenBracket + 2) >= 0)
                 {
                     string dicKey = localizedString.Substring(firstOpenBracket + 2, localizedString.IndexOf('}', firstOpenBracket + 2) - firstOpenBracket - 2);
                     // Braces whose key is missing, or whose marker is neither % nor +, stay as
