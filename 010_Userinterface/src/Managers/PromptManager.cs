@@ -137,6 +137,15 @@ namespace UserInterface.Managers
 				tcs.TrySetResult(true);
 				previousAction?.Invoke();
 			};
+			if (data.cancelOnBackButton)
+			{
+				var previousCancel = data.onCancel;
+				data.onCancel = () =>
+				{
+					tcs.TrySetResult(true);
+					previousCancel?.Invoke();
+				};
+			}
 
 			ShowPrompt(data);
 
