@@ -85,6 +85,8 @@ namespace UserInterface.Managers
 
         public void CallOnTouchMove(Vector2 position = default ( Vector2 ) )
         {
+            if (TouchEvent == null) return;
+
             if (position == default(Vector2))
             {
                 position = Stage.LocalToGlobal(TouchEvent.StagePos);
