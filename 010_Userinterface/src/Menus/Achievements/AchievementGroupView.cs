@@ -105,6 +105,7 @@ namespace UserInterface.Menus.Achievements
             }
 
             KillAnimation();
+            MouseEnabled = true;
             _lockContainer.Visible = false;
             _claimReward = claim;            
             _achievenmentList = data.AchievementList;
@@ -256,6 +257,7 @@ namespace UserInterface.Menus.Achievements
             
             _achievenmentList = _progressionComponent.Achievements.Where(a => a.Data.GroupID.Data.ID == _data.ID).ToList();        
             RefreshAchievements();
+            MouseEnabled = true;
             
             OnAnimDone?.Invoke(this);
         }
@@ -283,7 +285,7 @@ namespace UserInterface.Menus.Achievements
         void SetLocked(BitmapBase image)
         {
             AnchorBounds = new Rectangle(-261, 0, 510, 810);
-            // A locked group ignores input; no SetContent path re-enables it.
+            // A locked group ignores input until it is shown unlocked.
             MouseEnabled = false;
             _achievementViewContainer.Visible = false;
             _achievementGroupLocked.Alpha = 1;
