@@ -108,6 +108,7 @@ namespace UserInterface.Menus.BlueprintShop
             _rightContainer.Visible = true;
             _blueprint.Visible = true;
             _bg.Visible = true;
+            _bg.Img = "Menus/assets/png/" + blueprint_shop.unlocked_shop_slot;
             _eventHighlightBg.Visible = false;
             _timer.Visible = false;
             _priceContainer.ClearColorTransform();
