@@ -90,7 +90,10 @@ namespace UserInterface.Menus.Buildings
 			Interactions?.StateChanged(MenusTypes.MENU_BUILDING_PROGRESS, MenuInteractions.MenuStates.Hidden);
 			// Drops the ad callback, so a reward that arrives after close does not restart the
 			// timer on a popped menu.
-			base.Stage.World.GetGameAdsComponent().BuildingTimerReduction -= ChangeTimerBuilding;
+			if (_gameAdsComponent != null)
+			{
+				_gameAdsComponent.BuildingTimerReduction -= ChangeTimerBuilding;
+			}
 		}
 
 		~BuildingProgress()
