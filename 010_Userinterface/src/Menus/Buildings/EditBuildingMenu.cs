@@ -157,6 +157,11 @@ namespace UserInterface.Menus.Buildings
 			_gameplayBridge = Root.GetBridge<GameplayBridge>();
 			_layoutBridge = Root.GetBridge<LayoutBridge>();
 			_layoutBridge.OnEditingObjectChanged += Refresh;
+			if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
+			{
+				CaptureMouseClick -= OnMouseClicked;
+				CaptureMouseClick += OnMouseClicked;
+			}
 			// The variant index is captured once, when the menu is added, so Cancel can restore
 			// the rotation the player started from however many times Rotate was pressed.
 			_initialVariantIdx = _layoutBridge.GetSelectedObject().GetComponent<BuildingComponent>().VariantIdx;
@@ -209,6 +214,7 @@ namespace UserInterface.Menus.Buildings
 				_buttonBox.tf_value.Text = ir.amountOwned.ToString();
 				_buttonBox.ico.ScaleMode = ScaleMode.ShowAll;
 				_buttonBox.ico.Path = "Menus/assets/png/" + Assets.edit_mode.icon_unload;
+				_buttonBox.CostBox.Visible = true;
 				Colorize.Tint(_buttonBox.ico, 0x000000, 100);
 				_buttonBox.ico.ScaleY = _buttonBox.ico.ScaleX = 1.2f;
 				_buttonBox.ico.Y = -15f;
