@@ -226,7 +226,7 @@ namespace UserInterface.Menus.Buildings
 
                 _particleTrail = this.LoadVFX(Assets.Particles.UI_menu_wheel_item_production_00, Ixtarex.Engine.UI.VFX.VFXManager.ReleaseMode.Unused);
                 // The effect is attached only when it loaded with an animator; the else branch
-                // assumes that succeeded.
+                // checks for the animator as well.
                 if (_particleTrail != null && _particleTrail.AnimatorComponent != null) {
                     _particleTrail.Loop = false;
                     _particleTrail.AnimatorComponent.CurrentClipName = "start";
@@ -234,7 +234,7 @@ namespace UserInterface.Menus.Buildings
                     mc_ModelsHolder.AddChild(_particleTrail);
                 }
             }
-            else
+            else if (_particleTrail.AnimatorComponent != null)
             {
                 _particleTrail.Loop = false;
                 _particleTrail.AnimatorComponent.CurrentClipName = "start";
