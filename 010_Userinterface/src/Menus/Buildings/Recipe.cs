@@ -236,6 +236,7 @@ namespace UserInterface.Menus.Buildings
             // Init is true here, though Refresh does not read it.
             Refresh(data, lockState, true);
 
+            TouchBegin += OnTouchBegin;
             AddedToStage += OnAdded;
             RemovedFromStage += OnRemoved;
         }
@@ -266,10 +267,14 @@ namespace UserInterface.Menus.Buildings
             // the old size.
             StatesContainer.AnchorBounds = AnchorBounds;
 
-            // This bar replaces the field without being added to the display list, so Refresh
-            // changes an unshown bar.
+            // This bar replaces the field and is added to the display list, so Refresh changes a
+            // shown bar.
             _bluePrintProgression = new SkewedLabeledProgressBar(new Rectangle(0f, 0, width - 10, 35),
                 new Rectangle(0, 0, width - 10 - 4, 31), 10f, 10f, 0x07172e, 0xB0B4B7, true, 30, "rajdhani_semibold", 0xFC5775, false);
+            _bluePrintProgression.X = width * 0.5f - _bluePrintProgression.Width * 0.5f;
+            _bluePrintProgression.Y = height - _bluePrintProgression.Height - 5;
+            _bluePrintProgression.Visible = false;
+            AddChild(_bluePrintProgression);
 
             Refresh(data, lockState, true);
         }
@@ -446,6 +451,18 @@ namespace UserInterface.Menus.Buildings
             // leaves the tile.
             Stage.CaptureTouchMove += OnTouchMove;
             Stage.CaptureTouchEnd += OnTouchEnd;
+
+            if (_goToCarCenterClassBtn != null)
+            {
+                _goToCarCenterClassBtn.onClick -= GoToCarCenter;
+                _goToCarCenterClassBtn.onClick += GoToCarCenter;
+            }
+
+            if (PlatformInfo.CurrentPlatform is PlatformInfo.PlatformType.Win32 or PlatformInfo.PlatformType.macOS or PlatformInfo.PlatformType.Linux or PlatformInfo.PlatformType.Steam)
+            {
+                CaptureMouseClick -= OnMouseClicked;
+                CaptureMouseClick += OnMouseClicked;
+            }
 
             // The border is made wider than the tile by the icon margin; the measured size is kept
             // as the reference for later scaling.
