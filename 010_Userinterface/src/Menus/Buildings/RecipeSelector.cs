@@ -530,7 +530,7 @@ namespace UserInterface.Menus.Buildings
             Stage.CaptureTouchMove -= OnTouchMove;
 
             // onExecuteRecipe is subscribed only on Android, so it is only removed there.
-            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android)
+            if (PlatformInfo.CurrentPlatform == PlatformInfo.PlatformType.Android && _wheel != null)
             {
                 _wheel.onExecuteRecipe -= TryExecuteRecipe;
             }
@@ -956,8 +956,11 @@ namespace UserInterface.Menus.Buildings
             {
                 _queue?.Refresh(prodUnit, _interactions);
                 _heap?.Refresh(prodUnit, _interactions);
-                _wheel.Refresh(_building.GetActions().ToList());
-                RefreshDropZones();
+                if (_wheel != null)
+                {
+                    _wheel.Refresh(_building.GetActions().ToList());
+                    RefreshDropZones();
+                }
                 RefreshWatchAdsButton(prodUnit);
             }
             else if (_building.Data.Type == Building.EType.MINE)
@@ -1055,8 +1058,10 @@ namespace UserInterface.Menus.Buildings
                     {
                         _nextButton.Alpha = 1;
                         _previousButton.Alpha = 1;
-                        // Handlers are added each time the selector is rebuilt for an upgrade;
-                        // CreateSelector can run again from OnUpgrade.
+                        // Removing before adding keeps one handler each when CreateSelector
+                        // runs again from OnUpgrade.
+                        _nextButton.onClick -= NextBuilding;
+                        _previousButton.onClick -= PrevBuilding;
                         _nextButton.onClick += NextBuilding;
                         _previousButton.onClick += PrevBuilding;
                     }
