@@ -259,9 +259,9 @@ namespace UserInterface.Menus.Buildings
 			{
 				// Once the recipes don't fit on one page, every page holds _itemsPerPage − 1
 				// recipes and keeps its last cell for the page button. With 6 per page and 12
-				// recipes: pageDivider = floor(12 / 5) = 2, giving pages 0–4, 5–9 and 10–11,
+				// recipes: pageDivider = ceil(12 / 5) − 1 = 2, giving pages 0–4, 5–9 and 10–11,
 				// labelled 1/3, 2/3 and 3/3.
-				int pageDivider = (int)Math.Floor(recipes.Count / (float)(_itemsPerPage - 1));
+				int pageDivider = (int)Math.Ceiling(recipes.Count / (float)(_itemsPerPage - 1)) - 1;
 
 				_pages.Add(FillGrid(recipes, 0, _itemsPerPage - 1, stageBounds.Width, grid, 1, pageDivider + 1, true));
 				int nextPageFirstItemIndex = _itemsPerPage - 1;
@@ -877,6 +877,10 @@ namespace UserInterface.Menus.Buildings
 				recipeTweenX = recipeTweenX == -1f ? _pages[0].X : recipeTweenX;
 				_pages[_currentPage].Visible = false;
 				_currentPage                 = (_currentPage + 1) % _pages.Count;
+				if (_currentPageValue != null)
+				{
+					_currentPageValue.Text = (_currentPage + 1).ToString() + "/" + _pages.Count.ToString();
+				}
 
 				_recipeTween?.Kill(false);
 				_pages[_currentPage].X = recipeTweenX + 50f;
@@ -970,8 +974,8 @@ namespace UserInterface.Menus.Buildings
 
 			button.AddChild(_currentPageValue);
 
-			// This label is written only when the button is created and shows "1/N" for the page
-			// count at that moment.
+			// This label is written when the button is created and again whenever NextPage
+			// turns the page.
 			_currentPageValue.Text = (_currentPage + 1).ToString() + "/" + _pages.Count.ToString();
 			return button;
 		}
