@@ -128,6 +128,7 @@ namespace UserInterface.Menus.CarCenter.CarCenterV2Components
             if (_projectData.NextRankCostTable.Count > 0)
             {
                 ITokenTableEntry nextRankTokenCost = _projectData.NextRankCostTable[0];
+                _bluePrintProgression.Visible = true;
                 _bluePrintProgression.MaxValue = nextRankTokenCost.Amount;
                 _bluePrintProgression.CurrentValue = playerHasBluePrints;
                 _carAfford = playerHasBluePrints >= nextRankTokenCost.Amount;
