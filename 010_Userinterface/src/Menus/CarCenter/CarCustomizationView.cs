@@ -201,7 +201,7 @@ namespace UserInterface.Menus.CarCenter
 					// A part is skipped when it has no ID or no object paths, or when it is not
 					// Special and its flag bits do not overlap the car's CustomizationSubSections.
 					if (customizationPart.PartID == CarCustomization.SpecialCustomization.None || customizationPart.ObjectsPath.Count == 0
-						|| (customizationPart.PartID != CarCustomization.SpecialCustomization.Special && (customizationPart.PartID & car.Customisation.CustomizationSubSections) == CarCustomization.SpecialCustomization.None))
+						|| (customizationPart.PartID != CarCustomization.SpecialCustomization.Special && (car.Customisation == null || (customizationPart.PartID & car.Customisation.CustomizationSubSections) == CarCustomization.SpecialCustomization.None)))
 					{
 						continue;
 					}
