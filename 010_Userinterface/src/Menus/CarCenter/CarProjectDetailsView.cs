@@ -823,6 +823,8 @@ namespace UserInterface.Menus.CarCenter
                     var meshComponent = flatGo.AllComponents.Where(c => c.Name == "_1_-_Default").FirstOrDefault() as MaterialComponent;
                     if (meshComponent != null)
                     {
+                        if (_carNameBitmap == null)
+                            DrawCarNameBitmap();
                         var iMatTextP = meshComponent.Material.GetParameter("DiffuseSampler");
                         iMatTextP.SetValueTexture(_carNameBitmap.TextureHandle);
                     }
