@@ -251,18 +251,21 @@ namespace UserInterface.Menus.CarCenter
             // then hides the panels and clears NeedsAdvance, so this acts as a one-frame reset.
             NeedsAdvance = _researchingPanel.Visible;
 
-            var make = car.CarMake;
-            _makeImg.Img = make.Img;
-            _makeImg.Width = 425;
-            // Copying the width-driven scale to Y keeps the logo's aspect ratio after it is forced
-            // to 425 wide.
-            _makeImg.ScaleY = _makeImg.ScaleX;
-            // This centres the logo on the car name field rather than on the whole view. Both use
-            // the same margins, so they line up.
-            _makeImg.X = _carName.X + _carName.Width * 0.5f - _makeImg.Width*0.5f;
-            // The logo sits 25 above the car name. This uses Height after scaling, so it must come
-            // after the two size lines above.
-            _makeImg.Y = _carName.Y - _makeImg.Height - 25;
+            if (car != null)
+            {
+                var make = car.CarMake;
+                _makeImg.Img = make.Img;
+                _makeImg.Width = 425;
+                // Copying the width-driven scale to Y keeps the logo's aspect ratio after it is forced
+                // to 425 wide.
+                _makeImg.ScaleY = _makeImg.ScaleX;
+                // This centres the logo on the car name field rather than on the whole view. Both use
+                // the same margins, so they line up.
+                _makeImg.X = _carName.X + _carName.Width * 0.5f - _makeImg.Width*0.5f;
+                // The logo sits 25 above the car name. This uses Height after scaling, so it must come
+                // after the two size lines above.
+                _makeImg.Y = _carName.Y - _makeImg.Height - 25;
+            }
             
             // The tutorial highlight is always removed first. It is turned back on below only when
             // hasHighlight is set, so it never outlives a content change.
