@@ -303,7 +303,7 @@ namespace UserInterface.Menus.CarCenter
 
             // Color listeners are notified right away so the car shows the chosen preset before
             // any sub-screen opens.
-            onColorChanged(returnPreset);
+            onColorChanged?.Invoke(returnPreset);
         }
 
         public void ShowCustomization(bool customizationIsStartingPoint = false)
