@@ -114,6 +114,8 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
         void StartFeedbackVfx()
         {
             HUDTrackerUtils.Tracker?.CustomEvent("CarUpgradeView", "StartUpgradeAnim", HUDTrackerComponent.MenuEventType.Payload);
+            if (_feedbackVfx == null)
+                return;
 
             // FakeUpdate(0) runs before the time scale is raised, so the first visible frame is
             // the start of the effect rather than wherever it was frozen.
@@ -170,8 +172,8 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
             _icoUpgradeAnim = Tween.To(_icoUpgrade, 450f, new TweenProperties(new { Alpha = 0.0f }, 0, Easing.Quartic.EaseOut), null);
             _icoCompleteAnimation = Tween.To(_icoComplete, 450f, new TweenProperties(new { ScaleX = defaultScale, ScaleY = defaultScale }, 0, Easing.Back.EaseOut) { OnStart = OnStartAnim, OnComplete = OnComplete }, null);
 
-            // This dereferences _feedbackVfx without a check. It exists only after AddedToStage
-            // has run and the asset has loaded.
+            // The effect plays only if _feedbackVfx exists, which needs AddedToStage to have run
+            // and the asset to have loaded.
             StartFeedbackVfx();
         }
 
