@@ -369,9 +369,9 @@ namespace UserInterface.Menus.CarCenter
 
 		private void OnLiverySelected(LiveryView livery)
 		{
-			// Once the set holds MaxDecals layers, any new pick cancels the edit instead of
-			// starting one.
-			if (livery == null || _currentCustomLiveries.Count >= _projector.MaxDecals)
+			// Once the set holds MaxDecals layers, a pick from the library cancels the edit instead
+			// of starting one.
+			if (livery == null || (livery.layerIndex == -1 && _currentCustomLiveries.Count >= _projector.MaxDecals))
 			{
 				Cancel();
 				return;
