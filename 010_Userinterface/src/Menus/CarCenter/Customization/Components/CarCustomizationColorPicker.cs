@@ -265,9 +265,10 @@ namespace UserInterface.Menus.CarCenter.Customization.Components
             UpdateColor(color);
             _saturationSlider.Color = color;
             _brightnessSlider.Color = color;
-            // Only the saturation gradient is redrawn here, because a hue change alters its colour
-            // strip.
+            // The saturation and brightness gradients are redrawn here, because a hue change alters
+            // their colour strips.
             _saturationSlider.UpdateGradient();
+            _brightnessSlider.UpdateGradient();
         }
 
         private void OnBrightnessSliderChanged(Color32 color)
