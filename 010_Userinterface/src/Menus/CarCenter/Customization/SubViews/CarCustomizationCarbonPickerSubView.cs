@@ -74,9 +74,13 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
         {
             RemovedFromStage -= Destroy;
             
-            _window.backButton.TouchTap -= OnBackButton;
-            _window.closeButton.TouchTap -= OnBackButton;
-            _radioBox.onSelectedChanged -= OnCarbonOptionChanged;
+            if (_window != null)
+            {
+                _window.backButton.TouchTap -= OnBackButton;
+                _window.closeButton.TouchTap -= OnBackButton;
+            }
+            if (_radioBox != null)
+                _radioBox.onSelectedChanged -= OnCarbonOptionChanged;
         }
 
         private void Init()
