@@ -295,8 +295,14 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
 
 		private void SaveColor()
 		{
-			// Any entry other than "default" is saved by its key as a static preset id. "default"
+			// The "custom" entry keeps the car's current paint, so nothing is saved for it. Any
+			// other entry except "default" is saved by its key as a static preset id. "default"
 			// resets the car's material preset instead.
+			if (_colors[_colorIndex].Key == "custom")
+			{
+				return;
+			}
+
 			if (_colors[_colorIndex].Key != "default")
 			{
 				SaveStaticColor(_colors[_colorIndex].Key);
