@@ -158,6 +158,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews.Liveries
 			{
 				this._openedArrow.Visible = false;
 				this._closedArrow.Visible = true;
+				this._lockedIco.Visible = false;
 			}
 			this._label.Text = this._data.TabNameStringID.LocString(false);
 			this._onLiveriesTapped = OnLiveriesTapped;
