@@ -262,7 +262,7 @@ namespace UserInterface.Menus.CarCenter
             if (_selectedLivery != -1)
             {
                 var item = _liveryLayers.GetItemByDataIndex(_selectedLivery) as LiveryView;
-                item.Deselect();
+                item?.Deselect();
             }
 
 			var livery = e.DisplayItem as LiveryView;
