@@ -79,7 +79,7 @@ namespace UserInterface.Menus.CarCenter
             }
 
             NineSliceSprite bg = GetChildByName("liveryLibBg") as NineSliceSprite;
-            bg?.Resize(width + 2, height);
+            bg?.Resize(width + 2 + Ixtarex.Engine.PlatformInfo.GetSafeAreaInsets().Right, height);
             
         }
 
