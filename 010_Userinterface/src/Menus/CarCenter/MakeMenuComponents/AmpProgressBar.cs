@@ -62,17 +62,17 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
             _headerTimer = new TextBase();
             _headerTimer.Name = "_headerTimer";
             _headerTimer.FontSize = 25;
-            _headerTimer.Width = _header.AnchorBounds.Width;
+            _headerTimer.Width = _header.AnchorBounds.Width - 2 * 45;
             _headerTimer.Height = _header.AnchorBounds.Height;
             _headerTimer.FontName = "Raleway_SemiBoldItalic";
             _headerTimer.TextColor = 0xd9e9f6;
-            _headerTimer.Align = TextFormatAlign.LEFT;
+            _headerTimer.Align = TextFormatAlign.RIGHT;
             _headerTimer.VAlign = TextFormatVAlign.MIDDLE;
             _headerTimer.MouseEnabled = false;
             // The countdown text is a fixed suffix appended to the localized label.
             _headerTimer.Text = "menu.BONUS_ENDS".LocString(false) + "4h20m";
-            // Both labels start at X 45 with the same left alignment and full header size, so they
-            // overlap unless one is moved or hidden.
+            // Both labels start at X 45; the timer is right-aligned within a width that leaves a
+            // matching 45 margin on the right, so it sits at the far end of the header.
             _headerTimer.X = 45;
             _header.AddChild(_headerTimer);
 
