@@ -90,10 +90,10 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 		public void SetContent(ICarInfo carInfo) {
 
 			_carInfoData = carInfo;
-			// IsLocked is taken straight from carInfo.IsUnlocked. SetCarContent reads IsLocked
+			// IsLocked is the inverse of carInfo.IsUnlocked. SetCarContent reads IsLocked
 			// everywhere to choose between the locked and unlocked visuals. IsBluePrint is reset
 			// here, and only the final else branch of SetCarContent sets it again.
-			IsLocked = carInfo.IsUnlocked;
+			IsLocked = !carInfo.IsUnlocked;
 			IsBluePrint = false;
 			SetCarContent(_carInfoData.Data);
 		}
