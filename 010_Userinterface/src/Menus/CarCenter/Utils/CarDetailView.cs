@@ -63,13 +63,13 @@ namespace UserInterface.Menus.CarCenter.Utils
         }
 
         /// <summary>
-        /// Not virtual here, so subclasses can hide these methods but not override them.
+        /// Virtual, so subclasses can override these methods to attach and detach their listeners.
         /// </summary>
-        protected void AddFocusedListeners()
+        protected virtual void AddFocusedListeners()
         {
         }
 
-        protected void RemoveFocusedListeners()
+        protected virtual void RemoveFocusedListeners()
         {
         }
         public virtual void OnPush(ViewsStackActionArgs<CarDetailView> actionArgs, params object[] args)
