@@ -163,11 +163,14 @@ namespace UserInterface.Menus.CareerMenu
                 // _currentCarList; the two only match while no class tab filters the list.
                 var carIndex = _cars.IndexOf(_cars.Where(c => c.Data.Id == CurrentCar.Data.Id).FirstOrDefault());
                 SetSelectedData(CurrentCar);
-                // GetItemByDataIndex works on displayed items, so this cast result is used without
-                // a check and the item is expected to be on screen.
+                // GetItemByDataIndex works on displayed items, so the item is only refreshed when
+                // it is on screen.
                 var item = _carsScrollList.GetItemByDataIndex(carIndex) as CareerCarSelectionItemView;
-                item.SetContent(CurrentCar, _prRecommendedValue);
-                item.Selected = true;
+                if (item != null)
+                {
+                    item.SetContent(CurrentCar, _prRecommendedValue);
+                    item.Selected = true;
+                }
                 RefreshPr();
             }
         }
@@ -706,7 +709,7 @@ namespace UserInterface.Menus.CareerMenu
             if (keys > 0 && _data.currentRace.EntryCost != 0)
             {
                 // Car taps are turned off so the selection cannot change during the delay, and
-                // they are not turned back on afterwards.
+                // they are turned back on when the race cost validation returns.
                 this._carsScrollList.ItemTap -= OnCarSelected;
 
                 // Starts the token fly-out 75 units left of the panel centre and 400 units above
@@ -804,6 +807,8 @@ namespace UserInterface.Menus.CareerMenu
                 {
                 }
             }
+            this._carsScrollList.ItemTap -= OnCarSelected;
+            this._carsScrollList.ItemTap += OnCarSelected;
             this.MouseChildren = true;
         }
 
