@@ -78,6 +78,7 @@ namespace UserInterface.Menus.CareerMenu
                 {
                     _containerCarOn.Visible = true;
                     _bossImg.Visible = _containerCarOff.Visible = false;
+                    StopAnimationLoop();
                     StartAnimationLoop();
                 }
                 else
@@ -93,6 +94,7 @@ namespace UserInterface.Menus.CareerMenu
                         _containerCarOn.Visible = false;
                         _lockedContainer.Visible = false;
                         _containerCarOff.Visible = !_isBoss;
+                        _bossImg.Visible = _isBoss;
                     }
 
                     StopAnimationLoop();
