@@ -600,6 +600,7 @@ namespace UserInterface.Menus.CareerMenu
                         else
                         {
                             _blueprint1.Visible = _blueprint2.Visible = _blueprint3.Visible = false;
+                            break;
                         }
 
 
