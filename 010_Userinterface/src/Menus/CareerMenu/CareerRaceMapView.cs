@@ -135,9 +135,17 @@ internal class CareerRaceMapView : ContainerControl
         _racingProgress = racingProgress;
         int lastRaceIndex = _racingProgress.GetLastRaceIndexUnlocked(_chapter.Id);
 
-        // Buttons are reused once built, so a later call with more races than the first call
-        // indexes past the list and throws, and a call with fewer leaves the extra buttons showing
-        // old data.
+        // Buttons are reused once built when the race count matches; otherwise the old buttons
+        // are removed and a new set is built.
+        if (_raceButtonList.Count != races.Count)
+        {
+            foreach (var oldBtn in _raceButtonList)
+            {
+                oldBtn.TouchTap -= OnSelectRace;
+                _raceContainer.RemoveChild(oldBtn);
+            }
+            _raceButtonList.Clear();
+        }
         if(_raceButtonList.Count != 0)
         {
             for (int i = 0; i < races.Count; i++)
