@@ -1611,6 +1611,9 @@ internal class RaceCareerChapterMenu : MenuBase
         // Removes buttons, bubbles and the gate label together. The bubble pool is kept and those
         // bubbles are attached again when positioned.
         _raceBtnsContainer.RemoveAllChildren();
+        _raceBtnsContainer.AddChild(_previousChapterBtn);
+        _raceBtnsContainer.AddChild(_nextChapterBtn);
+        _comingSoonContainer = null;
         HideLockBubbles(fromClaim: false);
         if (_logo != null)
         {
