@@ -39,6 +39,9 @@ namespace UserInterface.Menus.ClanCompetition
 		FancyButton _btnDelete;
 		FancyButton _btnRefresh;
 
+		TextBase _refreshLabel;
+		TextBase _lastButtonLabel;
+
 		private float _height;
 
 		private RootManager _root;
@@ -74,8 +77,8 @@ namespace UserInterface.Menus.ClanCompetition
 			Board = board;
 			_height = height;
 			_root = root;
-			// The handler stays attached. Adding the box to the stage again would rebuild every
-			// child and subscribe the buttons a second time.
+			// The handler stays attached. Adding the box to the stage again reuses the existing
+			// children and subscribes the buttons again.
 			AddedToStage += Init;
 		}
 
@@ -84,7 +87,10 @@ namespace UserInterface.Menus.ClanCompetition
 			// The child controls exist only after the first AddedToStage. SetContent, ClearContent
 			// and UpdateTimer dereference them, so setting VO or calling UpdateTimer before the
 			// box is on stage throws.
-			ElementsSetup();
+			if (bounds == null)
+			{
+				ElementsSetup();
+			}
 			AddBaseEventListener();
 		}
 
@@ -237,13 +243,14 @@ namespace UserInterface.Menus.ClanCompetition
 			AddChild(_btnDelete);
 
 			// Reads VO, which is still null at this point unless VO was assigned before the box
-			// was added to the stage. The skip price on the button label is fixed here and does
-			// not change when VO is assigned later.
+			// was added to the stage. The skip price on the button label is refreshed by
+			// SetContent when the wait state is shown.
 			ITokenTable table = Bridge.GetSkipCost(VO);
 			// An empty cost table shows a price of 0. Only the first entry's Amount is shown, so
 			// with several entries the label shows just that one.
 			int priceSkipTask = table.Any() ? table.First().Amount : 0;
 			_btnRefresh = CreateButton("menu.GET_NOW_BTN_CAPS".LocString(priceSkipTask));
+			_refreshLabel = _lastButtonLabel;
 			_btnRefresh.X = bounds.X + bounds.Width * 0.5f - _btnRefresh.Width * 0.5f;
 			_btnRefresh.Y = bounds.Y + bounds.Height - _btnRefresh.Height - 200;
 			AddChild(_btnRefresh);
@@ -341,6 +348,8 @@ namespace UserInterface.Menus.ClanCompetition
 					mc_task_image.Visible = true;
 					mc_task_image.Img = common.icn_timer;
 
+					ITokenTable skipTable = Bridge.GetSkipCost(_vo);
+					_refreshLabel.Text = "menu.GET_NOW_BTN_CAPS".LocString(skipTable.Any() ? skipTable.First().Amount : 0);
 					_btnRefresh.Visible = true;
 					tf_timer.Visible = true;
 					tf_available_in.Visible = true;
@@ -461,6 +470,7 @@ namespace UserInterface.Menus.ClanCompetition
 			tfd.Width = button.AnchorBounds.Width;
 			tfd.Height = button.AnchorBounds.Height;
 			tfd.Text = text;
+			_lastButtonLabel = tfd;
 
 			button.AddChild(tfd);
 
