@@ -82,9 +82,8 @@ namespace UserInterface.Menus.ClanCompetition {
         }
 
         private void AlignAssets() {
-            // All three fields span the full background width, so the right-aligned score and
-            // progress are positioned by Align rather than by X. Both end up at the same right
-            // edge.
+            // All three fields span the full background width. Progress sits at the right edge;
+            // the score is shifted left by the name indent so the two do not overlap.
             tf_progress.X = 0;
             tf_progress.Y = 0;
 
@@ -92,7 +91,7 @@ namespace UserInterface.Menus.ClanCompetition {
             tf_name.X = 70;
             tf_name.Y = 0;
 
-            tf_points.X = 0;
+            tf_points.X = -tf_name.X;
             tf_points.Y = 0;
             
         }
