@@ -38,6 +38,7 @@ namespace UserInterface.Menus.DailyQuest.Component
         private TweenCancellationToken _claimSequenceCancellationToken;
 
         private bool isOn = false;
+        private bool _bubbleBoundsCaptured = false;
 
         private readonly HashSet<DailyQuestEntry> _subscribedItems = new HashSet<DailyQuestEntry>();
 
@@ -83,18 +84,17 @@ namespace UserInterface.Menus.DailyQuest.Component
 
         public DailyQuestPanel() : base()
         {
-            // Each handler removes itself when it runs, so the hookup happens once per add and
-            // remove. A panel added again after removal does not subscribe a second time.
+            // Both handlers stay attached, so the progression events are hooked on every add and
+            // unhooked on every remove, including when the panel is added again after removal.
             AddedToStage += Init;
             RemovedFromStage += Destroy;
         }
 
         void Init(object sender, EventArgs e)
         {
-            AddedToStage -= Init;
-
-            if (CountContainer != null)
+            if (CountContainer != null && !_bubbleBoundsCaptured)
             {
+                _bubbleBoundsCaptured = true;
                 // The bubble's layout bounds are captured once when the panel first reaches the
                 // stage. Both the claim animation and SetTasks resize the bubble between this size
                 // and the widened one.
@@ -108,6 +108,8 @@ namespace UserInterface.Menus.DailyQuest.Component
                 _playerProg.OnDailyQuestChanged += PlayerProg_OnDailyQuestChanged;
                 _playerProg.OnDailyQuestTaskChanged += PlayerProg_OnDailyQuestTaskChanged;
             }
+            if (_data != null)
+                NeedsAdvance = true;
         }
 
         void OnForeceRefresh(object sender, TouchEventArgs touchEvent)
@@ -125,8 +127,6 @@ namespace UserInterface.Menus.DailyQuest.Component
 
         void Destroy(object sender, EventArgs e)
         {
-            RemovedFromStage -= Destroy;
-
             if (_playerProg != null)
             {
                 _playerProg.OnDailyQuestChanged -= PlayerProg_OnDailyQuestChanged;
