@@ -189,6 +189,9 @@ namespace UserInterface.Menus.Debug
 
 			TweenDelegate deleCallbackComplete = delegate (ITween pTween, object param)
 			{
+				if (bUseStaticElems && msgTween != pTween)
+					return;
+
 				msg.Visible = false;
 				onScreenDisplays.RemoveChild(msg);
 
@@ -207,6 +210,7 @@ namespace UserInterface.Menus.Debug
 			if (bUseStaticElems)
 			{
 				oldTween = msgTween;
+				msgTween = null;
 			}
 			else
 			{
