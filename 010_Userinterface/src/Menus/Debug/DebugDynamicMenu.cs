@@ -249,16 +249,16 @@ namespace UserInterface.Menus.Debug
                     OnScreenDisplayTxtField = null;
                 }
 
-                // The buttons were added to the menu itself, not to OnScreenDisplay, so removing
-                // them from OnScreenDisplay does not detach them from the menu.
-                OnScreenDisplay.RemoveChild(bt_nextLine);
+                // The buttons were added to the menu itself, not to OnScreenDisplay, so they are
+                // removed from the menu.
+                base.RemoveChild(bt_nextLine);
                 if (bt_nextLine != null)
                 {
                     bt_nextLine.Dispose();
                     bt_nextLine = null;
                 }
             
-                OnScreenDisplay.RemoveChild(bt_previousLine);
+                base.RemoveChild(bt_previousLine);
                 if (bt_previousLine != null)
                 {
                     bt_previousLine.Dispose();
@@ -266,14 +266,14 @@ namespace UserInterface.Menus.Debug
                 }
             
             
-                OnScreenDisplay.RemoveChild(bt_nextOSD);
+                base.RemoveChild(bt_nextOSD);
                 if (bt_nextOSD != null)
                 {
                     bt_nextOSD.Dispose();
                     bt_nextOSD = null;
                 }
             
-                OnScreenDisplay.RemoveChild(bt_previousOSD);
+                base.RemoveChild(bt_previousOSD);
                 if (bt_previousOSD != null)
                 {
                     bt_previousOSD.Dispose();
