@@ -67,6 +67,8 @@ namespace UserInterface.Menus.EventMenu
 
         void Init(object sender, EventArgs e)
         {
+            if (_bg != null)
+                return;
             // Bounds come from the stored constructor size, not from Width, so every later
             // centring works on known numbers.
             AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0, 0, _width, _height);
