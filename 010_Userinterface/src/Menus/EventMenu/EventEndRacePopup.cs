@@ -110,17 +110,17 @@ namespace UserInterface.Menus.EventMenu
             if (result == null || _toolboxOpening == null)
                 return;
 
-			// Null propagation guards the token lookup, but the filters below read scoreToken.ID
-			// directly, so a null score token fails there.
+			// Null propagation guards the token lookup and the filters below, so a missing score
+			// token filters nothing out.
 			var scoreToken = _currentEvent.EventData.ScoreToken?.Data;
 			var blueprintShopToken = _currentEvent.Event.BPDustToken;
 			// Score and blueprint-dust tokens are removed, so whatever is left is treated as
 			// toolbox rewards for the opening animation.
-			_toolboxTokens = result.Context.Tokens.Where(t => t.Token.ID != scoreToken.ID && t.Token.ID != blueprintShopToken.ID)?.ToList() ?? new List<ITokenTableEntry>();
+			_toolboxTokens = result.Context.Tokens.Where(t => t.Token.ID != scoreToken?.ID && t.Token.ID != blueprintShopToken.ID)?.ToList() ?? new List<ITokenTableEntry>();
             // Only the first remaining entry of the original tokens sets the toolbox count. Zero
             // here makes closing the results go straight to Hide instead of playing the toolbox
             // animation.
-            _toolboxCount = result.Context.OriginalTokens.FirstOrDefault(t => t.Token.ID != scoreToken.ID && t.Token.ID != blueprintShopToken.ID)?.Amount ?? 0;
+            _toolboxCount = result.Context.OriginalTokens.FirstOrDefault(t => t.Token.ID != scoreToken?.ID && t.Token.ID != blueprintShopToken.ID)?.Amount ?? 0;
 			TrackSpecialEvent(new BaseTokenTable(result.Context.Tokens));
         }
 
