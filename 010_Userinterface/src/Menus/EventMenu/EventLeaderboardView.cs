@@ -185,11 +185,11 @@ namespace UserInterface.Menus.EventMenu
                     var lockedViewCount = showCount - fillLength;
                     // Example: tier 11..20 with 2 entries gives showCount 3, fillLength 0 and
                     // lockedViewCount 3, so placeholder ranks 11, 12 and 13 are added.
-                    for (int i = showCount - lockedViewCount; i < lockedViewCount; i++)
+                    for (int i = showCount - lockedViewCount; i < showCount; i++)
                     {
                         var rank = reward.RankInterval[0] + i;
                         var isFirstInGroup = i == 0;
-                        var isLastInGroup = i == lockedViewCount - 1;
+                        var isLastInGroup = i == showCount - 1;
                         retList.Add(new EventLeaderboardEntry
                         {
                             Rank = rank,
@@ -217,6 +217,7 @@ namespace UserInterface.Menus.EventMenu
 
             // With no old list, or when the player is not in the new list, the new order is shown
             // at once with no animation.
+            _moveOneRank = null;
             if (rawEntries != null && oldEntries != null && rawEntries.Count > 0)
             {
                 var oldEntriesPlayerIndex = oldEntries.FindIndex(e => e?.isMe ?? false);
