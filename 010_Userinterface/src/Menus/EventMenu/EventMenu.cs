@@ -261,10 +261,10 @@ namespace UserInterface.Menus.EventMenu
         {
             if(ev==null || ev.State == EventComponent.EEventState.Completed)
             {
-                // The offline check runs on a separate task so the menu pop below is not delayed
+                // The offline check runs as a detached task so the menu pop below is not delayed
                 // by the network probe. It waits up to 2000 ms and is cancelled with the world's
                 // token. The prompt is shown only when no connection is found.
-                Task connectionCheck = new Task(async () =>
+                Task<Task> connectionCheck = new Task<Task>(async () =>
                 {
                     bool bOnline = await Connectivity.IsInternetAvailable(2000, Stage.World.CancellationToken);
 
@@ -272,10 +272,10 @@ namespace UserInterface.Menus.EventMenu
                         PlayerUtils.Root.PromptManager.ShowFeatureNotSupportedOfflinePrompt();
                 });
 
-                connectionCheck.Start();
+                connectionCheck.RunSynchronously();
                 // The task is already started; this call only detaches it so the menu does not
                 // wait on it.
-                connectionCheck.FireAndForgetTask();
+                connectionCheck.Unwrap().FireAndForgetTask();
 
                 // We may be in the event screen, return to HUDOnly.
                 if (MenuStack.Contains(typeof(EventMenu)))
@@ -395,6 +395,11 @@ namespace UserInterface.Menus.EventMenu
                 _menuUI.onClaimToolbox -= StartToolboxAnimation;
 
             _toolboxOpening.onComplete -= OnToolboxAnimationComplete;
+
+            if (_evtMgr != null)
+            {
+                _evtMgr.OnStateChanged -= OnEventStateChange;
+            }
 
             base.OnRemovedFromStage(sender, e);
         }
