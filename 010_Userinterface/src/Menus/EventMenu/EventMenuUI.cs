@@ -671,8 +671,9 @@ namespace UserInterface.Menus.EventMenu
                         float barScaleX = BlueprintProgressBar.ScaleX;
                         float barFinalScaleX = BlueprintProgressBar.ScaleX + 0.05f;
                         BlueprintProgressBar.Pivot = new Vector2(BlueprintProgressBar.Width / 2, BlueprintProgressBar.Height / 2);
-                        // This runs on every refresh while full, and each run adds the handler
-                        // again. OnRemovedFromStage removes only one copy.
+                        // This runs on every refresh while full, so the handler is removed before
+                        // it is added and only one copy stays attached.
+                        BlueprintProgressBar.TouchTap -= OnBluePrintProgressBarClicked;
                         BlueprintProgressBar.TouchTap += OnBluePrintProgressBarClicked;
                         var sequence = new TweenSequence(null, _blueprintBarFullCancellationToken);
                         // Y is driven with the X scale values on purpose, which keeps the pulse
