@@ -106,21 +106,21 @@ namespace UserInterface.Menus.EventMenu
                 ShowButton.SetSaturation(1);
                 // The competition button stays visible but is dimmed to half-black and made
                 // non-interactive when the player has no place in the ranking leaderboard.
-                if (!_currentEvent.IsInRankingLeaderboard)
+                if (_currentEvent?.IsInRankingLeaderboard != true)
                 {
                     ShowButton.Desaturate();
                     ShowButton.Tint(0x0, .5f);
                 }
 
                 // The event shop can only be opened while the event is in progress.
-                if (!_currentEvent.IsInProgress)
+                if (_currentEvent?.IsInProgress != true)
                 {
                     FuelDepotButton.Desaturate();
                     FuelDepotButton.Tint(0x0, .5f);
                     FuelDepotButton.Button.interactable = false;
                 }
 
-                ShowButton.Button.interactable = _currentEvent.IsInRankingLeaderboard;
+                ShowButton.Button.interactable = _currentEvent?.IsInRankingLeaderboard == true;
             }
 
             if (_carInfo != null)
