@@ -36,10 +36,10 @@ namespace UserInterface.Menus.EventMenu
     {
         _data = data;
 
-        // Only the rows are cleared here, so items added to the solo container are never removed
-        // by this method.
+        // The rows and the solo container are all cleared here before new items are added.
         _row1.RemoveAllChildren();
         _row2.RemoveAllChildren();
+        _solo.RemoveAllChildren();
 
         // A single entry uses the full-height solo container; any other count, including zero,
         // goes through the rows.
@@ -91,6 +91,9 @@ namespace UserInterface.Menus.EventMenu
 
     private void Init(object sender, EventArgs e)
     {
+        // Built once; a box added to the stage again keeps its rows.
+        if (_row1 != null)
+            return;
         // Fixed 500 by 400 box; each row takes half the height.
         AnchorBounds = new Rectangle(0f, 0f, 500f, 400f);
 
