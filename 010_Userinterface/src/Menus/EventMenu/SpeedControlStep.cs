@@ -20,8 +20,8 @@ namespace UserInterface.Menus.EventMenu
     {
         private Notification _notif;
         /// <summary>
-        /// Setting this before SetContent has run calls SetValue on a null _notif, because Init
-        /// creates the notification only on first SetContent.
+        /// Setting this before SetContent has run only stores the value; Init applies it when it
+        /// creates the notification on first SetContent.
         /// </summary>
         public bool HasNotif
         {
@@ -32,7 +32,7 @@ namespace UserInterface.Menus.EventMenu
             set
             {
                 _hasNotif = value;
-                _notif.SetValue(value);
+                _notif?.SetValue(value);
             }
         }
         private bool _initialized = false;
@@ -95,9 +95,10 @@ namespace UserInterface.Menus.EventMenu
         private void Init()
         {
             _initialized = true;
-            // The notification is created in code rather than by the template and starts hidden.
+            // The notification is created in code rather than by the template and starts with the
+            // current HasNotif value.
             _notif = new Notification(60f, -1, "rajdhani_semibold", false, 0U, 0);
-            _notif.SetValue(false);
+            _notif.SetValue(_hasNotif);
             this.AddChild(_notif);
         }
         private void InitializeEvents()
