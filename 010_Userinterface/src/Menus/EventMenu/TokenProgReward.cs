@@ -23,14 +23,14 @@ namespace UserInterface.Menus.EventMenu
         }
 
         /// <summary>
-        /// The icon is fitted while keeping its aspect ratio: too wide, it is scaled to the slot
-        /// width; otherwise it is scaled to the slot height. For example, a 400-wide image gets
-        /// Width 200 and both scales 0.5.
+        /// The icon is fitted while keeping its aspect ratio: wider in proportion than the slot, it is
+        /// scaled to the slot width; otherwise it is scaled to the slot height. For example, a 400 by
+        /// 100 image gets Width 200 and both scales 0.5.
         /// </summary>
         public void SetContent(Game.Utils.TokenTables.ITokenTableEntry data)
         {
             _tokenImage.Img = data.Token.ProductionWheelIcon;
-            if (_tokenImage.Width > AnchorBounds.Width)
+            if (_tokenImage.Width * AnchorBounds.Height > _tokenImage.Height * AnchorBounds.Width)
             {
                 _tokenImage.Width = AnchorBounds.Width;
                 _tokenImage.ScaleY = _tokenImage.ScaleX;
