@@ -50,6 +50,8 @@ namespace UserInterface.Menus.EventMenu
 
         private ToolboxType _toolboxType;
 
+        private List<ITokenTableEntry> _rewards = new List<ITokenTableEntry>();
+
         public ToolboxOpeningManager(ToolboxType toolboxType)
         {
             _toolboxType = toolboxType;
@@ -113,12 +115,13 @@ namespace UserInterface.Menus.EventMenu
             
             // This needs the UI created in OnAddedToStage, so call it only after the control is on
             // stage.
+            _rewards = rewards;
             _toolboxOpening.Init(rewards, 1);
         }
 
         public void StartAnimation()
         {
-            StartAnimation(new List<ITokenTableEntry>(), 1);
+            StartAnimation(_rewards, 1);
         }
         
         public void StartAnimation(List<ITokenTableEntry> rewards, int toolboxCount)
@@ -268,8 +271,10 @@ namespace UserInterface.Menus.EventMenu
                                        
 
                     break;
-                // A tap after the box has opened ends the sequence.
+                // A tap after the box has opened ends the sequence and drops its rewards, so the
+                // next opening does not show them again.
                 case ToolboxClip.Open:
+                    _rewards = new List<ITokenTableEntry>();
                     onComplete?.Invoke();
                     break;
             }   
