@@ -143,7 +143,7 @@ namespace UserInterface.Menus.EventMenu
                 UpgradeToolsValue.Filters = TextColors.LightBlueShadow;
             
             if (RacePRLabel != null)
-                RacePRLabel.Text = $"{(_data?.PlayerCarPPRecommended).Value.LocNumber()} {"menu.PR".LocString()}";
+                RacePRLabel.Text = $"{_data?.PlayerCarPPRecommended.LocNumber()} {"menu.PR".LocString()}";
 
             if(DetailsTicketsLabel != null)
                 DetailsTicketsLabel.Text = _currentEvent?.EventData.ScoreToken.Data.Name.ToLocalUpper();
@@ -226,12 +226,15 @@ namespace UserInterface.Menus.EventMenu
             
             // Coins come from the first gold tier's rewards. Only the reward whose token matches
             // the event's dust token is used, and the amount is blank when none matches.
-            var itemsRewards = _data?.GetTrophiesRewards(_currentEvent.Event.Chapter, RacingProgression.RaceProg.RaceTrophy.Gold);
-            var coinsAmount = itemsRewards.FirstOrDefault(reward => reward.Token.ID == _currentEvent.Event.BPDustToken?.ID)?.Amount;
+            var itemsRewards = _currentEvent == null ? null : _data?.GetTrophiesRewards(_currentEvent.Event.Chapter, RacingProgression.RaceProg.RaceTrophy.Gold);
+            var coinsAmount = itemsRewards?.FirstOrDefault(reward => reward.Token.ID == _currentEvent.Event.BPDustToken?.ID)?.Amount;
             if (CoinsValue != null)
                 CoinsValue.HtmlText = string.Format("{0} {1}", coinsIcon, coinsAmount);
             if (DetailsTokensTooltip != null)
                 DetailsTokensTooltip.TooltipData = MenuUtils.GetTokenTooltip(_currentEvent?.Event.BPDustToken, true, false, false);
+
+            if (_data == null || _currentEvent == null)
+                return;
 
             // The upgrade-tools figure takes the first reward of the top gold tier and is shown as
             // an "up to" amount.
