@@ -48,6 +48,7 @@ namespace UserInterface.Menus.FuelDepot
         private ContainerControl _windowContainer;
         private AtomicComponent  _building;
         private PlatformInfo.SafeAreaInsets _safeAreaInsets;
+        private float _fuelDisplayBaseX;
 
 
         /// <summary>
@@ -130,6 +131,7 @@ namespace UserInterface.Menus.FuelDepot
             _window.WindowWidth = localViewPort.Width;
             // The background is 5 wider than the footer bounds.
             _footerBg.Width = _footer.AnchorBounds.Width + 5;
+            _fuelDisplayBaseX = _fuelDisplay.X;
 
             // Each handler added here is removed in UnregisterBaseListeners. Keep the two lists
             // matched so handlers are not added twice.
@@ -182,9 +184,8 @@ namespace UserInterface.Menus.FuelDepot
                     _fuelDisplay.ResizeIco();
                     _fuelDisplay.Ico.X = -60;
                     _fuelDisplay.Ico.Y = -110;
-                    // Adds to X instead of assigning it. Every push with an event therefore moves
-                    // the display right by another inset.
-                    _fuelDisplay.X += _safeAreaInsets.Left;
+                    // Offsets the template position by the left inset on every push.
+                    _fuelDisplay.X = _fuelDisplayBaseX + _safeAreaInsets.Left;
 
                     // The label gets the width left after the car image and event button, minus 35
                     // of spacing.
