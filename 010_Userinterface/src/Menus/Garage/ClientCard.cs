@@ -227,6 +227,7 @@ namespace UserInterface.Menus.Garage
 					_bgReadyNotSelected.Visible = false;
 					ClearRewards();
 
+					_bgLocked.Visible = false;
 					_timeBar.Visible = true;
 					_checkmark.Visible = false;
 					StartCooldownTimer();
@@ -238,6 +239,7 @@ namespace UserInterface.Menus.Garage
 					_icoLock.Visible = false;
 					_timerLabel.Visible = false;
 					_icoClock.Visible = false;
+					_bgLocked.Visible = false;
 					_carImage.Visible = true;
 
 					// The car image is only replaced when the character has a car, so a missing
