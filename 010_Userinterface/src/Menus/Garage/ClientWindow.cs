@@ -60,7 +60,10 @@ namespace UserInterface.Menus.Garage
 
         private void Init(object sender, System.EventArgs e)
         {
-            ElementsSetup();
+            if (bounds == null)
+            {
+                ElementsSetup();
+            }
             
 
             AddBaseEventListeners();
