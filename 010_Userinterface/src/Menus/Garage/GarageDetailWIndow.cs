@@ -75,6 +75,8 @@ namespace UserInterface.Menus.Garage
         private void Destroy(object sender, EventArgs e)
         {
             _interactions?.ClearRegisteredControl(MenusTypes.GarageDetail);
+            _buttonGlowAnim?.Stop();
+            _buttonGlowAnim = null;
             if (_timer != null)
             {
                 _timer.Stop();
@@ -104,6 +106,7 @@ namespace UserInterface.Menus.Garage
                     _timer = new Timer(16);
                 }
                 _timer.Start();
+                _timer.Tick -= OnTimerRefresh;
                 _timer.Tick += OnTimerRefresh;
             }
         }
