@@ -124,7 +124,7 @@ namespace UserInterface.Menus.Garage
 
         /// <summary>
         /// The garage is held weakly so this menu does not keep it alive. _building can therefore
-        /// read null after the target is collected, and OnRemoved then dereferences it.
+        /// read null after the target is collected, so OnRemoved checks it before using it.
         /// </summary>
         private Game.Utils.WeakRef<GarageComponent> _buildingRef = new Game.Utils.WeakRef<GarageComponent>(null);
         private GarageComponent _building { get => _buildingRef.Target; }
@@ -583,9 +583,13 @@ namespace UserInterface.Menus.Garage
         private void OnRemoved(object sender, EventArgs e)
         {
             GameApplication.Instance.AppFocusGained -= OnAppFocusGained;
-            _building.OnOrdersModified -= OnOrderChanged;
-            _building.OnGarageOrderCompleted -= OnGarageOrderCompleted;
-            _building.OnGarageOrderCancelled -= OnGarageOrderCancelled;
+            var building = _building;
+            if (building != null)
+            {
+                building.OnOrdersModified -= OnOrderChanged;
+                building.OnGarageOrderCompleted -= OnGarageOrderCompleted;
+                building.OnGarageOrderCancelled -= OnGarageOrderCancelled;
+            }
 
             Stage.CaptureTouchBegin -= OnStageTouchBegin;
             Stage.CaptureTouchEnd -= OnStageTouchEnd;
@@ -1237,8 +1241,8 @@ namespace UserInterface.Menus.Garage
                         // Any running cutscene is stopped and its captured camera values are
                         // restored before the next order's preset may start its own, so two scenes
                         // never fight over the camera.
-                        _cinematicManager.StopCurrentCutScene();
-                        if (_cinematicManager.HasValueToRestore())
+                        _cinematicManager?.StopCurrentCutScene();
+                        if (_cinematicManager != null && _cinematicManager.HasValueToRestore())
                         {
                             _cinematicManager.RestoreValueAfterCutScene();
                         }
