@@ -62,6 +62,13 @@ namespace UserInterface.Menus.Garage
 
         private void Init(object sender, EventArgs e)
         {
+            if (_recipeList != null)
+            {
+                if (_data != null)
+                    _interactions.RegisterControl(MenusTypes.RECIPE_BOX, _recipeList.GetDisplayedItems().ToArray());
+                return;
+            }
+
             bounds = new Sprite();
             bounds.Name = "bounds";
 
@@ -117,6 +124,9 @@ namespace UserInterface.Menus.Garage
         {
             GarageRecipeItem recipe = e.DisplayItem as GarageRecipeItem;
             recipe.Index = e.ItemIndex;
+
+            if (_data == null)
+                return;
 
             // Indexes past the end of the data fall back to the first entry, which needs at least
             // one entry in the table.
