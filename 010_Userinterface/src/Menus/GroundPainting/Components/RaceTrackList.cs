@@ -175,7 +175,8 @@ namespace UserInterface.Menus.GroundPainting.Components
             {
                 Name = "SkewedMask",
                 X = 15,
-                MouseChildren = MouseEnabled = false
+                MouseChildren = false,
+                MouseEnabled = false
             };
 
             _trackPieceListView = new ScrollingList(typeof(RaceTrackPieceView))
