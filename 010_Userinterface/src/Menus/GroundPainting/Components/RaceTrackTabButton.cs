@@ -57,9 +57,9 @@ namespace UserInterface.Menus.GroundPainting.Components
                 // Bg is bg_notselected, so the unselected background is drawn 8 units wider than
                 // the requested width, e.g. 200 becomes 208.
                 Bg.Width = _buttonWidth + 8f;
-                // The selected background scales with the width instead of adding a fixed margin,
-                // e.g. 200 becomes 216.
-                bg_selected.Width = _buttonWidth * 1.08f;
+                // The selected background adds the same fixed margin,
+                // e.g. 200 becomes 208.
+                bg_selected.Width = _buttonWidth + 8f;
             }
         }
 
