@@ -225,8 +225,11 @@ namespace UserInterface.Menus.GroundPainting
 				this.OnToggleChanged(value);
 				return;
 			}
-			// Taps that hit no PaintButton also reach this path, so a tap on the container
-			// background selects erase and reports delete mode.
+			// Taps that hit no PaintButton, such as the container background, change nothing.
+			if (paintButton == null)
+			{
+				return;
+			}
 			this.UnSelectAll();
 			this._deleteButton.Selected = true;
 			// Any index at or above _tiles.Count means erase; Count + 1 lands there, so with 4
