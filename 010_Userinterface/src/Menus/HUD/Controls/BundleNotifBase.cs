@@ -36,9 +36,9 @@ namespace UserInterface.Menus.HUD.Controls
 
       private void Destroy(object sender, EventArgs e)
       {
-         // Only the removal handler is detached; the Init and tap handlers stay attached, so a
-         // badge added to the stage again adds OnTap a second time.
-         RemovedFromStage -= Destroy;
+         // The tap handler is detached here; Init attaches it again when the badge is added back
+         // to the stage.
+         base.TouchTap -= OnTap;
          MenuUtils.UnloadImages(this);
       }
 
