@@ -74,7 +74,10 @@ namespace UserInterface.Menus.HUD.Controls
             // Matches on blueprint token id, skipping cars that have no blueprint token, and takes
             // the first match.
             Car car = Cars.Table.Where(c => c.BlueprintToken != null && c.BlueprintToken.Id == blueprint.Token.Id).FirstOrDefault();
-            carImage.Img = car.ImagePreviewPath;
+            if (car != null)
+            {
+                carImage.Img = car.ImagePreviewPath;
+            }
             SetTokens();
             RefreshTime();
         }
