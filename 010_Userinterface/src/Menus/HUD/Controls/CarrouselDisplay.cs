@@ -66,10 +66,12 @@ namespace UserInterface.Menus.HUD.Controls
         public void StartRotation()
         {
             // With a single item there is nothing to rotate, so no timer starts. Any earlier delay
-            // is stopped so that two chains cannot run side by side.
+            // or fade is stopped so that two chains cannot run side by side.
             if (_listOfItem.Count > 1)
             {
                 _delay?.Stop();
+                _offItemAnim?.Stop();
+                _currentItemAnim?.Stop();
                 _delay = Tween.DelayedCall(3000, ShowNext);
             }
         }
