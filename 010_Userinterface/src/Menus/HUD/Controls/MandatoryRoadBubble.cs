@@ -105,6 +105,7 @@ namespace UserInterface.Menus.HUD.Controls
             
             _openedContainer.Pivot = new Ixtarex.Engine.Vector2(AnchorBounds.Width * 0.5f, AnchorBounds.Height * 0.5f);
             _openedContainer.Alpha = 0;
+            _openedContainer.Visible = false;
 
             AddChild(_openedContainer);
 
