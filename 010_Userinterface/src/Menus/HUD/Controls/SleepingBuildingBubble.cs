@@ -97,9 +97,20 @@ namespace UserInterface.Menus.HUD.Controls
         // ************************************
         private void ShowVFX(object sender, EventArgs e)
         {
-            // Unsubscribes first so the effect loads only on the first time the bubble enters the
-            // stage, even if it is removed and added again.
+            // Unsubscribes first so the effect loads only once per stay on the stage; Destroy
+            // subscribes it again for the next time the bubble is added.
             AddedToStage -= ShowVFX;
+
+            if (mc_ModelsHolder == null)
+            {
+                mc_ModelsHolder = new WorldDisplay()
+                {
+                    Name          = "mc_vfxHolder",
+                    MouseChildren = false,
+                    MouseEnabled  = false,
+                };
+                _bubbleContainer.AddChild(mc_ModelsHolder);
+            }
 
             if (_icoVFX == null)
             {
@@ -142,6 +153,9 @@ namespace UserInterface.Menus.HUD.Controls
             // Disposes the holder the effect was added to, after the effect itself has been
             // unloaded.
             mc_ModelsHolder?.Dispose();
+            mc_ModelsHolder = null;
+            AddedToStage -= ShowVFX;
+            AddedToStage += ShowVFX;
 
             _bubbleContainer.TouchTap  -= OnTapBubble;
             _openedContainer.TouchTap  -= OnTapNotif;
