@@ -258,7 +258,7 @@ namespace UserInterface.Menus.HUD.Controls
             Close();
 
             // animate out the bubble before discarding it
-            if (bounceOut != null) bounceOut.Kill(true);
+            if (bounceOut != null) bounceOut.Kill(false);
             // The bubble first shrinks to 0.88 over 160 ms, then grows to 1.5 while fading out
             // over 340 ms. The second tween's 160 ms delay makes it start where the first ends, so
             // the whole exit runs 500 ms.
@@ -366,8 +366,8 @@ namespace UserInterface.Menus.HUD.Controls
             // scale before its value is stored.
             _customerPictureScale = _customerPicture.ScaleX = _customerPicture.ScaleY;
 
-            _customerName.Text = "DICK";
-            _customerText.Text = "Tank is low. I don't see any Gas station around here though";
+            _customerName.Text = "";
+            _customerText.Text = "";
 
 			_openedContainer.X = -200;
 			_openedContainer.Y = -120f;
