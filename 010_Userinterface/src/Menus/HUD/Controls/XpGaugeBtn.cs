@@ -49,6 +49,27 @@ namespace UserInterface.Menus.HUD.Controls
 		private PlayerVO _player;
 		private float _width;
 
+		private LoadRequestedRelay _loadRelay;
+
+		private sealed class LoadRequestedRelay
+		{
+			private readonly WeakReference<XpGaugeBtn> _owner;
+
+			public LoadRequestedRelay(XpGaugeBtn owner)
+			{
+				_owner = new WeakReference<XpGaugeBtn>(owner);
+			}
+
+			public void Handle(object sender, EventArgs args)
+			{
+				XpGaugeBtn owner;
+				if (_owner.TryGetTarget(out owner))
+				{
+					owner.OnLoadRequestedEvent(sender, args);
+				}
+			}
+		}
+
 		public XpGaugeBtn()
 		{
 			mc_ModelsHolder = new WorldDisplay();
@@ -103,13 +124,18 @@ namespace UserInterface.Menus.HUD.Controls
 
 			AlignAsset();
 
-            // The subscription is on a static event, so it is removed in the finalizer.
-            GameClientComponent.LoadRequested += OnLoadRequestedEvent;
+            // The subscription is on a static event, so it goes through a relay that holds this
+            // gauge weakly and is removed in the finalizer.
+            _loadRelay = new LoadRequestedRelay(this);
+            GameClientComponent.LoadRequested += _loadRelay.Handle;
 		}
 
         ~XpGaugeBtn()
         {
-            GameClientComponent.LoadRequested -= OnLoadRequestedEvent;
+            if (_loadRelay != null)
+            {
+                GameClientComponent.LoadRequested -= _loadRelay.Handle;
+            }
         }
 
         private void OnLoadRequestedEvent(object sender, EventArgs args)
