@@ -221,6 +221,7 @@ namespace UserInterface.Menus.HUD {
                             }
                             else {
                                 IsGoingToLoad = false;
+                                GameDll.World.GetGlobalComponent<HUDCommandComponent>().HideFadeScreen(500);
                             }
                         });
                     }
