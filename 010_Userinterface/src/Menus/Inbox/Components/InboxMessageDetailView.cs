@@ -504,9 +504,9 @@ namespace UserInterface.Menus.Inbox.Components
             _scrollPaneMask.Graphics.DrawRect(0, 0, width + 5, AnchorBounds.Height - scrollpaneY);
             _scrollPaneMask.Graphics.EndFill();
             _scrollPaneMask.Name = "scrollPaneMask";
-            // The mask is offset by the same Y as the pane, so it lines up with the pane's visible
-            // area.
-            _scrollPaneMask.Y = scrollpaneY;
+            // The mask is a child of the pane, so it sits at the pane's origin to line up with the
+            // pane's visible area.
+            _scrollPaneMask.Y = 0;
 
             _scrollPane.AddChild(_scrollPaneMask);
             _scrollPane.Mask = _scrollPaneMask;
