@@ -131,6 +131,12 @@ namespace UserInterface.Menus.Inbox.Components
 
         private void Init(object sender, EventArgs e)
         {
+            if (_bgImage != null)
+            {
+                RemovedFromStage += Destroy;
+                return;
+            }
+
             AnchorBounds = new Rectangle(0f, 0f, _width,_height);
 
             _bgImage = new UserInterface.Controls.BitmapBase();
