@@ -74,6 +74,7 @@ namespace UserInterface.Menus.KitchenSink
             };
 
             _recipeList.TouchBegin += OnTouchBegin;
+            _recipeList.TouchEnd += OnTouchEnd;
             _recipeList.ItemData += OnItemData;
 
             _recipeList.AddChild(maskSprite);
