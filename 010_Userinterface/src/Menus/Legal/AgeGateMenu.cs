@@ -407,7 +407,7 @@ internal class AgeGateMenu : MenuBase
             component.SavedSettings.UserAge = ageValue;
             component.SavedSettings.Gender = genderValue;
         }
-        component.SaveToFile();
+        component?.SaveToFile();
 
         GameClientComponent gameClientComponent = this.Stage.World.GetGlobalComponent<GameClientComponent>();
         // The online libraries are started only here, once an allowed age has been given.
