@@ -537,10 +537,13 @@ namespace UserInterface.Menus.Market
 				{
 					marketSlotView.StartAnim();
 					marketSlotView.Tapped = true;
-					// This is a one-shot handler that removes itself in OnTransactionComplete. It
-					// is added on each buy tap, next to the permanent OnBuyOfferCompleted that was
-					// hooked in OnPush.
-					this._marketBridge.BuyOfferCompleted += new BuyOfferCompletedDelegate(this.OnTransactionComplete);
+					// This handler is added on the first pending buy tap and removes itself in
+					// OnTransactionComplete once no buy is pending. It sits next to the permanent
+					// OnBuyOfferCompleted that was hooked in OnPush.
+					if (this._pendingBuys++ == 0)
+					{
+						this._marketBridge.BuyOfferCompleted += new BuyOfferCompletedDelegate(this.OnTransactionComplete);
+					}
 					// The token is cancelled in OnRemoved, so a buy still in flight is abandoned
 					// when the menu leaves the stage.
 					this._marketBridge.Buy(this._selected, this.cancellationTokenSource.Token);
@@ -593,10 +596,18 @@ namespace UserInterface.Menus.Market
 		/// </summary>
 		private void OnTransactionComplete(object sender, BuyOfferCompletedEventArgs args)
 		{
-			this._marketBridge.BuyOfferCompleted -= new BuyOfferCompletedDelegate(this.OnTransactionComplete);
+			if (--this._pendingBuys <= 0)
+			{
+				this._pendingBuys = 0;
+				this._marketBridge.BuyOfferCompleted -= new BuyOfferCompletedDelegate(this.OnTransactionComplete);
+			}
 			if (base.Stage != null && args.BuyOfferArgs.BuyStatus == MarketBuyOfferEventArgs.BUY_STATUS.SUCCESS)
 			{
-				(this._slotsView.GetItemByDataIndex(args.BuyOfferArgs.SlotIndex) as MarketSlotView).Tapped = false;
+				MarketSlotView boughtView = this._slotsView.GetItemByDataIndex(args.BuyOfferArgs.SlotIndex) as MarketSlotView;
+				if (boughtView != null)
+				{
+					boughtView.Tapped = false;
+				}
 			}
 		}
 
@@ -843,6 +854,8 @@ namespace UserInterface.Menus.Market
 		private MarketVO _market;
 
 		private int _selected = -1;
+
+		private int _pendingBuys;
 
 		private Ixtarex.Engine.UI.Flash.Display.Sprite _addSlotPopupBlocker;
 
