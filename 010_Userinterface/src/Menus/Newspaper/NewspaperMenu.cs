@@ -344,6 +344,10 @@ namespace UserInterface.Menus.Newspaper {
                     _isDraggingRightPage = false;
                     _isTouchingLeftPage = false;
                     _isTouchingRightPage = false;
+                } else {
+                    _pageSlideTimer.Tick -= OnPageSlideTimer;
+                    _isTouchingLeftPage = false;
+                    _isTouchingRightPage = false;
                 }
             }
         }
@@ -625,6 +629,11 @@ namespace UserInterface.Menus.Newspaper {
                     i += adCount - 1;
                     pageCount++;
                 }
+            }
+            for (int k = largeAds.Count - 1; k >= 0; k--) {
+                _pages.Add(new List<AdData>());
+                _pages[pageCount].Add(new AdData() { data = largeAds[k], isLarge = true });
+                pageCount++;
             }
             if (carAds.Count > 0)
             {
