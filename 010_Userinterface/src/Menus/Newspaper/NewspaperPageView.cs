@@ -173,6 +173,12 @@ namespace UserInterface.Menus.Newspaper
                     (ad as NewspaperAdView).onSelected += OnAdSelected;
                 }
 
+                if(currentColumnIndex != 0 && (ads[i].isLarge || ads[i].data.TokenId.ToToken().Type == Token.EType.ScratchDaily))
+                {
+                    currentColumnIndex = 0;
+                    currentRowIndex++;
+                }
+
                 // Positions come from the grid indices, so each step adds one cell plus one
                 // spacing gap. The second column starts at adFullWidth + 5.
                 ad.X = currentColumnIndex * (adFullWidth + _adsSpacing);
@@ -186,8 +192,8 @@ namespace UserInterface.Menus.Newspaper
                 {
                     currentColumnIndex++;
                 }
-                // Moving to the next row happens only after a row is full. A single-width ad
-                // followed by a wide one therefore still starts the wide one in the second column.
+                // Moving to the next row happens after a row is full. A wide ad that would start
+                // in the second column is moved to the next row before it is placed.
                 if(currentColumnIndex >= _columns)
                 {
                     currentColumnIndex = 0;
