@@ -681,7 +681,7 @@ namespace UserInterface.Menus.Orders.Boat
 		private void UpdateSkipCost()
 		{
 			// Only the first cost entry is read, so the skip cost is taken as one token type. A
-			// cost of zero or less shows "free" without showing the skip button.
+			// cost of zero or less shows the skip button with "free" instead of a price.
 			Game.Utils.TokenTables.ITokenTable skipCost = _building.GetOrderSkipCost(_exportOrders);
 
 			_payAmount.Visible = false;
@@ -700,6 +700,7 @@ namespace UserInterface.Menus.Orders.Boat
 				}
 				else
 				{
+					_skipButton.Visible = true;
 					_free.Visible = true;
 				}
 			}
@@ -1009,9 +1010,12 @@ namespace UserInterface.Menus.Orders.Boat
 			{
 				SetWatchAdButtonVisible(true);
 				_skipButton.Visible = true;
-				_timer = new Timer(16);
-				_timer.Start();
-				_timer.Tick += OnTimerRefresh;
+				if (_timer == null)
+				{
+					_timer = new Timer(16);
+					_timer.Start();
+					_timer.Tick += OnTimerRefresh;
+				}
 			}
 		}
 
