@@ -708,17 +708,22 @@ namespace UserInterface.Menus.Orders.Truck
         /// <summary>
         /// Rebuilds the six order slots from the building's current orders and reselects. Runs on
         /// focus, inventory deposit or withdrawal, order list changes, skipped timers and ad time
-        /// reductions, so it must stay idempotent. When no building was passed on push, the order
-        /// list is empty, but the later calls on _building still dereference it.
+        /// reductions, so it must stay idempotent. When no building was passed on push, or it was
+        /// collected, it returns without changing anything.
         /// </summary>
         private void RefreshContent()
         {
+            // Holds the building strongly for the whole refresh; without one there is nothing to show.
+            var building = _building;
+            if (building == null)
+                return;
+
             Interactions?.ClearRegisteredControl(Game.Tutorial.MenusTypes.TruckOrdersContainer);
 
             // Copies the orders into a list so indexing below is stable while slots are filled. A
-            // null building or null order collection yields an empty list, which resets every
+            // null order collection yields an empty list, which resets every
             // slot.
-            var orders = _building?.Orders?.ToList() ?? Enumerable.Empty<IOrder>().ToList();
+            var orders = building.Orders?.ToList() ?? Enumerable.Empty<IOrder>().ToList();
 
 
             // Markers are rebuilt from scratch on every refresh. Without this clear, each refresh
@@ -762,11 +767,11 @@ namespace UserInterface.Menus.Orders.Truck
                 {
                     // Slots past the last order show the level at which that slot unlocks, asked
                     // by slot index.
-                    _orders[i].ResetContent(_building.GetUnlockLevelForOrder(i));
+                    _orders[i].ResetContent(building.GetUnlockLevelForOrder(i));
                 }
             }
 
-            if (_building.GetTimeBeforeNextFulfill().IsPos())
+            if (building.GetTimeBeforeNextFulfill().IsPos())
             {
                 _availableTxt.TextColor = 0xFC5775u;
                 _availableTxt.Text = "menu.AWAY".LocString();
