@@ -236,9 +236,10 @@ namespace UserInterface.Menus.PlayerLevel
             btn_ok = MenuUtils.CreateDefaultNineSliceButton(456f, 87f, Utils.LocStringExtensions.LocString("menu.continue"));
             btn_ok.Name = "btn_ok";
             btn_ok.X = mc_contentOverlay.X + mc_contentOverlay.Width * 0.5f - btn_ok.Width * 0.5f;
-            // Placed 20 above the window's bottom edge, so the button's top is measured from the
+            // Placed 20 above the window's bottom edge, so the button's bottom is measured from the
             // window height and not the content overlay.
-            btn_ok.Y = _window.AnchorBounds.Height - 20f;
+            btn_ok.Y = _window.AnchorBounds.Height - btn_ok.Height - 20f;
+            btn_ok.onClick += CloseWindow;
 
             _window.content.AddChild(btn_ok);
             //---------------------------------------------------------------------
