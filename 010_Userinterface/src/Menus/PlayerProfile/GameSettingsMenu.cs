@@ -161,6 +161,7 @@ namespace UserInterface.Menus.PlayerProfile
             _optionsLayout.UpdateLayout();
 
             // Localization
+            GameDll.World.GetLocalization().LanguageChanged -= OnLanguageChanged;
             GameDll.World.GetLocalization().LanguageChanged += OnLanguageChanged;
         }
 
@@ -354,12 +355,15 @@ namespace UserInterface.Menus.PlayerProfile
             // Subscribed here and removed in UnregisterBaseListeners, so the close handler is
             // attached only once.
             _window.closeButton.onClick += CloseMenu;
+            GameDll.World.GetLocalization().LanguageChanged -= OnLanguageChanged;
+            GameDll.World.GetLocalization().LanguageChanged += OnLanguageChanged;
         }
 
         protected override void UnregisterBaseListeners()
         {
             base.UnregisterBaseListeners();
             _window.closeButton.onClick -= CloseMenu;
+            GameDll.World.GetLocalization().LanguageChanged -= OnLanguageChanged;
         }
 
         protected override void OnFocusIn(object sender, EventArgs e)
