@@ -160,7 +160,7 @@ namespace UserInterface.Menus.ProductionCoodinator
             _shadow.Height = AnchorBounds.Height + _toolDescHMargin;
 
             // Put the pointer below the bubble's bottom edge so it points down at the item.
-            _point.Y = AnchorBounds.Height + 60;
+            _point.Y = AnchorBounds.Height - 10;
         }
 
         /// <summary>
