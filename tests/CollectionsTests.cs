@@ -37,6 +37,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ObservableListInsertAtTheEndRaisesChangingBeforeChanged()
+        {
+            var list = new ObservableList<string>();
+            var events = new List<string>();
+            list.Changing += () => events.Add("changing");
+            list.Changed += () => events.Add("changed");
+
+            list.Insert(0, "a");
+            list.Insert(1, "b");
+
+            Assert.Equal(new[] { "a", "b" }, list);
+            Assert.Equal(new[] { "changing", "changed", "changing", "changed" }, events);
+        }
+
+        [Fact]
         public void ObservableHashSetRaisesOnlyForRealChanges()
         {
             var owner = new object();
