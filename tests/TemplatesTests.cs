@@ -246,6 +246,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AStreamThatFailsToLoadIsNotKeptUnderItsName()
+        {
+            Stream Text(string json) => new MemoryStream(Encoding.UTF8.GetBytes(json));
+            string name = "stream-" + Guid.NewGuid().ToString("N") + ".tx";
+
+            Assert.ThrowsAny<Exception>(() => TemplateManager.Default.LoadTemplate(Text("{ \"$default\": { \"Name\": "), name));
+            TObject loaded = TemplateManager.Default.LoadTemplate(Text("{ \"$default\": { \"Name\": \"car\" } }"), name);
+
+            Assert.Equal("car", loaded.Property("Name").GetValue<string>());
+            TemplateManager.Default.ReleaseTemplate(loaded);
+        }
+
+        [Fact]
         public void TypeNamesResolveThroughTheContextAndUnknownOnesReachTheErrorHandler()
         {
             var context = new TemplateContext();
