@@ -237,6 +237,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AStoreItemKeepsEachOfItsCategories()
+        {
+            // The store's formatter joins an item's categories with ';'.
+            var store = new IapStoreComponent.StoreData(null, JObject.Parse(
+                "{ \"store\": [ { \"id\": \"gem_chest\", \"bundle\": [], \"category\": \"#Bundle;OrderId_3\" } ] }"));
+            var item = store.Items.Single();
+            Assert.Equal(new[] { "#Bundle", "OrderId_3" }, item.Categories);
+            Assert.Equal(3, item.OrderId);
+        }
+
+        [Fact]
+        public void ClientLinkStopRestoresTheSavedSettings()
+        {
+            var link = new ClientLink();
+            link.Settings.RoomInfo["track"] = "harbour";
+            link.Settings.TeamLobbyPort = 4000;
+            link.SaveSettings();
+            link.Settings.RoomInfo["track"] = "desert";
+            link.Settings.TeamLobbyPort = 5000;
+            link.Stop();
+            Assert.Equal("harbour", link.Settings.RoomInfo["track"]);
+            Assert.Equal(4000, link.Settings.TeamLobbyPort);
+        }
+
+        [Fact]
         public void LeaderboardRequestsHoldOneSlotEach()
         {
             var callbacks = CallbackManager.GetInstance();
