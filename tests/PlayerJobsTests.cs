@@ -277,6 +277,32 @@ namespace Tests
             await TopIs(game, "HUD");
         });
 
+        [Fact]
+        public void TheKeysTooltipShowsWhileHeldAndATappedOneStaysUntilTheNextTap() => BootedGame.Play(async game =>
+        {
+            var building = game.World.GetMap().GetBuildings().OfType<Game.Components.Gameplay.Buildings.MenuComponent>().Single(b => b.BuildingID == "menu_video_ads");
+            building.Interact();
+            var menu = (DisplayObjectContainer)await TopIs(game, "AdsMenu");
+            var tooltip = game.Root.EnumerateAllChildren<DisplayObjectContainer>().Single(c => c.GetType().Name == "TokenTooltip");
+            var key = BootedGame.Child<InteractiveObject>(menu, "KeyToolTip");
+            // A finger held on the key shows its tooltip; lifting it closes the tooltip.
+            key.DispatchBeginTouch(new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, primaryTouch: true));
+            await game.Until(() => tooltip.Visible, 5, "the held key's tooltip");
+            key.DispatchTouchEnd(new TouchEventArgs(TouchEventArgs.TouchType.END, primaryTouch: true));
+            Assert.False(tooltip.Visible);
+            // A tap as a finger makes it (put on, lifted, then the tap) opens it; it stays when the next
+            // finger lifts, and that finger's tap closes it.
+            Press(key);
+            Tap(key);
+            Assert.True(tooltip.Visible);
+            Press(key);
+            Assert.True(tooltip.Visible);
+            Tap(key);
+            Assert.False(tooltip.Visible);
+            Tap(Button(menu, "CloseButton"));
+            await TopIs(game, "HUD");
+        });
+
         // A development build of the engine (the engine stand-in's host side): its player is a developer.
         [DllImport("nativeengine")]
         private static extern void NativeEngineStandIn_SetDevelopment([MarshalAs(UnmanagedType.U1)] bool development);
