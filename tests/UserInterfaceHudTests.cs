@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Game.Components.PlayerProfile;
 using Game.Data;
 using Game.Utils.TokenTables;
@@ -31,6 +32,30 @@ namespace Tests
             // Coins spent show at once.
             Assert.True((await inventory.WithdrawAsync(new OperationContext(new BaseTokenTable(Token.SCToken, 300), OperationContext.EReason.BUG_FIX))).IsSuccess);
             Assert.Equal(coins - 300, topBar.CoinBox.CurrencyValue);
+        });
+
+        [Fact]
+        public void EveryGainInFlightLandsWhenTheFlightsAreStoppedOrCleared() => BootedGame.Play(async game =>
+        {
+            // Two rewards fly to the top bar; the HUD's home button stops the flights before it loads
+            // (KillAllAnim), a load request destroys them (Clear). Each time none is left flying.
+            var inventory = game.World.GetInventoryProfile();
+            var flying = game.Root.DepositWidthdrawDisplayer;
+            var stack = (System.Collections.IList)typeof(UserInterface.Components.Info.DepositWidthdrawDisplayer)
+                .GetField("_depositStack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(flying);
+            async Task TwoInFlight()
+            {
+                for (int i = 0; i < 2; i++)
+                    Assert.True((await inventory.DepositAsync(new OperationContext(new BaseTokenTable(Token.SCToken, 10), OperationContext.EReason.PlayerRewards))).IsSuccess);
+                await game.Until(() => stack.Count == 2, 5, "two gains in flight");
+            }
+            foreach (System.Action stop in new System.Action[] { flying.KillAllAnim, flying.Clear })
+            {
+                await TwoInFlight();
+                stop();
+                Assert.Equal(0, stack.Count);
+                Assert.Empty(flying.Children.OfType<UserInterface.Components.Info.TokenDisplayerAnimated>());
+            }
         });
     }
 }
