@@ -197,6 +197,18 @@ namespace Tests
             }
         });
 
+        [Fact]
+        public void AnAchievementGroupTakesTouchesOnceShownUnlocked() => BootedGame.Play(async game =>
+        {
+            TapBuilding<BuildingComponent>(game, "achievements_hall");
+            var menu = await Top(game, "AchievementsMenu");
+            await game.Until(() => ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.Achievements.AchievementView>().Count(v => v.Data != null) == 2, 5, "the two achievements");
+            // The new player's group is drawn locked and its unlock animated; then its tiles take the player's touches.
+            var group = ((DisplayObjectContainer)menu).EnumerateAllChildren<UserInterface.Menus.Achievements.AchievementGroupView>()
+                .First(g => g.EnumerateAllChildren<UserInterface.Menus.Achievements.AchievementView>().Any(v => v.Data?.Data.ID == "ach_wood"));
+            await game.Until(() => group.MouseEnabled, 5, "the group taking touches");
+        });
+
         /// <summary>The player's next level (its XP), the level-up's unlocks shown and closed.</summary>
         private static async Task LevelUp(BootedGame game)
         {
