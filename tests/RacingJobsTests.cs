@@ -172,6 +172,27 @@ namespace Tests
         });
 
         [Fact]
+        public void TheCareerMapKeepsItsChapterZonesAfterTheCarPanel() => BootedGame.Play(async game =>
+        {
+            // The car panel, opened from a race's details, hides the map; its back button brings the map
+            // back with its chapter-switch zones on the stage, where they take the player's taps.
+            await EarnKeys(game, 1);
+            Building(game, "menu_racing_career").Interact();
+            await game.Until(() => game.Menus.Top?.GetType().Name == "RaceCareerChapterMenu", 20, "the career map");
+            await game.Frames(0.3);
+            var menu = game.Menus.Top;
+            InteractiveObject Zone(string name) => (InteractiveObject)menu.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+            Tap(Races(game.Root)[0]);
+            var details = await Details(game, game.Root);
+            CarPanel(details).Button.InvokeClick();
+            await game.Frames(0.5);
+            Tap(game.Root.LayerPopUps.EnumerateAllChildren<FancyButton>().First(b => b.Name == "_backButton" && Shown(b)));
+            var map = game.World.Root.GetChildByName("MenuCareer").GetComponent<Game.Components.Graphics.MenuRoom.MenuCareerLoader>();
+            await game.Until(() => Shown(details) && game.Root.LayerBackground.Visible && map.IsPlayerCarOnPosition, 10, "the details again over the map");
+            Assert.All(new[] { Zone("_previousChapterBtn"), Zone("_nextChapterBtn") }, zone => Assert.Same(menu.Stage, zone.Stage));
+        });
+
+        [Fact]
         public void ATrialRunsFromItsBuildingAndComesBackToItsRaces() => BootedGame.Play(async game =>
         {
             var inventory = game.World.GetInventoryProfile();
