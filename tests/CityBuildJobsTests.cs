@@ -371,10 +371,13 @@ namespace Tests
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
             Assert.Null(layout.SelectedPaint);
             Assert.Equal((sand, 0), (Painted("ground_sand"), Painted("ground_grass")));
-            // The roads: an erase button beside them; a tap beside the buttons picks it, which paints nothing.
+            // The roads: an erase button beside them; a tap beside the buttons changes nothing, a tap on the
+            // erase button picks it, which paints nothing.
             Tap(layers[1]);
             Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
             Tap(Field<InteractiveObject>(tiles, "_container"));
+            Assert.Equal("road_asphalt", layout.SelectedPaint.ID);
+            Tap(Field<InteractiveObject>(tiles, "_deleteButton"));
             Assert.Null(layout.SelectedPaint);
             Assert.Equal(1, layout.RemoveLayerId);
             Tap(Field<InteractiveObject>(tiles, "_cancelButton"));
