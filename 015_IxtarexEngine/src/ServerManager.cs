@@ -266,9 +266,9 @@ namespace Ixtarex.Engine
 				}
 
 				World world = null;
-				if (slotInfos.Any(r => r.Slot.Equals(data.Slot)))
+				if (slotInfos.Any(r => string.Equals(r.Slot, data.Slot)))
 				{
-					world = slotInfos.First(r => r.Slot.Equals(data.Slot)).World;
+					world = slotInfos.First(r => string.Equals(r.Slot, data.Slot)).World;
 					await AddRoomInfo(data, world, ct);
 				}
 				else if (string.IsNullOrEmpty(data.Slot))
@@ -389,7 +389,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void RegisterSlotInfo(string slotId, World world)
 		{
-			if (!slotInfos.Any(x => x.World == world || x.Slot.Equals(slotId)))
+			if (!slotInfos.Any(x => x.World == world || string.Equals(x.Slot, slotId)))
 			{
 				slotInfos.Add(new SlotInfo(slotId, world, null));
 			}
