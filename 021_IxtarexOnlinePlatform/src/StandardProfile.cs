@@ -255,8 +255,8 @@ namespace EngineOnline.OnlinePlatform
             get
             {
                 // Enumeration is deferred; the "devices" entry is read only when the caller
-                // iterates.
-                foreach (var device in JsonProfile["devices"])
+                // iterates, and a missing one leaves nothing to loop over.
+                foreach (var device in JsonProfile["devices"] ?? new JArray())
                 {
                     yield return new Device(device);
                 }
