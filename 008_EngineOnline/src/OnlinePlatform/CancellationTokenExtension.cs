@@ -20,7 +20,7 @@ namespace EngineOnline.OnlinePlatform
 			{
 				// Throws the typed cancellation exception instead of a plain
 				// OperationCanceledException, so callers get the request with it.
-				throw new OnlineRequestCanceledException($"Request {request?.RequestUri} cancelled", request: request);
+				throw new OnlineRequestCanceledException($"Request {request?.RequestUri?.ToString().Split('?')[0]} cancelled", request: request);
 			}
 		}
 	}

@@ -29,7 +29,7 @@ namespace EngineOnline.OnlinePlatform
 			{
 				// A null response still becomes a typed failure, holding a one-item list that
 				// contains null.
-				throw new OnlineRequestFailedException($"Request {request.RequestUri} failed", response, request);
+				throw new OnlineRequestFailedException($"Request {request.RequestUri?.ToString().Split('?')[0]} failed", response, request);
 			}
 
 			// 302 and 304 count as success along with 2xx.
@@ -45,7 +45,7 @@ namespace EngineOnline.OnlinePlatform
 				throw new UpgradeRequiredException("Upgrade Required", response, request);
 			}
 			string message = GetMessageSynchronously(response);
-			throw new OnlineRequestFailedException($"Request {request.RequestUri} failed with code {response.StatusCode} {message}", response, request);
+			throw new OnlineRequestFailedException($"Request {request.RequestUri?.ToString().Split('?')[0]} failed with code {response.StatusCode} {message}", response, request);
 		}
 
 		public static async Task<string> GetMessage(this HttpResponseMessage response)

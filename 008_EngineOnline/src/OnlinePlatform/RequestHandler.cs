@@ -146,7 +146,7 @@ namespace EngineOnline.OnlinePlatform
 
                                 // The inner exception collects the exceptions gathered on
                                 // fedRequest across all attempts, not only the current one.
-                                throw new OnlineRequestFailedException($"Request {fedRequest?.RequestUri} failed: {response?.StatusCode} {response?.ReasonPhrase} {message}", fedRequest?.Responses, fedRequest, new AggregateException(fedRequest?.Exceptions));
+                                throw new OnlineRequestFailedException($"Request {fedRequest?.RequestUri?.ToString().Split('?')[0]} failed: {response?.StatusCode} {response?.ReasonPhrase} {message}", fedRequest?.Responses, fedRequest, new AggregateException(fedRequest?.Exceptions));
                         }
                     }
 
@@ -188,7 +188,7 @@ namespace EngineOnline.OnlinePlatform
                                 message = exception.Message;
                             }
 
-                            throw new OnlineRequestFailedException($"Request {fedRequest?.RequestUri} failed: {response?.StatusCode} {response?.ReasonPhrase} {message}", fedRequest?.Responses, fedRequest, new AggregateException(fedRequest?.Exceptions));
+                            throw new OnlineRequestFailedException($"Request {fedRequest?.RequestUri?.ToString().Split('?')[0]} failed: {response?.StatusCode} {response?.ReasonPhrase} {message}", fedRequest?.Responses, fedRequest, new AggregateException(fedRequest?.Exceptions));
                         }
                         else
                         {
