@@ -102,15 +102,7 @@ namespace UserInterface.Menus.HUD.Controls
             AddedToStage -= ShowVFX;
 
             if (mc_ModelsHolder == null)
-            {
-                mc_ModelsHolder = new WorldDisplay()
-                {
-                    Name          = "mc_vfxHolder",
-                    MouseChildren = false,
-                    MouseEnabled  = false,
-                };
-                _bubbleContainer.AddChild(mc_ModelsHolder);
-            }
+                AddModelsHolder();
 
             if (_icoVFX == null)
             {
@@ -168,6 +160,18 @@ namespace UserInterface.Menus.HUD.Controls
         }
 
         // ************************************
+        private void AddModelsHolder()
+        {
+            mc_ModelsHolder = new WorldDisplay()
+            {
+                Name          = "mc_vfxHolder",
+                MouseChildren = false,
+                MouseEnabled  = false,
+            };
+            _bubbleContainer.AddChild(mc_ModelsHolder);
+        }
+
+        // ************************************
         private void Init()
         {
             // Both containers use this 128x128 size, and the layout below is derived from it.
@@ -181,13 +185,7 @@ namespace UserInterface.Menus.HUD.Controls
             };
             AddChild(_bubbleContainer);
 
-            mc_ModelsHolder = new WorldDisplay()
-            {
-                Name          = "mc_vfxHolder",
-                MouseChildren = false,
-                MouseEnabled  = false,
-            };
-            _bubbleContainer.AddChild(mc_ModelsHolder);
+            AddModelsHolder();
 
             // Prepare opened container
             _openedContainer = new ContainerControl()

@@ -53,20 +53,16 @@ namespace UserInterface.Menus.HUD.Controls
 
 		private sealed class LoadRequestedRelay
 		{
-			private readonly WeakReference<XpGaugeBtn> _owner;
+			private readonly WeakRef<XpGaugeBtn> _owner;
 
 			public LoadRequestedRelay(XpGaugeBtn owner)
 			{
-				_owner = new WeakReference<XpGaugeBtn>(owner);
+				_owner = new WeakRef<XpGaugeBtn>(owner);
 			}
 
 			public void Handle(object sender, EventArgs args)
 			{
-				XpGaugeBtn owner;
-				if (_owner.TryGetTarget(out owner))
-				{
-					owner.OnLoadRequestedEvent(sender, args);
-				}
+				_owner.Target?.OnLoadRequestedEvent(sender, args);
 			}
 		}
 
