@@ -660,13 +660,16 @@ namespace UserInterface.Menus
 
             PopulateRaceContainer();
 
-            // Arguments are read after PopulateRaceContainer. That first panel refresh therefore
-            // uses the chapter chosen in CreateTabBar, not the requested one.
+            // Arguments are read after PopulateRaceContainer. That first panel refresh uses the
+            // chapter chosen in CreateTabBar; a requested chapter sets the race and panel again.
             _params = e.Param as RaceCareerMenuArgs;
 
             if (_params != null && _params.RaceChapter != null)
             {
                 _currentChapter = _params.RaceChapter;
+                _races = _currentChapter.RaceList.ToList();
+                _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
+                UpdateRightPanel();
                 // IndexOf gives -1 if the chapter is not in its campaign's list. ToggleTabs treats
                 // -1 as "use the list's current value".
                 _selectedTab = _params.RaceChapter.campaign.ChaptersList.IndexOf(_params.RaceChapter);
