@@ -55,10 +55,18 @@ namespace UserInterface.Menus.Racing
             // placeholder box 
             AnchorBounds = new Rectangle(0, 0, GetItemWidth(), GetItemHeight());
 
+            if (_btnBack != null)
+                RemoveChild(_btnBack);
+            if (_title != null)
+                RemoveChild(_title);
+            if (_missingRequirement != null)
+            {
+                RemoveChild(_missingRequirement);
+                _missingRequirement = null;
+            }
+
             _btnBack = new Sprite();
             AddChild(_btnBack);
-
-            _missingRequirementStr = null;
 			
             // -------------------------
             // content section
