@@ -116,15 +116,15 @@ namespace UserInterface.Menus.Racing
             _chapterSelected = _raceChapters.FirstOrDefault();
             _chapterTrialsList.ItemCount = _raceChapters.Count;
 
-            // When no class is selected the race list is null, and the item count below falls back
-            // to 0.
-            _races = _carClassSelected != null ? _chapterSelected.RaceList.ToList() : null;
+            // When no class or chapter is selected the race list is null, and the item count below
+            // falls back to 0.
+            _races = _carClassSelected != null && _chapterSelected != null ? _chapterSelected.RaceList.ToList() : null;
             _raceList.ItemCount = _races != null ? _races.Count : 0;
             _raceSelected = _races?.FirstOrDefault();
 
             // Only cars whose class is valid for the first chapter are listed. CarSelected repeats
             // this same filter and indexes into it.
-            _cars = Cars.Table.Where(c => _chapterSelected.IsValidForClass(c.CarClass.Id)).ToList();
+            _cars = _chapterSelected != null ? Cars.Table.Where(c => _chapterSelected.IsValidForClass(c.CarClass.Id)).ToList() : new List<Game.Data.Cars.Car>();
             _carList.ItemCount = _cars.Count();
 
             // The menu opens in series mode with only the race list showing, which matches the
@@ -164,14 +164,14 @@ namespace UserInterface.Menus.Racing
         {
             // The race list is rebuilt from the given chapter, and the first race becomes the
             // default selection.
-            _races = _carClassSelected != null ? raceChapter.RaceList.ToList() : null;
+            _races = _carClassSelected != null && raceChapter != null ? raceChapter.RaceList.ToList() : null;
 
             // The list is cleared before the count is reset, so stale display items are not reused
             // with indexes from the old list.
             _raceList.Clear();
             _raceList.ItemCount = _races != null ? _races.Count : 0;
             
-            _raceSelected = _races.FirstOrDefault();
+            _raceSelected = _races?.FirstOrDefault();
         }
 
         private void updateCarList(Game.Data.Race race, Game.Data.RaceChapter raceChapter)
