@@ -485,6 +485,7 @@ namespace UserInterface.Menus.Racing
         private void FilterItems()
         {
             UpdateRaceInformation(_currentClass);
+            _selectedIndex = -1;
 
             // A null race tuple means there is no current race for this class, so the list is
             // emptied and the left panel keeps its old content.
@@ -494,7 +495,7 @@ namespace UserInterface.Menus.Racing
 
                 var progression = GameDll.World.GetPlayerProgression();
                 // Only cars whose class id matches the selected tab are listed; _selectedIndex is
-                // not reset here, so it refers to a position in the previous list until a new tap.
+                // reset above, so a new tap is needed before racing.
                 _projectReports = progression.CarInfos.Where(cp => cp.Data.CarClass.Id == _currentClass).ToList();
                 // Setting ItemCount makes the list request rows again through OnItemData, which
                 // reads _projectReports, so the list must be replaced first.
