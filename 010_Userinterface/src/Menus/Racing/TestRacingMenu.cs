@@ -172,12 +172,19 @@ namespace UserInterface.Menus.Racing
         }
 
         /// <summary>
-        /// Listeners are only added in Init, so after focus is lost none of the lists or the back
-        /// button react.
+        /// Listeners are removed when focus is lost and added again when focus returns.
         /// </summary>
         protected override void OnFocusOut(object sender, EventArgs e)
         {
             UnregisterListeners();
+        }
+
+        protected override void OnFocusIn(object sender, EventArgs e)
+        {
+            base.OnFocusIn(sender, e);
+            // Removing first keeps each handler attached only once.
+            UnregisterListeners();
+            RegisterListeners();
         }
 
         private ContainerControl CreateList(ref ScrollingList scrollList, Type t, Rectangle bound, VerticalAnchor vAnchor = VerticalAnchor.Top, bool isVertical = true, Borders padding = default)
