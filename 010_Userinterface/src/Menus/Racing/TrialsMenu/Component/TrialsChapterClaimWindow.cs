@@ -123,11 +123,11 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
         
         void OnAddedToStage(object sender, EventArgs e)
         {
-            // Init builds every child, so it runs on each AddedToStage event; the constructor
-            // creates nothing.
+            // Init builds every child, so it runs on the first AddedToStage event only; the
+            // constructor creates nothing.
+            AddedToStage-=OnAddedToStage;
             Init();
-            // Destroy is subscribed only after the first add to stage; each further add subscribes
-            // Init and Destroy again.
+            // Destroy is subscribed once, after the first add to stage.
             RemovedFromStage+=Destroy;
         }
 
