@@ -161,6 +161,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component
 				if ( !_isCompleted )
 				{
 					Alpha = 1;
+					MouseEnabled = true;
 				}
 				else
 				{
