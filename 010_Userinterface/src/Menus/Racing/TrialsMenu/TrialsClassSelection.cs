@@ -193,8 +193,8 @@ namespace UserInterface.Menus.Racing.TrialsMenu
             _carClassListView.Y = _headerHeight;
             _carClassListView.AddChild(listMask);
             // The mask is a child of the list, which already sits at Y = header height, so the
-            // mask's own Y adds a second header-height offset.
-            listMask.Y = _headerHeight;
+            // mask itself stays at Y = 0 within it.
+            listMask.Y = 0f;
             _window.content.AddChild(_carClassListView);
 
             _window.closeButton.TouchTap += OnClose;
