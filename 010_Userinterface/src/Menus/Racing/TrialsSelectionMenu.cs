@@ -186,8 +186,9 @@ namespace UserInterface.Menus.Racing
 				if (arg.ChapterID != string.Empty)
 				{
 					// An unknown chapter id makes FirstOrDefault return null and IndexOf return
-					// -1, so _itemToOpen becomes -1 and OnListMoveEnd then looks up data index -1.
+					// -1, and then no chapter is opened.
 					var itemIndex = _raceChapters.IndexOf(_raceChapters.Where(rc => rc.Id == arg.ChapterID).FirstOrDefault());
+					if (itemIndex < 0) return;
 					_itemToOpen = itemIndex;
 					// The chapter can only be opened once the list has scrolled to it and its view
 					// exists, so opening waits for MoveEnd; the handler removes itself so this
@@ -422,9 +423,9 @@ namespace UserInterface.Menus.Racing
 			var displayItem = displayedItems.Where((item) => (item as TrialChapterView).RaceChapter.Id == raceChapter.Id).FirstOrDefault();
 			(displayItem as TrialChapterView).SetContent(raceChapter, OnItemTap, OnUpgradeButton, OnStartRace, OnFindButton, OnPayButton);
 
-			// This rebuilds the list by CarClassRef.Id instead of IsValidForClass as FilterItems
-			// does, and ItemCount is not updated here.
-			_raceChapters = RaceChapters.Table.Where(rc => rc.CarClassRef.Id == _currentClass && rc.Type == _campaignType).ToList();
+			// This rebuilds the list with the same filter as FilterItems, so it still matches
+			// the ItemCount set there.
+			_raceChapters = RaceChapters.Table.Where(rc => rc.Type == _campaignType && rc.IsValidForClass(_currentClass)).ToList();
 		}
 
 
