@@ -184,6 +184,7 @@ namespace UserInterface.Menus
                 _productionBuilding.OnTokenQueued -= _productionBuilding_OnTokenQueue;
                 _productionBuilding.OnTokenStarted -= _productionBuilding_OnTokenStarted;
                 _productionBuilding.OnTokenCompleted -= _productionBuilding_OnTokenCompleted;
+                _productionBuilding = null;
             }
             ImageBasedLightingManager ibl = Stage?.World.WorldComponents?.GetComponent<ImageBasedLightingManager>();
             if (ibl != null)
@@ -304,11 +305,16 @@ namespace UserInterface.Menus
                         {
                             _carsInProduction.Add(new CarAnimState(_carLoader2, ProductionStateEnum.Waiting, nextRequestedcar, _platform2));
                         }
-                        _menuRoom.ShowMenuRoom(new Dictionary<string, string>
-                                 {
-                                    {_carLoader1.Name, currentCar.ModelPath},
-                                    {_carLoader2.Name, nextRequestedcar.ModelPath}
-                                 }, string.Empty, true);
+                        var carsToShow = new Dictionary<string, string>();
+                        if (currentCar != null)
+                        {
+                            carsToShow.Add(_carLoader1.Name, currentCar.ModelPath);
+                        }
+                        if (nextRequestedcar != null)
+                        {
+                            carsToShow.Add(_carLoader2.Name, nextRequestedcar.ModelPath);
+                        }
+                        _menuRoom.ShowMenuRoom(carsToShow, string.Empty, true);
 
                         _carLoader1.TimeScale = _platform1.TimeScale = _carLoader2.TimeScale = _platform2.TimeScale = 1f;
                         _carLoader1.AnimClipName = _platform1.AnimClipName = "car_elevator_idle_production";
@@ -317,10 +323,10 @@ namespace UserInterface.Menus
                     }
                     else
                     {
-                        _menuRoom.ShowMenuRoom(new Dictionary<string, string>
+                        _menuRoom.ShowMenuRoom(currentCar != null ? new Dictionary<string, string>
                                  {
                                     {_carLoader1.Name, currentCar.ModelPath}
-                                 }, string.Empty, true);
+                                 } : null, string.Empty, true);
                         _carLoader1.TimeScale = _platform1.TimeScale = 1;
                         _carLoader1.AnimClipName = _platform1.AnimClipName = "car_elevator_idle_production";
                     }
@@ -462,10 +468,10 @@ namespace UserInterface.Menus
 
         private void HidePad()
         {
-            var padAnimationBinder = _padLoader.LastObjectLoaded.GetComponent<AnimationBinderComponent>();
+            var padAnimationBinder = _padLoader?.LastObjectLoaded?.GetComponent<AnimationBinderComponent>();
             // The pad is hidden only once its display clip has fully played (Time 1). A tap
             // mid-animation is ignored.
-            if (padAnimationBinder.CurrentClipName == "notepad_display" && padAnimationBinder.Time == 1f)
+            if (padAnimationBinder != null && padAnimationBinder.CurrentClipName == "notepad_display" && padAnimationBinder.Time == 1f)
             {
                 padAnimationBinder.CurrentClipName = "notepad_hide";
                 padAnimationBinder.TimeScale = 1f;
@@ -808,7 +814,7 @@ namespace UserInterface.Menus
         {
             int indexOfCar = _carsInProduction.IndexOf(car);
             // Only the first two entries own lifts, so later ones are not animated.
-            if (indexOfCar < 2)
+            if (indexOfCar >= 0 && indexOfCar < 2)
             {
                 switch (car.ProductionStateEnum)
                 {
