@@ -824,7 +824,7 @@ namespace UserInterface.Menus.Setting
 				_social = _root.Stage.World.GetSocial().GetUserComponent<GameSocialComponent>(userCredential);
 			}
 
-			if (_social != null)
+			if (_social != null && !isForBiddenSocialNetWorks)
 			{
 				// The same handler is used for all three responses. These are removed again in
 				// OnRemoved, so adding the tab again does not stack handlers.
