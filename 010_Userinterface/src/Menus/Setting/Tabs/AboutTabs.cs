@@ -227,6 +227,9 @@ namespace UserInterface.Menus.Setting.Tabs {
 		}
 		void CreateFooter()
 		{
+			if (_footer != null) {
+				RemoveChild(_footer);
+			}
 			_footer = new ContainerControl();
 			_footer.AnchorBounds = new Rectangle(0, 0, _windows.content.AnchorBounds.Width, _footerheight);
 			_footer.MouseChildren = _footer.MouseChildren = false;
