@@ -372,14 +372,14 @@ internal class ShopItemDetailed : Control, IToolTippable
                 _cost.Text = data.cost?.Amount.ToString() ?? "";
                 _cost.TextColor = Style.Color.orange;
 
-                // Unlike the cost text just above, this line does not check data.cost for null.
-                _coin.Img = data.cost.Token.ProductionWheelIcon;
+                // Like the cost text just above, this line checks data.cost for null.
+                if (data.cost != null) _coin.Img = data.cost.Token.ProductionWheelIcon;
                 _coin.Width = _coinSize;
                 _coin.Height = _coinSize;
                 // The icon follows the measured width of the first text line, so it sits 10 after
                 // the number however many digits the number has.
                 _coin.X = _cost.X + _cost.GetLineMetrics(0).Width + 10f;
-                _coin.Visible = true;
+                _coin.Visible = data.cost != null;
                 _description.TextColor = 0x89E3F3u;
 
                 // A maxAmount of 9999 or more means there is no limit, so no owned/max counter is
