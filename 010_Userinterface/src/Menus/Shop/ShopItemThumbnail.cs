@@ -317,9 +317,8 @@ namespace UserInterface.Menus.Shop
                     // Clearing Img before the new path means a tile reused with the same path
                     // still sees a change.
                     _coin.Img = "";
-                    // This dereferences data.cost even though the line above allows it to be null,
-                    // so a CanBuy report must carry a cost for the icon assignment to run.
-                    _coin.Img = data.cost.Token.ProductionWheelIcon;
+                    // With no cost the icon is left empty, matching the empty price text above.
+                    _coin.Img = (data.cost != null) ? data.cost.Token.ProductionWheelIcon : "";
                     _cost.TextColor = 16514180;
                     _cost.X = 0f;
                     _coin.Visible = true;
