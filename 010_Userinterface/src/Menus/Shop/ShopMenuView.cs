@@ -140,9 +140,18 @@ namespace UserInterface.Menus.Shop
 			_redirectHighlight = building;
 			// Scrolls so the building is shown; if no item has that Id, Value gets -1.
 			_listView.Value = _shopItems.FindIndex(i => i.building.Id == building);
-			// The redirect highlight starts off here; OnMoveEnd turns it on once the scroll stops
-			// and the shown items are registered.
+			// The redirect highlight is reset here and turned on for the shown items when requested;
+			// if the list scrolls, OnMoveEnd turns it on again once the scroll stops.
 			_interactions.Highlight(MenusTypes.menu_shop, false, UserInterface.Bridges.HighlightPriority.prio_redirect, _redirectHighlight);
+			if(showHighlight)
+			{
+				_interactions.RegisterControl(MenusTypes.menu_shop, _listView.GetDisplayedItems());
+				_interactions.Highlight(MenusTypes.menu_shop, true, UserInterface.Bridges.HighlightPriority.prio_redirect, _redirectHighlight);
+			}
+			else
+			{
+				_redirectHighlight = null;
+			}
 				
 		}
 
