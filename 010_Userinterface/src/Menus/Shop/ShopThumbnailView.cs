@@ -182,7 +182,7 @@ namespace UserInterface.Menus.Shop
         /// </summary>
         private void OnMoveEnd(object sender, MoveEventArgs e)
         {
-            if (!string.IsNullOrEmpty(_redirectHighlight) && _shopItems.Count > 6)
+            if (!string.IsNullOrEmpty(_redirectHighlight))
             {
                 _interactions.RegisterControl(MenusTypes.MENU_SHOP_CATEGORY_SLIDE, _listView.GetDisplayedItems());
                 _interactions.Highlight(MenusTypes.MENU_SHOP_CATEGORY_SLIDE, true, HighlightPriority.prio_redirect, _redirectHighlight);
