@@ -273,7 +273,6 @@ namespace UserInterface.Menus.Social
 				_chat.Enter();
 				_chat.Messages.ForEach(m => _OnNewMessage(m));
 				_chat.OnNewMessage += _OnNewMessage;
-				await _chat.SendText("Hello World!");
 			}
 
 		}
@@ -340,8 +339,8 @@ namespace UserInterface.Menus.Social
 			mc_blocker.Alpha = 0.00001f;
 
 			mc_content.Y = -200;
-			TweenMax.To(mc_blocker, 300, new {alpha = 1});
-			TweenMax.To(mc_content, 300, new {height = 0});
+			TweenMax.To(mc_blocker, 300, new {Alpha = 1});
+			TweenMax.To(mc_content, 300, new {Y = 0});
 		}
 
 		protected override void OnFocusIn(object sender, EventArgs e)
