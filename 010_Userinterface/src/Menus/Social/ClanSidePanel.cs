@@ -192,16 +192,22 @@ namespace UserInterface.Menus.Social
 		}
 		
 		/// <summary>
-		/// Spinner is shown for the whole await; if the task throws, the spinner stays visible
-		/// because ShowSpinner(false) is skipped.
+		/// Spinner is shown for the whole await and hidden when the task completes or throws.
 		/// </summary>
 		public async Task<GameSocialComponent.ClanOpResult> DoLenghtyOperation(Task<GameSocialComponent.ClanOpResult> t, FancyButton retryAction)
 		{
 			ShowSpinner(true);
 			// ConfigureAwait(true) resumes on the captured context so the spinner and offline
 			// notice are touched from the UI context.
-			var result = await t.ConfigureAwait(true);
-			ShowSpinner(false);
+			GameSocialComponent.ClanOpResult result;
+			try
+			{
+				result = await t.ConfigureAwait(true);
+			}
+			finally
+			{
+				ShowSpinner(false);
+			}
 			if (result != null)
 			{
 				if (result.Status == Game.Social.SocialRequestStatus.NoConnections)
@@ -220,8 +226,15 @@ namespace UserInterface.Menus.Social
 		public async Task<GameSocialComponent.ClanOpResult<int>> DoLenghtyOperation(Task<GameSocialComponent.ClanOpResult<int>> t, FancyButton retryAction)
 		{
 			ShowSpinner(true);
-			var result = await t.ConfigureAwait(true);
-			ShowSpinner(false);
+			GameSocialComponent.ClanOpResult<int> result;
+			try
+			{
+				result = await t.ConfigureAwait(true);
+			}
+			finally
+			{
+				ShowSpinner(false);
+			}
 			if (result != null)
 			{
 				if (result.Status == Game.Social.SocialRequestStatus.NoConnections)
@@ -238,8 +251,15 @@ namespace UserInterface.Menus.Social
 		public async Task<GameSocialComponent.ClanOpResult<IReadOnlyList<EngineOnline.OnlinePlatform.SocialRequestObject>>> DoLenghtyOperation(Task<GameSocialComponent.ClanOpResult<IReadOnlyList<EngineOnline.OnlinePlatform.SocialRequestObject>>> t, FancyButton retryAction)
 		{
 			ShowSpinner(true);
-			var result = await t.ConfigureAwait(true);
-			ShowSpinner(false);
+			GameSocialComponent.ClanOpResult<IReadOnlyList<EngineOnline.OnlinePlatform.SocialRequestObject>> result;
+			try
+			{
+				result = await t.ConfigureAwait(true);
+			}
+			finally
+			{
+				ShowSpinner(false);
+			}
 			if (result != null)
 			{
 				if (result.Status == Game.Social.SocialRequestStatus.NoConnections)
