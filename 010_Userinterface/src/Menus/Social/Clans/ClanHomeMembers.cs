@@ -36,9 +36,8 @@ namespace UserInterface.Menus.Social.Clans
 
         private void OnAddedToStage(object sender, System.EventArgs e)
         {
-            // Unsubscribes itself, so the list and button hook-up happen only on the first time
-            // the control is staged.
-            this.AddedToStage -= this.OnAddedToStage;
+            // Runs on every staging; the list itself is created only on the first time the control
+            // is staged.
             if (this.InviteFriendsButton != null)
             {
                 this.InviteFriendsButton.Label.Text = "menu.INVITE_FRIEND_POPUP_BTN".LocString().ToLocalUpper();
@@ -47,12 +46,14 @@ namespace UserInterface.Menus.Social.Clans
 
             // SetContent does nothing until this has run, because it returns early while the list
             // is null.
-            this.CreateList();
+            if (this._memberItemsList == null)
+                this.CreateList();
+            else
+                this._memberItemsList.ItemData += this.OnEntryData;
         }
 
         private void OnRemovedFromStage(object sender, System.EventArgs e)
         {
-            this.RemovedFromStage -= this.OnRemovedFromStage;
             if (this.InviteFriendsButton != null)
             {
                 this.InviteFriendsButton.onClick -= this.OnInviteClicked;
