@@ -89,7 +89,7 @@ namespace UserInterface.Menus.Social.Clans
             this._onJoinClan = onJoinClan;
 
             if (this.ClanName != null) this.ClanName.HtmlText = this._localization.ApplyVirtualFont(this._clan.Clan.GetDisplayName(), this.ClanName.FontName);
-            if (this.ClanDescription != null) this.ClanDescription.Text = this.ClanDescription.HtmlText = this._localization.ApplyVirtualFont(clan.Clan.Description, this.ClanDescription.FontName);
+            if (this.ClanDescription != null) this.ClanDescription.HtmlText = this._localization.ApplyVirtualFont(clan.Clan.Description, this.ClanDescription.FontName);
             if (this.MembersCount != null) this.MembersCount.Text = $"{this._clan.Clan.MemberCount}/{this._clan.Clan.MemberLimit}";
             if (this.Language != null) this.Language.Text = $"EN/FR";
             if (this.MinLevel != null) this.MinLevel.Text = $"13";
