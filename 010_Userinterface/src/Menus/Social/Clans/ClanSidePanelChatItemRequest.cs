@@ -59,6 +59,11 @@ namespace UserInterface.Menus.Social.Clans
 		{
 			AddedToStage -= OnAddedToStage;
 			RemovedFromStage -= OnRemovedFromStage;
+
+			if (DonateButton != null) DonateButton.onClick -= OnDonate;
+			if (ClaimButton != null) ClaimButton.onClick -= OnClaim;
+
+			base.Dispose();
 		}
 
 		[Category("Sprites")]
