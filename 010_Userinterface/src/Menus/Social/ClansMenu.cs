@@ -453,6 +453,7 @@ namespace UserInterface.Menus.Social
         private void CreateSpinner()
         {
             _spinner = new ContainerControl();
+            _spinner.Visible = false;
             // The spinner covers all of MainContainer with a half-transparent backdrop, so taps
             // are blocked while a request is in flight.
             _spinner.AnchorBounds = new Rectangle(0, 0, MainContainer.AnchorBounds.Width, MainContainer.AnchorBounds.Height);
