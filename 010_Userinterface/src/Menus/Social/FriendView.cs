@@ -328,6 +328,8 @@ namespace UserInterface.Menus.Social
 			MouseChildren = true;
 
 			_findContainer.Visible = false;
+			_levelContainer.Visible = true;
+			_bg.Visible = true;
 			_onSendResponse = onSendResponse;
 			isfindFriend = false;
 
