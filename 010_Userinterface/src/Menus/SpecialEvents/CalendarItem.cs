@@ -221,8 +221,8 @@ namespace UserInterface.Menus.SpecialEvents
 			if (ServerTime.Now < Data.EndDate)
 			{
 				// While the event runs the countdown is handed to the timer control, so per-frame
-				// advancing stops until SetContent turns it back on.
-				NeedsAdvance = false;
+				// advancing stops once the start time has passed.
+				NeedsAdvance = ServerTime.Now < Data.StartDate;
 				current_event_timer?.Start(Data.EndDate);
 			}
 			else
