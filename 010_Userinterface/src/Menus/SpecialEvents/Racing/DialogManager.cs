@@ -96,11 +96,11 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                 if (!(_currentDialogChapter.BodyID != null && _currentDialogChapter.BodyID.Any())
                     || _currentDialogIndexInDialogChapter == _currentDialogChapter.BodyID.Count)
                 {
-                    // The finish callback runs before the unload, so handlers still see the
-                    // chapter passed to them. The state is cleared right after.
-                    OnDialogFinished?.Invoke(_currentDialogChapter);
-                
+                    // The state is cleared before the finish callback runs, so handlers may load
+                    // a new chapter; they still receive the finished chapter as their argument.
+                    DialogChapter finishedChapter = _currentDialogChapter;
                     UnLoadNewChapterDialog();
+                    OnDialogFinished?.Invoke(finishedChapter);
                 }
                 else
                 {
