@@ -464,10 +464,10 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                             // custom paint materials. Either material may be null if absent.
                             var col = carLoaded.GameObject.GetChildByName("Materials", false)?.AllComponents;
                             var carPaintRefl =
-                                col.Where(c => c.Name == "CarPaintRefl").FirstOrDefault() as
+                                col?.Where(c => c.Name == "CarPaintRefl").FirstOrDefault() as
                                     MaterialComponent;
                             var carPaintReflCustom =
-                                col.Where(c => c.Name == "CarPaintRefl_custom01").FirstOrDefault() as
+                                col?.Where(c => c.Name == "CarPaintRefl_custom01").FirstOrDefault() as
                                     MaterialComponent;
 
                             staticPreset.Apply(carPaintRefl, carPaintReflCustom);
