@@ -425,6 +425,10 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     if (_canSpeedUp) { RaceManager.Rc_Cheat_fastforward = rProg.EnableAutoPilotSpeedUp; }
                     else { RaceManager.Rc_Cheat_fastforward = false; }
                 }
+                else
+                {
+                    RaceManager.Rc_Cheat_fastforward = false;
+                }
             }
 
             // The dialog manager is attached to the race manager's object and excluded from saves,
