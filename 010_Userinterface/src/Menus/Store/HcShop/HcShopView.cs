@@ -121,8 +121,8 @@ namespace UserInterface.Menus.Store.HcShop
 
         /// <summary>
         /// Multi-digit slot numbers name a span of cells by their first and last digits. When the
-        /// two differ by more than two, every cell from the first up to, but not including, the
-        /// last is checked; otherwise each digit is checked on its own.
+        /// two differ by more than two, every cell from the first through the last is checked;
+        /// otherwise each digit is checked on its own.
         /// </summary>
         private bool IsSlotUsed(int fullSlotNumber)
         {
@@ -135,7 +135,12 @@ namespace UserInterface.Menus.Store.HcShop
                 List<int> digits = GetDigits(fullSlotNumber).ToList();
                 if (digits[1] - digits[0] > 2)
                 {
-                    for (int i = digits[0]; i < digits[1]; i++)
+                    if (_usedSlot.Any(d => d >= digits[0] && d <= digits[1]))
+                    {
+                        return true;
+                    }
+
+                    for (int i = digits[0]; i <= digits[1]; i++)
                     {
                         if (CheckUsedSlot(i))
                         {
@@ -145,6 +150,11 @@ namespace UserInterface.Menus.Store.HcShop
                 }
                 else
                 {
+                    if (digits.Any(d => _usedSlot.Contains(d)))
+                    {
+                        return true;
+                    }
+
                     foreach (int digit in digits)
                     {
                         if (CheckUsedSlot(digit))
@@ -185,6 +195,7 @@ namespace UserInterface.Menus.Store.HcShop
 
             foreach (GameBundleItemData itemData in data)
             {
+                if (!itemData.CRMData.IsHCShop) continue;
                 int slot = int.Parse(itemData.CRMData?.GetTagData(GameItemData.TAG_SLOT));
 
                 // Items must contain at least one entry, or the Token access throws.
