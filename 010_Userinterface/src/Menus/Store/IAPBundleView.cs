@@ -58,9 +58,8 @@ namespace UserInterface.Menus.Store
         }
 
         /// <summary>
-        /// Button handlers are attached on the first stage add only, because OnAdded unsubscribes
-        /// itself, but they are detached on every removal. A view that is removed and re-added
-        /// keeps no click handlers.
+        /// Button handlers are attached on each stage add and detached on every removal. OnAdded
+        /// unsubscribes itself and Destroy subscribes it again for the next add.
         /// </summary>
         public IAPBundleView()
         {
@@ -72,6 +71,8 @@ namespace UserInterface.Menus.Store
         {
             _purchaseButton.onClick -= OnClickPurchase;
             _infoButton.Button.onClick -= OnClickInfo;
+            AddedToStage -= OnAdded;
+            AddedToStage += OnAdded;
         }
 
         private void OnAdded(object sender, EventArgs e)
