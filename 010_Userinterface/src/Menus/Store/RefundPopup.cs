@@ -299,6 +299,11 @@ namespace UserInterface.Menus.Store
                 HAnchor = HorizontalAnchor.Center,
                 VAnchor = VerticalAnchor.Center,
             };
+            if (_itemView != null)
+            {
+                _itemView.ItemData -= OnItemData;
+                itemContainer.RemoveChild(_itemView);
+            }
             _itemView = new ScrollingList(typeof(ItemRefund))
             {
                 Layout = g,
