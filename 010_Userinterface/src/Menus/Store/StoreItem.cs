@@ -535,7 +535,7 @@ namespace UserInterface.Menus.Store
             if (_vfxLights == null)
                 return;
 
-            if (data.IsHCPack())
+            if (data != null && data.IsHCPack())
             {
                 // Per-slot offsets that line the effect up with each pack icon; an index of -1 or
                 // above 5 falls back to the card centre.
