@@ -94,6 +94,7 @@ namespace UserInterface.Menus.Store
             // The style sheet is built from the big font size, so styled parts of the text can be
             // larger than the base font size.
             _label.StyleSheet = TextColors.GetIAPBadgeStyleSheet(_bigFontSize);
+            _label.Text = _text;
         }
     }
 }
