@@ -196,7 +196,7 @@ namespace UserInterface.Menus.Store
             {
                 // With no args, the first tab is selected, which scrolls to whichever section
                 // comes first.
-                _tabsGroup.SelectToggle(0);
+                _tabsGroup?.SelectToggle(0);
             }
         }
 
@@ -755,6 +755,10 @@ namespace UserInterface.Menus.Store
             {
                 InitStore();
             }
+            else if (_crm != null)
+            {
+                _crm.CrmDataSet += OnCrmDataSet;
+            }
             else
             {
                 Stage.World.AddHandler<EngineOnline.Engine.CrmManager.CRMEventArgs>(EngineOnline.Engine.CrmManager.CRMLoaded, OnCrmLoaded);
@@ -814,12 +818,14 @@ namespace UserInterface.Menus.Store
                     _store.OnStorePurchaseCompleted -= ShowPurchaseSuccessful;
                     _store.OnError -= OnTransactionError;
                 }
-
-                if (_crm != null)
-                {
-                    _crm.CrmDataSet -= OnCrmDataSet;
-                }
             }
+
+            if (_crm != null)
+            {
+                _crm.CrmDataSet -= OnCrmDataSet;
+            }
+
+            Stage?.World.RemoveHandler<EngineOnline.Engine.CrmManager.CRMEventArgs>(EngineOnline.Engine.CrmManager.CRMLoaded, OnCrmLoaded);
 
             if (_currencyScrollPane != null)
             {
