@@ -125,6 +125,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
         protected override void OnPush(object sender, MenuEventArgs e)
         {
             base.OnPush(sender, e);
+            _progressiveRewardsListView.ItemCount = 0;
 
             // Item data later reads ActiveEvent and its Data without checks, so it relies on them
             // still being set while the list is visible.
@@ -137,7 +138,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
                     {
                         // The tier list is rebuilt from the current score on every push, and
                         // ItemCount is set from it. If there is no active event or it has no data,
-                        // both are left as they were, so a reopened menu shows the last list.
+                        // ItemCount stays zero, so a reopened menu shows an empty list.
                         _mileStoneRewards = eventData.MilestoneRewards.GetStepScaleForCurrentScore(_eventManager.ActiveEvent.Score);
                         _progressiveRewardsListView.ItemCount = _mileStoneRewards.Count();
                     }
