@@ -200,9 +200,9 @@ namespace UserInterface.Menus.TLEProgressiveRewards
 
 			_gaugeCounter.Text = string.Format("{0}/{1}", xp, xpMax);
 
-			// Places the trophy 10 units to the left of where the centred text begins inside the
-			// counter's box. This depends on the counter's X already being set.
-			_iconTrophy.X = _gaugeCounter.X + _gaugeCounter.Width * 0.5f - _gaugeCounter.TextWidth * 0.5f - _iconTrophy.Width - 10.0f;
+			// Places the trophy 10 units to the left of where the left-aligned text begins, at the
+			// counter's X. This depends on the counter's X already being set.
+			_iconTrophy.X = _gaugeCounter.X - _iconTrophy.Width - 10.0f;
 			AlignAssets();
 		}
 
