@@ -139,7 +139,8 @@ namespace UserInterface.Popups.BlueprintPopup
             IEnumerable<BuildingComponent> buildings = Stage.World.GetMap()?.GetBuildings() ?? Enumerable.Empty<BuildingComponent>();
             BuildingComponent building = buildings.Where((b) => b.BuildingID == _buildingID).FirstOrDefault();
 
-            MenuUtils.RedirectToBuilding(building.Data.MenuID, building, Stage);
+            if (building != null)
+                MenuUtils.RedirectToBuilding(building.Data.MenuID, building, Stage);
         }
 
         private void CreateLockedContainer()
