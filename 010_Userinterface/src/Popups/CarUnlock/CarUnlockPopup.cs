@@ -221,7 +221,7 @@ namespace UserInterface.Popups.CarUnlock
                 _menuRoom.OnRoomLoaded += onRoomLoaded;
             }
 
-            // Hidden here and shown again in Hide only when the room hides successfully.
+            // Hidden here and shown again in Hide when the room hides successfully or was not found.
             Root.SetShowCaseLayerVisibility(false);
 
             StartTextAnimation();
@@ -549,6 +549,11 @@ namespace UserInterface.Popups.CarUnlock
 
                     base.Hide();
                 }
+            }
+            else
+            {
+                Root.SetShowCaseLayerVisibility(true);
+                base.Hide();
             }
         }
 
