@@ -111,6 +111,7 @@ namespace UserInterface.Popups.CarUpgrade
         {
             // Rebuilds the row each call, so earlier stars and children are discarded.
             Init(carInfo.Data.MaxRank);
+            _indexOfUpgradeStar = -1;
             for (int i = 0; i < _starList.Count; i++)
             {
                 if (i < carInfo.Data.MaxRank)
