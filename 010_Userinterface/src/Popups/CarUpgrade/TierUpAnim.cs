@@ -82,7 +82,10 @@ namespace UserInterface.Popups.CarUpgrade
             // Cleared after unloading so the field no longer refers to the released effect.
             _feedbackVfx = null;
 
-            // Dispose remaining assets
+            // Detach and dispose remaining assets
+            if (_tierLabel != null) RemoveChild(_tierLabel);
+            if (_tierValue != null) RemoveChild(_tierValue);
+            if (_feedbackVfxHolder != null) RemoveChild(_feedbackVfxHolder);
             _feedbackVfxHolder?.Dispose();
         }
 
