@@ -214,7 +214,7 @@ namespace UserInterface.Popups
             }
 
             // The small layout overrides the title and label positions set above and recomputes
-            // the bubble height without room for a button.
+            // the bubble height, keeping room for a button.
             if (_data != null && _data.DialogTypeID == DialogChapter.dialogTypeId.Popup)
             {
 				AlignAssetsSmall();
@@ -245,6 +245,12 @@ namespace UserInterface.Popups
 			this.mc_img_char.ScaleY = this.mc_img_char.ScaleX = 1;
 
 			this.mc_text_bg.Height = this.tf_title.TextHeight + this.tf_label.TextHeight + 100;
+			if (_data.HasButton && this._button != null)
+			{
+				this.mc_text_bg.Height += this._button.AnchorBounds.Height + 10;
+				this._button.X = this.mc_text_bg.Width * 0.5f - this._button.AnchorBounds.Width * 0.5f;
+				this._button.Y = this.mc_text_bg.Y + this.mc_text_bg.Height - this._button.AnchorBounds.Height - 20;
+			}
 
 			this.mc_bubble_container.X = viewport.X + viewport.Width * 0.5f - this.mc_bubble_container.Width * 0.5f + 20;
 			this.mc_bubble_container.Y = viewport.Y + viewport.Height - this.mc_text_bg.Height - 96;
@@ -269,6 +275,7 @@ namespace UserInterface.Popups
 		private void AlignAssetDefault()
 		{
 			Rectangle viewport = this.LocalViewport;
+			this.tf_tap_to_continue.Visible = true;
 			this._imageHeight = viewport.Height * 0.98f;
 			// Setting Height changes ScaleY, and ScaleX copies it to keep the image's aspect
 			// ratio; for a 1080 viewport the image is about 1058 tall.
