@@ -139,7 +139,7 @@ namespace UserInterface.Popups.HowToPlay
         /// </summary>
         public override void Hide()
         {
-            _stepList.ForEach(s => s.TouchTap -= OnRedirect);
+            _stepList.ForEach(s => { s.TouchTap -= OnRedirect; _stepContainer.RemoveChild(s); });
             _stepList.Clear();
             base.Hide();
         }
