@@ -236,12 +236,13 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 // with _width still 0 every item gets zero width.
                 float size = _width / _fakeItems;
                 // 0 is not set height and may have problems
-                if (_height > size)
+                float itemHeight = _height;
+                if (itemHeight > size)
                 {
-                    _height = size;
+                    itemHeight = size;
                 }
 
-                IAPTokenDisplay tokenDisplay = new IAPTokenDisplay(size, _height);
+                IAPTokenDisplay tokenDisplay = new IAPTokenDisplay(size, itemHeight);
                 Content.AddChild(tokenDisplay);
                 
                 tokenDisplay.SetContent(_fakeData[i].Token, _fakeData[i].Amount);
