@@ -24,7 +24,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
         {
             var layouts = Children.Where(c => c is IAPTokenHorizontalLayout).ToList();
             // The count keeps running across rows, so rewards flow from one row into the next. A
-            // slot past the limit is hidden, but a filled slot is never made visible again here.
+            // slot past the limit is hidden, and a filled slot is made visible again here.
             for (int count = 0,j = 0,i = 0; i < layouts.Count; i++)
             {
                 j = 0;
@@ -39,6 +39,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                         // list runs out.
                         if ((testCount == -1 || count < testCount) && count < (testCount == -1 ? items.Count : testCount))
                         {
+                            v.Visible = true;
                             if (count < items.Count)
                             {
                                 v.SetContent(items[count]);
@@ -89,6 +90,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                         // ends.
                         if ((testCount == -1 || count < testCount) && count < (testCount == -1 ? items.Count : testCount))
                         {
+                            v.Visible = true;
                             if (count < items.Count)
                             {
                                 v.SetContent(items[count], 0,"");
