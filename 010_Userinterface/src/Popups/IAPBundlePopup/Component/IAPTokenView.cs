@@ -181,6 +181,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             if (token.Type == Token.EType.Statue)
             {
                 _blueprintAsset.SetContent(token, false);
+                _blueprintAsset.Visible = true;
                 ico.Visible = false;
                 ResizeBluePrint();
             }
@@ -190,6 +191,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
                 {
                     _blueprintAsset.Visible = false;
                 }
+                ico.Visible = true;
 
                 string icoPath = token.ProductionWheelIcon;
                 Building bui = token.ToBuilding();
@@ -234,8 +236,13 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             if (HasAnimation)
             {
                 _target = this;
+                if (_animIco != null)
+                {
+                    _animIco.Stop();
+                    _target.Y = _oY;
+                }
                 // The rest position is captured every time the animation starts. A restart while
-                // the tile is mid-float takes the displaced Y as the new centre.
+                // the tile is mid-float first returns the tile to its previous rest position.
                 _oY = _target.Y;
                 // Initial stagger is 100 ms per index, so a tile with index 6 waits 600 ms before
                 // its random delay begins.
