@@ -427,9 +427,10 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
 				var rewardCalendarComponent = Stage.World.GetPlayerProfile().GetComponent<GameRewardCalendarComponent>();
 				var tokenDetails = rewardCalendarComponent.GetCalendarsFromToken(ServerTime.Now, token.ID);
 				// Pass descriptions are format strings taking the calendar length in days; only
-				// the first calendar returned for this token is used, and an empty result would
-				// throw here.
-				tokenDesc.Text = token.Desc.LocString(rewardCalendarComponent.GetNumberOfDays(tokenDetails.FirstOrDefault().CalendarID));
+				// the first calendar returned for this token is used, and an empty result leaves
+				// the description blank.
+				var calendar = tokenDetails.FirstOrDefault();
+				tokenDesc.Text = calendar != null ? token.Desc.LocString(rewardCalendarComponent.GetNumberOfDays(calendar.CalendarID)) : string.Empty;
 			}
 			else
 			{
