@@ -148,9 +148,9 @@ namespace UserInterface.Popups.IAPBundlePopup
 				Vector2 startPoint = new Vector2(viewPort.X + viewPort.Width * 0.5f, viewPort.Y + viewPort.Height * 0.5f);
 				startPoint = Parent.LocalToGlobal(startPoint);
 
-				// Only more than one item uses the list animation; exactly one, bundle or not,
-				// takes the single-token path and reads _dataList[0].
-				if (_dataList.Count > 1)
+				// Matches Show: only exactly one non-bundle item takes the single-token path and
+				// reads _dataList[0]; everything else uses the list animation.
+				if (!(_dataList.Count == 1 && _dataList[0].Token.Type != Token.EType.BUNDLE))
 				{
 					rootAction.DepositWidthdrawDisplayer.ShowCollectTokenList(_dataList.Where(bi => bi.Token.Type != Token.EType.BOOST).ToList(), startPoint);
 				}
