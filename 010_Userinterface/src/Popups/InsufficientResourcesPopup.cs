@@ -252,9 +252,9 @@ namespace UserInterface.Popups
                                }
                                );
 
-            // The confirm button is made interactable again, undoing the lock set by Cancel and
-            // Confirm.
-            _confirmButton.interactable = true;
+            // The confirm button stays locked while the popup fades out, keeping the lock set by
+            // Cancel and Confirm.
+            _confirmButton.interactable = false;
         }
 
         private void ClosePopup(object obj)
@@ -295,7 +295,7 @@ namespace UserInterface.Popups
 
             if (_resolverView != null)
             {
-                await _resolverView.CancelTransactionAsync().ConfigureAwait(false);
+                await _resolverView.CancelTransactionAsync().ConfigureAwait(true);
             }
 
             HidePopupAnim();
