@@ -696,7 +696,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
             _silverVFX.AnimatorComponent.Time = 0;
             _silverVFX.Loop = false;
             // Index 1 is the second row, which is silver only when no rows were merged.
-            if(_objectives.Count > 1)
+            if(_objectives.Count > 1 && _objectives[1].HasTrophy && _objectives[1].Text == GetTextForTrophy(_race, RaceProg.RaceTrophy.Silver))
             {
                 AddToTotalRewards(_objectives[1].Rewards);
                 SetTotalRewards();
@@ -881,6 +881,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
         {
             // Reset because SetContent can be called more than once.
             _numberOfTrophy = 0;
+            _totalRewards = new BaseTokenTable();
             _chapter = chapter;
             _race = race;
 
@@ -1042,6 +1043,7 @@ namespace UserInterface.Popups.NewRaceEndPopup
         /// <param name="rewards"></param>
         private void SetBonusRewards(BaseTokenTable rewards)
         {
+            _bonusRewardsContainer.RemoveAllChildren();
             for (int i = 0; i < rewards.Count; i++)
             {
                 if (rewards[i].Token.ID == "playerxp_xp")
