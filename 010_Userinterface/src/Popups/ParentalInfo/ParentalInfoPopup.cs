@@ -171,9 +171,9 @@ namespace UserInterface.Popups.ParentalInfo
 			_scrollMask.Graphics.BeginFill(0x000000);
 			_scrollMask.Graphics.DrawRect(0, 0, _window.content.AnchorBounds.Width, _window.content.AnchorBounds.Height-_vMargin*2);
 			_scrollMask.Graphics.EndFill();
-			// The mask is moved down by _vMargin while the pane itself is also at _vMargin, so the
-			// clip area is offset from the bounds rectangle by that amount.
-			_scrollMask.Y = _vMargin;
+			// The mask sits at the pane's origin, as the pane itself is already at _vMargin, so the
+			// clip area matches the bounds rectangle.
+			_scrollMask.Y = 0;
 			_scrollMask.Name = "scrollPaneMask";
 			_scrollPane.AddChild(_scrollMask);
 			_scrollPane.Mask = _scrollMask;
