@@ -454,7 +454,7 @@ namespace UserInterface.Popups
             // Each laser slides from left of the viewport to its right edge. The ly value is
             // passed as the second TweenProperties argument, so the four rays start at staggered
             // times, not together.
-            for (int i = 0; i < _laserList.Count; i++)
+            for (int i = 0, j = Math.Min(_laserList.Count, ly.Count); i < j; i++)
             {
                 Tween.To(_laserList[i], totalTime, new TweenProperties(new { X = yieldStart }, ly[i], Easing.Quartic.EaseOut));
             }
