@@ -97,6 +97,10 @@ namespace UserInterface.Popups
             _checkMarkFade.Alpha   = 0.00001f;
             _checkMarkFade.ScaleX  = _checkMarkFade.ScaleY = 0.2f;
             _popupTitle.Alpha      = 0.00001f;
+            _popupTitle.Visible = _dualBarFade.Visible = _dualBar.Visible = _checkMarkFade.Visible = _checkMark.Visible = _circle.Visible = true;
+            _rewardWindow.Visible  = false;
+            _flashScreen.Visible   = false;
+            _flashScreen.Alpha     = 1f;
         }
 
         /// <summary>
