@@ -147,6 +147,7 @@ namespace UserInterface.Popups.Race
       // hidden.
       if (raceProg != null && raceProg.bestTime>0)
       {
+        _bestTimeBg.Visible = _bestTimeTitle.Visible = _bestTimeLabel.Visible = true;
         // The stored best time is in milliseconds.
         var time = Ixtarex.Engine.Time.FromMilliseconds(raceProg.bestTime);
         _bestTimeLabel.TextColor = 0xd9e9f6;
@@ -155,8 +156,8 @@ namespace UserInterface.Popups.Race
       }
       else
       {
-        // This branch only hides and never shows again, so once the block is hidden it stays
-        // hidden on later shows of this popup instance.
+        // This branch hides the block; the branch above shows it again on later shows of this
+        // popup instance.
         _bestTimeBg.Visible = _bestTimeTitle.Visible = _bestTimeLabel.Visible = false;
       }
          
@@ -602,11 +603,16 @@ namespace UserInterface.Popups.Race
       // Eligible owned cars sorted by power rating, highest first, so the first entry is the
       // strongest car that can enter this race.
       var cars = playerProg.CarInfos.Where(c => _data.race.IsValidForCar(c.Data,_data.campaign,_data.racingProgress)).OrderByDescending(c=>c.Stats.ToPowerRating()).ToList();
+      if (cars.Count == 0)
+      {
+        _window.Visible = true;
+        return;
+      }
 
       int playerLvl = GameDll.World.GetPlayerProfile().Level;
 
-      // This reads cars[0] without a count check, so it relies on at least one owned car passing
-      // IsValidForCar for this race, campaign and progress.
+      // This reads cars[0] only after the empty case has returned above, so at least one owned car
+      // passes IsValidForCar for this race, campaign and progress.
       _carDetails.SetContent(_data.racingProgress.GetCarInfo(cars[0].Data.CarID), false, playerLvl);
       
       _carDetails.Show();
