@@ -97,19 +97,22 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
         {
           case RaceProg.RaceTrophy.Bronze:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Bronze), TextUtilities.TimeType.Days, false));
-            // This overwrites the formatted time that SetText just wrote, so the label ends as the
-            // fixed finish-position text.
-            this._positionLabel.Text = "FINISH 3RD";
+            // For modes without a goal prefix, this replaces the formatted time that SetText just
+            // wrote with the fixed finish-position text.
+            if (this._prefix == "")
+              this._positionLabel.Text = "FINISH 3RD";
             flag = raceProgress?.HasBronze ?? false;
             break;
           case RaceProg.RaceTrophy.Silver:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Silver), TextUtilities.TimeType.Days, false));
-            this._positionLabel.Text = "FINISH 2ND";
+            if (this._prefix == "")
+              this._positionLabel.Text = "FINISH 2ND";
             flag = raceProgress?.HasSilver ?? false;
             break;
           case RaceProg.RaceTrophy.Gold:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Gold), TextUtilities.TimeType.Days, false));
-            this._positionLabel.Text = "FINISH 1ST";
+            if (this._prefix == "")
+              this._positionLabel.Text = "FINISH 1ST";
             flag = raceProgress?.HasGold ?? false;
             break;
         }
