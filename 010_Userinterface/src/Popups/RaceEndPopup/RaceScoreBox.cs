@@ -59,6 +59,7 @@ namespace UserInterface.Popups.RaceEndPopup
         NineSliceSprite _topPositionBG;
         NineSliceSprite _lastPositionBG;
         int _trophyCount;
+        int _animsRunning;
 
 
         /// <summary>
@@ -71,10 +72,8 @@ namespace UserInterface.Popups.RaceEndPopup
         }
         public void StartAnimation() 
         {
-            // OnAnimOver fires once here before any tween starts, and again each time one of the
-            // four tweens completes, so a subscriber is called five times per StartAnimation.
-            if (OnAnimOver != null)
-                OnAnimOver();
+            // OnAnimOver fires once, after all four tweens have completed.
+            _animsRunning = 4;
             // The current X positions are the resting layout set by Init and AlignAssets; each row
             // is moved 150 units left and tweened back to that spot.
             float yourTimeStartX = _yourTimeContainer.X;
@@ -113,6 +112,8 @@ namespace UserInterface.Popups.RaceEndPopup
 
         void OnAnimComplete(object sender)
         {
+            if (--_animsRunning > 0)
+                return;
             if (OnAnimOver != null)
                 OnAnimOver();
         }
