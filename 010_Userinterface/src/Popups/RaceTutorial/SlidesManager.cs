@@ -91,6 +91,8 @@ namespace UserInterface.Popups.RaceTutorial
                 _slideList[0].Visible = true;
             }
             _slideList[0].Alpha = 1;
+            _currentSlideIndex = 0;
+            _currentSlide = _slideList[0];
             _slideList[0].StartAnim();
         }
         #endregion
@@ -233,6 +235,7 @@ namespace UserInterface.Popups.RaceTutorial
             if (!IsPos)
             {
                 _currentSlide.ScaleX = _currentSlide.ScaleY = _animScale;
+                _currentSlide.Y = (AnchorBounds.Height * 0.5f) - (_currentSlide.AnchorBounds.Height * 0.5f);
             }
 
             _previousSlide.StopAnim();
