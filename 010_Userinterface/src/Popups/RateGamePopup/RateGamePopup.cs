@@ -85,15 +85,15 @@ namespace UserInterface.Popups.RateGamePopup
                     break;
                 case RateGameStep.Good:
                     Hide();
-                    // Unlike the other paths, gameCRM is used here without a null check.
-                    gameCRM.MarkGameRatingCompleted(_starContainer.StarValue);
+                    // The rating is recorded only when a CRM is available.
+                    gameCRM?.MarkGameRatingCompleted(_starContainer.StarValue);
                     break;
                 case RateGameStep.Bad:
                     _title.Text = "menu.TELL_US".LocString(false);
                     _badContainer.Show();
                     // The low rating is recorded as soon as the feedback panel opens, not when
                     // feedback is sent.
-                    gameCRM.MarkGameRatingCompleted(_starContainer.StarValue);
+                    gameCRM?.MarkGameRatingCompleted(_starContainer.StarValue);
                     break;
             }
         }
