@@ -248,8 +248,8 @@ namespace UserInterface.Popups.Resolver
         {
             _resolverItemMissingViewInfoList.Clear();
 
-            // Centring uses NeededCount, not the number of rows built below. It is 0 when the
-            // resolver is not a NormalResolver.
+            // NeededCount is 0 when the resolver is not a NormalResolver. Centring below uses
+            // the number of rows built instead.
             int amountMissing = _resolver_g?.NeededCount ?? 0;
             // The first value is half the list width, despite its name, and is passed on as the
             // item width below. The second is 66% of the height, passed on as the item height.
@@ -282,6 +282,7 @@ namespace UserInterface.Popups.Resolver
 
             if (_resolverItemMissingViewInfoList.Count < 4)
             {
+                amountMissing = _resolverItemMissingViewInfoList.Count;
                 _scrollingItemMissingList.X = (_scrollingItemMissingList.OuterBounds.Width - ((amountMissing * height) + ((amountMissing - 1) * _itemSpacing))) / 2;
             }
             else
