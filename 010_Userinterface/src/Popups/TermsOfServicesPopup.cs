@@ -140,7 +140,7 @@ namespace UserInterface.Popups
     {
       this._descPart2ScrollPane = new ScrollPane();
       // Raising the pane by 40 lets the scrolling text start above the content area's top edge.
-      // This offset must stay equal to _vMargin and to the mask's Y.
+      // This offset must stay equal to _vMargin.
       this._descPart2ScrollPane.Y = -40f;
       this._window.content.AddChild((DisplayObject) this._descPart2ScrollPane);
       this._scrollPaneBounds = new Sprite();
@@ -167,7 +167,7 @@ namespace UserInterface.Popups
       // change too, or the text is clipped in one place while scrolling stops in another.
       rect.Graphics.DrawRect(0.0f, 0.0f, this._window.content.AnchorBounds.Width, (float) ((double) this._window.content.AnchorBounds.Height - (double) this._darkBarHeight - -40.0));
       rect.Graphics.EndFill();
-      rect.Y = -40f;
+      rect.Y = 0.0f;
       rect.Name = "scrollPaneMask";
       this._descPart2ScrollPane.AddChild((DisplayObject) rect);
       // Masking the pane clips the scrolled text, so it never draws over the dark bar or the
