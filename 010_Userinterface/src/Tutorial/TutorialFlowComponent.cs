@@ -86,6 +86,10 @@ namespace UserInterface.Tutorial
 
             World.LoadingScene -= World_LoadingScene;
             World.LoadedScene -= World_LoadedScene;
+            if (SWF != null)
+            {
+                SWF.RootCreated -= OnMenuCreated;
+            }
 
             base.OnStop();
         }
@@ -207,10 +211,10 @@ namespace UserInterface.Tutorial
         public override void OnUpdate()
         {
             base.OnUpdate();
-            OnNextFrameUpdate?.Invoke();
-            // Cleared after running. A Launch that defers again during Invoke finds the slot still
-            // occupied, so it is not requeued.
+            // Cleared before running, so a Launch that defers again during Invoke is requeued.
+            Action pending = OnNextFrameUpdate;
             OnNextFrameUpdate = null;
+            pending?.Invoke();
         }
 
         #endregion
