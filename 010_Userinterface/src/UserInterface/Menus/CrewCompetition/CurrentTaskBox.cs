@@ -195,6 +195,8 @@ namespace UserInterface.Menus.CrewCompetition
             // hidden name label would be.
             tf_current_quantity.Y = 10;
             
+            tf_duration.X = 25;
+            tf_duration.Y = tf_timer.Y;
             tf_duration.Text = "x points";
             AddChild(tf_duration);
             tf_duration.Visible = false;
