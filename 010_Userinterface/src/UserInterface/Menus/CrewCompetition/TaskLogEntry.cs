@@ -85,7 +85,7 @@ namespace UserInterface.Menus.CrewCompetition
             tf_result.Width = mc_background.Width;
             
 
-            tf_result.Align = TextFormatAlign.Center;
+            tf_result.Align = TextFormatAlign.Right;
             tf_result.VAlign = TextFormatVAlign.Middle;
             
             // Positions are applied once; the row does not re-layout when data changes.
@@ -102,8 +102,8 @@ namespace UserInterface.Menus.CrewCompetition
             tf_description.X = 70;
             tf_description.Y = 0;
 
-            // Points and result both span the full width at X 0 and are centered, so they overlap
-            // unless their texts keep them apart.
+            // Points and result both span the full width at X 0; points are centered and result is
+            // right-aligned so they do not overlap.
             tf_points.X = 0;
             tf_points.Y = 0;
         }
