@@ -261,6 +261,10 @@ namespace UserInterface.Menus.Specializations
             _specImageMask.Width = width;
             _bg.Width = width;
             _titleBg.Width = width;
+
+            _checkmarkComplete.X = AnchorBounds.Width - _checkmarkComplete.Width - 10;
+            _viewRewardsButton.X = AnchorBounds.X + AnchorBounds.Width * .5f - _viewRewardsButton.Width * .5f;
+            _notification.X = _viewRewardsButton.X + _viewRewardsButton.Width - 10;
             // The full-card button is rebuilt because its size is fixed when it is created. It is
             // added again last to keep it on top.
             RemoveChild(button);
