@@ -396,8 +396,8 @@ namespace UserInterface.Menus.Specializations
 			KillAnimation();
 			_details.Visible = false;
 			// With -1 or the already selected index, nothing new opens. Passing the same index
-			// retracts it with an animation, and _selected is cleared only when the retract
-			// finishes.
+			// retracts it with an animation, and _selected is cleared when the retract finishes
+			// or is stopped.
 			if (index == -1 || _selected == index)
 			{
 				if (_selected != -1 && index != -1)
@@ -509,6 +509,7 @@ namespace UserInterface.Menus.Specializations
 				_selectedItemTweenRetract.Stop();
 				AnimatedWidth = SpecializationSummary.ItemWidth;
 				_selectedItemTweenRetract = null;
+				_selected = -1;
 			}
 		}
 
