@@ -165,7 +165,7 @@ namespace UserInterface.Utilities
 			}
 
 			// Only X and Y are written back; size is never changed here.
-			Rectangle bounds = obj.GlobalToLocal(boundsAlreadyBuiltWithAbsoluteCoordinates);
+			Rectangle bounds = obj.Parent != null ? obj.Parent.GlobalToLocal(boundsAlreadyBuiltWithAbsoluteCoordinates) : boundsAlreadyBuiltWithAbsoluteCoordinates;
 			obj.X = bounds.X;
 			obj.Y = bounds.Y;
 		}
