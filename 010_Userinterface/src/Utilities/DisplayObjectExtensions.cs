@@ -23,7 +23,7 @@ namespace UserInterface.Utilities
         }
         
         /// <summary>
-        /// Passed by ref; the caller's reference stays set after release, so the caller must not
+        /// Passed by ref; the caller's reference is set to null after release, so the caller cannot
         /// reuse it.
         /// </summary>
         public static void UnloadVFX(this DisplayObject self, ref VFX vfx)
@@ -47,6 +47,7 @@ namespace UserInterface.Utilities
                 // Detach from the display tree before returning it to the pool.
                 vfx.Parent?.RemoveChild(vfx);
                 vfxManager?.ReleaseInstance(vfx);
+                vfx = null;
             }
         }
 
