@@ -59,12 +59,12 @@ namespace UserInterface.Utilities
                     // A negative scale mirrors the object around its own origin, so X or Y is
                     // moved by the object's size to bring it back over its old area.
                     target.ScaleX *= -1;
-                    target.X = target.Width;
+                    target.X += target.ScaleX < 0 ? target.Width : -target.Width;
                     break;
 
                 case UserInterface.Utilities.ScaleAxis.ScaleY:
                     target.ScaleY *= -1;
-                    target.Y = target.Height;
+                    target.Y += target.ScaleY < 0 ? target.Height : -target.Height;
                     break;
             }
         }
