@@ -398,9 +398,8 @@ namespace UserInterface.Utilities
         this.ChangeBezierFactor(this.Ratio);
       if (this.useTint)
       {
-        // The tint colour itself is passed as the scale, not the ratio, so the channels are not
-        // interpolated.
-        this.ChangeTintFactor(this.tintColor);
+        // The ratio is passed as the scale, so the channels are interpolated.
+        this.ChangeTintFactor(this.Ratio);
         TweenMax.Tint(this.target, this.tintR, this.tintG, this.tintB);
       }
       if (this.useBrightness || this.useContrast || this.useSaturation)
