@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Animation;
@@ -183,8 +184,8 @@ namespace UserInterface.Utilities
 		/// </summary>
 		public static void KillAll()
 		{
-			tweens.Clear();
 			targetsRemoved.Clear();
+			targetsRemoved.AddRange(tweens);
 		}
 
 		public static void KillAllByTag(int tagNum = NO_TAG)
@@ -247,6 +248,7 @@ namespace UserInterface.Utilities
 			object targetValue = null;
 			object varsValue = null;
 			object dist = null;
+			object physicsVars = null;
 
 			for (int i = 0; i < varsProps.Length; i++)
 			{
@@ -330,7 +332,7 @@ namespace UserInterface.Utilities
 
 					case str_physics2d:
 						usePhysics2d = true;
-						varsValue = varsProps[i].GetValue(vars);
+						physicsVars = varsProps[i].GetValue(vars);
 						break;
 
 					default:
@@ -349,7 +351,7 @@ namespace UserInterface.Utilities
 						break;
 				}
 			}
-			if (usePhysics2d) InitPhysics2dProp(varsValue);
+			if (usePhysics2d) InitPhysics2dProp(physicsVars);
 			// bezierProp is read as control x, control y, end x, end y.
 			if (useBezier) InitBezierProp(target.X, target.Y, new float[,] { { bezierProp[0], bezierProp[1] }, { bezierProp[2], bezierProp[3] } });
 
@@ -514,13 +516,13 @@ namespace UserInterface.Utilities
 		}
 
 		/// <summary>
-		/// Position comes from elapsed time, not from the eased ratio. Time is multiplied by 0.001
-		/// and TimeScale, so 1000 ms at scale 1 gives 1.
+		/// Position comes from elapsed time, not from the eased ratio. Milliseconds are multiplied by
+		/// 0.001 and TimeScale, so 1000 ms at scale 1 gives 1; frames are multiplied by TimeScale only.
 		/// </summary>
 		private void ChangePhysicsFactor(float n)
 		{
 			float time = (isBackward) ? Duration - CurrentTime : CurrentTime;
-			time *= 0.001f * physicsTimeScale;
+			time *= ((useFrame) ? 1f : 0.001f) * physicsTimeScale;
 
 			// With no friction, the closed form start + v*t + a*t²/2 is exact, so no stepping is
 			// needed.
@@ -711,7 +713,7 @@ namespace UserInterface.Utilities
 
 			CopyRawToCMF(rawMatrix, _colorMatrixFilter);
 
-			target.Filters = new Filter[] { _colorMatrixFilter };
+			target.Filters = (target.Filters.Contains(_colorMatrixFilter)) ? target.Filters.ToArray() : target.Filters.Concat(new Filter[] { _colorMatrixFilter }).ToArray();
 		}
 
 		/// <summary>
