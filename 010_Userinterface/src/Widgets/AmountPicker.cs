@@ -65,8 +65,8 @@ namespace UserInterface.Widgets
 
         public AmountPicker(float width, float height, int minAmount, int maxAmount, string font, int fontSize, string icon, float iconSize)
         {
-            // The fields are set directly, bypassing the property setters, so the amount is never
-            // clamped here and the button states are not set until the first UpdateVisuals call.
+            // The fields are set directly, bypassing the property setters; the amount is clamped
+            // and the button states are set once the buttons exist.
             _minAmount = minAmount;
             _maxAmount = maxAmount;
 
@@ -88,6 +88,8 @@ namespace UserInterface.Widgets
             _plusButton.X = width - _plusButton.AnchorBounds.Width;
             _plusButton.onClick += Increment;
             AddChild(_plusButton);
+
+            amount = _amount;
         }
 
         private void Increment()
