@@ -85,7 +85,7 @@ namespace UserInterface.Widgets
             set
             {
                 _minDistance = value;
-                _distance = GameMath.Clamp(value, _minDistance, _maxDistance);
+                _distance = GameMath.Clamp(_distance, _minDistance, _maxDistance);
                 UpdateVisuals();
             }
         }
@@ -98,7 +98,7 @@ namespace UserInterface.Widgets
             set
             {
                 _maxDistance = value;
-                _distance = GameMath.Clamp(value, _minDistance, _maxDistance);
+                _distance = GameMath.Clamp(_distance, _minDistance, _maxDistance);
                 UpdateVisuals();
             }
         }
