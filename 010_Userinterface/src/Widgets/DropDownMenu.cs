@@ -200,9 +200,9 @@ namespace UserInterface.Widgets
                 _selectedItem = new DropDownItem(_items[_selected]);
             }
 
-            // This runs even while disabled, so the new item accepts taps until UpdateVisuals runs
-            // again.
-            _selectedItem.TouchTap += onTouchTap;
+            // While disabled the new item is greyed out and gets no tap handler.
+            if (isDisabled) _selectedItem.Disable();
+            else _selectedItem.TouchTap += onTouchTap;
             SelectedOptionContainer.AddChild(_selectedItem);
 
             // With no selection the callback receives null, not the default label.
