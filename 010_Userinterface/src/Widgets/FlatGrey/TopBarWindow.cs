@@ -465,7 +465,7 @@ namespace UserInterface.Widgets.FlatGrey
 			this._topBarBg = new NineSliceSprite(this._topBarBgPath, this.topBar.AnchorBounds.Width, this.topBar.AnchorBounds.Height, 0f, 150f, 0f, 20f);
 			this._topBarBg.MouseEnabled = false;
             this._topBarBg.Name = "topBarBg";
-            this.topBar.AddChild(this._topBarBg);
+            this.topBar.AddChildAt(this._topBarBg, 0);
 		}
 
 		/// <summary>
