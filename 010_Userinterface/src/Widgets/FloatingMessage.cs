@@ -39,6 +39,12 @@ namespace UserInterface.Widgets
         {
             _message.Text = message;
 
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer.Tick -= TimerComplete;
+            }
+
             _timer = new Timer(duration);
             _timer.Tick += TimerComplete;
             _timer.Start();
@@ -48,7 +54,7 @@ namespace UserInterface.Widgets
             _fadeOut = Tween.To(_message, duration, new TweenProperties(new { Alpha = 0 }, Easing.Quartic.EaseIn));
 
             // Added last, after the timer and tween are running; calling Show again replaces both
-            // without stopping the earlier timer.
+            // after stopping the earlier timer.
             parent.AddChild(this);
         }
 
