@@ -22,16 +22,7 @@ namespace UserInterface.Widgets
 
         public FullWidthTabsContainer()
         {
-            RemovedFromStage += FullWidthTabsContainer_RemovedFromStage;
             tabsDictionary = new Dictionary<int, FullWidthTab>();
-        }
-
-        private void FullWidthTabsContainer_RemovedFromStage(object sender, EventArgs e)
-        {
-            // After removal from stage the dictionary is null, so AddTab, SelectTab and
-            // SetTabVisible throw if called before the control is recreated.
-            tabsDictionary?.Clear();
-            tabsDictionary = null;
         }
 
         public void AddTab(string text, DisplayObject content)
