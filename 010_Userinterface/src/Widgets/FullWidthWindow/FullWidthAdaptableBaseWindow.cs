@@ -131,8 +131,8 @@ namespace UserInterface.Widgets.FullWidthWindow
 		private void Init(object sender, EventArgs e)
 		{
 			AddedToStage -= Init;
-			// A null BGPath still goes through UpdateBitmapBG, which then skips the layout.
-			if (BGPath != String.Empty)
+			// A null or empty BGPath goes straight to the layout.
+			if (!String.IsNullOrEmpty(BGPath))
 			{
 				UpdateBitmapBG();
 			}
