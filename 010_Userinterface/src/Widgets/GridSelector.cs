@@ -56,11 +56,11 @@ namespace UserInterface.Widgets
 
         protected void Init(float width, float cellSize, float spacing, List<T> objects)
         {
-            // Example: width 500, cellSize 100, spacing 20 gives Ceil(500/120) = 5 columns.
-            // Rounding up can shrink cells below the requested size.
-            int nbColumn = (int)GameMath.Ceil(width / (cellSize + spacing));
-            // Spacing is redistributed over nbColumn + 1 gaps, outer edges included: (500 - 500) /
-            // 6 = 0 in the example above.
+            // Example: width 500, cellSize 100, spacing 20 gives (int)(500/120) = 4 columns.
+            // Rounding down, to at least one column, keeps the cells from overlapping.
+            int nbColumn = GameMath.Max(1, (int)(width / (cellSize + spacing)));
+            // Spacing is redistributed over nbColumn + 1 gaps, outer edges included: (500 - 400) /
+            // 5 = 20 in the example above.
             spacing = (width - cellSize * nbColumn) / (nbColumn + 1);
             Init(width, spacing, objects, nbColumn);
         }
@@ -69,8 +69,8 @@ namespace UserInterface.Widgets
         {
             this._objects = objects;
             // Rows are rounded up, so a partial last row still gets full height. An empty list
-            // gives zero rows, and CellHeight then divides by zero.
-            int nbLine = (int)GameMath.Ceil((float)objects.Count / (float)nbColumn);
+            // still gets one row.
+            int nbLine = objects.Count > 0 ? (int)GameMath.Ceil((float)objects.Count / (float)nbColumn) : 1;
             // Example: width 500, spacing 10, 4 columns gives (500 - 50) / 4 = 112.5.
             _cellSize = (width - spacing * (nbColumn + 1)) / nbColumn;
             // Total height of all rows plus nbLine + 1 vertical gaps; the grid is sized to fit
