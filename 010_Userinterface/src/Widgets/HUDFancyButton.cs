@@ -148,6 +148,11 @@ namespace UserInterface.Widgets
             // The alpha is saved because the base call may change it. A disabled button keeps its
             // border fully shown, and an enabled one gets the saved alpha back before the release
             // animation runs.
+            if (Border == null)
+            {
+                base.SetInteractability(value);
+                return;
+            }
             var alpha = Border.Alpha;
             base.SetInteractability(value);
             if (!value)
