@@ -329,9 +329,9 @@ namespace UserInterface.Widgets
 			{
 				Fill.Visible = true;
 			}
-			// Label is never null once Init has run, so the text is rewritten on every value
-			// change, even when isLabeled is false.
-			if (_isLabeled || Label != null)
+			// The text is rewritten on every value change when isLabeled is set or a label
+			// sprite was supplied.
+			if (_isLabeled || LabelSprite != null)
 			{
 				UpdateText();
 			}
