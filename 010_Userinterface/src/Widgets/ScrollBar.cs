@@ -363,7 +363,7 @@ namespace UserInterface.Widgets
 					setting = "GPU_LOW";	
 				}
 			}
-			else if((_handle.X > startCompareValue && _handle.X < middleTinySlot) || (_handle.X > middleTinySlot && _handle.X < endCompareValue))
+			else if(_handle.X >= startCompareValue && _handle.X <= endCompareValue)
 			{
 				_handle.X = middleTinySlot;
 				if(typeSlider == "GPU")
