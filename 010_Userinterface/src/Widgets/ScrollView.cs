@@ -422,6 +422,9 @@ namespace UserInterface.Widgets
             // A new touch cancels any running CenterAt glide so the finger has sole control.
             NeedsAdvance = false;
 
+            StopThrowEffect();
+            _deltaPos *= 0f;
+
             var contentBounds = new Rectangle(content.X, content.Y, content.AnchorBounds.Width, content.AnchorBounds.Height);
 
             _lastPos = touchEvent.StagePos;
