@@ -146,9 +146,11 @@ namespace UserInterface.Widgets
 
 		private void OnAddedToStage(object sender, EventArgs e)
 		{
-			// Looked up on stage entry; OnTextChanged relies on it, so text changes before the
-			// widget is on stage would find it null.
+			// Looked up on stage entry; OnTextChanged also looks it up if text changes before the
+			// widget is on stage.
 			_localization = Game.GameDll.World.GetGlobalComponent<LocalizationComponent>();
+			_inputField.TextChanged -= OnTextChanged;
+			_inputField.TextChanged += OnTextChanged;
 		}
 
 		private void Destroy(object sender, EventArgs e)
@@ -158,6 +160,7 @@ namespace UserInterface.Widgets
 
 		private void OnTextChanged(object sender, EventArgs args)
 		{
+			_localization = _localization ?? Game.GameDll.World.GetGlobalComponent<LocalizationComponent>();
 			_inputFieldVisual.HtmlText = _localization.ApplyIdealFont(_inputField.Text);
 		}
 		#endregion Private Methods
