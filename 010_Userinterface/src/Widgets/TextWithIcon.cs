@@ -339,6 +339,7 @@ namespace UserInterface.Widgets
             {
                 _textFontSize = value;
                 _text.FontSize = _textFontSize;
+                _text.Width = 2000;
                 UpdateVisuals();
             }
         }
