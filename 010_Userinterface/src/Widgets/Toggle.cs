@@ -150,7 +150,7 @@ namespace UserInterface.Widgets
         }
         
         /// <summary>
-        /// The callback fires only on an actual change, but visuals are always reapplied.
+        /// The callback fires only on an actual change; visuals are reapplied whenever interactable.
         /// Input-driven changes skip the state animation because the touch handler plays the
         /// release animation instead.
         /// </summary>
@@ -161,6 +161,7 @@ namespace UserInterface.Widgets
                 _isOn = isOn;
                 onValueChanged?.Invoke(_isOn);
             }
+            if (!_interactable) return;
             SetVisuals(_isOn ? _on : _off);
             
             if (!fromInput)
