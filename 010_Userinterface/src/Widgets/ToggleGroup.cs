@@ -28,8 +28,8 @@ namespace UserInterface.Widgets
 
         public Toggle GetToggleByIndex(int index)
         {
-            // Only the upper bound is checked; a negative index reaches the list indexer.
-            if (index < _toggles.Count)
+            // Both bounds are checked; an index outside the list returns null.
+            if (index >= 0 && index < _toggles.Count)
             {
                 return _toggles[index];
             }
