@@ -124,6 +124,9 @@ namespace UserInterface.Widgets
 
             _container.AnchorBounds = new Rectangle(0, 0, width, height);
             Content.AnchorBounds = new Rectangle(0, 0, width, height);
+
+            AlignButton();
+            UpdatePosition(_normalizedValue, 0);
         }
 
         /// <summary>
@@ -203,6 +206,8 @@ namespace UserInterface.Widgets
             NeedsAdvance = true;
             _transition = new Tween<float>(_toggleDuration, _normalizedValue, 1, Interpolation.Lerp, Easing.Quadratic.EaseInOut);
             _transition.OnUpdate += UpdatePosition;
+
+            OnChangeState?.Invoke(IsOpened);
         }
 
         /// <summary>
