@@ -186,13 +186,23 @@ namespace Ixtarex.Firebase.DynamicLinks
             string taskGuidString = Guid.NewGuid().ToString();
             // The GUID is registered before the native call starts, so a callback that arrives
             // immediately still finds its completion source.
-            taskGuidDict[taskGuidString] = taskCompletionSource;
+            lock (taskGuidDict)
+                taskGuidDict[taskGuidString] = taskCompletionSource;
 
             // The native short-link request runs on a thread-pool task so the caller is not
             // blocked while it starts.
             new Task(() =>
             {
-                BuildNativeShortLink(taskGuidString, pathLength);
+                try
+                {
+                    BuildNativeShortLink(taskGuidString, pathLength);
+                }
+                catch (Exception e)
+                {
+                    lock (taskGuidDict)
+                        taskGuidDict.Remove(taskGuidString);
+                    taskCompletionSource.TrySetException(e);
+                }
             }).Start();
 
             return taskCompletionSource.Task;
@@ -215,15 +225,18 @@ namespace Ixtarex.Firebase.DynamicLinks
         {
             TaskCompletionSource tcs;
 
-            // An unknown GUID yields no completion source and the callback does nothing further.
-            if (taskGuidDict.ContainsKey(GuidString))
-                tcs = taskGuidDict[GuidString];
-            else
-                tcs = null;
+            lock (taskGuidDict)
+            {
+                // An unknown GUID yields no completion source and the callback does nothing further.
+                if (taskGuidDict.ContainsKey(GuidString))
+                    tcs = taskGuidDict[GuidString];
+                else
+                    tcs = null;
 
-            // The entry is removed before completing the task so every GUID completes its task at
-            // most once.
-            taskGuidDict.Remove(GuidString);
+                // The entry is removed before completing the task so every GUID completes its task at
+                // most once.
+                taskGuidDict.Remove(GuidString);
+            }
 
             if (tcs != null)
             {
@@ -236,8 +249,8 @@ namespace Ixtarex.Firebase.DynamicLinks
 
         #region Private Vars
         /// <summary>
-        /// Shared by all builders and touched from both the build path and the native callback with
-        /// no lock.
+        /// Shared by all builders and touched from both the build path and the native callback;
+        /// every access locks on it.
         /// </summary>
         private static Dictionary<string, TaskCompletionSource> taskGuidDict = new Dictionary<string, TaskCompletionSource>();
         #endregion
