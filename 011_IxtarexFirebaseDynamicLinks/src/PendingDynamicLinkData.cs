@@ -15,7 +15,7 @@ namespace Ixtarex.Firebase.DynamicLinks
         /// <summary>
         /// The native record is read field by field at fixed offsets, in order: link pointer,
         /// 64-bit timestamp, version pointer, 32-bit match type, message pointer. On 64-bit this is
-        /// offsets 0, 8, 16, 24 and 28; any change to the native layout must be mirrored here.
+        /// offsets 0, 8, 16, 24 and 32; any change to the native layout must be mirrored here.
         /// </summary>
         public unsafe PendingDynamicLinkData(IntPtr nativePendingDynamicLinkData)
         {
@@ -34,7 +34,7 @@ namespace Ixtarex.Firebase.DynamicLinks
                 ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(char*)));
                 matchType = (LinkMatchType)Marshal.ReadInt32(ptr);
 
-                ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(Int32)));
+                ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(char*)));
                 exceptionMessage = StringFromNativeUtf8(Marshal.ReadIntPtr(ptr));
 
                 // The native record is deleted only after all fields are copied into managed

@@ -217,8 +217,7 @@ EXPORT void *FirebaseDynamicLinks_GetNativeInstance(FirebaseDynamicLinks *self)
 
 /* ---- FirebaseDynamicLinksManager: keeps the links received until they are forwarded ---- */
 
-#pragma pack(push, 4)
-/* Read by PendingDynamicLinkData at offsets 0, 8, 16, 24 and 28. */
+/* Read by PendingDynamicLinkData at offsets 0, 8, 16, 24 and 32. */
 typedef struct {
     char *link;
     uint64_t clickTimestamp;
@@ -226,7 +225,6 @@ typedef struct {
     int32_t matchType;
     char *exceptionMessage;
 } PendingDynamicLink;
-#pragma pack(pop)
 
 typedef struct Pending {
     PendingDynamicLink data;
