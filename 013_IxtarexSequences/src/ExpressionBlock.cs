@@ -64,7 +64,8 @@ namespace Ixtarex.Sequences
 				// In case this fails, revert back to empty expression - i.e. upon version change
 				// expression string might not be parse able
 				ExpressionString = "";
-				return;
+				Text = ExpressionString;
+				tokenizedExpression = expressionResolver.TokenizeExpression(ExpressionString);
 			}
 
 			List<Connection> oldConnections = new List<Connection>()
@@ -107,28 +108,36 @@ namespace Ixtarex.Sequences
 		{
 			this.Changed -= this.ExpressionBlock_Changed;
 
-			// Plain text replacement, which also changes other names and literals that contain
-			// paramName.
-			this.ExpressionString = this.ExpressionString.Replace(paramName, newParamName);
-			
-			// Throws KeyNotFoundException if paramName is not a current parameter, or
-			// ArgumentException if newParamName already is one.
-			Connection connection = parameterConnections[paramName];
-			parameterConnections.Remove(paramName);
-			connection.Name = newParamName;
-			parameterConnections.Add(newParamName, connection);
-
-			foreach (Token token in tokenizedExpression)
+			try
 			{
-				if ((token as VariableToken) != null)
-				{
-					var variableToken = (token as VariableToken);
-					if (variableToken.Name == paramName)
-                        variableToken.Name = newParamName;
-                }
-            }
+				// Throws KeyNotFoundException if paramName is not a current parameter, or
+				// ArgumentException if newParamName already is one.
+				Connection connection = parameterConnections[paramName];
+				if (newParamName != paramName && parameterConnections.ContainsKey(newParamName))
+					throw new ArgumentException("Parameter already exists.", "newParamName");
 
-			this.Changed += this.ExpressionBlock_Changed;
+				// Plain text replacement, which also changes other names and literals that contain
+				// paramName.
+				this.ExpressionString = this.ExpressionString.Replace(paramName, newParamName);
+
+				parameterConnections.Remove(paramName);
+				connection.Name = newParamName;
+				parameterConnections.Add(newParamName, connection);
+
+				foreach (Token token in tokenizedExpression)
+				{
+					if ((token as VariableToken) != null)
+					{
+						var variableToken = (token as VariableToken);
+						if (variableToken.Name == paramName)
+							variableToken.Name = newParamName;
+					}
+				}
+			}
+			finally
+			{
+				this.Changed += this.ExpressionBlock_Changed;
+			}
 		}
 
 		private void ExpressionBlock_Changed(object sender, EventArgs e)
