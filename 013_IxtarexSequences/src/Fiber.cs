@@ -81,8 +81,8 @@ namespace Ixtarex.Sequences
                         continue;
                     }
 
-                        // Unwraps macro blocks to their inner connection, remembering the
-                        // outermost macro so its public connections can be mapped back when
+                        // Unwraps macro blocks to their inner connection, remembering each
+                        // macro entered so its public connections can be mapped back when
                         // leaving it.
                         c = ProcessMacroBlockIfAny(c, parentContext, out MacroBlock processedMacroBlock);
                     if (processedMacroBlock != null)
@@ -156,6 +156,11 @@ namespace Ixtarex.Sequences
                         node = CreateFiberNode(node, runResult.NextConnection);
                     }
 
+                    if (node == null)
+                    {
+                        break;
+                    }
+
                     c = node.GetCurrentConnection();
                     // Runs at most once: with no usable connection, climbs to the nearest ancestor
                     // that still has one.
@@ -209,6 +214,10 @@ namespace Ixtarex.Sequences
                 macroBlock = input.Block as MacroBlock;
                 if (macroBlock != null)
                 {
+                    if (processedMacroBlock != null)
+                    {
+                        traversedMacros.Push(processedMacroBlock);
+                    }
                     processedMacroBlock = macroBlock;
                     input = macroBlock.GetOriginalConnection(input);
                     continue;
