@@ -86,7 +86,7 @@ namespace Ixtarex.Sequences
         {
             // A connected or public instance can change between runs, so it is resolved again each
             // time. A named instance is resolved only until it is found.
-            if (this.obj == null || this.InstanceConnection.Connected || InstanceConnection.IsPublic)
+            if (this.obj == null || this.property == null || this.InstanceConnection.Connected || InstanceConnection.IsPublic)
             {
                 ResolveProperty(context);
             }
@@ -127,7 +127,7 @@ namespace Ixtarex.Sequences
                 {
                     // The instance is used directly when it already has the class type; otherwise
                     // the class-named component is looked up on it.
-                    if (classType.IsAssignableFrom(instance.GetType()))
+                    if (classType != null && classType.IsAssignableFrom(instance.GetType()))
                     {
                         obj = instance;
                     }
