@@ -75,7 +75,7 @@ namespace Ixtarex.Collections
 			set
 			{
 				// Assigning a value equal to the current one raises no events.
-				if (!(list[index].Equals(value)))
+				if (!(object.Equals(list[index], value)))
 				{
 					list[index] = value;
 
