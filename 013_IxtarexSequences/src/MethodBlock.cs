@@ -126,13 +126,12 @@ namespace Ixtarex.Sequences
             // This is a lazy query that is evaluated again on each enumeration. ExecuteMethod
             // therefore always sees the current Connections.
             parameterConnections = Connections.Where(c => c.Type == ConnectionType.Parameter);
-			// The argument array holds every value parameter followed by every event output. This
-			// matches the order ExecuteMethod fills it in, which assumes the method declares them
-			// in that order.
+			// The argument array holds one slot for every value parameter and every event output.
+			// ExecuteMethod places each one at the position the method declares it.
 			numParametersMethodCalled = parameterConnections.Count() + Connections.Count(c => c.Type == ConnectionType.EventOutput);
-			// The first Result connection becomes the block's result. That may be an EventOut<T>
-			// result rather than the return value, because they come earlier in the list.
-			Connection fromConnectionsResultConnection = Connections.FirstOrDefault(c => c.Type == ConnectionType.Result);
+			// The first Result connection that is not an EventOut<T> companion becomes the block's
+			// result.
+			Connection fromConnectionsResultConnection = Connections.FirstOrDefault(c => c.Type == ConnectionType.Result && !eventOutResultConn.ContainsValue(c));
 			if (fromConnectionsResultConnection != null && fromConnectionsResultConnection != resultConnection)
 			{
 				resultConnection = fromConnectionsResultConnection;
@@ -299,6 +298,7 @@ namespace Ixtarex.Sequences
 			// Read parameters connections
 			foreach (Connection connection in parameterConnections)
 			{
+				paramIndex = Array.FindIndex(method.GetParameters(), p => p.Name == connection.Name);
 				object param = connection.GetValue(context);
 
 				if (param == null)
@@ -318,10 +318,10 @@ namespace Ixtarex.Sequences
 			foreach (Connection eventOutConn in Connections.Where(c => c.Type == ConnectionType.EventOutput))
 			{
 				EventOut eventOut = null;
-                // If no generic EventOut exists, the two-argument constructor is used. Otherwise
-                // every event output is looked up in the map, which assumes all of them are
-                // generic.
-                if (eventOutResultConn.Count == 0)
+				paramIndex = Array.FindIndex(method.GetParameters(), p => p.Name == eventOutConn.Name);
+                // An event output without a companion result uses the two-argument constructor.
+                // A generic one is given its result connection from the map.
+                if (!eventOutResultConn.ContainsKey(eventOutConn))
 				{
 					eventOut = Activator.CreateInstance(eventOutConn.DataType, new object[] { this, eventOutConn }) as EventOut;
 				}
