@@ -61,9 +61,9 @@ namespace Ixtarex.Sequences
         {
             get
             {
-                if (obj != null)
+                if (property != null)
                 {
-                    return obj.GetType();
+                    return property.FieldOrPropertyType;
                 }
                 return typeof(object);
             }
