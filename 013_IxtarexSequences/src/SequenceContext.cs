@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 namespace Ixtarex.Sequences
 {
     using System.Collections.Generic;
@@ -16,16 +17,16 @@ namespace Ixtarex.Sequences
         public static SequenceContext CreateContext(string sequenceFilePath)
         {
             SequenceContext bm;
-            // The check and the add are separate steps, so two threads at once can each build a
-            // context and the losing one stays unregistered.
+            // The check and the add are separate steps, but GetOrAdd always returns the registered
+            // context, so concurrent callers share one.
             if (SequenceContextDict.ContainsKey(sequenceFilePath))
             {
-                bm = SequenceContextDict[sequenceFilePath];
+                bm = SequenceContextDict.GetOrAdd(sequenceFilePath, _ => new SequenceContext());
             }
             else
             {
                 bm = new SequenceContext();
-                SequenceContextDict.TryAdd(sequenceFilePath, bm);
+                bm = SequenceContextDict.GetOrAdd(sequenceFilePath, bm);
             }
             return bm;
         }
@@ -43,15 +44,14 @@ namespace Ixtarex.Sequences
 
         public void AddRef()
         {
-            this.refCount++;
+            Interlocked.Increment(ref this.refCount);
         }
 
         public void RemoveRef()
         {
-            // The count is not synchronized. Cleanup runs only when the count is exactly zero, so
+            // The count is updated atomically. Cleanup runs only when the count is exactly zero, so
             // extra RemoveRef calls push it below zero and skip cleanup.
-            this.refCount--;
-            if (this.refCount == 0)
+            if (Interlocked.Decrement(ref this.refCount) == 0)
             {
                 this.GlobalVariables.Clear();
                 // This is a linear search by value, because the context does not store its own
