@@ -441,7 +441,7 @@ namespace Ixtarex.Sequences
                         statePrefix = parentState + "." + statePrefix;
                     }
 
-                    SequenceLoader loader = new SequenceLoader(false, false, loadStyles, true);
+                    SequenceLoader loader = new SequenceLoader(false, false, loadStyles, true, filePath);
                     XDocument document = XDocument.Load(xmlReader, LoadOptions.None);
                     Sequence sequence = loader.FromXml(document, context, statePrefix, loadStyles);
 
