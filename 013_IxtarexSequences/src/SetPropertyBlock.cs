@@ -73,6 +73,7 @@ namespace Ixtarex.Sequences
             }
             else
             {
+                hasTriedToResolve = false;
                 result.setPending();
             }
         }
@@ -98,7 +99,7 @@ namespace Ixtarex.Sequences
                 object value = InstanceConnection.GetValue(context);
                 if (value != null)
                 {
-                    if (classType.IsAssignableFrom(value.GetType()))
+                    if (classType != null && classType.IsAssignableFrom(value.GetType()))
                     {
                         obj = value;
                     }
