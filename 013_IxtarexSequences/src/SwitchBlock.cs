@@ -121,7 +121,7 @@ namespace Ixtarex.Sequences
                 // Duplicates are removed so each output name occurs once.
                 if (value == null || outputs == null || !value.SequenceEqual(outputs))
                 {
-                    this.outputs = value == null ? null : value.Distinct().ToList();
+                    this.outputs = value == null ? new List<string>() : value.Distinct().ToList();
 
                     OnOutputsChanged();
                 }
