@@ -349,7 +349,7 @@ namespace BezierSolution
                 {
                     Vector3 last = vertex.Last();
                     float distance = last.Distance(vertex.First());
-                    vertex[vertex.Length - 1] = ((last - vertex.First()).GetNormalized() * (distance / 2));
+                    vertex[vertex.Length - 1] = vertex.First() + ((last - vertex.First()).GetNormalized() * (distance / 2));
                     //A B C D = ABC BCD
                     Array.Resize(ref vertex, vertex.Length + 1);
                     vertex[vertex.Length-1] = last;
@@ -452,6 +452,15 @@ namespace BezierSolution
 
                     op = np;
                     i++;
+                }
+                if (IsTurning)
+                {
+                    Turns.Last().EndPoint = op;
+                    Turns.Last().EndDir = Dir;
+                    Turns.Last().Angle = Turns.Last().BeginDir.AngleBetween(Turns.Last().EndDir).Degrees;
+                    Turns.Last().Length = durationTURN;
+                    Turns.Last().EndI = i - 1;
+                    Turns.Last().DistBetweenBeginAndEnd = Turns.Last().BeginPoint.Distance(Turns.Last().EndPoint);
                 }
                 Spline.Loop = IsALoopSpline;
                 // Needs at least two distinct points. Average throws InvalidOperationException on
