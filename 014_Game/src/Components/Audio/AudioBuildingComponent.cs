@@ -108,7 +108,7 @@ namespace Game.Components.Audio
         /// </summary>
         public void UpdateRoomDefinition(AudioGridFieldComponent audioGridFieldComponent)
         {
-            if (_buildingCmpt != null && CurrentState != string.Empty)
+            if (_buildingCmpt != null && CurrentState != string.Empty && _roomDefinition != null)
             {
                 // An x of -1 means the building has not been placed yet, so there is no old
                 // footprint to clear. The clear covers only the interior cells, not the border
