@@ -57,7 +57,7 @@ namespace Game.Components.Audio
                 }
 
                 // The state has to be set before the action so the music starts in the right mode.
-                _audioGlobalActorComponent.StartAction("Play_Global_Music");
+                _audioGlobalActorComponent?.StartAction("Play_Global_Music");
             }
         }
 
