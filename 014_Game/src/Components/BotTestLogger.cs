@@ -38,10 +38,9 @@ namespace Game.Components
                 file = entry.Message.Substring(1, i - 1);
             }
 
-            // If " | " is absent, IndexOf gives -1 and Substring(2) drops the first two characters
-            // instead of failing.
+            // If " | " is absent, the whole message is kept.
             var ci = entry.Message.IndexOf(" | ");
-            var rest = entry.Message.Substring(ci + 3);
+            var rest = ci >= 0 ? entry.Message.Substring(ci + 3) : entry.Message;
 
             var category = "Unknown";
             if (rest.StartsWith(BotTestComponent.BOTTEST_LOG))
@@ -58,8 +57,8 @@ namespace Game.Components
                 case null: break;
                 case DateTime dateTime: return $"\"{dateTime.ToString("o")}\"";
                 // Line breaks become spaces so each entry stays on one line of the file; quotes
-                // and backslashes are not escaped.
-                case string s: return $"\"{s.Replace('\r',' ').Replace('\n',' ')}\"";
+                // and backslashes are escaped.
+                case string s: return $"\"{s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace('\r',' ').Replace('\n',' ')}\"";
                 // Integers are written unquoted; every other non-null value is quoted via
                 // ToString.
                 case int i: return $"{i}";
