@@ -326,12 +326,14 @@ namespace Game.Components.CRM
 
             // Entries with the same token are merged, adding both new and old quantities, so Items
             // holds at most one entry per token.
-            var existingItem = _items.Where(item => item.Token == token).FirstOrDefault();
-            if (existingItem.Token == token)
+            var existingIdx = _items.FindIndex(item => item.Token == token);
+            if (existingIdx >= 0)
             {
+                var existingItem = _items[existingIdx];
                 existingItem.AddQuantity(newQ, oldQ);
+                _items[existingIdx] = existingItem;
             }
-            else
+            else if (token != null)
             {
                 _items.Add(new BundleItem(token, newQ, oldQ, true));
             }
@@ -699,7 +701,7 @@ namespace Game.Components.CRM
                 }
                 else
                 {
-                    callback?.Invoke(_irisAssets.Count == AssetPaths().Count && !_irisAssets.Where(ia => ia.State != IrisAsset.EAssetState.Downloaded).Any() , _irisAssets);
+                    callback?.Invoke(_irisAssets.Count == AssetPaths()?.Count && !_irisAssets.Where(ia => ia.State != IrisAsset.EAssetState.Downloaded).Any() , _irisAssets);
                 }                
                 return;
             }
