@@ -188,7 +188,13 @@ namespace Game.Components.CRM
             // We get the asset either locally or remotely
             var session = World.GetProfile<PlayerProfileComponent>()?.Session;
             if (session != null) {
-                byte[] b = await GetAsset(asset.AssetName, World.GetProfile<PlayerProfileComponent>()?.Session, World.CancellationToken, validateHash);
+                try {
+                    byte[] b = await GetAsset(asset.AssetName, World.GetProfile<PlayerProfileComponent>()?.Session, World.CancellationToken, validateHash);
+                }
+                catch {
+                    callback?.Invoke(false, asset);
+                    throw;
+                }
             }
 
             // Error: we did not find the asset
