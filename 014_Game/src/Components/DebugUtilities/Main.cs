@@ -84,7 +84,7 @@ namespace Game.Components.DebugUtilities
                 {
                     // Context pairs are written after the standard and automatic fields, so a
                     // context key with the same name overrides them.
-                    entry[pair.Key] = JToken.FromObject(pair.Value);
+                    entry[pair.Key] = pair.Value == null ? JValue.CreateNull() : JToken.FromObject(pair.Value);
                 }
             }
 
@@ -157,7 +157,14 @@ namespace Game.Components.DebugUtilities
 
                 if (batch.Count > 0)
                 {
-                    await SendBatch(batch, ct);
+                    try
+                    {
+                        await SendBatch(batch, ct);
+                    }
+                    catch (Exception e) when (!ct.IsCancellationRequested)
+                    {
+                        Console.WriteLine("Failed to send logs to elk: " + e.Message);
+                    }
                 }
 
                 // Cancelling here throws TaskCanceledException, which ends the loop. A failed
