@@ -63,7 +63,7 @@ namespace Game.Components.Gameplay.Animations
                 _animationBinderComponent.TimeScale = 0;
                 // The end time is fixed once per working run from WorkTimeLeft, then the frame
                 // follows the local clock instead of re-reading the remaining time.
-                if (EndTime == null)
+                if (EndTime == null || DateTime.Now > EndTime)
                 {
                     EndTime = DateTime.Now + _producingBuildingComponent.WorkTimeLeft;
                 }
