@@ -239,10 +239,9 @@ namespace Game.Components.Gameplay.Animations
             _backupCamera = _parameterToNotReset.Contains("Camera.Main") ? null : World.MainCamera;
             if (!_parameterToNotReset.Contains("*"))
             {
-                // Throws if no cutscene has this name, since the result is used without a null
-                // check.
+                // No track is backed up if no cutscene has this name.
                 CutScene cutscene = _cutSceneList.Where(c => c.CinematicName == cinematicName).FirstOrDefault();
-                if (cutscene.Cinematic != null)
+                if (cutscene?.Cinematic != null)
                 {
                     foreach (Ixtarex.Engine.ActorGroup actorGroup in cutscene.Cinematic.Cinematic.ActorGroups)
                     {
@@ -475,7 +474,7 @@ namespace Game.Components.Gameplay.Animations
                 _currentCinematicPlaying = cinematicName;
                 // The cutscene's own exclusions are merged into the caller's set, so both lists
                 // together decide which tracks are backed up.
-                if (cutscene.ParametersToNotReset.Any())
+                if (cutscene != null && cutscene.ParametersToNotReset.Any())
                 {
                     _parameterToNotReset.UnionWith(cutscene.ParametersToNotReset);
                 }
@@ -484,11 +483,11 @@ namespace Game.Components.Gameplay.Animations
                 // first keyframe's.
                 OnBeforeCutScene(cinematicName);
                 // FindCutScene only checks the list entry exists, so a listed cutscene whose
-                // Cinematic is still null passes and reaches Play below.
-                if (cutscene.Cinematic == null)
+                // Cinematic is still null also fails here before reaching Play below.
+                if (cutscene?.Cinematic == null)
                 {
                     bool find = FindCutScene(cinematicName);
-                    if (!find)
+                    if (!find || cutscene.Cinematic == null)
                     {
                         
                         // On this early return the backup taken above stays in place and the state
