@@ -149,7 +149,7 @@ namespace Game.Components.Gameplay
 			PosY2 = CreateInputAction("PosY2");
 			cameraPreset.AddBinding("Key_Left", Key.Right);
 			cameraPreset.AddBinding("Key_Right", Key.Left);
-			cameraPreset.AddBinding("Key_Up", Key.Home);
+			cameraPreset.AddBinding("Key_Up", Key.Up);
 			cameraPreset.AddBinding("Key_Down", Key.Down);
 			cameraPreset.AddBinding("Key_NumPlus", Key.NumpadPlus);
 			cameraPreset.AddBinding("Key_NumMinus", Key.NumpadMinus);
