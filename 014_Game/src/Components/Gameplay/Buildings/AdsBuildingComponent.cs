@@ -94,6 +94,7 @@ namespace Game.Components.Gameplay.Buildings
 
                 canShowAds = playerLevel >= adlevel;
 
+                _InitClip();
             });
             _InitClip();
             SafeLoader.RaiseLoad(this);
@@ -146,13 +147,16 @@ namespace Game.Components.Gameplay.Buildings
 
             if(animReference != null)
             {
-                // These handlers are added again on every _InitClip call.
+                // Removed first, so that _InitClip, which also runs when the ads component loads,
+                // leaves one handler each.
+                animReference.EventHandlers -= BubbleUpdateEvent;
                 animReference.EventHandlers += BubbleUpdateEvent;
                 
             }
 
             if(cinematicReference != null)
             {
+                cinematicReference.OnClipEnded -= DoBubbleUpdate;
                 cinematicReference.OnClipEnded += DoBubbleUpdate;
                
             }
