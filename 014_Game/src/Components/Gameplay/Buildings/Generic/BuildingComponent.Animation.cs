@@ -138,7 +138,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
         protected TimeSpan GetAnimLeftDuration()
         {
             if (_cineCmp != null)
-                return TimeSpan.FromMilliseconds(_cineCmp.CurrentClip.Length);
+                return TimeSpan.FromMilliseconds(GetAnimClipLength(_cineCmp.CurrentClip));
             else if (_animCmp != null)
                 return TimeSpan.FromMilliseconds(_animCmp.CurrentClipLength);
             else
