@@ -48,7 +48,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                 return null;
 
             GameObject cachedHook = null;
-            if (!ignoreCache && _cachedHooks.TryGetValue(path, out cachedHook))
+            if (!ignoreCache && _cachedHooks.TryGetValue(path, out cachedHook) && (cachedHook != null || !create))
                 return cachedHook;
 
             var root = GameObject.FindObject(BASE_HOOK_PATH);
