@@ -170,7 +170,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                 return StageEndTime;
 
             // get the combined time of all the next stages that are TimeSkip
-            for (int i = StageIndex + 1; Data.StageTable[i].AdvanceType == BuildingStage.EAdvanceType.TimeSkip; i++)
+            for (int i = StageIndex + 1; i < NumStages && Data.StageTable[i].AdvanceType == BuildingStage.EAdvanceType.TimeSkip; i++)
             {
                 double stageDuration = Data.StageTable[i].GetDelay(Data);
 
@@ -198,7 +198,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                     SetNewStageStartTime(totalToSubtract.TotalSeconds);
                 }
 
-                var newReducedStageTimeEndTime = StageEndTime.AddSeconds(-totalToSubtract.TotalSeconds);
+                var newReducedStageTimeEndTime = StageEndTime;
                 return newReducedStageTimeEndTime;
             }
         }
