@@ -1214,11 +1214,11 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 		);
 
 		/// <summary>
-		/// The callback is not passed on, so it never runs for a skip.
+		/// The callback is passed on, as for the other asynchronous order actions.
 		/// </summary>
 		public void SkipOrder(IOrder order, Action callback = null) => TryRun
 		(
-			() => _SkipOrder(order?.Index ?? -1), null
+			() => _SkipOrder(order?.Index ?? -1), callback
 		);
 
 		#endregion
