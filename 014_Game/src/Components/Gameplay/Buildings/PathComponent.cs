@@ -518,7 +518,7 @@ namespace Game.Components.Gameplay.Buildings
 				ISegment lastSegment = search.path.Last();
 				searchStack.RemoveLast();
 
-				// Cancelling returns the routes found so far, and the caller then caches that
+				// Cancelling returns the routes found so far, and the caller does not cache that
 				// partial result.
 				if (ct.IsCancellationRequested)
 				{
@@ -648,7 +648,12 @@ namespace Game.Components.Gameplay.Buildings
 			{
 				if (!ct.IsCancellationRequested)
 				{
-					s_cachedSegments[id] = result = _CalcPaths(paths, ct);
+					result = _CalcPaths(paths, ct);
+					if (ct.IsCancellationRequested)
+					{
+						return result;
+					}
+					s_cachedSegments[id] = result;
 
 					// Once there are more than 10 entries, every key except the one just computed
 					// is dropped, so the cache is small and biased toward the newest area.
