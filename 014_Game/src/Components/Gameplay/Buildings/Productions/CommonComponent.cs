@@ -71,9 +71,9 @@ namespace Game.Components.Gameplay.Buildings.Productions
           s_needSorting = false;
         }
       }
-      // Targets are read again after the lock is released. An entry collected in that gap can
-      // yield null.
-      return list.Select(r => r.Target);
+      // Targets are read again after the lock is released. An entry collected in that gap is
+      // skipped.
+      return list.Select(r => r.Target).Where(c => c != null);
     }
 
     private static IEnumerable<CommonComponent> _IterOnMap(MapComponent map) => map?.GetBuildings().OfType<CommonComponent>() ?? Enumerable.Empty<CommonComponent>();
