@@ -547,8 +547,8 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
             UpdatePickableTokens();
             EndSpawnedProducedToken(token);
             UpdateBubble(EBubbleType.NotProducing, false);
-            // Production XP grows by the Seconds component of the recipe time, not total seconds,
-            // so a 2 min 5 s recipe adds 5.
+            // Production XP grows by the recipe time in seconds (TimeCell.Seconds is the rounded-up
+            // total), so a 2 min 5 s recipe adds 125.
             ProductionUpgrade?.IncXP(token.Recipe.TimeToProduce.Seconds);
             OnTokenCompleted?.Invoke(this, token);
         }
