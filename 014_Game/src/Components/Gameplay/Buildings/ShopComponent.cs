@@ -487,7 +487,10 @@ namespace Game.Components.Gameplay.Buildings
 		void _UpdateItems() {
 			// The scheduler may fire early, or fire again after a refresh already happened, so the
 			// items are rerolled only if the time has really passed.
-			if (__NextRefresh.IsPast()) _RefreshItems();
+			if (__NextRefresh.IsPast()) {
+				_RefreshItems();
+				OnItemsRefreshed?.Invoke();
+			}
 			ScheduleUpdate(_refreshTimeLimit, _WarnGracePeriodStarts);
 			ScheduleUpdate(__NextRefresh, _UpdateItems);
 		}
