@@ -174,7 +174,7 @@ namespace Game.Components.Gameplay.Buildings
         {
             // The null check also covers the case where setup never subscribed because the
             // inventory never loaded.
-            if (_inventoryComponent != null)
+            if (_inventoryComponent != null && _storageComponent != null)
             {
                 _inventoryComponent.OnTokenChanged -= StorageNotifHandler_OnTokenChanged;
                 _storageComponent.OnStageChanged -= _storageComponent_OnStageChanged;
