@@ -41,7 +41,15 @@ namespace Game.Components.Gameplay.Buildings
 
 		public void SelectUpgrade(Upgrade.EType upgradeType)
 		{
+			if (_active)
+			{
+				_RemoveBonus();
+			}
 			SelectedType = upgradeType;
+			if (_active)
+			{
+				_AddBonus();
+			}
 		}
 		
 		
@@ -78,6 +86,7 @@ namespace Game.Components.Gameplay.Buildings
 		public override void OnActivate()
 		{
 			base.OnActivate();
+			_active = true;
 			_AddBonus();
 		}
 		
@@ -87,6 +96,7 @@ namespace Game.Components.Gameplay.Buildings
 		public override void OnDeactivate()
 		{
 			_RemoveBonus();
+			_active = false;
 			base.OnDeactivate();
 		}
 		
@@ -134,5 +144,7 @@ namespace Game.Components.Gameplay.Buildings
 		//
 		[Unsynchronized]
 		private Upgrade.EType _selectedType = Upgrade.EType.UNKNOWN;
+		[Unsynchronized]
+		private bool _active;
 	}
 }
