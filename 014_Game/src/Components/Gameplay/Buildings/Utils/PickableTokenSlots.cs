@@ -279,8 +279,8 @@ namespace Game.Components.Gameplay.Buildings.Utils
                     _pickableObject = null;
                 }
 
-                // A token that is not valid leaves the slot empty, but the template below is still
-                // loaded from t because that branch checks t and not _token.
+                // A token that is not valid leaves the slot empty, and no template below is
+                // loaded for it because that branch checks _token.
                 if (t == null || t.IsValid == true)
                 {
                     _token = t;
@@ -298,7 +298,7 @@ namespace Game.Components.Gameplay.Buildings.Utils
                     children[i].Destroy();
                 }
 
-                if (t != null)
+                if (_token != null)
                 {
                     var tobj = Ixtarex.Templates.TObject.FromFile(t.PickupTemplate, null);
                     _pickableObject = GameObject.AddGameObject(tobj);
@@ -314,9 +314,9 @@ namespace Game.Components.Gameplay.Buildings.Utils
                     }
                     else
                     {
-                        // When there is no sprite, the scale is applied to this slot's object, so
-                        // it builds up each time a token is set.
-                        GameObject.LocalScale *= ScaleMult;
+                        // When there is no sprite, the scale is applied to the token's own object,
+                        // which is created anew each time a token is set.
+                        _pickableObject.LocalScale *= ScaleMult;
                     }
 
                     _CreateCollisionMesh();
