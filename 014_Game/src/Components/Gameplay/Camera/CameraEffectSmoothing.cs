@@ -149,9 +149,10 @@ namespace Game.Components.Gameplay.Camera
                 Idle = true;
             }
         }
-        // Runs every frame, even while idle, so the next frame blends from the value that was
-        // actually applied.
-        ForceUpdateState();
+        // Runs every frame while a camera is assigned, even while idle, so the next frame blends
+        // from the value that was actually applied.
+        if (_camera != null)
+            ForceUpdateState();
     }
 
 }
