@@ -346,7 +346,7 @@ namespace Game.Components.Gameplay
             {
                 // Each pending coroutine is stepped to its end right now, so its clean-up code
                 // (layers, targets, callbacks) still runs before the projector is torn down.
-                if (!ProjectorStarted || !_renderQueue.Peek().MoveNext())
+                if (!_renderQueue.Peek().MoveNext())
                 {
                     _renderQueue.Dequeue();
                 }
@@ -365,7 +365,6 @@ namespace Game.Components.Gameplay
                 {
                     if (m.CurrentTechnique.Contains("Paint_Blur"))
                     {
-                        _initialTechnique = m.CurrentTechnique;
                         m.CurrentTechnique = _initialTechnique;
                     }
                 }
@@ -434,7 +433,10 @@ namespace Game.Components.Gameplay
             {
                 if (m.CurrentTechnique.Contains("Paint_Blur"))
                 {
-                    _initialTechnique = m.CurrentTechnique;
+                    // A paint already on a decal technique (SetCar again, or a restart, on the same
+                    // car) keeps the original technique captured before.
+                    if (_initialTechnique == null || !m.CurrentTechnique.StartsWith(_carDecalTechnique, StringComparison.Ordinal))
+                        _initialTechnique = m.CurrentTechnique;
                     m.CurrentTechnique = _carDecalTechnique;
                     m.GetParameter("DecalSampler").SetValueTexture(_renderTarget[STATIC_RENDER].ColorTexture.Handle);
                     if (Mode == ProjectorMode.Edit)
@@ -828,9 +830,9 @@ namespace Game.Components.Gameplay
         {
             CarPaint.GameObject.RenderLayers = _initialLayers;
             var passIndex = 0;
-            // Loops over _mapPass by index but is bounded by _renderPass.Length, which is one
-            // longer; more than MaxDecals liveries go past the end of _mapPass.
-            for (var i = 0; i < liveries.Count && i < _renderPass.Length; ++i)
+            // Loops over _mapPass by index and is bounded by its length, so liveries beyond
+            // MaxDecals are left out of the map.
+            for (var i = 0; i < liveries.Count && i < _mapPass.Length; ++i)
             {
                 InitLayerMapPass(passIndex++, (byte)(255 - i), liveries[i]);
             }
