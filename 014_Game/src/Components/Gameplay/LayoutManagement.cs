@@ -499,9 +499,9 @@ namespace Game.Components.Gameplay
                     {
                         if (moveable != null && moveable.CanBeMoved)
                         {
-                            // This reads building.Data without a null check, and it is reached
-                            // only when a Moveable exists but a BuildingComponent may not.
-                            layoutRef.OnExitEditMode?.Invoke(MoveResult.FAILED_INVALID_POSITION, building.Data);
+                            // This is reached only when a Moveable exists but a BuildingComponent
+                            // may not, so the building data may be null.
+                            layoutRef.OnExitEditMode?.Invoke(MoveResult.FAILED_INVALID_POSITION, building?.Data);
                         }
                     }
                 }
