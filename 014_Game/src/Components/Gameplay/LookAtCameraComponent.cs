@@ -60,7 +60,7 @@ namespace Game.Components.Gameplay
             _initialDistance = _initialCameraToTarget.Length;
             // Start angle is measured from the -Z axis; Rotation mode subtracts it so the orbit
             // ends at TargetAngle.
-            _initialAngle = _initialCameraToTarget.GetNormalized().AngleBetween(new Vector3(0.0f, 0.0f, -1.0f));
+            _initialAngle = (GameMath.Atan2(_initialCameraToTarget.Z, _initialCameraToTarget.X) + Angle.FromDegrees(90.0f)).Normalize(AngleNormalizeMode.PlusMinus180);
         }
 
         public override void OnPostUpdate()
@@ -106,7 +106,7 @@ namespace Game.Components.Gameplay
                         var addAngle = Additive ? Angle.FromDegrees(time * TargetAngle.Degrees) : Angle.FromDegrees(time * (TargetAngle.Degrees - _initialAngle.Degrees));
                         // Additive orbits from where the camera is now, so repeated frames
                         // accumulate.
-                        var cameraToTarget = Additive ? GameObject.WorldPosition - Target.WorldPosition : _initialCameraToTarget - Target.WorldPosition;
+                        var cameraToTarget = Additive ? GameObject.WorldPosition - Target.WorldPosition : _initialCameraToTarget;
 
                         //calculate by deltaAngle
                         Angle yaw = GameMath.Atan2(cameraToTarget.Z, cameraToTarget.X);
@@ -137,9 +137,9 @@ namespace Game.Components.Gameplay
                         {
                             float initialPitch = initialPitchAngle;
                             Vector3 current = GameObject.WorldRotation.ToEulerDegEx();
-                            // The start rotation's X pitch is multiplied on top of the look
-                            // rotation.
-                            GameObject.WorldRotation = GameObject.WorldRotation * GameExQuat.FromEulerDeg(new Vector3(_initialRotation.ToEulerDegEx().X, 0.0f, 0.0f));
+                            // The look rotation's X pitch is replaced by the captured initial
+                            // pitch.
+                            GameObject.WorldRotation = GameExQuat.FromEulerDeg(new Vector3(initialPitch, current.Y, current.Z));
                         }
                     }
                 }
