@@ -200,7 +200,7 @@ namespace Game.Components.Gameplay.MiniGames
     {
       uint sig1 = ~_AnalyzeRow(row1, ECellType.Unbreakable);
       uint sig2 = ~_AnalyzeRow(row2, ECellType.Unbreakable);
-      return sig1 & sig2;
+      return sig1 & sig2 & ENTIRE_ROW_SIGNATURE;
     }
 
     private bool _CanPassThrough(Cell[] row1, Cell[] row2)
