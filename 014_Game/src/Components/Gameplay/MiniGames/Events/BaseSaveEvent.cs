@@ -303,6 +303,8 @@ namespace Game.Components.Gameplay.MiniGames.Events
 
                 //------------Conversion en token gain------------
 
+                // The refund is rebuilt from the full removed totals on each pass.
+                CleanUpToGived.Clear();
                 foreach (var elem in CleanUpRemoved)
                 {
                     float sellPrice = elem.Key.ToToken().DefaultPrice;
