@@ -114,7 +114,7 @@ namespace Game.Components.Gameplay.MiniGames.Events
 		[Browsable(false)]
 		public string __DataId
 		{
-			get { return _data?.Id; }
+			get { return _dataId; }
 			set { _dataId = value; }
 		}
 
@@ -345,7 +345,7 @@ namespace Game.Components.Gameplay.MiniGames.Events
 
 		public void SetScore(int score)
 		{
-			if (score != 0 && Data != null)
+			if (Data != null)
 			{
 				var oldScore = Score;
 				Inventory.SetSpecialToken(ScoreToken, score, true);
