@@ -88,7 +88,7 @@ namespace Game.Components.Gameplay.MiniGames.Events
 		[Browsable(false), SyncManual, TemplateOverride]
 		public string __TeamId { get => _team?.Id; set => _LoadTeam(value); }
 		[Browsable(false), SyncManual, TemplateOverride]
-		public List<SlimRace> __Races { get => _races?.ToSlim(); set => _races?.FromSlim(value); }
+		public List<SlimRace> __Races { get => _races?.ToSlim(); set { if (_races == null && value != null) _races = new SyncList<Race, SlimRace>(() => new Race(this, _races.Count)); _races?.FromSlim(value); } }
 
 		private Race _GetRace(int raceIdx)
 		{
@@ -170,6 +170,12 @@ namespace Game.Components.Gameplay.MiniGames.Events
 
 		private void _Update()
 		{
+			if (_races == null)
+			{
+				ScheduleUpdate(1d, _Update);
+				return;
+			}
+
 			// Races whose cooldown has ended are prepared again so the player can join them.
 			var preplist = _races.Where(r => r.State == ERaceState.Cooldown && r.EndTime.IsPast());
 
@@ -534,8 +540,12 @@ namespace Game.Components.Gameplay.MiniGames.Events
 				return;
 			}
 
-			// The resource is detached from any racer it was on before it is attached to the new
-			// one.
+			// The resource is detached from any racer it was on, and the racer from any resource it
+			// had, before the resource is attached to the new one.
+			if (racer.InternalResource != null)
+			{
+				_UnassignResource(racer.InternalResource);
+			}
 			_UnassignResource(resource);
 			_AssignResource(resource, racer);
 			this.RemoteCall(true, nameof(_AssignResource)).CheckAndInvoke(raceIdx, racerIdx, resourceIdx);
