@@ -285,9 +285,8 @@ namespace Game.Components.Gameplay.MiniGames.Events.FaceOff
                 });
             }
 
-            // RacingSaved is read without a null check here, so StartEvent expects saved data to
-            // be RacingSaveEvent.
-            if(string.IsNullOrEmpty(RacingSaved.RankLeaderboard))
+            // A leaderboard is only created when saved data is a RacingSaveEvent without one.
+            if(RacingSaved != null && string.IsNullOrEmpty(RacingSaved.RankLeaderboard))
             {
                 CreateLeaderboard();
             }
@@ -458,9 +457,9 @@ namespace Game.Components.Gameplay.MiniGames.Events.FaceOff
         {
             // This way we wont get a negative value.
             var dust_count = Inventory.GetToken(Event.BPDustToken);
-            // Needs strictly more dust than the cost, so holding exactly BPCost is not enough; a
+            // Needs at least as much dust as the cost, so holding exactly BPCost is enough; a
             // cost of 0 disables the claim.
-            return (IsInProgress || IsInCooloff) && dust_count > Event.BPCost && Event.BPCost > 0;
+            return (IsInProgress || IsInCooloff) && dust_count >= Event.BPCost && Event.BPCost > 0;
 
         }
 
