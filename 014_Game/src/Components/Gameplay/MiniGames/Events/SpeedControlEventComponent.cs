@@ -697,9 +697,8 @@ namespace Game.Components.Gameplay.MiniGames.Events
                 return;
             }
             
-            // The cup must hold this driver. Whether that slot is still unused is left to
-            // RemoveDriver.
-            if(cup.Drivers.Count(d => d.DriverToken == token) == 0)
+            // The cup must hold this driver in a slot that is still unused.
+            if(!cup.DriverInfos.Any(d => d.Item1.DriverToken == token && !d.Item2))
             {
                 RaiseGameError(new InternalGameError($"This cup doesn't have that driver."));
                 return;
