@@ -520,11 +520,11 @@ namespace Game.Components.Gameplay.MiniGames {
       var cell1 = _cells[cell1Idx];
       var cell2 = _cells[cell2Idx];
 
-      if (cell1.states.TestAny(ECellState.Swappable)) {
+      if (!cell1.states.TestAny(ECellState.Swappable)) {
         return;
       }
 
-      if (cell2.states.TestAny(ECellState.Swappable)) {
+      if (!cell2.states.TestAny(ECellState.Swappable)) {
         return;
       }
 
@@ -532,19 +532,21 @@ namespace Game.Components.Gameplay.MiniGames {
       _ExchangeCells(cell1, cell2);
       
       // After swapping, one move is done. Mark any possible match and manage specials.
-      cell1.AllMatches.ForEach(c => {
+      cell1.AllMatches.Where(c => c.CanMatch()).ForEach(c => {
         c.states |= ECellState.Matching; 
         _TriggerCell(c);
       });
       
-      cell2.AllMatches.ForEach(c => {
+      cell2.AllMatches.Where(c => c.CanMatch()).ForEach(c => {
         c.states |= ECellState.Matching;
         _TriggerCell(c);
       });
       
-      // Both swapped cells are marked, and then any specials on them are set off.
-      cell1.states |= ECellState.Matching;
-      cell2.states |= ECellState.Matching;
+      // Swapped cells that are part of a match are marked, and then any specials on them are set off.
+      if (cell1.CanMatch())
+        cell1.states |= ECellState.Matching;
+      if (cell2.CanMatch())
+        cell2.states |= ECellState.Matching;
       
       _TriggerCell(cell1);
       _TriggerCell(cell2);
@@ -582,8 +584,10 @@ namespace Game.Components.Gameplay.MiniGames {
     public override void OnUpdate() {
       base.OnUpdate();
 
+#if DEBUG
       _DEBUG_PrintBoard();
       _DEBUG_AutoPlay();
+#endif
     }
 
     #endregion
