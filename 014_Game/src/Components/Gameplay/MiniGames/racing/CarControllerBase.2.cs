@@ -152,7 +152,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
         public void InitSounds()
         {
-            this._audioActorComponent = this.GameObject.AddComponent<AudioActorComponent>();
+            this._audioActorComponent = this.GameObject.GetComponent<AudioActorComponent>() ?? this.GameObject.AddComponent<AudioActorComponent>();
 
             // The value cycles through 1, 2 and 3 by start position, which spreads the opponents
             // over the three NPC engine sound variants. With more than 6 gears no container is
@@ -181,8 +181,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
         public void StopSounds()
         {
-            // This looks the component up again because InitSounds adds a new one each time, and
-            // stopping uses whichever instance is found.
+            // This looks the component up again because InitSounds reuses the existing one, and
+            // stopping uses that instance.
             this._audioActorComponent = this.GameObject.GetComponent<AudioActorComponent>();
             this._audioActorComponent?.StartAction("Stop_" + this._currentAudioContainer);
 
@@ -309,9 +309,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
             this._grip = this.StatGrip;
             // The added drift force scales with how far this car's top speed exceeds 180 km/h
             // relative to the fastest car in the race, from 0 up to 12. For example, with a stat
-            // of 240 and a best of 300, that gives 12 * 60 / 120 = 6. If the best speed is exactly
-            // 180, the divisor is zero.
-            this.MaxForceDrifting = this.StatMaxForceDrift + 12 * (GameMath.Max(this.StatMaxSpeed - 180, 0) / (this._raceManager.BestSpeedKmH-180));
+            // of 240 and a best of 300, that gives 12 * 60 / 120 = 6. If the best speed is 180 or
+            // less, nothing is added.
+            this.MaxForceDrifting = this.StatMaxForceDrift + (this._raceManager.BestSpeedKmH > 180 ? 12 * (GameMath.Max(this.StatMaxSpeed - 180, 0) / (this._raceManager.BestSpeedKmH-180)) : 0);
             // This is the speed above the race's slowest car in m/s, scaled by the manager's speed
             // ratio and added on top of the common start speed. A car equal to the worst car
             // therefore gets exactly SpeedStartRange.
