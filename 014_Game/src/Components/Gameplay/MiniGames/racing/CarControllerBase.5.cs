@@ -66,6 +66,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 _vfxCurrentTrailL.Parent = World.Root;
                 _vfxCurrentTrailL.WorldPosition = vfxCurrentA;
                 _vfxManager.UpdateVfx(_vfxCurrentTrailL, null, false, null, VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, null, "end");
+                _vfxCurrentTrailL = null;
             }
             if (_vfxCurrentTrailR != null)
             {
@@ -73,6 +74,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 _vfxCurrentTrailR.Parent = World.Root;
                 _vfxCurrentTrailR.WorldPosition = vfxCurrentB;
                 _vfxManager.UpdateVfx(_vfxCurrentTrailR, null, false, null, VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, null, "end");
+                _vfxCurrentTrailR = null;
             }
             if(_vfxCurrentSkidmarkL != null)
             {
@@ -80,6 +82,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 _vfxCurrentSkidmarkL.Parent = World.Root;
                 _vfxCurrentSkidmarkL.WorldPosition = vfxCurrentSkidmarkL;
                 _vfxManager.UpdateVfx(_vfxCurrentSkidmarkL, null, false, null, VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, null, "end");
+                _vfxCurrentSkidmarkL = null;
             }
             if(_vfxCurrentSkidmarkR != null)
             {
@@ -87,6 +90,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 _vfxCurrentSkidmarkR.Parent = World.Root;
                 _vfxCurrentSkidmarkR.WorldPosition = vfxCurrentSkidmarkR;
                 _vfxManager.UpdateVfx(_vfxCurrentSkidmarkR, null, false, null, VFXManager.Vfx.vfxDestroyOption.SetToReadyForReUse, null, "end");
+                _vfxCurrentSkidmarkR = null;
             }
         }
         private void stopCamVfxWithEndClip()
