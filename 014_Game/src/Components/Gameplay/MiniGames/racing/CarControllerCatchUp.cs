@@ -205,7 +205,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 				: lateralDir.GetNormalized() * _splineCreatorComponent.WidthRoad / 3;
 
 			CurrentTargetPos = GameObject.WorldPosition;
-			GameObject.WorldPosition = CurrentTargetPos + _lateralStartedForce;
+			GameObject.WorldPosition = CurrentTargetPos + _lateralStartedForce + startUpDirection;
 			// Flattens the car onto the ground plane.
 			GameObject.WorldPosition *= new Vector3(1, 0, 1);
 
