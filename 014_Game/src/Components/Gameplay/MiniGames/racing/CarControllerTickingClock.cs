@@ -111,8 +111,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 // For 5 checkpoints and 1 lap, this makes 5 entries in all.
                 for (int i = 2; i <= _nbCheckPoints * nbLaps; ++i)
                 {
-                    // For i > 5 this exceeds 1.0, so later laps sample the curve past its end.
-                    float progress = i * (0.9f / _nbCheckPoints);
+                    // Progress is in laps, like the curve: the lap index (i - 1) / _nbCheckPoints
+                    // plus the checkpoint's place in that lap, so lap 2's first checkpoint is 1.18.
+                    float progress = (i - 1) / _nbCheckPoints + (((i - 1) % _nbCheckPoints) + 1) * (0.9f / _nbCheckPoints);
                     float ClockTotalTimeAddedInMilliseconds = _raceManager.CarReferenceTimeCurve.Evaluate(progress) * _ratioToAdd;
                     _timeToAdd.Add(ClockTotalTimeAddedInMilliseconds - OldClockTotalTimeAddedInMilliseconds);
                     OldClockTotalTimeAddedInMilliseconds = ClockTotalTimeAddedInMilliseconds;
