@@ -93,9 +93,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
             _currentTransmissionRatio ??
             (_currentTransmissionRatio = MaxGear <= _mingear
                                              ? _tranmissionRatio1
-                                             : (MaxGear > _mingear && MaxGear < _maxgear - 2
+                                             : (MaxGear > _mingear && MaxGear < _maxgear - 1
                                                     ? _tranmissionRatio2
-                                                    : (MaxGear >= _maxgear - 2 && MaxGear < _maxgear
+                                                    : (MaxGear >= _maxgear - 1 && MaxGear < _maxgear
                                                            ? _tranmissionRatio3
                                                            : _tranmissionRatio4)));
 
