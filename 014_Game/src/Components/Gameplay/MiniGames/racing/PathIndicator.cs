@@ -243,12 +243,12 @@ namespace Game.Components.Gameplay.MiniGames.racing
             int numberOfVerticesToShow = GameMath.Min(numberOfShapes * NumberOfVerticesByShape, _vertices.Length);
 
             bool FirstMaj = false;
-            if (vertices == null)
+            if (vertices == null || vertices.Length < numberOfVerticesToShow)
             {
-                // Sized to the first request only. Later calls reuse this array and index up to
-                // numberOfVerticesToShow, so a later request for more shapes than the first one
-                // would run past its end. The whole array is submitted below, so a smaller later
-                // request also resends old vertices beyond the new count.
+                // Sized to the request, and created again when a later request needs more
+                // vertices than it holds. Otherwise later calls reuse this array. The whole array
+                // is submitted below, so a smaller later request also resends old vertices beyond
+                // the new count.
                 vertices = new VertexPCT[numberOfVerticesToShow];
                 FirstMaj = true;
             }
