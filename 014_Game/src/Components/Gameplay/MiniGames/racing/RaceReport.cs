@@ -5,6 +5,7 @@ using Ixtarex.Templates;
 using Ixtarex.Util;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BezierSolution;
 
@@ -80,7 +81,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
                 // Keeps everything after the first underscore of the file name part; a path with
                 // no underscore makes index 1 throw.
-                splineRelatedTx = splineRelatedTx.Split(new char[1] { '_' }, 2)[1];
+                splineRelatedTx = System.IO.Path.GetFileName(splineRelatedTx).Split(new char[1] { '_' }, 2)[1];
 
                 splineRelatedTx = $"Spline_" + splineRelatedTx;
 
@@ -115,7 +116,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                             int index = 0;
 
                             // A track with no CSV rows has no key here and throws; a max of zero
-                            // makes every x NaN, and those blocks keep white.
+                            // leaves every x at 0, so those blocks show gray.
                             var max = reportData[trackId].Max();
 
                             // Walks progress from one step up to 1, matching bucket index 0, 1, 2
@@ -139,7 +140,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
                                 // Normalises against the busiest bucket, so x runs from 0 to 1 and
                                 // 1 marks the track's worst spot.
-                                var x = (float)reportData[trackId][index] / (float)max;
+                                var x = max > 0 ? (float)reportData[trackId][index] / (float)max : 0f;
 
                                 var colorDefault = Color32.White;
                                 var rangeMix = 0.125f;
@@ -273,17 +274,19 @@ namespace Game.Components.Gameplay.MiniGames.racing
                                                 {
                                                     var diff = 0f;
 
-                                                    // A range with one side empty counts one bucket; an
-                                                    // empty start still reaches float.Parse below and
-                                                    // throws.
+                                                    // A range with one side empty counts one bucket, at
+                                                    // whichever side is given.
                                                     if (!(string.IsNullOrEmpty(offRange[0]) || string.IsNullOrEmpty(offRange[1])))
-                                                        diff = float.Parse(offRange[1]) - float.Parse(offRange[0]);
+                                                        diff = float.Parse(offRange[1], CultureInfo.InvariantCulture) - float.Parse(offRange[0], CultureInfo.InvariantCulture);
                                                     else
                                                         diff = precisionStep;
 
                                                     // e.g. "0.1-0.12" with step 0.005: start = 20 and
                                                     // range = 4, so buckets 20 to 23 each gain one.
-                                                    var start = GameMath.CeilInt(float.Parse(offRange[0]) / precisionStep);
+                                                    var startText = string.IsNullOrEmpty(offRange[0]) ? offRange[1] : offRange[0];
+                                                    if (string.IsNullOrEmpty(startText))
+                                                        continue;
+                                                    var start = GameMath.CeilInt(float.Parse(startText, CultureInfo.InvariantCulture) / precisionStep);
                                                     var range = GameMath.CeilInt(diff / precisionStep);
 
                                                     for (int i = start; i <= start + (range - 1) && i < reportData[trackIdInst].Count; i++)
@@ -298,7 +301,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                                                 {
                                                     // In single-point mode only the start of a range is
                                                     // used, and out-of-range buckets are skipped.
-                                                    var start = GameMath.CeilInt(float.Parse(offRange[0]) / precisionStep);
+                                                    var start = GameMath.CeilInt(float.Parse(offRange[0], CultureInfo.InvariantCulture) / precisionStep);
 
                                                     if (start >= 0 && start < reportData[trackIdInst].Count)
                                                         reportData[trackIdInst][start]++;
