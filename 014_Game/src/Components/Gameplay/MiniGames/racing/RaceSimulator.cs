@@ -130,10 +130,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
         public void Simulate(Track track, RacingProgression.RacingMode racingMode, ref SemaphoreSlim semaphoreSlim, ref List<ManualResetEvent> listTask, ref Dictionary<string, RaceSimulationResult> raceSimulationResults, ref int indexTask, ref List<Car> carList, int numberTask, RaceManager raceManagerModel)
         {
 
-            // The task index is read and then incremented without synchronisation, and several
-            // Simulate calls run concurrently.
-            var taskId = indexTask;
-            indexTask++;
+            // The task index is taken and incremented atomically, since several Simulate calls
+            // run concurrently.
+            var taskId = Interlocked.Increment(ref indexTask) - 1;
             try
             {
 
@@ -181,11 +180,16 @@ namespace Game.Components.Gameplay.MiniGames.racing
             catch (Exception)
             {
                 NumberTaskToFinish--;
-                // The release assumes the semaphore is held when an exception occurs. An exception
-                // thrown outside a Wait/Release pair releases it anyway, which can leave its count
-                // above one.
-                semaphoreSlim.Release();
                 listTask[taskId].Set();
+                // The release assumes the semaphore is held when an exception occurs. An exception
+                // thrown outside a Wait/Release pair finds it already free, and that release is ignored.
+                try
+                {
+                    semaphoreSlim.Release();
+                }
+                catch (SemaphoreFullException)
+                {
+                }
             }
         }
         public void LaunchSimulation(RacingProgression.RacingMode racingMode, List<Track> trackList, ref List<Car> carList)
@@ -221,15 +225,15 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 listTask.Add(new ManualResetEvent(false));
             }
             // The dispatcher loop busy-spins until every track has been handed out, starting at
-            // most _maxThreads simulations at a time. usedThreads is decremented from completion
-            // callbacks on other threads without synchronisation.
+            // most _maxThreads simulations at a time. usedThreads is decremented atomically from
+            // completion callbacks on other threads.
             Task.Run(() =>
             {
                 while (numberTaskLaunched < trackList.Count)
                 {
-                    if (usedThreads < _maxThreads)
+                    if (Volatile.Read(ref usedThreads) < _maxThreads)
                     {
-                        usedThreads++;
+                        Interlocked.Increment(ref usedThreads);
                         var currentTrack = trackList[numberTaskLaunched];
                         numberTaskLaunched++;
                         Task.Run(() =>
@@ -237,8 +241,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
                             Simulate(currentTrack, racingMode, ref _semaphoreSlim, ref listTask, ref raceSimulationResults, ref indexTask, ref CarList, numberOfTack, raceManagerModel);
                         }).GetAwaiter().OnCompleted(() =>
                         {
-                            usedThreads--;
-                            remainingTaskToExecute--;
+                            Interlocked.Decrement(ref usedThreads);
+                            Interlocked.Decrement(ref remainingTaskToExecute);
                         });
                     }
 
