@@ -493,8 +493,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
             var result = new SpeedControlCar()
             {
                 Acceleration = SpeedControls.CarsTable.Max(c => c.Acceleration) * percentProgression,
-                Braking = SpeedControls.CarsTable.Max(c => c.Acceleration) * percentProgression,
-                Grip = SpeedControls.CarsTable.Max(c => c.Acceleration) * percentProgression,
+                Braking = SpeedControls.CarsTable.Max(c => c.Braking) * percentProgression,
+                Grip = SpeedControls.CarsTable.Max(c => c.Grip) * percentProgression,
                 MaxForceDrift = SpeedControls.CarsTable.Max(c => c.MaxForceDrift) * percentProgression,
                 MaxSpeed = SpeedControls.CarsTable.Max(c => c.MaxSpeed) * percentProgression,
             };
@@ -1786,13 +1786,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                         if (success)
                         {
                             var raceProg = this.GetRaceProgression(raceInfo.Item1);
-                            // After payment, the callback checks whether the same cost could be
-                            // withdrawn again. OnRacePaid fires only if it could.
-                            if (!Inventory.CanWithdraw(costToUnlockRace, false))
-                            {
-                                return;
-                            }
-
+                            // After payment, OnRacePaid fires for the paid race.
                             OnRacePaid?.Invoke(raceInfo.Item2, raceInfo.Item1);
                         }
                     });
@@ -1812,6 +1806,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             var campaign = RaceCampaigns.Table.Where(c => c.Type == chapterType && c.IsValidForClass(carClass.CarClassID)).FirstOrDefault();
 
             var campaignChapters = campaign?.ChaptersList;
+            if (campaignChapters != null)
             foreach (var raceChapter in campaignChapters)
             {
                 result += this.GetLastRaceIndexUnlocked(raceChapter.RaceChapterID);
