@@ -649,5 +649,25 @@ namespace Tests
             Assert.InRange(inventory.GetToken("hc"), 10, 20);
             await Landed(game);
         });
+
+        [Fact]
+        public void AnAdTakesHalfOfTheTimeLeftOffABuildingUnderConstruction() => BootedGame.Play(async game =>
+        {
+            Tap(Child<InteractiveObject>(game.Menus.Top as DisplayObject, "shopButton"));
+            var shop = await game.Top<ShopMenu>();
+            Tap(shop.EnumerateAllChildren<ShopBigItem>().First(i => i.Visible && i.DataReport.building?.Id == "woodcutter"));
+            await game.Until(() => game.Menus.Top.GetType().Name == "EditBuildingMenu", what: "the edit bar");
+            game.World.GetLayoutManagement().SelectedObject.WorldPosition = new Vector3(0, 0, 24);
+            Tap(Field<InteractiveObject>(game.Menus.Top, "_okButton"));
+            await game.Until(() => game.World.GetMap().GetBuildings().Any(b => b.Data.Id == "woodcutter"), what: "the woodcutter placed");
+            var woodcutter = Building(game, "woodcutter");
+            var left = woodcutter.StageTimeLeft.TotalSeconds;
+            // The ad's reduction (GameAdsComponent) takes half of the minute left; the end time it
+            // hands to the building's progress is the construction's new end.
+            var end = woodcutter.ReducedOrderTimer(50);
+            Assert.InRange(woodcutter.StageTimeLeft.TotalSeconds, left / 2 - 2, left / 2 + 2);
+            Assert.Equal(woodcutter.StageEndTime, end);
+            await Landed(game);
+        });
     }
 }
