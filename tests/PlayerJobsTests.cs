@@ -138,6 +138,19 @@ namespace Tests
         });
 
         [Fact]
+        public void AStoreBundleThatListsAGoodTwiceHandsOverBothAmounts() => BootedGame.Play(game =>
+        {
+            // An offline store bundle (OfflineStoreData) with gems on two lines, 10 and 5: the store
+            // shows, and a purchase hands over, one line of the 15 gems.
+            var bundle = new EngineOnline.OnlinePlatform.OfflineStoreItem(Newtonsoft.Json.Linq.JObject.Parse(
+                @"{ ""item"": ""gems"", ""group"": ""gem_pack"", ""billing_methods"": [],
+                    ""bundle"": [ { ""item"": ""hc"", ""quantity"": 10 }, { ""item"": ""hc"", ""quantity"": 5 } ] }"));
+            var item = new Game.Components.CRM.CRMStoreItemData(bundle, game.World.GetPlayerProfile()).Items.Single();
+            Assert.Equal((Token.HCToken, new Game.Components.CRM.BundleItem(Token.HCToken, 15).Quantity), (item.Token, item.Quantity));
+            return Task.CompletedTask;
+        });
+
+        [Fact]
         public void ARealMoneyPurchaseComesBackUnpaid() => BootedGame.Play(async game =>
         {
             var inventory = game.World.GetPlayerProfile().GetComponent<InventoryComponent>();
