@@ -36,6 +36,9 @@ namespace Tests
         public void Fire(float value) => Fired?.Invoke(this, new SequenceTestArgs { Value = value });
         public void Update() => UpdateState?.Invoke(this, EventArgs.Empty);
 
+        public float Reported;
+        public void Report(MethodBlock.EventOut done, float value) => Reported = value;
+
         public float Time => 0;
         public void GameLog(string message) { }
         public object GetGameObjectComponent(string instanceName, string type) => Find(type);
@@ -185,6 +188,20 @@ namespace Tests
 
             owner.Fire(4);
             Assert.Equal(8f, host.GetVariable("result"));
+            host.Dispose();
+        }
+
+        [Fact]
+        public void MethodIsCalledWithItsEventOutputDeclaredBeforeAValue()
+        {
+            var owner = new SequenceTestOwner();
+            var sequence = Load(owner,
+                $"<Event Id='ev' SenderClassName='{Owner}' EventName='Fired'/><Method Id='m' ClassName='{Owner}' MethodName='Report'/>",
+                "ev.out>m.in", "ev.Value>m.value");
+            var host = Run(owner, sequence);
+
+            owner.Fire(3);
+            Assert.Equal(3f, owner.Reported);
             host.Dispose();
         }
 
