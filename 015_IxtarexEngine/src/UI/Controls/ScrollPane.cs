@@ -197,6 +197,9 @@ namespace Ixtarex.Engine.UI.Controls
             // Bounds are re-read on every touch so a moved or resized Bounds sprite is honoured.
             this.SetBoundsRect();
 
+            this.StopThrowEffect();
+            this.deltaPos *= 0f;
+
             Rectangle rect = this.Content.GetBounds(this.Stage);
 
             this.lastPos = touchEvent.StagePos;
