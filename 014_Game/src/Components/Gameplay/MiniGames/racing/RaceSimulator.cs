@@ -136,11 +136,11 @@ namespace Game.Components.Gameplay.MiniGames.racing
             try
             {
 
-                // Keeps only the part after the first underscore of the file name's path, so
+                // Keeps only the part after the first underscore of the file name, so
                 // "Folder/Prefix_Rest" becomes "Rest" and is then rebuilt as "Folder/Spline_Rest".
                 // A name with no underscore yields a one-element array, and indexing [1] throws,
                 // which the catch below turns into a finished task.
-                var simulatedTrackRelatedTx = track.SplineRelatedTx.Split(new[] { '_' }, 2)[1];
+                var simulatedTrackRelatedTx = System.IO.Path.GetFileName(track.SplineRelatedTx).Split(new[] { '_' }, 2)[1];
                 simulatedTrackRelatedTx = "Spline_" + simulatedTrackRelatedTx;
                 var simulatedTrackRelatedTxFolder = System.IO.Path.GetDirectoryName(track.SplineRelatedTx).Replace("\\", "/");
                 simulatedTrackRelatedTx = simulatedTrackRelatedTxFolder + "/" + simulatedTrackRelatedTx;
