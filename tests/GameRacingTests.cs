@@ -146,5 +146,28 @@ namespace Tests
                 Assert.Equal(1, racing.Inventory.GetToken(Token.KeyToken));
             }
         });
+
+        [Fact]
+        public void PayingARaceWithTheLastKeysTellsThatTheRaceIsPaid() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var racing = await StartRacer(server, "player-payer");
+                SynchronizationContext.SetSynchronizationContext(GameApplication.Instance.Context);
+                var chapter = racing.GetRaceChapter("Chapter_Series1");
+                await Give(racing.Inventory, Token.KeyToken, chapter.RaceList[0].EntryCost);
+
+                // The trials menu pays the open race with the player's keys and refreshes its view
+                // when the race is told paid, though no key is left for another payment.
+                RaceChapter paid = null;
+                racing.OnRacePaid += (prog, raceChapter) => paid = raceChapter;
+                racing.PayForRace("Chapter_Series1", 0);
+                for (int wait = 0; wait < 300 && paid == null; wait++)
+                    await Task.Delay(10);
+
+                Assert.Same(chapter, paid);
+                Assert.Equal(0, racing.Inventory.GetToken(Token.KeyToken));
+            }
+        });
     }
 }
