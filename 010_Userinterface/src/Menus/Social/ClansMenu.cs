@@ -238,8 +238,15 @@ namespace UserInterface.Menus.Social
         async Task<T> DoLenghtyOperation<T>(Task<T> t, FancyButton retryAction)
         {
             _spinner.Visible = true;
-            var result = await t;
-            _spinner.Visible = false;
+            T result;
+            try
+            {
+                result = await t;
+            }
+            finally
+            {
+                _spinner.Visible = false;
+            }
             if (result is Game.Social.GameSocialComponent.ClanOpResult res)
             {
                 if (res.Status == SocialRequestStatus.NoConnections)
