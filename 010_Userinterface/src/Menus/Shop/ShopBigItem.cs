@@ -152,14 +152,14 @@ namespace UserInterface.Menus.Shop
                     }
                     
                     _price.IconSize = 35f;
-                    _price.SetIcon(_dataReport.cost.Token.ProductionWheelIcon);
+                    _price.SetIcon(_dataReport.cost?.Token.ProductionWheelIcon ?? "");
                     _price.Icon.Y = 5f;
-                    _price.SetText(_dataReport.cost.Amount.LocNumber(), 2000);
+                    _price.SetText((_dataReport.cost?.Amount ?? 0).LocNumber(), 2000);
 
                     // A cost of zero replaces the number with the localized "free" text and hides
                     // the currency icon. The label is moved to X = 0 so it does not leave an empty
                     // gap where the icon was.
-                    if (_dataReport.cost.Amount == 0)
+                    if ((_dataReport.cost?.Amount ?? 0) == 0)
                     {
                         _price.Icon.Visible = false;
                         _price.SetText("menu.FREE".LocString(), 2000);
