@@ -445,6 +445,20 @@ namespace Tests
         });
 
         [Fact]
+        public void ATapBesideTheAssemblyPlantsWheelWhileItsRoomLoadsLeavesTheRecipesOpen() => BootedGame.Play(async game =>
+        {
+            var plant = (ProductionComponent)Building(game, "assembly_plant");
+            var room = (MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:CarProductionRoom");
+            // The recipes come on top before their room (and the car's pad in it) has loaded; a tap beside the
+            // wheel then has no pad to hide and leaves the recipes open over the room, which still loads.
+            plant.Interact();
+            var selector = await game.Top<RecipeSelector3d>();
+            Field<InteractiveObject>(selector, "_blocker").DispatchTouchTap(new TouchEventArgs(TouchEventArgs.TouchType.TAP));
+            await game.Until(() => room.Isvisible, what: "the production room");
+            Assert.Same(selector, game.Menus.Top);
+        });
+
+        [Fact]
         public void ProductionsRunningWhenTheGameGoesToTheBackgroundAreNotifiedAtTheirEnds() => BootedGame.Play(async game =>
         {
             // With nothing running, the game goes to the background and schedules nothing.
