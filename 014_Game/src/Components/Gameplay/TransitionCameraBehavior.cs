@@ -92,7 +92,7 @@ namespace Game.Components.Gameplay
         {
             // Height is kept from the camera, so a transition only moves on X and Z.
             Vector3 pos = new Vector3(x, ((Component)ParentCamera).GameObject.WorldPosition.Y, z);
-            ((Component)ParentCamera).GameObject.LocalPosition = pos;
+            ((Component)ParentCamera).GameObject.WorldPosition = pos;
             ParentCamera.Magnification = zoom;
         }
 
