@@ -59,7 +59,8 @@ namespace Game.Components.Graphics.MenuRoom
 
                 // The handler removes its own subscription before acting, so it runs at most once
                 // per load even if OnLoaded fires again.
-                AnimLoadedActionsHandlers = success =>
+                Action<bool> handler = null;
+                AnimLoadedActionsHandlers = handler = success =>
                 {
                     int currClip = animBinderCmpt.GetClipIndex(AnimClipName);
                     // An unknown clip name gives -1, and the binder keeps its current clip.
@@ -71,8 +72,11 @@ namespace Game.Components.Graphics.MenuRoom
                     animBinderCmpt.Loop = Loop;
                     animBinderCmpt.Time = Time;
 
-                    animBinderCmpt.OnLoaded -= AnimLoadedActionsHandlers;
-                    AnimLoadedActionsHandlers = null;
+                    animBinderCmpt.OnLoaded -= handler;
+                    if (AnimLoadedActionsHandlers == handler)
+                    {
+                        AnimLoadedActionsHandlers = null;
+                    }
 
                     // A deletion requested during animation loading is carried out here, once
                     // loading has finished.
