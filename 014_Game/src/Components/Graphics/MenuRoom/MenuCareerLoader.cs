@@ -1146,6 +1146,12 @@ namespace Game.Components.Graphics.MenuRoom
                         _cameraMovement = null;
                     }
                     _cameraMoveToDo = newPos - _currentMoveOfTheCamera;
+                    if (_cameraMoveToDo == 0)
+                    {
+                        IsCameraMoving = false;
+                        OnCameraMovementCompleted?.Invoke();
+                        return;
+                    }
                     // The duration grows with the distance. Example: a move of 12 units at 100 ms
                     // per unit takes 1200 ms. The tween runs from 0 to the delta, which is added
                     // to _cameraPosBeforeMove.
@@ -1301,7 +1307,7 @@ namespace Game.Components.Graphics.MenuRoom
         {
             // An aspect ratio change alters the frustum, so the dimensions are measured again and
             // the scroll is re-clamped.
-            if (_menuCareerCamera != null && _currentAspectRatio != _menuCareerCamera.AspectRatio)
+            if (_menuCareerCamera != null && _backgroundLoader?.LastObjectLoaded != null && _currentAspectRatio != _menuCareerCamera.AspectRatio)
             {
                 _currentAspectRatio = _menuCareerCamera.AspectRatio;
                 updateCameraView();
