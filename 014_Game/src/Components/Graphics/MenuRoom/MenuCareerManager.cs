@@ -303,7 +303,7 @@ namespace Game.Components.Graphics.MenuRoom
                         if (((_lastPointStopped > -1 && _menuCareerLoader.RaceStates[_lastPointStopped].RaceProg.HasBronze) || _lastPointStopped == -1)
                             && _menuCareerLoader.RaceInRedStatus == _lastPointStopped + 1)
                         {
-                            gaugeValue = PathIndicator.GetShapeId(RacePositions.ElementAt(_lastPointStopped).PosOnSpline);
+                            gaugeValue = PathIndicator.GetShapeId(_lastPointStopped == -1 ? 0f : RacePositions.ElementAt(_lastPointStopped).PosOnSpline);
                             currentShapeId = PathIndicator.GetShapeId(RacePositions.ElementAt(_lastPointStopped + 1).PosOnSpline);
                         }
                         else
