@@ -201,16 +201,16 @@ namespace Game.Components.Graphics.MenuRoom
 					goToDe = this.World.Root.FindObject(pathGo);
 					if (goToDe != null)
 					{
-						// Enabling sets Enabled back. Disabling only sets the RenderingDisabled
-						// status, so the object keeps running but is not drawn.
+						// Enabling sets Enabled back and clears the RenderingDisabled status. Disabling
+						// only sets that status, so the object keeps running but is not drawn.
 						if (enable) goToDe.Enabled = enable;
-						else goToDe.SetStatus(GameObject.StatusFlags.RenderingDisabled, enable);
+						goToDe.SetStatus(GameObject.StatusFlags.RenderingDisabled, !enable);
 						_parentGoToDeactivateOnShown.Add(pathGo, goToDe);
 					}
 				} else
 				{
 					if (enable) goToDe.Enabled = enable;
-					else goToDe.SetStatus(GameObject.StatusFlags.RenderingDisabled, enable);
+					goToDe.SetStatus(GameObject.StatusFlags.RenderingDisabled, !enable);
 				}
 			}
 		}
@@ -440,9 +440,9 @@ namespace Game.Components.Graphics.MenuRoom
                 List<KeyValuePair<string, string>> param = _initialObjectsToLoad.ToList();
                 // Loaders with RunWithoutTask sort to the end, so every task-based load is queued
                 // before any load that runs without a task. The comparer looks up each loader by
-                // name and takes RunWithoutTask from the result, so every key in
-                // _initialObjectsToLoad has to name an existing loader.
-                param.Sort((pair1, pair2) => (GetLoaderByName(pair1.Key).RunWithoutTask ? 1 : 0) - (GetLoaderByName(pair2.Key).RunWithoutTask ? 1 : 0));
+                // name and takes RunWithoutTask from the result; a key in _initialObjectsToLoad
+                // that names no loader counts as task-based.
+                param.Sort((pair1, pair2) => (GetLoaderByName(pair1.Key)?.RunWithoutTask == true ? 1 : 0) - (GetLoaderByName(pair2.Key)?.RunWithoutTask == true ? 1 : 0));
 
 				foreach (KeyValuePair<string, string> pair in param)
 				{
