@@ -303,7 +303,7 @@ namespace Game.Components.Graphics.MenuRoom
         {
             // Only triggers while the main camera is active, so the clip is not restarted every
             // frame once it is playing.
-            if (MainCamera.Main && (World.TotalTime - _lastActivityTime).Seconds > SecondOfInactivityToTriggerAnim)
+            if (AnimatedCamControler != null && AnimatedCamera != null && MainCamera.Main && (World.TotalTime - _lastActivityTime).Seconds > SecondOfInactivityToTriggerAnim)
             {
                 AnimatedCamControler.Time = 0;
                 AnimatedCamera.Main = true;
@@ -479,8 +479,8 @@ namespace Game.Components.Graphics.MenuRoom
                     }
                 }
 
-                // FindIndex gives -1 when no car matches the token.
-                _currentCarIndex = _cars.FindIndex(c => c.TokenID.Value == _TokenCarIDToLoad);
+                // FindIndex gives -1 when no car matches the token, and the first car is used then.
+                _currentCarIndex = Math.Max(0, _cars.FindIndex(c => c.TokenID.Value == _TokenCarIDToLoad));
 
                 // The window is centred on the current car: floor(5 / 2) = 2 cars on each side.
                 int carOffset = (int)GameMath.Floor((float)_nbCarToLoadOnInit / 2);
