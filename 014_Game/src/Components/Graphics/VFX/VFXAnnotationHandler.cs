@@ -334,9 +334,9 @@ namespace Game.Components.Graphics.VFX
                         // Vfx Update action
                         else if (action.Equals(VfxAction.update))
                         {
-                            // Update uses the settings of the annotation that spawned each effect,
-                            // not the annotation matched by this update event; only values whose
-                            // Change flag is set are sent, nulls leave the rest untouched.
+                            // Update sends the settings of the annotation matched by this update
+                            // event, while clip name and speed stay those of the spawning one; only
+                            // values whose Change flag is set are sent, nulls leave the rest untouched.
                             List<ActiveVfx> vfxToStop = _activeVfx.ContainsKey(vfxAnnotation.AnnotationId) ? _activeVfx[vfxAnnotation.AnnotationId] : null;
 
                             if (vfxToStop != null)
@@ -346,11 +346,11 @@ namespace Game.Components.Graphics.VFX
                                     if (activeVfx._vfxGo != null && activeVfx.VfxAnnotation.AnnotationId == vfxAnnotation.AnnotationId)
                                     {
                                         _vfxManager.UpdateVfx(activeVfx._vfxGo,
-                                            activeVfx.VfxAnnotation.ChangeScale ? activeVfx.VfxAnnotation.Scale : (float?)null,
-                                            activeVfx.VfxAnnotation.ChangeLoop ? activeVfx.VfxAnnotation.Loop : (bool?)null,
-                                            activeVfx.VfxAnnotation.ChangeRotation ? activeVfx.VfxAnnotation.Rotation : (Quaternion?)null,
-                                            activeVfx.VfxAnnotation.ChangeDestroyOption ? activeVfx.VfxAnnotation.DestroyOption : (VFXManager.Vfx.vfxDestroyOption?)null,
-                                            activeVfx.VfxAnnotation.ChangeOffset ? activeVfx.VfxAnnotation.Offset : (Vector3?)null,
+                                            vfxAnnotation.ChangeScale ? vfxAnnotation.Scale : (float?)null,
+                                            vfxAnnotation.ChangeLoop ? vfxAnnotation.Loop : (bool?)null,
+                                            vfxAnnotation.ChangeRotation ? vfxAnnotation.Rotation : (Quaternion?)null,
+                                            vfxAnnotation.ChangeDestroyOption ? vfxAnnotation.DestroyOption : (VFXManager.Vfx.vfxDestroyOption?)null,
+                                            vfxAnnotation.ChangeOffset ? vfxAnnotation.Offset : (Vector3?)null,
                                             activeVfx.VfxAnnotation.VfxClipName, activeVfx.VfxAnnotation.Speed, false);
                                     }
                                 }
@@ -501,11 +501,11 @@ namespace Game.Components.Graphics.VFX
                                     if (activeVfx._vfxGo != null && activeVfx.VfxAnnotation.AnnotationId == vfxAnnotation.AnnotationId)
                                     {
                                         _vfxManager.UpdateVfx(activeVfx._vfxGo,
-                                            activeVfx.VfxAnnotation.ChangeScale ? activeVfx.VfxAnnotation.Scale : (float?) null,
-                                            activeVfx.VfxAnnotation.ChangeLoop ? activeVfx.VfxAnnotation.Loop : (bool?) null,
-                                            activeVfx.VfxAnnotation.ChangeRotation ? activeVfx.VfxAnnotation.Rotation : (Quaternion?) null,
-                                            activeVfx.VfxAnnotation.ChangeDestroyOption ? activeVfx.VfxAnnotation.DestroyOption : (VFXManager.Vfx.vfxDestroyOption?) null,
-                                            activeVfx.VfxAnnotation.ChangeOffset ? activeVfx.VfxAnnotation.Offset : (Vector3?) null,
+                                            vfxAnnotation.ChangeScale ? vfxAnnotation.Scale : (float?) null,
+                                            vfxAnnotation.ChangeLoop ? vfxAnnotation.Loop : (bool?) null,
+                                            vfxAnnotation.ChangeRotation ? vfxAnnotation.Rotation : (Quaternion?) null,
+                                            vfxAnnotation.ChangeDestroyOption ? vfxAnnotation.DestroyOption : (VFXManager.Vfx.vfxDestroyOption?) null,
+                                            vfxAnnotation.ChangeOffset ? vfxAnnotation.Offset : (Vector3?) null,
                                             activeVfx.VfxAnnotation.VfxClipName, activeVfx.VfxAnnotation.Speed, false);
                                     }
                                 }
