@@ -230,7 +230,7 @@ namespace Game.Components.Graphics.VFX
         
         /// <summary>
         /// Looks up the pool entry for a spawned object. An embedded-animator child registered in
-        /// _checkParentVfx resolves through its file key to the first entry of that file's list.
+        /// _checkParentVfx resolves through its file key to the entry whose object is its parent.
         /// Any other object is matched by reference under its own file path.
         /// </summary>
         private Vfx getVfx(GameObject vfxGo)
@@ -245,7 +245,7 @@ namespace Game.Components.Graphics.VFX
             
                     if (vfxList != null)
                     {
-                        Vfx vfxObj = vfxList.FirstOrDefault();
+                        Vfx vfxObj = vfxList.FirstOrDefault((v) => v.vfxGo == vfxGo.Parent);
 
                         if (vfxObj != null)
                         {
@@ -547,22 +547,25 @@ namespace Game.Components.Graphics.VFX
         [Scriptable]
         public async Task LoadVfxAsync(string VfxFile, string VfxClipName = "", CreateOptions options = CreateOptions.CreateDefaultTransform)
         {
-            if (_loadedVfx.CountKey(VfxFile) >= GetLimitForVfxFile(VfxFile))
-                return;
-            
-            // The semaphore serialises only the placeholder insert. The limit check above runs
-            // outside it, so two callers can both pass the check before either adds.
+            // The semaphore serialises the limit check and the placeholder insert, so two callers
+            // cannot both pass the check before either adds.
             await _semaphoreSlim.WaitAsync();
+            if (_loadedVfx.CountKey(VfxFile) >= GetLimitForVfxFile(VfxFile))
+            {
+                _semaphoreSlim.Release();
+                return;
+            }
+            
             _loadedVfx.Add(VfxFile, new Vfx(null, Vfx.vfxState.Loading, Vfx.vfxDestroyOption.DestroyAtTheEnd)); 
             _semaphoreSlim.Release();
 
             // The Loading placeholder added above is what this call later fills in. It counts
             // toward the limit while the file loads, so concurrent calls for the same file cannot
             // overshoot it.
-            GameObject vfxGo = await World.Root.AddGameObjectFromFileAsync(VfxFile,null,null,null,CreateOptions.DontDestroy,World.CancellationToken).ConfigureAwait(false);
+            GameObject vfxGo = await World.Root.AddGameObjectFromFileAsync(VfxFile,null,null,null,CreateOptions.DontDestroy,World.CancellationToken);
             World.CancellationToken.ThrowIfCancellationRequested();
             
-            GameObject embeddedGo = vfxGo.AllComponents?.OfType<EmbeddedAnimatorComponent>().FirstOrDefault()?.GameObject;
+            GameObject embeddedGo = vfxGo?.AllComponents?.OfType<EmbeddedAnimatorComponent>().FirstOrDefault()?.GameObject;
             
             if (embeddedGo != null && !embeddedGo.Equals(vfxGo))
             {
