@@ -158,9 +158,9 @@ namespace Game.Components.Graphics.VFX
                         VfxManager.UnSpawn(ref vfx);
                     }
                     this.VfxManager.LoadVfx(this.VfxPath, "");
-                    // Only null falls back to the owning object; the default empty string is
-                    // passed to FindObject like any other path.
-                    if (AttachedGameObjectPath == null)
+                    // A null or empty path falls back to the owning object; any other path is
+                    // looked up with FindObject.
+                    if (string.IsNullOrEmpty(AttachedGameObjectPath))
                     {
                         AttachedGameObject = GameObject;
                     }
@@ -209,7 +209,7 @@ namespace Game.Components.Graphics.VFX
                         {
                             VfxManager.UnSpawn(ref vfx);
                         }
-                        if (AttachedGameObjectPath == null)
+                        if (string.IsNullOrEmpty(AttachedGameObjectPath))
                         {
                             AttachedGameObject = GameObject;
                         }
