@@ -129,11 +129,10 @@ namespace Game.Components.Graphics.VFX
                 }
 
                 // The Attached value itself is never read: setting this flag always detaches to
-                // the world root, keeping the world position of the old parent rather than that of
-                // the effect.
+                // the world root, keeping the effect's own world position.
                 if (vfx.ChangeAttached == true)
                 {
-                    Vector3 worldPos = vfxGo.Parent.WorldPosition;
+                    Vector3 worldPos = vfxGo.WorldPosition;
                     vfxGo.Parent = World.Root;
                     vfxGo.WorldPosition = worldPos;
                 }
