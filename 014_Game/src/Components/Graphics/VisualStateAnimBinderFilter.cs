@@ -52,6 +52,10 @@ namespace Game.Components.Graphics
         public override void OnStop()
         {
             base.OnStop();
+            if (_animBinderToToggleCache != null)
+            {
+                _animBinderToToggleCache.OnLoaded -= _AnimLoaded;
+            }
             _animBinderToToggleCache = null;
             CachedClipIds = null;
             // Resets to -1 instead of the field default of 0, so nothing plays until clips are
