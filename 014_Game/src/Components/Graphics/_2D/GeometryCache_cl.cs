@@ -148,8 +148,8 @@ namespace Game.Components.Graphics._2D
 			ushort[]		currentIndexList = sbc.IsBend == true ? ICL_BEND : ICL_NO_BEND;
 
 			int previousVertexCount = m_iVertexCount;
-			// Fixed at 4 even when the quad is not bent, where ICL_NO_BEND holds only 2 triangles.
-			m_iTriangleCount = 4;
+			// Three indices per triangle: 4 triangles when bent, 2 when flat.
+			m_iTriangleCount = currentIndexList.Length / 3;
 			m_iVertexCount = currentCornerList.Length;
 			m_iIndexCount = currentIndexList.Length;
 
@@ -565,10 +565,9 @@ namespace Game.Components.Graphics._2D
 				MarkClean( DirtyFlag_e.E_BuildPart );
 			}
 
-			if ( IsDirty( DirtyFlag_e.E_UpdatePart ) == true )
+			if ( IsDirty( DirtyFlag_e.E_UpdatePart ) == true && m_part != null )
 			{
-				// This assumes m_part is not null. If AddPart returned null, the upload here would
-				// fail.
+				// Skipped when AddPart returned null; the part is rebuilt on a later call.
 				m_part.SetVertices( TargetVertexArray, MeshVertexOptions.None );
 				m_part.SetIndices( TargetIndexArray, MeshIndexOptions.E_NoOptimize );
 			}
