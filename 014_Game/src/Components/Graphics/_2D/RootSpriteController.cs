@@ -124,7 +124,7 @@ namespace Game.Components.Graphics._2D
         public override void OnDeactivate()
         {
             base.OnDeactivate();
-            UpdateRegistrationForRendering(true, true);
+            UpdateRegistrationForRendering(true, false);
         }
 
         /// <summary>
