@@ -397,10 +397,9 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 				Atlases = new List<string>();
 
 				atlasLoadingManager.ResearchAtlases(ref atlases);
-
-
-				atlasLoadingManager.LoadAtlases(ref atlases, ref Frame2DMap, ref FrameArray, ref  AtlasArray);
 			}
+
+			atlasLoadingManager.LoadAtlases(ref atlases, ref Frame2DMap, ref FrameArray, ref  AtlasArray);
 
 			StaticSpriteDatabase.DebugScanForFiles();
 
@@ -1087,6 +1086,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 						if(ometc.IsInvalidateAllParts())
 						{
 							GeometryCache_cl gc = sbc.GeometryCache;
+							if(gc != null)
 							gc.InvalidatePart();
 						}
 					}
@@ -1245,7 +1245,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 					
 					GeometryCache_cl gc = sbc.GeometryCache;
 					
-					if(ometc.Active )
+					if(ometc != null && ometc.Active )
 					if(gc != null)
 					if(gc.TriangleCount  > 0)
 					if(gc.PartId > -1)
@@ -1873,7 +1873,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 				Int32 newIndexArraySize = gbcd.BatchedIndexList.Count + bd.NUM_INDEX_PER_SPRITE_MESH * BatchLength;
 
 				gbcd.BatchedMeshComponent.ClearParts();
-				var meshPart = gbcd.BatchedMeshComponent.AddPart<Vertex>( PrimitiveType.TriangleStrip, newArraySize, newIndexArraySize, gbcd.BatchedMaterial, MeshOptions.NoSkinning|MeshOptions.SimpleVertexSet);
+				var meshPart = gbcd.BatchedMeshComponent.AddPart<Vertex>( PrimitiveType.TriangleList, newArraySize, newIndexArraySize, gbcd.BatchedMaterial, MeshOptions.NoSkinning|MeshOptions.SimpleVertexSet);
 				
 				
 
@@ -1891,7 +1891,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 				Int32 newIndexArraySize = Math.Max( bd.NUM_INDEX_PER_SPRITE_MESH * BatchLength*ResizeMinimum, gbcd.BatchedIndexList.Count + bd.NUM_INDEX_PER_SPRITE_MESH * BatchLength);
 
 				gbcd.BatchedMeshComponent.ClearParts();
-				var meshPart = gbcd.BatchedMeshComponent.AddPart<Vertex>( PrimitiveType.TriangleStrip, newArraySize, newIndexArraySize, gbcd.BatchedMaterial, MeshOptions.NoSkinning|MeshOptions.SimpleVertexSet);
+				var meshPart = gbcd.BatchedMeshComponent.AddPart<Vertex>( PrimitiveType.TriangleList, newArraySize, newIndexArraySize, gbcd.BatchedMaterial, MeshOptions.NoSkinning|MeshOptions.SimpleVertexSet);
 
 				//----------------
 				// Resize buffer
@@ -1908,7 +1908,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 				
 				if( (gbcd.BatchedVertexListDirty || gbcd.BatchedIndexListDirty) || forceFlush)
 				{
-					// A strip part is used, but the primitive count is still set to indices/3 to
+					// A triangle-list part is used, so the primitive count is set to indices/3 to
 					// match the fan-style triangle lists.
 					if(meshPart.PrimitiveCount != gbcd.BatchedIndexList.Count/3)
 					{
@@ -2184,9 +2184,9 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 					{
 						Int32 k = ri.Address2;
 
-						// Address2 is checked against this RenderData's list length, not against
-						// that of the RenderData being moved.
-						if(k < rd.RegistratonIdList.Count())
+						// Address2 is checked against the list length of the RenderData being
+						// moved.
+						if(k < BatchedDataList[ri.Address0].RenderDataArray[ri.Address1].RegistratonIdList.Count())
 						{
 
 						SpriteOfflineStaticBatchingManager.BatchedData bd0 = BatchedDataList[ri.Address0];
