@@ -19,7 +19,7 @@ namespace Game.Components.Graphics._2D
 		/// True only once OnCreate found at least 11 children; before that, or with fewer than 10
 		/// children, Digits is null.
 		/// </summary>
-		public bool SupportsUnlit => this.Digits?.Count >= 11;
+		public bool SupportsUnlit => this.UnlitGO != null;
 		private List<GameObject> Digits;
 		private GameObject UnlitGO = null;
 		protected override void OnCreate()
