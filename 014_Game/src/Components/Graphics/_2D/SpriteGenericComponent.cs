@@ -1586,6 +1586,13 @@ namespace Game.Components.Graphics._2D
                     PartsSSAMs = _manager.StaticSpriteDatabase.GetEntry(own.StaticDataKey).PartsSSAMs;
                 }
 
+                if (string.IsNullOrEmpty(CurrentPartName))
+                {
+                    // When no part is chosen, the first part is used, or an empty name if there
+                    // are no parts.
+                    CurrentPartName = PartsSSAMs.Count > 0 ? PartsSSAMs.Select((n) => n.partname).First() : string.Empty;
+                }
+
                 foreach (var ssam in SSAMIterator())
                 {
                     // The owner is set before OnCreate, because the animation set is only built
@@ -1611,13 +1618,6 @@ namespace Game.Components.Graphics._2D
                 if (ssamdi != null)
                 {
                     ssamdi.OnAnimEndedHandler += OnAnimEndedCallback;
-                }
-
-                if (string.IsNullOrEmpty(CurrentPartName))
-                {
-                    // When no part is chosen, the first part is used, or an empty name if there
-                    // are no parts.
-                    CurrentPartName = PartsSSAMs.Count > 0 ? PartsSSAMs.Select((n) => n.partname).First() : string.Empty;
                 }
 
                 if (Owner != null)
