@@ -307,16 +307,23 @@ namespace Game.Components.Graphics._2D
             get { return blueprintReflectionWeightInternal; }
             set
             {
-                // The texture is loaded again here without disposing the previous one; the
-                // parameters get only the new weight.
+                // The texture is loaded again here after disposing the previous one; the
+                // parameters get the new weight and texture handle.
                 if (blueprintReflectionWeightInternal != value)
                 {
                     blueprintReflectionWeightInternal = value;
 
                     // recompute texture
+                    if (textureBlueprintInternal != null)
+                    {
+                        textureBlueprintInternal.Dispose();
+                        textureBlueprintInternal = null;
+                    }
+
                     textureBlueprintInternal = Game.Utils.TextureUtils.LoadTextureFromColorOrPath(pathBlueprint);
                     foreach (var materialstate in MaterialStateList)
                     {
+                        materialstate.PARAM_TEX.SetValueTexture(textureBlueprintInternal.Handle);
                         materialstate.PARAM_REFLECTION.SetValue(blueprintReflectionWeightInternal);
                     }
 
