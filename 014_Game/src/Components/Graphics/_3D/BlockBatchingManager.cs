@@ -455,13 +455,12 @@ namespace Game.Components.Graphics._3D
                     var sd = SD.DataArray[i];
                     var td = TD.DataArray[i];
 
-                    MeshComponent mc = SD.DataArray[i].MC;
-                    // Meshes whose component or object is gone are skipped, and their non-batched
-                    // results are left in place.
-                    if ((mc == null) || (mc.GameObject == null) || mc.GameObject.IsDisposed())
+                    // Results are released even when the source mesh object is already gone, so
+                    // the data ID recorded at Init is used here.
+                    if (td == null)
                     { continue; }
 
-                    string dataID = mc.DataID;
+                    string dataID = td.MeshComponentDataID;
 
                     if (sd.Batcheable)
                     {
