@@ -881,8 +881,9 @@ namespace Game.Components.Graphics._3D
                 BdaeFileData bdaeFileData = new BdaeFileData();
                 bdaeFileData.ReferenceCount = 1;
                 bdaeFileData.VertexCount = k_mp.VertexCount;
-                // This assumes three indices per primitive: 12 triangles give 36.
-                bdaeFileData.IndexCount = k_mp.PrimitiveCount * 3;
+                // A list uses three indices per primitive (12 triangles give 36); a strip uses
+                // the primitive count plus two.
+                bdaeFileData.IndexCount = k_mp.PrimitiveType == PrimitiveType.PRIMITIVE_TRIANGLE_STRIP ? k_mp.PrimitiveCount + 2 : k_mp.PrimitiveCount * 3;
 
                 var materials = k_go.FindComponents<MaterialComponent>(GameExt.FindDirection.Leaf);
                 
