@@ -371,6 +371,7 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 			var RD = BD.RD;
 			var MDA = RD.RDCK.MD;
 			var BA = BatchAddressListArray[partId][blockId];
+			if (BA == null) return;
 			var meshId = BA.MeshId;
 			var blockIndex = BA.BlockId;
 			// A MeshId or BlockId of -1 means no real block was acquired, so nothing is written.
@@ -502,6 +503,7 @@ public class GenericBatchingManager : Ixtarex.Engine.Component, SafeAccessMappin
 		{
 			var RD = BD.RD;
 			var BA = BatchAddressListArray[partId][blockId];
+			if (BA == null) return;
 			var meshId = BA.MeshId;
 			var blockIndex = BA.BlockId;
 			// A MeshId or BlockId of -1 means no real block was acquired, so there is nothing to
