@@ -547,9 +547,9 @@ namespace Game.Components.Graphics._3D
                         else
                         {
                             MeshComponent.MeshPartInternal mpi = (MeshComponent.MeshPartInternal)this.MESH.GetPart(0);
-                            // Indices are copied across the resize but vertices are not. Callers
-                            // rewrite the vertex data of live blocks afterwards.
-                            mpi.ResizeMeshPart(vertexCountOut, indexCountOut, copyVertices: false, copyIndices: true);
+                            // Vertices and indices are both copied across the resize, so live
+                            // blocks keep their data.
+                            mpi.ResizeMeshPart(vertexCountOut, indexCountOut, copyVertices: true, copyIndices: true);
                         }
 
                         ((MeshComponent.MeshPartInternal)this.MESH.GetPart(0)).PrimitiveCount = PrimitivePerBlock * blockCountOut;
