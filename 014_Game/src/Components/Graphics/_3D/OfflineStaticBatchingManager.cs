@@ -974,13 +974,8 @@ namespace Game.Components.Graphics._3D
 			}
 			else
 			{
-				// load in another thread
-				Task.Run(() => CreateBatchFromFile(filename)).GetAwaiter().OnCompleted(() =>
-				{
-					GameApplication.Instance.Context.Post(x =>
-					{
-					}, null);
-				});
+				// load on the main thread, which owns the file data and the scene objects
+				CreateBatchFromFile(filename);
 			}
 		}
 
