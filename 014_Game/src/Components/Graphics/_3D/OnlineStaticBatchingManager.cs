@@ -114,6 +114,7 @@ namespace Game.Components.Graphics._3D
                     // object goes away. The cache entry stays so the root can be reused on the
                     // next registration.
                     BatchedDataCache.MAP[path].GameObjectRoot.Parent = null;
+                    BatchedDataCache.MAP[path].GameObjectRoot.Enabled = false;
                 }
                 else // Clear from memory
                 {
@@ -156,7 +157,10 @@ namespace Game.Components.Graphics._3D
             
             // Cleanup
             SDM.Dispose();
+            // Materials handed to the batched render data are owned by it and released on clear.
+            TDM.MAP.RemoveAll(td => ADM.MAP.Any(ad => object.ReferenceEquals(ad.MAT, td.MAT)));
             TDM.Dispose();
+            ADM.MAP.Clear();
             ADM.Dispose();
         }
 
