@@ -212,7 +212,7 @@ namespace Game.Components.Graphics._3D
 			{
 				VehicleLodBatchingComponent componentToRemove = VehicleLodBatchingComponentList[i];
 				componentToRemove.Enabled = false;
-				GameObject.RemoveComponent(componentToRemove);
+				componentToRemove.GameObject.RemoveComponent(componentToRemove);
 			}
 			VehicleLodBatchingComponentList.Clear();
 		}
