@@ -376,7 +376,7 @@ namespace Game.Components.Graphics._3D
 					value = REG;
 					break;
 				case 6:
-					value = REG;
+					value = MC_TO_MD_REG;
 					break;
 				case 7:
 					value = BatchCategory;
