@@ -117,6 +117,7 @@ namespace Game.Components.Graphics._3D
         private GameObject BatchedVehicleGameObject = null;
         private GameObject[] CategoryGameObject = new GameObject[BatchCategoryArray.Length];
         private HashSet<GameObject> BatchedObjectSet = new HashSet<GameObject>();
+        private static readonly ConcurrentQueue<Action> FinalizerDeinitQueue = new ConcurrentQueue<Action>();
         #endregion
 
         #region Private-Variables-Registration
@@ -814,7 +815,8 @@ namespace Game.Components.Graphics._3D
                 if (ReferenceData == null)
                     continue;
 
-                ud.ReferenceAddressArray[i] = new AddressData();
+                if (ud.ReferenceAddressArray[i] == null)
+                    ud.ReferenceAddressArray[i] = new AddressData();
                 if (ReferenceData.BlockDataList == null)
                     continue;
 
@@ -898,7 +900,7 @@ namespace Game.Components.Graphics._3D
 
                 for (int i = 0; i < ud.ReferenceAddressArray.Length; i++)
                 {
-                    BatchData BatchData = rd.BatchDataArray[i].V;
+                    BatchData BatchData = rd.BatchDataArray[i]?.V;
 
                     AddressData ad = ud.ReferenceAddressArray[i];
                     if (ad == null)
@@ -1032,7 +1034,7 @@ namespace Game.Components.Graphics._3D
 
                             for (int i00 = 0; i00 < ud.ReferenceAddressArray.Length; i00++)
                             {
-                                BatchData BatchData = rd.BatchDataArray[i00].V;
+                                BatchData BatchData = rd.BatchDataArray[i00]?.V;
 
                                 AddressData ad = ud.ReferenceAddressArray[i00];
                                 if (ad == null || ad.AddressList == null)
@@ -1064,15 +1066,26 @@ namespace Game.Components.Graphics._3D
         public override void OnPostUpdate()
         {
             base.OnPostUpdate();
+            ExecuteFinalizerDeinits();
             // Queued tasks run before pending removals, so an Unregister queued this frame can
             // still use its data.
             SafeAccessRegistrationMap.ExecuteSmallTasks();
             SafeAccessRegistrationMap.RemoveAll();
         }
 
+        private static void ExecuteFinalizerDeinits()
+        {
+            Action deinit;
+            while (FinalizerDeinitQueue.TryDequeue(out deinit))
+            {
+                deinit();
+            }
+        }
+
         public override void OnEditorUpdate()
         {
             base.OnEditorUpdate();
+            ExecuteFinalizerDeinits();
             SafeAccessRegistrationMap.ExecuteSmallTasks();
             SafeAccessRegistrationMap.RemoveAll();
         }
@@ -1171,7 +1184,8 @@ namespace Game.Components.Graphics._3D
                 }
 
                 // The unit is dropped before TD.Deinit releases the reference descriptor.
-                TD.UnitDataArray[0] = null;
+                if (TD.UnitDataArray != null)
+                    TD.UnitDataArray[0] = null;
                 TD.UnitDataArray = null;
                 #endregion
 
@@ -1310,12 +1324,12 @@ namespace Game.Components.Graphics._3D
             }
 
             /// <summary>
-            /// The finalizer calls Deinit so a dropped SourceData still releases its
-            /// mesh-descriptor registration.
+            /// The finalizer queues Deinit for the game thread so a dropped SourceData still
+            /// releases its mesh-descriptor registration.
             /// </summary>
             ~SourceData()
             {
-                Deinit();
+                FinalizerDeinitQueue.Enqueue(Deinit);
             }
 
             public void Init()
@@ -1361,12 +1375,12 @@ namespace Game.Components.Graphics._3D
             }
 
             /// <summary>
-            /// The finalizer calls Deinit so a dropped TargetData still releases its
-            /// reference-descriptor registration.
+            /// The finalizer queues Deinit for the game thread so a dropped TargetData still
+            /// releases its reference-descriptor registration.
             /// </summary>
             ~TargetData()
             {
-                Deinit();
+                FinalizerDeinitQueue.Enqueue(Deinit);
             }
 
             public void Init()
@@ -1437,7 +1451,7 @@ namespace Game.Components.Graphics._3D
 
             ~ReferenceDescriptor()
             {
-                Deinit();
+                FinalizerDeinitQueue.Enqueue(Deinit);
             }
 
             public void Init()
