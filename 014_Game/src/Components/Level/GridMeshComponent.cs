@@ -158,6 +158,7 @@ namespace Game.Components.Level
             {
                 CancelExposure = true
             };
+            vertices = null;
             UpdateGrid();
         }
 
