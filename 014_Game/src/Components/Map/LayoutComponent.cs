@@ -295,6 +295,7 @@ namespace Game.Components.Map
 
 				// Change the index
 				ground.ProfileIndex = index;
+				_profiles.index = ground.ProfileIndex;
 
 				// Update all map buildings
 				_SetBuildings();
@@ -651,8 +652,8 @@ namespace Game.Components.Map
 			pname = $"gp{profileIndex}{pname}";
 			if (!isNew)
 			{
-				// When not new the key must already exist, or the indexer throws.
-				int previous = player.TrackingVars[tname];
+				// A key missing from earlier sessions counts as zero.
+				player.TrackingVars.TryGetValue(tname, out int previous);
 				// Reports progress since the last event, e.g. 12 roads now and 9 before gives 3.
 				ev?.AddParam(pname, value - previous);
 			}
