@@ -1039,8 +1039,8 @@ namespace Game.Components.Map
         /// <summary>
         /// Looks one tile outside each edge of the building. With onlySimilarPath only buildings of
         /// the same data count, and a building that does not connect has no neighbours. Each
-        /// direction keeps one entry; the keys are added with Add, so it must never find two
-        /// different buildings on the same side.
+        /// direction keeps one entry; a later building found on the same side replaces the
+        /// earlier one.
         /// </summary>
         private Dictionary<EConnection, BuildingComponent> _GetNeighbours(BuildingComponent building, bool onlySimilarPath)
         {
@@ -1063,7 +1063,7 @@ namespace Game.Components.Map
                 {
                     if (!onlySimilarPath || building.Data == buildingAtNorth.Data)
                     {
-                        neighbours.Add(EConnection.North, buildingAtNorth);
+                        neighbours[EConnection.North] = buildingAtNorth;
                     }
                 }
 
@@ -1071,7 +1071,7 @@ namespace Game.Components.Map
                 {
                     if (!onlySimilarPath || building.Data == buildingAtSouth.Data)
                     {
-                        neighbours.Add(EConnection.South, buildingAtSouth);
+                        neighbours[EConnection.South] = buildingAtSouth;
                     }
                 }
             }
@@ -1087,7 +1087,7 @@ namespace Game.Components.Map
                 {
                     if (!onlySimilarPath || building.Data == buildingAtWest.Data)
                     {
-                        neighbours.Add(EConnection.West, buildingAtWest);
+                        neighbours[EConnection.West] = buildingAtWest;
                     }
                 }
 
@@ -1095,7 +1095,7 @@ namespace Game.Components.Map
                 {
                     if (!onlySimilarPath || building.Data == buildingAtEast.Data)
                     {
-                        neighbours.Add(EConnection.East, buildingAtEast);
+                        neighbours[EConnection.East] = buildingAtEast;
                     }
                 }
             }
