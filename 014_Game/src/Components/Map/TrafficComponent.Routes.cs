@@ -338,10 +338,10 @@ namespace Game.Components.Map
 						
 						// A link needs both tiles to be powered roads and their connection flags
 						// to point at each other.
-						xp	= xp && cachedTiles[i   ].L1ConnXNeg && _IsRoadFast(xpIdx) && cachedTiles[xpIdx].L1ConnXPos;
-						xn	= xn && cachedTiles[i   ].L1ConnXPos && _IsRoadFast(xnIdx) && cachedTiles[xnIdx].L1ConnXNeg;
-						zp	= zp && cachedTiles[i   ].L1ConnZNeg && _IsRoadFast(zpIdx) && cachedTiles[zpIdx].L1ConnZPos;
-						zn	= zn && cachedTiles[i   ].L1ConnZPos && _IsRoadFast(znIdx) && cachedTiles[znIdx].L1ConnZNeg;
+						xp	= xp && cachedTiles[i   ].L1ConnXPos && _IsRoadFast(xpIdx) && cachedTiles[xpIdx].L1ConnXNeg;
+						xn	= xn && cachedTiles[i   ].L1ConnXNeg && _IsRoadFast(xnIdx) && cachedTiles[xnIdx].L1ConnXPos;
+						zp	= zp && cachedTiles[i   ].L1ConnZPos && _IsRoadFast(zpIdx) && cachedTiles[zpIdx].L1ConnZNeg;
+						zn	= zn && cachedTiles[i   ].L1ConnZNeg && _IsRoadFast(znIdx) && cachedTiles[znIdx].L1ConnZPos;
 
 						var	cnt	= 0;
 						cnt += xn ? 1 : 0;
@@ -642,6 +642,7 @@ namespace Game.Components.Map
 						if (_AreVehiclesCompatible(connInfo, reservInfo, v, isReservation, otherV, otherIsReservation, ref speedLimit))
 						{
 							_SetVehicle_1(ref reservInfo, v.Index);
+							_SetReservation_1(ref reservInfo, isReservation);
 							return true;
 						}
 						else
@@ -657,6 +658,7 @@ namespace Game.Components.Map
 						if (_AreVehiclesCompatible(connInfo, reservInfo, v, isReservation, otherV, otherIsReservation, ref speedLimit))
 						{
 							_SetVehicle_2(ref reservInfo, v.Index);
+							_SetReservation_2(ref reservInfo, isReservation);
 							return true;
 						}
 						else
@@ -839,6 +841,7 @@ namespace Game.Components.Map
 						{
 							refresh = true;
 							_predefinedPaths.RemoveAt(i);
+							_RemoveLookupIndex(i);
 							int id1;
 							if (_CalcPathGridIndex(list.First().StartInfo.selfPos, out id1))
 							{
@@ -866,6 +869,21 @@ namespace Game.Components.Map
 							_connections.Remove(connections[i]);
 							_canvas.RoutesConnectionRemoved(idx1, idx2, updateMesh);
 						}
+					}
+				}
+			}
+			private void			_RemoveLookupIndex(Int32 pathIdx)
+			{
+				foreach (var key in _indexToPath.Keys.ToList())
+				{
+					var entry	= _indexToPath[key];
+					if (entry.Item1 == pathIdx)
+					{
+						_indexToPath.Remove(key);
+					}
+					else if (entry.Item1 > pathIdx)
+					{
+						_indexToPath[key]	= new Tuple<int, EDirection>(entry.Item1 - 1, entry.Item2);
 					}
 				}
 			}
