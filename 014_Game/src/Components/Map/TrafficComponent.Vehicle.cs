@@ -800,11 +800,16 @@ namespace Game.Components.Map
 			private void	_DisposePath()
 			{
 				_ValidatePath(isDisposing: true);
+				if (_path == null)
+				{
+					return;
+				}
 				// Both held steps are released so no tile stays reserved under a disposed vehicle
 				// index.
 				_routes.ExitPath(this, _path.First);
 				_routes.ExitPath(this, _path.Second);
 				_path.Free();
+				_path = null;
 			}
 
 			private void	_HideAllVFX()
@@ -973,6 +978,7 @@ namespace Game.Components.Map
 			{
 				// Respawning first destroys any previous visual so objects do not pile up.
 				Despawn();
+				_DisposePath();
 				var tobject	= TObject.FromFile(_data.TrafficModelPath, null);
 				_root		= _GetVisualParent().AddGameObject((TObject)null, $"TrafficCar_{Index}", options: CreateOptions.CDIsEditorCreated);
 				_visual	= _root.AddGameObject(tobject, null, MapComponent.Pos2Vec(p));
@@ -993,6 +999,10 @@ namespace Game.Components.Map
 				_root.CanSave	= false;
 				// The path is built before the first pop and root update, which read _path.First.
 				_CalcPath(p);
+				if (_path == null)
+				{
+					return;
+				}
 				_NextPath();
 				_UpdateRoot();
 				// Animation is loaded last because its callback starts moving along the path built
