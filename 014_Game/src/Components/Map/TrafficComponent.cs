@@ -190,9 +190,9 @@ namespace Game.Components.Map
 						}
 						routes.LoadPredefinedPaths(paths);
 					}
-					// This runs on a worker thread and may clear the field after a newer task was
-					// assigned to it.
-					_pathsCachingTask		= null;
+					// This runs on a worker thread, so the field is cleared only while it still
+					// holds this task.
+					System.Threading.Interlocked.CompareExchange(ref _pathsCachingTask, null, task);
 				}));
 			}
 		}
