@@ -306,6 +306,7 @@ namespace Game.Components.PlayerProfile
                 Id = source.Id;
                 MainColor = source.MainColor;
                 SecondaryColor = source.SecondaryColor;
+                BasePreset = source.BasePreset;
                 Shader = source.Shader;
             }
         }
@@ -613,6 +614,9 @@ namespace Game.Components.PlayerProfile
             var result = new List<KeyValuePair<string, MaterialPreset>>();
 
             var carPresetsData = car.Customisation.ColorTable;
+            if (carPresetsData == null)
+                return result;
+
             foreach (var colorPreset in carPresetsData)
             {
                 if (_staticMaterialPresets.ContainsKey(colorPreset.Id))
