@@ -510,13 +510,17 @@ namespace Game.Components.PlayerProfile
 
             // Values passed by the caller override the ones from the table, for example for group
             // unlocks that carry their own limits.
-            if (endDate != default(DateTime))
+            if (endDate != default(DateTime) && endDate != DateTime.MaxValue)
             {
                 newCalendar.EndDate = endDate;
             }
 
             if (duration > 0)
             {
+                if (newCalendar.StartDate == DateTime.MinValue)
+                {
+                    newCalendar.StartDate = ServerTime.Now;
+                }
                 newCalendar.MaxDays = duration;
             }
 
@@ -670,6 +674,11 @@ namespace Game.Components.PlayerProfile
         {
             Dictionary<string, CalendarReward> rewards = new Dictionary<string, CalendarReward>();
             var dayList = RewardCalendarDays.GetCalendarDays(calendarID);
+            if (dayList == null)
+            {
+                return rewards;
+            }
+
             foreach (RewardCalendarDays reward in dayList)
             {
                 // Rewards are grouped by reward ID, summing the amounts and counting the rows that
