@@ -618,9 +618,9 @@ namespace Game.Components.PlayerProfile
                         // A full profile reset in any queued entry overrides all the others; their
                         // deposits are skipped.
                         var reset = resets.Where(r => r.items.Any(i => i.Special == GiftItemInstance.ESpecialGIft.ProfileReset));
-                        // Entries whose items are all special go through DepositGifts; entries
-                        // that also contain plain items are dropped when the queue is cleared.
-                        var mixedGifts = resets.Where(r => r.items.All(i => i.Special != GiftItemInstance.ESpecialGIft.None));
+                        // Every queued entry goes through DepositGifts, including entries that
+                        // also contain plain items.
+                        var mixedGifts = resets;
 
 
                         // All queued source messages are deleted on the server, whichever branch
@@ -654,7 +654,8 @@ namespace Game.Components.PlayerProfile
                             foreach (var paramSet in mixedGifts)
                             {
                                 DepositGifts(paramSet.items, paramSet.data.Message, paramSet.source, paramSet.context);
-                                RaiseGameError(new ResetProfileError(paramSet.items.First().Special, paramSet.data.Message));
+                                if (paramSet.items.All(i => i.Special != GiftItemInstance.ESpecialGIft.None))
+                                    RaiseGameError(new ResetProfileError(paramSet.items.First().Special, paramSet.data.Message));
                             }
                             World.GetProfileComponent<PlayerProfileComponent>(FedId)?.Save();
                         }
