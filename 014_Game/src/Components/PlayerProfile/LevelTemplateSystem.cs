@@ -28,11 +28,12 @@ namespace Game.Components.PlayerProfile
 		{
 			// Copy then clear, so changes made while the background task runs go into the next
 			// save instead of being lost or read mid-merge.
+			ct.ThrowIfCancellationRequested();
 			var changes = new Dictionary<string, TNode>(pendingChanges);
 			pendingChanges.Clear();
 			// Serialize merges into levelTemplate itself, so each save builds on the merges of
 			// earlier saves.
-			return await Task.Run(() => Serialize(levelTemplate!, changes), ct);
+			return await Task.Run(() => Serialize(levelTemplate!, changes));
 		}
 
 		private static string Serialize(TObject levelTemplate, Dictionary<string, TNode> changes)
