@@ -414,13 +414,14 @@ namespace Game.Components.PlayerProfile
 
 			// An event with a reward is dropped only after its delete date and only if collecting
 			// its compensation succeeds; otherwise it stays for a later pass. An event with no
-			// reward is dropped after its clear date. The query is lazy and is evaluated inside
+			// reward is dropped after its clear date. The query is evaluated once, before
 			// RemoveAll.
 			var eventsToRemove = newSavedEvents
 				.Where(se => se.HasRewardToGive
 					? se.DeleteMaxDate.IsPast() && se.CollectCompensations(Inventory, false)
 					: se.ClearEventDate.IsPast())
-				.Select(se => se.Id);
+				.Select(se => se.Id)
+				.ToList();
 
 			newSavedEvents.RemoveAll(se => eventsToRemove.Contains(se.Id));
 			_savedEvents = newSavedEvents;
