@@ -137,7 +137,7 @@ namespace Game.Components.PlayerProfile
                 return _owner.GetTokenAmountScaled(token, amount);
             }
 
-            protected override IList<TaskInfo> GetTasks() { return (IList<TaskInfo>)task; }
+            protected override IList<TaskInfo> GetTasks() { return new List<TaskInfo> { task }; }
         }
 
         public interface IDailyQuest
@@ -321,6 +321,8 @@ namespace Game.Components.PlayerProfile
             DailyQuestInfo dailyQuestInfo = _dailyQuests.QuestList[index];
 
             if (!(dailyQuestInfo.Task is TaskInfo taskInfo)) return RespondError(new InternalGameError($"Can't find the claimable task for dailyQuest ({dailyQuestInfo})"));
+
+            if (!taskInfo.completed || taskInfo.claimed) return RespondError();
 
             if (Inventory == null) return RespondError();
 
