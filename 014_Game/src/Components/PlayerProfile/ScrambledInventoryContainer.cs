@@ -120,7 +120,7 @@ namespace Game.Components.PlayerProfile
 		/// Unlike the indexer, this throws on a null or duplicate key, as Dictionary.Add does.
 		/// </summary>
 		public void Add (string key, int value) =>
-			_container.Add( key, _Scramble( key, value ) );
+			_container.Add( key, _container.ContainsKey( key ) ? value : _Scramble( key, value ) );
 
 		public void Add (KeyValuePair<string, int> item) =>
 			Add( item.Key, item.Value );
