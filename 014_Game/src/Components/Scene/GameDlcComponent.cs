@@ -325,6 +325,11 @@ namespace Game.Components.Scene
                 _RemoveListeners();
                 _state = EState.Uninitialized;
             }
+            catch (Exception e)
+            {
+                _Log("Error while initializing : " + e.GetType().Name + " - " + e.Message);
+                _state = EState.TOC_ERROR;
+            }
 
             // RaiseLoad is always called at the end, even on TOC_ERROR or cancellation, so OnLoad
             // callbacks waiting on this component never hang.
@@ -734,7 +739,13 @@ namespace Game.Components.Scene
 
             // The second argument is the mandatory flag. Only EConnection.Any marks the download
             // mandatory.
-            var success = await _DownloadFiles(req.effectiveTag, req.conn == EConnection.Any, req.ct);
+            bool success;
+            try { success = await _DownloadFiles(req.effectiveTag, req.conn == EConnection.Any, req.ct); }
+            catch (Exception e)
+            {
+                _Log("Error while downloading : " + e.GetType().Name + " - " + e.Message);
+                success = false;
+            }
 
             if (success)
             {
