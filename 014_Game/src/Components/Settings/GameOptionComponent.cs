@@ -170,11 +170,12 @@ namespace Game.Components.Settings
                     if (MoreReflection.IsNumeric(t) || t == typeof(bool))
                     {
                         // For Min, a later 20 beats a stored 30 and is written; an equal value is
-                        // not written again. Replace-mode ('=') never passes this test once a
-                        // value is stored, so it only takes effect the first time.
+                        // not written again. Replace-mode ('=') always passes this test and the
+                        // later value is stored and written.
                         int cmpResult = Comparer.DefaultInvariant.Compare(value, SettingToValueMap[s]);
                         if (cmpResult < 0 && vo == ValueOverride_e.Min
-                         || cmpResult> 0 && vo == ValueOverride_e.Max)
+                         || cmpResult> 0 && vo == ValueOverride_e.Max
+                         || vo == ValueOverride_e.Replace)
                         {
                             write = true;
                             SettingToValueMap[s] = value;
