@@ -133,9 +133,8 @@ namespace Game.Components.Settings
                 string readString = SaveStream.ReadAllText(SettingsFilename);
                 try
                 {
-                    // Corrupt JSON leaves the defaults in place. JSON that deserializes to null
-                    // replaces the defaults with null, which ApplyUserSettings checks for.
-                    SavedSettings = JsonConvert.DeserializeObject<SavedData>(readString);
+                    // Corrupt JSON, or JSON that deserializes to null, leaves the defaults in place.
+                    SavedSettings = JsonConvert.DeserializeObject<SavedData>(readString) ?? SavedSettings;
                 }
                 catch
                 {
