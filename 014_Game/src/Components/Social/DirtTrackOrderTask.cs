@@ -41,6 +41,7 @@ namespace Game.Components.Social
         {
             base.Start();
 
+            (Owner as DirtTrackComponent).TruckOrdersComponent.OnOrderCompleted -= OnOrderCompletedEvent;
             (Owner as DirtTrackComponent).TruckOrdersComponent.OnOrderCompleted += OnOrderCompletedEvent;
         }
 
@@ -52,6 +53,7 @@ namespace Game.Components.Social
             // component does not throw.
             if ((Owner as DirtTrackComponent)?.TruckOrdersComponent != null)
             {
+                (Owner as DirtTrackComponent).TruckOrdersComponent.OnOrderCompleted -= OnOrderCompletedEvent;
                 (Owner as DirtTrackComponent).TruckOrdersComponent.OnOrderCompleted += OnOrderCompletedEvent;
             }
         }
