@@ -218,8 +218,13 @@ namespace Game.Data.Economy
                 // a negative increment keeps the level at the last one of the table
                 if (maxProg.IncrementXP < 0)
                 {
-                    // With a negative increment the level stops at the last row, yet rewards for
-                    // that row are still granted on every pass while XP overflows.
+                    // With a negative increment the level stops at the last row, and overflowing
+                    // XP is held just below the requirement there.
+                    if (level >= maxProg.Level)
+                    {
+                        inventory.SetSpecialToken(xpToken, maxXp - 1);
+                        break;
+                    }
                     level = System.Math.Min(maxProg.Level, level + 1);
                 }
                 else
