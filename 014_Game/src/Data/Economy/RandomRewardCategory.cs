@@ -46,7 +46,7 @@ namespace Game.Data.Economy
 				var closest = overlaps.FirstOrDefault();
 				foreach (var candidate in overlaps)
 				{
-					if (candidate.Data.Level <= level && candidate.Data.Level > closest.Data.Level)
+					if (candidate.Data.Level <= level && (closest.Data.Level > level || candidate.Data.Level > closest.Data.Level))
 					{
 						closest = candidate;
 					}
