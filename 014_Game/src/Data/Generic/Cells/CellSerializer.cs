@@ -58,9 +58,10 @@ namespace Game.Data.Generic.Cells
                 return null;
             }
 
-            // An empty string reads back as a new cell with no value set, and no payload follows.
+            // An empty string reads back as a new cell with no value set; its empty payload is skipped.
             if (length == 0)
             {
+                stream.Read<byte[]>();
                 return Activator.CreateInstance(type);
             }
 
