@@ -1,4 +1,7 @@
+using System.Globalization;
 using Game.Utils;
+
+using Convert = System.Convert;
 
 namespace Game.Data.Generic.Cells
 {
@@ -9,6 +12,6 @@ namespace Game.Data.Generic.Cells
 		/// <summary>
 		/// Null or unparsable input becomes 0.
 		/// </summary>
-		private static float _Parse(object v) => v == null || !float.TryParse(v.ToString(), out float f) ? 0 : f;
+		private static float _Parse(object v) => v == null || !float.TryParse(Convert.ToString(v, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float f) ? 0 : f;
 	}
 }
