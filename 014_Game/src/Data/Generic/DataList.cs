@@ -33,7 +33,7 @@ namespace Game.Data.Generic
 		public int IndexOf(V item)
 		{
 			if (item != null)
-				return _Table?.GetByIndex(item.TableIndex) == item ? item.TableIndex : -1;
+				return _Table?.GetByIndex(item.TableIndex)?.Data == item ? item.TableIndex : -1;
 			return -1;
 		}
 
