@@ -132,7 +132,7 @@ namespace Game.Data.MiniGameEvents
             events?.ForEach(e => Add(e));
 
             // removes events not in calendar
-            var toRemove = _events.Where(e => !events.Any(ne => ne.Id == e.Key)).Select(e => e.Key).ToList();
+            var toRemove = _events.Where(e => events == null || !events.Any(ne => ne.Id == e.Key)).Select(e => e.Key).ToList();
             if (toRemove.Count() > 0) toRemove.ForEach(id => _events.Remove(id));
 
             // Runs after pruning so the profile sees only events still in the calendar.
