@@ -27,7 +27,7 @@ namespace Game.Data.MiniGameEvents
       ResultsDuration = e.ResultsDuration;
       DLCTag = e.DLCTag;
       TemplatePath = e.TemplatePath;
-      LeaderboardId = e.LeaderboardId;
+      LeaderboardId = e.RankLeaderboardId;
       Rewards = new List<RankedRewards>(e.RankedRewards);
     }
 
