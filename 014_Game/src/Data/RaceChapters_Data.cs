@@ -91,7 +91,7 @@ namespace Game.Data
         /// <summary>
         /// Picks one race from each non-empty batch of EventBatchRaceCnt, cached until
         /// ResetRandEventList. With the default {1, 1, 1} rangeEnd runs 0, 1, 2 and Next(start,
-        /// end) returns 0 each time because its upper bound is exclusive.
+        /// end + 1) returns start each time because its upper bound is exclusive.
         /// </summary>
         public List<Race> RaceEventList
         {
@@ -109,7 +109,7 @@ namespace Game.Data
                         // Batches are laid out back to back, so a batch of n covers indices
                         // rangeStart to rangeStart + n - 1.
                         rangeEnd = rangeEnd + batchRaceCnt;
-                        int raceIndex = rng.Next(rangeStart, rangeEnd);
+                        int raceIndex = rng.Next(rangeStart, rangeEnd + 1);
                         // Picks past the end of RaceList are skipped, so the event list can hold
                         // fewer races than batches.
                         if (raceIndex < RaceList.Count)
