@@ -317,7 +317,7 @@ namespace Game.Data
         {
             var raceList = chapter.Type == ChapterType.SpecialEvent ? chapter.RaceEventList : chapter.RaceList;
             int idx = raceList.IndexOf(this);
-            if (!(idx < chapter.TrophiesList.Count))
+            if (idx < 0 || !(idx < chapter.TrophiesList.Count))
             {
                 return new TrophyReward();
             }
