@@ -60,6 +60,7 @@ namespace Game.Data
         protected override void Unload()
         {
             _cachedTables.Clear();
+            _maxSelector = null;
             base.Unload();
         }
     }
