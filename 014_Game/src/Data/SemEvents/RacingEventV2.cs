@@ -99,7 +99,7 @@ namespace Game.Data.SemEvents
 					var aRace = new SEMRaceData();
 					// A missing Index defaults to -1, and indices past the end of the base race
 					// list drop the entry.
-					if (raceData.TryFindValue("Index", out aRace.Index, -1) && baseRaceChapter.RaceListWithHidden.Count() > aRace.Index)
+					if (raceData.TryFindValue("Index", out aRace.Index, -1) && baseRaceChapter != null && baseRaceChapter.RaceListWithHidden.Count() > aRace.Index)
 					{
 						// The difficulty text must match an EventRaceDifficulty name, otherwise
 						// the entry is dropped.
