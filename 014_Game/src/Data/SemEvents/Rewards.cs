@@ -49,9 +49,9 @@ namespace Game.Data.SemEvents
             RankInterval = rewards.RankInterval;
             MinimumScore = rewards.MinimumScore;
 
-            // Keying by the converted token means two items that convert to the same token throw
-            // on the duplicate key. Invalid or null tokens are then filtered out.
-            Rewards = rewards.Rewards.ToDictionary((r) => convertToken.Invoke(r.Item), (r) => r.Quantity).Where(r => r.Key?.IsValid ?? false).Select(r => new ScaledReward(r.Key, r.Value)).ToList();
+            // Invalid or null tokens are filtered out, and items that convert to the same token
+            // are combined into a single reward.
+            Rewards = rewards.Rewards.Select((r) => new { Key = convertToken.Invoke(r.Item), Value = r.Quantity }).Where(r => r.Key?.IsValid ?? false).GroupBy(r => r.Key).Select(g => new ScaledReward(g.Key, g.Sum(r => r.Value))).ToList();
         }
     }
 
@@ -118,9 +118,9 @@ namespace Game.Data.SemEvents
                         // The repeat interval is the gap between the last two scores. For example,
                         // with steps at 100 and 150 the gap is 50.
                         milestone.RepeatedLastMileStoneDScore = milestone.Steps.Last().Key - milestone.Steps.Keys.ToList()[count - 2];
-                        // The last step is removed when it differs in size from the previous one,
-                        // or when every reward in it has a match in the previous step.
-                        if (lastStep.Count != prevLastStep.Count || !lastStep.Where(v => !prevLastStep.Where(pv => pv.token == v.token && pv.Quantity == v.Quantity).Any()).Any())
+                        // The last step is removed when it has the same size as the previous one
+                        // and every reward in it has a match in the previous step.
+                        if (lastStep.Count == prevLastStep.Count && !lastStep.Where(v => !prevLastStep.Where(pv => pv.token == v.token && pv.Quantity == v.Quantity).Any()).Any())
                         {
                             milestone.Steps.Remove(milestone.Steps.Last().Key);
                         }
