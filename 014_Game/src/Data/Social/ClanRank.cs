@@ -87,7 +87,7 @@ namespace Game.Data.Social
 
         public ClanRank GetDemotedRank()
         {
-            if (Level == -1)
+            if (Level == -1 || Level == MINION_LEVEL)
                 return this;
 
             // Past the last rank, GetRankByLevel returns the last rank, so demoting the bottom
