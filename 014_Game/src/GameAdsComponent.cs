@@ -806,7 +806,7 @@ namespace Game
             base.RaiseAdsEvent(adEvent);
             if (adEvent == AdEvent.HudUnlock)
             {
-                RaiseAvaillabilityChange(location: menu_adstruck, status: AvailabilityStatus(AdUse.AdsTruck));
+                RaiseAvaillabilityChange(location: "enter_section_" + menu_adstruck, status: AvailabilityStatus(AdUse.AdsTruck));
             }
         }
 
