@@ -100,7 +100,7 @@ namespace Game
         }
 
         /// <summary>
-        /// Assumes a triggered action is current; a redirect with none would throw reading its
+        /// When no triggered action is current, the redirect event is recorded with an empty
         /// PopupId.
         /// </summary>
         protected override void PopupRedirection(object sender, string redirection)
@@ -109,7 +109,7 @@ namespace Game
 
             GameEvent progressEvent = (GameEvent)new GameEvent("popUps")
                 .AddPlayerProgress(World)
-                .AddParam("popupID", CurrentTriggeredAction.Action.PopupId)
+                .AddParam("popupID", CurrentTriggeredAction != null ? CurrentTriggeredAction.Action.PopupId : string.Empty)
                 .AddParam("popupAction", "redirect")
                 .AddParam("redirectLocation", redirection);
             progressEvent.Record();
