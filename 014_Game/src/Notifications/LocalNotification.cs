@@ -333,7 +333,7 @@ namespace Game.Notifications
             List<OrderComponent> orders = new List<OrderComponent>();
             if (!string.IsNullOrEmpty(data.BuildingID))
             {
-                orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.ID == data.BuildingID).Select(b => b as OrderComponent).ToList();
+                orders = buildings.Where(b => b is OrderComponent && b.Stage.Operational && b.Data.Id == data.BuildingID).Select(b => b as OrderComponent).ToList();
             }
             else if (data.BuildingType != Data.Building.EType.UNKNOWN)
             {
