@@ -352,8 +352,8 @@ namespace Game.Progression
 
 
         /// <summary>
-        /// Adds one per event rather than recounting. A building placed operational and a later
-        /// stage change can each increment.
+        /// Adds one per event rather than recounting. A stage change counts only when the building
+        /// reaches its first operational stage.
         /// </summary>
         private void _Increment()
         {
@@ -381,7 +381,7 @@ namespace Game.Progression
         protected override void OnStageChanged(BuildingComponent building)
         {
             base.OnStageChanged(building);
-            if (building.IsOperational)
+            if (building.IsOperational && building.Data.StageTable.First(s => s.Operational).Index == building.StageIndex)
             {
                 _Increment();
             }
@@ -518,9 +518,8 @@ namespace Game.Progression
         }
         private int _CountNumUpgrades()
         {
-            var buildings = GetBuildings();
-            // Sums upgrades across every building on the map returned by GetBuildings, without
-            // filtering by BuildingID.
+            var buildings = GetBuildings().Where(b => b.Data.Id == BuildingID);
+            // Sums upgrades across the buildings on the map that match BuildingID.
             return buildings.Sum(b => _CountNumUpgrades(b));
         }
         private void _RefreshCounter()
