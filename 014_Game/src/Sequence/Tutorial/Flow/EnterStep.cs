@@ -298,9 +298,9 @@ namespace Game.Sequence.Tutorial.Flow
             }
 
             bool IsValidMap = IsValidActiveMap(r);
-            // Replaces the value the blocker may have set, so a started blocker on a valid map
-            // does not disable the step.
-            Disabled = !IsValidMap;
+            // Keeps the value the blocker or the editor may have set, so a started blocker on a
+            // valid map still disables the step.
+            Disabled |= !IsValidMap;
 
             if (Disabled)
             {
@@ -368,6 +368,8 @@ namespace Game.Sequence.Tutorial.Flow
                 TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, GetHostName(Sequence.World.Headless) + " " + GetType().Name + " " + MoreReflection.GetCaller() + " : " + GetTutorialName(context) + " isUserInterfaceLoaded " + GetConditionStatus(isUserInterfaceLoaded), isUserInterfaceLoaded.Task.IsCompleted == false);
                 // Profile readiness has no event, so it is polled on each pending run.
                 bool IsPlayerProgressionReady = CheckProfileState();
+                if (!isUserInterfaceLoaded.Task.IsCompleted)
+                    CheckUIState();
                 r.setPending();
                 return;
             }
