@@ -564,8 +564,8 @@ namespace Game.Sequence.Tutorial.Tycoon
             TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, $"Stage : requested={BuildingStage} actual={Building?.StageIndex}", true);
             TutorialCheatComponent.Print(TutorialCheatComponent.TutorialLogLevels.Info, "Token : requested=" + Token?.Id + "     actual=" + ItemsBuilding?.WorkToken?.Id, true);
 
-            // ItemsBuilding is dereferenced here without a null check, unlike the lines around it.
-            if (ItemsBuilding.PickupQueue.Any())
+            // ItemsBuilding may be null here, as in the lines around it.
+            if (ItemsBuilding != null && ItemsBuilding.PickupQueue.Any())
             {
                 System.Text.StringBuilder pickupables = new System.Text.StringBuilder();
                 ItemsBuilding?.PickupQueue.ForEach(t => pickupables.Append(t.Id).Append(" "));
