@@ -46,11 +46,11 @@ namespace Game.Sequence.Tutorial.Tycoon
         }
 
         /// <summary>
-        /// On stop this clears the shared interaction lock. It does not unlock the menu.
+        /// On stop this unlocks the configured menu. It leaves the shared interaction lock as it is.
         /// </summary>
         public override void OnStop(IScriptContext context)
         {
-            InteractableComponent.InteractionLocked = false;
+            Utils?.UnlockMenu(MenuControl);
         }
     }
 }
