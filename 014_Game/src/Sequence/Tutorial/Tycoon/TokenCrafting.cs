@@ -31,6 +31,10 @@ namespace Game.Sequence.Tutorial.Tycoon
         /// advance the state only from the step directly before.
         /// </summary>
         State state = State.none;
+        /// <summary>
+        /// Makes sure "done" fires only once while waiting for the claim.
+        /// </summary>
+        bool IsDoneSent = false;
         #endregion
 
         #region Methods
@@ -126,6 +130,12 @@ namespace Game.Sequence.Tutorial.Tycoon
                             break;
 
                         case State.claimable:
+                            if (IsDoneSent)
+                            {
+                                r.setPending();
+                                break;
+                            }
+                            IsDoneSent = true;
                             // If "claimed" is connected, "done" fires without ending the block,
                             // and the block keeps waiting for the claim event. Otherwise the block
                             // finishes here.
