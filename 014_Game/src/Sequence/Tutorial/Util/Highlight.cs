@@ -231,6 +231,9 @@ namespace Game.Sequence.Tutorial.Util
                     // after the wait finishes.
                     timeout = new Ixtarex.Engine.UI.Flash.Display.Timer(50);
                     timeout.Tick += Timeout_Tick;
+                    Flow.ProgressionTracking__dbg(ProgressionState.Pending, Sequence, this);
+                    r.setPending();
+                    return;
                 }
                 else
                 {
