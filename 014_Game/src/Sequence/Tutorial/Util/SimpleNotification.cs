@@ -233,7 +233,7 @@ namespace Game.Sequence.Tutorial.Util
 			{
 				if (completion != null)
 				{
-					completion.SetResult(true);
+					completion.TrySetResult(true);
 					Flow.ProgressionTracking__dbg(ProgressionState.Finished, Sequence, this);
 					completion = null;
 					r.Set(outConnection, BehaviorTreeFlowResult.Success);
@@ -311,9 +311,9 @@ namespace Game.Sequence.Tutorial.Util
 
 		public override void OnStop(IScriptContext context)
 		{
-			// Stopping the sequence resolves any open prompt with false. SetResult throws if the
-			// task has already finished.
-			completion?.SetResult(false);
+			// Stopping the sequence resolves any open prompt with false. A task that has already
+			// finished is left as it is.
+			completion?.TrySetResult(false);
 		}
 	}
 }
