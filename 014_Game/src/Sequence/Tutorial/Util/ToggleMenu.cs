@@ -36,7 +36,7 @@ namespace Game.Sequence.Tutorial.Util
             // When Utils is missing, nothing is toggled, but the flow still continues.
             Utils?.ToggleMenu(MenuControl, Owner);
 
-            r.Set(outConnection, BehaviorTreeFlowResult.Failure, true);
+            r.Set(outConnection, BehaviorTreeFlowResult.Success, true);
         }
     }
 }
