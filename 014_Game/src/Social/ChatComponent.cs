@@ -227,6 +227,7 @@ namespace Game.Social
             }
             catch (Exception e)
             {
+                ChatConnectionError?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -279,6 +280,10 @@ namespace Game.Social
             // subscription; RoomName and RoomType are set afterwards and read by
             // ConnectToChatRoom.
             await CloseConnection();
+            while (this.Connection == ChatConnectionState.Disconnecting && !CancellationToken.IsCancellationRequested)
+            {
+                await Task.Yield();
+            }
             
             this.RoomName = roomName;
             this.RoomType = type;
