@@ -595,9 +595,9 @@ namespace Game.Social
 
 			base.OnStop();
 
-			// The handler is removed after base.OnStop, and _messagingManager is used here without
-			// a null check, unlike OnStart.
-			_messagingManager.OnMessage -= HandleMessages;
+			// The handler is removed after base.OnStop, with the same null check as OnStart.
+			if (_messagingManager != null)
+				_messagingManager.OnMessage -= HandleMessages;
 		}
 		
 		private async Task InitSocial(CancellationToken ct)
