@@ -100,6 +100,7 @@ namespace Game.Social {
 
             private void _SetMembersInfo(List<PlayerInfo> friendInfo, List<ClanMember> members, string playerFedId) {
                 _members.Clear();
+                if (members == null) return;
                 foreach (var member in members) {
                     var info = friendInfo.Find(o => o.FedId == (string)member.FedId);
                     if (info != null) {
@@ -247,6 +248,7 @@ namespace Game.Social {
                 // Drops stored entries whose key matches no refreshed member, so Data.members ends
                 // up keyed by exactly the FedIds in _members.
                 Data.members.RemoveIf(kv => _members.All(m => m.FedId != kv.Key));
+                bool ret = count != Data.members.Count;
                 foreach (var memberInfo in _members) {
                     if (!Data.members.TryGetValue(memberInfo.FedId, out var mData)) {
                         mData = new ClanMemberData {
@@ -256,14 +258,14 @@ namespace Game.Social {
                                 ClanRank.DEFAULT,
                         };
                         Data.members.Add(memberInfo.FedId, mData);
+                        ret = true;
                     }
 
                     memberInfo.Data = mData;
                 }
 
-                // The result only compares counts, so it reports a change when entries were added
-                // or removed overall. Updates to existing entries are not counted here.
-                bool ret = count != Data.members.Count;
+                // The result reports a change when any entry was added or removed. Updates to
+                // existing entries are not counted here.
                 return ret;
             }
 
