@@ -19,7 +19,7 @@ namespace Game.Social
         void _HandleClanDataChange(ClanInfo clanInfo, ClanFieldOpResult<ClanData> result)
         {
             // Loaded even when the field is null so the local state matches the failed result.
-            clanInfo.LoadData(result.Field);
+            clanInfo?.LoadData(result.Field);
             if(result.Field != null)
             {
                 OnClanRefreshed?.Invoke(clanInfo);
@@ -45,7 +45,7 @@ namespace Game.Social
             // on retry; Except is lazily evaluated against the current language list each time.
             var result = await playerClan.SaveDataOrRetry(this, ()=> {
                 addedCodes.ForEach(c => playerClan.Data.languages.Add(c));
-                removedCodes.ForEach(c => playerClan.Data.languages.Remove(c));
+                removedCodes.ToList().ForEach(c => playerClan.Data.languages.Remove(c));
                 playerClan.Data.CleanLanguages();
                 return ESaveOrRetryResult.Save;
             });
