@@ -89,15 +89,21 @@ namespace Game.Social
                 // next call is never throttled.
                 _clansInfo.lastRefresh = DateTime.MinValue;
 
-                await Task.WhenAll(
-                    _RefreshPlayerClanTask(ct, forceUpdate),
-                    _RefreshClansTask(ct));
+                try
+                {
+                    await Task.WhenAll(
+                        _RefreshPlayerClanTask(ct, forceUpdate),
+                        _RefreshClansTask(ct));
 
-                // Done after both tasks finish so the player's own clan is in the list even when
-                // the search results do not contain it.
-                _clansInfo.AddOrUpdateClan(_clansInfo.playerClan);
-                _clansInfo.lastRefresh = ServerTime.Now;
-                _clansInfo.isRefreshing = false;
+                    // Done after both tasks finish so the player's own clan is in the list even when
+                    // the search results do not contain it.
+                    _clansInfo.AddOrUpdateClan(_clansInfo.playerClan);
+                    _clansInfo.lastRefresh = ServerTime.Now;
+                }
+                finally
+                {
+                    _clansInfo.isRefreshing = false;
+                }
             }
 
             return SocialRequestStatus.Success;
