@@ -38,6 +38,7 @@ namespace Game.Social
         }
 
         public ChatInfo PlayerClanChat { get; private set; }
+        private string _playerClanChatClanId;
         /// <summary>
         /// Subscribes the chat check to clan refreshes, using -= first to avoid a double
         /// subscription, then runs it once for the current state.
@@ -57,24 +58,34 @@ namespace Game.Social
         /// <summary>
         /// Keeps the clan chat in step with membership: it joins when the player has a clan but no
         /// chat, and leaves when the chat exists but the clan is gone. If the player switches clans
-        /// directly, the old chat is kept.
+        /// directly, the old chat is left and the new one joined.
         /// </summary>
         private async void _CheckClanChat()
         {
             if (PlayerClanChat == null)
             {
                 if (PlayerClan != null)
+                {
+                    _playerClanChatClanId = PlayerClan.Clan.Id;
                     PlayerClanChat = await _JoinChatRoomTask(World.CancellationToken, PlayerClan.ChatId, false);
+                }
                 // The clan's screens take the chat on a refresh: the one that made the clan came before its chat.
                 if (PlayerClanChat != null)
                     OnClansRefreshed?.Invoke();
             }
             else
             {
-                if (PlayerClan == null)
+                if (PlayerClan == null || PlayerClan.Clan.Id != _playerClanChatClanId)
                 {
                     _LeaveChatRoomTask(PlayerClanChat);
                     PlayerClanChat = null;
+                    if (PlayerClan != null)
+                    {
+                        _playerClanChatClanId = PlayerClan.Clan.Id;
+                        PlayerClanChat = await _JoinChatRoomTask(World.CancellationToken, PlayerClan.ChatId, false);
+                        if (PlayerClanChat != null)
+                            OnClansRefreshed?.Invoke();
+                    }
                 }
             }
         }
