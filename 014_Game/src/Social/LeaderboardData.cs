@@ -100,9 +100,10 @@ namespace Game.Social
                     ? entry.Data["_crewName"]
                     : "";
 
-                // Data is dereferenced here without the null check used above, and the "id" key is
-                // required.
-                info.FedId = "fed_id:" + entry.Data["id"];
+                // Data may be missing or lack the "id" key, checked the same way as above.
+                info.FedId = "fed_id:" + (entry.Data != null && entry.Data.ContainsKey("id")
+                    ? entry.Data["id"]
+                    : "");
 
                 int level = 1;
                 Int32.TryParse(entry.Data != null && entry.Data.ContainsKey("_level") ? entry.Data["_level"] : "1",
