@@ -169,6 +169,7 @@ namespace Game.Tutorial
             {
                 Initialized = false;
                 this.SequenceCompleted = false;
+                Uninitialize();
                 Dispose();
             }
         }
@@ -415,6 +416,11 @@ namespace Game.Tutorial
                 BuildingProductionListener.OnTokenClaimedConfirmed -= BuildingProductionListener_OnTokenClaimed;
             }
             BuildingProductionListener = null;
+
+            if (Inputs != null)
+            {
+                Inputs.OnExitEditMode -= Inputs_OnExitEditMode;
+            }
         }
 
         private void Auth_OpenSessionSucceded(AuthenticationComponent sender, Session session)
