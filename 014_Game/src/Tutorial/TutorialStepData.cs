@@ -39,7 +39,7 @@ namespace Game.Tutorial
         }
 
         internal bool Started => startTime != DateTime.MinValue;
-        internal bool Done => Started && endTime != DateTime.MinValue;
+        internal bool Done => Started && endTime != startTime;
 
         internal string id;
         internal DateTime startTime;
