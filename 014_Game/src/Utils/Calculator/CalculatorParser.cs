@@ -286,8 +286,7 @@ namespace Game.Utils.Calculator
 
         /// <summary>
         /// Reads digits, dots and one leading '-', then parses with the invariant culture so '.' is
-        /// always the decimal separator. A lone "-" or "1.2.3" makes float.Parse throw instead of
-        /// returning null.
+        /// always the decimal separator. A lone "-" or "1.2.3" returns null.
         /// </summary>
         CalculatorStaticValue ParseCalculatorFloat(MyCharEnumerator expression, Dictionary<string, Type> classMap)
         {
@@ -301,7 +300,9 @@ namespace Game.Utils.Calculator
 
             CalculatorStaticValue ret = new CalculatorStaticValue();
 
-            float flV = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+            float flV;
+            if (float.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out flV) == false)
+                return null;
             ret.value = flV;
             return ret;
         }
