@@ -133,11 +133,11 @@ namespace Game.Utils
                     string value = context.ToString();
                     double evaluated;
 
-                    // The original string is returned, not a reformatted number, so parsing uses
-                    // the current culture here while later formatting is invariant.
+                    // The text comes from the current culture, so it is parsed with that culture
+                    // and returned reformatted as an invariant number.
                     if (double.TryParse(value, out evaluated))
                     {
-                        return value;
+                        return _Format(evaluated);
                     }
                 }
                 // else resolve by traversing fields or properties
@@ -207,7 +207,7 @@ namespace Game.Utils
         {
             double v;
             // Unparsable text becomes 0 rather than throwing.
-            return double.TryParse(value, out v) ? v : 0d;
+            return double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v) ? v : 0d;
         }
 
         private static string _Format(double value)
