@@ -40,10 +40,9 @@ if (!sorted)
                 {
                     points.Sort((lhs, rhs) =>
                     {
-                        // The comparer casts differences to int, so coordinates less than 1 apart
-                        // compare equal and their order is left unspecified.
-                        if (lhs.X == rhs.X) return (int)(lhs.Y - rhs.Y);
-                        return (int)(lhs.X - rhs.X);
+                        // Points are ordered by X, then by Y.
+                        if (lhs.X == rhs.X) return lhs.Y.CompareTo(rhs.Y);
+                        return lhs.X.CompareTo(rhs.X);
                     });
                 }
             }
