@@ -52,11 +52,19 @@ namespace Game.Utils
                                         {
                                             if (property.CanRead && property.CanWrite)
                                             {
-                                                // Each cell is converted with Convert.ChangeType, so
-                                                // only IConvertible targets such as numbers, strings
-                                                // and enums by underlying type parse; read-only
-                                                // properties are skipped silently.
-                                                property.SetValue(instance, Convert.ChangeType(part, property.PropertyType), null);
+                                                // Each cell is converted to the property type, or its
+                                                // underlying type for nullables; enums parse by name or
+                                                // number. Cells that do not convert leave the default;
+                                                // read-only properties are skipped silently.
+                                                Type targetType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                                                try
+                                                {
+                                                    object value = targetType.IsEnum ? Enum.Parse(targetType, part) : Convert.ChangeType(part, targetType);
+                                                    property.SetValue(instance, value, null);
+                                                }
+                                                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                                                {
+                                                }
                                             }
                                         }
                                         else
