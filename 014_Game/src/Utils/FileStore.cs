@@ -90,8 +90,8 @@ namespace Game.Utils
         /// <summary>
         /// Writes items as a semicolon-separated table, with a header line followed by one line per
         /// item. Values are not quoted or escaped, so a value that contains ';' or a newline shifts
-        /// the columns on reload. Every exception is swallowed, so a failed write leaves no sign to
-        /// the caller.
+        /// the columns on reload. Any exception is passed on to the caller, so a failed write is
+        /// reported.
         /// </summary>
         public static void ToCSV<T>(IEnumerable<T> items, string filePath, bool tryConcatList = false, List<string> overrideHeaderNames = null)
         {
@@ -144,8 +144,8 @@ namespace Game.Utils
                                 if (tryConcatList && Props[i].PropertyType.IsGenericType && Props[i].PropertyType.GetGenericTypeDefinition() == typeof(List<>))
                                 {
                                     var sb = new StringBuilder();
-                                    // A null list here throws inside the swallowed try, so nothing
-                                    // at all is written.
+                                    // A null list here throws, and the exception reaches the
+                                    // caller, so nothing at all is written.
                                     List<object> listItems = ((System.Collections.IEnumerable)Props[i].GetValue(item, null)).Cast<object>().ToList();
                                     foreach (var obj in listItems)
                                     {
@@ -188,7 +188,7 @@ namespace Game.Utils
             }
             catch
             {
-
+                throw;
             }
         }
 
