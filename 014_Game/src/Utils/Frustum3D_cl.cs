@@ -26,20 +26,20 @@ namespace Game.Utils
 
             float[] fSigns = { -1.0f, 1.0f };
             // The box is rejected only when all eight corners lie on the outer side of the same
-            // plane, x or y against +1 or -1; it compares raw coordinates with 1 without dividing
+            // plane, x or y against +w or -w; it compares raw coordinates with w without dividing
             // by w.
             for (var i = 0; i < 2; i++)
             {
                 for (var j = 0; j < 2; j++)
                 {
-                    if (TransformedPoints[0][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[1][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[2][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[3][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[4][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[5][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[6][j] * fSigns[i] < 1) continue;
-                    if (TransformedPoints[7][j] * fSigns[i] < 1) continue;
+                    if (TransformedPoints[0][j] * fSigns[i] < TransformedPoints[0][3]) continue;
+                    if (TransformedPoints[1][j] * fSigns[i] < TransformedPoints[1][3]) continue;
+                    if (TransformedPoints[2][j] * fSigns[i] < TransformedPoints[2][3]) continue;
+                    if (TransformedPoints[3][j] * fSigns[i] < TransformedPoints[3][3]) continue;
+                    if (TransformedPoints[4][j] * fSigns[i] < TransformedPoints[4][3]) continue;
+                    if (TransformedPoints[5][j] * fSigns[i] < TransformedPoints[5][3]) continue;
+                    if (TransformedPoints[6][j] * fSigns[i] < TransformedPoints[6][3]) continue;
+                    if (TransformedPoints[7][j] * fSigns[i] < TransformedPoints[7][3]) continue;
 
                     return false;
                 }
