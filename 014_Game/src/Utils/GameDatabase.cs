@@ -109,6 +109,7 @@ namespace Game.Utils
           // After a missing file, _path is null, so the next _Load with any string, even empty,
           // counts as a change.
           _path = null;
+          _db = null;
         }
       }
     }
@@ -150,7 +151,14 @@ namespace Game.Utils
       // Checks at most once every 5000 ms, and only when a database loaded.
       if (_db != null && _next < DateTime.UtcNow)
       {
+        var tables = _db.Tables;
         Database temp = Database.GetDatabase(_path, true);
+        // A changed file may also be reloaded in place, into the same database with new tables.
+        if (temp != null && (temp != _db || temp.Tables != tables))
+        {
+          _db = temp;
+          _TablesLoaded(this, EventArgs.Empty);
+        }
         
         _next = DateTime.UtcNow.AddMilliseconds(UPDATE_DELAY_MSEC);
       }
