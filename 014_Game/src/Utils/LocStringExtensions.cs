@@ -39,7 +39,7 @@ namespace Game.Utils
         }
 
         public static string ToLocalUpper(this string str) {
-            return str.ToUpper(GameDll.World?.GetLocalization().Culture.CultureInfo);
+            return str.ToUpper(GameDll.World?.GetLocalization().Culture.CultureInfo ?? System.Globalization.CultureInfo.CurrentCulture);
         }
     }
 }
