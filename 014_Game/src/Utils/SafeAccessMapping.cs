@@ -145,12 +145,13 @@ namespace Game.Utils
             var r = GetRemoveRegistryList();
             foreach (var rr in r)
             {
-                // Stops as soon as a task is queued; RemoveSet is then left uncleared, so the
-                // remaining entries are tried on a later call.
+                // Stops as soon as a task is queued; RemoveSet then keeps only the entries not
+                // yet removed, so those are tried on a later call.
                 if (!SmallTaskList.IsEmpty)//if we receive a queued task while dequeuing
                 {
                     return; //skit
                 }
+                RemoveSet.Remove(rr.I);
                 Remove(rr);
             }
             RemoveSet.Clear();
@@ -169,16 +170,26 @@ namespace Game.Utils
                 // during cleanup.
                 reg.V.Deinit(reg.K);
                 RegistryList[i] = null;
-                reg.K.REG = null;
+                if (!M.TryGetValue(reg.K, out var j) || j == i)
+                {
+                    reg.K.REG = null;
+                }
                 if (AutoDefrag)
                 {
-                    // Moves the last live entry into the freed slot and updates its map index and
-                    // I, so the tail slot is the one pushed as free.
+                    // Moves the last live entry into the freed slot and updates its map index (or
+                    // pending index) and I, so the tail slot is the one pushed as free.
                     var last = Count() - 1;
                     if (i != last)
                     {
                         var l = RegistryList[last];
-                        M[l.K] = i;
+                        if (l.S == Registry.State_e.Registered)
+                        {
+                            M[l.K] = i;
+                        }
+                        else if (RemoveSet.Remove(last))
+                        {
+                            RemoveSet.Add(i);
+                        }
                         l.I = i;
                         RegistryList[i] = l;
                         RegistryList[last] = null;
@@ -238,15 +249,14 @@ namespace Game.Utils
         {
             if (M.ContainsKey(k))
             {
-                // REG is cleared on every call, even while other registrations still hold the
-                // count above zero.
-                k.REG = null;
+                // REG is cleared only once the count reaches zero.
                 var i = M[k];
                 var r = RegistryList[i];
 
                 r.RefCount--;
                 if (r.RefCount == 0)
                 {
+                    k.REG = null;
                     r.S = Registry.State_e.Unregistered;
                     if (ImmediateRelease)
                     {
