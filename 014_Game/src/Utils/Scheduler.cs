@@ -120,19 +120,22 @@ namespace Game.Utils
 				s_queuedHandlers.Clear();
 			}
 
-			for (int i = 0, n = s_queuedHandlersTemp.Count; i < n; ++i) {
-				// Handlers that are added while this loop runs wait until the next drain.
-				s_queuedHandlersTemp[i].Invoke();
+			int i = 0, n = s_queuedHandlersTemp.Count;
+			try {
+				for (; i < n; ++i) {
+					// Handlers that are added while this loop runs wait until the next drain.
+					s_queuedHandlersTemp[i].Invoke();
+				}
+			} finally {
+				s_queuedHandlersTemp.RemoveRange(0, Math.Min(i + 1, n));
 			}
-
-			s_queuedHandlersTemp.Clear();
 		}
 
 		public static void HandleQueuedUpdates()
 		{
 			// TryEnter gives up rather than waits when another thread is already draining, so a
 			// second call or a re-entrant call returns at once.
-			if (System.Threading.Monitor.TryEnter(s_queuedHandlersTemp)) {
+			if (!System.Threading.Monitor.IsEntered(s_queuedHandlersTemp) && System.Threading.Monitor.TryEnter(s_queuedHandlersTemp)) {
 				try {
 					_HandleQueuedUpdates();
 				} finally {
