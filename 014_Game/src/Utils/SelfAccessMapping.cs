@@ -134,16 +134,16 @@ namespace Game.Utils
         {
             if (M.ContainsKey(k))
             {
-                // REG is cleared on every Unregister, even while other registrations still hold
-                // the count above zero.
-                k.REG = null;
                 var i = M[k];
                 var r = RegistryList[i];
 
                 r.RefCount--;
-                // Deinit is not called here; the value is only dropped with its slot.
+                // Deinit is called when the last registration is released, before the slot is dropped.
                 if (r.RefCount == 0)
                 {
+                    // REG is cleared only once no registration holds the count above zero.
+                    k.REG = null;
+                    r.V.Deinit(k);
                     var ii = i;
                     M.Remove(k);
                     RegistryList[i] = null;
