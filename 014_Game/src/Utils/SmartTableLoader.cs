@@ -228,8 +228,8 @@ namespace Game.Utils
                 if (keyType.IsGenericType && keyType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 {
                     var nullableType = Nullable.GetUnderlyingType(keyType);
-                    // For nullables, an empty or non-string cell falls through to ChangeType on
-                    // the underlying type.
+                    // For nullables, an empty cell leaves the value null and a non-string cell
+                    // falls through to ChangeType on the underlying type.
                     if (cellValue is string && !string.IsNullOrEmpty((string)cellValue))
                     {
                         if (nullableType.IsEnum)
@@ -243,7 +243,7 @@ namespace Game.Utils
                     }
                     else
                     {
-                        value = Convert.ChangeType(cellValue, nullableType != null ? nullableType : keyType);
+                        value = cellValue is string ? null : Convert.ChangeType(cellValue, nullableType != null ? nullableType : keyType);
                     }
                 }
                 else if (propertyType == typeof(uint) && t != null && t.StartsWith("0x"))
