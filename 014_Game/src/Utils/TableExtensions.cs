@@ -235,7 +235,7 @@ namespace Game.Utils
         // Non generic version
         public IEnumerator GetEnumerator()
         {
-            return dict.GetEnumerator();
+            return dict.Values.GetEnumerator();
         }
 
         IEnumerator<V> IEnumerable<V>.GetEnumerator()
