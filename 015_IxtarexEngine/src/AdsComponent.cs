@@ -310,12 +310,18 @@ namespace Ixtarex.Engine
             // Ids start at 1 and are shared across all instances through the static counter and
             // map.
             selfId = ++currentId;
-            instances[selfId] = this;
+            lock (instances)
+            {
+                instances[selfId] = this;
+            }
         }
 
         private void UnassignId()
         {
-            instances.Remove(selfId);
+            lock (instances)
+            {
+                instances.Remove(selfId);
+            }
         }
 
         protected async override Task InitAsync(CancellationToken ct)
@@ -1028,10 +1034,12 @@ namespace Ixtarex.Engine
         [MonoPInvokeCallback(typeof(OnAdEventCallback))]
         private static void OnAdEvent(int instance, BasicAdEventType_private eventType, string eventData)
         {
-            if(instances.ContainsKey(instance))
+            AdsComponent component;
+            lock (instances)
             {
-                instances[instance].QueueEvent(eventType, eventData);
+                instances.TryGetValue(instance, out component);
             }
+            component?.QueueEvent(eventType, eventData);
         }
 
         [MonoPInvokeCallback(typeof(GetAppIdCallback))]
