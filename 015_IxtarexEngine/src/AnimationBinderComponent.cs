@@ -261,14 +261,14 @@ namespace Ixtarex.Engine
 
         /// <summary>
         /// Time is a 0..1 fraction here. For example, a draw of 0.25 with a clip length of 4000
-        /// sets Time to 1000.
+        /// sets TimeMS to 1000.
         /// </summary>
         public override void OnStart()
         {
             base.OnStart();
 
             if (RandomizeTimeOffset)
-                Time = (float)random.NextDouble() * CurrentClipLength;
+                TimeMS = (float)random.NextDouble() * CurrentClipLength;
         }
 
         /// <summary>
