@@ -109,9 +109,9 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// Uses the largest curve argument of any track. An empty track list makes Max throw.
+		/// Uses the largest curve argument of any track. An empty track list yields zero.
 		/// </summary>
-		public Time Length => Time.FromSeconds(Tracks.Max(t => t.Curve.ArgumentRange.Max));
+		public Time Length => Tracks.Count == 0 ? Time.Zero : Time.FromSeconds(Tracks.Max(t => t.Curve.ArgumentRange.Max));
 
 		[TemplateIgnore(true)]
 		public Time Time { get; set; }
