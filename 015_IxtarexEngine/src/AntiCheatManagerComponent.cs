@@ -81,6 +81,7 @@ namespace Ixtarex.Engine
 							Action callback = null;
 							callback = delegate
 							{
+								lastReports.Remove(reported);
 								ReportProfile(base.CancellationToken, reported, comment).FireAndForgetTask();
 								World.GetSynchronization().SynchronizationStarted -= callback;
 								callback = null;
