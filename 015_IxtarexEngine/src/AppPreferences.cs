@@ -98,11 +98,10 @@ namespace Ixtarex.Engine
 			
 			object inst = null;
 			object value = null;
-			// Static properties always store the attribute's default value rather than their
-			// current value.
+			// Static properties store their current value, read without an instance.
 			if(property.GetMethod.IsStatic)
 			{
-				value = attribute.GetDefaultValue();
+				value = property.GetValue(null);
 			}
 			else
 			{
@@ -130,7 +129,7 @@ namespace Ixtarex.Engine
 				SetPreference(attribute.Key, (string)value);
 			// others
 		    else
-				SetPreference(attribute.Key, (string)value);
+				SetPreference(attribute.Key, Convert.ToString(value));
 		}
 
 		private static void LoadProperty(System.Type classType, System.Reflection.PropertyInfo property)
@@ -171,7 +170,7 @@ namespace Ixtarex.Engine
 		    else if(property.PropertyType == typeof(string))
 				  property.SetValue(inst,  GetPreferenceAsString(attribute.Key, (string)value));
 			// others
-		    else
+		    else if(property.PropertyType.IsAssignableFrom(typeof(string)))
 				  property.SetValue(inst,  GetPreferenceAsString(attribute.Key, value as string));
 		}
 
