@@ -98,7 +98,7 @@ namespace Ixtarex.Engine
                             {
                                 // Any other type with a public static Parse(string) is parsed
                                 // through it; without one, the raw string is assigned.
-                                var fMi = field.FieldType.GetMethod("Parse");
+                                var fMi = field.FieldType.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(string) }, null);
                                 if (fMi != null)
                                 {
                                     field.SetValue(options, fMi.Invoke(null, new object[] { val }));
