@@ -21,8 +21,8 @@ namespace Ixtarex.Engine
 
 		public static new AssetStream OpenRead(string relativePath, bool needsBuildOnWin = false)
 		{
-			// The needsBuildOnWin flag is not passed on, so reads always use the Asset location.
-			return new AssetStream(relativePath, TalrolinStream_private.OpenMode.Read);
+			// The needsBuildOnWin flag is passed on, so built assets are read from the built location.
+			return new AssetStream(relativePath, TalrolinStream_private.OpenMode.Read, needsBuildOnWin);
 		}
 
 		public static AssetStream OpenWrite(string relativePath, bool compressed = false)
@@ -78,8 +78,8 @@ namespace Ixtarex.Engine
 
         public static DateTime LastModified(string relativePath)
         {
-            // The path is resolved against the Cache location even though this is the asset class.
-            var path = ResolvePath(relativePath, TalrolinStream_private.LocationType.Cache);
+            // The path is resolved against the Asset location.
+            var path = ResolvePath(relativePath, TalrolinStream_private.LocationType.Asset);
             return Directory.GetLastWriteTimeUtc(path);
         }
 
