@@ -421,7 +421,14 @@ namespace Ixtarex.Engine
                     using (var lcts = CancellationTokenSource.CreateLinkedTokenSource(ct))
                     {
                         lcts.CancelAfter(new AsyncTimeout(DeviceIdTimeOut));
-                        deviceId = await DeviceId.WithCancellation(cancellationToken: lcts.Token);
+                        try
+                        {
+                            deviceId = await DeviceId.WithCancellation(cancellationToken: lcts.Token);
+                        }
+                        catch (OperationCanceledException) when (!ct.IsCancellationRequested)
+                        {
+                            throw new OnlineRequestTimeout("DeviceId timeout");
+                        }
                         // The timeout is reported as an online request error, so the catch block
                         // below treats it as a failed open rather than letting it escape.
                         if (lcts.IsCancellationRequested)
@@ -455,6 +462,7 @@ namespace Ixtarex.Engine
                         IsMandatoryUpdate = (status == ConfigStatus.Update);
                         if (IsMandatoryUpdate)
                         {
+                            Session.Close();
                             throw new UpgradeRequiredException("An upgrade is required");
                         }
 
