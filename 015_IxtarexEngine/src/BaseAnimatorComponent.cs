@@ -392,17 +392,17 @@ namespace Ixtarex.Engine
         }
 
         [DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int BaseAnimatorComponent_GetEventTimeByName_private(IntPtr colladaRoot, string eventName);
+        private static extern float BaseAnimatorComponent_GetEventTimeByName_private(IntPtr colladaRoot, string eventName);
 
-        protected static int GetEventTimeByName_private(IntPtr colladaRoot, string eventName)
+        protected static float GetEventTimeByName_private(IntPtr colladaRoot, string eventName)
         {
             // The name is marshalled to UTF-8 and read back as an ANSI string before the call, and
             // the native buffer is freed afterwards.
             var eventNameHandle = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(eventName);
             eventName = (eventNameHandle == IntPtr.Zero ? eventName : Marshal.PtrToStringAnsi(eventNameHandle));
 
-            // The native side returns an int, which the public GetEventTimeByName widens to float.
-            int returnValue = BaseAnimatorComponent_GetEventTimeByName_private(colladaRoot, eventName);
+            // The native side returns a float, which the public GetEventTimeByName passes on.
+            float returnValue = BaseAnimatorComponent_GetEventTimeByName_private(colladaRoot, eventName);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(eventNameHandle);
 
             return returnValue;
