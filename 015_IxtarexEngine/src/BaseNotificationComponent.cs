@@ -132,8 +132,7 @@ public abstract class BaseNotificationComponent : Component
             ReadyToSchedule = true;
         }
 
-        // Only DeviceTokenReceived is unsubscribed in OnStop, so the other two handlers stay
-        // attached across restarts.
+        // All three handlers are unsubscribed in OnStop and attached again here on restart.
         System.NotificationReceived += OnSystemNotificationReceived;
         System.AlertWasDismissed += OnSystemAlertWasDismissed;
         System.DeviceTokenReceived += OnSystemDeviceTokenReceived;
@@ -150,6 +149,8 @@ public abstract class BaseNotificationComponent : Component
 
         Badges = null;
 
+        System.NotificationReceived -= OnSystemNotificationReceived;
+        System.AlertWasDismissed -= OnSystemAlertWasDismissed;
         System.DeviceTokenReceived -= OnSystemDeviceTokenReceived;
     }
 
@@ -164,20 +165,9 @@ public abstract class BaseNotificationComponent : Component
 
     protected virtual void OnSystemDeviceTokenReceived(object sender, string token)
     {
-        var old = DeviceToken;
-        // The setter already raises its own events, so listeners may see DeviceTokenReceived and
-        // DeviceTokenChanged twice for one system event.
+        // The setter raises DeviceTokenRevoked, DeviceTokenReceived and DeviceTokenChanged once each
+        // as they apply.
         DeviceToken = token;
-        DeviceTokenReceived?.Invoke(this, token);
-
-        if (old != DeviceToken)
-        {
-            OnSystemDeviceTokenChanged(sender, token);
-        }
-        else if (old != null && token == null)
-        {
-            OnSystemDeviceTokenRevoked(sender, token);
-        }
     }
 
     protected virtual void OnSystemDeviceRegistered(INotificationSystem system, string token)
