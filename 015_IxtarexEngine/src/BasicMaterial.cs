@@ -48,11 +48,14 @@ namespace Ixtarex.Engine
             this.whiteAmount = GetParameter("whiteAmount");
 
             // Defaults are applied after every lookup because the setters write through the cached
-            // parameters; this also means the copy constructor resets ambient, diffuse and opacity
-            // on the shared handle.
-            AmbiantLightColor = Color32.White;
-            DiffuseColor = Color32.White;
-            Opacity = 1.0f;
+            // parameters; they are applied only to an owned handle, so the copy constructor keeps
+            // the shared handle's ambient, diffuse and opacity.
+            if (autoRelease)
+            {
+                AmbiantLightColor = Color32.White;
+                DiffuseColor = Color32.White;
+                Opacity = 1.0f;
+            }
         }
 
         /// <summary>
