@@ -89,8 +89,8 @@ namespace Ixtarex.Engine
 				}
 				if (paddingSize != 0)
 				{
-					// Keeps the high bits; paddingSize 3 gives mask 0x1F.
-					byte mask = (byte)(0xff >> paddingSize);
+					// Keeps the high bits; paddingSize 3 gives mask 0xF8.
+					byte mask = (byte)(0xff << paddingSize);
 					if ((*p1 & mask) != (*p2 & mask))
 					{
 						return false;
