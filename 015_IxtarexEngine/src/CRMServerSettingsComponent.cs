@@ -86,7 +86,7 @@ namespace Ixtarex.Engine
             var defaultConfig = serverConfig?.Value<JObject>(DEFAULT_CONFIG_KEY) ?? new JObject();
             var clientsDefaultConfigs = serverConfig?.Value<JObject>(DEFAULT_CLIENTS_CONFIG_KEY) ?? new JObject();
             var generalClientDefaultConfig = clientsDefaultConfigs?.Value<JObject>(World.GetAuthentication().Session.ClientId) ??  new JObject();
-            var clientConfig = serverConfig?.Value<JObject>(GameApplication.Instance.ClientId) ?? serverConfig?.Value<JObject>(GetEscapedClientId()) ?? new JObject();
+            var clientConfig = serverConfig?.Value<JObject>(clientId) ?? serverConfig?.Value<JObject>(clientId.Replace(new[] { '.', ':', ',' }, '_')) ?? new JObject();
             
             JObject result = (JObject)defaultConfig.DeepClone();
             result.Merge(generalClientDefaultConfig, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
