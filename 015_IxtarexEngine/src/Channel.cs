@@ -28,6 +28,7 @@ namespace Ixtarex.Engine
             if (Socket != null)
             {
                 socket.DataReceived += Socket_DataReceived;
+                socket.Disconnected += Socket_Disconnected;
             }
             Connection = connection;
         }
@@ -41,13 +42,13 @@ namespace Ixtarex.Engine
             if (Socket != null)
             {
                 Socket.DataReceived -= Socket_DataReceived;
+                Socket.Disconnected -= Socket_Disconnected;
             }
         }
 
         private void Socket_Disconnected(object sender, EventArgs e)
         {
-            // Nothing in this class subscribes this handler to the socket, so Disconnected is
-            // raised only if a handler is attached elsewhere.
+            // The constructor subscribes this handler to the socket when one is given.
             Disconnected?.Invoke(this, e);
         }
 
