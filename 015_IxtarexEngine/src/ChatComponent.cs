@@ -142,9 +142,10 @@ namespace Ixtarex.Engine
 		{
 			base.OnCreate ();
 
-			// Set through the field, so no PropertyChanged handler is attached to this first
-			// manager.
+			// Set through the field, so the PropertyChanged handler is attached to this first
+			// manager here.
 			users = new ChatUsersManager ();
+			users.PropertyChanged += Users_PropertyChanged;
 		}
 
 		public override void OnStop ()
