@@ -205,8 +205,6 @@ namespace Ixtarex.Engine
         [Scriptable]
         public void Play(string clipName = null)
         {
-            isPlaying = true;
-
             if(clipName == null)
             {
                 this.time = TimeBegin;
@@ -218,12 +216,16 @@ namespace Ixtarex.Engine
             {
                 // An unknown clip name makes Find return null.
                 var clip = Cinematic.Clips.Find(c => c.Name == clipName);
+                if(clip == null)
+                    return;
 
                 this.time = clip.TimeBegin;
                 this.timeBegin = clip.TimeBegin;
                 this.timeEnd = clip.TimeEnd;
                 this.CurrentClip = clipName;
             }
+
+            isPlaying = true;
 
             // Stored so that looping restarts the same clip.
             Replay = () => Play(clipName);
