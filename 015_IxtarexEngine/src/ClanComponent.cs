@@ -240,7 +240,7 @@ namespace Ixtarex.Engine
 				var nameLower = name.ToLower();
 				var searchResult = await SearchClansServer(ct, category, name, int.MinValue, null, int.MinValue, 1);
 				ct.ThrowIfCancellationRequested();
-				if (searchResult.Any(x => x.Name.ToLower() == nameLower))
+				if (searchResult.Any(x => x.Name.ToLower() == nameLower && x.Id != Clan?.Id))
 				{
 					return new PreConditionsResult() { Result = ClanOperationResult.ClanWithSameNameExists, Name = name, Category = category, Description = description };
 				}
@@ -677,6 +677,8 @@ namespace Ixtarex.Engine
 					{
 						return clanResult.Result;
 					}
+
+					result = ClanOperationResult.Success;
 
 					if (clanResult.Result == ClanOperationResult.Success && requestClan != null)
 					{
