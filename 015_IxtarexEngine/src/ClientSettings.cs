@@ -266,9 +266,9 @@ namespace Ixtarex.Engine {
 		public string Host { get; set; } = "gameserver01.example";
 
 		/// <summary>
-		/// Copies settings from other. MatchmakingFilters and CustomControlRequestTimeout get their
-		/// own copies, while FindRoomFilters, RoomInfo and TeamRoomInfo end up sharing other's
-		/// dictionary, so a later change to one instance's dictionary shows in both.
+		/// Copies settings from other. MatchmakingFilters, CustomControlRequestTimeout, FindRoomFilters,
+		/// FindTeamRoomFilters, RoomInfo and TeamRoomInfo get their own copies, so a later change to
+		/// one instance's collection does not show in the other.
 		/// </summary>
 		public void CopyFrom (ClientSettings other)
 		{
@@ -299,17 +299,21 @@ namespace Ixtarex.Engine {
 			FindRoomFilters.Clear();
 			other.FindRoomFilters.ForEach(x => FindRoomFilters.Add(x.Key, x.Value));
 
-			// Replaces the dictionary filled just above with other's own instance, so both objects
-			// now hold the same dictionary.
-			FindRoomFilters = other.FindRoomFilters;
+			FindTeamRoomFilters.Clear();
+			other.FindTeamRoomFilters.ForEach(x => FindTeamRoomFilters.Add(x.Key, x.Value));
+
 			FindRoomLimit = other.FindRoomLimit;
+			FindTeamRoomLimit = other.FindTeamRoomLimit;
 			FindRoomRecurringDelay = other.FindRoomRecurringDelay;
 			GetRoomInfoRecurringDelay = other.GetRoomInfoRecurringDelay;
+			GetTeamRoomInfoRecurringDelay = other.GetTeamRoomInfoRecurringDelay;
 			Host = other.Host;
 			InitialLevel = other.InitialLevel;
 			LoadFromCurrentLevel = other.LoadFromCurrentLevel;
 			LobbyHost = other.LobbyHost;
 			LobbyPort = other.LobbyPort;
+			TeamLobbyHost = other.TeamLobbyHost;
+			TeamLobbyPort = other.TeamLobbyPort;
 			Matcher = other.Matcher;
 			MaxConnections = other.MaxConnections;
 			PingMaxRetries = other.PingMaxRetries;
@@ -321,14 +325,10 @@ namespace Ixtarex.Engine {
 			RoomInfo.Clear();
 			other.RoomInfo.ForEach(x => RoomInfo.Add(x.Key, x.Value));
 
-			// From here on this instance and other share one RoomInfo dictionary.
-			RoomInfo = other.RoomInfo;
-
 			TeamRoomInfo.Clear();
 			other.TeamRoomInfo.ForEach(x => TeamRoomInfo.Add(x.Key, x.Value));
 
-			// TeamRoomInfo is shared with other from this point.
-			TeamRoomInfo = other.TeamRoomInfo;
+			TeamRoomTimeoutInSeconds = other.TeamRoomTimeoutInSeconds;
 			// RoomUser and TeamRoomUser take other's references as they are.
 			RoomUser = other.RoomUser;
 			TeamRoomUser = other.TeamRoomUser;
@@ -338,6 +338,7 @@ namespace Ixtarex.Engine {
 			ServerPort = other.ServerPort;
 			ServerType = other.ServerType;
 			StartSynchronizationUponConnection = other.StartSynchronizationUponConnection;
+			StartRPCSynchronizationUponConnection = other.StartRPCSynchronizationUponConnection;
 			Username = other.Username;
 		}
 
