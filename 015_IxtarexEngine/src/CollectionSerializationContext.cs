@@ -195,6 +195,8 @@ namespace Ixtarex.Engine
 			if (!added.Remove(key))
 				removed.Add(key);
 
+			changed.RemoveAll(k => k == key);
+
 			allItems.Remove(key);
 		}
 
@@ -212,6 +214,7 @@ namespace Ixtarex.Engine
 
 				allItems.Clear();
 				added.Clear();
+				changed.Clear();
 				return;
 			}
 
@@ -261,7 +264,7 @@ namespace Ixtarex.Engine
 
 		public void SynchronizeTo(object value, BitStream bitstream)
 		{
-			_collection = value as INotifyCollectionOrPropertyChanged;
+			collection = value as INotifyCollectionOrPropertyChanged;
 			SynchronizeTo(bitstream);
 			ClearDelta();
 		}
