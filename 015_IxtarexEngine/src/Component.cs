@@ -775,13 +775,17 @@ namespace Ixtarex.Engine
 					if(HandlerDelegate == null)
 						CreateDelegate();
 					EventInfo.AddEventHandler(EventComponent, HandlerDelegate);
+					registeredEventInfo = EventInfo;
+					registeredEventComponent = EventComponent;
 					registered = true;
 				}
 				public void Unregister()
 				{
 					if(registered)
 					{
-						EventInfo.RemoveEventHandler(EventComponent, HandlerDelegate);
+						registeredEventInfo.RemoveEventHandler(registeredEventComponent, HandlerDelegate);
+						registeredEventInfo = null;
+						registeredEventComponent = null;
 						registered = false;
 					}
 				}
@@ -810,6 +814,8 @@ namespace Ixtarex.Engine
 				private Component eventComponent;
 				private Component handlerComponent;
 				private bool registered;
+				private EventInfo registeredEventInfo;
+				private Component registeredEventComponent;
             }
 
 			public class ParameterBinding
@@ -1077,11 +1083,15 @@ namespace Ixtarex.Engine
 			public bool RemoveBinding(EventBinding binding)
 			{
 				binding.Changed -= Binding_Changed;
+				binding.Completed -= Binding_Completed;
+				binding.Unregister();
 				lock(boundComponents)
 				{
 					if (binding?.HandlerComponent != null && boundComponents.TryGetValue(binding.HandlerComponent, out var list))
 					{
 						var found = list.Remove(binding);
+						if(found)
+							binding.HandlerComponent.Destroying -= Component_Destroying;
 						if(list.Count == 0)
 							boundComponents.Remove(binding.HandlerComponent);
 						bindings.Remove(binding);
