@@ -279,7 +279,7 @@ namespace Ixtarex.Engine
                 }
             }
 
-            entryAssembly = MoreAssembly.AppDomainLoad(AppDomain.CurrentDomain, name);
+            entryAssembly = Assembly.Load(rawdll, rawpdb);
             if (Loaded != null)
             {
                 Loaded(null, fullPath);
