@@ -82,8 +82,8 @@ namespace Ixtarex.Engine {
                 if (RTTSamples == null)
                     return 0;
                 // Only positive samples count, so unfilled slots (-1) are ignored. If the buffer
-                // exists but every sample is 0 or less, Average throws on the empty sequence.
-                return Convert.ToInt64 (RTTSamples.Where (x => x > 0).Average (), CultureInfo.InvariantCulture);
+                // exists but every sample is 0 or less, the average is 0.
+                return Convert.ToInt64 (RTTSamples.Where (x => x > 0).DefaultIfEmpty ().Average (), CultureInfo.InvariantCulture);
             }
         }
 
@@ -732,6 +732,7 @@ namespace Ixtarex.Engine {
                         try {
                             await tcs.Task;
                         } catch (SocketException) {
+                        } catch (OperationCanceledException) {
                         } finally {
                             (ControlChannel.Socket as ITcpSocket).SendBufferEmpty -= handler;
                         }
