@@ -334,7 +334,7 @@ namespace Ixtarex.Engine
 			return obj != null && obj is Curve && Equals((Curve)obj);
 		}
 
-		public override int GetHashCode() => (17 * 23) + keys.GetHashCode();
+		public override int GetHashCode() => keys.Aggregate((17 * 23) + keys.Count, (h, k) => unchecked((((h * 23) + k.Value.X.GetHashCode()) * 23 + k.Value.Y.GetHashCode()) * 23 + k.Interpolation.GetHashCode()));
 
 		public bool Equals(Curve other)
 		{
