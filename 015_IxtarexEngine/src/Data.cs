@@ -135,13 +135,15 @@ namespace Ixtarex.Engine
 			AmbientShadowRadius = 1.0f;
 			shadowersMax = 4;
 			shadowersCount = 0;
-			shadowerIndex = 0;
+			shadowerIndex = -1;
 		}
 
 		private void AssignIndex()
 		{
 			// This wraps into shadowersMax material slots. With a max of 4, successive calls give
 			// 0,1,2,3,0,1, so a fifth shadower in a frame overwrites slot 0.
+			if (shadowerIndex >= 0)
+				return;
 			shadowerIndex = shadowersCount % shadowersMax;
 			shadowersCount++;
 		}
@@ -174,7 +176,7 @@ namespace Ixtarex.Engine
 
 		public override void OnRender(RenderInfo renderInfo)
 		{
-			// A new slot is taken on every render, so indices advance each frame.
+			// A slot is taken on the first render and kept for later frames.
 			SetShadowParameters();
 		}
 	}
