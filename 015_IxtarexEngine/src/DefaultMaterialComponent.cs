@@ -73,6 +73,8 @@ namespace Ixtarex.Engine
         public override TObject ReadDefaultMaterial(ColladaMaterial material)
         {
             TObject ret = base.ReadDefaultMaterial(material);
+            if (ret == null)
+                return ret;
 
             // An empty suffix would search for the base colour's own stem, so the search is only
             // done with a non-empty suffix and an enabled map.
