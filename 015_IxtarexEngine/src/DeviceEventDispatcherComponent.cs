@@ -56,7 +56,7 @@ namespace Ixtarex.Engine
             String result = "";
             try
             {
-                showEmailAlertSource?.SetCanceled();
+                showEmailAlertSource?.TrySetCanceled();
                 showEmailAlertSource = new TaskCompletionSource<String>();
                 ShowEmailAlert_private();
                 result = await showEmailAlertSource.Task;
