@@ -22,7 +22,10 @@ namespace Ixtarex.Engine
 		/// <returns>True if has a result else <see cref="result"/> = default</returns>
 		public bool TryGetResult(TQueryKey queryKey, out TResultValue result)
 		{
-			return Results.TryGetValue(queryKey, out result);
+			lock (_lock)
+			{
+				return Results.TryGetValue(queryKey, out result);
+			}
 		}
 		/// <summary>
 		/// Get result from <see cref="queryKey"/>
@@ -32,7 +35,10 @@ namespace Ixtarex.Engine
 		public TResultValue GetResult(TQueryKey queryKey)
 		{
 			TResultValue resultValue = default(TResultValue);
-			Results.TryGetValue(queryKey, out resultValue);
+			lock (_lock)
+			{
+				Results.TryGetValue(queryKey, out resultValue);
+			}
 			return resultValue;
 		}
 		/// <summary>
