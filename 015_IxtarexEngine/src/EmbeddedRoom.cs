@@ -32,6 +32,8 @@ namespace Ixtarex.Engine {
 
       ServerScene = await AddServerScene(levelPath, ct);
       if(ct.IsCancellationRequested) {
+        GameApplication.Instance.Worlds.Remove(ServerScene);
+        ServerScene.Dispose();
         return;
       }
 
@@ -82,13 +84,19 @@ namespace Ixtarex.Engine {
         p2pComponent.Enabled = true;
       }
 
-      // The world is registered globally before InitWorld, so a cancelled or failed init leaves it
-      // in the list.
+      // The world is registered globally before InitWorld; a cancelled or failed init removes it
+      // from the list and disposes it.
       GameApplication.Instance.Worlds.Add(scene);
 
       scene.GetServer().LevelToLoad = arguments;
 
-      await scene.GetServer().InitWorld(ct);
+      try {
+        await scene.GetServer().InitWorld(ct);
+      } catch {
+        GameApplication.Instance.Worlds.Remove(scene);
+        scene.Dispose();
+        throw;
+      }
 
       return scene;
     }
