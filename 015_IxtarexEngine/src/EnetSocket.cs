@@ -203,6 +203,10 @@ namespace Ixtarex.Engine
 				// inside Connect would be missed. The handler only reacts to the peer id this call
 				// created.
 				int peerId = Connect(ip, port, channelCount);
+				if (peerId < 0)
+				{
+					return -1;
+				}
 				EventHandler<int> handler = delegate(object sender, int connectedPeerId)
 				{
 					if (connectedPeerId == peerId)
