@@ -74,7 +74,7 @@ namespace Ixtarex.Engine
 			{
 				foreach (var pair in logEntry.LogContext)
 				{
-					parsedEntry[pair.Key] = JToken.FromObject(pair.Value);
+					parsedEntry[pair.Key] = pair.Value != null ? JToken.FromObject(pair.Value) : JValue.CreateNull();
 				}
 			}
 
