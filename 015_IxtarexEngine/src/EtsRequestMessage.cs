@@ -51,10 +51,10 @@ namespace Ixtarex.Engine
         public EtsRequestMessage(World world, string entityType): this(world, world.GetAuthentication()?.Session, entityType) { }
 
         /// <summary>
-        /// Game-server constructor without a world. A null gdid here would reach the
-        /// world-dependent branch with a null world.
+        /// Game-server constructor. A null gdid here reaches the world-dependent branch
+        /// with the given world.
         /// </summary>
-        public EtsRequestMessage(World world, Session session, string gdid, uint token) : this(null, session, "phantom_jallenix", gdid, token) { }
+        public EtsRequestMessage(World world, Session session, string gdid, uint token) : this(world, session, "phantom_jallenix", gdid, token) { }
 
         protected Queue<TrackingEvent> Events = new Queue<TrackingEvent>();
 
