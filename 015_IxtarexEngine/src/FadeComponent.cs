@@ -183,7 +183,7 @@ namespace Ixtarex.Engine
                     blinkOffProgress = 0f;
                     isInBlinkOff = false;
                 }
-                else
+                else if (isInBlinkOff)
                 {
                     blinkOffProgress = GameMath.Clamp01(blinkOffProgress + (this.World.DeltaTime / this.BlinkOffDuration));
                 }
@@ -381,6 +381,7 @@ namespace Ixtarex.Engine
             }
             else
             {
+                isResetting = false;
                 fadeEndValue = opacity;
                 FadeDuration = Time.FromSeconds(duration);
                 fadeProgress = 0f;
@@ -420,8 +421,8 @@ namespace Ixtarex.Engine
         {
             // This flag makes the fade steps head toward each item's original value, and it is
             // cleared once the fade ends.
-            isResetting = true;
             FadeTo(1f, duration);
+            isResetting = true;
         }
 
         public void Pulse(float speed, float duration = -1f)
