@@ -99,11 +99,16 @@ public partial class FileSystemManager: INativeReference, IDisposable
     protected virtual void ConstructNative () {
         this.InitSelf(FileSystemManager_Construct());
     }
+    // The registered delegates are kept here so they stay alive while native code holds them.
+    [TemplateIgnore(true)] private FileOpenedFunc fileOpenedKeepAlive_;
+    [TemplateIgnore(true)] private FileClosedFunc fileClosedKeepAlive_;
     public void SetCallback (Ixtarex.Engine.FileSystemManager.FileOpenedFunc fileOpened) {
         FileSystemManager_SetCallback(((INativeReference)this).Self, fileOpened);
+        fileOpenedKeepAlive_ = fileOpened;
     }
     public void SetCallback (Ixtarex.Engine.FileSystemManager.FileClosedFunc fileClosed) {
         FileSystemManager_SetCallback0(((INativeReference)this).Self, fileClosed);
+        fileClosedKeepAlive_ = fileClosed;
     }
 
     protected string GetSearchPaths_private () {
