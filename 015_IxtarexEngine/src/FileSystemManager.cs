@@ -179,10 +179,8 @@ namespace Ixtarex.Engine
                 {
                     var str = MoreMarshal.NativeStringToString(ptr_i);
                     strings.Add(str);
-                    // The pointer advances by the string length plus the terminator. This counts
-                    // characters, so it matches the byte layout only when each character is one
-                    // byte.
-                    ptr_i += str.Length + 1;
+                    // The pointer advances by the string's UTF-8 byte length plus the terminator.
+                    ptr_i += System.Text.Encoding.UTF8.GetByteCount(str) + 1;
                 }
                 // The whole block is released once all strings have been copied.
                 MoreMarshal.DestroyNativeString(val);
