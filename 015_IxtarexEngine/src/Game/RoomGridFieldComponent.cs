@@ -64,7 +64,7 @@ namespace Game
             // Definitions found in the world are appended after the two built-ins, so their field
             // values start at 2. Only exact type matches are taken, so subclasses of
             // definitionType are not picked up.
-            RoomDefinitions.AddRange(World.Root.AllComponents.Where(x => x.GetType() == definitionType).Cast<RoomDefinitionComponent>());
+            RoomDefinitions.AddRange(World.Root.AllComponents.Where(x => x.GetType() == definitionType).Cast<RoomDefinitionComponent>().Where(x => x != NearestDefinition && x != InterpolateDefinition));
             base.OnCreate();
             RefreshClasses();
         }
