@@ -137,12 +137,12 @@ namespace Ixtarex.Engine
                 GameCode = "";
             }
 
-            // The slot values are read from the top level of the glue object, not from inside
-            // "dlc".
-            if (glue["dlc"] != null)
+            // The slot values are read from inside the "dlc" object of the glue object.
+            JObject jDlc = glue["dlc"] as JObject;
+            if (jDlc != null)
             {
-                PreviousDlcSlot = glue.SafeGetString("previousSlot");
-                dlcSlot = glue.SafeGetString("slot");
+                PreviousDlcSlot = jDlc.SafeGetString("previousSlot");
+                dlcSlot = jDlc.SafeGetString("slot");
             }
         }
 
