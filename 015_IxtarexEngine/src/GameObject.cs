@@ -806,7 +806,7 @@ namespace Ixtarex.Engine
                     // Built without parent, position or rotation on purpose. The object stays
                     // detached until the cancel and parent checks below pass, so a cancelled
                     // result never shows up in the scene.
-                    return Create(world, template, default(IntPtr), null, name, null, null, options);
+                    return Create(world, template, default(IntPtr), null, name, null, null, options | CreateOptions.SuspendCreate);
                 });
 
                 // The work may have finished after cancellation or after the parent died. The
@@ -2622,7 +2622,7 @@ namespace Ixtarex.Engine
         {
             if (space == Space.Object)
             {
-                rotation = WorldRotation * rotation;
+                rotation = WorldRotation * rotation * WorldRotation.Inverse();
             }
 
             // The rotation is applied before the current world rotation, so it acts in world
