@@ -102,17 +102,15 @@ namespace Ixtarex.Engine {
         }
 
         /// <summary>
-        /// Also hashes Position and Rotation. Two settings that compare equal but differ in
-        /// transform can therefore hash differently. Null Template, Name or Parent throws.
+        /// Hashes only the fields that equality compares, so Position and Rotation are ignored.
+        /// Null Template, Name or Parent throws.
         /// </summary>
         public override int GetHashCode() {
             var hash = 17;
             // Standard 17/23 multiply-add combine. Overflow wraps silently in the default
             // unchecked context.
             hash = hash * 23 + Template.GetHashCode();
-            hash = hash * 23 + Parent.GetHashCode();
-            hash = hash * 23 + Position.GetHashCode();
-            hash = hash * 23 + Rotation.GetHashCode();
+            hash = hash * 23 + Parent.Id.GetHashCode();
             hash = hash * 23 + Name.GetHashCode();
             hash = hash * 23 + Disabled.GetHashCode();
             return hash;
