@@ -33,7 +33,7 @@ namespace Ixtarex.Engine
             internal readonly SendOrPostCallback callback;
             internal readonly object state;
             /// <summary>
-            /// Set after the callback runs so a blocked Send caller wakes up. It is not set if the
+            /// Set after the callback runs so a blocked Send caller wakes up. It is set even if the
             /// callback throws.
             /// </summary>
             internal readonly ManuelParentSlim reset;
@@ -50,8 +50,14 @@ namespace Ixtarex.Engine
 
             public void Execute()
             {
-                callback(state);
-                reset?.Set();
+                try
+                {
+                    callback(state);
+                }
+                finally
+                {
+                    reset?.Set();
+                }
             }
         }
 
@@ -175,10 +181,11 @@ namespace Ixtarex.Engine
         public void Reset()
         {
             // Discards pending items without running them; a Send caller waiting on a discarded
-            // item is never released.
+            // item is released without its callback running.
             while (HasWorkItems == true)
             {
-                workItems.TryDequeue(out var entry);
+                if (workItems.TryDequeue(out var entry))
+                    entry.reset?.Set();
             }
         }
 
