@@ -153,12 +153,19 @@ namespace Ixtarex.Engine
 		}
 
 		/// <summary>
-		/// Hashes the raw string, while equality compares parsed fields, so "1.2.3" and "01.2.3"
-		/// are equal but can hash differently.
+		/// Hashes the parsed major, minor and hotfix fields, so versions that compare equal
+		/// hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return FullVersion.GetHashCode();
+			unchecked
+			{
+				int hash = 17;
+				hash = hash * 31 + MajorVersion;
+				hash = hash * 31 + MinorVersion;
+				hash = hash * 31 + Hotfix;
+				return hash;
+			}
 		}
 
 
