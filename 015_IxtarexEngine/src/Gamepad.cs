@@ -705,7 +705,8 @@ namespace Ixtarex.Engine
                     BindingRecord rec = new BindingRecord
                     {
                         Gamepad = gamepad,
-                        ActionListeners = new Action<float>[this.InputSources.Length]
+                        ActionListeners = new Action<float>[this.InputSources.Length],
+                        InputSources = this.InputSources
                     };
                     for (int i = 0; i < this.InputSources.Length; i++)
                     {
@@ -722,9 +723,9 @@ namespace Ixtarex.Engine
                 Gamepad gamepad = device as Gamepad;
                 if (gamepad != null)
                 {
-                    gamepad.AddListener((InputSource) input, action);
+                    InputSource[] sources = (InputSource[]) this.InputSources.Clone();
                     float[] values = new float[InputSources.Length];
-                    this.InputSources[0] = (InputSource) input;
+                    sources[0] = (InputSource) input;
                     float lastActionValue = 0;
                     Action<int,float> combinedAction = (index,val) =>
                     {
@@ -747,8 +748,14 @@ namespace Ixtarex.Engine
                             }
                         }
                     };
-                    var listener = this.bindingRecords.Find((x) => x.Gamepad == gamepad);
-                    listener.ActionListeners[0] = (val) => combinedAction(0, val);
+                    var listener = new BindingRecord { Gamepad = gamepad, ActionListeners = new Action<float>[sources.Length], InputSources = sources };
+                    for (int i = 0; i < sources.Length; i++)
+                    {
+                        var actionIndex = i;
+                        listener.ActionListeners[i] = (val) => combinedAction(actionIndex, val);
+                        gamepad.AddListener(sources[i], listener.ActionListeners[i]);
+                    }
+                    this.bindingRecords.Add(listener);
                 }
             }
 
@@ -771,7 +778,7 @@ namespace Ixtarex.Engine
                 {
                     for (int i = 0; i < InputSources.Length; i++)
                     {
-                        rec.Gamepad.RemoveListener(this.InputSources[i], rec.ActionListeners[i]);
+                        rec.Gamepad.RemoveListener(rec.InputSources[i], rec.ActionListeners[i]);
                         // Sending 0 after the listener is removed lets an action that was active
                         // see a release.
                         rec.ActionListeners[i](0);
@@ -784,6 +791,7 @@ namespace Ixtarex.Engine
             private class BindingRecord
             {
                 public Action<float>[] ActionListeners;
+                public InputSource[] InputSources;
                 public Gamepad Gamepad;
             }
         }
