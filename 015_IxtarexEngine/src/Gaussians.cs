@@ -133,6 +133,7 @@ namespace Ixtarex.Engine
 			ReleaseMaterial();
 
 			Material = Material.FromFile(@"PostProcess/Blur.bdae", Axis.ToString() + 5);
+			lastKernelSampleCount = -1;
 
 			// Sizes match the largest technique: 4 weights and 7 offsets support up to 7 samples.
 			weightParams = new IMaterialParameter[4];
