@@ -142,19 +142,19 @@ namespace Ixtarex.Engine
             float t = 0.0f;
             while (t < circ)
             {
-                // The ring is first laid out flat in the XZ plane at the height of the plane
-                // point, then turned from Up onto the plane normal.
+                // The ring is first laid out flat in the XZ plane around the origin, then turned
+                // from Up onto the plane normal and moved to the plane point.
                 Vector3 v = new Vector3(
-                    (radius * (float)Math.Cos(t)) + plane.Point.X,
-                    plane.Point.Y,
-                    (radius * (float)Math.Sin(t)) + plane.Point.Z
+                    (radius * (float)Math.Cos(t)),
+                    0,
+                    (radius * (float)Math.Sin(t))
                 );
 
                 // This rotation depends only on the plane normal, so it is the same on every pass
                 // of the loop.
                 Quaternion rot = Quaternion.FromToRotation(Vector3.Up, plane.Normal);
 
-                vertices[vertIndex].Position = rot * v;
+                vertices[vertIndex].Position = plane.Point + rot * v;
                 vertices[vertIndex].Color = color;
                 // Each segment joins vertex k to vertex k+1. The closing pair written after the
                 // loop replaces the last of these.
@@ -730,9 +730,9 @@ namespace Ixtarex.Engine
 
                         for (int j = 0; j <= countPhi; ++j)
                         {
-                            // At j = 0, φ is +π/2 (the top pole); at j = countPhi it is 0 (the
-                            // equator).
-                            var phi = (float)(countPhi - j) / countPhi * HALF_PI;
+                            // At j = 0, φ is 0 (the equator); at j = countPhi it is +π/2 (the
+                            // top pole).
+                            var phi = (float)j / countPhi * HALF_PI;
                             var idx = topOffset + (i * (countPhi + 1) + j);
 
                             float x = (float)Math.Cos(theta) * (float)Math.Cos(phi); // x
@@ -1368,9 +1368,11 @@ namespace Ixtarex.Engine
             }
 
             GeometryVertex[] vertices = new GeometryVertex[verticesLength];
-            // A fan over n vertices has n - 2 triangles. For example, 5 points plus the centroid
-            // give 6 vertices and 4 triangles: (5,0,1), (5,1,2), (5,2,3) and (5,3,4).
-            int[] indices = new int[(verticesLength - 2) * 3];
+            // A fan over n vertices has n - 2 triangles; with the centroid hub it closes back to
+            // the first point. For example, 5 points plus the centroid give 6 vertices and 5
+            // triangles: (5,0,1), (5,1,2), (5,2,3), (5,3,4) and (5,4,0).
+            var triangleCount = roundPolygon ? points.Length : verticesLength - 2;
+            int[] indices = new int[triangleCount * 3];
 
             // All vertices share the normal of the plane through the first three points. The
             // polygon is assumed to be flat.
@@ -1400,7 +1402,7 @@ namespace Ixtarex.Engine
                 vertices[verticesLength - 1].Normal = normal;
             }
 
-            for (int i = 0; i < verticesLength - 2; i++)
+            for (int i = 0; i < triangleCount; i++)
             {
                 // For polygon created from multiple triangles, we need to rotate
                 // clockwise the second and the third vertex of triangles created from polygon.
@@ -1408,7 +1410,7 @@ namespace Ixtarex.Engine
                 // Every triangle starts at the hub (the last vertex) and spans one edge of
                 // consecutive vertices.
                 indices[i * 3 + 1] = i;
-                indices[i * 3 + 2] = i + 1;
+                indices[i * 3 + 2] = (i + 1) % points.Length;
             }
 
             return CreateTrianglePart(meshComponent, vertices, indices, material);
