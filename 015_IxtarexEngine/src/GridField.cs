@@ -107,9 +107,8 @@ namespace Ixtarex.Engine
 			minY = 0;
 			maxY = 0;
 			stride = 0;
-			// Only marks bounds dirty; the event fires in EndUpdate if a batch update is running,
-			// otherwise no event is raised here.
-			boundsDirty = true;
+			// The event fires in EndUpdate if a batch update is running, otherwise it is raised here.
+			OnBoundsChanged();
 		}
 
 		private void Reserve(int x, int y)
