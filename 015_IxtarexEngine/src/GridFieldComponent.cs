@@ -101,10 +101,10 @@ namespace Ixtarex.Engine
             }
             set
             {
-                // The first assignment, normally during load before OnCreate, is only stored. Any
+                // The first assignment before creation, normally during load, is only stored. Any
                 // later one parses. A null value is only buffered while nothing is stored;
                 // otherwise it is passed to the parsers.
-                if (serializationData == null)
+                if (serializationData == null && (!Created || value == null))
                 {
                     serializationData = value;
                     return;
