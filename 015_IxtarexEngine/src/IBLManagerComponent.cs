@@ -193,7 +193,7 @@ namespace Ixtarex.Engine
 
 		void InitializeLUT()
 		{
-			using(var tex = Texture.FromFile("brdf_lut.ktx", Texture.CreateOptions.CreateMipmaps))
+			var tex = Texture.FromFile("brdf_lut.ktx", Texture.CreateOptions.CreateMipmaps);
 			{
 				tex.WrapMode = TextureWrap.Clamp;
 				tex.Filter = TextureFilter.LinearMipNone;
@@ -372,7 +372,7 @@ namespace Ixtarex.Engine
 							// count is at least 2 in this branch, so the division by count-1 is
 							// never by zero.
 							var omegaInvNorm = (1 - wi / sumW) / (count - 1);
-							omegaInvNorm *= (1 - wi) / sumOmegaInv;
+							omegaInvNorm *= sumOmegaInv > 0 ? (1 - wi) / sumOmegaInv : 0;
 							blendEntries[i].BlendWeight = omegaInvNorm;
 							sumOmegaNorm += omegaInvNorm;
 						}
