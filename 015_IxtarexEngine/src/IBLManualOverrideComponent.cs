@@ -185,14 +185,14 @@ namespace Ixtarex.Engine
 				{
 					// Uses the highest mip index, which is the level count minus one; when the
 					// probe has no map, a size of 256 is assumed.
-					var mipmapCount = IBLManagerComponent.EnvMapConfig.GetMipmapCount(Probe.EnvMap != null ? Probe.EnvMap.Width : 256) - 1f;
-					var normFactor = IBLManagerComponent.EnvMapConfig.GetNormalizationFactor(Probe.EnvMapAverageColor);
+					var mipmapCount = IBLManagerComponent.EnvMapConfig.GetMipmapCount(Probe != null && Probe.EnvMap != null ? Probe.EnvMap.Width : 256) - 1f;
+					Vector3 normFactor = Probe != null ? IBLManagerComponent.EnvMapConfig.GetNormalizationFactor(Probe.EnvMapAverageColor) : Vector3.One;
 					Matrix4 worldToProxyBox = Matrix4.Identity;
 					if(EnableBoxProjection)
 					{
 						// Box projection maps world positions into the unit volume of the proxy
 						// box, or into the probe's own volume when no proxy box is set.
-						Matrix4.Invert(ProxyBox != null ? ProxyBox.GetVolumeToWorld() : Probe.GetVolumeToWorld(), out worldToProxyBox);
+						Matrix4.Invert(ProxyBox != null ? ProxyBox.GetVolumeToWorld() : (Probe != null ? Probe.GetVolumeToWorld() : Matrix4.Identity), out worldToProxyBox);
 					}
 					meshComponents.ForEach((MeshComponent m) => ApplyOverride(m, mipmapCount, normFactor, worldToProxyBox));
 					// Batched segments hold copies of the mesh materials, so they are refreshed
