@@ -99,7 +99,7 @@ namespace Ixtarex.Engine
 
             private void UnHookInput()
             {
-                if (isAttached)
+                if (isAttached || inputManager.IsProcessingInput)
                 {
                     inputManager.RemoveHook(this);
                 }
