@@ -197,7 +197,7 @@ namespace Ixtarex.Engine.Irradiance
                 return albedo;
 
             var array = new float[27];
-            GetFoldedParameters(order, array);
+            GetFoldedParameters(Order, array);
 
             Vector4 redParams = new Vector4(array[0], array[1], array[2], array[3]);
             Vector4 greenParams = new Vector4(array[4], array[5], array[6], array[7]);
