@@ -419,7 +419,7 @@ namespace Ixtarex.Engine
                         }
                     };
 
-                    var record = new BindingRecord { ActionListeners = new Action<float>[Keys.Length], Keyboard = keyboard };
+                    var record = new BindingRecord { ActionListeners = new Action<float>[Keys.Length], Keyboard = keyboard, Keys = Keys, Action = action };
                     for (int i = 0; i < Keys.Length; i++)
                     {
                         // Copies the loop variable so each listener's closure captures its own
@@ -438,7 +438,7 @@ namespace Ixtarex.Engine
                 if (keyboard != null)
                 {
                     keyboard.AddListener((Key)input, action);
-                    Keys[0] = (Key)input;
+                    var inputKeys = new[] { (Key)input };
 
                     var values = new float[Keys.Length];
                     float lastActionValue = 0;
@@ -464,10 +464,9 @@ namespace Ixtarex.Engine
                         }
                     };
 
-                    // Find returns null when this keyboard has no earlier record, and the next
-                    // line then throws NullReferenceException.
-                    var record = bindingRecords.Find(x => x.Keyboard == keyboard);
-                    record.ActionListeners[0] = val => combinedAction(input, val);
+                    // The record keeps the directly added listener so Unbind and UnbindAll can
+                    // remove it.
+                    bindingRecords.Add(new BindingRecord { ActionListeners = new[] { action }, Keyboard = keyboard, Keys = inputKeys, Action = action });
                 }
             }
 
@@ -478,7 +477,10 @@ namespace Ixtarex.Engine
                 {
                     if (input == -1)
                         return;
-                    keyboard.RemoveListener((Key)input);
+                    keyboard.RemoveListener((Key)input, action);
+                    var record = bindingRecords.Find(x => x.Keyboard == keyboard && x.Keys[0] == (Key)input && x.ActionListeners[0] == action);
+                    if (record != null)
+                        bindingRecords.Remove(record);
                 }
             }
 
@@ -487,13 +489,15 @@ namespace Ixtarex.Engine
                 var keyboard = device as Keyboard;
                 if (keyboard != null)
                 {
-                    var record = new BindingRecord { ActionListeners = new Action<float>[Keys.Length], Keyboard = keyboard };
-                    for (int i = 0; i < Keys.Length; i++)
+                    var record = bindingRecords.Find(x => x.Keyboard == keyboard && x.Action == action);
+                    if (record == null)
+                        return;
+                    for (int i = 0; i < record.Keys.Length; i++)
                     {
-                        record.Keyboard.RemoveListener(Keys[i]);
+                        record.Keyboard.RemoveListener(record.Keys[i], record.ActionListeners[i]);
                         record.ActionListeners[i]?.Invoke(0);
                     }
-                    bindingRecords.Remove(bindingRecords.Find(x => x.ActionListeners.First() == record.ActionListeners.First()));
+                    bindingRecords.Remove(record);
                 }
             }
 
@@ -505,9 +509,9 @@ namespace Ixtarex.Engine
             {
                 foreach (var record in bindingRecords)
                 {
-                    for (int i = 0; i < Keys.Length; i++)
+                    for (int i = 0; i < record.Keys.Length; i++)
                     {
-                        record.Keyboard.RemoveListener(Keys[i], record.ActionListeners[i]);
+                        record.Keyboard.RemoveListener(record.Keys[i], record.ActionListeners[i]);
                         record.ActionListeners[i].Invoke(0);
                     }
                 }
@@ -518,6 +522,8 @@ namespace Ixtarex.Engine
             {
                 public Action<float>[] ActionListeners;
                 public Keyboard Keyboard;
+                public Key[] Keys;
+                public Action<float> Action;
             }
         }
     }
