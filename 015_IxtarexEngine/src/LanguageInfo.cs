@@ -75,8 +75,8 @@ namespace Ixtarex.Engine
             LanguageCode = "en",
             LanguageIndex = 0,
             UnicodeRanges = new List<UnicodeRange>() {
-                new UnicodeRange(0x20AB, 0x20AB, "Euro Sign"),
-                new UnicodeRange(0x20B1, 0x20B1, "Cedi Sign"),
+                new UnicodeRange(0x20AC, 0x20AC, "Euro Sign"),
+                new UnicodeRange(0x20B5, 0x20B5, "Cedi Sign"),
             }
         };
 
