@@ -60,6 +60,7 @@ namespace Ixtarex.Engine
 
         protected override void OnCreate()
         {
+            lightCount = Math.Min(lightCount, maxLightCount);
             InitParameters();
 
             base.OnCreate();
