@@ -40,7 +40,7 @@ namespace Ixtarex.Engine
 		{
 			if (this.mData == null)
 			{
-				return;
+				this.mData = new JObject ();
 			}
 			this.mData[key] = value;
 		}
