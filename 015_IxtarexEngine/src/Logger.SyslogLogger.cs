@@ -126,7 +126,7 @@ namespace Ixtarex.Engine
 
 		#region Child class
 		/// <summary>
-		/// Maps levels to syslog priorities; Fatal returns 7 and any unlisted level also falls back
+		/// Maps levels to syslog priorities; Fatal returns 1 and any unlisted level falls back
 		/// to 7.
 		/// </summary>
 		public static int ConvertLogLevel(LogLevel level)
@@ -134,7 +134,7 @@ namespace Ixtarex.Engine
 			switch (level)
 			{
 				case LogLevel.Fatal:
-					return 7;
+					return 1;
 				case LogLevel.Error:
 					return 2;
 				case LogLevel.Warning:
