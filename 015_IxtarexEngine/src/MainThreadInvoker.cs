@@ -252,7 +252,7 @@ namespace Ixtarex.Engine
 			{
 				taskExecutionFunc(token).ContinueWith(t =>
 				{
-					promise.Resolve(t.Result);
+					promise.Resolve(t.Status == TaskStatus.RanToCompletion ? t.Result : default(T));
 				}).FireAndForgetTask();
 			}
 			catch (Exception)
@@ -267,7 +267,7 @@ namespace Ixtarex.Engine
 			{
 				taskExecutionFunc().ContinueWith(t =>
 				{
-					promise.Resolve(t.Result);
+					promise.Resolve(t.Status == TaskStatus.RanToCompletion ? t.Result : default(T));
 				}).FireAndForgetTask();
 			}
 			catch (Exception)
