@@ -231,6 +231,7 @@ namespace Ixtarex.Engine
             settings.Fill = fill;
             settings.MidgameJoin = midgameJoin;
             settings.Instant = instant;
+            settings.Country = country;
             // Nothing here is awaited; the value is wrapped in a task so overrides can do async
             // work.
             return await Task.FromResult(settings);
