@@ -51,10 +51,10 @@ namespace Ixtarex.Engine
 		public void SetModule(int moduleId, MeshComponent module)
 		{
 			modules[moduleId] = module;
-			SetModule_private(moduleId, module.SceneNode);
+			SetModule_private(moduleId, module?.SceneNode ?? System.IntPtr.Zero);
 
 			// this is needed to populate new value, otherwise old value is used in native code
-			if (module.SceneNode != System.IntPtr.Zero)
+			if (module != null && module.SceneNode != System.IntPtr.Zero)
 			{
 				Attach_private(moduleId, skeleton != null ? ((INativeReference)skeleton).Self : System.IntPtr.Zero);
 			}
