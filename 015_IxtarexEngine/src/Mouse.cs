@@ -82,6 +82,7 @@ namespace Ixtarex.Engine
                     var record = new BindingRecord();
                     record.ActionListeners = new Action<float>[InputSources.Length];
                     record.Mouse = mouse;
+                    record.InputSources = InputSources;
                     for (int i = 0; i < InputSources.Length; i++)
                     {
                         // Copying the loop index gives each closure its own slot; capturing i
@@ -109,9 +110,17 @@ namespace Ixtarex.Engine
                     // An input of -1 returns without removing anything.
                     if (input == -1)
                         return; // Not supported
-                    // This replaces the notifier for the source, which drops every listener on it,
-                    // including those from other bindings.
-                    mouse.RemoveListener((InputSource)input);
+                    // Only the given action's listeners are detached; other listeners on the
+                    // source, including those from other bindings, stay attached.
+                    var record = bindingRecords.Find(x => x.Mouse == mouse && x.InputSources[0] == (InputSource)input && x.Action == action);
+                    if (record == null)
+                        return;
+                    for (int i = 0; i < record.InputSources.Length; i++)
+                    {
+                        mouse.RemoveListener(record.InputSources[i], record.ActionListeners[i]);
+                        record.ActionListeners[i](0);
+                    }
+                    bindingRecords.Remove(record);
                 }
             }
 
@@ -121,15 +130,12 @@ namespace Ixtarex.Engine
                 var mouse = device as Mouse;
                 if (mouse != null)
                 {
-                    // The action is attached to the raw source directly, so it also gets that
-                    // source's value by itself, apart from the combined check below.
-                    mouse.AddListener((InputSource)input, action);
-                    
                     // Setup an array to store the value of all input sources in the binding
                     var values = new float[InputSources.Length];
-                    // This overwrites the binding's first source for all later calls, including
-                    // UnbindAll.
-                    InputSources[0] = (InputSource)input;
+                    // This chord has the given source in place of the binding's first one; the
+                    // binding's own sources stay unchanged.
+                    var sources = (InputSource[])InputSources.Clone();
+                    sources[0] = (InputSource)input;
                     float lastActionValue = 0;
                     var combinedAction = new Action<int, float>((index, val) =>
                     {
@@ -161,17 +167,21 @@ namespace Ixtarex.Engine
                         }
                     });
 
-                    // Only the first record for this mouse has slot 0 replaced. The replacement
-                    // delegate is not attached to any notifier, and the delegate attached earlier
-                    // is no longer kept.
-                    var record = bindingRecords.Find(x => x.Mouse == mouse);
-                    if (record != null)
+                    var record = new BindingRecord();
+                    record.ActionListeners = new Action<float>[sources.Length];
+                    record.Mouse = mouse;
+                    record.InputSources = sources;
+                    record.Action = action;
+                    for (int i = 0; i < sources.Length; i++)
                     {
-                        record.ActionListeners[0] = deviceVal =>
+                        int actionIndex = i;
+                        record.ActionListeners[i] = deviceVal =>
                         {
-                            combinedAction(0, deviceVal);
+                            combinedAction(actionIndex, deviceVal);
                         };
+                        mouse.AddListener(sources[i], record.ActionListeners[i]);
                     }
+                    bindingRecords.Add(record);
                 }
             }
 
@@ -182,12 +192,9 @@ namespace Ixtarex.Engine
                 // receives a release before the records are dropped.
                 foreach (var record in bindingRecords)
                 {
-                    for (int i = 0; i < InputSources.Length; i++)
+                    for (int i = 0; i < record.InputSources.Length; i++)
                     {
-                        record.Mouse.RemoveListener(InputSources[i], record.ActionListeners[i]);
-                        // Slots that were replaced in Bind(device, input, action) are not the
-                        // attached delegates, so the removal above leaves the attached ones in
-                        // place.
+                        record.Mouse.RemoveListener(record.InputSources[i], record.ActionListeners[i]);
                         record.ActionListeners[i](0);
                     }
                 }
@@ -201,6 +208,8 @@ namespace Ixtarex.Engine
             private class BindingRecord
             {
                 public Action<float>[] ActionListeners;
+                public InputSource[] InputSources;
+                public Action<float> Action;
                 public Mouse Mouse;
             }
 
