@@ -338,8 +338,8 @@ namespace Ixtarex.Engine
             LanguageCode = "nl",
             LanguageIndex = 16,
             UnicodeRanges = new List<UnicodeRange>() {
-                new UnicodeRange(0x20AB, 0x20AB, "Euro Sign"),
-                new UnicodeRange(0x20B1, 0x20B1, "Cedi Sign"),
+                new UnicodeRange(0x20AC, 0x20AC, "Euro Sign"),
+                new UnicodeRange(0x20B5, 0x20B5, "Cedi Sign"),
             }
         };
 
@@ -353,8 +353,8 @@ namespace Ixtarex.Engine
             LanguageCode = "en-us",
             LanguageIndex = 17,
             UnicodeRanges = new List<UnicodeRange>() {
-                new UnicodeRange(0x20AB, 0x20AB, "Euro Sign"),
-                new UnicodeRange(0x20B1, 0x20B1, "Cedi Sign"),
+                new UnicodeRange(0x20AC, 0x20AC, "Euro Sign"),
+                new UnicodeRange(0x20B5, 0x20B5, "Cedi Sign"),
             }
         };
 
@@ -365,8 +365,8 @@ namespace Ixtarex.Engine
             LanguageCode = "en-au",
             LanguageIndex = 18,
             UnicodeRanges = new List<UnicodeRange>() {
-                new UnicodeRange(0x20AB, 0x20AB, "Euro Sign"),
-                new UnicodeRange(0x20B1, 0x20B1, "Cedi Sign"),
+                new UnicodeRange(0x20AC, 0x20AC, "Euro Sign"),
+                new UnicodeRange(0x20B5, 0x20B5, "Cedi Sign"),
             }
         };
 
@@ -377,8 +377,8 @@ namespace Ixtarex.Engine
             LanguageCode = "en-gb",
             LanguageIndex = 19,
             UnicodeRanges = new List<UnicodeRange>() {
-                new UnicodeRange(0x20AB, 0x20AB, "Euro Sign"),
-                new UnicodeRange(0x20B1, 0x20B1, "Cedi Sign"),
+                new UnicodeRange(0x20AC, 0x20AC, "Euro Sign"),
+                new UnicodeRange(0x20B5, 0x20B5, "Cedi Sign"),
             }
         };
 
@@ -616,8 +616,8 @@ namespace Ixtarex.Engine
                             LanguageCode = cultureInfo.TwoLetterISOLanguageName,
                             LanguageIndex = LanguageInfo.Languages.Count,
                             UnicodeRanges = new List<UnicodeRange>() {
-                                new UnicodeRange(0x20AB, 0x20AB, "Euro Sign"),
-                                new UnicodeRange(0x20B1, 0x20B1, "Cedi Sign"),
+                                new UnicodeRange(0x20AC, 0x20AC, "Euro Sign"),
+                                new UnicodeRange(0x20B5, 0x20B5, "Cedi Sign"),
                             }
                         });
                     }
