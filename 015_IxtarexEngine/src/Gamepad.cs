@@ -748,7 +748,7 @@ namespace Ixtarex.Engine
                             }
                         }
                     };
-                    var listener = new BindingRecord { Gamepad = gamepad, ActionListeners = new Action<float>[sources.Length], InputSources = sources };
+                    var listener = new BindingRecord { Gamepad = gamepad, ActionListeners = new Action<float>[sources.Length], InputSources = sources, Action = action };
                     for (int i = 0; i < sources.Length; i++)
                     {
                         var actionIndex = i;
@@ -768,7 +768,17 @@ namespace Ixtarex.Engine
                     {
                         return;
                     }
-                    gamepad.RemoveListener((InputSource) input);
+                    // Only this action's listeners are removed; other bindings on the source stay.
+                    var rec = this.bindingRecords.Find((x) => x.Gamepad == gamepad && x.InputSources[0] == (InputSource) input && x.Action == action);
+                    if (rec != null)
+                    {
+                        for (int i = 0; i < rec.InputSources.Length; i++)
+                        {
+                            rec.Gamepad.RemoveListener(rec.InputSources[i], rec.ActionListeners[i]);
+                            rec.ActionListeners[i](0);
+                        }
+                        this.bindingRecords.Remove(rec);
+                    }
                 }
             }
 
@@ -792,6 +802,7 @@ namespace Ixtarex.Engine
             {
                 public Action<float>[] ActionListeners;
                 public InputSource[] InputSources;
+                public Action<float> Action;
                 public Gamepad Gamepad;
             }
         }
