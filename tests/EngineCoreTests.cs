@@ -144,5 +144,20 @@ namespace Tests
             }
             Assert.Equal(IntPtr.Zero, marshaler.MarshalManagedToNative(null));
         }
+
+        [Fact]
+        public void ASendWhoseCallbackThrowsStillReleasesTheSender()
+        {
+            using (var context = new GameSynchronizationContext())
+            using (var queued = new System.Threading.ManualResetEventSlim())
+            {
+                context.WorkItemAdded += () => queued.Set();
+                var send = System.Threading.Tasks.Task.Run(() => context.Send(_ => throw new InvalidOperationException("broken step"), null));
+                Assert.True(queued.Wait(TimeSpan.FromSeconds(5)));
+
+                Assert.Throws<InvalidOperationException>(() => context.ExecuteItems());
+                Assert.True(send.Wait(TimeSpan.FromSeconds(5)));
+            }
+        }
     }
 }
