@@ -437,8 +437,8 @@ namespace Ixtarex.Engine
                 var keyboard = device as Keyboard;
                 if (keyboard != null)
                 {
-                    keyboard.AddListener((Key)input, action);
-                    var inputKeys = new[] { (Key)input };
+                    var inputKeys = (Key[])Keys.Clone();
+                    inputKeys[0] = (Key)input;
 
                     var values = new float[Keys.Length];
                     float lastActionValue = 0;
@@ -464,9 +464,16 @@ namespace Ixtarex.Engine
                         }
                     };
 
-                    // The record keeps the directly added listener so Unbind and UnbindAll can
-                    // remove it.
-                    bindingRecords.Add(new BindingRecord { ActionListeners = new[] { action }, Keyboard = keyboard, Keys = inputKeys, Action = action });
+                    // The chord is bound with the given key in place of the first one, and the record
+                    // keeps its listeners so Unbind and UnbindAll can remove them.
+                    var record = new BindingRecord { ActionListeners = new Action<float>[inputKeys.Length], Keyboard = keyboard, Keys = inputKeys, Action = action };
+                    for (int i = 0; i < inputKeys.Length; i++)
+                    {
+                        int actionIndex = i;
+                        record.ActionListeners[i] = val => combinedAction(actionIndex, val);
+                        keyboard.AddListener(inputKeys[i], record.ActionListeners[i]);
+                    }
+                    bindingRecords.Add(record);
                 }
             }
 
@@ -477,10 +484,15 @@ namespace Ixtarex.Engine
                 {
                     if (input == -1)
                         return;
-                    keyboard.RemoveListener((Key)input, action);
-                    var record = bindingRecords.Find(x => x.Keyboard == keyboard && x.Keys[0] == (Key)input && x.ActionListeners[0] == action);
-                    if (record != null)
-                        bindingRecords.Remove(record);
+                    var record = bindingRecords.Find(x => x.Keyboard == keyboard && x.Keys[0] == (Key)input && x.Action == action);
+                    if (record == null)
+                        return;
+                    for (int i = 0; i < record.Keys.Length; i++)
+                    {
+                        record.Keyboard.RemoveListener(record.Keys[i], record.ActionListeners[i]);
+                        record.ActionListeners[i].Invoke(0);
+                    }
+                    bindingRecords.Remove(record);
                 }
             }
 
