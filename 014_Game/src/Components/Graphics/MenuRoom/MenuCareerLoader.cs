@@ -284,8 +284,9 @@ namespace Game.Components.Graphics.MenuRoom
         {
             foreach (var v in ParentPathToDeactivateOnShown)
             {
-                // Objects not yet cached are looked up and cached here. Enabling sets Enabled, but
-                // hiding sets the Hidden status to false rather than disabling the object.
+                // Objects not yet cached are looked up and cached here. Enabling sets Enabled and
+                // clears the Hidden status; hiding only sets that status, rather than disabling the
+                // object.
                 if (_parentGoToDeactivateOnShown.TryGetValue(v, out var goCached) == false)
                 {
                     var go = World.Root.FindObject(v);
@@ -295,10 +296,7 @@ namespace Game.Components.Graphics.MenuRoom
                         {
                             go.Enabled = enable;
                         }
-                        else
-                        {
-                            go.SetStatus(GameObject.StatusFlags.Hidden, enable);
-                        }
+                        go.SetStatus(GameObject.StatusFlags.Hidden, !enable);
 
                         _parentGoToDeactivateOnShown.Add(v, go);
                     }
@@ -311,10 +309,7 @@ namespace Game.Components.Graphics.MenuRoom
                         {
                             goCached.Enabled = enable;
                         }
-                        else
-                        {
-                            goCached.SetStatus(GameObject.StatusFlags.Hidden, enable);
-                        }
+                        goCached.SetStatus(GameObject.StatusFlags.Hidden, !enable);
                     }
                 }
             }
