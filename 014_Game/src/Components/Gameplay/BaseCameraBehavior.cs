@@ -246,10 +246,9 @@ namespace Game.Components.Gameplay
 		{
 			if (!InteractableComponent.InteractionLocked)
 			{
-				// Height is taken from the camera's current world Y, so only X and Z change. The
-				// result is written as a local position.
+				// Height is taken from the camera's current world Y, so only X and Z change.
 				Vector3 pos = new Vector3(x, ParentCamera.GameObject.WorldPosition.Y, z);
-				ParentCamera.GameObject.LocalPosition = pos;
+				ParentCamera.GameObject.WorldPosition = pos;
 				ParentCamera.Magnification = zoom;
 			}
 		}
