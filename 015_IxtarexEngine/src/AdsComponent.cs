@@ -1045,7 +1045,12 @@ namespace Ixtarex.Engine
         [MonoPInvokeCallback(typeof(GetAppIdCallback))]
         private static IntPtr GetAppId(int id, string platform, string module)
         {
-            if(instances.TryGetValue(id, out var adsComponent))
+            AdsComponent adsComponent;
+            lock (instances)
+            {
+                instances.TryGetValue(id, out adsComponent);
+            }
+            if(adsComponent != null)
             {
                 return MoreMarshal.CreateNativeString(adsComponent.GetAppId(platform, module));
             }
