@@ -89,8 +89,8 @@ namespace Game.Utils
         }
 
         /// <summary>
-        /// Writes items as semicolon-separated text, header first; any exception is swallowed, so a
-        /// failed write leaves no sign.
+        /// Writes items as semicolon-separated text, header first; any exception is passed on to the
+        /// caller, so a failed write is reported.
         /// </summary>
         public static void ToCSV<T>(IEnumerable<T> items, string filePath, bool tryConcatList = false, List<string> overrideHeaderNames = null)
         {
@@ -136,8 +136,8 @@ namespace Game.Utils
                                 if (tryConcatList && Props[i].PropertyType.IsGenericType && Props[i].PropertyType.GetGenericTypeDefinition() == typeof(List<>))
                                 {
                                     StringBuilder builder = new StringBuilder();
-                                    // A null list property throws here and is swallowed by the
-                                    // catch, so nothing is written.
+                                    // A null list property throws here and the exception reaches
+                                    // the caller, so nothing is written.
                                     List<object> objects = ((System.Collections.IEnumerable)Props[i].GetValue(item, null)).Cast<object>().ToList();
                                     foreach (object o in objects)
                                     {
@@ -179,6 +179,7 @@ namespace Game.Utils
             }
             catch
             {
+                throw;
             }
         }
     }
