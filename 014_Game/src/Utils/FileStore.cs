@@ -61,11 +61,19 @@ namespace Game.Utils
                                         if (prop.CanRead && prop.CanWrite)
                                         {
                                             // Read-only or write-only properties are skipped
-                                            // silently. Convert.ChangeType handles only
-                                            // IConvertible targets and uses the current culture,
-                                            // so "1.5" may fail to parse where the decimal
-                                            // separator is a comma.
-                                            prop.SetValue(obj, Convert.ChangeType(item, prop.PropertyType));
+                                            // silently. Each field is converted to the property
+                                            // type, or its underlying type for nullables, with the
+                                            // current culture; enums parse by name or number.
+                                            // Fields that do not convert leave the default.
+                                            Type targetType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                                            try
+                                            {
+                                                object value = targetType.IsEnum ? Enum.Parse(targetType, item) : Convert.ChangeType(item, targetType);
+                                                prop.SetValue(obj, value);
+                                            }
+                                            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+                                            {
+                                            }
                                         }
                                     }
                                     else
