@@ -71,9 +71,8 @@ namespace Ixtarex.Engine
         /// </summary>
         public static bool PushZip(string relativePath, bool needsBuildOnWin = false)
         {
-			// The needsBuildOnWin flag is ignored; the zip is always mounted from the Asset
-			// location.
-			return PushZip_protected(relativePath, TalrolinStream_private.LocationType.Asset);
+			// The needsBuildOnWin flag is passed on, so built zips are mounted from the built location.
+			return PushZip_protected(relativePath, needsBuildOnWin ? TalrolinStream_private.LocationType.AssetBuiltWin : TalrolinStream_private.LocationType.Asset);
         }
 
         public static DateTime LastModified(string relativePath)
