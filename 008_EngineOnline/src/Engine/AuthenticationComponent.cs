@@ -380,7 +380,14 @@ namespace EngineOnline.Engine
 				using (CancellationTokenSource lcts = CancellationTokenSource.CreateLinkedTokenSource(ct))
 				{
 					lcts.CancelAfter(new AsyncTimeout(this.DeviceIdTimeOut));
-					deviceId = await this.DeviceId.WithCancellation(lcts.Token);
+					try
+					{
+						deviceId = await this.DeviceId.WithCancellation(lcts.Token);
+					}
+					catch (OperationCanceledException) when (!ct.IsCancellationRequested)
+					{
+						throw new OnlineRequestTimeout("DeviceId timeout");
+					}
 					if (lcts.IsCancellationRequested)
 					{
 						throw new OnlineRequestTimeout("DeviceId timeout");
