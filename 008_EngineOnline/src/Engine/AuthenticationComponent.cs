@@ -418,6 +418,7 @@ namespace EngineOnline.Engine
 					this.IsMandatoryUpdate = (status == Configuration.ConfigStatus.Required);
 					if (this.IsMandatoryUpdate)
 					{
+						this.Session.Close();
 						throw new UpgradeRequiredException("An upgrade is required");
 					}
 
