@@ -118,6 +118,33 @@ namespace Tests
             }
         });
 
+        [Fact]
+        public void LoginWhoseDeviceIdDoesNotComeInTimeFailsAsATimeout() => OnGameThread(async () =>
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                // No device id among the launch arguments, and Gaia, which gives one, not running.
+                GameApplication.Destroy();
+                GameApplication.Create(new GameApplication.Arguments
+                {
+                    EnvironmentSwitcherUrl = server.EnvironmentSwitcherUrl,
+                    Credential = new Credential(CredentialType.anonymous, "player-no-device").ToString(),
+                    Password = "secret",
+                });
+                EngineOnlineDll.GaiaIsInitialized = false;
+                var auth = GameApplication.Instance.World.GetAuthentication();
+                auth.DeviceIdTimeOut = 100;
+                Exception failed = null;
+                auth.OpenSessionFailed += (sender, e) => failed = e;
+
+                ResultWithException result = await auth.OpenAnonymousSession(Timeout);
+
+                Assert.False(result);
+                Assert.IsType<OnlineRequestTimeout>(result.Exception);
+                Assert.Same(result.Exception, failed);
+            }
+        });
+
         /// <summary>
         /// Ticks the client as the world's frames do (its links' sockets are read and written
         /// there) until the task ends.
