@@ -122,7 +122,7 @@ namespace Ixtarex.Engine
         {
             //Randomize time offset this way for now
             if (RandomizeTimeOffset)
-                Time = (float)random.NextDouble() * CurrentClipLength;
+                TimeMS = (float)random.NextDouble() * CurrentClipLength;
 
             // OnStart runs for inactive components too. Calling OnDeactivate makes the native side
             // match the inactive state.
