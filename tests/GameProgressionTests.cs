@@ -168,6 +168,20 @@ namespace Tests
             Assert.Equal(new[] { "sooner", "later" }, ran);
         }
 
+        [Fact]
+        public void AQueuedUpdateThatThrowsLeavesTheOthersToRunOnce()
+        {
+            var ran = new List<string>();
+            Scheduler.ScheduleUpdate(0.02, () => ran.Add("first"));
+            Scheduler.ScheduleUpdate(0.04, () => throw new InvalidOperationException("broken"));
+            Scheduler.ScheduleUpdate(0.06, () => ran.Add("last"));
+
+            Thread.Sleep(300);
+            Assert.Throws<InvalidOperationException>(() => Scheduler.HandleQueuedUpdates());
+            Scheduler.HandleQueuedUpdates();
+            Assert.Equal(new[] { "first", "last" }, ran);
+        }
+
         public class Item : ISyncDictItem<string, Slim>
         {
             public string Key { get; set; }
