@@ -23,6 +23,8 @@ namespace EngineOnline.Engine {
             }
             ServerScene = await AddServerScene(levelPath, ct);
             if (ct.IsCancellationRequested) {
+                GameApplication.Instance.Worlds.Remove(ServerScene);
+                ServerScene.Dispose();
                 return;
             }
             ServerScene.GetServer_Atlas().StartEmbeddedServer(Link.Settings.ServerPort, Link.Settings.MaxConnections);
@@ -52,7 +54,13 @@ namespace EngineOnline.Engine {
             }
             GameApplication.Instance.Worlds.Add(serverScene);
             serverScene.GetServer_Atlas().LevelToLoad = level;
-            await serverScene.GetServer_Atlas().InitWorld(ct);
+            try {
+                await serverScene.GetServer_Atlas().InitWorld(ct);
+            } catch {
+                GameApplication.Instance.Worlds.Remove(serverScene);
+                serverScene.Dispose();
+                throw;
+            }
             return serverScene;
         }
     }
