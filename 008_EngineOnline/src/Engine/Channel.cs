@@ -36,11 +36,12 @@ namespace EngineOnline.Engine
         {
             Id = id;
 
-            // Set the socket and register the Data received event
+            // Set the socket and register the Data received and Disconnected events
             Socket = socket;
             if (Socket != null)
             {
                 socket.DataReceived += Socket_DataReceived;
+                socket.Disconnected += Socket_Disconnected;
             }
 
             Connection = connection;
@@ -56,6 +57,7 @@ namespace EngineOnline.Engine
             if (Socket != null)
             {
                 Socket.DataReceived -= Socket_DataReceived;
+                Socket.Disconnected -= Socket_Disconnected;
             }
         }
 
@@ -64,8 +66,7 @@ namespace EngineOnline.Engine
         #region IChannel
 
         /// <summary>
-        /// Nothing in this class subscribes this handler to the socket, so Disconnected is only
-        /// raised if something else wires it up.
+        /// The constructor subscribes this handler to the socket when one is given.
         /// </summary>
         void Socket_Disconnected(object sender, EventArgs e)
         {
