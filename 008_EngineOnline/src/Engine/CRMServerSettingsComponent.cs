@@ -75,7 +75,7 @@ namespace EngineOnline.Engine
 
         /// <summary>
         /// Layers three levels, later ones overriding earlier: the "default" node, then "clients"
-        /// keyed by session client id, then the node keyed by the application client id. Arrays are
+        /// keyed by session client id, then the node keyed by the given client id. Arrays are
         /// replaced, not concatenated. A missing level counts as empty, so with no campaign the
         /// result is an empty object.
         /// </summary>
@@ -88,8 +88,8 @@ namespace EngineOnline.Engine
             var defaultClientConfig = defaultClientsConfigs?.Value<JObject>(World.GetAuthentication_Atlas().Session.ClientId) ?? new JObject();
             // Tries the raw client id first, then the escaped form, so either key spelling in the
             // configuration matches.
-            var clientIdConfig = serverConfigNode?.Value<JObject>(GameApplication.Instance.ClientId) ??
-                                 serverConfigNode?.Value<JObject>(GetEscapedClientId()) ?? new JObject();
+            var clientIdConfig = serverConfigNode?.Value<JObject>(clientId) ??
+                                 serverConfigNode?.Value<JObject>(clientId.Replace(new[] {'.', ':', ','}, '_')) ?? new JObject();
             // Cloned so merging never alters the stored GameCampaign.
             var mergedClientConfig = (JObject)defaultConfig.DeepClone();
             mergedClientConfig.Merge(defaultClientConfig,
