@@ -820,6 +820,9 @@ namespace EngineOnline.Engine
 						catch (SocketException)
 						{
 						}
+						catch (OperationCanceledException)
+						{
+						}
 						finally
 						{
 							(ControlChannel.Socket as ITcpSocket).SendBufferEmpty -= handler;
