@@ -178,7 +178,9 @@ namespace Tests
             player.Stop(skipToEndOfClip: true);
             Assert.Equal((10f, 50f, false, (string)null), (player.Time, door.Angle, player.IsPlaying, player.CurrentClip));
 
-            Assert.Throws<NullReferenceException>(() => player.Play("missing"));
+            // A clip name that is not in the list plays nothing.
+            player.Play("missing");
+            Assert.Equal((false, (string)null), (player.IsPlaying, player.CurrentClip));
         }
 
         [Fact]

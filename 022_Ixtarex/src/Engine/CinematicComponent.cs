@@ -213,8 +213,6 @@ namespace Ixtarex.Engine
         [Scriptable]
         public void Play(string clipName = null)
         {
-            isPlaying = true;
-
             if (clipName == null)
             {
                 time = TimeBegin;
@@ -224,13 +222,18 @@ namespace Ixtarex.Engine
             }
             else
             {
-                // An unknown clip name leaves clip null and throws on the next line.
+                // An unknown clip name makes Find return null.
                 var clip = Cinematic.Clips.Find(c => c.Name == clipName);
+                if (clip == null)
+                    return;
+
                 time = clip.TimeBegin;
                 timeBegin = clip.TimeBegin;
                 timeEnd = clip.TimeEnd;
                 CurrentClip = clipName;
             }
+
+            isPlaying = true;
 
             // Remembers how to restart this same range for looping.
             Replay = () => Play(clipName);
