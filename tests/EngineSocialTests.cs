@@ -252,6 +252,31 @@ namespace Tests
             Assert.False(read.IsEmpty);
         }
 
+        private class Seat : System.ComponentModel.INotifyPropertyChanged
+        {
+            private string name;
+            public string Name { get => name; set { name = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Name))); } }
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        }
+
+        [Fact]
+        public void AnItemChangedAndThenRemovedIsSentAsRemoved()
+        {
+            var seat = new Seat { Name = "A" };
+            var list = new SynchronizationFriendlyList<Seat> { seat };
+            var context = list.MakeCollectionSerializationContext();
+            context.Initialize(list, list.GetType());
+
+            seat.Name = "B";
+            list.Remove(seat);
+            var written = new BitStream(null, BitStream.AccessMode.Write);
+            context.SynchronizeTo(written);
+
+            var read = new BitStream(written.Pack(), null);
+            Assert.Equal(new uint[] { 0 }, read.Read<List<uint>>());
+            Assert.Equal(0, read.ReadInt());
+        }
+
         [Fact]
         public void CrmOverrideTablesAreReadIntoFieldChangers()
         {
