@@ -130,5 +130,16 @@ namespace Tests
             Assert.Contains(OrderCustomer.PickSpecific("nobody", new Random(1)).ID, new[] { "customer_mayor", "customer_builder" });
             Assert.Same(OrderCustomerFlavor.Empty, builder.FlavorFromIndex(1));
         }
+
+        [Fact]
+        public void AClanMemberAtTheBottomRankIsNotDemotedToLeader()
+        {
+            // A member joins at the built-in bottom rank; with the clan rank table read, demoting it keeps
+            // that rank and never gives the table's first rank, the leader's.
+            Assert.NotEmpty(Game.Data.Social.Clans.Ranks);
+            var demoted = Game.Data.Social.ClanRank.DEFAULT.GetDemotedRank();
+            Assert.False(demoted.IsLeader);
+            Assert.Equal(Game.Data.Social.ClanRank.DEFAULT.Level, demoted.Level);
+        }
     }
 }
