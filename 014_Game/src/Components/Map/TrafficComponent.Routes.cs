@@ -749,7 +749,7 @@ namespace Game.Components.Map
 					return false;
 				}					
 			}
-			private void		_ConnectNewPaths(IList<IList<PathComponent.ISegment>> predefinedPaths)
+			private void		_ConnectNewPaths(IList<IList<PathComponent.ISegment>> predefinedPaths, Int32 firstIdx = 0)
             {
 				// A null list loads no connections.
 				var count		= predefinedPaths == null ? 0 : predefinedPaths.Count;
@@ -773,7 +773,7 @@ namespace Game.Components.Map
 							// roads.
 							if (_IsRoadFast(neighIdxFirst) == true && _IsRoadFast(neighIdxLast) == true)
 							{
-								_indexToPath[new Tuple<int, int>(neighIdxFirst, selfIdxFirst)]	= new Tuple<int, EDirection>(i, firstInfo.dir);
+								_indexToPath[new Tuple<int, int>(neighIdxFirst, selfIdxFirst)]	= new Tuple<int, EDirection>(firstIdx + i, firstInfo.dir);
 								Int32	selfIdxLast;
 								_CalcPathGridIndex(lastInfo.selfPos, out selfIdxLast);
 								// The exit connection is stored as (outside neighbour, last path
@@ -807,8 +807,9 @@ namespace Game.Components.Map
 			internal void AddPredefinedPaths(IList<IList<PathComponent.ISegment>> predefinedPaths)
 			{
 				// Assumes a list has already been loaded; the stored list must also accept Add.
+				var firstIdx	= _predefinedPaths.Count;
 				predefinedPaths.ForEach(l => _predefinedPaths.Add(l));
-				_ConnectNewPaths(predefinedPaths);
+				_ConnectNewPaths(predefinedPaths, firstIdx);
 			}
 
             internal void DetachPredefinedPaths(Boolean updateMesh = true)
