@@ -92,8 +92,7 @@ namespace Game.Components.Social
         {
             base.Start();
 
-            // Start and Resume both subscribe. Calling both without a Stop in between would count
-            // each deposit twice.
+            Owner.Inventory.OnDeposit -= Inventory_OnDeposit;
             Owner.Inventory.OnDeposit += Inventory_OnDeposit;
         }
 
@@ -101,6 +100,7 @@ namespace Game.Components.Social
         {
             base.Resume();
 
+            Owner.Inventory.OnDeposit -= Inventory_OnDeposit;
             Owner.Inventory.OnDeposit += Inventory_OnDeposit;
         }
 
