@@ -551,5 +551,17 @@ namespace Tests
             var flying = (System.Collections.IList)Get(game.Root.DepositWidthdrawDisplayer, "_depositStack");
             await game.Until(() => flying.Count == 0, 10, "the gifts at their counters");
         });
+
+        [Fact]
+        public void AResetGiftThatAlsoGivesATokenIsDeposited() => BootedGame.Play(async game =>
+        {
+            // Customer care sets the player's hard currency and gives three planks in one message.
+            var care = new Messaging(await Player(game, "care", "Care"), "secured");
+            var inventory = game.World.GetInventory();
+            int hc = inventory.GetToken("hc") + 10, planks = inventory.GetToken("plank") + 3;
+            await care.PostMessage(Me(game), new JObject { ["message"] = "Your account is fixed", ["gifts"] = new JArray(new JObject { ["name"] = "Resethc", ["value"] = hc.ToString() }, new JObject { ["name"] = "plank", ["value"] = "3" }) }.ToString(), isGift: true, ct: T);
+            await game.Until(() => inventory.GetToken("plank") == planks, 20, "the planks given");
+            Assert.Equal(hc, inventory.GetToken("hc"));
+        });
     }
 }
