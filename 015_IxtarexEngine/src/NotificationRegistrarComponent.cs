@@ -18,8 +18,8 @@ namespace Ixtarex.Engine
         public TimeSpan DefaultTimeout { get; private set; } = TimeSpan.FromSeconds(120);
 
         /// <summary>
-        /// Subscribes here as well as in OnStart. Each subscription adds the handler again, while
-        /// OnStop removes it only once.
+        /// Subscribes here as well as in OnStart. OnStart removes any earlier subscription before
+        /// adding the handler, so OnStop's single removal detaches it.
         /// </summary>
         protected override async Task InitAsync(CancellationToken ct)
         {
@@ -54,6 +54,7 @@ namespace Ixtarex.Engine
                 var connection = World.GetServer().Connections.ByFedId(FedId);
                 if (connection != null)
                 {
+                    connection.ControlMessageReceived -= NotificationComponent_ControlMessageReceived;
                     connection.ControlMessageReceived += NotificationComponent_ControlMessageReceived;
                 }
             }
