@@ -86,7 +86,7 @@ namespace Ixtarex.Engine.Notifications
             args.Key = NotificationKeyCodec.Encode(args.Key, System.Context.KeyFormat);
             Action action = () =>
             {
-                System.ScheduleLocalNotification(args, true);
+                System.ScheduleLocalNotification(args, cancelPrevious);
             };
 
             if (ReadyToSchedule)
@@ -152,7 +152,7 @@ namespace Ixtarex.Engine.Notifications
 
             // The previous notification for this key is cancelled even when the new one ends up
             // disabled or dropped, so rescheduling always replaces it.
-            System.CancelLocalNotification(custom_type);
+            System.CancelLocalNotification(NotificationKeyCodec.Encode(custom_type, System.Context.KeyFormat));
 
             var masterKey = cfg.Key;
 
@@ -215,7 +215,7 @@ namespace Ixtarex.Engine.Notifications
             {
                 // Before may be pulled back to the same day's window end, while other placements
                 // move on to the next day's window start.
-                var reframedDelay = ReframeDelay(now, delay, !ignoreDelayIfNegative);
+                var reframedDelay = ReframeDelay(now, delay, ignoreDelayIfNegative);
                 // Reframing must keep the placement promise: Before may not move later, After may
                 // not move earlier, ExactlyAt may not move at all.
                 if (!ValidateTimePlacement(reframedDelay, delay, placement))
