@@ -153,9 +153,13 @@ namespace Ixtarex.Engine
 				}
 			}
 
-			// Creation runs outside the lock. The new object is created as taken, not queued as
-			// free.
-			PooledObjectInfo created = CreateObject(false, throwOnfail, instanceCreateOptions);
+			// Creation runs under the lock, so concurrent takes cannot pass the max check
+			// together. The new object is created as taken, not queued as free.
+			PooledObjectInfo created;
+			lock (free)
+			{
+				created = CreateObject(false, throwOnfail, instanceCreateOptions);
+			}
 			T retValue = created == null ? null : created.Instance;
 
 			if (retValue != null)
