@@ -159,8 +159,9 @@ namespace Ixtarex.Engine
         }
 
         public int LastIndexOf(Component item) {
-            // Searches backwards from the last used slot over all _size items; a count of 0 is
-            // passed when empty.
+            // Searches backwards from the last used slot over all _size items; an empty list
+            // returns -1.
+            if (_size == 0) return -1;
             return System.Array.LastIndexOf(this.list, item, _size - 1, _size);
         }
 
@@ -186,6 +187,7 @@ namespace Ixtarex.Engine
         }
 
         public int FindLastIndex(Predicate<Component> predicate) {
+            if (this._size == 0) return -1;
             return System.Array.FindLastIndex(this.list, this._size - 1, this._size, predicate);
         }
 
@@ -268,7 +270,7 @@ namespace Ixtarex.Engine
 
         bool ICollection<Component>.IsReadOnly { get { return false; } }
         bool IList.IsReadOnly { get { return list.IsReadOnly; } }
-        bool IList.IsFixedSize { get { return list.IsFixedSize; } }
+        bool IList.IsFixedSize { get { return false; } }
         object ICollection.SyncRoot { get { return list.SyncRoot; } }
         bool ICollection.IsSynchronized { get { return list.IsSynchronized; } }
 
@@ -362,8 +364,10 @@ namespace Ixtarex.Engine
         }
 
         int IList.Add(object value) {
-            // Goes through AddItem directly, so no Changing or Changed is raised here.
+            // Raises Changing and Changed around the add, like Add.
+            OnChanging();
             this.AddItem(value as Component);
+            OnChanged();
             return _size - 1;
         }
 
