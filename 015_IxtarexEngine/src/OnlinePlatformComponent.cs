@@ -87,16 +87,20 @@ namespace Ixtarex.Engine
         private Federation.Protocol defaultProtocol;
 
         /// <summary>
-        /// Only drops the current and cached federations when a datacenter is already cached; the
-        /// argument itself is not stored here.
+        /// Drops the current and cached federations when a datacenter is already cached; then the
+        /// argument is cached and the main Federation is recreated for it.
         /// </summary>
         public void ChangeDatacenter(string datacenter)
         {
             if (this.datacenter != null)
             {
+                if (Federation != null)
+                    Federation.DatacenterChanged -= Federation_DatacenterChanged;
                 Federation = null;
                 Federations.Clear();
             }
+            this.datacenter = datacenter;
+            MoreAsync.FireAndForgetTask(InitFederation());
         }
 
         [TemplateIgnore(true)]
@@ -269,12 +273,15 @@ namespace Ixtarex.Engine
         private void Federation_DatacenterChanged(object sender, string datacenter)
         {
             // Servers do not persist a datacenter pushed by Federation; native init is restarted
-            // in every case.
+            // in every case, through SetDatacenter when one is persisted.
             if (!World.GetSynchronization().IsServer && !String.IsNullOrEmpty(datacenter))
             {
                 SetDatacenter(datacenter);
             }
-            MoreAsync.FireAndForgetTask(InitializeNative(CancellationToken));
+            else
+            {
+                MoreAsync.FireAndForgetTask(InitializeNative(CancellationToken));
+            }
         }
 
         public void SetDatacenter(string datacenter)
