@@ -195,7 +195,8 @@ namespace Ixtarex.Engine
             {
                 // Port 0 lets the OS pick a free port; hosts reply to whatever endpoint the probe
                 // came from, so this socket gets the answers.
-                discoveredSocket = new UdpClient(0);
+                var socket = new UdpClient(0);
+                discoveredSocket = socket;
                 try
                 {
                     discoveredSocket.EnableBroadcast = true;
@@ -203,7 +204,7 @@ namespace Ixtarex.Engine
                     {
                         try
                         {
-                            var result = await discoveredSocket.ReceiveAsync(ct);
+                            var result = await socket.ReceiveAsync(ct);
                             if (result.Buffer != null && result.Buffer.Length > 0)
                             {
                                 try
@@ -233,7 +234,7 @@ namespace Ixtarex.Engine
                 }
                 finally
                 {
-                    discoveredSocket.Close();
+                    socket.Close();
                 }
             }
             catch (Exception)
