@@ -28,7 +28,7 @@ namespace Ixtarex.Engine
 			set
 			{
 				m_curves = value;
-
+				OnCurveChanged(this, EventArgs.Empty);
 			}
 		}
 
@@ -137,10 +137,18 @@ namespace Ixtarex.Engine
 			float[] arrayDeltas = deltas.ToArray();
 			float[] arrayValues = values.ToArray();
 			var deltasHandle = GCHandle.Alloc(arrayDeltas, GCHandleType.Pinned);
-			var deltasPtr = deltasHandle.AddrOfPinnedObject();
 			var valuesHandle = GCHandle.Alloc(arrayValues, GCHandleType.Pinned);
-			var valuesPtr = valuesHandle.AddrOfPinnedObject();
-			PS3AnimationSampler_SetTimesAndValues_private(Handle, deltasPtr, valuesPtr, deltas.Count);
+			try
+			{
+				var deltasPtr = deltasHandle.AddrOfPinnedObject();
+				var valuesPtr = valuesHandle.AddrOfPinnedObject();
+				PS3AnimationSampler_SetTimesAndValues_private(Handle, deltasPtr, valuesPtr, deltas.Count);
+			}
+			finally
+			{
+				valuesHandle.Free();
+				deltasHandle.Free();
+			}
 		}
 
 		/// <summary>
