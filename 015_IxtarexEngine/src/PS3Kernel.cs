@@ -687,12 +687,16 @@ namespace Ixtarex.Engine
 
             public void SetValueFloatAtIndex(float value, int index)
             {
-                PS3Kernel.SetValueFloat_private(kernelHandle, id, value);
+                float[] array = GetFloatArray();
+                array[index] = value;
+                SetValue(array);
             }
 
             public void SetValueMatrix4AtIndex(Matrix4 value, int index)
             {
-                PS3Kernel.SetValueMatrix4_private(kernelHandle, id, value);
+                Matrix4[] array = GetMatrix4Array();
+                array[index] = value;
+                SetValue(array);
             }
 
             public int GetInt()
@@ -766,6 +770,8 @@ namespace Ixtarex.Engine
                 // The array is sized from the native array size and filled in place. The fixed
                 // block pins it while native code writes through the pointer.
                 float[] array = new float[GetArraySize()];
+                if (array.Length == 0)
+                    return array;
 
                 unsafe
                 {
@@ -783,6 +789,8 @@ namespace Ixtarex.Engine
             public int[] GetIntArray()
             {
                 int[] array = new int[GetArraySize()];
+                if (array.Length == 0)
+                    return array;
 
                 unsafe
                 {
@@ -798,6 +806,8 @@ namespace Ixtarex.Engine
             public Vector2[] GetVector2Array()
             {
                 Vector2[] array = new Vector2[GetArraySize()];
+                if (array.Length == 0)
+                    return array;
 
                 unsafe
                 {
@@ -813,6 +823,8 @@ namespace Ixtarex.Engine
             public Vector3[] GetVector3Array()
             {
                 Vector3[] array = new Vector3[GetArraySize()];
+                if (array.Length == 0)
+                    return array;
 
                 unsafe
                 {
@@ -828,6 +840,8 @@ namespace Ixtarex.Engine
             public Vector4[] GetVector4Array()
             {
                 Vector4[] array = new Vector4[GetArraySize()];
+                if (array.Length == 0)
+                    return array;
 
                 unsafe
                 {
@@ -843,6 +857,8 @@ namespace Ixtarex.Engine
             public Matrix4[] GetMatrix4Array()
             {
                 Matrix4[] array = new Matrix4[GetArraySize()];
+                if (array.Length == 0)
+                    return array;
 
                 unsafe
                 {
