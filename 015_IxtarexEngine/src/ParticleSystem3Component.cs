@@ -137,6 +137,8 @@ namespace Ixtarex.Engine
         private Tuple<PS3Kernel, IKernelParameter> GetParameterFromName(string name)
         {
             var splitPos = name.IndexOf('.');
+            if (splitPos < 0)
+                return null;
             var kernelName = name.Substring(0, splitPos);
             var parameterName = name.Substring(splitPos + 1);
             PS3Kernel kernel;
