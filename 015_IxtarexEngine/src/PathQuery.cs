@@ -419,7 +419,10 @@ namespace Ixtarex.Engine
                 // alternate.
                 string[] splitBySlash = slashRegex.Split(path);
                 string[] splitByColon = colonRegex.Split(splitBySlash.Last());
-                string[] splitByDot = dotRegex.Split(splitByColon.Last());
+                string lastSegment = splitByColon.Last();
+                string[] splitByDot = splitByColon.Length == 1 && (lastSegment == "." || lastSegment == "..")
+                    ? new[] { lastSegment }
+                    : dotRegex.Split(lastSegment);
 
                 // A "^" is put in front so the array reads separator, value, separator, value; for
                 // "a/b:c.d" it becomes "^","a","/","b",":","c",".","d", giving tokens (^,a),
