@@ -214,9 +214,9 @@ namespace Ixtarex.Engine
 					return true;
 
 				case "disableUseTextureArray":
-					// A false value disables TEXTURE_2D_ARRAY. A true value leaves the feature as
+					// A true value disables TEXTURE_2D_ARRAY. A false value leaves the feature as
 					// it was and never re-enables it.
-					if (!Convert.ToBoolean(value, CultureInfo.InvariantCulture))
+					if (Convert.ToBoolean(value, CultureInfo.InvariantCulture))
 					{
 						GraphicsSystem.DisableFeature(GraphicsSystem.VideoDriverFeature.TEXTURE_2D_ARRAY);
 					}
