@@ -39,8 +39,10 @@ namespace Ixtarex.Engine.Physics
             
             if (box.IntersectsWithSegment(l, out entrance, out exit))
             {
-                // The reported point stays in the space the test used, so without a mesh it is in
+                // The reported point is returned in world space; without a mesh it is moved back from
                 // object coordinates.
+                if (MeshComponent == null)
+                    entrance = GameObject.ObjectToWorld(entrance);
                 return new CollisionResult { Collided = true, CollisionPoint = entrance, Collider = this };
             }
 
