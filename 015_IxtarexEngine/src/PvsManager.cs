@@ -336,7 +336,7 @@ namespace Ixtarex.Engine
             // to three decimals. Moving an object by less than 0.0005 keeps the same ID, while a
             // larger change produces a new one that may no longer match the database. Changing the
             // format or the "V1" tag changes every ID.
-            string hash = $"{file}:V1:Px{pos.X:0.000},Py{pos.Y:0.000},Pz{pos.Z:0.000},Rx{rot.X:0.000},Ry{rot.Y:0.000},Rz{rot.Z:0.000},Rw{rot.W:0.000},Sx{scale.X:0.000},Sy{scale.Y:0.000},Sz{scale.Z:0.000}";
+            string hash = FormattableString.Invariant($"{file}:V1:Px{pos.X:0.000},Py{pos.Y:0.000},Pz{pos.Z:0.000},Rx{rot.X:0.000},Ry{rot.Y:0.000},Rz{rot.Z:0.000},Rw{rot.W:0.000},Sx{scale.X:0.000},Sy{scale.Y:0.000},Sz{scale.Z:0.000}");
 
             return hash;
         }
