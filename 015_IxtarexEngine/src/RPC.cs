@@ -170,9 +170,13 @@ namespace Ixtarex.Engine{
         private object Execute( MethodInfo methodInfo, IEnumerable<object> args ) {
             var sync = Component.World.GetSynchronization();
             sync.IsExecutingRPC = true;
-            var ret = methodInfo.Invoke( Component, args.ToArray() );
-            // The flag is not restored if Invoke throws.
-            sync.IsExecutingRPC = false;
+            object ret;
+            try {
+                ret = methodInfo.Invoke( Component, args.ToArray() );
+            } finally {
+                // The flag is restored even if Invoke throws.
+                sync.IsExecutingRPC = false;
+            }
 
             return ret;
         }
