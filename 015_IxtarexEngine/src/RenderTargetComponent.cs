@@ -96,9 +96,9 @@ namespace Ixtarex.Engine
             target?.Dispose();
             target = null;
 
-            // A target is made when either side is non-zero, so a size like 0x256 still reaches
-            // the RenderTarget constructor.
-            if (Width != 0 || Height != 0)
+            // A target is made only when both sides are non-zero, so a size like 0x256 does not
+            // reach the RenderTarget constructor.
+            if (Width != 0 && Height != 0)
             {
                 target = new RenderTarget(
                     Width,
