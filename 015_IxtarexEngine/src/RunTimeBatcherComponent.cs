@@ -195,14 +195,15 @@ namespace Ixtarex.Engine
         public override void OnActivate() 
         {
             base.OnActivate();
-            // Every tagged object in the world is registered, whatever its label.
+            // Only tagged objects carrying this batcher's label are registered.
             // GetMeshComponentListFor then walks up to an ancestor carrying this batcher's label
             // and throws if none is found.
             var mcc = World.GetGroup<TagBatchableComponent>(ComponentGroupOptions.None);
             foreach(var i in mcc.Components)
             {
                 var bx = i as TagBatchableComponent;
-                Add(bx.GameObject);
+                if (bx.Label == Label)
+                    Add(bx.GameObject);
             }
             Dirty = true;
         }
@@ -215,18 +216,18 @@ namespace Ixtarex.Engine
             // their native handle is no longer usable.
             foreach (var meshComponentsWithRenderLayers in MeshComponentsByRenderLayers)
             {
-                void Unbatch(HashSet<MeshComponent> meshComponents)
+                void Unbatch(HashSet<MeshComponent> meshComponents, bool castShadow)
                 {
                     var meshComponentHandles = meshComponents.Where(m => !m.Destroyed).Select(m => ((INativeReference)m).Self).ToArray();
                     var meshComponentHandle = GCHandle.Alloc(meshComponentHandles, GCHandleType.Pinned);
                     ResetBindings_private(meshComponentHandles.Length, meshComponentHandle.AddrOfPinnedObject());
                     meshComponentHandle.Free();
                     // Called once per hash set, so each render-layer group is rebaked empty twice,
-                    // both times with castShadow false.
-                    Bake_private(meshComponentsWithRenderLayers.Key.Count(), meshComponentsWithRenderLayers.Key, 0, IntPtr.Zero, 0, false);
+                    // once for the shadow batch and once for the standard batch.
+                    Bake_private(meshComponentsWithRenderLayers.Key.Count(), meshComponentsWithRenderLayers.Key, 0, IntPtr.Zero, 0, castShadow);
                 }
-                Unbatch(meshComponentsWithRenderLayers.Value.Item1);
-                Unbatch(meshComponentsWithRenderLayers.Value.Item2);
+                Unbatch(meshComponentsWithRenderLayers.Value.Item1, true);
+                Unbatch(meshComponentsWithRenderLayers.Value.Item2, false);
             }            
         }
 
