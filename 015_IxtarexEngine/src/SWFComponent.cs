@@ -68,7 +68,7 @@ namespace Ixtarex.Engine
             {
                 get
                 {
-                    return activeControllers.Count == 0;
+                    return activeControllers.Count > 0;
                 }
             }
 
