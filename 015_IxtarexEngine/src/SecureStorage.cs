@@ -129,12 +129,16 @@ namespace Ixtarex.Engine {
         }
 
         /// <summary>
-        /// Passes key straight to the import without the UTF-8 round trip used above. The native
+        /// Passes key to the import through the same UTF-8 round trip used above. The native
         /// result is copied into a managed string first and then destroyed, so the copy must come
         /// before DestroyNativeString.
         /// </summary>
         public static string GetValue(string key) {
+            var key_marshal = Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty");
+            var key_native = key_marshal.MarshalManagedToNative(key);
+            key = key_native == IntPtr.Zero ? key : Marshal.PtrToStringAnsi(key_native);
             var nativeValue = SecureStorage_GetValue_private(key);
+            Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(key_native);
 
             var result = MoreMarshal.NativeStringToString(nativeValue);
             MoreMarshal.DestroyNativeString(nativeValue);
