@@ -169,8 +169,12 @@ namespace Ixtarex.Engine
             {
                 return;
             }
-            // This assumes a sequence was loaded. If LoadSequence returned early or found no XML,
-            // sequence is null here.
+            // If LoadSequence returned early or found no XML, sequence is null and there is
+            // nothing to expose.
+            if (sequence == null)
+            {
+                return;
+            }
             LoadExposedParameters(sequence.Blocks, overridenParameters);
             foreach (var macroBlock in sequence.MacroBlocks)
             {
@@ -234,10 +238,16 @@ namespace Ixtarex.Engine
         {
             // Unload first so the old host and sequence are disposed and the parameter table is
             // empty before it is rebuilt. Otherwise GetUniqueName would number the new names
-            // against the stale entries.
+            // against the stale entries. A sequence that was running runs again once reloaded.
+            bool running = this.host != null;
             UnloadSequence();
             LoadSequence(replaceSequenceCache);
             LoadExposedParameters(overridenParameters);
+            if (running)
+            {
+                this.LoadHostAndStateMachine();
+                this.sequence?.OnStart();
+            }
         }
 
         /// <summary> Adds an index to the name such that it's unique, if needed. Depends on the current exposedParameters. </summary>
@@ -272,6 +282,7 @@ namespace Ixtarex.Engine
             this.host = CreateHostInstance();
             this.host.Sequence = this.sequence;
             this.sequence.Init(this.host);
+            this.host.CurrentSequenceExecutedChanged += this.Host_CurrentSequenceExecutedChanged;
             this.host.SetSequence(this.sequence);
         }
         
@@ -437,11 +448,12 @@ namespace Ixtarex.Engine
         {
             base.OnActivate();
             // This applies only when the component is re-enabled after the start, because OnStart
-            // already loads for the first activation. The cache is refreshed to pick up edits made
-            // while the component was inactive.
-            if (this.Started && this.sequence == null)
+            // already loads for the first activation. When no sequence is loaded, the cache is
+            // refreshed to pick up edits made while the component was inactive.
+            if (this.Started && this.host == null)
             {
-                this.LoadSequence(true);
+                if (this.sequence == null)
+                    this.LoadSequence(true);
                 this.LoadHostAndStateMachine();
             }
             OnSequenceEnabled?.Invoke(this, EventArgs.Empty);
