@@ -284,11 +284,16 @@ namespace Ixtarex.Engine
 
 		public void CancelAllRequests() {
 			CancelAllRequests_private();
-			// Only pendingRequests is resolved here. Auth code requests wait until their token is
-			// cancelled or a completion with their id arrives.
-			foreach (var pending in pendingRequests)
-				pending.Value.TrySetResult(SnsResult.Cancelled);
+			// Plain requests resolve with Cancelled and auth code requests resolve with an empty
+			// string.
+			var requests = new List<TaskCompletionSource<SnsResult>>(pendingRequests.Values);
+			var authCodeRequests = new List<TaskCompletionSource<string>>(pendingAuthCodeRequests.Values);
 			pendingRequests.Clear();
+			pendingAuthCodeRequests.Clear();
+			foreach (var pending in requests)
+				pending.TrySetResult(SnsResult.Cancelled);
+			foreach (var pending in authCodeRequests)
+				pending.TrySetResult("");
 		}
 
 		public event EventHandler<RequestCompletedArgs> RequestCompleted;
