@@ -23,8 +23,8 @@ namespace Ixtarex.Engine
 
                 // Two circles of 100 segments, one on the plane with normal Up and one on the
                 // plane with normal Right, make the wire sphere.
-                GeometryFactory.CreateCircle(this, Plane.FromPointNormal(Vector3.Zero, Vector3.Up), Radius,  100, color, mat);
-                GeometryFactory.CreateCircle(this, Plane.FromPointNormal(Vector3.Zero, Vector3.Right), Radius, 100, color, mat);
+                GeometryFactory.CreateCircle(this, Plane.FromPointNormal(Vector3.Zero, Vector3.Up), 1f,  100, color, mat);
+                GeometryFactory.CreateCircle(this, Plane.FromPointNormal(Vector3.Zero, Vector3.Right), 1f, 100, color, mat);
             }
             UpdateBoundingBox();
         }
