@@ -132,7 +132,7 @@ namespace Ixtarex.Engine
                 ArchiveID = archiveCount;
             }
 
-            if (World.GetStaticBatching().UseAnimatedMeshSeparation)
+            if (World.GetStaticBatching() != null && World.GetStaticBatching().UseAnimatedMeshSeparation)
                 World.GetStaticBatching().OnPreUpdateBatches += AssignOwnRenderLayers;
         }
         public override void OnDeactivate()
@@ -142,7 +142,7 @@ namespace Ixtarex.Engine
 
             base.OnDeactivate();
 
-            if (World.GetStaticBatching().UseAnimatedMeshSeparation)
+            if (World.GetStaticBatching() != null && World.GetStaticBatching().UseAnimatedMeshSeparation)
             {
                 if (World.GetStaticBatching() != null)
                 {
@@ -161,7 +161,7 @@ namespace Ixtarex.Engine
 
             // When the leaving archive is not the newest one, the active archive with the highest
             // ID takes over its ID, so the IDs stay packed for the decrement below.
-            if (roots.Count() > 0 && ArchiveID + 1 != archiveCount)
+            if (roots.Count() > 0 && ArchiveID != archiveCount)
             {
                 var r = roots.Aggregate((i1, i2) => i1.ArchiveID > i2.ArchiveID ? i1 : i2);
                 r.ArchiveID = this.ArchiveID;
@@ -235,9 +235,10 @@ namespace Ixtarex.Engine
             if (sb == null)
                 return;
 
+            sb.OnPostReloadBatch -= init;
+
             if (!MainLoop.IsEditor)
             {
-                sb.OnPostReloadBatch -= init;
                 DummyStatic?.Destroy();
                 AnimatedMeshComponent.Clear();
             }
