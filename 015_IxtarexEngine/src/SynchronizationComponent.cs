@@ -1326,7 +1326,7 @@ namespace Ixtarex.Engine
                     }
                     if (item.UnreliableSyncPacket != null)
                     {
-                        ret = ret || SendPacket(item.UnreliableSyncPacket, item.Connection, TransportProtocol.Unreliable);
+                        ret = SendPacket(item.UnreliableSyncPacket, item.Connection, TransportProtocol.Unreliable) || ret;
                     }
                 }
 
