@@ -35,6 +35,7 @@ namespace Ixtarex.Engine
 		#region Constructors
 		void CheckType()
 		{
+			CollectionChanged += SynchronizationFriendlyDictionary_CollectionChanged;
 			Type type = typeof(TKey);
 			if (type != typeof(string) && !MoreReflection.IsPrimitive(type))
 				type.ImplementsInterface(typeof(INotifyPropertyChanged));
