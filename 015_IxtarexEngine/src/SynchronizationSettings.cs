@@ -38,14 +38,14 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// Only adds a null entry when the component has no entry yet; an existing cache is left as
-        /// it is.
+        /// Drops the cached member values for the component; the next request starts with an empty
+        /// cache.
         /// </summary>
         public void ClearCacheForComponent(Component component)
         {
-            if (!deltaCache.ContainsKey(component))
+            if (deltaCache.ContainsKey(component))
             {
-                deltaCache[component] = null;
+                deltaCache.Remove(component);
             }
         }
 
