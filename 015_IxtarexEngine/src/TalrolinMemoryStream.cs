@@ -13,6 +13,7 @@ namespace Ixtarex.Engine
   {
     private TalrolinMemoryStream_private mNativeStream;
     private byte[] mBuffer;
+    private GCHandle mBufferHandle;
     
     /// <summary>
     /// With a non-empty buffer the native stream is built over that buffer; a null or empty buffer
@@ -24,10 +25,10 @@ namespace Ixtarex.Engine
 
         if( mBuffer != null && mBuffer.Length > 0 )
         {
-            // The pin lasts only for this statement, so the native stream gets the address while
-            // the array is fixed, and the garbage collector may move the array afterwards.
-            fixed(byte * pBuffer = &buffer[0])
-                mNativeStream = new TalrolinMemoryStream_private( false, size, (IntPtr)pBuffer );
+            // The array stays pinned until Dispose, so the address held by the native stream
+            // remains valid for the lifetime of this stream.
+            mBufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            mNativeStream = new TalrolinMemoryStream_private( false, size, mBufferHandle.AddrOfPinnedObject() );
         }
         else
         {
@@ -47,6 +48,11 @@ namespace Ixtarex.Engine
       {
           mNativeStream.Dispose();
           mNativeStream = null;
+      }
+
+      if( mBufferHandle.IsAllocated )
+      {
+          mBufferHandle.Free();
       }
     }                 
 
