@@ -229,11 +229,11 @@ namespace Ixtarex.Engine
 				return 0;
 			}
 
-			var poll = new[] { Socket };
+			var poll = new List<Socket> { Socket };
 			// A zero-timeout Select polls for readability. Select removes sockets that are not
-			// readable from the list, so a null entry means nothing is pending.
+			// readable from the list, so an empty list means nothing is pending.
 			Socket.Select(poll, null, null, 0);
-			if (poll[0] == null)
+			if (poll.Count == 0)
 				return 0;
 			// A socket that is readable but has nothing available means the peer has closed the
 			// connection.
