@@ -261,16 +261,15 @@ namespace Ixtarex.Engine
 					float x0 = t * GameMath.Cos(phi_3) - (float)b_3;
 					float x1 = t * GameMath.Cos(phi_3 + Angle.FromRadians(2.0943952f)) - (float)b_3;
 					float x2 = t * GameMath.Cos(phi_3 + Angle.FromRadians(4.1887903f)) - (float)b_3;
-					// Keeps x0 when it is non-negative and otherwise starts from 0, then takes any
-					// smaller non-negative root. When no root is non-negative the result is 0.
-					float min = 0;
+					// Takes the smallest non-negative root. When no root is non-negative the result is 0.
+					float min = float.MaxValue;
 					if (x0 >= 0)
 						min = x0;
 					if (x1 >= 0 && x1 < min)
 						min = x1;
 					if (x2 >= 0 && x2 < min)
 						min = x2;
-					return min;
+					return min == float.MaxValue ? 0 : min;
 				}
 			}
 			private static float QuadraticPolynomialRoot(float a, float b, float c)
