@@ -119,9 +119,8 @@ namespace Ixtarex.Engine
 				currentFrameIndex = GameMath.FloorInt(time / stepLength);
 				// The last frame blends into frame 0 so the loop stays seamless.
 				nextFrameIndex = (currentFrameIndex + 1) % count;
-				// Holds the time already spent inside the current step, measured in time units
-				// rather than as a fraction of the step.
-				frameFactor = (time % stepLength);
+				// Holds the fraction of the current step already elapsed, from 0 up to 1.
+				frameFactor = time / stepLength - currentFrameIndex;
 			}
 
 			UpdateParameters();
