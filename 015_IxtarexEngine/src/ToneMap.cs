@@ -294,6 +294,7 @@ namespace Ixtarex.Engine
             {
                 // A uniform 32x32 texture with every channel equal to the value, so any sample
                 // reads the same exposure.
+                prevValue?.Item2?.Dispose();
                 var texture = Texture2D.FromGenerator( 32, 32, ( x, y ) => new Color( value, value, value, value ) );
                 prevValue = Tuple.Create( value, (Texture)texture );
 
