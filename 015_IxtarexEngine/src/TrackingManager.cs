@@ -261,13 +261,15 @@ namespace Ixtarex.Engine
 			TrackingManager_Resume_private(((INativeReference)this).Self);
 		}
 
+		private TrackingManager.GetIapGameParametersFunction iapGameParametersCallback;
+
 		/// <summary>
-		/// The delegate is handed straight to native code and no reference is kept here. The caller
-		/// must keep it reachable, or the GC may collect it while native code still holds the
-		/// pointer.
+		/// The delegate is handed to native code and a reference is kept here, so the GC cannot
+		/// collect it while this instance is alive and native code still holds the pointer.
 		/// </summary>
 		public void SetGetIapGameParametersCallback(TrackingManager.GetIapGameParametersFunction callback)
 		{
+			iapGameParametersCallback = callback;
 			TrackingManager_SetGetIapGameParametersCallback(((INativeReference)this).Self, callback);
 		}
 
