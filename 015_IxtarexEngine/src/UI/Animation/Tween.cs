@@ -315,7 +315,8 @@ namespace Ixtarex.Engine.UI.Animation
 			}
 
 			// Play resets the pause state, the yoyo direction and the repeat counter, so any
-			// replay starts a fresh cycle. Resume restores yoyoReversed afterwards.
+			// replay starts a fresh cycle. Resume restores yoyoReversed, the repeat counter and
+			// the cached start and end values afterwards.
 			paused = false;
 			yoyoReversed = false;
 			repeatCount = 0;
@@ -386,8 +387,20 @@ namespace Ixtarex.Engine.UI.Animation
 			if (paused == true)
 			{
 				var isYoyoReversed = yoyoReversed;
+				var currentRepeatCount = repeatCount;
+				var fromTargetValues = (target != null && from != null && from.ContainsKey(target) == true) ? from[target] : null;
+				var toTargetValues = (target != null && to != null && to.ContainsKey(target) == true) ? to[target] : null;
 				Play(pausedTime);
 				yoyoReversed = isYoyoReversed;
+				repeatCount = currentRepeatCount;
+				if (fromTargetValues != null && from != null)
+				{
+					from[target] = fromTargetValues;
+				}
+				if (toTargetValues != null && to != null)
+				{
+					to[target] = toTargetValues;
+				}
 			}
 		}
 
