@@ -448,7 +448,7 @@ namespace Ixtarex.Engine.UI.Animation
 		public IEnumerator<Tween> GetEnumerator()
 		{
 			// These forward directly to the list and do not call InitializeTweens, so Duration and
-			// the tween order go stale after Insert, RemoveAt, Clear or setting an item by index.
+			// the tween order go stale after setting an item by index.
 			return tweens.GetEnumerator();
 		}
 
@@ -465,16 +465,19 @@ namespace Ixtarex.Engine.UI.Animation
 		public void Insert(int index, Tween item)
 		{
 			tweens.Insert(index, item);
+			InitializeTweens();
 		}
 
 		public void RemoveAt(int index)
 		{
 			tweens.RemoveAt(index);
+			InitializeTweens();
 		}
 
 		public void Clear()
 		{
 			tweens.Clear();
+			InitializeTweens();
 		}
 
 		public bool Contains(Tween item)
