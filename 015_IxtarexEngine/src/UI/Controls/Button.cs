@@ -154,7 +154,7 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			// The language handler is attached only while on stage and detached on removal, so a
 			// removed button stops reacting to language changes.
-			if (Stage.World.GetLocalization() != null)
+			if (Stage.World?.GetLocalization() != null)
 				Stage.World.GetLocalization().LanguageChanged += LanguageChangedHandler;
 			RefreshText();
 			TouchBegin += OnPress;
@@ -166,7 +166,7 @@ namespace Ixtarex.Engine.UI.Controls
 
 		private void RemovedFromStageHandler(object sender, EventArgs e)
 		{
-			if (Stage.World.GetLocalization() != null)
+			if (Stage.World?.GetLocalization() != null)
 				Stage.World.GetLocalization().LanguageChanged -= LanguageChangedHandler;
 			TouchBegin -= OnPress;
 			TouchEnd -= OnRelease;
