@@ -314,9 +314,9 @@ namespace Ixtarex.Engine.UI.Controls
 
 		protected void TriggerChange<T>(T previousValue, T newValue, bool force = false)
 		{
-			// Equals is called on newValue, so a null reference-type newValue throws here. Force
-			// raises the event even when the value has not changed.
-			if (newValue.Equals(previousValue) && !force)
+			// The default equality comparer handles null values. Force raises the event even when
+			// the value has not changed.
+			if (EqualityComparer<T>.Default.Equals(newValue, previousValue) && !force)
 				return;
 			// The event is identified by ValueID, or by Name when no ValueID is set.
 			ValueChange?.Invoke(this, new ValueChangeEventArgs<T>(ValueID ?? Name, previousValue, newValue));
@@ -420,8 +420,8 @@ namespace Ixtarex.Engine.UI.Controls
 				return;
 
 			// Legacy single-value padding is turned into Borders once and the old field is
-			// cleared. If both are set, the horizontal conversion replaces the whole padding, so
-			// the vertical result is lost.
+			// cleared. If both are set, the horizontal conversion starts from the Padding that the
+			// vertical one has just set, so the vertical result is kept.
 			if(vPadding != 0 && VAnchor != VerticalAnchor.None) 
 			{
 				padding = this.ConvertPadding(0, vPadding);
