@@ -122,12 +122,13 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 		public Flash.Geom.Rectangle CenterRect
 		{
 			get { return centerRect; }
-			// The image is reloaded from imagePath before the mode switch. An empty path clears
-			// the bitmap and draws once inside SetImage.
+			// The image is reloaded from imagePath before the mode switch. With no path set, the
+			// current bitmap is kept.
 			set
 			{
 				centerRect = value;
-				SetImage(imagePath);
+				if (!string.IsNullOrEmpty(imagePath))
+					SetImage(imagePath);
 				rectangleSizeMode = RectangleSizeMode.CenterRect;
 				Draw();
 			}
