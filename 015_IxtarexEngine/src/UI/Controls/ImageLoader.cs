@@ -174,6 +174,12 @@ namespace Ixtarex.Engine.UI.Controls
 
             BitmapData data = await BitmapData.FromFileAsync(BasePath + PrefixPath + imgPath);
 
+            // A newer path was requested while this load was pending; its load applies instead.
+            if (_imagePath != imgPath)
+            {
+                return new ImageLoadingResult(false);
+            }
+
             ImageLoadingResult result = new ImageLoadingResult(false);
             // On failure the previous bitmap and any placeholder stay as they were.
             if (data == null)
