@@ -278,8 +278,8 @@ namespace Ixtarex.Engine.UI.Controls
 					item = this.DefaultCreateItemFunction(dataIndex);
 				}
 
-				// Null is returned when no item type can be found. DisplayList still adds it to
-				// items and passes it to SetItem.
+				// Null is returned when no item type can be found. DisplayList then stops adding
+				// items, so the list keeps data indexes in order.
 				if (item == null)
 				{
 					return null;
@@ -507,6 +507,10 @@ namespace Ixtarex.Engine.UI.Controls
 			for (int i = 0; i < itemCount; i++)
 			{
 				item = AddDisplayItem(i);
+				if (item == null)
+				{
+					break;
+				}
 				AddItem(item, i);
 				SetItem(item, i);
 			}
