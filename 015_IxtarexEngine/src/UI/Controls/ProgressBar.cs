@@ -152,6 +152,12 @@ namespace Ixtarex.Engine.UI.Controls
 			{
 				EvaluateOrientation();
 			}
+
+			if (displayedProgress != progress)
+			{
+				Ticker.Instance.Tick -= OnUpdateDisplayedValue;
+				Ticker.Instance.Tick += OnUpdateDisplayedValue;
+			}
 		}
 
         private void OnRemovedFromStage(object sender, EventArgs e)
