@@ -100,6 +100,7 @@ namespace Ixtarex.Engine.UI.Controls
 
             CaptureMouseWheel += OnMouseWheelScrolled;
             RemovedFromStage += OnRemovedFromStage;
+            AddedToStage += OnAddedToStage;
         }
 
         #endregion
@@ -319,6 +320,11 @@ namespace Ixtarex.Engine.UI.Controls
         private void OnRemovedFromStage(object sender, EventArgs e) {
             StopMoving();
             CaptureMouseWheel -= OnMouseWheelScrolled;
+        }
+
+        private void OnAddedToStage(object sender, EventArgs e) {
+            CaptureMouseWheel -= OnMouseWheelScrolled;
+            CaptureMouseWheel += OnMouseWheelScrolled;
         }
 
         private void OnMouseWheelScrolled(object sender, MouseEventArguments e)
