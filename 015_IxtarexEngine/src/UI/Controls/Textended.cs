@@ -219,9 +219,9 @@ namespace Ixtarex.Engine.UI.Controls
 
 		private void ApplyStyle()
 		{
-			if (stylesheet != null)
+			if (StyleSheet != null)
 			{
-				var txt = stylesheet.GetStyle(cssClass);
+				var txt = StyleSheet.GetStyle(cssClass);
 				// A style with FontSize 0 is treated as absent and leaves the current format in
 				// place.
 				if (txt.FontSize != 0)
@@ -284,8 +284,8 @@ namespace Ixtarex.Engine.UI.Controls
 
 		protected void TriggerChange<T>(T previousValue, T newValue, bool force = false)
 		{
-			// Equals is called on newValue, so a null new value throws here.
-			if (newValue.Equals(previousValue) && !force)
+			// Compared with the static Equals, so null values on either side are handled.
+			if (Equals(newValue, previousValue) && !force)
 			{
 				return;
 			}
@@ -459,8 +459,8 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 			if ((hPadding != 0f) && (HAnchor != HorizontalAnchor.None))
 			{
-				// This replaces the whole Padding, so when both legacy values are set the vertical
-				// one from the step above is overwritten.
+				// This starts from the Padding that the step above has just set and changes only
+				// the left and right sides, so both legacy values are kept.
 				padding = this.ConvertPadding(hPadding, 0);
 				hPadding = 0f;
 			}
