@@ -231,14 +231,6 @@ namespace Ixtarex.Engine.UI.Controls {
                 }
             }
 
-            // The old top is taken off the list before the action is queued, so a queued switch
-            // has already removed it without calling its pop callbacks.
-            if (!stack.Remove(caller)) {
-                // On an empty stack, Top is null and the remove fails, so Switch returns default
-                // and adds nothing.
-                return default(T);
-            }
-
             if (currentAction != ViewsStackActionArgs<T>.ActionType.None) { /// Not natural calls should be delayed to respect method execution order
                 actionQueue.Enqueue(new StackAction {
                     ActionType = ViewsStackActionArgs<T>.ActionType.Switch,
@@ -247,6 +239,14 @@ namespace Ixtarex.Engine.UI.Controls {
                     Params = args
                 });
                 return item;
+            }
+
+            // The old top is taken off the list only when the switch runs, so a queued switch
+            // leaves it in place until it is replayed.
+            if (!stack.Remove(caller)) {
+                // On an empty stack, Top is null and the remove fails, so Switch returns default
+                // and adds nothing.
+                return default(T);
             }
             currentAction = ViewsStackActionArgs<T>.ActionType.Switch;
             currentTarget = item;
@@ -401,12 +401,6 @@ namespace Ixtarex.Engine.UI.Controls {
                 return;
             }
 
-            // Pop runs while currentAction is PopAll, so it is queued instead of executed; the
-            // loop below removes the single item.
-            if (Count == 1) {
-                Pop();
-            }
-
             T caller = Top;
             ViewLostFocus(caller);
             for (int i = Count - 1; i > -1; --i) {
@@ -437,6 +431,7 @@ namespace Ixtarex.Engine.UI.Controls {
             // queued actions here.
             Remove(item);
             ClearActionArgs();
+            StackActionsDequeue();
             return item;
         }
 
@@ -458,6 +453,7 @@ namespace Ixtarex.Engine.UI.Controls {
             // Insert at index 0 on an empty stack goes through Push, because 0 >= Count.
             Insert(0, item, args);
             ClearActionArgs();
+            StackActionsDequeue();
             return item;
         }
 
