@@ -11,8 +11,8 @@ namespace Ixtarex.Engine.UI.Data.List
     /// </summary>
     public class ListDataEventArgs : EventArgs
     {
-        private object Data { get; set; }
-        private int Index { get; set; } = -1;
+        public object Data { get; private set; }
+        public int Index { get; private set; } = -1;
 
         public ListDataEventArgs(object data, int index = -1)
         {
