@@ -234,9 +234,15 @@ namespace Ixtarex.Engine.UI.Data.List
         /// </summary>
         private void InsertInMix(object type, int index, int globalIndex)
         {
-            if (index >= Count)
+            if (globalIndex >= Count - 1)
             {
-                Append(type);
+                mix.Add(new MixData()
+                {
+                    Type = MixData.MixType.Index,
+                    ListType = type,
+                    Index = index,
+                    IndexEnd = index,
+                });
                 return;
             }
 
@@ -266,7 +272,7 @@ namespace Ixtarex.Engine.UI.Data.List
                 {
                     var list = GetList(m.ListType);
 
-                    if (globalIndex < curGlobalIndex + list.Count())
+                    if (globalIndex < curGlobalIndex + m.Count())
                     {
                         replace = true;
                         listIndex = globalIndex - curGlobalIndex;
@@ -302,7 +308,7 @@ namespace Ixtarex.Engine.UI.Data.List
                     }
                     else
                     {
-                        curGlobalIndex += list.Count();
+                        curGlobalIndex += m.Count();
                         ++currentIndex;
                     }
                 }
@@ -360,7 +366,7 @@ namespace Ixtarex.Engine.UI.Data.List
                         mix.RemoveAt(currentIndex);
                         return;
                     }
-                    index = globalIndex - start;
+                    index = m.Index + globalIndex - start;
                     break;
                 }
                 start = end + 1;
