@@ -252,6 +252,10 @@ namespace Ixtarex.Engine.UI.Diagnostics
             {
                 Data = (DebugMenuData)e.Param;
             }
+            else if (data == null)
+            {
+                Data = ReflectionDebugMenuData.Instance;
+            }
         }
 
         private void DebugMenu_Pop(object sender, EventArgs e)
