@@ -49,8 +49,8 @@ namespace Ixtarex.Engine.UI.Diagnostics
 
             for ( int i = 0; i < _parameterInfos.Length; i++ )
                 {
-                // This is null when a parameter lacks the attribute, and DefaultParams will then
-                // throw when it reads ChoicesPropertySource.
+                // This is null when a parameter lacks the attribute, and that parameter then gets
+                // no choices.
                 parameterAttributes[i] = (DebugMethodParamAttribute) _parameterInfos[i].GetCustomAttribute(typeof(DebugMethodParamAttribute));
                 }
             }
@@ -72,7 +72,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 {
                 // The lookup is static only, because the property is read with a null instance
                 // below.
-                PropertyInfo enumValues = methodInfo.DeclaringType.GetProperty(parameterAttributes[i].ChoicesPropertySource, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                PropertyInfo enumValues = parameterAttributes[i] == null ? null : methodInfo.DeclaringType.GetProperty(parameterAttributes[i].ChoicesPropertySource, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                 if ( enumValues != null )
                     {
                     // Get choices property source
@@ -152,7 +152,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 listView.MaxSelectableItems = 1;
                 listView.ItemData += new ItemDataDelegate(ListView_ItemData);
                 listView.IndexChanged += new ScrollableListView.IndexChangeDelegate(ListView_IndexChanged);
-                listView.ItemCount = parameterLabels[i].Length;
+                listView.ItemCount = parameterLabels[i]?.Length ?? 0;
                 listView.ItemDistance = ItemDistance;
 
                 container.AddChild(listView);
