@@ -37,14 +37,14 @@ namespace Ixtarex.Engine.UI.Diagnostics
             this.maxValue = maxValue;
             this.interval = interval;
 
-            // The property is static, so GetValue takes a null target; the cast to float throws if
-            // the property holds a boxed int.
-            DefaultValue = (float)(propertyInfo.GetValue(null));
+            // The property is static, so GetValue takes a null target; a boxed int converts to
+            // float as well.
+            DefaultValue = Convert.ToSingle(propertyInfo.GetValue(null));
         }
 
         public override Control CreateControl()
         {
-            Value = (float)propertyInfo.GetValue(null);
+            Value = Convert.ToSingle(propertyInfo.GetValue(null));
 
             Slider = new MySlider();
             Slider.Name = Label;
@@ -125,7 +125,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
 
             // prevValue is snapped to the interval and rounded exactly as Slider_Changed does, so
             // equality against a slider value compares like with like.
-            prevValue = (float)propertyInfo.GetValue(null);
+            prevValue = Convert.ToSingle(propertyInfo.GetValue(null));
             // Snapping truncates toward zero, e.g. 0.237 with interval 0.01 becomes 0.23 before
             // rounding to 4 places.
             prevValue -= (prevValue % interval);
@@ -142,7 +142,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             {
                 try
                 {
-                    propertyInfo.SetValue(null, Value);
+                    propertyInfo.SetValue(null, Convert.ChangeType(Value, propertyInfo.PropertyType, CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
