@@ -171,7 +171,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
         [Category("Display")]
         public float Alpha {
             get { return colorTransform.Alpha; }
-            set { colorTransform.Alpha = value; }
+            set { colorTransform.Alpha = value; InvalidateCache(); }
         }
 
         [Category("Display")]
