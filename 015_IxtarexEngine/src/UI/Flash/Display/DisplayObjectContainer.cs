@@ -104,6 +104,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 			// adding at the front or the back.
 			if (sibling != null && sibling.Parent == this) {
 				var index = GetChildIndex(sibling);
+				if (child.Parent == this && GetChildIndex(child) < index) index--;
 				// Adding in front means the slot just after the sibling, so the sibling stays
 				// below the new child.
 				if (!behind) index++;
@@ -305,7 +306,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 
 		protected DisplayObject GetDisplayObjectAtDepth(int depth) {
 			var i = GetDisplayIndex(depth);
-			if (i < 0 || i >= children.Count) {
+			if (i < 0 || i >= children.Count || children[i].Depth != depth) {
 				return null;
 			}
 			return children[i];
@@ -514,9 +515,9 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 
 							// Not merggable with ClispDepth render test because of the context begin/end mask issues !
 							var maskParams = new DisplayParams();
-							// This checks the child's Parent, not the Mask's, so a mask that lives
+							// This checks the Mask's Parent, so a mask that lives
 							// in another container uses its own parent's absolute matrix.
-							if (child.Parent == this || child.Parent == null) {
+							if (child.Mask.Parent == this || child.Mask.Parent == null) {
 								maskParams.matrix = displayParams.matrix;
 							}
 							else {
