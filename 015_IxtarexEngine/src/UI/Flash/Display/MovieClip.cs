@@ -166,7 +166,12 @@ namespace Ixtarex.Engine.UI.Flash.Display
             {
                 // Unlike AddFrameScript, a duplicate frame throws here. An unknown label is stored
                 // under key -1, which no frame reaches.
-                FrameScripts.Add(GetFrameIndex(script.Key), script.Value);
+                int frameIndex = GetFrameIndex(script.Key);
+                FrameScripts.Add(frameIndex, script.Value);
+                if (frameIndex == CurrentFrame)
+                {
+                    SetFrameScript(frameIndex);
+                }
             }
         }
 
@@ -391,9 +396,10 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
             if (currentFrameScript != null)
             {
-                // The script is cleared after one run, so it fires once per arrival at the frame.
-                currentFrameScript(this);
+                // The script is cleared before it runs, so it fires once per arrival at the frame.
+                FrameScript script = currentFrameScript;
                 currentFrameScript = null;
+                script(this);
             }
         }
 
