@@ -203,7 +203,8 @@ namespace Ixtarex.Engine.UI.Flash.Display
                 for (int iTag = tags.Length - 1; iTag >= 0; iTag--)
                 {
                     int tagDepthID = GetDepthIdOfReplaceOrAddTag(tags[iTag]);
-                    if (tagDepthID == requestedDepthID)
+                    if (tagDepthID == requestedDepthID ||
+                        ((id & 0xffff) == 0xffff && tagDepthID != -1 && ((tagDepthID >> 16) & 0xffff) == (depth & 0xffff)))
                     {
                         result.frame = iFrame;
                         result.index = iTag;
@@ -222,8 +223,8 @@ namespace Ixtarex.Engine.UI.Flash.Display
             PlaylistData.PlaceType placeType = tag.placeType;
             if (placeType == PlaylistData.PlaceType.PLACE || placeType == PlaylistData.PlaceType.REPLACE)
             {
-                // The ID field is always 0xffff here, so only the depth distinguishes tags.
-                int id = -1;
+                // The tag's own character ID is packed beside the depth.
+                int id = tag.id;
                 return ((tag.depth & 0xffff) << 16) | (id & 0xffff);
 
             }
