@@ -121,14 +121,14 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 		{ }
 
 		/// <summary>
-		/// x is an absolute end coordinate clamped to plus or minus Magnitude, and end.Y is chosen
+		/// x is an absolute end coordinate clamped to start.X plus or minus Magnitude, and end.Y is chosen
 		/// to keep the length. yUp takes the negative root. Example: start (0,0), end (3,4):
 		/// RotateToEndX(0) gives end (0,5), or (0,-5) with yUp.
 		/// </summary>
 		public void RotateToEndX(float x, bool yUp = false)
 		{
 			float mag = Magnitude; //get vector length
-			x = Math.Min(Math.Max(x, -mag), mag);
+			x = Math.Min(Math.Max(x, start.X - mag), start.X + mag);
 			end.X = x;
 			float d = Dx;
 			int dir = yUp ? -1 : 1;
@@ -141,7 +141,7 @@ namespace Ixtarex.Engine.UI.Flash.Geom
 		public void RotateToEndY(float y, bool xLeft = false)
 		{
 			float mag = Magnitude; //get vector length
-			y = Math.Min(Math.Max(y, -mag), mag);
+			y = Math.Min(Math.Max(y, start.Y - mag), start.Y + mag);
 			end.Y = y;
 			float d = Dy;
 			int dir = xLeft ? -1 : 1;
