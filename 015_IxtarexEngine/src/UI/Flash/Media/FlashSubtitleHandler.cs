@@ -18,6 +18,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 	public class DefaultSubtitleHandler : FlashSubtitleHandler {
 		readonly Textfield textfield;
 		readonly List<string> lineCache;
+		bool enabled = true;
 
 		public DefaultSubtitleHandler() {
 			lineCache = new List<string>();
@@ -52,7 +53,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		public override void  EndUpdate() {
 			// With no active lines the field is hidden rather than emptied, so its old text stays
 			// until the next non-empty pass.
-			if ( lineCache.Count > 0 ) {
+			if ( enabled && lineCache.Count > 0 ) {
 				textfield.Visible = true;
 				// The lines go in as HTML text joined by newlines, so markup inside subtitle lines
 				// is interpreted.
@@ -67,11 +68,12 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		}
 
 		public override bool Enabled {
-			get { return textfield.Visible; }
+			get { return enabled; }
 			set { 
 				// Both enabling and disabling clear the text, so a stale line is not shown when
 				// playback starts again.
 				textfield.HtmlText = "";
+				enabled = value;
 				textfield.Visible = value;
 			}
 		}
