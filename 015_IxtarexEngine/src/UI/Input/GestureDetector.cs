@@ -151,7 +151,10 @@ namespace Ixtarex.Engine.UI.Input
                 }
                 // Change in angle since the last frame, converted from radians to degrees; 0 with
                 // a single touch.
-                return (transformLine.Angle - previousTransformLine.Angle) * 180 / (float)Math.PI;
+                float delta = transformLine.Angle - previousTransformLine.Angle;
+                if (delta > Math.PI) delta -= 2 * (float)Math.PI;
+                else if (delta < -Math.PI) delta += 2 * (float)Math.PI;
+                return delta * 180 / (float)Math.PI;
             }
         }
         [Browsable(false)]
