@@ -252,9 +252,10 @@ namespace Ixtarex.Engine.UI.Input
 			}
 			
 			StopTickUpdate ();
+			isTrackingInput = false;
 			
-			// Re-runs StartTrackingInput only when the source was tracking and this touch was not,
-			// which subscribes to the stage again under the transferred ID.
+			// Re-runs StartTrackingInput when the source was tracking, which subscribes to the stage
+			// again under the transferred ID.
 			if (touch.isTrackingInput && touch.isTrackingInput != isTrackingInput) {
 				StartTrackingInput (touch, new TouchEventArgs(TouchEventArgs.TouchType.BEGIN, true, true, touch.ID, false, new Vector2 (), touch.position));
 			} else if (touch.isUpdating) {
@@ -270,6 +271,8 @@ namespace Ixtarex.Engine.UI.Input
 			position = touch.position;
 			vx = touch.vx;
 			vy = touch.vy;
+			speedX = touch.speedX;
+			speedY = touch.speedY;
 		}
 		
 		void Update (object sender = null, EventArgs e = null)
