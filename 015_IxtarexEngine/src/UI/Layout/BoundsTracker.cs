@@ -294,10 +294,10 @@ namespace Ixtarex.Engine.UI.Layout
         public int GetIndexAtContentPosition(float position)
         {
             var index = -1;
-            // Convert the content offset back to a distance from the content start; this is the
+            // Convert the content offset back to a distance from the view's leading edge; this is the
             // inverse of GetContentPositionAtIndex.
             position *= -1;
-            var boundsPosition = position + ContentMinEdge;
+            var boundsPosition = position + ViewMinEdge;
 
             IEnumerable<int> hitEntries;
             if (MainOrientation == Orientation.Vertical)
@@ -432,7 +432,7 @@ namespace Ixtarex.Engine.UI.Layout
             // estimate unfinished group at fromIndex
             var groupStart = fromIndex - fromIndex % BoundsPerGroup;
             if (sizeBeforeIndex)
-                count -= fromIndex - groupStart + 1;
+                count -= (fromIndex + 1) % BoundsPerGroup;
             else
             {
                 if (groupStart < fromIndex)
@@ -508,7 +508,7 @@ namespace Ixtarex.Engine.UI.Layout
             // removed.
             BoundsEntries.Remove(count - 1);
 
-            if (FirstKnownIndex >= index)
+            if (FirstKnownIndex > index)
                 FirstKnownIndex--;
             if (LastKnownIndex >= index)
                 LastKnownIndex--;
