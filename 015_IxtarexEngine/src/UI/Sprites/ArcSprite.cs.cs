@@ -142,10 +142,10 @@ namespace Ixtarex.Engine.UI.Sprites
             }
 
             float startAngleRad    = GetAngleInRange( startAngle ) * degToRad;
-            // The end angle is not normalised like the start angle; the loop below adds full turns
-            // until it lies after the start, so an end of -90 with a start of 0 becomes 270
-            // degrees.
-            float endAngleRad      = endAngle * degToRad;
+            // The end angle is moved by the same whole turns as the start, so the sweep stays end
+            // minus start; the loop below adds full turns until it lies after the start, so an end
+            // of -90 with a start of 0 becomes 270 degrees.
+            float endAngleRad      = ( endAngle + ( GetAngleInRange( startAngle ) - startAngle ) ) * degToRad;
             // Using <= means an end equal to the start after normalising (such as start 0, end
             // 360) is pushed a whole turn on, so the arc is never empty.
             while( endAngleRad <= startAngleRad )
