@@ -180,7 +180,12 @@ namespace Ixtarex.Engine.UI.Sprites
 			// loading.
 			AddChildAt(imageBoundsSprite, 0);
 			imageBoundsSprite.Alpha = 0f;
-			BitmapData bitmapData = await BitmapData.FromFileAsync(path);
+			string loadPath = path;
+			BitmapData bitmapData = await BitmapData.FromFileAsync(loadPath);
+			if (loadPath != path)
+			{
+				return new LoadingResult(false) { Path = loadPath };
+			}
 			return OnBitmapDataLoaded(bitmapData);
 		}
 
