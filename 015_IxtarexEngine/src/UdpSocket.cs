@@ -88,14 +88,16 @@ namespace Ixtarex.Engine {
         public void Update() { }
 
         /// <summary>
-        /// Close runs synchronously and never completes tcs. The await therefore only returns
-        /// through cancellation of ct, and the ThrowIfCancellationRequested call then rethrows.
+        /// Close runs synchronously and tcs is completed right after it, so the await returns at
+        /// once. The ThrowIfCancellationRequested call then rethrows if ct was cancelled.
         /// </summary>
         public async Task CloseAsync( CancellationToken ct ) {
             if ( EnetPeerId != InvalidPeerId ) {
                 var tcs = new TaskCompletionSource<bool>();
+                var socket = Socket;
 
                 Close();
+                tcs.TrySetResult( true );
 
                 using ( var ctr = ct.Register( () => tcs.TrySetCanceled() ) ) {
                     await tcs.Task;
@@ -103,8 +105,8 @@ namespace Ixtarex.Engine {
 
                 ct.ThrowIfCancellationRequested();
 
-                if ( Socket != null && Socket.ConnectedPeers == 0 ) {
-                    await Socket.CloseAsync( ct );
+                if ( socket != null && socket.ConnectedPeers == 0 ) {
+                    await socket.CloseAsync( ct );
                 }
             }
         }
