@@ -31,9 +31,10 @@ namespace Ixtarex.Engine
             if (oldValue != value)
             {
                 groups[group] = value;
-                // Raised without a null check, so a handler must be attached before membership
-                // changes.
-                GroupMembershipChanged(Component, group);
+                // Raised only when a handler is attached.
+                var handler = GroupMembershipChanged;
+                if (handler != null)
+                    handler(Component, group);
             }
         }
 
