@@ -282,10 +282,10 @@ namespace Ixtarex.Engine
 
                 bool beep = false;
 
-                // The sync beep is sent only once per recording, after more than one second, and
-                // only when audio is being captured. The matching video frame is blank, so audio
-                // and video can be lined up in editing.
-                if (AudioSyncFrame && audioCapture != null && elapsedTime.Seconds > 1 && !syncBeeped)
+                // The sync beep is sent only once per recording, after more than one second, only
+                // when audio is being captured and on a pass that writes a frame. The matching
+                // video frame is blank, so audio and video can be lined up in editing.
+                if (AudioSyncFrame && audioCapture != null && elapsedTime.Seconds > 1 && !syncBeeped && frameCount > 0)
                 {
                     beep = true;
                     syncBeeped = true;
