@@ -87,7 +87,10 @@ namespace Ixtarex.Engine
             finally
             {
                 // In finally so the handler is attached again even when loading throws.
-                GameApplication.Instance.DataChanged += GameApplication_DataChanged;
+                if (this.created)
+                {
+                    GameApplication.Instance.DataChanged += GameApplication_DataChanged;
+                }
             }
         }
 
