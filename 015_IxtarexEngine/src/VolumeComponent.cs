@@ -238,10 +238,11 @@ namespace Ixtarex.Engine
         public override Matrix4 GetVolumeToWorld()
         {
             // Scales by half the extent, then rotates and translates, so a unit cube maps onto the
-            // box. Box.Center is added without being rotated.
+            // box. Box.Center is applied in object space, before the rotation.
             return Matrix4.CreateScale(this.Box.Extent * 0.5f) *
+                Matrix4.CreateTranslation(this.Box.Center) *
                 Matrix4.FromQuaternion(this.GameObject.WorldRotation) *
-                Matrix4.CreateTranslation(this.Position + this.Box.Center);
+                Matrix4.CreateTranslation(this.Position);
         }
     }
 }
