@@ -197,11 +197,12 @@ namespace Ixtarex.Engine
 				var tcs = new TaskCompletionSource<bool>();
 				// Unloading a level cancels every pending frame wait. This keeps scripts from the
 				// old level from resuming in the new one.
-				LevelCancellationToken.Register( () =>
+				var registration = LevelCancellationToken.Register( () =>
 				{
 					nextFrameTask = null;
 					tcs.TrySetCanceled();
 				} );
+				tcs.Task.ContinueWith( t => registration.Dispose(), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default );
 				nextFrameTask = tcs;
 			}
 
