@@ -316,6 +316,7 @@ namespace Ixtarex.Engine
 			{
 				this.PlayMode = PlayMode.Stopped;
 				CurrentLevelArguments = null;
+				Context.Enabled = true;
 			}
 			finally
 			{
@@ -354,7 +355,7 @@ namespace Ixtarex.Engine
 
 		private void TemplateExceptionHandler( LevelArguments parameters, Exception e )
 		{
-			OnLoadingError( parameters, e );
+			LoadingError?.Invoke( parameters, e );
 		}
 
 		private void ExecuteLoadLevel( LevelArguments parameters, out TimeSpan loadingTime, IProgress<float> progress = null)
@@ -586,7 +587,10 @@ namespace Ixtarex.Engine
 		private void OnLoadingError( LevelArguments parameters, Exception exception)
 		{
 			componentsToUpdateOnLoad = null;
-			componentsToRenderOnLoad.Clear();
+			lock ( componentsToRenderOnLoad )
+			{
+				componentsToRenderOnLoad.Clear();
+			}
 
 			GameApplication.Instance.RemoveUnusedGlitchResources( GlitchRemoveUnusedFilter.Rest );
 
