@@ -9,8 +9,8 @@ namespace Ixtarex.Engine {
 public class AnimationDictionary : IDisposable, INativeReference {
 
     /// <summary>
-    /// Stays zero here because InitSelf is never called, so the INativeReference getter always
-    /// throws and CloseHandle never destroys anything.
+    /// Set by InitSelf in the constructor; CloseHandle destroys the native object through it
+    /// and then clears it.
     /// </summary>
     [TemplateIgnore(true)]
     private IntPtr self;
@@ -36,6 +36,7 @@ public class AnimationDictionary : IDisposable, INativeReference {
     /// </summary>
     public AnimationDictionary(AnimationSet animationSet) {
         handle = Create_private(animationSet.Handle);
+        InitSelf(handle);
     }
 
     public void AddClip(string clipName, int databaseID, int clipID) {
@@ -49,7 +50,7 @@ public class AnimationDictionary : IDisposable, INativeReference {
     /// <value>The handle.</value>
     public IntPtr Handle { get { return handle; } }
     /// <summary>
-    /// The handle actually used for native calls; Dispose neither releases nor clears it.
+    /// The handle actually used for native calls; Dispose releases the native object but does not clear it.
     /// </summary>
     IntPtr handle;
 
@@ -90,8 +91,7 @@ public class AnimationDictionary : IDisposable, INativeReference {
     }
 
     /// <summary>
-    /// Releases nothing native for this class, because CloseHandle only acts on self, which stays
-    /// zero.
+    /// Releases the native dictionary through CloseHandle, which acts on self.
     /// </summary>
     protected virtual void Dispose2(bool disposing) {
         if (!disposed) {
