@@ -148,10 +148,13 @@ namespace Ixtarex.Engine
         protected void OnAnubisMessageReceived(object sender, ItemEventArgs<ArraySegment<byte>> e)
         {
             TaskCompletionSource<ArraySegment<byte>> tcs;
-            if (AnubisMessageQueue.TryDequeue(out tcs))
+            while (AnubisMessageQueue.TryDequeue(out tcs))
             {
                 var data = new ArraySegment<byte>(e.Item.ToArray());
-                tcs.TrySetResult(data);
+                if (tcs.TrySetResult(data))
+                {
+                    break;
+                }
             }
         }
     }
