@@ -89,6 +89,7 @@ namespace Ixtarex.Engine
 
         private void Socket_Disconnected(object sender, EventArgs e)
         {
+            ConnectedToClient = false;
             Disconnected?.Invoke(this, e);
         }
 
