@@ -44,7 +44,7 @@ namespace Ixtarex.Engine
         {
             this.World = world;
 
-            ID = globalId;
+            this.ID = ID;
 
             Data = data;
         }
