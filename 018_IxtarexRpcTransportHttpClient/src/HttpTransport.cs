@@ -31,9 +31,10 @@ namespace Ixtarex.Rpc.Transport.Http.Client
             // Checked before serializing and generating a token, so an already cancelled call does
             // no work.
             ct.ThrowIfCancellationRequested();
-            var token = cts.Token;
+            using (var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cts.Token, ct))
             using (var requestFrame = new MemoryStream())
             {
+                var token = linkedCts.Token;
                 // The whole frame is buffered in memory and then copied to an array, because
                 // ByteArrayContent needs the complete bytes.
                 Protocol.WriteMessage(requestFrame, wrappedRequest);
