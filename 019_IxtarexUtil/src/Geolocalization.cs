@@ -228,7 +228,7 @@ namespace Ixtarex.Util {
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e) when (!(e is OperationCanceledException))
             {
                 // Ignore file reading exceptions
             }
