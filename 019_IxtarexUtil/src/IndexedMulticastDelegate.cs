@@ -25,6 +25,7 @@ namespace Ixtarex.Util
             // which must change together.
             lock (entries)
             {
+                if (entries.ContainsKey(new DelegateWrapper(obj))) { return; }
                 DoublyLinkedEntry self = new DoublyLinkedEntry { Previous = last, Self = obj, Next = null };
 
                 if (first == null) { first = self; }
