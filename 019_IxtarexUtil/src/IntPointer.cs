@@ -10,10 +10,21 @@ namespace Ixtarex.Util
     {
         public IntPointer(T obj, bool isReference = false)
         {
-            // T must be marshalable, or SizeOf throws.
-            int size = Marshal.SizeOf(typeof(T));
-            Handle = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(obj, Handle, false);
+            try
+            {
+                // T must be marshalable, or SizeOf throws.
+                int size = Marshal.SizeOf(typeof(T));
+                Handle = Marshal.AllocHGlobal(size);
+                Marshal.StructureToPtr(obj, Handle, false);
+            }
+            catch
+            {
+                if (Handle != IntPtr.Zero)
+                    Marshal.FreeHGlobal(Handle);
+                Handle = IntPtr.Zero;
+                GC.SuppressFinalize(this);
+                throw;
+            }
         }
 
         public T GetValue()
