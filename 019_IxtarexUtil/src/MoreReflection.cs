@@ -495,9 +495,10 @@ namespace Ixtarex.Util
 
         public static bool ImplementsInterface(this Type type, string interfaceName)
         {
-            // Type.GetType returns null when the name is not resolvable, and IsAssignableFrom is
-            // then called on null.
-            return ImplementsInterface(type, Type.GetType(interfaceName));
+            // Type.GetType returns null when the name is not resolvable, and the result is then
+            // false.
+            var interfaceType = Type.GetType(interfaceName);
+            return interfaceType != null && ImplementsInterface(type, interfaceType);
         }
 
         public static bool HasAttribute(this Type type, string attribute)
@@ -577,16 +578,16 @@ namespace Ixtarex.Util
                 ? type.DeclaringType.GetShortAssemblyQualifiedName(false) + '+' + type.Name
                 : type.Namespace + '.' + type.Name;
 
-            if (assembly)
-            {
-                name += ',' + type.Assembly().GetName().Name;
-            }
-
             if (type.IsConstructedGenericType)
             {
                 // Generic arguments are named recursively with the cached rule, giving for example
                 // "Ns.Box`1[[System.Int32]]".
                 name += '[' + String.Join(",", type.GetGenericArguments().Select(t => '[' + t.GetShortAssemblyQualifiedName() + ']')) + ']';
+            }
+
+            if (assembly)
+            {
+                name += ',' + type.Assembly().GetName().Name;
             }
 
             return name;
