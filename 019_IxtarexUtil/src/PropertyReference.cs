@@ -226,7 +226,7 @@ namespace Ixtarex.Util
                 // type and values of the wrong type are rejected here, before it runs.
                 if(value == null) 
                 { 
-                    if(MoreReflection.IsValueType(this.PropertyType) || MoreReflection.IsEnum(this.PropertyType) || MoreReflection.IsPrimitive(this.PropertyType))
+                    if(Nullable.GetUnderlyingType(this.PropertyType) == null && (MoreReflection.IsValueType(this.PropertyType) || MoreReflection.IsEnum(this.PropertyType) || MoreReflection.IsPrimitive(this.PropertyType)))
                     {
                         throw new ArgumentNullException("value");
                     }
@@ -360,7 +360,7 @@ namespace Ixtarex.Util
             if (property == null)
                 return null;
 
-            return new PropertyReference(property, Copy(property.Parent));
+            return new PropertyReference(property);
         }
 
         /// <summary>
