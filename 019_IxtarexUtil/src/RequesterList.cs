@@ -44,10 +44,10 @@ namespace Ixtarex.Util
         }
 
         /// <summary>
-        /// A SortedSet orders items with Comparer&lt;T&gt;.Default, so T needs a default ordering.
-        /// Equality here comes from that comparison, not from Equals.
+        /// A HashSet stores items with EqualityComparer&lt;T&gt;.Default, so T needs no default ordering.
+        /// Equality here comes from Equals and GetHashCode.
         /// </summary>
-        private SortedSet<T> hashSet = new SortedSet<T>();
+        private HashSet<T> hashSet = new HashSet<T>();
     }
 
 
