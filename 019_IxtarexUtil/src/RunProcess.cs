@@ -83,9 +83,9 @@ namespace Ixtarex.Util
 
 			try
 			{
-				// The started process is a local disposed by this using block, not the field, so
-				// in non-blocking mode it is disposed when Run returns.
-				using (var process = Process.Start(info))
+				// The started process is kept in the field, so in non-blocking mode it stays alive
+				// until Kill or DisposeProcess is called.
+				process = Process.Start(info);
 				{
 					if (process != null)
 					{
