@@ -64,10 +64,9 @@ namespace Ixtarex.Util
 		{
 			var type = typeof(T);
 
-			// Primitives use ToString with the current culture, unlike parsing, which uses the
-			// invariant one.
+			// Primitives use ToString with the invariant culture, matching parsing.
 			if (MoreReflection.IsPrimitive(type) || MoreReflection.IsEnum(type))
-				return value.ToString();
+				return Convert.ToString(value, CultureInfo.InvariantCulture);
 				
 			if (value is IStringConvertible<T> convertibleType)
 				return convertibleType.ToString();
