@@ -82,6 +82,8 @@ namespace Ixtarex.Util
 				}
 				catch (OperationCanceledException) //CancellationTokenSource has been cancelled
 				{ }
+				catch (InvalidOperationException) //Task was cancelled by its own token before it could start
+				{ }
 			}
 		}
 	}
