@@ -394,12 +394,12 @@ namespace Ixtarex {
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            // Always returns false, even when an entry was logged.
+            // Returns the condition, so true when an entry was logged.
             if (condition) {
                 AddEntry(level, message, context, category, data, exception, file, member, line);
             }
 
-            return false;
+            return condition;
         }
 
         public static bool InfoWhen(bool condition, string message, string category = null, object data = null, Exception exception = null,
