@@ -83,16 +83,14 @@ namespace Ixtarex.OnlinePlatform
                 catch (Exception e)
                 {
                     // Unlike ApplyActions and RetrieveCampaigns, errors here are swallowed. A
-                    // failure returns null, while success returns an empty string.
+                    // failure returns null, while success returns the formatted JSON.
                     Log.Error($"BanToolService.RetrieveActions()", "BanToolService", exception: e);
                     return null;
                 }
             }
-            // The formatted text is discarded, and the method returns an empty string even when
-            // the response was not an array.
-            json?.ToString(Formatting.Indented);
-
-            return "";
+            // The formatted text is returned, or an empty string when the response was not an
+            // array.
+            return json?.ToString(Formatting.Indented) ?? "";
         }
 
         public async Task<string> RetrieveAssets(CancellationToken ct)
@@ -117,10 +115,8 @@ namespace Ixtarex.OnlinePlatform
                     return null;
                 }
             }
-            // The result of ToString is dropped, so callers receive an empty string on success.
-            json?.ToString(Formatting.Indented);
-
-            return "";
+            // Callers receive the indented JSON, or an empty string when the response was not an array.
+            return json?.ToString(Formatting.Indented) ?? "";
         }
 
         public async Task<string> RetrieveReasons(CancellationToken ct)
@@ -141,17 +137,15 @@ namespace Ixtarex.OnlinePlatform
                 catch (Exception e)
                 {
                     // Any failure is logged and reported as null, which is how callers tell it
-                    // apart from the empty-string success result.
+                    // apart from a successful result.
                     Log.Error($"BanToolService.RetrieveReasons()", "BanToolService", exception: e);
                     return null;
                 }
             }
 
-            // The indented JSON is built and thrown away, so success always yields an empty
-            // string.
-            json?.ToString(Formatting.Indented);
-
-            return "";
+            // The indented JSON is returned, or an empty string when the response was not an
+            // array.
+            return json?.ToString(Formatting.Indented) ?? "";
         }
     }
 }
