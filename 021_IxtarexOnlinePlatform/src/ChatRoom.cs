@@ -120,7 +120,7 @@ namespace Ixtarex.OnlinePlatform
             {
                 try
                 {
-                    using (var response = await Listen(cts.Token))
+                    using (var response = await Listen(cts.Token) ?? throw new OperationCanceledException(cts.Token))
                     using (var contentStream = await response.Content.ReadAsStreamAsync(ct))
                     using (var reader = new StreamReader(contentStream))
                     {
@@ -343,8 +343,8 @@ namespace Ixtarex.OnlinePlatform
                 var response = await Session.Federation.SendRequest(request, HttpCompletionOption.ResponseHeadersRead, ct);
                 if (ct.IsCancellationRequested)
                 {
-                    // Null is returned only on cancellation. The using block in StartListening
-                    // tolerates null, and the cancelled token then ends the loop there.
+                    // Null is returned only on cancellation. StartListening turns null into a
+                    // cancellation, which ends listening there as Idle.
                     return null;
                 }
                 return response;
