@@ -69,9 +69,9 @@ namespace Ixtarex.OnlinePlatform
 				{
 					// PropertyChanged is forwarded as is, so the sender is the CustomProperties
 					// object, not this user.
-					if(customProperties != null) { customProperties.PropertyChanged -= PropertyChanged; }
+					if(customProperties != null) { customProperties.PropertyChanged -= OnCustomPropertiesChanged; }
 					customProperties = value;
-					if(customProperties != null) { customProperties.PropertyChanged += PropertyChanged; }
+					if(customProperties != null) { customProperties.PropertyChanged += OnCustomPropertiesChanged; }
 				}
 			}
 		}
@@ -84,6 +84,11 @@ namespace Ixtarex.OnlinePlatform
 		protected void OnPropertyChanged(string propertyName)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		private void OnCustomPropertiesChanged(object sender, PropertyChangedEventArgs e)
+		{
+			PropertyChanged?.Invoke(sender, e);
 		}
 		public event PropertyChangedEventHandler PropertyChanged;
 
