@@ -136,7 +136,7 @@ namespace Ixtarex.OnlinePlatform
 			int? clanMaxSize = null,
 			ClanMembership membership = null,
 			string avatarUrl = null,
-			long? score = 0,
+			long? score = null,
 			int? matchmakingScore = null,
 			int? recommendationScore = null,
 			string recommendationFilter = null,
