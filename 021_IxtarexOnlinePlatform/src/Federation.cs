@@ -558,7 +558,14 @@ namespace EngineOnline.OnlinePlatform
                 using (var request = new FedRequestMessage(OnlineService.Authentication,path,null))
                 {
                     request.Parameters["client_id"] = ClientId;
-                    exists = (await SendRequest(request,cts.Token))?.StatusCode == HttpStatusCode.OK;
+                    try
+                    {
+                        exists = (await SendRequest(request,cts.Token))?.StatusCode == HttpStatusCode.OK;
+                    }
+                    catch (OnlineRequestFailedException e) when (e.Response?.StatusCode == HttpStatusCode.NotFound)
+                    {
+                        exists = false;
+                    }
                 }
             }
 
