@@ -73,8 +73,15 @@ namespace Ixtarex.OnlinePlatform
             // With CanWrite false, FromObject does the default serialisation, which avoids calling
             // back into this converter and recursing forever.
             Disabled = true; //!\ Magic! :]
-            JToken t = JToken.FromObject(value);
-            Disabled = false;
+            JToken t;
+            try
+            {
+                t = JToken.FromObject(value);
+            }
+            finally
+            {
+                Disabled = false;
+            }
 
             if (!(t is JObject json))
             {
