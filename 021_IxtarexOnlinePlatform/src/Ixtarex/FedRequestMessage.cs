@@ -247,9 +247,11 @@ namespace OnlinePlatform
 		///
 		public FedRequestMessage MakeRetryRequest(HttpResponseMessage response, Exception exception)
 		{
-			// The clone's history holds only the response and exception given here; earlier
-			// entries of this request are not carried over.
+			// The clone's history holds this request's earlier entries followed by the
+			// response and exception given here.
 			var newRequest = Clone();
+			newRequest.exceptions.AddRange(exceptions);
+			newRequest.responses.AddRange(responses);
 			if (exception != null)
 				newRequest.exceptions.Add(exception);
 			if (response != null)
