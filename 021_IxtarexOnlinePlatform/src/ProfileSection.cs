@@ -353,15 +353,15 @@ namespace Ixtarex.OnlinePlatform
                         }
                         catch (OnlineRequestFailedException e)
                         {
-                            // NotFound or Forbidden leaves json null, which makes res null or
-                            // empty, and that section is then created instead of failing.
+                            // NotFound or Forbidden leaves json null, which makes res null,
+                            // and that section is then created instead of failing.
                             if (!section.ShouldCreateProfile(e.Response))
                             {
                                 throw e;
                             }
                         }
 
-                        string res = "";
+                        string res = null;
                         // A section with include fields gets an object built only from the fields
                         // found, so absent fields are left out and an empty json object still
                         // counts as loaded.
@@ -453,7 +453,10 @@ namespace Ixtarex.OnlinePlatform
                     // The section's whole JObject takes the place of the empty object at the end
                     // of its selector path, so without include fields the entire section is
                     // written.
-                    sectionWrite.Replace(section.JsonProfile);
+                    if (section.IncludeFields.Count == 0)
+                    {
+                        sectionWrite.Replace(section.JsonProfile);
+                    }
                 }
 
                 // With an empty selector the include fields are written at the root of the merged
