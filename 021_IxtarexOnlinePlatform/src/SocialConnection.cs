@@ -128,9 +128,12 @@ namespace Ixtarex.OnlinePlatform
 				if (From != CredentialType.facebook)
 					return null;
 
-				// First throws if From came from the primary Credential but Credentials holds no
+				// Returns null if From came from the primary Credential but Credentials holds no
 				// facebook entry.
-				string credentialUsername = (string)Credentials.First(x => x.CredentialType == CredentialType.facebook);
+				var facebookCredential = Credentials.FirstOrDefault(x => x.CredentialType == CredentialType.facebook);
+				if (facebookCredential.CredentialType != CredentialType.facebook)
+					return null;
+				string credentialUsername = (string)facebookCredential;
 
 				// Characters invalid in file names become '_' so the id can be used as a local
 				// file name.
