@@ -81,6 +81,7 @@ namespace Ixtarex.Engine
         {
             InTangent = keyframe.InTangent;
             OutTangent = keyframe.OutTangent;
+            interpolationMode = keyframe.interpolationMode;
         }
     }
 
