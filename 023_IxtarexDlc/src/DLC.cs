@@ -432,6 +432,7 @@ namespace Ixtarex.Dlc
 					// run already spans more than sizeLimitPerArchive; smaller gaps are downloaded
 					// and discarded to save a request.
 					if (metadataToDownload.Url != archiveMetadata.Url || // different archive
+						fileToDownload.Offset < currentOffset || // not after the previous file
 						fileToDownload.Offset > currentOffset + 1024 || // too big gap
 						currentOffset - beginOffset > sizeLimitPerArchive) // archive would be too large
 					{
@@ -865,8 +866,8 @@ namespace Ixtarex.Dlc
 				if (!fileIndicesToKeep.Contains(i))
 				{
 					FileInfo fileInfo = toc.Files[i];
-					// Deletion uses Name, not OutputName, unlike the paths used when downloading.
-					string fileName = DlcPath + "/" + toc.Folders[fileInfo.Folder] + "/" + fileInfo.Name;
+					// Deletion uses OutputName, like the paths used when downloading.
+					string fileName = DlcPath + "/" + toc.Folders[fileInfo.Folder] + "/" + fileInfo.OutputName;
 					if (IsInDlcFolder(DlcPath, fileName) && File.Exists(fileName))
 					{
 						File.Delete(fileName);
