@@ -73,11 +73,11 @@ namespace Ixtarex.Dlc
                             
                             TOC toc = new TOC();
                             // The revision, archives, per-file archive/offset/size and tags keys
-                            // are read without a null check, so a partial TOC that lacks them
-                            // throws here and ends up returning null.
-                            toc.Revision = ((JValue)json["revision"]).Value as string;
+                            // may be missing from a partial TOC; they are then left empty or zero.
+                            var jsonRevision = json["revision"] as JValue;
+                            toc.Revision = jsonRevision != null ? jsonRevision.Value as string : null;
 
-                            var jsonArchives = json["archives"] as JArray;
+                            var jsonArchives = json["archives"] as JArray ?? new JArray();
                             // Only archive names come from the TOC; Url is left null.
                             toc.Archives = new ArchiveMetadata[jsonArchives.Count];
                             for (int i = 0; i < jsonArchives.Count; ++i)
@@ -117,12 +117,12 @@ namespace Ixtarex.Dlc
                                     Folder = Convert.ToInt32(((JValue)jsonFileFolders[i]).Value),
                                     OriginalSize = Convert.ToInt32(((JValue)jsonFileOriginalSizes[i]).Value),
                                     CRC = Convert.ToUInt32(((JValue)jsonFileCRCs[i]).Value),
-                                    Archive = Convert.ToInt32(((JValue)jsonFileArchives[i]).Value),
-                                    Offset = Convert.ToInt32(((JValue)jsonFileOffsets[i]).Value),
-                                    Size = Convert.ToInt32(((JValue)jsonFileSizes[i]).Value)
+                                    Archive = jsonFileArchives != null ? Convert.ToInt32(((JValue)jsonFileArchives[i]).Value) : 0,
+                                    Offset = jsonFileOffsets != null ? Convert.ToInt32(((JValue)jsonFileOffsets[i]).Value) : 0,
+                                    Size = jsonFileSizes != null ? Convert.ToInt32(((JValue)jsonFileSizes[i]).Value) : 0
                                 };
                             }
-                            var jsonTags = json["tags"] as JObject;
+                            var jsonTags = json["tags"] as JObject ?? new JObject();
                             toc.Tags = new Dictionary<string, int[]>();
                             foreach(var tag in jsonTags.Properties())
                             {
