@@ -251,7 +251,7 @@ namespace Ixtarex.Engine
 		/// Picks the world for a client: an existing slot reuses its world; an empty slot (with
 		/// slot generation off) shares the first world, creating one if there are none; a new slot
 		/// takes the first world not bound to any slot, else a new world. Room info is applied
-		/// before slot registration so InitWorld runs with the room already set.
+		/// before InitWorld runs, so the room is already set.
 		/// </summary>
 		public async Task _AddClientAsync(ClientConnectionData data, ITcpSocket socket, CancellationToken ct)
 		{
@@ -302,8 +302,18 @@ namespace Ixtarex.Engine
 						GameApplication.Instance.Worlds.Add(world);
 					}
 
-					await AddRoomInfo(data, world, ct);
-					await AddSlotInfo(data, world, ct);
+					// The slot is bound before any await so a concurrent join cannot take this world.
+					slotInfos.Add(new SlotInfo(data.Slot, world, data.RoomId));
+					try
+					{
+						await AddRoomInfo(data, world, ct);
+					}
+					catch
+					{
+						slotInfos.RemoveAll(r => r.Slot == data.Slot && r.World == world);
+						throw;
+					}
+					await world.GetServer().InitWorld(ct);
 				}
 				
 				var client = world.GetClient();
