@@ -5000,6 +5000,11 @@ namespace Ixtarex.Engine
 
             public int FindLastIndex(Predicate<GameObject> predicate)
             {
+                if (_size == 0)
+                {
+                    return -1;
+                }
+
                 return Array.FindLastIndex(list, _size - 1, _size, predicate);
             }
 
@@ -5332,7 +5337,7 @@ namespace Ixtarex.Engine
             {
                 get
                 {
-                    return ((IList)list).IsFixedSize;
+                    return false;
                 }
             }
 
@@ -5369,7 +5374,9 @@ namespace Ixtarex.Engine
 
             int IList.Add(object value)
             {
+                OnChanging();
                 AddItem(value as GameObject);
+                OnChanged();
                 return _size - 1;
             }
 
