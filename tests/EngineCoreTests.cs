@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("GameApplication")]
     public class EngineCoreTests
     {
         public enum Quality { Low, High }
@@ -143,6 +144,25 @@ namespace Tests
                 marshaler.CleanUpNativeData(native);
             }
             Assert.Equal(IntPtr.Zero, marshaler.MarshalManagedToNative(null));
+        }
+
+        [Fact]
+        public void AParentPathFindsTheParentObject()
+        {
+            GameApplication.Destroy();
+            GameApplication.Create(new GameApplication.Arguments { Headless = true });
+            try
+            {
+                var garage = new World(headless: true).Root.AddGameObject(name: "Garage");
+                var car = garage.AddGameObject(name: "Car");
+
+                Assert.Same(garage, car.FindObject(".."));
+                Assert.Same(car, car.FindObject("."));
+            }
+            finally
+            {
+                GameApplication.Destroy();
+            }
         }
 
         [Fact]
