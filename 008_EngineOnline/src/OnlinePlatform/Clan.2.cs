@@ -124,7 +124,7 @@ namespace EngineOnline.OnlinePlatform
             Members = new List<ClanMember>();
         }
 
-        public async Task UpdateClan(CancellationToken ct, string name = null, string category = "Clan", string description = null, int? clanMaxSize = null, ClanMembership membership = null, string avatarUrl = null, long? score = 0, int? matchmakingScore = null, int? recommendationScore = null, string recommendationFilter = null, CustomProperties customParams = null)
+        public async Task UpdateClan(CancellationToken ct, string name = null, string category = "Clan", string description = null, int? clanMaxSize = null, ClanMembership membership = null, string avatarUrl = null, long? score = null, int? matchmakingScore = null, int? recommendationScore = null, string recommendationFilter = null, CustomProperties customParams = null)
         {
             using (var request = ClanApi.UpdateClan(Session, Id, name, category, description, clanMaxSize, membership, null, null, avatarUrl, score, matchmakingScore, recommendationScore, recommendationFilter, customParams))
             {
