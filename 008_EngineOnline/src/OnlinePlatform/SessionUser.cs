@@ -19,10 +19,17 @@ namespace EngineOnline.OnlinePlatform
             {
                 using (FedRequestMessage request = new FedRequestMessage(OnlineService.Authentication, path, this, "auth_admin_ro"))
                 {
-                    var response = await this.Federation.SendRequest(request, cts.Token);
-                    // Any status other than OK counts as not found, including errors that
-                    // SendRequest does not throw.
-                    found = response?.StatusCode == System.Net.HttpStatusCode.OK;
+                    try
+                    {
+                        var response = await this.Federation.SendRequest(request, cts.Token);
+                        // Any status other than OK counts as not found, including errors that
+                        // SendRequest does not throw.
+                        found = response?.StatusCode == System.Net.HttpStatusCode.OK;
+                    }
+                    catch (OnlineRequestFailedException e) when (e.Response?.StatusCode == System.Net.HttpStatusCode.NotFound)
+                    {
+                        found = false;
+                    }
                 }
             }
             return found;
