@@ -295,12 +295,14 @@ namespace EngineOnline.OnlinePlatform
 		public FedRequestMessage MakeRetryRequest(HttpResponseMessage response) => MakeRetryRequest(response, null);
 
 		/// <summary>
-		/// The copy records only the given response or exception; earlier lists from this request
-		/// are not carried over.
+		/// The copy records this request's earlier responses and exceptions followed by the given
+		/// ones.
 		/// </summary>
 		public FedRequestMessage MakeRetryRequest(HttpResponseMessage response, Exception exception)
 		{
 			var req = this.Clone();
+			req.exceptions.AddRange(exceptions);
+			req.responses.AddRange(responses);
 
 			if (exception != null)
 			{
