@@ -371,7 +371,8 @@ namespace EngineOnline.OnlinePlatform
 			foreach (var section in sectionsToSave)
 			{
 				// Walks or creates nested objects along the dotted selector, for example "a.b"
-				// builds {"a":{"b":{}}}, and then puts the section's whole object there.
+				// builds {"a":{"b":{}}}, and then puts there the section's whole object, or only its
+				// writable include fields when it has some.
 				var jsonProfileSection = jsonProfile;
 				if (!string.IsNullOrEmpty(section.Selector))
 				{
@@ -385,13 +386,16 @@ namespace EngineOnline.OnlinePlatform
 						}
 						jsonProfileSection = value as JObject;
 					}
-					jsonProfileSection.Replace(section.JsonProfile);
+					if (section.IncludeFields.Count == 0)
+					{
+						jsonProfileSection.Replace(section.JsonProfile);
+					}
 				}
 
 				var fieldNames = section.IncludeFields.Where(x => x.ReadOnly == false).Select(x => x.FieldName);
 				foreach (var fieldName in fieldNames)
 				{
-					// Writable include fields are copied on top of the placed section, so a field
+					// Writable include fields are copied into the section's place, so a field
 					// missing from the section's object is written as null.
 					jsonProfileSection[fieldName] = section.JsonProfile[fieldName];
 				}
