@@ -140,9 +140,11 @@ namespace EngineOnline.OnlinePlatform
                 // another SNS gives null here.
                 if (From != CredentialType.facebook) return null;
 
-                // Relies on the Credential string conversion; First throws if no Facebook
-                // credential exists.
-                string imagePath = (string)Credentials.First(x => (x.CredentialType == CredentialType.facebook));
+                // Relies on the Credential string conversion; null if no Facebook credential
+                // exists.
+                Credential? fbCredential = Credentials.Where(x => x.CredentialType == CredentialType.facebook).Cast<Credential?>().FirstOrDefault();
+                if (!fbCredential.HasValue) return null;
+                string imagePath = (string)fbCredential.Value;
                 //find invalid characters and replace them with length of 1
                 imagePath = imagePath.Replace(Path.GetInvalidFileNameChars(), '_');
                 // For example, an id "12/3" becomes "avatar_12_3.jpg".
