@@ -181,6 +181,19 @@ namespace Tests
             Assert.Equal(new[] { "cars" }, dlc.ActiveTags);
         }
         [Fact]
+        public void TagsAskedForOutOfTheArchivesOrderAreFetched()
+        {
+            Publish("rev1", Files);
+            Assert.True(Join(dlc.DownloadToc("rev1", CancellationToken.None)));
+
+            // The menu lies after the cars in the one archive.
+            Assert.True(Join(dlc.DownloadFiles(new[] { "ui", "cars" })));
+            Assert.Equal("the menu", File.ReadAllText(Path.Combine(DlcPath, "ui/menu.txt")));
+            Assert.Equal("a red car", File.ReadAllText(Path.Combine(DlcPath, "cars/red.txt")));
+            Assert.Equal("a blue car, longer than the red one", File.ReadAllText(Path.Combine(DlcPath, "cars/blue.txt")));
+        }
+
+        [Fact]
         public void ProgressReportsEachFileUpToTheTotals()
         {
             Publish("rev1", Files);

@@ -132,5 +132,20 @@ namespace Tests
                 Assert.Equal("You are banned.", banned.BanInfo.GetLocalizedMessage("en"));
             }
         }
+
+        [Fact]
+        public async Task ClanUpdateWithoutAScoreKeepsTheScore()
+        {
+            using (var server = new OnlinePlatformServer(ClientId))
+            {
+                var session = await Login(Connect(server), "player-6");
+                var clan = await session.GetService<ClanService>().CreateClan(CancellationToken.None, "Alpha Racers");
+                await clan.UpdateClan(CancellationToken.None, score: 120);
+
+                await clan.UpdateClan(CancellationToken.None, description: "We race at night");
+                Assert.Equal("We race at night", clan.Description);
+                Assert.Equal(120, clan.Score);
+            }
+        }
     }
 }
