@@ -298,12 +298,20 @@ internal class SocialLib_private
 
     public void CancelAllRequests()
     {
-        // Completes waiting tasks as Cancelled; auth code requests are not affected.
-        foreach (var pendingRequest in this.pendingRequests)
-        {
-            pendingRequest.Value.TrySetResult(SnsResult.Cancelled);
-        }
+        // Completes waiting tasks as Cancelled and auth code requests with an empty code. The
+        // tables are copied and cleared first, as a resumed request removes its own entry.
+        var requests = new List<TaskCompletionSource<SnsResult>>(this.pendingRequests.Values);
+        var authCodeRequests = new List<TaskCompletionSource<string>>(this.pendingAuthCodeRequests.Values);
         this.pendingRequests.Clear();
+        this.pendingAuthCodeRequests.Clear();
+        foreach (var pendingRequest in requests)
+        {
+            pendingRequest.TrySetResult(SnsResult.Cancelled);
+        }
+        foreach (var pendingRequest in authCodeRequests)
+        {
+            pendingRequest.TrySetResult("");
+        }
     }
 
     void OnRequestCompleted(RequestCompletedArgs result)
