@@ -278,6 +278,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AValueChangedInADictionaryIsForwarded()
+        {
+            var seat = new Seat { Name = "A" };
+            var dictionary = new SynchronizationFriendlyDictionary<int, Seat> { { 1, seat } };
+            var changed = new List<string>();
+            dictionary.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            seat.Name = "B";
+            Assert.Equal(new[] { "Name" }, changed);
+        }
+
+        [Fact]
         public void CrmOverrideTablesAreReadIntoFieldChangers()
         {
             var changer = new CRMDatabaseChanger(JObject.Parse(@"{
