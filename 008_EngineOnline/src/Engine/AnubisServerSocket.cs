@@ -73,6 +73,7 @@ namespace EngineOnline.Engine {
         }
 
         private void Socket_Disconnected(object sender, EventArgs e) {
+            ConnectedToClient = false;
             Disconnected?.Invoke(this, e);
         }
 
