@@ -94,6 +94,42 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public async Task AnubisServerSocketDropsItsClientWhenTheSocketCloses()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var socket = new TcpSocket();
+                await socket.ConnectAsync(IPAddress.Loopback.ToString(), ((IPEndPoint)listener.LocalEndpoint).Port, CancellationToken.None);
+                var anubis = new EngineOnline.Engine.AnubisServerSocket(socket);
+                try
+                {
+                    bool disconnected = false;
+                    anubis.Disconnected += (s, e) => disconnected = true;
+                    using (var peer = await listener.AcceptTcpClientAsync())
+                    {
+                        var connect = Encoding.UTF8.GetBytes("{\"action\":\"connect game\"}\n");
+                        peer.GetStream().Write(connect, 0, connect.Length);
+                        UpdateUntil(anubis, () => anubis.IsConnected);
+                    }
+
+                    // The peer's close ends the client's connection.
+                    UpdateUntil(anubis, () => disconnected);
+                    Assert.False(anubis.IsConnected);
+                }
+                finally
+                {
+                    anubis.Dispose();
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         // Hands out scripted bytes, at most the given number per Receive call.
 #pragma warning disable 0067
         private class ScriptedSocket : ITcpSocket

@@ -100,6 +100,24 @@ namespace Tests
         }
 
         [Fact]
+        public async Task CancellingTheCallEndsARequestInFlight()
+        {
+            using (var listener = Listen(out var uri))
+            using (var transport = new HttpTransport(uri, new Token()))
+            using (var cts = new CancellationTokenSource())
+            {
+                // The server takes the request and does not answer.
+                var received = listener.GetContextAsync();
+                var call = new Profiling.ProfilingClient(transport).EchoAsync(new EchoRequest(), cts.Token);
+                await received;
+
+                cts.Cancel();
+                Assert.Same(call, await Task.WhenAny(call, Task.Delay(TimeSpan.FromSeconds(10))));
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => call);
+            }
+        }
+
+        [Fact]
         public async Task FailuresBecomeRpcExceptionsWithTheirStatus()
         {
             var client = new Func<Uri, Profiling.ProfilingClient>(uri => new Profiling.ProfilingClient(new HttpTransport(uri, new Token())));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using Ixtarex.Aspects;
 using Ixtarex.Util;
@@ -301,6 +302,20 @@ namespace Tests
             Assert.False(StringConvert.TryParseString("lots", ref number));
             Assert.Equal(42, number);
             Assert.False(StringConvert.TryParseString("Tower", ref cell));
+
+            // A number is written as it is read, whatever the machine's culture.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+                float fraction = 0;
+                Assert.True(StringConvert.TryParseString(StringConvert.ToString(1.5f), ref fraction));
+                Assert.Equal(1.5f, fraction);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
