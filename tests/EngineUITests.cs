@@ -89,6 +89,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AChildMovedBesideAnotherLandsNextToIt()
+		{
+			var root = new DisplayObjectContainer();
+			var a = new Box();
+			var b = new Box();
+			var c = new Box();
+			root.AddChild(a);
+			root.AddChild(b);
+			root.AddChild(c);
+
+			// A child already in the list, moved in front of the last one, ends on top.
+			Assert.Equal(2, root.AddChildAt(a, c));
+			Assert.Equal(new DisplayObject[] { b, c, a }, root.Children);
+			// Moved behind a later sibling, it stands just below that sibling.
+			Assert.Equal(1, root.AddChildAt(b, a, behind: true));
+			Assert.Equal(new DisplayObject[] { c, b, a }, root.Children);
+		}
+
+		[Fact]
 		public void EventsAreCapturedDownToTheTargetAndBubbleBackUp()
 		{
 			var log = new List<string>();
