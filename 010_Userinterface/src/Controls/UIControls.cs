@@ -157,6 +157,10 @@ namespace UserInterface.Controls
 				bitmapData = await Ixtarex.Engine.UI.Flash.Display.BitmapData.FromFileAsync($"Menus/assets/png/{UserInterface.Assets.debug.no_image}");
 			}
 
+			// A newer path was requested while this load was pending; its load applies instead.
+			if (this._imagePath != imgPath)
+				return new Ixtarex.Engine.UI.Controls.ImageLoadingResult(false);
+
 			// Both the requested image and the placeholder failed; the current bitmap is left
 			// unchanged and failure is reported.
 			if (bitmapData is null)
