@@ -247,7 +247,7 @@ namespace Ixtarex.Engine.UI.Controls
 				Stage.StageResized += OnNeedUpdateLayout;
 			}
 
-			if (Stage.World.GetLocalization() != null)
+			if (Stage.World?.GetLocalization() != null)
 			{
 				Stage.World.GetLocalization().LanguageChanged += LanguageChangedHandler;
 			}
@@ -266,7 +266,7 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 			Stage.StageResized -= OnNeedUpdateLayout;
 
-			if (Stage.World.GetLocalization() != null)
+			if (Stage.World?.GetLocalization() != null)
 			{
 				Stage.World.GetLocalization().LanguageChanged -= LanguageChangedHandler;
 			}
@@ -341,7 +341,7 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			if (StringID != null && Stage != null)
 			{
-				if (Stage.World.GetLocalization() != null) {
+				if (Stage.World?.GetLocalization() != null) {
 					// The localization result is assigned as HTML, so markup in localized strings
 					// is rendered.
 					HtmlText = Stage.World.GetLocalization().FormatString(new LocId(StringID), true);
