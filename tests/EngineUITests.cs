@@ -224,6 +224,32 @@ namespace Tests
 			Assert.Equal(new[] { 1, 2 }, list.SelectedIndexes);
 		}
 
+		[Fact]
+		public void ViewsStackRunsTheActionsItsCallbacksAskForInTurn()
+		{
+			var views = new ViewsStack<DisplayObjectContainer> { DefaultContainer = new DisplayObjectContainer() };
+			var a = new DisplayObjectContainer();
+			var b = new DisplayObjectContainer();
+			var c = new DisplayObjectContainer();
+			var d = new DisplayObjectContainer();
+
+			// Unshift on an empty stack adds the view.
+			views.Unshift(a);
+			Assert.Equal(new[] { a }, views);
+
+			// A switch asked while a push is told to the listeners replaces the pushed view only.
+			views.Change = (s, e) => { if (e.Target == b) views.Switch(c); };
+			views.Push(b);
+			Assert.Equal(new[] { a, c }, views);
+
+			// A push asked while the last view is popped by PopAll runs once it is gone.
+			views.Change = null;
+			views.Pop();
+			views.Change = (s, e) => { if (e.Action == ViewsStackActionArgs<DisplayObjectContainer>.ActionType.PopAll) views.Push(d); };
+			views.PopAll();
+			Assert.Equal(new[] { d }, views);
+		}
+
 		public class Point
 		{
 			public float X { get; set; }
