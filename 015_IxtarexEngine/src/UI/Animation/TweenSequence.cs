@@ -448,7 +448,7 @@ namespace Ixtarex.Engine.UI.Animation
 		public IEnumerator<Tween> GetEnumerator()
 		{
 			// These forward directly to the list and do not call InitializeTweens, so Duration and
-			// the tween order go stale after setting an item by index.
+			// the tween order go stale after a Remove through ICollection or setting an item by index.
 			return tweens.GetEnumerator();
 		}
 
