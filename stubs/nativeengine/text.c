@@ -1,5 +1,5 @@
 /* Stand-in for the native engine's text fields (libnativeengine): the native side of
- * 015_IxtarexEngine/src/NativeTextfield.2.cs. A text field is a fresh zeroed handle that keeps the
+ * 015_IxtarexEngine/src/NativeTextfield.Native.cs. A text field is a fresh zeroed handle that keeps the
  * text and focus it is given; the stand-in lays out no glyph, so its metrics hand back the text with
  * zero size, and a link its text holds lies under each of its points. */
 #include "stub.h"
