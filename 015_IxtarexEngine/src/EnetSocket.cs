@@ -171,22 +171,22 @@ namespace Ixtarex.Engine
 		{
 			// State changes only when the native start succeeds; on failure the previous state
 			// stays.
-			bool num = StartServer_private(connections, listenPort, channelLimit);
-			if (num)
+			bool started = StartServer_private(connections, listenPort, channelLimit);
+			if (started)
 			{
 				State = StateType.Server;
 			}
-			return num;
+			return started;
 		}
 
 		public bool StartClient(uint serverCount, uint channelCount)
 		{
-			bool num = StartClient_private(serverCount, channelCount);
-			if (num)
+			bool started = StartClient_private(serverCount, channelCount);
+			if (started)
 			{
 				State = StateType.ClientInitialized;
 			}
-			return num;
+			return started;
 		}
 
 		public async Task<int> ConnectAsync(string ip, int port, uint channelCount, CancellationToken ct)
@@ -233,13 +233,13 @@ namespace Ixtarex.Engine
 
 		public int Connect(string ip, int port, uint channelCount)
 		{
-			int num = Connect_private(ip, port, channelCount);
+			int peerId = Connect_private(ip, port, channelCount);
 			// A negative return means the connect attempt failed, and the state is left unchanged.
-			if (num >= 0)
+			if (peerId >= 0)
 			{
 				State = StateType.ClientConnecting;
 			}
-			return num;
+			return peerId;
 		}
 
 		[MonoPInvokeCallback(typeof(OnConnectionFunction))]
@@ -326,18 +326,18 @@ namespace Ixtarex.Engine
 		{
 			// The segments are joined into one contiguous array so they go out as a single packet
 			// in list order.
-			byte[] array = new byte[LinqExtensions.AggregateCount(segments)];
-			int num = 0;
+			byte[] packet = new byte[LinqExtensions.AggregateCount(segments)];
+			int offset = 0;
 			foreach (ArraySegment<byte> segment in segments)
 			{
-				((ICollection<byte>)segment).CopyTo(array, num);
-				num += segment.Count;
+				((ICollection<byte>)segment).CopyTo(packet, offset);
+				offset += segment.Count;
 			}
-			fixed (byte* ptr = array)
+			fixed (byte* ptr = packet)
 			{
 				lock (this)
 				{
-					return SendPacket((IntPtr)ptr, array.Length, peerId, channelId, type);
+					return SendPacket((IntPtr)ptr, packet.Length, peerId, channelId, type);
 				}
 			}
 		}
@@ -350,10 +350,10 @@ namespace Ixtarex.Engine
 
 		private static int AssignInstanceId(EnetSocket networkComponent)
 		{
-			int num = nextInstanceId;
-			instancesIdMap[num] = networkComponent;
+			int assignedId = nextInstanceId;
+			instancesIdMap[assignedId] = networkComponent;
 			nextInstanceId++;
-			return num;
+			return assignedId;
 		}
 
 		private static void UnassignInstanceId(int instanceId)
