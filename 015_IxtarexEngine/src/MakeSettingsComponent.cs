@@ -151,35 +151,34 @@ namespace Ixtarex.Engine
 			}
 			// Each cast must match the property type. A wrong boxed type throws
 			// InvalidCastException, and null for a bool or int throws NullReferenceException.
-			int num = token;
-			if (num == 1)
+			if (token == 1)
 			{
 				this.TalrolinMakePackCompressEnabled = (bool)value;
 				return;
 			}
-			if (num == 2)
+			if (token == 2)
 			{
 				this.TalrolinMakePackCompressType = (string)value;
 				return;
 			}
-			if (num == 3)
+			if (token == 3)
 			{
 				this.TalrolinMakeUseLocalCacheByDefault = (bool)value;
 				return;
 			}
-			if (num == 4)
+			if (token == 4)
 			{
 				this.TalrolinMakeLocalCacheMaxDuplicate = (int)value;
 				return;
 			}
-			if (num == 5)
+			if (token == 5)
 			{
 				this.TalrolinMakeRemoteLocalCacheByDefault = (bool)value;
 				return;
 			}
 			// Any token outside 1 to 6 at level 0 throws FastAccessException, so tokens resolved
 			// elsewhere must not be reused here.
-			if (num != 6)
+			if (token != 6)
 			{
 				throw new Ixtarex.Aspects.FastAccessException(token);
 			}
@@ -193,28 +192,27 @@ namespace Ixtarex.Engine
 			{
 				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 			}
-			int num = token;
-			if (num == 1)
+			if (token == 1)
 			{
 				return this.TalrolinMakePackCompressEnabled;
 			}
-			if (num == 2)
+			if (token == 2)
 			{
 				return this.TalrolinMakePackCompressType;
 			}
-			if (num == 3)
+			if (token == 3)
 			{
 				return this.TalrolinMakeUseLocalCacheByDefault;
 			}
-			if (num == 4)
+			if (token == 4)
 			{
 				return this.TalrolinMakeLocalCacheMaxDuplicate;
 			}
-			if (num == 5)
+			if (token == 5)
 			{
 				return this.TalrolinMakeRemoteLocalCacheByDefault;
 			}
-			if (num == 6)
+			if (token == 6)
 			{
 				return this.TalrolinMakeRemoteCacheMaxDuplicate;
 			}
