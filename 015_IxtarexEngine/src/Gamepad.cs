@@ -686,11 +686,11 @@ namespace Ixtarex.Engine
                         values[index] = val;
                         if (values.All((x) => x != 0))
                         {
-                            float val2 = values[values.Length - 1];
-                            if (val2 != lastActionValue)
+                            float finalValue = values[values.Length - 1];
+                            if (finalValue != lastActionValue)
                             {
-                                action(val2);
-                                lastActionValue = val2;
+                                action(finalValue);
+                                lastActionValue = finalValue;
                             }
                         }
                         else
@@ -732,11 +732,11 @@ namespace Ixtarex.Engine
                         values[index] = val;
                         if (values.All((x) => x != 0))
                         {
-                            float val2 = values[values.Length - 1];
-                            if (val2 != lastActionValue)
+                            float finalValue = values[values.Length - 1];
+                            if (finalValue != lastActionValue)
                             {
-                                action(val2);
-                                lastActionValue = val2;
+                                action(finalValue);
+                                lastActionValue = finalValue;
                             }
                         }
                         else
