@@ -350,8 +350,8 @@ namespace Ixtarex.Engine
                 var pool = gameObject.World.GetGameObjectPool(gameObject.Template);
                 if (pool != null)
                 {
-                    var obj = pool.pool.AllObjects.FirstOrDefault(x => x.Task.Status == TaskStatus.RanToCompletion && x.Task.Result == gameObject);
-                    return pool.UnspawnObject(obj);
+                    var pooledObject = pool.pool.AllObjects.FirstOrDefault(x => x.Task.Status == TaskStatus.RanToCompletion && x.Task.Result == gameObject);
+                    return pool.UnspawnObject(pooledObject);
                 }
             }
             return false;

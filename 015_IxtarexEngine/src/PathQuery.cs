@@ -270,8 +270,8 @@ namespace Ixtarex.Engine
                     }
                     // Only tokens before the component or property part select game objects; empty
                     // tokens are skipped, so repeated slashes add no step.
-                    int num = hasColon ? colonIndex : (hasProperty ? dotIndex : tokens.Count);
-                    for (int i = 0; i < num; i++)
+                    int objectTokenCount = hasColon ? colonIndex : (hasProperty ? dotIndex : tokens.Count);
+                    for (int i = 0; i < objectTokenCount; i++)
                     {
                         // The leading "^" token carries an empty value in the explicit case, or
                         // "." from the prefix, which keeps the start object.
