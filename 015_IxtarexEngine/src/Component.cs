@@ -52,8 +52,7 @@ namespace Ixtarex.Engine
             // A component can only be built while its creator has pushed the owning GameObject
             // onto this thread's stack. With an empty stack, Peek throws
             // InvalidOperationException.
-            var obj = ConstructorOwnerStack.Value.Peek();
-            GameObject = obj;
+            GameObject = ConstructorOwnerStack.Value.Peek();
 
             // This must come after GameObject is assigned, because the group table is looked up
             // through World, and World comes from the GameObject.

@@ -368,8 +368,7 @@ namespace Ixtarex.Engine
         /// </summary>
         protected string GetNextName()
         {
-            var num = noNameId++;
-            return $"NoName.{num}";
+            return $"NoName.{noNameId++}";
         }
 
 
