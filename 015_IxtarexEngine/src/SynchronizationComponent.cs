@@ -1622,39 +1622,39 @@ namespace Ixtarex.Engine
                     }
 
                     FieldOrPropertyInfo fieldOrProp = item.FieldOrProperty;
-                    SyncAttribute syncInfo2 = item.SyncAttribute;
+                    SyncAttribute syncAttribute = item.SyncAttribute;
 
-                    int? bits = syncInfo2.Bits;
+                    int? bits = syncAttribute.Bits;
                     cachedSerializedValue.Clear();
 
                     object value = fieldOrProp.GetValue(component);
                     var type = fieldOrProp.FieldOrPropertyType;
 
-                    if (syncInfo2.Reliable)
+                    if (syncAttribute.Reliable)
                     {
-                        foreach (var item2 in curStreams)
+                        foreach (var streams in curStreams)
                         {
-                            if (item2.ReliableStream != null)
+                            if (streams.ReliableStream != null)
                             {
                                 bool propertyIsDirty = true;
-                                bool supportsDeltaSynchronization  = item2.ReliableStream.SupportsDeltaSynchronization(type);
-                                BitStream originalValue = item2.BufferStream;
-                                Dictionary<FieldOrPropertyInfo, ISerializationContext> bitstreamCache = item2.Settings?.GetCacheForComponent(component);
+                                bool supportsDeltaSynchronization  = streams.ReliableStream.SupportsDeltaSynchronization(type);
+                                BitStream originalValue = streams.BufferStream;
+                                Dictionary<FieldOrPropertyInfo, ISerializationContext> bitstreamCache = streams.Settings?.GetCacheForComponent(component);
 
-                                if (!syncInfo2.UseStreamCompare)
+                                if (!syncAttribute.UseStreamCompare)
                                 {
-                                    propertyIsDirty = IsPropertyMemberDirtyForConnection(component, fieldOrProp.Name, item2.Connection);
+                                    propertyIsDirty = IsPropertyMemberDirtyForConnection(component, fieldOrProp.Name, streams.Connection);
                                 }
 
                                 if (!supportsDeltaSynchronization)
                                 {
-                                    if (syncInfo2.UseStreamCompare || DirtyFlagCacheValidation)
+                                    if (syncAttribute.UseStreamCompare || DirtyFlagCacheValidation)
                                     {
                                         CacheValue(bits, value, type);
                                     }
                                 }
 
-                                if (!supportsDeltaSynchronization && DirtyFlagCacheValidation && !syncInfo2.UseStreamCompare)
+                                if (!supportsDeltaSynchronization && DirtyFlagCacheValidation && !syncAttribute.UseStreamCompare)
                                 {
                                     bool hasChanged = !bitstreamCache.ContainsKey(fieldOrProp) || ((bitstreamCache[fieldOrProp] as BitStream.SerializationContextBitstreamDeltaCache)?.Bitstream != cachedSerializedValue);
 
@@ -1664,7 +1664,7 @@ namespace Ixtarex.Engine
                                     }
                                 }
 
-                                if (syncInfo2.UseStreamCompare && bitstreamCache?.ContainsKey(fieldOrProp) == true)
+                                if (syncAttribute.UseStreamCompare && bitstreamCache?.ContainsKey(fieldOrProp) == true)
                                 {
                                     if (bitstreamCache[fieldOrProp] is BitStream.SerializationContextBitstreamDeltaCache)
                                     {
@@ -1693,14 +1693,14 @@ namespace Ixtarex.Engine
                                         // write if full value
                                         originalValue.WriteBool(containsCache);
 
-                                        hasCreated.Add(item2);
+                                        hasCreated.Add(streams);
                                         if (!supportsDeltaSynchronization)
                                         {
-                                            if (syncInfo2.UseStreamCompare)
+                                            if (syncAttribute.UseStreamCompare)
                                             {
                                                 if (!bitstreamCache.ContainsKey(fieldOrProp))
                                                 {
-                                                    bitstreamCache[fieldOrProp] = item2.ReliableStream.MakeSerializationContext(type);
+                                                    bitstreamCache[fieldOrProp] = streams.ReliableStream.MakeSerializationContext(type);
                                                 }
                                                 CacheValue(bits, value, type);
                                                 bitstreamCache[fieldOrProp].Initialize(cachedSerializedValue, fieldOrProp.FieldOrPropertyType);
@@ -1713,7 +1713,7 @@ namespace Ixtarex.Engine
                                                 {
                                                     if (!bitstreamCache.ContainsKey(fieldOrProp))
                                                     {
-                                                        bitstreamCache[fieldOrProp] = item2.ReliableStream.MakeSerializationContext(type);
+                                                        bitstreamCache[fieldOrProp] = streams.ReliableStream.MakeSerializationContext(type);
                                                     }
                                                     object initValue = value;
                                                     if (bitstreamCache[fieldOrProp] is BitStream.SerializationContextBitstreamDeltaCache)
@@ -1729,7 +1729,7 @@ namespace Ixtarex.Engine
                                             if (!bitstreamCache.ContainsKey(fieldOrProp))
                                             {
                                                 WriteAndCacheValue(bits, value, type, originalValue);
-                                                bitstreamCache[fieldOrProp] = item2.ReliableStream.MakeSerializationContext(type);
+                                                bitstreamCache[fieldOrProp] = streams.ReliableStream.MakeSerializationContext(type);
                                                 object initValue = value;
                                                 if (bitstreamCache[fieldOrProp] is BitStream.SerializationContextBitstreamDeltaCache)
                                                 {
@@ -1750,7 +1750,7 @@ namespace Ixtarex.Engine
                                 }
                             }
                         }
-                        if (!syncInfo2.UseStreamCompare)
+                        if (!syncAttribute.UseStreamCompare)
                         {
                             SetComponentPropertyDirtyValue(component, fieldOrProp.Name, false);
                         }
@@ -1760,24 +1760,24 @@ namespace Ixtarex.Engine
                         if (enabled)
                         {
                             // The unreliable stream is allways empty except for the first snapshot
-                            foreach (SynchronizationStreams item2 in curStreams.Where(x => x.UnreliableStream != null))
+                            foreach (SynchronizationStreams streams in curStreams.Where(x => x.UnreliableStream != null))
                             {
                                 if (first)
                                 {
-                                    item2.UnreliableStream.Write(component.GetType()); // write type first
-                                    item2.UnreliableStream.WriteInt(component.GetNetworkId()); // write index
+                                    streams.UnreliableStream.Write(component.GetType()); // write type first
+                                    streams.UnreliableStream.WriteInt(component.GetNetworkId()); // write index
                                 }
-                                item2.UnreliableStream.Write(value, type, bits);
+                                streams.UnreliableStream.Write(value, type, bits);
                             }
                             first = false;
                         }
                     }
                 }
-                foreach (var item2 in hasCreated)
+                foreach (var streams in hasCreated)
                 {
-                    item2.ReliableStream.Write(component.GetType()); // write type first
-                    item2.ReliableStream.WriteInt(component.GetNetworkId()); // write index
-                    item2.ReliableStream.Write(item2.BufferStream);
+                    streams.ReliableStream.Write(component.GetType()); // write type first
+                    streams.ReliableStream.WriteInt(component.GetNetworkId()); // write index
+                    streams.ReliableStream.Write(streams.BufferStream);
                 }
                 SetComponentDirtyValue(component, false);
             }
