@@ -79,8 +79,8 @@ public class GeometricPredicates : System.IDisposable , INativeReference
 		{
 			if(disposing)
 			{
-				var lambda0 = Disposing;
-				if(lambda0 != null) lambda0();
+				var handler = Disposing;
+				if(handler != null) handler();
 			}
 
 			CloseHandle();
@@ -118,10 +118,10 @@ public class GeometricPredicates : System.IDisposable , INativeReference
 	{
 		unsafe
 		{
-		var lambda0 = (System.IntPtr)(&pa);
-		var lambda1 = (System.IntPtr)(&pb);
-		var lambda2 = (System.IntPtr)(&pc);
-		return GeometricPredicates_Orient2D(lambda0, lambda1, lambda2);
+		var paPtr = (System.IntPtr)(&pa);
+		var pbPtr = (System.IntPtr)(&pb);
+		var pcPtr = (System.IntPtr)(&pc);
+		return GeometricPredicates_Orient2D(paPtr, pbPtr, pcPtr);
 		}
 	}
 	[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
@@ -134,11 +134,11 @@ public class GeometricPredicates : System.IDisposable , INativeReference
 	{
 		unsafe
 		{
-		var lambda0 = (System.IntPtr)(&pa);
-		var lambda1 = (System.IntPtr)(&pb);
-		var lambda2 = (System.IntPtr)(&pc);
-		var lambda3 = (System.IntPtr)(&pd);
-		return GeometricPredicates_Orient3D(lambda0, lambda1, lambda2, lambda3);
+		var paPtr = (System.IntPtr)(&pa);
+		var pbPtr = (System.IntPtr)(&pb);
+		var pcPtr = (System.IntPtr)(&pc);
+		var pdPtr = (System.IntPtr)(&pd);
+		return GeometricPredicates_Orient3D(paPtr, pbPtr, pcPtr, pdPtr);
 		}
 	}
 	[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
@@ -152,11 +152,11 @@ public class GeometricPredicates : System.IDisposable , INativeReference
 	{
 		unsafe
 		{
-		var lambda0 = (System.IntPtr)(&pa);
-		var lambda1 = (System.IntPtr)(&pb);
-		var lambda2 = (System.IntPtr)(&pc);
-		var lambda3 = (System.IntPtr)(&pd);
-		return GeometricPredicates_InCircle(lambda0, lambda1, lambda2, lambda3);
+		var paPtr = (System.IntPtr)(&pa);
+		var pbPtr = (System.IntPtr)(&pb);
+		var pcPtr = (System.IntPtr)(&pc);
+		var pdPtr = (System.IntPtr)(&pd);
+		return GeometricPredicates_InCircle(paPtr, pbPtr, pcPtr, pdPtr);
 		}
 	}
 	[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
@@ -170,12 +170,12 @@ public class GeometricPredicates : System.IDisposable , INativeReference
 	{
 		unsafe
 		{
-		var lambda0 = (System.IntPtr)(&pa);
-		var lambda1 = (System.IntPtr)(&pb);
-		var lambda2 = (System.IntPtr)(&pc);
-		var lambda3 = (System.IntPtr)(&pd);
-		var lambda4 = (System.IntPtr)(&pe);
-		return GeometricPredicates_InSphere(lambda0, lambda1, lambda2, lambda3, lambda4);
+		var paPtr = (System.IntPtr)(&pa);
+		var pbPtr = (System.IntPtr)(&pb);
+		var pcPtr = (System.IntPtr)(&pc);
+		var pdPtr = (System.IntPtr)(&pd);
+		var pePtr = (System.IntPtr)(&pe);
+		return GeometricPredicates_InSphere(paPtr, pbPtr, pcPtr, pdPtr, pePtr);
 		}
 	}
 	/// <summary>

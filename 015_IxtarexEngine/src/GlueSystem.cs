@@ -68,8 +68,8 @@ public class GlueSystem : System.IDisposable , INativeReference, ISystem
 		{
 			if(disposing)
 			{
-				var lambda0 = Disposing;
-				if(lambda0 != null) lambda0();
+				var handler = Disposing;
+				if(handler != null) handler();
 			}
 
 			CloseHandle();

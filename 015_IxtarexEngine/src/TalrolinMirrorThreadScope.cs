@@ -66,8 +66,8 @@ public class TalrolinMirrorThreadScope : System.IDisposable , INativeReference
 		{
 			if(disposing)
 			{
-				var lambda0 = Disposing;
-				if(lambda0 != null) lambda0();
+				var handler = Disposing;
+				if(handler != null) handler();
 			}
 
 			CloseHandle();
