@@ -500,58 +500,58 @@ namespace Ixtarex.Engine
       string searchPattern,
       bool isRecursive = false)
     {
-      List<string> stringList1 = new List<string>();
+      List<string> files = new List<string>();
       // Trailing slashes are removed so that joins below add exactly one "/": "ui/" becomes "ui".
-      string givenPath1 = givenPath.TrimEnd("\\/".ToCharArray());
+      string trimmedPath = givenPath.TrimEnd("\\/".ToCharArray());
             if ( GameApplication.Instance.GetSystem<AssetBuilder>().AutoMake )
             {
-                string list = TalrolinStream_private.ListDirAutoMake(givenPath1, searchPattern);
+                string list = TalrolinStream_private.ListDirAutoMake(trimmedPath, searchPattern);
                 if(!string.IsNullOrEmpty(list))
                 {
-                    stringList1.AddRange(list.Split(new char[]{','}));
+                    files.AddRange(list.Split(new char[]{','}));
                 }
             }
-            string[] strArray = TalrolinStream.ListZipDir(givenPath1, isRecursive);
-      Regex regex1 = new Regex(TalrolinStream.ConvertPatternToRegex(searchPattern));
-      foreach (string input in strArray)
+            string[] zipEntries = TalrolinStream.ListZipDir(trimmedPath, isRecursive);
+      Regex patternRegex = new Regex(TalrolinStream.ConvertPatternToRegex(searchPattern));
+      foreach (string input in zipEntries)
       {
-        if (regex1.IsMatch(input))
-          stringList1.Add(givenPath1 + "/" + input);
+        if (patternRegex.IsMatch(input))
+          files.Add(trimmedPath + "/" + input);
       }
 
-            Regex rx = new Regex(TalrolinStream.ConvertPatternToRegex((string.IsNullOrWhiteSpace(givenPath1) ? "" : givenPath1 + "/") + (isRecursive ? "*/" : "") + searchPattern));
+            Regex rx = new Regex(TalrolinStream.ConvertPatternToRegex((string.IsNullOrWhiteSpace(trimmedPath) ? "" : trimmedPath + "/") + (isRecursive ? "*/" : "") + searchPattern));
             foreach(string file in GameApplication.Instance.GetSystem<FileSystemManager>().ApkDataFiles)
             {
                 if(rx.IsMatch(file))
-                    stringList1.Add(file);
+                    files.Add(file);
             }
 
-      List<string> stringList2 = new List<string>();
+      List<string> dataDirs = new List<string>();
       foreach (string dataPath in GameApplication.Instance.GetSystem<FileSystemManager>().DataPaths)
-        stringList2.Add(Path.Combine(dataPath, givenPath1));
+        dataDirs.Add(Path.Combine(dataPath, trimmedPath));
             if(GameApplication.Instance.GetSystem<AssetBuilder>().AutoMake)
             {
-                stringList2.Add(Path.Combine(SavePath, "AutoMake", givenPath1));
+                dataDirs.Add(Path.Combine(SavePath, "AutoMake", trimmedPath));
             }
-            foreach (string path2 in stringList2)
+            foreach (string dataDir in dataDirs)
       {
-        if (Directory.Exists(path2))
+        if (Directory.Exists(dataDir))
         {
-          // This is the length of the root prefix before givenPath1, so the Substring below keeps
-          // paths relative to the data root and including givenPath1. With an empty givenPath1,
+          // This is the length of the root prefix before trimmedPath, so the Substring below keeps
+          // paths relative to the data root and including trimmedPath. With an empty trimmedPath,
           // the extra 1 skips the separator that follows the root.
-          int length = path2.Length - givenPath1.Length;
-          if (givenPath1.Length == 0)
+          int length = dataDir.Length - trimmedPath.Length;
+          if (trimmedPath.Length == 0)
             ++length;
-          foreach (string file in Directory.GetFiles(path2, searchPattern, isRecursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+          foreach (string file in Directory.GetFiles(dataDir, searchPattern, isRecursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
           {
-            string str = file.Substring(length, file.Length - length).TrimStart('\\', '/').Replace('\\', '/');
-            if (!stringList1.Contains(str))
-              stringList1.Add(str);
+            string relativePath = file.Substring(length, file.Length - length).TrimStart('\\', '/').Replace('\\', '/');
+            if (!files.Contains(relativePath))
+              files.Add(relativePath);
           }
         }
       }
-      return (IEnumerable<string>) stringList1;
+      return files;
     }
 
         /// <summary>
