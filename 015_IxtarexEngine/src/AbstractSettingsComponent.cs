@@ -52,7 +52,7 @@ namespace Ixtarex.Engine
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bdn(FastTokenKey fastTokenKey, int level)
+		protected static int GetAbstractSettingsFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			return Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
 		}

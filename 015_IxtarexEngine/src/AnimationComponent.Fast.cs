@@ -80,7 +80,7 @@ namespace Ixtarex.Engine
         /// Synchronized so concurrent first calls cannot both build the map.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int acb(FastTokenKey fastTokenKey, int level)
+        protected static int GetAnimationFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {

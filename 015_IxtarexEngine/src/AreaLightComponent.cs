@@ -157,7 +157,7 @@ namespace Ixtarex.Engine
             int val;
             if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
             {
-                val = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
                 return val;
             }
             // The level sits above bit 24, so the four local tokens never collide with base tokens

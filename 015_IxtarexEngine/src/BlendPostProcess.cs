@@ -49,7 +49,7 @@ namespace Ixtarex.Engine
         #region IFastAccess implementation
         static Dictionary<FastTokenKey, int> __FastAccessMap;
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int aps(FastTokenKey fastTokenKey, int level)
+        protected static int GetBlendPostProcessFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {

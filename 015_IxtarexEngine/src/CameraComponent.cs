@@ -980,7 +980,7 @@ namespace Ixtarex.Engine
             // the low bits and carries the level from bit 24 upward. For example, token 3 asked
             // for at level 1 gives 0x01000003.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out var id))
-                id = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                id = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
             else
                 id |= (level << 24);
 

@@ -128,7 +128,7 @@ namespace Ixtarex.Engine
             if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
             {
                 // Names not declared here are resolved by the base class one level further up.
-                val = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
                 return val;
             }
             // The level is packed above bit 24, so local tokens must stay below 2^24; Direction at

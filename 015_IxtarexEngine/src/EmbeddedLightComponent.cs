@@ -373,7 +373,7 @@ return Radius_private;
 		/// never built twice.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int akr(FastTokenKey fastTokenKey, int level)
+		protected static int GetEmbeddedLightFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			int ret;
 			// initialize map of mangled names for quick access
@@ -393,10 +393,10 @@ return Radius_private;
 					{ new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.EmbeddedLightComponent", "Attenuation_private"), 11 },
 					{ new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.EmbeddedLightComponent", "Radius_private"), 12 }
 				};
-			// Names not in this table go to SceneNodeComponent.arj with level + 1; each level step
+			// Names not in this table go to SceneNodeComponent.GetSceneNodeFastToken with level + 1; each level step
 			// marks one further base class in the chain.
 			if( !__FastAccessMap.TryGetValue(fastTokenKey, out ret) )
-				ret = SceneNodeComponent.arj(fastTokenKey, level + 1);
+				ret = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
 			else
 				ret |= (level << 24);
 			return ret;

@@ -40,7 +40,7 @@ namespace Ixtarex.Engine
 		static Dictionary<FastTokenKey, int> __FastAccessMap = null;
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int aks(FastTokenKey fastTokenKey, int level)
+		protected static int GetEmptyMeshFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			int ret;
 			// initialize map of mangled names for quick access
@@ -50,7 +50,7 @@ namespace Ixtarex.Engine
 				};
 			// The map is empty, so every name is resolved by SceneNodeComponent one level up.
 			if( !__FastAccessMap.TryGetValue(fastTokenKey, out ret) )
-				ret = SceneNodeComponent.arj(fastTokenKey, level + 1);
+				ret = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
 			else
 				ret |= (level << 24);
 			return ret;

@@ -253,7 +253,7 @@ namespace Ixtarex.Engine {
 			// Only a key naming this exact type string and member name matches. Any other key,
 			// including an unknown member name, is resolved by the chained lookup instead.
 			if (! __FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = SceneNodeComponent.arj(fastTokenKey, level + 1);
+				token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 			
@@ -434,7 +434,7 @@ namespace Ixtarex.Engine {
 					{new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.WindForceComponent", "Scale"), 6}};
 			int token;
 			if (! __FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = SceneNodeComponent.arj(fastTokenKey, level + 1);
+				token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 			

@@ -64,7 +64,7 @@ namespace Ixtarex.Engine {
         /// the whole method, including the lookup.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int axm(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) {
+        protected static int GetLightmapFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) {
           // The capacity of twelve matches the twelve entries, so the dictionary never has to
           // grow.
           if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(12) {

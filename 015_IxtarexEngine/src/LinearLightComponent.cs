@@ -100,7 +100,7 @@ namespace Ixtarex.Engine
             if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
             {
                 // Unmatched names fall through to the base class lookup at one level higher.
-                val = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
                 return val;
             }
             val = val | (level << 24);

@@ -64,7 +64,7 @@ namespace Ixtarex.Engine
 			// SetFastValue and GetFastValue later count it back down to reach the right class.
 			if (!MakeSettingsComponent.__FastAccessMap.TryGetValue(fastTokenKey, out result))
 			{
-				result = AbstractSettingsComponent.bdn(fastTokenKey, level + 1);
+				result = AbstractSettingsComponent.GetAbstractSettingsFastToken(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -229,7 +229,7 @@ namespace Ixtarex.Engine
 		#region Class internals
 		private static System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int aoa(FastTokenKey fastTokenKey, int level)
+		protected static int GetModularSkinnedMeshFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			int classToken;
 
@@ -244,7 +244,7 @@ namespace Ixtarex.Engine
 				}; 
 
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out classToken))
-				classToken = SceneNodeComponent.arj(fastTokenKey, level + 1); // Not found, we need to look at the base class.
+				classToken = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1); // Not found, we need to look at the base class.
 			else
 				classToken |= level << 24; // Found, we just need to compute the level.
 

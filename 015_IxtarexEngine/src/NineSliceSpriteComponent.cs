@@ -266,7 +266,7 @@ namespace Ixtarex.Engine
         [MethodImpl(MethodImplOptions.Synchronized)]
 
         #pragma warning disable // Generated code - ignoring all the warnings
-        protected static int aro(FastTokenKey fastTokenKey, int level)
+        protected static int GetNineSliceSpriteFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>

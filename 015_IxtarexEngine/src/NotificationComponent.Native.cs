@@ -41,7 +41,7 @@ namespace Ixtarex.Engine {
 		private global::System.IntPtr self;
 		private bool disposed;
 		[System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int ean(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) {
+		protected static int GetNotificationFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) {
 			if (__FastAccessMap == null) {
 				__FastAccessMap = new global::System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, Int32>(24)
 				{

@@ -66,7 +66,7 @@ namespace Ixtarex.Engine
 			// CrmInstantPointcuts at level 2 gives 7 | (2 << 24) = 33554439.
 			if (!OnlineLibsSettingsComponent.__FastAccessMap.TryGetValue(fastTokenKey, out result))
 			{
-				result = AbstractSettingsComponent.bdn(fastTokenKey, level + 1);
+				result = AbstractSettingsComponent.GetAbstractSettingsFastToken(fastTokenKey, level + 1);
 			}
 			else
 			{

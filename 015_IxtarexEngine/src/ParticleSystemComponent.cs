@@ -580,7 +580,7 @@ namespace Ixtarex.Engine
             {
                 // A key this class does not own is passed to the base class with level + 1, so a
                 // token found there carries the extra depth and is routed back down to that class.
-                return global::Ixtarex.Engine.SceneNodeComponent.arj(fastTokenKey, level + 1);
+                return global::Ixtarex.Engine.SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
             }
             // The returned token packs the per-class id into the low 24 bits and the inheritance
             // depth above them. Example: "BirthRate" asked at level 2 yields 7 | (2 << 24) =

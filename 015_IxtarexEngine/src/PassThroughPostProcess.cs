@@ -21,7 +21,7 @@ namespace Ixtarex.Engine
         #region IFastAccess implementation
         static Dictionary<FastTokenKey, int> __FastAccessMap;
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int apr(FastTokenKey fastTokenKey, int level)
+        protected static int GetPassThroughPostProcessFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {

@@ -296,7 +296,7 @@ namespace Ixtarex.Engine
         /// </summary>
         static Dictionary<FastTokenKey, int> __FastAccessMap;
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int apq(FastTokenKey fastTokenKey, int level)
+        protected static int GetPlanarShadowFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {
@@ -319,7 +319,7 @@ namespace Ixtarex.Engine
             // Names not declared here are looked up in the base class one level deeper. Own hits
             // carry the level in the high byte, e.g. token 5 at level 1 becomes 0x01000005.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out i))
-                i = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                i = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
             else
                 i |= (level << 24);
             return i;

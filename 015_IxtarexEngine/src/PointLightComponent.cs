@@ -105,7 +105,7 @@ namespace Ixtarex.Engine
             if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
             {
                 // Names not found here are looked up in the base class at the next level.
-                val = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
                 return val;
             }
             val = val | (level << 24);

@@ -1278,7 +1278,7 @@ namespace Ixtarex.Engine
         /// it at once.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int bae(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetSWFFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if(__FastAccessMap == null)
             {

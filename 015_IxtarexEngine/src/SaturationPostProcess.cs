@@ -50,7 +50,7 @@ namespace Ixtarex.Engine
         #region IFastAccess implementation
         static Dictionary<FastTokenKey, int> __FastAccessMap;
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int apt(FastTokenKey fastTokenKey, int level)
+        protected static int GetSaturationPostProcessFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {

@@ -386,7 +386,7 @@ namespace Ixtarex.Engine
         /// Where the scene node components look up the tokens of their base classes. This class
         /// adds no fast access members, so its lookup is Component's, at the same level.
         /// </summary>
-        protected static int arj(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetSceneNodeFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             return __ne3d4c169e652bd281002979e(fastTokenKey, level);
         }

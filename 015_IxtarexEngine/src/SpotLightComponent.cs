@@ -157,7 +157,7 @@ namespace Ixtarex.Engine
             int val;
             if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
             {
-                val = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
                 return val;
             }
             // Tokens 1 to 4 are combined with the level in the high byte, e.g. level 0 keeps

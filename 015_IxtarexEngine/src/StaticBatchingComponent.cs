@@ -1428,7 +1428,7 @@ namespace Ixtarex.Engine
             // Names not found here go to the base with level + 1; found tokens carry the level in
             // the top byte, so token 3 at level 1 returns 0x01000003.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
-                result = SceneNodeComponent.arj(fastTokenKey, level + 1);
+                result = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
             else
                 result |= (level << 24);
 

@@ -55,7 +55,7 @@ namespace Ixtarex.Engine
         [MethodImpl(MethodImplOptions.Synchronized)]
 
         #pragma warning disable // Generated code - ignoring all the warnings
-        protected static int arp(FastTokenKey fastTokenKey, int level)
+        protected static int GetTagStaticBatchingFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map stays empty, so every lookup resolves through Component with the level
             // raised by one.

@@ -60,7 +60,7 @@ namespace Ixtarex.Engine
                 {
                     // Tokens unknown to this class go to the base tag with level one deeper, so
                     // the base's match is tagged with its own depth.
-                    result = TagStaticBatchingComponent.arp(fastTokenKey, level + 1);
+                    result = TagStaticBatchingComponent.GetTagStaticBatchingFastToken(fastTokenKey, level + 1);
                 }
                 else
                 {
