@@ -623,7 +623,7 @@ namespace Ixtarex.Engine
         /// two callers cannot both see null and build it twice.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static Int32 akq(FastTokenKey fastTokenKey, Int32 level)
+        protected static Int32 GetEmbeddedAnimatorFastToken(FastTokenKey fastTokenKey, Int32 level)
         {
             // The numbers here must match the case labels in SetFastValue and GetFastValue.
             // Renumbering one side without the other sends values to the wrong member.

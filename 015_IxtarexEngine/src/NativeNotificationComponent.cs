@@ -241,7 +241,7 @@ switch (token) {
 
 		static Dictionary<FastTokenKey, int> __FastAccessMap;
 		[System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		static protected int bbu(FastTokenKey fastTokenKey, int level)
+		static protected int GetNativeNotificationFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if(__FastAccessMap == null)
 			{
