@@ -1254,12 +1254,12 @@ namespace Ixtarex.Engine
 
         protected static void SetName_private(IntPtr material, string name)
         {
-            IntPtr ptr4 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             // The native UTF-8 buffer is read back as an ANSI string before the call. Non-ASCII
             // text may change on the way.
-            name = ptr4 == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(ptr4);
+            name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
             Material_SetName_private(material, name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr4);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
         }
 
         protected static string GetFileName_private(IntPtr material)
@@ -1577,10 +1577,10 @@ namespace Ixtarex.Engine
 
         protected static int GetTechniqueId_private(IntPtr material, string name)
         {
-            IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            name = ptr3 == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(ptr3);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
             int result = Material_GetTechniqueId_private(material, name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return result;
         }
 
@@ -1616,10 +1616,10 @@ namespace Ixtarex.Engine
 
         protected static int GetTechniqueModifierId_private(IntPtr material, string name)
         {
-            IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            name = ptr3 == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(ptr3);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
             int result = Material_GetTechniqueModifierId_private(material, name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return result;
         }
 
@@ -1645,19 +1645,19 @@ namespace Ixtarex.Engine
 
         protected static int GetParameterId_private(IntPtr material, string name)
         {
-            IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            name = ptr3 == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(ptr3);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
             int result = Material_GetParameterId_private(material, name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return result;
         }
 
         protected static int GetGlobalParameterId_private(string name)
         {
-            IntPtr ptr2 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            name = ptr2 == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(ptr2);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
             int result = Material_GetGlobalParameterId_private(name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr2);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return result;
         }
 
@@ -1668,10 +1668,10 @@ namespace Ixtarex.Engine
 
         protected static int AddGlobalParameter_private(string name, EShaderParameterType type, int count)
         {
-            IntPtr ptr2 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            name = ptr2 == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(ptr2);
+            IntPtr namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
             int result = Material_AddGlobalParameter_private(name, type, count);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr2);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return result;
         }
 
@@ -1682,10 +1682,10 @@ namespace Ixtarex.Engine
 
         protected static IntPtr CreateMaterialFromFile_private(string fileName)
         {
-            IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            fileName = ptr3 == IntPtr.Zero ? fileName : Marshal.PtrToStringAnsi(ptr3);
+            IntPtr fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            fileName = fileNamePtr == IntPtr.Zero ? fileName : Marshal.PtrToStringAnsi(fileNamePtr);
             IntPtr result = Material_CreateMaterialFromFile_private(fileName);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
             return result;
         }
 
@@ -1701,19 +1701,19 @@ namespace Ixtarex.Engine
 
         protected static string GetMaterialShaders_private(string fileName)
         {
-            IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            fileName = ptr3 == IntPtr.Zero ? fileName : Marshal.PtrToStringAnsi(ptr3);
+            IntPtr fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            fileName = fileNamePtr == IntPtr.Zero ? fileName : Marshal.PtrToStringAnsi(fileNamePtr);
             string result = (string) UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(Material_GetMaterialShaders_private(fileName));
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
             return result;
         }
 
         protected static string GetMetadata_private(string fileName)
         {
-            IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            fileName = ptr3 == IntPtr.Zero ? fileName : Marshal.PtrToStringAnsi(ptr3);
+            IntPtr fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            fileName = fileNamePtr == IntPtr.Zero ? fileName : Marshal.PtrToStringAnsi(fileNamePtr);
             string result = (string) UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(Material_GetMetadata_private(fileName));
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
             return result;
         }
 
@@ -1942,26 +1942,26 @@ namespace Ixtarex.Engine
         {
             unsafe {
                 IntPtr ptr = (IntPtr) (&color);
-                IntPtr ptr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(matRendererName);
-                matRendererName = ptr3 == IntPtr.Zero ? matRendererName : Marshal.PtrToStringAnsi(ptr3);
+                IntPtr matRendererNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(matRendererName);
+                matRendererName = matRendererNamePtr == IntPtr.Zero ? matRendererName : Marshal.PtrToStringAnsi(matRendererNamePtr);
                 IntPtr result = Material_CreateDiagnosticMaterial_private(matRendererName, ptr, wireframe);
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr3);
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(matRendererNamePtr);
                 return result;
             }
         }
 
         protected static IntPtr CreateMaterialRendererFromShaders_private(string matRendererName, string vertexShaderFilename, string fragmentShaderFilename, [MarshalAs(UnmanagedType.U1)] bool unique)
         {
-            IntPtr ptr2 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(matRendererName);
-            matRendererName = ptr2 == IntPtr.Zero ? matRendererName : Marshal.PtrToStringAnsi(ptr2);
-            IntPtr ptr5 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(vertexShaderFilename);
-            vertexShaderFilename = ptr5 == IntPtr.Zero ? vertexShaderFilename : Marshal.PtrToStringAnsi(ptr5);
-            IntPtr ptr6 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fragmentShaderFilename);
-            fragmentShaderFilename = ptr6 == IntPtr.Zero ? fragmentShaderFilename : Marshal.PtrToStringAnsi(ptr6);
+            IntPtr matRendererNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(matRendererName);
+            matRendererName = matRendererNamePtr == IntPtr.Zero ? matRendererName : Marshal.PtrToStringAnsi(matRendererNamePtr);
+            IntPtr vertexShaderFilenamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(vertexShaderFilename);
+            vertexShaderFilename = vertexShaderFilenamePtr == IntPtr.Zero ? vertexShaderFilename : Marshal.PtrToStringAnsi(vertexShaderFilenamePtr);
+            IntPtr fragmentShaderFilenamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fragmentShaderFilename);
+            fragmentShaderFilename = fragmentShaderFilenamePtr == IntPtr.Zero ? fragmentShaderFilename : Marshal.PtrToStringAnsi(fragmentShaderFilenamePtr);
             IntPtr result = Material_CreateMaterialRendererFromShaders_private(matRendererName, vertexShaderFilename, fragmentShaderFilename, unique);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr2);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr5);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr6);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(matRendererNamePtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(vertexShaderFilenamePtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fragmentShaderFilenamePtr);
             return result;
         }
 

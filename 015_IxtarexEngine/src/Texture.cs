@@ -904,17 +904,17 @@ namespace Ixtarex.Engine
             glitch.video.E_PIXEL_FORMAT format, [MarshalAs(UnmanagedType.U1)] bool mipMaps,
             [MarshalAs(UnmanagedType.U1)] bool onlyClientLevel0)
         {
-            IntPtr ptr0;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr0 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             IntPtr ret = Texture_CreateGlitchTexture_private(name, width, height, format, mipMaps, onlyClientLevel0);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return ret;
         }
 
@@ -923,18 +923,18 @@ namespace Ixtarex.Engine
             glitch.video.E_PIXEL_FORMAT format, [MarshalAs(UnmanagedType.U1)] bool mipmaps,
             [MarshalAs(UnmanagedType.U1)] bool bind)
         {
-            IntPtr ptr0;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr0 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             IntPtr ret = Texture_CreateGlitchTextureArray_private(name, width, height, sliceCount, format, mipmaps,
                 bind);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return ret;
         }
 
@@ -942,17 +942,17 @@ namespace Ixtarex.Engine
         protected static IntPtr CreateGlitchTexture3D_private(string name, int width, int height, int depth,
             glitch.video.E_PIXEL_FORMAT format, [MarshalAs(UnmanagedType.U1)] bool mipMaps)
         {
-            IntPtr ptr0;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr0 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             IntPtr ret = Texture_CreateGlitchTexture3D_private(name, width, height, depth, format, mipMaps);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return ret;
         }
 
@@ -960,34 +960,34 @@ namespace Ixtarex.Engine
         protected static IntPtr CreateGlitchTextureCube_private(string name, int width, int height,
             glitch.video.E_PIXEL_FORMAT format, [MarshalAs(UnmanagedType.U1)] bool mipMaps)
         {
-            IntPtr ptr0;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr0 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             IntPtr ret = Texture_CreateGlitchTextureCube_private(name, width, height, format, mipMaps);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return ret;
         }
 
 
         protected static IntPtr LoadGlitchTexture_private(string fileName, CreateOptions options)
         {
-            IntPtr ptr0;
+            IntPtr fileNamePtr;
             string __tmpFileName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            if (ptr0 != IntPtr.Zero)
+            fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
                 fileName = __tmpFileName;
             }
 
             IntPtr ret = Texture_LoadGlitchTexture_private(fileName, options);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
             return ret;
         }
 
@@ -998,44 +998,44 @@ namespace Ixtarex.Engine
         /// </summary>
         protected static IntPtr LoadGlitchTexture_private(string fileName, string name, CreateOptions options)
         {
-            IntPtr ptr0;
+            IntPtr fileNamePtr;
             string __tmpFileName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            if (ptr0 != IntPtr.Zero)
+            fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
                 fileName = __tmpFileName;
             }
 
-            IntPtr ptr1;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr1 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr1);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             IntPtr ret = Texture_LoadGlitchTexture_private0(fileName, name, options);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr1);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return ret;
         }
 
 
         protected static IntPtr GetGlitchTexture_private(string name)
         {
-            IntPtr ptr0;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr0 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             IntPtr ret = Texture_GetGlitchTexture_private(name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
             return ret;
         }
 
@@ -1052,17 +1052,17 @@ namespace Ixtarex.Engine
         /// </summary>
         protected static bool LoadGlitchSubTexture_private(IntPtr texture, string fileName, int slice)
         {
-            IntPtr ptr0;
+            IntPtr fileNamePtr;
             string __tmpFileName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            if (ptr0 != IntPtr.Zero)
+            fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
                 fileName = __tmpFileName;
             }
 
             bool ret = Texture_LoadGlitchSubTexture_private0(texture, fileName, slice);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
             return ret;
         }
 
@@ -1076,17 +1076,17 @@ namespace Ixtarex.Engine
 
         protected static void SetDebugName_private(IntPtr texture, string value)
         {
-            IntPtr ptr0;
+            IntPtr valuePtr;
             string __tmpvalue = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
-            if (ptr0 != IntPtr.Zero)
+            valuePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
+            if (valuePtr != IntPtr.Zero)
             {
-                __tmpvalue = Marshal.PtrToStringAnsi(ptr0);
+                __tmpvalue = Marshal.PtrToStringAnsi(valuePtr);
                 value = __tmpvalue;
             }
 
             Texture_SetDebugName_private(texture, value);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(valuePtr);
         }
 
 
@@ -1099,17 +1099,17 @@ namespace Ixtarex.Engine
 
         protected static void SetName_private(IntPtr texture, string name)
         {
-            IntPtr ptr0;
+            IntPtr namePtr;
             string __tmpName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
-            if (ptr0 != IntPtr.Zero)
+            namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+            if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpName = Marshal.PtrToStringAnsi(namePtr);
                 name = __tmpName;
             }
 
             Texture_SetName_private(texture, name);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
         }
 
 
@@ -1348,17 +1348,17 @@ namespace Ixtarex.Engine
 
         protected static void Save_private(IntPtr texture, string fileName)
         {
-            IntPtr ptr0;
+            IntPtr fileNamePtr;
             string __tmpFileName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            if (ptr0 != IntPtr.Zero)
+            fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
                 fileName = __tmpFileName;
             }
 
             Texture_Save_private(texture, fileName);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
         }
 
 
@@ -1368,17 +1368,17 @@ namespace Ixtarex.Engine
         /// </summary>
         public static void OnDataChanged(string fileName)
         {
-            IntPtr ptr0;
+            IntPtr fileNamePtr;
             string __tmpFileName = null;
-            ptr0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
-            if (ptr0 != IntPtr.Zero)
+            fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
+            if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(ptr0);
+                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
                 fileName = __tmpFileName;
             }
 
             Texture_OnDataChanged(fileName);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(ptr0);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(fileNamePtr);
         }
 
 
