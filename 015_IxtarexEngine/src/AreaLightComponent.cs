@@ -154,16 +154,16 @@ namespace Ixtarex.Engine
             {
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(4) {[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.AreaLightComponent", "Position")] = 1, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.AreaLightComponent", "LightIntensity")] = 2, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.AreaLightComponent", "Width")] = 3, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.AreaLightComponent", "Height")] = 4};
             }
-            int val;
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
+            int token;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token)))
             {
-                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
-                return val;
+                token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
+                return token;
             }
             // The level sits above bit 24, so the four local tokens never collide with base tokens
             // at another level.
-            val = val | (level << 24);
-            return val;
+            token = token | (level << 24);
+            return token;
         }
 
 		private static System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;

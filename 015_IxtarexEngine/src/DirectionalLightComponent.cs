@@ -124,17 +124,17 @@ namespace Ixtarex.Engine
             {
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(2) {[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.DirectionalLightComponent", "Direction")] = 1, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.DirectionalLightComponent", "DirectionalSpread")] = 2};
             }
-            int val;
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
+            int token;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token)))
             {
                 // Names not declared here are resolved by the base class one level further up.
-                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
-                return val;
+                token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
+                return token;
             }
             // The level is packed above bit 24, so local tokens must stay below 2^24; Direction at
             // level 1 gives 1 | 0x1000000 = 0x1000001.
-            val = val | (level << 24);
-            return val;
+            token = token | (level << 24);
+            return token;
         }
 
 		static private System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;

@@ -179,16 +179,16 @@ namespace Ixtarex.Engine
             {
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(3) {[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.DominantDirectionalLightComponent", "LightUsage")] = 1, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.DominantDirectionalLightComponent", "LightColor")] = 2, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.DominantDirectionalLightComponent", "LightIntensity")] = 3};
             }
-            int val;
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
+            int token;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token)))
             {
                 // Unknown names go to the directional light's table one level up, which in turn
                 // forwards to its own base.
-                val = DirectionalLightComponent.GetDirectionalFastToken(fastTokenKey, level + 1);
-                return val;
+                token = DirectionalLightComponent.GetDirectionalFastToken(fastTokenKey, level + 1);
+                return token;
             }
-            val = val | (level << 24);
-            return val;
+            token = token | (level << 24);
+            return token;
         }
 
 		static private System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;

@@ -96,15 +96,15 @@ namespace Ixtarex.Engine
             {
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(3) {[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.LinearLightComponent", "StartPosition")] = 1, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.LinearLightComponent", "EndPosition")] = 2, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.LinearLightComponent", "TubeRadius")] = 3};
             }
-            int val;
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
+            int token;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token)))
             {
                 // Unmatched names fall through to the base class lookup at one level higher.
-                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
-                return val;
+                token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
+                return token;
             }
-            val = val | (level << 24);
-            return val;
+            token = token | (level << 24);
+            return token;
         }
 
 		static private System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;

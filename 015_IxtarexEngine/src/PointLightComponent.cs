@@ -101,15 +101,15 @@ namespace Ixtarex.Engine
             {
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(2) {[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.PointLightComponent", "Position")] = 1, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.PointLightComponent", "PointRadius")] = 2};
             }
-            int val;
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
+            int token;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token)))
             {
                 // Names not found here are looked up in the base class at the next level.
-                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
-                return val;
+                token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
+                return token;
             }
-            val = val | (level << 24);
-            return val;
+            token = token | (level << 24);
+            return token;
         }
 
 		static private System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;

@@ -154,16 +154,16 @@ namespace Ixtarex.Engine
             {
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(4) {[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.SpotLightComponent", "Position")] = 1, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.SpotLightComponent", "OuterConeAngle")] = 2, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.SpotLightComponent", "InnerConeAngle")] = 3, [new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.SpotLightComponent", "SoftShadowRadius")] = 4};
             }
-            int val;
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out val)))
+            int token;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token)))
             {
-                val = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
-                return val;
+                token = SceneNodeComponent.GetSceneNodeFastToken(fastTokenKey, level + 1);
+                return token;
             }
             // Tokens 1 to 4 are combined with the level in the high byte, e.g. level 0 keeps
             // InnerConeAngle as 3.
-            val = val | (level << 24);
-            return val;
+            token = token | (level << 24);
+            return token;
         }
 
 		static private System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;
