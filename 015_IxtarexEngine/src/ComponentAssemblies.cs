@@ -89,15 +89,15 @@ namespace Ixtarex.Engine
             {
                 get
                 {
-                    var str = this.DllName;
+                    var assemblyName = this.DllName;
                     // Only the last ".dll" is cut from DllName. For "Game.dll" this gives "Game",
                     // and a name without ".dll" is returned unchanged.
-                    var extensionIndex = str.LastIndexOf(".dll");
+                    var extensionIndex = assemblyName.LastIndexOf(".dll");
                     if (extensionIndex != -1)
                     {
-                        str = str.Remove(extensionIndex);
+                        assemblyName = assemblyName.Remove(extensionIndex);
                     }
-                    return str;
+                    return assemblyName;
                 }
             }
         }

@@ -168,22 +168,22 @@ namespace Ixtarex.Engine
         List<string> ListApkFiles(string pathInApk)
         {
             var strings = new List<string>();
-            var val = ListApkFiles_private(pathInApk);
-            if (val != IntPtr.Zero)
+            var nativeBlock = ListApkFiles_private(pathInApk);
+            if (nativeBlock != IntPtr.Zero)
             {
                 // The native buffer holds an int count followed by that many null-terminated
                 // strings packed back to back.
-                var count = Marshal.ReadInt32(val);
-                var ptr_i = val + Marshal.SizeOf<int>();
+                var count = Marshal.ReadInt32(nativeBlock);
+                var entryPtr = nativeBlock + Marshal.SizeOf<int>();
                 for (int i = 0; i < count; ++ i)
                 {
-                    var str = MoreMarshal.NativeStringToString(ptr_i);
+                    var str = MoreMarshal.NativeStringToString(entryPtr);
                     strings.Add(str);
                     // The pointer advances by the string's UTF-8 byte length plus the terminator.
-                    ptr_i += System.Text.Encoding.UTF8.GetByteCount(str) + 1;
+                    entryPtr += System.Text.Encoding.UTF8.GetByteCount(str) + 1;
                 }
                 // The whole block is released once all strings have been copied.
-                MoreMarshal.DestroyNativeString(val);
+                MoreMarshal.DestroyNativeString(nativeBlock);
             }
 
             return strings;
