@@ -1007,11 +1007,9 @@ namespace Ixtarex.Engine
                 return null;
             }
 
-            string s = str;
-
-            for (int i = 0; i < s.Length; i++)
+            for (int i = 0; i < str.Length; i++)
             {
-                char c = s[i];
+                char c = str[i];
                 // The preferred language wins as soon as any character has a glyph in it. Other
                 // languages are only tried for that same character before the next one is checked.
                 if (HasGlyph(c, lang))
