@@ -440,26 +440,26 @@ namespace Ixtarex.Engine
 
 		public void ScheduleLocalNotification( int delaySeconds, string type, string message, string action, int iconBadgeNumber, string soundFileName, string userData )
 		{
-			System.IntPtr intPtr0 = ((INativeReference)(this)).Self;
+			System.IntPtr self = ((INativeReference)(this)).Self;
 			// Each string is copied into a UTF-8 native buffer, then read back into a managed
 			// string for the call. A null input gives a zero pointer and is passed through
 			// unchanged. All buffers are released only after the native call returns.
-			System.IntPtr intPtr1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(type);
-			type = intPtr1 == System.IntPtr.Zero ? type : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr1);
-			System.IntPtr intPtr2 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(message);
-			message = intPtr2 == System.IntPtr.Zero ? message : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr2);
-			System.IntPtr intPtr3 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(action);
-			action = intPtr3 == System.IntPtr.Zero ? action : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr3);
-			System.IntPtr intPtr4 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(soundFileName);
-			soundFileName = intPtr4 == System.IntPtr.Zero ? soundFileName : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr4);
-			System.IntPtr intPtr5 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(userData);
-			userData = intPtr5 == System.IntPtr.Zero ? userData : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr5);
-			NativeNotificationSystem_ScheduleLocalNotification(intPtr0, delaySeconds, type, message, action, iconBadgeNumber, soundFileName, userData);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr1);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr2);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr3);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr4);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr5);
+			System.IntPtr typePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(type);
+			type = typePtr == System.IntPtr.Zero ? type : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(typePtr);
+			System.IntPtr messagePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(message);
+			message = messagePtr == System.IntPtr.Zero ? message : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(messagePtr);
+			System.IntPtr actionPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(action);
+			action = actionPtr == System.IntPtr.Zero ? action : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(actionPtr);
+			System.IntPtr soundFileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(soundFileName);
+			soundFileName = soundFileNamePtr == System.IntPtr.Zero ? soundFileName : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(soundFileNamePtr);
+			System.IntPtr userDataPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(userData);
+			userData = userDataPtr == System.IntPtr.Zero ? userData : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(userDataPtr);
+			NativeNotificationSystem_ScheduleLocalNotification(self, delaySeconds, type, message, action, iconBadgeNumber, soundFileName, userData);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(typePtr);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(messagePtr);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(actionPtr);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(soundFileNamePtr);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(userDataPtr);
 		}
 		
 		public void CancelAllLocalNotifications()
@@ -469,11 +469,11 @@ namespace Ixtarex.Engine
 		
 		public void CancelLocalNotification( string type )
 		{
-			System.IntPtr intPtr0 = ((INativeReference)(this)).Self;
-			System.IntPtr intPtr1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(type);
-			type = intPtr1 == System.IntPtr.Zero ? type : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr1);
-			NativeNotificationSystem_CancelLocalNotification(intPtr0, type);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr1);
+			System.IntPtr self = ((INativeReference)(this)).Self;
+			System.IntPtr typePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(type);
+			type = typePtr == System.IntPtr.Zero ? type : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(typePtr);
+			NativeNotificationSystem_CancelLocalNotification(self, type);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(typePtr);
 		}
 		
 		public void RegisterForRemoteNotifications()
@@ -501,22 +501,22 @@ namespace Ixtarex.Engine
 		} }
 		
 		public string DeviceToken { get {
-			System.IntPtr intPtr0 = ((INativeReference)(this)).Self;
+			System.IntPtr self = ((INativeReference)(this)).Self;
 			string token = null;
 			// token is always null here, so this buffer is allocated and freed without being used.
 			// The returned value comes solely from the native getter below.
-			System.IntPtr intPtr1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(token);
-			token = intPtr1 == System.IntPtr.Zero ? token : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr1);
-			token = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(NativeNotificationSystem_GetDeviceToken(intPtr0));
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr1);
+			System.IntPtr tokenPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(token);
+			token = tokenPtr == System.IntPtr.Zero ? token : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(tokenPtr);
+			token = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(NativeNotificationSystem_GetDeviceToken(self));
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(tokenPtr);
 			return token;
 		} 
 			set {			
-			System.IntPtr intPtr0 = ((INativeReference)(this)).Self;
-			System.IntPtr intPtr1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
-			value = intPtr1 == System.IntPtr.Zero ? value : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(intPtr1);
-			NativeNotificationSystem_SetDeviceToken(intPtr0, value);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(intPtr1);
+			System.IntPtr self = ((INativeReference)(this)).Self;
+			System.IntPtr valuePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
+			value = valuePtr == System.IntPtr.Zero ? value : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(valuePtr);
+			NativeNotificationSystem_SetDeviceToken(self, value);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(valuePtr);
 		} }
 		
 		public bool Paused { get {

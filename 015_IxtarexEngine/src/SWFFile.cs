@@ -324,13 +324,13 @@ namespace Ixtarex.Engine
 
 		public void BeginRender(AxisBox2 viewport)
 		{
-			IntPtr intPtr = ((INativeReference)this).Self;
+			IntPtr self = ((INativeReference)this).Self;
 			unsafe
 	    {
         // viewport is a by-value parameter on the stack, so its address stays fixed for the
         // synchronous call without pinning.
-        IntPtr intPtr2 = (IntPtr)(&viewport);
-			SWFFile_BeginRender(intPtr, intPtr2);}
+        IntPtr viewportPtr = (IntPtr)(&viewport);
+			SWFFile_BeginRender(self, viewportPtr);}
 		}
 
 		public void EndRender()
