@@ -960,11 +960,11 @@ namespace Ixtarex.Engine
         public static GameObject CreateFromFile(World world, string path, GameObject parent = null, string name = null,
             Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
         {
-            TObject obj = TemplateManager.Default.GetTemplate(path);
+            TObject template = TemplateManager.Default.GetTemplate(path);
 
             TemplateContext tc = world.CreateTemplateContext();
             tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
-            GameObject go = obj.ToObject<GameObject>(tc);
+            GameObject go = template.ToObject<GameObject>(tc);
 
             if (go == null)
             {
@@ -983,11 +983,11 @@ namespace Ixtarex.Engine
         public static GameObject CreateFromStream(World world, Stream stream, string sourceName, GameObject parent = null, string name = null,
             Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None)
         {
-            TObject obj = TemplateManager.Default.LoadTemplate(stream, sourceName);
+            TObject template = TemplateManager.Default.LoadTemplate(stream, sourceName);
 
             TemplateContext tc = world.CreateTemplateContext();
             tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
-            GameObject go = obj.ToObject<GameObject>(tc);
+            GameObject go = template.ToObject<GameObject>(tc);
 
             if (go == null)
             {
@@ -1010,7 +1010,7 @@ namespace Ixtarex.Engine
         public static async Task<GameObject> CreateFromFileAsync(World world, string path, GameObject parent = null, string name = null,
             Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None, CancellationToken cancellationToken = default(CancellationToken))
         {
-            TObject obj = await world.CreateTemplateFromFile(path);
+            TObject template = await world.CreateTemplateFromFile(path);
 
             // Checked only after the template load completes. A cancelled token still lets the
             // file load finish, but no object is built.
@@ -1018,7 +1018,7 @@ namespace Ixtarex.Engine
 
             TemplateContext tc = world.CreateTemplateContext();
             tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
-            GameObject go = obj.ToObject<GameObject>(tc);
+            GameObject go = template.ToObject<GameObject>(tc);
 
             if (go == null)
             {
@@ -1037,13 +1037,13 @@ namespace Ixtarex.Engine
         public static async Task<GameObject> CreateFromStreamAsync(World world, Stream stream, string sourceName, GameObject parent = null, string name = null,
             Vector3? position = null, Quaternion? rotation = null, CreateOptions options = CreateOptions.None, CancellationToken cancellationToken = default(CancellationToken))
         {
-            TObject obj = await world.CreateTemplateFromIntermediateStream(stream, sourceName);
+            TObject template = await world.CreateTemplateFromIntermediateStream(stream, sourceName);
 
             cancellationToken.ThrowIfCancellationRequested();
 
             TemplateContext tc = world.CreateTemplateContext();
             tc["CreateOptions"] = options | CreateOptions.SuspendCreate;
-            GameObject go = obj.ToObject<GameObject>(tc);
+            GameObject go = template.ToObject<GameObject>(tc);
 
             if (go == null)
             {
