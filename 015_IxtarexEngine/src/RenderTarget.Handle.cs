@@ -41,8 +41,8 @@ namespace Ixtarex.Engine
                 OnDispose(disposing);
                 if(disposing)
                 {
-                    var _Disposing = Disposing;
-                    if (_Disposing != null) _Disposing();
+                    var handler = Disposing;
+                    if (handler != null) handler();
                 }
                 // The native object is destroyed after the Disposing handlers run, so handlers can
                 // still use Self.
