@@ -140,8 +140,7 @@ namespace Ixtarex.Engine
         {
 			IntPtr self = ((INativeReference)this).Self;
 			// The native string is converted to a managed string as UTF-8.
-			string ret = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(RenderTarget_GetDebugName_private(self));
-			return ret;
+			return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(RenderTarget_GetDebugName_private(self));
         }
 
         protected void SetDebugName_private(string value)
