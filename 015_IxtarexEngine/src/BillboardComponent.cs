@@ -100,8 +100,7 @@ namespace Ixtarex.Engine
 
     public int GetBillboardType()
     {
-        int result = BillboardComponent.BillboardComponent_GetBillboardType( ((INativeReference)this).Self );
-        return result;
+        return BillboardComponent.BillboardComponent_GetBillboardType( ((INativeReference)this).Self );
     }
 
     public void SetBillboardType(int type)
@@ -111,8 +110,7 @@ namespace Ixtarex.Engine
 
     public int GetBillboardOrientation()
     {
-        int result = BillboardComponent.BillboardComponent_GetBillboardOrientation( ((INativeReference)this).Self );
-        return result;
+        return BillboardComponent.BillboardComponent_GetBillboardOrientation( ((INativeReference)this).Self );
     }
 
     public void SetBillboardOrientation(int orientation)

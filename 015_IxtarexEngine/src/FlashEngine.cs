@@ -375,8 +375,7 @@ namespace Ixtarex.Engine
 
 		public float GetFontMaxScale()
 		{
-		    float __cppresult = FlashEngine_GetFontMaxScale(((Ixtarex.Engine.INativeReference)this).Self);
-			return __cppresult;
+			return FlashEngine_GetFontMaxScale(((Ixtarex.Engine.INativeReference)this).Self);
 		}
 	
 		[System.Runtime.InteropServices.DllImport("nativeengine", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]

@@ -359,8 +359,7 @@ namespace Ixtarex.Engine
 
 		protected int GetDisplayId_private()
 		{
-			int ret = GameView_GetDisplayId_private(((INativeReference)this).Self);
-			return ret;
+			return GameView_GetDisplayId_private(((INativeReference)this).Self);
 		}
 
 		protected void PrepareRender_private()
@@ -375,8 +374,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public bool BeginCaptureScreen()
 		{
-			bool ret = GameView_BeginCaptureScreen(((INativeReference)this).Self);
-			return ret;
+			return GameView_BeginCaptureScreen(((INativeReference)this).Self);
 		}
 
 		protected bool EndCaptureScreen_private(string filename)

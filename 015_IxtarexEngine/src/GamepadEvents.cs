@@ -99,8 +99,7 @@ namespace Ixtarex.Engine
 		#region Static functions
 		public static bool GamepadIsButtonDown(Int32 button)
 		{
-			bool __ret = GamepadEvents_GamepadIsButtonDown(button);
-			return __ret;
+			return GamepadEvents_GamepadIsButtonDown(button);
 		}
 
 		public static unsafe Vector2 GetLeftStickValues()

@@ -98,8 +98,7 @@ namespace Ixtarex.Engine
 		#region Static functions
 		public static IntPtr GetInstance()
 		{
-			IntPtr __ret = IImageFactoryImpl_GetInstance();
-			return __ret;
+			return IImageFactoryImpl_GetInstance();
 		}
 
 		#endregion

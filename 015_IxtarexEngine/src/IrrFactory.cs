@@ -106,8 +106,7 @@ namespace Ixtarex.Engine
 		{
 			get
 			{ 
-				bool ret = IrrFactory_GetSkipColladaRootNodeChildren();
-				return ret;
+				return IrrFactory_GetSkipColladaRootNodeChildren();
 			}
 			set
 			{ 

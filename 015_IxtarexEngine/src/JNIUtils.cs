@@ -103,8 +103,7 @@ namespace Ixtarex.Engine
 		#region Static functions
 		public static IntPtr GetVM()
 		{
-			IntPtr __ret = JNIUtils_GetVM();
-			return __ret;
+			return JNIUtils_GetVM();
 		}
 
 		/// <summary>
@@ -113,8 +112,7 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public static bool AttachEnv(IntPtr env)
 		{
-			bool __ret = JNIUtils_AttachEnv(env);
-			return __ret;
+			return JNIUtils_AttachEnv(env);
 		}
 
 		public static void DetachEnv()

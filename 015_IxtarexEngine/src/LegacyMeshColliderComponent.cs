@@ -322,8 +322,7 @@ namespace Ixtarex.Engine
 
 		protected static bool CanCreateFrom_private(global::System.IntPtr sceneNode)
 		{
-			var __ret = LegacyMeshColliderComponent_CanCreateFrom_private(sceneNode);
-			return __ret;
+			return LegacyMeshColliderComponent_CanCreateFrom_private(sceneNode);
 		}
 
 		protected bool CollideWithLine_private(Line3 line, global::System.IntPtr o_collisionPoint, global::System.IntPtr o_collisionNormal, global::System.IntPtr o_nearestVertex)
@@ -332,8 +331,7 @@ namespace Ixtarex.Engine
 			// line is a by-value copy on this frame, so its address stays valid for the
 			// synchronous native call.
 			unsafe { __pline = new global::System.IntPtr(&line); }
-			var __ret = LegacyMeshColliderComponent_CollideWithLine_private(((INativeReference)this).Self, __pline, o_collisionPoint, o_collisionNormal, o_nearestVertex);
-			return __ret;
+			return LegacyMeshColliderComponent_CollideWithLine_private(((INativeReference)this).Self, __pline, o_collisionPoint, o_collisionNormal, o_nearestVertex);
 		}
 		
 		#endregion
@@ -342,8 +340,7 @@ namespace Ixtarex.Engine
 		{
 			get
 			{
-				var __ret = LegacyMeshColliderComponent_GetPickable(((INativeReference)this).Self);
-				return __ret;
+				return LegacyMeshColliderComponent_GetPickable(((INativeReference)this).Self);
 			}
 			set
 			{

@@ -118,8 +118,7 @@ namespace Ixtarex.Engine
 
 		public static Int32 GetTotalMemoryAllocated()
 		{
-			Int32 __ret = MemoryMonitor_GetTotalMemoryAllocated();
-			return __ret;
+			return MemoryMonitor_GetTotalMemoryAllocated();
 		}
 
 		public static string GetTextureVRAMByFile()
@@ -134,26 +133,22 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public static Int32 GetBufferVRAM()
 		{
-			Int32 __ret = MemoryMonitor_GetBufferVRAM();
-			return __ret;
+			return MemoryMonitor_GetBufferVRAM();
 		}
 
 		public static Int32 GetTextureVRAM()
 		{
-			Int32 __ret = MemoryMonitor_GetTextureVRAM();
-			return __ret;
+			return MemoryMonitor_GetTextureVRAM();
 		}
 
 		public static Int32 GetRenderBufferVRAM()
 		{
-			Int32 __ret = MemoryMonitor_GetRenderBufferVRAM();
-			return __ret;
+			return MemoryMonitor_GetRenderBufferVRAM();
 		}
 
 		public static Int32 GetMSAAVRAM()
 		{
-			Int32 __ret = MemoryMonitor_GetMSAAVRAM();
-			return __ret;
+			return MemoryMonitor_GetMSAAVRAM();
 		}
 
 		#endregion

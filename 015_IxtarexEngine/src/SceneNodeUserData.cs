@@ -99,24 +99,21 @@ namespace Ixtarex.Engine {
         private static extern System.IntPtr SceneNodeUserData_Get(System.IntPtr self);
 
         public IntPtr Get() {
-            System.IntPtr returnValue = SceneNodeUserData_Get(((INativeReference)this).Self);
-            return returnValue;
+            return SceneNodeUserData_Get(((INativeReference)this).Self);
         }
 
         [DllImport("nativeengine", CallingConvention=CallingConvention.Cdecl)]
         private static extern Int32 SceneNodeUserData_GetLayerCount(System.IntPtr self);
 
         public Int32 GetLayerCount() {
-            System.Int32 returnValue = SceneNodeUserData_GetLayerCount(((INativeReference)this).Self);
-            return returnValue;
+            return SceneNodeUserData_GetLayerCount(((INativeReference)this).Self);
         }
 
         [DllImport("nativeengine", CallingConvention=CallingConvention.Cdecl)]
         private static extern Int32 SceneNodeUserData_GetLayer(System.IntPtr self, Int32 layerIndex);
 
         public Int32 GetLayer(Int32 layerIndex) {
-            System.Int32 returnValue = SceneNodeUserData_GetLayer(((INativeReference)this).Self, layerIndex);
-            return returnValue;
+            return SceneNodeUserData_GetLayer(((INativeReference)this).Self, layerIndex);
         }
 
         /// <summary>
@@ -128,8 +125,7 @@ namespace Ixtarex.Engine {
         private static extern bool SceneNodeUserData_HasLayer(System.IntPtr self, Int32 layer);
 
         public bool HasLayer(Int32 layer) {
-            System.Boolean returnValue = SceneNodeUserData_HasLayer(((INativeReference)this).Self, layer);
-            return returnValue;
+            return SceneNodeUserData_HasLayer(((INativeReference)this).Self, layer);
         }
 
         [DllImport("nativeengine", CallingConvention=CallingConvention.Cdecl)]
@@ -137,8 +133,7 @@ namespace Ixtarex.Engine {
         private static extern bool SceneNodeUserData_AddLayer(System.IntPtr self, Int32 layer);
 
         public bool AddLayer(Int32 layer) {
-            System.Boolean returnValue = SceneNodeUserData_AddLayer(((INativeReference)this).Self, layer);
-            return returnValue;
+            return SceneNodeUserData_AddLayer(((INativeReference)this).Self, layer);
         }
 
         [DllImport("nativeengine", CallingConvention=CallingConvention.Cdecl)]
@@ -153,8 +148,7 @@ namespace Ixtarex.Engine {
         private static extern bool SceneNodeUserData_SetLayer(System.IntPtr self, Int32 layerIndex, Int32 layer);
 
         public bool SetLayer(Int32 layerIndex, Int32 layer) {
-            System.Boolean returnValue = SceneNodeUserData_SetLayer(((INativeReference)this).Self, layerIndex, layer);
-            return returnValue;
+            return SceneNodeUserData_SetLayer(((INativeReference)this).Self, layerIndex, layer);
         }
 
         [DllImport("nativeengine", CallingConvention=CallingConvention.Cdecl)]
@@ -188,8 +182,7 @@ namespace Ixtarex.Engine {
         private static extern bool SceneNodeUserData_HasPvs(System.IntPtr self);
 
         public bool HasPvs() {
-            System.Boolean returnValue = SceneNodeUserData_HasPvs(((INativeReference)this).Self);
-            return returnValue;
+            return SceneNodeUserData_HasPvs(((INativeReference)this).Self);
         }
 
         [DllImport("nativeengine", CallingConvention=CallingConvention.Cdecl)]
@@ -204,8 +197,7 @@ namespace Ixtarex.Engine {
         private static extern bool SceneNodeUserData_GetDeferred(System.IntPtr self, Int32 part);
 
         public bool GetDeferred(Int32 part) {
-            System.Boolean returnValue = SceneNodeUserData_GetDeferred(((INativeReference)this).Self, part);
-            return returnValue;
+            return SceneNodeUserData_GetDeferred(((INativeReference)this).Self, part);
         }
 
         public SceneNodeCullMode CullMode {

@@ -285,8 +285,7 @@ namespace Ixtarex.Engine
 
 		public bool IsGeolocationEnabled()
 		{
-			bool toRet = TrackingManager_IsGeolocationEnabled(((INativeReference)this).Self);
-			return toRet;
+			return TrackingManager_IsGeolocationEnabled(((INativeReference)this).Self);
 		}
 
 		public void SetDatacenter(string dc)
@@ -305,8 +304,7 @@ namespace Ixtarex.Engine
 
 		public bool IsInternetAvailable()
 		{
-			bool toRet = TrackingManager_IsInternetAvailable(((INativeReference)this).Self);
-			return toRet;
+			return TrackingManager_IsInternetAvailable(((INativeReference)this).Self);
 		}
 
 		public void TrackUserDemographicsInfo(int age, int gender)
@@ -355,8 +353,7 @@ namespace Ixtarex.Engine
 
 		public uint GetLoadingTime(uint actionId)
 		{
-			uint toRet = TrackingManager_GetLoadingTime(((INativeReference)this).Self, actionId);
-			return toRet;
+			return TrackingManager_GetLoadingTime(((INativeReference)this).Self, actionId);
 		}
 
 		public void TrackPointcutEventStats(string stats)
