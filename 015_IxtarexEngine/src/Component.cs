@@ -335,8 +335,7 @@ namespace Ixtarex.Engine
         {
             var query = GetPathQuery(path);
             // The result is null when the path is not a component/property query.
-            PropertyReference[] result = query?.FindProperties(this).ToArray();
-            return result;
+            return query?.FindProperties(this).ToArray();
         }
 		#endregion
 		#region Changes Notification

@@ -80,8 +80,7 @@ namespace Ixtarex.Engine
         private TimeSpan SetWithinDay(TimeSpan value)
         {
             // Values are clamped, not wrapped: -1h becomes 0h and 25h becomes 24h.
-            var result = value < TimeSpan.Zero ? TimeSpan.Zero : value > TimeSpan.FromHours(24) ? TimeSpan.FromHours(24) : value;
-            return result;
+            return value < TimeSpan.Zero ? TimeSpan.Zero : value > TimeSpan.FromHours(24) ? TimeSpan.FromHours(24) : value;
         }
         /// <summary>
         /// Valor mínimo del rango. Se limitará a 0-24 horas.

@@ -1427,8 +1427,7 @@ namespace Ixtarex.Engine
             var px = source.Dot(xBasis);
             var py = source.Dot(yBasis);
             var pz = source.Dot(zBasis);
-            var vector3 = new Vector3(px, py, pz);
-            return vector3;
+            return new Vector3(px, py, pz);
         }
 
         /// <summary>

@@ -169,8 +169,7 @@ namespace Ixtarex.Engine
         {
             string font = FindFont(lang);
 
-            string formated = ApplyFontToString(str, font);
-            return formated;
+            return ApplyFontToString(str, font);
         }
 
         /// <img path="EngineDoc~/Manual/LocalizationFormatterComponent.html#ApplyFontAsLengthEncode" />
@@ -245,8 +244,7 @@ namespace Ixtarex.Engine
                 return str;
             }
 
-            string formated = ApplyFontToString(str, font);
-            return formated;
+            return ApplyFontToString(str, font);
         }
 
         /// <img path="EngineDoc~/Manual/LocalizationFormatterComponent.html#ApplyVirtualFont" />
@@ -263,8 +261,7 @@ namespace Ixtarex.Engine
                 return str;
             }
 
-            string formated = ApplyFontToString(str, font);
-            return formated;
+            return ApplyFontToString(str, font);
         }
 
         /// <img path="EngineDoc~/Manual/LocalizationFormatterComponent.html#ApplyFontToCurrency" />
@@ -346,8 +343,7 @@ namespace Ixtarex.Engine
         {
             lock (mTables)
             {
-                var tables = mTables.FirstOrDefault(x => x.Key == lang).Value?.Where(x => !string.IsNullOrEmpty(x.TableId)).Select(x => x.TableId).ToList() ?? new List<string>();
-                return tables;
+                return mTables.FirstOrDefault(x => x.Key == lang).Value?.Where(x => !string.IsNullOrEmpty(x.TableId)).Select(x => x.TableId).ToList() ?? new List<string>();
             }
         }
 
@@ -965,8 +961,7 @@ namespace Ixtarex.Engine
 
         private string ApplyFontToString(string str, string font)
         {
-            string applyFont = @"<font face='" + font + "'>" + str + "</font>";
-            return applyFont;
+            return @"<font face='" + font + "'>" + str + "</font>";
         }
 
         private string ApplyFontSizeToString(string str, int size)

@@ -555,8 +555,7 @@ namespace Ixtarex.Engine
 
         public object[] GetGameObjectComponents()
         {
-            object[] ret = this.GameObject.Components.ToArray();
-            return ret;
+            return this.GameObject.Components.ToArray();
         }
 
         public object GetGameObjectComponent(string type)

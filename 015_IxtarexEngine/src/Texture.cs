@@ -526,8 +526,7 @@ namespace Ixtarex.Engine
         {
             get
             {
-                var name = Name;
-                return name;
+                return Name;
             }
         }
 
