@@ -1333,52 +1333,52 @@ namespace Ixtarex.Engine
                 result = staticGeoFilePath;
                 break;
             case 6:
-                result = (bool)useBaseFileName;
+                result = useBaseFileName;
                 break;
             case 7:
-                result = (bool)castShadow;
+                result = castShadow;
                 break;
             case 8:
                 result = this.StaticGeoFilePath;
                 break;
             case 9:
-                result = (bool)SkipReadBatchingFile;
+                result = SkipReadBatchingFile;
                 break;
             case 10:
-                result = (bool)Reload;
+                result = Reload;
                 break;
             case 11:
-                result = (bool)BatchSkinnedMesh;
+                result = BatchSkinnedMesh;
                 break;
             case 12:
-                result = (bool)StripOriginalMeshesBuffers;
+                result = StripOriginalMeshesBuffers;
                 break;
             case 13:
-                result = (bool)this.UseBaseFileName;
+                result = this.UseBaseFileName;
                 break;
             case 14:
-                    result = (bool)IsDirty;
+                    result = IsDirty;
                     break;
                 case 15:
-                    result = (int)RenderingLayer;
+                    result = RenderingLayer;
                     break;
                 case 16:
-                    result = (bool)CastShadow;
+                    result = CastShadow;
                     break;
                 case 17:
-                    result = (bool)OptimizeBufferForSpace;
+                    result = OptimizeBufferForSpace;
                     break;
                 case 18:
                     result = WorldBoundingBox;
                     break;
                   case 19:
-                    result = (bool)UseRunTimeTransformSceneNode;
+                    result = UseRunTimeTransformSceneNode;
                     break;
                   case 20:
-                    result = (bool)UseAnimatedMeshSeparation;
+                    result = UseAnimatedMeshSeparation;
                     break;
                   case 21:
-                    result = (bool)BatchInactiveMesh;
+                    result = BatchInactiveMesh;
                     break;
               default:
                     throw new FastAccessException(token);
