@@ -878,55 +878,55 @@ namespace Ixtarex.Engine
                     throw new FastAccessException(token);
 
                 case 1:
-                    return (System.IntPtr)RenderCameraSceneNode;
+                    return RenderCameraSceneNode;
                 case 2:
-                    return (Angle)FOV;
+                    return FOV;
                 case 3:
-                    return (System.Single)Near;
+                    return Near;
                 case 4:
-                    return (System.Single)Far;
+                    return Far;
                 case 5:
-                    return (Angle)VerticalFov;
+                    return VerticalFov;
                 case 6:
-                    return (Angle)HorizontalFov;
+                    return HorizontalFov;
                 case 7:
-                    return (System.Single)Magnification;
+                    return Magnification;
                 case 8:
-                    return (System.Boolean)Main;
+                    return Main;
                 case 9:
-                    return (System.Single)Near_private;
+                    return Near_private;
                 case 10:
-                    return (System.Single)Far_private;
+                    return Far_private;
                 case 11:
-                    return (System.Single)AspectRatio;
+                    return AspectRatio;
                 case 12:
-                    return (CameraComponent.FOVModeType)FOVMode;
+                    return FOVMode;
                 case 13:
-                    return (System.Single)FOV_private;
+                    return FOV_private;
                 case 14:
-                    return (Color)ClearColor;
+                    return ClearColor;
                 case 15:
-                    return (System.Boolean)IsOrthogonal;
+                    return IsOrthogonal;
                 case 16:
-                    return (System.Single)Magnification_private;
+                    return Magnification_private;
                 case 17:
-                    return (Matrix4)Projection;
+                    return Projection;
                 case 18:
-                    return (Matrix4)View;
+                    return View;
                 case 19:
-                    return (Matrix4)ViewProjection;
+                    return ViewProjection;
                 case 20:
-                    return (Matrix4)ViewProjectionInverse;
+                    return ViewProjectionInverse;
                 case 21:
-                    return (Matrix4)ProjectionInverse;
+                    return ProjectionInverse;
                 case 22:
-                    return (Vector3)RightVector;
+                    return RightVector;
                 case 23:
-                    return (Vector3)UpVector;
+                    return UpVector;
                 case 24:
-                    return (Vector3)FrontVector;
+                    return FrontVector;
                 case 25:
-                    return (Vector2)ProjectionOffset_private;
+                    return ProjectionOffset_private;
             }
         }
 
