@@ -185,7 +185,7 @@ namespace Ixtarex.Engine
         public int CurrentClip
         {
             // Reads straight from the native animator. Nothing is cached on the managed side.
-            get { return (int)(CurrentClip_private); }
+            get { return CurrentClip_private; }
             set { CurrentClip_private = value; }
         }
 
