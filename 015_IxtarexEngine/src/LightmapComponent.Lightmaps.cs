@@ -428,10 +428,10 @@ namespace Ixtarex.Engine {
             IntPtr __self__ = ((INativeReference)this).Self;
             // The string is encoded to native UTF-8 and then read back with PtrToStringAnsi before
             // being passed by value. The native buffer is freed after the call.
-            IntPtr badsdk__542E9E85_outputFilePath = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputFilePath);
-            outputFilePath = badsdk__542E9E85_outputFilePath == IntPtr.Zero ? outputFilePath : Marshal.PtrToStringAnsi(badsdk__542E9E85_outputFilePath);
+            IntPtr outputFilePathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputFilePath);
+            outputFilePath = outputFilePathPtr == IntPtr.Zero ? outputFilePath : Marshal.PtrToStringAnsi(outputFilePathPtr);
             LightmapComponent_SetOutputFilePath_private(__self__, outputFilePath);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__542E9E85_outputFilePath);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(outputFilePathPtr);
         }
 
         public System.String GetCacheDirPath() {
@@ -441,10 +441,10 @@ namespace Ixtarex.Engine {
 
         protected void BeginAssignLightmap_private(System.String lightmapFilePath) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__6F7E72E3_lightmapFilePath = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(lightmapFilePath);
-            lightmapFilePath = badsdk__6F7E72E3_lightmapFilePath == IntPtr.Zero ? lightmapFilePath : Marshal.PtrToStringAnsi(badsdk__6F7E72E3_lightmapFilePath);
+            IntPtr lightmapFilePathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(lightmapFilePath);
+            lightmapFilePath = lightmapFilePathPtr == IntPtr.Zero ? lightmapFilePath : Marshal.PtrToStringAnsi(lightmapFilePathPtr);
             LightmapComponent_BeginAssignLightmap_private(__self__, lightmapFilePath);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__6F7E72E3_lightmapFilePath);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(lightmapFilePathPtr);
         }
 
         protected void AssignLightmap_private(System.IntPtr snc, System.Int32 renderData, System.IntPtr irradiance, System.IntPtr directional, System.Int32 uvOffset, System.Int32 uvCount, System.Int32 textureIdx) {
@@ -469,10 +469,10 @@ namespace Ixtarex.Engine {
 
         protected System.Boolean ValidateMesh_private(System.IntPtr meshComponent, System.String path, System.Int32 strictnessLevel, System.Boolean breakChartOnMaterialBoundary) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__3DFD9F29_path = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
-            path = badsdk__3DFD9F29_path == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(badsdk__3DFD9F29_path);
+            IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
+            path = pathPtr == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(pathPtr);
             var ret__0BC83EBD_ = LightmapComponent_ValidateMesh_private(__self__, meshComponent, path, strictnessLevel, breakChartOnMaterialBoundary);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__3DFD9F29_path);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
             return ret__0BC83EBD_;
         }
 
@@ -486,19 +486,19 @@ namespace Ixtarex.Engine {
 
         protected System.Int32 CreateInstances_private(System.IntPtr meshComponent, System.String path, System.Single outputPixelSize, System.Single emissiveOutputPixelSize, System.Single clusterSize) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__5B293E89_path = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
-            path = badsdk__5B293E89_path == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(badsdk__5B293E89_path);
+            IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
+            path = pathPtr == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(pathPtr);
             var ret__0EE7C552_ = LightmapComponent_CreateInstances_private(__self__, meshComponent, path, outputPixelSize, emissiveOutputPixelSize, clusterSize);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__5B293E89_path);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
             return ret__0EE7C552_;
         }
 
         protected void CreatePrecomputedInstance_private(System.IntPtr meshComponent, System.Int32 partIdx, System.String path, System.Int32 systemIdx) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__6B5008D8_path = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
-            path = badsdk__6B5008D8_path == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(badsdk__6B5008D8_path);
+            IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
+            path = pathPtr == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(pathPtr);
             LightmapComponent_CreatePrecomputedInstance_private(__self__, meshComponent, partIdx, path, systemIdx);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__6B5008D8_path);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
         }
 
         protected void PackGeometry_private(System.Int32 geometryIdx) {
@@ -574,8 +574,8 @@ namespace Ixtarex.Engine {
             IntPtr __self__ = ((INativeReference)this).Self;
             AxisBox2 packedBoundingRect;
             packedBoundingRect = new AxisBox2();
-            IntPtr __packedBoundingRect__ = (IntPtr)(&packedBoundingRect);
-            LightmapComponent_GetInstanceChartPackedBoundingRect_private(__self__, instIdx, chartIdx, __packedBoundingRect__);
+            IntPtr packedBoundingRectPtr = (IntPtr)(&packedBoundingRect);
+            LightmapComponent_GetInstanceChartPackedBoundingRect_private(__self__, instIdx, chartIdx, packedBoundingRectPtr);
             return packedBoundingRect;
         }
 
@@ -583,8 +583,8 @@ namespace Ixtarex.Engine {
             IntPtr __self__ = ((INativeReference)this).Self;
             // The pointer refers to the by-value parameter copy, which stays valid only for the
             // length of the call.
-            IntPtr badsdk__67164BF2_packedBoundingRect = (IntPtr)(&packedBoundingRect);
-            LightmapComponent_SetInstanceChartPackedBoundingRect_private(__self__, instIdx, chartIdx, badsdk__67164BF2_packedBoundingRect);
+            IntPtr packedBoundingRectPtr = (IntPtr)(&packedBoundingRect);
+            LightmapComponent_SetInstanceChartPackedBoundingRect_private(__self__, instIdx, chartIdx, packedBoundingRectPtr);
         }
 
         protected System.Int32 GetSystemCount_private() {
@@ -595,8 +595,8 @@ namespace Ixtarex.Engine {
             IntPtr __self__ = ((INativeReference)this).Self;
             Vector3 ret;
             ret = new Vector3();
-            IntPtr ____ret__ = (IntPtr)(&ret);
-            LightmapComponent_GetInstancePosition_private(__self__, meshComponent, partIdx, ____ret__);
+            IntPtr retPtr = (IntPtr)(&ret);
+            LightmapComponent_GetInstancePosition_private(__self__, meshComponent, partIdx, retPtr);
             return ret;
         }
 
@@ -614,8 +614,8 @@ namespace Ixtarex.Engine {
 
         protected unsafe void AssignInstancesToBakeSystem_private(System.IntPtr meshComponent, System.Int32 bakeSystemIdx, System.Single weight, Color transparencyColor) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__21F2F39E_transparencyColor = (IntPtr)(&transparencyColor);
-            LightmapComponent_AssignInstancesToBakeSystem_private(__self__, meshComponent, bakeSystemIdx, weight, badsdk__21F2F39E_transparencyColor);
+            IntPtr transparencyColorPtr = (IntPtr)(&transparencyColor);
+            LightmapComponent_AssignInstancesToBakeSystem_private(__self__, meshComponent, bakeSystemIdx, weight, transparencyColorPtr);
         }
 
         protected void SplitBakeSystem_private(System.Int32 bakeSystemIdx, System.Int32 targetCount) {
@@ -644,10 +644,10 @@ namespace Ixtarex.Engine {
 
         protected void CreateBakeInputSystems_private(System.String outputPrefix) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__2AE412CC_outputPrefix = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputPrefix);
-            outputPrefix = badsdk__2AE412CC_outputPrefix == IntPtr.Zero ? outputPrefix : Marshal.PtrToStringAnsi(badsdk__2AE412CC_outputPrefix);
+            IntPtr outputPrefixPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputPrefix);
+            outputPrefix = outputPrefixPtr == IntPtr.Zero ? outputPrefix : Marshal.PtrToStringAnsi(outputPrefixPtr);
             LightmapComponent_CreateBakeInputSystems_private(__self__, outputPrefix);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__2AE412CC_outputPrefix);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(outputPrefixPtr);
         }
 
         protected void AddBakeLight_private(System.IntPtr lc, System.Int32 hashCode) {
@@ -656,8 +656,8 @@ namespace Ixtarex.Engine {
 
         public unsafe void SetEnvironmentMap(System.IntPtr texture, Color envColor, System.Single intensity, System.Int32 resolution) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__01B646F9_envColor = (IntPtr)(&envColor);
-            LightmapComponent_SetEnvironmentMap(__self__, texture, badsdk__01B646F9_envColor, intensity, resolution);
+            IntPtr envColorPtr = (IntPtr)(&envColor);
+            LightmapComponent_SetEnvironmentMap(__self__, texture, envColorPtr, intensity, resolution);
         }
 
         protected void UpdateVisibilityBuffers_private() {
@@ -702,15 +702,15 @@ namespace Ixtarex.Engine {
 
         protected unsafe void ComposeLightmapImages_private(System.String lightmapFolder, System.String outputPath, System.Single direct, System.Single indirect, System.Boolean finalGather, System.Single ambientOcclusion, Vector3 dominantLightDirection, Color dominantLightIntensity) {
             IntPtr __self__ = ((INativeReference)this).Self;
-            IntPtr badsdk__5CB3748A_dominantLightDirection = (IntPtr)(&dominantLightDirection);
-            IntPtr badsdk__4F627FEA_dominantLightIntensity = (IntPtr)(&dominantLightIntensity);
-            IntPtr badsdk__6CB200F9_lightmapFolder = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(lightmapFolder);
-            lightmapFolder = badsdk__6CB200F9_lightmapFolder == IntPtr.Zero ? lightmapFolder : Marshal.PtrToStringAnsi(badsdk__6CB200F9_lightmapFolder);
-            IntPtr badsdk__50727BC9_outputPath = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputPath);
-            outputPath = badsdk__50727BC9_outputPath == IntPtr.Zero ? outputPath : Marshal.PtrToStringAnsi(badsdk__50727BC9_outputPath);
-            LightmapComponent_ComposeLightmapImages_private(__self__, lightmapFolder, outputPath, direct, indirect, finalGather, ambientOcclusion, badsdk__5CB3748A_dominantLightDirection, badsdk__4F627FEA_dominantLightIntensity);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__6CB200F9_lightmapFolder);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(badsdk__50727BC9_outputPath);
+            IntPtr dominantLightDirectionPtr = (IntPtr)(&dominantLightDirection);
+            IntPtr dominantLightIntensityPtr = (IntPtr)(&dominantLightIntensity);
+            IntPtr lightmapFolderPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(lightmapFolder);
+            lightmapFolder = lightmapFolderPtr == IntPtr.Zero ? lightmapFolder : Marshal.PtrToStringAnsi(lightmapFolderPtr);
+            IntPtr outputPathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputPath);
+            outputPath = outputPathPtr == IntPtr.Zero ? outputPath : Marshal.PtrToStringAnsi(outputPathPtr);
+            LightmapComponent_ComposeLightmapImages_private(__self__, lightmapFolder, outputPath, direct, indirect, finalGather, ambientOcclusion, dominantLightDirectionPtr, dominantLightIntensityPtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(lightmapFolderPtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(outputPathPtr);
         }
 
         protected System.Boolean ComposeProbeSetOutputs_private(System.Single direct, System.Single indirect, System.IntPtr coefficients) {
