@@ -425,25 +425,25 @@ namespace Ixtarex.Engine {
         }
 
         protected void SetOutputFilePath_private(System.String outputFilePath) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             // The string is encoded to native UTF-8 and then read back with PtrToStringAnsi before
             // being passed by value. The native buffer is freed after the call.
             IntPtr outputFilePathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputFilePath);
             outputFilePath = outputFilePathPtr == IntPtr.Zero ? outputFilePath : Marshal.PtrToStringAnsi(outputFilePathPtr);
-            LightmapComponent_SetOutputFilePath_private(__self__, outputFilePath);
+            LightmapComponent_SetOutputFilePath_private(self, outputFilePath);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(outputFilePathPtr);
         }
 
         public System.String GetCacheDirPath() {
-            IntPtr __self__ = ((INativeReference)this).Self;
-            return (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(LightmapComponent_GetCacheDirPath(__self__));
+            IntPtr self = ((INativeReference)this).Self;
+            return (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(LightmapComponent_GetCacheDirPath(self));
         }
 
         protected void BeginAssignLightmap_private(System.String lightmapFilePath) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr lightmapFilePathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(lightmapFilePath);
             lightmapFilePath = lightmapFilePathPtr == IntPtr.Zero ? lightmapFilePath : Marshal.PtrToStringAnsi(lightmapFilePathPtr);
-            LightmapComponent_BeginAssignLightmap_private(__self__, lightmapFilePath);
+            LightmapComponent_BeginAssignLightmap_private(self, lightmapFilePath);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(lightmapFilePathPtr);
         }
 
@@ -468,10 +468,10 @@ namespace Ixtarex.Engine {
         }
 
         protected System.Boolean ValidateMesh_private(System.IntPtr meshComponent, System.String path, System.Int32 strictnessLevel, System.Boolean breakChartOnMaterialBoundary) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
             path = pathPtr == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(pathPtr);
-            var ret__0BC83EBD_ = LightmapComponent_ValidateMesh_private(__self__, meshComponent, path, strictnessLevel, breakChartOnMaterialBoundary);
+            var ret__0BC83EBD_ = LightmapComponent_ValidateMesh_private(self, meshComponent, path, strictnessLevel, breakChartOnMaterialBoundary);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
             return ret__0BC83EBD_;
         }
@@ -485,19 +485,19 @@ namespace Ixtarex.Engine {
         }
 
         protected System.Int32 CreateInstances_private(System.IntPtr meshComponent, System.String path, System.Single outputPixelSize, System.Single emissiveOutputPixelSize, System.Single clusterSize) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
             path = pathPtr == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(pathPtr);
-            var ret__0EE7C552_ = LightmapComponent_CreateInstances_private(__self__, meshComponent, path, outputPixelSize, emissiveOutputPixelSize, clusterSize);
+            var ret__0EE7C552_ = LightmapComponent_CreateInstances_private(self, meshComponent, path, outputPixelSize, emissiveOutputPixelSize, clusterSize);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
             return ret__0EE7C552_;
         }
 
         protected void CreatePrecomputedInstance_private(System.IntPtr meshComponent, System.Int32 partIdx, System.String path, System.Int32 systemIdx) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
             path = pathPtr == IntPtr.Zero ? path : Marshal.PtrToStringAnsi(pathPtr);
-            LightmapComponent_CreatePrecomputedInstance_private(__self__, meshComponent, partIdx, path, systemIdx);
+            LightmapComponent_CreatePrecomputedInstance_private(self, meshComponent, partIdx, path, systemIdx);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
         }
 
@@ -542,8 +542,8 @@ namespace Ixtarex.Engine {
         }
 
         protected System.String GetInstancePath_private(System.Int32 instIdx) {
-            IntPtr __self__ = ((INativeReference)this).Self;
-            return (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(LightmapComponent_GetInstancePath_private(__self__, instIdx));
+            IntPtr self = ((INativeReference)this).Self;
+            return (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(LightmapComponent_GetInstancePath_private(self, instIdx));
         }
 
         protected System.Int32 GetInstanceBakeSystem_private(System.Int32 instIdx) {
@@ -571,20 +571,20 @@ namespace Ixtarex.Engine {
         /// and blittable struct allow.
         /// </summary>
         protected unsafe AxisBox2 GetInstanceChartPackedBoundingRect_private(System.Int32 instIdx, System.Int32 chartIdx) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             AxisBox2 packedBoundingRect;
             packedBoundingRect = new AxisBox2();
             IntPtr packedBoundingRectPtr = (IntPtr)(&packedBoundingRect);
-            LightmapComponent_GetInstanceChartPackedBoundingRect_private(__self__, instIdx, chartIdx, packedBoundingRectPtr);
+            LightmapComponent_GetInstanceChartPackedBoundingRect_private(self, instIdx, chartIdx, packedBoundingRectPtr);
             return packedBoundingRect;
         }
 
         protected unsafe void SetInstanceChartPackedBoundingRect_private(System.Int32 instIdx, System.Int32 chartIdx, AxisBox2 packedBoundingRect) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             // The pointer refers to the by-value parameter copy, which stays valid only for the
             // length of the call.
             IntPtr packedBoundingRectPtr = (IntPtr)(&packedBoundingRect);
-            LightmapComponent_SetInstanceChartPackedBoundingRect_private(__self__, instIdx, chartIdx, packedBoundingRectPtr);
+            LightmapComponent_SetInstanceChartPackedBoundingRect_private(self, instIdx, chartIdx, packedBoundingRectPtr);
         }
 
         protected System.Int32 GetSystemCount_private() {
@@ -592,11 +592,11 @@ namespace Ixtarex.Engine {
         }
 
         protected unsafe Vector3 GetInstancePosition_private(System.IntPtr meshComponent, System.Int32 partIdx) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             Vector3 ret;
             ret = new Vector3();
             IntPtr retPtr = (IntPtr)(&ret);
-            LightmapComponent_GetInstancePosition_private(__self__, meshComponent, partIdx, retPtr);
+            LightmapComponent_GetInstancePosition_private(self, meshComponent, partIdx, retPtr);
             return ret;
         }
 
@@ -613,9 +613,9 @@ namespace Ixtarex.Engine {
         }
 
         protected unsafe void AssignInstancesToBakeSystem_private(System.IntPtr meshComponent, System.Int32 bakeSystemIdx, System.Single weight, Color transparencyColor) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr transparencyColorPtr = (IntPtr)(&transparencyColor);
-            LightmapComponent_AssignInstancesToBakeSystem_private(__self__, meshComponent, bakeSystemIdx, weight, transparencyColorPtr);
+            LightmapComponent_AssignInstancesToBakeSystem_private(self, meshComponent, bakeSystemIdx, weight, transparencyColorPtr);
         }
 
         protected void SplitBakeSystem_private(System.Int32 bakeSystemIdx, System.Int32 targetCount) {
@@ -643,10 +643,10 @@ namespace Ixtarex.Engine {
         }
 
         protected void CreateBakeInputSystems_private(System.String outputPrefix) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr outputPrefixPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputPrefix);
             outputPrefix = outputPrefixPtr == IntPtr.Zero ? outputPrefix : Marshal.PtrToStringAnsi(outputPrefixPtr);
-            LightmapComponent_CreateBakeInputSystems_private(__self__, outputPrefix);
+            LightmapComponent_CreateBakeInputSystems_private(self, outputPrefix);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(outputPrefixPtr);
         }
 
@@ -655,9 +655,9 @@ namespace Ixtarex.Engine {
         }
 
         public unsafe void SetEnvironmentMap(System.IntPtr texture, Color envColor, System.Single intensity, System.Int32 resolution) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr envColorPtr = (IntPtr)(&envColor);
-            LightmapComponent_SetEnvironmentMap(__self__, texture, envColorPtr, intensity, resolution);
+            LightmapComponent_SetEnvironmentMap(self, texture, envColorPtr, intensity, resolution);
         }
 
         protected void UpdateVisibilityBuffers_private() {
@@ -701,14 +701,14 @@ namespace Ixtarex.Engine {
         }
 
         protected unsafe void ComposeLightmapImages_private(System.String lightmapFolder, System.String outputPath, System.Single direct, System.Single indirect, System.Boolean finalGather, System.Single ambientOcclusion, Vector3 dominantLightDirection, Color dominantLightIntensity) {
-            IntPtr __self__ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             IntPtr dominantLightDirectionPtr = (IntPtr)(&dominantLightDirection);
             IntPtr dominantLightIntensityPtr = (IntPtr)(&dominantLightIntensity);
             IntPtr lightmapFolderPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(lightmapFolder);
             lightmapFolder = lightmapFolderPtr == IntPtr.Zero ? lightmapFolder : Marshal.PtrToStringAnsi(lightmapFolderPtr);
             IntPtr outputPathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(outputPath);
             outputPath = outputPathPtr == IntPtr.Zero ? outputPath : Marshal.PtrToStringAnsi(outputPathPtr);
-            LightmapComponent_ComposeLightmapImages_private(__self__, lightmapFolder, outputPath, direct, indirect, finalGather, ambientOcclusion, dominantLightDirectionPtr, dominantLightIntensityPtr);
+            LightmapComponent_ComposeLightmapImages_private(self, lightmapFolder, outputPath, direct, indirect, finalGather, ambientOcclusion, dominantLightDirectionPtr, dominantLightIntensityPtr);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(lightmapFolderPtr);
             UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(outputPathPtr);
         }
