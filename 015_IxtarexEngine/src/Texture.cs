@@ -904,12 +904,10 @@ namespace Ixtarex.Engine
             [MarshalAs(UnmanagedType.U1)] bool onlyClientLevel0)
         {
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             IntPtr ret = Texture_CreateGlitchTexture_private(name, width, height, format, mipMaps, onlyClientLevel0);
@@ -923,12 +921,10 @@ namespace Ixtarex.Engine
             [MarshalAs(UnmanagedType.U1)] bool bind)
         {
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             IntPtr ret = Texture_CreateGlitchTextureArray_private(name, width, height, sliceCount, format, mipmaps,
@@ -942,12 +938,10 @@ namespace Ixtarex.Engine
             glitch.video.E_PIXEL_FORMAT format, [MarshalAs(UnmanagedType.U1)] bool mipMaps)
         {
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             IntPtr ret = Texture_CreateGlitchTexture3D_private(name, width, height, depth, format, mipMaps);
@@ -960,12 +954,10 @@ namespace Ixtarex.Engine
             glitch.video.E_PIXEL_FORMAT format, [MarshalAs(UnmanagedType.U1)] bool mipMaps)
         {
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             IntPtr ret = Texture_CreateGlitchTextureCube_private(name, width, height, format, mipMaps);
@@ -977,12 +969,10 @@ namespace Ixtarex.Engine
         protected static IntPtr LoadGlitchTexture_private(string fileName, CreateOptions options)
         {
             IntPtr fileNamePtr;
-            string __tmpFileName = null;
             fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
             if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
-                fileName = __tmpFileName;
+                fileName = Marshal.PtrToStringAnsi(fileNamePtr);
             }
 
             IntPtr ret = Texture_LoadGlitchTexture_private(fileName, options);
@@ -998,21 +988,17 @@ namespace Ixtarex.Engine
         protected static IntPtr LoadGlitchTexture_private(string fileName, string name, CreateOptions options)
         {
             IntPtr fileNamePtr;
-            string __tmpFileName = null;
             fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
             if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
-                fileName = __tmpFileName;
+                fileName = Marshal.PtrToStringAnsi(fileNamePtr);
             }
 
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             IntPtr ret = Texture_LoadGlitchTexture_private0(fileName, name, options);
@@ -1025,12 +1011,10 @@ namespace Ixtarex.Engine
         protected static IntPtr GetGlitchTexture_private(string name)
         {
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             IntPtr ret = Texture_GetGlitchTexture_private(name);
@@ -1052,12 +1036,10 @@ namespace Ixtarex.Engine
         protected static bool LoadGlitchSubTexture_private(IntPtr texture, string fileName, int slice)
         {
             IntPtr fileNamePtr;
-            string __tmpFileName = null;
             fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
             if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
-                fileName = __tmpFileName;
+                fileName = Marshal.PtrToStringAnsi(fileNamePtr);
             }
 
             bool ret = Texture_LoadGlitchSubTexture_private0(texture, fileName, slice);
@@ -1076,12 +1058,10 @@ namespace Ixtarex.Engine
         protected static void SetDebugName_private(IntPtr texture, string value)
         {
             IntPtr valuePtr;
-            string __tmpvalue = null;
             valuePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
             if (valuePtr != IntPtr.Zero)
             {
-                __tmpvalue = Marshal.PtrToStringAnsi(valuePtr);
-                value = __tmpvalue;
+                value = Marshal.PtrToStringAnsi(valuePtr);
             }
 
             Texture_SetDebugName_private(texture, value);
@@ -1099,12 +1079,10 @@ namespace Ixtarex.Engine
         protected static void SetName_private(IntPtr texture, string name)
         {
             IntPtr namePtr;
-            string __tmpName = null;
             namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
             if (namePtr != IntPtr.Zero)
             {
-                __tmpName = Marshal.PtrToStringAnsi(namePtr);
-                name = __tmpName;
+                name = Marshal.PtrToStringAnsi(namePtr);
             }
 
             Texture_SetName_private(texture, name);
@@ -1348,12 +1326,10 @@ namespace Ixtarex.Engine
         protected static void Save_private(IntPtr texture, string fileName)
         {
             IntPtr fileNamePtr;
-            string __tmpFileName = null;
             fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
             if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
-                fileName = __tmpFileName;
+                fileName = Marshal.PtrToStringAnsi(fileNamePtr);
             }
 
             Texture_Save_private(texture, fileName);
@@ -1368,12 +1344,10 @@ namespace Ixtarex.Engine
         public static void OnDataChanged(string fileName)
         {
             IntPtr fileNamePtr;
-            string __tmpFileName = null;
             fileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(fileName);
             if (fileNamePtr != IntPtr.Zero)
             {
-                __tmpFileName = Marshal.PtrToStringAnsi(fileNamePtr);
-                fileName = __tmpFileName;
+                fileName = Marshal.PtrToStringAnsi(fileNamePtr);
             }
 
             Texture_OnDataChanged(fileName);
