@@ -379,13 +379,13 @@ namespace Ixtarex.Engine
 
 		protected bool EndCaptureScreen_private(string filename)
 		{
-			IntPtr __self = ((INativeReference)this).Self;
+			IntPtr self = ((INativeReference)this).Self;
 			// The name is marshalled to native UTF-8 and read back as an ANSI string before the
 			// call. The native buffer is freed after the call.
-			IntPtr __nativefilename = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(filename);
-			filename = __nativefilename == IntPtr.Zero ? filename : Marshal.PtrToStringAnsi(__nativefilename);
-			bool ret = GameView_EndCaptureScreen_private(__self, filename);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__nativefilename);
+			IntPtr filenamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(filename);
+			filename = filenamePtr == IntPtr.Zero ? filename : Marshal.PtrToStringAnsi(filenamePtr);
+			bool ret = GameView_EndCaptureScreen_private(self, filename);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(filenamePtr);
 			return ret;
 		}
 
@@ -393,12 +393,12 @@ namespace Ixtarex.Engine
 		{
 			get
 			{
-				var _self = ((INativeReference)this).Self;
-				Vector2 __ret = default(Vector2);
+				var self = ((INativeReference)this).Self;
+				Vector2 size = default(Vector2);
 				// The native call writes the size straight into this local through its address.
-				var ____ret = new IntPtr(&__ret);
-				GameView_GetSize(_self, ____ret);
-				return __ret;
+				var sizePtr = new IntPtr(&size);
+				GameView_GetSize(self, sizePtr);
+				return size;
 			}
 		}
 	}
