@@ -966,12 +966,12 @@ namespace Ixtarex.Engine
         /// </summary>
         protected static System.String PopulateURLParameters_private(System.String url)
         {
-            var __tmp_in_url = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(url);
-            url = (__tmp_in_url == IntPtr.Zero) ? url : Marshal.PtrToStringAnsi(__tmp_in_url);
-            var __result = PlatformInfo_PopulateURLParameters_private(url);
-            var __tmp6 =(string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(__result);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_url);
-            return __tmp6;
+            var urlPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(url);
+            url = (urlPtr == IntPtr.Zero) ? url : Marshal.PtrToStringAnsi(urlPtr);
+            var nativeResult = PlatformInfo_PopulateURLParameters_private(url);
+            var result =(string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(nativeResult);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(urlPtr);
+            return result;
         }
 
         public static System.Boolean IsDevelopment()
@@ -1034,15 +1034,15 @@ namespace Ixtarex.Engine
         /// </summary>
         public static void StartProcess(System.String command, System.String workDir, [MarshalAs(UnmanagedType.U1)] System.Boolean inheritHandles)
         {
-            var __tmp_in_command = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(command);
+            var commandPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(command);
             // When the marshaler returns a zero pointer, the original string, which may be null,
             // is passed through unchanged.
-            command = (__tmp_in_command == IntPtr.Zero) ? command : Marshal.PtrToStringAnsi(__tmp_in_command);
-            var __tmp_in_workDir = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(workDir);
-            workDir = (__tmp_in_workDir == IntPtr.Zero) ? workDir : Marshal.PtrToStringAnsi(__tmp_in_workDir);
+            command = (commandPtr == IntPtr.Zero) ? command : Marshal.PtrToStringAnsi(commandPtr);
+            var workDirPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(workDir);
+            workDir = (workDirPtr == IntPtr.Zero) ? workDir : Marshal.PtrToStringAnsi(workDirPtr);
             PlatformInfo_StartProcess(command, workDir, inheritHandles);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_command);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_workDir);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(commandPtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(workDirPtr);
         }
 
         protected static void GetDiskSpaceInfo_private(System.IntPtr total, System.IntPtr available)
@@ -1052,11 +1052,11 @@ namespace Ixtarex.Engine
 
        protected static System.Boolean GetDiskSpaceByPath_private(System.IntPtr total, System.IntPtr available, System.String path)
         {
-            var __tmp_in_path = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
-            path = (__tmp_in_path == IntPtr.Zero) ? path : Marshal.PtrToStringAnsi(__tmp_in_path);
-            var __result = PlatformInfo_GetDiskSpaceByPath_private(total, available, path);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_path);
-            return __result;
+            var pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
+            path = (pathPtr == IntPtr.Zero) ? path : Marshal.PtrToStringAnsi(pathPtr);
+            var result = PlatformInfo_GetDiskSpaceByPath_private(total, available, path);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
+            return result;
         }
 
         public static System.Int64 GetTimeMS()
@@ -1069,10 +1069,10 @@ namespace Ixtarex.Engine
         /// </summary>
         public static void CopyTextToClipBoard(System.String text)
         {
-            var __tmp_in_text = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(text);
-            text = (__tmp_in_text == IntPtr.Zero) ? text : Marshal.PtrToStringAnsi(__tmp_in_text);
+            var textPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(text);
+            text = (textPtr == IntPtr.Zero) ? text : Marshal.PtrToStringAnsi(textPtr);
             PlatformInfo_CopyTextToClipBoard(text);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_text);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(textPtr);
         }
 
         /// <summary>
@@ -1081,16 +1081,16 @@ namespace Ixtarex.Engine
         /// </summary>
         public static void ShareInfo(System.String title, System.String messages, System.String share_via)
         {
-            var __tmp_in_title = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(title);
-            title = (__tmp_in_title == IntPtr.Zero) ? title : Marshal.PtrToStringAnsi(__tmp_in_title);
-            var __tmp_in_messages = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(messages);
-            messages = (__tmp_in_messages == IntPtr.Zero) ? messages : Marshal.PtrToStringAnsi(__tmp_in_messages);
-            var __tmp_in_share_via = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(share_via);
-            share_via = (__tmp_in_share_via == IntPtr.Zero) ? share_via : Marshal.PtrToStringAnsi(__tmp_in_share_via);
+            var titlePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(title);
+            title = (titlePtr == IntPtr.Zero) ? title : Marshal.PtrToStringAnsi(titlePtr);
+            var messagesPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(messages);
+            messages = (messagesPtr == IntPtr.Zero) ? messages : Marshal.PtrToStringAnsi(messagesPtr);
+            var shareViaPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(share_via);
+            share_via = (shareViaPtr == IntPtr.Zero) ? share_via : Marshal.PtrToStringAnsi(shareViaPtr);
             PlatformInfo_ShareInfo(title, messages, share_via);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_title);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_messages);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in_share_via);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(titlePtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(messagesPtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(shareViaPtr);
         }
 
         /// <summary>
@@ -1101,14 +1101,14 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
+                System.String result = null;
                 // The input here is always null, so this conversion never affects the returned
                 // string.
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetAllTalrolinInfo_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetAllTalrolinInfo_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1116,12 +1116,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetManufacturer_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetManufacturer_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1143,12 +1143,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceGPU_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceGPU_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1163,12 +1163,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceBuildDevice_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceBuildDevice_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1176,12 +1176,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceBuildProduct_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceBuildProduct_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1189,12 +1189,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceChipset_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceChipset_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1202,12 +1202,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceSoc_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceSoc_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1215,12 +1215,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceArchitecture_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceArchitecture_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1228,12 +1228,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceMicroArch_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceMicroArch_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1241,12 +1241,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceUserFolder_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceUserFolder_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1276,12 +1276,12 @@ namespace Ixtarex.Engine
             // below.
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceName());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceName());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1289,12 +1289,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceModel_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceModel_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1302,12 +1302,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetFirmware_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetFirmware_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1366,12 +1366,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceRegion());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetDeviceRegion());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1379,12 +1379,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetMacAddress_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetMacAddress_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1392,12 +1392,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetIdfa_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetIdfa_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
@@ -1405,12 +1405,12 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.String __string_result = null;
-                IntPtr __tmp_in___string_result = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(__string_result);
-                __string_result = (__tmp_in___string_result == IntPtr.Zero) ? __string_result : Marshal.PtrToStringAnsi(__tmp_in___string_result);
-                __string_result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetIdfv_private());
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__tmp_in___string_result);
-                return __string_result;
+                System.String result = null;
+                IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(result);
+                result = (resultPtr == IntPtr.Zero) ? result : Marshal.PtrToStringAnsi(resultPtr);
+                result = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(PlatformInfo_GetIdfv_private());
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
 
