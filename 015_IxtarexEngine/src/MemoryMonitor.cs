@@ -112,8 +112,7 @@ namespace Ixtarex.Engine
 		{
 			// The returned native string is converted into a managed string; this wrapper never
 			// frees the native buffer.
-			var __ret = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(MemoryMonitor_GetMemoryTestResult());
-			return __ret;
+			return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(MemoryMonitor_GetMemoryTestResult());
 		}
 
 		public static Int32 GetTotalMemoryAllocated()
@@ -123,8 +122,7 @@ namespace Ixtarex.Engine
 
 		public static string GetTextureVRAMByFile()
 		{
-			var __ret = (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(MemoryMonitor_GetTextureVRAMByFile());
-			return __ret;
+			return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(MemoryMonitor_GetTextureVRAMByFile());
 		}
 
 		/// <summary>
