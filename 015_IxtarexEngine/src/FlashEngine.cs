@@ -313,10 +313,10 @@ namespace Ixtarex.Engine
 			// native call receives that re-read string, not the original.
 			System.IntPtr debugName_ = Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(debugName);
 			// If marshalling yields zero, the original managed string is passed on unchanged.
-			debugName = (debugName_ == System.IntPtr.Zero ? debugName : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(debugName_));		    System.IntPtr __cppresult = FlashEngine_CreateCommandList(debugName);
+			debugName = (debugName_ == System.IntPtr.Zero ? debugName : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(debugName_));		    System.IntPtr commandList = FlashEngine_CreateCommandList(debugName);
 			// Frees the UTF-8 buffer after the native call returns, so native code must not keep
 			// the debugName pointer.
-			Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(debugName_);			return __cppresult;
+			Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(debugName_);			return commandList;
 		}
 	
 		[System.Runtime.InteropServices.DllImport("nativeengine", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
@@ -415,15 +415,15 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public unsafe Vector2 GetGlyphTextureCacheSize()
 		{
-		    System.IntPtr __self = ((Ixtarex.Engine.INativeReference)this).Self;
+		    System.IntPtr self = ((Ixtarex.Engine.INativeReference)this).Self;
 			
 			// Starts zeroed, so if native code writes nothing the caller gets a zero vector.
-			Vector2 __cppresult = default(Vector2);
+			Vector2 size = default(Vector2);
 			
-			System.IntPtr __cppresultPtr = (System.IntPtr)(&__cppresult);
+			System.IntPtr sizePtr = (System.IntPtr)(&size);
 			
-		    FlashEngine_GetGlyphTextureCacheSize(__self, __cppresultPtr);
-			return __cppresult;
+		    FlashEngine_GetGlyphTextureCacheSize(self, sizePtr);
+			return size;
 		}
 	
 		[System.Runtime.InteropServices.DllImport("nativeengine", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
@@ -433,7 +433,7 @@ namespace Ixtarex.Engine
 
 		public void SetGlyphTextureCacheSize(Vector2 size)
 		{
-		    System.IntPtr __self = ((Ixtarex.Engine.INativeReference)this).Self;
+		    System.IntPtr self = ((Ixtarex.Engine.INativeReference)this).Self;
 			
 			unsafe
 			{
@@ -441,7 +441,7 @@ namespace Ixtarex.Engine
 				// caller's vector.
 				System.IntPtr sizePtr = (System.IntPtr)(&size);
 
-			    FlashEngine_SetGlyphTextureCacheSize(__self, sizePtr);
+			    FlashEngine_SetGlyphTextureCacheSize(self, sizePtr);
 			}
 
 		}
@@ -453,14 +453,14 @@ namespace Ixtarex.Engine
 
 		public unsafe Vector2 GetBitmapTextureCacheSize()
 		{
-		    System.IntPtr __self = ((Ixtarex.Engine.INativeReference)this).Self;
+		    System.IntPtr self = ((Ixtarex.Engine.INativeReference)this).Self;
 			
-			Vector2 __cppresult = default(Vector2);
+			Vector2 size = default(Vector2);
 			
-			System.IntPtr __cppresultPtr = (System.IntPtr)(&__cppresult);
+			System.IntPtr sizePtr = (System.IntPtr)(&size);
 			
-		    FlashEngine_GetBitmapTextureCacheSize(__self, __cppresultPtr);
-			return __cppresult;
+		    FlashEngine_GetBitmapTextureCacheSize(self, sizePtr);
+			return size;
 		}
 	
 		[System.Runtime.InteropServices.DllImport("nativeengine", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
@@ -470,13 +470,13 @@ namespace Ixtarex.Engine
 
 		public void SetBitmapTextureCacheSize(Vector2 size)
 		{
-		    System.IntPtr __self = ((Ixtarex.Engine.INativeReference)this).Self;
+		    System.IntPtr self = ((Ixtarex.Engine.INativeReference)this).Self;
 			
 			unsafe
 			{
 				System.IntPtr sizePtr = (System.IntPtr)(&size);
 
-			    FlashEngine_SetBitmapTextureCacheSize(__self, sizePtr);
+			    FlashEngine_SetBitmapTextureCacheSize(self, sizePtr);
 			}
 
 		}

@@ -125,13 +125,13 @@ namespace Ixtarex.Engine
 			// The string goes through the UTF-8 marshaler and is then read back as ANSI, so
 			// JNIUtils_GetClass receives the converted text. When the marshaler returns zero, for
 			// example for a null string, the original string is passed through unchanged.
-			IntPtr __i_class_bk = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(i_class);
-			i_class = __i_class_bk == IntPtr.Zero ? i_class : Marshal.PtrToStringAnsi(__i_class_bk);
-			IntPtr __ret = JNIUtils_GetClass(i_class);
+			IntPtr classNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(i_class);
+			i_class = classNamePtr == IntPtr.Zero ? i_class : Marshal.PtrToStringAnsi(classNamePtr);
+			IntPtr result = JNIUtils_GetClass(i_class);
 			// The native buffer is freed only after the native call returns, because the call may
 			// still read it until then.
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__i_class_bk);
-			return __ret;
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(classNamePtr);
+			return result;
 		}
 
 		#endregion

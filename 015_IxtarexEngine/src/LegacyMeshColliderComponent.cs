@@ -327,11 +327,11 @@ namespace Ixtarex.Engine
 
 		protected bool CollideWithLine_private(Line3 line, global::System.IntPtr o_collisionPoint, global::System.IntPtr o_collisionNormal, global::System.IntPtr o_nearestVertex)
 		{
-			global::System.IntPtr __pline;
+			global::System.IntPtr linePtr;
 			// line is a by-value copy on this frame, so its address stays valid for the
 			// synchronous native call.
-			unsafe { __pline = new global::System.IntPtr(&line); }
-			return LegacyMeshColliderComponent_CollideWithLine_private(((INativeReference)this).Self, __pline, o_collisionPoint, o_collisionNormal, o_nearestVertex);
+			unsafe { linePtr = new global::System.IntPtr(&line); }
+			return LegacyMeshColliderComponent_CollideWithLine_private(((INativeReference)this).Self, linePtr, o_collisionPoint, o_collisionNormal, o_nearestVertex);
 		}
 		
 		#endregion

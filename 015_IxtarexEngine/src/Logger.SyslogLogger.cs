@@ -114,10 +114,10 @@ namespace Ixtarex.Engine
 		#region Instance functions
 		public void Syslog(int priority, string log)
 		{
-			IntPtr __self = ((INativeReference)this).Self;
+			IntPtr self = ((INativeReference)this).Self;
 			IntPtr __log_bk = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(log);
 			log = __log_bk == IntPtr.Zero ? log : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(__log_bk);
-			SyslogLogger_Syslog(__self, priority, log);
+			SyslogLogger_Syslog(self, priority, log);
 			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(__log_bk);
 		}
 

@@ -154,15 +154,15 @@ namespace Ixtarex.Engine
 
     protected static bool SetImagePath_private(System.IntPtr sampler, System.String path)
     {
-      System.IntPtr hglobal0 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
+      System.IntPtr pathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(path);
       // The UTF-8 buffer is reread as ANSI, and the resulting string is marshaled again for the
       // call; if marshaling gave zero the original string is passed unchanged.
-      path = hglobal0 == System.IntPtr.Zero ? path : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(hglobal0);
-      bool __ret = PS3ImageSampler_SetImagePath_private(sampler, path);
+      path = pathPtr == System.IntPtr.Zero ? path : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(pathPtr);
+      bool result = PS3ImageSampler_SetImagePath_private(sampler, path);
       // Freed only after the native call returns, because the converted string came from this
       // buffer.
-      UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(hglobal0);
-      return __ret;
+      UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pathPtr);
+      return result;
     }
   }
 }
