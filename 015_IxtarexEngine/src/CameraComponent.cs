@@ -380,9 +380,9 @@ namespace Ixtarex.Engine
             Vector3 ret_screenPos = Vector3.Zero;
             // This resolves to the IntPtr overload. The local's address is valid only during this
             // call, so the native side must not keep it.
-            bool ret_ = WorldToScreenRatio(worldPosition,(IntPtr)(&ret_screenPos));
+            bool result = WorldToScreenRatio(worldPosition,(IntPtr)(&ret_screenPos));
             screenPos = ret_screenPos;
-            return ret_;
+            return result;
         }
 
         public Vector3[] FrustumCoord {
@@ -524,39 +524,39 @@ namespace Ixtarex.Engine
         /// </summary>
         public Vector2 WorldToScreen(Vector3 worldPosition, Vector2 screenSize)
         {
-            IntPtr ret_ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             Vector2 screenPos = default(Vector2);
-            IntPtr worldPosition_ = (IntPtr)(&worldPosition);
-            IntPtr screenSize_ = (IntPtr)(&screenSize);
-            IntPtr screenPos_ = (IntPtr) (&screenPos);
-            CameraComponent_WorldToScreen(ret_, worldPosition_, screenSize_, screenPos_);
+            IntPtr worldPositionPtr = (IntPtr)(&worldPosition);
+            IntPtr screenSizePtr = (IntPtr)(&screenSize);
+            IntPtr screenPosPtr = (IntPtr) (&screenPos);
+            CameraComponent_WorldToScreen(self, worldPositionPtr, screenSizePtr, screenPosPtr);
             return screenPos;
         }
         public Vector2 WorldToScreenRatio(Vector3 worldPosition)
         {
-            IntPtr ret_ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             Vector2 screen = default(Vector2);
-            IntPtr worldPosition_ = (IntPtr)(&worldPosition);
-            IntPtr screen_ = (IntPtr) (&screen);
-            CameraComponent_WorldToScreenRatio(ret_, worldPosition_, screen_);
+            IntPtr worldPositionPtr = (IntPtr)(&worldPosition);
+            IntPtr screenPtr = (IntPtr) (&screen);
+            CameraComponent_WorldToScreenRatio(self, worldPositionPtr, screenPtr);
             return screen;
         }
         public Vector3 WorldToView(Vector3 worldPosition)
         {
-            IntPtr ret_ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             Vector3 viewPosition = default(Vector3);
-            IntPtr worldPosition_ = (IntPtr)(&worldPosition);
-            IntPtr viewPosition_ = (IntPtr) (&viewPosition);
-            CameraComponent_WorldToView(ret_, worldPosition_, viewPosition_);
+            IntPtr worldPositionPtr = (IntPtr)(&worldPosition);
+            IntPtr viewPositionPtr = (IntPtr) (&viewPosition);
+            CameraComponent_WorldToView(self, worldPositionPtr, viewPositionPtr);
             return viewPosition;
         }
         public Vector3 ViewToWorld(Vector3 viewPosition)
         {
-            IntPtr ret_ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             Vector3 worldPosition = default(Vector3);
-            IntPtr viewPosition_ = (IntPtr)(&viewPosition);
-            IntPtr worldPosition_ = (IntPtr) (&worldPosition);
-            CameraComponent_ViewToWorld(ret_, viewPosition_, worldPosition_);
+            IntPtr viewPositionPtr = (IntPtr)(&viewPosition);
+            IntPtr worldPositionPtr = (IntPtr) (&worldPosition);
+            CameraComponent_ViewToWorld(self, viewPositionPtr, worldPositionPtr);
             return worldPosition;
         }
         /// <summary>
@@ -565,38 +565,38 @@ namespace Ixtarex.Engine
         /// </summary>
         public bool WorldToScreen(Vector3 worldPosition, Vector2 screenSize, IntPtr screenPos)
         {
-            IntPtr self_ = ((INativeReference)this).Self;
-            IntPtr worldPosition_ = (IntPtr)(&worldPosition);
-            IntPtr screenSize_ = (IntPtr)(&screenSize);
-            return CameraComponent_WorldToScreen0(self_, worldPosition_, screenSize_, screenPos);
+            IntPtr self = ((INativeReference)this).Self;
+            IntPtr worldPositionPtr = (IntPtr)(&worldPosition);
+            IntPtr screenSizePtr = (IntPtr)(&screenSize);
+            return CameraComponent_WorldToScreen0(self, worldPositionPtr, screenSizePtr, screenPos);
         }
         public bool WorldToScreenRatio(Vector3 worldPosition, IntPtr screenPos)
         {
-            IntPtr self_ = ((INativeReference)this).Self;
-            IntPtr worldPosition_ = (IntPtr)(&worldPosition);
-            return CameraComponent_WorldToScreenRatio0(self_, worldPosition_, screenPos);
+            IntPtr self = ((INativeReference)this).Self;
+            IntPtr worldPositionPtr = (IntPtr)(&worldPosition);
+            return CameraComponent_WorldToScreenRatio0(self, worldPositionPtr, screenPos);
         }
         public Vector2 WorldToScreenRatio(Vector3 worldPosition, Vector2 screenDisplacement)
         {
-            IntPtr ret_ = ((INativeReference)this).Self;
+            IntPtr self = ((INativeReference)this).Self;
             Vector2 screenPos = default(Vector2);
-            IntPtr worldPosition_ = (IntPtr)(&worldPosition);
-            IntPtr screenDisplacement_ = (IntPtr)(&screenDisplacement);
-            IntPtr screenPos_ = (IntPtr) (&screenPos);
-            CameraComponent_WorldToScreenRatio1(ret_, worldPosition_, screenDisplacement_, screenPos_);
+            IntPtr worldPositionPtr = (IntPtr)(&worldPosition);
+            IntPtr screenDisplacementPtr = (IntPtr)(&screenDisplacement);
+            IntPtr screenPosPtr = (IntPtr) (&screenPos);
+            CameraComponent_WorldToScreenRatio1(self, worldPositionPtr, screenDisplacementPtr, screenPosPtr);
             return screenPos;
         }
         public float GetFrustumWidth(Vector3 pos)
         {
-            IntPtr self_ = ((INativeReference)this).Self;
-            IntPtr pos_ = (IntPtr)(&pos);
-            return CameraComponent_GetFrustumWidth(self_, pos_);
+            IntPtr self = ((INativeReference)this).Self;
+            IntPtr posPtr = (IntPtr)(&pos);
+            return CameraComponent_GetFrustumWidth(self, posPtr);
         }
         public bool IsInFrustumCone(Vector3 point)
         {
-            IntPtr self_ = ((INativeReference)this).Self;
-            IntPtr point_ = (IntPtr)(&point);
-            return CameraComponent_IsInFrustumCone(self_, point_);
+            IntPtr self = ((INativeReference)this).Self;
+            IntPtr pointPtr = (IntPtr)(&point);
+            return CameraComponent_IsInFrustumCone(self, pointPtr);
         }
         protected IntPtr GetFrustumCoord_private()
         {
@@ -658,16 +658,16 @@ namespace Ixtarex.Engine
         /// </summary>
         public Color ClearColor {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Color ret = default(Color);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetClearColor(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetClearColor(self, retPtr);
                 return ret;
             }
             set {
-                IntPtr self_ = ((INativeReference)this).Self;
-                IntPtr value_ = (IntPtr)(&value);
-                CameraComponent_SetClearColor(self_, value_);
+                IntPtr self = ((INativeReference)this).Self;
+                IntPtr valuePtr = (IntPtr)(&value);
+                CameraComponent_SetClearColor(self, valuePtr);
             }
         }
         public bool IsOrthogonal {
@@ -692,88 +692,88 @@ namespace Ixtarex.Engine
         /// </summary>
         public Matrix4 Projection {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Matrix4 ret = default(Matrix4);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetProjection(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetProjection(self, retPtr);
                 return ret;
             }
         }
         public Matrix4 View {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Matrix4 ret = default(Matrix4);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetView(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetView(self, retPtr);
                 return ret;
             }
         }
         public Matrix4 ViewProjection {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Matrix4 ret = default(Matrix4);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetViewProjection(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetViewProjection(self, retPtr);
                 return ret;
             }
         }
         public Matrix4 ViewProjectionInverse {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Matrix4 ret = default(Matrix4);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetViewProjectionInverse(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetViewProjectionInverse(self, retPtr);
                 return ret;
             }
         }
         public Matrix4 ProjectionInverse {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Matrix4 ret = default(Matrix4);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetProjectionInverse(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetProjectionInverse(self, retPtr);
                 return ret;
             }
         }
         public Vector3 RightVector {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Vector3 ret = default(Vector3);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetRightVector(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetRightVector(self, retPtr);
                 return ret;
             }
         }
         public Vector3 UpVector {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Vector3 ret = default(Vector3);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetUpVector(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetUpVector(self, retPtr);
                 return ret;
             }
         }
         public Vector3 FrontVector {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Vector3 ret = default(Vector3);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetFrontVector(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetFrontVector(self, retPtr);
                 return ret;
             }
         }
         protected Vector2 ProjectionOffset_private {
             get {
-                IntPtr self_ = ((INativeReference)this).Self;
+                IntPtr self = ((INativeReference)this).Self;
                 Vector2 ret = default(Vector2);
-                IntPtr ret_ = (IntPtr)(&ret);
-                CameraComponent_GetProjectionOffset_private(self_, ret_);
+                IntPtr retPtr = (IntPtr)(&ret);
+                CameraComponent_GetProjectionOffset_private(self, retPtr);
                 return ret;
             }
             set {
-                IntPtr self_ = ((INativeReference)this).Self;
-                IntPtr value_ = (IntPtr)(&value);
-                CameraComponent_SetProjectionOffset_private(self_, value_);
+                IntPtr self = ((INativeReference)this).Self;
+                IntPtr valuePtr = (IntPtr)(&value);
+                CameraComponent_SetProjectionOffset_private(self, valuePtr);
             }
         }
 
