@@ -112,53 +112,53 @@ public partial class FileSystemManager: INativeReference, IDisposable
     }
 
     protected string GetSearchPaths_private () {
-        var self_ = ((INativeReference)this).Self;
-        var ret_ = FileSystemManager_GetSearchPaths_private(self_);
+        var self = ((INativeReference)this).Self;
+        var searchPathsPtr = FileSystemManager_GetSearchPaths_private(self);
         // The returned native string is converted from UTF-8 to a managed string.
-        return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(ret_);
+        return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(searchPathsPtr);
     }
     protected void Init_private (string rootPath, string dataPath) {
-        var self_ = ((INativeReference)this).Self;
-        var rootPath_1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(rootPath);
+        var self = ((INativeReference)this).Self;
+        var rootPathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(rootPath);
         // The string is round-tripped through a UTF-8 buffer and read back as ANSI, and then
         // passed to the native call. The buffer is freed only after the call.
-        rootPath = rootPath_1 == IntPtr.Zero ? rootPath : Marshal.PtrToStringAnsi(rootPath_1);
-        var dataPath_1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(dataPath);
-        dataPath = dataPath_1 == IntPtr.Zero ? dataPath : Marshal.PtrToStringAnsi(dataPath_1);
-        FileSystemManager_Init_private(self_, rootPath, dataPath);
-        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(rootPath_1);
-        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(dataPath_1);
+        rootPath = rootPathPtr == IntPtr.Zero ? rootPath : Marshal.PtrToStringAnsi(rootPathPtr);
+        var dataPathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(dataPath);
+        dataPath = dataPathPtr == IntPtr.Zero ? dataPath : Marshal.PtrToStringAnsi(dataPathPtr);
+        FileSystemManager_Init_private(self, rootPath, dataPath);
+        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(rootPathPtr);
+        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(dataPathPtr);
     }
     protected void AddDataPath_private (string dataPath, [MarshalAs(UnmanagedType.U1)] bool front) {
-        var self_ = ((INativeReference)this).Self;
-        var dataPath_1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(dataPath);
-        dataPath = dataPath_1 == IntPtr.Zero ? dataPath : Marshal.PtrToStringAnsi(dataPath_1);
-        FileSystemManager_AddDataPath_private(self_, dataPath, front);
-        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(dataPath_1);
+        var self = ((INativeReference)this).Self;
+        var dataPathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(dataPath);
+        dataPath = dataPathPtr == IntPtr.Zero ? dataPath : Marshal.PtrToStringAnsi(dataPathPtr);
+        FileSystemManager_AddDataPath_private(self, dataPath, front);
+        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(dataPathPtr);
     }
     protected void RemoveDataPath_private (string dataPath) {
-        var self_ = ((INativeReference)this).Self;
-        var dataPath_1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(dataPath);
-        dataPath = dataPath_1 == IntPtr.Zero ? dataPath : Marshal.PtrToStringAnsi(dataPath_1);
-        FileSystemManager_RemoveDataPath_private(self_, dataPath);
-        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(dataPath_1);
+        var self = ((INativeReference)this).Self;
+        var dataPathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(dataPath);
+        dataPath = dataPathPtr == IntPtr.Zero ? dataPath : Marshal.PtrToStringAnsi(dataPathPtr);
+        FileSystemManager_RemoveDataPath_private(self, dataPath);
+        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(dataPathPtr);
     }
     public void SetUseObfuscatedFileSystem ([MarshalAs(UnmanagedType.U1)] bool useObfuscated) {
         FileSystemManager_SetUseObfuscatedFileSystem(((INativeReference)this).Self, useObfuscated);
     }
     public static String GetAndroidDataFolderPath () {
-        var ret_ = FileSystemManager_GetAndroidDataFolderPath();
-        return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(ret_);
+        var folderPathPtr = FileSystemManager_GetAndroidDataFolderPath();
+        return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(folderPathPtr);
     }
     protected IntPtr ListApkFiles_private (string rootpath) {
-        var self_ = ((INativeReference)this).Self;
-        var rootpath_1 = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(rootpath);
-        rootpath = rootpath_1 == IntPtr.Zero ? rootpath : Marshal.PtrToStringAnsi(rootpath_1);
-        var ret_ = FileSystemManager_ListApkFiles_private(self_, rootpath);
+        var self = ((INativeReference)this).Self;
+        var rootpathPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(rootpath);
+        rootpath = rootpathPtr == IntPtr.Zero ? rootpath : Marshal.PtrToStringAnsi(rootpathPtr);
+        var fileList = FileSystemManager_ListApkFiles_private(self, rootpath);
         // The rootpath buffer is freed here, but the returned block belongs to the caller, and
         // ListApkFiles releases it.
-        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(rootpath_1);
-        return ret_;
+        UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(rootpathPtr);
+        return fileList;
     }
 }
 } // namespace Ixtarex.Engine

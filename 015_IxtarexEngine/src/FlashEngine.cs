@@ -311,12 +311,12 @@ namespace Ixtarex.Engine
 		{
 			// The string is encoded as UTF-8 in native memory, then read back as ANSI text; the
 			// native call receives that re-read string, not the original.
-			System.IntPtr debugName_ = Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(debugName);
+			System.IntPtr debugNamePtr = Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(debugName);
 			// If marshalling yields zero, the original managed string is passed on unchanged.
-			debugName = (debugName_ == System.IntPtr.Zero ? debugName : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(debugName_));		    System.IntPtr commandList = FlashEngine_CreateCommandList(debugName);
+			debugName = (debugNamePtr == System.IntPtr.Zero ? debugName : System.Runtime.InteropServices.Marshal.PtrToStringAnsi(debugNamePtr));		    System.IntPtr commandList = FlashEngine_CreateCommandList(debugName);
 			// Frees the UTF-8 buffer after the native call returns, so native code must not keep
 			// the debugName pointer.
-			Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(debugName_);			return commandList;
+			Ixtarex.Engine.UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(debugNamePtr);			return commandList;
 		}
 	
 		[System.Runtime.InteropServices.DllImport("nativeengine", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]

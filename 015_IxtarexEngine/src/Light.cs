@@ -225,49 +225,49 @@ namespace Ixtarex.Engine
 		{
 			// The native call writes the matrix through a pointer to this stack local. A new
 			// Matrix4 is just a zeroed buffer for it.
-			Matrix4 ret_ = new Matrix4();
+			Matrix4 result = new Matrix4();
 			unsafe
 			{
 				LightShadowMapCascade_GetCasterLightViewMatrix(
 					(this as INativeReference).Self,
-					(IntPtr)(&ret_)
+					(IntPtr)(&result)
 				);
 			}
-			return ret_;
+			return result;
 		}
 
 		public /* (Matrix4) */ Matrix4 GetCasterLightProjMatrix()
 		{
-			Matrix4 ret_ = new Matrix4();
+			Matrix4 result = new Matrix4();
 			unsafe
 			{
 				LightShadowMapCascade_GetCasterLightProjMatrix(
 					(this as INativeReference).Self,
-					(IntPtr)(&ret_)
+					(IntPtr)(&result)
 				);
 			}
-			return ret_;
+			return result;
 		}
 
 		public /* (Matrix4) */ Matrix4 GetReceiverMatrix()
 		{
-			Matrix4 ret_ = new Matrix4();
+			Matrix4 result = new Matrix4();
 			unsafe
 			{
 				LightShadowMapCascade_GetReceiverMatrix(
 					(this as INativeReference).Self,
-					(IntPtr)(&ret_)
+					(IntPtr)(&result)
 				);
 			}
-			return ret_;
+			return result;
 		}
 
 		public bool IsVisible()
 		{
-			bool ret_ = LightShadowMapCascade_IsVisible(
+			bool result = LightShadowMapCascade_IsVisible(
 				(this as INativeReference).Self
 			);
-			return ret_;
+			return result;
 		}
 	}
 
