@@ -1443,13 +1443,13 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.IntPtr _ptr_self_ = ((INativeReference)this).Self;
-                String _invoke_return_value_;
-                System.IntPtr _ptr_invoke_return_value_ = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(null);
-                _invoke_return_value_ = _ptr_invoke_return_value_ == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(_ptr_invoke_return_value_);
-                _invoke_return_value_ = (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(GameApplication_GetCurrentPlatform(_ptr_self_));
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(_ptr_invoke_return_value_);
-                return _invoke_return_value_;
+                System.IntPtr self = ((INativeReference)this).Self;
+                String result;
+                System.IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(null);
+                result = resultPtr == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(resultPtr);
+                result = (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(GameApplication_GetCurrentPlatform(self));
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
         [DllImport("nativeengine", EntryPoint = "GameApplication_RemoveUnusedGlitchResources_private", CallingConvention = CallingConvention.Cdecl)]
@@ -1618,13 +1618,13 @@ namespace Ixtarex.Engine
         {
             get
             {
-                System.IntPtr _ptr_self_ = ((INativeReference)this).Self;
-                String _invoke_return_value_;
-                System.IntPtr _ptr_invoke_return_value_ = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(null);
-                _invoke_return_value_ = _ptr_invoke_return_value_ == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(_ptr_invoke_return_value_);
-                _invoke_return_value_ = (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(GameApplication_GetRenderResolution(_ptr_self_));
-                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(_ptr_invoke_return_value_);
-                return _invoke_return_value_;
+                System.IntPtr self = ((INativeReference)this).Self;
+                String result;
+                System.IntPtr resultPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(null);
+                result = resultPtr == IntPtr.Zero ? null : Marshal.PtrToStringAnsi(resultPtr);
+                result = (System.String)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(GameApplication_GetRenderResolution(self));
+                UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(resultPtr);
+                return result;
             }
         }
         [DllImport("nativeengine", EntryPoint = "GameApplication_CanShowNativeReviewPrompt", CallingConvention = CallingConvention.Cdecl)]
@@ -1668,27 +1668,27 @@ namespace Ixtarex.Engine
         private static extern int GameApplication_GetPropertyInt(string keyProperty, string nameProperty, int intDefault);
         public static int GetPropertyInt(string keyProperty, string nameProperty, int intDefault)
         {
-            int _invoke_return_value_;
-            System.IntPtr _ptr_keyProperty_ = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(keyProperty);
-            keyProperty = _ptr_keyProperty_ == IntPtr.Zero ? keyProperty : Marshal.PtrToStringAnsi(_ptr_keyProperty_);
-            System.IntPtr _ptr_nameProperty_ = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(nameProperty);
-            nameProperty = _ptr_nameProperty_ == IntPtr.Zero ? nameProperty : Marshal.PtrToStringAnsi(_ptr_nameProperty_);
-            _invoke_return_value_ = GameApplication_GetPropertyInt(keyProperty, nameProperty, intDefault);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(_ptr_keyProperty_);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(_ptr_nameProperty_);
-            return _invoke_return_value_;
+            int result;
+            System.IntPtr keyPropertyPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(keyProperty);
+            keyProperty = keyPropertyPtr == IntPtr.Zero ? keyProperty : Marshal.PtrToStringAnsi(keyPropertyPtr);
+            System.IntPtr namePropertyPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(nameProperty);
+            nameProperty = namePropertyPtr == IntPtr.Zero ? nameProperty : Marshal.PtrToStringAnsi(namePropertyPtr);
+            result = GameApplication_GetPropertyInt(keyProperty, nameProperty, intDefault);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(keyPropertyPtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePropertyPtr);
+            return result;
         }
         [DllImport("nativeengine", EntryPoint = "GameApplication_SetPropertyInt", CallingConvention = CallingConvention.Cdecl)]
         private static extern void GameApplication_SetPropertyInt(string keyProperty, string nameProperty, int value);
         public static void SetPropertyInt(string keyProperty, string nameProperty, int value)
         {
-            System.IntPtr _ptr_keyProperty_ = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(keyProperty);
-            keyProperty = _ptr_keyProperty_ == IntPtr.Zero ? keyProperty : Marshal.PtrToStringAnsi(_ptr_keyProperty_);
-            System.IntPtr _ptr_nameProperty_ = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(nameProperty);
-            nameProperty = _ptr_nameProperty_ == IntPtr.Zero ? nameProperty : Marshal.PtrToStringAnsi(_ptr_nameProperty_);
+            System.IntPtr keyPropertyPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(keyProperty);
+            keyProperty = keyPropertyPtr == IntPtr.Zero ? keyProperty : Marshal.PtrToStringAnsi(keyPropertyPtr);
+            System.IntPtr namePropertyPtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(nameProperty);
+            nameProperty = namePropertyPtr == IntPtr.Zero ? nameProperty : Marshal.PtrToStringAnsi(namePropertyPtr);
             GameApplication_SetPropertyInt(keyProperty, nameProperty, value);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(_ptr_keyProperty_);
-            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(_ptr_nameProperty_);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(keyPropertyPtr);
+            UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePropertyPtr);
         }
     }
 }
