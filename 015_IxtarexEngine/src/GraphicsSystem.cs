@@ -228,14 +228,14 @@ namespace Ixtarex.Engine
 
 		public void ShowSplashScreen(String splashscreenFileName)
 		{
-			IntPtr _self = ((INativeReference)this).Self;
+			IntPtr self = ((INativeReference)this).Self;
 			// The name is converted to UTF-8 and then read back as ANSI before the call, so the
 			// extern gets back a string. The native buffer is freed right after the call, so the
 			// native side must not keep it.
-			var splashscreenFileNamemarshalValueErn = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(splashscreenFileName);
-			splashscreenFileName = splashscreenFileNamemarshalValueErn == IntPtr.Zero ? splashscreenFileName : Marshal.PtrToStringAnsi(splashscreenFileNamemarshalValueErn);
-			GraphicsSystem_ShowSplashScreen(_self, splashscreenFileName);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(splashscreenFileNamemarshalValueErn);
+			var splashscreenFileNamePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(splashscreenFileName);
+			splashscreenFileName = splashscreenFileNamePtr == IntPtr.Zero ? splashscreenFileName : Marshal.PtrToStringAnsi(splashscreenFileNamePtr);
+			GraphicsSystem_ShowSplashScreen(self, splashscreenFileName);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(splashscreenFileNamePtr);
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -294,13 +294,13 @@ namespace Ixtarex.Engine
 		/// </summary>
 		unsafe protected GraphicsSystem.TempStringArray_private AcquireGLExtensions_private()
 		{
-			IntPtr _self = ((INativeReference)this).Self;
-			TempStringArray_private _result = new TempStringArray_private();
-			// _result is a stack local, so taking its address needs no pinning. The native call
+			IntPtr self = ((INativeReference)this).Self;
+			TempStringArray_private result = new TempStringArray_private();
+			// result is a stack local, so taking its address needs no pinning. The native call
 			// must not keep the pointer after it returns.
-			IntPtr marshaled_result = new IntPtr(&_result);
-			GraphicsSystem_AcquireGLExtensions_private(_self, marshaled_result);
-			return _result;
+			IntPtr marshaled_result = new IntPtr(&result);
+			GraphicsSystem_AcquireGLExtensions_private(self, marshaled_result);
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -308,9 +308,9 @@ namespace Ixtarex.Engine
 
 		unsafe protected void ReleaseGLExtensions_private(GraphicsSystem.TempStringArray_private exts)
 		{
-			IntPtr _self = ((INativeReference)this).Self;
+			IntPtr self = ((INativeReference)this).Self;
 			IntPtr marshaled_exts = new IntPtr(&exts);
-			GraphicsSystem_ReleaseGLExtensions_private(_self, marshaled_exts);
+			GraphicsSystem_ReleaseGLExtensions_private(self, marshaled_exts);
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -318,11 +318,11 @@ namespace Ixtarex.Engine
 
 		unsafe public GraphicsSystem.PixelFormatInfo GetPixelFormatInfo(E_PIXEL_FORMAT fmt)
 		{
-			IntPtr _self = ((INativeReference)this).Self;
-			PixelFormatInfo _result = new PixelFormatInfo();
-			IntPtr marshaled_result = new IntPtr(&_result);
-			GraphicsSystem_GetPixelFormatInfo(_self, fmt, marshaled_result);
-			return _result;
+			IntPtr self = ((INativeReference)this).Self;
+			PixelFormatInfo result = new PixelFormatInfo();
+			IntPtr marshaled_result = new IntPtr(&result);
+			GraphicsSystem_GetPixelFormatInfo(self, fmt, marshaled_result);
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -626,21 +626,21 @@ namespace Ixtarex.Engine
 
 		protected string GetTechniqueMapName_private(int index)
 		{
-			IntPtr _self = ((INativeReference)this).Self;
-			var _resultmarshalValue = GraphicsSystem_GetTechniqueMapName_private(_self, index);
-			return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(_resultmarshalValue);
+			IntPtr self = ((INativeReference)this).Self;
+			var resultPtr = GraphicsSystem_GetTechniqueMapName_private(self, index);
+			return (string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(resultPtr);
 		}
 
 		protected int GetTechniqueMapIndex_private(String name)
 		{
-			IntPtr _self = ((INativeReference)this).Self;
-			var namemarshalValueErn = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
+			IntPtr self = ((INativeReference)this).Self;
+			var namePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(name);
 			// Same UTF-8 round trip as ShowSplashScreen. The native buffer is freed only after the
 			// index lookup returns.
-			name = namemarshalValueErn == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namemarshalValueErn);
-			var _result = GraphicsSystem_GetTechniqueMapIndex_private(_self, name);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namemarshalValueErn);
-			return _result;
+			name = namePtr == IntPtr.Zero ? name : Marshal.PtrToStringAnsi(namePtr);
+			var result = GraphicsSystem_GetTechniqueMapIndex_private(self, name);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(namePtr);
+			return result;
 		}
 
 		private class RefCountedTechMapModule
@@ -958,8 +958,8 @@ namespace Ixtarex.Engine
 
 		protected static string GetRenderPassStateMaterialTechniqueMap_private(IntPtr state)
 		{
-			var _resultmarshalValue = GraphicsSystem_GetRenderPassStateMaterialTechniqueMap_private(state);
-			return(string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(_resultmarshalValue);
+			var resultPtr = GraphicsSystem_GetRenderPassStateMaterialTechniqueMap_private(state);
+			return(string)UTF8StringMarshaler.GetInstance("empty").MarshalNativeToManaged(resultPtr);
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -967,10 +967,10 @@ namespace Ixtarex.Engine
 
 		protected static void SetRenderPassStateMaterialTechniqueMap_private(IntPtr state, String value)
 		{
-			var valuemarshalValueErn = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
-			value = valuemarshalValueErn == IntPtr.Zero ? value : Marshal.PtrToStringAnsi(valuemarshalValueErn);
+			var valuePtr = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(value);
+			value = valuePtr == IntPtr.Zero ? value : Marshal.PtrToStringAnsi(valuePtr);
 			GraphicsSystem_SetRenderPassStateMaterialTechniqueMap_private(state, value);
-			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(valuemarshalValueErn);
+			UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(valuePtr);
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -978,10 +978,10 @@ namespace Ixtarex.Engine
 
 		unsafe protected static AxisBox2 GetRenderPassStateViewport_private(IntPtr state)
 		{
-			AxisBox2 _result = new AxisBox2();
-			IntPtr marshaled_result = new IntPtr(&_result);
+			AxisBox2 result = new AxisBox2();
+			IntPtr marshaled_result = new IntPtr(&result);
 			GraphicsSystem_GetRenderPassStateViewport_private(state, marshaled_result);
-			return _result;
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -998,10 +998,10 @@ namespace Ixtarex.Engine
 
 		unsafe protected static Color GetRenderPassStateClearColor_private(IntPtr state)
 		{
-			Color _result = new Color();
-			IntPtr marshaled_result = new IntPtr(&_result);
+			Color result = new Color();
+			IntPtr marshaled_result = new IntPtr(&result);
 			GraphicsSystem_GetRenderPassStateClearColor_private(state, marshaled_result);
-			return _result;
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -1050,10 +1050,10 @@ namespace Ixtarex.Engine
 
 		unsafe protected static DepthRange GetRenderPassStateDepthRange_private(IntPtr state)
 		{
-			DepthRange _result = new DepthRange();
-			IntPtr marshaled_result = new IntPtr(&_result);
+			DepthRange result = new DepthRange();
+			IntPtr marshaled_result = new IntPtr(&result);
 			GraphicsSystem_GetRenderPassStateDepthRange_private(state, marshaled_result);
-			return _result;
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -1092,10 +1092,10 @@ namespace Ixtarex.Engine
 
 		unsafe protected static AxisBox2 GetRenderPassStateScissor_private(IntPtr state)
 		{
-			AxisBox2 _result = new AxisBox2();
-			IntPtr marshaled_result = new IntPtr(&_result);
+			AxisBox2 result = new AxisBox2();
+			IntPtr marshaled_result = new IntPtr(&result);
 			GraphicsSystem_GetRenderPassStateScissor_private(state, marshaled_result);
-			return _result;
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -1119,10 +1119,10 @@ namespace Ixtarex.Engine
 
 		unsafe protected static Matrix4 GetRenderPassStateTransform_private(IntPtr state, TransformState s)
 		{
-			Matrix4 _result = new Matrix4();
-			IntPtr marshaled_result = new IntPtr(&_result);
+			Matrix4 result = new Matrix4();
+			IntPtr marshaled_result = new IntPtr(&result);
 			GraphicsSystem_GetRenderPassStateTransform_private(state, s, marshaled_result);
-			return _result;
+			return result;
 		}
 
 		[DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
@@ -1191,9 +1191,9 @@ namespace Ixtarex.Engine
 		/// </summary>
 		unsafe protected void SetRenderTarget_private(IntPtr target, ThreadMode mode, Color clearColor, ClearBufferBit clearBuffers)
 		{
-			IntPtr _self = ((INativeReference)this).Self;
+			IntPtr self = ((INativeReference)this).Self;
 			var marshaled_clearColor = new IntPtr(&clearColor);
-			GraphicsSystem_SetRenderTarget_private(_self, target, mode, marshaled_clearColor, clearBuffers);
+			GraphicsSystem_SetRenderTarget_private(self, target, mode, marshaled_clearColor, clearBuffers);
 		}
 
 		internal void SetRenderTarget(RenderTarget target, ThreadMode mode, Color clearColor, ClearBufferBit clearBuffers = ClearBufferBit.All)
