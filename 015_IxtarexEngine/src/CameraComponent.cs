@@ -392,16 +392,16 @@ namespace Ixtarex.Engine
                 // array does not point into native memory.
                 int structSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(Vector3));
                 IntPtr pointer = GetFrustumCoord_private();
-                Vector3[] array = new Vector3[8];
+                Vector3[] corners = new Vector3[8];
 
                 for (int i = 0; i < 8; ++i) {
                     IntPtr offsetPointer = pointer + structSize*i;
-                    array[i] = (Vector3) System.Runtime.InteropServices.Marshal.PtrToStructure(offsetPointer, typeof(Vector3));
+                    corners[i] = (Vector3) System.Runtime.InteropServices.Marshal.PtrToStructure(offsetPointer, typeof(Vector3));
                 }
 
-                GameObject.WorldToObject(array);
+                GameObject.WorldToObject(corners);
 
-                return array;
+                return corners;
             }
         }
 

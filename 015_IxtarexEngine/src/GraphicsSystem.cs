@@ -575,11 +575,11 @@ namespace Ixtarex.Engine
 					var set = new HashSet<string>();
 					if (exts.Count > 0)
 					{
-						var array = new IntPtr[exts.Count];
-						Marshal.Copy(exts.Data, array, 0, exts.Count);
+						var namePtrs = new IntPtr[exts.Count];
+						Marshal.Copy(exts.Data, namePtrs, 0, exts.Count);
 						for (var i = 0; i < exts.Count; ++i)
 						{
-							set.Add(Marshal.PtrToStringAnsi(array[i]));
+							set.Add(Marshal.PtrToStringAnsi(namePtrs[i]));
 						}
 					}
 					// Another thread may have filled the cache while this one read the native
