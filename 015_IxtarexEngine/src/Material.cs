@@ -912,26 +912,26 @@ namespace Ixtarex.Engine
         /// </summary>
         string GetTechniqueName(int id)
         {
-            var tmp = Material_GetTechniqueName_private(Handle, id);
-            string ret = MoreMarshal.NativeStringToString(tmp);
-            MoreMarshal.DestroyNativeString(tmp);
-            return ret;
+            var namePtr = Material_GetTechniqueName_private(Handle, id);
+            string name = MoreMarshal.NativeStringToString(namePtr);
+            MoreMarshal.DestroyNativeString(namePtr);
+            return name;
         }
 
         string GetEffectiveTechniqueName(int id)
         {
-            var tmp = Material_GetEffectiveTechniqueName_private(Handle, id);
-            string ret = MoreMarshal.NativeStringToString(tmp);
-            MoreMarshal.DestroyNativeString(tmp);
-            return ret;
+            var namePtr = Material_GetEffectiveTechniqueName_private(Handle, id);
+            string name = MoreMarshal.NativeStringToString(namePtr);
+            MoreMarshal.DestroyNativeString(namePtr);
+            return name;
         }
 
         string GetTechniqueModifierName(int id)
         {
-            var tmp = Material_GetTechniqueModifierName_private(Handle, id);
-            string ret = MoreMarshal.NativeStringToString(tmp);
-            MoreMarshal.DestroyNativeString(tmp);
-            return ret;
+            var namePtr = Material_GetTechniqueModifierName_private(Handle, id);
+            string name = MoreMarshal.NativeStringToString(namePtr);
+            MoreMarshal.DestroyNativeString(namePtr);
+            return name;
         }
 
         public string CurrentTechnique {
