@@ -106,7 +106,7 @@ namespace Ixtarex.Engine
         /// With no forced name, the path comes from BakeableExtension using ext. Otherwise ext is
         /// ignored and the forced name is used as it stands.
         /// </summary>
-        private string GetBakedDataPath2(string ext)
+        private string GetForcedOrBakedDataPath(string ext)
         {
             if (String.IsNullOrWhiteSpace(ForcedBaseBakedName))
                 return BakeableExtension.GetBakedDataPath(this, ext);
@@ -118,7 +118,7 @@ namespace Ixtarex.Engine
         /// an unsigned 32-bit number. The same object path always gives the same baked file name,
         /// and the cast avoids a leading minus sign.
         /// </summary>
-        private string BakedDataPath => GetBakedDataPath2(((uint)Ixtarex.Util.HashSum.FromObject(Path.Replace('/', '.').Replace(':', '.')).Value).ToString());
+        private string BakedDataPath => GetForcedOrBakedDataPath(((uint)Ixtarex.Util.HashSum.FromObject(Path.Replace('/', '.').Replace(':', '.')).Value).ToString());
 
         /// <summary>
         /// Absolute path of the baked package. '\' becomes '/' and '#' becomes '-', so a path such
