@@ -120,8 +120,8 @@ namespace Ixtarex.Engine
                         var cellType =
                             match.Groups["Data"].Value.Split(',').Select(X =>
                                 {
-                                    var temp = X.Split('*');
-                                    return Tuple.Create(GetValueFromName(temp[0]), int.Parse(temp[1], CultureInfo.InvariantCulture));
+                                    var nameAndCount = X.Split('*');
+                                    return Tuple.Create(GetValueFromName(nameAndCount[0]), int.Parse(nameAndCount[1], CultureInfo.InvariantCulture));
                                 }).ToArray();
                         int minX = int.Parse(match.Groups["MinX"].Value, CultureInfo.InvariantCulture);
                         int minY = int.Parse(match.Groups["MinY"].Value, CultureInfo.InvariantCulture);

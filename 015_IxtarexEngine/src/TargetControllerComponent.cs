@@ -36,8 +36,8 @@ namespace Ixtarex.Engine
             Angle yaw = GameMath.Atan2(diff.X, -diff.Z);
             // Using the horizontal distance as the second argument keeps the pitch within ±90
             // degrees, also when the target is behind.
-            float temp = GameMath.Sqrt(diff.X * diff.X + diff.Z * diff.Z);
-            Angle pitch = GameMath.Atan2(diff.Y, temp);
+            float horizontalDistance = GameMath.Sqrt(diff.X * diff.X + diff.Z * diff.Z);
+            Angle pitch = GameMath.Atan2(diff.Y, horizontalDistance);
             Quaternion q = Quaternion.FromYawPitch(yaw, pitch);
             // The world-space angles are written to the local rotation, so the object only faces
             // the target when its parent has no rotation.
