@@ -147,14 +147,14 @@ namespace Ixtarex.Engine
 
         private struct NativeObjectEntry : IEquatable<NativeObjectEntry>
         {
-            public IDisposable key;
-            public WeakReference val;
+            public IDisposable nativeObject;
+            public WeakReference owner;
             
             /// <summary>
             /// Equality compares the key reference only; the owner reference is ignored.
             /// </summary>
             public bool Equals(NativeObjectEntry obj) {
-                return obj.key == key;
+                return obj.nativeObject == nativeObject;
             }
         }
 
@@ -184,9 +184,9 @@ namespace Ixtarex.Engine
             // the Dispose call still reaches the real object.
             nativeObjects.Clear(x => 
             {
-                x.key.Dispose();
-                x.key = null;
-                x.val = null;
+                x.nativeObject.Dispose();
+                x.nativeObject = null;
+                x.owner = null;
                 return true;
             });
 
@@ -212,8 +212,8 @@ namespace Ixtarex.Engine
             lock (nativeObjects)
             {
                 NativeObjectEntry entry;
-                entry.key = nativeObject;
-                entry.val = new WeakReference(owner);
+                entry.nativeObject = nativeObject;
+                entry.owner = new WeakReference(owner);
                 nativeObjects.Add(entry);
             }
         }
@@ -230,7 +230,7 @@ namespace Ixtarex.Engine
             {
                 lock (nativeObjects)
                 {
-                    nativeObjects.Remove(x => x.key == nativeObject);
+                    nativeObjects.Remove(x => x.nativeObject == nativeObject);
                 }
 
                 nativeObject.Dispose();
@@ -241,7 +241,7 @@ namespace Ixtarex.Engine
         {
             lock (nativeObjects)
             {
-                nativeObjects.Remove(x => x.key == nativeObject);
+                nativeObjects.Remove(x => x.nativeObject == nativeObject);
             }
 
             lock (disposedNativeObject)
@@ -263,13 +263,13 @@ namespace Ixtarex.Engine
                 // stopped, so one call's cost stays bounded.
                 for (int i = Math.Min(nativeObjects.Count, 500); i > 0; i--)
                 {
-                    if (!nativeObjects[nativeObjectsIndex].val.IsAlive)
+                    if (!nativeObjects[nativeObjectsIndex].owner.IsAlive)
                     {
                         if (toDispose == null)
                         {
                             toDispose = new List<IDisposable>();
                         }
-                        toDispose.Add(nativeObjects[nativeObjectsIndex].key);
+                        toDispose.Add(nativeObjects[nativeObjectsIndex].nativeObject);
                         // RemoveAt moves the last entry into this slot, so the index is not
                         // advanced and the moved entry is checked next.
                         nativeObjects.RemoveAt(nativeObjectsIndex);
