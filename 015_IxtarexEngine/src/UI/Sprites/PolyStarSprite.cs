@@ -130,7 +130,7 @@ namespace Ixtarex.Engine.UI.Sprites
             // The step angle between vertices. A star alternates outer and inner points, so it
             // uses half the polygon step. With 5 sides, a polygon steps 72° and a star steps 36°,
             // which gives 10 vertices.
-            float num = ((shapeStyle == Shape.Star) ? (float)(System.Math.PI / sides) : (float)(System.Math.PI * 2 / sides));
+            float stepAngle = ((shapeStyle == Shape.Star) ? (float)(System.Math.PI / sides) : (float)(System.Math.PI * 2 / sides));
             line = default(Line2D);
             line.Magnitude = radius;
             // StartAngle is in degrees and is turned into radians for Line2D. The first vertex
@@ -144,10 +144,10 @@ namespace Ixtarex.Engine.UI.Sprites
                 for (int i = 0; i < sides; i++)
                 {
                     line.Magnitude = starInnerRadius;
-                    line.Angle += num;
+                    line.Angle += stepAngle;
                     Graphics.LineTo(line.End.X, line.End.Y);
                     line.Magnitude = radius;
-                    line.Angle += num;
+                    line.Angle += stepAngle;
                     Graphics.LineTo(line.End.X, line.End.Y);
                 }
 
@@ -157,7 +157,7 @@ namespace Ixtarex.Engine.UI.Sprites
             // Sides steps of 2π/sides bring the path back to the start vertex.
             for (int j = 0; j < sides; j++)
             {
-                line.Angle += num;
+                line.Angle += stepAngle;
                 Graphics.LineTo(line.End.X, line.End.Y);
             }
         }
