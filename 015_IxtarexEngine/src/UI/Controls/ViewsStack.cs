@@ -714,10 +714,10 @@ namespace Ixtarex.Engine.UI.Controls {
             // isOnTop must be read before the list changes; after removal, Top is a different
             // item.
             bool isOnTop = item == Top;
-            bool flag = stack.Remove(item);
+            bool wasRemoved = stack.Remove(item);
             bool updateActionArgsFlag = currentAction == ViewsStackActionArgs<T>.ActionType.None && currentTarget == null;
 
-            if (!flag) {
+            if (!wasRemoved) {
                 return false;
             }
 
@@ -753,7 +753,7 @@ namespace Ixtarex.Engine.UI.Controls {
                 ClearActionArgs();
                 StackActionsDequeue();
             }
-            return flag;
+            return wasRemoved;
         }
 
         /// <summary>
