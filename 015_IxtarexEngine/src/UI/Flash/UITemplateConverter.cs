@@ -16,11 +16,11 @@ namespace Ixtarex.Engine.UI.Flash
         /// </summary>
         protected override object CreateInstance(Type type, TNode node, TemplateContext context)
         {
-            var obj = Activator.CreateInstance(type) as DisplayObject;
+            var displayObject = Activator.CreateInstance(type) as DisplayObject;
 
-            obj.Name = node.Name.Name;
+            displayObject.Name = node.Name.Name;
 
-            return obj;
+            return displayObject;
         }
     }
 }

@@ -46,8 +46,8 @@ namespace Ixtarex.Engine.UI.Layout
             // rectangle built below.
             if (displayObjects.Count() <= 0) return new Rectangle();
 
-            DisplayObject obj = displayObjects.ElementAt(0);
-            DisplayObject coordinateSpace = targetCoordinateSpace ?? obj.Parent ?? obj;
+            DisplayObject firstObject = displayObjects.ElementAt(0);
+            DisplayObject coordinateSpace = targetCoordinateSpace ?? firstObject.Parent ?? firstObject;
             // The union starts inverted (left and top at the maximum, right and bottom at the
             // minimum), so the first object's bounds always replace it.
             Rectangle bounds = new Rectangle(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);

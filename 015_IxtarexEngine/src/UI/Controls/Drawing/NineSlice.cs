@@ -486,11 +486,11 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 		private void SetImage(Type className)
 		{
 			imagePath = "";
-			var obj = (DisplayObject)SuperActivator.CreateInstance(className);
+			var instance = (DisplayObject)SuperActivator.CreateInstance(className);
 			// The instance is drawn into a new transparent bitmap of its own size, with the size
 			// truncated to int. The class must create a DisplayObject, or the cast throws.
-			bmd = new BitmapData((int)obj.Width, (int)obj.Height, true);
-            bmd.Draw(obj);
+			bmd = new BitmapData((int)instance.Width, (int)instance.Height, true);
+            bmd.Draw(instance);
 
 			bitmapWidth = bmd.Width;
 			bitmapHeight = bmd.Height;
