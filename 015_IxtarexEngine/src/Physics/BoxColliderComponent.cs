@@ -55,12 +55,12 @@ namespace Ixtarex.Engine.Physics
             // overrides, so saved boxes are not replaced.
             if (MainLoop.IsEditor && Template == null && !this.GetTemplateOverrides().Any())
             {
-                var val = GameObject.FitBoxToMeshes();
+                var fitResult = GameObject.FitBoxToMeshes();
                 
-                if (val.Item1)
+                if (fitResult.Item1)
                 {
                     // Marking the override keeps the fitted box when the object is saved.
-                    AxisBox = val.Item2; SetTemplateOverride((TName)"AxisBox", true);
+                    AxisBox = fitResult.Item2; SetTemplateOverride((TName)"AxisBox", true);
                 }
             }
         }

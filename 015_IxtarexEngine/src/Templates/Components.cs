@@ -229,15 +229,15 @@ namespace Ixtarex.Engine.Templates
 		
 		private bool IsColladaTemplate(TNode sourceNode)
 		{
-			TObject obj = sourceNode as TObject;
-			if(obj == null)
+			TObject templateObject = sourceNode as TObject;
+			if(templateObject == null)
 				return false;
-			if(ColladaDatabase.IsColladaRoot(obj))
+			if(ColladaDatabase.IsColladaRoot(templateObject))
 			    return true;
 			// A template whose base was not found but comes from a .bdae file is still treated as
 			// a scene template.
-			if(obj.GetError() == TObject.Error.FileNotFound &&
-			        obj.SourceName.Contains(".bdae"))
+			if(templateObject.GetError() == TObject.Error.FileNotFound &&
+			        templateObject.SourceName.Contains(".bdae"))
 			    return true;
 			return false;
 		}
