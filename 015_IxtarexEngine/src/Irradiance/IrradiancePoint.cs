@@ -156,7 +156,7 @@ namespace Ixtarex.Engine.Irradiance
         /// the X squared minus Y squared term. The order argument only sets the channel stride and
         /// must be 3.
         /// </summary>
-        public void GetFoldedParameters(int order, float[] array)
+        public void GetFoldedParameters(int order, float[] parameters)
         {
             int order2 = order * order;
             int c = 0;
@@ -165,27 +165,27 @@ namespace Ixtarex.Engine.Irradiance
             {
                 int index = channel * order2;
 
-                array[c++] = data[index + 3];
-                array[c++] = data[index + 1];
-                array[c++] = data[index + 2];
-                array[c++] = data[index + 0] - data[index + 6];
+                parameters[c++] = data[index + 3];
+                parameters[c++] = data[index + 1];
+                parameters[c++] = data[index + 2];
+                parameters[c++] = data[index + 0] - data[index + 6];
             }
 
             for (int channel = 0; channel < channels; ++channel)
             {
                 int index = channel * order2;
 
-                array[c++] = data[index + 4];
-                array[c++] = data[index + 5];
-                array[c++] = data[index + 6] * 3.0f;
-                array[c++] = data[index + 7];
+                parameters[c++] = data[index + 4];
+                parameters[c++] = data[index + 5];
+                parameters[c++] = data[index + 6] * 3.0f;
+                parameters[c++] = data[index + 7];
             }
 
             for (int channel = 0; channel < channels; ++channel)
             {
                 int index = channel * order2;
 
-                array[c++] = data[index + 8];
+                parameters[c++] = data[index + 8];
             }
         }
 
@@ -196,16 +196,16 @@ namespace Ixtarex.Engine.Irradiance
             if (order == 0)
                 return albedo;
 
-            var array = new float[27];
-            GetFoldedParameters(Order, array);
+            var parameters = new float[27];
+            GetFoldedParameters(Order, parameters);
 
-            Vector4 redParams = new Vector4(array[0], array[1], array[2], array[3]);
-            Vector4 greenParams = new Vector4(array[4], array[5], array[6], array[7]);
-            Vector4 blueParams = new Vector4(array[8], array[9], array[10], array[11]);
-            Vector4 redParams2 = new Vector4(array[12], array[13], array[14], array[15]);
-            Vector4 greenParams2 = new Vector4(array[16], array[17], array[18], array[19]);
-            Vector4 blueParams2 = new Vector4(array[20], array[21], array[22], array[23]);
-            Vector3 blueParams3 = new Vector3(array[24], array[25], array[26]);
+            Vector4 redParams = new Vector4(parameters[0], parameters[1], parameters[2], parameters[3]);
+            Vector4 greenParams = new Vector4(parameters[4], parameters[5], parameters[6], parameters[7]);
+            Vector4 blueParams = new Vector4(parameters[8], parameters[9], parameters[10], parameters[11]);
+            Vector4 redParams2 = new Vector4(parameters[12], parameters[13], parameters[14], parameters[15]);
+            Vector4 greenParams2 = new Vector4(parameters[16], parameters[17], parameters[18], parameters[19]);
+            Vector4 blueParams2 = new Vector4(parameters[20], parameters[21], parameters[22], parameters[23]);
+            Vector3 blueParams3 = new Vector3(parameters[24], parameters[25], parameters[26]);
 
             var normal = new Vector4(normal3.X, normal3.Y, normal3.Z, 1.0f);
 
@@ -261,10 +261,10 @@ namespace Ixtarex.Engine.Irradiance
 
             for (int i = 0; i < data.Length; ++i)
             {
-                float a1 = data[i];
-                float a2 = b.data[i];
+                float start = data[i];
+                float end = b.data[i];
 
-                dest.data[i] = a1 + (a2 - a1) * f;
+                dest.data[i] = start + (end - start) * f;
             }
 
             return dest;
@@ -316,10 +316,10 @@ namespace Ixtarex.Engine.Irradiance
 
             for (int i = 0; i < data.Length; ++i)
             {
-                float a1 = a.data[i];
-                float a2 = b.data[i];
+                float start = a.data[i];
+                float end = b.data[i];
 
-                data[i] = a1 + (a2 - a1) * f;
+                data[i] = start + (end - start) * f;
             }
         }
 
