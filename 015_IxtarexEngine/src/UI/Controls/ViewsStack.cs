@@ -797,8 +797,7 @@ namespace Ixtarex.Engine.UI.Controls {
 
             // args are not used in creating the view; they are only passed to OnPush and to the
             // Change event.
-            var ret = (T)DisplayObject.Create(type);
-            return ret;
+            return (T)DisplayObject.Create(type);
         }
 
         /// <summary>
