@@ -447,7 +447,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             switch (token)
                 {
                 case 1:
-                    selectedIndex = (int) ((int) __value);
+                    selectedIndex = (int) __value;
                     return;
                 case 2:
                     ValueChanged = (EventHandler) __value;
@@ -468,7 +468,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                     this.listView = (ScrollableListView) __value;
                     return;
                 case 8:
-                    SelectedIndex = (int) ((int) __value);
+                    SelectedIndex = (int) __value;
                     return;
                 case 9:
                     Items = (List<string>) __value;
