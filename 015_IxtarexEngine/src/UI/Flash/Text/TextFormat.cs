@@ -20,7 +20,7 @@ namespace Ixtarex.Engine.UI.Flash.Text
         {
             get { return 0xFF000000 | color.ToARGB(); } // alpha is always forced to opaque
 
-            set { color = Ixtarex.Engine.Color32.FromARGB((uint)(0xFF000000 | (uint)value)); }
+            set { color = Ixtarex.Engine.Color32.FromARGB(0xFF000000 | value); }
         }
 
         public string FontName { get; set; }
