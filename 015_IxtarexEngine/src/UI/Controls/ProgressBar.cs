@@ -215,27 +215,27 @@ namespace Ixtarex.Engine.UI.Controls
             {
                 // Signed distance covered since the value was set: positive when growing, negative
                 // when shrinking, which decides which side of the fill the highlight sits on.
-                float p2 = displayedProgress - previousDisplayedProgress;
+                float progressDelta = displayedProgress - previousDisplayedProgress;
                 
                 
                 // The highlight shows only while an animation is under way and a fill sprite
                 // exists; the final tick passes endAnim so it hides once the bar reaches its
                 // target.
-                barDeltaSprite.Visible = p2 != 0.0f && !endAnim && barFillSprite != null;
+                barDeltaSprite.Visible = progressDelta != 0.0f && !endAnim && barFillSprite != null;
                 
                 if (barDeltaSprite.Visible)
                 {
                     if (orientation == Orientation.Horizontal)
                     {
-                        barDeltaSprite.Width = barFullSize * Math.Abs(p2);
+                        barDeltaSprite.Width = barFullSize * Math.Abs(progressDelta);
                         
-                        if (p2 > 0)
+                        if (progressDelta > 0)
                         {
                             // Growing: the highlight overlaps the newest part of the fill, ending
                             // at the fill's far edge.
                             barDeltaSprite.X = barFillSprite.X + barFillSprite.Width - barDeltaSprite.Width;
                         }
-                        else if (p2 < 0)
+                        else if (progressDelta < 0)
                         {
                             // Shrinking: the highlight starts at the fill's edge and covers the
                             // area just emptied.
@@ -244,13 +244,13 @@ namespace Ixtarex.Engine.UI.Controls
                     }
                     else
                     {
-                        barDeltaSprite.Height = barFullSize * Math.Abs(p2);
+                        barDeltaSprite.Height = barFullSize * Math.Abs(progressDelta);
 
-                        if (p2 > 0)
+                        if (progressDelta > 0)
                         {
                             barDeltaSprite.Y = barFillSprite.Y;
                         }
-                        else if (p2 < 0)
+                        else if (progressDelta < 0)
                         {
                             barDeltaSprite.Y = barFillSprite.Y - barDeltaSprite.Height;
                         }
