@@ -963,15 +963,15 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 
             Plane plane = Plane.FromPointNormal(point, normal);
 
-            var point3 = plane.IntersectWithLine(ray);
+            var hitPoint = plane.IntersectWithLine(ray);
 
             // NaN means the ray is parallel to the plane or the matrix cannot be inverted; the
             // caller then gets (0,0).
-            if (point3.IsNaN) {
+            if (hitPoint.IsNaN) {
                 return false;
             }
 
-            var pos = AbsoluteMatrixInverseCache * point3;
+            var pos = AbsoluteMatrixInverseCache * hitPoint;
 
             if (pos.IsNaN) {
                 return false;
