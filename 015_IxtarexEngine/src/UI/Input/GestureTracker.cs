@@ -358,9 +358,9 @@ namespace Ixtarex.Engine.UI.Input
 					// double-tap window.
 					if (tapCandidate.IsValid) {
 						float displacement = Math.Abs (Line2D.GetMagnitude (position.X - tapCandidate.Position.X, position.Y - tapCandidate.Position.Y));
-						float duration2 = currentTime - tapCandidate.StartTime;
+						float timeSinceCandidate = currentTime - tapCandidate.StartTime;
 
-						if (duration2 <= config.DoubleTap.DurationMax && displacement <= config.DoubleTap.DisplacementMax) {
+						if (timeSinceCandidate <= config.DoubleTap.DurationMax && displacement <= config.DoubleTap.DisplacementMax) {
 							hasDispatchedDoubleTap = true;
 
 							DispatchGesture (GestureEventArgs.EventType.DoubleTap, touchEvent);
