@@ -176,10 +176,10 @@ namespace Ixtarex.Engine.Irradiance
 
             // Points are written in dictionary order; Load rebuilds cells from positions, so order
             // does not matter.
-            foreach (var kvp in cells)
+            foreach (var cell in cells)
             {
-                var list = kvp.Value;
-                foreach (var point in list)
+                var cellPoints = cell.Value;
+                foreach (var point in cellPoints)
                 {
                     WritePoint(writer, point, saveDominant);
                 }
