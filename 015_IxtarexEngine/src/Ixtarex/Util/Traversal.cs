@@ -134,18 +134,18 @@ namespace Ixtarex.Util
                 toVisit.Push(node);
                 while (toVisit.Count > 0)
                 {
-                    TNode node2 = toVisit.Pop();
+                    TNode current = toVisit.Pop();
                     // Null roots and null children are popped and skipped, so the children
                     // delegate never receives null.
-                    if (node2 != null)
+                    if (current != null)
                     {
                         // A node is marked only when popped. A child pushed twice before it is
                         // popped is still yielded twice, and only cycles through already-popped
                         // nodes are cut.
-                        visited.Add(node2);
+                        visited.Add(current);
                         // Children are pushed in order, so the last child is popped first. For
                         // children [a, b] the output is node, b's subtree, then a's subtree.
-                        foreach (var child in children(node2))
+                        foreach (var child in children(current))
                         {
                             if (!visited.Contains(child))
                             {
@@ -155,9 +155,9 @@ namespace Ixtarex.Util
 
                         // The predicate only filters output. Children of a rejected node are
                         // already pushed and are still walked.
-                        if (predicate(node2))
+                        if (predicate(current))
                         {
-                            var result = selector(node2);
+                            var result = selector(current);
                             // With allowNull false, a null selector result is dropped silently
                             // rather than yielded.
                             if (result != null || allowNull)
