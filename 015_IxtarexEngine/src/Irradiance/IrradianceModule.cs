@@ -292,8 +292,8 @@ namespace Ixtarex.Engine.Irradiance
         {
             var oldCells = cells;
             cells = new Dictionary<Key, List<IrradiancePoint>>();
-            var list = oldCells.Values.SelectMany(l => l);
-            foreach (var point in list)
+            var points = oldCells.Values.SelectMany(l => l);
+            foreach (var point in points)
             {
                 AddCellPoint(point);
             }
