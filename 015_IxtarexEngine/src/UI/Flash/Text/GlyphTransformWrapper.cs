@@ -123,15 +123,15 @@ namespace Ixtarex.Engine.UI.Flash.Text {
 			// Each element takes its marshalled size, not its managed size. For example, a 36-byte
 			// size and 10 transforms give a 360-byte block.
 			int transformSize = Marshal.SizeOf (transforms[0]);
-			IntPtr glyphTransfromPtr = Marshal.AllocHGlobal (transformSize * transforms.Length);
-			glyphTransformPtr = glyphTransfromPtr;
+			IntPtr cursor = Marshal.AllocHGlobal (transformSize * transforms.Length);
+			glyphTransformPtr = cursor;
 			for ( int i = 0; i < transforms.Length; i++ ) {
 				// fDeleteOld is false because the target memory is freshly allocated and holds no
 				// earlier structure to release.
-				Marshal.StructureToPtr (transforms[i], glyphTransfromPtr, false);
+				Marshal.StructureToPtr (transforms[i], cursor, false);
 				// Moves the cursor to the next slot. Int64 arithmetic keeps the address intact in
 				// 64-bit processes.
-				glyphTransfromPtr = new IntPtr ( glyphTransfromPtr.ToInt64() + transformSize );
+				cursor = new IntPtr ( cursor.ToInt64() + transformSize );
 			}
 		}
 
@@ -140,11 +140,11 @@ namespace Ixtarex.Engine.UI.Flash.Text {
 			// Reads the size from the first wrapper's Transform, so every wrapper in the array
 			// must be non-null.
 			int transformSize = Marshal.SizeOf (transforms[0].Transform);
-			IntPtr glyphTransfromPtr = Marshal.AllocHGlobal (transformSize * transforms.Length);
-			glyphTransformPtr = glyphTransfromPtr;
+			IntPtr cursor = Marshal.AllocHGlobal (transformSize * transforms.Length);
+			glyphTransformPtr = cursor;
 			for ( int i = 0; i < transforms.Length; i++ ) {
-				Marshal.StructureToPtr (transforms[i].Transform, glyphTransfromPtr, false);
-				glyphTransfromPtr = new IntPtr ( glyphTransfromPtr.ToInt64() + transformSize );
+				Marshal.StructureToPtr (transforms[i].Transform, cursor, false);
+				cursor = new IntPtr ( cursor.ToInt64() + transformSize );
 			}
 		}
 	}
