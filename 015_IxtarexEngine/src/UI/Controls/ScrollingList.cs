@@ -926,7 +926,7 @@ namespace Ixtarex.Engine.UI.Controls
                 var indexInTrack = (firstItemIndex + items.Count) % indexIncrement;
                 if (indexInTrack == 0)
                     indexInTrack = indexIncrement;
-                for (int i2 = 0; i2 < indexInTrack; i2++)
+                for (int j = 0; j < indexInTrack; j++)
                 {
                     if (items.Count > 0)
                         RemoveItem(items[items.Count - 1]);
