@@ -133,11 +133,11 @@ namespace Ixtarex.Engine.Irradiance
         /// </summary>
         public void PremultiplyConstants()
         {
-            int order2 = order * order;
+            int coefficientsPerChannel = order * order;
 
             for (int i = 0, k = 0; i < channels; ++i)
             {
-                for (int j = 0; j < order2; ++j)
+                for (int j = 0; j < coefficientsPerChannel; ++j)
                 {
                     data[k++] *= NormalizationConstants[j];
                 }
@@ -158,12 +158,12 @@ namespace Ixtarex.Engine.Irradiance
         /// </summary>
         public void GetFoldedParameters(int order, float[] parameters)
         {
-            int order2 = order * order;
+            int coefficientsPerChannel = order * order;
             int c = 0;
 
             for (int channel = 0; channel < channels; ++channel)
             {
-                int index = channel * order2;
+                int index = channel * coefficientsPerChannel;
 
                 parameters[c++] = data[index + 3];
                 parameters[c++] = data[index + 1];
@@ -173,7 +173,7 @@ namespace Ixtarex.Engine.Irradiance
 
             for (int channel = 0; channel < channels; ++channel)
             {
-                int index = channel * order2;
+                int index = channel * coefficientsPerChannel;
 
                 parameters[c++] = data[index + 4];
                 parameters[c++] = data[index + 5];
@@ -183,7 +183,7 @@ namespace Ixtarex.Engine.Irradiance
 
             for (int channel = 0; channel < channels; ++channel)
             {
-                int index = channel * order2;
+                int index = channel * coefficientsPerChannel;
 
                 parameters[c++] = data[index + 8];
             }
