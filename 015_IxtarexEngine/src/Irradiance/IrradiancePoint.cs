@@ -19,7 +19,7 @@ namespace Ixtarex.Engine.Irradiance
 
         public static readonly IrradiancePoint Default = CreateDefault();
 
-        static float SqrtPi = GameMath.Sqrt(3.1415927f);
+        static float SqrtPi = GameMath.Sqrt(GameMath.PI);
 
         /// <summary>
         /// Standard real spherical harmonics basis constants for bands 0 to 2; C4 is half of C2.
@@ -40,11 +40,11 @@ namespace Ixtarex.Engine.Irradiance
         /// </summary>
         public static IrradiancePoint CreateDefault()
         {
-            return new IrradiancePoint(Vector3.Zero, 3, 3, new[]
+            return new IrradiancePoint(Vector3.Zero, order, channels, new[]
             {
-                GameMath.Sqrt(3.1415927f), 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 
+                GameMath.Sqrt(GameMath.PI), 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 
                 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 
-                2.0f * GameMath.Sqrt(3.1415927f), 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f
+                2.0f * GameMath.Sqrt(GameMath.PI), 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f, 0.000000000000000f
             });
         }
 
