@@ -320,18 +320,18 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 
 		private void _UpdateFulfillabilityHighlights()
 		{
-			var flag = true;
+			var useDefaultHighlights = true;
 			// Components that react to order state replace the default highlight children.
 			foreach (var c in GameObject.FindComponents<VisualEnableOnOrderState>(GameExt.FindDirection.Leaf))
 			{
 				if (c != null)
 				{
-					flag = false;
+					useDefaultHighlights = false;
 					c.UpdateVisibility(_orders);
 				}
 			}
 
-			if (flag)
+			if (useDefaultHighlights)
 			{
 				var i = 0;
 				foreach (var obj in _GetOrdersFulfillabilityHighlights())
