@@ -67,8 +67,8 @@ namespace Game.Components.Gameplay.Buildings
                 float pct = ((float) this.StorageToWatch.TokenCount) / ((float) this.StorageToWatch.TokenCapacity);
                 // At the default threshold of 1 the visual hides only when the storage is at or
                 // over capacity; a threshold of 0 hides it even when the storage is empty.
-                bool flag = this.FullPercentageToDeactivate <= pct;
-                base.GameObject.Enabled = !flag;
+                bool reachedThreshold = this.FullPercentageToDeactivate <= pct;
+                base.GameObject.Enabled = !reachedThreshold;
             }
         }
     }
