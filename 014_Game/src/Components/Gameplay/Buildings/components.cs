@@ -28,11 +28,11 @@ namespace Game.Components.Gameplay.Buildings
             if ( IsReady && PlayerProgression != null && IsUnlocked )
             {
                 InventoryComponent _invCmp = Inventory;
-                IEnumerable <PlayerProgressionComponent.ICarInfo> array = PlayerProgression.CarInfos;
+                IEnumerable <PlayerProgressionComponent.ICarInfo> carInfos = PlayerProgression.CarInfos;
 
                 // Returns on the first car that qualifies; otherwise falls through to the menu's
                 // own rule.
-                foreach ( PlayerProgressionComponent.ICarInfo item in array )
+                foreach ( PlayerProgressionComponent.ICarInfo item in carInfos )
                 {
                     switch ( type )
                     {
