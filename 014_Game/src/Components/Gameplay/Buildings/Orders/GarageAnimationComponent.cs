@@ -657,21 +657,19 @@ namespace Game.Components.Gameplay.Buildings.Orders
 
 		internal void SetWheelSpin(GameObject go, bool spin)
 		{
-         	var go1 = go;
-
-			if (go1 == null)
+			if (go == null)
 			{
 				return;
 			}
 
-            if (go1.IsDisposed())
+            if (go.IsDisposed())
             {
                 return;
             }
 
-                    var leftWheel = go1.FindObject("Root/Drift_CTRL/Front_Left_Wheel_CTRL/wheel_L");
-                    var rightWheel = go1.FindObject("Root/Drift_CTRL/Front_Right_Wheel_CTRL/wheel_R");
-                    var spareWheel = go1.FindObject("Root/Drift_CTRL/wheel_rear");
+                    var leftWheel = go.FindObject("Root/Drift_CTRL/Front_Left_Wheel_CTRL/wheel_L");
+                    var rightWheel = go.FindObject("Root/Drift_CTRL/Front_Right_Wheel_CTRL/wheel_R");
+                    var spareWheel = go.FindObject("Root/Drift_CTRL/wheel_rear");
 
                     var listWheel = new List<GameObject>();
 
