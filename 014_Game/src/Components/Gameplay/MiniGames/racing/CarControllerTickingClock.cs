@@ -91,11 +91,11 @@ namespace Game.Components.Gameplay.MiniGames.racing
                     point.Y += 1;
                     point.Y += 1;
                     var go = World.Root.AddGameObject(null, $"checkPoint-{i}", point);
-                    var go2 = go.AddGameObjectFromFile(_checkPointMesh, "mesh");
-                    go2.WorldRotation = Quaternion.LookRotation(SplineMiddle.GetTangent(progress).GetNormalized(), Vector3.Up);
+                    var meshObject = go.AddGameObjectFromFile(_checkPointMesh, "mesh");
+                    meshObject.WorldRotation = Quaternion.LookRotation(SplineMiddle.GetTangent(progress).GetNormalized(), Vector3.Up);
 
-                    go2.Enabled = false;
-                    go2.FindComponent<Ixtarex.Engine.EmbeddedAnimatorComponent>(GameExt.FindDirection.Leaf).EventHandlers += EventHandlers;
+                    meshObject.Enabled = false;
+                    meshObject.FindComponent<Ixtarex.Engine.EmbeddedAnimatorComponent>(GameExt.FindDirection.Leaf).EventHandlers += EventHandlers;
 
                     var racingTrigger = go.AddComponent<RacingTrigger>();
                     racingTrigger.DistanceToTrigger = _distanceToTrigger;
