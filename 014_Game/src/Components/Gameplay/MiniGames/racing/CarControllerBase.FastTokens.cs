@@ -17,7 +17,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 		/// past the null check could each build a map, and a reader could see a partly filled one.
 		/// </summary>
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int hlf(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+		protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built once, on the first call, and reused afterwards. The null check runs
 			// under the type lock above, so only one caller ever builds it. The initial capacity

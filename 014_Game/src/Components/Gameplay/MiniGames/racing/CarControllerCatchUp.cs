@@ -278,7 +278,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 		}
 
 		/// <summary>
-		/// Token numbers match the map in __n931da5a276d4ce6970afdbf6; levels above 0 are handed to
+		/// Token numbers match the map in GetFastAccessToken; levels above 0 are handed to
 		/// the next level down.
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
@@ -383,7 +383,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 		/// Synchronized so the shared map is built only once under concurrent first calls.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int __n931da5a276d4ce6970afdbf6(FastTokenKey fastTokenKey, int level)
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 			{
@@ -405,7 +405,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 			int fastToken;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
-				fastToken = hlf(fastTokenKey, level + 1);
+				fastToken = CarControllerBase.GetFastAccessToken(fastTokenKey, level + 1);
 			else
 				fastToken = fastToken | level << 24;
 
