@@ -60,8 +60,8 @@ namespace Game.Components.Gameplay.MiniGames.racing
         public Vector3 BeforePos { get; set; }
 
         [Browsable(false)]
-        public Vector3 ProjPoint { get => hle; set => hle = value; }
-        private Vector3 hle;
+        public Vector3 ProjPoint { get => _projPoint; set => _projPoint = value; }
+        private Vector3 _projPoint;
 
         public bool IsCollidingWithPlayer => _collidingProgress > 0;
 		
