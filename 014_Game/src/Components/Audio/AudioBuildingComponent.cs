@@ -205,7 +205,7 @@ namespace Game.Components.Audio
         }
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int lha(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(9) {
 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Audio.AudioBuildingComponent", "_audioActorComponent")] = 454,

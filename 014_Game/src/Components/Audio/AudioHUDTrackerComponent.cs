@@ -154,7 +154,7 @@ namespace Game.Components.Audio
         }
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int lgy(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(2) {
 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Audio.AudioHUDTrackerComponent", "_audioGlobalActorComponent")] = 1155,

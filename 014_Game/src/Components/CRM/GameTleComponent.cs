@@ -258,7 +258,7 @@ namespace Game.Components.CRM
         /// cases in GetFastValue and SetFastValue.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int lek(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(7) { { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "DGB_SEMDisabled"), 1 }, { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "_AllBoostEvents"), 2 }, { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "AllBoostEvents"), 3 }, { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "ActiveBoostEvents"), 4 }, { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "AllCompetitionEvents"), 5 }, { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "ValidCompetitionEvents"), 6 }, { new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.CRM.GameTleComponent", "ActiveCompetitionEvents"), 7 } };
             int token;

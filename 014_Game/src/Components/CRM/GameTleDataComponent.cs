@@ -78,11 +78,11 @@ namespace Game.Components.CRM
         /// Synchronized because the lazy map creation and lookup are shared static state.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int leh(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(0);
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = GameComponent.fkh(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = GameComponent.GetFastAccessToken(fastTokenKey, level + 1);
             else token |= (level << 24);
             return token;
         }

@@ -12,6 +12,6 @@ namespace Game.Components.Cheats
 		// Fast access: no member of its own, so no level of its own either.
 		protected void __SetFastValue(int token, int level, object value) => SetFastValue(token, level, value);
 		protected object __GetFastValue(int token, int level) => GetFastValue(token, level);
-		protected static int lfn(FastTokenKey fastTokenKey, int level) => fkh(fastTokenKey, level);
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) => GameComponent.GetFastAccessToken(fastTokenKey, level);
 	}
 }

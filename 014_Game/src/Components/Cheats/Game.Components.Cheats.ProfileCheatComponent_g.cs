@@ -9,7 +9,7 @@ namespace Game.Components.Cheats
   {
   
     /// <summary>
-    /// Lazily built by lfo on first lookup; maps a type-and-member key to its local token, 1 to 8.
+    /// Lazily built by GetFastAccessToken on first lookup; maps a type-and-member key to its local token, 1 to 8.
     /// </summary>
     private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
   }

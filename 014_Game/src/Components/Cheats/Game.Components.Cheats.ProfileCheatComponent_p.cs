@@ -44,7 +44,7 @@ namespace Game.Components.Cheats
 
     #line default
     /// <summary>
-    /// Mirror of SetFastValue with the same token numbering; both switches and the map in lfo must
+    /// Mirror of SetFastValue with the same token numbering; both switches and the map in GetFastAccessToken must
     /// stay in step when a member is added.
     /// </summary>
     object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
@@ -57,7 +57,7 @@ namespace Game.Components.Cheats
     /// Synchronized so two threads cannot both see a null map and build it twice.
     /// </summary>
     [MethodImplAttribute(MethodImplOptions.Synchronized)]
-    protected static int lfo(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+    protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
     {
       if (__FastAccessMap == null)
         __FastAccessMap = new Dictionary<Ixtarex.Aspects.FastTokenKey, int>(8)
@@ -75,7 +75,7 @@ namespace Game.Components.Cheats
       // the level packed above bit 24, e.g. token 8 at level 1 becomes 8 | 1<<24 = 16777224.
       int token;
       if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-        token = BaseCheatComponent.lfn(fastTokenKey, level + 1);
+        token = BaseCheatComponent.GetFastAccessToken(fastTokenKey, level + 1);
       else
         token |= level << 24;
       return token;

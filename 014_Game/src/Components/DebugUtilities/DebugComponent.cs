@@ -261,7 +261,7 @@ namespace Game.Components.DebugUtilities
         }
 
         /// <summary>
-        /// Tokens 1 to 10 at level 0 match the map in jsy; any other level is passed to the base
+        /// Tokens 1 to 10 at level 0 match the map in GetFastAccessToken; any other level is passed to the base
         /// class with level reduced by one. Token 10 is read-only, so a write to it is ignored.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value)
@@ -476,7 +476,7 @@ namespace Game.Components.DebugUtilities
         /// </summary>
         private static Dictionary<Ixtarex.Aspects.FastTokenKey,int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int jsy(FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(10){[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","TextFromClipBoard")]= 1,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","requestClipBoardValue")]= 2,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","_buildInfoOSD")]= 3,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","OnScreenDisplayHandler")]= 4,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","OnDebugMenuObjectAction")]= 5,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","OnDebugMenuObjectCreated")]= 6,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","OnDebugMenuShow")]= 7,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","_firstUpdate")]= 8,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","ValuesToUpdate")]= 9,[new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.DebugUtilities.DebugComponent","CanCreateTextFields")]= 10};
 

@@ -44,7 +44,7 @@ namespace Game.Components.DebugUtilities
         }
         private static Dictionary<Ixtarex.Aspects.FastTokenKey,int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int jtr(FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is empty, so every lookup goes to the base with level plus one.
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(0);

@@ -404,7 +404,7 @@ namespace Game.Components.Gameplay
 
 		/// <summary>
 		/// Read side of the fast-access table. Its case numbers must stay in step with SetFastValue
-		/// and with the map in hjc, or a token reads a different member than it writes.
+		/// and with the map in GetFastAccessToken, or a token reads a different member than it writes.
 		/// </summary>
 		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
 		{
@@ -501,7 +501,7 @@ namespace Game.Components.Gameplay
 		/// once. Every call takes the lock, not only the first.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int hjc(FastTokenKey fastTokenKey, int level)
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built on first use and kept for the process. Its capacity of 38 equals
 			// the number of entries, one per member token 1 to 38.

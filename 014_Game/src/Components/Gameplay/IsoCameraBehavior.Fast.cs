@@ -126,7 +126,7 @@ namespace Game.Components.Gameplay {
         /// Synchronized so that only one thread creates the shared lazy map.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int hjd(FastTokenKey fastTokenKey, int level) {
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(29) {
                 { new FastTokenKey("[Game.dll]Game.Components.Gameplay.IsoCameraBehavior", "CameraBorderTouched"), 1 },
                 { new FastTokenKey("[Game.dll]Game.Components.Gameplay.IsoCameraBehavior", "CameraBuildingSelected"), 2 },
@@ -161,7 +161,7 @@ namespace Game.Components.Gameplay {
             // A known key returns its token with the level packed into the bits from 24 upward.
             // For example, token 5 at level 1 gives 5 | 1<<24 = 16777221. An unknown key moves on
             // with the level raised by one.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out internalToken)) internalToken = hjc(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out internalToken)) internalToken = BaseCameraBehavior.GetFastAccessToken(fastTokenKey, level + 1);
             else internalToken |= level << 24;
             return internalToken;
         }

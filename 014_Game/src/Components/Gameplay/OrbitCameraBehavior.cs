@@ -647,7 +647,7 @@ namespace Game.Components.Gameplay
 
         /// <summary>
         /// Level counts inheritance steps: any level above zero is forwarded to the base class with
-        /// one level fewer. Tokens 1 to 44 must match the map in hgp.
+        /// one level fewer. Tokens 1 to 44 must match the map in GetFastAccessToken.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
@@ -778,7 +778,7 @@ namespace Game.Components.Gameplay
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected new static int hgp(FastTokenKey fastTokenKey, int level)
+        protected new static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(44)

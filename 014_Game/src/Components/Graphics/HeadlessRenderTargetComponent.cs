@@ -29,7 +29,7 @@ namespace Game.Components.Graphics
         object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token,level-1); return null; }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static new int gqw(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(0) {
+        protected static new int GetFastAccessToken(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(0) {
 		}; int v; if (!__FastAccessMap.TryGetValue(fastTokenKey,out v)) v = RenderTargetComponent.__ne3d4c169e652bd281002979e(fastTokenKey,level+1); else v |= level<<24; return v; }
 
         #endregion

@@ -384,7 +384,7 @@ namespace Game.Components.Legal
         } }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int gpj(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(11) {
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(11) {
             {new FastTokenKey("[Game.dll]Game.Components.Legal.LegalManagerComponent", "OnAgeReset"), 1},
             {new FastTokenKey("[Game.dll]Game.Components.Legal.LegalManagerComponent", "OnAgeSet"), 2},
             {new FastTokenKey("[Game.dll]Game.Components.Legal.LegalManagerComponent", "_countriesInfo"), 3},

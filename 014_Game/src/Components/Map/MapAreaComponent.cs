@@ -212,7 +212,7 @@ namespace Game.Components.Map {
 		} }
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static new int gpf(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(8) {
+		protected static new int GetFastAccessToken(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap==null) __FastAccessMap = new Dictionary<FastTokenKey,int>(8) {
 					  {new FastTokenKey("[Game.dll]Game.Components.Map.MapAreaComponent", "_area"), 1},
 		{new FastTokenKey("[Game.dll]Game.Components.Map.MapAreaComponent", "_numCellX"), 2},
 		{new FastTokenKey("[Game.dll]Game.Components.Map.MapAreaComponent", "_numCellZ"), 3},
@@ -221,7 +221,7 @@ namespace Game.Components.Map {
 		{new FastTokenKey("[Game.dll]Game.Components.Map.MapAreaComponent", "GroundPainting"), 6},
 		{new FastTokenKey("[Game.dll]Game.Components.Map.MapAreaComponent", "NumCellX"), 7},
 		{new FastTokenKey("[Game.dll]Game.Components.Map.MapAreaComponent", "NumCellZ"), 8}
-		}; int v; if (!__FastAccessMap.TryGetValue(fastTokenKey,out v)) v = GameComponent.fkh(fastTokenKey,level+1); else v |= level<<24; return v; }
+		}; int v; if (!__FastAccessMap.TryGetValue(fastTokenKey,out v)) v = GameComponent.GetFastAccessToken(fastTokenKey,level+1); else v |= level<<24; return v; }
 
 		#endregion
 	}

@@ -1560,7 +1560,7 @@ namespace Game.Components.Map
 		/// Synchronized, because the lazy build of the shared map can race between threads.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int gis(FastTokenKey fastTokenKey, int level)
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 				__FastAccessMap = new Dictionary<FastTokenKey, int>(7)
@@ -1577,7 +1577,7 @@ namespace Game.Components.Map
 			// Keys this class does not know are passed up to the base with level+1. A local hit
 			// stores the level in the top byte: level 1, token 3 gives 0x01000003.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
-				result = GameComponent.fkh(fastTokenKey, level + 1);
+				result = GameComponent.GetFastAccessToken(fastTokenKey, level + 1);
 			else
 				result |= level << 24;
 			return result;

@@ -848,12 +848,12 @@ namespace Game.Components.PlayerProfile
         /// The map is created lazily under a lock, so concurrent first calls build it only once.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int jux(FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(4) { [new FastTokenKey("[Game.dll]Game.Components.PlayerProfile.GameRewardCalendarComponent", "initChecked")] = 1, [new FastTokenKey("[Game.dll]Game.Components.PlayerProfile.GameRewardCalendarComponent", "PlayerCalendars")] = 2, [new FastTokenKey("[Game.dll]Game.Components.PlayerProfile.GameRewardCalendarComponent", "Unlocked")] = 3, [new FastTokenKey("[Game.dll]Game.Components.PlayerProfile.GameRewardCalendarComponent", "HasCalendarUnlock")] = 4 };
             int result;
             // The level is stored from bit 24 up, above the field token.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = fkh(fastTokenKey, level + 1); else result |= level << 24;
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = GameComponent.GetFastAccessToken(fastTokenKey, level + 1); else result |= level << 24;
             return result;
         }
     }

@@ -2341,7 +2341,7 @@ namespace Game.Components.PlayerProfile
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected new static int kpa(FastTokenKey fastTokenKey, int level)
+		protected new static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is filled once, on the first call. The Synchronized attribute serialises
 			// callers so two threads cannot both build it.

@@ -95,7 +95,7 @@ namespace Game.Components.Gameplay.Utils
         protected static int GetFastToken(FastTokenKey fastTokenKey, int level)
         {
             int index = fastTokenKey.TypeName == "[Game.dll]Game.Components.Gameplay.Utils.InteractableComponent" ? Array.IndexOf(s_fastTokenNames, fastTokenKey.MemberName) : -1;
-            return index < 0 ? fkh(fastTokenKey, level + 1) : (index + 1) | (level << 24);
+            return index < 0 ? GetFastAccessToken(fastTokenKey, level + 1) : (index + 1) | (level << 24);
         }
         #endregion
 

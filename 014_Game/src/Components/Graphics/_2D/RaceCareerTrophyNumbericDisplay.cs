@@ -111,7 +111,7 @@ namespace Game.Components.Graphics._2D
 
         static System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int hdl(FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(2)
@@ -120,7 +120,7 @@ namespace Game.Components.Graphics._2D
                     [new FastTokenKey("[Game.dll]Game.Components.Graphics._2D.RaceCareerTrophyNumbericDisplay", "IsNPC")] = 2,
                 };
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = SpriteNumericDisplay.hdm(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = SpriteNumericDisplay.GetFastAccessToken(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
         }

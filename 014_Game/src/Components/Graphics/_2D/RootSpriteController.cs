@@ -282,7 +282,7 @@ namespace Game.Components.Graphics._2D
 
         static System.Collections.Generic.Dictionary<FastTokenKey, int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int hdh(FastTokenKey fastTokenKey,int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey,int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(3)

@@ -118,7 +118,7 @@ namespace Game.Components.Graphics._2D
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
     
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int hej(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int>(6)
             {
@@ -130,7 +130,7 @@ namespace Game.Components.Graphics._2D
                 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Graphics._2D.TileableSpriteComponent", "TileEnd")] = 6,
             };
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = GameComponent.fkh(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = GameComponent.GetFastAccessToken(fastTokenKey, level + 1);
             else token |= (level << 24);
             return token;
         }

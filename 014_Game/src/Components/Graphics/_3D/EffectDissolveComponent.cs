@@ -118,7 +118,7 @@ namespace Game.Components.Graphics._3D
             int token;
             // A miss is passed to the base lookup at level + 1. A hit gets the level shifted into
             // bits 24 and up, so token 4 at level 0 stays 4.
-            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token))) return GameComponent.fkh(fastTokenKey, level + 1); token |= level << 24;
+            if (!(__FastAccessMap.TryGetValue(fastTokenKey, out token))) return GameComponent.GetFastAccessToken(fastTokenKey, level + 1); token |= level << 24;
             return token;
         }
     }

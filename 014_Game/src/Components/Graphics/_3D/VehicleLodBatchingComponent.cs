@@ -250,7 +250,7 @@ namespace Game.Components.Graphics._3D
 		/// Synchronized so the lazy creation of the shared map happens on one thread at a time.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int hbz(FastTokenKey fastTokenKey, int level)
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			int token;
 			if (__FastAccessMap == null)

@@ -65,7 +65,7 @@ namespace Game.Components.Gameplay.Buildings.Events
         /// Synchronized so that concurrent first calls build the shared map only once.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int ivu(FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(1)

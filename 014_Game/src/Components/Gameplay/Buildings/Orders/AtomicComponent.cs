@@ -527,7 +527,7 @@ protected static int jcb( Ixtarex.Aspects.FastTokenKey fastTokenKey , int level 
 		} ;
 	int result ;
 	if( ! __FastAccessMap.TryGetValue( fastTokenKey , out result ) )
-		result = Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.jff( fastTokenKey , level + 1 ) ;
+		result = Game.Components.Gameplay.Buildings.Orders.Generic.OrderComponent.GetFastAccessToken( fastTokenKey , level + 1 ) ;
 	else
 		result |= ( level << 24 ) ;
 	return result ;

@@ -807,7 +807,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 				};
             // The token keeps the field id in the low bits and the class depth in the bits above
             // 24. Names not found here are passed to the base class with level + 1.
-            return __FastAccessMap.TryGetValue(fastTokenKey, out int token) ? (token | (level << 24)) : GameComponent.fkh(fastTokenKey, level + 1 );
+            return __FastAccessMap.TryGetValue(fastTokenKey, out int token) ? (token | (level << 24)) : GameComponent.GetFastAccessToken(fastTokenKey, level + 1 );
 		}
 
 		object IFastAccess.GetFastValue( int token, int level )

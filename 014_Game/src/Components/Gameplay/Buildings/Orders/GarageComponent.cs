@@ -263,7 +263,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static new int jbu(FastTokenKey
+		protected static new int GetFastAccessToken(FastTokenKey
 			fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(8)

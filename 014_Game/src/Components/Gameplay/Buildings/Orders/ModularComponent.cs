@@ -211,7 +211,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static new int jbp(FastTokenKey
+		protected static new int GetFastAccessToken(FastTokenKey
 			fastTokenKey, int level)
 		{
 			// Built on the first call; the Synchronized attribute keeps two threads from building
@@ -236,7 +236,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 			// Names not found here go up to the base class map with the level raised by one; names
 			// found here get the level placed from bit 24 up.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out __v))
-				__v = OrderComponent.jff(fastTokenKey, level + 1);
+				__v = OrderComponent.GetFastAccessToken(fastTokenKey, level + 1);
 
 			else
 				__v |= (level << 0x18);

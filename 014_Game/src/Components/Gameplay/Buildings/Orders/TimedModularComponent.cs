@@ -386,7 +386,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
             // Keys this class does not declare go to the base class with level + 1, so the
             // resulting token points at the class that owns the member.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int token))
-                return Buildings.Orders.Generic.OrderComponent.jff(fastTokenKey, level + 1);
+                return Buildings.Orders.Generic.OrderComponent.GetFastAccessToken(fastTokenKey, level + 1);
 
 			// Packs the level into the top byte above the local token number. For example, token 3
 			// found one level up becomes 3 | (1 << 24) = 0x01000003. SetFastValue and GetFastValue

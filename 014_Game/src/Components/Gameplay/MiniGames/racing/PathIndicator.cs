@@ -431,7 +431,7 @@ return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 #endregion
 
 [MethodImpl(MethodImplOptions.Synchronized)]
-protected static new int hnz(FastTokenKey fastTokenKey, int level)
+protected static new int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 {
 // The token map is filled lazily on first use. The method is synchronized so concurrent first
 // calls do not build it twice.

@@ -37,7 +37,7 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 	public abstract class OrderComponent : BuildingComponent
 	{
 		// OrderComponent keeps no fast-access member: lookups go on to BuildingComponent at the same level.
-		protected static int jff(FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
+		protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
 
 		private const String ORDER_HIGHLIGHTS_PATH = "Orders";
 
