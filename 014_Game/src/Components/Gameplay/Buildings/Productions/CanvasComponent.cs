@@ -13,7 +13,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
     public class CanvasComponent : QueueItemsComponent
     {
         // CanvasComponent keeps no fast-access member: lookups go on to QueueItemsComponent at the same level.
-        protected static int FastAccess(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => iph(fastTokenKey, level);
+        protected static int FastAccess(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => GetFastAccessToken(fastTokenKey, level);
 
         public override bool HasPickupTool => true;
 

@@ -185,7 +185,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
         if (__FastAccessMap == null)
           __FastAccessMap = new Dictionary<FastTokenKey, int>();
         if (!__FastAccessMap.TryGetValue(fastTokenKey, out int fastAccessToken))
-          fastAccessToken = ParallelItemsComponent.iss(fastTokenKey, level + 1);
+          fastAccessToken = ParallelItemsComponent.GetFastAccessToken(fastTokenKey, level + 1);
         else fastAccessToken |= (level << 24);
         return fastAccessToken;
       }

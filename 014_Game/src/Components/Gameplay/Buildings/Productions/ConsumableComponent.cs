@@ -210,7 +210,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
 		/// racing.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected new static int iph(FastTokenKey fastTokenKey, int level)
+		protected new static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(4)
 			{
@@ -218,7 +218,7 @@ namespace Game.Components.Gameplay.Buildings.Productions
 				[new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Productions.ConsumableComponent", "TotalCycles")] = 2,
 				[new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Productions.ConsumableComponent", "CyclesLeft")] = 3,
 				[new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Productions.ConsumableComponent", "CycleIndex")] = 4,
-			}; return __FastAccessMap.TryGetValue(fastTokenKey, out var __ret) ? (__ret | ((level) << 24)) : Generic.QueueItemsComponent.iph(fastTokenKey, level + 1);
+			}; return __FastAccessMap.TryGetValue(fastTokenKey, out var __ret) ? (__ret | ((level) << 24)) : Generic.QueueItemsComponent.GetFastAccessToken(fastTokenKey, level + 1);
 		}
 
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;

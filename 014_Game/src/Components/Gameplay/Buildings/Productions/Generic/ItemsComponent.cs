@@ -615,7 +615,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
         }
 
         /// <summary>
-        /// The token numbers here must match both the setter and the map in iub.
+        /// The token numbers here must match both the setter and the map in GetFastAccessToken.
         /// </summary>
         protected new object GetFastValue(int token, int level)
         {
@@ -651,7 +651,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
         /// Synchronized because the shared map is built lazily on the first call.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int iub(FastTokenKey fastTokenKey, int level)
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(20)
@@ -702,7 +702,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
             // becomes 2 | (1 << 24). Keys not in the map are passed on with level + 1.
             int fastToken;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
-                fastToken = ivo(fastTokenKey, level + 1);
+                fastToken = ProductionComponent.GetFastAccessToken(fastTokenKey, level + 1);
             else
                 fastToken |= level << 24;
             return fastToken;

@@ -286,7 +286,7 @@ _ => throw new FastAccessException( token )
         }
 
         [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-        protected static int iss(FastTokenKey fastTokenKey, int level )
+        protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level )
         {
             __FastAccessMap ??= new Dictionary<FastTokenKey, int>()
                {
@@ -297,7 +297,7 @@ _ => throw new FastAccessException( token )
             // Keys not known here are resolved by the base class at level + 1; local tokens carry
             // the level in the bits from 24 upward, so level 1 with token 2 gives 0x01000002.
             if ( !__FastAccessMap.TryGetValue( fastTokenKey, out var token ) )
-               token = ItemsComponent.iub( fastTokenKey, level + 1 );
+               token = ItemsComponent.GetFastAccessToken( fastTokenKey, level + 1 );
             else token |= level << 24;
 
             return token;

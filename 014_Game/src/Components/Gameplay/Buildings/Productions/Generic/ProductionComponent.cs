@@ -31,7 +31,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
     public abstract class ProductionComponent : BuildingComponent, IProduction, DebugComponent.IDebugHudText, IFastAccess
     {
         // ProductionComponent keeps no fast-access member: lookups go on to BuildingComponent at the same level.
-        protected static int ivo(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => GetFastToken(fastTokenKey, level);
 
         public const int FAST_PRODUCTION_TIME = 10;
 

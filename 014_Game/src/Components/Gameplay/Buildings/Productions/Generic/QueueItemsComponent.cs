@@ -21,7 +21,7 @@ namespace Game.Components.Gameplay.Buildings.Productions.Generic
     public abstract class QueueItemsComponent : ItemsComponent
     {
         // QueueItemsComponent keeps no fast-access member: lookups go on to ItemsComponent at the same level.
-        protected static int iph(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => iub(fastTokenKey, level);
+        protected static int GetFastAccessToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level) => ItemsComponent.GetFastAccessToken(fastTokenKey, level);
 
         protected override bool ShowEmptyWorkSlots => true;
 
