@@ -124,8 +124,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
         }
         protected List<ToolAction> GetToolActions()
         {
-            var r = new List<ToolAction>();
-            return r;
+            return new List<ToolAction>();
         }
         #endregion
     }

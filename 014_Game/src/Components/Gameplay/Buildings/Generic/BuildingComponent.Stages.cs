@@ -198,8 +198,7 @@ namespace Game.Components.Gameplay.Buildings.Generic
                     SetNewStageStartTime(totalToSubtract.TotalSeconds);
                 }
 
-                var newReducedStageTimeEndTime = StageEndTime;
-                return newReducedStageTimeEndTime;
+                return StageEndTime;
             }
         }
         #endregion

@@ -1115,8 +1115,7 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 				// Remaining time is clamped at zero, so an overdue order is priced as having no
 				// time left.
 				var rem = order.EndTime > ServerTime.Now ? (order.EndTime - ServerTime.Now) : TimeSpan.Zero;
-				var cost = Parameters.SkipCost.GetLinearCost(rem, CreateContextualValue());
-				return cost;
+				return Parameters.SkipCost.GetLinearCost(rem, CreateContextualValue());
 			}
 
 			return null;
