@@ -220,8 +220,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 : _cars.Where(c => c.GameObject.Enabled).OrderByDescending(c => c.CurrentTotalProgressForPosition - (c.IsGoingForward ? 1f - c.StartProgress : -c.StartProgress));
             // IndexOf gives -1 for a car that is disabled or not in the list, so this then returns
             // 0 instead of a 1-based position.
-            var idx = cars.IndexOf(car) + 1;
-            return idx;
+            return cars.IndexOf(car) + 1;
         }
 
         public override void OnStart()

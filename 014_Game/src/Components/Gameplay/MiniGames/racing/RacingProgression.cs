@@ -1815,8 +1815,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
             // The tuple holds the total race count, the summed unlocked indexes, and their ratio,
             // which is 0 when nothing is unlocked.
-            var raceProgression = new Tuple<int, int, float>(totalRacesCnt, result, result != 0 ? ((float)result / (float)totalRacesCnt) : 0f);
-            return raceProgression;
+            return new Tuple<int, int, float>(totalRacesCnt, result, result != 0 ? ((float)result / (float)totalRacesCnt) : 0f);
         }
 
         public float GetRaceRogression(RaceChapter raceChapter)
@@ -2067,8 +2066,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 {
                     // Series races unlock by the total trophies across Series and Trials, not by
                     // trophies in the chapter.
-                    var result = GetNbTrophies() >= raceInfo.TrophyRequired;
-                    return result;
+                    return GetNbTrophies() >= raceInfo.TrophyRequired;
                 }
                 else if (raceChapter.Type == ChapterType.Trials)
                 {
