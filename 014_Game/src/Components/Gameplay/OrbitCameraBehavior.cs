@@ -492,8 +492,7 @@ namespace Game.Components.Gameplay
             Angle fov = Angle.FromDegrees(GetFovForTargetWidth(boundingBox));
             // Fitting can only widen the view: the result is never narrower than the aspect-fitted
             // default FOV.
-            Angle newFov = (fov > _defaultFov) ? fov : _defaultFov;
-            return newFov;
+            return (fov > _defaultFov) ? fov : _defaultFov;
         }
 
         float GetFovForTargetWidth(AxisBox3 boundingBox)

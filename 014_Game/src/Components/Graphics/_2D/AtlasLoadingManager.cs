@@ -91,8 +91,7 @@ namespace Game.Components.Graphics._2D
             // "foo.png" becomes "Atlases/foo/foo.dictionary": each atlas lives in a folder of its
             // own name.
             atlasName = atlasName + "/" + atlasName + ".dictionary";
-            String dictionaryPath = "Atlases/" + atlasName;
-            return dictionaryPath;
+            return "Atlases/" + atlasName;
         }
         public void LoadDictionnary(String atlas, ref Dictionary<String, int> Frame2DMap, ref List<Frame2D> FrameArray, ref Dictionary<String, int> AtlasArray)
         {

@@ -1264,8 +1264,7 @@ public	class SpriteAdvancedManager : Ixtarex.Engine.Component
 
 	public	Animation2DSet CreateAnimationSetFromEntry(AnimationSetEntry ase)
 		{
-			Animation2DSet set = new Animation2DSet(ase);
-			return set;
+			return new Animation2DSet(ase);
 		}
 
 		//--------------------------

@@ -75,8 +75,7 @@ namespace Game.Components.Graphics._3D
         /// </summary>
         public virtual Material GenerateMaterial(Material m)
         {
-            Material newMaterial = m.Clone(true);
-            return newMaterial;
+            return m.Clone(true);
         }
 
         public virtual bool IsMaterialExcluded(Material m)
