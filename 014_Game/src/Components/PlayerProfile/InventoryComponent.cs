@@ -450,8 +450,7 @@ namespace Game.Components.PlayerProfile
                 if (trTables.Count > 0)
                 {
                     System.Random rng = new System.Random();
-                    var newTable = trTables[rng.Next(trTables.Count)];
-                    return newTable;
+                    return trTables[rng.Next(trTables.Count)];
                 }
             }
 
@@ -719,8 +718,7 @@ namespace Game.Components.PlayerProfile
         {
             get
             {
-                var res = _storageInfos.ToDictionary(s => s.Key?.Id, s => s.Value);
-                return res;
+                return _storageInfos.ToDictionary(s => s.Key?.Id, s => s.Value);
             }
             set
             {

@@ -119,8 +119,7 @@ namespace Game.Components.PlayerProfile
             // Profile objects are matched by child name against the resolved credential; with
             // duplicate names the first child wins.
             var subset = profileLocation.Children.Where(c => c.Name == credToUse);
-            var toReturn = subset.FirstOrDefault();
-            return toReturn;
+            return subset.FirstOrDefault();
         }
     #endregion
         /// <summary>

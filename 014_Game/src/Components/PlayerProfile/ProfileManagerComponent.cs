@@ -563,8 +563,7 @@ namespace Game.Components.PlayerProfile
             {
                 credential = World.GetAuthentication().Session.FedId;
             }
-            GameObject profile = World.GetMetaGame().GetChildByName("Profiles")?.GetChildByName(credential);
-            return profile;
+            return World.GetMetaGame().GetChildByName("Profiles")?.GetChildByName(credential);
         }
 
         public PlayerProfileComponent GetPlayerProfile(Credential credential = default(Credential))
