@@ -1044,8 +1044,7 @@ namespace Game.Components.Map
 
 			internal Path			CalcPath(PathVec pathVec)
 			{
-				var path	= _CalcPath(pathVec.ToPos(), pathVec.dir, pathVec.man);
-				return path;
+				return _CalcPath(pathVec.ToPos(), pathVec.dir, pathVec.man);
 			}
 
 			internal Path			CalcPath(Path path)

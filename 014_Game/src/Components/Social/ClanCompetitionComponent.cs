@@ -403,8 +403,7 @@ namespace Game.Components.Social
             private ClanTask _Clone()
             {
                 var json = Newtonsoft.Json.Linq.JObject.FromObject(this, GameJson.OPT_IN_SERIALIZER);
-                var copy = Newtonsoft.Json.JsonConvert.DeserializeObject<ClanTask>(json.ToCompactString());
-                return copy;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<ClanTask>(json.ToCompactString());
             }
 
             /// <summary>
@@ -978,8 +977,7 @@ namespace Game.Components.Social
             if (task != null)
             {
                 TimeSpan remainder = task.EndTime - ServerTime.Now;
-                var cost = Params.SkipCost.GetLinearCost(remainder, null, false);
-                return cost;
+                return Params.SkipCost.GetLinearCost(remainder, null, false);
             }
             else
                 return BaseTokenTable.Empty;

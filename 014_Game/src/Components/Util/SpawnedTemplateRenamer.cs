@@ -21,8 +21,7 @@ namespace Game.Components.Util
                 // before the extension.
                 var ext = System.IO.Path.GetExtension(templateInput);
                 var postfixWithExt = PostFix + ext;
-                var ret = templateInput.Substring(0, templateInput.Length - ext.Length) + postfixWithExt;
-                return ret;
+                return templateInput.Substring(0, templateInput.Length - ext.Length) + postfixWithExt;
             }
 
             return templateInput;
