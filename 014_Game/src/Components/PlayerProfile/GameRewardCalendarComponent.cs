@@ -826,16 +826,16 @@ namespace Game.Components.PlayerProfile
             if (level != 0) result_layers = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); else switch (token)
             {
                 case 1:
-                    result_layers = (object)initChecked;
+                    result_layers = initChecked;
                     break;
                 case 2:
                     result_layers = PlayerCalendars;
                     break;
                 case 3:
-                    result_layers = (object)Unlocked;
+                    result_layers = Unlocked;
                     break;
                 case 4:
-                    result_layers = (object)HasCalendarUnlock;
+                    result_layers = HasCalendarUnlock;
                     break;
                 default:
                     throw new FastAccessException(token);

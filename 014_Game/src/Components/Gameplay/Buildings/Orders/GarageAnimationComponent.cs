@@ -815,22 +815,22 @@ namespace Game.Components.Gameplay.Buildings.Orders
 					if (level != 0) return base.GetFastValue(token, level-1);
 			switch(token) 
 			{
-				case 1: return (object)_carBySlot;
-				case 2: return (object)_customization;
-				case 3: return (object)_orderInServicing;
-				case 4: return (object)_spawnCount;
-				case 5: return (object)_doorObject;
-				case 6: return (object)_door;
-				case 7: return (object)_isUnready;
-				case 8: return (object)Garage;
-				case 9: return (object)spawnPoint;
-				case 10: return (object)InAnimations;
-				case 11: return (object)ParkAnimations;
-				case 12: return (object)OutAnimations;
-				case 13: return (object)UnParkAnimations;
-				case 14: return (object)UnParkSuiteAnimations;
-				case 15: return (object)AnimFile;
-				case 16: return (object)OrderInServicing;
+				case 1: return _carBySlot;
+				case 2: return _customization;
+				case 3: return _orderInServicing;
+				case 4: return _spawnCount;
+				case 5: return _doorObject;
+				case 6: return _door;
+				case 7: return _isUnready;
+				case 8: return Garage;
+				case 9: return spawnPoint;
+				case 10: return InAnimations;
+				case 11: return ParkAnimations;
+				case 12: return OutAnimations;
+				case 13: return UnParkAnimations;
+				case 14: return UnParkSuiteAnimations;
+				case 15: return AnimFile;
+				case 16: return OrderInServicing;
 			}
 			throw new FastAccessException( token );
 		}

@@ -195,10 +195,10 @@ namespace Game.Components.Gameplay.Buildings.Productions
 			{
 				switch (token)
 				{
-					case 1: return (object)_cycleIndex;
-					case 2: return (object)TotalCycles;
-					case 3: return (object)CyclesLeft;
-					case 4: return (object)CycleIndex;
+					case 1: return _cycleIndex;
+					case 2: return TotalCycles;
+					case 3: return CyclesLeft;
+					case 4: return CycleIndex;
 					default: throw new FastAccessException(token);
 				}
 			}
