@@ -219,7 +219,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             }
             else
             {
-                SpeedToRet = GameMath.Floor(_raceManager.SpeedStartRange + ((SpeedOnScreen - _raceManager.WorstSpeedKmH) * _raceManager.SpeedRatio * 0.277778f));
+                SpeedToRet = GameMath.Floor(_raceManager.SpeedStartRange + ((SpeedOnScreen - _raceManager.WorstSpeedKmH) * _raceManager.SpeedRatio * RaceManager.KmHToMSFactor));
             }
             return SpeedToRet;
         }

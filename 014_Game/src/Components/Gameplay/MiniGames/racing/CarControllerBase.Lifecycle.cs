@@ -303,9 +303,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
             // The 0.277778 factor converts km/h to m/s (1/3.6), so 100 km/h becomes about 27.8
             // m/s. Drag races use only 70% of the acceleration stat.
-            this._acceleration = this._raceManager.RacingModeRules.racingMode != RacingMode.DragRace ? this.StatAcceleration * 0.277778f : this.StatAcceleration * 0.7f * 0.277778f;
-            this._braking = this.StatBraking * 0.277778f;
-            this._maxSpeed = this.StatMaxSpeed * 0.277778f;
+            this._acceleration = this._raceManager.RacingModeRules.racingMode != RacingMode.DragRace ? this.StatAcceleration * RaceManager.KmHToMSFactor : this.StatAcceleration * 0.7f * RaceManager.KmHToMSFactor;
+            this._braking = this.StatBraking * RaceManager.KmHToMSFactor;
+            this._maxSpeed = this.StatMaxSpeed * RaceManager.KmHToMSFactor;
             this._grip = this.StatGrip;
             // The added drift force scales with how far this car's top speed exceeds 180 km/h
             // relative to the fastest car in the race, from 0 up to 12. For example, with a stat
@@ -315,7 +315,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // This is the speed above the race's slowest car in m/s, scaled by the manager's speed
             // ratio and added on top of the common start speed. A car equal to the worst car
             // therefore gets exactly SpeedStartRange.
-            float worstSpeed = _maxSpeed - (_raceManager.WorstSpeedKmH * 0.277778f);
+            float worstSpeed = _maxSpeed - (_raceManager.WorstSpeedKmH * RaceManager.KmHToMSFactor);
             this._rangeOfSpeedGreaterThanStartRange = worstSpeed * this._raceManager.SpeedRatio;
             this._GPMaxSpeed = this._raceManager.SpeedStartRange + this._rangeOfSpeedGreaterThanStartRange;
             // Grip is stored as a fraction of top speed, so the gameplay grip is an absolute
@@ -397,7 +397,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                     this._GPGrip = this._GPMaxSpeed;
                 }
 
-                this._braking = this._raceManager.carInfoSimulator.Stats.Braking * 0.277778f;
+                this._braking = this._raceManager.carInfoSimulator.Stats.Braking * RaceManager.KmHToMSFactor;
                 // A nonzero track override wins. Otherwise the simulator car's drift force is
                 // used, or, under the new-behaviour debug flag, a value from 13 to 26 that scales
                 // with this car's share of the best top speed.
@@ -435,7 +435,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
                 this._grip = this._raceManager.currentConfig.cars.Stats.Grip / _currentRatioForRaceSimulatorResult;
                 this._GPMaxSpeed = this._raceManager.CarPlayerResult.Max(c => c.Item5);
                 this._GPGrip = this._GPMaxSpeed * this._grip;
-                this._braking = this._raceManager.currentConfig.cars.Stats.Braking * 0.277778f;
+                this._braking = this._raceManager.currentConfig.cars.Stats.Braking * RaceManager.KmHToMSFactor;
                 this.MaxForceDrifting = this._raceManager?.RaceInformations?.Item3?.Track?.MaxForceDrifingOverride != 0f && this._raceManager?.RaceInformations?.Item3?.Track?.MaxForceDrifingOverride != null ?
                                         this._raceManager.RaceInformations.Item3.Track.MaxForceDrifingOverride : !RaceManager.RC_Debug_newCarBehaviour ? this._raceManager.currentConfig.cars.Stats.MaxForceDrift : 13 + 13 * (this.StatMaxSpeed / this._raceManager.BestSpeedKmH);
 
