@@ -29,7 +29,7 @@ namespace Game.Components.CustomerCare
         [TemplateIgnore(true)]
         public Action<string> OnDetectionTriggered;
 
-        public int VersionNumber { get; set; } = 4;
+        public int VersionNumber { get; set; } = CurrentVersionNumber;
         public bool IsRelease { get; set; } = false;
 
         [Debug("Debug")]
@@ -297,9 +297,9 @@ namespace Game.Components.CustomerCare
         {
             // Data saved under a version below 4 is reset once, dropping local operations and the
             // old snapshot, so the first check after the upgrade starts a fresh baseline.
-            if (VersionNumber < 4)
+            if (VersionNumber < CurrentVersionNumber)
             {
-                VersionNumber = 4;
+                VersionNumber = CurrentVersionNumber;
                 ResetAtCarWasherData();
             }
 
