@@ -69,19 +69,19 @@ namespace Game.Components.Gameplay.Buildings.Utils
     /// </summary>
     private void FindHighlightRoots()
     {
-      GameObject root = World.Root.FindObject("grid_highlight");
+      GameObject root = World.Root.FindObject(ROOT);
       if (root != null)
       {
         root.CanSave = false;
-        available_ref = root.FindObject("available");
-        unavailable_ref = root.FindObject("unavailable");
+        available_ref = root.FindObject(AVAILABLE);
+        unavailable_ref = root.FindObject(UNAVAILABLE);
       }
       else
       {
-        root = World.Root.AddGameObject((TObject) null, "grid_highlight", new Vector3?(), new Quaternion?(), CreateOptions.None, (IProgress<float>) null);
+        root = World.Root.AddGameObject((TObject) null, ROOT, new Vector3?(), new Quaternion?(), CreateOptions.None, (IProgress<float>) null);
         root.CanSave = false;
-        available_ref = root.AddGameObject((TObject) null, "available", new Vector3?(), new Quaternion?(), CreateOptions.None, (IProgress<float>) null);
-        unavailable_ref = root.AddGameObject((TObject) null, "unavailable", new Vector3?(), new Quaternion?(), CreateOptions.None, (IProgress<float>) null);
+        available_ref = root.AddGameObject((TObject) null, AVAILABLE, new Vector3?(), new Quaternion?(), CreateOptions.None, (IProgress<float>) null);
+        unavailable_ref = root.AddGameObject((TObject) null, UNAVAILABLE, new Vector3?(), new Quaternion?(), CreateOptions.None, (IProgress<float>) null);
       }
     }
 
@@ -90,7 +90,7 @@ namespace Game.Components.Gameplay.Buildings.Utils
     /// </summary>
     public static void FlushHighlight(World w)
     {
-      GameObject gameObject = w.Root.FindObject("grid_highlight");
+      GameObject gameObject = w.Root.FindObject(ROOT);
       gameObject?.Destroy();
     }
 
