@@ -400,7 +400,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // Odd slots start on one side of the road and even slots on the other, a third of the
             // road width from the centre.
             perp = IndexCarStartPos % 2 != 0 ? GameExQuat.FromEulerDeg(new Vector3(0, 90, 0)) * _tangentCurrentPoint : GameExQuat.FromEulerDeg(new Vector3(0, -90, 0)) * _tangentCurrentPoint;
-            _lateralStartedForce = startProgressSup0 ? Vector3.Zero : perp.GetNormalized() * ((float)_splineCreatorComponent.WidthRoad / 3);
+            _lateralStartedForce = startProgressSup0 ? Vector3.Zero : perp.GetNormalized() * (_splineCreatorComponent.WidthRoad / 3);
             CurrentTargetPos = SplineMiddle.GetPoint(progress);
             base.GameObject.WorldPosition = CurrentTargetPos + _lateralStartedForce;
             // Flattens the world position to y = 0.
