@@ -228,25 +228,25 @@ namespace Game.Components.CRM
     {
         
             case 1:
-                return (System.Boolean)this.DGB_SEMDisabled;
+                return this.DGB_SEMDisabled;
         
             case 2:
-                return (System.Collections.Generic.IEnumerable<Game.Data.SemEvents.SingleBoostSemEvent>)this._AllBoostEvents;
+                return this._AllBoostEvents;
         
             case 3:
-                return (System.Collections.Generic.IEnumerable<Game.Data.SemEvents.IBoostSemEvent>)this.AllBoostEvents;
+                return this.AllBoostEvents;
         
             case 4:
-                return (System.Collections.Generic.IEnumerable<Game.Data.SemEvents.IBoostSemEvent>)this.ActiveBoostEvents;
+                return this.ActiveBoostEvents;
         
             case 5:
-                return (System.Collections.Generic.IEnumerable<Game.Data.SemEvents.CompetitionEvent>)this.AllCompetitionEvents;
+                return this.AllCompetitionEvents;
         
             case 6:
-                return (System.Collections.Generic.IEnumerable<Game.Data.SemEvents.CompetitionEvent>)this.ValidCompetitionEvents;
+                return this.ValidCompetitionEvents;
         
             case 7:
-                return (System.Collections.Generic.IEnumerable<Game.Data.SemEvents.CompetitionEvent>)this.ActiveCompetitionEvents;
+                return this.ActiveCompetitionEvents;
         
     default:throw new Ixtarex.Aspects.FastAccessException(token);
     }
