@@ -226,7 +226,7 @@ namespace Game.Components.Level
             // NumCellX + 1. The Z loop below continues at the same index.
             for (var i = 0; i <= NumCellX; ++i)
             {
-                float x = (float)startX + i * CellWidth;
+                float x = startX + i * CellWidth;
                 
                 vertices[vertexIndex].Position = new Vector3(x, CellPosY, startZ);
                 vertices[vertexIndex].Color = Color;

@@ -1006,7 +1006,7 @@ namespace Game.Components.Gameplay.Buildings.Orders.Generic
 			var mult = maxMult - minMult;
 			// The ratio maps linearly from min to max multiplier. For example, ratio 0.25 with min
 			// 1 and max 2 gives a factor of 1.25.
-			var factor = (double)ratio * mult + minMult;
+			var factor = ratio * mult + minMult;
 			value = value.Multiply(factor);
 		}
 
