@@ -744,19 +744,19 @@ namespace Game.Components.Gameplay.MiniGames {
     else
     switch (token) {
       case 1: {
-        return (Object) this.OnStateChanged;
+        return this.OnStateChanged;
       }
       case 2: {
-        return (Object) this.OnCellFilled;
+        return this.OnCellFilled;
       }
       case 3: {
-        return (Object) this._state;
+        return this._state;
       }
       case 4: {
-        return (Object) this._rng;
+        return this._rng;
       }
       case 5: {
-        return (Object) this._nextPlay;
+        return this._nextPlay;
       }
       default:
         throw new Ixtarex.Aspects.FastAccessException(token);
