@@ -336,16 +336,16 @@ namespace Game.Components.Gameplay.MiniGames.racing
 				switch (token)
 				{
 				case 1:
-					result = (object)_countdownAnimDuration;
+					result = _countdownAnimDuration;
 					break;
 				case 2:
-					result = (object)_countdownTime;
+					result = _countdownTime;
 					break;
 				case 3:
-					result = (object)_countdownPlayerDiffProgress;
+					result = _countdownPlayerDiffProgress;
 					break;
 				case 4:
-					result = (object)_countdownCamProgressOffset;
+					result = _countdownCamProgressOffset;
 					break;
 				case 5:
 					result = _countdownCameraStop;
@@ -363,10 +363,10 @@ namespace Game.Components.Gameplay.MiniGames.racing
 					result = _tempCameraTarget;
 					break;
 				case 10:
-					result = (object)_catchupTime;
+					result = _catchupTime;
 					break;
 				case 11:
-					result = (object)ShouldUpdate;
+					result = ShouldUpdate;
 					break;
 				default:
 					throw new FastAccessException(token);
