@@ -336,11 +336,11 @@ namespace Game.Components
       protected RequestResponse RespondError(string errorMsg = null) => new RequestResponse { Status = RequestResponse.RequestStatus.Failure, ErrorMessage = errorMsg };
       protected T RespondErrorT<T>(string errorMsg = null) where T : RequestResponse, new()
       {
-         T obj = new T();
-         obj.Status = RequestResponse.RequestStatus.Failure;
-         obj.ErrorMessage = errorMsg;
+         T response = new T();
+         response.Status = RequestResponse.RequestStatus.Failure;
+         response.ErrorMessage = errorMsg;
 
-         return obj;
+         return response;
       }
       protected T RespondErrorT<T>(T response, string errorMsg = null) where T : RequestResponse, new()
       {

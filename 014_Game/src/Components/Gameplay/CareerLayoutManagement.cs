@@ -124,11 +124,11 @@ namespace Game.Components.Gameplay
 
                     // The search goes toward the root, so a collider on any child of a decoration
                     // still resolves to that decoration.
-                    var obj = go?.FindComponent<DecorationLockComponent>(GameExt.FindDirection.Root);
+                    var decorationLock = go?.FindComponent<DecorationLockComponent>(GameExt.FindDirection.Root);
 
-                    if (obj != null)
+                    if (decorationLock != null)
                     {
-                        decoration = obj;
+                        decoration = decorationLock;
                     }
                 }
             }
