@@ -93,11 +93,11 @@ namespace Game.Components.PlayerProfile
 			var objectsToFind = new List<string>{ "/TycoonManagers", "/'Main Camera'", "/Expansion_Obstruction"};
 			missingObject = "";
 			bool status = true;
-			foreach (string obj in objectsToFind) {
-				if (ProfileString.IndexOf( obj ) == -1)
+			foreach (string objectPath in objectsToFind) {
+				if (ProfileString.IndexOf( objectPath ) == -1)
 				{
 					status = false;
-					missingObject += "|" + obj;
+					missingObject += "|" + objectPath;
 				}
 			}
 			return status;

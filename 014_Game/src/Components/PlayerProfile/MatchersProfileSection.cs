@@ -74,12 +74,12 @@ namespace Game.Components.PlayerProfile {
             set  {
                 // The whole Tokens object is replaced, so keys missing from value are dropped. A
                 // null value throws.
-                JObject obj = new JObject();
+                JObject tokens = new JObject();
                 foreach(var item in value) {
-                    obj.Add(item.Key, item.Value);
+                    tokens.Add(item.Key, item.Value);
                 }
 
-                JsonProfile["Tokens"] = obj;
+                JsonProfile["Tokens"] = tokens;
             }
         }
 
