@@ -185,15 +185,15 @@ namespace Game.Components.Gameplay.Buildings.Utils
             _DestroyCollisionMesh();
             _GetAreas();
 
-            var obj = GameObject.AddGameObject(null, COLLISION_OBJECT_NAME);
-            if ( obj == null )
+            var collisionObject = GameObject.AddGameObject(null, COLLISION_OBJECT_NAME);
+            if ( collisionObject == null )
             {
                 return;
             }
 
-            obj.CanSave = false;
+            collisionObject.CanSave = false;
 
-            var mesh = obj.AddComponent<MeshComponent>();
+            var mesh = collisionObject.AddComponent<MeshComponent>();
             if ( mesh == null )
             {
                 return;
@@ -234,17 +234,17 @@ namespace Game.Components.Gameplay.Buildings.Utils
 
             // face 1
 
-            vert[startIndex + 0].Position = obj.LocalPosition + new Vector3(size.X, size.Y, size.Z);
+            vert[startIndex + 0].Position = collisionObject.LocalPosition + new Vector3(size.X, size.Y, size.Z);
             vert[startIndex + 0].Color = color;
-            vert[startIndex + 1].Position = obj.LocalPosition + new Vector3(size.X, size.Y, min.Z);
+            vert[startIndex + 1].Position = collisionObject.LocalPosition + new Vector3(size.X, size.Y, min.Z);
             vert[startIndex + 1].Color = color;
-            vert[startIndex + 2].Position = obj.LocalPosition + new Vector3(min.X, size.Y, size.Z);
+            vert[startIndex + 2].Position = collisionObject.LocalPosition + new Vector3(min.X, size.Y, size.Z);
             vert[startIndex + 2].Color = color;
-            vert[startIndex + 3].Position = obj.LocalPosition + new Vector3(min.X, size.Y, size.Z);
+            vert[startIndex + 3].Position = collisionObject.LocalPosition + new Vector3(min.X, size.Y, size.Z);
             vert[startIndex + 3].Color = color;
-            vert[startIndex + 4].Position = obj.LocalPosition + new Vector3(size.X, size.Y, min.Z);
+            vert[startIndex + 4].Position = collisionObject.LocalPosition + new Vector3(size.X, size.Y, min.Z);
             vert[startIndex + 4].Color = color;
-            vert[startIndex + 5].Position = obj.LocalPosition + new Vector3(min.X, size.Y, min.Z);
+            vert[startIndex + 5].Position = collisionObject.LocalPosition + new Vector3(min.X, size.Y, min.Z);
             vert[startIndex + 5].Color = color;
 
             section.SetVertices(vert);
@@ -256,7 +256,7 @@ namespace Game.Components.Gameplay.Buildings.Utils
             // for picking, and AllowDisabledMeshCollision lets that work.
             mesh.Enabled = false;
             mesh.SetRenderable(false);
-            var collider = obj.AddComponent<CustomSelector>();
+            var collider = collisionObject.AddComponent<CustomSelector>();
             collider.SetRenderable(false);
             collider.CanSave = false;
         }

@@ -69,8 +69,8 @@ namespace Game.Components.Gameplay.Buildings.Utils
                     Car car = _token.ToCar();
                     if (car != null && String.IsNullOrEmpty(car.AssemblyModelPath) == false)
                     {
-                        TObject obj = TObject.FromFile(car.AssemblyModelPath, null);
-                        SpawnedObject = this.GameObject.AddGameObject(obj);
+                        TObject assemblyModel = TObject.FromFile(car.AssemblyModelPath, null);
+                        SpawnedObject = this.GameObject.AddGameObject(assemblyModel);
                     }
                 }
                 
