@@ -348,17 +348,17 @@ namespace Game.Components.Graphics._2D
         public void CreateFileDataList()
         {
             FileDataList.Clear();
-            foreach (var kvp in TargetDataList)
+            foreach (var geometryData in TargetDataList)
             {
-                int layerId = kvp.LayerId;
+                int layerId = geometryData.LayerId;
                 // The layer is saved by name rather than by index, so the file still loads if the
                 // layer indices change.
                 string layerName = SpriteAdvancedManager.BatchingRenderLayerIndexToName[layerId];
-                int perMeshVertexCount = kvp.GeometryCacheList.Sum(x => x.VertexCount);
-                int perMeshIndexCount = kvp.GeometryCacheList.Sum(x => x.IndexCount);
-                int perMeshTriangleCount = kvp.GeometryCacheList.Sum(x => x.TriangleCount);
-                int[] perSpriteVertexCountArray = new int[kvp.GeometryCacheList.Count];
-                int[] perSpriteIndexCountArray = new int[kvp.GeometryCacheList.Count];
+                int perMeshVertexCount = geometryData.GeometryCacheList.Sum(x => x.VertexCount);
+                int perMeshIndexCount = geometryData.GeometryCacheList.Sum(x => x.IndexCount);
+                int perMeshTriangleCount = geometryData.GeometryCacheList.Sum(x => x.TriangleCount);
+                int[] perSpriteVertexCountArray = new int[geometryData.GeometryCacheList.Count];
+                int[] perSpriteIndexCountArray = new int[geometryData.GeometryCacheList.Count];
                 Vertex[] vertexArray = new Vertex[perMeshVertexCount];
                 ushort[] perMeshIndexArray = new ushort[perMeshIndexCount];
                 // Both index arrays share one length because each holds one entry per index of the
@@ -367,7 +367,7 @@ namespace Game.Components.Graphics._2D
                 int geometryId = 0;
                 int perMeshVertexOffset = 0;
                 int perMeshIndexOffset = 0;
-                foreach (var geometryCache in kvp.GeometryCacheList)
+                foreach (var geometryCache in geometryData.GeometryCacheList)
                 {
                     perSpriteVertexCountArray[geometryId] = geometryCache.VertexCount;
                     perSpriteIndexCountArray[geometryId] = geometryCache.IndexCount;
@@ -392,7 +392,7 @@ namespace Game.Components.Graphics._2D
                 FileData fd = new FileData()
                 {
                     LayerName = layerName,
-                    TexturePath = kvp.TexturePath,
+                    TexturePath = geometryData.TexturePath,
                     PerMeshVertexCount = perMeshVertexCount,
                     PerMeshIndexCount = perMeshIndexCount,
                     PerMeshTriangleCount = perMeshTriangleCount,
@@ -558,18 +558,18 @@ namespace Game.Components.Graphics._2D
                     // record count by its size.
                     writer.Write(CurrentVersion);
                     writer.Write(FileDataList.Count);
-                    foreach (var kvp in FileDataList)
+                    foreach (var fileData in FileDataList)
                     {
-                        writer.Write(kvp.LayerName);
-                        writer.Write(kvp.TexturePath);
-                        writer.Write(kvp.PerMeshVertexCount);
-                        writer.Write(kvp.PerMeshIndexCount);
-                        writer.Write(kvp.PerMeshTriangleCount);
-                        writer.Write(kvp.VertexArray);
-                        writer.Write(kvp.PerMeshIndexArray);
-                        writer.Write(kvp.PerSpriteVertexCountArray);
-                        writer.Write(kvp.PerSpriteIndexCountArray);
-                        writer.Write(kvp.PerSpriteIndexArray);
+                        writer.Write(fileData.LayerName);
+                        writer.Write(fileData.TexturePath);
+                        writer.Write(fileData.PerMeshVertexCount);
+                        writer.Write(fileData.PerMeshIndexCount);
+                        writer.Write(fileData.PerMeshTriangleCount);
+                        writer.Write(fileData.VertexArray);
+                        writer.Write(fileData.PerMeshIndexArray);
+                        writer.Write(fileData.PerSpriteVertexCountArray);
+                        writer.Write(fileData.PerSpriteIndexCountArray);
+                        writer.Write(fileData.PerSpriteIndexArray);
                     }
                 }
             }
