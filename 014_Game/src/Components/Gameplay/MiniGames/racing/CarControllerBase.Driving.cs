@@ -369,19 +369,19 @@ namespace Game.Components.Gameplay.MiniGames.racing
             CurrentTotalProgress = _currentTotalProgressForPosition = 0;
             _onLapCompletedCalled = false;
 
-            bool startProgressSup0 = StartProgress > 0;
+            bool hasStartProgress = StartProgress > 0;
             // On a looped spline with no start progress, the car starts just before the wrap point
             // in its direction of travel.
             float lockLoopedProgressModifier = _splineCreatorComponent.IsALoopSpline ? (IsGoingForward ? 0.9999f : 0.0001f) : 0f;
 
-            progress = startProgressSup0 ? StartProgress : lockLoopedProgressModifier;
+            progress = hasStartProgress ? StartProgress : lockLoopedProgressModifier;
 
             ComputeStats();
             var bbCar = base.GameObject.GetChildByName("carbody", true);
             var mesh = bbCar?.FindComponent<MeshComponent>(GameExt.FindDirection.Leaf);
             var carZLength = mesh == null ? 0f : mesh.LocalBoundingBox.MaxEdge.Z;
             Vector3 perp;
-            if (!startProgressSup0)
+            if (!hasStartProgress)
             {
                 // on decale la position de depart base sur l'index de depart
                 var decalStartIndex = (((15 * (IndexCarStartPos + 1)) + carZLength) / SplineMiddle.Length);
@@ -400,7 +400,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // Odd slots start on one side of the road and even slots on the other, a third of the
             // road width from the centre.
             perp = IndexCarStartPos % 2 != 0 ? GameExQuat.FromEulerDeg(new Vector3(0, 90, 0)) * _tangentCurrentPoint : GameExQuat.FromEulerDeg(new Vector3(0, -90, 0)) * _tangentCurrentPoint;
-            _lateralStartedForce = startProgressSup0 ? Vector3.Zero : perp.GetNormalized() * (_splineCreatorComponent.WidthRoad / 3);
+            _lateralStartedForce = hasStartProgress ? Vector3.Zero : perp.GetNormalized() * (_splineCreatorComponent.WidthRoad / 3);
             CurrentTargetPos = SplineMiddle.GetPoint(progress);
             base.GameObject.WorldPosition = CurrentTargetPos + _lateralStartedForce;
             // Flattens the world position to y = 0.
