@@ -1,48 +1,56 @@
-using System;
-using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
 using EngineOnline.Engine;
 using EngineOnline.OnlinePlatform;
-using Ixtarex.Util;
-using Game.Utils;
-using Game.Data.SemEvents;
-using Game.Data.Cells;
-using Game.Data.Extensions;
-using Game.Data.Events.Extensions;
+using Game.Components.Gameplay.MiniGames.Events;
 using Game.Components.Gameplay.MiniGames.Events.FaceOff;
 using Game.Components.PlayerProfile;
-using Game.Data.Cars;
-using Game.Data.Cars.Extensions;
+using Game.Data.Cells;
+using Game.Utils;
+using Game.Utils.Extensions;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Linq;
 
 namespace Game.Data.SemEvents
 {
-    /// <summary>
-    /// Per-race settings of a SEM racing event.
-    /// </summary>
-    public class SEMRaceData
+    public class RacingEvent : RacingEventBase
     {
-        public int Index;
-        public int ScoreRequire;
-        public int EntryCost;
-        public EventDebugRace.EventRaceDifficulty Difficulty;
-        public List<string> OpponentCarColor = new List<string>();
-    }
-
-    /// <summary>
-    /// The base versions return null; subclasses supply the real data.
-    /// </summary>
-    public abstract class RacingEventBase : MiniGameEvent
-    {
-        public virtual RacingEventData EventData => null;
-        public virtual string CarIdReal { get; protected set; }
-        public virtual Token BPDustToken => CarIdReal?.ToCar()?.BlueprintToken?.ShopCostToken;
         /// <summary>
-        /// -1 when the car, its blueprint token or the cost is missing.
+        /// Looked up by EventDataId on every access; the result is not cached.
         /// </summary>
-        public int BPCost => CarIdReal?.ToCar()?.BlueprintToken?.ShopCostAmount ?? -1;
+        public override RacingEventData EventData => RacingEventData.DataTable?.Where(ed => ed.Id == EventDataId).FirstOrDefault();
+        public override string CarIdReal => EventData.CarIdReal;
+        public override string TemplatePath => EventData?.TemplatePath;
 
-        public virtual PlayerProgressionComponent.CarInfo EventCarInfo => null;
-        public virtual RaceChapter Chapter => null;
+        public override PlayerProgressionComponent.CarInfo EventCarInfo => GameDll.World.GetCurrentPlayerRacingProgression()?.GetCarInfo(EventData.CarIdDemo);
+        public override RaceChapter Chapter => EventData?.Chapter;
+
+        public override bool Initialize(SocialEvent osirisEvent, int priority, JObject template)
+        {
+            if (base.Initialize(osirisEvent, priority, template))
+            {
+                Type = MiniGameEvents.EEventType.Racing;
+                // Initialisation succeeds only if the data row exists.
+                return EventData != null;
+            }
+            return false;
+        }
+
+        public override bool LoadSave(BaseSaveEvent saveData)
+        {
+            // A save of another type or for another event id is replaced by a fresh save, so
+            // unrelated progress is not loaded.
+            if (!(saveData is RacingSaveEvent) || saveData.Id != Id)
+            {
+                var freshSave = new RacingSaveEvent();
+                return base.LoadSave(freshSave);
+            }
+            return base.LoadSave(saveData);
+        }
+
+        /// <summary>
+        /// Also requires the event data row to exist.
+        /// </summary>
+        public override bool IsValid => base.IsValid && EventData != null;
     }
 
 }
