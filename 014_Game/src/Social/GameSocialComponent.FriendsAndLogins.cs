@@ -29,13 +29,13 @@ namespace Game.Social
 			this.OnFriendsRefreshed?.Invoke();
 			if (response.Status == RequestResponse.RequestStatus.Success)
 			{
-				string text = Notification.NewFriendRequest.ToString();
-				string text2 = ";";
+				string notificationName = Notification.NewFriendRequest.ToString();
+				string separator = ";";
 				Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
 				// Messages use the form "<Notification name>;<local fedId>". If the local fedId is
 				// missing, the part after the separator is empty, because concatenating null adds
 				// nothing.
-				SendMessage((Credential)friend, text + text2 + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
+				SendMessage((Credential)friend, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 				GameDll.World.GetGlobalComponent<GameNotificationComponent>()?.SendPushNotification((Credential)friend, base.Session, "notifications", "NEW_FRIEND_REQUEST");
 				LastNotification = Notification.FriendRequestSent;
 			}
@@ -57,27 +57,27 @@ namespace Game.Social
 					// hidden, so the new friend shows up in the list.
 					base.World.GetPlayer().NewFriends.Add(friend);
 					base.World.GetPlayer().HiddenFriends.Remove(friend);
-					string text = Notification.FriendRequestAccepted.ToString();
-					string text2 = ";";
-					Credential? localPlayerFedId2 = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
-					SendMessage((Credential)friend, text + text2 + (localPlayerFedId2.HasValue ? (string)localPlayerFedId2.Value : null));
+					string notificationName = Notification.FriendRequestAccepted.ToString();
+					string separator = ";";
+					Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
+					SendMessage((Credential)friend, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 					GameDll.World.GetGlobalComponent<GameNotificationComponent>()?.SendPushNotification((Credential)friend, base.Session, "notifications", "FRIEND_REQUEST_ACCEPTED");
 					break;
 				}
 				case RequestOperation.reject:
 				{
-					string text = Notification.FriendRequestRejected.ToString();
-					string text2 = ";";
-					Credential? localPlayerFedId2 = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
-					SendMessage((Credential)friend, text + text2 + (localPlayerFedId2.HasValue ? (string)localPlayerFedId2.Value : null));
+					string notificationName = Notification.FriendRequestRejected.ToString();
+					string separator = ";";
+					Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
+					SendMessage((Credential)friend, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 					break;
 				}
 				case RequestOperation.ignore:
 				{
-					string text = Notification.FriendRequestIgnored.ToString();
-					string text2 = ";";
-					Credential? localPlayerFedId2 = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
-					SendMessage((Credential)friend, text + text2 + (localPlayerFedId2.HasValue ? (string)localPlayerFedId2.Value : null));
+					string notificationName = Notification.FriendRequestIgnored.ToString();
+					string separator = ";";
+					Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
+					SendMessage((Credential)friend, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 					break;
 				}
 				}
@@ -97,10 +97,10 @@ namespace Game.Social
 			this.OnFriendsRefreshed?.Invoke();
 			if (response.Status == RequestResponse.RequestStatus.Success)
 			{
-				string text = Notification.FriendRequestCancelled.ToString();
-				string text2 = ";";
-				Credential? localPlayerFedId2 = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
-				SendMessage((Credential)friend, text + text2 + (localPlayerFedId2.HasValue ? (string)localPlayerFedId2.Value : null));
+				string notificationName = Notification.FriendRequestCancelled.ToString();
+				string separator = ";";
+				Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
+				SendMessage((Credential)friend, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 			}
 			else
 			{
@@ -112,10 +112,10 @@ namespace Game.Social
 		{
 			if (response.Status == RequestResponse.RequestStatus.Success)
 			{
-				string text = Notification.FriendDeleted.ToString();
-				string text2 = ";";
+				string notificationName = Notification.FriendDeleted.ToString();
+				string separator = ";";
 				Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
-				SendMessage((Credential)friend, text + text2 + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
+				SendMessage((Credential)friend, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 				base.World.GetPlayer().NewFriends.Remove(friend);
 				base.World.GetPlayer().HiddenFriends.Remove(friend);
 				LastNotification = Notification.FriendDeleted;
@@ -371,10 +371,10 @@ namespace Game.Social
 		/// </summary>
 		private void SendMessageToOldProfile(object sender, string fedId)
 		{
-			string text = Notification.MessageToOldProfile.ToString();
-			string text2 = ";";
+			string notificationName = Notification.MessageToOldProfile.ToString();
+			string separator = ";";
 			Credential? localPlayerFedId = (base.World.GetClient() as GameClientComponent).LocalPlayerFedId;
-			SendMessage((Credential)fedId, text + text2 + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
+			SendMessage((Credential)fedId, notificationName + separator + (localPlayerFedId.HasValue ? (string)localPlayerFedId.Value : null));
 			LastNotification = Notification.MessageToOldProfile;
 		}
 
