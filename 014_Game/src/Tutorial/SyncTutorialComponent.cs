@@ -181,18 +181,18 @@ namespace Game.Tutorial
         /// </summary>
         bool IsValidActiveMap(Data.Tutorial.Tutorial data, GameClientComponent client)
         {
-            bool flag = false;
+            bool isValid = false;
             if (client?.IsTycoon == true)
             {
-                flag |= data.ActiveMapType == MapType.PlayerMap && !client.VisitedPlayer;
-                flag |= data.ActiveMapType == MapType.FriendMap && client.VisitedPlayer;
-                flag |= data.ActiveMapType == MapType.AIMap && client.VisitedPlayer && client.VisitAI;
+                isValid |= data.ActiveMapType == MapType.PlayerMap && !client.VisitedPlayer;
+                isValid |= data.ActiveMapType == MapType.FriendMap && client.VisitedPlayer;
+                isValid |= data.ActiveMapType == MapType.AIMap && client.VisitedPlayer && client.VisitAI;
             }
             else
             {
-                flag |= data.ActiveMapType == MapType.PlayerRace;
+                isValid |= data.ActiveMapType == MapType.PlayerRace;
             }
-            return flag;
+            return isValid;
         }
 
         /// <summary>

@@ -134,10 +134,10 @@ namespace Game.Utils
 					// ms the total is 60 ms and the average 20 ms.
 					foreach (var grp in s_history.GroupBy(e => e.Item1).OrderByDescending(g => g.Sum(e => e.Item2.TotalMilliseconds))) {
 						var sum = grp.Sum(e => e.Item2.TotalMilliseconds);
-						var num = grp.Count();
+						var count = grp.Count();
 						var tot = TimeSpan.FromMilliseconds(sum);
-						var avg = TimeSpan.FromMilliseconds(sum / num);
-						_Write(String.Format("[Group] {0}/{1} - {2,3} x {3}", tot, avg, num, grp.Key), writer, 0);
+						var avg = TimeSpan.FromMilliseconds(sum / count);
+						_Write(String.Format("[Group] {0}/{1} - {2,3} x {3}", tot, avg, count, grp.Key), writer, 0);
 					}
 				}
 			}
