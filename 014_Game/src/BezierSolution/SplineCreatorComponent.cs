@@ -881,7 +881,7 @@ namespace BezierSolution
             SplineCreatorComponent s1 = this;
             // `this` cannot be passed by ref, so a local copy of the reference is used. Both
             // outputs are discarded.
-            SplineUtils.buildDeviationSpline(ref s1, point, 0.6f, out float ttttt, out float ttTT);
+            SplineUtils.buildDeviationSpline(ref s1, point, 0.6f, out float inPosNormalized, out float outPosNormalized);
         }
         /// <summary>
         /// Structure to stock Perfect Turn
