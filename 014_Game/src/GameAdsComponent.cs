@@ -218,8 +218,7 @@ namespace Game
         {
             var status = _availabilityStatus(adUse);
             // Only Available counts. Unknown or any other status is treated as not available.
-            bool result = status == atlas.AdsManager.AvailabilityStatus.Available;
-            return result;
+            return status == atlas.AdsManager.AvailabilityStatus.Available;
         }
 
         /// <summary>

@@ -104,8 +104,7 @@ namespace Game.Utils
 			if (this.M.ContainsKey(key))
 			{
 				int index = this.M[key];
-				DirectAccessMapping<TObj, TKey, TValue>.Registry result = this.RegistryList[index];
-				return result;
+				return this.RegistryList[index];
 			}
 			return null;
 		}

@@ -88,8 +88,7 @@ namespace Game.Utils
 			if (this.M.ContainsKey(k))
 			{
 				int index = this.M[k];
-				FastAccessMapping<TKey, TValue>.Registry result = this.RegistryList[index];
-				return result;
+				return this.RegistryList[index];
 			}
 			return null;
 		}

@@ -94,8 +94,7 @@ namespace Game.Utils
 			if (this.M.ContainsKey(k))
 			{
 				int index = this.M[k];
-				IntegerAccessMapping<TKey>.Registry result = this.RegistryList[index];
-				return result;
+				return this.RegistryList[index];
 			}
 			return null;
 		}

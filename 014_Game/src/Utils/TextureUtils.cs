@@ -33,8 +33,7 @@ namespace Game.Utils
             try
             {
                 {
-                    Texture result = Texture.FromFile(str, 0);
-                    return result;
+                    return Texture.FromFile(str, 0);
                 }
             }
             catch
