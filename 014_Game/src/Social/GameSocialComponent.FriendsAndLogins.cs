@@ -83,10 +83,9 @@ namespace Game.Social
 				}
 			}
 			this.OnFriendsRefreshed?.Invoke();
-			// This relies on Success being the enum's zero value, matching the explicit Success
-			// check above; any other status, including a failed accept, reports an error after the
+			// Any status other than Success, including a failed accept, reports an error after the
 			// refresh event.
-			if (response.Status != 0)
+			if (response.Status != RequestResponse.RequestStatus.Success)
 			{
 				InvokeSocialRequestError(response.SubStatus);
 			}
@@ -649,7 +648,7 @@ namespace Game.Social
 			response = await GetPlayersInfoTask(ct, fedId.FormattedCredential);
 			// A non-success status, a null list or an empty list is reported as NotFound, so the
 			// success path always has at least one PlayerInfo.
-			if (response.Status != 0 || response.PlayerInfo == null || response.PlayerInfo.Count == 0)
+			if (response.Status != RequestResponse.RequestStatus.Success || response.PlayerInfo == null || response.PlayerInfo.Count == 0)
 			{
 				response.SubStatus = SocialRequestStatus.NotFound;
 				return response;
