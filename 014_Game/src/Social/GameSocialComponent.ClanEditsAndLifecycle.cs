@@ -650,10 +650,10 @@ namespace Game.Social
 				// nor deleted, so they stay with the messaging manager.
 				if (Enum.TryParse<Notification>(tokens[0], out var notification))
 				{
-					// Values below 100 in Notification count as friend-related, so any such
+					// Values below NewClanInvite (100) in Notification count as friend-related, so any such
 					// message schedules one friend list refresh after the whole batch, not one per
 					// message.
-					invalidateFriends |= (int) notification < 100;
+					invalidateFriends |= (int) notification < (int) Notification.NewClanInvite;
 					switch (notification)
 					{
 						// Friend-related
