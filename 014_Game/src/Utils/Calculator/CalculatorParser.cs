@@ -427,25 +427,25 @@ namespace Game.Utils.Calculator
                     return null;
             }
 
-            CalculatorAdvanceOperator2 CalafAdvOp = new CalculatorAdvanceOperator2();
-            CalafAdvOp.calcOperator = ct;
+            CalculatorAdvanceOperator2 CalcAdvOp = new CalculatorAdvanceOperator2();
+            CalcAdvOp.calcOperator = ct;
             // For pow the first argument is the base and the second the exponent; for log and root
             // the first is the value and the optional second is the base.
             if (ct == CalculatorAdvanceOperator2.AdvanceOperator.AO_POWER)
             {
-                CalafAdvOp.baseV = calc;
-                CalafAdvOp.value = secondaryCalc;
+                CalcAdvOp.baseV = calc;
+                CalcAdvOp.value = secondaryCalc;
             }
             else
             {
-                CalafAdvOp.value = calc;
-                CalafAdvOp.baseV = secondaryCalc;
+                CalcAdvOp.value = calc;
+                CalcAdvOp.baseV = secondaryCalc;
             }
 
             // Consumes the closing ')' without checking that it is one.
             expression.MoveNext();
 
-            return CalafAdvOp;
+            return CalcAdvOp;
         }
 
         CalculatorRand ParseCalculatorRandom(MyCharEnumerator expression, Dictionary<string, Type> classMap)
