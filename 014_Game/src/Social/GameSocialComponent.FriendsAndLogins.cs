@@ -361,8 +361,8 @@ namespace Game.Social
 
 		private async Task<FriendRequestResponse> RefreshFriendsRequest(bool force)
 		{
-			SocialRequestResponse requestCallback = await Friends.Refresh(base.World.CancellationToken, this, RefreshFriendsCallback, force, true);
-			return new FriendRequestResponse(requestCallback, Friends);
+			SocialRequestResponse requestResponse = await Friends.Refresh(base.World.CancellationToken, this, RefreshFriendsCallback, force, true);
+			return new FriendRequestResponse(requestResponse, Friends);
 		}
 
 		/// <summary>
@@ -426,11 +426,11 @@ namespace Game.Social
 				// been raised through OnTimeError.
 				return null;
 			}
-			SocialRequestResponse sendFriendRequest = await Friends.SendFriendRequest(base.World.CancellationToken, this, fedId, delegate(SocialRequestResponse response1)
+			SocialRequestResponse requestResponse = await Friends.SendFriendRequest(base.World.CancellationToken, this, fedId, delegate(SocialRequestResponse callbackResponse)
 			{
-				SendFriendRequestCallback(response1, fedId);
+				SendFriendRequestCallback(callbackResponse, fedId);
 			});
-			FriendRequestResponse response = new FriendRequestResponse(sendFriendRequest, Friends);
+			FriendRequestResponse response = new FriendRequestResponse(requestResponse, Friends);
 			if (response.RequestResponse.IsSuccessful)
 			{
 				base.World.GetPlayer().AddFriendRefusal(fedId, ServerTime.Now);
@@ -450,11 +450,11 @@ namespace Game.Social
 
 		private async Task<FriendRequestResponse> AnswerFriendRequestImpl(SocialRequestObject request, RequestOperation op)
 		{
-			SocialRequestResponse requestCallback = await Friends.AnswerFriendRequest(base.World.CancellationToken, this, request.Id, op, delegate(SocialRequestResponse response1)
+			SocialRequestResponse requestResponse = await Friends.AnswerFriendRequest(base.World.CancellationToken, this, request.Id, op, delegate(SocialRequestResponse callbackResponse)
 			{
-				AnswerFriendRequestCallback(response1, request.Requester.FedId, op);
+				AnswerFriendRequestCallback(callbackResponse, request.Requester.FedId, op);
 			});
-			return new FriendRequestResponse(requestCallback, Friends);
+			return new FriendRequestResponse(requestResponse, Friends);
 		}
 
 		public async Task<FriendRequestResponse> CancelFriendRequest(SocialRequestObject request)
@@ -467,11 +467,11 @@ namespace Game.Social
 
 		private async Task<FriendRequestResponse> CancelFriendRequestImpl(SocialRequestObject request)
 		{
-			SocialRequestResponse requestCallback = await Friends.CancelFriendRequest(base.World.CancellationToken, this, request.Id, delegate(SocialRequestResponse response1)
+			SocialRequestResponse requestResponse = await Friends.CancelFriendRequest(base.World.CancellationToken, this, request.Id, delegate(SocialRequestResponse callbackResponse)
 			{
-				CancelFriendRequestCallback(response1, request.Connector.FedId);
+				CancelFriendRequestCallback(callbackResponse, request.Connector.FedId);
 			});
-			return new FriendRequestResponse(requestCallback, Friends);
+			return new FriendRequestResponse(requestResponse, Friends);
 		}
 
 		public async Task<FriendRequestResponse> DeleteFriend(Credential targetCredential)
@@ -484,11 +484,11 @@ namespace Game.Social
 
 		private async Task<FriendRequestResponse> DeleteFriendRequest(Credential targetCredential)
 		{
-			SocialRequestResponse requestCallback = await Friends.DeleteFriend(base.World.CancellationToken, this, targetCredential, delegate(SocialRequestResponse response1)
+			SocialRequestResponse requestResponse = await Friends.DeleteFriend(base.World.CancellationToken, this, targetCredential, delegate(SocialRequestResponse callbackResponse)
 			{
-				DeleteFriendCallback(response1, (string)targetCredential);
+				DeleteFriendCallback(callbackResponse, (string)targetCredential);
 			});
-			return new FriendRequestResponse(requestCallback, Friends);
+			return new FriendRequestResponse(requestResponse, Friends);
 		}
 
 		public void SendMessage(Credential targetCredential, string message)
