@@ -109,7 +109,7 @@ namespace Tests
         {
             await Schedule(game, DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddDays(2));
             await game.Until(() => Manager.ActiveEvent?.State == EventComponent.EEventState.InProgress, 10, "the event in progress");
-            // While the event runs, its hub building opens nothing (HUD.6.cs: only a pending or ended event's).
+            // While the event runs, its hub building opens nothing (HUD.Interactions.cs: only a pending or ended event's).
             Interact(game, "menu_event_faceoff_main");
             await game.Frames(0.3);
             Assert.Equal("HUD", game.Menus.Top.GetType().Name);

@@ -283,10 +283,10 @@ internal class RaceCareerChapterMenu : MenuBase
         _currentChapter = _raceChapters[_lastChapterIndex];
         // Looks for the most recently shown race in the current chapter; a null index means that
         // race belongs to a different chapter or none has been recorded yet.
-        int? num = _currentChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
+        int? recentRaceIndex = _currentChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
         // When the recorded race is outside the current chapter and this is not the first chapter,
         // the player may just have finished the previous chapter.
-        if (!num.HasValue && !string.IsNullOrEmpty(_racingProgression.MostRecentRaceCareerMenuStr) && _lastChapterIndex > 0)
+        if (!recentRaceIndex.HasValue && !string.IsNullOrEmpty(_racingProgression.MostRecentRaceCareerMenuStr) && _lastChapterIndex > 0)
         {
             _races = _currentChapter.RaceList.ToList();
             _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
@@ -296,8 +296,8 @@ internal class RaceCareerChapterMenu : MenuBase
             if (_currentRace.Index == 0)
             {
                 RaceChapter raceChapter = _raceChapters[_lastChapterIndex - 1];
-                int? num2 = raceChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
-                _raceOfLastChapterJustCompleted = num2.HasValue;
+                int? previousChapterRaceIndex = raceChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
+                _raceOfLastChapterJustCompleted = previousChapterRaceIndex.HasValue;
             }
             else
             {
@@ -326,12 +326,12 @@ internal class RaceCareerChapterMenu : MenuBase
         float nbTrophiesForType = _racingProgression.GetNbTrophiesForType(ChapterType.Series);
         float nbPotentialTrophiesForType = _racingProgression.GetNbPotentialTrophiesForType(ChapterType.Series);
         // Career-wide trophy ratio as a rounded percentage, e.g. 12 of 48 trophies gives 25.
-        double num3 = Math.Round(nbTrophiesForType / nbPotentialTrophiesForType * 100f);
-        _chapterProgLabel.Text = num3 + "% " + "menu.COMPLETED".LocString();
+        double completionPercent = Math.Round(nbTrophiesForType / nbPotentialTrophiesForType * 100f);
+        _chapterProgLabel.Text = completionPercent + "% " + "menu.COMPLETED".LocString();
         // After too many consecutive failures, a dialog points the player to the practice track;
         // its button answer is handled in OnCurrentPopupClose.
-        bool flag = _racingProgression.IsContinuousFailureOverLimit();
-        if (flag)
+        bool isFailureOverLimit = _racingProgression.IsContinuousFailureOverLimit();
+        if (isFailureOverLimit)
         {
             PopupData popupData = new PopupData(typeof(DialogPopup));
             popupData.title = "tutorial.HENRY".LocString();
@@ -421,31 +421,31 @@ internal class RaceCareerChapterMenu : MenuBase
     private void UpdateRaceButtons()
     {
         DateTime now = DateTime.Now;
-        bool flag = !_raceBtnList.Any();
-        int num3 = 0;
+        bool isFirstCall = !_raceBtnList.Any();
+        int buttonIndex = 0;
         foreach (Race item in _currentChapter.RaceList.ToList())
         {
-            bool flag2 = false;
+            bool isBoss = false;
             // A race whose trophy condition set is "Boss" is shown as a boss race.
             if (item.ListTrophyConditions.Id == "Boss")
             {
-                flag2 = true;
+                isBoss = true;
             }
-            CareerRaceButtonV3 careerRaceButtonV = flag ? DisplayObject.Create<CareerRaceButtonV3>(typeof(CareerRaceButtonV3)) : _raceBtnList.ElementAt(num3);
-            careerRaceButtonV.IsBoss = flag2;
+            CareerRaceButtonV3 careerRaceButtonV = isFirstCall ? DisplayObject.Create<CareerRaceButtonV3>(typeof(CareerRaceButtonV3)) : _raceBtnList.ElementAt(buttonIndex);
+            careerRaceButtonV.IsBoss = isBoss;
             careerRaceButtonV.SetContent(item);
             // Race states must be updated before the lock status and progress are read back from
             // RaceStates at the same index.
-            _menuCareer.UpdateRaceChapterStates(num3, _racingProgression.GetRaceProgression(_currentChapter).GetRaceProgress(item.Index), item.ValidateRequirement(_currentChapter, _racingProgression));
-            careerRaceButtonV.SetLockStatus(_menuCareer.RaceStates[num3].RaceValidateReason, _racingProgression);
-            careerRaceButtonV.SetRaceProgress(_menuCareer.RaceStates[num3].RaceProg);
-            if (flag)
+            _menuCareer.UpdateRaceChapterStates(buttonIndex, _racingProgression.GetRaceProgression(_currentChapter).GetRaceProgress(item.Index), item.ValidateRequirement(_currentChapter, _racingProgression));
+            careerRaceButtonV.SetLockStatus(_menuCareer.RaceStates[buttonIndex].RaceValidateReason, _racingProgression);
+            careerRaceButtonV.SetRaceProgress(_menuCareer.RaceStates[buttonIndex].RaceProg);
+            if (isFirstCall)
             {
                 careerRaceButtonV.TouchTap += OnRaceClicked;
                 _raceBtnsContainer.AddChild(careerRaceButtonV);
                 _raceBtnList.Add(careerRaceButtonV);
             }
-            num3++;
+            buttonIndex++;
         }
         // Runs after every race state of the chapter has been filled in.
         _menuCareer.UpdateRaceStatus();
@@ -457,17 +457,17 @@ internal class RaceCareerChapterMenu : MenuBase
     /// </summary>
     private void SetSelectedRace()
     {
-        bool flag = !_raceBtnList.Any();
-        int num3 = 0;
+        bool isFirstCall = !_raceBtnList.Any();
+        int buttonIndex = 0;
         foreach (Race item in _currentChapter.RaceList.ToList())
         {
-            CareerRaceButtonV3 careerRaceButtonV = flag ? DisplayObject.Create<CareerRaceButtonV3>(typeof(CareerRaceButtonV3)) : _raceBtnList.ElementAt(num3);
+            CareerRaceButtonV3 careerRaceButtonV = isFirstCall ? DisplayObject.Create<CareerRaceButtonV3>(typeof(CareerRaceButtonV3)) : _raceBtnList.ElementAt(buttonIndex);
             careerRaceButtonV.Selected = false;
             if (_currentChapter.Index == _lastChapterIndex)
             {
                 careerRaceButtonV.Selected = ((careerRaceButtonV.Index == _lastRaceIndexUnlocked) ? true : false);
             }
-            num3++;
+            buttonIndex++;
         }
     }
 
@@ -500,8 +500,8 @@ internal class RaceCareerChapterMenu : MenuBase
     /// </summary>
     public void UpdateCarPosition()
     {
-        int? num = _currentChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
-        if (_lastRaceIndexUnlocked != -1 && (!num.HasValue || num.Value != _lastRaceIndexUnlocked))
+        int? recentRaceIndex = _currentChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
+        if (_lastRaceIndexUnlocked != -1 && (!recentRaceIndex.HasValue || recentRaceIndex.Value != _lastRaceIndexUnlocked))
         {
             // When a pre-move dialog is shown, MoveCar is deferred to OnDialogFinished.
             if (!ShowDialogBeforeCarMove())
@@ -509,7 +509,7 @@ internal class RaceCareerChapterMenu : MenuBase
                 MoveCar();
             }
         }
-        else if (num.HasValue && (num.Value == _currentChapter.RaceList.Count - 1 || _lastChapterIndex != _currentChapter.Index) && _lastRaceIndexUnlocked == -1 && !ShowDialogOnChapterComplete())
+        else if (recentRaceIndex.HasValue && (recentRaceIndex.Value == _currentChapter.RaceList.Count - 1 || _lastChapterIndex != _currentChapter.Index) && _lastRaceIndexUnlocked == -1 && !ShowDialogOnChapterComplete())
         {
             // The last chapter of the campaign has nowhere to drive to, so the car stays.
             if (_currentChapter.Index != _currentCampaign.ChaptersList.Count - 1)
@@ -529,16 +529,16 @@ internal class RaceCareerChapterMenu : MenuBase
     /// </summary>
     private void MoveCar(int _lastRaceIndexUnlockedOverride = -1)
     {
-        int num;
+        int targetPoint;
         if (_lastRaceIndexUnlockedOverride == -1)
         {
-            num = _lastRaceIndexUnlocked;
+            targetPoint = _lastRaceIndexUnlocked;
         }
         else
         {
-            num = _lastRaceIndexUnlockedOverride;
+            targetPoint = _lastRaceIndexUnlockedOverride;
         }
-        int lastRaceIndexUnlocked = num;
+        int lastRaceIndexUnlocked = targetPoint;
         _menuCareer.MenuCareerManager.LetLineGoToPosition(lastRaceIndexUnlocked);
         ShowAllBtns();
         // Records the destination as the most recent race, so the same move is not replayed on the
@@ -550,8 +550,8 @@ internal class RaceCareerChapterMenu : MenuBase
         }
         else if (lastRaceIndexUnlocked == 999 && _lastChapterIndex + 1 < _raceChapters.Count)
         {
-            string raceID2 = _currentCampaign.ChaptersList[_lastChapterIndex + 1].RaceList.First().Id;
-            _racingProgression.SetMostRecentRaceCareerMenu(raceID2);
+            string nextChapterRaceID = _currentCampaign.ChaptersList[_lastChapterIndex + 1].RaceList.First().Id;
+            _racingProgression.SetMostRecentRaceCareerMenu(nextChapterRaceID);
         }
     }
 
@@ -748,13 +748,13 @@ internal class RaceCareerChapterMenu : MenuBase
         _menuCareer.OnCameraFrustrumChanged += OnCameraFrustrumChanged;
         // The chapter-switch hit zones follow the projected top corners of the camera frustum,
         // offset 2 units toward the bottom of the screen.
-        Vector3 vector = _menuCareer.LeftTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
-        Vector3 vector2 = _menuCareer.RightTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
-        Vector2 vector3 = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(vector));
-        Vector2 vector4 = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(vector2));
-        _nextChapterBtn.X = vector4.X - _nextChapterBtn.Width;
-        _previousChapterBtn.X = vector3.X;
-        int? num = _currentChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
+        Vector3 leftTopPoint = _menuCareer.LeftTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
+        Vector3 rightTopPoint = _menuCareer.RightTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
+        Vector2 leftTopOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(leftTopPoint));
+        Vector2 rightTopOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(rightTopPoint));
+        _nextChapterBtn.X = rightTopOnScreen.X - _nextChapterBtn.Width;
+        _previousChapterBtn.X = leftTopOnScreen.X;
+        int? recentRaceIndex = _currentChapter.RaceList.Where((Race r) => r.RaceID == _racingProgression.MostRecentRaceCareerMenuStr).FirstOrDefault()?.Index;
         // The furthest unlocked race is preselected, or the first race when the chapter is
         // finished. This is skipped once the campaign's final race is the current race.
         if (_currentChapter.Index == _lastChapterIndex && _currentRace.Id != _currentCampaign.ChaptersList.Last().RaceList.Last().Id)
@@ -1048,9 +1048,9 @@ internal class RaceCareerChapterMenu : MenuBase
             HideAllButton();
             // With 5 chapters, index 4 becomes 0; the next-chapter tap stops at the last chapter
             // before this point.
-            int num = (_currentChapter.Index + 1) % _raceChapters.Count;
-            UpdateNextPrevButton(num);
-            _currentChapter = _raceChapters[num];
+            int chapterIndex = (_currentChapter.Index + 1) % _raceChapters.Count;
+            UpdateNextPrevButton(chapterIndex);
+            _currentChapter = _raceChapters[chapterIndex];
             _races = _currentChapter.RaceList.ToList();
             _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
             _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
@@ -1059,15 +1059,15 @@ internal class RaceCareerChapterMenu : MenuBase
             {
                 _menuCareer.MenuCareerManager.OnCarReachNewPoint -= OnCarReachNewPoint;
             }
-            _menuCareer.GoToChapter(num);
+            _menuCareer.GoToChapter(chapterIndex);
             if (_logo != null)
             {
                 RemoveChild(_logo);
                 _logo = null;
             }
-            if (num != _raceChapters[_lastChapterIndex].Index)
+            if (chapterIndex != _raceChapters[_lastChapterIndex].Index)
             {
-                CreatePlayerLogo(num > _raceChapters[_lastChapterIndex].Index);
+                CreatePlayerLogo(chapterIndex > _raceChapters[_lastChapterIndex].Index);
             }
         }
     }
@@ -1121,9 +1121,9 @@ internal class RaceCareerChapterMenu : MenuBase
         if (_menuCareer != null && (!_raceOfLastChapterJustCompleted || forced))
         {
             HideAllButton();
-            int num = (_currentChapter.Index - 1).Mod(_raceChapters.Count);
-            _currentChapter = _raceChapters[num];
-            UpdateNextPrevButton(num);
+            int chapterIndex = (_currentChapter.Index - 1).Mod(_raceChapters.Count);
+            _currentChapter = _raceChapters[chapterIndex];
+            UpdateNextPrevButton(chapterIndex);
             _races = _currentChapter.RaceList.ToList();
             _currentRace = _races[_racingProgression.GetLastRaceIndexUnlocked(_currentChapter.Id)];
             _lastRaceIndexUnlocked = (((_menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.None || _menuCareer.RaceStates.FirstOrDefault().RaceValidateReason == Race.EInvalidRaceReason.MissingToken) && !_menuCareer.RaceStates.FirstOrDefault().RaceProg.HasBronze) || !_menuCareer.RaceStates.LastOrDefault().RaceProg.HasBronze) ? _menuCareer.RaceStates.IndexOf(_menuCareer.RaceStates.Where((MenuCareerLoader.RaceState r) => r.RaceValidateReason == Race.EInvalidRaceReason.None || r.RaceValidateReason == Race.EInvalidRaceReason.MissingToken).LastOrDefault()) : (-1);
@@ -1132,15 +1132,15 @@ internal class RaceCareerChapterMenu : MenuBase
             {
                 _menuCareer.MenuCareerManager.OnCarReachNewPoint -= OnCarReachNewPoint;
             }
-            _menuCareer.GoToChapter(num);
+            _menuCareer.GoToChapter(chapterIndex);
             if (_logo != null)
             {
                 RemoveChild(_logo);
                 _logo = null;
             }
-            if (num != _raceChapters[_lastChapterIndex].Index)
+            if (chapterIndex != _raceChapters[_lastChapterIndex].Index)
             {
-                CreatePlayerLogo(num > _raceChapters[_lastChapterIndex].Index);
+                CreatePlayerLogo(chapterIndex > _raceChapters[_lastChapterIndex].Index);
             }
         }
     }
@@ -1183,15 +1183,15 @@ internal class RaceCareerChapterMenu : MenuBase
     private void UpdateRewardsNotification()
     {
         List<RacingProgression.MilestoneData> milestones = _racingProgression.GetMilestones();
-        int num = 0;
+        int availableCount = 0;
         foreach (RacingProgression.MilestoneData item in milestones)
         {
             if (item.State == RacingProgression.MilestoneData.MilestoneState.Available)
             {
-                num++;
+                availableCount++;
             }
         }
-        _trophyBtn.SetNotification(num);
+        _trophyBtn.SetNotification(availableCount);
     }
 
     private void HideAllButton()
@@ -1205,24 +1205,24 @@ internal class RaceCareerChapterMenu : MenuBase
 
     private void UpdateRacePointOnSCreen()
     {
-        int num = 0;
+        int buttonIndex = 0;
         foreach (MenuCareerManager.RacePosition item in _menuCareer.MenuCareerManager.RacePositions)
         {
-            Vector2 vector = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreenForRaceBtn(item));
-            if (_raceBtnList.Count > num)
+            Vector2 racePointOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreenForRaceBtn(item));
+            if (_raceBtnList.Count > buttonIndex)
             {
-                _raceBtnList.ElementAt(num).Visible = true;
-                _raceBtnList.ElementAt(num).X = vector.X - _raceBtnXoffset;
-                _raceBtnList.ElementAt(num).Y = vector.Y - _raceBtnYoffset;
+                _raceBtnList.ElementAt(buttonIndex).Visible = true;
+                _raceBtnList.ElementAt(buttonIndex).X = racePointOnScreen.X - _raceBtnXoffset;
+                _raceBtnList.ElementAt(buttonIndex).Y = racePointOnScreen.Y - _raceBtnYoffset;
             }
-            num++;
+            buttonIndex++;
         }
-        Vector3 vector2 = _menuCareer.LeftTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
-        Vector3 vector3 = _menuCareer.RightTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
-        Vector2 vector4 = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(vector2));
-        Vector2 vector5 = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(vector3));
-        _nextChapterBtn.X = vector5.X - _nextChapterBtn.Width;
-        _previousChapterBtn.X = vector4.X;
+        Vector3 leftTopPoint = _menuCareer.LeftTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
+        Vector3 rightTopPoint = _menuCareer.RightTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
+        Vector2 leftTopOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(leftTopPoint));
+        Vector2 rightTopOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(rightTopPoint));
+        _nextChapterBtn.X = rightTopOnScreen.X - _nextChapterBtn.Width;
+        _previousChapterBtn.X = leftTopOnScreen.X;
         UpdateRaceUIElementsPosition();
         ShowAllBtns();
     }
@@ -1258,10 +1258,10 @@ internal class RaceCareerChapterMenu : MenuBase
             {
                 if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
                 {
-                    int? num = _currentChapter.RaceList.Where((Race r) => r.RaceID == dialogChapter.MC_FocusCamOnRace).FirstOrDefault()?.Index;
-                    if (num.HasValue)
+                    int? focusRaceIndex = _currentChapter.RaceList.Where((Race r) => r.RaceID == dialogChapter.MC_FocusCamOnRace).FirstOrDefault()?.Index;
+                    if (focusRaceIndex.HasValue)
                     {
-                        _menuCareer.MoveCameraToSpecificRace(num.Value);
+                        _menuCareer.MoveCameraToSpecificRace(focusRaceIndex.Value);
                     }
                 }
                 _dialogManager.LoadNewChapterDialog(Root, dialogChapter);
@@ -1286,11 +1286,11 @@ internal class RaceCareerChapterMenu : MenuBase
             {
                 if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
                 {
-                    int? num = _currentChapter.RaceList.Where((Race r) => r.RaceID == dialogChapter.MC_FocusCamOnRace).FirstOrDefault()?.Index;
-                    if (num.HasValue)
+                    int? focusRaceIndex = _currentChapter.RaceList.Where((Race r) => r.RaceID == dialogChapter.MC_FocusCamOnRace).FirstOrDefault()?.Index;
+                    if (focusRaceIndex.HasValue)
                     {
                         _menuCareer.OnCameraMovementCompleted += _onCameraMovementCompleted;
-                        _menuCareer.MoveCameraToSpecificRace(num.Value);
+                        _menuCareer.MoveCameraToSpecificRace(focusRaceIndex.Value);
                     }
                 }
                 _dialogManager.LoadNewChapterDialog(Root, dialogChapter);
@@ -1316,8 +1316,8 @@ internal class RaceCareerChapterMenu : MenuBase
             {
                 if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
                 {
-                    int? num = _currentChapter.RaceList.Where((Race r) => r.RaceID == dialogChapter.MC_FocusCamOnRace).FirstOrDefault()?.Index;
-                    if (num.HasValue)
+                    int? focusRaceIndex = _currentChapter.RaceList.Where((Race r) => r.RaceID == dialogChapter.MC_FocusCamOnRace).FirstOrDefault()?.Index;
+                    if (focusRaceIndex.HasValue)
                     {
                         // The delegate removes itself, so it fires once, and it clears the field
                         // so OnPop has nothing left to unsubscribe.
@@ -1330,7 +1330,7 @@ internal class RaceCareerChapterMenu : MenuBase
                         };
                         LockInteraction();
                         _menuCareer.OnCameraMovementCompleted += _onCameraMovementCompleted;
-                        _menuCareer.MoveCameraToSpecificRace(num.Value, 500);
+                        _menuCareer.MoveCameraToSpecificRace(focusRaceIndex.Value, 500);
                     }
                     else
                     {
@@ -1376,9 +1376,9 @@ internal class RaceCareerChapterMenu : MenuBase
                 _menuCareer.OnCameraMovementCompleted += _onCameraMovementCompleted;
                 // The camera returns to the dialog's own race. If that race is not in this
                 // chapter, the highlighted index is used.
-                int? num2 = _currentChapter?.RaceList.Where((Race r) => r.RaceID == dialogChapter.RaceID).FirstOrDefault()?.Index;
-                int num = (num2.HasValue ? num2 : _lastRaceIndexUnlocked).Value;
-                _menuCareer.MoveCameraToSpecificRace(num, 500);
+                int? dialogRaceIndex = _currentChapter?.RaceList.Where((Race r) => r.RaceID == dialogChapter.RaceID).FirstOrDefault()?.Index;
+                int cameraRaceIndex = (dialogRaceIndex.HasValue ? dialogRaceIndex : _lastRaceIndexUnlocked).Value;
+                _menuCareer.MoveCameraToSpecificRace(cameraRaceIndex, 500);
             }
             else
             {
@@ -1389,8 +1389,8 @@ internal class RaceCareerChapterMenu : MenuBase
         {
             if (!string.IsNullOrEmpty(dialogChapter.MC_FocusCamOnRace))
             {
-                int? num4 = _currentChapter?.RaceList.Where((Race r) => r.RaceID == dialogChapter.RaceID).FirstOrDefault()?.Index;
-                int num3 = (num4.HasValue ? num4 : _lastRaceIndexUnlocked).Value;
+                int? dialogRaceIndex = _currentChapter?.RaceList.Where((Race r) => r.RaceID == dialogChapter.RaceID).FirstOrDefault()?.Index;
+                int cameraRaceIndex = (dialogRaceIndex.HasValue ? dialogRaceIndex : _lastRaceIndexUnlocked).Value;
                 _onCameraMovementCompleted = delegate
                 {
                     _menuCareer.OnCameraMovementCompleted -= _onCameraMovementCompleted;
@@ -1398,7 +1398,7 @@ internal class RaceCareerChapterMenu : MenuBase
                     ShowAnimateRaceDetails(null);
                 };
                 _menuCareer.OnCameraMovementCompleted += _onCameraMovementCompleted;
-                _menuCareer.MoveCameraToSpecificRace(num3, 500);
+                _menuCareer.MoveCameraToSpecificRace(cameraRaceIndex, 500);
             }
             else
             {
@@ -1462,14 +1462,14 @@ internal class RaceCareerChapterMenu : MenuBase
     /// Every arrival unlocks input. Arrival at 999 ends the chapter; any other point plays the
     /// post-move dialog, or opens the race details when there is none.
     /// </summary>
-    private void OnCarReachNewPoint(int obj)
+    private void OnCarReachNewPoint(int pointIndex)
     {
         UnlockInteraction();
         Interactions.StateChanged(MenusTypes.RaceCareerMenu, UserInterface.Bridges.MenuInteractions.MenuStates.Changed);
-        if (obj != 999)
+        if (pointIndex != 999)
         {
-            bool flag = ShowDialogAfterCarMove();
-            if (!flag)
+            bool hasDialog = ShowDialogAfterCarMove();
+            if (!hasDialog)
             {
                 ShowAnimateRaceDetails();
             }
