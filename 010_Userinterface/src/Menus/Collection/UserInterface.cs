@@ -416,23 +416,23 @@ namespace UserInterface.Menus.Store
             // callers need a positive duration.
             double n = t / d;
             t = n;
-            double num3 = n * t;
-            double num = num3 * t;
+            double squared = n * t;
+            double cubed = squared * t;
             // Quintic polynomial in normalized time n = t/d. Its coefficients sum to 1 (3.65 -
             // 15.0475 + 24.795 - 19.995 + 7.5975), so at t = d it returns b + c. In between it
             // goes past the target and comes back, which gives the overshoot of the bump.
-            return b + (c * (((((3.65 * num) * num3) + ((-15.0475 * num3) * num3)) + (24.795 * num)) + ((-19.995 * num3) + (7.5975 * t))));
+            return b + (c * (((((3.65 * cubed) * squared) + ((-15.0475 * squared) * squared)) + (24.795 * cubed)) + ((-19.995 * squared) + (7.5975 * t))));
         }
 
         private double SuperBack(double t, double b, double c, double d)
         {
             double n = t / d;
             t = n;
-            double num3 = n * t;
-            double num = num3 * t;
+            double squared = n * t;
+            double cubed = squared * t;
             // Same quintic form as ZensavexBack. Here the coefficients also sum to 1 (5.095 - 12.19
             // + 15.095 - 15 + 8), so it also ends on b + c.
-            return b + (c * (((((5.095 * num) * num3) + ((-12.19 * num3) * num3)) + (15.095 * num)) + ((-15 * num3) + (8 * t))));
+            return b + (c * (((((5.095 * cubed) * squared) + ((-12.19 * squared) * squared)) + (15.095 * cubed)) + ((-15 * squared) + (8 * t))));
         }
 
         private void StartSinAnim(object sender)
