@@ -177,18 +177,18 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews.Liveries
 		private void CreateLiveries()
 		{
 			this._liveriesContainer.RemoveAllChildren();
-			double num = 150.0;
+			double containerHeight = 150.0;
 			if (this._data.Liveries.Count > 3)
 			{
-				num = Math.Ceiling((double)(this._data.Liveries.Count / 3)) * 150.0;
+				containerHeight = Math.Ceiling((double)(this._data.Liveries.Count / 3)) * 150.0;
 			}
-			this._liveriesContainer.AnchorBounds = new Rectangle(0f, 0f, base.AnchorBounds.Width - 30f, (float)num);
+			this._liveriesContainer.AnchorBounds = new Rectangle(0f, 0f, base.AnchorBounds.Width - 30f, (float)containerHeight);
 			// LiveryView's size is static, so this sets the size of every LiveryView, not just the
 			// ones in this pack.
 			LiveryView.width = 130f;
 			LiveryView.height = 130f;
-			float num2 = 5f;
-			float num3 = 5f;
+			float itemX = 5f;
+			float itemY = 5f;
 			for (int i = 0; i < this._data.Liveries.Count; i++)
 			{
 				LiveryView liveryView = new LiveryView();
@@ -196,13 +196,13 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews.Liveries
 				// down by one cell plus a 5px gap. With 130px cells, index 3 lands at (5, 140).
 				if (i != 0 && i % 3 == 0)
 				{
-					num2 = 5f;
-					num3 += liveryView.AnchorBounds.Height + 5f;
+					itemX = 5f;
+					itemY += liveryView.AnchorBounds.Height + 5f;
 				}
 				liveryView.SetContent(this._data.Liveries[i], Color.Black, -1, false, this._onLiveriesTapped);
-				liveryView.X = num2;
-				liveryView.Y = num3;
-				num2 += liveryView.AnchorBounds.Width + 5f;
+				liveryView.X = itemX;
+				liveryView.Y = itemY;
+				itemX += liveryView.AnchorBounds.Width + 5f;
 				this._liveriesContainer.AddChild(liveryView);
 			}
 			// The container is resized again after the items are placed. Its height adds
