@@ -454,18 +454,18 @@ namespace UserInterface.Menus.Social
         private void ScrollItemIntoView(FriendView friendView)
         {
             Rectangle alignmentBounds = friendView.GetAlignmentBounds(_friendsView);
-            float num = alignmentBounds.Bottom - _friendsView.InnerBounds.Bottom;
-            float num2;
-            if (num > 0f)
+            float bottomOverflow = alignmentBounds.Bottom - _friendsView.InnerBounds.Bottom;
+            float topOverflow;
+            if (bottomOverflow > 0f)
             {
-                _friendsView.Position -= num;
+                _friendsView.Position -= bottomOverflow;
             }
             else
             {
-                num2 = _friendsView.InnerBounds.Top - alignmentBounds.Top;
-                if (num2 > 0f)
+                topOverflow = _friendsView.InnerBounds.Top - alignmentBounds.Top;
+                if (topOverflow > 0f)
                 {
-                    _friendsView.Position += num2;
+                    _friendsView.Position += topOverflow;
                 }
             }
         }
