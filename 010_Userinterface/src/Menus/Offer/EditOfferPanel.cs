@@ -79,22 +79,22 @@ namespace UserInterface.Menus.Offer
 			{
 				// The offer cap is raised to at least 1, so a config value of zero or less still
 				// allows selling one unit.
-				int val = Math.Max(1, Game.Data.Economy.Market.MarketConfig.MaxTokensPerOffer);
+				int maxPerOffer = Math.Max(1, Game.Data.Economy.Market.MarketConfig.MaxTokensPerOffer);
 				// The stepper maximum is the smaller of the owned amount and the cap. An owned
 				// amount of zero gives a maximum of zero while the current quantity is still set
 				// to 1 below.
-				if (token.amount < val)
+				if (token.amount < maxPerOffer)
 				{
 					_tokenStepper.MaxQuantity = token.amount;
 				}
 				else
 				{
-					_tokenStepper.MaxQuantity = val;
+					_tokenStepper.MaxQuantity = maxPerOffer;
 				}
 				// Starts at half the owned amount, never below 1 and never above the cap. Owning 7
 				// with a cap of 50 gives 3; owning 1 gives 1; owning 400 with a cap of 50 gives
 				// 50.
-				_tokenStepper.CurrentQuantity = Math.Min(val, Math.Max(1, token.amount / 2));
+				_tokenStepper.CurrentQuantity = Math.Min(maxPerOffer, Math.Max(1, token.amount / 2));
 			}
 			else
 			{
@@ -410,8 +410,8 @@ namespace UserInterface.Menus.Offer
 		{
 			if (!_isForClan)
 			{
-				UserInterface.Bridges.Market.Offer obj = new UserInterface.Bridges.Market.Offer(_data.token.Id, _tokenStepper.CurrentQuantity, _priceStepper.CurrentQuantity, _advertiseToggle.isOn);
-				PostOffer?.Invoke(obj);
+				UserInterface.Bridges.Market.Offer offer = new UserInterface.Bridges.Market.Offer(_data.token.Id, _tokenStepper.CurrentQuantity, _priceStepper.CurrentQuantity, _advertiseToggle.isOn);
+				PostOffer?.Invoke(offer);
 			}
 			else
 			{
