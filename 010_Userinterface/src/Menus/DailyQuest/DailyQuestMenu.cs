@@ -64,10 +64,10 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 		((Control)_panel).VAnchor = VerticalAnchor.Stretch;
 		// The top bar height is subtracted again from a height that already excludes it. Example:
 		// a 1080 high viewport with a 100 bar gives 880.
-		float num = ((Control)containerControl).AnchorBounds.Height - HUD.HUD.topBarHeight;
+		float availableHeight = ((Control)containerControl).AnchorBounds.Height - HUD.HUD.topBarHeight;
 		// The panel is only ever shrunk to fit, never enlarged past scale 1.
-		float num2 = Math.Min(1f, num / ((Control)_panel).AnchorBounds.Height);
-		((DisplayObject)_panel).Scale = new Vector3(num2, num2, num2);
+		float scale = Math.Min(1f, availableHeight / ((Control)_panel).AnchorBounds.Height);
+		((DisplayObject)_panel).Scale = new Vector3(scale, scale, scale);
 	}
 
 	protected override void OnFocusIn(object sender, EventArgs e)

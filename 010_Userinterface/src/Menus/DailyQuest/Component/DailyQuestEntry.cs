@@ -103,7 +103,7 @@ namespace UserInterface.Menus.DailyQuest.Component {
 		}
 
 		public void SetContent(PlayerProgressionComponent.DailyQuestInfo data, bool fromInit = true) {
-			bool flag = true;
+			bool resetsDisplay = true;
 			this._data = data;
 			// While the claim animation runs, the tween sequences own the description text, colour
 			// and size, so refreshes leave them alone.
@@ -117,8 +117,8 @@ namespace UserInterface.Menus.DailyQuest.Component {
 			// A quest that has just become claimed, outside of init, skips the reset below so the
 			// bump animation starts from what is on screen instead of a blanked row.
 			if (this._data.Task.IsCompleted && this._data.Task.IsClaimed && !this._wasClaimed && !fromInit)
-				flag = false;
-			if (flag) {
+				resetsDisplay = false;
+			if (resetsDisplay) {
 				this.Checkmark.Visible = false;
 				this.BgClaimed.Visible = false;
 				this.BgOngoing.Visible = false;
@@ -170,9 +170,9 @@ namespace UserInterface.Menus.DailyQuest.Component {
 		}
 
 		private void SetClaimText() {
-			uint num;
-			this.TaskDesc.TextColor = num = 2825216U;
-			this.TaskCount.TextColor = num;
+			uint claimColor;
+			this.TaskDesc.TextColor = claimColor = 2825216U;
+			this.TaskCount.TextColor = claimColor;
 			this.TaskDesc.Text = LocStringExtensions.LocString("menu.CLAIM");
 			this.TaskDesc.FontSize = 32;
 		}
