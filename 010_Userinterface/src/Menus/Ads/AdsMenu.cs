@@ -126,11 +126,11 @@ namespace UserInterface.Menus.Ads
 			textBase.Align = TextFormatAlign.Left;
 			textBase.Text = "menu.WATCH_AN_AD".LocString(false);
 			// Icon and label are centered together as one group: total width is icon + 10 gap +
-			// text. For example, a 40 wide icon, 100 wide text and 200 wide button give num = 150,
+			// text. For example, a 40 wide icon, 100 wide text and 200 wide button give groupWidth = 150,
 			// icon X = 25, text X = 75.
 			bitmapBase.Y = this._watchAdsButton.Button.AnchorBounds.Height * 0.5f - bitmapBase.Height * 0.5f;
-			float num = bitmapBase.Width + 10f + textBase.TextWidth;
-			bitmapBase.X = this._watchAdsButton.Button.AnchorBounds.Width * 0.5f - num * 0.5f;
+			float groupWidth = bitmapBase.Width + 10f + textBase.TextWidth;
+			bitmapBase.X = this._watchAdsButton.Button.AnchorBounds.Width * 0.5f - groupWidth * 0.5f;
 			textBase.X = bitmapBase.X + bitmapBase.Width + 10f;
 			this._window.SetTitle("menu.MENU_ADS".LocString(false));
 			this._watchAdsButton.onClick += this.OnWatchAds;

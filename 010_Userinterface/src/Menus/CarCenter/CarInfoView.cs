@@ -75,9 +75,9 @@ namespace UserInterface.Menus.CarCenter
 		/// </summary>
 		public void SetContent(Car car)
 		{
-			var obj = car.CarMake;
+			var carMake = car.CarMake;
 
-			_carImage.Img = obj.Img;
+			_carImage.Img = carMake.Img;
 			// Logo is 260 narrower than the panel; its height follows from keeping the aspect
 			// ratio.
 			_carImage.Width = AnchorBounds.Width - 260;
@@ -87,7 +87,7 @@ namespace UserInterface.Menus.CarCenter
 			// for flag and text.
 			_carImage.Y = (AnchorBounds.Height - _carImage.Height) / 2 - _carImage.Height;
 
-			_carCountry.Img = obj.Country;
+			_carCountry.Img = carMake.Country;
 			_carCountry.Width = 125;
 			_carCountry.ScaleY = _carCountry.ScaleX;
 			_carCountry.Y = _carImage.Y + _carImage.Height + 10;

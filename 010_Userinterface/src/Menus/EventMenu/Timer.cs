@@ -58,8 +58,8 @@ namespace UserInterface.Menus.EventMenu
             {
                 // An empty label means this is the first update, so the one-time layout below runs
                 // only once.
-                bool flag = string.IsNullOrEmpty(this.TimerLabel.HtmlText);
-                if (flag)
+                bool isFirstUpdate = string.IsNullOrEmpty(this.TimerLabel.HtmlText);
+                if (isFirstUpdate)
                 {
                     // Auto while the first text is set, then Clip after it has been measured.
                     this.TimerLabel.AntiSpillType = AntiSpillType.None;
@@ -75,10 +75,10 @@ namespace UserInterface.Menus.EventMenu
                     this.TimerLabel.HtmlText = this._timerIcon + " " + "event.EVENT_ENDED".LocString(false);
                     base.NeedsAdvance = false;
                 }
-                if (flag)
+                if (isFirstUpdate)
                 {
                     float radius;
-                    int num;
+                    int fontSize;
                     // If the text begins with a font-size tag, its number becomes the label's font
                     // size. For "<font size=\"18\">..." the parsed size is 18; text that does not
                     // parse leaves the size unchanged.
@@ -86,9 +86,9 @@ namespace UserInterface.Menus.EventMenu
                     {
                         string str = this.TimerLabel.HtmlText.Substring(0, this.TimerLabel.HtmlText.IndexOf("\">"));
                         str = str.Substring("<font size=\"".Length);
-                        if (int.TryParse(str, out num))
+                        if (int.TryParse(str, out fontSize))
                         {
-                            this.TimerLabel.FontSize = num;
+                            this.TimerLabel.FontSize = fontSize;
                         }
                     }
                     this.TimerLabel.AntiSpillType = AntiSpillType.Squeeze;
