@@ -113,7 +113,7 @@ namespace UserInterface.Menus.Racing
 						// comparison uses the strongest unlocked car shown in the car center; with
 						// no such car the power stays 0.
 						if (chapter.campaign.PlayerCarID != "")
-							carPower = (int)racingProgress.GetCarPR(chapter.campaign.PlayerCarID, 1);
+							carPower = racingProgress.GetCarPR(chapter.campaign.PlayerCarID, 1);
 						else
 						{
 							PlayerProgressionComponent prof = GameDll.World.GetPlayerProgression();
