@@ -1547,8 +1547,7 @@ namespace UserInterface.Menus.Buildings
             RectangleSprite nextSprite = new RectangleSprite(new Rectangle(0, 0, width, height), Color32.Black, Color32.Black, 1.0f, -1, -1);
             // Near-zero alpha keeps the sprite invisible but still gives the button a hit area.
             nextSprite.Alpha = 0.00001f;
-            FancyButton button = new FancyButton(nextSprite.Width, nextSprite.Height, nextSprite, nextSprite, nextSprite, 0);
-            return button;
+            return new FancyButton(nextSprite.Width, nextSprite.Height, nextSprite, nextSprite, nextSprite, 0);
         }
 
         private AFancyButton CreateSimpleButton(float width, float height)

@@ -638,8 +638,7 @@ namespace UserInterface.Menus.CarCenter
 			var active = CreateTabButtonState(width, height, name, 0X6E7387, Assets.friends.tab_bg);
 			var disabled = CreateTabButtonState(width, height, name, 0X6E7387, Assets.common.panel_bg, 0x1B212C);
 
-			var button = new Toggle(width, height, highlighted, normal, active, disabled);
-			return button;
+			return new Toggle(width, height, highlighted, normal, active, disabled);
 		}
 
 		private ContainerControl CreateTabButtonState(float width, float height, string text, UInt32 textColor, string bgImg, UInt32 bgColor = 0xFFFFFF)

@@ -169,8 +169,7 @@ namespace UserInterface.Menus.GroundPainting
 			Colorize.Tint(display, 0U, 30);
 			DisplayObject display2 = this.CreateButtonState(img);
 			Colorize.Tint(display2, 0U, 50);
-			FancyButton result = new FancyButton(up.Width, up.Height, up, display, display2, 0f, null);
-			return result;
+			return new FancyButton(up.Width, up.Height, up, display, display2, 0f, null);
 		}
 
 		private DisplayObject CreateButtonState(string img)

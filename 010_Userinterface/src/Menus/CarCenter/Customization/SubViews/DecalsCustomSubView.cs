@@ -804,8 +804,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews {
         public FancyButton CreateBitmapButton(float width, float height, string bgImg, string text, string iconImg, float angle, float hitOvershoot = 0f) {
             var upState = CreateBitmapButtonState(width, height, bgImg, text, iconImg, false, angle);
             var pressedState = CreateBitmapButtonState(width, height, bgImg, text, iconImg, true, angle);
-            var btn = new FancyButton(width, height, upState, pressedState, pressedState, hitOvershoot);
-            return btn;
+            return new FancyButton(width, height, upState, pressedState, pressedState, hitOvershoot);
         }
 
         private static ContainerControl CreateBitmapButtonState(float width, float height, string bgImg, string text, string iconImg, bool pressed, float angle) {
