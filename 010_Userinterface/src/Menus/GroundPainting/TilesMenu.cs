@@ -163,13 +163,13 @@ namespace UserInterface.Menus.GroundPainting
 		private FancyButton CreateButton(string img)
 		{
 			DisplayObject up = this.CreateButtonState(img);
-			DisplayObject display = this.CreateButtonState(img);
+			DisplayObject pressed = this.CreateButtonState(img);
 			// The pressed and disabled looks are the same image darkened by 30 and 50, so all
 			// three states share one size.
-			Colorize.Tint(display, 0U, 30);
-			DisplayObject display2 = this.CreateButtonState(img);
-			Colorize.Tint(display2, 0U, 50);
-			return new FancyButton(up.Width, up.Height, up, display, display2, 0f, null);
+			Colorize.Tint(pressed, 0U, 30);
+			DisplayObject disabled = this.CreateButtonState(img);
+			Colorize.Tint(disabled, 0U, 50);
+			return new FancyButton(up.Width, up.Height, up, pressed, disabled, 0f, null);
 		}
 
 		private DisplayObject CreateButtonState(string img)
