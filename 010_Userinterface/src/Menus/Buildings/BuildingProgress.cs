@@ -274,16 +274,16 @@ namespace UserInterface.Menus.Buildings
 			_buttonsContainer.X = -15f;
 			_containerBox.AddChild(_buttonsContainer);
 			_gameAdsComponent = GameDll.World.GetGameAdsComponent();
-			bool flag = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.ReduceTimerBuilding) == true;
+			bool isAdAvailable = _gameAdsComponent?.AdAvailable(GameAdsComponent.AdUse.ReduceTimerBuilding) == true;
 			// The ad button needs an ad ready and a player level of at least WatchAdsLevel; with
 			// no ads component the level check is forced false. The debug toggle shows the button
 			// either way.
-			bool flag2 = (ProfileComponentsExtension.GetPlayerProfile(GameDll.World)?.Level ?? 0) >= (_gameAdsComponent?.WatchAdsLevel ?? 0);
+			bool isLevelReached = (ProfileComponentsExtension.GetPlayerProfile(GameDll.World)?.Level ?? 0) >= (_gameAdsComponent?.WatchAdsLevel ?? 0);
 			if (_gameAdsComponent == null)
 			{
-				flag2 = false;
+				isLevelReached = false;
 			}
-			if ((flag && flag2) || MenuUtils.s_dbgToggleShowAdsButton)
+			if ((isAdAvailable && isLevelReached) || MenuUtils.s_dbgToggleShowAdsButton)
 			{
 				_watchAdsButton = MenuUtils.CreateWatchAdsButton(435f, 100f, "Menus/assets/png/ads_menu/ads_button.png", new Borders(0f, 30f, 0f, 30f), "menu.WATCH_AN_AD".LocString());
 				_watchAdsButton.onClick += OnClickWatchAd;

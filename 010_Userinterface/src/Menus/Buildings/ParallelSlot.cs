@@ -246,9 +246,9 @@ namespace UserInterface.Menus.Buildings
 			_icon.Img = token.ProductionWheelIcon;
 			_icon.Height = 104f;
 			_icon.Width = ((token.Type == Token.EType.PLEDGE) ? 208f : _icon.Height);
-			int num = 1;
-			_amountText.Text = "x" + num;
-			if (token.Type == Token.EType.PLEDGE || num <= 1)
+			int amount = 1;
+			_amountText.Text = "x" + amount;
+			if (token.Type == Token.EType.PLEDGE || amount <= 1)
 			{
 				_amountText.Visible = false;
 				CountFrame.Visible = false;
