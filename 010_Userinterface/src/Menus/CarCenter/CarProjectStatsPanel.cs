@@ -127,18 +127,18 @@ namespace UserInterface.Menus.CarCenter
 		/// </summary>
 		private void AlignAssets()
 		{
-			int num = 35;
+			int leftMargin = 35;
 			ScaleMake();
 			_makeLogo.X = base.AnchorBounds.Width / 2f - _makeLogo.Width / 2f;
 			_makeLogo.Y = 15f;
-			_stats.X = num;
+			_stats.X = leftMargin;
 			_stats.Y = _makeLogo.Y + _makeLogo.Height + 10f;
 			_makeCountry.Width = 100f;
 			// Copies the X scale into Y so the flag keeps its aspect ratio at 100 wide.
 			_makeCountry.ScaleY = _makeCountry.ScaleX;
-			_makeCountry.X = num;
+			_makeCountry.X = leftMargin;
 			_makeCountry.Y = _stats.Y + _stats.AnchorBounds.Height + 50f;
-			_carDesc.X = num;
+			_carDesc.X = leftMargin;
 			_carDesc.Y = _makeCountry.Y + _makeCountry.Height + 10f;
 			_bg.Height = _carDesc.Y + _carDesc.TextHeight + 35f;
 			base.AnchorBounds = new Rectangle(0f, 0f, _bg.Width, _bg.Height);

@@ -46,7 +46,7 @@ namespace UserInterface.Menus.EventMenu
             base.NeedsAdvance = ((((base.Stage != null) && (TimerLabel != null)) && (this._currentEvent != null)));
             if (base.NeedsAdvance)
             {
-                bool flag = string.IsNullOrEmpty(this.TimerLabel.HtmlText);
+                bool isFirstUpdate = string.IsNullOrEmpty(this.TimerLabel.HtmlText);
                 if (ServerTime.Now < this._currentEvent.Data.EndDate)
                 {
                     this.TimerLabel.HtmlText = this._timerIcon + " " + MenuUtils.GetEventTime(this._currentEvent.Data.EndDate - ServerTime.Now, "");
@@ -58,7 +58,7 @@ namespace UserInterface.Menus.EventMenu
                     this.TimerLabel.HtmlText = this._timerIcon + " " + MenuUtils.GetEventTime(new TimeSpan(0L), "");
                     base.NeedsAdvance = false;
                 }
-                if (flag)
+                if (isFirstUpdate)
                 {
                     // Set only on the first update, which assumes AvailableLabel is present
                     // whenever TimerLabel is.

@@ -334,17 +334,17 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			// Only each campaign's first chapter is checked. A campaign counts as finished when
 			// earned trophies equal potential trophies. For example, 3 of 3 counts and 2 of 3 does
 			// not. A chapter with 0 potential and 0 earned also counts.
-			int num = 0;
+			int finishedCount = 0;
 			for (int i = 0; i < _campaignsList.Count; i++)
 			{
 				int nbPotentialTrophiesForChapter = racingProgression.GetNbPotentialTrophiesForChapter(_campaignsList[i].ChaptersList[0]);
 				int nbTrophiesForChapter = racingProgression.GetNbTrophiesForChapter(_campaignsList[i].ChaptersList[0]);
 				if (nbPotentialTrophiesForChapter == nbTrophiesForChapter)
 				{
-					num++;
+					finishedCount++;
 				}
 			}
-			_trialsQuantity.Text = num + "/" + _campaignsList.Count;
+			_trialsQuantity.Text = finishedCount + "/" + _campaignsList.Count;
 			// The tutorial list helper is bound here, once the list has its count, and cleared
 			// again in OnPop.
 			_tutoListHelper.Init(Interactions, _trialsCampaignList, MenusTypes.TrialsCarCampaignView);
