@@ -421,8 +421,8 @@ namespace UserInterface.Menus.Shop
 			// Display in tabs
 			foreach (KeyValuePair<string, Notification> tab in _tabNotifications)
 			{
-				int num = _gameplayBridge.GetNumberOfNotif(tab.Key);
-				tab.Value.SetValue(num);
+				int notifCount = _gameplayBridge.GetNumberOfNotif(tab.Key);
+				tab.Value.SetValue(notifCount);
 			}
 		}
 

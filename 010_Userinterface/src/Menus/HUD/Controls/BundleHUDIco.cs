@@ -89,8 +89,8 @@ namespace UserInterface.Menus.HUD.Controls
                // Variation is negated so a price drop shows as a positive percentage: a variation
                // of −0.25 shows 25%. If Variation is null, .Value throws.
                double? p = aht.Pricing.Variation;
-               double? num = (p == null) ? p : -p.GetValueOrDefault();
-               RebateLabel.Text = Math.Round(num.Value * 100) + "%" + "menu.OFF".LocString();
+               double? rebate = (p == null) ? p : -p.GetValueOrDefault();
+               RebateLabel.Text = Math.Round(rebate.Value * 100) + "%" + "menu.OFF".LocString();
             }
             else if (aht.HasQuantityPromo(0))
             {

@@ -232,8 +232,8 @@ namespace UserInterface.Menus.Store.HcShop
                 {
                     // The bonus is a share of the new quantity, not of the old one. For example,
                     // going from 100 to 125 shows 20% more, not 25%.
-                    int val = _data.Items[0].Quantity - _data.Items[0].OldQuantity;
-                    float percent = (float)val / (float)_data.Items[0].Quantity;
+                    int bonusQuantity = _data.Items[0].Quantity - _data.Items[0].OldQuantity;
+                    float percent = (float)bonusQuantity / (float)_data.Items[0].Quantity;
                     _promoLabel.Text = "menu.PERCENT_MORE".LocString(Math.Round(percent * 100));
                 }
                 else
