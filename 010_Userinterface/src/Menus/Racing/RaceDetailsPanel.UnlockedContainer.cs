@@ -95,17 +95,17 @@ namespace UserInterface.Menus.Racing {
 			// every width below comes out wrong.
 			_unlockedContainer.AnchorBounds = AnchorBounds;
 			AddChild(_unlockedContainer);
-			RectangleSprite rectangleSprite = new RectangleSprite(new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width, 70f), Ixtarex.Engine.Color32.White, Ixtarex.Engine.Color32.White, 1f, -1f, -1f);
-			rectangleSprite.Y = 5f;
-			_unlockedContainer.AddChild(rectangleSprite);
+			RectangleSprite nameBar = new RectangleSprite(new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width, 70f), Ixtarex.Engine.Color32.White, Ixtarex.Engine.Color32.White, 1f, -1f, -1f);
+			nameBar.Y = 5f;
+			_unlockedContainer.AddChild(nameBar);
 			// The text set here and on the objectives is only a placeholder until real race data
 			// is applied.
 			_raceNameLabel = new global::UserInterface.Controls.TextBase();
 			_raceNameLabel.Name = "raceNameLabel";
 			_raceNameLabel.FontSize = 45;
 			// Leaves 5 on each side of the 70-high bar, matching X = 5 below.
-			_raceNameLabel.Width = rectangleSprite.Width - 10f;
-			_raceNameLabel.Height = rectangleSprite.Height;
+			_raceNameLabel.Width = nameBar.Width - 10f;
+			_raceNameLabel.Height = nameBar.Height;
 			_raceNameLabel.AntiSpillType = AntiSpillType.None | AntiSpillType.None;
 			_raceNameLabel.FontName = "Raleway_SemiBoldItalic";
 			_raceNameLabel.TextColor = 0U;
@@ -115,13 +115,13 @@ namespace UserInterface.Menus.Racing {
 			_raceNameLabel.Text = "SCHNELLZAHN MOTORPLEX";
 			_raceNameLabel.Multiline = false;
 			_raceNameLabel.X = 5f;
-			_raceNameLabel.Y = rectangleSprite.Y;
+			_raceNameLabel.Y = nameBar.Y;
 			_unlockedContainer.AddChild(_raceNameLabel);
-			ContainerControl containerControl = new ContainerControl();
-			containerControl.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width, 200f);
+			ContainerControl pictureArea = new ContainerControl();
+			pictureArea.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width, 200f);
 			// The picture area begins where the name bar ends: 5 + 70 = 75.
-			containerControl.Y = rectangleSprite.Y + rectangleSprite.Height;
-			_unlockedContainer.AddChild(containerControl);
+			pictureArea.Y = nameBar.Y + nameBar.Height;
+			_unlockedContainer.AddChild(pictureArea);
 			_raceImg = new global::UserInterface.Controls.BitmapBase();
 			_raceImg.Img = "Menus/assets/png/" + global::UserInterface.Assets.racing.img_forest;
 			_raceImg.X = 5f;
@@ -129,28 +129,28 @@ namespace UserInterface.Menus.Racing {
 			// The picture copies _rightPanelBg's horizontal scale on Y, so _rightPanelBg must
 			// already exist when this is called.
 			_raceImg.ScaleY = _rightPanelBg.ScaleX;
-			containerControl.AddChild(_raceImg);
-			RectangleSprite rectangleSprite2 = new RectangleSprite(new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width, 200f), Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 1f, -1f, -1f);
-			containerControl.AddChild(rectangleSprite2);
+			pictureArea.AddChild(_raceImg);
+			RectangleSprite pictureMask = new RectangleSprite(new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width, 200f), Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 1f, -1f, -1f);
+			pictureArea.AddChild(pictureMask);
 			// The 200-high black rectangle clips the picture to the picture area.
-			_raceImg.Mask = rectangleSprite2;
-			ContainerControl containerControl2 = new ContainerControl();
-			containerControl2.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, 260f, 115f);
-			containerControl2.X = 5f;
+			_raceImg.Mask = pictureMask;
+			ContainerControl raceTypeTag = new ContainerControl();
+			raceTypeTag.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, 260f, 115f);
+			raceTypeTag.X = 5f;
 			// Centers the 115-high tag vertically in the 200-high area: 100 - 57.5 = 42.5.
-			containerControl2.Y = containerControl.AnchorBounds.Height * 0.5f - containerControl2.AnchorBounds.Height * 0.5f;
-			containerControl.AddChild(containerControl2);
+			raceTypeTag.Y = pictureArea.AnchorBounds.Height * 0.5f - raceTypeTag.AnchorBounds.Height * 0.5f;
+			pictureArea.AddChild(raceTypeTag);
 			// Made 22 wider than the skewed shape because that shape is shifted 22 to the left
 			// below; this keeps its right side inside the clip.
-			RectangleSprite rectangleSprite3 = new RectangleSprite(new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, containerControl2.AnchorBounds.Width * 1.3f + 22f, containerControl2.AnchorBounds.Height), Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 1f, -1f, -1f);
-			containerControl2.AddChild(rectangleSprite3);
+			RectangleSprite raceTypeClip = new RectangleSprite(new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, raceTypeTag.AnchorBounds.Width * 1.3f + 22f, raceTypeTag.AnchorBounds.Height), Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 1f, -1f, -1f);
+			raceTypeTag.AddChild(raceTypeClip);
 			// The skewed shape is 1.3 times the tag width (260 * 1.3 = 338) and shown at 30% alpha
 			// as a translucent backing.
-			global::UserInterface.Components.Generic.SkewedMask skewedMask = new global::UserInterface.Components.Generic.SkewedMask(containerControl2.AnchorBounds.Width * 1.3f, containerControl2.AnchorBounds.Height, 22f, false, 16777215U, false, 1, 0U);
+			global::UserInterface.Components.Generic.SkewedMask skewedMask = new global::UserInterface.Components.Generic.SkewedMask(raceTypeTag.AnchorBounds.Width * 1.3f, raceTypeTag.AnchorBounds.Height, 22f, false, 16777215U, false, 1, 0U);
 			skewedMask.Alpha = 0.3f;
 			skewedMask.X = -22f;
-			containerControl2.AddChild(skewedMask);
-			skewedMask.Mask = rectangleSprite3;
+			raceTypeTag.AddChild(skewedMask);
+			skewedMask.Mask = raceTypeClip;
 			_raceTypeLabel = new global::UserInterface.Widgets.TextWithIcon(skewedMask.Width * 0.5f, skewedMask.Height * 0.5f, "rajdhani_semibold", 32, global::UserInterface.Assets.racing.icn_tickingclock, skewedMask.Height * 0.6f, 10f, TextFormatAlign.Center, TextFormatVAlign.Center, true);
 			_raceTypeLabel.Name = "raceTypeLabel";
 			_raceTypeLabel.MouseEnabled = false;
@@ -160,7 +160,7 @@ namespace UserInterface.Menus.Racing {
 			// is not clipped at the skewed edge.
 			_raceTypeLabel.X = skewedMask.Height * 0.6f + 5f;
 			_raceTypeLabel.Y = skewedMask.Y + (skewedMask.Height - skewedMask.Height * 0.6f) * 0.5f + 10f;
-			containerControl2.AddChild(_raceTypeLabel);
+			raceTypeTag.AddChild(_raceTypeLabel);
 			_rewardsLabel = new global::UserInterface.Controls.TextBase();
 			_rewardsLabel.Width = AnchorBounds.Width;
 			_rewardsLabel.Height = 75f;
@@ -174,63 +174,63 @@ namespace UserInterface.Menus.Racing {
 			// Added to the panel itself, not to _unlockedContainer, so hiding that container does
 			// not hide this label.
 			AddChild(_rewardsLabel);
-			ContainerControl containerControl3 = new ContainerControl();
-			containerControl3.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width - 10f, 450f);
-			containerControl3.X = 5f;
+			ContainerControl objectivesContainer = new ContainerControl();
+			objectivesContainer.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, AnchorBounds.Width - 10f, 450f);
+			objectivesContainer.X = 5f;
 			// Career mode leaves more space under the picture. With the picture area at Y 75 and
 			// 200 high, the label goes to 290 and the objectives to 387; otherwise they go to 275
 			// and 350.
 			if (_isCareer)
 			{
-				_rewardsLabel.Y = containerControl.Y + containerControl.AnchorBounds.Height + 15f;
-				containerControl3.Y = containerControl.Y + containerControl.AnchorBounds.Height + 112f;
+				_rewardsLabel.Y = pictureArea.Y + pictureArea.AnchorBounds.Height + 15f;
+				objectivesContainer.Y = pictureArea.Y + pictureArea.AnchorBounds.Height + 112f;
 			}
 			else
 			{
-				_rewardsLabel.Y = containerControl.Y + containerControl.AnchorBounds.Height;
-				containerControl3.Y = containerControl.Y + containerControl.AnchorBounds.Height + 75f;
+				_rewardsLabel.Y = pictureArea.Y + pictureArea.AnchorBounds.Height;
+				objectivesContainer.Y = pictureArea.Y + pictureArea.AnchorBounds.Height + 75f;
 			}
-			_unlockedContainer.AddChild(containerControl3);
-			_objective1 = new RaceDetailsPanel.ObjectiveItem(containerControl3.AnchorBounds.Width, 80f);
+			_unlockedContainer.AddChild(objectivesContainer);
+			_objective1 = new RaceDetailsPanel.ObjectiveItem(objectivesContainer.AnchorBounds.Width, 80f);
 			_objective1.SetText("00:00:40");
-			containerControl3.AddChild(_objective1);
-			_objective2 = new RaceDetailsPanel.ObjectiveItem(containerControl3.AnchorBounds.Width, 80f);
+			objectivesContainer.AddChild(_objective1);
+			_objective2 = new RaceDetailsPanel.ObjectiveItem(objectivesContainer.AnchorBounds.Width, 80f);
 			_objective2.SetText("00:00:35");
 			// Rows are stacked 80 high with a gap of 5, at Y 0, 85 and 170.
 			_objective2.Y = _objective1.Y + _objective1.AnchorBounds.Height + 5f;
-			containerControl3.AddChild(_objective2);
-			_objective3 = new RaceDetailsPanel.ObjectiveItem(containerControl3.AnchorBounds.Width, 80f);
+			objectivesContainer.AddChild(_objective2);
+			_objective3 = new RaceDetailsPanel.ObjectiveItem(objectivesContainer.AnchorBounds.Width, 80f);
 			_objective3.SetText("00:00:30");
 			_objective3.Y = _objective2.Y + _objective2.Height + 5f;
-			containerControl3.AddChild(_objective3);
-			ContainerControl containerControl4 = new ContainerControl();
-			containerControl4.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, 360f, 100f);
-			_unlockedContainer.AddChild(containerControl4);
+			objectivesContainer.AddChild(_objective3);
+			ContainerControl prRow = new ContainerControl();
+			prRow.AnchorBounds = new Ixtarex.Engine.UI.Flash.Geom.Rectangle(0f, 0f, 360f, 100f);
+			_unlockedContainer.AddChild(prRow);
 			if (_isCareer)
 			{
 				// In career mode the box is narrowed by 64, moved left by 39 and clipped by a
 				// rectangle inset by 2, so it sits on the left beside the NEXT button.
-				_prBox = new global::UserInterface.Components.Generic.RecommendedPrBox(containerControl4.AnchorBounds.Width - 64f, containerControl4.AnchorBounds.Height, 25, 45);
-				RectangleSprite rectangleSprite4 = new RectangleSprite(containerControl4.AnchorBounds, Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 0f, -1f, -1f);
-				_prBox.Mask = rectangleSprite4;
-				rectangleSprite4.X = 2f;
-				containerControl4.AddChild(_prBox);
+				_prBox = new global::UserInterface.Components.Generic.RecommendedPrBox(prRow.AnchorBounds.Width - 64f, prRow.AnchorBounds.Height, 25, 45);
+				RectangleSprite prBoxMask = new RectangleSprite(prRow.AnchorBounds, Ixtarex.Engine.Color32.Black, Ixtarex.Engine.Color32.Black, 0f, -1f, -1f);
+				_prBox.Mask = prBoxMask;
+				prBoxMask.X = 2f;
+				prRow.AddChild(_prBox);
 				_prBox.X = -39f;
-				_prBox.Y = containerControl4.AnchorBounds.Height * 0.5f - _prBox.AnchorBounds.Height * 0.5f;
+				_prBox.Y = prRow.AnchorBounds.Height * 0.5f - _prBox.AnchorBounds.Height * 0.5f;
 			}
 			else
 			{
 				// Outside career mode the box is 16 wider than its 360 container and centered on
 				// the panel width, above the start button.
-				_prBox = new global::UserInterface.Components.Generic.RecommendedPrBox(containerControl4.AnchorBounds.Width + 16f, containerControl4.AnchorBounds.Height, 25, 70);
+				_prBox = new global::UserInterface.Components.Generic.RecommendedPrBox(prRow.AnchorBounds.Width + 16f, prRow.AnchorBounds.Height, 25, 70);
 				_prBox.Y = 4f;
 				_prBox.X = AnchorBounds.Width * 0.5f - _prBox.AnchorBounds.Width * 0.5f;
 			}
 			_prBox.SetLabelsHeight(32f, 38f);
 			_prBox.SetBgColor(10411776U);
 			_prBox.SetLabelColor(0U);
-			// In career mode this is the second AddChild of the same box to containerControl4.
-			containerControl4.AddChild(_prBox);
+			// In career mode this is the second AddChild of the same box to prRow.
+			prRow.AddChild(_prBox);
 			if (_isCareer)
 			{
 				_startRaceBtnGlow = new NineSliceSprite("Menus/assets/png/" + common.btn_generique_glow, 330f, 147f, 60f, 75f, 60f, 75f);
@@ -241,7 +241,7 @@ namespace UserInterface.Menus.Racing {
 				_startRaceBtn.Y = AnchorBounds.Height - _startRaceBtn.AnchorBounds.Height - 25f;
 				// Centers the rating row on the button: both rows share the button's vertical
 				// middle.
-				containerControl4.Y = _startRaceBtn.Y + _startRaceBtn.AnchorBounds.Height * 0.5f - containerControl4.AnchorBounds.Height * 0.5f;
+				prRow.Y = _startRaceBtn.Y + _startRaceBtn.AnchorBounds.Height * 0.5f - prRow.AnchorBounds.Height * 0.5f;
 			}
 			else
 			{
@@ -252,7 +252,7 @@ namespace UserInterface.Menus.Racing {
 				_startRaceBtn.X = AnchorBounds.Width * 0.5f - _startRaceBtn.AnchorBounds.Width * 0.5f;
 				_startRaceBtn.Y = AnchorBounds.Height - _startRaceBtn.AnchorBounds.Height - 25f;
 				// Outside career mode the rating row sits 22 above the button.
-				containerControl4.Y = _startRaceBtn.Y - containerControl4.AnchorBounds.Height - 22f;
+				prRow.Y = _startRaceBtn.Y - prRow.AnchorBounds.Height - 22f;
 			}
 			// The glow is added before the button so the button draws on top of it.
 			_unlockedContainer.AddChild(_startRaceBtnGlow);
