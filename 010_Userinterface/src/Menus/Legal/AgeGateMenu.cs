@@ -58,23 +58,23 @@ internal class AgeGateMenu : MenuBase
     {
         base.Init();
         Rectangle localViewport = this.LocalViewport;
-        RectangleSprite rectangleSprite1 = new RectangleSprite(localViewport, Color32.Black, Color32.Black);
-        rectangleSprite1.Alpha = 0.5f;
-        rectangleSprite1.HAnchor = HorizontalAnchor.Center;
-        rectangleSprite1.VAnchor = VerticalAnchor.Center;
-        this.AddChild(rectangleSprite1);
-        ContainerControl containerControl1 = new ContainerControl();
-        containerControl1.AnchorBounds = new Rectangle(0.0f, 0.0f, localViewport.Width, localViewport.Height);
-        containerControl1.AnchorReference = AnchorReference.Parent;
-        containerControl1.HAnchor = HorizontalAnchor.None;
-        containerControl1.VAnchor = VerticalAnchor.None;
-        this.AddChild(containerControl1);
+        RectangleSprite dimOverlay = new RectangleSprite(localViewport, Color32.Black, Color32.Black);
+        dimOverlay.Alpha = 0.5f;
+        dimOverlay.HAnchor = HorizontalAnchor.Center;
+        dimOverlay.VAnchor = VerticalAnchor.Center;
+        this.AddChild(dimOverlay);
+        ContainerControl windowContainer = new ContainerControl();
+        windowContainer.AnchorBounds = new Rectangle(0.0f, 0.0f, localViewport.Width, localViewport.Height);
+        windowContainer.AnchorReference = AnchorReference.Parent;
+        windowContainer.HAnchor = HorizontalAnchor.None;
+        windowContainer.VAnchor = VerticalAnchor.None;
+        this.AddChild(windowContainer);
         this._window = new TopBarWindow(_width, _height, "menu.LEGAL_AGE_GATE_MENU_TITLE".LocString(), "Menus/assets/png/" + common.bg_popup_big, "Menus/assets/png/" + common.img_title_band_reward, 0.0f, 0.0f, 0.0f);
         this._window.AnchorReference = AnchorReference.Parent;
         this._window.HAnchor = HorizontalAnchor.None;
         this._window.VAnchor = VerticalAnchor.None;
         this._window.closeButton.Visible = false;
-        containerControl1.AddChild(_window);
+        windowContainer.AddChild(_window);
         this.CreateContent();
         // This component may be null. Every sound call uses ?. for that reason.
         this._audioGlobalActorComponent = this.Stage.World.GetGlobalComponent<AudioGlobalActorComponent>();
@@ -82,42 +82,42 @@ internal class AgeGateMenu : MenuBase
 
     private void CreateContent()
     {
-        ContainerControl containerControl1 = new ContainerControl();
+        ContainerControl userInfoBlock = new ContainerControl();
         // The top block is 86% of the window width and 82% of the top 30% of its height. With 1400
         // by 930 that gives 1204 by about 228.8.
-        containerControl1.AnchorBounds = new Rectangle(0.0f, 0.0f, _width * 0.86f, _height * 0.3f * 0.82f);
+        userInfoBlock.AnchorBounds = new Rectangle(0.0f, 0.0f, _width * 0.86f, _height * 0.3f * 0.82f);
         // Centring the block: X is 700 - 602 = 98, and Y is 139.5 - 114.4, about 25.1.
-        containerControl1.X = _width * 0.5f - containerControl1.AnchorBounds.Width * 0.5f;
-        containerControl1.Y = _height * 0.3f * 0.5f - containerControl1.AnchorBounds.Height * 0.5f;
-        _window.content.AddChild(containerControl1);
+        userInfoBlock.X = _width * 0.5f - userInfoBlock.AnchorBounds.Width * 0.5f;
+        userInfoBlock.Y = _height * 0.3f * 0.5f - userInfoBlock.AnchorBounds.Height * 0.5f;
+        _window.content.AddChild(userInfoBlock);
 
-        TextBase textBase2 = new TextBase();
-        textBase2.FontSize = 30;
-        textBase2.FontName = "Raleway_SemiBoldItalic";
-        textBase2.TextColor = 16777215U;
-        textBase2.Width = 350f;
-        textBase2.Height = 60f;
-        textBase2.X = 150f;
-        textBase2.Y = 30f;
-        textBase2.Align = TextFormatAlign.Left;
-        textBase2.VAlign = TextFormatVAlign.Center;
-        textBase2.Text = "menu.LEGAL_USER_AGE_LABEL".LocString();
-        containerControl1.AddChild(textBase2);
+        TextBase ageLabel = new TextBase();
+        ageLabel.FontSize = 30;
+        ageLabel.FontName = "Raleway_SemiBoldItalic";
+        ageLabel.TextColor = 16777215U;
+        ageLabel.Width = 350f;
+        ageLabel.Height = 60f;
+        ageLabel.X = 150f;
+        ageLabel.Y = 30f;
+        ageLabel.Align = TextFormatAlign.Left;
+        ageLabel.VAlign = TextFormatVAlign.Center;
+        ageLabel.Text = "menu.LEGAL_USER_AGE_LABEL".LocString();
+        userInfoBlock.AddChild(ageLabel);
 
-        NineSliceSprite nineSliceSprite1 = new NineSliceSprite("./Menus/assets/png/common/panel_bg.png", 200f, 85f);
-        nineSliceSprite1.MouseEnabled = nineSliceSprite1.MouseChildren = false;
-        nineSliceSprite1.X = textBase2.X;
+        NineSliceSprite ageInputBg = new NineSliceSprite("./Menus/assets/png/common/panel_bg.png", 200f, 85f);
+        ageInputBg.MouseEnabled = ageInputBg.MouseChildren = false;
+        ageInputBg.X = ageLabel.X;
         // The panel sits 7 below the label (30 + 60 + 7 = 97). The input is placed 20 lower at
         // 117, so the text sits inside the 85-high panel.
-        nineSliceSprite1.Y = textBase2.Y + textBase2.Height + 7;
-        containerControl1.AddChild(nineSliceSprite1);
+        ageInputBg.Y = ageLabel.Y + ageLabel.Height + 7;
+        userInfoBlock.AddChild(ageInputBg);
 
         _inputUserAge = new TextBase();
         _inputUserAge.Name = "userAge";
         _inputUserAge.Width = 200f;
         _inputUserAge.Height = 85f;
-        _inputUserAge.X = textBase2.X;
-        _inputUserAge.Y = textBase2.Y + textBase2.Height + 27;
+        _inputUserAge.X = ageLabel.X;
+        _inputUserAge.Y = ageLabel.Y + ageLabel.Height + 27;
         _inputUserAge.FontName = "Raleway_SemiBoldItalic";
         _inputUserAge.FontSize = 36;
         _inputUserAge.MaxChars = 2;
@@ -125,42 +125,42 @@ internal class AgeGateMenu : MenuBase
         _inputUserAge.Restrict = "0-9";
         _inputUserAge.TextfieldType = TextfieldType.Input;
         _inputUserAge.KeyboardType = SoftKeyboardType.Number;
-        containerControl1.AddChild(_inputUserAge);
+        userInfoBlock.AddChild(_inputUserAge);
 
         this._invalidAge = new TextBase();
         this._invalidAge.Width = 360f;
         this._invalidAge.Height = 60f;
         // The warning is centred under the 200-wide panel: 150 + 100 - 180 = 70.
-        this._invalidAge.X = nineSliceSprite1.X + nineSliceSprite1.Width / 2 - this._invalidAge.Width / 2;
+        this._invalidAge.X = ageInputBg.X + ageInputBg.Width / 2 - this._invalidAge.Width / 2;
         this._invalidAge.Y = _inputUserAge.Y + _inputUserAge.Height + 10;
         this._invalidAge.FontSize = 26;
         this._invalidAge.FontName = "Raleway_SemiBoldItalic";
         this._invalidAge.TextColor = 16711680U;
-        containerControl1.AddChild(this._invalidAge);
+        userInfoBlock.AddChild(this._invalidAge);
         this._invalidAge.Text = "menu.LEGAL_INVALID_AGE_WARNING".LocString();
         this._invalidAge.Visible = false;
 
-        TextBase textBase3 = new TextBase();
-        textBase3.FontSize = 30;
-        textBase3.FontName = "Raleway_SemiBoldItalic";
-        textBase3.TextColor = 16777215U;
+        TextBase genderLabel = new TextBase();
+        genderLabel.FontSize = 30;
+        genderLabel.FontName = "Raleway_SemiBoldItalic";
+        genderLabel.TextColor = 16777215U;
         // The gender column starts 150 after the 350-wide age label, at 650. Its width leaves a
         // 150 margin on the right: 1400 - 650 - 150 = 600.
-        textBase3.X = textBase2.X + textBase2.Width + 150f;
-        textBase3.Y = 30f;
-        textBase3.Width = _width - textBase3.X - 150;
-        textBase3.Height = 60f;
-        textBase3.Align = TextFormatAlign.Left;
-        textBase3.VAlign = TextFormatVAlign.Center;
-        (textBase3).Text = "menu.LEGAL_GENDER_LABEL".LocString();
-        containerControl1.AddChild(textBase3);
+        genderLabel.X = ageLabel.X + ageLabel.Width + 150f;
+        genderLabel.Y = 30f;
+        genderLabel.Width = _width - genderLabel.X - 150;
+        genderLabel.Height = 60f;
+        genderLabel.Align = TextFormatAlign.Left;
+        genderLabel.VAlign = TextFormatVAlign.Center;
+        (genderLabel).Text = "menu.LEGAL_GENDER_LABEL".LocString();
+        userInfoBlock.AddChild(genderLabel);
 
         this._maleCheckBox = new AgeGateCheckbox();
         this._maleCheckBox.LabelText = "menu.LEGAL_MALE".LocString();
-        this._maleCheckBox.X = textBase3.X + _maleCheckBox.TextField.TextWidth + 14;
-        this._maleCheckBox.Y = textBase3.Y + textBase3.Height + 30;
+        this._maleCheckBox.X = genderLabel.X + _maleCheckBox.TextField.TextWidth + 14;
+        this._maleCheckBox.Y = genderLabel.Y + genderLabel.Height + 30;
 
-        containerControl1.AddChild(_maleCheckBox);
+        userInfoBlock.AddChild(_maleCheckBox);
 
         this._femaleCheckBox = new AgeGateCheckbox();
         this._femaleCheckBox.LabelText = "menu.LEGAL_FEMALE".LocString();
@@ -168,7 +168,7 @@ internal class AgeGateMenu : MenuBase
         this._femaleCheckBox.X = _maleCheckBox.X + _femaleCheckBox.HitRect.Width + 100;
         this._femaleCheckBox.Y = _maleCheckBox.Y;
 
-        containerControl1.AddChild(_femaleCheckBox);
+        userInfoBlock.AddChild(_femaleCheckBox);
 
         this._invalidGender = new TextBase();
         this._invalidGender.Width = 360f;
@@ -179,7 +179,7 @@ internal class AgeGateMenu : MenuBase
         this._invalidGender.FontName = "Raleway_SemiBoldItalic";
         this._invalidGender.FontSize = 26;
         this._invalidGender.TextColor = 16711680U;
-        containerControl1.AddChild(this._invalidGender);
+        userInfoBlock.AddChild(this._invalidGender);
         this._invalidGender.Text = "menu.LEGAL_INVALID_GENDER_WARNING".LocString();
         this._invalidGender.Visible = false;
 
@@ -189,39 +189,39 @@ internal class AgeGateMenu : MenuBase
         _separateLine1.Y = _height * 0.3f + 10.0f;
         _window.content.AddChild(_separateLine1);
 
-        ContainerControl containerControl2 = new ContainerControl();
+        ContainerControl disclaimerBlock = new ContainerControl();
         // The middle block starts at 279 and is 372 high (40% of 930), so it ends at 651.
-        containerControl2.AnchorBounds = new Rectangle(0.0f, 0.0f, _width, _height * 0.4f);
-        containerControl2.Y = _height * 0.3f;
-        _window.content.AddChild(containerControl2);
+        disclaimerBlock.AnchorBounds = new Rectangle(0.0f, 0.0f, _width, _height * 0.4f);
+        disclaimerBlock.Y = _height * 0.3f;
+        _window.content.AddChild(disclaimerBlock);
 
-        TextBase textBase4 = new TextBase();
-        textBase4.FontSize = 36;
-        textBase4.Multiline = true;
-        textBase4.FontName = "Raleway_SemiBoldItalic";
-        textBase4.TextColor = 16777215U;
-        textBase4.Width = 1200f;
-        textBase4.Height = 150f;
-        textBase4.Align = TextFormatAlign.Center;
-        textBase4.VAlign = TextFormatVAlign.Top;
-        textBase4.Y = 40;
-        textBase4.X = 100;
-        containerControl2.AddChild(this._disclamerInfo = textBase4);
-        (textBase4).Text = "menu.LEGAL_AGE_GATE_DISCLAMER".LocString();
+        TextBase disclaimerText = new TextBase();
+        disclaimerText.FontSize = 36;
+        disclaimerText.Multiline = true;
+        disclaimerText.FontName = "Raleway_SemiBoldItalic";
+        disclaimerText.TextColor = 16777215U;
+        disclaimerText.Width = 1200f;
+        disclaimerText.Height = 150f;
+        disclaimerText.Align = TextFormatAlign.Center;
+        disclaimerText.VAlign = TextFormatVAlign.Top;
+        disclaimerText.Y = 40;
+        disclaimerText.X = 100;
+        disclaimerBlock.AddChild(this._disclamerInfo = disclaimerText);
+        (disclaimerText).Text = "menu.LEGAL_AGE_GATE_DISCLAMER".LocString();
 
-        ContainerControl containerControl3 = new ContainerControl();
-        containerControl3.AnchorBounds = new Rectangle(0.0f, 0.0f, 1300, 100);
-        containerControl3.AnchorReference = AnchorReference.Parent;
-        containerControl3.HAnchor = HorizontalAnchor.None;
+        ContainerControl legalLinksRow = new ContainerControl();
+        legalLinksRow.AnchorBounds = new Rectangle(0.0f, 0.0f, 1300, 100);
+        legalLinksRow.AnchorReference = AnchorReference.Parent;
+        legalLinksRow.HAnchor = HorizontalAnchor.None;
         // The button row sits 60 below the 150-high disclaimer, at 210.
-        containerControl3.Y = textBase4.Height + 60;
-        containerControl2.AddChild(containerControl3);
+        legalLinksRow.Y = disclaimerText.Height + 60;
+        disclaimerBlock.AddChild(legalLinksRow);
 
         this._privacyPolicyBtn = MenuUtils.CreateNineSliceButton(420f, 80f, "Menus/assets/png/" + common.btn_generique_green, "menu.IXTAREX_PRIVACY_POLICY".LocString(), 32, 3814706U, TextFormatAlign.Center, null, 0f, 20f);
         this._privacyPolicyBtn.X = 0;
         this._privacyPolicyBtn.AnchorReference = AnchorReference.Parent;
         this._privacyPolicyBtn.VAnchor = VerticalAnchor.None;
-        containerControl3.AddChild(this._privacyPolicyBtn);
+        legalLinksRow.AddChild(this._privacyPolicyBtn);
 
         this._termsOfUserBtn = MenuUtils.CreateNineSliceButton(420f, 80f, "Menus/assets/png/" + common.btn_generique_green, "menu.TERMS_OF_USES".LocString(), 32, 3814706U, TextFormatAlign.Center, null, 0f, 20f);
         // Each of the three 420-wide buttons is placed 440 apart, leaving 20 gaps. The last one
@@ -229,25 +229,25 @@ internal class AgeGateMenu : MenuBase
         this._termsOfUserBtn.X = 440;
         this._termsOfUserBtn.AnchorReference = AnchorReference.Parent;
         this._termsOfUserBtn.VAnchor = VerticalAnchor.None;
-        containerControl3.AddChild(this._termsOfUserBtn);
+        legalLinksRow.AddChild(this._termsOfUserBtn);
 
         this._eulaBtn = MenuUtils.CreateNineSliceButton(420f, 80f, "Menus/assets/png/" + common.btn_generique_green, "menu.LEGAL_EULA".LocString(), 32, 3814706U, TextFormatAlign.Center, null, 0f, 20f);
         this._eulaBtn.X = 880;
         this._eulaBtn.AnchorReference = AnchorReference.Parent;
         this._eulaBtn.VAnchor = VerticalAnchor.None;
-        containerControl3.AddChild(this._eulaBtn);
+        legalLinksRow.AddChild(this._eulaBtn);
 
 
         _separeteLine2 = new RectangleSprite(1200f, 3f, Color32.Black, Color32.Black);
         _separeteLine2.HAnchor = HorizontalAnchor.None;
         // The second line is at 651 + 10 = 661. The Accept button below it is at 651 + 60 = 711.
-        _separeteLine2.Y = containerControl2.Y + containerControl2.AnchorBounds.Height + 10f;
+        _separeteLine2.Y = disclaimerBlock.Y + disclaimerBlock.AnchorBounds.Height + 10f;
         _window.content.AddChild(_separeteLine2);
 
         this._acceptBtn = MenuUtils.CreateNineSliceButton(400f, 85f, "Menus/assets/png/" + common.btn_generique_green, "menu.ACCEPT_BUTTON".LocString(), 40, 3814706U, TextFormatAlign.Center, null, 0f, 0f);
         this._acceptBtn.AnchorReference = AnchorReference.Parent;
         this._acceptBtn.HAnchor = HorizontalAnchor.None;
-        this._acceptBtn.Y = containerControl2.Y + containerControl2.AnchorBounds.Height + 60f;
+        this._acceptBtn.Y = disclaimerBlock.Y + disclaimerBlock.AnchorBounds.Height + 60f;
         _window.content.AddChild(this._acceptBtn);
     }
 
