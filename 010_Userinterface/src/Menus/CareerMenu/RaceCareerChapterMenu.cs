@@ -625,9 +625,9 @@ internal class RaceCareerChapterMenu : MenuBase
     {
         // Projects the gate's world position to the screen and then into this menu's parent space.
         // The label is centred horizontally and vertically on that point.
-        Vector2 vector = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(_comingSoonGatePos));
-        _comingSoonContainer.X = vector.X - _comingSoonContainer.AnchorBounds.Width * 0.5f;
-        _comingSoonContainer.Y = vector.Y - _comingSoonContainer.Height * 0.5f;
+        Vector2 gatePosOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(_comingSoonGatePos));
+        _comingSoonContainer.X = gatePosOnScreen.X - _comingSoonContainer.AnchorBounds.Width * 0.5f;
+        _comingSoonContainer.Y = gatePosOnScreen.Y - _comingSoonContainer.Height * 0.5f;
     }
 
     /// <summary>
@@ -710,14 +710,14 @@ internal class RaceCareerChapterMenu : MenuBase
                 {
                     // A bubble sits centred above its decoration with a 20-unit gap. Bubbles
                     // detached by RemoveAllChildren are attached again here.
-                    Vector2 vector = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(_decolistPosition[i]));
+                    Vector2 decoPosOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(_decolistPosition[i]));
                     if (raceCareerLockDecoAsset.Parent == null)
                     {
                         _raceBtnsContainer.AddChild(raceCareerLockDecoAsset);
                     }
                     raceCareerLockDecoAsset.Show(i);
-                    raceCareerLockDecoAsset.X = vector.X - raceCareerLockDecoAsset.AnchorBounds.Width * 0.5f;
-                    raceCareerLockDecoAsset.Y = vector.Y - raceCareerLockDecoAsset.AnchorBounds.Height - 20f;
+                    raceCareerLockDecoAsset.X = decoPosOnScreen.X - raceCareerLockDecoAsset.AnchorBounds.Width * 0.5f;
+                    raceCareerLockDecoAsset.Y = decoPosOnScreen.Y - raceCareerLockDecoAsset.AnchorBounds.Height - 20f;
                 }
                 else
                 {
@@ -1534,9 +1534,9 @@ internal class RaceCareerChapterMenu : MenuBase
         if (_lockedInteractions || sender.GetType() != typeof(Stage)) return;
         if (!_menuCareer.IsCameraMoving && touchEvent.PrimaryTouch && !((DisplayObject)_levelUpUnlockBox).Visible)
         {
-            Vector2 vector = touchEvent.GlobalPos - _lastTouchMove;
-            vector.Y = 0f;
-            float x = vector.X;
+            Vector2 dragDelta = touchEvent.GlobalPos - _lastTouchMove;
+            dragDelta.Y = 0f;
+            float x = dragDelta.X;
             float width = _stageBounds.Width;
             if (x > 0f)
             {
@@ -1560,24 +1560,24 @@ internal class RaceCareerChapterMenu : MenuBase
     /// </summary>
     private void UpdateRaceUIElementsPosition()
     {
-        Vector2 vector = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreenForRaceBtn(_menuCareer.MenuCareerManager.RacePositions[0]));
+        Vector2 firstRacePosOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreenForRaceBtn(_menuCareer.MenuCareerManager.RacePositions[0]));
         Vector2 offsetForButton = _menuCareer.MenuCareerManager.RacePositions[0].OffsetForButton;
-        Vector2 vector2 = new Vector2(vector.X - _raceBtnXoffset - _raceBtnList[0].X, vector.Y - _raceBtnYoffset - _raceBtnList[0].Y);
+        Vector2 shift = new Vector2(firstRacePosOnScreen.X - _raceBtnXoffset - _raceBtnList[0].X, firstRacePosOnScreen.Y - _raceBtnYoffset - _raceBtnList[0].Y);
         foreach (CareerRaceButtonV3 raceBtn in _raceBtnList)
         {
-            raceBtn.X += vector2.X;
+            raceBtn.X += shift.X;
         }
         UpdateLockBubblePos();
         if (_comingSoonContainer != null && _comingSoonContainer.Visible)
         {
             if (_buildingList != null) RefreshComingSoonGate();
         }
-        Vector3 vector3 = _menuCareer.LeftTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
-        Vector3 vector4 = _menuCareer.RightTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
-        Vector2 vector5 = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(vector3));
-        Vector2 vector6 = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(vector4));
-        _nextChapterBtn.X = vector6.X - _nextChapterBtn.Width;
-        _previousChapterBtn.X = vector5.X;
+        Vector3 leftTopPoint = _menuCareer.LeftTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
+        Vector3 rightTopPoint = _menuCareer.RightTopVertex + _menuCareer.DirToptoBottomOfScreenNormalized * 2f;
+        Vector2 leftTopOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(leftTopPoint));
+        Vector2 rightTopOnScreen = base.Parent.GlobalToLocal(_menuCareer.getPositionOnScreen(rightTopPoint));
+        _nextChapterBtn.X = rightTopOnScreen.X - _nextChapterBtn.Width;
+        _previousChapterBtn.X = leftTopOnScreen.X;
     }
 
     private void GoToCarCenter()
