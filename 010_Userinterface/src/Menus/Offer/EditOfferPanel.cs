@@ -336,23 +336,23 @@ namespace UserInterface.Menus.Offer
 				UserInterface.Utilities.Colorize.Tint(nineSliceSprite, 0u, 20);
 			}
 			containerControl.AddChild(nineSliceSprite);
-			UserInterface.Controls.BitmapBase bitmapBase = new UserInterface.Controls.BitmapBase(UserInterface.Assets.common.bg_checkmark);
-			bitmapBase.X = width - bitmapBase.Width - 25f;
-			bitmapBase.Y = nineSliceSprite.Height * 0.5f - bitmapBase.Height * 0.5f;
-			containerControl.AddChild(bitmapBase);
+			UserInterface.Controls.BitmapBase checkmarkBg = new UserInterface.Controls.BitmapBase(UserInterface.Assets.common.bg_checkmark);
+			checkmarkBg.X = width - checkmarkBg.Width - 25f;
+			checkmarkBg.Y = nineSliceSprite.Height * 0.5f - checkmarkBg.Height * 0.5f;
+			containerControl.AddChild(checkmarkBg);
 			if (selected)
 			{
-				UserInterface.Controls.BitmapBase bitmapBase2 = new UserInterface.Controls.BitmapBase(UserInterface.Assets.common.checkmark);
-				bitmapBase2.Height = (bitmapBase2.Width = 90f);
-				bitmapBase2.X = bitmapBase.X + bitmapBase.Width * 0.5f - bitmapBase2.Width * 0.5f;
-				bitmapBase2.Y = -15f;
-				containerControl.AddChild(bitmapBase2);
+				UserInterface.Controls.BitmapBase checkmark = new UserInterface.Controls.BitmapBase(UserInterface.Assets.common.checkmark);
+				checkmark.Height = (checkmark.Width = 90f);
+				checkmark.X = checkmarkBg.X + checkmarkBg.Width * 0.5f - checkmark.Width * 0.5f;
+				checkmark.Y = -15f;
+				containerControl.AddChild(checkmark);
 			}
-			UserInterface.Controls.BitmapBase bitmapBase3 = new UserInterface.Controls.BitmapBase(icon);
-			bitmapBase3.Width = (bitmapBase3.Height = 60f);
-			bitmapBase3.X = 30f;
-			bitmapBase3.Y = 10f;
-			containerControl.AddChild(bitmapBase3);
+			UserInterface.Controls.BitmapBase iconImg = new UserInterface.Controls.BitmapBase(icon);
+			iconImg.Width = (iconImg.Height = 60f);
+			iconImg.X = 30f;
+			iconImg.Y = 10f;
+			containerControl.AddChild(iconImg);
 			Ixtarex.Engine.UI.Flash.Text.Textfield textField = new Ixtarex.Engine.UI.Flash.Text.Textfield();
 			textField.Width = width - 20f;
 			textField.Height = height;

@@ -374,13 +374,13 @@ namespace UserInterface.Menus.Social
             bitmapBase.Name = "arrow";
             ContextualMenu contextualMenu = new ContextualMenu(445f, 20f, 20f, "Menus/assets/png/" + Assets.common.panel_bg_round);
             contextualMenu.Name = "menu";
-            FancyButton value = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.VISIT_FRIEND".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_blue, delegate
+            FancyButton visitButton = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.VISIT_FRIEND".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_blue, delegate
             {
                 VisitFriend(friendView.friend);
             });
-            value.MouseChildren = false;
-            value.Name = "VisitButton";
-            contextualMenu.AddItem(value);
+            visitButton.MouseChildren = false;
+            visitButton.Name = "VisitButton";
+            contextualMenu.AddItem(visitButton);
 
             // AI friends only get Visit. Friends whose credential is not the Ixtarex type can be
             // removed. Ixtarex-credential friends get an in-game invite instead.
@@ -388,23 +388,23 @@ namespace UserInterface.Menus.Social
             {
                 if (friendView.friend.connection.Credential.CredentialType != EngineOnline.OnlinePlatform.CredentialType.fed_id)
                 {
-                    FancyButton value2 = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.REMOVE_FRIEND".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_red, delegate
+                    FancyButton removeButton = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.REMOVE_FRIEND".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_red, delegate
                     {
                         DeleteFriend(friendView.friend);
                     });
-                    value2.MouseChildren = false;
-                    value2.Name = "RemoveButton";
-                    contextualMenu.AddItem(value2);
+                    removeButton.MouseChildren = false;
+                    removeButton.Name = "RemoveButton";
+                    contextualMenu.AddItem(removeButton);
                 }
                 else
                 {
-                    FancyButton value3 = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.INVITE_FRIEND_IN_GAME".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_blue, delegate
+                    FancyButton inviteButton = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.INVITE_FRIEND_IN_GAME".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_blue, delegate
                     {
                         InviteFriend(friendView.friend);
                     });
-                    value3.MouseChildren = false;
-                    value3.Name = "InviteFriendInGameButton";
-                    contextualMenu.AddItem(value3);
+                    inviteButton.MouseChildren = false;
+                    inviteButton.Name = "InviteFriendInGameButton";
+                    contextualMenu.AddItem(inviteButton);
                 }
             }
 
