@@ -408,14 +408,14 @@ namespace UserInterface.Menus.Buildings
             {
                 RecipeCostToken child = _middleContainer.GetChildAt(i) as RecipeCostToken;
 
-                Game.Data.Token token2 = recipe.Cost[i].Token;
+                Game.Data.Token costToken = recipe.Cost[i].Token;
                 int amount = recipe.Cost[i].Amount;
 
 
                 // Owned amount falls back to 0 when there is no bridge, no inventory, or no value
                 // for the token. That way a missing inventory reads as "owns none" rather than
                 // failing.
-                child.SetContent(token2, amount, (inventory?.Inventory?.GetToken(recipe.Cost[i].Token.Id)).GetValueOrDefault(), Stage);
+                child.SetContent(costToken, amount, (inventory?.Inventory?.GetToken(recipe.Cost[i].Token.Id)).GetValueOrDefault(), Stage);
             }
 
             // Slots after the last cost entry, up to index 3, are cleared. This stops a previously

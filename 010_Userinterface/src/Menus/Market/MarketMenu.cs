@@ -140,7 +140,7 @@ namespace UserInterface.Menus.Market
 			// The outer bounds reach one slot height above and below the window so that rows being
 			// scrolled in are laid out before they become visible.
 			Rectangle outerBounds = new Rectangle(0f, -MarketSlotView.height, this._window.content.AnchorBounds.Width, menuSize.Y + MarketSlotView.height * 2f);
-			RectangleSprite rectangleSprite = new RectangleSprite(new Rectangle(0f, 0f, this._window.content.AnchorBounds.Width, this._window.content.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
+			RectangleSprite slotsMask = new RectangleSprite(new Rectangle(0f, 0f, this._window.content.AnchorBounds.Width, this._window.content.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
 			{
 				MouseChildren = false,
 				MouseEnabled = false
@@ -150,14 +150,14 @@ namespace UserInterface.Menus.Market
 				Layout = child,
 				InnerBounds = innerBounds,
 				OuterBounds = outerBounds,
-				Mask = rectangleSprite
+				Mask = slotsMask
 			};
 			this._slotsView.X = _hMargins;
 			this._slotsView.Y = _vMargins;
 			this._slotsView.ItemCreated += new List.ItemCreatedDelegate(this.OnItemCreated);
 			this._slotsView.ItemData += new List.ItemDataDelegate(this.OnSlotData);
 			this._slotsView.ItemTap += new List.ItemTapDelegate(this.OnSlotTapped);
-			this._slotsView.AddChild(rectangleSprite);
+			this._slotsView.AddChild(slotsMask);
 			this._window.content.AddChild(this._slotsView);
 			this._rightPanelContainer = new ContainerControl();
 			this._rightPanelContainer.AnchorBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height);
@@ -193,7 +193,7 @@ namespace UserInterface.Menus.Market
 			};
 			Rectangle innerBounds2 = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height - _vMargins);
 			Rectangle outerBounds2 = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height);
-			RectangleSprite rectangleSprite2 = new RectangleSprite(new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
+			RectangleSprite friendsMask = new RectangleSprite(new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
 			{
 				MouseChildren = false,
 				MouseEnabled = false
@@ -208,9 +208,9 @@ namespace UserInterface.Menus.Market
 			this._friendsView.ItemData += new List.ItemDataDelegate(this.OnFriendSetData);
 			this._friendsView.X = 50f;
 			this._friendsView.Y = this._rightPanelHeader.AnchorBounds.Height;
-			this._friendsView.Mask = rectangleSprite2;
-			rectangleSprite2.Y = this._rightPanelHeader.AnchorBounds.Height;
-			this._rightPanelContainer.AddChild(rectangleSprite2);
+			this._friendsView.Mask = friendsMask;
+			friendsMask.Y = this._rightPanelHeader.AnchorBounds.Height;
+			this._rightPanelContainer.AddChild(friendsMask);
 			this._rightPanelContainer.AddChild(this._friendsView);
 			this._editOffer = new EditOfferPopup(localViewport);
 			this._editOffer.HAnchor = HorizontalAnchor.CENTER;
