@@ -192,7 +192,7 @@ namespace UserInterface.Menus.EventMenu
                     .AddParam("racetrackID", data.raceManager.RaceInformations.Item3.TrackID.Data.Id)
                     .AddParam("raceChapter", data.raceManager.RaceInformations.Item1.RaceChapterID)
                     .AddParam("raceNumber", data.raceManager.RaceInformations.Item3.Index)
-                    .AddParam("raceStatus", (int)1)
+                    .AddParam("raceStatus", 1)
                     .AddParam("raceMode", (string)data.raceManager.RacingModeRules.racingMode.ToString())
                     .AddParam("carRank", car.CarInfo.Rank)
                     .AddParam("carTier", car.CarInfo.Tier)

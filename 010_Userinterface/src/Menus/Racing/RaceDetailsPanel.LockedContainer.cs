@@ -88,10 +88,10 @@ namespace UserInterface.Menus.Racing
             // Width is set first, and then ScaleY copies ScaleX so the image keeps its aspect
             // ratio. If these two lines are swapped, the height keeps its old scale.
             blockedCar.ScaleY = blockedCar.ScaleX;
-            blockedCar.X = _mainLockedContainer.AnchorBounds.Width * (float)0.5f - blockedCar.Width * (float)0.5f;
+            blockedCar.X = _mainLockedContainer.AnchorBounds.Width * 0.5f - blockedCar.Width * 0.5f;
             // The lock image starts at 28% of the inner height, below the title and subtitle,
             // which together take 31%. The two ranges overlap slightly.
-            blockedCar.Y = _mainLockedContainer.AnchorBounds.Height * (float)0.28f;
+            blockedCar.Y = _mainLockedContainer.AnchorBounds.Height * 0.28f;
             _mainLockedContainer.AddChild(blockedCar);
 
             // Required trophies to unlock title
