@@ -105,27 +105,27 @@ namespace UserInterface.Menus.Newspaper
             packLayer.X = -packLayer.AnchorBounds.Width * 0.14f;
             packLayer.Y = packLayer.AnchorBounds.Height * 0.27f;
             
-            ContainerControl p2 = new ContainerControl();
+            ContainerControl rightHalf = new ContainerControl();
             // The right half of the card holds the token icon, the quantity badge and the buy
             // button.
-            p2.AnchorBounds = new Rectangle(0f, 0f, width / 2f, height);
-            p2.X = width / 2f;
-            AddChild(p2);
+            rightHalf.AnchorBounds = new Rectangle(0f, 0f, width / 2f, height);
+            rightHalf.X = width / 2f;
+            AddChild(rightHalf);
             
             _token = new BitmapBase();
-            p2.AddChild(_token);
+            rightHalf.AddChild(_token);
             
-            _buyButton = MenuUtils.CreatePayButton(p2.AnchorBounds.Width * 0.85f, p2.AnchorBounds.Height * 0.23f, out _buyButtonPrice,
+            _buyButton = MenuUtils.CreatePayButton(rightHalf.AnchorBounds.Width * 0.85f, rightHalf.AnchorBounds.Height * 0.23f, out _buyButtonPrice,
                 "Menus/assets/png/newUIAssets/icons/cash_icon_32.png",common.btn_generique_green, 60, 30f);
-            _buyButton.X = (p2.AnchorBounds.Width - _buyButton.Width) / 2f;
-            _buyButton.Y = p2.AnchorBounds.Height * 0.63f;
-            p2.AddChild(_buyButton);
+            _buyButton.X = (rightHalf.AnchorBounds.Width - _buyButton.Width) / 2f;
+            _buyButton.Y = rightHalf.AnchorBounds.Height * 0.63f;
+            rightHalf.AddChild(_buyButton);
             
-            NineSliceSprite amountCont = new NineSliceSprite($"Menus/assets/png/{common.img_skewed}", p2.AnchorBounds.Width * 0.3f, p2.AnchorBounds.Height * 0.2f, 0f, 11f, 0f, 11f);
+            NineSliceSprite amountCont = new NineSliceSprite($"Menus/assets/png/{common.img_skewed}", rightHalf.AnchorBounds.Width * 0.3f, rightHalf.AnchorBounds.Height * 0.2f, 0f, 11f, 0f, 11f);
             amountCont.Tint(2119825, 100);
-            amountCont.X =  p2.AnchorBounds.Width * 0.66f;
-            amountCont.Y = p2.AnchorBounds.Height * 0.36f;
-            p2.AddChild(amountCont);
+            amountCont.X =  rightHalf.AnchorBounds.Width * 0.66f;
+            amountCont.Y = rightHalf.AnchorBounds.Height * 0.36f;
+            rightHalf.AddChild(amountCont);
             
             
             _tokenAmount = new Textfield();
@@ -141,7 +141,7 @@ namespace UserInterface.Menus.Newspaper
             _tokenAmount.Align = TextFormatAlign.Center;
             _tokenAmount.VAlign = TextFormatVAlign.Middle;
             _tokenAmount.Text = "x2";
-            p2.AddChild(_tokenAmount);
+            rightHalf.AddChild(_tokenAmount);
             
             // SetContent runs last because it lays out _token and sets text fields that must
             // already exist.
@@ -167,7 +167,7 @@ namespace UserInterface.Menus.Newspaper
             {
                 _token.Img = Game.Data.Tokens.Table.GetByKey(data.TokenId)?.Data?.ProductionWheelIcon;
                 // Height is set first and ScaleX then copies ScaleY, so the icon keeps its aspect
-                // ratio. The cast assumes the token's parent is the p2 container added in the
+                // ratio. The cast assumes the token's parent is the rightHalf container added in the
                 // constructor.
                 _token.Height = (_token.Parent as ContainerControl).AnchorBounds.Height * 0.7f;
                 _token.ScaleX = _token.ScaleY;
