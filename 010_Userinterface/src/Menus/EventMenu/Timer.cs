@@ -84,9 +84,9 @@ namespace UserInterface.Menus.EventMenu
                     // parse leaves the size unchanged.
                     if (this.TimerLabel.HtmlText.StartsWith("<font size=\""))
                     {
-                        string str = this.TimerLabel.HtmlText.Substring(0, this.TimerLabel.HtmlText.IndexOf("\">"));
-                        str = str.Substring("<font size=\"".Length);
-                        if (int.TryParse(str, out fontSize))
+                        string sizeText = this.TimerLabel.HtmlText.Substring(0, this.TimerLabel.HtmlText.IndexOf("\">"));
+                        sizeText = sizeText.Substring("<font size=\"".Length);
+                        if (int.TryParse(sizeText, out fontSize))
                         {
                             this.TimerLabel.FontSize = fontSize;
                         }

@@ -479,11 +479,11 @@ namespace UserInterface.Menus.HUD
             if (fedId.IsValid)
             {
                 var crm = EngineOnline.Engine.CRMExtensions.GetCRM(GameApplication.Instance.World).GetUserComponent<GameCrmComponent>(fedId);
-                var str = crm?.CrmConfig.JsonConfigStr;
+                var configJson = crm?.CrmConfig.JsonConfigStr;
 
                 Newtonsoft.Json.Linq.JToken parsedJson =
-                    Newtonsoft.Json.Linq.JToken.Parse(str);
-                str = parsedJson.ToString(Newtonsoft.Json.Formatting.Indented);
+                    Newtonsoft.Json.Linq.JToken.Parse(configJson);
+                configJson = parsedJson.ToString(Newtonsoft.Json.Formatting.Indented);
             }
         }
     }

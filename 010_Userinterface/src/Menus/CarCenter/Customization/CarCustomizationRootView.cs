@@ -267,16 +267,16 @@ namespace UserInterface.Menus.CarCenter.Customization
                             return !string.IsNullOrEmpty(carId = token.SafeGetString("carId")) && carId == customViewFocus._args.car.CarID;
                         }))
                         {
-                            string str;
+                            string entryKey;
 
                             // customName is checked on the root document, not on each entry, so
                             // without it keys are the running index "0", "1", ...
                             if (!customDataJson.ContainsKey("customName"))
-                                str = (customsIndex++).ToString();
+                                entryKey = (customsIndex++).ToString();
                             else
-                                str = customDataJson["customName"].ToString();
+                                entryKey = customDataJson["customName"].ToString();
 
-                            dictionary.Add(str, d);
+                            dictionary.Add(entryKey, d);
                         }
                     }
                     else
