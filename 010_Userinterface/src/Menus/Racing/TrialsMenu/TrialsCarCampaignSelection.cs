@@ -66,12 +66,12 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			// stays in the display list behind the window while drawing as invisible.
 			_blocker.Alpha = 1E-06f;
 			AddChild(_blocker);
-			ContainerControl containerControl = new ContainerControl();
-			containerControl.AnchorBounds = new Rectangle(0f, 0f, local_viewport.Width, local_viewport.Height - HUD.HUD.topBarHeight);
-			containerControl.X = local_viewport.X;
-			containerControl.Y = local_viewport.Y + HUD.HUD.topBarHeight;
-			containerControl.MouseEnabled = false;
-			this.AddChild(containerControl);
+			ContainerControl menuArea = new ContainerControl();
+			menuArea.AnchorBounds = new Rectangle(0f, 0f, local_viewport.Width, local_viewport.Height - HUD.HUD.topBarHeight);
+			menuArea.X = local_viewport.X;
+			menuArea.Y = local_viewport.Y + HUD.HUD.topBarHeight;
+			menuArea.MouseEnabled = false;
+			this.AddChild(menuArea);
 			Vector2 menuSize = MenuUtils.GetMenuSize(local_viewport, 0f, -15f);
 			_window = new TopBarWindow(menuSize.X, menuSize.Y, "menu.CAR_CENTER".LocString(), TopBarWindow.Style.LargeMenu, 0f, true, false, "");
 			_window.AnchorReference = AnchorReference.Parent;
@@ -79,13 +79,13 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_window.VAnchor = VerticalAnchor.Center;
 			_window.backButton.TouchTap += OnBackButton;
 			_window.closeButton.TouchTap += OnClose;
-			containerControl.AddChild(_window);
+			menuArea.AddChild(_window);
 			// The dark backdrop begins where the 330-wide left panel ends and fills the rest of
 			// the content area, minus 20 in height.
-			RectangleSprite rectangleSprite = new RectangleSprite(new Rectangle(0f, 0f, _window.content.AnchorBounds.Width - _leftPanelWidth, _window.content.AnchorBounds.Height - 20f), Color32.Black, Color32.Black, 1, -1f, -1f);
-			rectangleSprite.Alpha = 0.3f;
-			rectangleSprite.X = _leftPanelWidth;
-			_window.content.AddChild(rectangleSprite);
+			RectangleSprite rightPanelShade = new RectangleSprite(new Rectangle(0f, 0f, _window.content.AnchorBounds.Width - _leftPanelWidth, _window.content.AnchorBounds.Height - 20f), Color32.Black, Color32.Black, 1, -1f, -1f);
+			rightPanelShade.Alpha = 0.3f;
+			rightPanelShade.X = _leftPanelWidth;
+			_window.content.AddChild(rightPanelShade);
 			CreateCarList();
 			CreateLeftPanel();
 			_trialsChapterClaimWindow = new TrialsChapterClaimWindow();
@@ -123,30 +123,30 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			// image once that image is loaded.
 			_trialsBox.Y = _leftPanel.AnchorBounds.Height * 0.5f - _trialsBox.AnchorBounds.Height * 0.5f;
 			_leftPanel.AddChild(_trialsBox);
-			TextBase textBase = new TextBase();
-			textBase.Name = "trialsLabel";
-			textBase.FontSize = 25;
-			textBase.Width = _trialsBox.AnchorBounds.Width;
-			textBase.Height = 45f;
-			textBase.FontName = "rajdhani_semibold";
-			textBase.TextColor = 16777215u;
-			textBase.Align = TextFormatAlign.Left;
-			textBase.VAlign = TextFormatVAlign.Bottom;
-			textBase.MouseEnabled = false;
-			textBase.Text = "menu.TRIALS_COMPLETED".LocString();
-			_trialsBox.AddChild(textBase);
-			ContainerControl containerControl = new ContainerControl();
-			containerControl.AnchorBounds = new Rectangle(0f, 0f, _trialsBox.AnchorBounds.Width, 65f);
-			_trialsBox.AddChild(containerControl);
-			containerControl.Y = _trialsBox.AnchorBounds.Height * 0.5f - containerControl.AnchorBounds.Height * 0.5f - 15f;
-			RectangleSprite rectangleSprite = new RectangleSprite(containerControl.AnchorBounds, Color32.Black, Color32.Black, 0f, -1f, -1f);
-			rectangleSprite.Alpha = 0.5f;
-			containerControl.AddChild(rectangleSprite);
+			TextBase trialsLabel = new TextBase();
+			trialsLabel.Name = "trialsLabel";
+			trialsLabel.FontSize = 25;
+			trialsLabel.Width = _trialsBox.AnchorBounds.Width;
+			trialsLabel.Height = 45f;
+			trialsLabel.FontName = "rajdhani_semibold";
+			trialsLabel.TextColor = 16777215u;
+			trialsLabel.Align = TextFormatAlign.Left;
+			trialsLabel.VAlign = TextFormatVAlign.Bottom;
+			trialsLabel.MouseEnabled = false;
+			trialsLabel.Text = "menu.TRIALS_COMPLETED".LocString();
+			_trialsBox.AddChild(trialsLabel);
+			ContainerControl quantityBar = new ContainerControl();
+			quantityBar.AnchorBounds = new Rectangle(0f, 0f, _trialsBox.AnchorBounds.Width, 65f);
+			_trialsBox.AddChild(quantityBar);
+			quantityBar.Y = _trialsBox.AnchorBounds.Height * 0.5f - quantityBar.AnchorBounds.Height * 0.5f - 15f;
+			RectangleSprite quantityBarBg = new RectangleSprite(quantityBar.AnchorBounds, Color32.Black, Color32.Black, 0f, -1f, -1f);
+			quantityBarBg.Alpha = 0.5f;
+			quantityBar.AddChild(quantityBarBg);
 			_trialsQuantity = new TextBase();
 			_trialsQuantity.Name = "_trialsQuantity";
 			_trialsQuantity.FontSize = 45;
 			_trialsQuantity.Width = _trialsBox.AnchorBounds.Width;
-			_trialsQuantity.Height = containerControl.AnchorBounds.Height;
+			_trialsQuantity.Height = quantityBar.AnchorBounds.Height;
 			_trialsQuantity.FontName = "rajdhani_semibold";
 			_trialsQuantity.TextColor = 16777215u;
 			_trialsQuantity.Align = TextFormatAlign.Left;
@@ -154,7 +154,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_trialsQuantity.MouseEnabled = false;
 			_trialsQuantity.Text = "4/20";
 			_trialsQuantity.Filters = TextColors.BlueShadow;
-			containerControl.AddChild(_trialsQuantity);
+			quantityBar.AddChild(_trialsQuantity);
 			_rewardsButton = MenuUtils.CreateDefaultNineSliceButton(280f, 75f, "menu.REWARDS".LocString());
 			_rewardsButton.X = _trialsBox.AnchorBounds.Width * 0.5f - _rewardsButton.AnchorBounds.Width * 0.5f;
 			// The rewards button sits at the bottom of the 230-high trials box, so its Y is 230
@@ -181,22 +181,22 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			// The trophy block sits 95 above the bottom of the left panel.
 			_trophyContainer.Y = _leftPanel.AnchorBounds.Height - _trophyContainer.AnchorBounds.Height - 95f;
 			_leftPanel.AddChild(_trophyContainer);
-			ContainerControl containerControl = new ContainerControl();
-			containerControl.AnchorBounds = new Rectangle(0f, 0f, _leftPanel.AnchorBounds.Width, 60f);
-			containerControl.Y = _trophyContainer.AnchorBounds.Height * 0.5f - containerControl.AnchorBounds.Height * 0.5f;
-			_trophyContainer.AddChild(containerControl);
-			RectangleSprite rectangleSprite = new RectangleSprite(containerControl.AnchorBounds, Color32.Black, Color32.Black, 0f, -1f, -1f);
-			rectangleSprite.Alpha = 0.5f;
-			containerControl.AddChild(rectangleSprite);
-			BitmapBase bitmapBase = new BitmapBase();
-			bitmapBase.Img = "Menus/assets/png/" + Assets.tle.img_trophy_gold;
-			bitmapBase.Height = _trophyContainer.AnchorBounds.Height;
+			ContainerControl trophyBar = new ContainerControl();
+			trophyBar.AnchorBounds = new Rectangle(0f, 0f, _leftPanel.AnchorBounds.Width, 60f);
+			trophyBar.Y = _trophyContainer.AnchorBounds.Height * 0.5f - trophyBar.AnchorBounds.Height * 0.5f;
+			_trophyContainer.AddChild(trophyBar);
+			RectangleSprite trophyBarBg = new RectangleSprite(trophyBar.AnchorBounds, Color32.Black, Color32.Black, 0f, -1f, -1f);
+			trophyBarBg.Alpha = 0.5f;
+			trophyBar.AddChild(trophyBarBg);
+			BitmapBase trophyIcon = new BitmapBase();
+			trophyIcon.Img = "Menus/assets/png/" + Assets.tle.img_trophy_gold;
+			trophyIcon.Height = _trophyContainer.AnchorBounds.Height;
 			// Height is set first so ScaleY is known, and copying it to ScaleX keeps the image's
 			// aspect ratio.
-			bitmapBase.ScaleX = bitmapBase.ScaleY;
-			bitmapBase.X = 15f;
-			bitmapBase.Y = -10f;
-			_trophyContainer.AddChild(bitmapBase);
+			trophyIcon.ScaleX = trophyIcon.ScaleY;
+			trophyIcon.X = 15f;
+			trophyIcon.Y = -10f;
+			_trophyContainer.AddChild(trophyIcon);
 			TextFormat defaultTextFormat = default(TextFormat);
 			defaultTextFormat.FontSize = 50;
 			StyleSheet styleSheet = new StyleSheet();
@@ -206,7 +206,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_trophyQuantity.Name = "_trophyQuantity";
 			_trophyQuantity.FontSize = 45;
 			_trophyQuantity.Width = _trophyContainer.AnchorBounds.Width;
-			_trophyQuantity.Height = containerControl.AnchorBounds.Height;
+			_trophyQuantity.Height = trophyBar.AnchorBounds.Height;
 			_trophyQuantity.FontName = "rajdhani_semibold";
 			_trophyQuantity.Filters = TextColors.BlueShadow;
 			_trophyQuantity.TextColor = 16777215u;
@@ -214,7 +214,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			_trophyQuantity.Align = TextFormatAlign.Left;
 			_trophyQuantity.VAlign = TextFormatVAlign.Bottom;
 			_trophyQuantity.MouseEnabled = false;
-			containerControl.AddChild(_trophyQuantity);
+			trophyBar.AddChild(_trophyQuantity);
 			_rewardButton = MenuUtils.CreateBitmapButton(110f, 92f, "Menus/assets/png/" + Assets.common.btn_reward, "", "");
 			_rewardButton.X = _trophyContainer.AnchorBounds.Width - _rewardButton.AnchorBounds.Width;
 			_rewardButton.Y = _trophyContainer.AnchorBounds.Height * 0.5f - _rewardButton.AnchorBounds.Height * 0.5f;
@@ -242,23 +242,23 @@ namespace UserInterface.Menus.Racing.TrialsMenu
 			gridLayout.CellWidth = 595f;
 			Rectangle rectangle = new Rectangle(0f, 0f, _window.content.AnchorBounds.Width - 345f, _window.content.AnchorBounds.Height);
 			Rectangle outerBounds = new Rectangle(0f, 0f, _window.content.AnchorBounds.Width, _window.content.AnchorBounds.Height);
-			RectangleSprite rectangleSprite = new RectangleSprite(new Rectangle(0f, 0f, _window.content.AnchorBounds.Width - 330f, _window.content.AnchorBounds.Height), Color32.Black, Color32.Black, 0f, -1f, -1f);
+			RectangleSprite listMask = new RectangleSprite(new Rectangle(0f, 0f, _window.content.AnchorBounds.Width - 330f, _window.content.AnchorBounds.Height), Color32.Black, Color32.Black, 0f, -1f, -1f);
 			// The mask sprite takes no input, so taps pass through to the list items it clips.
-			rectangleSprite.MouseEnabled = (rectangleSprite.MouseChildren = false);
+			listMask.MouseEnabled = (listMask.MouseChildren = false);
 			_trialsCampaignList = new ScrollingList(typeof(TrialsCampaignEntry));
 			_trialsCampaignList.Layout = gridLayout;
 			_trialsCampaignList.InnerBounds = rectangle;
 			_trialsCampaignList.OuterBounds = outerBounds;
-			_trialsCampaignList.Mask = rectangleSprite;
+			_trialsCampaignList.Mask = listMask;
 			// The list starts 10 to the right of the mask edge at 330, and its inner bounds are
 			// 345 narrower than the content area. Together these leave a margin between the left
 			// panel and the entries.
 			_trialsCampaignList.X = 340f;
-			rectangleSprite.X = 330f;
+			listMask.X = 330f;
 			_trialsCampaignList.Y = 20f;
 			_trialsCampaignList.ItemData += ItemData;
 			_trialsCampaignList.ItemTap += OnItemTap;
-			_window.content.AddChild(rectangleSprite);
+			_window.content.AddChild(listMask);
 			_window.content.AddChild(_trialsCampaignList);
 		}
 
