@@ -648,7 +648,7 @@ namespace UserInterface.Menus.CarCenter
 			}
 		}
 
-		private void OnPartMapped(object obj)
+		private void OnPartMapped(object sender)
 		{
 			_partCar.GameObject.Enabled = false;
 			_movePartTween = null;

@@ -402,7 +402,7 @@ namespace UserInterface.Menus.EventMenu
         /// Flies the gained score to the screen center. LastScore at or below 0 means there is
         /// nothing to show, and the buttons stay enabled.
         /// </summary>
-        private void AnimateScoreChange(object obj)
+        private void AnimateScoreChange(object sender)
         {
             DustProgression?.PlayAnim();
             if (LastScore <= 0 || _currentEvent == null) return;
@@ -414,7 +414,7 @@ namespace UserInterface.Menus.EventMenu
             root.DepositWidthdrawDisplayer.ShowCollectSingleToken(_currentEvent.ScoreToken, (int)LastScore, localPosUI);
         }
 
-        private void AnimateMilestoneChange(object obj)
+        private void AnimateMilestoneChange(object sender)
         {
             //Check milestone
             if (_milestoneChanged)
@@ -513,7 +513,7 @@ namespace UserInterface.Menus.EventMenu
         /// Input is restored first, then the reward popup is shown, and OnPopupClose continues the
         /// flow on close.
         /// </summary>
-        private void MilestoneChangeComplete(object obj)
+        private void MilestoneChangeComplete(object sender)
         {
             ScoreChangeAnimationPlaying = false;
             List<ScaledReward> lastRewardsReceived = GetMilestoneRewards();

@@ -714,7 +714,7 @@ namespace UserInterface.Menus.Newspaper {
             }
         }
 
-        private void AdSelectedCallback(RequestResponse obj) {
+        private void AdSelectedCallback(RequestResponse response) {
             MenuStack stack = MenuStack;
             if (stack.Top is NewspaperMenu) {
                 stack.Pop();

@@ -153,7 +153,7 @@ namespace UserInterface.Menus.Racing
         /// HandDown, HoldDown and HandUp chain through OnComplete into an endless loop;
         /// _handMovement always holds the tween that is running, so the loop can be stopped.
         /// </summary>
-        private void HandDown(object obj)
+        private void HandDown(object sender)
         {
             _handMovement = Tween.To(_hand, 750, new TweenProperties(new { Y = _hand.Y + 25, Alpha = 0.7f })
             {
@@ -161,7 +161,7 @@ namespace UserInterface.Menus.Racing
             });
         }
 
-        private void HoldDown(object obj)
+        private void HoldDown(object sender)
         {
             // This tween targets the hand's current Y, so it only acts as a pause of 400 ms before
             // the next move down.
@@ -171,7 +171,7 @@ namespace UserInterface.Menus.Racing
             });
         }
 
-        private void HandUp(object obj)
+        private void HandUp(object sender)
         {
             _handMovement = Tween.To(_hand, 750, new TweenProperties(new { Y = _hand.Y - 25, Alpha = 1f })
             {
@@ -218,7 +218,7 @@ namespace UserInterface.Menus.Racing
                 // left, both over 550 ms.
                 Tween _bottomLeftanimation = Tween.To(_topContainer, 550, new TweenProperties(new { Y = -_topContainer.Height - 50, Alpha = 0.5f }));
                 Tween _topLeftkanimation = Tween.To(_bottomLeftContainer, 550, new TweenProperties(new { X = -_bottomLeftContainer.Width - 50, Alpha = 0.5f }));
-                _bottomLeftanimation.OnComplete += (obj) =>
+                _bottomLeftanimation.OnComplete += (sender) =>
                 {
                    
                 };

@@ -634,7 +634,7 @@ namespace UserInterface.Menus.Store
             return firstSectionIndex;
         }
 
-        private void OnCheckIfRealMoney(object obj)
+        private void OnCheckIfRealMoney(object sender)
         {
             CheckIfRealMoney();
         }

@@ -177,7 +177,7 @@ namespace UserInterface.Menus.DailyQuest.Component {
 			this.TaskDesc.FontSize = 32;
 		}
 
-		private void SetCompletedText(object obj = null) {
+		private void SetCompletedText(object sender = null) {
 			this.TaskDesc.TextColor = 6151271U;
 			this.TaskDesc.Text = LocStringExtensions.LocString("menu.COMPLETED");
 			this.TaskDesc.FontSize = 32;

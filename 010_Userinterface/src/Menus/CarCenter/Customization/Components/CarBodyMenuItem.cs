@@ -108,7 +108,7 @@ namespace UserInterface.Menus.CarCenter.Customization.Components
                     Easing.Quartic.EaseOut) { OnComplete = OnClickAction });
         }
 
-        private void OnClickAction(System.Object obj)
+        private void OnClickAction(System.Object sender)
         {
             // Runs only after the bounce has finished; a tap during a running bounce starts
             // another tween.
