@@ -160,7 +160,7 @@ namespace UserInterface.Menus.Buildings
 			mc_Clock.Width = 35f;
 			mc_Clock.ScaleY = mc_Clock.ScaleX;
 			mc_Clock.X = _time.X - mc_Clock.Width + 5f;
-			mc_Clock.Y = ((float)_time.Height - mc_Clock.Height) / 2f;
+			mc_Clock.Y = (_time.Height - mc_Clock.Height) / 2f;
 			mc_Clock.MouseEnabled = false;
 
 			GlowFilter glowIcon = new GlowFilter(new Color32(100, 130, 217, byte.MaxValue), 6f, 6f, 2f, inner: false);

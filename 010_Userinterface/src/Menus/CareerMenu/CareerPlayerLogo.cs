@@ -63,7 +63,7 @@ namespace UserInterface.Menus.CareerMenu
             // Match the horizontal scale to the vertical scale that setting Height produced, so
             // the logo keeps its aspect ratio.
             _logo.ScaleX = _logo.ScaleY;
-            _logo.X = (float)base.AnchorBounds.Width * 0.5f - (float)_logo.Width * 0.5f;
+            _logo.X = base.AnchorBounds.Width * 0.5f - _logo.Width * 0.5f;
             _logo.Y = (float)base.AnchorBounds.Height * 0.5f - (float)_logo.Height * 0.5f;
 
             // The circles sit in their own container at 0.64 alpha, so the arrow and logo stay

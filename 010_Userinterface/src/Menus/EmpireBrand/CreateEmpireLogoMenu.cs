@@ -354,11 +354,11 @@ namespace UserInterface.Menus.EmpireBrand
 
             // Both arrow corners are offset from the swatch's horizontal centre. For example, a
             // swatch at X 1120 and 90 wide gives corners at 1135 and 1195 and a tip at 1165.
-            var arrowLeftWidth = ((float)_backgroundColor.X + (float)_backgroundColor.Width / 2f) - _colorPickerArrowSize;
-            var arrowRightWidth = ((float)_backgroundColor.X + (float)_backgroundColor.Width / 2f) + _colorPickerArrowSize;
+            var arrowLeftWidth = (_backgroundColor.X + _backgroundColor.Width / 2f) - _colorPickerArrowSize;
+            var arrowRightWidth = (_backgroundColor.X + _backgroundColor.Width / 2f) + _colorPickerArrowSize;
 
-            var arrowHeight = (float)_colorPicker.Y - _colorPickerArrowSize;
-            var arrowDragY = (float)_colorPicker.Y;
+            var arrowHeight = _colorPicker.Y - _colorPickerArrowSize;
+            var arrowDragY = _colorPicker.Y;
             _colorPickerArrow.Graphics.MoveTo(arrowLeftWidth, arrowDragY);
             _colorPickerArrow.Graphics.LineTo(arrowRightWidth, arrowDragY);
             _colorPickerArrow.Graphics.LineTo((arrowLeftWidth + arrowRightWidth) / 2f, arrowHeight);
@@ -435,11 +435,11 @@ namespace UserInterface.Menus.EmpireBrand
             _colorPickerArrow.Graphics.Clear();
             _colorPickerArrow.Graphics.BeginFill(Color32.Gray);
 
-            var arrowLeftWidth = ((float)_iconColor.X + (float)_iconColor.Width / 2f) - _colorPickerArrowSize;
-            var arrowRightWidth = ((float)_iconColor.X + (float)_iconColor.Width / 2f) + _colorPickerArrowSize;
+            var arrowLeftWidth = (_iconColor.X + _iconColor.Width / 2f) - _colorPickerArrowSize;
+            var arrowRightWidth = (_iconColor.X + _iconColor.Width / 2f) + _colorPickerArrowSize;
 
-            var arrowHeight = (float)_iconColor.Y - _colorPickerArrowSize - 10;
-            var arrowDragY = (float)_iconColor.Y - 10;
+            var arrowHeight = _iconColor.Y - _colorPickerArrowSize - 10;
+            var arrowDragY = _iconColor.Y - 10;
             _colorPickerArrow.Graphics.MoveTo(arrowLeftWidth, arrowHeight);
             _colorPickerArrow.Graphics.LineTo(arrowRightWidth, arrowHeight);
             _colorPickerArrow.Graphics.LineTo((arrowLeftWidth + arrowRightWidth) / 2f, arrowDragY);

@@ -364,7 +364,7 @@ namespace UserInterface.Menus.Shop
             _orderedTabs = MenuTypes.Table.ToList<MenuType>();
             // Width is computed from the unsorted count, which is the same count after the sort.
             // Tabs fill the top bar minus the close button.
-            float _tabButonWidth = ((float)this._window.topBar.AnchorBounds.Width - this._window.closeButton.Width) / (float)this._orderedTabs.Count();
+            float _tabButonWidth = (this._window.topBar.AnchorBounds.Width - this._window.closeButton.Width) / (float)this._orderedTabs.Count();
 
             // The comparer never returns 0, so the order between tabs with the same MenuOrder is
             // not defined.

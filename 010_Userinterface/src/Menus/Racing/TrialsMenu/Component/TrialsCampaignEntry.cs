@@ -334,8 +334,8 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 		int width = 5;
 
 		// A 5 by 4 grid gives 20 cells. For a 420 by 405 container each cell is 84 by 101.25.
-		float cellWidth = (float)_darkImageMask.AnchorBounds.Width / width;
-		float cellHeight = (float)_darkImageMask.AnchorBounds.Height / height;
+		float cellWidth = _darkImageMask.AnchorBounds.Width / width;
+		float cellHeight = _darkImageMask.AnchorBounds.Height / height;
 
 		for (int i = 0; i < 20; i++)
 		{
@@ -358,8 +358,8 @@ public class TrialsCampaignEntry : ContainerControl, IFastAccess
 		int height = 4;
 		int width = 5;
 
-		float cellWidth = (float)_blackenedContainer.AnchorBounds.Width / width;
-		float cellHeight = (float)_blackenedContainer.AnchorBounds.Height / height;
+		float cellWidth = _blackenedContainer.AnchorBounds.Width / width;
+		float cellHeight = _blackenedContainer.AnchorBounds.Height / height;
 
 		for (int i = 0; i < 20; i++)
 		{
