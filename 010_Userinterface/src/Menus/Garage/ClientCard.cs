@@ -575,7 +575,7 @@ namespace UserInterface.Menus.Garage
 				// The fraction elapsed runs from 0 to 1 over the cooldown. For a 60000 ms delay
 				// with 15000 ms remaining it is 45000 / 60000 = 0.75, so the mask uncovers three
 				// quarters of maxWidth.
-				float newX = ((float)elapsedTime / (float)dur);
+				float newX = (elapsedTime / (float)dur);
 
 				_progressMask.ShapeWidth = maxWidth * newX;
 				_timerLabel.Text = TextUtilities.LocalizedFormatTime(timeSpan);

@@ -75,7 +75,7 @@ namespace UserInterface.Menus.Garage
             // A MaxStorageAmount of -1 or lower skips the check, so the line always shows.
             if (data.Token.MaxStorageAmount > -1)
             {
-                int tokenValue = (int)GameDll.World.GetInventory().GetToken(data.Token);
+                int tokenValue = GameDll.World.GetInventory().GetToken(data.Token);
 
                 if (tokenValue >= data.Token.MaxStorageAmount)
                 {
