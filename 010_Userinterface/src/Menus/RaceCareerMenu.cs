@@ -152,7 +152,7 @@ namespace UserInterface.Menus
             _trophyBtn = new RaceCareerTrophiesButton();
             // The button is aligned to the bottom of the content.
             _trophyBtn.Y = _window.content.AnchorBounds.Height - _trophyBtn.Height;
-            _trophyBtn.TrophyAmount = (int)_racingProgression.GetNbTrophies();
+            _trophyBtn.TrophyAmount = _racingProgression.GetNbTrophies();
             _trophyBtn.TouchTap += OnTrophiesClicked;
             _window.content.AddChild(_trophyBtn);
 
@@ -656,7 +656,7 @@ namespace UserInterface.Menus
 
             _pcentCompletionValue.Text = ans.ToString() + "%";
 
-            _trophyBtn.TrophyAmount = (int)_racingProgression.GetNbTrophies();
+            _trophyBtn.TrophyAmount = _racingProgression.GetNbTrophies();
 
             PopulateRaceContainer();
 

@@ -64,7 +64,7 @@ namespace UserInterface.Menus.CareerMenu
             // the logo keeps its aspect ratio.
             _logo.ScaleX = _logo.ScaleY;
             _logo.X = base.AnchorBounds.Width * 0.5f - _logo.Width * 0.5f;
-            _logo.Y = (float)base.AnchorBounds.Height * 0.5f - (float)_logo.Height * 0.5f;
+            _logo.Y = base.AnchorBounds.Height * 0.5f - _logo.Height * 0.5f;
 
             // The circles sit in their own container at 0.64 alpha, so the arrow and logo stay
             // fully opaque.
@@ -74,15 +74,15 @@ namespace UserInterface.Menus.CareerMenu
             base.AddChild(containerControl);
 
             _bg = new BitmapBase("Menus/assets/png/" + racing.big_circle_flag_career, false, 50f, 50f);
-            _bg.X = (float)base.AnchorBounds.Width * 0.5f - (float)_bg.Width * 0.5f;
-            _bg.Y = (float)base.AnchorBounds.Height * 0.5f - (float)_bg.Height * 0.5f;
+            _bg.X = base.AnchorBounds.Width * 0.5f - _bg.Width * 0.5f;
+            _bg.Y = base.AnchorBounds.Height * 0.5f - _bg.Height * 0.5f;
             Colorize.Tint(_bg, (uint)_logo.LogoData.ColorBG, 100);
 
             containerControl.AddChild(_bg);
 
             _bgSmallDark = new BitmapBase("Menus/assets/png/" + racing.small_circle_flag_career, false, 50f, 50f);
-            _bgSmallDark.X = (float)base.AnchorBounds.Width * 0.5f - (float)_bgSmallDark.Width * 0.5f;
-            _bgSmallDark.Y = (float)base.AnchorBounds.Height * 0.5f - (float)_bgSmallDark.Height * 0.5f;
+            _bgSmallDark.X = base.AnchorBounds.Width * 0.5f - _bgSmallDark.Width * 0.5f;
+            _bgSmallDark.Y = base.AnchorBounds.Height * 0.5f - _bgSmallDark.Height * 0.5f;
 
             // 4278190080 is 0xFF000000, opaque black; the inner circle is tinted black only when
             // the logo background is some other colour.
@@ -95,7 +95,7 @@ namespace UserInterface.Menus.CareerMenu
             _arrow = new BitmapBase("Menus/assets/png/" + racing.arrow_circle_flag_career, false, 50f, 50f);
             _arrow.NormalizedPivot = new Vector2(0.5f, 0.5f);
             _arrow.X = _bg.X + _bg.Width + 10;
-            _arrow.Y = (float)base.AnchorBounds.Height * 0.5f - (float)_arrow.Height * 0.5f;
+            _arrow.Y = base.AnchorBounds.Height * 0.5f - _arrow.Height * 0.5f;
             base.AddChild(_arrow);
 
             // Added last so the logo draws above both circles.
