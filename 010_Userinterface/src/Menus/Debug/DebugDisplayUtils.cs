@@ -235,10 +235,10 @@ namespace UserInterface.Menus.Debug
 			// cuts off all earlier ones.
 			foreach (KeyValuePair<GameObject, ITween> kvp in textTweens)
 			{
-				TweenLite tw1 = kvp.Value as TweenLite;
+				TweenLite tweenLite = kvp.Value as TweenLite;
 
-				if (tw1 != null)
-					tw1.IsComplete = true;
+				if (tweenLite != null)
+					tweenLite.IsComplete = true;
 			}
 
 			var tlaTween = new TweenLiteArgs

@@ -353,10 +353,10 @@ namespace UserInterface.Menus.Debug
                     // ignored.
                     if (HudObjectList.ContainsKey(dgMObjectEvent.Name))
                     {
-                        var obj = HudObjectList[dgMObjectEvent.Name];
+                        var hudObject = HudObjectList[dgMObjectEvent.Name];
                         HudObjectList.Remove(dgMObjectEvent.Name);
-                        base.RemoveChild(obj.DplObject);
-                        obj.DplObject.Dispose();
+                        base.RemoveChild(hudObject.DplObject);
+                        hudObject.DplObject.Dispose();
                     }
                     break;
                 }
