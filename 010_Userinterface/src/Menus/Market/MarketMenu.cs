@@ -126,7 +126,7 @@ namespace UserInterface.Menus.Market
 			// The slot width is set on a static field before any MarketSlotView is created, so
 			// every view uses it.
 			MarketSlotView.width = 441f;
-			GridLayout child = new GridLayout
+			GridLayout slotsLayout = new GridLayout
 			{
 				Orientation = GridLayout.GridLayoutOrientation.Vertical,
 				CellWidth = 0.33f,
@@ -147,7 +147,7 @@ namespace UserInterface.Menus.Market
 			};
 			this._slotsView = new ScrollingList(typeof(MarketSlotView))
 			{
-				Layout = child,
+				Layout = slotsLayout,
 				InnerBounds = innerBounds,
 				OuterBounds = outerBounds,
 				Mask = slotsMask
@@ -184,15 +184,15 @@ namespace UserInterface.Menus.Market
 			this._titleList.Y = 20f;
 			this._titleList.MouseEnabled = false;
 			this._rightPanelHeader.AddChild(this._titleList);
-			VerticalLayout child2 = new VerticalLayout
+			VerticalLayout friendsLayout = new VerticalLayout
 			{
 				VSpacing = 15f,
 				HSpacing = 0f,
 				HAnchor = HorizontalAnchor.LEFT,
 				VAnchor = VerticalAnchor.TOP
 			};
-			Rectangle innerBounds2 = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height - _vMargins);
-			Rectangle outerBounds2 = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height);
+			Rectangle friendsInnerBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height - _vMargins);
+			Rectangle friendsOuterBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height);
 			RectangleSprite friendsMask = new RectangleSprite(new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
 			{
 				MouseChildren = false,
@@ -200,9 +200,9 @@ namespace UserInterface.Menus.Market
 			};
 			this._friendsView = new ScrollingList(typeof(MarketFriendsView))
 			{
-				Layout = child2,
-				InnerBounds = innerBounds2,
-				OuterBounds = outerBounds2
+				Layout = friendsLayout,
+				InnerBounds = friendsInnerBounds,
+				OuterBounds = friendsOuterBounds
 			};
 			this._friendsView.ItemTap += new List.ItemTapDelegate(this.SelectFriend);
 			this._friendsView.ItemData += new List.ItemDataDelegate(this.OnFriendSetData);
@@ -479,10 +479,10 @@ namespace UserInterface.Menus.Market
 			}
 			else if (base.MenuStack != null && e.Type == MenuEvent.Pop)
 			{
-				OfferMenu offerMenu2 = base.MenuStack.GetMenuByType(typeof(OfferMenu)) as OfferMenu;
-				if (offerMenu2 != null)
+				OfferMenu offerMenu = base.MenuStack.GetMenuByType(typeof(OfferMenu)) as OfferMenu;
+				if (offerMenu != null)
 				{
-					offerMenu2.onPostOffer -= new OfferMenu.OnPostOffer(this.OnPostOffer);
+					offerMenu.onPostOffer -= new OfferMenu.OnPostOffer(this.OnPostOffer);
 				}
 			}
 		}
@@ -787,20 +787,20 @@ namespace UserInterface.Menus.Market
 			}
 			if (!this._marketBridge.VisitPlayer)
 			{
-				MarketSlot marketSlot2 = new MarketSlot
+				MarketSlot gemLockedSlot = new MarketSlot
 				{
 					offer = null,
 					state = MarketSlotState.GemLocked,
 					costToUnlock = market.GemsToUnlockEntry
 				};
-				this._slots.Add(marketSlot2);
-				MarketSlot marketSlot3 = new MarketSlot
+				this._slots.Add(gemLockedSlot);
+				MarketSlot fbLockedSlot = new MarketSlot
 				{
 					offer = null,
 					state = MarketSlotState.FbLocked,
 					costToUnlock = market.FacebookFriendsToUnlockEntry
 				};
-				this._slots.Add(marketSlot3);
+				this._slots.Add(fbLockedSlot);
 			}
 			// Setting ItemCount can move the scroll, so the position is saved first and put back
 			// afterwards. This keeps the list from jumping each time the market changes or a
