@@ -278,27 +278,27 @@ namespace UserInterface.Menus.Social
                     }
                 }
                 var profile = Game.GameDll.World.GetPlayerProfile();
-                FriendView friendView2 = e.DisplayItem as FriendView;
+                FriendView friendTile = e.DisplayItem as FriendView;
                 if (friend != null)
                 {
-                    friendView2.SetMyFriendContent(friend, profile.IsNewFriend(friend.info.FedId), profile.IsHiddenFriend(friend.info.FedId));
+                    friendTile.SetMyFriendContent(friend, profile.IsNewFriend(friend.info.FedId), profile.IsHiddenFriend(friend.info.FedId));
                 }
                 // The AI tile is registered as a tutorial target each time it is filled, so the
                 // registration follows the recycled view.
-                if (friendView2.isAi && _showAiFriendTutorial)
+                if (friendTile.isAi && _showAiFriendTutorial)
                 {
-                    _interactions?.RegisterControl(MenusTypes.AiParentMenu3, friendView2);
+                    _interactions?.RegisterControl(MenusTypes.AiParentMenu3, friendTile);
                 }
             }
             else if (e.ItemIndex == hintIndex)
             {
-                FriendView friendView6 = e.DisplayItem as FriendView;
-                friendView6.SetHintContent("menu.CONNECT_TO_FB_HINT_DESC".LocString(), OnConnectToFacebook);
+                FriendView hintTile = e.DisplayItem as FriendView;
+                hintTile.SetHintContent("menu.CONNECT_TO_FB_HINT_DESC".LocString(), OnConnectToFacebook);
             }
             else if (e.ItemIndex == inviteIndex)
             {
-                FriendView friendView7 = e.DisplayItem as FriendView;
-                friendView7.SetInviteContent();
+                FriendView inviteTile = e.DisplayItem as FriendView;
+                inviteTile.SetInviteContent();
             }
         }
 
@@ -328,14 +328,14 @@ namespace UserInterface.Menus.Social
                 }
             }
             var profile = Game.GameDll.World.GetPlayerProfile();
-            FriendView friendView2 = e.DisplayItem as FriendView;
+            FriendView friendTile = e.DisplayItem as FriendView;
             if (friend != null)
             {
-                friendView2.SetMyFriendContent(friend, profile.IsNewFriend(friend.info.FedId), profile.IsHiddenFriend(friend.info.FedId));
+                friendTile.SetMyFriendContent(friend, profile.IsNewFriend(friend.info.FedId), profile.IsHiddenFriend(friend.info.FedId));
             }
-            if (friendView2.isAi && _showAiFriendTutorial)
+            if (friendTile.isAi && _showAiFriendTutorial)
             {
-                _interactions?.RegisterControl(MenusTypes.AiParentMenu3, friendView2);
+                _interactions?.RegisterControl(MenusTypes.AiParentMenu3, friendTile);
             }
         }
 
