@@ -570,10 +570,10 @@ namespace UserInterface.Menus.EventMenu
             }
 
             var blueprintShopToken = _currentEvent.Event.BPDustToken;
-            var tooltipData2 = new TokenToolTipData(blueprintShopToken) { ShowDesc = true, ShowFind = false, ShowDuration = false };
+            var blueprintTooltipData = new TokenToolTipData(blueprintShopToken) { ShowDesc = true, ShowFind = false, ShowDuration = false };
 
-            if (RewardsTokensTooltip != null) RewardsTokensTooltip.TooltipData = tooltipData2;
-            if (TotalTokensTooltip != null) TotalTokensTooltip.TooltipData = tooltipData2;
+            if (RewardsTokensTooltip != null) RewardsTokensTooltip.TooltipData = blueprintTooltipData;
+            if (TotalTokensTooltip != null) TotalTokensTooltip.TooltipData = blueprintTooltipData;
             if (RewardsTokensLabel != null) RewardsTokensLabel.Text = blueprintShopToken != null ? blueprintShopToken?.Name.ToLocalUpper() : "";
 
             var blueprintReward = rewards.FirstOrDefault(reward => reward.Token.ID == blueprintShopToken?.ID);

@@ -439,8 +439,8 @@ namespace UserInterface.Menus.Shop
 				content.ResetRedirectionHighlight();
 			}
 
-			ShopTabContent content1 = _tabContent[friendlyType];
-			content1.SetContent(_gameplayBridge.GetBuildingsWithMenuId(friendlyType).ToList(),
+			ShopTabContent tabContent = _tabContent[friendlyType];
+			tabContent.SetContent(_gameplayBridge.GetBuildingsWithMenuId(friendlyType).ToList(),
 				_gameplayBridge,
 				friendlyType);
 

@@ -91,11 +91,11 @@ namespace UserInterface.Menus.Shop
 			}
 			else
 			{
-				ShopSwitchViewStyles switchViewStyles2 = new ShopSwitchViewStyles(width, height, title, null, interactions, 0f, 0f);
-				switchViewStyles2.onGrabBuilding += OnGrab;
-				switchViewStyles2.onViewStyleChanged += OnViewStyle;
-				_subTabContent.Add(switchViewStyles2);
-				AddChild(switchViewStyles2);
+				ShopSwitchViewStyles switchViewStyles = new ShopSwitchViewStyles(width, height, title, null, interactions, 0f, 0f);
+				switchViewStyles.onGrabBuilding += OnGrab;
+				switchViewStyles.onViewStyleChanged += OnViewStyle;
+				_subTabContent.Add(switchViewStyles);
+				AddChild(switchViewStyles);
 			}
 			// The shadow is added last so it draws above the content. It ignores the mouse so
 			// clicks and drags still reach the building icons beneath it.
