@@ -723,9 +723,9 @@ namespace UserInterface.Menus.EventMenu
             {
                 var finalReward = data.MilestoneRewards.LastReachMileStone(actualScore);
                 var indexSelected = data.MilestoneRewards.GetStepScaleForCurrentScore(actualScore);
-                var indexSelected2 = data.MilestoneRewards.GetStepScaleForCurrentScore(_currentEvent.Score);
+                var stepsForCurrentScore = data.MilestoneRewards.GetStepScaleForCurrentScore(_currentEvent.Score);
                 // Past the last step the title switches to the repeatable-reward text.
-                bool isLast = finalReward + 1 >= indexSelected2.Count();
+                bool isLast = finalReward + 1 >= stepsForCurrentScore.Count();
 
                 if (!isLast)
                 {
@@ -744,10 +744,10 @@ namespace UserInterface.Menus.EventMenu
                     TicketsProgressBar.Bar.Fill.Y = 16.5f;
                     TicketsProgressBar.Bar.IsTextValueRounded = true;
                 
-                    var indexSelected3 = data.MilestoneRewards.GetStepScaleForCurrentScore(actualScore);
+                    var stepsForActualScore = data.MilestoneRewards.GetStepScaleForCurrentScore(actualScore);
                     // Goal is the key of the next step, clamped to the last step once the table is
                     // passed.
-                    var last = indexSelected3.Any() ? indexSelected3.ElementAt(Math.Min(finalReward, indexSelected3.Count() - 1)).Key : 0;
+                    var last = stepsForActualScore.Any() ? stepsForActualScore.ElementAt(Math.Min(finalReward, stepsForActualScore.Count() - 1)).Key : 0;
                     int first = 0;
                     // Start of the current segment. It is 0 before any milestone, and otherwise
                     // the previous step's key. Past the table it is the previous repeat, the
