@@ -57,11 +57,11 @@ namespace UserInterface.Menus.Social.GooglePlays
 
 		public AccountConflictItem(string txtBtn, string txtHint, bool isHintDisplay = true)
 		{
-			base.AnchorBounds = new Rectangle(0f, 0f, 500f, 550f);
+			base.AnchorBounds = new Rectangle(0f, 0f, _width, _height);
 			_txtHint = txtHint;
 			Sprite sprite = new Sprite();
 			base.AddChild(sprite);
-			Draw.DrawRectangle(500f, 550f, 732234u, sprite);
+			Draw.DrawRectangle(_width, _height, 732234u, sprite);
 			sprite.Alpha = 0.6f;
 			_accountIcon = new BitmapBase();
 			_accountIcon.X = 10f;
@@ -96,13 +96,13 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_level.VAlign = TextFormatVAlign.BOTTOM;
 			_level.MouseEnabled = false;
 			_level.X = 15f;
-			_level.Y = bitmapBase.Y + bitmapBase.Height + 13f;
+			_level.Y = bitmapBase.Y + bitmapBase.Height + _itemSpace;
 			base.AddChild(_level);
 			_coinIcon = new BitmapBase(Assets.currencies.icon_coin);
 			_coinIcon.Width = 60f;
 			_coinIcon.Height = 60f;
 			_coinIcon.X = 30f;
-			_coinIcon.Y = _level.Y + _level.Height + 13f;
+			_coinIcon.Y = _level.Y + _level.Height + _itemSpace;
 			base.AddChild(_coinIcon);
 			_coin = new TextBase();
 			_coin.Width = 480f;
@@ -121,7 +121,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_gemIcon.Width = 60f;
 			_gemIcon.Height = 60f;
 			_gemIcon.X = 30f;
-			_gemIcon.Y = _coinIcon.Y + _coinIcon.Height + 13f;
+			_gemIcon.Y = _coinIcon.Y + _coinIcon.Height + _itemSpace;
 			base.AddChild(_gemIcon);
 			_gem = new TextBase();
 			_gem.Width = 480f;
@@ -140,7 +140,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_keyIcon.Width = 60f;
 			_keyIcon.Height = 60f;
 			_keyIcon.X = 30f;
-			_keyIcon.Y = _gemIcon.Y + _gemIcon.Height + 13f;
+			_keyIcon.Y = _gemIcon.Y + _gemIcon.Height + _itemSpace;
 			base.AddChild(_keyIcon);
 			_key = new TextBase();
 			_key.Width = 480f;
@@ -159,7 +159,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_blueprintIcon.Width = 60f;
 			_blueprintIcon.Height = 60f;
 			_blueprintIcon.X = 30f;
-			_blueprintIcon.Y = _keyIcon.Y + _keyIcon.Height + 13f;
+			_blueprintIcon.Y = _keyIcon.Y + _keyIcon.Height + _itemSpace;
 			base.AddChild(_blueprintIcon);
 			_blueprint = new TextBase();
 			_blueprint.Width = 480f;
@@ -176,7 +176,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			base.AddChild(_blueprint);
 			Borders borders = new Borders(0f, 30f, 5f, 30f);
 			_actionBtn = MenuUtils.CreateCustomNineSliceButton(350f, 75f, "Menus/assets/png/" + Assets.common.btn_generique_green, borders, txtBtn, "Raleway_SemiBoldItalic", 30, 3814706u, TextFormatAlign.Right);
-			_actionBtn.Y = _blueprint.Y + _blueprint.Height + 13f;
+			_actionBtn.Y = _blueprint.Y + _blueprint.Height + _itemSpace;
 			_actionBtn.AnchorReference = AnchorReference.Parent;
 			_actionBtn.HAnchor = HorizontalAnchor.Left;
 			base.AddChild(_actionBtn);
@@ -188,7 +188,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			HintBox hintBox = new HintBox(_txtHint);
 			_hint = new ContainerControl();
 			_hint.AnchorBounds = new Rectangle(0f, 0f, hintBox.Width, _actionBtn.Y - _gemIcon.Y + 8f);
-			_hint.X = 500f - hintBox.Width;
+			_hint.X = _width - hintBox.Width;
 			_hint.Y = _gemIcon.Y;
 			_hint.AddChild(hintBox);
 			Vector2 point = new Vector2(hintBox.Width / 2f, hintBox.Height);
