@@ -76,8 +76,8 @@ namespace UserInterface.Menus.Social
             gridLayout.Orientation = GridLayout.GridLayoutOrientation.Vertical;
             gridLayout.CellWidth = 0.16f;
             gridLayout.CellHeight = 0.5f;
-            gridLayout.VSpacing = 15f;
-            gridLayout.HSpacing = -50f;
+            gridLayout.VSpacing = _friendsVSpacing;
+            gridLayout.HSpacing = _friendsHSpacing;
             gridLayout.HAnchor = HorizontalAnchor.Left;
             gridLayout.VAnchor = VerticalAnchor.Top;
             Rectangle innerBounds = new Rectangle(0f, 0f, width - 150f, height - 50f);
@@ -93,8 +93,8 @@ namespace UserInterface.Menus.Social
                 OuterBounds = outerBounds,
                 Mask = mask
             };
-            _friendsView.X = 75f;
-            _friendsView.Y = 25f;
+            _friendsView.X = _hMargins;
+            _friendsView.Y = _vMargins;
             // The mask is added as a child as well as assigned, so the list clips to the full view
             // rectangle.
             _friendsView.AddChild(mask);
@@ -372,7 +372,7 @@ namespace UserInterface.Menus.Social
             ScrollItemIntoView(friendView);
             BitmapBase bitmapBase = new BitmapBase(Assets.common.tooltip_marker);
             bitmapBase.Name = "arrow";
-            ContextualMenu contextualMenu = new ContextualMenu(445f, 20f, 20f, "Menus/assets/png/" + Assets.common.panel_bg_round);
+            ContextualMenu contextualMenu = new ContextualMenu(445f, _menuButtonSpacing, _menuMargins, "Menus/assets/png/" + Assets.common.panel_bg_round);
             contextualMenu.Name = "menu";
             FancyButton visitButton = CreateContextualButton(_menuButtonWidth, _menuButtonHeight, "menu.VISIT_FRIEND".LocString(), "Menus/assets/png/" + Assets.common.btn_generique_blue, delegate
             {
