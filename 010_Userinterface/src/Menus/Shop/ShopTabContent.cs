@@ -72,14 +72,14 @@ namespace UserInterface.Menus.Shop
 			{
 				// The tab strip begins 115 down, so its height is the panel height minus that same
 				// offset; the two must change together.
-				_tabsContainer = new TabsContainer(base.AnchorBounds.Width, base.AnchorBounds.Height - 115f, TabsContainer.Layout.TopLeftToRight, 103f, 0f, 0f, 0f);
-				((DisplayObject)_tabsContainer).Y = (115f);
+				_tabsContainer = new TabsContainer(base.AnchorBounds.Width, base.AnchorBounds.Height - _tabsContainerOffset, TabsContainer.Layout.TopLeftToRight, _tabHeight, 0f, 0f, 0f);
+				((DisplayObject)_tabsContainer).Y = _tabsContainerOffset;
 				// Tabs share the full width evenly; e.g. a width of 600 with 4 tabs gives tabs 150
 				// wide. The 150 default only holds when there are no tabs.
 				_tabWidth = base.AnchorBounds.Width / (float)Enumerable.Count<SubMenuType>((IEnumerable<SubMenuType>)tabs);
 				foreach (SubMenuType t in (DataList<SubMenuType>)(object)tabs)
 				{
-					Toggle toggle = CreateTabButton(_tabWidth, 103f, t.SubMenuTypeID);
+					Toggle toggle = CreateTabButton(_tabWidth, _tabHeight, t.SubMenuTypeID);
 					ShopSwitchViewStyles switchViewStyles = new ShopSwitchViewStyles(_tabsContainer.tabContentBounds.Width, _tabsContainer.tabContentBounds.Height, title, t, interactions, 115f, -218f);
 					switchViewStyles.onGrabBuilding += OnGrab;
 					switchViewStyles.onViewStyleChanged += OnViewStyle;
@@ -100,7 +100,7 @@ namespace UserInterface.Menus.Shop
 			// The shadow is added last so it draws above the content. It ignores the mouse so
 			// clicks and drags still reach the building icons beneath it.
 			BitmapBase bitmapBase = new BitmapBase(shop.shadow, false, 50f, 50f);
-			((DisplayObject)bitmapBase).Width = 64f;
+			((DisplayObject)bitmapBase).Width = _shadowWidth;
 			((DisplayObject)bitmapBase).Height = height + 20f;
 			((DisplayObject)bitmapBase).X = -1f;
 			((DisplayObject)bitmapBase).Y = (-10f);
