@@ -160,7 +160,7 @@ namespace UserInterface.Menus.Market
 			this._slotsView.AddChild(slotsMask);
 			this._window.content.AddChild(this._slotsView);
 			this._rightPanelContainer = new ContainerControl();
-			this._rightPanelContainer.AnchorBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height);
+			this._rightPanelContainer.AnchorBounds = new Rectangle(0f, 0f, _rigthPanelWidth, this._window.content.AnchorBounds.Height);
 			this._rightPanelContainer.AnchorReference = AnchorReference.Parent;
 			this._rightPanelContainer.HAnchor = HorizontalAnchor.RIGHT;
 			this._rightPanelContainer.VAnchor = VerticalAnchor.CENTER;
@@ -169,18 +169,18 @@ namespace UserInterface.Menus.Market
 			this._rightPanelHeader.AnchorReference = AnchorReference.Parent;
 			this._rightPanelHeader.HAnchor = HorizontalAnchor.RIGHT;
 			this._rightPanelHeader.VAnchor = VerticalAnchor.TOP;
-			this._rightPanelHeader.AnchorBounds = new Rectangle(0f, 0f, 555f, 70f);
+			this._rightPanelHeader.AnchorBounds = new Rectangle(0f, 0f, _rigthPanelWidth, 70f);
 			this._rightPanelContainer.AddChild(this._rightPanelHeader);
 			this._titleList = new TextBase();
 			this._titleList.Name = "_titleList";
-			this._titleList.Width = 555f;
+			this._titleList.Width = _rigthPanelWidth;
 			this._titleList.FontName = "Raleway_SemiBoldItalic";
 			this._titleList.Align = TextFormatAlign.LEFT;
 			this._titleList.AntiSpillType = AntiSpillType.Expand;
 			this._titleList.TextColor = 16777215U;
 			this._titleList.FontSize = 38;
 			this._titleList.Text = "menu.MY_FRIENDS".LocString();
-			this._titleList.X = 50f;
+			this._titleList.X = _rigthPanelLeftMargin;
 			this._titleList.Y = 20f;
 			this._titleList.MouseEnabled = false;
 			this._rightPanelHeader.AddChild(this._titleList);
@@ -191,9 +191,9 @@ namespace UserInterface.Menus.Market
 				HAnchor = HorizontalAnchor.LEFT,
 				VAnchor = VerticalAnchor.TOP
 			};
-			Rectangle friendsInnerBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height - _vMargins);
-			Rectangle friendsOuterBounds = new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height);
-			RectangleSprite friendsMask = new RectangleSprite(new Rectangle(0f, 0f, 555f, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
+			Rectangle friendsInnerBounds = new Rectangle(0f, 0f, _rigthPanelWidth, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height - _vMargins);
+			Rectangle friendsOuterBounds = new Rectangle(0f, 0f, _rigthPanelWidth, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height);
+			RectangleSprite friendsMask = new RectangleSprite(new Rectangle(0f, 0f, _rigthPanelWidth, this._window.content.AnchorBounds.Height - this._rightPanelHeader.AnchorBounds.Height), Color32.Black, Color32.Black, 1f, -1f, -1f)
 			{
 				MouseChildren = false,
 				MouseEnabled = false
@@ -206,7 +206,7 @@ namespace UserInterface.Menus.Market
 			};
 			this._friendsView.ItemTap += new List.ItemTapDelegate(this.SelectFriend);
 			this._friendsView.ItemData += new List.ItemDataDelegate(this.OnFriendSetData);
-			this._friendsView.X = 50f;
+			this._friendsView.X = _rigthPanelLeftMargin;
 			this._friendsView.Y = this._rightPanelHeader.AnchorBounds.Height;
 			this._friendsView.Mask = friendsMask;
 			friendsMask.Y = this._rightPanelHeader.AnchorBounds.Height;
