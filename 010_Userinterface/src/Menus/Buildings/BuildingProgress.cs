@@ -239,9 +239,9 @@ namespace UserInterface.Menus.Buildings
 		{
 			Rectangle localViewport = base.LocalViewport;
 			// Full viewport width, fixed 260 height, centred vertically with 20 of padding.
-			base.AnchorBounds = new Rectangle(0f, 0f, localViewport.Width, 260f);
+			base.AnchorBounds = new Rectangle(0f, 0f, localViewport.Width, _height);
 			base.VAnchor = VerticalAnchor.CENTER;
-			base.VPadding = 20f;
+			base.VPadding = _margins;
 			_containerBox = DisplayObject.Create<EditButtonBox>();
 			_containerBox.Anchor(HorizontalAnchor.CENTER);
 			AddChild(_containerBox);
