@@ -96,42 +96,42 @@ namespace UserInterface.Menus.Ads
 				Alpha = 1E-06f
 			};
 			base.AddChild(child);
-			RectangleSprite rectangleSprite = new RectangleSprite(base.LocalViewport, Color32.FromARGB(4279578179U), Color32.FromARGB(4279578179U), 1f, -1f, -1f);
-			rectangleSprite.AnchorReference = AnchorReference.Viewport;
-			rectangleSprite.VAnchor = VerticalAnchor.Stretch;
-			rectangleSprite.HAnchor = HorizontalAnchor.Stretch;
-			rectangleSprite.Alpha = 0.8f;
-			base.AddChild(rectangleSprite);
-			ContainerControl containerControl = new ContainerControl();
+			RectangleSprite dimBackground = new RectangleSprite(base.LocalViewport, Color32.FromARGB(4279578179U), Color32.FromARGB(4279578179U), 1f, -1f, -1f);
+			dimBackground.AnchorReference = AnchorReference.Viewport;
+			dimBackground.VAnchor = VerticalAnchor.Stretch;
+			dimBackground.HAnchor = HorizontalAnchor.Stretch;
+			dimBackground.Alpha = 0.8f;
+			base.AddChild(dimBackground);
+			ContainerControl menuArea = new ContainerControl();
 			// The host sits below the top bar: its height is the viewport height minus
 			// topBarHeight, and it is shifted down by the same amount.
-			containerControl.AnchorBounds = new Rectangle(0f, 0f, lv.Width, lv.Height - HUD.HUD.topBarHeight);
-			containerControl.X = lv.X;
-			containerControl.Y = lv.Y + HUD.HUD.topBarHeight;
-			containerControl.MouseEnabled = false;
-			base.AddChild(containerControl);
+			menuArea.AnchorBounds = new Rectangle(0f, 0f, lv.Width, lv.Height - HUD.HUD.topBarHeight);
+			menuArea.X = lv.X;
+			menuArea.Y = lv.Y + HUD.HUD.topBarHeight;
+			menuArea.MouseEnabled = false;
+			base.AddChild(menuArea);
 			// Everything fetched by name below depends on this template containing those child
 			// names.
 			this._windowContainer = (DisplayObject.CreateFromFile("Menus/UITemplates/menu/ads_menu/ads_menu.ui") as ContainerControl);
-			containerControl.AddChild(this._windowContainer);
+			menuArea.AddChild(this._windowContainer);
 			this._windowContainer.AnchorReference = AnchorReference.Parent;
 			this._windowContainer.HAnchor = HorizontalAnchor.Center;
 			this._windowContainer.VAnchor = VerticalAnchor.Center;
 			this._hasAdsContainer.Visible = true;
 			this._noMoreAdsContainer.Visible = false;
-			BitmapBase bitmapBase = new BitmapBase();
-			bitmapBase.Img = "Menus/assets/png/ads_menu/icon_button_ads.png";
-			this._watchAdsButton.Button.additionalContent.AddChild(bitmapBase);
-			TextBase textBase = this._watchAdsButton.Button.additionalContent.GetChildByName("Label") as TextBase;
-			textBase.Align = TextFormatAlign.Left;
-			textBase.Text = "menu.WATCH_AN_AD".LocString(false);
+			BitmapBase adIcon = new BitmapBase();
+			adIcon.Img = "Menus/assets/png/ads_menu/icon_button_ads.png";
+			this._watchAdsButton.Button.additionalContent.AddChild(adIcon);
+			TextBase watchAdsLabel = this._watchAdsButton.Button.additionalContent.GetChildByName("Label") as TextBase;
+			watchAdsLabel.Align = TextFormatAlign.Left;
+			watchAdsLabel.Text = "menu.WATCH_AN_AD".LocString(false);
 			// Icon and label are centered together as one group: total width is icon + 10 gap +
 			// text. For example, a 40 wide icon, 100 wide text and 200 wide button give groupWidth = 150,
 			// icon X = 25, text X = 75.
-			bitmapBase.Y = this._watchAdsButton.Button.AnchorBounds.Height * 0.5f - bitmapBase.Height * 0.5f;
-			float groupWidth = bitmapBase.Width + 10f + textBase.TextWidth;
-			bitmapBase.X = this._watchAdsButton.Button.AnchorBounds.Width * 0.5f - groupWidth * 0.5f;
-			textBase.X = bitmapBase.X + bitmapBase.Width + 10f;
+			adIcon.Y = this._watchAdsButton.Button.AnchorBounds.Height * 0.5f - adIcon.Height * 0.5f;
+			float groupWidth = adIcon.Width + 10f + watchAdsLabel.TextWidth;
+			adIcon.X = this._watchAdsButton.Button.AnchorBounds.Width * 0.5f - groupWidth * 0.5f;
+			watchAdsLabel.X = adIcon.X + adIcon.Width + 10f;
 			this._window.SetTitle("menu.MENU_ADS".LocString(false));
 			this._watchAdsButton.onClick += this.OnWatchAds;
 			this._keyToolTip.TooltipData = new TokenToolTipData("tool_storage_1c".ToToken());

@@ -99,14 +99,14 @@ namespace UserInterface.Menus.Shop
 			}
 			// The shadow is added last so it draws above the content. It ignores the mouse so
 			// clicks and drags still reach the building icons beneath it.
-			BitmapBase bitmapBase = new BitmapBase(shop.shadow, false, 50f, 50f);
-			((DisplayObject)bitmapBase).Width = _shadowWidth;
-			((DisplayObject)bitmapBase).Height = height + 20f;
-			((DisplayObject)bitmapBase).X = -1f;
-			((DisplayObject)bitmapBase).Y = (-10f);
-			((DisplayObject)bitmapBase).Alpha = 0.5f;
-			((DisplayObjectContainer)bitmapBase).MouseChildren = (((InteractiveObject)bitmapBase).MouseEnabled = false);
-			AddChild(bitmapBase);
+			BitmapBase shadow = new BitmapBase(shop.shadow, false, 50f, 50f);
+			((DisplayObject)shadow).Width = _shadowWidth;
+			((DisplayObject)shadow).Height = height + 20f;
+			((DisplayObject)shadow).X = -1f;
+			((DisplayObject)shadow).Y = (-10f);
+			((DisplayObject)shadow).Alpha = 0.5f;
+			((DisplayObjectContainer)shadow).MouseChildren = (((InteractiveObject)shadow).MouseEnabled = false);
+			AddChild(shadow);
 		}
 
 		public void SetContent(List<Building> buildings, GameplayBridge gameplayBridge, string menuKey)

@@ -130,10 +130,10 @@ namespace UserInterface.Menus.CarCenter.CarUpgrade
 			{
 				// The background is 80 wider and 65 taller than the panel and shifted by -40. That
 				// gives a 40 margin on the left, right and top, and 25 at the bottom.
-				RectangleSprite rectangleSprite = new RectangleSprite(new Rectangle(0f, 0f, _width + 80f, _height + 65f), Color32.Black);
-				rectangleSprite.X = (rectangleSprite.Y = -40f);
-				rectangleSprite.Alpha = 0.45f;
-				AddChild(rectangleSprite);
+				RectangleSprite backdrop = new RectangleSprite(new Rectangle(0f, 0f, _width + 80f, _height + 65f), Color32.Black);
+				backdrop.X = (backdrop.Y = -40f);
+				backdrop.Alpha = 0.45f;
+				AddChild(backdrop);
 			}
 			_statsContainer = new ContainerControl();
 			// The stats container matches the panel bounds, so the layouts centre the entries

@@ -80,11 +80,11 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_accountName.X = 80f;
 			_accountName.Y = 30f;
 			base.AddChild(_accountName);
-			BitmapBase bitmapBase = new BitmapBase("Menus/assets/png/" + Assets.levelup.mfx_ray_blue, false, 50f, 50f);
-			bitmapBase.Y = _accountName.Y + _accountName.Height + 15f;
-			bitmapBase.Width = base.AnchorBounds.Width;
-			bitmapBase.Height = 5f;
-			base.AddChild(bitmapBase);
+			BitmapBase separatorLine = new BitmapBase("Menus/assets/png/" + Assets.levelup.mfx_ray_blue, false, 50f, 50f);
+			separatorLine.Y = _accountName.Y + _accountName.Height + 15f;
+			separatorLine.Width = base.AnchorBounds.Width;
+			separatorLine.Height = 5f;
+			base.AddChild(separatorLine);
 			_level = new TextBase();
 			_level.Width = 480f;
 			_level.Height = 50f;
@@ -96,7 +96,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			_level.VAlign = TextFormatVAlign.BOTTOM;
 			_level.MouseEnabled = false;
 			_level.X = 15f;
-			_level.Y = bitmapBase.Y + bitmapBase.Height + _itemSpace;
+			_level.Y = separatorLine.Y + separatorLine.Height + _itemSpace;
 			base.AddChild(_level);
 			_coinIcon = new BitmapBase(Assets.currencies.icon_coin);
 			_coinIcon.Width = 60f;
