@@ -57,13 +57,13 @@ public class TaskLogEntry : Sprite, IFastAccess
 		// background widens them too.
 		mc_background = new NineSliceSprite("Menus/assets/png/" + UserInterface.Assets.notification.cartouche, 650f, 50f, 0f, 0f, 0f, 0f);
 		((DisplayObject)mc_background).Name = "mc_background";
-		AddChild((DisplayObject)(object)mc_background);
+		AddChild(mc_background);
 		mc_icon = new BitmapBase();
 		((DisplayObject)mc_icon).Name = "mc_icon";
-		AddChild((DisplayObject)(object)mc_icon);
+		AddChild(mc_icon);
 		tf_description = new TextBase();
 		((DisplayObject)tf_description).Name = "tf_description";
-		AddChild((DisplayObject)(object)tf_description);
+		AddChild(tf_description);
 		((Textfield)tf_description).FontName = "rajdhani_semibold";
 		((Textfield)tf_description).FontSize = 30;
 		((Textfield)tf_description).TextColor = 15396086u;
@@ -72,7 +72,7 @@ public class TaskLogEntry : Sprite, IFastAccess
 		((Textfield)tf_description).VAlign = TextFormatVAlign.Middle;
 		tf_points = new TextBase();
 		((DisplayObject)tf_points).Name = "tf_points";
-		AddChild((DisplayObject)(object)tf_points);
+		AddChild(tf_points);
 		((Textfield)tf_points).FontName = "rajdhani_semibold";
 		((Textfield)tf_points).FontSize = 30;
 		((Textfield)tf_points).TextColor = 15396086u;
@@ -81,7 +81,7 @@ public class TaskLogEntry : Sprite, IFastAccess
 		((Textfield)tf_points).VAlign = TextFormatVAlign.Middle;
 		tf_result = new TextBase();
 		((DisplayObject)tf_result).Name = "tf_result";
-		AddChild((DisplayObject)(object)tf_result);
+		AddChild(tf_result);
 		((Textfield)tf_result).FontName = "rajdhani_semibold";
 		((Textfield)tf_result).FontSize = 30;
 		((DisplayObject)tf_result).Width = ((DisplayObject)mc_background).Width;

@@ -50,15 +50,15 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 		_blackBg.VAnchor = VerticalAnchor.Stretch;
 		_blackBg.HAnchor = HorizontalAnchor.Stretch;
 		((DisplayObject)_blackBg).Alpha = 0.0001f;
-		AddChild((DisplayObject)(object)_blackBg);
+		AddChild(_blackBg);
 		Rectangle rectangle = new Rectangle(0f, 0f, localViewport.Width, localViewport.Height - HUD.HUD.topBarHeight);
 		ContainerControl containerControl = new ContainerControl();
 		((Control)containerControl).AnchorBounds = rectangle;
 		((DisplayObject)containerControl).X = localViewport.X;
 		((DisplayObject)containerControl).Y = localViewport.Y + HUD.HUD.topBarHeight;
-		AddChild((DisplayObject)(object)containerControl);
+		AddChild(containerControl);
 		_panel = DisplayObject.CreateFromFile("Menus/UITemplates/menu/daily_quest/daily_quest_full_panel.ui") as DailyQuestPanel;
-		((DisplayObjectContainer)containerControl).AddChild((DisplayObject)(object)_panel);
+		((DisplayObjectContainer)containerControl).AddChild(_panel);
 		((Control)_panel).AnchorReference = AnchorReference.Parent;
 		((Control)_panel).HAnchor = HorizontalAnchor.Stretch;
 		((Control)_panel).VAnchor = VerticalAnchor.Stretch;
