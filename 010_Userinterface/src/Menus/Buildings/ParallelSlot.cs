@@ -386,25 +386,25 @@ namespace UserInterface.Menus.Buildings
 		private void UpdateTime()
 		{
 			DateTime now = ServerTime.Now;
-			TimeSpan timeSpan = TimeSpan.Zero;
+			TimeSpan remaining = TimeSpan.Zero;
 			// Both spans clamp once the end has passed: remaining shows zero and elapsed equals
 			// the total, so the bar stays full rather than overshooting.
-			TimeSpan timeSpan2 = _endTime - _startTime;
-			TimeSpan timeSpan3 = timeSpan2;
+			TimeSpan total = _endTime - _startTime;
+			TimeSpan elapsed = total;
 			if (now < _endTime)
 			{
-				timeSpan = _endTime - now;
-				timeSpan3 = now - _startTime;
+				remaining = _endTime - now;
+				elapsed = now - _startTime;
 			}
-			_time.Text = TextUtilities.LocalizedFormatTime(timeSpan);
+			_time.Text = TextUtilities.LocalizedFormatTime(remaining);
 			_time.VAlign = TextFormatVAlign.BOTTOM;
 			(_time.Parent as ContainerControl).UpdateLayout();
 			// A zero or negative total would divide by zero here, so the bar is left as it was.
-			if (timeSpan2.TotalSeconds > 0.0)
+			if (total.TotalSeconds > 0.0)
 			{
 				// Width is the elapsed fraction of the slot width. Example: 90 s of 120 s on a
 				// 200-wide slot gives 150.
-				_progressBar.Width = base.AnchorBounds.Width * (float)(timeSpan3.TotalSeconds / timeSpan2.TotalSeconds);
+				_progressBar.Width = base.AnchorBounds.Width * (float)(elapsed.TotalSeconds / total.TotalSeconds);
 				_progressBar.Height = base.AnchorBounds.Height;
 			}
 		}
