@@ -766,42 +766,42 @@ namespace UserInterface.Menus.CarCenter
             sprite.Alpha = 0.3f;
             containerControl.AddChild(sprite);
             containerControl.AddChild(logoBitmap);
-            Textfield textfield = new Textfield();
-            textfield.TextColor = 0x111111;
-            textfield.Multiline = false;
-            textfield.WordWrap = false;
-            textfield.Align = TextFormatAlign.Left;
-            textfield.VAlign = TextFormatVAlign.Bottom;
-            textfield.AntiSpillType = AntiSpillType.None;
+            Textfield carNameField = new Textfield();
+            carNameField.TextColor = 0x111111;
+            carNameField.Multiline = false;
+            carNameField.WordWrap = false;
+            carNameField.Align = TextFormatAlign.Left;
+            carNameField.VAlign = TextFormatVAlign.Bottom;
+            carNameField.AntiSpillType = AntiSpillType.None;
             // Both text fields are twice the logo width so longer names fit on one line, as word
             // wrap is off.
-            textfield.Width = logoBitmap.Width * 2.0f;
-            textfield.Height = 256f;
-            textfield.FontSize = 55;
-            textfield.FontName = "Raleway_SemiBoldItalic";
-            textfield.Text = car.ShortName.LocString().ToLocalUpper();
+            carNameField.Width = logoBitmap.Width * 2.0f;
+            carNameField.Height = 256f;
+            carNameField.FontSize = 55;
+            carNameField.FontName = "Raleway_SemiBoldItalic";
+            carNameField.Text = car.ShortName.LocString().ToLocalUpper();
             // Erase blending cuts the text out of the dark box behind the logo rather than
             // painting over it.
-            textfield.BlendMode = BlendMode.Erase;
-            containerControl.AddChild(textfield);
-            Textfield textfield2 = new Textfield();
-            textfield2.TextColor = 0x111111;
-            textfield2.Multiline = false;
-            textfield2.AntiSpillType = AntiSpillType.None;
-            textfield2.WordWrap = false;
-            textfield2.Align = TextFormatAlign.Left;
-            textfield2.VAlign = TextFormatVAlign.Bottom;
-            textfield2.Width = logoBitmap.Width * 2.0f;
-            textfield2.Height = 256f;
-            textfield2.FontSize = 45;
-            textfield2.FontName = "Raleway_SemiBoldItalic";
-            textfield2.Text = make.NameCaps.LocString();
-            textfield2.BlendMode = BlendMode.Erase;
-            containerControl.AddChild(textfield2);
+            carNameField.BlendMode = BlendMode.Erase;
+            containerControl.AddChild(carNameField);
+            Textfield makeNameField = new Textfield();
+            makeNameField.TextColor = 0x111111;
+            makeNameField.Multiline = false;
+            makeNameField.AntiSpillType = AntiSpillType.None;
+            makeNameField.WordWrap = false;
+            makeNameField.Align = TextFormatAlign.Left;
+            makeNameField.VAlign = TextFormatVAlign.Bottom;
+            makeNameField.Width = logoBitmap.Width * 2.0f;
+            makeNameField.Height = 256f;
+            makeNameField.FontSize = 45;
+            makeNameField.FontName = "Raleway_SemiBoldItalic";
+            makeNameField.Text = make.NameCaps.LocString();
+            makeNameField.BlendMode = BlendMode.Erase;
+            containerControl.AddChild(makeNameField);
             // The make name sits 10 units under the logo and the short name goes right under the
             // make name, using its measured text height.
-            textfield2.Y = logoBitmap.Height + 10f;
-            textfield.Y = textfield2.Y + textfield2.TextHeight;
+            makeNameField.Y = logoBitmap.Height + 10f;
+            carNameField.Y = makeNameField.Y + makeNameField.TextHeight;
             // The bitmap takes the container's final size, so all children must be placed before
             // this line.
             _carNameBitmap = new BitmapData((int)containerControl.Width, (int)containerControl.Height, true);

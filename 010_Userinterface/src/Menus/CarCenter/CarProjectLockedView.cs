@@ -193,11 +193,11 @@ namespace UserInterface.Menus.CarCenter
 
             AddChild(_reachLevel);
 
-            var cs1 = new GlowFilter(new Ixtarex.Engine.Color32(0x64, 0x82, 0xD9, 0xFF), 6, 6);
-            cs1.BlurX = cs1.BlurY = 20;
-            cs1.Strength = 2;
+            var glow = new GlowFilter(new Ixtarex.Engine.Color32(0x64, 0x82, 0xD9, 0xFF), 6, 6);
+            glow.BlurX = glow.BlurY = 20;
+            glow.Strength = 2;
 
-            _reachLevel.Filters = new[] {cs1};
+            _reachLevel.Filters = new[] {glow};
             #endregion
 
             _makeImg = new BitmapBase();
