@@ -260,22 +260,22 @@ namespace UserInterface.Menus.CarCenter.ResearchProjectDetailComponents
 
             var ret = new FancyButton(defaultBg.Width, defaultBg.Height, defaultBg, tapBg, disabledBg);
 
-            var t1 = new Textfield();
-            t1.FontName = "rajdhani_semibold";
-            t1.TextColor = 0x3A3532;
-            t1.Name = "buttonText";
-            t1.Align = TextFormatAlign.LEFT;
-            t1.VAlign = TextFormatVAlign.Baseline;
+            var buttonText = new Textfield();
+            buttonText.FontName = "rajdhani_semibold";
+            buttonText.TextColor = 0x3A3532;
+            buttonText.Name = "buttonText";
+            buttonText.Align = TextFormatAlign.LEFT;
+            buttonText.VAlign = TextFormatVAlign.Baseline;
 
-            t1.FontSize = 40;
+            buttonText.FontSize = 40;
             // Both texts share the button width minus 20 and shrink to fit; one is left-aligned at
             // X 30, the other right-aligned at X -20, so they occupy opposite ends.
-            t1.Width = ret.AnchorBounds.Width - 20;
-            t1.Height = ret.AnchorBounds.Height;
-            t1.AntiSpillType = AntiSpillType.Squeeze;
-            t1.HtmlText = "menu.UPGRADE_CAPS".LocString();
-            t1.X = 30;
-            ret.additionalContent.AddChild(t1);
+            buttonText.Width = ret.AnchorBounds.Width - 20;
+            buttonText.Height = ret.AnchorBounds.Height;
+            buttonText.AntiSpillType = AntiSpillType.Squeeze;
+            buttonText.HtmlText = "menu.UPGRADE_CAPS".LocString();
+            buttonText.X = 30;
+            ret.additionalContent.AddChild(buttonText);
 
             _buttonTime = new TextBase();
             _buttonTime.FontName = "rajdhani_semibold";
