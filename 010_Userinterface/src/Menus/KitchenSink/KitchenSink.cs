@@ -214,10 +214,10 @@ namespace UserInterface.Menus.KitchenSink
         {
             // Converts the stage touch point into the parent's space, the space _tokenImg.X and Y
             // are set in.
-            Vector2 vector2 = Parent.GlobalToLocal(Stage.LocalToGlobal(touchEvent.StagePos));
+            Vector2 touchPos = Parent.GlobalToLocal(Stage.LocalToGlobal(touchEvent.StagePos));
             // Centres the image on the finger: a 100-wide image at touch X 300 gets X 250.
-            _tokenImg.X = vector2.X - _tokenImg.Width * 0.5f;
-            _tokenImg.Y = vector2.Y - _tokenImg.Height * 0.5f;
+            _tokenImg.X = touchPos.X - _tokenImg.Width * 0.5f;
+            _tokenImg.Y = touchPos.Y - _tokenImg.Height * 0.5f;
         }
 
         private void OnTapButton(object sender, TouchEventArgs touchEvent)
