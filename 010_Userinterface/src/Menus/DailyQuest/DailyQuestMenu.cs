@@ -51,20 +51,20 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 		_blackBg.HAnchor = HorizontalAnchor.Stretch;
 		((DisplayObject)_blackBg).Alpha = 0.0001f;
 		AddChild(_blackBg);
-		Rectangle rectangle = new Rectangle(0f, 0f, localViewport.Width, localViewport.Height - HUD.HUD.topBarHeight);
-		ContainerControl containerControl = new ContainerControl();
-		((Control)containerControl).AnchorBounds = rectangle;
-		((DisplayObject)containerControl).X = localViewport.X;
-		((DisplayObject)containerControl).Y = localViewport.Y + HUD.HUD.topBarHeight;
-		AddChild(containerControl);
+		Rectangle belowTopBarBounds = new Rectangle(0f, 0f, localViewport.Width, localViewport.Height - HUD.HUD.topBarHeight);
+		ContainerControl belowTopBarArea = new ContainerControl();
+		((Control)belowTopBarArea).AnchorBounds = belowTopBarBounds;
+		((DisplayObject)belowTopBarArea).X = localViewport.X;
+		((DisplayObject)belowTopBarArea).Y = localViewport.Y + HUD.HUD.topBarHeight;
+		AddChild(belowTopBarArea);
 		_panel = DisplayObject.CreateFromFile("Menus/UITemplates/menu/daily_quest/daily_quest_full_panel.ui") as DailyQuestPanel;
-		((DisplayObjectContainer)containerControl).AddChild(_panel);
+		((DisplayObjectContainer)belowTopBarArea).AddChild(_panel);
 		((Control)_panel).AnchorReference = AnchorReference.Parent;
 		((Control)_panel).HAnchor = HorizontalAnchor.Stretch;
 		((Control)_panel).VAnchor = VerticalAnchor.Stretch;
 		// The top bar height is subtracted again from a height that already excludes it. Example:
 		// a 1080 high viewport with a 100 bar gives 880.
-		float availableHeight = ((Control)containerControl).AnchorBounds.Height - HUD.HUD.topBarHeight;
+		float availableHeight = ((Control)belowTopBarArea).AnchorBounds.Height - HUD.HUD.topBarHeight;
 		// The panel is only ever shrunk to fit, never enlarged past scale 1.
 		float scale = Math.Min(1f, availableHeight / ((Control)_panel).AnchorBounds.Height);
 		((DisplayObject)_panel).Scale = new Vector3(scale, scale, scale);
