@@ -96,19 +96,19 @@ namespace UserInterface.Menus.CarCenter
 
         public bool IsInTransformZone(Vector2 screenPos)
         {
-            Vector2 vector = base.GlobalToLocal(screenPos);
+            Vector2 localPos = base.GlobalToLocal(screenPos);
             // An axis-aligned box test on the marker bounds, edges included.
-            return vector.X >= this._transformZone.X && vector.X <= this._transformZone.X + this._transformZone.Width && vector.Y >= this._transformZone.Y && vector.Y <= this._transformZone.Y + this._transformZone.Height;
+            return localPos.X >= this._transformZone.X && localPos.X <= this._transformZone.X + this._transformZone.Width && localPos.Y >= this._transformZone.Y && localPos.Y <= this._transformZone.Y + this._transformZone.Height;
         }
 
         public void SetPosition(Vector3 worldPos)
         {
             // Projects the world point with the main camera, then centres the gizmo on it in
             // parent space. Requires a stage and a parent.
-            Vector2 vector = base.Stage.World.MainCamera.WorldToScreen(worldPos, base.Stage.GlobalViewportSize);
-            vector = this.Parent.GlobalToLocal(vector);
-            base.X = vector.X - base.AnchorBounds.Width / 2f;
-            base.Y = vector.Y - base.AnchorBounds.Height / 2f;
+            Vector2 position = base.Stage.World.MainCamera.WorldToScreen(worldPos, base.Stage.GlobalViewportSize);
+            position = this.Parent.GlobalToLocal(position);
+            base.X = position.X - base.AnchorBounds.Width / 2f;
+            base.Y = position.Y - base.AnchorBounds.Height / 2f;
         }
 
         void IFastAccess.SetFastValue(int token, int level, object value)

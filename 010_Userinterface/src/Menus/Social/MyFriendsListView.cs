@@ -426,10 +426,10 @@ namespace UserInterface.Menus.Social
         /// </summary>
         private void UpdateContextualMenuPos()
         {
-            Vector2 vector = _selectedFriend.Parent.LocalToGlobal(new Vector2(_selectedFriend.X, _selectedFriend.Y));
-            vector = _contextualMenuAnchor.GlobalToLocal(vector);
-            _contextualMenu.X = vector.X + _selectedFriend.AnchorBounds.Width * 0.5f;
-            _contextualMenu.Y = vector.Y + _selectedFriend.AnchorBounds.Height * 0.5f - _contextualMenu.AnchorBounds.Height * 0.5f;
+            Vector2 tilePos = _selectedFriend.Parent.LocalToGlobal(new Vector2(_selectedFriend.X, _selectedFriend.Y));
+            tilePos = _contextualMenuAnchor.GlobalToLocal(tilePos);
+            _contextualMenu.X = tilePos.X + _selectedFriend.AnchorBounds.Width * 0.5f;
+            _contextualMenu.Y = tilePos.Y + _selectedFriend.AnchorBounds.Height * 0.5f - _contextualMenu.AnchorBounds.Height * 0.5f;
             Rectangle localViewport = _contextualMenuAnchor.LocalViewport;
             // If the menu would overflow the anchor viewport on the right, the arrow is mirrored
             // to the panel's right side. The menu then ends at the tile's centre instead of
@@ -442,7 +442,7 @@ namespace UserInterface.Menus.Social
                 contextualMenu.X = 0f;
                 childByName.ScaleX = -1f;
                 childByName.X = contextualMenu.AnchorBounds.Width + childByName.Width;
-                _contextualMenu.X = vector.X + _selectedFriend.AnchorBounds.Width * 0.5f - _contextualMenu.AnchorBounds.Width;
+                _contextualMenu.X = tilePos.X + _selectedFriend.AnchorBounds.Width * 0.5f - _contextualMenu.AnchorBounds.Width;
             }
         }
 
