@@ -87,12 +87,12 @@ namespace UserInterface.Popups.HowToPlay
             switch ((touchEvent.CurrentTarget as HowToStep).CurrentStep)
             {   
                 case HowToStep.SpeedControlHowToStep.Garage:
-                    token = Game.Data.Extensions.TokenExtensions.ToToken("currencies_ev_sc_ticket_0");
+                    token = Game.Data.Extensions.TokenExtensions.ToToken(Config.Constants.TICKET);
                     MenuUtils.RedirectFromToken(token, currentStage, false);
                     break;
 
                 case HowToStep.SpeedControlHowToStep.DriversLounge:
-                    token = Game.Data.Extensions.TokenExtensions.ToToken("performanceparts_ev_sc_helmet_1");
+                    token = Game.Data.Extensions.TokenExtensions.ToToken(Config.Constants.HELMET);
                     MenuUtils.RedirectFromToken(token, currentStage, false);
                     break;
 
