@@ -255,11 +255,10 @@ namespace UserInterface.Components.Generic
 		/// </summary>
 		public double BounceBack(double t, double b, double c, double d)
 		{
-			double num = t / d;
-			t = num;
-			double num2 = num * t;
-			double num3 = num2 * t;
-			return b + c * (31.3975 * num3 * num2 + -52.195 * num2 * num2 + 42.295 * num3 + -42.795 * num2 + 22.2975 * t);
+			t /= d;
+			double squared = t * t;
+			double cubed = squared * t;
+			return b + c * (31.3975 * cubed * squared + -52.195 * squared * squared + 42.295 * cubed + -42.795 * squared + 22.2975 * t);
 		}
 	}
 }

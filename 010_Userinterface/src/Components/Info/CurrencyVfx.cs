@@ -91,11 +91,10 @@ namespace UserInterface.Components.Info
         /// </summary>
         public double reverseBack(double t, double b, double c, double d)
 		{
-			double num = t / d;
-			t = num;
-			double num2 = num * t;
-			double num3 = num2 * t;
-			return b + c * (0.550000000000001 * num3 * num2 + 7 * num2 * num2 + -12.4 * num3 + 9.2 * num2 + -3.35 * t);
+			t /= d;
+			double squared = t * t;
+			double cubed = squared * t;
+			return b + c * (0.550000000000001 * cubed * squared + 7 * squared * squared + -12.4 * cubed + 9.2 * squared + -3.35 * t);
 		}
         private void OnAnimPart1Complete(object sender) 
         {
@@ -114,11 +113,10 @@ namespace UserInterface.Components.Info
         }
 		public double reversedX(double t, double b, double c, double d)
 		{
-			double num = t / d;
-			t = num;
-			double num2 = num * t;
-			double num3 = num2 * t;
-			return b + c * (0.200000000000002 * num3 * num2 + -6.3975 * num2 * num2 + 14.195 * num3 + -13.495 * num2 + 6.4975 * t);
+			t /= d;
+			double squared = t * t;
+			double cubed = squared * t;
+			return b + c * (0.200000000000002 * cubed * squared + -6.3975 * squared * squared + 14.195 * cubed + -13.495 * squared + 6.4975 * t);
 		}
         public double test(double t, double b, double c, double d)
         {
@@ -130,11 +128,10 @@ namespace UserInterface.Components.Info
 		/// </summary>
 		public double solution5(double t, double b, double c, double d)
 		{
-			double num = t / d;
-			t = num;
-			double num2 = num * t;
-			double num3 = num2 * t;
-			return b + c * (-1.4 * num3 * num2 + 3.45 * num2 * num2 + -2.3 * num3 + 1.3 * num2 + -0.05 * t);
+			t /= d;
+			double squared = t * t;
+			double cubed = squared * t;
+			return b + c * (-1.4 * cubed * squared + 3.45 * squared * squared + -2.3 * cubed + 1.3 * squared + -0.05 * t);
 		}
 		/// <summary>
 		/// Detaching from the parent raises RemovedFromStage, which unloads the VFX and stops the
