@@ -88,7 +88,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       // Null when the chapter or race has no progress record yet; the null-conditional operators
       // below then treat it as not earned.
       RaceProg raceProgress = GameExt.GetRacingProgression(GameDll.World).GetRaceProgression(chapter)?.GetRaceProgress(((BaseData) race).Index);
-      bool flag = false;
+      bool isEarned = false;
       if (race.ListTrophyConditions != null)
       {
         // A tier outside bronze, silver and gold leaves the label text unchanged and never shows
@@ -101,25 +101,25 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
             // wrote with the fixed finish-position text.
             if (this._prefix == "")
               this._positionLabel.Text = "FINISH 3RD";
-            flag = raceProgress?.HasBronze ?? false;
+            isEarned = raceProgress?.HasBronze ?? false;
             break;
           case RaceProg.RaceTrophy.Silver:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Silver), TextUtilities.TimeType.Days, false));
             if (this._prefix == "")
               this._positionLabel.Text = "FINISH 2ND";
-            flag = raceProgress?.HasSilver ?? false;
+            isEarned = raceProgress?.HasSilver ?? false;
             break;
           case RaceProg.RaceTrophy.Gold:
             this.SetText(TextUtilities.GetMachineTimer(Time.FromSeconds(race.ListTrophyConditions.Gold), TextUtilities.TimeType.Days, false));
             if (this._prefix == "")
               this._positionLabel.Text = "FINISH 1ST";
-            flag = raceProgress?.HasGold ?? false;
+            isEarned = raceProgress?.HasGold ?? false;
             break;
         }
       }
       // Unearned tiers keep the default trophy art and a hidden checkmark, and nothing here resets
       // them, so a reused card keeps the earned look from an earlier call.
-      if (!flag)
+      if (!isEarned)
         return;
       this._trophyImg.Img = "Menus/assets/png/" + Assets.tle.img_trophy_gold;
       // Height and scale are reapplied after the image changes so the swapped image keeps the same
