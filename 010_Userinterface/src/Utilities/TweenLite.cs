@@ -345,8 +345,8 @@ namespace UserInterface.Utilities
       }
       // In frame mode each call advances one frame, so time depends on call rate, not on the
       // clock.
-      long num1 = !this.useFrame ? TweenMax.ticker.GetElapsedTime() : (long)(++this.FrameCount);
-      this.CurrentTime = (float)(num1 - this.startAndDelayTime);
+      long now = !this.useFrame ? TweenMax.ticker.GetElapsedTime() : (long)(++this.FrameCount);
+      this.CurrentTime = (float)(now - this.startAndDelayTime);
       // Clamping to Duration makes the last step land exactly on the end values, whatever the ease
       // returns.
       if ((double)this.CurrentTime >= (double)this.Duration)
