@@ -172,8 +172,7 @@ namespace UserInterface.Controls
         /// </summary>
         public override int GetItemIndex(DisplayObject item)
         {
-            var val = base.GetItemIndex(item);
-            return val;
+            return base.GetItemIndex(item);
         }
 
         public override DisplayObject DefaultCreateItemFunction(int itemIndex, params object[] args)
