@@ -206,13 +206,13 @@ namespace UserInterface.Popups
             if (level != 0) { ret = __n7e112281d370f3d69a0cd4d1(token, --level); return ret; }
             switch ((FastTokenKey.FastTokenMemberIndexType)token)
             {
-            case (FastTokenKey.FastTokenMemberIndexType)1: ret = (object)_rewardBox; break;
-            case (FastTokenKey.FastTokenMemberIndexType)2: ret = (object)_rewardData; break;
-            case (FastTokenKey.FastTokenMemberIndexType)3: ret = (object)_blocker; break;
-            case (FastTokenKey.FastTokenMemberIndexType)4: ret = (object)_animTrophy; break;
-            case (FastTokenKey.FastTokenMemberIndexType)5: ret = (object)mc_ModelsHolder; break;
-            case (FastTokenKey.FastTokenMemberIndexType)6: ret = (object)_newRewardsLabel; break;
-            case (FastTokenKey.FastTokenMemberIndexType)7: ret = (object)_newRewardsLabelAnim; break;
+            case (FastTokenKey.FastTokenMemberIndexType)1: ret = _rewardBox; break;
+            case (FastTokenKey.FastTokenMemberIndexType)2: ret = _rewardData; break;
+            case (FastTokenKey.FastTokenMemberIndexType)3: ret = _blocker; break;
+            case (FastTokenKey.FastTokenMemberIndexType)4: ret = _animTrophy; break;
+            case (FastTokenKey.FastTokenMemberIndexType)5: ret = mc_ModelsHolder; break;
+            case (FastTokenKey.FastTokenMemberIndexType)6: ret = _newRewardsLabel; break;
+            case (FastTokenKey.FastTokenMemberIndexType)7: ret = _newRewardsLabelAnim; break;
             default: throw new FastAccessException((FastTokenKey.FastTokenMemberIndexType)token);
             }
             return ret;

@@ -258,15 +258,15 @@ namespace UserInterface.Popups
             if (level != 0) { ret = __n7e112281d370f3d69a0cd4d1(token, --level); return ret; }
             switch ((FastTokenKey.FastTokenMemberIndexType)token)
             {
-            case (FastTokenKey.FastTokenMemberIndexType)1: ret = (object)_videoAspectRatio; break;
-            case (FastTokenKey.FastTokenMemberIndexType)2: ret = (object)_window; break;
-            case (FastTokenKey.FastTokenMemberIndexType)3: ret = (object)_video; break;
-            case (FastTokenKey.FastTokenMemberIndexType)4: ret = (object)_continueButton; break;
-            case (FastTokenKey.FastTokenMemberIndexType)5: ret = (object)_buttonGlow; break;
-            case (FastTokenKey.FastTokenMemberIndexType)6: ret = (object)_buttonGlowAnim; break;
-            case (FastTokenKey.FastTokenMemberIndexType)7: ret = (object)_anim; break;
-            case (FastTokenKey.FastTokenMemberIndexType)8: ret = (object)_blocker; break;
-            case (FastTokenKey.FastTokenMemberIndexType)9: ret = (object)_darkBlock; break;
+            case (FastTokenKey.FastTokenMemberIndexType)1: ret = _videoAspectRatio; break;
+            case (FastTokenKey.FastTokenMemberIndexType)2: ret = _window; break;
+            case (FastTokenKey.FastTokenMemberIndexType)3: ret = _video; break;
+            case (FastTokenKey.FastTokenMemberIndexType)4: ret = _continueButton; break;
+            case (FastTokenKey.FastTokenMemberIndexType)5: ret = _buttonGlow; break;
+            case (FastTokenKey.FastTokenMemberIndexType)6: ret = _buttonGlowAnim; break;
+            case (FastTokenKey.FastTokenMemberIndexType)7: ret = _anim; break;
+            case (FastTokenKey.FastTokenMemberIndexType)8: ret = _blocker; break;
+            case (FastTokenKey.FastTokenMemberIndexType)9: ret = _darkBlock; break;
             default: throw new FastAccessException((FastTokenKey.FastTokenMemberIndexType)token);
             }
             return ret;
