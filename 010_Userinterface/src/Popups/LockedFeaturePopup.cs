@@ -341,59 +341,59 @@ namespace UserInterface.Popups
 
         object IFastAccess.GetFastValue(int token, int level)
         {
-            object obj;
+            object value;
             if (level != 0)
             {
-                obj = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
             else
             {
                 switch (token)
                 {
                     case 1:
-                        obj = mc_blocker;
+                        value = mc_blocker;
                         break;
                     case 2:
-                        obj = bounds;
+                        value = bounds;
                         break;
                     case 3:
-                        obj = tf_label;
+                        value = tf_label;
                         break;
                     case 4:
-                        obj = tf_label_part2;
+                        value = tf_label_part2;
                         break;
                     case 5:
-                        obj = tf_sub_label;
+                        value = tf_sub_label;
                         break;
                     case 6:
-                        obj = mc_image_feature_fg;
+                        value = mc_image_feature_fg;
                         break;
                     case 7:
-                        obj = mc_image_feature_bg;
+                        value = mc_image_feature_bg;
                         break;
                     case 8:
-                        obj = mc_image_mask;
+                        value = mc_image_mask;
                         break;
                     case 9:
-                        obj = tf_label_lock;
+                        value = tf_label_lock;
                         break;
                     case 10:
-                        obj = mc_lock;
+                        value = mc_lock;
                         break;
                     case 11:
-                        obj = mc_metal_circle;
+                        value = mc_metal_circle;
                         break;
                     case 12:
-                        obj = mc_bottom_gradient;
+                        value = mc_bottom_gradient;
                         break;
                     case 13:
-                        obj = mc_top_gradient;
+                        value = mc_top_gradient;
                         break;
                     default:
                         throw new FastAccessException(token);
                 }
             }
-            return obj;
+            return value;
         }
 
         /// <summary>

@@ -117,32 +117,32 @@ namespace UserInterface.Popups
 
         object IFastAccess.GetFastValue(int token, int level)
         {
-            object obj;
+            object value;
             if (level != 0)
             {
-                obj = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
             }
             else
             {
                 switch (token)
                 {
                     case 1:
-                        obj = PopupClose;
+                        value = PopupClose;
                         break;
                     case 2:
-                        obj = Root;
+                        value = Root;
                         break;
                     case 3:
-                        obj = data;
+                        value = data;
                         break;
                     case 4:
-                        obj = StillRelevant;
+                        value = StillRelevant;
                         break;
                     default:
                         throw new FastAccessException(token);
                 }
             }
-            return obj;
+            return value;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]

@@ -923,15 +923,15 @@ namespace UserInterface.Popups.CarUpgrade
                 22
             }
         };
-            int num;
+            int token;
             // A key not found here is looked up in PopupBase with level + 1, because it belongs
             // one class further up. A key found here gets its level packed into bits 24 and up.
             // For example, token 5 at level 1 gives 5 | (1 << 24) = 16777221.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out num))
-                num = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
+                token = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else
-                num |= level << 24;
-            return num;
+                token |= level << 24;
+            return token;
         }
     }
 }

@@ -45,12 +45,12 @@ namespace UserInterface.Popups.RaceTutorial
     {
       if (BaseSlide.__FastAccessMap == null)
         BaseSlide.__FastAccessMap = new Dictionary<FastTokenKey, int>(0);
-      int num;
-      if (!BaseSlide.__FastAccessMap.TryGetValue(fastTokenKey, out num))
-        num = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      int token;
+      if (!BaseSlide.__FastAccessMap.TryGetValue(fastTokenKey, out token))
+        token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
       else
-        num |= level << 24;
-      return num;
+        token |= level << 24;
+      return token;
     }
   }
 }

@@ -130,42 +130,42 @@ namespace UserInterface.Utilities.Anchored
 
     object IFastAccess.GetFastValue(int token, int level)
     {
-      object obj;
+      object value;
       if (level == 0)
       {
         switch (token)
         {
           case 1:
-            obj = (object)a;
+            value = a;
             break;
           case 2:
-            obj = (object)AnchoredObject;
+            value = AnchoredObject;
             break;
           case 3:
-            obj = (object)AnchoredParent;
+            value = AnchoredParent;
             break;
           case 4:
-            obj = (object)AnchorPoint;
+            value = AnchorPoint;
             break;
           case 5:
-            obj = (object)ParentAnchorPoint;
+            value = ParentAnchorPoint;
             break;
           case 6:
-            obj = (object)AnchorOffset;
+            value = AnchorOffset;
             break;
           case 7:
-            obj = (object)AnchorOffsetX;
+            value = AnchorOffsetX;
             break;
           case 8:
-            obj = (object)AnchorOffsetY;
+            value = AnchorOffsetY;
             break;
           default:
             throw new FastAccessException(token);
         }
       }
       else
-        obj = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
-      return obj;
+        value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+      return value;
     }
 
     /// <summary>
@@ -212,12 +212,12 @@ namespace UserInterface.Utilities.Anchored
         };
       // A known name returns its token with the level packed from bit 24 up, e.g. token 3 at level
       // 1 is 0x1000003; unknown names go to the base lookup one level deeper.
-      int num;
-      if (!ABitmapBase.__FastAccessMap.TryGetValue(fastTokenKey, out num))
-        num = BitmapBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      int token;
+      if (!ABitmapBase.__FastAccessMap.TryGetValue(fastTokenKey, out token))
+        token = BitmapBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
       else
-        num |= level << 24;
-      return num;
+        token |= level << 24;
+      return token;
     }
   }
 }

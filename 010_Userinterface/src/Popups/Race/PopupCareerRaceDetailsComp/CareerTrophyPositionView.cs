@@ -264,14 +264,14 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
           [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.Race.PopupCareerRaceDetailsComp.CareerTrophyPositionView", "_prefix")] = 4,
           [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.Race.PopupCareerRaceDetailsComp.CareerTrophyPositionView", "_checkmarkIcon")] = 5
         };
-      int num;
+      int token;
       // Names not declared here are looked up in the base class at the next level; a local hit
       // stores its level in the top byte, so level 2 with token 3 gives 0x02000003.
-      if (!CareerTrophyPositionView.__FastAccessMap.TryGetValue(fastTokenKey, out num))
-        num = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      if (!CareerTrophyPositionView.__FastAccessMap.TryGetValue(fastTokenKey, out token))
+        token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
       else
-        num |= level << 24;
-      return num;
+        token |= level << 24;
+      return token;
     }
   }
 }
