@@ -189,7 +189,7 @@ namespace UserInterface
             /// threads must not both build it.
             /// </summary>
             [MethodImpl(MethodImplOptions.Synchronized)]
-            protected static int bnq(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+            protected static int GetLoginBonusMenuFastToken(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
             {
                 // The map is built once and kept in a static field, so every instance shares the
                 // same token numbers; a token must stay in step with the cases in SetFastValue and

@@ -170,7 +170,7 @@ namespace UserInterface.Popups
 		}
 		#region IFastAccess Members
 		[MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int abz(FastTokenKey fastTokenKey, int level)
+        protected static int GetTLERewardsPopupFastToken(FastTokenKey fastTokenKey, int level)
 		{
             // Index 1 to 7 for each field. These numbers must match the case labels in
             // SetFastValue and GetFastValue.

@@ -222,7 +222,7 @@ namespace UserInterface.Popups
 
         #region IFastAccess Members
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int acc(FastTokenKey fastTokenKey, int level)
+        protected static int GetTutorialVideoPopupFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(9){[new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_videoAspectRatio")] = 1, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_window")] = 2, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_video")] = 3, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_continueButton")] = 4, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_buttonGlow")] = 5, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_buttonGlowAnim")] = 6, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_anim")] = 7, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_blocker")] = 8, [new FastTokenKey("[UserInterface.dll]UserInterface.Popups.TutorialVideoPopup", "_darkBlock")] = 9};
             int value;

@@ -123,7 +123,7 @@ namespace UserInterface.Widgets
         /// Synchronized so that concurrent first calls cannot build the map twice.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int wt(FastTokenKey fastTokenKey, int level)
+        protected static int GetDropDownItemFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(1)

@@ -107,7 +107,7 @@ namespace UserInterface.Widgets
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int wu(FastTokenKey fastTokenKey, int level)
+        protected static int GetExtendedScrollableListFastToken(FastTokenKey fastTokenKey, int level)
         {
             // Built once and lazily under the synchronized lock; a key not found here is looked up
             // in ScrollableListView at level + 1.

@@ -615,7 +615,7 @@ namespace UserInterface.Widgets
             switch (token)
             {
                 case 1:
-                    // Tokens 1 to 15 match the numbers in the map built by xe; the two must be
+                    // Tokens 1 to 15 match the numbers in the map built by GetScrollViewFastToken; the two must be
                     // changed together.
                     onChange = (ScrollPaneChange)value;
                     break;
@@ -715,7 +715,7 @@ namespace UserInterface.Widgets
         /// Synchronized so that concurrent first calls do not build the shared map twice.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int xe(FastTokenKey fastTokenKey, int level)
+        protected static int GetScrollViewFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {

@@ -540,7 +540,7 @@ namespace UserInterface.Widgets
     /// build it twice.
     /// </summary>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    protected new static int xf(FastTokenKey fastTokenKey, int level)
+    protected new static int GetSkewedLabeledProgressBarFastToken(FastTokenKey fastTokenKey, int level)
     {
       if (SkewedLabeledProgressBar.__FastAccessMap == null)
         SkewedLabeledProgressBar.__FastAccessMap = new Dictionary<FastTokenKey, int>(33)

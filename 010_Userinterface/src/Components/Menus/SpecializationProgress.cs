@@ -489,7 +489,7 @@ namespace UserInterface.Components.Menus
         #region Fast Access
 		/// <summary>
 		/// Sets fields by token. A level above 0 hands the call to the base class one level down.
-		/// Each token must match the one mapped for that field in dbf.
+		/// Each token must match the one mapped for that field in GetSpecializationProgressFastToken.
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
@@ -550,7 +550,7 @@ namespace UserInterface.Components.Menus
 		}
 		
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int dbf(FastTokenKey fastTokenKey, int level)
+		protected static int GetSpecializationProgressFastToken(FastTokenKey fastTokenKey, int level)
 		{
 				// Builds the name-to-token map once. Names not found here are resolved by Sprite
 				// at the next level, and the level is stored in the top byte of the token.

@@ -82,7 +82,7 @@ namespace UserInterface.Popups.CRM
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int aka(FastTokenKey fastTokenKey, int level)
+        protected static int GetCRMGenericPopupFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map holds only this class's fields; any other name goes to PopupBase with the
             // level raised by one.

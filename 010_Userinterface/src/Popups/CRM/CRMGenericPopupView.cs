@@ -73,7 +73,7 @@ namespace UserInterface.Popups.CRM
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int akb(FastTokenKey fastTokenKey, int level)
+        protected static int GetCRMGenericPopupViewFastToken(FastTokenKey fastTokenKey, int level)
         {
             // Capacity 5 matches the five designer fields; adding a field needs a new key here and
             // a new case in both accessors.

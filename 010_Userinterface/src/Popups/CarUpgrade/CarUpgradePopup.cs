@@ -61,7 +61,7 @@ namespace UserInterface.Popups.CarUpgrade
 
         /// <summary>
         /// This is the shared, lazily created lookup from field keys to fast access tokens, filled
-        /// by akh.
+        /// by GetCarUpgradePopupFastToken.
         /// </summary>
         static Dictionary<FastTokenKey, int> __FastAccessMap;
 
@@ -567,7 +567,7 @@ namespace UserInterface.Popups.CarUpgrade
                 base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value);
                 return;
             }
-            // The token numbers here must match the values in the map built by akh and the cases
+            // The token numbers here must match the values in the map built by GetCarUpgradePopupFastToken and the cases
             // in GetFastValue. Adding a field means adding the same number in all three places.
             switch (token)
             {
@@ -827,7 +827,7 @@ namespace UserInterface.Popups.CarUpgrade
         /// one lock and the map is created only once.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int akh(FastTokenKey fastTokenKey, int level)
+        protected static int GetCarUpgradePopupFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built on first use and holds the 22 field keys numbered 1 to 22, the same
             // numbers the fast accessors switch on.

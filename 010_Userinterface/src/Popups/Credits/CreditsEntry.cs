@@ -85,7 +85,7 @@ namespace UserInterface.Popups.Credits
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int akc(FastTokenKey fastTokenKey, int level)
+        protected static int GetCreditsEntryFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(2){[new FastTokenKey("[UserInterface.dll]UserInterface.Popups.Credits.CreditsEntry",

@@ -325,7 +325,7 @@ namespace UserInterface.Popups.IAPBundlePopup
         #region FastAccess
         /// <summary>
         /// Level 0 means a field of this class; any other level is handed to the base class one
-        /// level down. Tokens 1 to 4 must match the map in ahg, and any other token throws.
+        /// level down. Tokens 1 to 4 must match the map in GetIAPPopupFastToken, and any other token throws.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
@@ -363,7 +363,7 @@ namespace UserInterface.Popups.IAPBundlePopup
             }
         }
         /// <summary>
-        /// Uses the same token numbers as SetFastValue and ahg, so all three must change together.
+        /// Uses the same token numbers as SetFastValue and GetIAPPopupFastToken, so all three must change together.
         /// </summary>
         object IFastAccess.GetFastValue(int token, int level)
         {
@@ -407,7 +407,7 @@ namespace UserInterface.Popups.IAPBundlePopup
         /// once and then only read.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected new static int ahg(FastTokenKey fastTokenKey, int level)
+        protected new static int GetIAPPopupFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>() {

@@ -385,7 +385,7 @@ namespace UserInterface.Popups.LevelUp
             return GetFastValueCore(token, level);
         }
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int ade(FastTokenKey fastTokenKey, int level)
+        protected static int GetLevelUpUnlockedItemFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built lazily on first use; the method is synchronized so two threads
             // cannot build it at once.

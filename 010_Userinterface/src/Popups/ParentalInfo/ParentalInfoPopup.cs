@@ -70,7 +70,7 @@ namespace UserInterface.Popups.ParentalInfo
 			}
 		}
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int aeh(FastTokenKey fastTokenKey, int level)
+		protected static int GetParentalInfoPopupFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built lazily on first use; the Synchronized attribute keeps two threads
 			// from building it at once.

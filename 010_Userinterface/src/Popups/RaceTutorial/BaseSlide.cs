@@ -41,7 +41,7 @@ namespace UserInterface.Popups.RaceTutorial
     object IFastAccess.GetFastValue(int token, int level) => level == 0 ? (object) null : this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    protected static int afg(FastTokenKey fastTokenKey, int level)
+    protected static int GetBaseSlideFastToken(FastTokenKey fastTokenKey, int level)
     {
       if (BaseSlide.__FastAccessMap == null)
         BaseSlide.__FastAccessMap = new Dictionary<FastTokenKey, int>(0);

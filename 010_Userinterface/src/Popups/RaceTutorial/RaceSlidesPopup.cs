@@ -403,9 +403,9 @@ namespace UserInterface.Popups.RaceTutorial
         }
 
         /// <summary>
-        /// Level 0 addresses this class's own fields by the tokens that afi hands out. A higher
+        /// Level 0 addresses this class's own fields by the tokens that GetRaceSlidesPopupFastToken hands out. A higher
         /// level is forwarded down one step, so the numbering here must stay in step with the map
-        /// in afi.
+        /// in GetRaceSlidesPopupFastToken.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
@@ -517,7 +517,7 @@ namespace UserInterface.Popups.RaceTutorial
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected new static int afi(FastTokenKey fastTokenKey, int level)
+        protected new static int GetRaceSlidesPopupFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built lazily on first call. The Synchronized attribute locks this static
             // method, so two threads cannot both see null and build it twice.

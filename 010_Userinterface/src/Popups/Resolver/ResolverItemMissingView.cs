@@ -53,7 +53,7 @@ namespace UserInterface.Popups.Resolver
 			}
 		}
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int aei(FastTokenKey fastTokenKey, int level)
+		protected static int GetResolverItemMissingViewFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if( __FastAccessMap==null ) __FastAccessMap=new Dictionary<FastTokenKey, int>(6){
 			[new FastTokenKey("[UserInterface.dll]UserInterface.Popups.Resolver.ResolverItemMissingView","data")]=1,

@@ -172,7 +172,7 @@ namespace UserInterface.Utilities.Anchored
     /// Synchronized so the shared map is built only once when first used from several threads.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    protected static int zx(FastTokenKey fastTokenKey, int level)
+    protected static int GetABitmapBaseFastToken(FastTokenKey fastTokenKey, int level)
     {
       if (ABitmapBase.__FastAccessMap == null)
         ABitmapBase.__FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(8)

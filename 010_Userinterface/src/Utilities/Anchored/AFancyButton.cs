@@ -162,7 +162,7 @@ namespace UserInterface.Utilities.Anchored
     /// Synchronized so the shared map is built only once when first used from several threads.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    protected static int zw(FastTokenKey fastTokenKey, int level)
+    protected static int GetAFancyButtonFastToken(FastTokenKey fastTokenKey, int level)
     {
       if (AFancyButton.__FastAccessMap == null)
         AFancyButton.__FastAccessMap = new System.Collections.Generic.Dictionary<FastTokenKey, int>(8)

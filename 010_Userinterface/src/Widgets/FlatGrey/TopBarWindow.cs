@@ -758,7 +758,7 @@ namespace UserInterface.Widgets.FlatGrey
 
 		/// <summary>
 		/// This mirrors SetFastValue. The token numbers must stay the same as in SetFastValue and
-		/// xv.
+		/// GetTopBarWindowFastToken.
 		/// </summary>
 		object IFastAccess.GetFastValue(int token, int level)
 		{
@@ -874,7 +874,7 @@ namespace UserInterface.Widgets.FlatGrey
 		/// build of the static map runs only once when several threads call it at the same time.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected new static int xv(FastTokenKey fastTokenKey, int level)
+		protected new static int GetTopBarWindowFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (TopBarWindow.__FastAccessMap == null)
 			{

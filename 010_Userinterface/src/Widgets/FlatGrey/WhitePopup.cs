@@ -277,7 +277,7 @@ namespace UserInterface.Widgets.FlatGrey
 		/// later calls read the map that is already built.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int xw(FastTokenKey fastTokenKey, int level)
+		protected static int GetWhitePopupFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (WhitePopup.__FastAccessMap == null)
 			{

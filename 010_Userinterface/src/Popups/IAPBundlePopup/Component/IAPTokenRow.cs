@@ -310,7 +310,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int ajz(FastTokenKey fastTokenKey, int level)
+        protected static int GetIAPTokenRowFastToken(FastTokenKey fastTokenKey, int level)
         {
             // Built lazily on first use; the synchronized attribute keeps concurrent first calls
             // from racing to build it.

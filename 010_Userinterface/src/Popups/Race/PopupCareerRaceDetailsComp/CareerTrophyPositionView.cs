@@ -245,7 +245,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
     }
 
     /// <summary>
-    /// Tokens 1 to 5 match the fields in the same order as the map in aff; any other token throws.
+    /// Tokens 1 to 5 match the fields in the same order as the map in GetCareerTrophyPositionViewFastToken; any other token throws.
     /// </summary>
     object IFastAccess.GetFastValue(int token, int level) => level != 0 ? this.__n7e112281d370f3d69a0cd4d1(token, level - 1) : (token == 1 ? (object) this._footerBg : (token == 2 ? (object) this._trophyImg : (token == 3 ? (object) this._positionLabel : (token == 4 ? (object) this._prefix : (token == 5 ? (object) this._checkmarkIcon : throw new FastAccessException(token))))));
 
@@ -253,7 +253,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
     /// Synchronized so concurrent first calls cannot both build the map.
     /// </summary>
     [MethodImpl(MethodImplOptions.Synchronized)]
-    protected static int aff(FastTokenKey fastTokenKey, int level)
+    protected static int GetCareerTrophyPositionViewFastToken(FastTokenKey fastTokenKey, int level)
     {
       if (CareerTrophyPositionView.__FastAccessMap == null)
         CareerTrophyPositionView.__FastAccessMap = new Dictionary<FastTokenKey, int>(5)

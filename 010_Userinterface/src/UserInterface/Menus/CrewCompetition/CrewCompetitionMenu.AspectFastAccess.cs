@@ -10,7 +10,7 @@ namespace UserInterface.Menus.CrewCompetition
     public partial class CrewCompetitionMenu : IFastAccess
     {
         /// <summary>
-        /// Built on first use by aqf and then shared by every instance; maps a field's key to its
+        /// Built on first use by GetCrewCompetitionMenuFastToken and then shared by every instance; maps a field's key to its
         /// token for this class only.
         /// </summary>
         private static Dictionary<FastTokenKey, int> __FastAccessMap;
@@ -117,7 +117,7 @@ namespace UserInterface.Menus.CrewCompetition
         /// Synchronized on the type, so two threads cannot both build the shared map at once.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int aqf(FastTokenKey fastTokenKey, int level)
+        protected static int GetCrewCompetitionMenuFastToken(FastTokenKey fastTokenKey, int level)
         {
             int e;
             // Created lazily; the twelve entries match the case labels in SetFastValue and
