@@ -230,8 +230,7 @@ namespace UserInterface.Controls
 		}
 		public override int GetItemIndex(Ixtarex.Engine.UI.Flash.Display.DisplayObject item)
 		{
-			int index = base.GetItemIndex(item);
-			return index;
+			return base.GetItemIndex(item);
 		}
 	}
 	

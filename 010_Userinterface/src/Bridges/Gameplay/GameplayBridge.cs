@@ -87,16 +87,14 @@ namespace UserInterface.Bridges.Gameplay
             // Ids that don't resolve to a building give a null tab, and those nulls are dropped
             // after Distinct. The result has one entry per tab that holds at least one unseen
             // building.
-            IEnumerable<string> returned = PlayerProfile.NeverSeenBuildings_v2.Select(b => b?.ToBuilding()?.MenuTypeID).Distinct().Where(b => b != null);
-            return returned;
+            return PlayerProfile.NeverSeenBuildings_v2.Select(b => b?.ToBuilding()?.MenuTypeID).Distinct().Where(b => b != null);
         }
 
         public int GetNumberOfNotif(string menuTypeId)
         {
             // Counts unseen buildings in this tab that the player doesn't own yet. The false
             // argument is passed through to the building count. With no profile the count is 0.
-            int c = PlayerProfile?.NeverSeenBuildings_v2.Where(b => b?.ToBuilding()?.MenuTypeID == menuTypeId && BuildingComponent.GetNumberOfBuildings(b?.ToBuilding(), Stage.World, false) == 0).Count() ?? 0;
-            return c;
+            return PlayerProfile?.NeverSeenBuildings_v2.Where(b => b?.ToBuilding()?.MenuTypeID == menuTypeId && BuildingComponent.GetNumberOfBuildings(b?.ToBuilding(), Stage.World, false) == 0).Count() ?? 0;
         }
 		
 		public IEnumerable<Building> GetBuildingsWithMenuIdForInventory(string menuId)
