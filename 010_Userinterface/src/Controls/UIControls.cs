@@ -282,7 +282,7 @@ namespace UserInterface.Controls
 		/// </summary>
 		public PopUp()
 		{
-			this.mc_blocker = UserInterface.Utilities.Draw.DrawRectangle(0, 0, 100, 100, 0x1C1F34, null);
+			this.mc_blocker = UserInterface.Utilities.Draw.DrawRectangle(0, 0, 100, 100, Config.Global.InputBlockerColor, null);
 			this.mc_blocker.Name = "mc_blocker";
 			this.mc_blocker.Alpha = this.BlockerAlpha;
 			this.AddChildAt(this.mc_blocker, 0);
