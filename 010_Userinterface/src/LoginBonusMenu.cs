@@ -923,9 +923,9 @@ namespace UserInterface
             /// <summary>
             /// The target index arrives boxed through OnCompleteParam.
             /// </summary>
-            private void OnFadeCompleted(object obj)
+            private void OnFadeCompleted(object calendarIndex)
             {
-                _calendarsToggleGroup.SelectToggle((int)obj, true);
+                _calendarsToggleGroup.SelectToggle((int)calendarIndex, true);
             }
 
             /// <summary>
