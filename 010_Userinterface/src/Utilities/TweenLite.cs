@@ -349,13 +349,13 @@ namespace UserInterface.Utilities
       this.CurrentTime = (float)(now - this.startAndDelayTime);
       // Clamping to Duration makes the last step land exactly on the end values, whatever the ease
       // returns.
-      if ((double)this.CurrentTime >= (double)this.Duration)
+      if (this.CurrentTime >= this.Duration)
       {
         this.IsComplete = true;
         this.CurrentTime = this.Duration;
         this.Ratio = 1f;
       }
-      else if ((double)this.CurrentTime <= 0.0)
+      else if (this.CurrentTime <= 0.0)
       {
         this.Ratio = 0.0f;
         // During a positive delay nothing is written; with no delay the start values are applied.
@@ -423,7 +423,7 @@ namespace UserInterface.Utilities
     private void ChangeBezierFactor(float n)
     {
       // At exactly 1 the end point is set directly to avoid rounding drift.
-      if ((double)n == 1.0)
+      if (n == 1.0)
       {
         this.target.X = this.beziers[0, 0, 2];
         this.target.Y = this.beziers[1, 0, 2];

@@ -188,8 +188,8 @@ namespace UserInterface.Widgets
       this._icon.ScaleX = this._icon.ScaleY;
       // The initial icon position uses the label width at the time of the call; UpdateText
       // repositions it once a value changes.
-      this._icon.X = (float) ((double) this.AnchorBounds.Width * 0.5 + (double) ((Textfield) this._label).TextWidth * 0.5 + 10.0);
-      this._icon.Y = (float) ((double) this.AnchorBounds.Height * 0.5 - (double) this._icon.Height * 0.5);
+      this._icon.X = (float) (this.AnchorBounds.Width * 0.5 + ((Textfield) this._label).TextWidth * 0.5 + 10.0);
+      this._icon.Y = (float) (this.AnchorBounds.Height * 0.5 - this._icon.Height * 0.5);
       this.AddChild((DisplayObject) this._icon);
     }
 
@@ -306,7 +306,7 @@ namespace UserInterface.Widgets
       this._fillMask.ShapeWidth = this._fillSize.Width * ((this._minValue + Math.Min(this.MaxValue, this._currentValue)) / this._maxValue);
       // An exact float match of min and current hides the fill, so a value that is only close to
       // min still draws a sliver.
-      if ((double) this._minValue == (double) this._currentValue)
+      if (this._minValue == this._currentValue)
         this._fill.Visible = false;
       else
         this._fill.Visible = true;
@@ -328,10 +328,10 @@ namespace UserInterface.Widgets
       {
         // Shifting the label left by half of the icon width plus its 10-unit gap centres the text
         // and icon together as one group.
-        this._label.X = (float) -((10.0 + ((double) this._icon.Width)) / 2.0);
+        this._label.X = (float) -((10.0 + this._icon.Width) / 2.0);
         // The icon sits 10 units past the right edge of the centred text, measured from the
         // shifted label origin.
-        this._icon.X = this._label.X + (float) ((double) this.AnchorBounds.Width * 0.5 + (double) ((Textfield) this._label).TextWidth * 0.5 + 10.0);
+        this._icon.X = this._label.X + (float) (this.AnchorBounds.Width * 0.5 + ((Textfield) this._label).TextWidth * 0.5 + 10.0);
       }
       if (this._notif == null)
         return;

@@ -48,7 +48,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       this._trophyImg.Height = 115f;
       // Copies the vertical scale so the fixed 115 height keeps the image's aspect ratio.
       this._trophyImg.ScaleX = this._trophyImg.ScaleY;
-      this._trophyImg.X = (float) ((double) this.AnchorBounds.Width * 0.5 - (double) this._trophyImg.Width * 0.5);
+      this._trophyImg.X = (float) (this.AnchorBounds.Width * 0.5 - this._trophyImg.Width * 0.5);
       // Lifts the trophy so 90% of its height sits above the footer and the last 10% overlaps it.
       this._trophyImg.Y = this._footerBg.Y - this._trophyImg.Height * 0.9f;
       this.AddChild((DisplayObject) this._trophyImg);
@@ -73,7 +73,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       this._checkmarkIcon.ScaleX = this._checkmarkIcon.ScaleY;
       this._checkmarkIcon.X = 10f;
       // Centers the checkmark vertically inside the footer band.
-      this._checkmarkIcon.Y = this._footerBg.Y + (float) ((double) this._footerBg.Height * 0.5 - (double) this._checkmarkIcon.Height * 0.5);
+      this._checkmarkIcon.Y = this._footerBg.Y + (float) (this._footerBg.Height * 0.5 - this._checkmarkIcon.Height * 0.5);
       this._checkmarkIcon.Visible = false;
       this.AddChild((DisplayObject) this._checkmarkIcon);
     }
