@@ -21,7 +21,7 @@ namespace UserInterface.Utilities
       // E.g. velocity 60 at 30 steps gives 2 per step; acceleration 90 gives 0.1 per step squared.
       this.v = (float) ((double) this.velocity / (double) stepsPerTimeUnit);
       // Zero or negative acceleration is stored as zero.
-      if ((double) acceleration > 0.0)
+      if (acceleration > 0.0)
       {
         this.acceleration = acceleration;
         this.a = (float) ((double) this.acceleration / (double) stepsPerTimeUnit / (double) stepsPerTimeUnit);

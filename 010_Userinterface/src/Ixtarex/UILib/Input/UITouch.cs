@@ -218,8 +218,8 @@ namespace Ixtarex.UILib.Input
             // Raising the factor to dt over the reference interval keeps smoothing frame-rate
             // independent. With Smoothing 0.5 and dt twice the reference interval, the factor is
             // 0.25, the same as two reference frames.
-            float smoothingFactor = (float)Math.Pow((double)Smoothing, (double)(dt / GlobalConfiguration.referenceUpdateInterval));
-            float frictionFactor = (float)Math.Pow((double)Friction, (double)(dt / GlobalConfiguration.referenceUpdateInterval));
+            float smoothingFactor = (float)Math.Pow(Smoothing, dt / GlobalConfiguration.referenceUpdateInterval);
+            float frictionFactor = (float)Math.Pow(Friction, dt / GlobalConfiguration.referenceUpdateInterval);
 
             // Keeps the glide decaying so it always ends, even when the power rounds to 1.
             if (frictionFactor >= 1.0f) frictionFactor = 0.999f;

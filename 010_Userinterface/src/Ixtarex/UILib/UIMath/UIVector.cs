@@ -64,7 +64,7 @@ namespace Ixtarex.UILib.UIMath
             get {
                 float _x = this.Dx;
                 float _y = this.Dy;
-                return (float)Math.Sqrt((double)(_x * _x + _y * _y));
+                return (float)Math.Sqrt(_x * _x + _y * _y);
             }
             // Keeps the current direction; for a zero-length segment Atan2 gives 0, so the new
             // length points along +x.
@@ -104,7 +104,7 @@ namespace Ixtarex.UILib.UIMath
         }
         public static float GetMagnitude(float x, float y)
         {
-            return (float)Math.Sqrt((double)(x * x + y * y));
+            return (float)Math.Sqrt(x * x + y * y);
         }
         public static float GetAngle(float x, float y)
         {
