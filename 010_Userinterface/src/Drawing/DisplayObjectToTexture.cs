@@ -137,7 +137,7 @@ namespace UserInterface.Drawing
                 VAlign = TextFormatVAlign.Bottom,
                 Width = textureSize.X,
                 Height = textureSize.Y,
-                FontSize = (int)fontSize,
+                FontSize = fontSize,
                 Text = ""
             };
 

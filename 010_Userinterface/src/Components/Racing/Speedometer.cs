@@ -80,7 +80,7 @@ namespace UserInterface.Components.Racing
                 _rpm = value;
 				// Gives the fraction of the limit shown on the gauge. For example, 3500 of 7000
 				// gives 0.5. MaxRPM must be set first, because a zero limit divides by zero.
-				_rpmBar.value = (float)_rpm / (float)_maxRPM;
+				_rpmBar.value = _rpm / _maxRPM;
 				_rpmValue.Text = string.Format("RPM : {0}/{1}", _rpm, MaxRPM);
             }
 		}
