@@ -237,7 +237,7 @@ namespace UserInterface.Widgets.FlatGrey
 		public TopBarWindow()
 		{
 			this._sizeStyle = TopBarWindow.Style.MediumMenu;
-			this.CreateWindow(1282f, 769f, "", "Menus/assets/png/" + UserInterface.Assets.common.bg_popup_medium, "Menus/assets/png/" + UserInterface.Assets.common.img_title_band, 8f, 9f, 0f, false, false, false, false);
+			this.CreateWindow(_defaultWidth, _defaultHeight, "", "Menus/assets/png/" + UserInterface.Assets.common.bg_popup_medium, "Menus/assets/png/" + UserInterface.Assets.common.img_title_band, 8f, 9f, 0f, false, false, false, false);
 		}
 
 		/// <summary>
@@ -255,7 +255,7 @@ namespace UserInterface.Widgets.FlatGrey
 					}
 				case TopBarWindow.Style.MediumMenu:
 					{
-						this.CreateWindow(1282f, 769f, title, "Menus/assets/png/" + UserInterface.Assets.common.bg_popup_medium, "Menus/assets/png/" + UserInterface.Assets.common.img_title_band, 8f, 9f, footerHeight, false, false, false, false);
+						this.CreateWindow(_defaultWidth, _defaultHeight, title, "Menus/assets/png/" + UserInterface.Assets.common.bg_popup_medium, "Menus/assets/png/" + UserInterface.Assets.common.img_title_band, 8f, 9f, footerHeight, false, false, false, false);
 						break;
 					}
 				case TopBarWindow.Style.Popup:
@@ -369,7 +369,7 @@ namespace UserInterface.Widgets.FlatGrey
 					}
 				case TopBarWindow.Style.MediumMenu:
 					{
-						this.CreateWindow(1282f, 769f, "", "Menus/assets/png/" + UserInterface.Assets.common.bg_popup_medium, "Menus/assets/png/" + UserInterface.Assets.common.img_title_band, 8f, 9f, 0f, false, false, false, false);
+						this.CreateWindow(_defaultWidth, _defaultHeight, "", "Menus/assets/png/" + UserInterface.Assets.common.bg_popup_medium, "Menus/assets/png/" + UserInterface.Assets.common.img_title_band, 8f, 9f, 0f, false, false, false, false);
 						break;
 					}
 				case TopBarWindow.Style.Popup:
@@ -435,10 +435,10 @@ namespace UserInterface.Widgets.FlatGrey
 			if (this.closeButton != null) this.topBar.RemoveChild(this.closeButton);
 
             BitmapBase imageCloseBtn = new BitmapBase(this._buttonClosePath, false, 50f, 50f);
-			imageCloseBtn.Height = 80f;
+			imageCloseBtn.Height = _topBarHeight;
 			imageCloseBtn.ScaleX = imageCloseBtn.ScaleY;
             BitmapBase imageCloseBtnPressed = new BitmapBase(this._buttonClosePath, false, 50f, 50f);
-			imageCloseBtnPressed.Height = 80f;
+			imageCloseBtnPressed.Height = _topBarHeight;
 			imageCloseBtnPressed.ScaleX = imageCloseBtnPressed.ScaleY;
 			Colorize.Tint(imageCloseBtnPressed, 0u, 20);
 			this.closeButton = new FancyButton(imageCloseBtn.Width, imageCloseBtn.Height, imageCloseBtn, imageCloseBtnPressed, imageCloseBtnPressed, 40f, null);
@@ -511,14 +511,14 @@ namespace UserInterface.Widgets.FlatGrey
 			}
 
 			this.content = new ContainerControl();
-			this.content.AnchorBounds = new Rectangle(0f, 0f, width, height - 80f - footerHeight);
-            this.content.Y = 80f;
+			this.content.AnchorBounds = new Rectangle(0f, 0f, width, height - _topBarHeight - footerHeight);
+            this.content.Y = _topBarHeight;
 			this.content.Name = "content";
             base.AddChild(this.content);
 
 			this.topBar = new ContainerControl();
 			this.topBar.MouseEnabled = false;
-			this.topBar.AnchorBounds = new Rectangle(0f, 0f, width, 80f);
+			this.topBar.AnchorBounds = new Rectangle(0f, 0f, width, _topBarHeight);
             this.topBar.Name = "topBar";
             base.AddChild(this.topBar);
 
@@ -580,7 +580,7 @@ namespace UserInterface.Widgets.FlatGrey
 				this._title.X = 25f;
 			}
 			this._title.Width = width;
-			this._title.Height = 80f;
+			this._title.Height = _topBarHeight;
 			this._title.FontName = "Raleway_SemiBoldItalic";
 			if (isInfoBtn)
 			{
@@ -614,10 +614,10 @@ namespace UserInterface.Widgets.FlatGrey
 			// The button height is fixed at 80, and ScaleX is copied from ScaleY to keep the
 			// aspect ratio. The pressed and disabled states share one tinted copy.
 			BitmapBase bitmapBase = new BitmapBase(closeButtonImageRef, false, 50f, 50f);
-			bitmapBase.Height = 80f;
+			bitmapBase.Height = _topBarHeight;
 			bitmapBase.ScaleX = bitmapBase.ScaleY;
 			BitmapBase imageCloseBtnPressed = new BitmapBase(closeButtonImageRef, false, 50f, 50f);
-			imageCloseBtnPressed.Height = 80f;
+			imageCloseBtnPressed.Height = _topBarHeight;
 			imageCloseBtnPressed.ScaleX = imageCloseBtnPressed.ScaleY;
 			Colorize.Tint(imageCloseBtnPressed, 0u, 20);
 			this.closeButton = new FancyButton(bitmapBase.Width, bitmapBase.Height, bitmapBase, imageCloseBtnPressed, imageCloseBtnPressed, 40f, null);
@@ -629,10 +629,10 @@ namespace UserInterface.Widgets.FlatGrey
 			// The info button is always built so that Resize can position it, but it is added to
 			// the bar only when isInfoBtn is set.
 			BitmapBase imageInfoBtn = new BitmapBase("Menus/assets/png/" + UserInterface.Assets.common.btn_info_topbar, false, 50f, 50f);
-			imageInfoBtn.Height = 80f;
+			imageInfoBtn.Height = _topBarHeight;
 			imageInfoBtn.ScaleX = imageInfoBtn.ScaleY;
 			BitmapBase imageInfoBtnPressed = new BitmapBase("Menus/assets/png/" + UserInterface.Assets.common.btn_info_topbar, false, 50f, 50f);
-			imageInfoBtnPressed.Height = 80f;
+			imageInfoBtnPressed.Height = _topBarHeight;
 			imageInfoBtnPressed.ScaleX = imageInfoBtnPressed.ScaleY;
 			Colorize.Tint(imageInfoBtnPressed, 0u, 20);
 			this.infoButton = new FancyButton(imageInfoBtn.Width, imageInfoBtn.Height, imageInfoBtn, imageInfoBtnPressed, imageInfoBtnPressed, 40f, null);
