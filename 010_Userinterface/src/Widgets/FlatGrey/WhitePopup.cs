@@ -49,7 +49,7 @@ namespace UserInterface.Widgets.FlatGrey
 
 		public WhitePopup(string title)
 		{
-			CreateWindow(1660f, 920f, title);
+			CreateWindow(_defaultWidth, _defaultHeight, title);
 		}
 
 		public WhitePopup(float width, float height, string title)
@@ -86,8 +86,8 @@ namespace UserInterface.Widgets.FlatGrey
 			content.AnchorBounds = new Rectangle(0f, 0f, width, height - topBar.AnchorBounds.Height);
 			// The close button stays 10 units in from the top-right corner; the same offsets are
 			// used in CreateWindow.
-			closeButton.X = width - closeButton.AnchorBounds.Width - 10f;
-			closeButton.Y = 10f;
+			closeButton.X = width - closeButton.AnchorBounds.Width - _margins;
+			closeButton.Y = _margins;
 		}
 
 		public void UpdateTopBarPositions()
@@ -169,8 +169,8 @@ namespace UserInterface.Widgets.FlatGrey
 			// first bitmap stays plain.
 			Colorize.Tint(bitmapBase2, 12525120u, 50);
 			closeButton = new FancyButton(bitmapBase.Width, bitmapBase.Height, bitmapBase, bitmapBase2, bitmapBase2);
-			closeButton.X = width - bitmapBase.Width - 10f;
-			closeButton.Y = 10f;
+			closeButton.X = width - bitmapBase.Width - _margins;
+			closeButton.Y = _margins;
 			topBar.AddChild(closeButton);
 		}
 
