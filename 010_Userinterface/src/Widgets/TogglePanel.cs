@@ -261,7 +261,7 @@ namespace UserInterface.Widgets
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static new int xr(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static new int GetTogglePanelFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             // The map is built lazily on first use. The method is Synchronized, so concurrent
             // first calls build it only once.

@@ -228,7 +228,7 @@ namespace UserInterface.Widgets
         private static System.Collections.Generic.Dictionary<global::Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static new int xs(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static new int GetToggleSliderFastToken(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             // The map is built lazily under the Synchronized lock. It holds 22 entries, matching
             // the capacity.

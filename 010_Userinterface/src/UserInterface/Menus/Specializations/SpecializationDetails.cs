@@ -457,7 +457,7 @@ case 16: returnValue = _interactions;
         /// Synchronized so that concurrent first calls build the map only once.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static new int pg(FastTokenKey fastTokenKey, int level)
+        protected static new int GetSpecializationDetailsFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(16) {
