@@ -554,7 +554,7 @@ namespace UserInterface
         /// Builds the name-to-token map once; the lock stops two threads from building it together.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int __BRK_5df17bb4_2522_4ab4_9857_3539fef3323e_Tt(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetRootLoadingFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (RootLoading.__FastAccessMap == null)
                 RootLoading.__FastAccessMap = new Dictionary<FastTokenKey, int>

@@ -82,7 +82,7 @@ namespace UserInterface
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int __BRK_5df17bb4_2522_4ab4_9857_3539fef3323e_Tt(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetRootMetaFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             // The map stays empty, so every name is resolved by RootManager at the next level.
             if (RootMeta.__FastAccessMap == null)

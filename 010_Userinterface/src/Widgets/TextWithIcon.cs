@@ -39,7 +39,7 @@ namespace UserInterface.Widgets
         private float _texHeight = 50;
         private int _textFontSize = 50;
         /// <summary>
-        /// Lazily built by __FastTokenMap and shared by all instances. The numbers it holds must
+        /// Lazily built by GetTextWithIconFastToken and shared by all instances. The numbers it holds must
         /// match the case labels in SetFastValue and GetFastValue.
         /// </summary>
         private static Dictionary<FastTokenKey, int> __FastAccessMap;
@@ -461,7 +461,7 @@ namespace UserInterface.Widgets
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             // The level counts how many class steps up the token belongs, matching the level + 1
-            // that __FastTokenMap uses when it falls through to Control.
+            // that GetTextWithIconFastToken uses when it falls through to Control.
             if (level != 0)
                 base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
             else
@@ -630,7 +630,7 @@ namespace UserInterface.Widgets
         /// several threads.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int __FastTokenMap(FastTokenKey fastTokenKey, int level)
+        protected static int GetTextWithIconFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {
