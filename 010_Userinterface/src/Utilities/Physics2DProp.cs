@@ -14,9 +14,7 @@ namespace UserInterface.Utilities
 
     public Physics2DProp(float start, float velocity, float acceleration, int stepsPerTimeUnit)
     {
-      float f;
-      this.value = f = start;
-      this.start = f;
+      this.start = this.value = start;
       this.velocity = velocity;
       // E.g. velocity 60 at 30 steps gives 2 per step; acceleration 90 gives 0.1 per step squared.
       this.v = (float) ((double) this.velocity / (double) stepsPerTimeUnit);
