@@ -678,14 +678,14 @@ namespace UserInterface.Widgets
              33
           }
         };
-      int a;
+      int token;
       // A name missing from this class is looked up in the base class one level up; a local hit
       // puts the level in the bits from 24 upward beside the token.
-      if (!SkewedLabeledProgressBar.__FastAccessMap.TryGetValue(fastTokenKey, out a))
-        a = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      if (!SkewedLabeledProgressBar.__FastAccessMap.TryGetValue(fastTokenKey, out token))
+        token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
       else
-        a |= level << 24;
-      return a;
+        token |= level << 24;
+      return token;
     }
   }
 }

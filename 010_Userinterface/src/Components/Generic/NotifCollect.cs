@@ -427,11 +427,11 @@ namespace UserInterface.Components.Generic
 				{new FastTokenKey("[UserInterface.dll]UserInterface.Components.Generic.NotifCollect","asset_collected"), FastAccessTokens.asset_collected},
 				{new FastTokenKey("[UserInterface.dll]UserInterface.Components.Generic.NotifCollect","task_value"), FastAccessTokens.task_value}
 			};
-			int v;
+			int token;
 			// Tokens not found here are resolved by the base class one level up. Local hits store
 			// the level in the top byte, e.g. level 1 with token 5 gives 0x01000005.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out v)) v = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else v |= level << 24;
-			return v;
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= level << 24;
+			return token;
 		}
 
 		private static class FastAccessTokens

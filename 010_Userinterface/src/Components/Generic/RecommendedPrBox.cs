@@ -194,11 +194,11 @@ namespace UserInterface.Components.Generic
                 {new FastTokenKey("[UserInterface.dll]UserInterface.Components.Generic.RecommendedPrBox","_titleFontSize"), FastAccessTokens._titleFontSize},
                 {new FastTokenKey("[UserInterface.dll]UserInterface.Components.Generic.RecommendedPrBox","_prFontSize"), FastAccessTokens._prFontSize}
             };
-            int v;
+            int token;
             // Same token scheme as the base: local tokens carry the level in the top byte, and
             // others are resolved by the parent.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out v)) v = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else v |= level << 24;
-            return v;
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= level << 24;
+            return token;
         }
 
         private static class FastAccessTokens

@@ -119,7 +119,7 @@ namespace UserInterface.Menus.CrewCompetition
         [MethodImpl(MethodImplOptions.Synchronized)]
         protected static int GetCrewCompetitionMenuFastToken(FastTokenKey fastTokenKey, int level)
         {
-            int e;
+            int token;
             // Created lazily; the twelve entries match the case labels in SetFastValue and
             // GetFastValue and must be kept in step with them.
             if (__FastAccessMap is null)
@@ -142,11 +142,11 @@ namespace UserInterface.Menus.CrewCompetition
             // A key unknown here is looked up by the base one level further up. A known one gets its
             // depth in bits 24 and up, so token 5 found at level 2 gives 5 | (2 << 24) = 33554437;
             // tokens must stay below 2^24.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out e))
-                e = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
+                token = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
             else
-                e |= level << 24;
-            return e;
+                token |= level << 24;
+            return token;
         }
 
     }
