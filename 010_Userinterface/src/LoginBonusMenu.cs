@@ -125,63 +125,63 @@ namespace UserInterface
             ///<summary>Returns field value for a key. Level duplicates class hierarchy level. Will throw <see cref="Ixtarex.Aspects.FastAccessException"/> if field does not exist</summary>
             object global::Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
             {
-                object __r;
+                object value;
                 // Same level rule as the setter: non-zero levels are resolved by the base class.
-                if (level != 0) { __r = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); return __r; }
+                if (level != 0) { value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); return value; }
                 switch (token)
                 {
                     // Tokens 1 to 20 read backing fields directly; 21 to 47 go through the child
                     // lookups, so those can return null when the template lacks the named child.
-                    case 1: __r = _stageBounds; break;
-                    case 2: __r = _blocker; break;
-                    case 3: __r = _countDownTime; break;
-                    case 4: __r = _caledarItemListView; break;
-                    case 5: __r = _calendarsList; break;
-                    case 6: __r = _calendarsToggleGroup; break;
-                    case 7: __r = _calendarsTabBarContainer; break;
-                    case 8: __r = _tabBarLayout; break;
-                    case 9: __r = _currentCalendarIndex; break;
-                    case 10: __r = _3dCharHolder; break;
-                    case 11: __r = _3dChar; break;
-                    case 12: __r = _buttonGlowAnim; break;
-                    case 13: __r = displayPlayerProgression; break;
-                    case 14: __r = _notificationName; break;
-                    case 15: __r = _calendarFadeInOut; break;
-                    case 16: __r = IAPItemData; break;
-                    case 17: __r = _premiumButtonGlowAnim; break;
-                    case 18: __r = _isRebuyAlreadyShown; break;
-                    case 19: __r = _profile; break;
-                    case 20: __r = _rewards; break;
-                    case 21: __r = this._mainContainer; break;
-                    case 22: __r = this._window; break;
-                    case 23: __r = this._leftPanel; break;
-                    case 24: __r = this._rightPanel; break;
-                    case 25: __r = this._calendarHintsLabel; break;
-                    case 26: __r = this._claimButton; break;
-                    case 27: __r = this._btnBgGlow; break;
-                    case 28: __r = this._eventBitmap; break;
-                    case 29: __r = this._countDownContainer; break;
-                    case 30: __r = this._countDownValue; break;
-                    case 31: __r = this._countDownTitle; break;
-                    case 32: __r = this._promotedBpContainer; break;
-                    case 33: __r = this._firstPromotedBp; break;
-                    case 34: __r = this._secondPromotedBp; break;
-                    case 35: __r = this._promotedBpHintLabel; break;
-                    case 36: __r = this._promotedBpCarLongNameLabel; break;
-                    case 37: __r = this._completedContainer; break;
-                    case 38: __r = this._premiumLeftPanel; break;
-                    case 39: __r = this._claimPremiumButton; break;
-                    case 40: __r = this._premiumButtonGlowImg; break;
-                    case 41: __r = this._premiumCalendarBg; break;
-                    case 42: __r = this._premiumImg; break;
-                    case 43: __r = this._premiumTitle; break;
-                    case 44: __r = this._premiumSubTitle; break;
-                    case 45: __r = this._premiumCountDownContainer; break;
-                    case 46: __r = this._premiumCountDownValue; break;
-                    case 47: __r = this._premiumRemainingDays; break;
+                    case 1: value = _stageBounds; break;
+                    case 2: value = _blocker; break;
+                    case 3: value = _countDownTime; break;
+                    case 4: value = _caledarItemListView; break;
+                    case 5: value = _calendarsList; break;
+                    case 6: value = _calendarsToggleGroup; break;
+                    case 7: value = _calendarsTabBarContainer; break;
+                    case 8: value = _tabBarLayout; break;
+                    case 9: value = _currentCalendarIndex; break;
+                    case 10: value = _3dCharHolder; break;
+                    case 11: value = _3dChar; break;
+                    case 12: value = _buttonGlowAnim; break;
+                    case 13: value = displayPlayerProgression; break;
+                    case 14: value = _notificationName; break;
+                    case 15: value = _calendarFadeInOut; break;
+                    case 16: value = IAPItemData; break;
+                    case 17: value = _premiumButtonGlowAnim; break;
+                    case 18: value = _isRebuyAlreadyShown; break;
+                    case 19: value = _profile; break;
+                    case 20: value = _rewards; break;
+                    case 21: value = this._mainContainer; break;
+                    case 22: value = this._window; break;
+                    case 23: value = this._leftPanel; break;
+                    case 24: value = this._rightPanel; break;
+                    case 25: value = this._calendarHintsLabel; break;
+                    case 26: value = this._claimButton; break;
+                    case 27: value = this._btnBgGlow; break;
+                    case 28: value = this._eventBitmap; break;
+                    case 29: value = this._countDownContainer; break;
+                    case 30: value = this._countDownValue; break;
+                    case 31: value = this._countDownTitle; break;
+                    case 32: value = this._promotedBpContainer; break;
+                    case 33: value = this._firstPromotedBp; break;
+                    case 34: value = this._secondPromotedBp; break;
+                    case 35: value = this._promotedBpHintLabel; break;
+                    case 36: value = this._promotedBpCarLongNameLabel; break;
+                    case 37: value = this._completedContainer; break;
+                    case 38: value = this._premiumLeftPanel; break;
+                    case 39: value = this._claimPremiumButton; break;
+                    case 40: value = this._premiumButtonGlowImg; break;
+                    case 41: value = this._premiumCalendarBg; break;
+                    case 42: value = this._premiumImg; break;
+                    case 43: value = this._premiumTitle; break;
+                    case 44: value = this._premiumSubTitle; break;
+                    case 45: value = this._premiumCountDownContainer; break;
+                    case 46: value = this._premiumCountDownValue; break;
+                    case 47: value = this._premiumRemainingDays; break;
                     default: throw new global::Ixtarex.Aspects.FastAccessException(token);
                 }
-                return __r;
+                return value;
             }
 
             /// <summary>
@@ -244,13 +244,13 @@ namespace UserInterface
                     [new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.LoginBonus.LoginBonusMenu", "_premiumCountDownValue")] = 46,
                     [new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.LoginBonus.LoginBonusMenu", "_premiumRemainingDays")] = 47,
                 };
-                int __r;
+                int token;
                 // Keys not declared in this class are looked up in MenuBase one level further up
                 // the hierarchy.
-                if (!__FastAccessMap.TryGetValue(fastTokenKey, out __r))
-                    __r = UserInterface.Controls.MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
-                else __r |= (level << 24);
-                return __r;
+                if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
+                    token = UserInterface.Controls.MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                else token |= (level << 24);
+                return token;
             }
 
             #region GUI elements

@@ -576,7 +576,7 @@ namespace UserInterface.Components.Menus
 					[new FastTokenKey("[UserInterface.dll]UserInterface.Components.Menus.SpecializationProgress", "_bg")] = -1223149761,
 					[new FastTokenKey("[UserInterface.dll]UserInterface.Components.Menus.SpecializationProgress", "_taskStack")] = 1466728001,
 					[new FastTokenKey("[UserInterface.dll]UserInterface.Components.Menus.SpecializationProgress", "_root")] = -804698230
-				}; int __FastAccess__b; if(!__FastAccessMap.TryGetValue(fastTokenKey, out __FastAccess__b)) return Sprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); return __FastAccess__b|(level << 24);
+				}; int token; if(!__FastAccessMap.TryGetValue(fastTokenKey, out token)) return Sprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); return token|(level << 24);
 		}
 		#endregion
     }
