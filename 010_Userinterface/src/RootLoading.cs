@@ -535,13 +535,13 @@ namespace UserInterface
                     switch (token)
                     {
                         case 1:
-                            return (object)this.ConnectionErrorCallback;
+                            return this.ConnectionErrorCallback;
                         case 2:
-                            return (object)this._reconnectAttempt;
+                            return this._reconnectAttempt;
                         case 3:
-                            return (object)this.ConnectionStatus;
+                            return this.ConnectionStatus;
                         case 4:
-                            return (object)this.LoadingScreenMenu;
+                            return this.LoadingScreenMenu;
                     }
                     break;
                 default:

@@ -465,71 +465,71 @@ namespace UserInterface.Widgets
       switch (token)
       {
         case 1:
-          return (object) this._maxValue;
+          return this._maxValue;
         case 2:
-          return (object) this._deltaValue;
+          return this._deltaValue;
         case 3:
-          return (object) this._minValue;
+          return this._minValue;
         case 4:
-          return (object) this._currentValue;
+          return this._currentValue;
         case 5:
-          return (object) this._fillMask;
+          return this._fillMask;
         case 6:
-          return (object) this._label;
+          return this._label;
         case 7:
-          return (object) this._fill;
+          return this._fill;
         case 8:
-          return (object) this._delta;
+          return this._delta;
         case 9:
-          return (object) this._bg;
+          return this._bg;
         case 10:
-          return (object) this._bgSize;
+          return this._bgSize;
         case 11:
-          return (object) this._fillSize;
+          return this._fillSize;
         case 12:
-          return (object) this._fontSize;
+          return this._fontSize;
         case 13:
-          return (object) this._textColor;
+          return this._textColor;
         case 14:
-          return (object) this._fontName;
+          return this._fontName;
         case 15:
-          return (object) this._isLabeled;
+          return this._isLabeled;
         case 16:
-          return (object) this._hasDelta;
+          return this._hasDelta;
         case 17:
-          return (object) this._bgOffset;
+          return this._bgOffset;
         case 18:
-          return (object) this._fillOffset;
+          return this._fillOffset;
         case 19:
-          return (object) this._bgColor;
+          return this._bgColor;
         case 20:
-          return (object) this._fillColor;
+          return this._fillColor;
         case 21:
-          return (object) this._deltaColor;
+          return this._deltaColor;
         case 22:
-          return (object) this.IsTextValueRounded;
+          return this.IsTextValueRounded;
         case 23:
-          return (object) this._icon;
+          return this._icon;
         case 24:
-          return (object) this._notif;
+          return this._notif;
         case 25:
-          return (object) this.MaxValue;
+          return this.MaxValue;
         case 26:
-          return (object) this.DeltaValue;
+          return this.DeltaValue;
         case 27:
-          return (object) this.MinValue;
+          return this.MinValue;
         case 28:
-          return (object) this.CurrentValue;
+          return this.CurrentValue;
         case 29:
-          return (object) this.Bg;
+          return this.Bg;
         case 30:
-          return (object) this.Fill;
+          return this.Fill;
         case 31:
-          return (object) this.Delta;
+          return this.Delta;
         case 32:
-          return (object) this.Label;
+          return this.Label;
         case 33:
-          return (object) this.FillMask;
+          return this.FillMask;
         default:
           throw new FastAccessException(token);
       }

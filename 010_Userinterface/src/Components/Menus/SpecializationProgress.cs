@@ -525,7 +525,7 @@ namespace UserInterface.Components.Menus
 			if(level > 0) { var __priv__res__ = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); return __priv__res__; }
 			switch(token)
 			{
-				case -1809823365: return (object)XPos;
+				case -1809823365: return XPos;
 				case 400713749: return bounds;
 				case 338093634: return _bridge;
 				case -293869554: return _label;
@@ -533,9 +533,9 @@ namespace UserInterface.Components.Menus
 				case 156751245: return _arrowButton;
 				case -261599916: return _taskImage;
 				case -1379936540: return _checkmark;
-				case -1217533017: return (object)_checkmarkScale;
+				case -1217533017: return _checkmarkScale;
 				case 423493290: return _currentTask;
-				case -1387036034: return (object)_isShown;
+				case -1387036034: return _isShown;
 				case -1614071376: return _stayOnScreenTime;
 				case -544158275: return _hideAnim;
 				case 921847022: return _showAnim;

@@ -79,7 +79,7 @@ namespace UserInterface.Popups.Credits
             switch (token)
             {
                 case 1: return _label;
-                case 2: return (object)_width;
+                case 2: return _width;
                 default: throw new FastAccessException(token);
             }
         }

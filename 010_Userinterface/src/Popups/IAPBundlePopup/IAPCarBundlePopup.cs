@@ -462,7 +462,7 @@ namespace UserInterface.Popups.IAPBundlePopup
       }
       switch (token) {
         case (1): {
-          return (object)this._tokenLimit;
+          return this._tokenLimit;
         }
         case (2): {
           return this._tokenContainer;
@@ -477,7 +477,7 @@ namespace UserInterface.Popups.IAPBundlePopup
           return this.TopBarWindow;
         }
         case (6): {
-          return (object)this.TokenLimit;
+          return this.TokenLimit;
         }
         case (7): {
           return this._timeBox;

@@ -289,20 +289,20 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             switch (token)
             {
                 case 1: return OnWeightChange;
-                case 2: return (object)_width;
-                case 3: return (object)_height;
+                case 2: return _width;
+                case 3: return _height;
                 case 4: return _content;
                 case 5: return _itemLayout;
                 case 6: return _fakeData;
-                case 7: return (object)_weight;
-                case 8:return (object)_fakeItems;
+                case 7: return _weight;
+                case 8:return _fakeItems;
                 case 9: return _visualBounds;
-                case 10:return (object)_isInit;
-                case 11:return (object)BoxWidth;
-                case 12:return (object)BoxHeight;
-                case 13:return (object)Weight;
-                case 14:return (object)FakeItems;
-                case 15:return (object)ShowBounds;
+                case 10:return _isInit;
+                case 11:return BoxWidth;
+                case 12:return BoxHeight;
+                case 13:return Weight;
+                case 14:return FakeItems;
+                case 15:return ShowBounds;
                 case 16:return VisualBounds;
                 case 17:return Content;
                 default: throw new FastAccessException(token);
