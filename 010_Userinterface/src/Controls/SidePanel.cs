@@ -21,7 +21,7 @@ namespace UserInterface.Controls
 
         public SidePanel()
         {
-            mc_content.Y = 102;
+            mc_content.Y = Global.FreemiumBarHeight;
         }
 
         public SidePanelSide Side { get; set; } = SidePanelSide.Left;
@@ -43,13 +43,13 @@ namespace UserInterface.Controls
             if (Side == SidePanelSide.Left)
             {
                 mc_content.X = -Bounds.Width;
-                Tween.To(mc_content, 300f, new TweenProperties(new {X = 0}));
+                Tween.To(mc_content, Global.AnimationDurationDefault, new TweenProperties(new {X = 0}));
             }
 
             else
             {
                 mc_content.X = Global.Master.Right;
-                Tween.To(mc_content, 300f, new TweenProperties(new {X = Global.Master.Right - Bounds.Width}));
+                Tween.To(mc_content, Global.AnimationDurationDefault, new TweenProperties(new {X = Global.Master.Right - Bounds.Width}));
             }
         }
 
@@ -60,9 +60,9 @@ namespace UserInterface.Controls
         public override void Hide()
         {
             if (Side == SidePanelSide.Left)
-                _tween = Tween.To(mc_content, 300f, new TweenProperties(new {X = -mc_content.Width}));
+                _tween = Tween.To(mc_content, Global.AnimationDurationDefault, new TweenProperties(new {X = -mc_content.Width}));
             else
-                _tween = Tween.To(mc_content, 300f, new TweenProperties(new {X = Global.Master.Right}));
+                _tween = Tween.To(mc_content, Global.AnimationDurationDefault, new TweenProperties(new {X = Global.Master.Right}));
             _tween.Complete += HideCompleteHandler;
         }
 
