@@ -2044,8 +2044,8 @@ namespace UserInterface.Utilities
                     // The order menu opens only if the building is operational. Otherwise the
                     // building's own interaction runs, but only if it is interactive.
                     case "timedmodular_boat_orders":
-                        BuildingComponent fu = buildings.Where(b => b.BuildingID == "timedmodular_boat_orders").FirstOrDefault();
-                        if (fu != null)
+                        BuildingComponent boatOrders = buildings.Where(b => b.BuildingID == "timedmodular_boat_orders").FirstOrDefault();
+                        if (boatOrders != null)
                         {
                             // The main camera is switched to the main view before centring, so
                             // that the iso camera controller found below moves the view the player
@@ -2053,12 +2053,12 @@ namespace UserInterface.Utilities
                             CameraComponent c = stage.World.Root.FindComponent<CameraComponent>(MainCameraPath);
                             c.Main = true;
                             IsoCameraBehavior cameraController = ((Component)stage.World.MainCamera).GameObject.FindComponent<IsoCameraBehavior>(GameExt.FindDirection.Down);
-                            cameraController.CenterOnBuilding(fu, true);
-                            if (fu.IsOperational)
-                                rootManager.MenuStack.Push(typeof(BoatOrderMenu), fu as OrderComponent);
+                            cameraController.CenterOnBuilding(boatOrders, true);
+                            if (boatOrders.IsOperational)
+                                rootManager.MenuStack.Push(typeof(BoatOrderMenu), boatOrders as OrderComponent);
                             else {
-                                if (fu.IsInteractive)
-                                    fu.Interact();
+                                if (boatOrders.IsInteractive)
+                                    boatOrders.Interact();
                             }
                         }
                         break;
