@@ -626,7 +626,7 @@ namespace UserInterface.Components.Info
 
         private void SetupStorageBar(List<GiftItemInstance> List, bool wasBlueprintSHow = false) {
             // The world profile is used first, and the bridge inventory only when that is null.
-            var b = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
+            var inventoryProfile = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
             var cur = "";
             var amo = 0;
 
@@ -636,7 +636,7 @@ namespace UserInterface.Components.Info
 
             for (var i = 0; i < List.Count; i++) {
                 Token token = List[i].TokenId.ToToken();
-                var si = token.StorageBuildingID == null ? null : b.__StorageInfos.Where(s => s.Key == token.StorageBuildingID.Value).FirstOrDefault().Value;
+                var si = token.StorageBuildingID == null ? null : inventoryProfile.__StorageInfos.Where(s => s.Key == token.StorageBuildingID.Value).FirstOrDefault().Value;
 
                 // The first token with a known storage picks the storage the bar shows. Tokens of
                 // other storages in the list are not counted.
@@ -663,14 +663,14 @@ namespace UserInterface.Components.Info
         }
 
         private void SetupStorageBar(List<BundleItem> List, bool wasBlueprintSHow = false) {
-            var b = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
+            var inventoryProfile = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
             var cur = "";
             var amo = 0;
 
             if (_storageAmount.IsShown) cur = _storageAmount.StorageId;
 
             for (var i = 0; i < List.Count; i++) {
-                var si = List[i].Token.StorageBuildingID == null ? null : b.__StorageInfos.Where(s => s.Key == List[i].Token.StorageBuildingID.Value).FirstOrDefault().Value;
+                var si = List[i].Token.StorageBuildingID == null ? null : inventoryProfile.__StorageInfos.Where(s => s.Key == List[i].Token.StorageBuildingID.Value).FirstOrDefault().Value;
 
                 if (cur == "" && si != null) {
                     cur =  List[i].Token.StorageBuildingID.Value;
@@ -692,14 +692,14 @@ namespace UserInterface.Components.Info
         }
 
         private void SetupStorageBar(ITokenTable List, bool wasBlueprintSHow = false) {
-            var b = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
+            var inventoryProfile = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
             var cur = "";
             var amo = 0;
 
             if (_storageAmount.IsShown) cur = _storageAmount.StorageId;
 
             for (var i = 0; i < List.Count; i++) {
-                var si = List[i].Token.StorageBuildingID == null ? null : b.__StorageInfos.Where(s => s.Key == List[i].Token.StorageBuildingID.Value).FirstOrDefault().Value;
+                var si = List[i].Token.StorageBuildingID == null ? null : inventoryProfile.__StorageInfos.Where(s => s.Key == List[i].Token.StorageBuildingID.Value).FirstOrDefault().Value;
             
                 if (cur == "" && si != null) {
                     cur =  List[i].Token.StorageBuildingID.Value;
@@ -726,11 +726,11 @@ namespace UserInterface.Components.Info
         /// Show again on the bar.
         /// </summary>
         private void SetupStorageBar(Game.Data.Token token, int amount) {
-            var b = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
+            var inventoryProfile = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
             var cur = "";
             var amo = 0;
 
-            var si = token.StorageBuildingID == null ? null : b.__StorageInfos.Where(s => s.Key == token.StorageBuildingID.Value).FirstOrDefault().Value;
+            var si = token.StorageBuildingID == null ? null : inventoryProfile.__StorageInfos.Where(s => s.Key == token.StorageBuildingID.Value).FirstOrDefault().Value;
 
             if (cur == "" && si != null) {
                 cur =  token.StorageBuildingID.Value;
@@ -744,8 +744,8 @@ namespace UserInterface.Components.Info
 
         private void OnTokenDisplayerDepositAnimDone(TokenDisplayerAnimated tokenDisplayer) {
             HUDTrackerUtils.Tracker?.CustomEvent("DepositAnimEnd", "", HUDTrackerComponent.MenuEventType.MenuOpen, 0);
-            var a = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
-            var si = a.GetStorageForToken(tokenDisplayer.Token);
+            var inventoryProfile = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
+            var si = inventoryProfile.GetStorageForToken(tokenDisplayer.Token);
             if (tokenDisplayer.Destination == TokenDisplayerAnimated.DestinationType.SpecialEvent) {
                 // When the EventMenu is on top and the token is its score token, the event
                 // progress icon bumps instead of the wallet.
@@ -828,8 +828,8 @@ namespace UserInterface.Components.Info
         /// checked before the currency IDs. A token that matches nothing goes to StorageBar.
         /// </summary>
         private TokenDisplayerAnimated.DestinationType GetDestination(Game.Data.Token token) {
-            var       a        = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
-            StorageComponent si       = a.GetStorageForToken(token);
+            var       inventoryProfile = GameDll.World.GetInventoryProfile() ?? Root?.GetBridge<InventoryBridge>()?.Inventory;
+            StorageComponent si       = inventoryProfile.GetStorageForToken(token);
 
             if (token.Type == Game.Data.Token.EType.Tower)
                 return TokenDisplayerAnimated.DestinationType.Shop;
