@@ -306,7 +306,7 @@ namespace UserInterface.Utilities
     {
       this.FrameCount = 0;
       // In frame mode the clock restarts at frame zero, otherwise at the ticker's elapsed time.
-      this.startTime = this.useFrame ? (long)FrameCount : (long)TweenMax.ticker.GetElapsedTime();
+      this.startTime = this.useFrame ? (long)FrameCount : TweenMax.ticker.GetElapsedTime();
       this.startAndDelayTime = this.startTime + this.delay;
       this.isStartFrame = false;
       this.isUpdateFrame = false;
@@ -327,7 +327,7 @@ namespace UserInterface.Utilities
         {
           FrameCount = 0;
           this.repeatCount++;
-          this.startTime = this.useFrame ? (long)FrameCount : (long)TweenMax.ticker.GetElapsedTime();
+          this.startTime = this.useFrame ? (long)FrameCount : TweenMax.ticker.GetElapsedTime();
           this.startAndDelayTime = this.startTime + this.delay;
           this.IsComplete = false;
           if (this.Repeat > 0)
