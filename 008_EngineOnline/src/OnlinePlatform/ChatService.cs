@@ -34,9 +34,7 @@ namespace EngineOnline.OnlinePlatform
                 
                 // Uses the response Date so the room's time reference comes from the server clock
                 // rather than the device clock.
-                var chatRoom = new ChatRoom(this.Session, response.Date, chatRoomData, ChannelType.Channel, channel, language);
-
-                return chatRoom;
+                return new ChatRoom(this.Session, response.Date, chatRoomData, ChannelType.Channel, channel, language);
             }
         }
 
@@ -57,9 +55,7 @@ namespace EngineOnline.OnlinePlatform
                     return null;
                 }
 
-                var chatRoom = new ChatRoom(this.Session, response.Date, chatRoomData, ChannelType.Room, room, language);
-
-                return chatRoom;
+                return new ChatRoom(this.Session, response.Date, chatRoomData, ChannelType.Room, room, language);
             }
         }
 

@@ -324,8 +324,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = ClanApi.GetClanConfiguration(Session))
             {
                 var response = await Session.JsonRequest(request, ct);
-                var config = response.Token as JObject;
-                return config;
+                return response.Token as JObject;
 
             }
         }

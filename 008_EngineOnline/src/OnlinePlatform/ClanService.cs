@@ -125,9 +125,7 @@ namespace EngineOnline.OnlinePlatform
         {
             using (var request = ClanApi.JoinClan(this.Session, clanId))
             {
-                var response = await this.Session.Federation.SendRequest(request, ct);
-
-                return response;
+                return await this.Session.Federation.SendRequest(request, ct);
             }
         }
 
@@ -135,9 +133,7 @@ namespace EngineOnline.OnlinePlatform
         {
             using (var request = ClanApi.AddMember(this.Session, clanId, playerCred))
             {
-                var response = await this.Session.Federation.SendRequest(request, ct);
-
-                return response;
+                return await this.Session.Federation.SendRequest(request, ct);
             }
         }
 
@@ -153,8 +149,7 @@ namespace EngineOnline.OnlinePlatform
                 if (ct.IsCancellationRequested)
                     return null;
 
-                var member = obj.ToObject<ClanMember>();
-                return member;
+                return obj.ToObject<ClanMember>();
             }
         }
 

@@ -95,8 +95,7 @@ namespace EngineOnline.OnlinePlatform
 			if (content == null)
 				return "";
 			var data = await content.ReadAsByteArrayAsync();
-			var debug = Encoding.UTF8.GetString(data, 0, data.Length);
-			return debug;
+			return Encoding.UTF8.GetString(data, 0, data.Length);
 		}
 	}
 }

@@ -33,8 +33,7 @@ namespace EngineOnline.OnlinePlatform
 
                 // Profanity is built even when the token is not an object, in which case it
                 // receives null.
-                var profanity = new Profanity(words);
-                return profanity;
+                return new Profanity(words);
             }
         }
 
@@ -50,8 +49,7 @@ namespace EngineOnline.OnlinePlatform
                     return null;
 
                 // The original language and message are kept alongside the server result.
-                var filteredMessage = new FilteredMessage(obj, language, message);
-                return filteredMessage;
+                return new FilteredMessage(obj, language, message);
             }
         }
     }

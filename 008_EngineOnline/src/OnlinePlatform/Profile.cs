@@ -27,19 +27,16 @@ namespace EngineOnline.OnlinePlatform
 
         public async Task<StandardProfile> GetStandardProfile(CancellationToken ct)
         {
-            var profile = await GetProfileSection<StandardProfile>("standard", ct);
-            return profile;
+            return await GetProfileSection<StandardProfile>("standard", ct);
         }
 
         public async Task<T> GetGameProfile<T>(CancellationToken ct) where T : ProfileSection
         {
-            var profile = await GetProfileSection<T>(GameSectionName, ct);
-            return profile;
+            return await GetProfileSection<T>(GameSectionName, ct);
         }
         public async Task<T> GetCheaterProfile<T>(CancellationToken ct) where T : ProfileSection
         {
-            var profile = await GetProfileSection<T>(CheatsSectionName, ct);
-            return profile;
+            return await GetProfileSection<T>(CheatsSectionName, ct);
         }
 
         public async Task<T> GetProfileSection<T>(string name, CancellationToken ct) where T : ProfileSection

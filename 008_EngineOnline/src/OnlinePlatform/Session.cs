@@ -193,8 +193,7 @@ namespace EngineOnline.OnlinePlatform
         public async Task<ObjectResponse<T>> ObjectRequest<T>(FedRequestMessage request, CancellationToken ct, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0)
         {
             var jsonResponse = await JsonRequest(request, ct, file, member, line);
-            var objectResponse = new ObjectResponse<T>(jsonResponse);
-            return objectResponse;
+            return new ObjectResponse<T>(jsonResponse);
         }
 
         public async Task<JsonResponse> JsonRequest(FedRequestMessage request, CancellationToken ct, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0)
@@ -231,8 +230,7 @@ namespace EngineOnline.OnlinePlatform
                     // error.
                     var jsonResponse = string.IsNullOrEmpty(responseString) ? null : Ixtarex.Util.Json.Load(responseString);
                     // A missing Date header becomes DateTime.MinValue.
-                    var returnValue = new JsonResponse(jsonResponse, response.Headers.Date ?? DateTime.MinValue, response.Headers.ETag);
-                    return returnValue;
+                    return new JsonResponse(jsonResponse, response.Headers.Date ?? DateTime.MinValue, response.Headers.ETag);
                 }
                 catch (Newtonsoft.Json.JsonReaderException e)
                 {
@@ -373,8 +371,7 @@ namespace EngineOnline.OnlinePlatform
         private FedRequestMessage GetLookupAliasRequest(string alias)
         {
             var path = "games/mygame/alias/" + alias;
-            var returnValue = new FedRequestMessage(OnlineService.Authentication, path, this, "auth");
-            return returnValue;
+            return new FedRequestMessage(OnlineService.Authentication, path, this, "auth");
         }
         private FedRequestMessage GetCreateTransferCodeRequest()
         {

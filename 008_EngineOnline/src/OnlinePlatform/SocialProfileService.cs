@@ -17,8 +17,7 @@ namespace EngineOnline.OnlinePlatform
                 {
                     var response = await Session.JsonRequest(request, ct);
                     JObject profileData = response.Token as JObject;
-                    var profile = profileData?.ToObject<SocialProfile>();
-                    return profile;
+                    return profileData?.ToObject<SocialProfile>();
                 }
                 catch (System.Exception)
                 {

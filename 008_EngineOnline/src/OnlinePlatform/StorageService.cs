@@ -87,8 +87,7 @@ namespace EngineOnline.OnlinePlatform
                 HttpResponseMessage response = await Federation.SendRequest(request, ct);
                 // The body is returned as the raw response text and is not parsed, so the caller
                 // receives whatever JSON the server sent.
-                string profileValue = await response.Content.ReadAsStringAsync();
-                return profileValue;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -287,8 +286,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = StorageApi.GetDataRequest(Session, credential, scope, key))
             {
                 HttpResponseMessage response = await Federation.SendRequest(request, ct);
-                byte[] rawByteResponse = await response.Content.ReadAsByteArrayAsync();
-                return rawByteResponse;
+                return await response.Content.ReadAsByteArrayAsync();
             }
         }
 
