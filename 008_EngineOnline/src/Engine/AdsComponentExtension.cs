@@ -14,8 +14,7 @@ namespace EngineOnline.Engine
 			{
 				if (world.GetLocalStorage() != null)
 				{
-					var age = world.GetLocalStorage().Get<int>("age", 0);
-					return age;
+					return world.GetLocalStorage().Get<int>("age", 0);
 				}
 			}
 

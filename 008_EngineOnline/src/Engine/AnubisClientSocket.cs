@@ -102,8 +102,7 @@ namespace EngineOnline.Engine {
                 json["fed_id"] = Session.FedId.Username;
             }
 
-            var response = await SendAnubisRequest(json, ct);
-            return response;
+            return await SendAnubisRequest(json, ct);
         }
 
         protected async Task<JObject> AsyncAnubisMessageReceive(CancellationToken ct) {

@@ -172,8 +172,7 @@ namespace EngineOnline.Engine
                             var createProfileResult = await CreateDefaultProfile(ct);
                             if (createProfileResult && !ct.IsCancellationRequested)
                             {
-                                var serverConfigResult = await RetrieveServerConfig(ct, true);
-                                return serverConfigResult;
+                                return await RetrieveServerConfig(ct, true);
                             }
                         }
                     }

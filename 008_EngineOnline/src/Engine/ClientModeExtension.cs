@@ -9,8 +9,7 @@ namespace EngineOnline.Engine
         /// </summary>
         public static ClientComponent GetClient(this World world)
         {
-            var result = world.GetGlobalComponent<ClientComponent>();
-            return result;
+            return world.GetGlobalComponent<ClientComponent>();
         }
 
         public static ClientComponent GetClient_Atlas(this World world)

@@ -1610,8 +1610,7 @@ namespace EngineOnline.Engine
 			// A fresh GUID identifies the socket; the client echoes it in its identification
 			// message. Peer id -1 means no ENet peer is bound yet.
 			UdpSocket socket = new UdpSocket(EnetSocket, type, channelId, -1, Guid.NewGuid());			
-			IChannel channel = new Channel(channelId, socket, this);
-			return channel;
+			return new Channel(channelId, socket, this);
 		}
 
 		private async Task<bool> ProcessCloseChannel(RequestName requestName, ITcpSocket sender, JObject jsonMessage, CancellationToken ct)

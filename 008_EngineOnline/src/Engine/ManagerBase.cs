@@ -175,8 +175,7 @@ namespace EngineOnline.Engine
             ct.ThrowIfCancellationRequested();
 
             var tcs = GetComponentTaskCompletionSource(resolvedFedId, typeof(T));
-            var result = await tcs.Task.WithCancellation(false, ct) as T;
-            return result;
+            return await tcs.Task.WithCancellation(false, ct) as T;
         }
 
         public T GetUserComponent<T>() where T : class => GetUserComponent<T>(Credential.Me);
@@ -189,8 +188,7 @@ namespace EngineOnline.Engine
 
             var tcs = GetComponentTaskCompletionSource(resolvedFedId, typeof(T));
             // Does not wait: returns null until a matching component has registered.
-            T result = tcs.Task.IsCompletedSuccessfully ? tcs.Task.Result as T : default;
-            return result;
+            return tcs.Task.IsCompletedSuccessfully ? tcs.Task.Result as T : default;
         }
     }
 }

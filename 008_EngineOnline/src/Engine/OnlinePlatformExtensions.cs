@@ -9,8 +9,7 @@ namespace EngineOnline.Engine
         /// </summary>
         public static OnlinePlatformComponent GetOnlinePlatform(this World world)
         {
-            OnlinePlatformComponent result = world.GetGlobalComponent<OnlinePlatformComponent>();
-            return result;
+            return world.GetGlobalComponent<OnlinePlatformComponent>();
         }
     }
 }

@@ -198,8 +198,7 @@ internal class SocialLib_private
             throw new InvalidOperationException("Cannot do that without being logged in");
         }
 
-        var result = await Atlas_Name_Callback(sns, ct);
-        return result;
+        return await Atlas_Name_Callback(sns, ct);
     }
 
     public async Task<SnsResult> Login(SnsBridge sns, CancellationToken ct)

@@ -172,8 +172,7 @@ namespace EngineOnline.Engine
                 return null;
 
 
-            var request = await (Session?.GetService<SocialService>()?.MakeChoiceOnPendingRequest(op, requestId, ct) ?? Task.FromResult<SocialRequestObject>(null));
-            return request;
+            return await (Session?.GetService<SocialService>()?.MakeChoiceOnPendingRequest(op, requestId, ct) ?? Task.FromResult<SocialRequestObject>(null));
         }
         
 
