@@ -64,20 +64,17 @@ namespace Ixtarex.OnlinePlatform
 
 		public static FedRequestMessage RetrieveActions(Session session, string credential, string password)
 		{
-			var request = new FedRequestMessage(BanToolStagingUrl + "/api/action", session) { Headers = { Authorization = GetBanToolCredentialHeader(credential, password) }, Method = HttpMethod.Get };
-			return request;
+			return new FedRequestMessage(BanToolStagingUrl + "/api/action", session) { Headers = { Authorization = GetBanToolCredentialHeader(credential, password) }, Method = HttpMethod.Get };
 		}
 
 		public static FedRequestMessage RetrieveAssets(Session session, string credential, string password)
 		{
-			var request = new FedRequestMessage(BanToolStagingUrl + "/api/asset", session) { Headers = { Authorization = GetBanToolCredentialHeader(credential, password) }, Method = HttpMethod.Get };
-			return request;
+			return new FedRequestMessage(BanToolStagingUrl + "/api/asset", session) { Headers = { Authorization = GetBanToolCredentialHeader(credential, password) }, Method = HttpMethod.Get };
 		}
 
 		public static FedRequestMessage RetrieveReasons(Session session, string credential, string password)
 		{
-			var request = new FedRequestMessage(BanToolStagingUrl + "/api/reason", session) { Headers = { Authorization = GetBanToolCredentialHeader(credential, password) }, Method = HttpMethod.Get };
-			return request;
+			return new FedRequestMessage(BanToolStagingUrl + "/api/reason", session) { Headers = { Authorization = GetBanToolCredentialHeader(credential, password) }, Method = HttpMethod.Get };
 		}
 
 	}
