@@ -25,8 +25,7 @@ namespace Portal.Common.IDs
         /// </summary>
         public static string GetCompatibilityString(bool isDeveloper, bool isCheater)
         {
-            string version = (isDeveloper ? "_d" : string.Empty) + (isCheater ? "_c" : string.Empty);
-            return version;
+            return (isDeveloper ? "_d" : string.Empty) + (isCheater ? "_c" : string.Empty);
         }
     }
 }
