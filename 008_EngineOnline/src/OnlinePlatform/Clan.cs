@@ -298,8 +298,8 @@ namespace EngineOnline.OnlinePlatform
                 using (var request = ClanApi.ListMembers(Session, Id, Math.Max(MemberLimit + 1, 100), 0, false))
                 {
                     var response = await Session.JsonRequest(request, ct);
-                    var array = response.Token as JArray;
-                    var members = array.ToObject<List<ClanMember>>();
+                    var membersJson = response.Token as JArray;
+                    var members = membersJson.ToObject<List<ClanMember>>();
                     Members = members;
                     // MemberCount is reset to the number actually returned, so the next call skips
                     // the fetch until a count change is populated again.
@@ -313,8 +313,8 @@ namespace EngineOnline.OnlinePlatform
             using (var request = ClanApi.ListMembers(Session, Id, Math.Max(MemberLimit + 1, 100), 0, true))
             {
                 var response = await Session.JsonRequest(request, ct);
-                var array = response.Token as JArray;
-                var owners = array.ToObject<List<ClanMember>>();
+                var ownersJson = response.Token as JArray;
+                var owners = ownersJson.ToObject<List<ClanMember>>();
                 Owners = owners;
             }
         }

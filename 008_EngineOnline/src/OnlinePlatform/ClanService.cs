@@ -142,14 +142,14 @@ namespace EngineOnline.OnlinePlatform
             using (var request = ClanApi.CheckMembership(this.Session, clanId, credential))
             {
                 var response = await this.Session.JsonRequest(request, ct);
-                var obj = response.Token as JObject;
+                var memberJson = response.Token as JObject;
 
                 // Cancellation returns null rather than throwing, so callers must null-check the
                 // result.
                 if (ct.IsCancellationRequested)
                     return null;
 
-                return obj.ToObject<ClanMember>();
+                return memberJson.ToObject<ClanMember>();
             }
         }
 

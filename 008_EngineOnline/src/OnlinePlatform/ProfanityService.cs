@@ -42,14 +42,14 @@ namespace EngineOnline.OnlinePlatform
             using (var request = ProfanityApi.FilterMessage(this.Session, language, message))
             {
                 var response = await this.Session.JsonRequest(request, ct);
-                var obj = response.Token as JObject;
+                var filterJson = response.Token as JObject;
 
                 // Returns null on cancellation after the request instead of throwing.
                 if (ct.IsCancellationRequested)
                     return null;
 
                 // The original language and message are kept alongside the server result.
-                return new FilteredMessage(obj, language, message);
+                return new FilteredMessage(filterJson, language, message);
             }
         }
     }
