@@ -781,10 +781,10 @@ namespace EngineOnline.Engine
             }
         }
 
-        private void PerUserDatabase_DatabaseLoaded(PerUserDatabase.DatabaseLoadedArgs obj)
+        private void PerUserDatabase_DatabaseLoaded(PerUserDatabase.DatabaseLoadedArgs args)
         {
             // Databases that load after the config arrives get their changer here.
-            obj.Database.Changer = GetChanger(CrmConfig?.RawGameParameters, obj.Database.File);
+            args.Database.Changer = GetChanger(CrmConfig?.RawGameParameters, args.Database.File);
         }
 
         protected virtual bool AllowPointcuts => true;

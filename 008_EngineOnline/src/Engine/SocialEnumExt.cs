@@ -46,14 +46,14 @@ public static class SocialEnumExt
         };
     }
     
-    public static atlas.SNS ToAtlas(this SnsBridge val)
+    public static atlas.SNS ToAtlas(this SnsBridge sns)
     {
         // Both enums hold the same values, so the value converts as is.
-        return (atlas.SNS)val;
+        return (atlas.SNS)sns;
     }
     
-    public static SnsBridge ToBridge(this atlas.SNS val)
+    public static SnsBridge ToBridge(this atlas.SNS sns)
     {
-        return (SnsBridge)val;
+        return (SnsBridge)sns;
     }
 }
