@@ -123,7 +123,7 @@ namespace EngineOnline.OnlinePlatform
             if (!customProperties.ContainsKey(keyFixed))
                 return defaultValue;
 
-            object val;
+            object storedValue;
             // Enums are parsed from their string form, so both names and stored numbers work.
             if (MoreReflection.IsEnum(type))
             {
@@ -133,14 +133,14 @@ namespace EngineOnline.OnlinePlatform
                 return defaultValue;
             }
 
-            val =
+            storedValue =
                 customProperties[keyFixed];
-            if (val is string)
+            if (storedValue is string)
             {
                 var method = type.GetMethodInfos(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static).FirstOrDefault(x => x.Name == "TryParse" && x.IsStatic
                     && x.GetParameters().Length == 2 && x.GetParameters()[0].ParameterType == typeof(string)
                     && x.GetParameters()[1].ParameterType == type.MakeByRefType());
-                var param = new object[2] { val.ToString(), null };
+                var param = new object[2] { storedValue.ToString(), null };
                 var res = method?.Invoke(null, param);
                 if (res is bool ok && ok)
                     return (T)param[1];
@@ -162,10 +162,10 @@ namespace EngineOnline.OnlinePlatform
             if (!customProperties.ContainsKey(keyFixed))
                 return defaultValue;
 
-            var val = customProperties[keyFixed];
-            var valType = val.GetType();
-            if (type.IsAssignableFrom(valType))
-                return (T)val;
+            var storedValue = customProperties[keyFixed];
+            var storedType = storedValue.GetType();
+            if (type.IsAssignableFrom(storedType))
+                return (T)storedValue;
             return defaultValue;
         }
 

@@ -393,10 +393,10 @@ namespace EngineOnline.OnlinePlatform
 
             if (t != tt)
             {
-                var val = MoreReflection.GetFieldOrProperty(t, "Value",
+                var valueMember = MoreReflection.GetFieldOrProperty(t, "Value",
                     BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static);
                 // Returns null if no Value member is found.
-                return val?.GetValue(value);
+                return valueMember?.GetValue(value);
             }
             else
                 return value;
