@@ -16,8 +16,8 @@ public class OnlineLibsOrientationHelper {
 
 	public OnlineLibsOrientationHelper() {}
 
-	public void LockOrientation(Orientation val) {
-		switch (val) {
+	public void LockOrientation(Orientation orientation) {
+		switch (orientation) {
             case Orientation.None:
                 RestoreOrientation();
                 break;
