@@ -302,33 +302,33 @@ public  class EngineOnlineDll{
                     atlas.CRM.LaunchPopUp(jsondata);
                     break;
                 case atlas.CRM.CrmActionType.CRM_ACTION_GLADS_BANNER :
-                    string adsLocation2 = (string)PointcutTriggered["ads_location"];
-                    if (!String.IsNullOrEmpty(adsLocation2))
+                    string bannerLocation = (string)PointcutTriggered["ads_location"];
+                    if (!String.IsNullOrEmpty(bannerLocation))
                     {
-                        return (int)atlas.AdsManager.ShowBanner(adsLocation2, 0, 0, atlas.AdsManager.AdsAlign.Bottom);
+                        return (int)atlas.AdsManager.ShowBanner(bannerLocation, 0, 0, atlas.AdsManager.AdsAlign.Bottom);
                     }
                    
                     break;
                 case atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INTERSTITIAL :
 
-                    string adsLocation = (string)PointcutTriggered["ads_location"];
-                    if (!String.IsNullOrEmpty(adsLocation))
+                    string interstitialLocation = (string)PointcutTriggered["ads_location"];
+                    if (!String.IsNullOrEmpty(interstitialLocation))
                     {
-                        return (int)atlas.AdsManager.ShowInterstitial(adsLocation);                    
+                        return (int)atlas.AdsManager.ShowInterstitial(interstitialLocation);                    
                     }
                     break;
                 case atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INCENTIVIZED_VIDEO:
 
-                    string adsLocation3 = (string)PointcutTriggered["ads_location"];
-                    if (!String.IsNullOrEmpty(adsLocation3))
+                    string incentivizedLocation = (string)PointcutTriggered["ads_location"];
+                    if (!String.IsNullOrEmpty(incentivizedLocation))
                     {
-                        return (int)atlas.AdsManager.ShowIncentivized(adsLocation3, true);                      
+                        return (int)atlas.AdsManager.ShowIncentivized(incentivizedLocation, true);                      
                     }
                     break;
                 case atlas.CRM.CrmActionType.CRM_ACTION_OFFERWALL_AD:
-                    string adsLocation4 = (string)PointcutTriggered["ads_location"];
+                    string offerwallLocation = (string)PointcutTriggered["ads_location"];
                     
-                    if (!String.IsNullOrEmpty(adsLocation4))
+                    if (!String.IsNullOrEmpty(offerwallLocation))
                     {
 
                     }
