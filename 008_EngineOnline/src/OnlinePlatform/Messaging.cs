@@ -176,8 +176,8 @@ namespace EngineOnline.OnlinePlatform
                 // "created" is required. A missing one throws here, and so does text
                 // DateTime.Parse cannot read under the current culture, which drops the message
                 // from MessageList.
-                var temp = message["created"].ToString();
-                CreationDate = DateTime.Parse(temp);
+                var createdText = message["created"].ToString();
+                CreationDate = DateTime.Parse(createdText);
 
                 // Keeps the whole source object so callers can read fields that are not mapped to
                 // properties.

@@ -367,14 +367,14 @@ namespace EngineOnline.OnlinePlatform
             if (value == null)
                 return false;
 
-            var t = value.GetType();
-            // The two types differ only when t is a Nullable<T>. Reflection is used because the T
+            var type = value.GetType();
+            // The two types differ only when the value's type is a Nullable<T>. Reflection is used because the T
             // is not known at compile time.
-            var tt = JsonExtensionFederation.GetUnderlyingNullableTypeOrType(t);
+            var underlyingType = JsonExtensionFederation.GetUnderlyingNullableTypeOrType(type);
 
-            if (t != tt)
+            if (type != underlyingType)
             {
-                var hasValue = MoreReflection.GetFieldOrProperty(t, "HasValue",
+                var hasValue = MoreReflection.GetFieldOrProperty(type, "HasValue",
                     BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static);
                 return (bool)hasValue.GetValue(value);
             }
@@ -388,12 +388,12 @@ namespace EngineOnline.OnlinePlatform
 
         private object GetValue(object value)
         {
-            var t = value.GetType();
-            var tt = JsonExtensionFederation.GetUnderlyingNullableTypeOrType(t);
+            var type = value.GetType();
+            var underlyingType = JsonExtensionFederation.GetUnderlyingNullableTypeOrType(type);
 
-            if (t != tt)
+            if (type != underlyingType)
             {
-                var valueMember = MoreReflection.GetFieldOrProperty(t, "Value",
+                var valueMember = MoreReflection.GetFieldOrProperty(type, "Value",
                     BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static);
                 // Returns null if no Value member is found.
                 return valueMember?.GetValue(value);

@@ -54,14 +54,14 @@ namespace EngineOnline.OnlinePlatform
                     if (string.IsNullOrEmpty(token.AccessToken.Result)) continue;
                     // The silo is the text after the last ',' before the first '~', up to the
                     // first '|' after it. For "a,b,eu~x|y" it gives "eu~x".
-                    var idx = token.AccessToken.Result.IndexOf("~");
-                    if (idx == -1) continue;
-                    var idx1 = token.AccessToken.Result.LastIndexOf(',', idx);
-                    var idx2 = token.AccessToken.Result.IndexOf('|', idx);
+                    var tildeIndex = token.AccessToken.Result.IndexOf("~");
+                    if (tildeIndex == -1) continue;
+                    var commaIndex = token.AccessToken.Result.LastIndexOf(',', tildeIndex);
+                    var pipeIndex = token.AccessToken.Result.IndexOf('|', tildeIndex);
                     // Tokens with no ',' before the '~' or no '|' after it are skipped, and the
                     // next token is tried.
-                    if (idx1 == -1 || idx2 == -1) continue;
-                    silo = token.AccessToken.Result.Substring(idx1 + 1, idx2 - idx1 - 1);
+                    if (commaIndex == -1 || pipeIndex == -1) continue;
+                    silo = token.AccessToken.Result.Substring(commaIndex + 1, pipeIndex - commaIndex - 1);
                     break;
                 }
                 return silo;
