@@ -72,8 +72,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = LeaderboardApi.GetAroundMe(session, Name, SortString, offset, limit))
             {
                 var response = await session.JsonRequest(request, ct);
-                var leaderboard = new LeaderboardData(response.Token as JObject);
-                return leaderboard;
+                return new LeaderboardData(response.Token as JObject);
             }
         }
 
@@ -82,8 +81,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = LeaderboardApi.GetLocationEntries(session, Name, SortString, offset, limit, true, distance))
             {
                 var response = await session.JsonRequest(request, ct);
-                var leaderboard = new LeaderboardData(response.Token as JObject);
-                return leaderboard;
+                return new LeaderboardData(response.Token as JObject);
             }
         }
 
@@ -127,8 +125,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = LeaderboardApi.GetTopEntries(session, Name, SortString, offset, limit))
             {
                 var response = await session.JsonRequest(request, ct);
-                var leaderboard = new LeaderboardData(response.Token as JObject);
-                return leaderboard;
+                return new LeaderboardData(response.Token as JObject);
             }
         }
 
@@ -137,8 +134,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = LeaderboardApi.GetLocationEntries(session, Name, SortString, offset, limit, false, distance))
             {
                 var response = await session.JsonRequest(request, ct);
-                var leaderboard = new LeaderboardData(response.Token as JObject);
-                return leaderboard;
+                return new LeaderboardData(response.Token as JObject);
             }
         }
 
@@ -149,8 +145,7 @@ namespace EngineOnline.OnlinePlatform
                 using (var request = LeaderboardApi.GetFriends(session, Name, SortString, offset, limit, "friend"))
                 {
                     var response = await session.JsonRequest(request, ct);
-                    var leaderboard = new LeaderboardData(response.Token as JObject);
-                    return leaderboard;
+                    return new LeaderboardData(response.Token as JObject);
                 }
             }
             catch (OnlineRequestFailedException e)
@@ -167,8 +162,7 @@ namespace EngineOnline.OnlinePlatform
                 using (var request = LeaderboardApi.GetClan(session, Name, clanId, SortString, offset, limit))
                 {
                     var response = await session.JsonRequest(request, ct);
-                    var leaderboard = new LeaderboardData(response.Token as JObject);
-                    return leaderboard;
+                    return new LeaderboardData(response.Token as JObject);
                 }
             }
             catch (OnlineRequestFailedException e)
