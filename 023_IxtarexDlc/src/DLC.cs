@@ -72,9 +72,9 @@ namespace Ixtarex.Dlc
 			TocDownloadStarted?.Invoke(this, revision);
 			try
 			{
-				bool r = await DlcSystem.LoadTocAsync(revision, ct);
+				bool tocLoaded = await DlcSystem.LoadTocAsync(revision, ct);
 				TocDownloadComplete?.Invoke(this, revision);
-				return r;
+				return tocLoaded;
 			}
 			catch (Exception e)
 			{
@@ -147,9 +147,9 @@ namespace Ixtarex.Dlc
 				// file.
 				progressData = default(RequestInfos);
 				currentDownloadRequest = DlcSystem.GetRequestInfos(tags);
-				bool r = await DlcSystem.DownloadFilesAsync(currentDownloadRequest, downloadIfNotWifi, this, ct);
+				bool downloaded = await DlcSystem.DownloadFilesAsync(currentDownloadRequest, downloadIfNotWifi, this, ct);
 				DownloadComplete?.Invoke(this, EventArgs.Empty);
-				return r;
+				return downloaded;
 			}
 			catch (Exception e)
 			{
@@ -397,11 +397,11 @@ namespace Ixtarex.Dlc
 		internal async Task<bool> DownloadFilesAsync(RequestInfos infos, bool downloadIfNotWifi, IDownloadObserver progressObserver, CancellationToken ct)
 		{
 			InAsyncOperation = true;
-			bool r = false;
+			bool downloaded = false;
 			try
 			{
 				List<DownloadArchiveInfo> archiveInfos = CreateArchiveDownloads(DlcPath, infos, toc);
-				r = await DownloadArchivesTaskAsync(client, infos, archiveInfos, progressObserver, ct, MaxConcurrentDownloads);
+				downloaded = await DownloadArchivesTaskAsync(client, infos, archiveInfos, progressObserver, ct, MaxConcurrentDownloads);
 			}
 			catch (Exception)
 			{
@@ -409,7 +409,7 @@ namespace Ixtarex.Dlc
 				throw;
 			}
 			InAsyncOperation = false;
-			return r;
+			return downloaded;
 		}
 
 		private static List<DownloadArchiveInfo> CreateArchiveDownloads(string dlcPath, RequestInfos infos, TOC toc, int sizeLimitPerArchive = DefaultSizeLimitPerArchive)
@@ -664,13 +664,13 @@ namespace Ixtarex.Dlc
 			if (toc == null || revision != toc.Revision)
 			{
 				InAsyncOperation = true;
-				bool r = false;
+				bool tocLoaded = false;
 				try
 				{
 					// The TOC field is replaced with the result even when it is null, so a failed
 					// load leaves no TOC.
 					await Task.Run(async () => toc = await LoadTocTaskAsync(CachePath, DlcPath, revision, DlcProvider, ct));
-					r = toc != null;
+					tocLoaded = toc != null;
 				}
 				catch (Exception)
 				{
@@ -678,7 +678,7 @@ namespace Ixtarex.Dlc
 					throw;
 				}
 				InAsyncOperation = false;
-				return r;
+				return tocLoaded;
 			}
 			else
 			{
