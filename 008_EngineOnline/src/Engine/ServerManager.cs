@@ -64,10 +64,10 @@ namespace EngineOnline.Engine
         {
             try
             {
-                var r = new Room(roomInfo);
+                var room = new Room(roomInfo);
                 // A room with an id that is already cached replaces the older entry. Room info
                 // that cannot be parsed is dropped.
-                roomInfos[r.Id] = r;
+                roomInfos[room.Id] = room;
             }
             catch (Exception)
             {
