@@ -295,7 +295,7 @@ namespace EngineOnline.OnlinePlatform
                 // The page size is one above the member limit with a floor of 100, so a limit of
                 // 50 still asks for 100 and a limit of 200 asks for 201, meant to return the whole
                 // clan in one call.
-                using (var request = ClanApi.ListMembers(Session, Id, Math.Max(MemberLimit + 1, 100), 0, false))
+                using (var request = ClanApi.ListMembers(Session, Id, Math.Max(MemberLimit + 1, ClanApi.BaseLimit), ClanApi.BaseOffset, false))
                 {
                     var response = await Session.JsonRequest(request, ct);
                     var membersJson = response.Token as JArray;
@@ -310,7 +310,7 @@ namespace EngineOnline.OnlinePlatform
 
         public async Task GetOwners(CancellationToken ct)
         {
-            using (var request = ClanApi.ListMembers(Session, Id, Math.Max(MemberLimit + 1, 100), 0, true))
+            using (var request = ClanApi.ListMembers(Session, Id, Math.Max(MemberLimit + 1, ClanApi.BaseLimit), ClanApi.BaseOffset, true))
             {
                 var response = await Session.JsonRequest(request, ct);
                 var ownersJson = response.Token as JArray;

@@ -157,7 +157,7 @@ namespace EngineOnline.OnlinePlatform
         /// Returns null when cancelled, an empty list when the response body is not an array, and
         /// otherwise the parsed clans with Session attached.
         /// </summary>
-        public async Task<List<Clan>> SearchClan(string category, int limit = 100, int offset = 0, bool random = false, CancellationToken ct = default(CancellationToken))
+        public async Task<List<Clan>> SearchClan(string category, int limit = ClanApi.BaseLimit, int offset = ClanApi.BaseOffset, bool random = false, CancellationToken ct = default(CancellationToken))
         {
             List<Clan> clans = new List<Clan>();
 
@@ -177,7 +177,7 @@ namespace EngineOnline.OnlinePlatform
             return clans;
         }
 
-        public async Task<List<Clan>> SearchClanByKeywords(string category, string keywords = null, int limit = 100, int offset = 0, CancellationToken ct = default)
+        public async Task<List<Clan>> SearchClanByKeywords(string category, string keywords = null, int limit = ClanApi.BaseLimit, int offset = ClanApi.BaseOffset, CancellationToken ct = default)
         {
             // Blank or whitespace keywords fall back to a plain non-random category search with
             // the same paging.
@@ -199,7 +199,7 @@ namespace EngineOnline.OnlinePlatform
             return clans;
         }
 
-        public async Task<List<Clan>> SearchClansByMatchmakingScore(string category, int limit = 100, int? score = null, CancellationToken ct = default)
+        public async Task<List<Clan>> SearchClansByMatchmakingScore(string category, int limit = ClanApi.BaseLimit, int? score = null, CancellationToken ct = default)
         {
             List<Clan> clans = new List<Clan>();
 
@@ -224,7 +224,7 @@ namespace EngineOnline.OnlinePlatform
         public async Task<List<Clan>> SearchClansByRecommendationScore(CancellationToken ct,
             string category,
             string filter,
-            int limit = 100,
+            int limit = ClanApi.BaseLimit,
             int? score = null)
         {
             var clans = new List<Clan>();
