@@ -317,13 +317,13 @@ namespace EngineOnline.OnlinePlatform
         protected virtual FedRequestMessage GetAuthorizeRequest(List<string> scopes, IReadOnlyDictionary<string, object> deviceArgs)
         {
             var returnValue = new FedRequestMessage(OnlineService.Authentication, "authorize", this);
-            returnValue.Parameters["username"] = (RequestValue)Credential.Username;
-            returnValue.Parameters["credential_type"] = (RequestValue)Credential.CredentialType.ToString();
-            returnValue.Parameters["password"] = (RequestValue)Password;
-            returnValue.Parameters["device_id"] = (RequestValue)DeviceId;
-            returnValue.Parameters["client_id"] = (RequestValue)this.Federation.ClientId;
+            returnValue.Parameters["username"] = Credential.Username;
+            returnValue.Parameters["credential_type"] = Credential.CredentialType.ToString();
+            returnValue.Parameters["password"] = Password;
+            returnValue.Parameters["device_id"] = DeviceId;
+            returnValue.Parameters["client_id"] = this.Federation.ClientId;
             // The scopes are joined with spaces here, while FormatScopes uses ", " for display.
-            returnValue.Parameters["scope"] = (RequestValue)string.Join(" ", scopes);
+            returnValue.Parameters["scope"] = string.Join(" ", scopes);
             if (deviceArgs != null)
             {
                 foreach (var deviceArg in deviceArgs)
@@ -339,10 +339,10 @@ namespace EngineOnline.OnlinePlatform
         private FedRequestMessage GetAuthorizeTransferCodeRequest(string transferCode)
         {
             var returnValue = new FedRequestMessage(OnlineService.Authentication, "authorize", this);
-            returnValue.Parameters["grant_type"] = (RequestValue)"transfer_code";
-            returnValue.Parameters["scope"] = (RequestValue)"auth";
-            returnValue.Parameters["client_id"] = (RequestValue)this.Federation.ClientId;
-            returnValue.Parameters["transfer_code"] = (RequestValue)transferCode;
+            returnValue.Parameters["grant_type"] = "transfer_code";
+            returnValue.Parameters["scope"] = "auth";
+            returnValue.Parameters["client_id"] = this.Federation.ClientId;
+            returnValue.Parameters["transfer_code"] = transferCode;
             return returnValue;
         }
 
@@ -391,9 +391,9 @@ namespace EngineOnline.OnlinePlatform
             var path = "users/me/credentials";
             var returnValue = new FedRequestMessage(OnlineService.Authentication, path, this, "auth");
             returnValue.Method = HttpMethod.Post;
-            returnValue.Parameters["if_exists"] = (RequestValue)action.ToString();
-            returnValue.Parameters["credential"] = (RequestValue)credential;
-            returnValue.Parameters["password"] = (RequestValue)secret;
+            returnValue.Parameters["if_exists"] = action.ToString();
+            returnValue.Parameters["credential"] = credential;
+            returnValue.Parameters["password"] = secret;
             return returnValue;
         }
         protected FedRequestMessage GetUnLinkCredentialRequest(Credential credential)

@@ -75,7 +75,7 @@ namespace EngineOnline.OnlinePlatform
         {
             using (var request = new FedRequestMessage(OnlineService.Authentication, "encrypt_token", this, scope))
             {
-                request.Parameters["nonce"] = (RequestValue)nonce;
+                request.Parameters["nonce"] = nonce;
                 using (var response = await this.Federation.SendRequest(request, ct))
                 {
                     ct.ThrowIfCancellationRequested();

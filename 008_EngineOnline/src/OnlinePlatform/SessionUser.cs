@@ -46,12 +46,12 @@ namespace EngineOnline.OnlinePlatform
                 using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct))
                 {
                     request.Method = System.Net.Http.HttpMethod.Get;
-                    request.Parameters["device_id"] = (RequestValue)deviceId;
+                    request.Parameters["device_id"] = deviceId;
                     if (allGames)
                     {
                         // all_games is sent only when true, so the server default applies
                         // otherwise.
-                        request.Parameters["all_games"] = (RequestValue)allGames;
+                        request.Parameters["all_games"] = allGames;
                     }
 
                     var response = await JsonRequest(request, cts.Token);
