@@ -296,9 +296,9 @@ namespace EngineOnline.OnlinePlatform
 		private static JArray ToJson(this System.Collections.Generic.SortedSet<ChatMessage> history, string channelName)
 		{
 			var json = new JArray();
-			// Casts to the System SortedSet to enumerate, so messages come out in the set's
+			// Enumerates the set as is, so messages come out in the set's
 			// comparer order.
-			foreach (var message in (System.Collections.Generic.SortedSet<ChatMessage>)history)
+			foreach (var message in history)
 			{
 				var jsonMessage = new JObject();
 				jsonMessage.Add("channel", channelName);
