@@ -72,8 +72,8 @@ namespace Ixtarex.Atlas
             {
                 strData = new StringBuilder(dataSize);
                 atlas.GameOptions.GetIntEffectsData(strData, (uint)dataSize);
-                JObject o = JObject.Parse(strData.ToString());
-                Dictionary<string, int> loadedOptions = o.ToObject<Dictionary<string, int>>();
+                JObject optionsJson = JObject.Parse(strData.ToString());
+                Dictionary<string, int> loadedOptions = optionsJson.ToObject<Dictionary<string, int>>();
                 foreach (var kv in loadedOptions)
                 {
                     options[kv.Key] = kv.Value;
@@ -88,8 +88,8 @@ namespace Ixtarex.Atlas
             {
                 strData = new StringBuilder(dataSize);
                 atlas.GameOptions.GetBoolEffectsData(strData, (uint)dataSize);
-                JObject o = JObject.Parse(strData.ToString());
-                Dictionary<string, bool> loadedOptions = o.ToObject<Dictionary<string, bool>>();
+                JObject optionsJson = JObject.Parse(strData.ToString());
+                Dictionary<string, bool> loadedOptions = optionsJson.ToObject<Dictionary<string, bool>>();
                 foreach (var kv in loadedOptions)
                 {
                     options[kv.Key] = kv.Value;
@@ -102,8 +102,8 @@ namespace Ixtarex.Atlas
             {
                 strData = new StringBuilder(dataSize);
                 atlas.GameOptions.GetFloatEffectsData(strData, (uint)dataSize);
-                JObject o = JObject.Parse(strData.ToString());
-                Dictionary<string, float> loadedOptions = o.ToObject<Dictionary<string, float>>();
+                JObject optionsJson = JObject.Parse(strData.ToString());
+                Dictionary<string, float> loadedOptions = optionsJson.ToObject<Dictionary<string, float>>();
                 foreach (var kv in loadedOptions)
                 {
                     options[kv.Key] = kv.Value;
@@ -116,8 +116,8 @@ namespace Ixtarex.Atlas
             {
                 strData = new StringBuilder(dataSize);
                 atlas.GameOptions.GetStringEffectsData(strData, (uint)dataSize);
-                JObject o = JObject.Parse(strData.ToString());
-                Dictionary<string, string> loadedOptions = o.ToObject<Dictionary<string, string>>();
+                JObject optionsJson = JObject.Parse(strData.ToString());
+                Dictionary<string, string> loadedOptions = optionsJson.ToObject<Dictionary<string, string>>();
                 foreach (var kv in loadedOptions)
                 {
                     options[kv.Key] = kv.Value;
@@ -138,13 +138,13 @@ namespace Ixtarex.Atlas
                 return false;
 
             StringBuilder strData = new StringBuilder(dataSize);
-            atlas.ResponseValue ret = (atlas.ResponseValue)atlas.GameOptions.GetDeviceSpecsData(strData, (uint)dataSize);
-            if (ret != atlas.ResponseValue.SUCCESS)
+            atlas.ResponseValue result = (atlas.ResponseValue)atlas.GameOptions.GetDeviceSpecsData(strData, (uint)dataSize);
+            if (result != atlas.ResponseValue.SUCCESS)
                 return false;
 
             // Every value must convert to a string, or the conversion throws.
-            JObject o = JObject.Parse(strData.ToString());
-            Dictionary<string, string> deviceData = o.ToObject<Dictionary<string, string>>();
+            JObject deviceJson = JObject.Parse(strData.ToString());
+            Dictionary<string, string> deviceData = deviceJson.ToObject<Dictionary<string, string>>();
 
             // A key missing from the data sets its field to null, not to an empty string.
             deviceData.TryGetValue("ARCHITECTURE", out DeviceArchitecture);
