@@ -521,18 +521,18 @@ namespace EngineOnline.OnlinePlatform
 
         public static string FormatUri(string uri,Protocol protocol = Protocol.Unspecified, bool preservePort= true)
         {
-            UriBuilder b = new UriBuilder(uri.StartsWith("http")?uri:$"https://{uri}");
-            bool hasStandardPort = b.Port == 80 || b.Port == 443 || b.Port==-1;
+            UriBuilder uriBuilder = new UriBuilder(uri.StartsWith("http")?uri:$"https://{uri}");
+            bool hasStandardPort = uriBuilder.Port == 80 || uriBuilder.Port == 443 || uriBuilder.Port==-1;
             if (protocol != Protocol.Unspecified)
             {
                 if (hasStandardPort || !preservePort)
                 {
-                    b.Scheme = protocol.ToString().ToLower(); 
-                    b.Port = -1; //remove port altogether
+                    uriBuilder.Scheme = protocol.ToString().ToLower(); 
+                    uriBuilder.Port = -1; //remove port altogether
                 }
             }
 
-            return b.Uri.AbsoluteUri.TrimEnd('/') ;
+            return uriBuilder.Uri.AbsoluteUri.TrimEnd('/') ;
         }
 
 
