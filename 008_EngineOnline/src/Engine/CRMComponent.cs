@@ -707,11 +707,11 @@ namespace EngineOnline.Engine
             TimeSpan interval;
             interval = default(TimeSpan);
 
-            foreach (PointCutLimit limit2 in limits)
+            foreach (PointCutLimit pointCutLimit in limits)
             {
                 // A single entry is stored using the longest interval among the limits. For
                 // example, intervals of 1 hour and 1 day give an entry that expires now + 1 day.
-                interval = TimeSpan.FromSeconds(Math.Max(interval.TotalSeconds, limit2.Interval.TotalSeconds));
+                interval = TimeSpan.FromSeconds(Math.Max(interval.TotalSeconds, pointCutLimit.Interval.TotalSeconds));
             }
 
             limit.TimeStamps.Add(DateTime.UtcNow + interval);
