@@ -140,7 +140,7 @@ namespace EngineOnline.OnlinePlatform
         {
             using (var request = ClanApi.DeleteClan(Session, Id))
             {
-                var response = await Session.JsonRequest(request, ct);
+                await Session.JsonRequest(request, ct);
             }
         }
 
@@ -333,7 +333,7 @@ namespace EngineOnline.OnlinePlatform
         {
             using (var request = ClanApi.UpdateClanConfiguration(Session, config))
             {
-                var response = await Session.JsonRequest(request, ct);
+                await Session.JsonRequest(request, ct);
             }
         }
 
@@ -439,7 +439,7 @@ namespace EngineOnline.OnlinePlatform
 
             using (var request = ClanApi.MemberUpdateCustomFields(Session, Id, member.Credential, newProperties))
             {
-                var response = await Session.Federation.SendRequest(request, ct);
+                await Session.Federation.SendRequest(request, ct);
                 member.CustomProperties = newProperties;
                 Changed?.Invoke(this);
             }

@@ -122,7 +122,7 @@ namespace EngineOnline.OnlinePlatform
 			using (var request = StorageApi.SetProfileRequest(Session, Credential, scope, "", Selector, null, StorageApi.Operation.Delete))
 			{
 				var response = await Session.Federation.SendRequest(request, ct, file, member, line);
-				var profile = await response.Content.ReadAsStringAsync();
+				await response.Content.ReadAsStringAsync();
 				// Clears the local copy and keeps the version tag returned by the delete, so a
 				// later tagged save is checked against it.
 				SetProfile("{}", response.Headers.ETag);

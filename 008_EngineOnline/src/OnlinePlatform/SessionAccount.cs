@@ -125,7 +125,7 @@ namespace EngineOnline.OnlinePlatform
                 {
                     // The response is neither read nor checked, so the outcome is only what
                     // SendRequest itself throws.
-                    var response = await this.Federation.SendRequest(request, cts.Token);
+                    await this.Federation.SendRequest(request, cts.Token);
                 }
             }
         }
@@ -136,7 +136,7 @@ namespace EngineOnline.OnlinePlatform
             {
                 using (var request = GetUnLinkCredentialRequest(credential))
                 {
-                    var response = await this.Federation.SendRequest(request, cts.Token);
+                    await this.Federation.SendRequest(request, cts.Token);
                 }
             }
         }

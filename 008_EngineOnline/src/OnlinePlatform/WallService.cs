@@ -27,7 +27,7 @@ namespace EngineOnline.OnlinePlatform
             {
                 // The response is discarded, so only an exception thrown by SendRequest reports a
                 // failure.
-                var response = await Session.Federation.SendRequest(request, ct);
+                await Session.Federation.SendRequest(request, ct);
                 return;
             }
         }
