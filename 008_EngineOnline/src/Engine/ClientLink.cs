@@ -280,12 +280,12 @@ namespace EngineOnline.Engine
 				ct.ThrowIfCancellationRequested();
 				if (Settings.EnableReliableChannel)
 				{
-					var channel = await Connection.OpenChannel(TransportProtocol.Reliable, ct);
+					await Connection.OpenChannel(TransportProtocol.Reliable, ct);
 					ct.ThrowIfCancellationRequested();
 				}
 				if (Settings.EnableUnreliableChannel)
 				{
-					var channel = await Connection.OpenChannel(TransportProtocol.Unreliable, ct);
+					await Connection.OpenChannel(TransportProtocol.Unreliable, ct);
 					ct.ThrowIfCancellationRequested();
 				}
 				// Raised only after the handshake and every enabled channel have opened, so
