@@ -24,8 +24,7 @@ namespace Ixtarex.OnlinePlatform
 
         public override bool CanConvert(Type objectType)
         {
-            bool canConvert = typeof(ICustomProperties).IsAssignableFrom(objectType);
-            return canConvert;
+            return typeof(ICustomProperties).IsAssignableFrom(objectType);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

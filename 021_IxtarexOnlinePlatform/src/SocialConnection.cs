@@ -138,8 +138,7 @@ namespace Ixtarex.OnlinePlatform
 				// Characters invalid in file names become '_' so the id can be used as a local
 				// file name.
 				credentialUsername = Ixtarex.Util.StringExtension.Replace(credentialUsername, Path.GetInvalidFileNameChars(), '_');
-				string FBAvatarFileName = "avatar_" + credentialUsername + ".jpg";
-				return FBAvatarFileName;
+				return "avatar_" + credentialUsername + ".jpg";
 			}
 		}
 

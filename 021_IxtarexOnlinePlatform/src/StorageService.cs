@@ -59,8 +59,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetProfileFieldRequest(Session, credential, scope, selector))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var message = await response.Content.ReadAsStringAsync();
-                return message;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -69,9 +68,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetBatchProfiles(Session, credentials, include_fields))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var message = await response.Content.ReadAsStringAsync();
-
-                return message;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -230,8 +227,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetMatchesRequest(Session, name, limit, include_fields))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var message = await response.Content.ReadAsStringAsync();
-                return message;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -262,9 +258,7 @@ namespace Ixtarex.OnlinePlatform
             using (var request = StorageApi.GetVisibilityObject(Session))
             {
                 var response = await Federation.SendRequest(request, ct);
-                var res = await response.Content.ReadAsStringAsync();
-
-                return res;
+                return await response.Content.ReadAsStringAsync();
             }
         }
     }

@@ -540,8 +540,7 @@ namespace EngineOnline.OnlinePlatform
                    
                     // A protocol given per call overrides DefaultProtocol. Unspecified falls back
                     // to DefaultProtocol.
-                    string serviceAdress = FormatUri(config.Services[service].ToString(), protocol == Protocol.Unspecified ? DefaultProtocol : protocol);
-                    return serviceAdress;
+                    return FormatUri(config.Services[service].ToString(), protocol == Protocol.Unspecified ? DefaultProtocol : protocol);
                 }
 
                 using (FedRequestMessage request = LocateRequest(service))

@@ -92,8 +92,7 @@ namespace EngineOnline.OnlinePlatform
                 true,
                 CallbackManager.GetInstance().LeaderboardDataCallback(ct, res)
                 );
-            LeaderboardData data = await res.Task;
-            return data;
+            return await res.Task;
         }
 
         public class LeaderboardData

@@ -64,8 +64,7 @@ namespace EngineOnline.OnlinePlatform
             using (var request = SocialApi.GetAwardParticipantsRequest(Session, eventId, credential))
             {
                 var response = await JsonRequest(request, ct);
-                JToken eventData = response.Token;
-                return eventData;
+                return response.Token;
             }
         }
         public async Task<List<SocialRequestObject>> GetAddConnectionRequest(Credential targetCredential, string connectionType = "friend", Credential? requesterCredential = null,
