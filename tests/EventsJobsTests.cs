@@ -21,7 +21,7 @@ using static Tests.BootedGame;
 namespace Tests
 {
     /// <summary>
-    /// The special events and the clan competition from the HUD (issue 17), in the booted game: the event
+    /// The special events and the clan competition from the HUD, in the booted game: the event
     /// the online platform schedules (the CRM configuration names the events the player takes part in),
     /// shown in the calendar, its menu and its progressive rewards; the clan competition of the player's clan.
     /// </summary>

@@ -20,7 +20,7 @@ using static Tests.GameSetUp;
 namespace Tests
 {
     /// <summary>
-    /// Racing and the cars from the HUD (issue 17), each job in the booted game from the HUD's own handler:
+    /// Racing and the cars from the HUD, each job in the booted game from the HUD's own handler:
     /// a tap on the base level's building whose design row names the menu the HUD opens. A job that ends
     /// on its menu leaves it open: the game closes over it.
     /// </summary>
