@@ -38,8 +38,7 @@ namespace Ixtarex.Util
         /// </summary>
         private bool IsEnabled(object instance)
         {
-            bool val = (bool)PropertyReference.GetLocalValue(instance, PropertyName);
-            return val;
+            return (bool)PropertyReference.GetLocalValue(instance, PropertyName);
         }
     }
 
@@ -56,8 +55,7 @@ namespace Ixtarex.Util
         /// </summary>
         private bool IsEnabled(object instance)
         {
-            bool val = !(bool)PropertyReference.GetLocalValue(instance, PropertyName);
-            return val;
+            return !(bool)PropertyReference.GetLocalValue(instance, PropertyName);
         }
     }
 
@@ -71,8 +69,7 @@ namespace Ixtarex.Util
 
         private bool IsVisible(object instance)
         {
-            bool val = (bool)PropertyReference.GetLocalValue(instance, PropertyName);
-            return val;
+            return (bool)PropertyReference.GetLocalValue(instance, PropertyName);
         }
 
     }
@@ -90,8 +87,7 @@ namespace Ixtarex.Util
         /// </summary>
         private bool IsVisible(object instance)
         {
-            bool val = !(bool)PropertyReference.GetLocalValue(instance, PropertyName);
-            return val;
+            return !(bool)PropertyReference.GetLocalValue(instance, PropertyName);
         }
     }
 }
