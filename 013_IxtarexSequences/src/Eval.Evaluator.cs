@@ -49,8 +49,7 @@ namespace Ixtarex.Sequences
 		public object Execute(string expression, IScriptContext context)
 		{
 			List<Token> tokens = TokenizeExpression(expression);
-			object res = ExecuteTokens(tokens, context);
-			return res;
+			return ExecuteTokens(tokens, context);
 		}
 
 		//-------------------------------

@@ -436,8 +436,7 @@ namespace Ixtarex.Sequences
         }
         public SequenceFragment GetGlobalFragment()
         {
-            var global = new SequenceFragment(blocks, Links);
-            return global;
+            return new SequenceFragment(blocks, Links);
         }
 
         public string GetOrCreateBlockId(Block block)

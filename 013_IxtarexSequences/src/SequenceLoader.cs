@@ -179,9 +179,7 @@ namespace Ixtarex.Sequences
                     throw new SequenceException("xml parsing error", exception);
                 }
 
-                Sequence sequence = FromXml(document, context, loadBlockSerialHints, loadLinkSerialHints, loadStyles, convertStateMachineToSequence, path);
-
-                return sequence;
+                return FromXml(document, context, loadBlockSerialHints, loadLinkSerialHints, loadStyles, convertStateMachineToSequence, path);
             }
         }
 
