@@ -252,8 +252,7 @@ namespace Ixtarex.Templates
 
         public virtual bool IsReference(object instance, TName name)
         {
-            var isReference = (name.Type == TNameType.Property || name.Type == TNameType.Index) && instance is ITemplatable;
-            return isReference;
+            return (name.Type == TNameType.Property || name.Type == TNameType.Index) && instance is ITemplatable;
         }
 
         public virtual object ConvertFromTemplate(System.Type targetType, TNode sourceNode, TemplateContext context)
