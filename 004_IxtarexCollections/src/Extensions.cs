@@ -67,9 +67,9 @@ namespace Ixtarex.Collections
                 }
             }
 
-            T value2 = list[storeIndex];
+            T displaced = list[storeIndex];
             list[storeIndex] = list[right];
-            list[right] = value2;
+            list[right] = displaced;
             return storeIndex;
         }
 
