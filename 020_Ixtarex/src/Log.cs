@@ -201,7 +201,7 @@ namespace Ixtarex {
         public static void Fatal<T>(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
             // The generic parameter T is unused by this and the other generic overloads; Fatal
             // overloads are not conditional, so they compile in without ENABLE_LOGGER.
-            AddEntry(Ixtarex.Logs.LogLevel.Fatal, (string) message, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Fatal, message, null, null, exception, file, member, line);
         }
 
         /// <summary>
@@ -211,15 +211,15 @@ namespace Ixtarex {
 /// <param name="context">A context to attach to the log message (which will be serialized).</param>
         /// <param name="exception">Optional exception to attach to the log message.</param>
         public static void Fatal<T>(string message, LogContext context, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Fatal, (string) message, context, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Fatal, message, context, null, null, exception, file, member, line);
         }
 
          public static void Fatal(string message, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Fatal, (string)message, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Fatal, message, category, data, exception, file, member, line);
         }
 
         public static void Fatal(string message, LogContext context, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Fatal, (string)message, context, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Fatal, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Error<T>(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Error, (string) message, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Error, message, null, null, exception, file, member, line);
         }
 
         /// <summary>
@@ -240,17 +240,17 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Error<T>(string message, LogContext context, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Error, (string) message, context, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Error, message, context, null, null, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Error(string message, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Error, (string)message, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Error, message, category, data, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Error(string message, LogContext context, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Error, (string)message, context, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Error, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Warning<T>(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Warning, (string) message, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Warning, message, null, null, exception, file, member, line);
         }
 
         /// <summary>
@@ -271,17 +271,17 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Warning<T>(string message, LogContext context, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Warning, (string) message, context, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Warning, message, context, null, null, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Warning(string message, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-             AddEntry(Ixtarex.Logs.LogLevel.Warning, (string)message, category, data, (Exception)exception, file, member, line);
+             AddEntry(Ixtarex.Logs.LogLevel.Warning, message, category, data, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Warning(string message, LogContext context, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Warning, (string)message, context, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Warning, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Info<T>(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Info, (string) message, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Info, message, null, null, exception, file, member, line);
         }
 
         /// <summary>
@@ -302,17 +302,17 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Info<T>(string message, LogContext context, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Info, (string) message, context, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Info, message, context, null, null, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Info(string message, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-             AddEntry(Ixtarex.Logs.LogLevel.Info, (string)message, category, data, (Exception)exception, file, member, line);
+             AddEntry(Ixtarex.Logs.LogLevel.Info, message, category, data, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Info(string message, LogContext context, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Info, (string)message, context, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Info, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Debug<T>(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Debug, (string) message, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Debug, message, null, null, exception, file, member, line);
         }
 
         /// <summary>
@@ -333,17 +333,17 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Debug<T>(string message, LogContext context, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Debug, (string) message, context, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Debug, message, context, null, null, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Debug(string message, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-             AddEntry(Ixtarex.Logs.LogLevel.Debug, (string)message, category, data, (Exception)exception, file, member, line);
+             AddEntry(Ixtarex.Logs.LogLevel.Debug, message, category, data, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Debug(string message, LogContext context, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Debug, (string)message, context, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Debug, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Server<T>(string message, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Server, (string) message, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Server, message, null, null, exception, file, member, line);
         }
 
         /// <summary>
@@ -364,17 +364,17 @@ namespace Ixtarex {
         /// <param name="exception">Optional exception to attach to the log message.</param>
         [Conditional("ENABLE_LOGGER")]
         public static void Server<T>(string message, LogContext context, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Server, (string) message, context, (string) null, (object) null, (Exception) exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Server, message, context, null, null, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Server(string message, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-             AddEntry(Ixtarex.Logs.LogLevel.Server, (string)message, category, data, (Exception)exception, file, member, line);
+             AddEntry(Ixtarex.Logs.LogLevel.Server, message, category, data, exception, file, member, line);
         }
 
         [Conditional("ENABLE_LOGGER")]
         public static void Server(string message, LogContext context, string category = null, object data = null, Exception exception = null, [CallerFilePath] string file = "", [CallerMemberName] string member = "", [CallerLineNumber] int line = 0) {
-            AddEntry(Ixtarex.Logs.LogLevel.Server, (string)message, context, category, data, (Exception)exception, file, member, line);
+            AddEntry(Ixtarex.Logs.LogLevel.Server, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -406,56 +406,56 @@ namespace Ixtarex {
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Info, (string)message, null, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Info, message, null, category, data, exception, file, member, line);
         }
 
         public static bool InfoWhen(bool condition, string message, LogContext context, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Info, (string)message, context, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Info, message, context, category, data, exception, file, member, line);
         }
 
         public static bool DebugWhen(bool condition, string message, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Debug, (string)message, null, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Debug, message, null, category, data, exception, file, member, line);
         }
 
         public static bool DebugWhen(bool condition, string message, LogContext context, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Debug, (string)message, context, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Debug, message, context, category, data, exception, file, member, line);
         }
 
         public static bool WarningWhen(bool condition, string message, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Warning, (string)message, null, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Warning, message, null, category, data, exception, file, member, line);
         }
 
         public static bool WarningWhen(bool condition, string message, LogContext context, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Warning, (string)message, context, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Warning, message, context, category, data, exception, file, member, line);
         }
 
         public static bool ErrorWhen(bool condition, string message, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Error, (string)message, null, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Error, message, null, category, data, exception, file, member, line);
         }
 
         public static bool ErrorWhen(bool condition, string message, LogContext context, string category = null, object data = null, Exception exception = null,
             [CallerFilePath] string file = "",
             [CallerMemberName] string member = "",
             [CallerLineNumber] int line = 0) {
-            return LogWhen(condition, Ixtarex.Logs.LogLevel.Error, (string)message, context, category, (object)data, (Exception)exception, file, member, line);
+            return LogWhen(condition, Ixtarex.Logs.LogLevel.Error, message, context, category, data, exception, file, member, line);
         }
 
         /// <summary>
@@ -525,7 +525,7 @@ namespace Ixtarex {
 
             // The stack trace flag is read per entry, so changing Settings.StackTraceEnabled takes
             // effect on the next message.
-            AddEntry(new Ixtarex.Logs.LogEntry((Ixtarex.Logs.LogLevel)level, (string)message, category, context, Settings.StackTraceEnabled, data, exception, file, member, line), file, member, line);
+            AddEntry(new Ixtarex.Logs.LogEntry(level, message, category, context, Settings.StackTraceEnabled, data, exception, file, member, line), file, member, line);
         }
 
         private static void AddEntry(Ixtarex.Logs.LogEntry entry,
