@@ -21,7 +21,7 @@ namespace Ixtarex.Sequences
 
 		public EnumBlock()
 		{
-			enumType = (EnumTypeField)new EnumTypeField("");
+			enumType = new EnumTypeField("");
 			enumValue = (EnumValueField)"";
 
 			getConnection = AddResult("get", null);
