@@ -164,23 +164,23 @@ namespace Ixtarex.Sequences
 			// Unknown symbols still report OK and resolve to null, not an error.
 			e.Status = SymbolStatus.OK;
 
-			object val = null;
+			object symbolValue = null;
 
 			Connection connection;
 			if (parameterConnections.TryGetValue(e.Name, out connection))
 			{
-				val = connection.GetValue(e.Context);
+				symbolValue = connection.GetValue(e.Context);
 			}
 
-			e.Result = val;
+			e.Result = symbolValue;
 		}
 
 		public override void Run(Connection input, IScriptContext context, RunResult result)
 		{
 			// Evaluates the tokens cached by Init; the expression string is not parsed again.
-			object val = expressionResolver.ExecuteTokens(tokenizedExpression, context);
+			object expressionValue = expressionResolver.ExecuteTokens(tokenizedExpression, context);
 
-			resultConnection.SetValue(val, context);
+			resultConnection.SetValue(expressionValue, context);
 
 			// Flow goes to out even when the result is not read.
 			result.Set(OutConnection, BehaviorTreeFlowResult.Undefined, true);

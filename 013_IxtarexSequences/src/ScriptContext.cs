@@ -63,17 +63,17 @@ namespace Ixtarex.Sequences
             bool check = true;
             if (e.TimeConnection != null && e.TimeConnection.Links != null && (e.TimeConnection.Connected || e.TimeConnection.IsPublic))
             {
-                object val = e.TimeConnection.GetValue(this);
-                if (val == null) return check;
+                object timeValue = e.TimeConnection.GetValue(this);
+                if (timeValue == null) return check;
 
                 float duration = 0.0f;
-                if (val is float)
+                if (timeValue is float)
                 {
-                    duration = (float)val;
+                    duration = (float)timeValue;
                 }
-                else if (val is int)
+                else if (timeValue is int)
                 {
-                    duration = Convert.ToSingle((int)val, CultureInfo.InvariantCulture);
+                    duration = Convert.ToSingle((int)timeValue, CultureInfo.InvariantCulture);
                 }
                 // Zero or non-numeric durations disable throttling.
                 if (duration != 0)

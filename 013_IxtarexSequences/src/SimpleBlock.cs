@@ -140,8 +140,8 @@ namespace Ixtarex.Sequences
                 FieldOrPropertyInfo info = definition.GetResult(resultConnection.Name);
                 if (info != null)
                 {
-                    object val = info.GetValue(instance);
-                    resultConnection.SetValue(val, context);
+                    object resultValue = info.GetValue(instance);
+                    resultConnection.SetValue(resultValue, context);
                 }
             }
         }
