@@ -184,12 +184,12 @@ namespace Ixtarex.Engine.Templates
             if (interpolationModeString != null && Enum.TryParse(interpolationModeString, out result))
                 return result;
 
-            int val = node.GetValue<int>(-1);
-            if (val == -1)
+            int modeNumber = node.GetValue<int>(-1);
+            if (modeNumber == -1)
                 throw new IOException();
 
             // The integer is cast without a range check; for example, 7 becomes an undefined mode.
-            return (KeyframeInterpolationMode)val;
+            return (KeyframeInterpolationMode)modeNumber;
         }
 
         private string GetPath(CinematicComponent cinematicComponent, GameObject go)
