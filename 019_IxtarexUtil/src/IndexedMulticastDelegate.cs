@@ -19,29 +19,29 @@ namespace Ixtarex.Util
             }
         }
 
-        public void Add(T obj)
+        public void Add(T handler)
         {
             // One lock on the dictionary guards both the dictionary and the first/last links,
             // which must change together.
             lock (entries)
             {
-                if (entries.ContainsKey(new DelegateWrapper(obj))) { return; }
-                DoublyLinkedEntry self = new DoublyLinkedEntry { Previous = last, Self = obj, Next = null };
+                if (entries.ContainsKey(new DelegateWrapper(handler))) { return; }
+                DoublyLinkedEntry self = new DoublyLinkedEntry { Previous = last, Self = handler, Next = null };
 
                 if (first == null) { first = self; }
                 if (last != null) { last.Next = self; }
                 last = self;
 
-                entries[new DelegateWrapper(obj)] = self;
+                entries[new DelegateWrapper(handler)] = self;
             }
         }
 
-        public void Remove(T obj)
+        public void Remove(T handler)
         {
             lock (entries)
             {
                 DoublyLinkedEntry self;
-                if (entries.TryRemove(new DelegateWrapper(obj), out self))
+                if (entries.TryRemove(new DelegateWrapper(handler), out self))
                 {
                     // The ends are updated before unlinking so first and last never point at a
                     // removed node.
