@@ -7,22 +7,22 @@
 
 #include <stdlib.h>
 
-STUB_EXPORT void *FlashEngine_CreateCommandList(const char *a0)
+STUB_EXPORT void *FlashEngine_CreateCommandList(const char *debugName)
 {
     return stub_new();
 }
 
-STUB_EXPORT void *FlashEngine_CreateDisplayContext(void *a0)
+STUB_EXPORT void *FlashEngine_CreateDisplayContext(void *self)
 {
     return stub_new();
 }
 
-STUB_EXPORT void FlashEngine_DestroyCommandList(void *a0)
+STUB_EXPORT void FlashEngine_DestroyCommandList(void *commandList)
 {
-    stub_free(a0);
+    stub_free(commandList);
 }
 
-STUB_EXPORT void FlashEngine_ReleaseDisplayContext(void *a0, void *a1)
+STUB_EXPORT void FlashEngine_ReleaseDisplayContext(void *self, void *dc)
 {
 }
 
@@ -53,9 +53,9 @@ STUB_EXPORT void FlashEngine_SetDisplayContext(void *self, void *dc)
     stub_set(self, "FlashEngine.DisplayContext", &dc, sizeof dc);
 }
 
-STUB_EXPORT void FlashEngine_SetFontMaxScale(void *a0, float a1)
+STUB_EXPORT void FlashEngine_SetFontMaxScale(void *self, float maxScale)
 {
-    stub_set(a0, "FlashEngine.FontMaxScale", &a1, sizeof a1);
+    stub_set(self, "FlashEngine.FontMaxScale", &maxScale, sizeof maxScale);
 }
 
 STUB_EXPORT float FlashEngine_GetFontMaxScale(void *self)
@@ -65,16 +65,16 @@ STUB_EXPORT float FlashEngine_GetFontMaxScale(void *self)
     return v;
 }
 
-STUB_EXPORT void FlashEngine_SetFontScale(void *a0, float a1)
+STUB_EXPORT void FlashEngine_SetFontScale(void *self, float scale)
 {
-    stub_set(a0, "FlashEngine.FontScale", &a1, sizeof a1);
+    stub_set(self, "FlashEngine.FontScale", &scale, sizeof scale);
 }
 
-STUB_EXPORT void InputManager_UpdateGamepadState(void *a0)
+STUB_EXPORT void InputManager_UpdateGamepadState(void *self)
 {
 }
 
-STUB_EXPORT void NativeBitmapData_Clear(void *a0)
+STUB_EXPORT void NativeBitmapData_Clear(void *self)
 {
 }
 
@@ -83,15 +83,15 @@ STUB_EXPORT void *NativeBitmapData_Construct(void)
     return stub_new();
 }
 
-STUB_EXPORT void NativeBitmapData_Destruct(void *a0)
+STUB_EXPORT void NativeBitmapData_Destruct(void *self)
 {
-    stub_free(a0);
+    stub_free(self);
 }
 
-STUB_EXPORT void NativeBitmapData_Init(void *a0, int32_t a1, int32_t a2, int32_t a3)
+STUB_EXPORT void NativeBitmapData_Init(void *self, int32_t width, int32_t height, int32_t transparent)
 {
-    stub_set(a0, "NativeBitmapData.Width", &a1, sizeof a1);
-    stub_set(a0, "NativeBitmapData.Height", &a2, sizeof a2);
+    stub_set(self, "NativeBitmapData.Width", &width, sizeof width);
+    stub_set(self, "NativeBitmapData.Height", &height, sizeof height);
 }
 
 /* The size a bitmap was made with; one loaded from a file reads 0 (its pixels are not read). */
@@ -101,9 +101,9 @@ STUB_EXPORT int32_t NativeBitmapData_GetHeight(void *self) { int32_t v; stub_get
 bool TalrolinStream_private_Exists(const char *path);
 
 /* A bitmap loads from a file the game data holds (its pixels are not read: nothing is drawn). */
-STUB_EXPORT int32_t NativeBitmapData_InitFromFile(void *a0, const char *a1)
+STUB_EXPORT int32_t NativeBitmapData_InitFromFile(void *self, const char *path)
 {
-    return TalrolinStream_private_Exists(a1);
+    return TalrolinStream_private_Exists(path);
 }
 
 STUB_EXPORT void *NativeGraphics_Construct(void)
@@ -111,9 +111,9 @@ STUB_EXPORT void *NativeGraphics_Construct(void)
     return stub_new();
 }
 
-STUB_EXPORT void NativeGraphics_Destruct(void *a0)
+STUB_EXPORT void NativeGraphics_Destruct(void *self)
 {
-    stub_free(a0);
+    stub_free(self);
 }
 
 /* A drawing keeps the edges of its fills' outlines, in twentieths of a pixel as moveTo and lineTo give
@@ -219,7 +219,7 @@ STUB_EXPORT void NativeGraphics_endFill(void *self)
     stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
 }
 
-STUB_EXPORT void NativeGraphics_lineStyle(void *a0, void *a1, float a2)
+STUB_EXPORT void NativeGraphics_lineStyle(void *self, void *color, float thickness)
 {
 }
 
@@ -242,7 +242,7 @@ STUB_EXPORT void NativeGraphics_moveTo(void *self, float x, float y)
     stub_set(self, "NativeGraphics.Pen", &pen, sizeof pen);
 }
 
-STUB_EXPORT void NativeWorldDisplay_Advance(void *a0, uint32_t a1)
+STUB_EXPORT void NativeWorldDisplay_Advance(void *self, uint32_t dt)
 {
 }
 
@@ -251,9 +251,9 @@ STUB_EXPORT void *NativeWorldDisplay_Construct(void)
     return stub_new();
 }
 
-STUB_EXPORT void NativeWorldDisplay_Destruct(void *a0)
+STUB_EXPORT void NativeWorldDisplay_Destruct(void *self)
 {
-    stub_free(a0);
+    stub_free(self);
 }
 
 /* The game object tree the display renders next; kept, nothing is drawn. */
@@ -262,14 +262,14 @@ STUB_EXPORT void NativeWorldDisplay_SetRoot(void *self, void *gameObject)
     stub_set(self, "NativeWorldDisplay.Root", &gameObject, sizeof gameObject);
 }
 
-STUB_EXPORT int32_t PlatformInfo_GetSafeAreaInsets_private(void *a0)
+STUB_EXPORT int32_t PlatformInfo_GetSafeAreaInsets_private(void *result)
 {
     int32_t v;
-    stub_get(a0, "PlatformInfo.SafeAreaInsets_private", &v, sizeof v);
+    stub_get(result, "PlatformInfo.SafeAreaInsets_private", &v, sizeof v);
     return v;
 }
 
-STUB_EXPORT void *Profiler_CreateEventType(const char *a0, int32_t a1)
+STUB_EXPORT void *Profiler_CreateEventType(const char *context, int32_t enabled)
 {
     return stub_new();
 }
@@ -284,25 +284,25 @@ STUB_EXPORT int32_t Profiler_GetEventTypeDefaultMode_private(void)
 /* The layer a scene node renders in. */
 STUB_PROPERTY(int32_t, SceneNodeComponent, RenderingLayer)
 
-STUB_EXPORT void SceneNodeComponent_BindToExistingSceneNode_private(void *a0, void *a1)
+STUB_EXPORT void SceneNodeComponent_BindToExistingSceneNode_private(void *self, void *sceneNode)
 {
     /* The component takes the node and its user data; it frees them with itself. */
     void *userData;
-    if (!stub_get(a1, "SceneNode.UserData", &userData, sizeof userData))
+    if (!stub_get(sceneNode, "SceneNode.UserData", &userData, sizeof userData))
     {
         userData = stub_new();
-        stub_set(a1, "SceneNode.UserData", &userData, sizeof userData);
+        stub_set(sceneNode, "SceneNode.UserData", &userData, sizeof userData);
     }
-    stub_set(a0, "SceneNodeComponent.SceneNode", &a1, sizeof a1);
-    stub_set(a0, "SceneNodeComponent.UserData", &userData, sizeof userData);
+    stub_set(self, "SceneNodeComponent.SceneNode", &sceneNode, sizeof sceneNode);
+    stub_set(self, "SceneNodeComponent.UserData", &userData, sizeof userData);
 }
 
-STUB_EXPORT void SceneNodeUserData_SetCullMode(void *a0, int32_t a1)
+STUB_EXPORT void SceneNodeUserData_SetCullMode(void *self, int32_t cullMode)
 {
-    stub_set(a0, "SceneNodeUserData.CullMode", &a1, sizeof a1);
+    stub_set(self, "SceneNodeUserData.CullMode", &cullMode, sizeof cullMode);
 }
 
-STUB_EXPORT void UIRootComponent_BindSceneNode(void *a0, void *a1)
+STUB_EXPORT void UIRootComponent_BindSceneNode(void *self, void *gameObject)
 {
 }
 
