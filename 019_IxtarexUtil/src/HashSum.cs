@@ -46,9 +46,9 @@ namespace Ixtarex.Util
             // registered types are found; base types and interfaces are not searched.
             var generator = GetGenerator(o is Enum ? typeof(int) : o.GetType());
             if (generator == null) { throw new KeyNotFoundException("No hash generator was registered for type : " + o.GetType().ToString()); }
-            var ret = generator(o);
-            if (Logger != null) { Log(ret, o); }
-            return ret;
+            var hash = generator(o);
+            if (Logger != null) { Log(hash, o); }
+            return hash;
         }
 
         public static HashSum FromObjects(params object[] args)
@@ -133,8 +133,8 @@ namespace Ixtarex.Util
         public static unsafe HashSum ComputeHash(double x)
         {
             if (x == 0) { return (HashSum)0; } //avoid the '-0' case
-            var tmp = *(long*)&x;
-            return (HashSum)((int)tmp ^ (int)(tmp >> 32));
+            var bits = *(long*)&x;
+            return (HashSum)((int)bits ^ (int)(bits >> 32));
         }
         /// <summary>
         /// Folds each char in like FromEnumerable, so the hash is the same in every process (unlike
