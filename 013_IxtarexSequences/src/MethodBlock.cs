@@ -167,18 +167,18 @@ namespace Ixtarex.Sequences
 			if ((instanceConnection.Connected || instanceConnection.IsPublic) && useInstanceConnection)
 			{
 
-                object temp = instanceConnection.GetValue(context);
+                object connectedValue = instanceConnection.GetValue(context);
 				// A null input leaves the previous instance in place, so the last resolved object
 				// is reused.
-				if (temp != null)
+				if (connectedValue != null)
 				{
-					if (classType.IsAssignableFrom(temp.GetType()))
+					if (classType.IsAssignableFrom(connectedValue.GetType()))
 					{
-						instance = temp;
+						instance = connectedValue;
 					}
 					else
 					{
-						instance = context.GetScriptOwner().GetGameObjectComponent(temp, classType.FullName);
+						instance = context.GetScriptOwner().GetGameObjectComponent(connectedValue, classType.FullName);
 					}
 				}
 			}

@@ -48,13 +48,13 @@ namespace Ixtarex.Sequences
         {
             // A missing variable is first stored as 0, then read again, so the value returned is
             // always a boxed float.
-            object ret = context.GetVariable(timeElapsedVarName, VariableContext.Fiber);
-            if (ret == null)
+            object storedTime = context.GetVariable(timeElapsedVarName, VariableContext.Fiber);
+            if (storedTime == null)
             {
                 SetTimeElapsed(context, 0);
-                ret = GetTimeElapsed(context);
+                storedTime = GetTimeElapsed(context);
             }
-            return (float)ret;
+            return (float)storedTime;
         }
 
         private void SetTimeElapsed(IScriptContext context, float timeElapsed)
