@@ -105,8 +105,7 @@ namespace Ixtarex.Firebase.App
 		/// </summary>
 		public static IntPtr NativeApps {
 			get {
-				var RhsOriginal = FirebaseApp_GetNativeApps();
-				return RhsOriginal;
+				return FirebaseApp_GetNativeApps();
 			}
 		}
 		#endregion

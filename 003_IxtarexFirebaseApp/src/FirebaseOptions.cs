@@ -176,8 +176,7 @@ namespace Ixtarex.Firebase.App
 		/// </summary>
 		public static IntPtr defaultOptions()
 		{
-			var RhsOriginal = FirebaseOptions_defaultOptions();
-			return RhsOriginal;
+			return FirebaseOptions_defaultOptions();
 		}
 
 		[DllImport("NativeFirebaseApp", CallingConvention = CallingConvention.Cdecl, EntryPoint="FirebaseOptions_FromFilePath")]

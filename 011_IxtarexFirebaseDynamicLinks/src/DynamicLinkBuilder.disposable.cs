@@ -158,8 +158,7 @@ namespace Ixtarex.Firebase.DynamicLinks
 			IntPtr pPackageName = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(packageName);  // convert
 			try {
 				packageName = pPackageName == IntPtr.Zero ? packageName : Marshal.PtrToStringAnsi(pPackageName);  // convert
-				IntPtr result = DynamicLinkBuilder_GetNativeAndroidBuilder(((INativeReference)this).Self, packageName);
-				return result;
+				return DynamicLinkBuilder_GetNativeAndroidBuilder(((INativeReference)this).Self, packageName);
 			}
 			finally {
 				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pPackageName);  // convert
@@ -171,8 +170,7 @@ namespace Ixtarex.Firebase.DynamicLinks
 			IntPtr pBundleID = UTF8StringMarshaler.GetInstance("empty").MarshalManagedToNative(bundleID);  // convert
 			try {
 				bundleID = pBundleID == IntPtr.Zero ? bundleID : Marshal.PtrToStringAnsi(pBundleID);  // convert
-				IntPtr result = DynamicLinkBuilder_GetNativeiOSBuilder(((INativeReference)this).Self, bundleID);
-				return result;
+				return DynamicLinkBuilder_GetNativeiOSBuilder(((INativeReference)this).Self, bundleID);
 			}
 			finally {
 				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pBundleID);  // convert
@@ -209,8 +207,7 @@ namespace Ixtarex.Firebase.DynamicLinks
 			
 				// Throws ObjectDisposedException once the builder is disposed, as every native
 				// call here does.
-				IntPtr result = DynamicLinkBuilder_GetNativeInstance(((INativeReference)this).Self);
-				return result;
+				return DynamicLinkBuilder_GetNativeInstance(((INativeReference)this).Self);
 				
 			}
 		}

@@ -105,8 +105,7 @@ namespace Ixtarex.Firebase.DynamicLinks
 			try {
 				urlString = pUrlString == IntPtr.Zero ? urlString : Marshal.PtrToStringAnsi(pUrlString);  // convert
 				// The native result is marshaled as a one-byte boolean.
-				bool result = FirebaseDynamicLinks_OpenURLNative(((INativeReference)this).Self, urlString);
-				return result;
+				return FirebaseDynamicLinks_OpenURLNative(((INativeReference)this).Self, urlString);
 			}
 			finally {
 				UTF8StringMarshaler.GetInstance("empty").CleanUpNativeData(pUrlString);  // convert
@@ -116,8 +115,7 @@ namespace Ixtarex.Firebase.DynamicLinks
 		public IntPtr NativeInstance { 
 			get { 
 			
-				IntPtr result = FirebaseDynamicLinks_GetNativeInstance(((INativeReference)this).Self);
-				return result;
+				return FirebaseDynamicLinks_GetNativeInstance(((INativeReference)this).Self);
 				
 			}
 		}

@@ -141,8 +141,7 @@ namespace Ixtarex.Firebase.Crashlytics
 		[MonoPInvokeCallback(typeof(OnAttachEnv))]
 		private static bool AttachEnv(IntPtr env)
 		{
-			var __ret = JNIUtils.AttachEnv(env);
-			return __ret;
+			return JNIUtils.AttachEnv(env);
 		}
 
 		/// <summary>
@@ -160,8 +159,7 @@ namespace Ixtarex.Firebase.Crashlytics
 		[MonoPInvokeCallback(typeof(OnGetClass))]
 		private static IntPtr GetClass(string className)
 		{
-			var __ret = JNIUtils.GetClass(className);
-			return __ret;
+			return JNIUtils.GetClass(className);
 		}
 
 		private static OnGetClass OnGetClassDelegate = GetClass;
