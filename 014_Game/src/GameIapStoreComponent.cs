@@ -810,7 +810,7 @@ namespace Game
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bat(FastTokenKey fastTokenKey, int level)
+		protected static int GetGameIapStoreComponentFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(26)
 			{

@@ -1132,7 +1132,7 @@ namespace Ixtarex.Engine
         /// threads.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected new static int brc(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected new static int GetBrowserComponentFastToken(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
             {

@@ -24,7 +24,7 @@ namespace Ixtarex.Engine
 		/// Synchronized because the map is created lazily and read from a shared static field.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bha(FastTokenKey fastTokenKey, int level)
+		protected static int GetCrmBaseComponentFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 			{

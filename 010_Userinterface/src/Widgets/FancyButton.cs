@@ -475,7 +475,7 @@ namespace UserInterface.Widgets
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int wv(FastTokenKey fastTokenKey, int level)
+        protected static int GetFancyButtonFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null)
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(24)

@@ -114,7 +114,7 @@ namespace UserInterface.Menus.Achievements
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int cvz(FastTokenKey fastTokenKey, int level)
+		protected static int GetAchievementGroupLockedFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (AchievementGroupLocked.__FastAccessMap == null)
 			{

@@ -292,7 +292,7 @@ namespace UserInterface.Menus.Ads
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int cvy(FastTokenKey fastTokenKey, int level)
+		protected static int GetAdsMenuFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (AdsMenu.__FastAccessMap == null)
 			{

@@ -484,7 +484,7 @@ namespace UserInterface.Menus.BlueprintShop
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    protected static int cvs(FastTokenKey fastTokenKey, int level)
+    protected static int GetBlueprintShopMenuFastToken(FastTokenKey fastTokenKey, int level)
     {
       // The map is built once, on first use. The Synchronized attribute locks the whole static
       // method, so two first callers cannot both build it.

@@ -95,7 +95,7 @@ namespace UserInterface.Menus.Buildings {
         #region __FastAccessInternal
         private static Dictionary<FastTokenKey, int> __FastAccessMap;
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected new static int ctn(FastTokenKey fastTokenKey, int level) {
+        protected new static int GetBuildingProgressFastToken(FastTokenKey fastTokenKey, int level) {
             // Capacity 12 matches the twelve field names below, so the map never grows.
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(12) {
                 [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.Buildings.BuildingProgress", "_building")] = 1,

@@ -91,7 +91,7 @@ namespace UserInterface.Menus.Buildings {
         /// ask at the same time.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected new static int ctl(FastTokenKey fastTokenKey, int level) {
+        protected new static int GetEditButtonBoxFastToken(FastTokenKey fastTokenKey, int level) {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(10) {
                 [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.Buildings.EditButtonBox", "bg")] = 1,
                 [new FastTokenKey("[UserInterface.dll]UserInterface.Menus.Buildings.EditButtonBox", "instruction")] = 2,

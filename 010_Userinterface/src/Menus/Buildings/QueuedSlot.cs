@@ -467,7 +467,7 @@ namespace UserInterface.Menus.Buildings
         #endregion
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected new static int ctv(FastTokenKey fastTokenKey, int level)
+        protected new static int GetQueuedSlotFastToken(FastTokenKey fastTokenKey, int level)
         {
             if (QueuedSlot.__FastAccessMap == null)
             {
@@ -499,7 +499,7 @@ namespace UserInterface.Menus.Buildings
             }
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
             {
-                result = FancyButtonAnimated.wv(fastTokenKey, level + 1);
+                result = FancyButtonAnimated.GetFancyButtonFastToken(fastTokenKey, level + 1);
             }
             else
             {

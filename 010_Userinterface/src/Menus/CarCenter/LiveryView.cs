@@ -377,7 +377,7 @@ namespace UserInterface.Menus.CarCenter
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int cpg(FastTokenKey fastTokenKey, int level)
+		protected static int GetLiveryViewFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			bool mapMissing = LiveryView.__FastAccessMap == null;
 			if (mapMissing)

@@ -172,7 +172,7 @@ namespace UserInterface.Menus.CarCenter
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int cpk(FastTokenKey fastTokenKey, int level)
+        protected static int GetProjectorGizmoFastToken(FastTokenKey fastTokenKey, int level)
         {
             bool mapMissing = ProjectorGizmo.__FastAccessMap == null;
             if (mapMissing)

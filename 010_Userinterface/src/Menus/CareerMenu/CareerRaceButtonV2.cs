@@ -533,7 +533,7 @@ namespace UserInterface.Menus.CareerMenu
         /// the token: "_data" asked at level 0 gives 21, at level 2 gives 21 | (2 &lt;&lt; 24).
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int ces(FastTokenKey fastTokenKey, int level)
+        protected static int GetCareerRaceButtonV2FastToken(FastTokenKey fastTokenKey, int level)
         {
             // Built lazily on first use. The numbers 1 to 38 must match the case labels in
             // SetFastValue and GetFastValue exactly, or a name reaches the wrong field or throws
@@ -587,7 +587,7 @@ namespace UserInterface.Menus.CareerMenu
 
         /// <summary>
         /// Level 0 means the token belongs to this class. Any higher level goes to the base with
-        /// level - 1, undoing the + 1 that ces added when it passed the name along.
+        /// level - 1, undoing the + 1 that GetCareerRaceButtonV2FastToken added when it passed the name along.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value)
         {

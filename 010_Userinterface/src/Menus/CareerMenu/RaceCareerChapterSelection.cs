@@ -59,7 +59,7 @@ namespace UserInterface.Menus.CareerMenu
 		#region Field Ids
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int chg(FastTokenKey fastTokenKey, int level)
+		protected static int GetRaceCareerChapterSelectionFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			// Built once, on first call; the Synchronized attribute keeps two threads from
 			// building the map at the same time.
@@ -88,7 +88,7 @@ namespace UserInterface.Menus.CareerMenu
 
 		protected const int field__blocker = 1;
 		/// <summary>
-		/// Each id must be unique within this class and must match both the map in chg and the
+		/// Each id must be unique within this class and must match both the map in GetRaceCareerChapterSelectionFastToken and the
 		/// switches in SetFastValue and GetFastValue.
 		/// </summary>
 		protected const int field__window = 2;

@@ -183,7 +183,7 @@ public class TaskLogEntry : Sprite, IFastAccess
 	/// Maps a field name key to its token; tokens found here carry the level in bits 24 and up, and
 	/// unknown keys are looked up in the base class one level deeper.
 	/// </summary>
-	protected static int cdf(FastTokenKey fastTokenKey, int level)
+	protected static int GetTaskLogEntryFastToken(FastTokenKey fastTokenKey, int level)
 	{
 		// The map is built once, under this lock, so concurrent first calls cannot each create it.
 		lock (typeof(TaskLogEntry))

@@ -199,7 +199,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 	/// Same token scheme as other menus: local tokens 1 to 4 tagged with the level, others resolved
 	/// through MenuBase one level deeper.
 	/// </summary>
-	protected static int cdg(FastTokenKey fastTokenKey, int level)
+	protected static int GetDailyQuestMenuFastToken(FastTokenKey fastTokenKey, int level)
 	{
 		lock (typeof(DailyQuestMenu))
 		{

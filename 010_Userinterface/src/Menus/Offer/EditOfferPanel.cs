@@ -443,7 +443,7 @@ namespace UserInterface.Menus.Offer
 
 		/// <summary>
 		/// Level 0 refers to this class's own fields, and a higher level is passed to the base
-		/// class with the level reduced by one. Token numbers match the map in apd, and an unknown
+		/// class with the level reduced by one. Token numbers match the map in GetEditOfferPanelFastToken, and an unknown
 		/// token throws.
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
@@ -586,7 +586,7 @@ namespace UserInterface.Menus.Offer
 		/// moment.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int apd(FastTokenKey fastTokenKey, int level)
+		protected static int GetEditOfferPanelFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 			{

@@ -389,7 +389,7 @@ namespace UserInterface.Menus.PlayerProfile
 				_dataList = (List<PlayerProfileComponent.ILevelUpInfo>)value;
 				break;
 			default:
-				// Token numbers must match the ones assigned in bmu; an unknown token throws
+				// Token numbers must match the ones assigned in GetPlayerProfileMenuFastToken; an unknown token throws
 				// rather than being ignored.
 				throw new FastAccessException(token);
 			}
@@ -425,7 +425,7 @@ namespace UserInterface.Menus.PlayerProfile
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bmu(FastTokenKey fastTokenKey, int level)
+		protected static int GetPlayerProfileMenuFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built once on first use; the Synchronized attribute keeps two threads
 			// from building it at the same time.

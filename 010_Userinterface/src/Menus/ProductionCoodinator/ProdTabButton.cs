@@ -208,7 +208,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bld(FastTokenKey fastTokenKey, int level)
+		protected static int GetProdTabButtonFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built lazily once; Synchronized keeps two threads from building it at the
 			// same time.

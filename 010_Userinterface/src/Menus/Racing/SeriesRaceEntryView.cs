@@ -112,7 +112,7 @@ namespace UserInterface.Menus.Racing
 
             switch(token)
             {
-                // Tokens 1 to 4 must match the numbers assigned in ciu; renaming a field without
+                // Tokens 1 to 4 must match the numbers assigned in GetSeriesRaceEntryViewFastToken; renaming a field without
                 // updating its key there breaks the lookup.
                 case 1 : _rewardIco = (BitmapBase)value; return;
                 case 2 : _rewardQuantity = (TextBase)value; return;
@@ -158,7 +158,7 @@ namespace UserInterface.Menus.Racing
         ///         - a negative number if no token was found for the given field 
         /// </returns> 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int ciu(FastTokenKey fastTokenKey, int level)
+        protected static int GetSeriesRaceEntryViewFastToken(FastTokenKey fastTokenKey, int level)
         {
             // The map is built on first lookup only; the method is synchronized, so two threads
             // cannot both build it.

@@ -278,7 +278,7 @@ namespace UserInterface.Menus.Shop
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bjo(FastTokenKey fastTokenKey, int level)
+		protected static int GetShopTabContentFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			// The map is built lazily on first call; the Synchronized attribute locks the whole
 			// static method, so two threads cannot both build it.

@@ -247,7 +247,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 			}
 		}
 		/// <summary>
-		/// Reads a member by the index given out by aoj. Indexes 1 to 9 are fields and 10 to 16 are
+		/// Reads a member by the index given out by GetTLERewardBandFastToken. Indexes 1 to 9 are fields and 10 to 16 are
 		/// properties.
 		/// </summary>
 		object IFastAccess.GetFastValue(int token, int level) {
@@ -278,7 +278,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 		/// (2 &lt;&lt; 24). Keys not found here are looked up in ContainerControl with the level
 		/// raised by one.
 		/// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]protected static int aoj(FastTokenKey fastTokenKey, System.Int32 level) {
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]protected static int GetTLERewardBandFastToken(FastTokenKey fastTokenKey, System.Int32 level) {
 			if (__FastAccessMap == null) {
 				var map = new System.Collections.Generic.Dictionary<FastTokenKey, System.Int32>(16);
 				map[new FastTokenKey("[UserInterface.dll]UserInterface.Menus.TLEProgressiveRewards.TLERewardBand", "_mask")] = 1;

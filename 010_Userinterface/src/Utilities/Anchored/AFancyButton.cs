@@ -204,7 +204,7 @@ namespace UserInterface.Utilities.Anchored
       // 1 is 0x1000003; unknown names go to the base lookup one level deeper.
       int token;
       if (!AFancyButton.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-        token = FancyButton.wv(fastTokenKey, level + 1);
+        token = FancyButton.GetFancyButtonFastToken(fastTokenKey, level + 1);
       else
         token |= level << 24;
       return token;

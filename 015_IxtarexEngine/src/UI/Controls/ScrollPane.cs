@@ -505,7 +505,7 @@ namespace Ixtarex.Engine.UI.Controls
 		/// Synchronized so the token map is built only once when first called from several threads.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int cuc(FastTokenKey fastTokenKey, int level)
+        protected static int GetScrollPaneFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap==null)
 			{

@@ -526,7 +526,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
         /// The method is synchronized, so the lazy one-time map build cannot race between threads.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        protected static int crz(FastTokenKey fastTokenKey, int level)
+        protected static int GetMyComboBoxFastToken(FastTokenKey fastTokenKey, int level)
             {
             if ( __FastAccessMap == null )
                 {

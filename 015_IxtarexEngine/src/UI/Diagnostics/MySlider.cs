@@ -126,7 +126,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
         }
 
         /// <summary>
-        /// Token numbers here must match the ones registered in csh.
+        /// Token numbers here must match the ones registered in GetMySliderFastToken.
         /// </summary>
         object IFastAccess.GetFastValue(int token, int level)
         {
@@ -158,7 +158,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
         /// Synchronized makes the lazy creation of the shared map run on one thread at a time.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected new static int csh(FastTokenKey fastTokenKey, int level)
+        protected new static int GetMySliderFastToken(FastTokenKey fastTokenKey, int level)
         {
             if ((__FastAccessMap == null))
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(6)

@@ -78,7 +78,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
         /// guards its lazy creation.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected new static int csi(FastTokenKey fastTokenKey, int level)
+        protected new static int GetMySwitchFastToken(FastTokenKey fastTokenKey, int level)
         {
             if ((__FastAccessMap == null))
                 __FastAccessMap = new Dictionary<FastTokenKey, int>(0)

@@ -55,7 +55,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
                 return;
             }
 
-            // Token numbers must match the ones given out by the map in cqd; an unknown token
+            // Token numbers must match the ones given out by the map in GetMakeMenuAmpProgressionFastToken; an unknown token
             // throws rather than being ignored.
             switch (token)
             {
@@ -152,7 +152,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
         }
 
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int cqd(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetMakeMenuAmpProgressionFastToken(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             // Builds the name-to-token map on first use; the Synchronized attribute serialises
             // callers so it is built once. Names not found here go to the base class with level +

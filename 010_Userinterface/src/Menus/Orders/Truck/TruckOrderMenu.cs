@@ -847,7 +847,7 @@ namespace UserInterface.Menus.Orders.Truck
 		/// </summary>
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected new static int aov(FastTokenKey fastTokenKey, int level)
+		protected new static int GetTruckOrderMenuFastToken(FastTokenKey fastTokenKey, int level)
 		{
             if (__FastAccessMap == null)
 			__FastAccessMap = new Dictionary<FastTokenKey, int>(24)

@@ -167,7 +167,7 @@ namespace UserInterface.Menus.Social.Clans
 		/// time.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected new static int bgq(FastTokenKey fastTokenKey, int level)
+		protected new static int GetClanOfflineContainerFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (ClanOfflineContainer.__FastAccessMap == null)
 				ClanOfflineContainer.__FastAccessMap = new Dictionary<FastTokenKey, int>(3)

@@ -505,7 +505,7 @@ namespace UserInterface.Menus.Social.Clans
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected new static int bgr(FastTokenKey fastTokenKey, int level)
+		protected new static int GetClanSidePanelChatFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (ClanSidePanelChat.__FastAccessMap == null)
 				ClanSidePanelChat.__FastAccessMap = new Dictionary<FastTokenKey, int>(11)

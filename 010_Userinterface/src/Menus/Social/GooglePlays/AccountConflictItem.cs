@@ -329,7 +329,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected static int bgf(FastTokenKey fastTokenKey, int level)
+		protected static int GetAccountConflictItemFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap == null)
 			{

@@ -106,7 +106,7 @@ namespace Game.Components.Graphics._3D
         private static System.Collections.Generic.Dictionary<global::Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int gzg(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetEffectDissolveComponentFastToken(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             if (__FastAccessMap == null) __FastAccessMap = new System.Collections.Generic.Dictionary<global::Ixtarex.Aspects.FastTokenKey, int>(4)
             {

@@ -181,7 +181,7 @@ namespace Game.Components.Graphics._3D
         private static System.Collections.Generic.Dictionary<global::Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
 
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        protected static int gzh(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
+        protected static int GetInstanceBatchingCollectorFastToken(global::Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
             // Built on first call; the synchronized attribute keeps two threads from creating the
             // map at once.

@@ -113,7 +113,7 @@ namespace Game.Components.Graphics._3D
     /// Synchronized, so the lazy map creation and the lookup happen under one lock; a cached token
     /// gets the level ORed into the bits from 24 upward.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] protected static int dxs(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(0); int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= (level << 24); return token; }
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] protected static int GetOnlineStaticBatchingComponentFastToken(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(0); int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= (level << 24); return token; }
 
     #endregion
   }

@@ -777,7 +777,7 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 		/// Synchronized, so the lazy map build and lookup run one caller at a time.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-		protected static int cuk(FastTokenKey fastTokenKey, int level)
+		protected static int GetNineSliceFastToken(FastTokenKey fastTokenKey, int level)
 		{
 			if (NineSlice.__FastAccessMap == null)
 			{
