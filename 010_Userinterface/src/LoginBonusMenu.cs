@@ -65,7 +65,7 @@ namespace UserInterface
             {
                 // A non-zero level belongs to a base class, so the request is handed down one
                 // level with the level reduced by one.
-                if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+                if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
                 switch (token)
                 {
                     // Tokens 21 to 47 are the GUI element properties, which only have getters that
@@ -127,7 +127,7 @@ namespace UserInterface
             {
                 object value;
                 // Same level rule as the setter: non-zero levels are resolved by the base class.
-                if (level != 0) { value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); return value; }
+                if (level != 0) { value = base.GetFastValueAtLevel(token, level - 1); return value; }
                 switch (token)
                 {
                     // Tokens 1 to 20 read backing fields directly; 21 to 47 go through the child
@@ -248,7 +248,7 @@ namespace UserInterface
                 // Keys not declared in this class are looked up in MenuBase one level further up
                 // the hierarchy.
                 if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                    token = UserInterface.Controls.MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                    token = UserInterface.Controls.MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
                 else token |= (level << 24);
                 return token;
             }

@@ -522,7 +522,7 @@ namespace UserInterface
                     case 4:
                         return;
                 }
-            else { this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            else { this.SetFastValueAtLevel(token, level - 1, value); return; }
             // Reached only for an unknown token at level 0.
             throw new FastAccessException(token);
         }
@@ -545,7 +545,7 @@ namespace UserInterface
                     }
                     break;
                 default:
-                    return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                    return this.GetFastValueAtLevel(token, level - 1);
             }
             throw new FastAccessException(token);
         }
@@ -568,7 +568,7 @@ namespace UserInterface
             // Names not found here are looked up in RootManager one level deeper; found tokens
             // carry the level in bits 24 and up, e.g. token 2 at level 1 becomes 2 | 0x01000000.
             if (!RootLoading.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = RootManager.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = RootManager.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -62,7 +62,7 @@ namespace UserInterface
                 switch (token)
                 {
                 }
-            else { this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            else { this.SetFastValueAtLevel(token, level - 1, value); return; }
             throw new FastAccessException(token);
         }
 
@@ -76,7 +76,7 @@ namespace UserInterface
                     }
                     break;
                 default:
-                    return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                    return this.GetFastValueAtLevel(token, level - 1);
             }
             throw new FastAccessException(token);
         }
@@ -91,7 +91,7 @@ namespace UserInterface
                 };
             int token;
             if (!RootMeta.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = RootManager.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = RootManager.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -742,7 +742,7 @@ namespace Game
 
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
 			else switch (token)
 			{
 				case 16: break;
@@ -777,7 +777,7 @@ namespace Game
 
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			return level != 0 ? base.__n7e112281d370f3d69a0cd4d1(token, level - 1) : token switch
+			return level != 0 ? base.GetFastValueAtLevel(token, level - 1) : token switch
 			{
 				1 => OnError,
 				2 => OnNativePopupTriggered,
@@ -842,7 +842,7 @@ namespace Game
 				[new FastTokenKey("[Game.dll]Game.GameIapStoreComponent", "_messagingManager")] = 26,
 			};
 			int fastTokenIndex;
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastTokenIndex)) fastTokenIndex = EngineOnline.Engine.IapStoreComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastTokenIndex)) fastTokenIndex = EngineOnline.Engine.IapStoreComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else fastTokenIndex |= level << 24;
 			return fastTokenIndex;
 		}

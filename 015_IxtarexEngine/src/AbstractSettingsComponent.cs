@@ -38,23 +38,23 @@ namespace Ixtarex.Engine
 
 		#region IFastAccess
 		// This class holds no members: its level is passed on to Component one level down.
-		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected new void SetFastValueAtLevel(int token, int level, object value)
 		{
 			if (level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 		}
 
-		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		protected new object GetFastValueAtLevel(int token, int level)
 		{
 			if (level != 0)
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			throw new FastAccessException(token);
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		protected static int GetAbstractSettingsFastToken(FastTokenKey fastTokenKey, int level)
 		{
-			return Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			return Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 		}
 		#endregion
 	}

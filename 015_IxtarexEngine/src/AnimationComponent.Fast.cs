@@ -16,7 +16,7 @@ namespace Ixtarex.Engine
             // class.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
             switch (token)
@@ -51,7 +51,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             switch (token)
             {
@@ -96,7 +96,7 @@ namespace Ixtarex.Engine
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out i))
             {
                 // A name this class does not know is looked up in Component one level up.
-                i = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                i = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
             {

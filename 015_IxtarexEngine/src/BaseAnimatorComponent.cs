@@ -278,14 +278,14 @@ namespace Ixtarex.Engine
             this.InitSelf(BaseAnimatorComponent_Construct());
         }
 
-        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+        void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
 
-        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+        object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-        protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+        protected new object GetFastValueAtLevel(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return EventHandlers;
@@ -300,13 +300,13 @@ namespace Ixtarex.Engine
             }
         }
 
-        protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+        protected new void SetFastValueAtLevel(int token, int level, object value)
         {
             // A non-zero level belongs to a base class; it is passed up with the level reduced by
             // one.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -351,7 +351,7 @@ namespace Ixtarex.Engine
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out nextToken))
             {
                 // Keys not found here are passed to the base class with the level raised by one.
-                nextToken = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                nextToken = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
                 nextToken |= (level << 24);

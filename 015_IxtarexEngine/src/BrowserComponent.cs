@@ -1093,7 +1093,7 @@ namespace Ixtarex.Engine
         {
             // A nonzero level is forwarded to the base class with the level reduced by one. Level
             // 0 addresses this class's own members.
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
             else
             {
                 switch (token)

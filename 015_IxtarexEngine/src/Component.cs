@@ -1909,10 +1909,10 @@ namespace Ixtarex.Engine
 
 		#endregion
 		#region IFastAccess
-		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+		void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-		protected object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		protected object GetFastValueAtLevel(int token, int level)
 		{
 		    if (level != 0)
 		        return null;
@@ -1969,7 +1969,7 @@ namespace Ixtarex.Engine
 		    }
 		}
 
-		protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected void SetFastValueAtLevel(int token, int level, object value)
 		{
 		    // Only level 0 is handled here. Any other level returns without changing anything.
 		    if (level != 0)
@@ -2044,7 +2044,7 @@ namespace Ixtarex.Engine
 				/// threads ask for their first token together.
 				/// </summary>
 				[MethodImpl(MethodImplOptions.Synchronized)]
-				protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+				protected static int GetFastTokenAtLevel(FastTokenKey fastTokenKey, int level)
 				{
 				        if(__FastAccessMap == null)
 				        {

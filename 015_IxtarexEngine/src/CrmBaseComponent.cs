@@ -55,7 +55,7 @@ namespace Ixtarex.Engine
 		    }
 		    else
 		    {
-			    __n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+			    SetFastValueAtLevel(token, level-1, value);
 		    }
 	    }
 
@@ -67,7 +67,7 @@ namespace Ixtarex.Engine
 		    }
 		    else
 		    {
-			    return __n7e112281d370f3d69a0cd4d1(token, level-1);
+			    return GetFastValueAtLevel(token, level-1);
 		    }
 
 	    }

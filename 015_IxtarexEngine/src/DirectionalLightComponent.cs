@@ -67,15 +67,15 @@ namespace Ixtarex.Engine
         /// Level counts how many classes up the hierarchy the token belongs to; each nonzero level
         /// is passed to the base with one less, so level 0 is this class's own table.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
+        void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
 
-        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+        object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-        protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+        protected new void SetFastValueAtLevel(int token, int level, object value)
         {
             if (level > 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return ;
             }
             switch (token)
@@ -95,11 +95,11 @@ namespace Ixtarex.Engine
             }
         }
 
-        protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+        protected new object GetFastValueAtLevel(int token, int level)
         {
             if (level > 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             switch (token)
             {

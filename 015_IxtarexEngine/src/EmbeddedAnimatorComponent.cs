@@ -513,7 +513,7 @@ namespace Ixtarex.Engine
         {
             // A non-zero level means the token belongs to a base class. The call passes it up with
             // the level lowered by one until it reaches zero at the class that owns the token.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
 
             switch (token)
             {
@@ -574,7 +574,7 @@ namespace Ixtarex.Engine
         {
             // This mirrors the setter. Only a level of zero is answered here, and any other level
             // is passed to the base with level - 1.
-            if (level != 0) { return base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
+            if (level != 0) { return base.GetFastValueAtLevel(token, level - 1); }
 
             switch (token)
             {

@@ -235,7 +235,7 @@ namespace Ixtarex.Engine
 			// A nonzero level belongs to a base class, so the call is passed up with the level
 			// reduced by one until it reaches zero.
 			if( level != 0 )
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+				base.SetFastValueAtLevel(token, level-1, value);
 			else
 			switch(token)
 			{
@@ -308,7 +308,7 @@ break;
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			if( level != 0 )
-				return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+				return base.GetFastValueAtLevel(token, level-1);
 			else
 			switch(token)
 			{

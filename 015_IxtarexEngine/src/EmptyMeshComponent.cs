@@ -26,13 +26,13 @@ namespace Ixtarex.Engine
 		{
 			// A level-0 write is ignored, since this class adds no fields to set.
 			if( level != 0 )
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+				base.SetFastValueAtLevel(token, level-1, value);
 		}
 
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			if( level != 0 )
-				return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+				return base.GetFastValueAtLevel(token, level-1);
 			// Level 0 has no properties here, so any token reads as null instead of throwing.
 			return null;
 		}

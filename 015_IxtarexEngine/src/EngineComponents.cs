@@ -168,7 +168,7 @@ namespace Ixtarex.Engine {
 			// on with the level reduced by one, so it arrives at the owner at level 0, which
 			// mirrors the level + 1 added in __FastAccess.
 			if (level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else
 				switch (token) {
 					case 1: AxialDrop = (float)value; break;
@@ -200,7 +200,7 @@ namespace Ixtarex.Engine {
 		/// </summary>
 		object IFastAccess.GetFastValue(int token, int level) {
 			if (level != 0)
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			switch (token) {
 				case 1: return AxialDrop;
 				case 2: return AxialDropRange;
@@ -387,7 +387,7 @@ namespace Ixtarex.Engine {
 			// A nonzero level is forwarded with level - 1, so only tokens resolved at this type
 			// reach the switch.
 			if (level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else
 				switch (token) {
 					case 1: Strength = (float)value; break;
@@ -408,7 +408,7 @@ namespace Ixtarex.Engine {
 		/// </summary>
 		object IFastAccess.GetFastValue(int token, int level) {
 			if (level != 0)
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			switch (token) {
 				case 1: return Strength;
 				case 2: return Decay;

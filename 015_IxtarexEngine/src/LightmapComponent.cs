@@ -12,7 +12,7 @@ namespace Ixtarex.Engine {
           // A nonzero level means the token belongs to a base class, so the call is passed up with
           // the level reduced by one until it reaches the class that owns it.
           if (level != 0) {
-            base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            base.SetFastValueAtLevel(token, level - 1, value);
           } else switch (token) {
             // IsDirty and INativeReference.Self are read-only here, so setting them through this
             // path does nothing.
@@ -96,7 +96,7 @@ namespace Ixtarex.Engine {
           // Keys this class does not declare are resolved by the base Component at one level
           // deeper.
           if (!__FastAccessMap.TryGetValue(fastTokenKey, out int token)) {
-            token = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            token = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
           } else {
             // The level is packed into the bits above bit 24, with the local token in the low
             // bits. For example, token 7 at level 1 gives 7 | (1 << 24) = 16777223.

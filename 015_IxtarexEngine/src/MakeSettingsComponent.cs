@@ -146,7 +146,7 @@ namespace Ixtarex.Engine
 			// with one level removed.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			// Each cast must match the property type. A wrong boxed type throws
@@ -190,7 +190,7 @@ namespace Ixtarex.Engine
 			// Mirrors SetFastValue. Base-class tokens are read one level down.
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			if (token == 1)
 			{

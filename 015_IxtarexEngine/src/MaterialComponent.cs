@@ -959,7 +959,7 @@ namespace Ixtarex.Engine
             {
                 // Keys not declared here are forwarded to the base Component map with level raised
                 // by one, so a token's high byte records how many class levels up its owner sits.
-                token = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
             {
@@ -976,7 +976,7 @@ namespace Ixtarex.Engine
             // and passed on unchanged otherwise.
             if (level > 0)
             {
-                __n93c51a8a61f0a7dde6eca4fe(token, --level, value);
+                SetFastValueAtLevel(token, --level, value);
             }
             else
             {
@@ -1067,7 +1067,7 @@ namespace Ixtarex.Engine
         {
             if (level > 0)
             {
-                return __n7e112281d370f3d69a0cd4d1(token, --level);
+                return GetFastValueAtLevel(token, --level);
             }            
             switch (token)
             {

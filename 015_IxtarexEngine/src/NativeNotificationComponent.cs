@@ -208,7 +208,7 @@ void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value
 // A nonzero level means the token belongs to a base class, so the level is reduced by one and
 // passed up.
 if (level != 0) {
-	__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+	SetFastValueAtLevel(token, level - 1, value);
     return;
 }
 switch (token) {
@@ -262,7 +262,7 @@ switch (token) {
 			// gets the level packed into bits 24 and up, for example token 2 at level 1 becomes
 			// 0x01000002.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = Ixtarex.Engine.BaseNotificationComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = Ixtarex.Engine.BaseNotificationComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 

@@ -414,7 +414,7 @@ namespace Ixtarex.Engine
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			if (level > 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else
 				switch (token)
 				{
@@ -436,7 +436,7 @@ namespace Ixtarex.Engine
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			if (level > 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
 			else
 				switch (token)
 				{
@@ -469,7 +469,7 @@ namespace Ixtarex.Engine
             
 			Int32 token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = global::Ixtarex.Engine.SpriteComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = global::Ixtarex.Engine.SpriteComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				token |= (level << 24);
 			return token;

@@ -199,7 +199,7 @@ namespace Ixtarex.Engine
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (0 != level)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
             {
 #pragma warning disable CS0652
@@ -236,7 +236,7 @@ namespace Ixtarex.Engine
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (0 != level)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             else
             {
 #pragma warning disable CS0652
@@ -281,7 +281,7 @@ namespace Ixtarex.Engine
                 };
             int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = SpriteComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = SpriteComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -333,7 +333,7 @@ namespace Ixtarex.Engine
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			if (level > 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else
 				switch (token)
 				{
@@ -359,7 +359,7 @@ namespace Ixtarex.Engine
                         __FastAccessMap = new Dictionary<FastTokenKey, Int32>(7) { { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "bindings"), 1 }, { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "savedParent"), 2 }, { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "self"), 3 }, { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "Disposing"), 4 }, { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "autoDestroy"), 5 }, { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "disposed"), 6 }, { new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.NodeBinderComponent", "Ixtarex.Engine.INativeReference.Self"), 7 } };
 			int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = global::Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level +1);
+                token = global::Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level +1);
 			else
 				token |= (level << 24);
 			return token;

@@ -78,7 +78,7 @@ namespace Ixtarex.Engine {
 			}
 			else
 			{
-				value = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				value = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 
 			return value;
@@ -87,7 +87,7 @@ namespace Ixtarex.Engine {
 		void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, System.Object value)
 		{
 			if(level != 0)
-			{ base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); }
+			{ base.SetFastValueAtLevel(token, level - 1, value); }
 			else
 			{
 				switch(token) {

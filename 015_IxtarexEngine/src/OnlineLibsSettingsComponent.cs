@@ -182,7 +182,7 @@ namespace Ixtarex.Engine
 			// A non-zero level addresses a base-class property, so the call goes down one level.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			// The casts throw on a wrong boxed type. For the int cases, null also throws. For the
@@ -221,7 +221,7 @@ namespace Ixtarex.Engine
 			// Base-class tokens are read from the base with level reduced by one.
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{

@@ -1170,7 +1170,7 @@ namespace Ixtarex.Engine
             // level lowered by one until it reaches zero.
             if(level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -1223,7 +1223,7 @@ namespace Ixtarex.Engine
         {
             if(level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
 
             object result;
@@ -1324,7 +1324,7 @@ namespace Ixtarex.Engine
             {
                 // A name not declared here is looked up one level further up with level + 1, so
                 // the depth grows by one per base class searched.
-                result = UIRootComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                result = UIRootComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
             {

@@ -62,7 +62,7 @@ namespace Ixtarex.Engine
             }
             int i;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out i))
-                i = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                i = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 i |= (level << 24);
             return i;
@@ -72,7 +72,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -93,7 +93,7 @@ namespace Ixtarex.Engine
         {
             if (level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             switch (token)
             {

@@ -388,7 +388,7 @@ namespace Ixtarex.Engine
         /// </summary>
         protected static int GetSceneNodeFastToken(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
-            return __ne3d4c169e652bd281002979e(fastTokenKey, level);
+            return GetFastTokenAtLevel(fastTokenKey, level);
         }
         #endregion
     }

@@ -485,13 +485,13 @@ namespace Ixtarex.Engine
         /// Token-indexed field access; a non-zero level forwards to the base class with the level
         /// reduced by one, and unknown tokens throw.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+        void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+        object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-        protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+        protected new void SetFastValueAtLevel(int token, int level, object value)
         {
             if (0 != level)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
             {
 #pragma warning disable CS0652
@@ -597,10 +597,10 @@ namespace Ixtarex.Engine
             }
         }
 
-        protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+        protected new object GetFastValueAtLevel(int token, int level)
         {
             if (0 != level)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             else
             {
 #pragma warning disable CS0652
@@ -678,7 +678,7 @@ namespace Ixtarex.Engine
         [MethodImpl(MethodImplOptions.Synchronized)]
 
         #pragma warning disable // Generated code - ignoring all the warnings
-        protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+        protected new static int GetFastTokenAtLevel(FastTokenKey fastTokenKey, int level)
         {
             // Tokens must match the SetFastValue and GetFastValue switches; fields are 1-17 and
             // properties 18-31, so setting a field skips the dirty flagging done by its property.
@@ -721,7 +721,7 @@ namespace Ixtarex.Engine
             // Names not found here are resolved by the base class with level + 1; local hits carry
             // the level in the top byte, e.g. token 9 at level 2 becomes 0x02000009.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = MeshComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = MeshComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

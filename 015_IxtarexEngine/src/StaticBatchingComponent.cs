@@ -1305,7 +1305,7 @@ namespace Ixtarex.Engine
             else
             {
                 // Any level above zero belongs to a base class, one level down per step.
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
         }
 
@@ -1386,7 +1386,7 @@ namespace Ixtarex.Engine
             }
             else
             {
-                result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                result = base.GetFastValueAtLevel(token, level - 1);
             }
 
             return result;

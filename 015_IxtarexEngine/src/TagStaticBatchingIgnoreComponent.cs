@@ -27,7 +27,7 @@ namespace Ixtarex.Engine
             {
                 // Level counts the steps still to climb toward the class that owns the token; this
                 // class owns none, so any level above zero is handed on.
-                this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                this.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
         }
@@ -37,7 +37,7 @@ namespace Ixtarex.Engine
             // If object doesn't have this accessor, recursively try the next one.
             if (level > 0)
             {
-                return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return this.GetFastValueAtLevel(token, level - 1);
             }
 
             // A token at level zero gets the default value, as this class holds no fast-access

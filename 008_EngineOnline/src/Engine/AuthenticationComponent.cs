@@ -633,7 +633,7 @@ namespace EngineOnline.Engine
 			// A nonzero level means the token belongs to a class further up. It goes to the base
 			// with one level removed, and only level 0 is handled by the switch below.
 			if (level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else
 			switch (token)
 			{
@@ -757,7 +757,7 @@ namespace EngineOnline.Engine
 		{
 			// Same level rule as the setter: nonzero levels go to the base with one level removed.
 			if (level != 0)
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			else
 			switch (token)
 			{
@@ -944,7 +944,7 @@ namespace EngineOnline.Engine
 				// level 1 returns 5 | (1 << 24) = 16777221. Local tokens run 1 to 23, so they stay
 				// below bit 24.
 				if (!global::EngineOnline.Engine.AuthenticationComponent.__FastAccessMap.TryGetValue(fastTokenKey, out ___ret__))
-					___ret__ = global::Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+					___ret__ = global::Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 				else
 					___ret__ |= level << 24;
 				return ___ret__;

@@ -999,7 +999,7 @@ namespace EngineOnline.Engine
         {
             // A nonzero level means the member belongs to a base class, so the call is passed down
             // one layer with level - 1.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
 			switch (token) 
             {
 				// Tokens 17 to 21 are computed, read-only members. Writing to them is accepted and
@@ -1034,7 +1034,7 @@ namespace EngineOnline.Engine
 		}
 
 		object IFastAccess.GetFastValue(int token, int level) {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
 			switch (token) 
             {
 				case 1: return this.pointCutActions;

@@ -21,7 +21,7 @@ namespace EngineOnline.Engine
         /// </summary>
         protected static int rd(Ixtarex.Aspects.FastTokenKey fastTokenKey, int level)
         {
-            return Component.__ne3d4c169e652bd281002979e(fastTokenKey, level);
+            return Component.GetFastTokenAtLevel(fastTokenKey, level);
         }
     }
 }

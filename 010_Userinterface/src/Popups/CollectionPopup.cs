@@ -17,7 +17,7 @@ namespace UserInterface.Popups
         {
             // A level above zero means the field is declared on an ancestor, so the call goes one
             // class up with the level lowered by one.
-            if (level > 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
+            if (level > 0) { base.SetFastValueAtLevel(token, --level, value); return; }
             switch (token)
             {
                 default:
@@ -30,7 +30,7 @@ namespace UserInterface.Popups
         [ReplaceAspect]
         object IFastAccess.GetFastValue(int token, int level)
         {
-            if (level > 0) return base.__n7e112281d370f3d69a0cd4d1(token, --level);
+            if (level > 0) return base.GetFastValueAtLevel(token, --level);
             switch (token)
             {
                 default:

@@ -28,7 +28,7 @@ namespace UserInterface.Popups
 		{
 			// A level above zero belongs to a base class, so the call goes up and the cases below
 			// only serve the fields this class declares.
-			if (level > 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
+			if (level > 0) { base.SetFastValueAtLevel(token, --level, value); return; }
 			switch (token)
 			{
 				case 1:
@@ -47,7 +47,7 @@ namespace UserInterface.Popups
 		[ReplaceAspect]
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level > 0) return base.__n7e112281d370f3d69a0cd4d1(token, --level);
+			if (level > 0) return base.GetFastValueAtLevel(token, --level);
 			switch (token)
 			{
 				case 1: return this._window;

@@ -288,7 +288,7 @@ namespace UserInterface.Popups
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -344,7 +344,7 @@ namespace UserInterface.Popups
             object value;
             if (level != 0)
             {
-                value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                value = base.GetFastValueAtLevel(token, level - 1);
             }
             else
             {

@@ -38,7 +38,7 @@ namespace UserInterface.Popups
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			// A level above zero belongs to a base class, so the call goes up.
-			if (level > 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
+			if (level > 0) { base.SetFastValueAtLevel(token, --level, value); return; }
 			switch (token)
 			{
 				case 1:
@@ -87,7 +87,7 @@ namespace UserInterface.Popups
 		[ReplaceAspect]
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level > 0) return base.__n7e112281d370f3d69a0cd4d1(token, --level);
+			if (level > 0) return base.GetFastValueAtLevel(token, --level);
 			switch (token)
 			{
 				case 1: return this.AnimDone;
@@ -131,7 +131,7 @@ namespace UserInterface.Popups
 			int fastToken;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
 			{
-				fastToken = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				fastToken = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -91,7 +91,7 @@ namespace UserInterface.Popups
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -120,7 +120,7 @@ namespace UserInterface.Popups
             object value;
             if (level != 0)
             {
-                value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                value = base.GetFastValueAtLevel(token, level - 1);
             }
             else
             {
@@ -162,7 +162,7 @@ namespace UserInterface.Popups
             // level in the top bits.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out var value))
             {
-                value = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                value = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
             {

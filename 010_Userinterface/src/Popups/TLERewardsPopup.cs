@@ -178,7 +178,7 @@ namespace UserInterface.Popups
             int value;
             // Names that are not found here are passed to the base class with level + 1. Names
             // that are found carry the level in the bits from bit 24 up.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }
@@ -186,7 +186,7 @@ namespace UserInterface.Popups
 		{
             // A nonzero level points to a base-class field, so the call is passed up with the
             // level reduced by one.
-            if (level != 0) { __n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
+            if (level != 0) { SetFastValueAtLevel(token, --level, value); return; }
             switch ((FastTokenKey.FastTokenMemberIndexType)token)
             {
             case (FastTokenKey.FastTokenMemberIndexType)1: _rewardBox = (SpecPopupRewardWindow)value; break;
@@ -203,7 +203,7 @@ namespace UserInterface.Popups
 		object IFastAccess.GetFastValue(int token, int level)
 		{
             object ret;
-            if (level != 0) { ret = __n7e112281d370f3d69a0cd4d1(token, --level); return ret; }
+            if (level != 0) { ret = GetFastValueAtLevel(token, --level); return ret; }
             switch ((FastTokenKey.FastTokenMemberIndexType)token)
             {
             case (FastTokenKey.FastTokenMemberIndexType)1: ret = _rewardBox; break;

@@ -236,7 +236,7 @@ namespace UserInterface.Popups
         {
             // A nonzero level refers to a base-class field and is passed up with the level reduced
             // by one.
-            if (level != 0) { __n93c51a8a61f0a7dde6eca4fe(token, --level, value); return; }
+            if (level != 0) { SetFastValueAtLevel(token, --level, value); return; }
             switch ((FastTokenKey.FastTokenMemberIndexType)token)
             {
             // Unboxing to float throws if the value is not exactly a boxed float.
@@ -255,7 +255,7 @@ namespace UserInterface.Popups
         object IFastAccess.GetFastValue(int token, int level)
         {
             object ret;
-            if (level != 0) { ret = __n7e112281d370f3d69a0cd4d1(token, --level); return ret; }
+            if (level != 0) { ret = GetFastValueAtLevel(token, --level); return ret; }
             switch ((FastTokenKey.FastTokenMemberIndexType)token)
             {
             case (FastTokenKey.FastTokenMemberIndexType)1: ret = _videoAspectRatio; break;

@@ -93,7 +93,7 @@ namespace UserInterface.Widgets
             // A non-zero level means the token belongs to a base class; each step down the
             // hierarchy lowers the level by one.
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -108,7 +108,7 @@ namespace UserInterface.Widgets
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             else
                 switch (token)
                 {
@@ -132,7 +132,7 @@ namespace UserInterface.Widgets
                 };
             int value;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-                return Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 return value | (level << 24);
         }

@@ -80,7 +80,7 @@ namespace UserInterface.Widgets
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -95,7 +95,7 @@ namespace UserInterface.Widgets
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             else
                 switch (token)
                 {
@@ -118,7 +118,7 @@ namespace UserInterface.Widgets
                 };
             int value;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-                return ScrollableListView.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return ScrollableListView.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 return value | (level << 24);
         }

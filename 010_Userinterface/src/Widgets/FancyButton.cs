@@ -336,7 +336,7 @@ namespace UserInterface.Widgets
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -417,7 +417,7 @@ namespace UserInterface.Widgets
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             else
                 switch (token)
                 {
@@ -507,7 +507,7 @@ namespace UserInterface.Widgets
                 };
             int value;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-                return AnimatedButton.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return AnimatedButton.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 return value | (level << 24);
         }

@@ -21,13 +21,13 @@ namespace UserInterface.Widgets
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                SetFastValueAtLevel(token, level - 1, value);
         }
 
         object IFastAccess.GetFastValue(int token, int level)
         {
             return
-                (level != 0) ? __n7e112281d370f3d69a0cd4d1(token, level - 1) :
+                (level != 0) ? GetFastValueAtLevel(token, level - 1) :
                 null;
         }
 
@@ -36,7 +36,7 @@ namespace UserInterface.Widgets
         {
             if (__FastAccessMap == null) __FastAccessMap=new System.Collections.Generic.Dictionary<FastTokenKey, int>(0);;
             int result;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result=FancyButtonAnimated.__ne3d4c169e652bd281002979e (fastTokenKey, level + 1); else result |= (level << 24);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result=FancyButtonAnimated.GetFastTokenAtLevel (fastTokenKey, level + 1); else result |= (level << 24);
             return result;
         }
         public HUDFancyButton()

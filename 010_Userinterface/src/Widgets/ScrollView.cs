@@ -608,7 +608,7 @@ namespace UserInterface.Widgets
             // class with the level reduced by one.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -671,7 +671,7 @@ namespace UserInterface.Widgets
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
 
             switch (token)
             {
@@ -743,7 +743,7 @@ namespace UserInterface.Widgets
             // Names this class does not declare are looked up in Control at one level deeper; own
             // tokens carry the level in their top byte, e.g. level 1 and token 5 give 0x01000005.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token = (level << 24) | token;
 

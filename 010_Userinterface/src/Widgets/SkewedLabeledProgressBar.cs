@@ -351,7 +351,7 @@ namespace UserInterface.Widgets
       // A nonzero level passes the call to the base class with one level removed.
       if (level != 0)
       {
-        this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        this.SetFastValueAtLevel(token, level - 1, value);
       }
       else
       {
@@ -461,7 +461,7 @@ namespace UserInterface.Widgets
     {
       // A nonzero level reads from the base class with one level removed.
       if (level != 0)
-        return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+        return this.GetFastValueAtLevel(token, level - 1);
       switch (token)
       {
         case 1:
@@ -682,7 +682,7 @@ namespace UserInterface.Widgets
       // A name missing from this class is looked up in the base class one level up; a local hit
       // puts the level in the bits from 24 upward beside the token.
       if (!SkewedLabeledProgressBar.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-        token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+        token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
       else
         token |= level << 24;
       return token;

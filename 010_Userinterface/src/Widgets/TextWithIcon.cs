@@ -463,7 +463,7 @@ namespace UserInterface.Widgets
             // The level counts how many class steps up the token belongs, matching the level + 1
             // that GetTextWithIconFastToken uses when it falls through to Control.
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
             {
                 switch (token)
@@ -561,7 +561,7 @@ namespace UserInterface.Widgets
         {
             if (level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             else
             {
@@ -667,7 +667,7 @@ namespace UserInterface.Widgets
             // A name not declared here is looked up in Control's map with the level raised by one,
             // so the returned code records which class owns it.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int result))
-                return Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             // The token sits in the low 24 bits and the level in the bits above. Example: token 21
             // at level 1 gives 0x01000015. Tokens must stay below 2^24.
             return result | (level << 24);

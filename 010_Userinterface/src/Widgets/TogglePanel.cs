@@ -289,7 +289,7 @@ namespace UserInterface.Widgets
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out returnValue))
             {
                 // Names this class does not declare are handed to the base class with level + 1.
-                returnValue = Ixtarex.Engine.UI.Controls.Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                returnValue = Ixtarex.Engine.UI.Controls.Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
             {
@@ -306,7 +306,7 @@ namespace UserInterface.Widgets
             // up with the level lowered by one.
             if (level != 0)
             {
-                this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                this.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -367,7 +367,7 @@ namespace UserInterface.Widgets
         {
             if (level != 0)
             {
-                return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return this.GetFastValueAtLevel(token, level - 1);
             }
             else
             {

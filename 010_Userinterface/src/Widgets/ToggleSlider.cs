@@ -263,7 +263,7 @@ namespace UserInterface.Widgets
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out returnValue))
 			{
                 // Unknown names go up to the base class with level + 1.
-                returnValue = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                returnValue = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
             else
 			{
@@ -278,7 +278,7 @@ namespace UserInterface.Widgets
             // Non-zero levels are forwarded to the parent with level - 1.
             if (level != 0)
             {
-                this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                this.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -361,7 +361,7 @@ namespace UserInterface.Widgets
             if (level != 0)
             {
                 // Reads for ancestor levels are forwarded with level - 1.
-                return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return this.GetFastValueAtLevel(token, level - 1);
             }
             else
             {

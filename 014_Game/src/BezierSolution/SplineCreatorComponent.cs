@@ -117,7 +117,7 @@ namespace BezierSolution
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value) {
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else {
                 switch (token) {
                 case 1: this.SplineGo = (Ixtarex.Engine.GameObject)value; break;
@@ -164,7 +164,7 @@ namespace BezierSolution
         /// </summary>
         object IFastAccess.GetFastValue(int token, int level) {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             else {
                 switch (token) {
                 case 1: return this.SplineGo;
@@ -248,7 +248,7 @@ namespace BezierSolution
 
             int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= ((System.Int32)level << 24);
 

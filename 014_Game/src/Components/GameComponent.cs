@@ -430,9 +430,9 @@ namespace Game.Components
       #region Fast access
       // GameComponent keeps no fast-access member of its own, so it adds no level to the chain:
       // its subclasses reach Component's members through these as through Component's own.
-      protected void SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-      protected object GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
-      protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) => __ne3d4c169e652bd281002979e(fastTokenKey, level);
+      protected void SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+      protected object GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
+      protected static int GetFastAccessToken(FastTokenKey fastTokenKey, int level) => GetFastTokenAtLevel(fastTokenKey, level);
       #endregion
 
       #region Reflection Optimization

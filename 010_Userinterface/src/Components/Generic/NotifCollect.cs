@@ -346,7 +346,7 @@ namespace UserInterface.Components.Generic
 		{
 			// A nonzero level means the token belongs to a base class. The level is decremented at
 			// each step up the chain.
-			if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+			if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
 			switch (token)
 			{
 				case FastAccessTokens.checkmark: break;
@@ -375,7 +375,7 @@ namespace UserInterface.Components.Generic
 		
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level != 0) { return base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
+			if (level != 0) { return base.GetFastValueAtLevel(token, level - 1); }
 			switch (token)
 			{
 				case FastAccessTokens.XPos: return XPos;
@@ -430,7 +430,7 @@ namespace UserInterface.Components.Generic
 			int token;
 			// Tokens not found here are resolved by the base class one level up. Local hits store
 			// the level in the top byte, e.g. level 1 with token 5 gives 0x01000005.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= level << 24;
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1); else token |= level << 24;
 			return token;
 		}
 

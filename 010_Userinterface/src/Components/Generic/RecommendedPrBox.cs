@@ -148,7 +148,7 @@ namespace UserInterface.Components.Generic
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             // A nonzero level forwards the token to the base class, one level up.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
                 case FastAccessTokens._bg: _bg = (NineSliceSprite)value; break;
@@ -165,7 +165,7 @@ namespace UserInterface.Components.Generic
 
         object IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) { return base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
+            if (level != 0) { return base.GetFastValueAtLevel(token, level - 1); }
             switch (token)
             {
                 case FastAccessTokens._bg: return _bg;
@@ -197,7 +197,7 @@ namespace UserInterface.Components.Generic
             int token;
             // Same token scheme as the base: local tokens carry the level in the top byte, and
             // others are resolved by the parent.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= level << 24;
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1); else token |= level << 24;
             return token;
         }
 

@@ -220,7 +220,7 @@ namespace UserInterface.Components.Info
             default:
                 // Tokens this class does not own are passed to the base with one less level. At
                 // level 0 an unknown token throws.
-                if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
                 else throw new FastAccessException(token);
                 break;
             }
@@ -251,7 +251,7 @@ namespace UserInterface.Components.Info
             case 10:
                 return _blinkVfx;
             default:
-                if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
                 else throw new FastAccessException(token);
             }
         }
@@ -279,7 +279,7 @@ namespace UserInterface.Components.Info
                 };
             int token;
             if (!map.TryGetValue(fastTokenKey, out token))
-                token = global::Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = global::Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

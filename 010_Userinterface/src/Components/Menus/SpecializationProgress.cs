@@ -493,7 +493,7 @@ namespace UserInterface.Components.Menus
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if(level > 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+			if(level > 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
 			switch(token)
 			{
 				case -1809823365: XPos = (float)value; break;
@@ -522,7 +522,7 @@ namespace UserInterface.Components.Menus
 		
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if(level > 0) { var __priv__res__ = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); return __priv__res__; }
+			if(level > 0) { var __priv__res__ = base.GetFastValueAtLevel(token, level - 1); return __priv__res__; }
 			switch(token)
 			{
 				case -1809823365: return XPos;
@@ -576,7 +576,7 @@ namespace UserInterface.Components.Menus
 					[new FastTokenKey("[UserInterface.dll]UserInterface.Components.Menus.SpecializationProgress", "_bg")] = -1223149761,
 					[new FastTokenKey("[UserInterface.dll]UserInterface.Components.Menus.SpecializationProgress", "_taskStack")] = 1466728001,
 					[new FastTokenKey("[UserInterface.dll]UserInterface.Components.Menus.SpecializationProgress", "_root")] = -804698230
-				}; int token; if(!__FastAccessMap.TryGetValue(fastTokenKey, out token)) return Sprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); return token|(level << 24);
+				}; int token; if(!__FastAccessMap.TryGetValue(fastTokenKey, out token)) return Sprite.GetFastTokenAtLevel(fastTokenKey, level + 1); return token|(level << 24);
 		}
 		#endregion
     }

@@ -54,7 +54,7 @@ namespace UserInterface.Menus.Achievements
 			// Nonzero levels belong to base classes and are passed up with level - 1.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -90,7 +90,7 @@ namespace UserInterface.Menus.Achievements
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -158,7 +158,7 @@ namespace UserInterface.Menus.Achievements
 				return num | level << 24;
 			}
 			// Keys not found here are looked up in ContainerControl with the level raised by one.
-			return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 		}
 
 		private AchievementGroup _data;

@@ -233,7 +233,7 @@ namespace UserInterface.Menus.Ads
 			// to the base with level - 1.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -264,7 +264,7 @@ namespace UserInterface.Menus.Ads
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -344,7 +344,7 @@ namespace UserInterface.Menus.Ads
 				return num | level << 24;
 			}
 			// Unknown keys go to the base class map with the level raised by one.
-			return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			return MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
 		}
 
 		private ContainerControl _windowContainer;

@@ -804,7 +804,7 @@ namespace UserInterface.Menus.BlueprintShop
             // forwarded with the level reduced by one until it reaches the declaring class.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -859,7 +859,7 @@ namespace UserInterface.Menus.BlueprintShop
             // Mirrors SetFastValue: a nonzero level is resolved by the base class one level down.
             if (level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
 
             switch (token)
@@ -930,7 +930,7 @@ namespace UserInterface.Menus.BlueprintShop
             {
                 // A name this class does not declare is passed to the base class with level + 1.
                 // The level therefore counts how many steps up the hierarchy the field lives.
-                return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             // The returned token packs the field number into the low 24 bits and the hierarchy
             // level above them. For example, "_stockValue" is entry 10, so at level 2 the result

@@ -422,7 +422,7 @@ namespace UserInterface.Menus.BlueprintShop
       {
         // A nonzero level means the token belongs to a base class; the level is reduced by one and
         // the call is passed upward.
-        __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        SetFastValueAtLevel(token, level - 1, value);
         return;
       }
       switch (token)
@@ -457,7 +457,7 @@ namespace UserInterface.Menus.BlueprintShop
       {
         // Same level handling as SetFastValue: reads for base-class tokens are passed upward with
         // level minus one.
-        return __n7e112281d370f3d69a0cd4d1(token, level - 1);
+        return GetFastValueAtLevel(token, level - 1);
       }
       switch (token)
       {
@@ -517,7 +517,7 @@ namespace UserInterface.Menus.BlueprintShop
       }
       // Names not declared here are looked up in the base class one level deeper, so a base field
       // is reached with level + 1.
-      return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      return MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
     }
 }
 }

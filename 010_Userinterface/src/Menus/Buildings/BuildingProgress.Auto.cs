@@ -15,7 +15,7 @@ namespace UserInterface.Menus.Buildings {
     internal sealed partial class BuildingProgress : MenuBase, IFastAccess {
         void IFastAccess.SetFastValue(int token, int level, object value) {
             // A nonzero level belongs to a base class layer and is passed down with one less.
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
             else
             switch (token) {
                 case 1:
@@ -61,7 +61,7 @@ namespace UserInterface.Menus.Buildings {
             }
         }
         object IFastAccess.GetFastValue(int token, int level) {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             else
             switch (token) {
                 case 1:
@@ -114,7 +114,7 @@ namespace UserInterface.Menus.Buildings {
             int value;
             // Unmatched names fall back to MenuBase one level further up; matched tokens carry
             // their level in bits 24 and above.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

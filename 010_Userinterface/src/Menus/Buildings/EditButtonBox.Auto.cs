@@ -15,7 +15,7 @@ namespace UserInterface.Menus.Buildings {
         /// the base with one less, so only level 0 is resolved here.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value) {
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
             else
             switch (token) {
                 // Tokens 5 to 10 are read-only properties over the backing fields, so writes to
@@ -55,7 +55,7 @@ namespace UserInterface.Menus.Buildings {
         /// reduced by one.
         /// </summary>
         object IFastAccess.GetFastValue(int token, int level) {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             else
             switch (token) {
                 case 1:
@@ -108,7 +108,7 @@ namespace UserInterface.Menus.Buildings {
             // A name not found here is looked up in the base with level raised by one; a hit packs
             // the level into the top byte, so token 2 found at level 1 returns 2 | 1 << 24, which
             // is 16777218.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

@@ -87,7 +87,7 @@ namespace UserInterface.Menus.Buildings
 		{
 			// A nonzero level names an ancestor class, so the call moves one level up until it
 			// reaches the class that owns the token.
-			if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return; }
+			if (level != 0) { base.SetFastValueAtLevel(token, level-1, value); return; }
 			switch(token)
 			{
 				// Bg and Ico are read-only views, so writing them is accepted and ignored.
@@ -133,7 +133,7 @@ namespace UserInterface.Menus.Buildings
 		
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+			if (level != 0) return base.GetFastValueAtLevel(token, level-1);
 			switch(token)
 			{
 				case 1:
@@ -188,7 +188,7 @@ namespace UserInterface.Menus.Buildings
 			// Names this class lacks fall through to ContainerControl with level raised by one; a
 			// local hit carries its level in the bits from 24 up, e.g. token 9 at level 2 becomes
 			// 9 | (2 << 24) = 33554441.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else value |= level << 24;
 			return value;
 		}

@@ -64,7 +64,7 @@ namespace UserInterface.Menus.Buildings
 		{
 			// Levels above zero belong to base classes and are passed up with one level taken off
 			// each step.
-			if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return; }
+			if (level != 0) { base.SetFastValueAtLevel(token, level-1, value); return; }
 			switch(token)
 			{
 				// Tokens 1 to 5 store values as they are; 6 and 7 go through the setters and so
@@ -97,7 +97,7 @@ namespace UserInterface.Menus.Buildings
 		
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+			if (level != 0) return base.GetFastValueAtLevel(token, level-1);
 			switch(token)
 			{
 				case 1:
@@ -138,7 +138,7 @@ namespace UserInterface.Menus.Buildings
 			int value;
 			// Unknown names are resolved by ContainerControl one level deeper; known ones get the
 			// level placed above bit 24, e.g. token 6 at level 1 becomes 6 | (1 << 24) = 16777222.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else value |= level << 24;
 			return value;
 		}

@@ -338,7 +338,7 @@ namespace UserInterface.Menus.Buildings
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -416,7 +416,7 @@ namespace UserInterface.Menus.Buildings
         {
             if (level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             else
             {

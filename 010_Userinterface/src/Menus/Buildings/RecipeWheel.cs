@@ -1042,7 +1042,7 @@ namespace UserInterface.Menus.Buildings
 		{
 			// A non-zero level addresses a field of a base class, so the call is passed down with
 			// the level reduced by one.
-			if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+			if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
 			switch (token)
 			{
 				case 1: WheelStyle = (RecipeWheel.Style)value; break;
@@ -1082,7 +1082,7 @@ namespace UserInterface.Menus.Buildings
 
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
 			switch (token)
 			{
 				case 1: return WheelStyle; 
@@ -1130,7 +1130,7 @@ namespace UserInterface.Menus.Buildings
 			// Names not found here are resolved by the base with level + 1. Local hits carry the
 			// level in the bits above 24, which is how SetFastValue and GetFastValue route them
 			// back down.
-			; int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= level << 24; return token; }
+			; int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Control.GetFastTokenAtLevel(fastTokenKey, level + 1); else token |= level << 24; return token; }
 
 		#endregion
 	}

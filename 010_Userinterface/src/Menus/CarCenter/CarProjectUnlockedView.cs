@@ -354,7 +354,7 @@ namespace UserInterface.Menus.CarCenter
         {
             // Level 0 means the member is declared on this class. Any other level is forwarded to
             // the base class with one level removed.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
                 case 1: OnStackEmpty = (StackEmpty)value; break;
@@ -386,7 +386,7 @@ namespace UserInterface.Menus.CarCenter
 
         object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return OnStackEmpty;
@@ -438,7 +438,7 @@ namespace UserInterface.Menus.CarCenter
                 // A key this class does not own is passed to Control with the level raised by one.
                 // The set and get accessors undo this by subtracting one per class as they walk
                 // down the hierarchy.
-                recordedLevel = Ixtarex.Engine.UI.Controls.Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                recordedLevel = Ixtarex.Engine.UI.Controls.Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
 
             return recordedLevel;

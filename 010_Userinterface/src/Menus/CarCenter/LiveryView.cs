@@ -262,7 +262,7 @@ namespace UserInterface.Menus.CarCenter
 			bool forBase = level != 0;
 			if (forBase)
 			{
-				this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				this.SetFastValueAtLevel(token, level - 1, value);
 			}
 			else
 			{
@@ -321,7 +321,7 @@ namespace UserInterface.Menus.CarCenter
 			object result;
 			if (forBase)
 			{
-				result = this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = this.GetFastValueAtLevel(token, level - 1);
 			}
 			else
 			{
@@ -446,7 +446,7 @@ namespace UserInterface.Menus.CarCenter
 			bool notOwnToken = !LiveryView.__FastAccessMap.TryGetValue(fastTokenKey, out result);
 			if (notOwnToken)
 			{
-				result = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -579,7 +579,7 @@ namespace UserInterface.Menus.CareerMenu
 {new FastTokenKey("[UserInterface.dll]UserInterface.Menus.CareerMenu.CareerRaceButtonV2", "Data"), 38} ,};
             int value;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-                value = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                value = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 value |= level << 24;
             return value;
@@ -756,7 +756,7 @@ namespace UserInterface.Menus.CareerMenu
                 }
                 return;
             }
-            base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1,  value);
+            base.SetFastValueAtLevel(token, level - 1,  value);
         }
 
         /// <summary>
@@ -927,7 +927,7 @@ namespace UserInterface.Menus.CareerMenu
                         throw new FastAccessException(token);
                 }
             }
-            return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            return base.GetFastValueAtLevel(token, level - 1);
         }
         #endregion
 	}

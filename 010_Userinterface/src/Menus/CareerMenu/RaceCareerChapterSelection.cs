@@ -82,7 +82,7 @@ namespace UserInterface.Menus.CareerMenu
 			// A key found here gives its field id with the level in the top bits, so ids must stay
 			// below 2^24. For example, field 7 at level 2 gives 7 | (2 << 24) = 33554439. Keys not
 			// declared in this class go to MenuBase.cxy with level + 1.
-			return __FastAccessMap.TryGetValue(fastTokenKey, out var num) ? num | (level << 24) : MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			return __FastAccessMap.TryGetValue(fastTokenKey, out var num) ? num | (level << 24) : MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
 		}
 		// Field ids
 
@@ -109,7 +109,7 @@ namespace UserInterface.Menus.CareerMenu
 		{
 			// A non-zero level is handed on with one level removed, so a token only reaches this
 			// switch at level 0.
-			if (level != 0) { __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+			if (level != 0) { SetFastValueAtLevel(token, level - 1, value); return; }
 
 			switch (token)
 			{
@@ -162,7 +162,7 @@ namespace UserInterface.Menus.CareerMenu
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			// Same level rule as SetFastValue.
-			if (level != 0) return __n7e112281d370f3d69a0cd4d1(token, level - 1);
+			if (level != 0) return GetFastValueAtLevel(token, level - 1);
 
 			return token switch
 			{

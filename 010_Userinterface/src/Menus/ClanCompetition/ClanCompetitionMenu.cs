@@ -449,7 +449,7 @@ namespace UserInterface.Menus.ClanCompetition
 		void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value) {
 			// A non-zero level is for a base class, so it is forwarded with level - 1. Only level
 			// 0 touches this class's fields.
-			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); else switch(token) {
+			if (level != 0) base.SetFastValueAtLevel(token, level - 1, value); else switch(token) {
 			// Bridge is computed from Root and has no backing field, so setting token 12 is
 			// accepted and ignored. Reading it through GetFastValue still works.
 			case 12: break;
@@ -469,7 +469,7 @@ namespace UserInterface.Menus.ClanCompetition
 		} 
 		object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level) {
 			object result;
-			if (level != 0) result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); else switch(token) {
+			if (level != 0) result = base.GetFastValueAtLevel(token, level - 1); else switch(token) {
 			case 1: result = (_boardVO); break; 
 			case 2: result = (_refreshTimer); break; 
 			case 3: result = (_window); break; 
@@ -512,7 +512,7 @@ namespace UserInterface.Menus.ClanCompetition
 			// A key not in this class's map is passed to MenuBase.cxy with level + 1. A key that
 			// is found keeps its token in the low bits and gets the level in bits 24 and up. For
 			// example, "tf_status" at level 1 gives 4 | (1 << 24) = 0x01000004.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else value |= level << 24;
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1); else value |= level << 24;
 			return value;
 		} 
 		private static Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;

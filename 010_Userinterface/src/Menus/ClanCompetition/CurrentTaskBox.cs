@@ -529,7 +529,7 @@ namespace UserInterface.Menus.ClanCompetition
 					};
 			int value;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-				return Ixtarex.Engine.UI.Flash.Display.Sprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return Ixtarex.Engine.UI.Flash.Display.Sprite.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				return value | (level << 24);
 		}
@@ -538,7 +538,7 @@ namespace UserInterface.Menus.ClanCompetition
 		{
 			// A nonzero level belongs to a base type and is passed down with one level removed.
 			if (level != 0)
-				__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				SetFastValueAtLevel(token, level - 1, value);
 			else
 				switch (token)
 				{
@@ -571,7 +571,7 @@ namespace UserInterface.Menus.ClanCompetition
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			if (level != 0)
-				return __n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return GetFastValueAtLevel(token, level - 1);
 			else
 				switch (token)
 				{

@@ -127,7 +127,7 @@ public class TaskLogEntry : Sprite, IFastAccess
 		// A nonzero level belongs to a base class; it is passed down one level lower.
 		if (level != 0)
 		{
-			base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			base.SetFastValueAtLevel(token, level - 1, value);
 			return;
 		}
 		switch (token)
@@ -164,7 +164,7 @@ public class TaskLogEntry : Sprite, IFastAccess
 	{
 		if (level != 0)
 		{
-			return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			return base.GetFastValueAtLevel(token, level - 1);
 		}
 		return token switch
 		{
@@ -203,7 +203,7 @@ public class TaskLogEntry : Sprite, IFastAccess
 			}
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out var value))
 			{
-				value = Sprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				value = Sprite.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

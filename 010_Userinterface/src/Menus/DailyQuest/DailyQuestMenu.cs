@@ -157,7 +157,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 	{
 		if (level != 0)
 		{
-			base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			base.SetFastValueAtLevel(token, level - 1, value);
 			return;
 		}
 		switch (token)
@@ -183,7 +183,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 	{
 		if (level != 0)
 		{
-			return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+			return base.GetFastValueAtLevel(token, level - 1);
 		}
 		return token switch
 		{
@@ -215,7 +215,7 @@ public class DailyQuestMenu : MenuBase, IFastAccess
 			}
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out var value))
 			{
-				value = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				value = MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

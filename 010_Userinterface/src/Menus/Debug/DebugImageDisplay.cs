@@ -330,7 +330,7 @@ namespace UserInterface.Menus.Debug
         {
             // Level 0 addresses members declared in this class. Higher levels pass to the base
             // class with the level reduced by one.
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
             else switch (token)
                 {
                     // Tokens 1 to 5 write the fields directly. Tokens 6 to 14 go through the
@@ -387,7 +387,7 @@ namespace UserInterface.Menus.Debug
         object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
             object returnValue = null;
-            if (level != 0) returnValue = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) returnValue = base.GetFastValueAtLevel(token, level - 1);
 
             else switch (token)
                 {
@@ -462,7 +462,7 @@ namespace UserInterface.Menus.Debug
             // A name declared here gets its token with the level in the top bits. Example: "Next"
             // at level 1 gives 9 | (1 << 24) = 0x1000009. An unknown name is looked up in
             // ContainerBase one level up.
-            int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ContainerBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token = token | (level << 24);
+            int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ContainerBase.GetFastTokenAtLevel(fastTokenKey, level + 1); else token = token | (level << 24);
             return token;
         }
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;

@@ -544,7 +544,7 @@ namespace UserInterface.Menus.EventMenu
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -567,7 +567,7 @@ namespace UserInterface.Menus.EventMenu
         object IFastAccess.GetFastValue(int token, int level)
         {
             object value;
-            if (level != 0) value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) value = base.GetFastValueAtLevel(token, level - 1);
             else switch (token)
                 {
                     case 1: value = visitPlayer; break;
@@ -598,7 +598,7 @@ namespace UserInterface.Menus.EventMenu
                 __FastAccessMap = map = new Dictionary<FastTokenKey, int>(12) { { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "visitPlayer"), 1 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_entries"), 2 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_rewards"), 3 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_entriesView"), 4 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_playerRank"), 5 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_contextualMenuAnchor"), 6 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_contextualMenu"), 7 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_selectedEntry"), 8 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_moveOneRank"), 9 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "_moveOneRankDelay"), 10 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "CollectLeagueRewardScreen"), 11 }, { new FastTokenKey("[UserInterface.dll]UserInterface.Menus.EventMenu.EventLeaderboardView", "origin"), 12 } };
             int value;
             if (!map.TryGetValue(fastTokenKey, out value))
-                value = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                value = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }

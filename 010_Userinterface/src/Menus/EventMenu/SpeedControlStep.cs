@@ -111,7 +111,7 @@ namespace UserInterface.Menus.EventMenu
         /// </summary>
         void IFastAccess.SetFastValue(int fastTokenKey, int level, object value)
         {
-            if (level > 0) { __n93c51a8a61f0a7dde6eca4fe(fastTokenKey, level - 1, value); return; }
+            if (level > 0) { SetFastValueAtLevel(fastTokenKey, level - 1, value); return; }
             switch (fastTokenKey)
             {
                 case 1:
@@ -158,7 +158,7 @@ namespace UserInterface.Menus.EventMenu
 
         object IFastAccess.GetFastValue(int fastTokenKey, int level)
         {
-            if (level > 0) return __n7e112281d370f3d69a0cd4d1(fastTokenKey, level - 1);
+            if (level > 0) return GetFastValueAtLevel(fastTokenKey, level - 1);
             switch (fastTokenKey)
             {
                 case 1:
@@ -222,7 +222,7 @@ namespace UserInterface.Menus.EventMenu
                 return index | (level << 24);
             // Names not found here are looked up in ContainerControl with level increased by one,
             // matching the level decrement in the getter and setter.
-            return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace UserInterface.Menus.EventMenu
         void IFastAccess.SetFastValue(int fastTokenKey, int level, object value)
         {
             // A nonzero level hands the token to the base type with one level removed.
-            if (level > 0) { __n93c51a8a61f0a7dde6eca4fe(fastTokenKey, level - 1, value); return; }
+            if (level > 0) { SetFastValueAtLevel(fastTokenKey, level - 1, value); return; }
             switch (fastTokenKey)
             {
                 case 1:
@@ -57,7 +57,7 @@ namespace UserInterface.Menus.EventMenu
 
         object IFastAccess.GetFastValue(int fastTokenKey, int level)
         {
-            if (level > 0) return __n7e112281d370f3d69a0cd4d1(fastTokenKey, level - 1);
+            if (level > 0) return GetFastValueAtLevel(fastTokenKey, level - 1);
             switch (fastTokenKey)
             {
                 case 1:
@@ -90,7 +90,7 @@ namespace UserInterface.Menus.EventMenu
             int index;
             if (__FastAccessMap.TryGetValue(fastTokenKey, out index))
                 return index | (level << 24);
-            return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
         }
     }
 }

@@ -250,7 +250,7 @@ namespace UserInterface.Menus.Garage {
 
             // A nonzero level addresses a field of a base type, so the call is passed down with
             // the level reduced by one; level 0 means a field of this class.
-            if ( level != 0 ) { base.__n93c51a8a61f0a7dde6eca4fe( token, level - 1, value ); return; }
+            if ( level != 0 ) { base.SetFastValueAtLevel( token, level - 1, value ); return; }
 
             switch ( token ) {
 
@@ -313,7 +313,7 @@ namespace UserInterface.Menus.Garage {
 
         object IFastAccess.GetFastValue( int token, int level ) {
 
-            if ( level != 0 ) return base.__n7e112281d370f3d69a0cd4d1( token, level - 1 );
+            if ( level != 0 ) return base.GetFastValueAtLevel( token, level - 1 );
 
             switch ( token ) {
 
@@ -385,7 +385,7 @@ namespace UserInterface.Menus.Garage {
             // A key not in this class's map is resolved by the base type at level + 1; a key found
             // here is returned with the level packed into bits 24 and up, so 13 at level 2 becomes
             // 13 | (2 << 24).
-            int token; if ( !__FastAccessMap.TryGetValue( fastTokenKey, out token ) ) token = Sprite.__ne3d4c169e652bd281002979e( fastTokenKey, level + 1 ); else token |= level << 24;
+            int token; if ( !__FastAccessMap.TryGetValue( fastTokenKey, out token ) ) token = Sprite.GetFastTokenAtLevel( fastTokenKey, level + 1 ); else token |= level << 24;
 
             return token;
         }

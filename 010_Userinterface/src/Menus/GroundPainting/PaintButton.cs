@@ -75,7 +75,7 @@ namespace UserInterface.Menus.GroundPainting
 			// takes one off the level until it reaches 0.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -125,7 +125,7 @@ namespace UserInterface.Menus.GroundPainting
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -186,7 +186,7 @@ namespace UserInterface.Menus.GroundPainting
 			{
 				// A name not declared here is looked up in the base control with the level raised
 				// by one.
-				return Ixtarex.Engine.UI.Controls.Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return Ixtarex.Engine.UI.Controls.Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -93,7 +93,7 @@ namespace UserInterface.Menus.GroundPainting
 			// aro encodes.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -129,7 +129,7 @@ namespace UserInterface.Menus.GroundPainting
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -174,7 +174,7 @@ namespace UserInterface.Menus.GroundPainting
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
-				return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -257,7 +257,7 @@ namespace UserInterface.Menus.GroundPainting
 		{
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			// Token numbers must match the map in GetFastAccessToken and the getter below; unknown
@@ -324,7 +324,7 @@ namespace UserInterface.Menus.GroundPainting
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -453,7 +453,7 @@ namespace UserInterface.Menus.GroundPainting
 			{
 				// Names not declared here are looked up in the base class with the level raised by
 				// one.
-				result = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -125,7 +125,7 @@ namespace UserInterface.Menus.HUD
          // bits 24 and up: index 5 found one class below the caller gives 5 | (1 << 24) =
          // 16777221. Indices must therefore stay below 2^24, and level below 128 to keep the
          // result non-negative.
-         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = TycoonHUDBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else result |= level << 24;
+         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = TycoonHUDBase.GetFastTokenAtLevel(fastTokenKey, level + 1); else result |= level << 24;
          return result;
       }
       #endregion

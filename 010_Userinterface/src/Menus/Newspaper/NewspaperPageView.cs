@@ -332,7 +332,7 @@ namespace UserInterface.Menus.Newspaper
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			if (level != 0)
-				__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				SetFastValueAtLevel(token, level - 1, value);
 			else
 			switch (token)
 			{
@@ -367,7 +367,7 @@ namespace UserInterface.Menus.Newspaper
 			object value;
 
 			if (level != 0)
-				value = __n7e112281d370f3d69a0cd4d1(token, level - 1);
+				value = GetFastValueAtLevel(token, level - 1);
 			else
 			switch (token)
 			{
@@ -421,7 +421,7 @@ namespace UserInterface.Menus.Newspaper
 			// 24 upward of the returned token. Other fields are resolved by the base class at
 			// level + 1.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-				value = Ixtarex.Engine.UI.Controls.Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				value = Ixtarex.Engine.UI.Controls.Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				value |= level << 24;
 

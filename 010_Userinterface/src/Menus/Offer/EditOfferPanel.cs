@@ -450,7 +450,7 @@ namespace UserInterface.Menus.Offer
 		{
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -530,7 +530,7 @@ namespace UserInterface.Menus.Offer
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -618,7 +618,7 @@ namespace UserInterface.Menus.Offer
 			// A known field returns its token with the level in the bits from 24 upward; token 7
 			// at level 1 gives 0x01000007. An unknown key goes to the base class with the level
 			// raised by one.
-			return (!__FastAccessMap.TryGetValue(fastTokenKey, out var value)) ? ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1) : (value | (level << 24));
+			return (!__FastAccessMap.TryGetValue(fastTokenKey, out var value)) ? ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1) : (value | (level << 24));
 		}
 	}
 }

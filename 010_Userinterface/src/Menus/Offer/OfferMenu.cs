@@ -408,7 +408,7 @@ namespace UserInterface.Menus.Offer
 			// one step lower.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -472,7 +472,7 @@ namespace UserInterface.Menus.Offer
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -547,7 +547,7 @@ namespace UserInterface.Menus.Offer
 			if (!_fastAccessMap.TryGetValue(fastTokenKey, out fastToken))
 			{
 				// Names not declared here are resolved by the base class one level deeper.
-				fastToken = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				fastToken = MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

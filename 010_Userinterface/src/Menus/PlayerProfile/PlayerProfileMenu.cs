@@ -330,7 +330,7 @@ namespace UserInterface.Menus.PlayerProfile
 			// the base with the level reduced by one until it reaches zero.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -399,7 +399,7 @@ namespace UserInterface.Menus.PlayerProfile
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			return token switch
 			{
@@ -507,7 +507,7 @@ namespace UserInterface.Menus.PlayerProfile
 			{
 				// Keys not declared here are looked up in MenuBase with the level raised by one,
 				// so each ancestor step adds one to the high byte.
-				return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			// The returned token packs the class level into the high byte and the slot number into
 			// the low bits; for example slot 14 at level 2 gives 14 | (2 << 24) = 33554446.

@@ -24,7 +24,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if ( level > 0) { base.__n93c51a8a61f0a7dde6eca4fe( token, level- 1, value ); }
+			if ( level > 0) { base.SetFastValueAtLevel( token, level- 1, value ); }
 			else
 				switch ( token )
 				{
@@ -45,7 +45,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			object returnValue;
-			if ( level > 0) { returnValue = base.__n7e112281d370f3d69a0cd4d1( token, level- 1); }
+			if ( level > 0) { returnValue = base.GetFastValueAtLevel( token, level- 1); }
 			else
 				switch ( token )
 				{
@@ -69,7 +69,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 			int inputToken;
 			// Unknown names are resolved by ContainerControl one level deeper; local hits carry
 			// the level in the top byte.
-			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out inputToken) ) inputToken = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e( fastTokenKey, level + 1); else inputToken |= level << 24;
+			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out inputToken) ) inputToken = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel( fastTokenKey, level + 1); else inputToken |= level << 24;
 			return inputToken;
 		}
 	}

@@ -161,7 +161,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 				}
 			}
 			else
-				__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				SetFastValueAtLevel(token, level - 1, value);
 		}
 
 		object IFastAccess.GetFastValue(int token, int level)
@@ -203,7 +203,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 				}
 			}
 			else
-				__value = __n7e112281d370f3d69a0cd4d1(token, level - 1);
+				__value = GetFastValueAtLevel(token, level - 1);
 			return __value;
 		}
 
@@ -233,7 +233,7 @@ namespace UserInterface.Menus.ProductionCoodinator
 			// << 24) = 0x02000006. Names not found here are looked up in ContainerControl with
 			// level + 1.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 			return token;

@@ -27,7 +27,7 @@ namespace UserInterface.Menus.Racing
 			// level per step until it reaches zero.
 			if(level != 0)
 			{
-				result = this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = this.GetFastValueAtLevel(token, level - 1);
 			}
 			else
 			{
@@ -55,7 +55,7 @@ namespace UserInterface.Menus.Racing
 		{
 			if(level != 0)
 			{
-				this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				this.SetFastValueAtLevel(token, level - 1, value);
 			}
 			else
 			{
@@ -133,7 +133,7 @@ namespace UserInterface.Menus.Racing
 			int result;
 			if(!__FastAccessMap.TryGetValue(fastTokenKey, out result))
 			{
-				result = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

@@ -106,7 +106,7 @@ namespace UserInterface.Menus.Racing
             // with level reduced by one until it reaches the class that declares it.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -135,7 +135,7 @@ namespace UserInterface.Menus.Racing
             // base class.
             if (level != 0)
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
 
             switch(token)
@@ -178,7 +178,7 @@ namespace UserInterface.Menus.Racing
             {
                 // A key not declared here is looked up in the base class with level raised by one,
                 // so a match there comes back tagged with that deeper level.
-                return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
 
             // The returned token packs the hierarchy level into the bits from 24 up and the field

@@ -43,7 +43,7 @@ namespace UserInterface.Menus.ResearchCenter
 		{
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 
@@ -62,7 +62,7 @@ namespace UserInterface.Menus.ResearchCenter
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 
 			switch (token)
@@ -96,7 +96,7 @@ namespace UserInterface.Menus.ResearchCenter
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out int value))
 			{
 				// Unknown names go to MenuBase with the level raised by one.
-				return MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 
 			else

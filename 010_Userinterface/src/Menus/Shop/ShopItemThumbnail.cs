@@ -369,7 +369,7 @@ namespace UserInterface.Menus.Shop
         void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, Object value)
         {
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
 			else
             switch (token)
             {
@@ -431,7 +431,7 @@ namespace UserInterface.Menus.Shop
         Object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1:
@@ -479,7 +479,7 @@ namespace UserInterface.Menus.Shop
                 __FastAccessMap = new Dictionary<Ixtarex.Aspects.FastTokenKey, int>(16) {[new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_buildingName")] = 1, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_amountInTycoon")] = 2, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_amountInInventory")] = 3, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_cost")] = 4, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_icon")] = 5, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_desaturatedIcon")] = 6, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_iconBg")] = 7, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_lockedIcon")] = 8, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_coin")] = 9, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_notif")] = 10, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_grabbed")] = 11, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_startTouch")] = 12, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_onGrab")] = 13, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "_hitRect")] = 14, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "data")] = 15, [new Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.Shop.ShopItemThumbnail", "TooltipData")] = 16 };
             int token;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = Ixtarex.Engine.UI.Controls.Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = Ixtarex.Engine.UI.Controls.Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else token |= level << 24;
             return token;
         }

@@ -637,7 +637,7 @@ namespace UserInterface.Menus.Shop
         {
             // A nonzero level means the field belongs to a base class. The call is forwarded with
             // level - 1 until it reaches the class that owns the field.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
                 case 1: _blocker = (RectangleSprite)value; return;
@@ -666,7 +666,7 @@ namespace UserInterface.Menus.Shop
         {
             // This mirrors SetFastValue: a nonzero level walks up to the base class that owns the
             // token.
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return _blocker;
@@ -708,7 +708,7 @@ namespace UserInterface.Menus.Shop
                     // A field not declared here is passed to the base class with level + 1.
                     // SetFastValue and GetFastValue count that level back down, one class per
                     // step.
-                    _resultToken = UserInterface.Controls.MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                    _resultToken = UserInterface.Controls.MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
                 }
                 else
                 {

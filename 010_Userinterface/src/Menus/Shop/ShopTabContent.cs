@@ -348,7 +348,7 @@ namespace UserInterface.Menus.Shop
 			{
 				// A key not in this class's map goes to the base class with level + 1, so the
 				// returned token records how many class levels up the member lives.
-				token = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{
@@ -366,7 +366,7 @@ namespace UserInterface.Menus.Shop
             // level by one until it reaches the class that owns the slot.
             if (level != 0)
             {
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
             }
 			// Values are cast straight to the field type, so a boxed value of the wrong type
@@ -419,7 +419,7 @@ namespace UserInterface.Menus.Shop
             // by one.
             if (level != 0)
             {
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
             }
 			switch (token)
 			{

@@ -544,7 +544,7 @@ namespace UserInterface.Menus.Social
         /// bdf, and any other number throws.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value) {
-            if(level != 0) __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); else switch(token) {
+            if(level != 0) SetFastValueAtLevel(token, level - 1, value); else switch(token) {
                 case 1: _social = (Game.Social.GameSocialComponent)value; break;
                 case 2: _chat = (Game.Social.GameSocialComponent.ChatInfo)value; break;
                 case 3: bottomOffset = (int)value; break;
@@ -563,7 +563,7 @@ namespace UserInterface.Menus.Social
         }
         
         object IFastAccess.GetFastValue(int token, int level) { object __result;
-            if(level != 0) __result = __n7e112281d370f3d69a0cd4d1(token, level - 1); else switch(token) {
+            if(level != 0) __result = GetFastValueAtLevel(token, level - 1); else switch(token) {
                 case 1: __result = _social; break;
                 case 2: __result = _chat; break;
                 case 3: __result = (object)bottomOffset; break;
@@ -591,7 +591,7 @@ namespace UserInterface.Menus.Social
             // A name that is not found is passed to the base menu with level plus one. A name that
             // is found keeps its slot number in the low bits and the level in the top byte. For
             // example, "bottomOffset" found two levels up resolves to 3 | (2 << 24) = 0x02000003.
-            System.Int32 __result; if(!__FastAccessMap.TryGetValue(fastTokenKey, out __result)) __result = UserInterface.Controls.PopUpMenu.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else __result |= (level << 24);
+            System.Int32 __result; if(!__FastAccessMap.TryGetValue(fastTokenKey, out __result)) __result = UserInterface.Controls.PopUpMenu.GetFastTokenAtLevel(fastTokenKey, level + 1); else __result |= (level << 24);
             return __result; }
         #endregion
     }

@@ -207,7 +207,7 @@ namespace UserInterface.Menus.Social
                 };
             int val;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out val))
-                return ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+                return ContainerControl.GetFastTokenAtLevel(fastTokenKey, level+1);
             else
                 return val | (level << 24);
         }
@@ -216,7 +216,7 @@ namespace UserInterface.Menus.Social
         {
             // A nonzero level means the token belongs to a base class. The level is counted down
             // at each step until it reaches the owning class.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level-1, value); return; }
 
             switch (token)
             {
@@ -233,7 +233,7 @@ namespace UserInterface.Menus.Social
 
         object IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level-1);
 
             switch (token)
             {

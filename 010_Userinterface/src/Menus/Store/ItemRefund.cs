@@ -79,7 +79,7 @@ namespace UserInterface.Menus.Store
 					default: throw new FastAccessException(token);
 				}
 			}
-			else { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); }
+			else { base.SetFastValueAtLevel(token, level - 1, value); }
 		}
 		
 		object IFastAccess.GetFastValue(int token, int level)
@@ -91,7 +91,7 @@ namespace UserInterface.Menus.Store
 					default: throw new FastAccessException(token);
 				}
 			}
-			else { return base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
+			else { return base.GetFastValueAtLevel(token, level - 1); }
 		}
 		
 		#region Binding
@@ -113,7 +113,7 @@ namespace UserInterface.Menus.Store
 			// A key this class does not own is passed to the base class one level deeper. A local
 			// token has the level packed above bit 24, so for token 2 at level 1 the result is 2 |
 			// (1 << 24).
-			if (__FastAccessMap.TryGetValue(fastTokenKey, out var token) == false) { token = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); }
+			if (__FastAccessMap.TryGetValue(fastTokenKey, out var token) == false) { token = Control.GetFastTokenAtLevel(fastTokenKey, level + 1); }
 			else { token |= (level << 24); }
 			return token;
 		}

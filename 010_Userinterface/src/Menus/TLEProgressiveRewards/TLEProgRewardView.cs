@@ -47,7 +47,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
         {
             // A nonzero level belongs to a base class, so the call is passed up with the level
             // lowered by one.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
                 case 1: bg = (NineSliceSprite) value; break;
@@ -77,7 +77,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
 
         object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return bg;
@@ -138,7 +138,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
             };
             // Tokens of this class carry the level in the bits from 24 upward, and a name not
             // found here is looked up in the base class one level higher.
-            int r; if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else r |= level << 24;
+            int r; if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1); else r |= level << 24;
             return r;
         }
 

@@ -225,7 +225,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 		/// so writing to them is ignored; any other index throws.
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value) {
-			if (level!=0) base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+			if (level!=0) base.SetFastValueAtLevel(token, level-1, value);
 			else switch(token) {
 				case 10: break;
 				case 11: break;
@@ -251,7 +251,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 		/// properties.
 		/// </summary>
 		object IFastAccess.GetFastValue(int token, int level) {
-			if (level!=0) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+			if (level!=0) return base.GetFastValueAtLevel(token, level-1);
 			else switch(token) {
 				case 1: return _mask;
 				case 2: return _initialized;
@@ -300,7 +300,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards {
 				__FastAccessMap = map;
 			}
 			int result;
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else result |= (level << 24);
 			return result;
 		}

@@ -36,7 +36,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
 		{
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			
@@ -59,7 +59,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 
 			switch (token)
@@ -132,7 +132,7 @@ namespace UserInterface.Menus.TLEProgressiveRewards
 
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out int value))
 			{
-				return global::Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return global::Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 
 			else

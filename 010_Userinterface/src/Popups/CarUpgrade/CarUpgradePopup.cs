@@ -564,7 +564,7 @@ namespace UserInterface.Popups.CarUpgrade
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, --level, value);
+                base.SetFastValueAtLevel(token, --level, value);
                 return;
             }
             // The token numbers here must match the values in the map built by GetCarUpgradePopupFastToken and the cases
@@ -699,7 +699,7 @@ namespace UserInterface.Popups.CarUpgrade
             object result;
             if (level != 0)
             {
-                result = base.__n7e112281d370f3d69a0cd4d1(token, --level);
+                result = base.GetFastValueAtLevel(token, --level);
                 return result;
             }
             switch (token)

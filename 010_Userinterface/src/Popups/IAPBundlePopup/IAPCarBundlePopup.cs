@@ -403,7 +403,7 @@ namespace UserInterface.Popups.IAPBundlePopup
 
     void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value) {
       if (level != 0) {
-        base.__n93c51a8a61f0a7dde6eca4fe(token, (level - 1), value);
+        base.SetFastValueAtLevel(token, (level - 1), value);
         return;
       }
       switch (token) {
@@ -458,7 +458,7 @@ namespace UserInterface.Popups.IAPBundlePopup
     }
     object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level) {
       if (level != 0) {
-        return base.__n7e112281d370f3d69a0cd4d1(token, (level - 1));
+        return base.GetFastValueAtLevel(token, (level - 1));
       }
       switch (token) {
         case (1): {
@@ -602,7 +602,7 @@ namespace UserInterface.Popups.IAPBundlePopup
       // Tokens not found here go to IAPPopupContentBase with level + 1; known ones carry the level
       // from bit 24 up.
       return ((__FastAccessMap.TryGetValue(fastTokenKey, out token) == false) 
-                  ? UserInterface.Popups.IAPBundlePopup.IAPPopupContentBase.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1)) 
+                  ? UserInterface.Popups.IAPBundlePopup.IAPPopupContentBase.GetFastTokenAtLevel(fastTokenKey, (level + 1)) 
                   : (token | (level << 24)));
     }
 

@@ -331,7 +331,7 @@ namespace UserInterface.Popups.IAPBundlePopup
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -370,7 +370,7 @@ namespace UserInterface.Popups.IAPBundlePopup
             object result;
             if (level != 0)
             {
-                result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                result = base.GetFastValueAtLevel(token, level - 1);
             }
             else
             {

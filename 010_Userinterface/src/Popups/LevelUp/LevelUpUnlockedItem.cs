@@ -325,7 +325,7 @@ namespace UserInterface.Popups.LevelUp
             {
                 // A nonzero level means the token belongs to an ancestor class, so the call moves
                 // up one level and decrements the level to match.
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
             // Reached only at level 0 with a token this class does not declare.
@@ -375,7 +375,7 @@ namespace UserInterface.Popups.LevelUp
             }
             else
             {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             throw new FastAccessException(token);
         }
@@ -459,7 +459,7 @@ namespace UserInterface.Popups.LevelUp
                 return result | level << 24;
             }
             else
-                return Sprite.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return Sprite.GetFastTokenAtLevel(fastTokenKey, level + 1);
         }
     }
 }

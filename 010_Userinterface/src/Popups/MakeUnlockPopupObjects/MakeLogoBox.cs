@@ -119,7 +119,7 @@ namespace UserInterface.Popups.MakeUnlockPopupObjects
 			// with the level reduced by one.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -153,7 +153,7 @@ namespace UserInterface.Popups.MakeUnlockPopupObjects
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -193,7 +193,7 @@ namespace UserInterface.Popups.MakeUnlockPopupObjects
 			int token;
 			// Unknown keys are sent to the base class with level + 1; known ones carry the level
 			// in the bits from 24 up, e.g. token 3 at level 1 gives 3 | 0x1000000.
-			return (__FastAccessMap.TryGetValue(fastTokenKey, out token) == false) ? Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1)) : (token | (level << 0x18));
+			return (__FastAccessMap.TryGetValue(fastTokenKey, out token) == false) ? Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, (level + 1)) : (token | (level << 0x18));
 		}
 
 		#endregion IFastAccess Members

@@ -45,7 +45,7 @@ namespace UserInterface.Popups.ParentalInfo
 		{
 			// A nonzero level belongs to a base class, so the call is passed up with the level
 			// reduced by one.
-			if( level!=0 ) { base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return; }
+			if( level!=0 ) { base.SetFastValueAtLevel(token, level-1, value); return; }
 			switch(token)
 			{
 			case 1: _scrollPane=(ScrollPane)value; return;
@@ -58,7 +58,7 @@ namespace UserInterface.Popups.ParentalInfo
 		}
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if( level!=0 ) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+			if( level!=0 ) return base.GetFastValueAtLevel(token, level-1);
 			switch(token)
 			{
 			case 1: return _scrollPane;

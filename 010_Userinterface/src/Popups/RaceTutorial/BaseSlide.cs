@@ -35,10 +35,10 @@ namespace UserInterface.Popups.RaceTutorial
       // This class has no fields of its own, so only requests for base levels are forwarded; level
       // 0 is ignored.
       if (level != 0)
-        this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        this.SetFastValueAtLevel(token, level - 1, value);
     }
 
-    object IFastAccess.GetFastValue(int token, int level) => level == 0 ? (object) null : this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+    object IFastAccess.GetFastValue(int token, int level) => level == 0 ? (object) null : this.GetFastValueAtLevel(token, level - 1);
 
     [MethodImpl(MethodImplOptions.Synchronized)]
     protected static int GetBaseSlideFastToken(FastTokenKey fastTokenKey, int level)
@@ -47,7 +47,7 @@ namespace UserInterface.Popups.RaceTutorial
         BaseSlide.__FastAccessMap = new Dictionary<FastTokenKey, int>(0);
       int token;
       if (!BaseSlide.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-        token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+        token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
       else
         token |= level << 24;
       return token;

@@ -411,7 +411,7 @@ namespace UserInterface.Popups.RaceTutorial
         {
             if (level != 0)
             {
-                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
             switch (token)
@@ -475,7 +475,7 @@ namespace UserInterface.Popups.RaceTutorial
         {
             if (level != 0)
             {
-                return __n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return GetFastValueAtLevel(token, level - 1);
             }
             switch (token)
             {
@@ -544,7 +544,7 @@ namespace UserInterface.Popups.RaceTutorial
             // with level + 1. That way the base resolves its own fields and the result carries how
             // many class levels up the field lives.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int ret))
-                return PopupBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return PopupBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
             // Packs the hierarchy depth into the top byte and the field token into the low bits:
             // token 5 at level 0 stays 5, and at level 1 it becomes 5 | (1 << 24) = 16777221.
             // SetFastValue and GetFastValue receive the level separately and pass any non-zero

@@ -25,7 +25,7 @@ namespace UserInterface.Popups.Resolver
 		static Dictionary<FastTokenKey, int> __FastAccessMap;
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if( level!=0 ) { base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value); return; }
+			if( level!=0 ) { base.SetFastValueAtLevel(token, level-1, value); return; }
 			switch(token)
 			{
 			// The field is typed object, so the cast to object accepts any value.
@@ -40,7 +40,7 @@ namespace UserInterface.Popups.Resolver
 		}
 		object IFastAccess.GetFastValue(int token, int level)
 		{
-			if( level!=0 ) return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+			if( level!=0 ) return base.GetFastValueAtLevel(token, level-1);
 			switch(token)
 			{
 			case 1: return data;
@@ -66,7 +66,7 @@ namespace UserInterface.Popups.Resolver
 			int _token;
 			// Names not declared here are resolved by Control one level up. Tokens found here
 			// carry the level in the top byte.
-			if( !__FastAccessMap.TryGetValue(fastTokenKey, out _token) ) _token=Control.__ne3d4c169e652bd281002979e(fastTokenKey,level+1);
+			if( !__FastAccessMap.TryGetValue(fastTokenKey, out _token) ) _token=Control.GetFastTokenAtLevel(fastTokenKey,level+1);
 			else _token|=level<<24;
 			return _token;
 		}

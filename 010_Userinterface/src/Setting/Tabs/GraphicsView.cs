@@ -334,7 +334,7 @@ namespace UserInterface.Setting.Tabs
 			if (level != 0)
 			{
 				//Force call on to next MenuBase
-				this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				this.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 
@@ -422,7 +422,7 @@ namespace UserInterface.Setting.Tabs
 		{
 			// Same level routing as SetFastValue.
 			if (level != 0)
-				return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return this.GetFastValueAtLevel(token, level - 1);
 
 			switch (token)
 			{
@@ -515,7 +515,7 @@ namespace UserInterface.Setting.Tabs
 
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 

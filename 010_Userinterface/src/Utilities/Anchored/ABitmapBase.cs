@@ -125,7 +125,7 @@ namespace UserInterface.Utilities.Anchored
         }
       }
       else
-        base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        base.SetFastValueAtLevel(token, level - 1, value);
     }
 
     object IFastAccess.GetFastValue(int token, int level)
@@ -164,7 +164,7 @@ namespace UserInterface.Utilities.Anchored
         }
       }
       else
-        value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+        value = base.GetFastValueAtLevel(token, level - 1);
       return value;
     }
 
@@ -214,7 +214,7 @@ namespace UserInterface.Utilities.Anchored
       // 1 is 0x1000003; unknown names go to the base lookup one level deeper.
       int token;
       if (!ABitmapBase.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-        token = BitmapBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+        token = BitmapBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
       else
         token |= level << 24;
       return token;

@@ -115,7 +115,7 @@ namespace UserInterface.Utilities.Anchored
         }
       }
       else
-        base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        base.SetFastValueAtLevel(token, level - 1, value);
     }
 
     object IFastAccess.GetFastValue(int token, int level)
@@ -154,7 +154,7 @@ namespace UserInterface.Utilities.Anchored
         }
       }
       else
-        value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+        value = base.GetFastValueAtLevel(token, level - 1);
       return value;
     }
 

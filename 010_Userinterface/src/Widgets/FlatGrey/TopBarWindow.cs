@@ -656,7 +656,7 @@ namespace UserInterface.Widgets.FlatGrey
 		{
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -765,7 +765,7 @@ namespace UserInterface.Widgets.FlatGrey
 			object result;
 			if (level != 0)
 			{
-				result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = base.GetFastValueAtLevel(token, level - 1);
 				return result;
 			}
 			switch (token)
@@ -1005,7 +1005,7 @@ namespace UserInterface.Widgets.FlatGrey
 			int result;
 			if (!TopBarWindow.__FastAccessMap.TryGetValue(fastTokenKey, out result))
 			{
-				result = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

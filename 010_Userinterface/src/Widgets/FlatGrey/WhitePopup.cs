@@ -180,7 +180,7 @@ namespace UserInterface.Widgets.FlatGrey
 			// lowered by one and the call goes to the base class.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -226,7 +226,7 @@ namespace UserInterface.Widgets.FlatGrey
 			object result;
 			if (level != 0)
 			{
-				result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = base.GetFastValueAtLevel(token, level - 1);
 			}
 			else
 			{
@@ -334,7 +334,7 @@ namespace UserInterface.Widgets.FlatGrey
 			{
 				// Names not declared here are passed to the base class with level + 1, so the
 				// token it returns is tagged for one level further up.
-				result = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
 				return result;
 			}
 			// Packs the nesting depth into the top byte and the local token into the low bits.

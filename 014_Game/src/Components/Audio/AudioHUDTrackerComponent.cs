@@ -140,7 +140,7 @@ namespace Game.Components.Audio
                 case 1156: /* AudioGlobalActorComponent */ break;
                 default: throw new FastAccessException(token);
             }
-            else base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            else base.SetFastValueAtLevel(token, level - 1, value);
         }
         object IFastAccess.GetFastValue(int token, int level)
         {
@@ -150,7 +150,7 @@ namespace Game.Components.Audio
                 case 1156: /* AudioGlobalActorComponent */ return AudioGlobalActorComponent;
                 default: throw new FastAccessException(token);
             }
-            else return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            else return base.GetFastValueAtLevel(token, level - 1);
         }
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -161,7 +161,7 @@ namespace Game.Components.Audio
 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Audio.AudioHUDTrackerComponent", "AudioGlobalActorComponent")] = 1156,
 };
             int r;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Game.Components.Utils.HUDTrackerComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Game.Components.Utils.HUDTrackerComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else r |= level << 24;
             return r;
         }

@@ -51,7 +51,7 @@ namespace Game.Components.Audio
                 case 243: /* _audioGlobalActorComponent */ _audioGlobalActorComponent = (AudioGlobalActorComponent)value; break;
                 default: throw new FastAccessException(token);
             }
-            else base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            else base.SetFastValueAtLevel(token, level - 1, value);
         }
         object IFastAccess.GetFastValue(int token, int level)
         {
@@ -61,7 +61,7 @@ namespace Game.Components.Audio
                 case 243: /* _audioGlobalActorComponent */ return _audioGlobalActorComponent;
                 default: throw new FastAccessException(token);
             }
-            else return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            else return base.GetFastValueAtLevel(token, level - 1);
         }
         private static System.Collections.Generic.Dictionary<Ixtarex.Aspects.FastTokenKey, int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -72,7 +72,7 @@ namespace Game.Components.Audio
 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Audio.CameraAudioTracker", "_audioGlobalActorComponent")] = 243,
 };
             int r;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out r)) r = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else r |= level << 24;
             return r;
         }

@@ -184,7 +184,7 @@ namespace Game.Components.CRM
         void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level > 0) {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else {
             switch (token)
@@ -221,7 +221,7 @@ namespace Game.Components.CRM
         object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
             if (level > 0) {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             else {
             switch (token)
@@ -264,7 +264,7 @@ namespace Game.Components.CRM
             int token;
             // Keys not in the map fall through to the base component one level up. Found tokens
             // carry the level in the bits from 24 upward.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = EngineOnline.Engine.TimeLimitedEventsComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = EngineOnline.Engine.TimeLimitedEventsComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else token |= (level << 24);
             return token;
         }

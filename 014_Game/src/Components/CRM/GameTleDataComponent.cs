@@ -50,7 +50,7 @@ namespace Game.Components.CRM
         void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level > 0) {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else {
             switch (token)
@@ -64,7 +64,7 @@ namespace Game.Components.CRM
         object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
             if (level > 0) {
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             }
             else {
             switch (token)

@@ -26,7 +26,7 @@ namespace Game.Components.DebugUtilities
 					};
 			int result;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result))
-				return __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return GetFastTokenAtLevel(fastTokenKey, level + 1);
 				
 			// The level goes above bit 24, so the local token 2 at level 0 stays 2.
 			return result | (level << 24);
@@ -39,7 +39,7 @@ namespace Game.Components.DebugUtilities
 			// one.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			
@@ -62,7 +62,7 @@ namespace Game.Components.DebugUtilities
 		{
 			// Levels above zero are handed to the base class in the same way as in the setter.
 			if (level != 0)
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			
 			switch (token)
 			{

@@ -303,7 +303,7 @@ namespace Game.Components.DebugUtilities
                     // here and in GetFastValue.
                     throw new FastAccessException(token);
             }
-            else base.__n93c51a8a61f0a7dde6eca4fe(token,level-1,value);
+            else base.SetFastValueAtLevel(token,level-1,value);
         }
 
         object IFastAccess.GetFastValue(int token, int level)
@@ -345,7 +345,7 @@ namespace Game.Components.DebugUtilities
                 default:
                     throw new FastAccessException(token);
             }
-            else value = base.__n7e112281d370f3d69a0cd4d1(token,level-1);
+            else value = base.GetFastValueAtLevel(token,level-1);
             return value;
         }
 
@@ -484,7 +484,7 @@ namespace Game.Components.DebugUtilities
             // Names not found here go to the base with level plus one; local hits carry the level
             // in the top bits, so token 3 at level 1 becomes 3 | (1 << 24) = 16777219.
             if (!__FastAccessMap.TryGetValue(fastTokenKey,out fastAccessToken))
-                fastAccessToken = __ne3d4c169e652bd281002979e(fastTokenKey,level + 1);
+                fastAccessToken = GetFastTokenAtLevel(fastTokenKey,level + 1);
             else fastAccessToken |= level << 24;
 
             return fastAccessToken;

@@ -29,7 +29,7 @@ namespace Game.Components.DebugUtilities
                 default:
                     throw new FastAccessException(token);
             }
-            else value = base.__n7e112281d370f3d69a0cd4d1(token,level-1);
+            else value = base.GetFastValueAtLevel(token,level-1);
             return value;
         }
         void IFastAccess.SetFastValue(int token, int level, object value)
@@ -40,7 +40,7 @@ namespace Game.Components.DebugUtilities
                 default:
                     throw new FastAccessException(token);
             }
-            else base.__n93c51a8a61f0a7dde6eca4fe(token,level-1,value);
+            else base.SetFastValueAtLevel(token,level-1,value);
         }
         private static Dictionary<Ixtarex.Aspects.FastTokenKey,int> __FastAccessMap;
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -51,7 +51,7 @@ namespace Game.Components.DebugUtilities
 
             int fastAccessToken;
             if (!__FastAccessMap.TryGetValue(fastTokenKey,out fastAccessToken))
-                fastAccessToken = __ne3d4c169e652bd281002979e(fastTokenKey,level + 1);
+                fastAccessToken = GetFastTokenAtLevel(fastTokenKey,level + 1);
             else fastAccessToken |= level << 24;
 
             return fastAccessToken;

@@ -972,14 +972,14 @@ public class GlobalOnScreenDisplayComponent : Component, IFastAccess
     {
         if (level != 0)
         {
-            base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            base.SetFastValueAtLevel(token, level - 1, value);
         }
     }
 
     object IFastAccess.GetFastValue(int token, int level)
     {
         // Reads follow the same level rule; level 0 always returns null here.
-        if (level != 0) { return base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
+        if (level != 0) { return base.GetFastValueAtLevel(token, level - 1); }
         return null;
     }
 
@@ -994,7 +994,7 @@ public class GlobalOnScreenDisplayComponent : Component, IFastAccess
         if (!__FastAccessMap.TryGetValue(fastTokenKey, out int token))
         {
             // When the key is unknown the lookup goes to Component with the level raised by one.
-            token = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            token = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
         }
         else
         {

@@ -271,10 +271,10 @@ namespace Game.Components.Gameplay
 
 		// The table is reached through the protected accessors below, so a subclass's own table hands its
 		// base levels to this one, not to Component's.
-		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+		void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected new void SetFastValueAtLevel(int token, int level, object value)
 		{
 			if (level == 0)
 				switch (token)
@@ -399,14 +399,14 @@ namespace Game.Components.Gameplay
 						throw new FastAccessException(token);
 				}
 			else
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 		}
 
 		/// <summary>
 		/// Read side of the fast-access table. Its case numbers must stay in step with SetFastValue
 		/// and with the map in GetFastAccessToken, or a token reads a different member than it writes.
 		/// </summary>
-		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		protected new object GetFastValueAtLevel(int token, int level)
 		{
 			if (level == 0)
 				switch (token)
@@ -491,7 +491,7 @@ namespace Game.Components.Gameplay
 						throw new FastAccessException(token);
 				}
 			else
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 		}
 
 		private static Dictionary<FastTokenKey, int> __FastAccessMap;
@@ -553,7 +553,7 @@ namespace Game.Components.Gameplay
 			// level in bits 24 and up. For example, token 5 at level 2 gives 5 | (2 << 24) =
 			// 0x02000005.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = GameInputComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = GameInputComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				token |= (level << 24);
 			return token;

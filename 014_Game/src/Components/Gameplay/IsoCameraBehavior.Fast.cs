@@ -38,7 +38,7 @@ namespace Game.Components.Gameplay {
         /// InvalidCastException, and an unknown token throws FastAccessException.
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value) {
-            if (level != 0) __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) SetFastValueAtLevel(token, level - 1, value);
             else {
                 switch (token) {
                     // Assigning a delegate here replaces every subscriber of the event instead of
@@ -83,7 +83,7 @@ namespace Game.Components.Gameplay {
         /// </summary>
         object IFastAccess.GetFastValue(int token, int level) {
             object value;
-            if (level != 0) value = __n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) value = GetFastValueAtLevel(token, level - 1);
             else {
                 switch (token) {
                     case 1: value = CameraBorderTouched; break;

@@ -654,7 +654,7 @@ namespace Game.Components.Gameplay
             if (level > 0)
             {
                 // No, fast access our children
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else
             {
@@ -718,7 +718,7 @@ namespace Game.Components.Gameplay
             if (level > 0)
             {
                 // No, fast access our children
-                ret = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                ret = base.GetFastValueAtLevel(token, level - 1);
             }
             else
             {
@@ -834,7 +834,7 @@ namespace Game.Components.Gameplay
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out ret))
             {
                 // It's not our token, fast access our parent
-                ret = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                ret = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             }
             else
             {

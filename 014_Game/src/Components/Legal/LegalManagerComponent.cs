@@ -353,7 +353,7 @@ namespace Game.Components.Legal
         /// Tokens 10 and 11 go through the property setters and their checks. Tokens 6 and 7 write
         /// the fields directly.
         /// </summary>
-        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token,level-1,value); return; } switch(token) {
+        void IFastAccess.SetFastValue(int token, int level, object value) { if (level != 0) { base.SetFastValueAtLevel(token,level-1,value); return; } switch(token) {
             case 1: { OnAgeReset = (EventHandler)value; break; }
             case 2: { OnAgeSet = (EventHandler<AgeSetEventArgs>)value; break; }
             case 3: { _countriesInfo = (CountriesInfo)value; break; }
@@ -368,7 +368,7 @@ namespace Game.Components.Legal
             default: throw new FastAccessException(token);
         } }
 
-        object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token,level-1);  switch(token) {
+        object IFastAccess.GetFastValue(int token, int level) { if (level != 0) return base.GetFastValueAtLevel(token,level-1);  switch(token) {
             case 1: return OnAgeReset;
             case 2: return OnAgeSet;
             case 3: return _countriesInfo;
@@ -396,7 +396,7 @@ namespace Game.Components.Legal
             {new FastTokenKey("[Game.dll]Game.Components.Legal.LegalManagerComponent", "_legals"), 9},
             {new FastTokenKey("[Game.dll]Game.Components.Legal.LegalManagerComponent", "UserAge"), 10},
             {new FastTokenKey("[Game.dll]Game.Components.Legal.LegalManagerComponent", "Gender"), 11}
-        }; int v; if (!__FastAccessMap.TryGetValue(fastTokenKey,out v)) v = Component.__ne3d4c169e652bd281002979e(fastTokenKey,level+1); else v |= level<<24; return v; }
+        }; int v; if (!__FastAccessMap.TryGetValue(fastTokenKey,out v)) v = Component.GetFastTokenAtLevel(fastTokenKey,level+1); else v |= level<<24; return v; }
 
         #endregion
     }

@@ -1586,7 +1586,7 @@ namespace Game.Components.Map
 		{
 			// A nonzero level belongs to a base class; it is handed down with one level less.
 			if (level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 
 			else switch (token)
 			{
@@ -1605,7 +1605,7 @@ namespace Game.Components.Map
 		{
 			object result;
 			if (level != 0)
-				result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = base.GetFastValueAtLevel(token, level - 1);
 
 			else switch (token)
 			{

@@ -801,7 +801,7 @@ namespace Game.Components.PlayerProfile
         {
             // A non-zero level forwards to the base type with one level fewer. Tokens 1 to 4 are
             // this type's fields, and any other token throws.
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); else switch (token)
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value); else switch (token)
             {
                 case 1:
                     initChecked = (bool)value;
@@ -823,7 +823,7 @@ namespace Game.Components.PlayerProfile
         object IFastAccess.GetFastValue(int token, int level)
         {
             object result_layers;
-            if (level != 0) result_layers = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); else switch (token)
+            if (level != 0) result_layers = base.GetFastValueAtLevel(token, level - 1); else switch (token)
             {
                 case 1:
                     result_layers = initChecked;

@@ -2090,7 +2090,7 @@ namespace Game.Components.PlayerProfile
 			// A nonzero level means the member belongs to a base class. The call passes level - 1,
 			// so each class in the chain strips one level before it matches its own indices.
 			if(level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else switch (token)
             {
                 // Computed or read-only members have an index for reads but ignore writes. These
@@ -2529,7 +2529,7 @@ namespace Game.Components.PlayerProfile
 			// up. For example, index 5 at level 2 becomes 5 | (2 << 24) = 33554437. A name not
 			// declared here is looked up in the base class one level deeper.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
-				value = MainProfileComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				value = MainProfileComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				value |= level << 24;
 
@@ -2543,7 +2543,7 @@ namespace Game.Components.PlayerProfile
 			// This mirrors SetFastValue. Level 0 reads this class's members; any other level is
 			// forwarded to the base with one level removed.
 			if(level != 0)
-				value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				value = base.GetFastValueAtLevel(token, level - 1);
 			else switch (token)
             {
                 case 1:

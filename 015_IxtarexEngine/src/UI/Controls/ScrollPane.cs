@@ -388,7 +388,7 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			if (level!=0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+				base.SetFastValueAtLevel(token, level-1, value);
 				return;
 			}
 			
@@ -477,7 +477,7 @@ namespace Ixtarex.Engine.UI.Controls
 		{
 			if (level!=0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+				return base.GetFastValueAtLevel(token, level-1);
 			}
 			
 			switch (token)
@@ -533,7 +533,7 @@ namespace Ixtarex.Engine.UI.Controls
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
 				// Names unknown here are looked up in the base class one level higher.
-				token= ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+				token= ContainerControl.GetFastTokenAtLevel(fastTokenKey, level+1);
 			}
 			else
 			{

@@ -134,14 +134,14 @@ namespace Ixtarex.Engine.UI.Controls
 
         #endregion
 
-		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+		void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value)
+		protected new void SetFastValueAtLevel(int token, int level, object value)
 		{
 			if (level!=0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+				base.SetFastValueAtLevel(token, level-1, value);
 				return;
 			}
 			
@@ -191,11 +191,11 @@ namespace Ixtarex.Engine.UI.Controls
 			}
 		}
 		
-		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level)
+		protected new object GetFastValueAtLevel(int token, int level)
 		{
 			if (level!=0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+				return base.GetFastValueAtLevel(token, level-1);
 			}
 			
 			switch (token)
@@ -213,7 +213,7 @@ namespace Ixtarex.Engine.UI.Controls
 		}
 		
 		[MethodImpl(MethodImplOptions.Synchronized)]
-        protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level)
+        protected new static int GetFastTokenAtLevel(FastTokenKey fastTokenKey, int level)
 		{
 			if (__FastAccessMap==null)
 			{
@@ -233,7 +233,7 @@ namespace Ixtarex.Engine.UI.Controls
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
 			{
-				token= CheckBox.__ne3d4c169e652bd281002979e(fastTokenKey, level+1);
+				token= CheckBox.GetFastTokenAtLevel(fastTokenKey, level+1);
 			}
 			else
 			{

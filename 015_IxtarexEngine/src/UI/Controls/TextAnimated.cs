@@ -166,7 +166,7 @@ namespace Ixtarex.Engine.UI.Controls
 			// Nonzero levels address fields of base classes, and each level passed down is one
 			// lower.
 			if (level != 0) {
-				base.__n93c51a8a61f0a7dde6eca4fe (token, level-1, value);
+				base.SetFastValueAtLevel (token, level-1, value);
 			} else {
 				switch(token) {
 					case 1:
@@ -199,7 +199,7 @@ namespace Ixtarex.Engine.UI.Controls
 		object IFastAccess.GetFastValue (int token, int level)
 		{
 			if (level != 0) {
-				return base.__n7e112281d370f3d69a0cd4d1 (token, level-1);
+				return base.GetFastValueAtLevel (token, level-1);
 			} else {
 				switch(token) {
 					case 1:
@@ -244,7 +244,7 @@ namespace Ixtarex.Engine.UI.Controls
 			int fieldId;
 			if (!(TextAnimated.__FastAccessMap.TryGetValue (fastTokenKey, out fieldId))) {
 				// was not found in the dictionary, maybe it is public
-				fieldId = Textfield.__ne3d4c169e652bd281002979e (fastTokenKey, level+1);
+				fieldId = Textfield.GetFastTokenAtLevel (fastTokenKey, level+1);
 			} else {
 				// The level is packed above bit 24, and the field id sits in the low bits.
 				fieldId |= (level << 24);

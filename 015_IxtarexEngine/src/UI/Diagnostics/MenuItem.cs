@@ -441,7 +441,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             // level of the hierarchy handles its own tokens.
             if (level != 0)
                 {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, __value);
+                base.SetFastValueAtLevel(token, level - 1, __value);
                 return;
                 }
             switch (token)
@@ -490,7 +490,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             {
             if (level != 0)
             {
-            return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            return base.GetFastValueAtLevel(token, level - 1);
             }
             switch (token)
             {
@@ -560,7 +560,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 }
             int tk;
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out tk))
-                return __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                return GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 tk |= (level << 24);
             return tk;

@@ -122,7 +122,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 }
             }
             else
-                base.__n93c51a8a61f0a7dde6eca4fe(token, (level - 1), value);
+                base.SetFastValueAtLevel(token, (level - 1), value);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 }
             }
             else
-                return base.__n7e112281d370f3d69a0cd4d1(token, (level - 1));
+                return base.GetFastValueAtLevel(token, (level - 1));
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
             // level in the bits from 24 upward, e.g. token 2 at level 1 gives 0x01000002.
             int fastToken;
             if ((__FastAccessMap.TryGetValue(fastTokenKey, out fastToken) == false))
-                fastToken = ScrollBar.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1));
+                fastToken = ScrollBar.GetFastTokenAtLevel(fastTokenKey, (level + 1));
             else
                 fastToken |= level << 24;
             return fastToken;

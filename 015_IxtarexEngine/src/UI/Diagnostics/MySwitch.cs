@@ -56,7 +56,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 }
             }
             else
-                base.__n93c51a8a61f0a7dde6eca4fe(token, (level - 1), value);
+                base.SetFastValueAtLevel(token, (level - 1), value);
         }
 
         object IFastAccess.GetFastValue(int token, int level)
@@ -70,7 +70,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
                 }
             }
             else
-                return base.__n7e112281d370f3d69a0cd4d1(token, (level - 1));
+                return base.GetFastValueAtLevel(token, (level - 1));
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace Ixtarex.Engine.UI.Diagnostics
         };
             int fastToken;
             if ((__FastAccessMap.TryGetValue(fastTokenKey, out fastToken) == false))
-                fastToken = Switch.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1));
+                fastToken = Switch.GetFastTokenAtLevel(fastTokenKey, (level + 1));
             else
                 fastToken |= level << 24;
             return fastToken;

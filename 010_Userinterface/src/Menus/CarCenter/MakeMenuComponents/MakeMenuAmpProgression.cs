@@ -51,7 +51,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
             // the base with one level removed.
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -110,7 +110,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
         object global::Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
             // Same level rule as SetFastValue: only level 0 is answered by this class.
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
 
             switch (token)
             {
@@ -160,7 +160,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents
             // gives 7 | (2 << 24) = 33554439.
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<global::Ixtarex.Aspects.FastTokenKey, int>() {{new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_header"), 1}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_ampLabel"), 2}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_starContainer"), 3}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_timeLabel"), 4}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_currentAmpAmount"), 5}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_footer"), 6}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_footerProgressBar"), 7}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_flagList"), 8}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_timeLeft"), 9}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_starList"), 10}, {new global::Ixtarex.Aspects.FastTokenKey("[UserInterface.dll]UserInterface.Menus.CarCenter.MakeMenuComponents.MakeMenuAmpProgression", "_starListEmpty"), 11}};
             int ret;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out ret)) ret = global::Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out ret)) ret = global::Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else ret |= level << 24;
             return ret;
         }

@@ -517,7 +517,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 			// A nonzero level means the token belongs to a base class. The call is passed up with
 			// the level lowered by one, so level 0 always means this class.
 			if (level != 0) {
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 
@@ -694,7 +694,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 			// This uses the same level rule as SetFastValue: nonzero goes to the base class with
 			// the level minus one.
 			if (level != 0) {
-				result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = base.GetFastValueAtLevel(token, level - 1);
 				return result;
 			}
 			
@@ -913,7 +913,7 @@ namespace UserInterface.Menus.CarCenter.MakeMenuComponents {
 
 			int result2;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result2)) {
-				result2 = Ixtarex.Engine.UI.Controls.ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result2 = Ixtarex.Engine.UI.Controls.ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			} else {
 				// A local hit packs the inheritance level into the bits from 24 up and keeps the
 				// token in the low bits. For example, token 8 (_prValue) at level 2 becomes 8 | (2

@@ -92,7 +92,7 @@ namespace UserInterface.Menus.CarCenter.Utils
 
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); }
             else
             {
                 switch (token)
@@ -111,7 +111,7 @@ namespace UserInterface.Menus.CarCenter.Utils
         object IFastAccess.GetFastValue(int token, int level)
         {
             object returnValue;
-            if (level != 0) { returnValue = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); }
+            if (level != 0) { returnValue = base.GetFastValueAtLevel(token, level - 1); }
             else
             {
                 switch (token)
@@ -147,7 +147,7 @@ namespace UserInterface.Menus.CarCenter.Utils
             // The nesting level goes in the bits from 24 upward, the field number in the low bits;
             // names not found here are passed to the base class one level up.
             if (__FastAccessMap.TryGetValue(fastTokenKey, out token)) { token |= level << 24; }
-            else { token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); }
+            else { token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1); }
             return token;
         }
     }

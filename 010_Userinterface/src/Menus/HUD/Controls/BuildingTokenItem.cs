@@ -162,7 +162,7 @@ namespace UserInterface.Menus.HUD.Controls
         void Ixtarex.Aspects.IFastAccess.SetFastValue(int token, int level, object value) {
             // A nonzero level means the member belongs to a base class, so the call moves up with
             // the level reduced by one.
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
             else switch (token) {
                 // Tokens 11, 17 and 18 are get-only members, so writing to them is silently
                 // ignored.
@@ -194,7 +194,7 @@ namespace UserInterface.Menus.HUD.Controls
         object Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level) {
             // Reads use the same token numbers as SetFastValue. Tokens 11, 17 and 18 are readable
             // here even though writes to them are ignored.
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token) {
                 case ( 1 ): return ( System.Object )mc_background;
                 case ( 2 ): return ( System.Object )txt_recipeName;
@@ -248,7 +248,7 @@ namespace UserInterface.Menus.HUD.Controls
             int token;
             // Names not declared here go to the base class one level up. A local hit keeps the
             // level in bits 24 and above, e.g. token 3 at level 1 gives 3 | (1 << 24) = 16777219.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ButtonBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = UserInterface.Controls.ButtonBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
         }

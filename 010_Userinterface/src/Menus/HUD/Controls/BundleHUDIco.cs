@@ -125,7 +125,7 @@ namespace UserInterface.Menus.HUD.Controls
          // Level above zero means the token belongs to an ancestor; the call goes up one class
          // with the level reduced. These case numbers must match the map in
          // GetBundleHUDIcoFastToken.
-         if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); else switch (token)
+         if (level != 0) base.SetFastValueAtLevel(token, level - 1, value); else switch (token)
          {
          case 1:
             this._width = (float)value;
@@ -160,7 +160,7 @@ namespace UserInterface.Menus.HUD.Controls
       {
          object res;
          // Mirrors SetFastValue; tokens and casts must stay in step with it and with the map.
-         if (level != 0) res = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); else switch (token)
+         if (level != 0) res = base.GetFastValueAtLevel(token, level - 1); else switch (token)
          {
          case 1:
             res = this._width;

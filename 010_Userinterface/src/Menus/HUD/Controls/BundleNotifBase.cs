@@ -79,7 +79,7 @@ namespace UserInterface.Menus.HUD.Controls
 
       void IFastAccess.SetFastValue(int token, int level, object value)
       {
-         if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); else switch (token)
+         if (level != 0) base.SetFastValueAtLevel(token, level - 1, value); else switch (token)
          {
          case 1:
             this.OnTimerExpired = (TimerExpired)value;
@@ -92,7 +92,7 @@ namespace UserInterface.Menus.HUD.Controls
       object IFastAccess.GetFastValue(int token, int level)
       {
          object res;
-         if (level != 0) res = base.__n7e112281d370f3d69a0cd4d1(token, level - 1); else switch (token)
+         if (level != 0) res = base.GetFastValueAtLevel(token, level - 1); else switch (token)
          {
          case 1:
             res = this.OnTimerExpired;
@@ -112,7 +112,7 @@ namespace UserInterface.Menus.HUD.Controls
          int result;
          // Fallback to IAPPopupContentBase follows the same level-plus-one rule as the derived
          // classes.
-         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = IAPPopupContentBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else result |= level << 24;
+         if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = IAPPopupContentBase.GetFastTokenAtLevel(fastTokenKey, level + 1); else result |= level << 24;
          return result;
       }
       #endregion

@@ -169,7 +169,7 @@ namespace UserInterface.Menus.HUD.Controls
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -215,7 +215,7 @@ namespace UserInterface.Menus.HUD.Controls
         object IFastAccess.GetFastValue(int token, int level)
         {
             return
-                (level != 0) ? __n7e112281d370f3d69a0cd4d1(token, level - 1) :
+                (level != 0) ? GetFastValueAtLevel(token, level - 1) :
                 token == 1 ? ((System.Object)_tokenLimit) :
                 token == 2 ? ((System.Object)_tokenList) :
                 token == 3 ? ((System.Object)bg) :

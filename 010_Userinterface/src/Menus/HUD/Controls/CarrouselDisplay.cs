@@ -142,7 +142,7 @@ namespace UserInterface.Menus.HUD.Controls
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -174,7 +174,7 @@ namespace UserInterface.Menus.HUD.Controls
         object IFastAccess.GetFastValue(int token, int level)
         {
             return
-                (level != 0) ? __n7e112281d370f3d69a0cd4d1(token, level - 1) :
+                (level != 0) ? GetFastValueAtLevel(token, level - 1) :
                 token == 1 ? (object)_currentItemIndex :
                 token == 2 ? (object)_currentItemAnim :
                 token == 3 ? (object)_offItemAnim :
@@ -188,7 +188,7 @@ namespace UserInterface.Menus.HUD.Controls
         {
             if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(5) {{new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.CarrouselDisplay", "_currentItemIndex"), 1}, {new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.CarrouselDisplay", "_currentItemAnim"), 2}, {new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.CarrouselDisplay", "_offItemAnim"), 3}, {new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.CarrouselDisplay", "_delay"), 4}, {new FastTokenKey("[UserInterface.dll]UserInterface.Menus.HUD.Controls.CarrouselDisplay", "_listOfItem"), 5}};
             int result;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else result |= (level << 24);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out result)) result = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1); else result |= (level << 24);
             return result;
         }
     }

@@ -128,7 +128,7 @@ namespace UserInterface.Menus.HUD.Controls
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                SetFastValueAtLevel(token, level - 1, value);
             else
                 switch (token)
                 {
@@ -148,7 +148,7 @@ namespace UserInterface.Menus.HUD.Controls
         object IFastAccess.GetFastValue(int token, int level)
         {
             return
-                (level != 0) ? __n7e112281d370f3d69a0cd4d1(token, level - 1) :
+                (level != 0) ? GetFastValueAtLevel(token, level - 1) :
                 token == 1 ? (object)Button :
                 token == 2 ? (object)TimeBox :
                 throw new FastAccessException(token);

@@ -881,13 +881,13 @@ namespace UserInterface.Menus.Orders.Truck
 			int token;
 			// Unknown names pass to the base with level + 1. Known tokens carry the level in the
 			// bits above 24.
-			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = MenuBase.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = MenuBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
 		}
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if (level != 0) { __n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+			if (level != 0) { SetFastValueAtLevel(token, level - 1, value); return; }
 			switch (token)
 			{
 				// _building is a read-only property over _buildingRef, so setting it does nothing;
@@ -947,7 +947,7 @@ namespace UserInterface.Menus.Orders.Truck
 		object IFastAccess.GetFastValue(int token, int level)
 		{
 			object obj;
-			if (level != 0) { obj = __n7e112281d370f3d69a0cd4d1(token, level - 1); return obj; }
+			if (level != 0) { obj = GetFastValueAtLevel(token, level - 1); return obj; }
 			switch (token)
 			{
 				case   1: /* _buildingRef */

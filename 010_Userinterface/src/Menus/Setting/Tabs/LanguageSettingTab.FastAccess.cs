@@ -40,7 +40,7 @@ namespace UserInterface.Menus.Setting.Tabs
 		/// </summary>
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
-			if ( level > 0) { base.__n93c51a8a61f0a7dde6eca4fe( token, level- 1, value ); }
+			if ( level > 0) { base.SetFastValueAtLevel( token, level- 1, value ); }
 			else
 				switch ( token )
 				{
@@ -83,7 +83,7 @@ namespace UserInterface.Menus.Setting.Tabs
 			object returnValue;
 			// Mirrors SetFastValue: levels above zero are resolved by the base class with the
 			// level reduced by one.
-			if ( level > 0) { returnValue = base.__n7e112281d370f3d69a0cd4d1( token, level- 1); }
+			if ( level > 0) { returnValue = base.GetFastValueAtLevel( token, level- 1); }
 			else
 				switch ( token )
 				{
@@ -125,7 +125,7 @@ namespace UserInterface.Menus.Setting.Tabs
 			// A name not found here is looked up in the base class one level deeper; a local hit
 			// carries the level in the top byte, so token 3 found at level 0 stays 3 and at level
 			// 1 becomes 3 | 1 << 24.
-			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out inputToken) ) inputToken = MenuBase.__ne3d4c169e652bd281002979e( fastTokenKey, level + 1); else inputToken |= level << 24;
+			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out inputToken) ) inputToken = MenuBase.GetFastTokenAtLevel( fastTokenKey, level + 1); else inputToken |= level << 24;
 			return inputToken;
 		}
 	}

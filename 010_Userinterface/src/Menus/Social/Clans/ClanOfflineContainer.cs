@@ -117,7 +117,7 @@ namespace UserInterface.Menus.Social.Clans
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			if (level != 0)
-				this .__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				this .SetFastValueAtLevel(token, level - 1, value);
 			else switch(token)
 			{
 				case 1:
@@ -140,7 +140,7 @@ namespace UserInterface.Menus.Social.Clans
 		{
 			object returnObject;
 			if (level != 0)
-				returnObject = this .__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				returnObject = this .GetFastValueAtLevel(token, level - 1);
 			else switch(token)
 			{
 				case 1:
@@ -181,7 +181,7 @@ namespace UserInterface.Menus.Social.Clans
 			// A name unknown here is resolved by the base class one level up; a known one carries
 			// its level in bits 24 and above, e.g. token 2 at level 1 gives 0x01000002.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
-				fastToken = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				fastToken = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				fastToken |= (level << 24);
 

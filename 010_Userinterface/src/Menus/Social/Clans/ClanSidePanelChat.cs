@@ -394,7 +394,7 @@ namespace UserInterface.Menus.Social.Clans
 		void IFastAccess.SetFastValue(int token, int level, object value)
 		{
 			if (level != 0)
-				this .__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				this .SetFastValueAtLevel(token, level - 1, value);
 			else switch(token)
 			{
 				// Token 11 is the read-only _inputManager property, so writes to it are ignored
@@ -450,7 +450,7 @@ namespace UserInterface.Menus.Social.Clans
 		{
 			object returnObject;
 			if (level != 0)
-				returnObject = this .__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				returnObject = this .GetFastValueAtLevel(token, level - 1);
 			else switch(token)
 			{
 				case 1:
@@ -525,7 +525,7 @@ namespace UserInterface.Menus.Social.Clans
 
 			int fastToken;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out fastToken))
-				fastToken = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				fastToken = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				fastToken |= (level << 24);
 

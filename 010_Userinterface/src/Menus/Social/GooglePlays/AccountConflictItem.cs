@@ -237,7 +237,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 		{
 			if (level != 0)
 			{
-				__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -292,7 +292,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 		{
 			if (level != 0)
 			{
-				return __n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -354,7 +354,7 @@ namespace UserInterface.Menus.Social.GooglePlays
 			int value;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out value))
 			{
-				return __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			return value | (level << 24);
 		}

@@ -27,7 +27,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             if ( level != 0 )
             {
-                this.__n93c51a8a61f0a7dde6eca4fe ( token, level - 1, value );
+                this.SetFastValueAtLevel ( token, level - 1, value );
                 return;
             }
 
@@ -42,7 +42,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             if ( level != 0 )
             {
-                return this.__n7e112281d370f3d69a0cd4d1 ( token, level - 1 );
+                return this.GetFastValueAtLevel ( token, level - 1 );
             }
             switch ( token )
             {
@@ -62,7 +62,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             };
             int token;
             // The map is always empty, so every key is looked up in Control at level + 1.
-            if ( !__FastAccessMap.TryGetValue ( fastTokenKey, out token ) ) token = Control.__ne3d4c169e652bd281002979e ( fastTokenKey, level + 1 );
+            if ( !__FastAccessMap.TryGetValue ( fastTokenKey, out token ) ) token = Control.GetFastTokenAtLevel ( fastTokenKey, level + 1 );
             else token |= level << 24;
             return token;
         }

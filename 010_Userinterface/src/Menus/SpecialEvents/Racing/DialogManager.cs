@@ -156,7 +156,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             if ( level != 0 )
             {
-                this.__n93c51a8a61f0a7dde6eca4fe ( token, level - 1, value );
+                this.SetFastValueAtLevel ( token, level - 1, value );
                 return;
             }
 
@@ -176,7 +176,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             if ( level != 0 )
             {
-                return this.__n7e112281d370f3d69a0cd4d1 ( token, level - 1 );
+                return this.GetFastValueAtLevel ( token, level - 1 );
             }
             switch ( token )
             {
@@ -206,7 +206,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             int token;
             // Keys not found in this class go to the base with level + 1. Own tokens carry the
             // level in bits 24 and up; token 3 at level 2 gives 3 | (2 << 24).
-            if ( !__FastAccessMap.TryGetValue ( fastTokenKey, out token ) ) token = Component.__ne3d4c169e652bd281002979e ( fastTokenKey, level + 1 );
+            if ( !__FastAccessMap.TryGetValue ( fastTokenKey, out token ) ) token = Component.GetFastTokenAtLevel ( fastTokenKey, level + 1 );
             else token |= level << 24;
             return token;
         }

@@ -476,7 +476,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
         {
             // A nonzero level passes the value one indirection level down, instead of assigning a
             // field here.
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
             else switch (token)
                 {
                     case 86:

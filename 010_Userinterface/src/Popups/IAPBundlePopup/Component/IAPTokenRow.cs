@@ -258,7 +258,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
             }
             else switch (token)
                 {
@@ -285,7 +285,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return OnWeightChange;
@@ -337,7 +337,7 @@ namespace UserInterface.Popups.IAPBundlePopup.Component
             // Names not found here are passed to the base class with the level raised by one;
             // names found here keep the level in the bits from 24 upwards.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -217,7 +217,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       // level.
       if (level != 0)
       {
-        this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        this.SetFastValueAtLevel(token, level - 1, value);
       }
       else
       {
@@ -247,7 +247,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
     /// <summary>
     /// Tokens 1 to 5 match the fields in the same order as the map in GetCareerTrophyPositionViewFastToken; any other token throws.
     /// </summary>
-    object IFastAccess.GetFastValue(int token, int level) => level != 0 ? this.__n7e112281d370f3d69a0cd4d1(token, level - 1) : (token == 1 ? (object) this._footerBg : (token == 2 ? (object) this._trophyImg : (token == 3 ? (object) this._positionLabel : (token == 4 ? (object) this._prefix : (token == 5 ? (object) this._checkmarkIcon : throw new FastAccessException(token))))));
+    object IFastAccess.GetFastValue(int token, int level) => level != 0 ? this.GetFastValueAtLevel(token, level - 1) : (token == 1 ? (object) this._footerBg : (token == 2 ? (object) this._trophyImg : (token == 3 ? (object) this._positionLabel : (token == 4 ? (object) this._prefix : (token == 5 ? (object) this._checkmarkIcon : throw new FastAccessException(token))))));
 
     /// <summary>
     /// Synchronized so concurrent first calls cannot both build the map.
@@ -268,7 +268,7 @@ namespace UserInterface.Popups.Race.PopupCareerRaceDetailsComp
       // Names not declared here are looked up in the base class at the next level; a local hit
       // stores its level in the top byte, so level 2 with token 3 gives 0x02000003.
       if (!CareerTrophyPositionView.__FastAccessMap.TryGetValue(fastTokenKey, out token))
-        token = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+        token = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
       else
         token |= level << 24;
       return token;

@@ -23,7 +23,7 @@ namespace UserInterface.Menus.CrewCompetition
         {
             if (level != 0)
             {
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace UserInterface.Menus.CrewCompetition
         object IFastAccess.GetFastValue(int token, int level)
         {
             if (level != 0)
-                return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                return base.GetFastValueAtLevel(token, level - 1);
 
             switch (token)
             {
@@ -143,7 +143,7 @@ namespace UserInterface.Menus.CrewCompetition
             // depth in bits 24 and up, so token 5 found at level 2 gives 5 | (2 << 24) = 33554437;
             // tokens must stay below 2^24.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
             return token;

@@ -378,7 +378,7 @@ namespace UserInterface.Menus.Specializations
         /// </summary>
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
-            if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level-1, value);
+            if (level != 0) base.SetFastValueAtLevel(token, level-1, value);
             else switch (token)
             {
             // Tokens 15 and 16 are the computed _root and _interactions, so a set is ignored. They
@@ -409,7 +409,7 @@ case 14:  data = (ITodo) value; break;
         {
             object returnValue;
 
-            if (level != 0) returnValue = base.__n7e112281d370f3d69a0cd4d1(token, level-1);
+            if (level != 0) returnValue = base.GetFastValueAtLevel(token, level-1);
             else switch (token)
             {
             case 1: returnValue = _bg;
@@ -486,7 +486,7 @@ case 16: returnValue = _interactions;
             // level placed from bit 24 upward, so _taskList at level 2 gives 0x10000005 |
             // 0x02000000 = 0x12000005.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-                token = Control.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+                token = Control.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else
                 token |= level << 24;
 

@@ -32,7 +32,7 @@ namespace Game.Components.Gameplay.Animations
 			int result;
 			// A key this class does not declare goes up to the base with level raised by one.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result))
-				return __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				return GetFastTokenAtLevel(fastTokenKey, level + 1);
 				
 			// Level is packed above bit 24, so a local token of 3 at level 1 becomes 0x01000003.
 			return result | (level << 24);
@@ -45,7 +45,7 @@ namespace Game.Components.Gameplay.Animations
 			// level lowered by one.
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			
@@ -81,7 +81,7 @@ namespace Game.Components.Gameplay.Animations
 		{
 			// Mirrors the setter: levels above zero belong to the base class.
 			if (level != 0)
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			
 			switch (token)
 			{

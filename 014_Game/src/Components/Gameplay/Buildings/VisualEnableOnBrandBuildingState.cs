@@ -27,7 +27,7 @@ namespace Game.Components.Gameplay.Buildings
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-                base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+                base.SetFastValueAtLevel(token, level - 1, value);
 
             else switch (token)
                 {
@@ -43,7 +43,7 @@ namespace Game.Components.Gameplay.Buildings
         {
             object result;
             if (level != 0)
-                result = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                result = base.GetFastValueAtLevel(token, level - 1);
             
             else switch (token)
                 {

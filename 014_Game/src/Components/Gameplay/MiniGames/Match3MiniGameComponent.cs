@@ -708,7 +708,7 @@ namespace Game.Components.Gameplay.MiniGames {
     // A non-zero level belongs to a base class, so the call is passed down with level - 1. Only
     // level 0 reads this class's tokens 1 to 5.
     if (level != 0)
-      base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+      base.SetFastValueAtLevel(token, level - 1, value);
     else
     switch (token) {
       // Token numbers must match the map in hka below. Renumbering one side alone makes get and
@@ -740,7 +740,7 @@ namespace Game.Components.Gameplay.MiniGames {
 
   Object Ixtarex.Aspects.IFastAccess.GetFastValue(Int32 token, Int32 level) {
     if (level != 0)
-      return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+      return base.GetFastValueAtLevel(token, level - 1);
     else
     switch (token) {
       case 1: {
@@ -776,7 +776,7 @@ namespace Game.Components.Gameplay.MiniGames {
     };
     Int32 __v;
     if (!__FastAccessMap.TryGetValue(fastTokenKey, out __v))
-      __v = __ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+      __v = GetFastTokenAtLevel(fastTokenKey, level + 1);
     else
       __v |= level << 24;
     return __v;

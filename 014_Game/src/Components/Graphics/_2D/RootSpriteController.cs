@@ -258,7 +258,7 @@ namespace Game.Components.Graphics._2D
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             // A nonzero level passes the request to the base class with the level lowered by one.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
                 case 1: SpriteListCache = (List<SpriteBaseComponent>)value; break;
@@ -270,7 +270,7 @@ namespace Game.Components.Graphics._2D
 
         object IFastAccess.GetFastValue(int token,int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return SpriteListCache;
@@ -292,7 +292,7 @@ namespace Game.Components.Graphics._2D
                     [new FastTokenKey("[Game.dll]Game.Components.Graphics._2D.RootSpriteController", "CameraDistanceLayer")] = 3,
                 };
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = SpriteRenderableComponent.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = SpriteRenderableComponent.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
         }

@@ -76,7 +76,7 @@ namespace Game.Components.Graphics._2D
 
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
                 // MaxNumDigits comes from Digits, so writes to its token are ignored.
@@ -91,7 +91,7 @@ namespace Game.Components.Graphics._2D
 
         object IFastAccess.GetFastValue(int token,int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
                 case 1: return _numberToDisplay;
@@ -117,7 +117,7 @@ namespace Game.Components.Graphics._2D
                     [new FastTokenKey("[Game.dll]Game.Components.Graphics._2D.SpriteNumericDisplay", "MaxNumDigits")] = 5,
                 };
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else token |= level << 24;
             return token;
         }

@@ -87,7 +87,7 @@ namespace Game.Components.Graphics._2D
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-            { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
             case 5: break;
@@ -101,7 +101,7 @@ namespace Game.Components.Graphics._2D
         }
         object IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
             case 1: return Tiles;

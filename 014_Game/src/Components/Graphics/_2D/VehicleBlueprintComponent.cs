@@ -384,7 +384,7 @@ namespace Game.Components.Graphics._2D
         void IFastAccess.SetFastValue(int token, int level, object value)
         {
             if (level != 0)
-            { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
             case 1: RulesMaterial = (Dictionary<string, RuleMaterialAction>)value; break;
@@ -409,7 +409,7 @@ namespace Game.Components.Graphics._2D
         }
         object IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
             case 1: return RulesMaterial;
@@ -456,7 +456,7 @@ namespace Game.Components.Graphics._2D
                 [new Ixtarex.Aspects.FastTokenKey("[Game.dll]Game.Components.Graphics._2D.VehicleBlueprintComponent", "HideNonBlueprint")] = 15,
             };
             int token;
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
             else token |= (level << 24);
             return token;
         }

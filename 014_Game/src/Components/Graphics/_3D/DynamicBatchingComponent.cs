@@ -63,7 +63,7 @@ namespace Game.Components.Graphics._3D
       // A nonzero level belongs to a base class; it is forwarded with the level reduced by one
       // until it reaches the class that owns the token.
       if (level != 0)
-        this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+        this.SetFastValueAtLevel(token, level - 1, value);
       else
         switch (token)
         {
@@ -131,7 +131,7 @@ namespace Game.Components.Graphics._3D
     object IFastAccess.GetFastValue(int token, int level)
     {
       if (level != 0)
-        return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+        return this.GetFastValueAtLevel(token, level - 1);
       switch (token)
       {
         case 1:
@@ -510,7 +510,7 @@ namespace Game.Components.Graphics._3D
       }
       int num;
       if (!DynamicBatchingComponent.__FastAccessMap.TryGetValue(fastTokenKey, out num))
-        num = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+        num = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
       else
         num |= level << 24;
       return num;

@@ -59,7 +59,7 @@ namespace Game.Components.Graphics._3D
         {
             // A non-zero level refers to a base class member, so the call is forwarded with the
             // level reduced by one.
-            if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+            if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
             switch (token)
             {
             case 1:
@@ -85,7 +85,7 @@ namespace Game.Components.Graphics._3D
         
         object global::Ixtarex.Aspects.IFastAccess.GetFastValue(int token, int level)
         {
-            if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+            if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
             switch (token)
             {
             case 1:

@@ -83,7 +83,7 @@ namespace Game.Components.Graphics._3D
     {
       // A nonzero level goes to the base class with the level reduced by one; this class handles
       // no tokens of its own.
-      if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); }
+      if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); }
       else
       {
         switch (token)
@@ -96,7 +96,7 @@ namespace Game.Components.Graphics._3D
     object IFastAccess.GetFastValue(int token, int level)
     {
       // A nonzero level goes to the base class; level 0 always returns null here.
-      if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+      if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
       else
       {
         switch (token)
@@ -113,7 +113,7 @@ namespace Game.Components.Graphics._3D
     /// Synchronized, so the lazy map creation and the lookup happen under one lock; a cached token
     /// gets the level ORed into the bits from 24 upward.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] protected static int GetOnlineStaticBatchingComponentFastToken(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(0); int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1); else token |= (level << 24); return token; }
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] protected static int GetOnlineStaticBatchingComponentFastToken(FastTokenKey fastTokenKey, int level) { if (__FastAccessMap == null) __FastAccessMap = new Dictionary<FastTokenKey, int>(0); int token; if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) token = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1); else token |= (level << 24); return token; }
 
     #endregion
   }

@@ -29,7 +29,7 @@ namespace Game.Components.Graphics._3D {
 			}
 			else
 			{
-				__n93c51a8a61f0a7dde6eca4fe( token, level-1, value );
+				SetFastValueAtLevel( token, level-1, value );
 
 			}
 		}
@@ -46,7 +46,7 @@ namespace Game.Components.Graphics._3D {
 			}
 			else
 			{
-				return __n7e112281d370f3d69a0cd4d1( token, level-1 );
+				return GetFastValueAtLevel( token, level-1 );
 			}
 		}
 		
@@ -63,7 +63,7 @@ namespace Game.Components.Graphics._3D {
 			int token;
 			if ( !__FastAccessMap.TryGetValue( fastTokenKey, out token ) )
 			{
-				token = UnitBatchingComponent.__ne3d4c169e652bd281002979e( fastTokenKey, level+1 );
+				token = UnitBatchingComponent.GetFastTokenAtLevel( fastTokenKey, level+1 );
 			}
 			else
 			{

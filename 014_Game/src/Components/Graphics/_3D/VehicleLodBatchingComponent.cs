@@ -257,7 +257,7 @@ namespace Game.Components.Graphics._3D
 				__FastAccessMap = new Dictionary<FastTokenKey, int>(9) { { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "MC_TO_MD_REG"), 1 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "MC"), 2 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "batchCategoryInternal"), 3 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "BatchDataList"), 4 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "REG"), 5 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "Game.Utils.IndirectAccessMapping<Ixtarex.Engine.MeshComponent,System.String,Game.Components.Graphics._3D.MeshDescriptor>.IRegister.REG"), 6 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "BatchCategory"), 7 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "CategorySetting"), 8 }, { new FastTokenKey("[Game.dll]Game.Components.Graphics._3D.VehicleLodBatchingComponent", "BatchingDataInfo"), 9 } };
 			// Names this class does not own are passed to the base class at level + 1.
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token))
-				token = global::Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = global::Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				token |= level << 24;
 			return token;
@@ -267,7 +267,7 @@ namespace Game.Components.Graphics._3D
 			// A nonzero level belongs to a base class, so it is forwarded with level - 1 until it
 			// reaches 0 at the owning class.
 			if (level != 0)
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 			else
 			switch (token)
 			{
@@ -356,7 +356,7 @@ namespace Game.Components.Graphics._3D
 		{
 			object value;
 			if (level != 0)
-				value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				value = base.GetFastValueAtLevel(token, level - 1);
 			else
 			switch (token)
 			{

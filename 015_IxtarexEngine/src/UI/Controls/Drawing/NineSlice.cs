@@ -623,7 +623,7 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 		{
 			if (level != 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, (level - 1), value);
+				base.SetFastValueAtLevel(token, (level - 1), value);
 				return;
 			}
 			switch (token)
@@ -714,7 +714,7 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 		{
 			if (level != 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, (level - 1));
+				return base.GetFastValueAtLevel(token, (level - 1));
 			}
 			switch (token)
 			{
@@ -865,7 +865,7 @@ namespace Ixtarex.Engine.UI.Controls.Drawing
 			// 0x01000003.
 			if (!NineSlice.__FastAccessMap.TryGetValue(fastTokenKey, out int code))
 			{
-				code = Control.__ne3d4c169e652bd281002979e(fastTokenKey, (level + 1));
+				code = Control.GetFastTokenAtLevel(fastTokenKey, (level + 1));
 			}
 			else
 			{

@@ -1326,18 +1326,18 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 
         // DisplayObject has no fast tokens of its own: its token lookup finds none, so its members
         // are reached through reflection, and a token addressed to its level is an error.
-        void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-        object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+        void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+        object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-        protected void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value) {
+        protected void SetFastValueAtLevel(int token, int level, object value) {
             throw new FastAccessException(token);
         }
 
-        protected object __n7e112281d370f3d69a0cd4d1(int token, int level) {
+        protected object GetFastValueAtLevel(int token, int level) {
             throw new FastAccessException(token);
         }
 
-        protected static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level) {
+        protected static int GetFastTokenAtLevel(FastTokenKey fastTokenKey, int level) {
             return level << 24;
         }
 

@@ -605,13 +605,13 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 			children.Clear();
 		}
 
-		void IFastAccess.SetFastValue(int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe(token, level, value);
-		object IFastAccess.GetFastValue(int token, int level) => __n7e112281d370f3d69a0cd4d1(token, level);
+		void IFastAccess.SetFastValue(int token, int level, object value) => SetFastValueAtLevel(token, level, value);
+		object IFastAccess.GetFastValue(int token, int level) => GetFastValueAtLevel(token, level);
 
-		protected new void __n93c51a8a61f0a7dde6eca4fe(int token, int level, object value) {
+		protected new void SetFastValueAtLevel(int token, int level, object value) {
 			// A level above 0 is passed up to the base class with one fewer level; level 0 is this
 			// class.
-			if (level != 0) base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+			if (level != 0) base.SetFastValueAtLevel(token, level - 1, value);
 			else switch (token) {
 				// NumChildren is derived from the list, so writing it does nothing.
 				case (5):
@@ -633,8 +633,8 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 			}
 		}
 
-		protected new object __n7e112281d370f3d69a0cd4d1(int token, int level) {
-			return (level != 0) ? base.__n7e112281d370f3d69a0cd4d1(token, level - 1) : token switch {
+		protected new object GetFastValueAtLevel(int token, int level) {
+			return (level != 0) ? base.GetFastValueAtLevel(token, level - 1) : token switch {
 					1 => ChildAdded,
 					2 => ChildRemoved,
 					3 => children,
@@ -645,7 +645,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
-		protected new static int __ne3d4c169e652bd281002979e(FastTokenKey fastTokenKey, int level) {
+		protected new static int GetFastTokenAtLevel(FastTokenKey fastTokenKey, int level) {
 			if (__FastAccessMap == null) {
 				__FastAccessMap = new Dictionary<FastTokenKey, int>(5) {
 					[new FastTokenKey("[Ixtarex.Engine.dll]Ixtarex.Engine.UI.Flash.Display.DisplayObjectContainer", "ChildAdded")] = 1,
@@ -658,7 +658,7 @@ namespace Ixtarex.Engine.UI.Flash.Display {
 
 			int token;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out token)) {
-				token = InteractiveObject.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				token = InteractiveObject.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			} else {
 				// The inheritance level goes in bits 24 and up, and the member id in the low bits;
 				// for example MouseChildren at level 1 is 4 | 1 << 24.

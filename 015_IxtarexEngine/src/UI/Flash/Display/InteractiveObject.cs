@@ -416,15 +416,15 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
 		#region Fast Access
 
-		void IFastAccess.SetFastValue (int token, int level, object value) => __n93c51a8a61f0a7dde6eca4fe (token, level, value);
-		object IFastAccess.GetFastValue (int token, int level) => __n7e112281d370f3d69a0cd4d1 (token, level);
+		void IFastAccess.SetFastValue (int token, int level, object value) => SetFastValueAtLevel (token, level, value);
+		object IFastAccess.GetFastValue (int token, int level) => GetFastValueAtLevel (token, level);
 
-		protected void __n93c51a8a61f0a7dde6eca4fe (int token, int level, object value)
+		protected void SetFastValueAtLevel (int token, int level, object value)
 		{
 			// Mirrors GetFastValue: level 0 is handled here, anything higher is passed to
 			// DisplayObject with the level reduced by one.
 			if (level >= 1) {
-				base.__n93c51a8a61f0a7dde6eca4fe (token, level - 1, value);
+				base.SetFastValueAtLevel (token, level - 1, value);
 				return;
 			}
 
@@ -485,13 +485,13 @@ namespace Ixtarex.Engine.UI.Flash.Display
 			}
 		}
 
-		protected object __n7e112281d370f3d69a0cd4d1 (int token, int level)
+		protected object GetFastValueAtLevel (int token, int level)
 		{
 			// A level of 1 or more means the token belongs to a base class, so the level is
 			// stepped down by one and the lookup is handed to DisplayObject. Level 0 is the only
 			// case this switch answers.
 			if (level >= 1) {
-				return base.__n7e112281d370f3d69a0cd4d1 (token, level - 1);
+				return base.GetFastValueAtLevel (token, level - 1);
 			}
 
 			switch(token) {
@@ -552,7 +552,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 		/// ask for a token at the same time.
 		/// </summary>
 		[MethodImpl (MethodImplOptions.Synchronized)]
-		protected new static int __ne3d4c169e652bd281002979e (FastTokenKey fastTokenKey,int level)
+		protected new static int GetFastTokenAtLevel (FastTokenKey fastTokenKey,int level)
 		{
 			if (__FastAccessMap == null) {
 				// The numbers in this table must match the case labels in SetFastValue and
@@ -610,7 +610,7 @@ namespace Ixtarex.Engine.UI.Flash.Display
 
 			int tokenKeyValue;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out tokenKeyValue )) {
-				tokenKeyValue = DisplayObject.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				tokenKeyValue = DisplayObject.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else {
     			// A key found in this class's own table keeps its token in the low bits and

@@ -278,7 +278,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 			// reduced by one.
 			if (level > 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 
@@ -338,7 +338,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			if (level > 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 
 			switch (token)
@@ -392,7 +392,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 			{
 				// A name not found here is looked up in the base class at level plus one, so the
 				// returned token also records which class in the chain owns it.
-				result = DisplayObjectContainer.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = DisplayObjectContainer.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{
@@ -730,7 +730,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			if (level > 0)
 			{
-				base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				base.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 
@@ -776,7 +776,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 		{
 			if (level > 0)
 			{
-				return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return base.GetFastValueAtLevel(token, level - 1);
 			}
 
 			switch (token)
@@ -818,7 +818,7 @@ namespace Ixtarex.Engine.UI.Flash.Media {
 			int result;
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out result))
 			{
-				result = DisplayObjectContainer.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				result = DisplayObjectContainer.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{

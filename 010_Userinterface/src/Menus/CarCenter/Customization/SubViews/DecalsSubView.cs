@@ -67,7 +67,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
         {
             if (level != 0)
             {
-                __n93c51a8a61f0a7dde6eca4fe( token, level - 1, value );
+                SetFastValueAtLevel( token, level - 1, value );
                 return;
             }
 
@@ -84,7 +84,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews
         object IFastAccess.GetFastValue( int token, int level )
         {
             if (level != 0)
-                return __n7e112281d370f3d69a0cd4d1( token, level - 1 );
+                return GetFastValueAtLevel( token, level - 1 );
 
             switch (token)
             {

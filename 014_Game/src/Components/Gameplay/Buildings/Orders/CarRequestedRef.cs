@@ -37,7 +37,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 			// A nonzero level is handed to the base with one level removed, so only level 0
 			// reaches this class's single member.
 			if( level != 0 )
-				base.__n93c51a8a61f0a7dde6eca4fe( token , level - 1 , value ) ;
+				base.SetFastValueAtLevel( token , level - 1 , value ) ;
 			else switch( token )
 			{
 				case 1 :
@@ -51,7 +51,7 @@ namespace Game.Components.Gameplay.Buildings.Orders
 		{
 			object result ;
 			if( level != 0 )
-				result = base.__n7e112281d370f3d69a0cd4d1( token , level - 1 ) ;
+				result = base.GetFastValueAtLevel( token , level - 1 ) ;
 			else switch( token )
 			{
 				case 1 :
@@ -74,7 +74,7 @@ protected static int jcl( Ixtarex.Aspects.FastTokenKey fastTokenKey , int level 
 	// Keys this class does not know are passed to Component with the level increased by one; known
 	// keys carry the level in their upper bits.
 	if( ! __FastAccessMap.TryGetValue( fastTokenKey , out result ) )
-		result = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e( fastTokenKey , level + 1 ) ;
+		result = Ixtarex.Engine.Component.GetFastTokenAtLevel( fastTokenKey , level + 1 ) ;
 	else
 		result |= ( level << 24 ) ;
 	return result ;

@@ -294,7 +294,7 @@ namespace Game.Components.Gameplay.Buildings.Utils
     void IFastAccess.SetFastValue(int token, int level, object value) {
 		// A nonzero level goes to the base class with one level removed. Tokens come from
 		// FastAccess below.
-		if (level != 0) { base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value); return; }
+		if (level != 0) { base.SetFastValueAtLevel(token, level - 1, value); return; }
 		switch (token) {
 			case 9:
 				// CanBeMoved is computed from other state, so writing it is ignored.
@@ -330,7 +330,7 @@ namespace Game.Components.Gameplay.Buildings.Utils
 	}
 
 	object IFastAccess.GetFastValue(int token, int level) {
-		if (level != 0) return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+		if (level != 0) return base.GetFastValueAtLevel(token, level - 1);
 		switch (token) {
 			case 1:
 				return this.snapError;
@@ -372,7 +372,7 @@ namespace Game.Components.Gameplay.Buildings.Utils
 					[new FastTokenKey("[Game.dll]Game.Components.Gameplay.Buildings.Utils.Moveable", "CanBeMoved")] = 9
 				};
 			if (!__FastAccessMap.TryGetValue(fastTokenKey, out int fastAccessToken))
-				fastAccessToken = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				fastAccessToken = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else fastAccessToken |= (level << 24);
 			return fastAccessToken;
 		}

@@ -325,7 +325,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 			int __result;
 
 			if( !__FastAccessMap.TryGetValue(fastTokenKey, out __result) )
-				__result = Ixtarex.Engine.Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				__result = Ixtarex.Engine.Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			else
 				__result |= level << 24;
 

@@ -34,7 +34,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
             // base, level 2 by the base of that base, and so on. A negative level is treated like
             // 0 and answered here.
             if (level > 0)
-                value = base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+                value = base.GetFastValueAtLevel(token, level - 1);
             else
             {
                 // Tokens are fixed numbers that callers store, so renumbering, reusing or removing

@@ -325,7 +325,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 				}
 			}
 			else
-				__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				SetFastValueAtLevel(token, level - 1, value);
 		}
 
 		object IFastAccess.GetFastValue(int token, int level)
@@ -373,7 +373,7 @@ namespace Game.Components.Gameplay.MiniGames.racing
 				}
 			}
 			else
-				result = __n7e112281d370f3d69a0cd4d1(token, level - 1);
+				result = GetFastValueAtLevel(token, level - 1);
 			return result;
 		}
 

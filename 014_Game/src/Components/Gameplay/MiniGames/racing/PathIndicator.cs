@@ -381,7 +381,7 @@ throw new FastAccessException(token);
 }
 default:
 // Levels above zero belong to base classes, so they are forwarded with the level reduced by one.
-base.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+base.SetFastValueAtLevel(token, level - 1, value);
 break;
 }
 }
@@ -425,7 +425,7 @@ default:
 throw new FastAccessException(token);
 }
 default:
-return base.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+return base.GetFastValueAtLevel(token, level - 1);
 }
 }
 #endregion
@@ -459,7 +459,7 @@ int token;
 if (__FastAccessMap.TryGetValue(fastTokenKey, out token))
 token |= level << 24;
 else
-token = Component.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+token = Component.GetFastTokenAtLevel(fastTokenKey, level + 1);
 return token;
 }
 

@@ -308,7 +308,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews.Liveries
 		{
 			if (level != 0)
 			{
-				this.__n93c51a8a61f0a7dde6eca4fe(token, level - 1, value);
+				this.SetFastValueAtLevel(token, level - 1, value);
 				return;
 			}
 			switch (token)
@@ -367,7 +367,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews.Liveries
 		{
 			if (level != 0)
 			{
-				return this.__n7e112281d370f3d69a0cd4d1(token, level - 1);
+				return this.GetFastValueAtLevel(token, level - 1);
 			}
 			switch (token)
 			{
@@ -483,7 +483,7 @@ namespace UserInterface.Menus.CarCenter.Customization.SubViews.Liveries
 			int num;
 			if (!LiveryPackView.__FastAccessMap.TryGetValue(fastTokenKey, out num))
 			{
-				num = ContainerControl.__ne3d4c169e652bd281002979e(fastTokenKey, level + 1);
+				num = ContainerControl.GetFastTokenAtLevel(fastTokenKey, level + 1);
 			}
 			else
 			{
