@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The sign-in module as the online layer joins it (008 Engine.Landscape and the authentication
+    /// The sign-in module as the online layer joins it (008 EngineOnlineDll and the authentication
     /// component), over the Gaia stand-in and the OnlinePlatformServer stand-in.
     /// </summary>
     [Collection("GameApplication")]
