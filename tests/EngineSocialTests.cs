@@ -222,6 +222,16 @@ namespace Tests
             reader = new MessageReader(socket);
             socket.Push(new byte[] { 0xBB, 0, 0xFF, 0xFF, 0xFF, 0xFF });
             Assert.Throws<ControlRequestFailedException>(() => reader.Messages.ToList());
+
+            // The limit holds for a line too; shorter lines read together still come out.
+            socket = new ScriptedSocket();
+            reader = new MessageReader(socket) { MaxMessageSize = 16 };
+            socket.Push(Encoding.UTF8.GetBytes("{\"a\":1}\n{\"b\":2}\n{\"c\":3}\n"));
+            Assert.Equal("{\"a\":1}\n", Next(reader, out _));
+            socket = new ScriptedSocket();
+            reader = new MessageReader(socket) { MaxMessageSize = 16 };
+            socket.Push(Encoding.UTF8.GetBytes(new string('x', 40)));
+            Assert.Throws<EngineOnline.Engine.AnubisRequestFailedException>(() => reader.Messages.ToList());
         }
 
         // A connected socket whose wire takes at most the given number of bytes per send.

@@ -10,7 +10,8 @@ namespace Ixtarex.Engine
 	public class MessageReader
 	{
 		/// <summary>
-		/// Upper bound on a framed body length; larger declared lengths are rejected as invalid.
+		/// Upper bound on a message body length: larger declared framed lengths, and newline-delimited
+		/// messages that run longer without their newline, are rejected as invalid.
 		/// </summary>
 		public int MaxMessageSize { get; set; } = 1024 * 1024; // 1M
 
@@ -145,9 +146,14 @@ namespace Ixtarex.Engine
 								}
 								offset += socket.Receive(readBuffer, offset, readBuffer.Length - offset);
 								// A completely full buffer may hold more data, so the buffer
-								// doubles and reads again until a read leaves space.
+								// doubles and reads again until a read leaves space, unless its
+								// first line already runs past MaxMessageSize without a newline.
 								while (offset == readBuffer.Length)
 								{
+									if (offset > MaxMessageSize && Array.IndexOf(readBuffer, (byte)'\n', 0, MaxMessageSize + 1) < 0)
+									{
+										throw new AnubisRequestFailedException("Invalid anubis message format.");
+									}
 									byte[] tempBuffer = new byte[readBuffer.Length * 2];
 									Array.Copy(readBuffer, tempBuffer, readBuffer.Length);
 									readBuffer = tempBuffer;
