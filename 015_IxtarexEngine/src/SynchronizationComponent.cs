@@ -1016,6 +1016,11 @@ namespace Ixtarex.Engine
             {
                 return;
             }
+            // A command that only the server may call is refused when a peer sent it.
+            if ((GetRPCAttribute(command.MethodId, command.Component.GetType()).Caller & ~RemoteAttribute.Permission.Server) == RemoteAttribute.Permission.None)
+            {
+                this.ValidateRestrictedCommandSource(command.Source, command.Name);
+            }
             await command.ExecuteAsync();
         }
 
