@@ -1222,6 +1222,11 @@ namespace Ixtarex.Engine
             {
                 if (rpc.Component != null)
                 {
+                    // A request that only the server may make is refused when a peer sent it.
+                    if ((GetRPCAttribute(rpc.MethodId, rpc.Component.GetType()).Caller & ~RemoteAttribute.Permission.Server) == RemoteAttribute.Permission.None)
+                    {
+                        this.ValidateRestrictedCommandSource(source, rpc.Name);
+                    }
                     responseValue = await rpc.ExecuteAsync();
                     result = RemoteRequestContext.Response.ResponseCode.Success;
                 }
