@@ -141,6 +141,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SelectNodesWithTheRootStartsAtTheRoot()
+        {
+            TObject template = Sample();
+
+            Assert.Equal<TNode>(new[] { template, template.Select("Events"), template.Select("Events.OnStart") },
+                TemplatePath.SelectNodes(template, "Events.OnStart", true), ReferenceEqualityComparer.Instance);
+        }
+
+        [Fact]
         public void BinaryJsonIsReadBackAndOtherDataRejected()
         {
             var token = JObject.Parse("{\"key\":\"word\",\"list\":[\"word\",\"\",1,2.5,true,null,{\"key\":\"word\"}],\"x\":{}}");

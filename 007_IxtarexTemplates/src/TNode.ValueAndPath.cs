@@ -450,12 +450,11 @@ namespace Ixtarex.Templates
 
         /// <summary>
         /// Runs lazily. If any step fails, nothing is yielded at all, even for nodes found earlier.
-        /// With includeRoot, the extra node yielded is the last node reached, not the original
-        /// root.
+        /// With includeRoot, the original root is yielded first.
         /// </summary>
         public static IEnumerable<TNode> SelectNodes(TNode root, IEnumerable<TName> path, bool includeRoot = false)
         {
-            TNode previous = null;
+            TNode previous = null, start = root;
             List<TNode> nodes = new List<TNode>();
 
             foreach (TName step in path)
@@ -470,7 +469,7 @@ namespace Ixtarex.Templates
             }
 
             if (includeRoot)
-                yield return root;
+                yield return start;
 
             foreach (TNode node in nodes)
                 yield return node;
