@@ -126,12 +126,12 @@ namespace EngineOnline.Engine
 		}
 
 		protected virtual void PopupClosed(object sender, string popUpId)
-		{ }
-
-		protected virtual void PopupShown(object sender, string popUpUrl, string popUpId)
 		{
 			SetCanShowFullscreen(true);
 		}
+
+		protected virtual void PopupShown(object sender, string popUpUrl, string popUpId)
+		{ }
 
 		protected virtual void PopupRedirection(object sender, string redirection)
 		{ }
