@@ -1,9 +1,13 @@
 using System;
+using System.Linq;
+using Game.Utils.Extensions;
 using Ixtarex.Engine;
 using Ixtarex.Engine.UI.Controls;
 using UserInterface;
 using UserInterface.Controls;
 using UserInterface.Managers;
+using UserInterface.Menus.CarCenter;
+using UserInterface.Menus.CarCenter.MakeMenuComponents;
 using Xunit;
 using static Tests.GameSetUp;
 using static Tests.UserInterfaceSetUp;
@@ -42,6 +46,27 @@ namespace Tests
             Assert.Null(menu.Parent);
             Assert.Null(menu.Stage);
             Assert.Null(((MenuBase)menu).Root);
+        });
+
+        [Fact]
+        public void AMakesFinishedCarTappedShowsItsDetailsUntilBack() => BootedGame.Play(async game =>
+        {
+            // The starter, a finished car, in its make's menu: its card opens its details over the hidden
+            // menus; the back key closes them and brings the menus back, then closes the menu.
+            var starter = game.World.GetPlayerProgression().CarInfos.Single(c => c.Data.Id == "car_starter");
+            var make = game.Menus.Push(typeof(MakeMenu), new object[] { new MakeMenuArg { projectList = new() { starter }, ClassID = starter.Data.CarMake.Id } });
+            await game.Frames(0.3);
+            BootedGame.Tap(make.EnumerateAllChildren<MakeMenuCarView>().Single());
+            await game.Frames(1);
+            var details = game.Root.LayerPopUps.EnumerateAllChildren<CarProjectDetailsView>().Single(d => d.Visible);
+            Assert.Same(starter, details.CarInfo);
+            Assert.False(game.Root.LayerMenus.Visible);
+            await game.BackKey();
+            Assert.False(details.Visible);
+            Assert.True(game.Root.LayerMenus.Visible);
+            Assert.Same(make, game.Menus.Top);
+            await game.BackKey();
+            Assert.Null(make.Stage);
         });
     }
 }

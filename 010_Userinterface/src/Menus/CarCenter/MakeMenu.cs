@@ -338,12 +338,12 @@ namespace UserInterface.Menus.CarCenter
             }
         }
 
-        [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "index")]
         private void ShowCarDetails(MakeMenuCarView item)
         {
-            // The index is read but not used further; the attribute keeps the analyzer quiet about
-            // it.
             int index = _carsList.GetItemIndex(item);
+            _currentCarIndex = index;
+            _carDetails.SetContent(_carInfoList[index], false, Game.GameDll.World.GetPlayerProfile().Level);
+            _carDetails.Show();
 
             Interactions?.StateChanged(Game.Tutorial.MenusTypes.CarDetails, MenuInteractions.MenuStates.Shown);
 
