@@ -13,7 +13,7 @@ namespace UserInterface.Menus.EventMenu
 
         /// <summary>
         /// Builds a dimmed full-viewport backdrop under the popup UI; tapping the backdrop closes
-        /// the popup like the close button.
+        /// the popup and cancels the race like the close button.
         /// </summary>
         public override void Show(PopupData data)
         {
@@ -38,7 +38,7 @@ namespace UserInterface.Menus.EventMenu
 
         private void AddEventListeners()
         {
-            _blackBg.TouchTap += OnClosePopupClicked;
+            _blackBg.TouchTap += OnBackgroundClicked;
             if (_popup is not null) _popup.onClose += OnClosePopupClicked;
         }
 
@@ -49,13 +49,19 @@ namespace UserInterface.Menus.EventMenu
         protected override void RemoveBaseEventListeners()
         {
             base.RemoveBaseEventListeners();
-            _blackBg.TouchTap -= OnClosePopupClicked;
+            _blackBg.TouchTap -= OnBackgroundClicked;
             if (_popup is not null) _popup.onClose -= OnClosePopupClicked;
         }
 
         private void OnClosePopupClicked(object sender, TouchEventArgs touchEvent)
         {
             Hide();
+        }
+
+        private void OnBackgroundClicked(object sender, TouchEventArgs touchEvent)
+        {
+            Hide();
+            (data?.Data as EventEndingSoonPopupArgs)?.CancelRace?.Invoke();
         }
     }
 
