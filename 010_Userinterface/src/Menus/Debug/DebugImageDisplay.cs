@@ -157,8 +157,8 @@ namespace UserInterface.Menus.Debug
         public BitmapBase Content { get; private set; } = new BitmapBase();
 
         /// <summary>
-        /// Completes with true on the first Hide. SetResult throws InvalidOperationException if the
-        /// task is already complete, so Hide must run at most once per instance.
+        /// Completes with true on the first Hide. A later Hide, after going back and advancing
+        /// again, leaves it completed; TrySetResult keeps that Hide from throwing.
         /// </summary>
         public TaskCompletionSource<bool> Closed { get; private set; } = new TaskCompletionSource<bool>();
 
@@ -273,7 +273,7 @@ namespace UserInterface.Menus.Debug
         {
             // Touch is removed before hiding so a second tap cannot start another hide.
             this.HandleTouch = false;
-            this.Closed.SetResult(true);
+            this.Closed.TrySetResult(true);
             base.Hide();
         }
 
