@@ -92,6 +92,7 @@ namespace UserInterface.Menus.EventMenu
             _menuRoom = Stage?.World.Root.FindComponent("/MenuRoom:EventRoom") as MenuRoomComponent;
             _loaderCar = _menuRoom.GetLoaderByName(VisualLoaderDefinitions.StaticCarLoader);
             _orbitCamera = _menuRoom.MenuCamera.GameObject.FindComponents<OrbitCameraBehavior>(GameExt.FindDirection.Down).FirstOrDefault();
+            _vFXManager = Stage?.World.GetGlobalComponent<VFXManager>();
 
             // Covers the local viewport and starts disabled and hidden. It becomes visible once a
             // car loads and is enabled only in the free 3D view.
