@@ -347,10 +347,11 @@ namespace UserInterface.Menus.CareerMenu
 
 		private void OnItemTap(object sender, ListViewItemEventArgs e)
 		{
-			// This opens the chapter menu, whichever chapter was tapped.
+			// This opens the chapter menu with the tapped chapter in its arguments.
 			CareerChapterView chapterView = e.DisplayItem as CareerChapterView;
 
 			RaceCareerChapterMenuArg menuArgs = new RaceCareerChapterMenuArg();
+			menuArgs.Chapters.Add(chapterView.Chapter);
 			MenuStack.Push(typeof(RaceCareerChapterMenu), menuArgs);
 		}
 
