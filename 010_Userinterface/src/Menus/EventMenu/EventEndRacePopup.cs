@@ -92,7 +92,7 @@ namespace UserInterface.Menus.EventMenu
             AddChild(_toolboxOpening);
 
             // update racing progression
-            _lastRaceUnlockedInThisChapter = _racingProgression.GetLastRaceIndexUnlocked(_chapter.RaceChapterID);
+            _lastRaceUnlockedInThisChapter = _racingProgression.GetLastRaceIndexUnlocked(_chapter?.RaceChapterID);
             // Subscribe before CollectRaceReward so the handler is registered when the reward is
             // collected; it fills the toolbox list and sends the completion event.
             _racingProgression.OnPostCollectRaceReward += SetUpgradeToolsRewards;

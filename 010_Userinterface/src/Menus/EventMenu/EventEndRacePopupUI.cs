@@ -440,7 +440,7 @@ namespace UserInterface.Menus.EventMenu
 
             // Only championship chapters pass the current racing config on to reward lookups;
             // other chapter types look rewards up with no config.
-            var config = _chapter.Type == ChapterType.Trials ? _racingProgression.__CurrentRacingConfig : null;
+            var config = _chapter?.Type == ChapterType.Trials ? _racingProgression.__CurrentRacingConfig : null;
             // The Finish trophy table holds the per-race currency rewards. It is empty unless the
             // Finish flag is set in the trophies this race earned.
             var rewardsTotal = GetTrophyRewards(RacingProgression.RaceProg.RaceTrophy.Completition, config);
@@ -588,15 +588,15 @@ namespace UserInterface.Menus.EventMenu
         }
 
         /// <summary>
-        /// Returns the chapter's reward table for this race and trophy when that trophy flag was
-        /// earned, and an empty table otherwise. Callers can therefore search it without a null
-        /// check.
+        /// Returns the chapter's reward table for this race and trophy when the race has a chapter
+        /// and that trophy flag was earned, and an empty table otherwise. Callers can therefore
+        /// search it without a null check.
         /// </summary>
         private BaseTokenTable GetTrophyRewards(RacingProgression.RaceProg.RaceTrophy trophy, RacingProgression.RacingConfig config = default(RacingProgression.RacingConfig))
         {
             // The trophy entry is found by the race's position in RaceList, so TrophiesList must
             // line up with RaceList index for index.
-            return _data.trophies.HasFlag(trophy) ? _chapter.TrophiesList[_chapter.RaceList.IndexOf(_race)].GetRewards(_chapter, _race, trophy, config) : new BaseTokenTable();
+            return _chapter != null && _data.trophies.HasFlag(trophy) ? _chapter.TrophiesList[_chapter.RaceList.IndexOf(_race)].GetRewards(_chapter, _race, trophy, config) : new BaseTokenTable();
         }
 
         private void OnContinueButtonClicked() { onClose?.Invoke(); }
