@@ -228,8 +228,8 @@ namespace Tests
             var menu = await Top(game, "EventMenu");
             menu.EnumerateAllChildren<UserInterface.Menus.EventMenu.EventMenuUI>().Single().SelectTrackButton.Button.InvokeClick();
             var tracks = await Top(game, "TrackSelectionMenu");
-            // Four minutes before the event's end, its race asks first: closed by its button or its backdrop, the
-            // ending-soon popup starts no race and keeps the fuel; asked again, RACE ANYWAY races.
+            // Four minutes before the event's end, its race asks first: closed by its button, its backdrop or the
+            // back key, the ending-soon popup starts no race and keeps the fuel; asked again, RACE ANYWAY races.
             var start = tracks.EnumerateAllChildren<UserInterface.Menus.EventMenu.TrackSelectionMenuUI>().Single().TrackItemEasy.StartRaceButton.Button;
             async Task<UserInterface.Menus.EventMenu.EventEndingSoonPopupUI> EndingSoon()
             {
@@ -246,6 +246,9 @@ namespace Tests
             var soon = game.Root.PopupManager.CurrentPopup;
             Tap((InteractiveObject)soon.GetType().GetField("_blackBg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(soon));
             await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the ending-soon popup closed by its backdrop");
+            await EndingSoon();
+            await game.BackKey();
+            await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the ending-soon popup closed by the back key");
             (await EndingSoon()).RaceAnywayButton.Button.InvokeClick();
             var city = await RunEventRace(game);
 

@@ -63,6 +63,14 @@ namespace UserInterface.Menus.EventMenu
             Hide();
             (data?.Data as EventEndingSoonPopupArgs)?.CancelRace?.Invoke();
         }
+
+        /// <summary>
+        /// The back key closes the popup like its backdrop, so the race is cancelled as well.
+        /// </summary>
+        public override void OnBackKeyPress()
+        {
+            OnBackgroundClicked(null, null);
+        }
     }
 
     public class EventEndingSoonPopupArgs
