@@ -143,6 +143,8 @@ namespace UserInterface.Menus.Newspaper
             _tokenAmount.Text = "x2";
             rightHalf.AddChild(_tokenAmount);
             
+            TouchTap += Select;
+            
             // SetContent runs last because it lays out _token and sets text fields that must
             // already exist.
             SetContent(adData);
