@@ -138,14 +138,14 @@ namespace UserInterface.Menus.Orders.Truck
 
         /// <summary>
         /// The timer keeps ticking on its own, so it is stopped when the card leaves the stage. It
-        /// is not cleared, so a later SetContent with a cooldown reuses it without calling Start
-        /// again.
+        /// is dropped too, so a later SetContent with a cooldown creates and starts a new one.
         /// </summary>
         private void OnRemoved(object sender, EventArgs e)
         {
             if (_timer != null)
             {
                 _timer.Stop();
+                _timer = null;
             }
         }
 
