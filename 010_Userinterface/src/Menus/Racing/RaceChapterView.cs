@@ -30,6 +30,7 @@ public class RaceChapterView : ContainerControl
 	public void SetContent(RaceChapter chapter)
 	{
 		Data = chapter;
+		_chapterImage.Img = chapter.ChapterImagePath;
 		((DisplayObject)_chapterImage).Height = base.AnchorBounds.Height - 40f;
 		((DisplayObject)_chapterImage).ScaleX = ((DisplayObject)_chapterImage).ScaleY;
 		((DisplayObject)_chapterImage).X = base.AnchorBounds.Width * 0.5f - ((DisplayObject)_chapterImage).Width * 0.5f;
