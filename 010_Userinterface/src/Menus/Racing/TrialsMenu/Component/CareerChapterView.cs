@@ -95,6 +95,7 @@ namespace UserInterface.Menus.Racing.TrialsMenu.Component {
 
 
             // Load text infos
+            _bgImage.Img = _chapter.ChapterImagePath;
             _bgImage.Width = AnchorBounds.Width;
             _bgImage.Height = AnchorBounds.Height;
 
