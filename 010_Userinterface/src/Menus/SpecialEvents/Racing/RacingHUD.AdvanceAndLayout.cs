@@ -90,7 +90,7 @@ namespace UserInterface.Menus.SpecialEvents.Racing
             if (_raceManager.IsReady)
             {
                 // The engine may be null; later uses of it are guarded by ?. or by an explicit
-                // engine != null check, apart from the gear-state read.
+                // engine != null check.
                 CarEngineV2 engine = _raceManager.GetPlayerCarController().CarRMPEngine;
                 if (_raceManager.RaceStarted && !_raceManager.RaceFinished)
                 {
@@ -165,9 +165,8 @@ namespace UserInterface.Menus.SpecialEvents.Racing
                     _speedometer.RPM = engine?.RPM ?? 0;
                     _speedometer.Gear = engine?.CurrentGear ?? 0;
 
-                    // This line dereferences engine without a null check, although the two lines
-                    // above guard it with ?. and fall back to 0.
-                    GearState g = engine.GetGearState();
+                    // A missing engine reads as Invalid, like the 0 fallbacks above.
+                    GearState g = engine?.GetGearState() ?? GearState.Invalid;
                     // _lastGearState2 only drives the shift-zone display. It is updated only
                     // during the RacingGameplay phase, so a change seen in another phase is
                     // applied again once that phase begins.
