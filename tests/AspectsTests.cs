@@ -55,6 +55,16 @@ namespace Tests
             Assert.Throws<FastAccessException>(() => part.GetFastValue(9));
         }
 
+        // A popup's lookup hands a PopupBase field on to PopupBase's own lookup, one level up.
+        [Theory]
+        [InlineData(typeof(UserInterface.Popups.RaceTutorial.RaceSlidesPopup), "GetRaceSlidesPopupFastToken")]
+        public void APopupsBaseFieldsTakePopupBaseTokens(System.Type popup, string lookup)
+        {
+            var root = new FastTokenKey("[UserInterface.dll]UserInterface.Popups.PopupBase", "Root");
+            var method = popup.GetMethod(lookup, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal(2 | 1 << 24, (int)method.Invoke(null, new object[] { root, 0 }));
+        }
+
         [Fact]
         public void TypesWithoutATokenLookupGiveTokenZero()
         {

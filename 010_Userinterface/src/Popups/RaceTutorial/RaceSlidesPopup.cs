@@ -544,7 +544,7 @@ namespace UserInterface.Popups.RaceTutorial
             // with level + 1. That way the base resolves its own fields and the result carries how
             // many class levels up the field lives.
             if (!__FastAccessMap.TryGetValue(fastTokenKey, out int ret))
-                return PopupBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
+                return PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             // Packs the hierarchy depth into the top byte and the field token into the low bits:
             // token 5 at level 0 stays 5, and at level 1 it becomes 5 | (1 << 24) = 16777221.
             // SetFastValue and GetFastValue receive the level separately and pass any non-zero
