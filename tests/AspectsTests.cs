@@ -58,6 +58,7 @@ namespace Tests
         // A popup's lookup hands a PopupBase field on to PopupBase's own lookup, one level up.
         [Theory]
         [InlineData(typeof(UserInterface.Popups.RaceTutorial.RaceSlidesPopup), "GetRaceSlidesPopupFastToken")]
+        [InlineData(typeof(UserInterface.Popups.TLERewardsPopup), "GetTLERewardsPopupFastToken")]
         public void APopupsBaseFieldsTakePopupBaseTokens(System.Type popup, string lookup)
         {
             var root = new FastTokenKey("[UserInterface.dll]UserInterface.Popups.PopupBase", "Root");

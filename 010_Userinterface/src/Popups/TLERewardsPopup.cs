@@ -178,7 +178,7 @@ namespace UserInterface.Popups
             int value;
             // Names that are not found here are passed to the base class with level + 1. Names
             // that are found carry the level in the bits from bit 24 up.
-            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.GetFastTokenAtLevel(fastTokenKey, level + 1);
+            if (!__FastAccessMap.TryGetValue(fastTokenKey, out value)) value = PopupBase.GetPopupBaseFastToken(fastTokenKey, level + 1);
             else value |= level << 24;
             return value;
         }
