@@ -321,8 +321,15 @@ namespace Tests
                 var finder = game.Root.PopupManager.CurrentPopup;
                 Assert.Equal("menu.RARITY_RARE".LocString(), BootedGame.Child<UserInterface.Controls.TextBase>(finder.EnumerateAllChildren<UserInterface.Components.Generic.BigBlueprint>().Single(), "_headerLabel").Text);
                 Assert.Equal(2, Items(finder, "BlueprintFinderView").Count(Shown));
+                // The tuner's car is shown faded as locked; the finder shown again for the claimed starter is not.
+                var carInfos = (DisplayObject)finder.GetType().GetField("_carInfosContainer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(finder);
+                Assert.Equal(0.5f, carInfos.Alpha);
                 if (close == 0)
+                {
+                    finder.Show(new UserInterface.Popups.PopupData(finder.GetType(), new UserInterface.Popups.BlueprintFinder.PopupBluprintFinderArgs { CarInfos = (PlayerProgressionComponent.CarInfo)starter }));
+                    Assert.Equal(1f, carInfos.Alpha);
                     Tap(BootedGame.Child<FancyButton>(finder, "BlueprintFinderCloseButton"));
+                }
                 else
                     await game.BackKey();
                 await game.Until(() => game.Root.PopupManager.CurrentPopup == null, 5, "the finder closed");

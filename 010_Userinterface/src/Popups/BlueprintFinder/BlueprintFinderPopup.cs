@@ -115,12 +115,17 @@ namespace UserInterface.Popups.BlueprintFinder
             _carBitmap.X = _carInfosContainer.AnchorBounds.Width * 0.5f - _carBitmap.Width * 0.5f;
 
             _carPrLabel.Text = Game.Utils.LocStringExtensions.LocNumber((int)GameMath.Round(_data.CarInfos.Stats.ToPowerRating())) + " " + Game.Utils.LocStringExtensions.LocString("menu.PR");
-            // A locked car is shown desaturated and at half opacity. Nothing here restores these,
-            // so this relies on a fresh popup for each Show.
+            // A locked car is shown desaturated and at half opacity; an unlocked one gets its
+            // colours and full opacity back, so a reused popup does not keep the locked look.
             if (!_data.CarInfos.IsUnlocked)
             {
                 Utilities.Colorize.Desaturate(_carBitmap);
                 _carInfosContainer.Alpha = 0.5f;
+            }
+            else
+            {
+                Utilities.Colorize.SetSaturation(_carBitmap, 1f);
+                _carInfosContainer.Alpha = 1f;
             }
 
             if (_isEventCar)
