@@ -90,9 +90,8 @@ namespace UserInterface.Popups.LevelUp
         {
             this.UnloadVFX(ref _unlockAnim);
             _unlockAnim = null;
-            mc_ModelsHolder?.Dispose();
-            // The effect is unloaded and the holder disposed before AnimDone fires, so the caller
-            // sees a finished, cleared reveal.
+            // The effect is unloaded before AnimDone fires, so the caller sees a finished, cleared
+            // reveal. The holder stays for the next reveal; Destroy disposes it on removal.
             AnimDone?.Invoke();
         }
 
