@@ -126,14 +126,16 @@ namespace UserInterface.Popups.Race
         {
             PopupCareerRewardComp.CareerRewardsView itemView = e.DisplayItem as UserInterface.Popups.Race.PopupCareerRewardComp.CareerRewardsView;
             
-            // Falls back to the first milestone when the index is past the end; this needs at
-            // least one milestone.
-            if (e.ItemIndex < _milestonesList.Count)
+            // Falls back to the first milestone when the index is past the end, and the row is
+            // then read as that first milestone; this needs at least one milestone.
+            int index = e.ItemIndex;
+            if (index < _milestonesList.Count)
             {
-                itemView.SetContent(_milestonesList[e.ItemIndex], _racingProgression.GetNbTrophies());
+                itemView.SetContent(_milestonesList[index], _racingProgression.GetNbTrophies());
             }
             else
             {
+                index = 0;
                 itemView.SetContent(_milestonesList[0], _racingProgression.GetNbTrophies());
             }
             // Reset first because row views are reused, so a recycled view could still carry the
@@ -142,16 +144,16 @@ namespace UserInterface.Popups.Race
 
             // The current milestone is the first in-progress one: either the first row, or one
             // whose predecessor is claimed or ready to claim.
-            if (_milestonesList[e.ItemIndex].State == RacingProgression.MilestoneData.MilestoneState.Locked)
+            if (_milestonesList[index].State == RacingProgression.MilestoneData.MilestoneState.Locked)
             {
-                if ((e.ItemIndex - 1) < 0)
+                if ((index - 1) < 0)
                 {
                     itemView.SetAsCurrentMilestone(true);
                 }
                 else
                 {
-                    if ((_milestonesList[e.ItemIndex - 1].State == RacingProgression.MilestoneData.MilestoneState.Claimed)
-                        || (_milestonesList[e.ItemIndex - 1].State == RacingProgression.MilestoneData.MilestoneState.Available))
+                    if ((_milestonesList[index - 1].State == RacingProgression.MilestoneData.MilestoneState.Claimed)
+                        || (_milestonesList[index - 1].State == RacingProgression.MilestoneData.MilestoneState.Available))
                     {
                         itemView.SetAsCurrentMilestone(true);
                     }
