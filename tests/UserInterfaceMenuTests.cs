@@ -49,6 +49,20 @@ namespace Tests
         });
 
         [Fact]
+        public void TheShowroomListButtonOpensTheListWhereNoShowroomStands() => OnGameThread(async () =>
+        {
+            GameApplication.Destroy();
+            var world = await LevelPlaying(GameApplication.Create(new GameApplication.Arguments()).World);
+            var root = await OpenRoot<RootShowRoom>(world);
+            var hud = Assert.IsType<UserInterface.Menus.ShowRoomHUD>(root.MenuStack.Top);
+            Assert.Empty(world.Root.FindComponents<Game.Components.Graphics.MenuRoom.ShowRoomComponent>());
+
+            // Without a showroom in the world, the list button still opens the (empty) list.
+            BootedGame.Tap(BootedGame.Child<UserInterface.Widgets.FancyButton>(hud, "btn_listCars"));
+            Assert.True(hud.EnumerateAllChildren<ScrollableListView>().Single().Visible);
+        });
+
+        [Fact]
         public void AMakesFinishedCarTappedShowsItsDetailsUntilBack() => BootedGame.Play(async game =>
         {
             // The starter, a finished car, in its make's menu: its card opens its details over the hidden

@@ -334,11 +334,11 @@ namespace UserInterface.Menus
             {
                 _thumbnailView.Visible = true;
                 _bgThumbnailView.Visible = true;
-                // The item count is refreshed from CarList on every opening, so the list follows
-                // the current garage contents.
-                SetContent(showRoom.CarList);
                 if (showRoom != null)
                 {
+                    // The item count is refreshed from CarList on every opening, so the list follows
+                    // the current garage contents.
+                    SetContent(showRoom.CarList);
                     // Puts the list on the car currently shown in the showroom.
                     _thumbnailView.Value = showRoom.CurrentCarIndex;
                 }
