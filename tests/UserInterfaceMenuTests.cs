@@ -63,6 +63,24 @@ namespace Tests
         });
 
         [Fact]
+        public void AnEffectReleasedWhileFrozenPlaysWhenBorrowedAgain() => OnGameThread(async () =>
+        {
+            GameApplication.Destroy();
+            var world = await LevelPlaying(GameApplication.Create(new GameApplication.Arguments()).World);
+            var root = await OpenRoot<RootMeta>(world);
+
+            // An effect frozen by its user, then released to the pool, comes back to the next user at
+            // normal speed.
+            var vfx = UserInterface.Utilities.DisplayObjectExtensions.LoadVFX(root, "3d/VFX/ui/UI_levelUp.tx");
+            vfx.AnimatorComponent.TimeScale = 0;
+            var released = vfx;
+            UserInterface.Utilities.DisplayObjectExtensions.UnloadVFX(root, ref vfx);
+            vfx = UserInterface.Utilities.DisplayObjectExtensions.LoadVFX(root, "3d/VFX/ui/UI_levelUp.tx");
+            Assert.Same(released, vfx);
+            Assert.Equal(1f, vfx.AnimatorComponent.TimeScale);
+        });
+
+        [Fact]
         public void AMakesFinishedCarTappedShowsItsDetailsUntilBack() => BootedGame.Play(async game =>
         {
             // The starter, a finished car, in its make's menu: its card opens its details over the hidden

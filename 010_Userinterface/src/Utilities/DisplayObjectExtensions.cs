@@ -40,7 +40,7 @@ namespace UserInterface.Utilities
                     vfx.GameObject.WorldPosition = Vector3.Zero;
                     if (vfx.AnimatorComponent != null)
                     {
-                        vfx.AnimatorComponent.TimeScale = 0.0f;
+                        vfx.AnimatorComponent.TimeScale = 1.0f;
                         vfx.AnimatorComponent.Time = 0.0f;
                     }
                 }
