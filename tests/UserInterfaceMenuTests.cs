@@ -81,6 +81,24 @@ namespace Tests
         });
 
         [Fact]
+        public void ATextFieldContainerAddedAgainStillUpperCasesItsText() => OnGameThread(async () =>
+        {
+            GameApplication.Destroy();
+            var world = await LevelPlaying(GameApplication.Create(new GameApplication.Arguments()).World);
+            var root = await OpenRoot<RootMeta>(world);
+            var field = new UserInterface.Widgets.TextFieldContainer { InputTextfield = new Ixtarex.Engine.UI.Flash.Text.Textfield(), IsUppercase = true };
+            root.LayerMenus.AddChild(field);
+            root.LayerMenus.RemoveChild(field);
+            root.LayerMenus.AddChild(field);
+
+            // Typed text (the field's TextChanged) is upper-cased as on the first time on the stage.
+            field.InputTextfield.Text = "abc";
+            var textChanged = (Delegate)typeof(Ixtarex.Engine.UI.Flash.Text.Textfield).GetField("TextChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(field.InputTextfield);
+            textChanged?.DynamicInvoke(field.InputTextfield, EventArgs.Empty);
+            Assert.Equal("ABC", field.InputTextfield.Text);
+        });
+
+        [Fact]
         public void AMakesFinishedCarTappedShowsItsDetailsUntilBack() => BootedGame.Play(async game =>
         {
             // The starter, a finished car, in its make's menu: its card opens its details over the hidden

@@ -54,10 +54,6 @@ namespace UserInterface.Widgets
 
 		private void OnRemovedFromStage(object sender, EventArgs e)
 		{
-			// Handlers are detached on the first removal, so a container added to the stage again
-			// is not set up a second time.
-			AddedToStage -= OnAddedToStage;
-			RemovedFromStage -= OnRemovedFromStage;
 			InputTextfield.TextChanged -= InputTextfield_TextChanged;
 		}
 
