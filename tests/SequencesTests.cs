@@ -54,6 +54,20 @@ namespace Tests
         private object Find(string type) => type == GetType().FullName ? this : null;
     }
 
+    /// <summary>
+    /// A plain class run as a simple block: its factor can only come through a connection.
+    /// </summary>
+    [SequenceBlock("TestDouble")]
+    public class SequenceTestDouble
+    {
+        [BlockParameter(AllowImmediate = false)]
+        public float Factor { get; set; }
+        public float Doubled;
+
+        [BlockEntry]
+        public void Apply() => Doubled = Factor * 2;
+    }
+
     public class SequencesTests
     {
         private const string Owner = "Tests.SequenceTestOwner";
@@ -203,6 +217,19 @@ namespace Tests
             owner.Fire(3);
             Assert.Equal(3f, owner.Reported);
             host.Dispose();
+        }
+
+        [Fact]
+        public void SimpleBlockWritesALinkedConnectionOnlyParameterBeforeItsEntry()
+        {
+            var doubler = new SequenceTestDouble();
+            var block = new SimpleBlock("TestDouble", doubler);
+            var constant = new ConstantBlock { ConstantValue = "3" };
+            Connection factor = block.GetConnection("Factor");
+            factor.AddLink(new Link(constant.GetConnection("get"), factor));
+
+            block.Run(block.GetConnection("Apply"), null, new RunResult());
+            Assert.Equal(6f, doubler.Doubled);
         }
 
         [Fact]

@@ -131,6 +131,15 @@ namespace Ixtarex.Sequences
                 if(info != null)
                     info.SetValue(instance, property.Evaluate(context));
             }
+
+            // A parameter that allows a connection but no immediate value has no property, so its
+            // linked value is written from the parameter connection itself.
+            foreach (Connection parameterConnection in GetParameterConnections().Where(c => GetProperty(c.Name) == null && (c.Connected || c.IsPublic)))
+            {
+                FieldOrPropertyInfo info = definition.GetParameter(parameterConnection.Name);
+                if (info != null)
+                    info.SetValue(instance, parameterConnection.GetValue(context));
+            }
         }
 
         private void SetResults(IScriptContext context)
