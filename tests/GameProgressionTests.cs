@@ -64,6 +64,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ExitStepBlockTakesItsDoneOutputAsASuccess()
+        {
+            var step = new Game.Sequence.Tutorial.Flow.ExitStep();
+            var sequence = new World(headless: true).WorldComponents.AddGameObject(name: "Tutorial").AddComponent<TutorialSequence>();
+            sequence.Tutorial = "TUT_FRIEND_SHOP_VISIT";
+            typeof(Game.Sequence.Tutorial.TutorialBlock).GetProperty("Sequence").SetValue(step, sequence);
+            var result = new Ixtarex.Sequences.RunResult();
+
+            step.Run(null, null, result);
+            Assert.Same(step.GetConnection("done"), result.NextConnection);
+            Assert.Equal(Ixtarex.Sequences.BehaviorTreeFlowResult.Success, result.FlowResult);
+            Assert.True(sequence.SequenceCompleted);
+        }
+
+        [Fact]
         public void FinishingTheCarCenterTutorialUnlocksTheRaceCareerTutorial()
         {
             var next = TutorialProgression.ResolveTutorialData("TUT_RACECAREER_RACE_1");

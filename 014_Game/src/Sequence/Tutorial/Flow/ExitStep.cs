@@ -43,7 +43,7 @@ namespace Game.Sequence.Tutorial.Flow
             // Uses a null owner object when the context or owner is missing.
             this.Flow.ExitStep(context?.GetScriptOwner()?.GetGameObject(), Name.Evaluate(context));
             Completed = true;
-            r.Set(completed, BehaviorTreeFlowResult.Failure);
+            r.Set(completed, BehaviorTreeFlowResult.Success);
             // Set after the output, and dereferences Sequence without a null check.
             Sequence.SequenceCompleted = true;
         }
