@@ -521,6 +521,23 @@ namespace Tests
             Assert.Null(game.World.GetLayoutManagement().SelectedObject);
         });
 
+        [DllImport("nativeengine")]
+        private static extern void NativeEngineStandIn_KeyEvent(Keyboard.Key key, [MarshalAs(UnmanagedType.U1)] bool isDown);
+
+        [Fact]
+        public void TheLeftArrowDrivesTheCamerasLeftPan() => BootedGame.Play(async game =>
+        {
+            var camera = game.World.MainCamera.GameObject.GetComponent<Game.Components.Gameplay.IsoCameraBehavior>();
+            // The left arrow held drives the camera's left pan, not its right one.
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Left, true);
+            await game.Frames(0.2);
+            Assert.True(camera.Key_Left.IsPressed);
+            Assert.False(camera.Key_Right.IsPressed);
+            NativeEngineStandIn_KeyEvent(Keyboard.Key.Left, false);
+            await game.Frames(0.2);
+            Assert.False(camera.Key_Left.IsPressed);
+        });
+
         [Fact]
         public void ALongPressTakesABuildingIntoEditModeWhereItIsMoved() => BootedGame.Play(async game =>
         {

@@ -147,8 +147,8 @@ namespace Game.Components.Gameplay
 			PosY = CreateInputAction("PosY");
 			PosX2 = CreateInputAction("PosX2");
 			PosY2 = CreateInputAction("PosY2");
-			cameraPreset.AddBinding("Key_Left", Key.Right);
-			cameraPreset.AddBinding("Key_Right", Key.Left);
+			cameraPreset.AddBinding("Key_Left", Key.Left);
+			cameraPreset.AddBinding("Key_Right", Key.Right);
 			cameraPreset.AddBinding("Key_Up", Key.Up);
 			cameraPreset.AddBinding("Key_Down", Key.Down);
 			cameraPreset.AddBinding("Key_NumPlus", Key.NumpadPlus);
