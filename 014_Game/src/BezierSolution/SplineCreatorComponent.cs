@@ -537,9 +537,10 @@ namespace BezierSolution
         [Verb]
         public void GenerateSplineAsync()
         {
-            // Builds on the thread pool with a hidden object. The event fires only after a
+            // Builds with a hidden object on the world's context, between its frames, as the scene,
+            // the turns and the spline belong to the game thread. The event fires only after a
             // successful build.
-            Task.Run(() => GenerateSpline(true)).GetAwaiter().OnCompleted(() =>
+            World.Context.Run(() => GenerateSpline(true), SynchronizationContextRunOption.Post).GetAwaiter().OnCompleted(() =>
             {
                 if (SplineIsBuilt)
                 {
