@@ -97,6 +97,8 @@ namespace Tests
                     raceManager = world.EnumerateActiveComponents<RaceManager>().FirstOrDefault();
                 }
                 Assert.True(raceManager.IsReady);
+                var lapTimes = new List<float>();
+                raceManager.GetPlayerCarController().OnLapCompleted += (car, lap) => lapTimes.Add(lap.TimeInMilliseconds);
                 raceManager.StartRace();
                 for (int frame = 0; frame < 5000 && !raceManager.RaceFinished; frame++)
                 {
@@ -111,6 +113,9 @@ namespace Tests
                 Assert.Equal(1, config.position);
                 Assert.True(config.raceTime > 0);
                 Assert.Equal(RaceTrophy.All, config.raceTrophies);
+                // Each completed lap tells its own time.
+                Assert.NotEmpty(lapTimes);
+                Assert.All(lapTimes, time => Assert.True(time > 0));
 
                 // The end of race collects: the entry key is spent, the completion and each trophy
                 // pay their share of the race's reward row (100 credits and 10 XP, gold twice).

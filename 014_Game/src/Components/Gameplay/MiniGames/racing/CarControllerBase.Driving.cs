@@ -621,10 +621,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
 
 
             _onLapCompletedCalled = true;
-            // The lap time is cleared before the event fires, so the event receives a lap time of
-            // 0.
-            _timeInMilliseconds = 0;
+            // The lap time is cleared after the event fires, so the event receives the lap's time.
             OnLapCompleted?.Invoke(this, new PathCompletedEventArgs(TimeInMilliseconds, TotalTimeInMilliseconds, (float)_raceHistory.bestLapTime.TotalMilliseconds, _currentLap, _currentPos, new List<float>(), false, _raceManager.RacingModeRules));
+            _timeInMilliseconds = 0;
         }
 
 
