@@ -319,6 +319,14 @@ namespace Tests
         }
 
         [Fact]
+        public void VertexValuesOfIntTypeAreWrittenAsIntegers()
+        {
+            var v = new Ixtarex.Engine.Vector4(3f, -2f, 0f, 0f);
+            byte[] bytes = Game.Utils.ByteArrayUtils.Vector4ToByteArray(v, Ixtarex.Engine.VertexAttributeTypes.Int, 4, 2);
+            Assert.Equal(new[] { 3, -2 }, new[] { BitConverter.ToInt32(bytes, 0), BitConverter.ToInt32(bytes, 4) });
+        }
+
+        [Fact]
         public void TypeIDsMapEnabledTypesBothWays()
         {
             TypeID.EnableType(typeof(Car));

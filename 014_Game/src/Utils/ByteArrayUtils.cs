@@ -64,7 +64,7 @@ namespace Game.Utils
 
                     case VertexAttributeTypes.Int:
                         {
-                            byte[] vBytes = System.BitConverter.GetBytes(v[i]);
+                            byte[] vBytes = System.BitConverter.GetBytes((int)v[i]);
                             System.Buffer.BlockCopy(vBytes, 0, bytes, off, typeSize);
                             break;
                         }
