@@ -166,6 +166,26 @@ namespace Tests
         }
 
         [Fact]
+        public void LogSettingsApplyTheirLevelsToTheLog()
+        {
+            GameApplication.Destroy();
+            GameApplication.Create(new GameApplication.Arguments { Headless = true });
+            bool debug = Ixtarex.Log.TestLogCategory(Ixtarex.Logs.LogLevel.Debug);
+            try
+            {
+                var settings = new World(headless: true).Root.AddComponent<Ixtarex.LogSettingsComponent>();
+                settings.Debug = !debug;
+                settings.Apply();
+                Assert.Equal(!debug, Ixtarex.Log.TestLogCategory(Ixtarex.Logs.LogLevel.Debug));
+            }
+            finally
+            {
+                if (debug) Ixtarex.Log.EnableLogCategory(Ixtarex.Logs.LogLevel.Debug); else Ixtarex.Log.DisableLogCategory(Ixtarex.Logs.LogLevel.Debug);
+                GameApplication.Destroy();
+            }
+        }
+
+        [Fact]
         public void ASendWhoseCallbackThrowsStillReleasesTheSender()
         {
             using (var context = new GameSynchronizationContext())

@@ -76,6 +76,10 @@ namespace Ixtarex
             bool debug = this.Debug;
             bool info = this.Info;
             bool server = this.Server;
+            if (warning) Ixtarex.Log.EnableLogCategory(Logs.LogLevel.Warning); else Ixtarex.Log.DisableLogCategory(Logs.LogLevel.Warning);
+            if (debug) Ixtarex.Log.EnableLogCategory(Logs.LogLevel.Debug); else Ixtarex.Log.DisableLogCategory(Logs.LogLevel.Debug);
+            if (info) Ixtarex.Log.EnableLogCategory(Logs.LogLevel.Info); else Ixtarex.Log.DisableLogCategory(Logs.LogLevel.Info);
+            if (server) Ixtarex.Log.EnableLogCategory(Logs.LogLevel.Server); else Ixtarex.Log.DisableLogCategory(Logs.LogLevel.Server);
 
             Ixtarex.Log.DisableLogFileMemberLine = !FileMemberLine;
             // Hands the lists over by reference, so later edits to Files or Members reach the
