@@ -74,6 +74,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EveryIndexedPrimitiveTypeReadsAnIndexBuffer()
+		{
+			Assert.True(PrimitiveType.IndexedLineStripList.IsIndexed());
+			Assert.True(PrimitiveType.IndexedLineList.IsIndexed());
+			Assert.False(PrimitiveType.LineStripList.IsIndexed());
+		}
+
+		[Fact]
 		public void RenderLayerExpressionsEvaluateWithLayerNames()
 		{
 			// The post-process chain orders its processes by these values.

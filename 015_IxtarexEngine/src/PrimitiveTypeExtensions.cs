@@ -2,11 +2,10 @@ namespace Ixtarex.Engine
 {
 	public static class PrimitiveTypeExtensions
 	{
-		public static bool IsIndexed(this PrimitiveType type) { return (type == PrimitiveType.IndexedTriangleList || type == PrimitiveType.IndexedLineList); }
+		public static bool IsIndexed(this PrimitiveType type) { return (type == PrimitiveType.IndexedTriangleList || type == PrimitiveType.IndexedLineList || type == PrimitiveType.IndexedLineStripList); }
 		public static bool IsTriangle(this PrimitiveType type) { return (type == PrimitiveType.IndexedTriangleList || type == PrimitiveType.TriangleList); }
 		/// <summary>
-		/// The indexed line strip counts as a line but not as indexed, since IsIndexed leaves it
-		/// out.
+		/// The indexed line strip counts as a line as well as indexed.
 		/// </summary>
 		public static bool IsLine(this PrimitiveType type) { return (type == PrimitiveType.IndexedLineList || type == PrimitiveType.LineList || type == PrimitiveType.IndexedLineStripList); }
 		public static bool IsPoint(this PrimitiveType type) { return (type == PrimitiveType.PointList); }
