@@ -483,12 +483,13 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// Close runs before the handlers are detached. Closing raises StateChanged while this
+        /// The connection leaves the list before Close, which raises StateChanged while this
         /// component is still subscribed. Connection_StateChanged skips the connection because the
-        /// Contains check fails only after RemoveConnectionAsync removes it.
+        /// Contains check then fails.
         /// </summary>
         protected void RemoveConnection(Connection connection)
         {
+            Connections.Remove(connection);
             connection.Close();
             
             connection.DataReceived -= Connection_DataReceived;
