@@ -15,6 +15,7 @@ namespace Ixtarex.Engine
         }
         void UpdateMesh()
         {
+            ClearParts();
             // The material is only needed while the circles are built and is disposed afterwards.
             using (var mat = Material.CreateDefault(DefaultMaterialType.ColorBlend))
             {
