@@ -331,9 +331,8 @@ namespace Ixtarex.Engine
         {
             base.OnDestroy();
 
-            // The first entry is removed each time because RemoveConnection removes the connection
-            // asynchronously. This loop relies on Connections.Remove running synchronously before
-            // the first await in RemoveConnectionAsync.
+            // The first entry is removed each time; RemoveConnection takes it out of the list
+            // before anything else.
             while (Connections.Count > 0)
             {
                 RemoveConnection(Connections[0]);
