@@ -409,7 +409,11 @@ namespace Tests
             var inventory = game.World.GetInventoryProfile();
             var plant = (ProductionComponent)Building(game, "assembly_plant");
             var cutscenes = new List<string>();
-            game.World.EnumerateActiveComponents<CinematicManager>().First().CinematicStart += (s, e) => cutscenes.Add(e.CinematicName);
+            var cinematics = game.World.EnumerateActiveComponents<CinematicManager>().First();
+            cinematics.CinematicStart += (s, e) => cutscenes.Add(e.CinematicName);
+            // Whether the first lift-in ended by itself, or was cut short by the car being done.
+            CinematicManager.CinematicManagerState? liftIn = null;
+            cinematics.CinematicStop += (s, e) => liftIn ??= e.CinematicName == "carProductionStart" ? e.CinematicManagerState : null;
             // A tap on the assembly plant opens its recipes over its production room, which waits for a car.
             plant.Interact();
             var selector = await game.Top<RecipeSelector3d>();
@@ -427,9 +431,13 @@ namespace Tests
             Drag(Recipe(selector, "car_starter"), Wheel(selector));
             await game.Until(() => plant.WorkQueueCount + plant.PickupQueue.Count() == 2, what: "the second car queued");
             Assert.Equal(400, inventory.GetToken("sc"));
-            // The first car (a second's work) is lifted in, built in the loop and brought down; the second, built
-            // by then or while the first comes down, is brought down after it.
-            var firstCar = new[] { "carProductionWaiting", "carProductionStart", "carProductionLoop", "carProductionStop" };
+            // The first car (a second's work) is lifted in, built in the loop and brought down; done before its lift-in
+            // ends, it is brought down at once. The second, built by then or while the first comes down, is brought down
+            // after it.
+            await game.Until(() => liftIn != null, what: "the first lift-in ended");
+            var firstCar = liftIn == CinematicManager.CinematicManagerState.Stop
+                ? new[] { "carProductionWaiting", "carProductionStart", "carProductionLoop", "carProductionStop" }
+                : new[] { "carProductionWaiting", "carProductionStart", "carProductionStop" };
             await game.Until(() => cutscenes.Skip(firstCar.Length).Contains("carProductionStop"), what: "the second car brought down");
             Assert.Equal(firstCar, cutscenes.Take(firstCar.Length));
             Assert.Equal(2, plant.PickupQueue.Count());
