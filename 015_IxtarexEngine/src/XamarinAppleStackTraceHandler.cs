@@ -153,13 +153,12 @@ namespace Ixtarex.Engine
             // handling inner exceptions
             if (ex.InnerException != null)
             {
-                // Inner frames come first, then a zero separator only when the inner exception
-                // produced any address.
+                // Inner frames come first, then a zero separator for the separator line that
+                // GetStackTraceString always writes, even when the inner exception has no frames.
                 List<IntPtr> since = GetInstructionPointers(ex.InnerException);           
                 lines.AddRange(since);
                 // emtpy line to see what exception is inner in the unity tracing
-                if (since.Count > 0)
-                    lines.Add(EMPTY_LINE_PTR);
+                lines.Add(EMPTY_LINE_PTR);
             }
 
             foreach (StackFrame frame in GetStackFrames(ex))
