@@ -185,6 +185,29 @@ namespace Tests
             }
         }
 
+        /// <summary>A component whose step before each render fails.</summary>
+        public class BrokenBeforeRender : Component
+        {
+            public override void OnBeforeRender(RenderInfo renderInfo) => throw new InvalidOperationException("broken step");
+        }
+
+        [Fact]
+        public void ARenderWhoseBeforeRenderThrowsReleasesTheRenderMutex()
+        {
+            GameApplication.Destroy();
+            var world = GameApplication.Create(new GameApplication.Arguments { Headless = false }).World;
+            try
+            {
+                world.Root.AddComponent<BrokenBeforeRender>();
+                Assert.Throws<InvalidOperationException>(() => world.Render());
+                Assert.Equal(1, world.RenderMutex.CurrentCount);
+            }
+            finally
+            {
+                GameApplication.Destroy();
+            }
+        }
+
         [Fact]
         public void ASendWhoseCallbackThrowsStillReleasesTheSender()
         {

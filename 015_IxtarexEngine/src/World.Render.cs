@@ -118,8 +118,9 @@ namespace Ixtarex.Engine
 
 			try
 			{
-				// Acquired here and released inside the render delegate, so renders are serialized
-				// across threads. Only one render may be in flight at a time.
+				// Acquired here and released when the render delegate ends, or at once when
+				// BeforeRender throws, so renders are serialized across threads. Only one render may
+				// be in flight at a time.
 				RenderMutex.Wait();
 			}
 			finally
@@ -150,32 +151,45 @@ namespace Ixtarex.Engine
 
 			// Component lists are snapshotted on the update thread, so native render callbacks
 			// iterate stable lists.
-			BeforeRender( renderInfo );
+			try
+			{
+				BeforeRender( renderInfo );
+			}
+			catch
+			{
+				RenderMutex.Release();
+				throw;
+			}
 
 			var techniqueMap = GameApplication.Instance.GetSystem< GraphicsSystem >().CurrentMaterialTechniqueMap;
 
 			return RenderContext.Run( () =>
 			{
-				UpdateRenderSceneManager_private( cameraPtr, DeltaTime.Seconds );
-
-				if ( renderer != null )
+				try
 				{
-					try
+					UpdateRenderSceneManager_private( cameraPtr, DeltaTime.Seconds );
+
+					if ( renderer != null )
 					{
-						renderer.Render(renderInfo, target, filter, techniqueMap, root);
+						try
+						{
+							renderer.Render(renderInfo, target, filter, techniqueMap, root);
+						}
+						catch ( Exception e ) when ( e.CanHandleException() )
+						{
+						}
 					}
-					catch ( Exception e ) when ( e.CanHandleException() )
+					else
 					{
+						// Without a managed renderer, the native path renders directly using the clear
+						// color captured above.
+						Render_private(((INativeReference) target).Self, cameraPtr, (int) filter, clearColor,  techniqueMap, root == null ? IntPtr.Zero : ((INativeReference) root).Self );
 					}
 				}
-				else
+				finally
 				{
-					// Without a managed renderer, the native path renders directly using the clear
-					// color captured above.
-					Render_private(((INativeReference) target).Self, cameraPtr, (int) filter, clearColor,  techniqueMap, root == null ? IntPtr.Zero : ((INativeReference) root).Self );
+					RenderMutex.Release();
 				}
-
-				RenderMutex.Release();
 			}, SynchronizationContextRunOption.Send );
 		}
 
