@@ -74,6 +74,12 @@ namespace Tests
                 section.Coins = 50;
                 var stale = await Assert.ThrowsAsync<OnlineRequestFailedException>(() => section.Save(CancellationToken.None));
                 Assert.Equal(HttpStatusCode.PreconditionFailed, stale.Response.StatusCode);
+
+                // A save cancelled while its request is in flight ends cancelled, not as if saved.
+                var cts = new CancellationTokenSource();
+                other.Federation.RequestStarted += (sender, request) => cts.Cancel();
+                loaded.Coins = 42;
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => loaded.Save(cts.Token));
             }
         }
 

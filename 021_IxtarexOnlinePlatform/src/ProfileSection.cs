@@ -251,6 +251,7 @@ namespace Ixtarex.OnlinePlatform
                 catch (OperationCanceledException)
                 {
                     Log.Debug("Save profile canceled");
+                    throw;
                 }
             }
         }
@@ -494,6 +495,7 @@ namespace Ixtarex.OnlinePlatform
                 catch (OperationCanceledException)
                 {
                     Log.Debug("Save profile canceled");
+                    throw;
                 }
             }
         }

@@ -106,8 +106,8 @@ namespace EngineOnline.OnlinePlatform
 					}
 				}
 			}
-			// Also runs after CreateProfile, so a section that failed to save can still be marked
-			// loaded and unmodified.
+			// Also runs after CreateProfile, once its save has gone through, so the created section
+			// is marked loaded and unmodified.
 			SavedProfileString = ProfileString;
 			IsLoaded = true;
 		}
@@ -217,6 +217,7 @@ namespace EngineOnline.OnlinePlatform
 				}
 				catch (OperationCanceledException e)
 				{
+					throw;
 				}
 
 			}
@@ -425,6 +426,7 @@ namespace EngineOnline.OnlinePlatform
 				}
 				catch (OperationCanceledException e)
 				{
+					throw;
 				}
 			}
 		}
