@@ -315,6 +315,11 @@ namespace Tests
             Assert.NotNull(nextRead);
             nextPost(0, "");
             nextRead(0, new JArray(new JObject { ["data"] = new JArray() }).ToString());
+
+            // A post cancelled before its native answer ends cancelled, and the answer throws nothing back.
+            var cancelled = new TaskCompletionSource<bool>();
+            callbacks.PostLeaderboardCallback(new CancellationToken(true), cancelled)(0, "");
+            Assert.True(cancelled.Task.IsCanceled);
         }
 
         [Fact]

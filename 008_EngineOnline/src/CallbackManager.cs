@@ -50,9 +50,12 @@ namespace EngineOnline
             // frees the slot for the next call.
             GetInstance().lb_post_cs = null;
 
-            // When cancelled, this throws inside the native callback and the task is never
-            // completed.
-            GetInstance().lb_post_ct.ThrowIfCancellationRequested();
+            // When cancelled, the task ends cancelled and nothing is thrown back into native code.
+            if (GetInstance().lb_post_ct.IsCancellationRequested)
+            {
+                cs.TrySetCanceled(GetInstance().lb_post_ct);
+                return;
+            }
 
             cs.TrySetResult(true);
         }
@@ -84,7 +87,11 @@ namespace EngineOnline
             var cs = GetInstance().lb_data_cs;
             GetInstance().lb_data_cs = null;
 
-            GetInstance().lb_data_ct.ThrowIfCancellationRequested();
+            if (GetInstance().lb_data_ct.IsCancellationRequested)
+            {
+                cs.TrySetCanceled(GetInstance().lb_data_ct);
+                return;
+            }
 
             // Only the first element of the returned JSON array is used. An empty array or a
             // non-object element throws here.
@@ -123,7 +130,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().username_cs = null;
-                    GetInstance().username_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().username_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().username_ct);
+                        return;
+                    }
 
                     if (success)
                     {
@@ -203,7 +214,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().social_login_cs = null;
-                    GetInstance().social_login_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().social_login_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().social_login_ct);
+                        return;
+                    }
 
                     SnsResult ret = SnsResult.Failed;
                     if (!connected)
@@ -253,7 +268,11 @@ namespace EngineOnline
                 // registered.
                 var cs = GetInstance().social_logout_cs;
                 GetInstance().social_logout_cs = null;
-                GetInstance().social_logout_ct.ThrowIfCancellationRequested();
+                if (GetInstance().social_logout_ct.IsCancellationRequested)
+                {
+                    cs.TrySetCanceled(GetInstance().social_logout_ct);
+                    return;
+                }
 
                 if (!connected)
                 {
@@ -296,7 +315,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().userid_cs = null;
-                    GetInstance().userid_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().userid_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().userid_ct);
+                        return;
+                    }
                     if (success)
                     {
                         cs.TrySetResult(userId);
@@ -372,7 +395,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().social_postAchievement_cs = null;
-                    GetInstance().social_postAchievement_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().social_postAchievement_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().social_postAchievement_ct);
+                        return;
+                    }
 
                     // Both the success and failure results are plain values and never exceptions.
                     SnsResult ret = SnsResult.Failed;
@@ -420,7 +447,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().social_postLeaderboard_cs = null;
-                    GetInstance().social_postLeaderboard_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().social_postLeaderboard_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().social_postLeaderboard_ct);
+                        return;
+                    }
 
                     SnsResult ret = SnsResult.Failed;
                     if (!success)
@@ -469,7 +500,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().social_getAchievement_cs = null;
-                    GetInstance().social_getAchievement_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().social_getAchievement_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().social_getAchievement_ct);
+                        return;
+                    }
 
                     SnsResult ret = SnsResult.Failed;
                     if (!success)
@@ -515,7 +550,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().social_getLeaderboardbyID_cs = null;
-                    GetInstance().social_getLeaderboardbyID_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().social_getLeaderboardbyID_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().social_getLeaderboardbyID_ct);
+                        return;
+                    }
 
                     SnsResult ret = SnsResult.Failed;
                     if (!success)
@@ -560,7 +599,11 @@ namespace EngineOnline
                 if (cs != null)
                 {
                     GetInstance().social_getLeaderboards_cs = null;
-                    GetInstance().social_getLeaderboards_ct.ThrowIfCancellationRequested();
+                    if (GetInstance().social_getLeaderboards_ct.IsCancellationRequested)
+                    {
+                        cs.TrySetCanceled(GetInstance().social_getLeaderboards_ct);
+                        return;
+                    }
 
                     // A failure yields an empty string instead of a faulted task, so callers
                     // cannot tell failure apart from empty data.
