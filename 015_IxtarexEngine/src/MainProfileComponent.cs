@@ -195,7 +195,8 @@ namespace Ixtarex.Engine
         }
 
         /// <summary>
-        /// Cancellation and any other error from the save are caught here and not rethrown.
+        /// Cancellation from the save is caught here and not rethrown; any other error is passed
+        /// on to the caller.
         /// </summary>
         protected override async Task DoSaveProfile(CancellationToken ct)
         {
@@ -208,6 +209,7 @@ namespace Ixtarex.Engine
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }

@@ -156,7 +156,7 @@ namespace EngineOnline.Engine
         }
 
         /// <summary>
-        /// Every failure, including cancellation, is swallowed, so callers never see a failed save.
+        /// Cancellation is swallowed; any other failure is passed on, so callers see a failed save.
         /// </summary>
         protected override async Task DoSaveProfile(CancellationToken ct)
         {
@@ -169,6 +169,7 @@ namespace EngineOnline.Engine
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
