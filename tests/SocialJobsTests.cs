@@ -491,6 +491,34 @@ namespace Tests
         });
 
         [Fact]
+        public void TheChatJoinsItsChannelWhenTheProfileHasNoLanguage()
+        {
+            using (var server = GameSetUp.NewServer())
+            {
+                Ixtarex.Engine.GameApplication.Destroy();
+                Ixtarex.Engine.GameApplication.Create(new Ixtarex.Engine.GameApplication.Arguments());
+                var chat = new Ixtarex.Engine.World().WorldComponents.AddComponent<ChatComponent>();
+                var joined = new TaskCompletionSource<bool>();
+                chat.ChatRoomJoined += (_, e) => joined.TrySetResult(true);
+                chat.ChatConnectionError += (_, e) => joined.TrySetResult(false);
+                async Task Job()
+                {
+                    // A new player: its profile names no language.
+                    chat.Session = await new Federation(server.ClientId, server.EnvironmentSwitcherUrl)
+                        .OpenSession(new Credential(CredentialType.anonymous, "player-chat"), "secret", "device-chat", ct: T);
+                    var listening = chat.Start("lobby");
+                    Assert.True(await joined.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+                    await chat.CloseConnection();
+                    await listening.WaitAsync(TimeSpan.FromSeconds(30));
+                }
+                Task run = Job();
+                Ixtarex.Engine.GameSynchronizationContext.Join(run);
+                Ixtarex.Engine.GameApplication.Destroy();
+                run.GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
         public void TheTrophyLeaderboardRanksThePlayers() => BootedGame.Play(async game =>
         {
             var board = game.World.GetPlayerProfile().TROPHY_LEADERBOARD_ID;

@@ -175,10 +175,10 @@ namespace Game.Social
                 {
                     case ChannelType.Channel:
                         // Each subscription is given a new random GUID string.
-                        this.ChatRoom = await session.GetService<ChatService>().SubscribeToChannel(RoomName, Language.LanguageCode, Guid.NewGuid().ToString(), ct);
+                        this.ChatRoom = await session.GetService<ChatService>().SubscribeToChannel(RoomName, Language?.LanguageCode, Guid.NewGuid().ToString(), ct);
                         break;
                     case ChannelType.Room:
-                        this.ChatRoom = await session.GetService<ChatService>().SubscribeToRoom(RoomName, Language.LanguageCode, Guid.NewGuid().ToString(), ct);
+                        this.ChatRoom = await session.GetService<ChatService>().SubscribeToRoom(RoomName, Language?.LanguageCode, Guid.NewGuid().ToString(), ct);
                         break;
                     default:
                         this.ChatRoom = null;
