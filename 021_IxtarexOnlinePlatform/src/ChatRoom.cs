@@ -416,10 +416,10 @@ namespace Ixtarex.OnlinePlatform
         {
             ChatMessage chatMessage = message.ToObject<ChatMessage>();
 
-            // A message counts as a duplicate if it matches a stored message by Id or by DateSent.
+            // A message counts as a duplicate if it matches a stored message by Id.
             // Duplicates are dropped without raising any events.
-            ChatMessage chatMessageWithSameIdOrDateSent = ChatMessages.FirstOrDefault(x => x.Id == chatMessage.Id || x.DateSent == chatMessage.DateSent);
-            if (chatMessageWithSameIdOrDateSent == null)
+            ChatMessage chatMessageWithSameId = ChatMessages.FirstOrDefault(x => x.Id == chatMessage.Id);
+            if (chatMessageWithSameId == null)
             {
                 // Messages sent before this room connected are marked historical.
                 chatMessage.IsHistorical = chatMessage.DateSent < ConnectedAt;
