@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Ixtarex.OnlinePlatform
 {
@@ -6,6 +8,7 @@ namespace Ixtarex.OnlinePlatform
 	/// String-backed value type so unknown server alert types still round-trip; a default instance
 	/// holds null.
 	/// </summary>
+	[JsonConverter(typeof(AlertType.AlertTypeJsonConverter))]
 	public struct AlertType
 	{
 		private readonly string alertType;
@@ -52,5 +55,23 @@ namespace Ixtarex.OnlinePlatform
 		/// listener.
 		/// </summary>
 		static public readonly List<AlertType> All = new List<AlertType>() { Message, Connection, ConnectionRequest, ConnectionRequestAccepted, Invitation, WallPost, JoinRoom, LeftRroom,  OnlineStatus, GroupRequest, SetProfile };
+
+		private sealed class AlertTypeJsonConverter : JsonConverter
+		{
+			public override bool CanConvert(Type objectType)
+			{
+				return objectType == typeof(AlertType);
+			}
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+			{
+				writer.WriteValue(((AlertType)value).alertType);
+			}
+
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				return new AlertType(reader.Value as string);
+			}
+		}
 	}
 }
