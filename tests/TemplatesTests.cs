@@ -123,6 +123,13 @@ namespace Tests
             var stream = new MemoryStream();
             AssertReadsBackTheSample(TemplateWriter.FromStream(stream, "sample.tx"), stream, s => TemplateReader.FromStream(s, "sample.tx"));
             Assert.Contains("\"@base\": \"$base\"", Encoding.UTF8.GetString(stream.ToArray()));
+
+            // A base with no source is written inline also when the template names its source.
+            TObject named = Sample();
+            named.SourceName = "sample.tx";
+            stream = new MemoryStream();
+            TemplateWriter.FromStream(stream, "sample.tx").WriteDefaultTemplate(named);
+            Assert.Equal(3, TemplateReader.FromStream(new MemoryStream(stream.ToArray()), "sample.tx").ReadDefaultTemplate().ExtendedProperty("Speed").GetValue<int>());
         }
 
         [Fact]

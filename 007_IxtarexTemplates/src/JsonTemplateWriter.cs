@@ -168,7 +168,7 @@ namespace Ixtarex.Templates
 			{
 				throw new TemplateException();
 			}
-			if(template.SourceName != sourceName)
+			if(template.SourceName != null && template.SourceName != sourceName)
 			{
 				return null;
 			}
