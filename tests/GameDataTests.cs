@@ -63,6 +63,8 @@ namespace Tests
             // The produced token comes first with the quantity produced, then the recipe's rewards.
             Assert.Equal(new[] { ("plank", 2), ("xp", 4) }, recipe.GetRewards(plank, addToken: true).Select(e => (e.Token.Id, e.Amount)));
             Assert.Equal(new[] { ("xp", 4) }, recipe.GetRewards(plank).Select(e => (e.Token.Id, e.Amount)));
+            // Bought with hard currency, the order difficulty is the buy quantity; with no buy currency it is zero.
+            Assert.Equal((3f, 0f), (plank.OrderDifficulty, "car_starter".ToToken().OrderDifficulty));
         }
 
         [Fact]

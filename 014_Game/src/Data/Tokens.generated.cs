@@ -85,7 +85,7 @@ public class Token:NamedData, IUnlockable, Ixtarex.Engine.TableLoader.GenericEle
 	/// time reward for the order. BuyCurrency = HC it's the only only
 	/// profitable way for orders.
 	/// </summary>
-	public float OrderDifficulty => BuyCurrency.Equals(HCToken) ? BuyQuantity : 0f;
+	public float OrderDifficulty => BuyCurrency?.Equals(HCToken) == true ? BuyQuantity : 0f;
 
 	public Game.Data.Cells.TokenCell ShopCostTokenID { get; set; }
 	public Token ShopCostToken => ShopCostTokenID?.Data;
