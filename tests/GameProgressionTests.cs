@@ -130,6 +130,7 @@ namespace Tests
             Assert.Equal(2f, Calc("log(100)"));
             Assert.Equal(5f, Calc("min(7,5)"));
             Assert.Equal(4f, Calc("if(2>1&&1==1,4,5)"));
+            Assert.Equal(4f, Calc("if((1+2)*2>5,4,5)"));
             Assert.Equal(3f, Calc("ceil(2.1)"));
             Assert.Null(CalculatorParser.ParseString("2x"));
         }

@@ -490,11 +490,14 @@ namespace Game.Utils.Calculator
 
             while ((endExpression.Length == 0) ? (expression.Ended == false && expression.Current != '\0') : (expression.Ended == false && endExpression.IndexOf(expression.Current) == -1))
             {
-                if ('(' == expression.Current)
+                // A bracket is a condition group only if it parses as one on a copy; otherwise,
+                // as in "(a+b)*2>c", it starts the left operand and is parsed below.
+                MyCharEnumerator group = (MyCharEnumerator)expression.Clone();
+                if ('(' == expression.Current && group.MoveNext() && ParseCalculatorCondition(group, classMap, ")") != null)
                 {
                     expression.MoveNext();
                     // A bracketed group becomes one condition; the matching ')' is consumed
-                    // without being checked, and a null result from the group is added as is.
+                    // without being checked.
                     CalculatorConditionBase cond = ParseCalculatorCondition(expression, classMap, ")");
                     conditions.Add(cond);
                     expression.MoveNext();
