@@ -118,5 +118,24 @@ namespace Tests
             await game.BackKey();
             Assert.Null(make.Stage);
         });
+
+        [Fact]
+        public void AnIapButtonRegisteredForATutorialStepIsHighlightedByName() => OnGameThread(async () =>
+        {
+            GameApplication.Destroy();
+            var world = await LevelPlaying(GameApplication.Create(new GameApplication.Arguments()).World);
+            var root = await OpenRoot<RootMeta>(world);
+
+            // The career details menu registers its select-car button, an IAP button, for a tutorial
+            // step; the step highlights it by name with an arrow.
+            var interactions = root.GetBridge<UserInterface.Bridges.MenuInteractions>();
+            var button = new UserInterface.Popups.IAPBundlePopup.Component.IAPButton { Name = "SelectCarButton", Label = "SELECT CAR" };
+            root.LayerMenus.AddChild(button);
+            typeof(UserInterface.Bridges.MenuInteractions).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Single(m => m.Name == "RegisterControl" && !m.GetParameters()[1].ParameterType.IsArray)
+                .MakeGenericMethod(button.GetType()).Invoke(interactions, new object[] { Game.Tutorial.MenusTypes.TR_CP_3, button, null });
+            interactions.Highlight(Game.Tutorial.MenusTypes.TR_CP_3, true, UserInterface.Bridges.HighlightPriority.prio_base, "SelectCarButton");
+            Assert.NotNull(button.GetChildByName("tutorial_arrow_hilight"));
+        });
     }
 }

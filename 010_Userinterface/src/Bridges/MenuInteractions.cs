@@ -330,9 +330,7 @@ namespace UserInterface.Bridges
                 }
                 else if (o is IAPButton)
                 {
-                    // IAPButton entries are cast to FancyButton, so each one must also be a
-                    // FancyButton or the cast yields null.
-                    controls.Select(x => x as FancyButton).Where(x => string.IsNullOrWhiteSpace(name) || x.Name == name).ForEach(x => Highlight(x, enable, priority, false));
+                    controls.Select(x => x as IAPButton).Where(x => string.IsNullOrWhiteSpace(name) || x.Name == name).ForEach(x => Highlight(x, enable, priority, false));
                 }
                 else if (o is BitmapBase)
                 {
