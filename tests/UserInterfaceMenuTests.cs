@@ -137,5 +137,30 @@ namespace Tests
             interactions.Highlight(Game.Tutorial.MenusTypes.TR_CP_3, true, UserInterface.Bridges.HighlightPriority.prio_base, "SelectCarButton");
             Assert.NotNull(button.GetChildByName("tutorial_arrow_hilight"));
         });
+
+        [Fact]
+        public void TheBackButtonOfAPlaceholderScreenShowsThePreviousOne() => OnGameThread(async () =>
+        {
+            GameApplication.Destroy();
+            var world = await LevelPlaying(GameApplication.Create(new GameApplication.Arguments()).World);
+            var root = await OpenRoot<RootMeta>(world);
+
+            // Two placeholder screens chained as the tutorial chains them; the second, shown, goes
+            // back: it hides (at once, it has no hide animation) and the first shows again.
+            var type = typeof(UserInterface.Menus.Debug.DebugImageDisplay);
+            UserInterface.Menus.Debug.DebugImageDisplay Screen() => (UserInterface.Menus.Debug.DebugImageDisplay)Activator.CreateInstance(type,
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { "a", "b", null, null }, null);
+            var first = Screen();
+            var second = Screen();
+            second.Previous = first;
+            first.Next = second;
+            root.LayerTutorial.AddChild(first);
+            root.LayerTutorial.AddChild(second);
+            second.Show();
+            second.CanGoBack = true;
+            BootedGame.Tap((Ixtarex.Engine.UI.Flash.Display.InteractiveObject)type.GetField("back", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(second));
+            Assert.False(second.Visible);
+            Assert.True(first.Visible);
+        });
     }
 }

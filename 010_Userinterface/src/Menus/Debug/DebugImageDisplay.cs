@@ -72,8 +72,8 @@ namespace UserInterface.Menus.Debug
         {
             touchEvent.StopImmediatePropaggation();
 
-            this.Hide();
             this.HideEndHandler += this.DebugImageDisplay_Back_HideEndHandler;
+            this.Hide();
         }
 
         /// <summary>
