@@ -162,5 +162,18 @@ namespace Tests
             Assert.False(second.Visible);
             Assert.True(first.Visible);
         });
+
+        [Fact]
+        public void TheGarageDetailButtonTakesTheTextItIsGiven() => BootedGame.Play(async game =>
+        {
+            // The garage's detail window, on the stage, builds its service button; the menu then sets
+            // the button's text.
+            var window = new UserInterface.Menus.Garage.GarageDetailWIndow(600, 900);
+            game.Root.LayerMenus.AddChild(window);
+            window.SetButtonText("DONE");
+            Assert.Equal("DONE", BootedGame.Child<UserInterface.Widgets.FancyButton>(window, "buttonRepair").Label.Text);
+            game.Root.LayerMenus.RemoveChild(window);
+            await game.Frames(0.1);
+        });
     }
 }

@@ -329,6 +329,7 @@ namespace UserInterface.Menus.Garage
             _buttonRepair = MenuUtils.CreateNineSliceButton(475, 95, "Menus/assets/png/" + common.btn_generique_green, buttonText);
             _buttonRepair.TouchTap += OnOk;
             _buttonRepair.Name = "buttonRepair";
+            _buttonText = _buttonRepair.Label;
             AddChild(_buttonRepair);
             // Registered under GarageDetail so MenuInteractions can target the service button;
             // Destroy clears the registration on removal.
