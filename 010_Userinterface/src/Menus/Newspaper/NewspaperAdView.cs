@@ -59,7 +59,7 @@ namespace UserInterface.Menus.Newspaper
 
             // Car listings use the double-frame background, whose thicker border (16 against 14)
             // also pushes the avatar, badge, name and amount inward.
-            if (adData.data.TokenId.ToToken().Type == Token.EType.Cars)
+            if (adData.data?.TokenId.ToToken().Type == Token.EType.Cars)
             {
                 _bg = new NineSliceSprite($"Menus/assets/png/{UserInterface.Assets.magazine.btn_magazine_double}", width, height, 16f, 16f, 20f, 16f);
                 _shadowBGMargin = 16f;
