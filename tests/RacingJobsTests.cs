@@ -227,7 +227,13 @@ namespace Tests
             Tap(campaigns[0]);
             await game.Until(() => game.Menus.Top?.GetType().Name == "TrialsRaceSelection", 10, "the campaign's races");
             await game.Frames(0.3);
-            Assert.Equal(2, Items(game.Menus.Top, "TrialsRaceEntryView").Count);
+            var entries = Items(game.Menus.Top, "TrialsRaceEntryView");
+            Assert.Equal(2, entries.Count);
+
+            // The second, chosen before the first is won, asks to complete the previous event.
+            Tap(entries[1]);
+            Assert.Contains(game.Menus.Top.EnumerateAllChildren<UserInterface.Controls.TextBase>(), t => t.Text == "menu.COMPLETE_PREVIOUS_EVENT".LocString() && Shown(t));
+            Tap(entries[0]);
             Tap(game.Menus.Top.EnumerateAllChildren<FancyButton>().Single(b => b.Name == "_startRaceBtn"));
             var city = await RunRace(game);
 

@@ -184,33 +184,22 @@ namespace UserInterface.Menus.Racing
 					_classIco.Img = MenuUtils.GetClassImage(race.CarClassRequired);
 					break;
 
-				case Race.EInvalidRaceReason.NeedFinishPreviousMap:
-					// For the first race of a chapter the previous event is the last race of the
-					// prior chapter, so the label uses the chapter index and the race count.
-					if (race.Index == 0)
-					{
-						_noPreviousCupLockedContainer.Visible = true;
-
-						_lockedSubTitle.Text = "menu.COMPLETE_PREVIOUS_EVENT".LocString();
-						_requirementTitle.Text = "menu.THIS_EVENT_REQUIRES".LocString();
-						_requiredPreviousCupLabel.Text = (_isCareer ? "menu.EVENT".LocString() + " " + chapter.Index + "-" + chapter.RaceList.Count : "menu.EVENT".LocString() + " " + chapter.RaceList.Count);
-					}
-					else
-					{
-						_lowTrophiesLockedContainer.Visible = true;
-						_lockedSubTitle.Text = "menu.NOT_ENOUGH_TROPHIES".LocString();
-						_requirementTitle.Text = "menu.YOU_CURRENTLY_HAVE".LocString();
-						_requiredTrophiesLabel.Text = "menu.XX_OUT_OF_XX".LocString(racingProgress.GetNbTrophies(), race.TrophyRequired);
-						_hintTrophiesLabel.Text = "menu.EARN_TROPHY_HINT".LocString(race.TrophyRequired - racingProgress.GetNbTrophies());
-					}
+				case Race.EInvalidRaceReason.MissingTrophies:
+					_lowTrophiesLockedContainer.Visible = true;
+					_lockedSubTitle.Text = "menu.NOT_ENOUGH_TROPHIES".LocString();
+					_requirementTitle.Text = "menu.YOU_CURRENTLY_HAVE".LocString();
+					_requiredTrophiesLabel.Text = "menu.XX_OUT_OF_XX".LocString(racingProgress.GetNbTrophies(), race.TrophyRequired);
+					_hintTrophiesLabel.Text = "menu.EARN_TROPHY_HINT".LocString(race.TrophyRequired - racingProgress.GetNbTrophies());
 
 					break;
 
-				case Race.EInvalidRaceReason.MissingTrophies:
+				case Race.EInvalidRaceReason.NeedFinishPreviousMap:
 					_noPreviousCupLockedContainer.Visible = true;
 					_lockedSubTitle.Text = "menu.COMPLETE_PREVIOUS_EVENT".LocString();
 					_requirementTitle.Text = "menu.THIS_EVENT_REQUIRES".LocString();
 					string trackName;
+					// For the first race of a chapter the previous event is the last race of the
+					// prior chapter, so the label uses the chapter index and the race count.
 					if (race.Index == 0)
 					{
 						trackName = _isCareer ? "menu.EVENT".LocString() + " " + chapter.Index + "-" + chapter.RaceList.Count
