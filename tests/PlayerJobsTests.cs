@@ -151,6 +151,28 @@ namespace Tests
         });
 
         [Fact]
+        public void AStoreBundlesEarlyBuyBoxGoesOnceItsDiscountEnds() => BootedGame.Play(async game =>
+        {
+            Tap(TopBar(game).CashBox);
+            await TopIs(game, "StoreMenu");
+            StorageBundleView coins = null;
+            await game.Until(() => (coins = game.Root.EnumerateAllChildren<StorageBundleView>().FirstOrDefault(view => ((TextBase)PurchaseButton(view).additionalContent.GetChildByName("Label")).Text == "10")) != null, what: "the coin bundle");
+
+            // Its offer again with a discount ending in a second and the next bundle an hour later: the early-buy
+            // box shows while the discount runs and is gone once it has run out.
+            var offer = Newtonsoft.Json.Linq.JObject.Parse(
+                @"{ ""item"": ""coins"", ""group"": ""coin_pack"", ""category"": [ ""#Bundle"", ""#ExtraTime1h"" ],
+                    ""billing_methods"": [ { ""type"": ""offline"", ""price"": [ { ""currency"": ""hc"", ""price"": 10 } ], ""replaced_price"": [] } ],
+                    ""bundle"": [ { ""item"": ""sc"", ""quantity"": 300 } ] }");
+            offer["promotion"] = new Newtonsoft.Json.Linq.JObject { ["end_date"] = Game.Utils.ServerTime.Now.AddSeconds(1) };
+            coins.SetContent(new Game.Components.CRM.GameBundleItemData(new EngineOnline.OnlinePlatform.OfflineStoreItem(offer), null, game.World.GetPlayerProfile(), false), null, null);
+            var box = coins.GetChildByName("earlyDiscountBox");
+            Assert.True(box.Visible);
+            await game.Frames(1.5);
+            Assert.False(box.Visible);
+        });
+
+        [Fact]
         public void ARealMoneyPurchaseComesBackUnpaid() => BootedGame.Play(async game =>
         {
             var inventory = game.World.GetPlayerProfile().GetComponent<InventoryComponent>();

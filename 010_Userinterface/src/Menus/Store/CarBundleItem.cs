@@ -198,7 +198,7 @@ namespace UserInterface.Menus.Store
                 // box shows the full bundle time, so the two labels swap roles compared to a plain
                 // bundle.
                 totalTime = earlyTime.Value.TotalMilliseconds;
-                this.earlyDiscountBox.Visible = true;
+                this.earlyDiscountBox.Visible = (_data.CRMData.RemainingTime?.TotalMilliseconds ?? 0) > 0;
                 this._earlyBuylabel.Text = "menu.EARLY_BUY_OFFER".LocString();
                 this._timeValue.Text = TextUtilities.FormatTime(_data.CRMData.RemainingTime?.TotalMilliseconds ?? 0, false);
                 AlignEarlyBuy();

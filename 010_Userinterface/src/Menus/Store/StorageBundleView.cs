@@ -172,7 +172,7 @@ namespace UserInterface.Menus.Store
       if ((_data.NextBundleRemainingTime()?.TotalMilliseconds ?? 0) != 0)
       {
         time = _data.NextBundleRemainingTime().Value.TotalMilliseconds;
-        earlyDiscountBox.Visible = true;
+        earlyDiscountBox.Visible = (_data.CRMData.RemainingTime?.TotalMilliseconds ?? 0) > 0;
 
         _earlyBuylabel.Text = "menu.EARLY_BUY_OFFER".LocString();
 
