@@ -387,6 +387,27 @@ namespace Tests
             var competition = ClanCompetitionComponent.SafeLoader.Client;
             await game.Until(() => competition.Tasks.Count(t => t.Task != null) == 3, 10, "the board's three tasks");
             Assert.True(Competition(game).Visible);
+
+            // A new participant takes tasks from the competition's next run: once the run's end is past, a task picked
+            // off the board ends within its difficulty's longest time, cushion applied.
+            await competition.StartParticipatingAsync();
+            try
+            {
+                Game.Components.Cheats.ProfileCheatComponent.addLocalDays = (int)Math.Ceiling((competition.EndTime - ServerTime.Now).TotalDays);
+                Game.Components.Cheats.ProfileCheatComponent.UseLocalTime = true;
+                await game.Until(() => competition.Us?.IsParticipating == true && competition.Tasks.Count(t => t.Task?.IsAvailable == true) == 3, 20, "the next run");
+                var picked = ServerTime.Now;
+                await competition.PickTaskAsync(Enumerable.Range(0, 3).OrderBy(i => competition.Tasks[i].Task.TaskLevel).First());
+                await game.Until(() => competition.OurTask != null, 10, "the task picked");
+                var diff = competition.OurTask.Data.GetDifficulty(competition.League);
+                var longest = TimeSpan.FromMilliseconds(Math.Ceiling(Math.Max(((TimeSpan)diff.MinDuration).TotalMilliseconds, ((TimeSpan)diff.MaxDuration).TotalMilliseconds) * diff.DurationCushion));
+                Assert.InRange(competition.OurTask.EndTime, picked, ServerTime.Now + longest);
+            }
+            finally
+            {
+                Game.Components.Cheats.ProfileCheatComponent.UseLocalTime = false;
+                Game.Components.Cheats.ProfileCheatComponent.addLocalDays = 0;
+            }
         }, async game =>
         {
             // The player comes back in the clan: its competition is made again and opens from the HUD.

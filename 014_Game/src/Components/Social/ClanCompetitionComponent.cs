@@ -378,7 +378,7 @@ namespace Game.Components.Social
             public bool WasCompleted => _resetReason == EResetReason.Completed;
 
             public Game.Data.Progression.Task.EType TaskType => _paramType;
-            public TimeSpan TaskTime => TimeSpan.FromSeconds(_paramTime);
+            public TimeSpan TaskTime => TimeSpan.FromMilliseconds(_paramTime);
             public Token TaskToken => TaskType == Game.Data.Progression.Task.EType.CollectToken ? _paramId.ToToken() : null;
             public string TaskImage => TaskToken?.BubbleImagePath ?? Data?.ImagePath;
             public string TaskName => TaskToken?.Name ?? Data?.Name;
@@ -473,7 +473,7 @@ namespace Game.Components.Social
 
             /// <summary>
             /// Duration in milliseconds, from lerping the difficulty range by the task's ratio and
-            /// scaling by the cushion. It is then rounded up. TaskTime reads this value as seconds.
+            /// scaling by the cushion. It is then rounded up. TaskTime reads this value as milliseconds.
             /// </summary>
             private int _CalcTaskTime(CompetitionDifficulty diff)
             {
