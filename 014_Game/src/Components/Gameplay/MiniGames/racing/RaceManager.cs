@@ -887,10 +887,9 @@ namespace Game.Components.Gameplay.MiniGames.racing
                         float offsetTargetTime;
                         if (targetTimes?.Count > 0)
                         {
-                            // Indexing targetTimeAdjusted by the original count assumes both lists
-                            // have the same length, yet AdjustTargetTimes returns at most three
-                            // entries.
-                            offsetTargetTime = (targetTimes?.Count > j) ? targetTimeAdjusted[j] : lastTargetTime + lastTargetTimeIteration;
+                            // AdjustTargetTimes returns at most three entries, so the AIs past them
+                            // repeat the last gap.
+                            offsetTargetTime = (targetTimeAdjusted.Count > j) ? targetTimeAdjusted[j] : lastTargetTime + lastTargetTimeIteration;
                             lastTargetTimeIteration = lastTargetTime > 0 ? offsetTargetTime - lastTargetTime : 2;
                             lastTargetTime = offsetTargetTime;
                         }
