@@ -467,6 +467,21 @@ namespace Tests
         });
 
         [Fact]
+        public void TheAssemblyPlantsRecipesClosedWhileItsRoomLoadsReleaseTheRoomsWaits() => BootedGame.Play(async game =>
+        {
+            var room = (MenuRoomComponent)game.World.Root.FindComponent("/MenuRoom:CarProductionRoom");
+            // The recipes come on top while their room still waits for its objects, and are closed there: the
+            // room is hidden, and no wait of its load is left blocking.
+            ((ProductionComponent)Building(game, "assembly_plant")).Interact();
+            await game.Top<RecipeSelector3d>();
+            var waits = Field<List<MenuRoomComponent.WaitingEvent>>(room, "_loadingEvent").ToList();
+            Assert.True(room.IsLoading);
+            game.Menus.Pop();
+            await game.Until(() => !room.IsLoading, what: "the room hidden");
+            Assert.All(waits, wait => Assert.True(wait.manualResetEvent.WaitOne(0)));
+        });
+
+        [Fact]
         public void ProductionsRunningWhenTheGameGoesToTheBackgroundAreNotifiedAtTheirEnds() => BootedGame.Play(async game =>
         {
             // With nothing running, the game goes to the background and schedules nothing.

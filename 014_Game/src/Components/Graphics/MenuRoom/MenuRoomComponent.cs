@@ -470,16 +470,20 @@ namespace Game.Components.Graphics.MenuRoom
                 // not stall the room.
                 if (_allObjectNotUsingTask == false)
                 {
+					// The worker waits on a copy, as a hide sets the handles and clears the list; a
+					// completion whose handles are no longer listed is from an earlier show.
+					WaitingEvent[] waitingEvents = _loadingEvent.ToArray();
 					Task.Run(() =>
 					{
-						foreach (WaitingEvent item in _loadingEvent)
+						foreach (WaitingEvent item in waitingEvents)
 						{
 							if (item == null) continue;
 							item.manualResetEvent?.WaitOne();
 						}
 					}).GetAwaiter().OnCompleted(() =>
                     {
-                        OnMenuRoomLoaded();
+                        if (waitingEvents.All(_loadingEvent.Contains))
+                            OnMenuRoomLoaded();
                     });
                 } else
                 {
@@ -580,6 +584,7 @@ namespace Game.Components.Graphics.MenuRoom
                 {
                     DefaultCameraReturn.Main = true;
                 }
+                _loadingEvent.ForEach(item => item.manualResetEvent?.Set());
                 _loadingEvent.Clear();
                 if (loadersUsedAtShown != null)
                 {
