@@ -222,5 +222,44 @@ namespace Tests
                 Assert.True(send.Wait(TimeSpan.FromSeconds(5)));
             }
         }
+
+        [Fact]
+        public void ScopesPushedOnSeveralThreadsWhilePrintingAreAllKept()
+        {
+            var tracker = new LoadingTracker();
+            var failures = new System.Collections.Concurrent.ConcurrentQueue<Exception>();
+            var workers = Enumerable.Range(0, 4).Select(_ => new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 3000; i++)
+                    {
+                        tracker.PushScope("step" + i, true);
+                        tracker.PopScope("step" + i);
+                    }
+                }
+                catch (Exception e)
+                {
+                    failures.Enqueue(e);
+                }
+            })).ToList();
+            workers.ForEach(w => w.Start());
+            try
+            {
+                while (workers.Any(w => w.IsAlive))
+                {
+                    tracker.PrintScopes();
+                }
+            }
+            catch (Exception e)
+            {
+                failures.Enqueue(e);
+            }
+            workers.ForEach(w => w.Join());
+
+            Assert.Empty(failures);
+            tracker.UpdateTracked();
+            Assert.Equal(3000, tracker.TrackedTiming.Count);
+        }
     }
 }

@@ -44,6 +44,7 @@ namespace Ixtarex.Engine
 		}
 
 		private readonly object logLock = new object();
+		private readonly object scopesLock = new object();
 		private List<LogEntry> Log = new List<LogEntry>();
 		private Dictionary<int, Dictionary<string, Scope>> ThreadScopes = new Dictionary<int, Dictionary<string, Scope>>();
 		public Dictionary<string, double> TrackedTiming = new Dictionary<string, double>();
@@ -97,64 +98,70 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void PushScope(string id, bool isTracked = false)
 		{
-			Dictionary<string, Scope> scopes;
-			if (!ThreadScopes.TryGetValue(Thread.CurrentThread.ManagedThreadId, out scopes))
+			lock (scopesLock)
 			{
-				scopes = new Dictionary<string, Scope>();
-				ThreadScopes.Add(Thread.CurrentThread.ManagedThreadId, scopes);
+				Dictionary<string, Scope> scopes;
+				if (!ThreadScopes.TryGetValue(Thread.CurrentThread.ManagedThreadId, out scopes))
+				{
+					scopes = new Dictionary<string, Scope>();
+					ThreadScopes.Add(Thread.CurrentThread.ManagedThreadId, scopes);
+				}
+
+				Scope scope;
+				if (!scopes.TryGetValue(id, out scope))
+				{
+					scope = new Scope();
+					scope.IsTracked = isTracked;
+					scopes.Add(id, scope);
+				}
+
+				if (scope.stackCounter == 0)
+					scope.startTime = DateTime.UtcNow;
+
+				scope.stackCounter++;
+
+				AddLog(scope.startTime, String.Format("Push scope {0} count {1}", id, scope.stackCounter));
 			}
-
-			Scope scope;
-			if (!scopes.TryGetValue(id, out scope))
-			{
-				scope = new Scope();
-				scope.IsTracked = isTracked;
-				scopes.Add(id, scope);
-			}
-
-			if (scope.stackCounter == 0)
-				scope.startTime = DateTime.UtcNow;
-
-			scope.stackCounter++;
-
-			AddLog(scope.startTime, String.Format("Push scope {0} count {1}", id, scope.stackCounter));
 		}
 		public void PopScope(string id)
 		{
-			Dictionary<string, Scope> scopes;
-			if (!ThreadScopes.TryGetValue(Thread.CurrentThread.ManagedThreadId, out scopes))
+			lock (scopesLock)
 			{
-				AddLog(DateTime.UtcNow, String.Format("Pop scope {0} failed. Invalid thread id {1}", id, Thread.CurrentThread.ManagedThreadId));
-				return;
-			}
+				Dictionary<string, Scope> scopes;
+				if (!ThreadScopes.TryGetValue(Thread.CurrentThread.ManagedThreadId, out scopes))
+				{
+					AddLog(DateTime.UtcNow, String.Format("Pop scope {0} failed. Invalid thread id {1}", id, Thread.CurrentThread.ManagedThreadId));
+					return;
+				}
 
-			Scope scope;
-			if (!scopes.TryGetValue(id, out scope))
-			{
-				AddLog(DateTime.UtcNow, String.Format("Pop scope {0} failed. Invalid scope id for thread {1}", id, Thread.CurrentThread.ManagedThreadId));
-				return;
-			}
+				Scope scope;
+				if (!scopes.TryGetValue(id, out scope))
+				{
+					AddLog(DateTime.UtcNow, String.Format("Pop scope {0} failed. Invalid scope id for thread {1}", id, Thread.CurrentThread.ManagedThreadId));
+					return;
+				}
 
-			// A pop with no matching push is logged and ignored, so the counter never goes below
-			// zero.
-			if (scope.stackCounter == 0)
-			{
-				AddLog(DateTime.UtcNow, String.Format("Pop scope {0} failed. stack counter 0 for thread {1}", id, Thread.CurrentThread.ManagedThreadId));
-				return;
-			}
+				// A pop with no matching push is logged and ignored, so the counter never goes below
+				// zero.
+				if (scope.stackCounter == 0)
+				{
+					AddLog(DateTime.UtcNow, String.Format("Pop scope {0} failed. stack counter 0 for thread {1}", id, Thread.CurrentThread.ManagedThreadId));
+					return;
+				}
 
-			scope.stackCounter--;
+				scope.stackCounter--;
 
-			// Only the pop that closes the outermost push records a duration.
-			if (scope.stackCounter == 0)
-			{
-				TimeSpan ts = DateTime.UtcNow - scope.startTime;
-				scope.duration.Add(ts);
-				AddLog(DateTime.UtcNow, String.Format("Pop scope {0} count {1} duration {2}", id, scope.stackCounter, ts.TotalMilliseconds));
-			}
-			else
-			{
-				AddLog(DateTime.UtcNow, String.Format("Pop scope {0} count {1}", id, scope.stackCounter));
+				// Only the pop that closes the outermost push records a duration.
+				if (scope.stackCounter == 0)
+				{
+					TimeSpan ts = DateTime.UtcNow - scope.startTime;
+					scope.duration.Add(ts);
+					AddLog(DateTime.UtcNow, String.Format("Pop scope {0} count {1} duration {2}", id, scope.stackCounter, ts.TotalMilliseconds));
+				}
+				else
+				{
+					AddLog(DateTime.UtcNow, String.Format("Pop scope {0} count {1}", id, scope.stackCounter));
+				}
 			}
 		}
 
@@ -164,54 +171,63 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void AddScope(string id, TimeSpan duration, bool isTracked = false)
 		{
-			Dictionary<string, Scope> scopes;
-			if (!ThreadScopes.TryGetValue(Thread.CurrentThread.ManagedThreadId, out scopes))
+			lock (scopesLock)
 			{
-				scopes = new Dictionary<string, Scope>();
-				ThreadScopes.Add(Thread.CurrentThread.ManagedThreadId, scopes);
-			}
+				Dictionary<string, Scope> scopes;
+				if (!ThreadScopes.TryGetValue(Thread.CurrentThread.ManagedThreadId, out scopes))
+				{
+					scopes = new Dictionary<string, Scope>();
+					ThreadScopes.Add(Thread.CurrentThread.ManagedThreadId, scopes);
+				}
 
-			Scope scope;
-			if (!scopes.TryGetValue(id, out scope))
-			{
-				scope = new Scope();
-				scope.IsTracked = isTracked;
-				scopes.Add(id, scope);
-			}
+				Scope scope;
+				if (!scopes.TryGetValue(id, out scope))
+				{
+					scope = new Scope();
+					scope.IsTracked = isTracked;
+					scopes.Add(id, scope);
+				}
 
-			scope.duration.Add(duration);
-			AddLog(scope.startTime, String.Format("AddScope {0} duration {1}", id, duration.TotalMilliseconds));
+				scope.duration.Add(duration);
+				AddLog(scope.startTime, String.Format("AddScope {0} duration {1}", id, duration.TotalMilliseconds));
+			}
 		}
 		public void PrintScopes()
 		{
-			WriteLine(String.Format("***Loading log scopes start {0} threads***", ThreadScopes.Count));
-			foreach (var tlist in ThreadScopes)
+			lock (scopesLock)
 			{
-				WriteLine(String.Format("***Loading log scopes thread {0} start***", tlist.Key));
-				foreach (var list in tlist.Value)
+				WriteLine(String.Format("***Loading log scopes start {0} threads***", ThreadScopes.Count));
+				foreach (var tlist in ThreadScopes)
 				{
-					StringWriter sw = new StringWriter();
-					sw.Write(String.Format("{0} IsTracked={1} {2} calls; duration: ", list.Key, list.Value.IsTracked, list.Value.duration.Count));
-					foreach (var ts in list.Value.duration)
+					WriteLine(String.Format("***Loading log scopes thread {0} start***", tlist.Key));
+					foreach (var list in tlist.Value)
 					{
-						sw.Write(String.Format("{0}ms ", ts.TotalMilliseconds));
-					}
+						StringWriter sw = new StringWriter();
+						sw.Write(String.Format("{0} IsTracked={1} {2} calls; duration: ", list.Key, list.Value.IsTracked, list.Value.duration.Count));
+						foreach (var ts in list.Value.duration)
+						{
+							sw.Write(String.Format("{0}ms ", ts.TotalMilliseconds));
+						}
 
-					WriteLine(sw.ToString());
-					// A scope still open here has no duration recorded for its current call.
-					if (list.Value.stackCounter>0)
-                    {
-						WriteLine(String.Format("{0} ERROR stack not closed stackCounter: {1}", list.Key, list.Value.stackCounter));
-                    }
+						WriteLine(sw.ToString());
+						// A scope still open here has no duration recorded for its current call.
+						if (list.Value.stackCounter>0)
+	                    {
+							WriteLine(String.Format("{0} ERROR stack not closed stackCounter: {1}", list.Key, list.Value.stackCounter));
+	                    }
+					}
+					WriteLine(String.Format("***Loading log scopes thread {0} end***", tlist.Key));
 				}
-				WriteLine(String.Format("***Loading log scopes thread {0} end***", tlist.Key));
+				WriteLine("***Loading log scopes end***");
 			}
-			WriteLine("***Loading log scopes end***");
 		}
 
 		public void ClearScopes()
 		{
-			ThreadScopes.Clear();
+			lock (scopesLock)
+			{
+				ThreadScopes.Clear();
+			}
 		}
 
 		/// <summary>
@@ -221,21 +237,24 @@ namespace Ixtarex.Engine
 		/// </summary>
 		public void UpdateTracked()
 		{
-			TrackedTiming.Clear();
-			foreach (var tlist in ThreadScopes)
+			lock (scopesLock)
 			{
-				foreach (var list in tlist.Value)
+				TrackedTiming.Clear();
+				foreach (var tlist in ThreadScopes)
 				{
-					if (list.Value.IsTracked)
+					foreach (var list in tlist.Value)
 					{
-						double duration = 0;
-
-						foreach (var ts in list.Value.duration)
+						if (list.Value.IsTracked)
 						{
-							duration += ts.TotalMilliseconds;
-						}
+							double duration = 0;
 
-						TrackedTiming[list.Key] = duration;
+							foreach (var ts in list.Value.duration)
+							{
+								duration += ts.TotalMilliseconds;
+							}
+
+							TrackedTiming[list.Key] = duration;
+						}
 					}
 				}
 			}
