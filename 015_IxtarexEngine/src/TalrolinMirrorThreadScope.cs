@@ -4,7 +4,7 @@ using System;
 using System.Runtime.InteropServices;
 using Ixtarex.Templates;
 /// <summary>
-/// Owns a native scope object; the handle exists only after ConstructNative runs.
+/// Owns a native scope object; the public constructor creates it through ConstructNative.
 /// </summary>
 public class TalrolinMirrorThreadScope : System.IDisposable , INativeReference
 {
@@ -85,20 +85,13 @@ public class TalrolinMirrorThreadScope : System.IDisposable , INativeReference
 	[DllImport("nativeengine", CallingConvention = CallingConvention.Cdecl)]
 	private static extern System.IntPtr TalrolinMirrorThreadScope_Construct();
 	private bool autoDestroy = true;
-	/// <summary>
-	/// The constructor does not call this, so a new instance has a zero handle until a subclass or
-	/// caller invokes it, and Dispose then does nothing.
-	/// </summary>
 	protected virtual void ConstructNative()
 	{
 		InitSelf(TalrolinMirrorThreadScope_Construct(), true);
 	}
-	/// <summary>
-	/// Leaves self zero; INativeReference.Self throws ObjectDisposedException until ConstructNative
-	/// has run.
-	/// </summary>
 	public TalrolinMirrorThreadScope()
 	{
+		ConstructNative();
 	}
 }
 }
