@@ -162,28 +162,28 @@ namespace Ixtarex.Engine
 
         /// <summary>
         /// Restarting the clock on resume keeps the paused gap out of the playtime. Saving is
-        /// re-enabled for whichever connection resumes.
+        /// re-enabled only when this profile's own connection resumes.
         /// </summary>
         private void Server_ResumingServer(object sender, Connection e)
         {
             if (IsMine(e))
             {
                 started = DateTime.UtcNow;
+                EnableSave = true;
             }
-            EnableSave = true;
         }
 
         /// <summary>
-        /// Elapsed time is banked before the pause so it is not lost. Saving is disabled for
-        /// whichever connection pauses.
+        /// Elapsed time is banked before the pause so it is not lost. Saving is disabled only when
+        /// this profile's own connection pauses.
         /// </summary>
         private void Server_PausingServer(object sender, Connection e)
         {
             if (IsMine(e))
             {
                 Apply();
+                EnableSave = false;
             }
-            EnableSave = false;
         }
 
         private void Server_ConnectionClosed(object sender, Connection e)
