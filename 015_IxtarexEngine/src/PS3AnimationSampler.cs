@@ -27,9 +27,24 @@ namespace Ixtarex.Engine
 			get { return m_curves; }
 			set
 			{
+				foreach (var track in m_curves)
+					track.Changed -= OnCurveChanged;
 				m_curves = value;
+				foreach (var track in m_curves)
+					track.Changed += OnCurveChanged;
 				OnCurveChanged(this, EventArgs.Empty);
 			}
+		}
+
+		/// <summary>
+		/// On a later bind the tracks are sampled and pushed to the native sampler; on init there
+		/// is nothing to read back, as native holds only the samples.
+		/// </summary>
+		public override void Bind(IntPtr glitchSampler, bool init)
+		{
+			base.Bind(glitchSampler, init);
+			if (!init)
+				OnCurveChanged(this, EventArgs.Empty);
 		}
 
 		/// <summary>
