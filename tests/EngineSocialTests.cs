@@ -203,6 +203,10 @@ namespace Tests
             socket.Push(Frame(MessageReader.FormattedMessageType.Default, big));
             Assert.Equal(big, Next(reader, out type));
             Assert.Equal(MessageReader.FormattedMessageType.Default, type);
+
+            // An empty line is no message, and the line after it still comes out.
+            socket.Push(Encoding.UTF8.GetBytes("\n{\"c\":3}\n"));
+            Assert.Equal("{\"c\":3}\n", Enumerable.Range(0, 2).Select(i => Next(reader, out type)).Single(r => r != null));
         }
 
         [Fact]

@@ -160,8 +160,8 @@ namespace Ixtarex.Engine
 									offset += socket.Receive(readBuffer, offset, readBuffer.Length - offset);
 								}
 								int y = Array.FindIndex(readBuffer, 0, offset, x => x == (byte)'\n');
-								// A newline at index 0 (y == 0) is not treated as a message; those
-								// bytes stay in the buffer.
+								// A newline at index 0 (y == 0) is an empty line, not a message; it is
+								// dropped so the bytes after it are read as the next message.
 								if (y > 0)
 								{
 									y++;
@@ -175,6 +175,10 @@ namespace Ixtarex.Engine
 									}
 									offset -= y;
 									yield return new Message(FormattedMessageType.Anubis, result);
+								}
+								else if (y == 0)
+								{
+									Array.Copy(readBuffer, 1, readBuffer, 0, --offset);
 								}
 							}
 						}
