@@ -329,5 +329,50 @@ namespace Tests
             Assert.Equal(-1, EngineOnlineDll.OnPointcutTriggered(atlas.CRM.CrmActionType.CRM_ACTION_GLADS_INCENTIVIZED_VIDEO, true, "{\"ads_location\":\"\"}"));
             Assert.Equal(-1, EngineOnlineDll.OnPointcutTriggered(atlas.CRM.CrmActionType.CRM_ACTION_GIFT, true, "{\"ads_location\":\"menu\"}"));
         }
+
+        /// <summary>
+        /// A server's tracking component whose queue the test fills and reads.
+        /// </summary>
+        private class QueuedTracking : TrackingComponent
+        {
+            protected override void InitIAPGameParameter() { }
+            protected override void TrackConnectToFedServices(BaseInteractionResult result) { }
+            protected override void TrackBanEvent(BaseBanAction action) { }
+            protected override void TrackInventoryStatus(BaseInventoryTrigger trigger) { }
+            protected override void TrackFriendListChange(string credential, BaseCredentialType credential_type, int friend_amount) { }
+
+            public void Queue(uint id) => AddEventToQueue(new EtsRequestMessage.TrackingEvent { Id = id });
+
+            public void Fail(int events)
+            {
+                var package = new EtsRequestMessage(World, ServerEntityType);
+                for (int i = 0; i < events; i++)
+                    package.AddTrackingEvent(new EtsRequestMessage.TrackingEvent { Id = 1 });
+                QueueFailedPackage(package);
+            }
+
+            public int[] Packages() => pendingPackages.Select(p => p.EventsCount).ToArray();
+        }
+
+        [Fact]
+        public void QueuedTrackingEventsFillEachPackageUpToItsLimit() => OnGameThread(async () =>
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                var world = StartWorld(server, "player-tracking");
+                await world.GetOnlinePlatform().InitializeAsync(Timeout);
+                var tracking = world.Root.AddComponent<QueuedTracking>();
+                tracking.MaxEventsPerPackage = 2;
+
+                for (uint id = 1; id <= 5; id++)
+                    tracking.Queue(id);
+                Assert.Equal(new[] { 2, 2, 1 }, tracking.Packages());
+
+                // A full package whose send failed waits at the tail; the next event starts a package after it.
+                tracking.Fail(2);
+                tracking.Queue(6);
+                Assert.Equal(new[] { 2, 2, 1, 2, 1 }, tracking.Packages());
+            }
+        });
     }
 }

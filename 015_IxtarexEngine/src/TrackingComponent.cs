@@ -1049,7 +1049,7 @@ namespace Ixtarex.Engine
                 });
 
                 // The head package is sent right away, and with it any other events already queued
-                // in it, not only this one.
+                // in it. This event is in it unless full packages wait ahead of it.
                 if (!DisableServerTracking)
                     SendQueuedPackageImmediately();
             }
@@ -1074,9 +1074,9 @@ namespace Ixtarex.Engine
         {
             lock (pendingPackages)
             {
-                // An empty queue gets a fresh package holding the event. Otherwise events always
-                // go to the head package, the one sent first.
-                if (pendingPackages.Count == 0)
+                // An empty queue, or one whose last package is full, gets a fresh package holding
+                // the event at its tail. Otherwise events go to the last package.
+                if (pendingPackages.Count == 0 || pendingPackages.Last().EventsCount >= MaxEventsPerPackage)
                 {
                     EtsRequestMessage package = new EtsRequestMessage(World, ServerEntityType);
                     package.AddTrackingEvent(eventToAdd);
@@ -1085,16 +1085,16 @@ namespace Ixtarex.Engine
                 }
                 else
                 {
-                    // by default all events get added to the first package on the queue (FIFO order of sending)
-                    EtsRequestMessage package = pendingPackages.Peek();
+                    // by default all events get added to the last package on the queue (FIFO order of sending)
+                    EtsRequestMessage package = pendingPackages.Last();
                     package.AddTrackingEvent(eventToAdd);
 
-                    // The event is added before the size check, so the head package reaches
-                    // exactly MaxEventsPerPackage before an empty package is appended at the tail.
+                    // The event is added before the size check, so the last package reaches
+                    // exactly MaxEventsPerPackage before an empty package is appended after it.
                     // With the default of 100, the 100th event triggers the append.
                     if (package.EventsCount >= MaxEventsPerPackage)
                     {
-                        // if the first package is full add a new package as the default queue at the end of the queue
+                        // if the last package is full add a new package as the default queue at the end of the queue
                         pendingPackages.Enqueue(new EtsRequestMessage(World, ServerEntityType));
                     }
                 }
@@ -1129,8 +1129,8 @@ namespace Ixtarex.Engine
             lock (pendingPackages)
             {
                 // The failed package is copied into a new message and appended at the tail. It is
-                // therefore retried only after every package already waiting, and new events never
-                // join it because they go to the head package.
+                // therefore retried only after every package already waiting, and new events join
+                // it only while it is the last package and not full.
                 EtsRequestMessage rejected = new EtsRequestMessage(package);
                 pendingPackages.Enqueue(rejected);
             }
