@@ -476,7 +476,7 @@ namespace Ixtarex.Engine
                     }
                     else
                     {
-                        conditionList = action.Condition?.Conditions.Select(x => $"{x.LValueName}{x.Op}{x.RValueStr}");
+                        conditionList = action.Condition?.Conditions.Select(x => $"{x.LValueName}{x.Op}{x.RValueStr}") ?? Enumerable.Empty<string>();
 
                     }
 
@@ -492,7 +492,7 @@ namespace Ixtarex.Engine
                     }
                     else
                     {
-                        conditionList = action.Condition?.Conditions.Select(x => $"{x.LValueName}{x.Op}{x.RValueStr}");
+                        conditionList = action.Condition?.Conditions.Select(x => $"{x.LValueName}{x.Op}{x.RValueStr}") ?? Enumerable.Empty<string>();
                     }
                     // Bundles are reported with the reward name "bundle" and quantity 1, and their
                     // items go out as compact JSON.
