@@ -109,5 +109,60 @@ namespace Tests
 			Assert.Equal(13, LinearGaussianKernel.FromSigmaLoss(4, 0.01f).KernelSize);
 			Assert.Throws<ArgumentException>(() => LinearGaussianKernel.FromSigmaSize(1, 0));
 		}
+
+		/// <summary>
+		/// A kernel parameter of one value type that counts the values written to it.
+		/// </summary>
+		public class KernelParameterStandIn : System.Reflection.DispatchProxy
+		{
+			public Type ValueType;
+			public PS3Sampler Sampler;
+			public int Writes;
+			protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+			{
+				switch (method.Name)
+				{
+					case "get_IsValid": return true;
+					case "GetValueType": return ValueType;
+					case "GetSampler": return Sampler;
+					case "SetValue": Writes++; return null;
+				}
+				return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+			}
+		}
+
+		[Fact]
+		public void ParticleParameterSetToNullKeepsTheKernelValue()
+		{
+			// A particle system whose kernel "Emit" has a colour, a noise sampler and a rate, over no native effect.
+			var colour = System.Reflection.DispatchProxy.Create<IKernelParameter, KernelParameterStandIn>();
+			var noise = System.Reflection.DispatchProxy.Create<IKernelParameter, KernelParameterStandIn>();
+			var rate = System.Reflection.DispatchProxy.Create<IKernelParameter, KernelParameterStandIn>();
+			var colourStandIn = (KernelParameterStandIn)(object)colour;
+			colourStandIn.ValueType = typeof(Vector3);
+			((KernelParameterStandIn)(object)noise).ValueType = typeof(PS3Sampler);
+			((KernelParameterStandIn)(object)noise).Sampler = new PS3NoiseSampler();
+			((KernelParameterStandIn)(object)rate).ValueType = typeof(float);
+			var kernel = PS3Kernel.FromHandle(IntPtr.Zero, false);
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			typeof(PS3Kernel).GetField("parameters", flags).SetValue(kernel, new System.Collections.Generic.Dictionary<string, IKernelParameter> { ["tint_color"] = colour, ["noise"] = noise, ["rate"] = rate });
+			var particles = (ParticleSystem3Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ParticleSystem3Component));
+			GC.SuppressFinalize(particles);
+			typeof(ParticleSystem3Component).GetField("kernels", flags).SetValue(particles, new System.Collections.Generic.Dictionary<string, PS3Kernel> { ["Emit"] = kernel });
+			typeof(ParticleSystem3Component).GetField("parameters", flags).SetValue(particles, new System.Collections.Generic.Dictionary<string, object>());
+
+			var red = new Color(1, 0, 0, 1);
+			particles.SetPropertyValue("Emit.tint_color", red);
+			Assert.Equal(red, particles.GetPropertyValue("Emit.tint_color"));
+			Assert.Equal(1, colourStandIn.Writes);
+
+			// Null drops the stored values, and the kernel keeps what it has.
+			particles.SetPropertyValue("Emit.tint_color", null);
+			particles.SetPropertyValue("Emit.noise", null);
+			particles.SetPropertyValue("Emit.rate", null);
+			Assert.Equal(1, colourStandIn.Writes);
+			Assert.Equal(0, ((KernelParameterStandIn)(object)rate).Writes);
+			Assert.IsType<Color>(particles.GetPropertyValue("Emit.tint_color"));
+		}
 	}
 }

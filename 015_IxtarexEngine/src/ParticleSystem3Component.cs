@@ -255,7 +255,8 @@ namespace Ixtarex.Engine
         /// <summary>
         /// The value is kept in the parameters dictionary as well as pushed to the kernel, so it
         /// can be read back unchanged and applied again once the native effect is created. A null
-        /// value removes the stored entry but is still passed on to the kernel.
+        /// value removes the stored entry; it clears an image sampler's path, and any other kernel
+        /// value stays as it is.
         /// </summary>
         public void SetPropertyValue(string name, object value)
         {
@@ -342,7 +343,7 @@ namespace Ixtarex.Engine
         /// Invalid parameters are ignored. Colours arrive in sRGB gamma and are converted to linear
         /// before they are written, which mirrors GetParameterValue. Image samplers take a path
         /// string; any other sampler value must be a PS3Sampler and is bound to the kernel's
-        /// sampler handle.
+        /// sampler handle. A null value writes nothing, except as an image sampler's path.
         /// </summary>
         private void ApplyParameter(IKernelParameter parameter, string name, object value)
         {
@@ -360,22 +361,22 @@ namespace Ixtarex.Engine
                 }
                 else
                 {
-                    ((PS3Sampler)value).Bind(sampler.Handle);
+                    ((PS3Sampler)value)?.Bind(sampler.Handle);
                 }
             }
-            else if (typeof(Vector3).IsAssignableFrom(type) && name.IndexOf("color", StringComparison.OrdinalIgnoreCase) != -1)
+            else if (value != null && typeof(Vector3).IsAssignableFrom(type) && name.IndexOf("color", StringComparison.OrdinalIgnoreCase) != -1)
             {
                 var color = (Color)value;
                 color = color.ToLinearGamma();
                 parameter.SetValue(new Vector3(color.R, color.G, color.B));
             }
-            else if (typeof(Vector4).IsAssignableFrom(type) && name.IndexOf("color", StringComparison.OrdinalIgnoreCase) != -1)
+            else if (value != null && typeof(Vector4).IsAssignableFrom(type) && name.IndexOf("color", StringComparison.OrdinalIgnoreCase) != -1)
             {
                 var color = (Color)value;
                 color = color.ToLinearGamma();
                 parameter.SetValue(new Vector4(color.R, color.G, color.B, color.A));
             }
-            else 
+            else if (value != null)
             {
                 parameter.SetValueObject(value);
             }
