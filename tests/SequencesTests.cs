@@ -292,5 +292,19 @@ namespace Tests
             var sequence = SequenceLoader.FromString("<Sequence><Blocks><If Id='if'/></Blocks><Links><Link Id='l' Source='if.True' Target='gone.in'/></Links></Sequence>", null);
             Assert.Empty(sequence.Links);
         }
+
+        [Fact]
+        public void DisposingOneHostKeepsTheExternVariablesOfAnother()
+        {
+            var owner = new SequenceTestOwner();
+            var host = Run(owner, Load(owner, "<If Id='if'/>"));
+            host.SetVariable("sharedScore", 7, VariableContext.Extern);
+            var otherOwner = new SequenceTestOwner();
+            var other = Run(otherOwner, Load(otherOwner, "<If Id='if'/>"));
+
+            other.Dispose();
+            Assert.Equal(7, host.GetVariable("sharedScore", VariableContext.Extern));
+            host.Dispose();
+        }
     }
 }

@@ -34,6 +34,10 @@ namespace Ixtarex.Sequences
         const int maxFibersInPool = 5;
         Dictionary<Sequence, Stack<Fiber>> fiberPool;
         HashSet<SequenceDebugContext> debugContextsAdded;
+        /// <summary>
+        /// Hosts made and not yet disposed; the shared globals are cleared when the last one goes.
+        /// </summary>
+        static int liveHosts;
 
         /// <summary>
         /// The state machine is optional; without it, events are bound only once, by SetSequence.
@@ -54,6 +58,7 @@ namespace Ixtarex.Sequences
             this.debugContextsAdded = new HashSet<SequenceDebugContext>();
 
             this.currentDebugFiber = null;
+            System.Threading.Interlocked.Increment(ref liveHosts);
         }
 
         public override void Dispose()
@@ -72,9 +77,10 @@ namespace Ixtarex.Sequences
                 item.RemoveScriptContext(this);
             }
 
-            // The host clears the shared globals when it is disposed, so every other host that
-            // reads them sees the clear as well.
-            SequenceHost.globalVariables.Clear();
+            // The shared globals are cleared only with the last host, as every other host reads
+            // them as well.
+            if (System.Threading.Interlocked.Decrement(ref liveHosts) == 0)
+                SequenceHost.globalVariables.Clear();
         }
 
         /// <summary>
