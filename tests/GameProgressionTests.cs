@@ -230,5 +230,28 @@ namespace Tests
             Assert.Equal(new[] { "b" }, removed);
             Assert.Equal(new[] { ("a", 5), ("c", 3) }, dict.ToSlim().Select(s => (s.Key, s.Amount)).OrderBy(s => s.Key));
         }
+
+        /// <summary>
+        /// A sound block whose sound has gone out already (a headless world has no audio actor to send it to).
+        /// </summary>
+        public class SentSfxAction : Game.Sequence.Tutorial.Util.StartSfxAction
+        {
+            public SentSfxAction() { _DoAction = false; }
+        }
+
+        [Fact]
+        public void SoundBlockTakesItsDoneOutputOnceItsSoundIsSent()
+        {
+            var block = new SentSfxAction();
+            var sequence = new World(headless: true).WorldComponents.AddGameObject(name: "Tutorial").AddComponent<TutorialSequence>();
+            typeof(Game.Sequence.Tutorial.TutorialBlock).GetProperty("Sequence").SetValue(block, sequence);
+            var result = new Ixtarex.Sequences.RunResult();
+
+            block.Run(null, null, result);
+            Assert.True(result.Completed);
+            Assert.Same(block.GetConnection("done"), result.NextConnection);
+            Assert.Equal(Ixtarex.Sequences.BehaviorTreeFlowResult.Success, result.FlowResult);
+            Assert.True(block.Completed);
+        }
     }
 }

@@ -69,9 +69,15 @@ namespace Game.Sequence.Tutorial.Util
         [BlockPropertyAttribute]
         public bool Skipped { get; protected set; } = false;
 
+        /// <summary>
+        /// A sound block never waits: it takes "done" at once, and the subclass sends its sound in
+        /// the same run.
+        /// </summary>
         public override void Run(Connection input, IScriptContext context, RunResult r)
         {
             base.Run(input, context, r);
+            Completed = true;
+            r.Set(completed, BehaviorTreeFlowResult.Success);
         }
 
     }
