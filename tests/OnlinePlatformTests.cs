@@ -153,5 +153,30 @@ namespace Tests
                 Assert.Equal(120, clan.Score);
             }
         }
+
+        [Fact]
+        public async Task BatchLoadThatFailsReachesTheCaller()
+        {
+            using (var server = new OnlinePlatformServer(ClientId))
+            {
+                var session = await Login(Connect(server), "player-7");
+                var section = await session.GetService<StorageService>().GetProfile().GetProfileSection<Section>("game", CancellationToken.None);
+                section.Coins = 40;
+                await section.Save(CancellationToken.None);
+
+                var other = await Login(Connect(server), "player-7");
+                var loaded = new System.Collections.Generic.List<ProfileSection> { other.GetService<StorageService>().GetProfile().GetProfileSection<Section>("game") };
+                await ProfileSection.LoadSections(loaded, CancellationToken.None);
+                Assert.Equal(40, ((Section)loaded[0]).Coins);
+
+                // With the server gone the shared request fails: the sections stay unloaded and the
+                // error reaches the caller, rather than each section being loaded empty.
+                var third = await Login(Connect(server), "player-7");
+                var failed = new System.Collections.Generic.List<ProfileSection> { third.GetService<StorageService>().GetProfile().GetProfileSection<Section>("game") };
+                server.Dispose();
+                await Assert.ThrowsAsync<OnlineRequestFailedException>(() => ProfileSection.LoadSections(failed, CancellationToken.None));
+                Assert.False(failed[0].IsLoaded);
+            }
+        }
     }
 }

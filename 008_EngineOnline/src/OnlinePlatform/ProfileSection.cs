@@ -315,13 +315,17 @@ namespace EngineOnline.OnlinePlatform
 						JObject sectionProfile = null;
 						try
 						{
-							// A failed request is swallowed here, so every section in the batch
-							// ends up loaded as an empty object rather than throwing.
+							// Only a not found or forbidden answer leaves the section loaded as an
+							// empty object; any other failure is passed on to the caller.
 							sectionProfile = await requestTask;
 							ct.ThrowIfCancellationRequested();
 						}
 						catch (OnlineRequestFailedException e)
 						{
+							if (!section.ShouldCreateProfile(e.Response))
+							{
+								throw;
+							}
 						}
 						if ((section.IncludeFields?.Count ?? 0) == 0)
 						{
