@@ -374,5 +374,58 @@ namespace Tests
                 Assert.Equal(new[] { 2, 2, 1, 2, 1 }, tracking.Packages());
             }
         });
+
+        // A joining client's socket that only records whether it was closed.
+#pragma warning disable 0067
+        private class JoiningSocket : Ixtarex.Engine.ITcpSocket
+        {
+            public bool Closed;
+            public event Ixtarex.Util.ItemEventHandler<ArraySegment<byte>> ControlMessageReceived;
+            public event Ixtarex.Util.ItemEventHandler<ArraySegment<byte>> AnubisMessageReceived;
+            public event EventHandler SendBufferEmpty;
+            public event EventHandler Connected;
+            public event EventHandler Disconnected;
+            public event EventHandler DisconnectionDetected;
+            public event Ixtarex.Util.ItemEventHandler<ArraySegment<byte>> DataReceived;
+            public int Receive(byte[] buffer, int offset, int size) => 0;
+            public int SendAnubisMessage(JObject message) => 0;
+            public int SendControlMessage(byte[] buffer) => 0;
+            public int Available => 0;
+            public int BytesToSend => 0;
+            public System.Net.EndPoint LocalEndPoint => null;
+            public System.Net.EndPoint RemoteEndPoint => null;
+            public bool PollWrite(int microseconds) => true;
+            public int Send(ArraySegment<byte> segment) => 0;
+            public int Send(System.Collections.Generic.List<ArraySegment<byte>> segments) => 0;
+            public void Close() => Closed = true;
+            public Task CloseAsync(CancellationToken ct) { Closed = true; return Task.CompletedTask; }
+            public void Update() { }
+            public bool IsConnected => !Closed;
+            public TransportProtocol TransportProtocol => TransportProtocol.Reliable;
+        }
+#pragma warning restore 0067
+
+        [Fact]
+        public void AJoinThatFailsClosesTheClientSocket() => OnGameThread(async () =>
+        {
+            using (var server = new OnlinePlatformServer(GameApplication.Instance?.ClientId ?? "1234:56789:1.0.0:android:googleplay"))
+            {
+                StartWorld(server, "player-join");
+                var manager = new EngineOnline.Engine.ServerManager();
+                try
+                {
+                    // The first world has no server component, so the join fails before the client
+                    // is added: the client's socket is closed, not left open.
+                    var socket = new JoiningSocket();
+                    var data = new ClientConnectionData(new JObject { ["slot"] = "", ["credential"] = "anonymous:player-join", ["fed_id"] = "player-join" });
+                    await manager._AddClientAsync(data, socket, Timeout);
+                    Assert.True(socket.Closed);
+                }
+                finally
+                {
+                    manager.Dispose();
+                }
+            }
+        });
     }
 }

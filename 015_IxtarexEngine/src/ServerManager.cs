@@ -332,7 +332,11 @@ namespace Ixtarex.Engine
 				}
 			}
 			catch (OperationCanceledException) { }
-			catch (Exception) { }
+			catch (Exception)
+			{
+				// The client was not added, so its socket is closed rather than left open.
+				socket.Close();
+			}
 		}
 
 		/// <summary>

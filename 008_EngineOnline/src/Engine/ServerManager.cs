@@ -213,7 +213,8 @@ namespace EngineOnline.Engine
             }
             catch (Exception)
             {
-                // task failed, unknown reason
+                // task failed, unknown reason: the client was not added, so its socket is closed
+                socket.Close();
             }
         }
 
