@@ -320,6 +320,17 @@ namespace Tests
             var cancelled = new TaskCompletionSource<bool>();
             callbacks.PostLeaderboardCallback(new CancellationToken(true), cancelled)(0, "");
             Assert.True(cancelled.Task.IsCanceled);
+
+            // A failed fetch faults the read and a failed post gives false; an empty array reads as an empty leaderboard.
+            var failedRead = new TaskCompletionSource<EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData>();
+            callbacks.LeaderboardDataCallback(CancellationToken.None, failedRead)((int)atlas.Gaia.ResponseCode.ResponseCode_Error, "");
+            Assert.True(failedRead.Task.IsFaulted);
+            var emptyRead = new TaskCompletionSource<EngineOnline.OnlinePlatform.Leaderboard.LeaderboardData>();
+            callbacks.LeaderboardDataCallback(CancellationToken.None, emptyRead)(0, "[]");
+            Assert.Empty(emptyRead.Task.Result.entries);
+            var failedPost = new TaskCompletionSource<bool>();
+            callbacks.PostLeaderboardCallback(CancellationToken.None, failedPost)((int)atlas.Gaia.ResponseCode.ResponseCode_Error, "");
+            Assert.False(failedPost.Task.Result);
         }
 
         [Fact]

@@ -57,7 +57,8 @@ namespace EngineOnline
                 return;
             }
 
-            cs.TrySetResult(true);
+            // A failed post completes with false.
+            cs.TrySetResult(gaiaResponse == (int)Gaia.ResponseCode.Response_Ok);
         }
 
         /// <summary>
@@ -93,10 +94,17 @@ namespace EngineOnline
                 return;
             }
 
-            // Only the first element of the returned JSON array is used. An empty array or a
-            // non-object element throws here.
+            // A failed fetch faults the task, and the native response text is appended to the message.
+            if (gaiaResponse != (int)Gaia.ResponseCode.Response_Ok)
+            {
+                cs.TrySetException(new Exception("Could not get leaderboard : " + response));
+                return;
+            }
+
+            // Only the first element of the returned JSON array is used; an empty array gives an
+            // empty leaderboard. A non-object element throws here.
             JArray json = JArray.Parse(response);
-            cs.TrySetResult(new LeaderboardData((JObject)json[0]));
+            cs.TrySetResult(json.Count > 0 ? new LeaderboardData((JObject)json[0]) : new LeaderboardData());
         }
 
         /// <summary>
