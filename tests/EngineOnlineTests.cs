@@ -438,5 +438,22 @@ namespace Tests
                 }
             }
         });
+
+        [Fact]
+        public void AFailedAuthorizationFaultsAndCanBeRetriedAtOnce()
+        {
+            var callbacks = CallbackManager.GetInstance();
+            var failed = new TaskCompletionSource<string>();
+            var retried = new TaskCompletionSource<string>();
+            atlas.Gaia.Gaia_AuthorizeCallback retry = null;
+            failed.Task.ContinueWith(_ => retry = callbacks.AuthorizeCallback(null, retried), TaskContinuationOptions.ExecuteSynchronously);
+
+            // An error answer faults the request, and its continuation finds the slot free to authorize again.
+            callbacks.AuthorizeCallback(null, failed)((int)atlas.Gaia.ResponseCode.ResponseCode_Error, null);
+            Assert.True(failed.Task.IsFaulted);
+            Assert.NotNull(retry);
+            retry((int)atlas.Gaia.ResponseCode.Response_Ok, "token");
+            Assert.Equal("token", retried.Task.Result);
+        }
     }
 }

@@ -360,16 +360,22 @@ namespace EngineOnline
 
 
         /// <summary>
-        /// Completes with the access token whatever the response code is, and no cancellation check
-        /// is made.
+        /// Completes with the access token, or faults when the response code is an error. No
+        /// cancellation check is made.
         /// </summary>
         [MonoTouch.MonoPInvokeCallback(typeof(Gaia.Gaia_AuthorizeCallback))]
         static void authorize_func(int responseCode, string accessToken)
         {
-            GetInstance().authorize_cs.TrySetResult(accessToken);
-            // Cleared after completion, so while the task's continuations run the slot still looks
-            // pending.
+            var cs = GetInstance().authorize_cs;
+            // Cleared before completion, so the task's continuations can authorize again.
             GetInstance().authorize_cs = null;
+            if (responseCode != (int)Gaia.ResponseCode.Response_Ok)
+            {
+                cs.TrySetException(new Exception("Authorize failed with response code " + responseCode));
+                return;
+            }
+
+            cs.TrySetResult(accessToken);
         }
 
         static Gaia.Gaia_AuthorizeCallback authorize_ref = authorize_func;
