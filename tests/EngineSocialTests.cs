@@ -368,5 +368,25 @@ namespace Tests
             changer.ParseTableChangers(JObject.Parse(@"{ ""Boats"": {} }"));
             Assert.Equal("Boats", changer.TableChangers.Single().TableName);
         }
+
+        [Fact]
+        public async Task OverlappingSocialRequestsWaitEachForItsOwnEnd()
+        {
+            var type = typeof(EngineOnline.CallbackManager).Assembly.GetType("EngineOnline.Engine.SocialLib_private");
+            var social = type.GetMethod("GetInstance").Invoke(null, null);
+            var autoLogin = type.GetMethod("TriggerAutoLogin");
+            using var first = new CancellationTokenSource();
+            using var second = new CancellationTokenSource();
+            var firstLogin = (Task<EngineOnline.Engine.SnsResult>)autoLogin.Invoke(social, new object[] { EngineOnline.Engine.SnsBridge.GameAPI, first.Token });
+            var secondLogin = (Task<EngineOnline.Engine.SnsResult>)autoLogin.Invoke(social, new object[] { EngineOnline.Engine.SnsBridge.GameAPI, second.Token });
+
+            // The second request waits beside the first, and ending the first leaves it waiting.
+            Assert.False(secondLogin.IsCompleted);
+            first.Cancel();
+            Assert.Equal(EngineOnline.Engine.SnsResult.Cancelled, await firstLogin);
+            Assert.False(secondLogin.IsCompleted);
+            second.Cancel();
+            Assert.Equal(EngineOnline.Engine.SnsResult.Cancelled, await secondLogin);
+        }
     }
 }

@@ -28,6 +28,8 @@ internal class SocialLib_private
     /// Ids are used as dictionary keys, so a second request with an id still pending throws on Add.
     /// </summary>
     Dictionary<int, TaskCompletionSource<string>> pendingAuthCodeRequests = new ();
+    // No native request id is given here, so each request takes the next id of its own.
+    int lastRequestId;
 
     SocialLib_private()
     {
@@ -203,7 +205,7 @@ internal class SocialLib_private
 
     public async Task<SnsResult> Login(SnsBridge sns, CancellationToken ct)
     {
-        return await RequestAsync(0, ct);
+        return await RequestAsync(++lastRequestId, ct);
     }
 
     public bool NeedsAutoLogin(SnsBridge sns)
@@ -213,12 +215,12 @@ internal class SocialLib_private
 
     public async Task<SnsResult> TriggerAutoLogin(SnsBridge sns, CancellationToken ct)
     {
-        return await RequestAsync(0, ct);
+        return await RequestAsync(++lastRequestId, ct);
     }
 
     public async Task<string> GetAuthorizationCode(SnsBridge sns, CancellationToken ct)
     {
-        return await RequestAuthCodeAsync(0, ct);
+        return await RequestAuthCodeAsync(++lastRequestId, ct);
     }
 
     public async Task<SnsResult> Logout(SnsBridge sns, CancellationToken ct)
@@ -228,7 +230,7 @@ internal class SocialLib_private
             throw new InvalidOperationException("Cannot do that without being logged in");
         }
 
-        return await RequestAsync(0, ct);
+        return await RequestAsync(++lastRequestId, ct);
     }
 
     public async Task<SnsResult> PostToWall(SnsBridge sns, string msg, string link, string title, string picture, string desc, string actionLabel, string gameName, CancellationToken ct)
@@ -238,7 +240,7 @@ internal class SocialLib_private
             throw new InvalidOperationException("Cannot do that without being logged in");
         }
 
-        return await RequestAsync(0, ct);
+        return await RequestAsync(++lastRequestId, ct);
     }
 
     public async Task<Response<IEnumerable<SocialComponent.Friend>>> GetFriends(SnsBridge sns, FriendType type, CancellationToken ct)
@@ -248,7 +250,7 @@ internal class SocialLib_private
             throw new InvalidOperationException("Cannot do that without being logged in");
         }
 
-        var result = await RequestAsync(0, ct);
+        var result = await RequestAsync(++lastRequestId, ct);
         // Friend data is parsed only when the result is Ok; otherwise the list is empty.
         return new(result, ProcessFriendData(sns, result));
     }
@@ -260,7 +262,7 @@ internal class SocialLib_private
             throw new InvalidOperationException("Cannot do that without being logged in");
         }
 
-        return await RequestAsync(0, ct);
+        return await RequestAsync(++lastRequestId, ct);
     }
 
     private IEnumerable<SocialComponent.Friend> ProcessFriendData(SnsBridge sns, SnsResult result)
