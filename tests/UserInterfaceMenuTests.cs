@@ -175,5 +175,38 @@ namespace Tests
             game.Root.LayerMenus.RemoveChild(window);
             await game.Frames(0.1);
         });
+
+        [Fact]
+        public void TheProductionCoordinatorOnAnEventThatEndsGoesBackToAllOnAResize() => BootedGame.Play(async game =>
+        {
+            // The coordinator shows an Event tab while an event runs; the player picks it, the event
+            // ends, then the stage is resized: the tabs are rebuilt without it and All is selected.
+            BootedGame.Tap(BootedGame.Child<Ixtarex.Engine.UI.Flash.Display.InteractiveObject>(game.Menus.Top as Ixtarex.Engine.UI.Flash.Display.DisplayObject, "prodButton"));
+            var menu = await game.Top<UserInterface.Menus.ProductionCoodinator.ProductionCoordinatorMenu>();
+            T Field<T>(string name) => (T)menu.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu);
+            var tabs = Field<System.Collections.Generic.List<UserInterface.Menus.Shop.ShopTabButton>>("_tabButtonList");
+            var calendar = Game.Data.MiniGameEvents.Calendar.Get(game.World);
+            var ev = new Game.Data.SemEvents.MiniGameEvent { Id = "racing_event", Type = Game.Data.MiniGameEvents.EEventType.Racing, TemplatePath = "racing_event",
+                StartDate = Game.Utils.ServerTime.Now.AddHours(-1), EndDate = Game.Utils.ServerTime.Now.AddHours(1) };
+            var (width, height) = ((int)menu.Stage.GlobalViewport.Width, (int)menu.Stage.GlobalViewport.Height);
+            try
+            {
+                calendar.Add(ev);
+                menu.Stage.Resize(width + 1, height);
+                Assert.Equal(UserInterface.Menus.ProductionCoodinator.ProductionCoordinatorMenu.TokenTabs.Event, tabs.Last().Filter);
+                BootedGame.Tap(tabs.Last());
+                ev.EndDate = Game.Utils.ServerTime.Now.AddSeconds(-1);
+                menu.Stage.Resize(width, height);
+                Assert.DoesNotContain(tabs, t => t.Filter == UserInterface.Menus.ProductionCoodinator.ProductionCoordinatorMenu.TokenTabs.Event);
+                Assert.True(tabs[0].Selected);
+                Assert.Contains("wood", Field<System.Collections.Generic.List<Game.Data.Token>>("_tokenListData").Select(t => t.Id));
+            }
+            finally
+            {
+                calendar.ClearEvents();
+                game.Menus.Pop();
+                await game.Frames(0.1);
+            }
+        });
     }
 }

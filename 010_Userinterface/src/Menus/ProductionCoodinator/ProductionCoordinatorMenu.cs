@@ -211,6 +211,9 @@ namespace UserInterface.Menus.ProductionCoodinator {
 				_tabButtonList[i].TouchTap -= OnItemTap;
 			}
 
+			// The selected tab is kept by its filter, as the rebuild can add or drop the Cars and
+			// Event tabs.
+			TokenTabs selectedTab = _tabButtonList.Count > 0 ? _tabButtonList[_currentTabIndex].Filter : TokenTabs.All;
 			_tabsContainer.RemoveAllChildren();
 			_tabButtonList.Clear();
 			List < TokenTabs > tabs = new List < TokenTabs >()
@@ -275,8 +278,13 @@ namespace UserInterface.Menus.ProductionCoodinator {
 				_tabButtonList.Add(tab);
 			}
 
-			// _currentTabIndex survives the rebuild, so the same tab stays selected after a
-			// resize.
+			// The same tab stays selected after a resize. A tab that is gone (its event ended)
+			// gives way to the first one and its list.
+			_currentTabIndex = tabs.IndexOf(selectedTab);
+			if(_currentTabIndex < 0) {
+				_currentTabIndex = 0;
+				FilterItems(TokenTabs.All);
+			}
 			_tabButtonList[_currentTabIndex].Selected = true;
 		}
 
