@@ -340,5 +340,14 @@ namespace Tests
             Assert.Equal(TypeID.Null, TypeID.FromType(typeof(Trailer), throwOnFail: false));
             Assert.Null(TypeID.GetType(TypeID.FromValue(12345), throwOnFail: false));
         }
+
+        [Fact]
+        public void TheMachineTimerPadsMillisecondsOnTheLeft()
+        {
+            // A race time of one minute, two seconds and 5, 50 or 500 milliseconds, as the event's
+            // end-of-race popup shows it.
+            foreach (var (ms, shown) in new[] { (62005, "01:02:005"), (62050, "01:02:050"), (62500, "01:02:500") })
+                Assert.Equal(shown, UserInterface.Utilities.TextUtilities.GetMachineTimer(Ixtarex.Engine.Time.FromMilliseconds(ms), UserInterface.Utilities.TextUtilities.TimeType.Minutes));
+        }
     }
 }

@@ -283,10 +283,8 @@ namespace UserInterface.Utilities
                         zeroAdded = true;
                     }
 
-                    stringTime += System.Math.Round(arr[i]).ToString();
-
-                    // Milliseconds are padded on the right to three digits, e.g. 5 becomes "0" +
-                    // "5" + "00"; this changes the value shown, as 5 ms appears as 500.
+                    // Milliseconds are padded on the left to three digits, e.g. 5 becomes "0" +
+                    // "0" + "5" and 50 becomes "0" + "50".
                     if (i == 4)
                     {
                         if (System.Math.Round(arr[i]).ToString().Length == 1)
@@ -303,6 +301,8 @@ namespace UserInterface.Utilities
                             stringTime += "0";
                         }
                     }
+
+                    stringTime += System.Math.Round(arr[i]).ToString();
 
                     if (showTimeType)
                     {
