@@ -178,5 +178,12 @@ namespace Tests
                 Assert.False(failed[0].IsLoaded);
             }
         }
+
+        [Fact]
+        public void AJsonNullReadsAsNoChatUser()
+        {
+            // A message's sender given as null is no sender, not a new empty user.
+            Assert.Null(Newtonsoft.Json.JsonConvert.DeserializeObject<ChatUser>("null", new FederationJsonSerializerSettings()));
+        }
     }
 }

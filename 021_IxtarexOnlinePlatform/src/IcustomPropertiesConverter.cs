@@ -38,7 +38,7 @@ namespace Ixtarex.OnlinePlatform
 
             if (reader.TokenType == JsonToken.Null)
             {
-                return existingValue;
+                return null;
             }
 
             ICustomProperties prop = existingValue as ICustomProperties;

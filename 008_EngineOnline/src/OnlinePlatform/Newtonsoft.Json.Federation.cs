@@ -42,13 +42,13 @@ namespace EngineOnline.OnlinePlatform
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Creates the instance even for a JSON null, so callers always get an object back and
-            // never null. The true argument allows non-public parameterless constructors.
+            // A JSON null reads as null. The true argument allows non-public parameterless
+            // constructors.
             if (existingValue == null)
                 existingValue = Activator.CreateInstance(objectType, true);
 
             if (reader.TokenType == JsonToken.Null)
-                return existingValue;
+                return null;
 
             ICustomProperties prop = existingValue as ICustomProperties;
 
