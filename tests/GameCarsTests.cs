@@ -151,5 +151,41 @@ namespace Tests
                 Assert.Equal((3, 500), (car.Rank, inventory.GetToken(Token.SCToken)));
             }
         });
+
+        [Fact]
+        public void ALiveryKeepsItsColourThroughTheSavedProfile() => OnGameThread(async () =>
+        {
+            using (var server = NewServer())
+            {
+                var customization = (await StartGarage(server, "player-livery")).GameObject.AddComponent<CustomizationComponent>();
+                // The livery image 1 stands in a livery set, as the design data's sets would hold it.
+                var sets = typeof(Game.Data.Cars.LiveriesSetList).GetField("_list", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                var set = new Game.Data.Cars.LiverySet();
+                typeof(Game.Data.Cars.LiverySet).GetField("_liveries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(set, new List<Game.Data.Cars.LiveryData> { new Game.Data.Cars.LiveryData { Id = 1 } });
+                sets.SetValue(null, new List<Game.Data.Cars.LiverySet> { set });
+                try
+                {
+                    // A green livery (ARGB FF20D840) on the car, saved with the profile as its template text
+                    // (GameProfileSection.FromGameObject) and read back from that text.
+                    customization.SelectStaticPreset("ixa_red", "car_tuner");
+                    customization.SaveCustomLiverySet(new List<CustomizationComponent.Livery> { new CustomizationComponent.Livery { Color = 0xFF20D840, X = 0.5f } }, "car_tuner");
+                    var text = Ixtarex.Templates.TObject.FromObject(customization.GameObject).ToString("j");
+                    var read = new CustomizationComponent.CarCustomization("car_tuner") { LiveriesData = (string)Newtonsoft.Json.Linq.JObject.Parse(text).SelectToken("..LiveriesData") };
+                    var livery = Assert.Single(read.Liveries);
+                    Assert.Equal((0xFF20D840u, 0.5f), (livery.Color, livery.X));
+
+                    // A livery saved before as UTF-16 text (version, image, X at 1/500, the rest 0, then
+                    // the colour ARGB FF2040A0 in two halves) still reads.
+                    read.LiveriesData = "\u0001\u0001\u00FA\0\0\0\0\0\0\0\u40A0\uFF20";
+                    livery = Assert.Single(read.Liveries);
+                    Assert.Equal((0xFF2040A0u, 0.5f), (livery.Color, livery.X));
+                }
+                finally
+                {
+                    sets.SetValue(null, null);
+                }
+            }
+        });
     }
 }

@@ -1066,16 +1066,17 @@ namespace Game.Components.PlayerProfile
                         }
 
                         memoryStream.Seek(0, SeekOrigin.Begin);
-                        // The byte buffer travels as a UTF-16 string, two bytes per character. The
-                        // version prefix is 2 bytes and each livery is 22 bytes (nine Int16 values
-                        // plus one UInt32), so the length is always even and no byte is lost when
-                        // the string is turned back into bytes.
-                        return Encoding.Unicode.GetString(memoryStream.ToArray());
+                        // The byte buffer travels as Base64 text, which the profile's UTF-8 text
+                        // keeps whatever the bytes are. As UTF-16 text, a colour or position whose
+                        // bytes formed a lone surrogate was replaced and lost.
+                        return Convert.ToBase64String(memoryStream.ToArray());
                     }
                 }
                 set
                 {
-                    using (var stream = new MemoryStream(Encoding.Unicode.GetBytes(value)))
+                    // Liveries saved as UTF-16 text begin with the version, 1, as their first
+                    // character, which Base64 text never does; they are still read as before.
+                    using (var stream = new MemoryStream(value.StartsWith('\u0001') ? Encoding.Unicode.GetBytes(value) : Convert.FromBase64String(value)))
                     {
                         // An empty string gives zero bytes and returns here, before the trimming
                         // below, so the current list is left as it is.
