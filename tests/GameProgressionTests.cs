@@ -253,5 +253,21 @@ namespace Tests
             Assert.Equal(Ixtarex.Sequences.BehaviorTreeFlowResult.Success, result.FlowResult);
             Assert.True(block.Completed);
         }
+
+        [Fact]
+        public void CompareBlockComparesAnIntegerWithAFloatByValue()
+        {
+            var compare = new Game.Scripting.CompareBlock();
+            foreach (var (parameter, value) in new[] { ("A", "3"), ("B", "2.5") })
+            {
+                var constant = new Ixtarex.Sequences.ConstantBlock { ConstantValue = value };
+                compare.GetConnection(parameter).AddLink(new Ixtarex.Sequences.Link(constant.GetConnection("get"), compare.GetConnection(parameter)));
+            }
+            var result = new Ixtarex.Sequences.RunResult();
+
+            compare.Run(compare.GetConnection("in"), null, result);
+            Assert.Same(compare.GetConnection("A > B"), result.NextConnection);
+            Assert.Equal(Ixtarex.Sequences.BehaviorTreeFlowResult.Success, result.FlowResult);
+        }
     }
 }

@@ -34,12 +34,20 @@ namespace Game.Scripting
          var valueB = _paramB.GetValue(context);
          try
          {
+            // Numbers of different types, e.g. an int against a float, are compared by value.
+            if (Type.GetTypeCode(valueA?.GetType()) is >= TypeCode.SByte and <= TypeCode.Decimal
+               && Type.GetTypeCode(valueB?.GetType()) is >= TypeCode.SByte and <= TypeCode.Decimal
+               && valueA.GetType() != valueB.GetType())
+            {
+               valueA = Convert.ToDouble(valueA);
+               valueB = Convert.ToDouble(valueB);
+            }
             // When only B is comparable, the result is inverted so the outputs still mean A
             // relative to B.
             if (valueA is IComparable)
             {
-               // CompareTo throws ArgumentException for different types, e.g. int against float;
-               // this is caught and no output fires.
+               // CompareTo throws ArgumentException for other different types, e.g. a string
+               // against a number; this is caught and no output fires.
                var value = ((IComparable)valueA).CompareTo(valueB);
                if (value < 0)
                {
