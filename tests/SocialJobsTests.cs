@@ -591,5 +591,23 @@ namespace Tests
             await game.Until(() => inventory.GetToken("plank") == planks, 20, "the planks given");
             Assert.Equal(hc, inventory.GetToken("hc"));
         });
+
+        [Fact]
+        public void ThePlayersClanStaysWhenItsRefreshFindsTheNetworkDown() => BootedGame.Play(async game =>
+        {
+            var social = (await CreateClan(game, "Alpha Racers")).Social;
+            // The network drops while the clans refresh: each request fails as it is sent.
+            EventHandler<FedRequestMessage> down = (_, request) => throw new OnlineRequestFailedException("The network is down");
+            social.Session.Federation.RequestStarted += down;
+            try
+            {
+                await social.RefreshClansAsync(true);
+            }
+            finally
+            {
+                social.Session.Federation.RequestStarted -= down;
+            }
+            Assert.Equal("Alpha Racers", social.PlayerClan?.DisplayName);
+        });
     }
 }

@@ -54,8 +54,8 @@ namespace Game.Social
         #region Game logic requests
         /// <summary>
         /// Resolves the player's clan from the cached clan id and returns null when there is none.
-        /// Any exception, cancellation included, is swallowed and also yields null, so callers
-        /// cannot tell "not in a clan" from a failed lookup.
+        /// Any exception, cancellation included, is swallowed and also yields null; only a lookup
+        /// that finds no clan clears the cached clan id, which tells the two apart.
         /// </summary>
         private async Task<Clan> _GetPlayerClanTask(CancellationToken ct, bool force = false)
         {
@@ -92,8 +92,8 @@ namespace Game.Social
         }
 
         /// <summary>
-        /// Brings _clansInfo.playerClan in line with the server. A null result, including one
-        /// caused by a swallowed error, drops the stored clan.
+        /// Brings _clansInfo.playerClan in line with the server. A null result drops the stored
+        /// clan only when the lookup found no clan; a failed lookup leaves it as it is.
         /// </summary>
         private async Task _RefreshPlayerClanTask(CancellationToken ct, bool force = false)
         {
@@ -104,7 +104,8 @@ namespace Game.Social
             
             if (playerClan == null)
             {
-                _clansInfo.playerClan = null;
+                if (string.IsNullOrEmpty(_GetClanCache().clanId))
+                    _clansInfo.playerClan = null;
                 return;
             }
 
